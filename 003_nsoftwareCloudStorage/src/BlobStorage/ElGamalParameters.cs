@@ -1,0 +1,8 @@
+namespace BlobStorage {
+	internal sealed class ElGamalParameters {
+		public byte[] Prime = null;
+		public byte[] Generator = null;
+		public byte[] PublicValue = null;
+		public byte[] PrivateValue = null;
+	}
+}

@@ -1,0 +1,112 @@
+using System.Security.Cryptography;
+namespace BlobStorage {
+	internal sealed class GcmAlgorithm : AeadAlgorithmBase {
+		private long startCounter = 0L;
+		private bool resetIVOnReset = false;
+
+		public GcmAlgorithm() {
+			LegalBlockSizesValue = new KeySizes[]{new KeySizes(128,128,0)};
+			LegalKeySizesValue = new KeySizes[]{new KeySizes(256,256,0)};
+			fjk = new KeySizes[]{new KeySizes(128,128,64)};
+			KeySizeValue = 256;
+			BlockSizeValue = 128;
+			FeedbackSizeValue = 128;
+			resetIVOnReset = false;
+			U(BlockSizeValue); 
+		}
+
+		protected override bool IsValidNonceSize(int aNumBits)
+		{
+			return (aNumBits==64 || aNumBits==96);
+		}
+	
+		public override void GenerateKey() {
+			p(CipherFactory.iP(KeySizeValue / 8));
+		}
+
+		public override void GenerateIV() {
+			SetIV(CipherFactory.iP(12));
+		}
+
+		public void SetStartCounter(long _aSeq) {
+			startCounter = _aSeq;
+		}
+
+		public override IFinalTransform CreateEncryptor(byte[] rgbKey, byte[] rgbIV, byte[] rgbAAD) {
+			return new GcmEncryptor(rgbKey, rgbIV, rgbAAD, r(), startCounter, resetIVOnReset);
+		}
+
+		public override IFinalTransform CreateDecryptor(byte[] rgbKey, byte[] rgbIV, byte[] rgbAAD, byte[] rgbTag) {
+			return new GcmDecryptor(rgbKey, rgbIV, rgbAAD, rgbTag, startCounter, resetIVOnReset);
+		}
+		internal sealed class GcmEncryptor : EncryptTransformBase, IFinalTransform
+		{
+			private GcmCore core = new GcmCore();
+			internal GcmEncryptor(byte[] aKey,byte[] aIV,byte[] aAAD,int aIVSize,long aSeq, bool resetIVOnReset) : base(aIV,16,16,CipherMode.CBC,PaddingMode.None,16)
+			{
+				canReuse = true;
+				canMultiBlock = true;
+				passThrough = true;
+				core.N(aKey,aIV,aAAD,null,aIVSize,aSeq,true);
+				core.V(resetIVOnReset);
+			}
+
+			public override void ProcessBlocks(byte[] aPlaintext,byte[] aCiphertext,int cb)
+			{
+				core.R(aPlaintext,aCiphertext,null,cb);
+			}
+
+			protected override void ProcessBlock()
+			{
+				chainBlock = core.r(chainBlock);
+			}
+
+			public override byte[] TransformFinalBlock(byte[] inputBuffer, int inputOffset, int inputCount)
+			{
+				return core.a(inputBuffer,inputOffset,inputCount);
+			}
+
+			public byte[] ReadOutput()
+			{
+				return core.T();
+			}
+
+			public void SetAuthData(byte[] aTag)
+			{
+				throw new MailException("Encrypt cannot set tag.");
+			}
+		}
+
+		internal sealed class GcmDecryptor : DecryptTransformBase, IFinalTransform {
+			private GcmCore core = new GcmCore();
+			internal GcmDecryptor(byte[] aKey, byte[] aIV, byte[] aAAD, byte[] aTag, long aSeq, bool resetIVOnReset) : base(aIV,16,16,CipherMode.CBC,PaddingMode.None,16) {
+				canReuse = true;
+				canMultiBlock = true;
+				passThrough = true;
+				core.N(aKey,aIV,aAAD,aTag,16,aSeq,false);
+				core.V(resetIVOnReset);
+			}
+
+			public override void ProcessBlocks(byte[] aPlaintext,byte[] aCiphertext,byte[] aOrigTag,int cb) {
+				core.R(aPlaintext,aCiphertext,aOrigTag,cb);
+			}
+
+			protected override void ProcessBlock()
+			{
+				chainBlock = core.a(chainBlock);
+			}
+
+			public override byte[] TransformFinalBlock(byte[] inputBuffer, int inputOffset, int inputCount) {
+				return core.a(inputBuffer,inputOffset,inputCount);
+			}
+
+			public byte[] ReadOutput() {
+				return core.T();
+			}
+
+			public void SetAuthData(byte[] aTag) {
+				core.I(aTag);
+			}
+		}
+	}
+}

@@ -1,0 +1,9 @@
+using System.ComponentModel;
+using BlobStorage;
+
+namespace nsoftware.async.CloudStorage
+{
+    partial class S3 : System.ComponentModel.Component
+    {
+    }
+}

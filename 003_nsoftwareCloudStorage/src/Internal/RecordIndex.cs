@@ -1,0 +1,75 @@
+using System;
+using BlobStorage;
+
+namespace BlobStorage
+{
+	internal sealed class RecordIndex
+	{
+		public ObjectList2 records = new ObjectList2(); // list of IndexRecord2
+		public int version;
+		public int recordType;
+		public TextBuffer source = new TextBuffer();
+		public TextBuffer selectedData = new TextBuffer();
+		public TextBuffer selectedKeys = new TextBuffer();
+		public TextBuffer selectedPath = new TextBuffer();
+
+		public void Load()
+		{
+			byte[] bytes = CertificateHelper.br(source.n());
+			PacketBuffer s = new PacketBuffer(bytes);
+			version = s.ReadByte();
+			recordType = s.ReadByte();
+
+			while (s.GetRemaining() > 0)
+			{
+				IndexRecord2 map = new IndexRecord2();
+				map.Read(recordType, s);
+				records.Add((System.Object)map); // add to list
+			}
+		}
+
+		public bool Select(int triple, string extra)
+		{
+			if (this.source.e() > 0)
+			{
+				// first loop determines all valid indices - first is returned
+				ObjectList2 validIndex = new ObjectList2();
+				for (int i = 0; i < records.Count; i++)
+				{
+					IndexRecord2 cm = (IndexRecord2)records[i];
+					if (triple == cm.index)
+					{
+						validIndex.Add((System.Object)i);
+					}
+				}
+				// second loop weeds out records whose keys do not match the extra string
+				if (validIndex.Count > 1 && !ByteSlicer.pH(extra))
+				{
+					for (int i = validIndex.Count - 1; 0 <= i && 1 < validIndex.Count; i--)
+					{
+						IndexRecord2 cm = (IndexRecord2)records.W((int)(validIndex[i]));
+						if (!cm.keyText.No(extra)) validIndex.RemoveAt(i);
+					}
+				}
+				// copy the first remaining record into the selected fields
+				if (validIndex.Count > 0)
+				{
+					IndexRecord2 cm = (IndexRecord2)records.W((int)(validIndex[0]));
+					selectedData.r(cm.payload.Q(), cm.payload.J());
+					selectedKeys.NA(cm.keyText);
+					this.selectedPath.o();
+					for (int i = 0; i < cm.fieldCount; i++)
+					{
+						if (i != 0)
+						{
+							this.selectedPath.x("/");
+						}
+						this.selectedPath.x(cm.fieldNames.GetItem(i));
+					}
+					return true;
+				}
+			}
+			return false;
+		}
+	}
+}

@@ -1,0 +1,310 @@
+using System;
+using System.Net.Sockets;
+using System.Threading.Tasks;
+namespace BlobStorage
+{
+    internal partial class ProxyConnection: ExpectClient, ISslEvents
+    {
+        private async Task WriteLoopAsync(byte[] buffer, bool flush)
+        {
+            if (this.bck != null) {
+                return;
+            }
+
+            if (this.connectionState == 2) {
+                if (this.expectedHost == null) {
+                    this.sendQueue.OF(buffer, 0, this.isDebug ? this.debugLevel : buffer.Length);
+                    if (flush || (this.retryWindow > 0 && this.sendQueue.V() >= this.retryWindow)) {
+                        await this.Rs(false);
+                        if (this.proxyUser == null) {
+                            this.expectedHost = this.sendQueue.G();
+                        }
+                        else {
+                            this.expectedHost = StringUtil.XG(this.sendQueue.I(), this.proxyUser);
+                        }
+
+                        this.sendQueue.B();
+                        ThreadUtil.u(((Defaults)this).t);
+                    }
+                }
+                else {
+                    try {
+                        if (this.alertInfo != null) {
+                            await this.alertInfo.T(buffer, 0, this.isDebug ? this.debugLevel : buffer.Length);
+                        }
+                    }
+                    catch (System.Exception cs) {
+                        this.V(cs);
+                    }
+                }
+
+                if (this.lastError > 0) {
+                    await this.d(buffer, 0, this.isDebug ? this.debugLevel : buffer.Length, flush);
+                }
+                else {
+                    await this.K(buffer, flush);
+                }
+
+                return;
+            }
+
+            try {
+                if (this.proxy != null && this.proxy.qv() != 0 && this.proxy.qE()) {
+                    if (this.proxy.qv() != 1) {
+                        this.ON(buffer);
+                    }
+
+                    switch (this.proxy.qv())
+                    {
+                        case 1:
+                            await this.y(buffer, flush);
+                            break;
+                        case 8:
+                            await this.k(buffer, flush);
+                            break;
+                        case 4:
+                        case 5:
+                            await this.s(buffer, flush);
+                            break;
+                        case 2:
+                        case 10:
+                            await this.n(buffer, flush);
+                            break;
+                        case 3:
+                            await this.v(buffer, flush);
+                            break;
+                        default:
+                            break;
+                    }
+                }
+                else {
+                    object lastTarget = this.connection.gO();
+                    while (lastTarget == this.connection.gO() && this.connectionState != 3) {
+                        await ThreadUtil.q(((Defaults)this).t, 100);
+                        if (this.connectionState == 2) {
+                            await this.X(buffer, flush);
+                            break;
+                        }
+
+                        if (this.connection.gO() == null) {
+                            break;
+                        }
+                    }
+                }
+            }
+            catch (MailException cs) {
+                this.V(cs);
+                if (this.recvState == 1) {
+                    this.connectionState = 0;
+                }
+
+                try {
+                    await this.connection.v(false, false);
+                }
+                catch (MailException) { }
+            }
+        }
+
+        private async Task CompleteConnectAsync(MailException error)
+        {
+            if (error != null) {
+                this.V(error);
+            }
+            this.StopRecording();
+            this.handshakeCount = 0;
+            switch (this.connectionState)
+            {
+                case 0:
+                    break;
+                case 1:
+                    await this.dF(this.bck != null ? this.bck : new MailException(32000, "Could not establish connection."));
+                    break;
+                default:
+                    await this.dh(this.bck);
+                    break;
+            }
+
+            if (this.proxy != null) {
+                this.proxy.AW(false);
+            }
+        }
+
+        private async Task PreConnectCheckAsync()
+        {
+            bool useSsl = this.connectionState == 2;
+            if (this.tlsVersion == 1) {
+                useSsl = this.handshakeCount == 3;
+            }
+
+            if (useSsl) {
+                await this.gQ();
+            }
+        }
+
+        private async Task <bool> SetupSslAsync(int timeoutSeconds)
+        {
+            bool isSecure;
+            this.gr();
+            isSecure = this.j();
+            //Negotiate SSL.
+            this.isLocked = true;
+            IAsyncStreamReader session = null;
+            if (!isSecure && Defaults.A() == false) {
+                throw new MailException(702, "Functionality not available on " + RuntimeInfo.GetFrameworkName() + ".");
+            }
+            if (!isSecure) {
+                //Use platform-specific SSL implementation.
+                session = new SslConnection(this.useSessionCache, this.compressionFlag, this.GetFragmentSize(), this.GetProviderName(), this.GetMinVersion(), this.verifiedFlag, this.maxVersion, this.legacyResumeFlag);
+                ((SslConnection)session).SetAlpnProtocols(this.sessionTicket);
+                ((SslConnection)session).SetVerificationOptions(this.tlsOptions);
+                if (this.credentialHandle != null && !(this.credentialHandle is CredentialsHandle))
+                    this.credentialHandle = null;
+                this.FireSSLStatus("Using platform security API.");
+            }
+            else {
+                //Use internal SSL implementation.
+                session = new ClientHandshake(this.useSessionCache, this.GetMinVersion());
+                ((ClientHandshake)session).T(this.sslEnabledFlag);
+                ((ClientHandshake)session).y(this.signatureAlgorithms);
+                ((ClientHandshake)session).P(this.ecdheCurves);
+                ((ClientHandshake)session).k(this.allSignatureSchemes);
+                ((ClientHandshake)session).n(this.allGroups);
+                ((ClientHandshake)session).m(this.supportedGroups);
+                ((ClientHandshake)session).J(this.sessionTicket);
+                ((ClientHandshake)session).Ta(this.masterSecret);
+                ((ClientHandshake)session).U(this.resumableFlag);
+                ((ClientHandshake)session).o(this.maxMessageSize);
+                ((ClientHandshake)session).Z(this.caBundlePaths);
+                ((ClientHandshake)session).Q(this.handshakeFinished);
+                ((ClientHandshake)session).G(this.sniName);
+                ((ClientHandshake)session).W(this.tlsOptions);
+                ((ClientHandshake)session).a(this.useSystemTrust);
+                ((ClientHandshake)session).bq(this.clientAuthPolicy);
+                ((ClientHandshake)session).r(this.clientCertName);
+                if (this.credentialHandle != null && !(this.credentialHandle is HttpProxySettings))
+                    this.credentialHandle = null;
+                this.FireSSLStatus("Using internal security API.");
+            }
+            ProxyConnection.Q(isSecure, this.allowedHosts);
+
+            session.SetStatusListener(this);
+            session.SetClientCertificate(this.sslCertificate);
+            session.SetVerifyCertificate(HasNoSession());
+            session.SetCredentials(this.credentialHandle);
+            session.SetLogSink(this.certValidator);
+            session.SetProtocols(this.protocolFlags);
+            //must set common name to host connected to. This prevents man-in-the-middle attacks.
+            session.SetTargetHost(this.useSessionCache ? StringUtil.PU(this.hostNameOverride) ? this.GetRemoteHost() : this.hostNameOverride : this.GetLocalHost());
+            session.SetResumeSession(this.verifiedFlag);
+            session.SetReturnChainInfo(isSecure ? this.sessionAllowed : this.legacyResumeFlag);
+            session.SetCertificateName(this.allowedHosts);
+            session.SetAllowRenegotiation(this.keyUpdateFlag);
+            session.SetCaCertificatePath(this.clientAuthPolicy);
+            await this.connection.gR(session);
+
+            if (timeoutSeconds > 0) {
+                long deadlineTicks = Clock.a() + timeoutSeconds * 1000;
+                int previousState = this.connectionState;
+                while (this.handshakeCount != 3 && this.connectionState == previousState) {
+                    //wait at most the timeout period
+                    await this.PollAsync((int)(deadlineTicks - Clock.a()));
+                }
+
+                if (this.connectionState == 0 || this.connectionState == 3) {
+                    if (!isSecure) {
+                        SslConnection platformSession;
+                        platformSession = (SslConnection)session;
+                        if (platformSession.E() != null) {
+                            throw platformSession.E();
+                        }
+
+                    }
+                    else {
+                        ClientHandshake internalSession;
+                        internalSession = (ClientHandshake)session;
+                        if (internalSession.cdk != null) {
+                            throw internalSession.cdk;
+                        }
+
+                    }
+
+                    throw new MailException(32000, "Remote host disconnected during SSL negotiation.");
+                }
+
+                //Update SecurityInfo property.
+                if (!isSecure) {
+                    this.tlsExtensions = ((SslConnection)session).GetSynchronizeEvents();
+                }
+                else {
+                    this.tlsExtensions = ((ClientHandshake)session).I();
+                }
+
+            }
+
+            return true;
+        }
+
+        private async Task FirewallCompleteAsync()
+        {
+            this.UpdateInputTimestamp();
+            if (this.EU()) {
+                this.h("Firewall connection complete.", (MailException)null);
+            }
+
+            this.h("Remote host connection complete.", (MailException)null);
+            await this.gH();
+        }
+
+        private async Task ReconnectAsync()
+        {
+            try {
+                try {
+                    await this.connection.gw(false);
+                    bool retry = true;
+                    int timeout = this.StartTicks != 0L ? this.Timeout : 20;
+                    if (this.ConnectAsync() > 0) {
+                        timeout = this.ConnectAsync();
+                    }
+
+                    switch (this.effectiveVersion)
+                    {
+                        case 1:
+                            retry = await this.dL(timeout);
+                            break;
+                        case 2:
+                            switch (this.handshakeCount)
+                            {
+                                case 1:
+                                    this.handshakeCount = 2;
+                                    this.connection.gv(Defaults.bbz);
+                                    await this.connection.gw(true);
+                                    return;
+                                case 2:
+                                    retry = await this.dL(timeout);
+                                    break;
+                            }
+                            break;
+                    }
+
+                    if (retry) {
+                        this.gV();
+                        await this.dF(null);
+                        await this.connection.gw(this.isEnabled);
+                    }
+                }
+                catch (System.Exception cs) {
+                    this.V(cs);
+                    await this.dF(this.E());
+                    try {
+                        await this.connection.v(false, false);
+                    }
+                    catch (MailException) { }
+                }
+            }
+            finally {
+                this.isLocked = false;
+            }
+        }
+
+    }
+}

@@ -1,0 +1,293 @@
+using System;
+using System.Security.Cryptography;
+
+namespace BlobStorage {
+internal sealed class Pkcs12Archive {
+  // meth
+  public void LoadPkcs12(byte[] data, string password) {
+    if (data == null || data.Length == 0) {
+      return;
+    }
+    if (!ByteSlicer.Tu(data)) {
+      data = ByteSlicer.gt(1, data);
+    }
+    this.password = password;
+    TJd pfx = new TJd();
+    pfx.f(data);
+    TJG contents = new TJG();
+    if (pfx.q.r.l is TGG) {
+      contents.f(((TGG) pfx.q.r.l).Y);
+    }
+    for (int i = 0; i < contents.B(); i++) {
+      TGW info = (TGW) contents.NM(i);
+      if (info.r.l is TGG) {
+        ParseSafeContents(((TGG) info.r.l).Y);
+      } else if (info.r.l is TWW) {
+        TWW encrypted = (TWW) info.r.l;
+        string algorithm = encrypted.t.v.g.K;
+        Asn1StringDecoder parameters = encrypted.t.v.N;
+        byte[] decrypted = DecryptWithFallback(encrypted.t.M.Y, algorithm, parameters);
+        ParseSafeContents(decrypted);
+      }
+    }
+    DecryptedData = data;
+    Certificate = certs.Count == 0 ? null : new X509CertificateData((CertificateReader) certs[0]);
+    if (Certificate == null) {
+      throw new MailProtocolException("error");
+    }
+    for (int i = 0; i < localKeyIds.Count; i++) {
+      if (!ByteSlicer.pH(GetKeyBlob((string) localKeyIds[i]))) {
+        PrivateKey = new SigningKey();
+        CertificateHelper.aX(PrivateKey, GetKeyBlob((string) localKeyIds[i]));
+        return;
+      }
+    }
+  }
+
+  public void AssignDefaultKey() {
+    if (PrivateKey == null && keyBlobs.Count > 0) {
+      PrivateKey = new SigningKey();
+      CertificateHelper.aX(PrivateKey, (string) keyBlobs[0]);
+    }
+  }
+
+  private void ParseSafeContents(byte[] data) {
+    SafeBagList bags = new SafeBagList();
+    bags.f(data);
+    for (int i = 0; i < bags.B(); i++) {
+      SafeBag bag = (SafeBag) bags.NM(i);
+      if (bag.M.l is CertBagValue) {
+        CertBagValue certBag = (CertBagValue) bag.M.l;
+        if (certBag.n.K.Equals("1.2.840.113549.1.9.22.1")) {
+          CertificateReader reader = new CertificateReader();
+          reader.f(((CertificateObject) certBag.M.l).Y);
+          localKeyIds.Add((object) this.GetAttribute(bag.t.n, "1.2.840.113549.1.9.21"));
+          friendlyNames.Add((object) this.GetAttribute(bag.t.n, "1.2.840.113549.1.9.20"));
+          certs.Add((object) reader);
+        }
+      } else if (bag.M.l is TJC) {
+        keyLocalKeyIds.Add((object) this.GetAttribute(bag.t.n, "1.2.840.113549.1.9.21"));
+        keyFriendlyNames.Add((object) this.GetAttribute(bag.t.n, "1.2.840.113549.1.9.20"));
+        keyBlobs.Add((object) ByteSlicer.Tm(ByteSlicer.gK(ExtractPrivateKey((TJC) bag.M.l), "PRIVATE KEY")));
+      }
+    }
+  }
+
+  private string GetAttribute(ObjectList2 attributes, string oid) {
+    for (int i = 0; i < attributes.Count; i++) {
+      BagAttributeSet attribute = (BagAttributeSet) attributes[i];
+      if (attribute.t.K.Equals(oid)) {
+        Asn1StringDecoder value = attribute.b.NM(0);
+        byte[] bytes = value.Y;
+        if (oid.Equals("1.2.840.113549.1.9.21") && value.N == 4) {
+          return ByteSlicer.x(bytes, 0, bytes.Length).ToString() ?? "";
+        }
+        if (oid.Equals("1.2.840.113549.1.9.20") && value.N == 30) {
+          string name = ByteSlicer.gR(bytes, "UTF-16BE");
+          for (; name.Length > 0 && name[name.Length - 1] == 0; name = ByteSlicer.Z(name, 0, name.Length - 1)) {
+          }
+          return name;
+        }
+      }
+    }
+    return "";
+  }
+
+  private byte[] DecryptWithFallback(byte[] data, string algorithm, Asn1StringDecoder parameters) {
+    byte[] result = DecryptData(data, algorithm, parameters);
+    if ((password.Equals("") || password.Equals("\0")) && !Asn1Detector.Qw(result)) {
+      string savedPassword = password;
+      try {
+        password = password.Equals("") ? "\0" : "";
+        byte[] retry = DecryptData(data, algorithm, parameters);
+        if (Asn1Detector.Qw(retry)) {
+          result = retry;
+        }
+      } catch (Exception) {
+      } finally {
+        password = savedPassword;
+      }
+    }
+    return result;
+  }
+
+  private byte[] DecryptData(byte[] data, string algorithm, Asn1StringDecoder parameters) {
+    if (algorithm.Equals("1.2.840.113549.1.5.13")) {
+      Asn1Detector pbes2 = new Asn1Detector(parameters.Y);
+      Asn1Detector kdfParams = pbes2.Q(0).Q(1);
+      byte[] salt = kdfParams.QT();
+      int iterations = kdfParams.k();
+      if (kdfParams.Qw() == 2) {
+        kdfParams.k();
+      }
+      string prf = kdfParams.L().QC();
+      Asn1Detector scheme = pbes2.Q(1);
+      string cipherName = scheme.QC();
+      byte[] schemeIv = scheme.QT();
+      if (prf.Equals("1.2.840.113549.2.9")) {
+        prf = "hmacsha256";
+      } else {
+        throw new MailProtocolException(271,
+          "Cannot open certificate store: The specified hash algorithm is not supported for PBES2, oid=" + prf);
+      }
+      if (cipherName.Equals("2.16.840.1.101.3.4.1.42")) {
+        cipherName = "AES-256-CBC";
+      } else if (cipherName.Equals("2.16.840.1.101.3.4.1.2")) {
+        cipherName = "AES-128-CBC";
+      } else if (cipherName.Equals("1.2.840.113549.3.7")) {
+        cipherName = "DES-EDE3-CBC";
+      } else {
+        throw new MailProtocolException(271,
+          "Cannot open certificate store: The specified encryption algorithm is not supported for PBES2, oid=" + cipherName);
+      }
+      return CertificateHelper.b(data, password, cipherName, salt, false, prf, iterations, schemeIv);
+    }
+    int keyBits = 0;
+    if (algorithm.Equals("1.2.840.113549.1.12.1.1")) {
+      keyBits = 128;
+    } else if (algorithm.Equals("1.2.840.113549.1.12.1.2")) {
+      keyBits = 40;
+    } else if (algorithm.Equals("1.2.840.113549.1.12.1.3")) {
+      keyBits = 192;
+    } else if (algorithm.Equals("1.2.840.113549.1.12.1.4")) {
+      keyBits = 128;
+    } else if (algorithm.Equals("1.2.840.113549.1.12.1.5")) {
+      keyBits = 128;
+    } else if (algorithm.Equals("1.2.840.113549.1.12.1.6")) {
+      keyBits = 40;
+    }
+    byte[] encoded = parameters.c();
+    TJo pbeParams = new TJo();
+    pbeParams.f(encoded);
+    Pkcs12KeyDerivation2 kdf = new Pkcs12KeyDerivation2();
+    kdf.f(pbeParams.t.Y);
+    kdf.P("SHA1");
+    kdf.r(password);
+    try {
+      byte[] key = kdf.o(pbeParams.n.M, keyBits / 8);
+      byte[] iv = kdf.U(pbeParams.n.M, 8);
+      ICryptoTransform decryptor = null;
+      if (algorithm.Equals("1.2.840.113549.1.12.1.1") || algorithm.Equals("1.2.840.113549.1.12.1.2")) {
+        if (ProviderBase.UseFipsCompliantApi) {
+          throw new CryptographicException("Error decrypting. RC4 is not supported in FIPS compliance mode.");
+        }
+        return Rc4Stub.DecryptRc4(data, key);
+      }
+      SymmetricAlgorithm symmetric;
+      if (algorithm.Equals("1.2.840.113549.1.12.1.3") || algorithm.Equals("1.2.840.113549.1.12.1.4")) {
+        symmetric = HashHelper.a("3des");
+        HashHelper.e(symmetric, PaddingMode.PKCS7);
+        HashHelper.G(symmetric, CipherMode.CBC);
+        decryptor = symmetric.CreateDecryptor(key, iv);
+        return decryptor.TransformFinalBlock(data, 0, data.Length);
+      }
+      if (algorithm.Equals("1.2.840.113549.1.12.1.5") || algorithm.Equals("1.2.840.113549.1.12.1.6")) {
+        symmetric = HashHelper.a("rc2");
+        HashHelper.e(symmetric, PaddingMode.PKCS7);
+        HashHelper.G(symmetric, CipherMode.CBC);
+        HashHelper.m(symmetric, keyBits);
+        decryptor = symmetric.CreateDecryptor(key, iv);
+        return decryptor.TransformFinalBlock(data, 0, data.Length);
+      }
+      return ProviderBase.EmptyBytes;
+    } catch (Exception ex) {
+      throw new MailProtocolException(
+        ex,
+        271,
+        "Cannot open certificate store: The specified password is not correct.");
+    }
+  }
+
+  public string GetKeyBlob(string localKeyId) {
+    for (int i = 0; i < keyLocalKeyIds.Count; i++) {
+      string id = (string) keyLocalKeyIds[i];
+      if (id.Equals(localKeyId)) {
+        return (string) keyBlobs[i];
+      }
+    }
+    return "";
+  }
+
+  private byte[] ExtractPrivateKey(TJC bag) {
+    byte[] decrypted = null;
+    TJa keyInfo;
+    if (bag != null) {
+      string algorithm = bag.K.g.K;
+      Asn1StringDecoder parameters = bag.K.N;
+      decrypted = DecryptWithFallback(bag.T.Y, algorithm, parameters);
+    }
+    keyInfo = new TJa();
+    try {
+      keyInfo.f(decrypted);
+    } catch (Exception) {
+      throw new MailProtocolException(500, "Private key could not be parsed.");
+    }
+    keyAlgorithm = keyInfo.v.g.K;
+    if (keyAlgorithm.Equals("1.2.840.113549.1.1.1")) {
+      byte[] rsaKey = ByteSlicer.H(keyInfo.t.Y);
+      keyInfo = new TJa();
+      keyInfo.q.M = 0;
+      keyInfo.v.g.K = keyAlgorithm;
+      keyInfo.t.Y = rsaKey;
+      return ByteSlicer.H(keyInfo.c());
+    } else if (keyAlgorithm.Equals("1.2.840.10040.4.1")) {
+      byte[] dsaKey = ByteSlicer.H(keyInfo.t.Y);
+      TJa dsaInfo = new TJa();
+      dsaInfo.q.M = 0;
+      dsaInfo.v = keyInfo.v;
+      dsaInfo.t.Y = dsaKey;
+      return ByteSlicer.H(dsaInfo.c());
+    } else if (keyAlgorithm.Equals("1.2.840.10045.2.1")) {
+      byte[] ecKey = ByteSlicer.H(keyInfo.t.Y);
+      TJa ecInfo = new TJa();
+      ecInfo.q.M = 0;
+      ecInfo.v = keyInfo.v;
+      ecInfo.t.Y = ecKey;
+      return ByteSlicer.H(ecInfo.c());
+    } else if (keyAlgorithm.Equals("1.3.101.112") || keyAlgorithm.Equals("1.3.101.113")) {
+      byte[] edKey = ByteSlicer.H(keyInfo.t.Y);
+      TJa edInfo = new TJa();
+      edInfo.q.M = 1;
+      edInfo.v = keyInfo.v;
+      edInfo.t.Y = edKey;
+      if (keyInfo.M == null || keyInfo.M.Length == 0) {
+        EdKeyParameters edParams = new EdKeyParameters();
+        edParams.I(keyInfo.v.g.K);
+        Asn1Detector privateKeyReader = new Asn1Detector(edKey);
+        edParams.s = privateKeyReader.QT();
+        edParams.G();
+        Asn1Detector publicKeyWriter = new Asn1Detector();
+        publicKeyWriter.H(edParams.N, 129);
+        keyInfo.M = publicKeyWriter.Qx();
+      }
+      edInfo.M = keyInfo.M;
+      return ByteSlicer.H(edInfo.c());
+    } else {
+      return null;
+    }
+  }
+
+  // fields
+  public ObjectList2 certs = new ObjectList2();
+
+  public ObjectList2 localKeyIds = new ObjectList2();
+
+  public ObjectList2 friendlyNames = new ObjectList2();
+
+  public ObjectList2 keyBlobs = new ObjectList2();
+
+  public ObjectList2 keyLocalKeyIds = new ObjectList2();
+
+  public ObjectList2 keyFriendlyNames = new ObjectList2();
+
+  public byte[] DecryptedData = ProviderBase.EmptyBytes;
+
+  public X509CertificateData Certificate = null;
+
+  public SigningKey PrivateKey = null;
+
+  private string password = "";
+
+  private string keyAlgorithm = "";
+}
+}

@@ -1,0 +1,31 @@
+namespace BlobStorage {
+	internal sealed class S3CompatibleSession : StorageSessionBase<CredentialArgs, TransferArgs, ObjectArgs>, IStorageComponent2, IPartTransferEvents, IBucketListEvents, ITransferBaseEvents, ILicensedComponent {
+		public S3CompatibleSession(CloudFileClient c) : base(c) {
+		}
+	}
+
+	internal sealed class AzureStorageSession : StorageSessionBase<CredentialArgs, TransferArgs, ObjectArgs>, IStorageClient2, IPartTransferEvents, IBucketListEvents, ITransferBaseEvents, ILicensedComponent {
+		public AzureStorageSession(CloudFileClient c) : base(c) {
+		}
+	}
+
+	internal sealed class SwiftStorageSession : StorageSessionBase<CredentialArgs, TransferArgs, ObjectArgs>, IStorageComponent3, IBucketListEvents, ITransferBaseEvents, ILicensedComponent {
+		public SwiftStorageSession(CloudFileClient c) : base(c) {
+		}
+	}
+
+	internal sealed class BackblazeSession : StorageSessionBase<CredentialArgs, TransferArgs, ObjectArgs>, ICloudComponent3, IPartTransferEvents, IBucketListEvents, ITransferBaseEvents, ILicensedComponent {
+		public BackblazeSession(CloudFileClient c) : base(c) {
+		}
+	}
+
+	internal sealed class OracleStorageSession : StorageSessionBase<CredentialArgs, TransferArgs, ObjectArgs>, IStorageComponent, IPartTransferEvents, IBucketListEvents, ITransferBaseEvents, ILicensedComponent {
+		public OracleStorageSession(CloudFileClient c) : base(c) {
+		}
+	}
+
+	internal sealed class DreamObjectsSession : StorageSessionBase<CredentialArgs, TransferArgs, ObjectArgs>, ICloudComponent2, IPartTransferEvents, IBucketListEvents, ITransferBaseEvents, ILicensedComponent {
+		public DreamObjectsSession(CloudFileClient c) : base(c) {
+		}
+	}
+}

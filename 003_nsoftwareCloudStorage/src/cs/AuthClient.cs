@@ -1,0 +1,281 @@
+using System;
+using System.Threading.Tasks;
+
+namespace BlobStorage {
+internal partial class AuthClient : HttpClientSession {
+  public virtual void OnTokenReceived(int code, string value1, string value2, string value3,
+      string value4, string value5, string[] names, string[] values, long[] numbers1,
+      long[] numbers2) {}
+
+  public virtual void OnAuthorizationComplete(int code, string value1, string value2, string value3,
+      string value4, string value5, string value6, string value7, long number1,
+      long number2) { }
+
+  public override void Reinitialize() {
+    IE();
+    BZ(Defaults.bbw);
+    TaskHelper.a(base.Bj(4));
+  }
+
+  internal override async Task PollAsync(int timeout) {
+    string value = await Kg(TF);
+    ThreadUtil.w(((Defaults)this).t, ((Tlj)ThreadUtil.b(((Defaults)this).t, 22)).PH(value, new ConfigEntry2(timeout)));
+  }
+
+  private void WaitForCompletion() {
+    ThreadUtil.u(((Defaults)this).t);
+
+    while(!completionWaiter.IsEmpty()) {
+      TaskHelper.a(ThreadUtil.q(((Defaults)this).t, 20));
+    }
+
+    ThreadUtil.u(((Defaults)this).t);
+  }
+
+  private void ClearTokens() {
+    accessToken = "";
+    refreshToken = "";
+  }
+
+  public virtual void RaiseReturnUrl(string url, string state, string[] names, string[] values) {
+    if (this.listener != null) this.listener.FireReturnURL(url, state, names, values);
+  }
+
+  public virtual void RaiseLaunchBrowser(string[] names, string[] values) {
+    if (this.listener != null) this.listener.FireLaunchBrowser(names, values);
+  }
+
+  public override void OnConnectionStatus(string connectionEvent, int statusCode, string description, string extra) {
+    if (this.listener != null) this.listener.FireConnectionStatus(connectionEvent, statusCode, description);
+  }
+
+  public override void FireBits(string location, bool[] accept) {
+    if (this.listener != null) this.listener.FireRedirect(location, accept);
+  }
+
+  public override async Task HandleMessageAsync(int code, string message) {
+    string value = await Kg(TZ);
+    int result = ((Tlj)ThreadUtil.b(((Defaults)this).t, 22)).PH(value, new ConfigEntry2(code), message);
+    if (result != -1) {
+      ThreadUtil.w(((Defaults)this).t, result);
+    }
+  }
+
+  public override void FireHeader(string field, string value) {
+    if (this.listener != null) this.listener.FireHeader(field, value);
+  }
+
+  public override void FireEntry(string name, string value, string expires, string domain, string path, bool secure) {
+    if (this.listener != null) this.listener.FireSetCookie(name, value, expires, domain, path, secure);
+  }
+
+  public override void FireStartTransfer(int direction) {
+    if (direction == 1) if (this.listener != null) this.listener.FireStartTransfer(direction);
+  }
+
+  public override void FireTransfer(int direction, long bytesTransferred, int percentDone, byte[] text) {
+    if (direction == 1) if (this.listener != null) this.listener.FireTransfer(direction, bytesTransferred, percentDone, text);
+  }
+
+  public override void FireEndTransfer(int direction) {
+    if (direction == 1) if (this.listener != null) this.listener.FireEndTransfer(direction);
+  }
+
+  public override void FireError(int errorCode, string description) {
+    if (this.listener != null) this.listener.FireError(errorCode, description);
+  }
+
+  public override void FireStatusLine(string httpVersion, int statusCode, string description) {
+    if (this.listener != null) this.listener.FireStatus(httpVersion, statusCode, description);
+  }
+
+  public override void FireLog(int logLevel, string message, string logType) {
+    if (this.listener != null) {
+      this.listener.FireLog(logLevel, message, logType);
+    }
+  }
+
+  private async Task<string> FetchStringAsync() {
+    return await Kg(TJ);
+  }
+
+  private async Task<string> FetchTokenAsync() {
+    return await Kg(TF);
+  }
+
+  private async Task<string> EmbedImageAsync(string path) {
+    FileInfoHelper file;
+    ByteBuffer2 data;
+    byte[] chunk;
+    int count = 0;
+    FileReadStream reader = null;
+
+    if (path.StartsWith("http://", StringComparison.Ordinal) || path.StartsWith("https://", StringComparison.Ordinal)) { return "<img src=\"" + path + "\" />"; }
+    file = new FileInfoHelper(path);
+    if (!file.e()) { return null; }
+    data = new ByteBuffer2();
+    //Create the byte buffer to store a maximum of 65,536 bytes each read.
+    chunk = new byte[65536];
+    try {
+      //Read all of the data from the file stream.
+      reader = new FileReadStream(file);
+      while ((count = await reader.CA(chunk)) > 0) { data.AppendRange(chunk, 0, count); }
+      reader.qv();
+    } catch (Exception) {
+      throw new MailException(305, "Could not read file (" + file.G() + ").");
+    } finally {
+      if (reader != null) {
+        try {
+          reader.qv();
+        } catch (Exception) {
+        }
+      }
+    }
+    if (path.EndsWith(".svg", StringComparison.Ordinal)) {
+      return StringUtil.Pe(data.ToArray());
+    }
+    string encoded;
+    encoded = StringUtil.y(data.ToArray());
+    return "<img src=\"data:image/png;base64," + encoded + "\" />";
+  }
+
+  private async Task PollLoopAsync(int timeout) {
+    StringTransform timer = new StringTransform().J(timeout);
+    while (!this.hhm && timer.a(StringTransform.o()) > 0) {
+      await WaitForTimeoutAsync();
+    }
+  }
+
+  private async Task RequestDeviceCodeAsync() {
+    TextBuffer3 form;
+    string interval;
+    if (KY(hgx)) throw new MailException(803, "The ClientId property must be set before calling this method.");
+    if (KY(m)) throw new MailException(802, "The ServerAuthURL property must be set before calling this method.");
+    form = new TextBuffer3();
+    form.a("client_id=");
+    form.TF(hgx);
+    if (!KY(hgv)) {
+      form.a("&scope=");
+      form.TF(hgv);
+    }
+    await H(m, form.T(), true);
+    hgu = Kz("device_code");
+    KE(Kz("expires_in"));
+    interval = Kz("interval");
+    if (!KY(interval)) { pollInterval = ((Defaults)this).L(interval); }
+  }
+
+  private async Task PollDeviceTokenAsync() {
+    TextBuffer3 form;
+    string status;
+    if (KY(hgx)) throw new MailException(803, "The ClientId property must be set before calling this method.");
+    if (KY(hgz)) throw new MailException(810, "The ServerTokenURL property must be set before calling this method.");
+    if (KY(hgu)) throw new MailException(809, "No AuthorizationCode specified. Call GetAuthorizationURL first to populate AuthorizationCode automatically.");
+    form = new TextBuffer3();
+    form.a("code=");
+    form.TF(hgu);
+    form.a("&client_id=");
+    form.TF(hgx);
+    if (!KY(k)) {
+      form.a("&client_secret=");
+      form.TF(k);
+    }
+    form.a("&grant_type=");
+    form.a(Tm);
+    status = "authorization_pending";
+    while (!this.hhm && hhk > 0 && KY(hgt) && OC(status, "authorization_pending")) {
+      await EP(pollInterval);
+      hhk = hhk - pollInterval;
+      await H(hgz, form.T(), false);
+      status = Kz("error");
+    }
+    if (!KY(status)) { throw new MailException(811, "Error: " + status); }
+  }
+
+  private async Task RequestTokenAsync(bool refresh) {
+    TextBuffer3 form;
+    string assertion;
+    int index;
+
+    if (!(hgy == 4)) {
+      if (KY(hgx)) throw new MailException(803, "The ClientId property must be set before calling this method.");
+      if ((!refresh && KY(hgu))) throw new MailException(809, "No AuthorizationCode specified.");
+    }
+    if (KY(hgz)) throw new MailException(810, "The ServerTokenURL property must be set before calling this method.");
+    form = new TextBuffer3();
+    if (hgy == 4) {
+      if ((hib == 1)) {
+        form.a("scope=");
+        form.TF(hgv);
+        form.a("&client_id=");
+        form.TF(hgx);
+        form.a("&client_assertion_type=");
+        form.TF("urn:ietf:params:oauth:client-assertion-type:jwt-bearer");
+        form.a("&client_assertion=");
+        form.TF(hhs);
+        form.a("&grant_type=client_credentials");
+      } else if ((hib == 0)) {
+        form.a("grant_type=");
+        form.TF("urn:ietf:params:oauth:grant-type:jwt-bearer");
+        form.a("&assertion=");
+        form.TF(hhs);
+      }
+    } else {
+      if (refresh) {
+        form.a("refresh_token=");
+        form.TF(s);
+      } else {
+        form.a("code=");
+        form.TF(hgu);
+        if (redirectUri.Length > 0 || hif) {
+          form.a("&redirect_uri=");
+          form.TF(redirectUri);
+        }
+      }
+      if (authMode == 1) {
+        cG(0);
+        cA(hgx);
+        co(k);
+      } else {
+        form.a("&client_id=");
+        form.TF(hgx);
+        if (!KY(k)) {
+          form.a("&client_secret=");
+          form.TF(k);
+        } else {
+          if (hib == 1 && !StringUtil.PU(F)) {
+            assertion = "";
+            try {
+              assertion = IH();
+            } catch (Exception) {
+            }
+            if (assertion.Length > 0) {
+              hhs = assertion;
+              form.a("&client_assertion_type=");
+              form.TF("urn:ietf:params:oauth:client-assertion-type:jwt-bearer");
+              form.a("&client_assertion=");
+              form.TF(assertion);
+            }
+          }
+        }
+      }
+      if ((hhn == 0 && hih != 0)) {
+        form.a("&code_verifier=");
+        form.TF(Ts);
+      }
+      form.a("&grant_type=" + (refresh ? "refresh_token" : "authorization_code"));
+    }
+    if (!(KY(TT) || KY(Tr)) && KY(Io())) { EB("https://api.office.com/discovery/"); }
+    for (index = 0; index < hic.a(); index++) {
+      form.a("&");
+      form.a(hic.I(index));
+      form.a("=");
+      form.TF(hid.I(index));
+    }
+    await H(hgz, form.T(), true);
+    if (!refresh && !KY(hgt) && !KY(TT) && !KY(Tr)) {
+      await IK();
+    }
+  }
+}
+}

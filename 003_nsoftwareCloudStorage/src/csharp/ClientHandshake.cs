@@ -1,0 +1,387 @@
+using System;
+using System.Threading.Tasks;
+
+namespace BlobStorage
+{
+
+#pragma warning disable 1591
+
+	internal sealed partial class ClientHandshake : IAsyncStreamReader
+	{
+		private async Task<int> ParseHelloExtensionsAsync(MessageBuffer reader)
+		{
+			// Extensions
+			int extensionsLength = reader.tM();
+			int offset = 0;
+			while (offset < extensionsLength)
+			{
+				int extensionType = reader.tM() & 0xFFFF;
+				int extensionLength = reader.tM();
+				offset += (4 + extensionLength);
+				switch (extensionType)
+				{
+				case 0:
+					reader.m(extensionLength);
+					// SNI is not supported, so it is skipped by Length
+					break;
+				case 1:
+					reader.m(extensionLength);
+					await T(47, "Unsupported extension: EXT_MAX_FRAGMENT_LENGTH");
+					break;
+				case 10:
+					ObjectList supportedGroups = new ObjectList();
+					int parsedLength = v(reader, 2, 2, supportedGroups);
+					if (parsedLength != extensionLength)
+					{
+						await T(50, "Invalid EXT_SUPPORTED_GROUPS size.");
+					}
+					break;
+				case 14:
+					reader.m(extensionLength);
+					await T(47, "Unsupported extension: EXT_USE_SRTP");
+					break;
+				case 15:
+					reader.m(extensionLength);
+					await T(47, "Unsupported extension: EXT_HEARTBEAT");
+					break;
+				case 16:
+					reader.tM(); // ALPN data length (Byte length of the list)
+					int listOffset = 2;
+					this.selectedAlpn = "";
+					while (listOffset < extensionLength)
+					{
+						int length = reader.S() & 0xFF;
+						if (length > 0 && selectedAlpn.Length > 0)
+							selectedAlpn += ",";
+						if (length > 0)
+							selectedAlpn += StringUtil.PW(reader.ix(length));
+						listOffset += (length + 1);
+					}
+					break;
+				case 19:
+					reader.m(extensionLength);
+					await T(47, "Unsupported extension: EXT_CLIENT_CERTIFICATE_TYPE");
+					break;
+				case 42:
+					reader.m(extensionLength);
+					await T(47, "Unsupported extension: EXT_EARLY_DATA");
+					break;
+				case 57:
+					maxFragmentData = reader.ix(extensionLength);
+					break;
+				default:
+					reader.m(extensionLength);
+					await T(47, "Unsupported extension: " + extensionType);
+					break;
+				}
+			}
+			if (isVersionSupported)
+				handshakeStage = 8;
+			else
+				handshakeStage = 31;
+			return offset + 2;
+		}
+		private async Task SendNewSessionTicketAsync(bool sendTicket)
+		{
+			if (sendTicket == true)
+			{
+				MessageBuffer buffer = TX((byte)4);
+				byte[] ticketBytes = EncryptTicket(activeState.e.N.Kt(), activeState.w, StringUtil.o());
+				buffer.iY(604800); // Lifetime
+				buffer.T(FipsCryptoFacade.GenerateRandomBytes(4)); // Age Add
+				buffer.iN(0); //No Nonce
+				buffer.iR(ticketBytes.Length); // Opaque ticket<1..2^16-1>
+				buffer.T(ticketBytes); // ticket
+				buffer.iR(0); // Extensions
+				Tn(buffer);
+				await B((byte)22, currentSession.q, buffer);
+				Ty("NewSessionTicket message sent");
+				buffer = null;
+				ticketBytes = null;
+			}
+		}
+		private async Task ProcessRecordAsync(MessageBuffer input)
+		{
+			MessageBuffer record = input, headerBuffer = new MessageBuffer();
+			if (handshakeStage == 20)
+			{
+				await c(record.y(), 0, record.o());
+			}
+			else
+			{
+				byte contentType = record.J(0);
+				if (activeState != null && activeState.n())
+				{
+					if (!ccr || contentType == 23)
+					{
+						if (isRecordLogging)
+							headerBuffer.T(input.e());
+						record = await DecryptRecordAsync(record);
+					}
+				}
+				int fragmentLength = (activeState != null) ? activeState.q : (this.currentSession != null) ? this.currentSession.q : GetMaxVersion();
+				int payloadLength = 0;
+				if (serverRandomBuffer != null)
+				{
+					byte[] keyMaterial = ProtocolConstants.a(serverRandomBuffer, record.a(5));
+					record = new MessageBuffer(keyMaterial);
+					contentType = (byte)22;
+					payloadLength = keyMaterial.Length;
+					serverRandomBuffer = null;
+				}
+				else
+				{
+					contentType = record.S();
+					fragmentLength = record.tM();
+					payloadLength = record.tM();
+				}
+				if (isRecordLogging)
+					LogRecord(record, (headerBuffer.o() > 0) ? headerBuffer : null, false);
+				switch (contentType)
+				{
+				case 22:
+					await n(record, payloadLength);
+					break;
+				case 21:
+					await TF(record);
+					break;
+				case 20:
+					if (!isClient && this.currentSession.X == null)
+					{
+						await SendError("ChangeCipherSpec");
+					}
+					Br();
+					break;
+				case 23:
+					await s(record, payloadLength);
+					break;
+				default:
+					if (handshakeStage == 2)
+					{
+						await Tl(input);
+						break;
+					}
+					throw new MailException(278, "SSL data packet with unknown Content Type");
+				}
+			}
+		}
+		private async Task ReadSsl2RecordAsync(MessageBuffer input)
+		{
+			input.P();
+			int length = input.tM() & 0x7FFF;
+			byte contentType = input.S();
+			byte contentTypeCopy = contentType;
+			if (contentTypeCopy == 1)
+			{
+				handshakeMessages = new MessageBuffer();
+				h(contentType, input, 2, length);
+				await ReadHandshakeMessage(input);
+			}
+			else
+			{
+				throw new MailException(278, "SSL 2.0 not supported");
+			}
+		}
+		private async Task<MessageBuffer> DecryptRecordAsync(MessageBuffer input)
+		{
+			MessageBuffer record = new MessageBuffer();
+			byte contentType = input.S();
+			short version = input.tM();
+			int recordLength = input.tM();
+			MessageBuffer nonce = null;
+			MessageBuffer additionalData = null;
+			byte[] ciphertext = Defaults.bbw;
+			byte[] authTag = Defaults.bbw;
+			if (activeState.e.N.pw())
+			{
+				nonce = new MessageBuffer(); // nonce
+				additionalData = new MessageBuffer(); // additional_data
+				if (ccr)
+				{
+					if (recordLength <= activeState.e.N.pu())
+					{
+						await SendRecords(2, 50);
+						throw new MailException(286, "AEAD encrypted packet is too short.");
+					}
+					byte[] iv = activeState.e.r(); // per_connection_iv or client_write_iv
+					long sequenceNumber = activeState.e.U();
+					nonce.T(P(iv, sequenceNumber)); // Using the per_connection_iv, sequence number network byte order
+					ciphertext = input.ix(input.c() - activeState.e.N.pu()); // encrypted_record
+					authTag = input.ix(activeState.e.N.pu());
+					/*
+					 struct {
+						opaque content[TLSPlaintext.length];
+						ContentType type;
+						uint8 zeros[length_of_padding];
+					 } TLSInnerPlaintext;
+					 additional_data = TLSCiphertext.opaque_type || TLSCiphertext.legacy_record_version || TLSCiphertext.length
+					 */
+					additionalData.ii(contentType); // TLSCiphertext.opaque_type
+					additionalData.id(version); // TLSCiphertext.legacy_record_version
+					additionalData.iR(recordLength); // TLSCiphertext.length
+				}
+				else
+				{
+					if (recordLength < 8 + activeState.e.N.pu())
+					{
+						await SendRecords(2, 50);
+						throw new MailException(286, "AEAD encrypted packet is too short.");
+					}
+					long explicitSequence = activeState.e.U(); // 64 bit sequence number
+					byte[] explicitNonce = input.ix(8); //Explicit Nonce on wire used
+					int innerLength = recordLength - 8 - activeState.e.N.pu(); // Length without Explicit Nonce and tag
+					nonce.T(activeState.e.N.pl()); // server_write_iv
+					nonce.T(explicitNonce); // explicit_nonce
+					additionalData.iJ(explicitSequence); // Provide sequence number
+					additionalData.ii(contentType); // 5 bytes of addtional data; we don't currently have the plaintext
+					additionalData.id(version);
+					additionalData.iR(innerLength);
+					ciphertext = input.ix(innerLength); // encrypted_record
+					authTag = input.ix(activeState.e.N.pu());
+				}
+				try
+				{
+					activeState.e.N.B(nonce.e(), additionalData.e(), authTag);
+					if (isLogging)
+					{
+						LogHexDump("AEAD decrypt Nonce", nonce.e());
+						LogHexDump("AEAD decrypt additional_data", additionalData.e());
+						LogHexDump("AEAD decrypt tag", authTag);
+						LogHexDump("AEAD encrypt Key", activeState.e.N.pM());
+						LogHexDump("AEAD encrypted data", ciphertext);
+					}
+					byte[] plaintext = activeState.e.N.D(ciphertext);
+					LogHexDump("PlainText from Decrypted", plaintext);
+					if (ccr)
+					{
+						// RFC 8446 Section 5.2
+						int paddingCount = 0;
+						for (int i = plaintext.Length - 1; i >= 0; i--)
+						{
+							if (plaintext[i] != 0)
+							{
+								break;
+							}
+							paddingCount++;
+						}
+						byte realContentType = plaintext[plaintext.Length - paddingCount - 1];
+						if (isLogging)
+							LogMessage("Data realContentType:" + realContentType);
+						plaintext = StringUtil.a(plaintext, 0, plaintext.Length - paddingCount - 1);
+						record.ii(realContentType); // Set the Content Type to the valid one, "Size" will represent the attempted Length
+					}
+					else
+					{
+						record.ii(contentType);
+					}
+					record.id(version); // store the version
+					LogHexDump("AEAD decrypted plaintext", plaintext);
+					record.iR(plaintext.Length);
+					record.T(plaintext);
+					plaintext = null;
+				}
+				catch (Exception ex)
+				{
+					if (isLogging)
+						LogMessage("AEAD decrypt failed. (" + MailException.DescribeError(ex) + ")");
+					await SendRecords(2, 20);
+					throw new MailException(286, "AEAD decrypt failed.");
+				}
+				additionalData = null;
+				nonce = null;
+				ciphertext = null;
+				authTag = null;
+			}
+			else
+			{
+				record.ii(contentType);
+				record.id(version); // store the version
+				byte[] encrypted = input.ix(recordLength);
+				LogHexDump("Encrypted data", encrypted);
+				byte[] decrypted = activeState.e.N.D(encrypted);
+				LogHexDump("Decrypted data", decrypted);
+				int dataLength = decrypted.Length;
+				int paddingLength = 0;
+				int explicitOffset = 0;
+				if (!activeState.e.N.pX())
+				{
+					paddingLength = (dataLength > 0) ? (decrypted[dataLength - 1] & 0xFF) : 0;
+					if (paddingLength >= dataLength)
+					{
+						await SendRecords(2, 20);
+						throw new MailException(286, "Invalid padding found in encrypted packet");
+					}
+					if (activeState.r())
+					{
+						explicitOffset += activeState.e.N.pN();
+					}
+				}
+				int macSize = activeState.e.N.pq();
+				int plaintextLength = dataLength - macSize - (activeState.e.N.pX() ? 0 : paddingLength + 1);
+				if (plaintextLength < explicitOffset)
+				{
+					await SendRecords(2, 20);
+					throw new MailException(286, "Invalid MAC found in encrypted packet");
+				}
+				long macSequence = activeState.e.U();
+				byte[] mac = EncryptRecord(activeState.e, decrypted, explicitOffset, plaintextLength - explicitOffset, macSequence, contentType);
+				int paddingDiff = 0;
+				if (!activeState.e.N.pX())
+				{
+					if (activeState.T())
+					{
+						for (int padIndex = dataLength - 2; padIndex > dataLength - 1 - paddingLength; padIndex--)
+						{
+							paddingDiff |= decrypted[padIndex] ^ (byte)paddingLength;
+						}
+					}
+				}
+				int macDiff = (mac == null || mac.Length < macSize) ? 1 : 0;
+				for (int macIndex = 0; macIndex < macSize; macIndex++)
+				{
+					macDiff |= decrypted[plaintextLength + macIndex] ^ ((mac != null && macIndex < mac.Length) ? mac[macIndex] : 0);
+				}
+				if (paddingDiff != 0)
+				{
+					await SendRecords(2, 20);
+					throw new MailException(286, "Invalid padding found in encrypted packet");
+				}
+				if (macDiff != 0)
+				{
+					await SendRecords(2, 20);
+					throw new MailException(286, "Invalid MAC found in encrypted packet");
+				}
+				record.iR(plaintextLength - explicitOffset); // store the length
+				record.T(decrypted, explicitOffset, plaintextLength - explicitOffset); // store the data
+				encrypted = null;
+				decrypted = null;
+				mac = null;
+			}
+			record.P();
+			additionalData = null;
+			nonce = null;
+			return record;
+		}
+		private async Task ProcessFragmentsAsync(MessageBuffer input)
+		{
+			int offset = 0;
+			MessageBuffer chunk;
+			while (true)
+			{
+				chunk = k(input, offset);
+				if (chunk != null && chunk.o() != 0)
+				{
+					offset += chunk.o();
+					await Td(chunk);
+				}
+				else
+				{
+					break;
+				}
+				chunk = null;
+			}
+		}
+	}
+
+#pragma warning restore 1591
+}

@@ -1,0 +1,1223 @@
+using System;
+using System.Security.Cryptography;
+
+namespace BlobStorage
+{
+		internal sealed class EdDsaAlgorithm : AsymmetricAlgorithm
+		{
+			//
+			// key components
+			//
+
+			private EcPublicParams key = new EcPublicParams();
+
+			//
+			// signature parameters
+			//
+
+			private const int SignatureFormatRaw = 0;
+			private const int SignatureFormatEncoded = 1;
+
+			private int signatureFormat = SignatureFormatRaw;
+			private bool strictKeyCheck = false;
+			private bool reduceHashModOrder = false;
+
+			private const int Ed25519KeyLength = 32;
+			private const int Ed25519SignatureLength = 64;
+			private const int Ed448KeyLength = 57;
+			private const int Ed448ScalarLength = 56;
+			private const int Ed448SignatureLength = 114;
+			private const int MaxContextLength = 255;
+			private const int PrehashLength = 64;
+
+			private static readonly byte[] EmptyContext = new byte[0];
+			private static readonly byte[] Ed25519CtxDomain = new byte[] // "SigEd25519 no Ed25519 collisions" + phflag
+			{
+				0x53, 0x69, 0x67, 0x45, 0x64, 0x32, 0x35, 0x35, 0x31, 0x39, 0x20,
+				0x6E, 0x6F, 0x20, 0x45, 0x64, 0x32, 0x35, 0x35, 0x31, 0x39, 0x20,
+				0x63, 0x6F, 0x6C, 0x6C, 0x69, 0x73, 0x69, 0x6F, 0x6E, 0x73,
+				0x00
+			};
+			private static readonly byte[] Ed25519PhDomain = new byte[] // "SigEd25519 no Ed25519 collisions" + phflag
+			{
+				0x53, 0x69, 0x67, 0x45, 0x64, 0x32, 0x35, 0x35, 0x31, 0x39, 0x20,
+				0x6E, 0x6F, 0x20, 0x45, 0x64, 0x32, 0x35, 0x35, 0x31, 0x39, 0x20,
+				0x63, 0x6F, 0x6C, 0x6C, 0x69, 0x73, 0x69, 0x6F, 0x6E, 0x73,
+				0x01
+			};
+			private static readonly byte[] Ed448Domain = new byte[] { 0x53, 0x69, 0x67, 0x45, 0x64, 0x34, 0x34, 0x38, 0x00 }; // "SigEd448" + phflag
+			private static readonly byte[] Ed448PhDomain = new byte[] { 0x53, 0x69, 0x67, 0x45, 0x64, 0x34, 0x34, 0x38, 0x01 }; // "SigEd448" + phflag
+
+			public EdDsaAlgorithm() : base()
+			{
+			}
+
+			public void SetSignatureFormat(int value)
+			{
+				this.signatureFormat = value;
+			}
+
+			public void SetKeySize(int keySize)
+			{
+				this.key.M = keySize;
+			}
+
+			//
+			// AsymmetricAlgorithm methods
+			//
+
+			public override void FromXmlString(string xmlString)
+			{
+			}
+			public override string ToXmlString(bool includePrivateParameters)
+			{
+				return "";
+			}
+
+			public EcPublicParams ExportParameters(bool includePrivateParameters)
+			{
+				if (!key.e())
+				{
+					key = EcPublicParams.QQ(key.M);
+				}
+
+				EcPublicParams exported = new EcPublicParams();
+				exported.T(key, includePrivateParameters);
+
+				return exported;
+			}
+			public void ImportParameters(EcPublicParams parameters)
+			{
+				if (!parameters.x(strictKeyCheck))
+				{
+					throw new CryptographicException("Specified ECC parameters are invalid.");
+				}
+				key.T(parameters, true);
+			}
+
+			//
+			// signing
+			//
+
+			public byte[] SignData(byte[] data)
+			{
+				if (key.QQ())
+				{
+					return SignEddsa(data, false, EmptyContext);
+				}
+				else
+				{
+					HashAlgorithm hashAlgorithm = new hm();
+					return SignHash(hashAlgorithm.ComputeHash(data));
+				}
+			}
+
+			public bool VerifyData(byte[] data, byte[] signature)
+			{
+				if (key.QQ())
+				{
+					return VerifyWithContext(data, signature, false, EmptyContext);
+				}
+				else
+				{
+					HashAlgorithm hashAlgorithm = new hm();
+					return VerifyHash(hashAlgorithm.ComputeHash(data), signature);
+				}
+			}
+
+			public byte[] SignHash(byte[] rgbHash)
+			{
+				if (key.QQ())
+				{
+					return SignEddsa(rgbHash, true, EmptyContext);
+				}
+				else
+				{
+					if (rgbHash == null)
+					{
+						throw new ArgumentNullException("rgbHash");
+					}
+					if (key.E == null || key.fky == null)
+					{
+						throw new CryptographicException("Specified ECC parameters are invalid.");
+					}
+					if (key.fkx == null)
+					{
+						throw new CryptographicException("Cannot sign without a private key.");
+					}
+					return SignEcdsa(rgbHash);
+				}
+			}
+
+			public bool VerifyHash(byte[] rgbHash, byte[] signature)
+			{
+				if (key.QQ())
+				{
+					return VerifyWithContext(rgbHash, signature, true, EmptyContext);
+				}
+				else
+				{
+					if (rgbHash == null)
+					{
+						throw new ArgumentNullException("rgbHash");
+					}
+					if (signature == null)
+					{
+						throw new ArgumentNullException("rgbSignature");
+					}
+					if (key.E == null || key.fky == null)
+					{
+						throw new CryptographicException("Specified ECC parameters are invalid.");
+					}
+					return VerifyEcdsa(rgbHash, signature);
+				}
+			}
+
+			public override string SignatureAlgorithm
+			{
+				get { return "ECDsa"; }
+			}
+
+			public override string KeyExchangeAlgorithm
+			{
+				get { return null; }
+			}
+
+			~EdDsaAlgorithm()
+			{
+			}
+
+			protected override void Dispose(bool disposing)
+			{
+			}
+
+			//
+			// private
+			//
+
+			// Validate the curve, the public key and, if applicable, the private key.
+			private void ValidateKey()
+			{
+				if (key.x() == null ||
+					!key.x().f())
+					throw new CryptographicException("Invalid curve parameters");
+
+				if (!key.x(strictKeyCheck))
+				{
+					throw new CryptographicException("The key is invalid");
+				}
+			}
+
+			private byte[] SignEcdsa(byte[] rgbHash)
+			{
+				vJ curve = key.x();
+				byte[] orderBytes = curve.q;
+				byte[] primeBytes = curve.T;
+				byte[] privateKeyBytes = key.fkx;
+				byte[] aBytes = curve.p;
+				byte[] bBytes = curve.n;
+				byte[] gxBytes = curve.w;
+				byte[] gyBytes = curve.L;
+				int fieldDegree = curve.flz;
+				int fieldType = curve.fma;
+
+				if (orderBytes == null || orderBytes.Length == 0 ||
+					primeBytes == null || primeBytes.Length == 0 ||
+					privateKeyBytes == null || privateKeyBytes.Length == 0 ||
+					aBytes == null || aBytes.Length == 0 ||
+					bBytes == null || bBytes.Length == 0 ||
+					gxBytes == null || gxBytes.Length == 0 ||
+					gyBytes == null || gyBytes.Length == 0)
+				{
+					throw new CryptographicException("Bad key material.");
+				}
+
+				this.ValidateKey();
+
+				Xb hashValue = new Xb();
+				Xb gx = new Xb();
+				Xb gy = new Xb();
+				Xb a = new Xb();
+				Xb b = new Xb();
+				Xb order = new Xb();
+				Xb prime = new Xb();
+				Xb privateValue = new Xb();
+				Xb nonceInverse = new Xb();
+				Xb sValue = new Xb();
+				Xb rValue = new Xb();
+				Xb nonce = new Xb();
+				Xb pointX = new Xb();
+				Xb temp = new Xb();
+				Xb remainder = new Xb();
+
+				Xb.x(primeBytes, 0, primeBytes.Length, prime);
+				Xb.x(orderBytes, 0, orderBytes.Length, order);
+
+				vJ.a(gxBytes, prime, ref gx);
+				vJ.a(gyBytes, prime, ref gy);
+				vJ.a(aBytes, prime, ref a);
+				vJ.a(bBytes, prime, ref b);
+
+				int orderLength = (Xb.r(order) + 7) >> 3;
+
+				Xb.x(rgbHash, 0, rgbHash.Length, hashValue);
+				Xb.x(privateKeyBytes, 0, privateKeyBytes.Length, privateValue);
+
+				if (signatureFormat == SignatureFormatEncoded && reduceHashModOrder)
+				{
+					if (Xb.OO(hashValue, order))
+					{
+						Xb.d(hashValue, order, ref remainder);
+						Xb.Ob(ref hashValue, remainder);
+					}
+				}
+				else
+				{
+					int hashBits = rgbHash.Length << 3;
+					int shift = hashBits - Xb.r(order);
+
+					if (shift > 0)
+					{
+						Xb.d(hashValue, shift);
+					}
+				}
+
+				byte[] rBytes, sBytes;
+				byte[] signature;
+				do
+				{
+					Xb.R(nonce, (orderLength + 3) >> 2);
+					Xb.d(nonce, order, ref remainder);
+
+					if (Xb.J(remainder))
+						Xb.E(remainder, 1u, nonce);
+					else
+						Xb.Ob(ref nonce, remainder);
+
+					if (fieldType == 24577)
+					{
+						vF.t(gx, gy, prime, a, nonce, fieldDegree, ref pointX, ref temp);
+					}
+					else if (fieldType == 24578)
+					{
+						vF.v(gx, gy, a, b, prime, nonce, fieldDegree, ref pointX, ref temp);
+					}
+					else
+					{
+						throw new CryptographicException("Unsupported field");
+					}
+
+					Xb.d(pointX, order, ref rValue);
+				}
+				while (Xb.J(rValue));
+
+				// r * d + h
+				Xb.m(nonce, order, ref remainder, ref nonceInverse);
+				Xb.j(privateValue, rValue, ref temp);
+				Xb.i(temp, hashValue, pointX);
+
+				// s = (r * d + h) / k
+				Xb.j(pointX, nonceInverse, ref temp);
+				Xb.d(temp, order, ref sValue);
+
+				rBytes = vF.D(rValue, orderLength);
+				sBytes = vF.D(sValue, orderLength);
+
+				if (signatureFormat == SignatureFormatRaw)
+				{
+					signature = new byte[rBytes.Length + sBytes.Length];
+					System.Array.Copy(rBytes, 0, signature, 0, rBytes.Length);
+					System.Array.Copy(sBytes, 0, signature, rBytes.Length, sBytes.Length);
+				}
+				else
+				{
+					signature = CipherFactory.to(rBytes, sBytes);
+				}
+
+				return signature;
+			}
+
+			private bool VerifyEcdsa(byte[] rgbHash, byte[] signature)
+			{
+				vJ curve = key.x();
+				this.ValidateKey();
+
+				nb parts = new nb();
+				bool encoded = CipherFactory.td(signature, parts);
+
+				if (!encoded)
+				{
+					int rLength = signature.Length >> 1;
+					int sLength = signature.Length - rLength;
+
+					if (!(sLength > 0))
+						return false;
+
+					parts.q = new byte[rLength];
+					parts.N = new byte[sLength];
+					System.Array.Copy(signature, 0, parts.q, 0, rLength);
+					System.Array.Copy(signature, rLength, parts.N, 0, sLength);
+				}
+
+				byte[] orderBytes = curve.q;
+				byte[] primeBytes = curve.T;
+				byte[] aBytes = curve.p;
+				byte[] bBytes = curve.n;
+				byte[] gxBytes = curve.w;
+				byte[] gyBytes = curve.L;
+				byte[] qxBytes = key.E;
+				byte[] qyBytes = key.fky;
+				int fieldDegree = curve.flz;
+				int fieldType = curve.fma;
+
+				if (orderBytes == null || orderBytes.Length == 0 ||
+					primeBytes == null || primeBytes.Length == 0 ||
+					aBytes == null || aBytes.Length == 0 ||
+					bBytes == null || bBytes.Length == 0 ||
+					gxBytes == null || gxBytes.Length == 0 ||
+					gyBytes == null || gyBytes.Length == 0 ||
+					qxBytes == null || qxBytes.Length == 0 ||
+					qyBytes == null || qyBytes.Length == 0)
+				{
+					throw new CryptographicException("Bad key material.");
+				}
+
+				Xb hashValue = new Xb();
+				Xb gx = new Xb();
+				Xb gy = new Xb();
+				Xb a = new Xb();
+				Xb b = new Xb();
+				Xb order = new Xb();
+				Xb prime = new Xb();
+				Xb qx = new Xb();
+				Xb qy = new Xb();
+				Xb rValue = new Xb();
+				Xb sValue = new Xb();
+				Xb sInverse = new Xb();
+				Xb p2x = new Xb();
+				Xb p2y = new Xb();
+				Xb p1x = new Xb();
+				Xb p1y = new Xb();
+				Xb u2 = new Xb();
+				Xb u1 = new Xb();
+				Xb temp = new Xb();
+
+				Xb.x(primeBytes, 0, primeBytes.Length, prime);
+				Xb.x(orderBytes, 0, orderBytes.Length, order);
+
+				vJ.a(gxBytes, prime, ref gx);
+				vJ.a(gyBytes, prime, ref gy);
+				vJ.a(aBytes, prime, ref a);
+				vJ.a(bBytes, prime, ref b);
+
+				int primeLength = (Xb.r(prime) + 7) >> 3;
+				if ((qxBytes.Length > primeLength) || (qyBytes.Length > primeLength))
+					return false;
+
+				vJ.a(qxBytes, prime, ref qx);
+				vJ.a(qyBytes, prime, ref qy);
+
+				Xb.x(rgbHash, 0, rgbHash.Length, hashValue);
+				Xb.x(parts.q, 0, parts.q.Length, rValue);
+				Xb.x(parts.N, 0, parts.N.Length, sValue);
+
+				if (!encoded && reduceHashModOrder)
+				{
+					if (Xb.OO(hashValue, order))
+					{
+						Xb.d(hashValue, order, ref temp);
+						Xb.Ob(ref hashValue, temp);
+					}
+				}
+				else
+				{
+					int hashBits = rgbHash.Length << 3;
+					int shift = hashBits - Xb.r(order);
+
+					if (shift > 0)
+					{
+						Xb.d(hashValue, shift);
+					}
+				}
+
+				if (Xb.OO(rValue, order) || Xb.OO(sValue, order) || Xb.J(rValue) || Xb.J(sValue))
+					return false;
+
+				// w = inverse(s)
+				Xb.m(sValue, order, ref temp, ref sInverse);
+
+				// u1 = h * w
+				Xb.j(sInverse, hashValue, ref temp);
+				Xb.d(temp, order, ref u1);
+
+				// u2 = r * w
+				Xb.j(sInverse, rValue, ref temp);
+				Xb.d(temp, order, ref u2);
+
+				if (fieldType == 24577)
+				{
+					vF.t(gx, gy, prime, a, u1, fieldDegree, ref p1x, ref p1y);
+					vF.t(qx, qy, prime, a, u2, fieldDegree, ref p2x, ref p2y);
+
+					vF.a(p1x, p1y, p2x, p2y, prime, a, fieldDegree, ref gx, ref gy);
+				}
+				else if (fieldType == 24578)
+				{
+					vF.v(gx, gy, a, b, prime, u1, fieldDegree, ref p1x, ref p1y);
+					vF.v(qx, qy, a, b, prime, u2, fieldDegree, ref p2x, ref p2y);
+
+					vF.H(p1x, p1y, p2x, p2y, a, prime, fieldDegree, ref gx, ref gy);
+				}
+				else
+				{
+					throw new CryptographicException("Unsupported field");
+				}
+
+				if (gx.M == 0)
+					return false;
+
+				Xb.d(gx, order, ref temp);
+				return Xb.Og(temp, rValue);
+			}
+
+			public static byte[] EncodePublicKey(byte[] privateKey, EcPublicParams peerParameters, bool useCofactor)
+			{
+				if (peerParameters.k())
+				{
+					byte[] secret = new byte[32];
+					vb.m(privateKey, peerParameters.fkz, secret);
+					return secret;
+				}
+				else
+				{
+					if (peerParameters.y())
+					{
+						byte[] secret = new byte[56];
+						vb.af(privateKey, peerParameters.fkz, secret);
+						return secret;
+					}
+					else
+					{
+						vJ curve = peerParameters.x();
+
+						byte[] peerXBytes = peerParameters.E;
+						byte[] peerYBytes = peerParameters.fky;
+						byte[] scalarBytes = privateKey;
+						byte[] orderBytes = curve.q;
+						byte[] primeBytes = curve.T;
+						byte[] aBytes = curve.p;
+						byte[] bBytes = curve.n;
+						int fieldDegree = curve.flz;
+						int fieldType = curve.fma;
+
+						Xb peerX = new Xb();
+						Xb peerY = new Xb();
+						Xb scalar = new Xb();
+						Xb a = new Xb();
+						Xb order = new Xb();
+						Xb prime = new Xb();
+						Xb b = new Xb();
+						Xb sharedX = new Xb();
+						Xb sharedY = new Xb();
+
+						Xb.x(peerXBytes, 0, peerXBytes.Length, peerX);
+						Xb.x(peerYBytes, 0, peerYBytes.Length, peerY);
+						Xb.x(orderBytes, 0, orderBytes.Length, order);
+						Xb.x(scalarBytes, 0, scalarBytes.Length, scalar);
+						Xb.x(primeBytes, 0, primeBytes.Length, prime);
+						Xb.x(aBytes, 0, aBytes.Length, a);
+						Xb.x(bBytes, 0, bBytes.Length, b);
+
+						if (useCofactor && curve.flu > 1)
+						{
+							Xb original = new Xb();
+							Xb.Ob(ref original, scalar);
+							for (int i = 2; i < curve.flu; ++i)
+							{
+								Xb.i(scalar, original, scalar);
+							}
+						}
+
+						if (fieldType == 24577)
+						{
+							vF.t(peerX, peerY, prime, a, scalar, fieldDegree, ref sharedX, ref sharedY);
+						}
+						else if (fieldType == 24578)
+						{
+							vF.v(peerX, peerY, a, b, prime, scalar, fieldDegree, ref sharedX, ref sharedY);
+						}
+						else
+						{
+							throw new CryptographicException("Unsupported field");
+						}
+
+						int length = sharedX.M * 4;
+						byte[] encoded = vF.D(sharedX, length);
+
+						int coordLength = curve.H();
+						coordLength = (coordLength + 7) >> 3;
+						if (encoded.Length > coordLength)
+						{
+							byte[] trimmed = new byte[coordLength];
+							System.Array.Copy(encoded, encoded.Length - coordLength, trimmed, 0, coordLength);
+							return trimmed;
+						}
+
+						return encoded;
+					}
+				}
+			}
+
+			// RFC 8032
+			public byte[] SignEddsa(byte[] data, bool preHashed, byte[] context)
+			{
+				if (!(key.fla != null && key.fkz != null) || (key.fla.Length != key.fkz.Length))
+					throw new CryptographicException("Bad key material.");
+
+				byte[] signature;
+
+				if (key.QT())
+				{
+					signature = new byte[Ed25519SignatureLength];
+					if (preHashed)
+					{
+						SignEd25519ph(data, 0, data.Length, true, context, key.fkz, key.fla, signature);
+					}
+					else if (context == null || context.Length == 0)
+					{
+						SignEd25519(data, 0, data.Length, key.fkz, key.fla, signature);
+					}
+					else
+					{
+						SignEd25519ctx(data, 0, data.Length, context, key.fkz, key.fla, signature);
+					}
+				}
+				else if (key.Z())
+				{
+					signature = new byte[Ed448SignatureLength];
+					if (preHashed)
+					{
+						SignEd448ph(data, 0, data.Length, true, context, key.fkz, key.fla, signature);
+					}
+					else
+					{
+						SignEd448(data, 0, data.Length, context, key.fkz, key.fla, signature);
+					}
+				}
+				else
+				{
+					throw new CryptographicException("Bad key material.");
+				}
+
+				return signature;
+			}
+
+			// RFC 8032
+			public bool VerifyWithContext(byte[] data, byte[] signature, bool preHashed, byte[] context)
+			{
+				if ((key.fkz == null) || (key.fkz.Length != key.P()))
+					return false;
+
+				if (key.QT())
+				{
+					if (signature.Length != Ed25519SignatureLength)
+						return false;
+
+					if (preHashed)
+					{
+						return VerifyEd25519ph(data, 0, data.Length, true, context, key.fkz, signature);
+					}
+					else if (context == null || context.Length == 0)
+					{
+						return VerifyEd25519(data, 0, data.Length, key.fkz, signature);
+					}
+					else
+					{
+						return VerifyEd25519ctx(data, 0, data.Length, context, key.fkz, signature);
+					}
+				}
+				else if (key.Z())
+				{
+					if (signature.Length != Ed448SignatureLength)
+						return false;
+
+					if (preHashed)
+						return VerifyEd448ph(data, 0, data.Length, true, context, key.fkz, signature);
+					else
+						return VerifyEd448(data, 0, data.Length, context, key.fkz, signature);
+				}
+				else
+					return false;
+			}
+
+			// RFC 8032 5.1.6
+			private static void SignEd25519(byte[] data, int offset, int count, byte[] publicKey, byte[] privateKey, byte[] signature)
+			{
+				if (privateKey.Length != Ed25519KeyLength || publicKey.Length != Ed25519KeyLength)
+					throw new CryptographicException("Bad key parameter length");
+				if (signature.Length < Ed25519SignatureLength)
+					throw new CryptographicException("Bad signature parameter length");
+
+				vk noncePoint = new vk();
+
+				byte[] expandedKey, nonce, challenge;
+
+				HashAlgorithm sha512 = CipherFactory.D("SHA512");
+
+				expandedKey = sha512.ComputeHash(privateKey, 0, privateKey.Length);
+				expandedKey[0] &= 248;
+				expandedKey[31] &= 63;
+				expandedKey[31] |= 64;
+
+				sha512.Initialize();
+				sha512.TransformBlock(expandedKey, Ed25519KeyLength, Ed25519KeyLength, expandedKey, Ed25519KeyLength);
+				sha512.TransformFinalBlock(data, offset, count);
+				nonce = CipherFactory.Q(sha512);
+				vb.D(nonce);
+
+				vb.OM(ref noncePoint, nonce);
+
+				vb.OC(signature, noncePoint);
+
+				sha512.Initialize();
+				sha512.TransformBlock(signature, 0, Ed25519KeyLength, signature, 0);
+				sha512.TransformBlock(publicKey, 0, Ed25519KeyLength, publicKey, 0);
+				sha512.TransformFinalBlock(data, offset, count);
+				challenge = CipherFactory.Q(sha512);
+				vb.D(challenge);
+
+				vb.a(signature, Ed25519KeyLength, challenge, expandedKey, nonce);
+			}
+
+			// RFC 8032 5.1.6, Ed25519ctx
+			private static void SignEd25519ctx(byte[] data, int offset, int count, byte[] context, byte[] publicKey, byte[] privateKey, byte[] signature)
+			{
+				if (privateKey.Length != Ed25519KeyLength || publicKey.Length != Ed25519KeyLength)
+					throw new CryptographicException("Bad key parameter length");
+				if (context.Length == 0 || context.Length > MaxContextLength)
+					throw new CryptographicException("Bad context parameter length");
+				if (signature.Length < Ed25519SignatureLength)
+					throw new CryptographicException("Bad signature parameter length");
+
+				vk noncePoint = new vk();
+
+				byte[] expandedKey, nonce, challenge, contextLength;
+
+				HashAlgorithm sha512 = CipherFactory.D("SHA512");
+
+				expandedKey = sha512.ComputeHash(privateKey);
+				expandedKey[0] &= 248;
+				expandedKey[31] &= 63;
+				expandedKey[31] |= 64;
+
+				sha512.Initialize();
+				sha512.TransformBlock(Ed25519CtxDomain, 0, Ed25519CtxDomain.Length, Ed25519CtxDomain, 0);
+				contextLength = StringUtil.I(context.Length);
+				sha512.TransformBlock(contextLength, 0, contextLength.Length, contextLength, 0);
+				sha512.TransformBlock(context, 0, context.Length, context, 0);
+				sha512.TransformBlock(expandedKey, Ed25519KeyLength, Ed25519KeyLength, expandedKey, Ed25519KeyLength);
+				sha512.TransformFinalBlock(data, offset, count);
+				nonce = CipherFactory.Q(sha512);
+				vb.D(nonce);
+
+				vb.OM(ref noncePoint, nonce);
+
+				vb.OC(signature, noncePoint);
+
+				sha512.Initialize();
+				sha512.TransformBlock(Ed25519CtxDomain, 0, Ed25519CtxDomain.Length, Ed25519CtxDomain, 0);
+				sha512.TransformBlock(contextLength, 0, contextLength.Length, contextLength, 0);
+				sha512.TransformBlock(context, 0, context.Length, context, 0);
+				sha512.TransformBlock(signature, 0, Ed25519KeyLength, signature, 0);
+				sha512.TransformBlock(publicKey, 0, Ed25519KeyLength, publicKey, 0);
+				sha512.TransformFinalBlock(data, offset, count);
+				challenge = CipherFactory.Q(sha512);
+				vb.D(challenge);
+
+				vb.a(signature, Ed25519KeyLength, challenge, expandedKey, nonce);
+			}
+
+			// RFC 8032 5.1.6, Ed25519ph
+			private static void SignEd25519ph(byte[] data, int offset, int count, bool preHashed, byte[] context, byte[] publicKey, byte[] privateKey, byte[] signature)
+			{
+				if (privateKey.Length != Ed25519KeyLength || publicKey.Length != Ed25519KeyLength)
+					throw new CryptographicException("Bad key parameter length");
+				if (context.Length > MaxContextLength)
+					throw new CryptographicException("Bad context parameter length");
+				if (signature.Length < Ed25519SignatureLength)
+					throw new CryptographicException("Bad signature parameter length");
+
+				vk noncePoint = new vk();
+
+				byte[] expandedKey, nonce, challenge, contextLength, messageHash;
+
+				HashAlgorithm sha512 = CipherFactory.D("SHA512");
+
+				if (preHashed)
+				{
+					if (count != PrehashLength)
+						throw new CryptographicException("Bad message hash length");
+					messageHash = new byte[count];
+					System.Array.Copy(data, offset, messageHash, 0, count);
+				}
+				else
+				{
+					messageHash = sha512.ComputeHash(data, offset, count);
+					sha512.Initialize();
+				}
+
+				expandedKey = sha512.ComputeHash(privateKey, 0, privateKey.Length);
+				expandedKey[0] &= 248;
+				expandedKey[31] &= 63;
+				expandedKey[31] |= 64;
+
+				sha512.Initialize();
+				sha512.TransformBlock(Ed25519PhDomain, 0, Ed25519PhDomain.Length, Ed25519PhDomain, 0);
+				contextLength = StringUtil.I(context.Length);
+				sha512.TransformBlock(contextLength, 0, contextLength.Length, contextLength, 0);
+				sha512.TransformBlock(context, 0, context.Length, context, 0);
+				sha512.TransformBlock(expandedKey, Ed25519KeyLength, Ed25519KeyLength, expandedKey, Ed25519KeyLength);
+				sha512.TransformFinalBlock(messageHash, 0, messageHash.Length);
+				nonce = CipherFactory.Q(sha512);
+				vb.D(nonce);
+
+				vb.OM(ref noncePoint, nonce);
+
+				vb.OC(signature, noncePoint);
+
+				sha512.Initialize();
+				sha512.TransformBlock(Ed25519PhDomain, 0, Ed25519PhDomain.Length, Ed25519PhDomain, 0);
+				sha512.TransformBlock(contextLength, 0, contextLength.Length, contextLength, 0);
+				sha512.TransformBlock(context, 0, context.Length, context, 0);
+				sha512.TransformBlock(signature, 0, Ed25519KeyLength, signature, 0);
+				sha512.TransformBlock(publicKey, 0, Ed25519KeyLength, publicKey, 0);
+				sha512.TransformFinalBlock(messageHash, 0, messageHash.Length);
+				challenge = CipherFactory.Q(sha512);
+				vb.D(challenge);
+
+				vb.a(signature, Ed25519KeyLength, challenge, expandedKey, nonce);
+			}
+
+			// RFC 8032 5.1.7
+			private static bool VerifyEd25519(byte[] data, int offset, int count, byte[] publicKey, byte[] signature)
+			{
+				if (publicKey.Length != Ed25519KeyLength)
+					throw new CryptographicException("Bad public key parameter length");
+				if (signature.Length != Ed25519SignatureLength)
+					throw new CryptographicException("Bad signature parameter length");
+
+				vk publicPoint = new vk();
+				vy checkPoint = new vy();
+
+				byte[] sBytes, encodedR, challenge;
+
+				HashAlgorithm sha512 = CipherFactory.D("SHA512");
+
+				if (((signature[63] & 224) != 0) || !vb.Oh(ref publicPoint, publicKey))
+				{
+					return false;
+				}
+				else
+				{
+					sBytes = new byte[Ed25519KeyLength];
+					System.Array.Copy(signature, Ed25519KeyLength, sBytes, 0, Ed25519KeyLength);
+
+					sha512.TransformBlock(signature, 0, Ed25519KeyLength, signature, 0);
+					sha512.TransformBlock(publicKey, 0, Ed25519KeyLength, publicKey, 0);
+					sha512.TransformFinalBlock(data, offset, count);
+					challenge = CipherFactory.Q(sha512);
+					vb.D(challenge);
+
+					vb.T(ref checkPoint, challenge, publicPoint, sBytes);
+
+					encodedR = new byte[Ed25519KeyLength];
+					vb.Ob(encodedR, checkPoint);
+					for (int i = 0; i < Ed25519KeyLength; ++i)
+					{
+						if (encodedR[i] != signature[i])
+							return false;
+					}
+
+					return true;
+				}
+			}
+
+			// RFC 8032 5.1.7, Ed25519ctx
+			private static bool VerifyEd25519ctx(byte[] data, int offset, int count, byte[] context, byte[] publicKey, byte[] signature)
+			{
+				if (publicKey.Length != Ed25519KeyLength)
+					throw new CryptographicException("Bad public key parameter length");
+				if (signature.Length != Ed25519SignatureLength)
+					throw new CryptographicException("Bad signature parameter length");
+				if (context.Length == 0 || context.Length > MaxContextLength)
+					throw new CryptographicException("Bad context parameter length");
+
+				vk publicPoint = new vk();
+				vy checkPoint = new vy();
+
+				byte[] sBytes, contextLength, challenge, encodedR;
+
+				HashAlgorithm sha512 = CipherFactory.D("SHA512");
+
+				if (((signature[63] & 224) != 0) || !vb.Oh(ref publicPoint, publicKey))
+				{
+					return false;
+				}
+				else
+				{
+					sBytes = new byte[Ed25519KeyLength];
+					System.Array.Copy(signature, Ed25519KeyLength, sBytes, 0, Ed25519KeyLength);
+
+					contextLength = StringUtil.I(context.Length);
+					sha512.TransformBlock(Ed25519CtxDomain, 0, Ed25519CtxDomain.Length, Ed25519CtxDomain, 0);
+					sha512.TransformBlock(contextLength, 0, contextLength.Length, contextLength, 0);
+					sha512.TransformBlock(context, 0, context.Length, context, 0);
+					sha512.TransformBlock(signature, 0, Ed25519KeyLength, signature, 0);
+					sha512.TransformBlock(publicKey, 0, Ed25519KeyLength, publicKey, 0);
+					sha512.TransformFinalBlock(data, offset, count);
+					challenge = CipherFactory.Q(sha512);
+					vb.D(challenge);
+
+					vb.T(ref checkPoint, challenge, publicPoint, sBytes);
+
+					encodedR = new byte[Ed25519KeyLength];
+					vb.Ob(encodedR, checkPoint);
+					for (int i = 0; i < Ed25519KeyLength; ++i)
+					{
+						if (encodedR[i] != signature[i])
+							return false;
+					}
+
+					return true;
+				}
+			}
+
+			// RFC 8032 5.1.7, Ed25519ph
+			private static bool VerifyEd25519ph(byte[] data, int offset, int count, bool preHashed, byte[] context, byte[] publicKey, byte[] signature)
+			{
+				if (publicKey.Length != Ed25519KeyLength)
+					throw new CryptographicException("Bad public key parameter length");
+				if (signature.Length != Ed25519SignatureLength)
+					throw new CryptographicException("Bad signature parameter length");
+				if (context.Length > MaxContextLength)
+					throw new CryptographicException("Bad context parameter length");
+
+				vk publicPoint = new vk();
+				vy checkPoint = new vy();
+
+				if ((signature[63] & 224) != 0 || !vb.Oh(ref publicPoint, publicKey))
+					return false;
+
+				byte[] sBytes, messageHash, challenge, encodedR;
+
+				HashAlgorithm sha512 = CipherFactory.D("SHA512");
+
+				if (preHashed)
+				{
+					if (count != PrehashLength)
+						throw new CryptographicException("Bad message hash length");
+					messageHash = new byte[count];
+					System.Array.Copy(data, offset, messageHash, 0, count);
+				}
+				else
+				{
+					messageHash = sha512.ComputeHash(data, offset, count);
+					sha512.Initialize();
+				}
+
+				sBytes = new byte[Ed25519KeyLength];
+				System.Array.Copy(signature, Ed25519KeyLength, sBytes, 0, Ed25519KeyLength);
+
+				byte[] contextLength = StringUtil.I(context.Length);
+				sha512.TransformBlock(Ed25519PhDomain, 0, Ed25519PhDomain.Length, Ed25519PhDomain, 0);
+				sha512.TransformBlock(contextLength, 0, contextLength.Length, contextLength, 0);
+				sha512.TransformBlock(context, 0, context.Length, context, 0);
+				sha512.TransformBlock(signature, 0, Ed25519KeyLength, signature, 0);
+				sha512.TransformBlock(publicKey, 0, Ed25519KeyLength, publicKey, 0);
+				sha512.TransformFinalBlock(messageHash, 0, messageHash.Length);
+				challenge = CipherFactory.Q(sha512);
+				vb.D(challenge);
+
+				vb.T(ref checkPoint, challenge, publicPoint, sBytes);
+
+				encodedR = new byte[Ed25519KeyLength];
+				vb.Ob(encodedR, checkPoint);
+				for (int i = 0; i < Ed25519KeyLength; ++i)
+				{
+					if (encodedR[i] != signature[i])
+						return false;
+				}
+
+				return true;
+			}
+
+			// RFC 8032 5.2.6
+			private static void SignEd448(byte[] data, int offset, int count, byte[] context, byte[] publicKey, byte[] privateKey, byte[] signature)
+			{
+				if (privateKey.Length != Ed448KeyLength || publicKey.Length != Ed448KeyLength)
+					throw new CryptographicException("Bad key parameter length");
+				if (context.Length > MaxContextLength)
+					throw new CryptographicException("Bad context parameter length");
+				if (signature.Length != Ed448SignatureLength)
+					throw new CryptographicException("Bad signature parameter length");
+
+				uint[] scalar, challengeValue, nonceValue;
+				vQ noncePoint = new vQ();
+
+				byte[] expandedKey, nonce, challenge, sBytes, contextLength;
+
+				hi shake = new hi();
+				shake.x(912);
+
+				expandedKey = shake.ComputeHash(privateKey, 0, Ed448KeyLength);
+				expandedKey[0] &= 252;
+				expandedKey[55] |= 128;
+
+				scalar = new uint[14];
+				vb.gX(ref scalar, expandedKey);
+
+				shake.Initialize();
+				shake.x(912);
+				shake.TransformBlock(Ed448Domain, 0, Ed448Domain.Length, Ed448Domain, 0);
+				contextLength = StringUtil.I(context.Length);
+				shake.TransformBlock(contextLength, 0, contextLength.Length, contextLength, 0);
+				shake.TransformBlock(context, 0, context.Length, context, 0);
+				shake.TransformBlock(expandedKey, Ed448KeyLength, Ed448KeyLength, expandedKey, Ed448KeyLength);
+				shake.TransformFinalBlock(data, offset, count);
+				nonce = CipherFactory.Q(shake);
+
+				nonceValue = new uint[14];
+				vb.aQ(ref nonceValue, nonce, nonce.Length);
+
+				vb.gi(noncePoint, nonceValue);
+
+				vb.gC(signature, noncePoint);
+
+				shake.Initialize();
+				shake.x(912);
+				shake.TransformBlock(Ed448Domain, 0, Ed448Domain.Length, Ed448Domain, 0);
+				shake.TransformBlock(contextLength, 0, contextLength.Length, contextLength, 0);
+				shake.TransformBlock(context, 0, context.Length, context, 0);
+				shake.TransformBlock(signature, 0, Ed448KeyLength, signature, 0);
+				shake.TransformBlock(publicKey, 0, Ed448KeyLength, publicKey, 0);
+				shake.TransformFinalBlock(data, offset, count);
+				challenge = CipherFactory.Q(shake);
+
+				challengeValue = new uint[14];
+				vb.aQ(ref challengeValue, challenge, challenge.Length);
+
+				vb.E(ref nonceValue, 14, challengeValue, 14, scalar, 14, -1);
+				sBytes = new byte[Ed448ScalarLength];
+				vb.aW(ref sBytes, nonceValue, Ed448ScalarLength);
+				System.Array.Copy(sBytes, 0, signature, Ed448KeyLength, Ed448ScalarLength);
+				signature[Ed448SignatureLength - 1] = 0;
+			}
+
+			// RFC 8032 5.2.6, Ed448ph
+			private static void SignEd448ph(byte[] data, int offset, int count, bool preHashed, byte[] context, byte[] publicKey, byte[] privateKey, byte[] signature)
+			{
+				if (privateKey.Length != Ed448KeyLength || publicKey.Length != Ed448KeyLength)
+					throw new CryptographicException("Bad key parameter length");
+				if (context.Length > MaxContextLength)
+					throw new CryptographicException("Bad context parameter length");
+				if (signature.Length != Ed448SignatureLength)
+					throw new CryptographicException("Bad signature parameter length");
+
+				uint[] scalar, challengeValue, nonceValue;
+				vQ noncePoint = new vQ();
+
+				byte[] expandedKey, nonce, challenge, sBytes, contextLength, messageHash;
+				hi shake = new hi();
+
+				if (preHashed)
+				{
+					if (count != PrehashLength)
+						throw new CryptographicException("Bad message hash length");
+					messageHash = new byte[count];
+					System.Array.Copy(data, offset, messageHash, 0, count);
+				}
+				else
+				{
+					shake.x(512);
+					messageHash = shake.ComputeHash(data, offset, count);
+				}
+				shake.Initialize();
+				shake.x(912);
+
+				expandedKey = shake.ComputeHash(privateKey, 0, Ed448KeyLength);
+				expandedKey[0] &= 252;
+				expandedKey[55] |= 128;
+
+				scalar = new uint[14];
+				vb.gX(ref scalar, expandedKey);
+
+				shake.Initialize();
+				shake.x(912);
+				shake.TransformBlock(Ed448PhDomain, 0, Ed448PhDomain.Length, Ed448PhDomain, 0);
+				contextLength = StringUtil.I(context.Length);
+				shake.TransformBlock(contextLength, 0, contextLength.Length, contextLength, 0);
+				shake.TransformBlock(context, 0, context.Length, context, 0);
+				shake.TransformBlock(expandedKey, Ed448KeyLength, Ed448KeyLength, expandedKey, Ed448KeyLength);
+				shake.TransformFinalBlock(messageHash, 0, messageHash.Length);
+				nonce = CipherFactory.Q(shake);
+
+				nonceValue = new uint[14];
+				vb.aQ(ref nonceValue, nonce, nonce.Length);
+
+				vb.gi(noncePoint, nonceValue);
+
+				vb.gC(signature, noncePoint);
+
+				shake.Initialize();
+				shake.x(912);
+				shake.TransformBlock(Ed448PhDomain, 0, Ed448PhDomain.Length, Ed448PhDomain, 0);
+				shake.TransformBlock(contextLength, 0, contextLength.Length, contextLength, 0);
+				shake.TransformBlock(context, 0, context.Length, context, 0);
+				shake.TransformBlock(signature, 0, Ed448KeyLength, signature, 0);
+				shake.TransformBlock(publicKey, 0, Ed448KeyLength, publicKey, 0);
+				shake.TransformFinalBlock(messageHash, 0, messageHash.Length);
+				challenge = CipherFactory.Q(shake);
+
+				challengeValue = new uint[14];
+				vb.aQ(ref challengeValue, challenge, challenge.Length);
+
+				vb.E(ref nonceValue, 14, challengeValue, 14, scalar, 14, -1);
+				sBytes = new byte[Ed448ScalarLength];
+				vb.aW(ref sBytes, nonceValue, Ed448ScalarLength);
+				System.Array.Copy(sBytes, 0, signature, Ed448KeyLength, Ed448ScalarLength);
+				signature[Ed448SignatureLength - 1] = 0;
+			}
+
+			// RFC 8032 5.2.7
+			private static bool VerifyEd448(byte[] data, int offset, int count, byte[] context, byte[] publicKey, byte[] signature)
+			{
+				if (publicKey.Length != Ed448KeyLength)
+					throw new CryptographicException("Bad public key parameter length");
+				if (signature.Length != Ed448SignatureLength)
+					throw new CryptographicException("Bad signature parameter length");
+				if (context.Length > MaxContextLength)
+					throw new CryptographicException("Bad context parameter length");
+
+				uint[] challengeValue, sValue;
+				vh rightSide = new vh(), rPoint = new vh(), leftSide = new vh();
+
+				vl rAddend = new vl();
+
+				vQ publicPoint = new vQ(), signaturePoint = new vQ();
+				byte[] sBytes, challenge, contextLength;
+
+				hi shake = new hi();
+
+				if (((signature[Ed448SignatureLength - 1] != 0) || !vb.gq(ref publicPoint, publicKey)) || !vb.gq(ref signaturePoint, signature))
+				{
+					return false;
+				}
+				else
+				{
+					sBytes = new byte[Ed448KeyLength];
+					System.Array.Copy(signature, Ed448KeyLength, sBytes, 0, Ed448KeyLength);
+					sValue = new uint[14];
+					if (vb.gX(ref sValue, sBytes) == 0)
+					{
+						return false;
+					}
+					else
+					{
+						shake.x(912);
+						shake.TransformBlock(Ed448Domain, 0, Ed448Domain.Length, Ed448Domain, 0);
+						contextLength = StringUtil.I(context.Length);
+						shake.TransformBlock(contextLength, 0, contextLength.Length, contextLength, 0);
+						shake.TransformBlock(context, 0, context.Length, context, 0);
+						shake.TransformBlock(signature, 0, Ed448KeyLength, signature, 0);
+						shake.TransformBlock(publicKey, 0, Ed448KeyLength, publicKey, 0);
+						shake.TransformFinalBlock(data, offset, count);
+						challenge = CipherFactory.Q(shake);
+
+						challengeValue = new uint[14];
+						vb.aQ(ref challengeValue, challenge, challenge.Length);
+
+						vb.at(ref leftSide, sValue, 448);
+
+						vb.gu(ref rightSide, publicPoint);
+						vb.gR(ref rightSide, challengeValue);
+
+						vb.gu(ref rPoint, signaturePoint);
+						vb.gh(ref rAddend, rPoint);
+						vb.gF(ref rightSide, rAddend);
+
+						vb.Bp(leftSide);
+						vb.Bp(rightSide);
+
+						return vb.gY(rightSide, leftSide);
+					}
+				}
+			}
+
+			// RFC 8032 5.2.7, Ed448ph
+			private static bool VerifyEd448ph(byte[] data, int offset, int count, bool preHashed, byte[] context, byte[] publicKey, byte[] signature)
+			{
+				if (publicKey.Length != Ed448KeyLength)
+					throw new CryptographicException("Bad public key parameter length");
+				if (signature.Length != Ed448SignatureLength)
+					throw new CryptographicException("Bad signature parameter length");
+				if (context.Length > MaxContextLength)
+					throw new CryptographicException("Bad context parameter length");
+
+				uint[] challengeValue, sValue;
+				vh rightSide = new vh(), rPoint = new vh(), leftSide = new vh();
+
+				vl rAddend = new vl();
+
+				vQ publicPoint = new vQ(), signaturePoint = new vQ();
+
+				if ((signature[Ed448SignatureLength - 1] != 0) || !vb.gq(ref publicPoint, publicKey) || !vb.gq(ref signaturePoint, signature)) return false;
+
+				byte[] sBytes, challenge, contextLength, messageHash;
+				sBytes = new byte[Ed448KeyLength];
+				System.Array.Copy(signature, Ed448KeyLength, sBytes, 0, Ed448KeyLength);
+				sValue = new uint[14];
+				if (vb.gX(ref sValue, sBytes) == 0) return false;
+
+				hi shake = new hi();
+				if (preHashed)
+				{
+					if (count != PrehashLength)
+						throw new CryptographicException("Bad message hash length");
+					messageHash = new byte[count];
+					System.Array.Copy(data, offset, messageHash, 0, count);
+				}
+				else
+				{
+					shake.x(512);
+					messageHash = shake.ComputeHash(data, offset, count);
+				}
+				shake.Initialize();
+				shake.x(912);
+				shake.TransformBlock(Ed448PhDomain, 0, Ed448PhDomain.Length, Ed448PhDomain, 0);
+				contextLength = StringUtil.I(context.Length);
+				shake.TransformBlock(contextLength, 0, contextLength.Length, contextLength, 0);
+				shake.TransformBlock(context, 0, context.Length, context, 0);
+				shake.TransformBlock(signature, 0, Ed448KeyLength, signature, 0);
+				shake.TransformBlock(publicKey, 0, Ed448KeyLength, publicKey, 0);
+				shake.TransformFinalBlock(messageHash, 0, messageHash.Length);
+				challenge = CipherFactory.Q(shake);
+
+				challengeValue = new uint[14];
+				vb.aQ(ref challengeValue, challenge, challenge.Length);
+
+				vb.at(ref leftSide, sValue, 448);
+
+				vb.gu(ref rightSide, publicPoint);
+				vb.gR(ref rightSide, challengeValue);
+
+				vb.gu(ref rPoint, signaturePoint);
+				vb.gh(ref rAddend, rPoint);
+				vb.gF(ref rightSide, rAddend);
+
+				vb.Bp(leftSide);
+				vb.Bp(rightSide);
+
+				return vb.gY(rightSide, leftSide);
+			}
+		}
+}

@@ -1,0 +1,408 @@
+using BlobStorage;
+using System;
+using System.Threading.Tasks;
+
+namespace BlobStorage {
+internal sealed class OAuthConnection : AuthClient {
+	private HttpClientSession session;
+	private ProfileRequest request;
+	private string accessToken;
+	private bool automaticRefresh = true;
+	private bool tokenRequestFlag = false;
+	private int certStoreType = 0;
+	private byte[] certStore = Defaults.bbw;
+	private string certStorePassword = "";
+	private string certSubject = "";
+	public OAuthConnection(object owner, object context, object sessionObject) : base(owner, context) {
+		if(sessionObject is HttpClientSession) {
+			session = (HttpClientSession)sessionObject;
+		}
+		accessToken = "";
+		request = new ProfileRequest(this);
+		this.automaticRefresh = true;
+	}
+	
+	public void SendTextAsync(string channel, string signature, string token) {
+		Reinitialize();
+		request.SetChannel(channel);
+		request.SetSignature(signature);
+		request.SetToken(token);
+	}
+	public bool GetThreadCulture() {
+		return(!StringUtil.PU(request.GetAccount()));
+	}
+	public bool GetInputCount() {
+		return this.automaticRefresh;
+	}
+	
+	public string GetAccessToken() {
+		return accessToken;
+	}
+	
+	public ProfileRequest GetRecordFileName() {
+		return request;
+	}
+	
+	public async override Task RunSessionAsync() {
+		request.Reset();
+		this.automaticRefresh = true;
+		tokenRequestFlag = false;
+		accessToken = "";
+		await base.RunSessionAsync();
+		KQ(true);
+		KD(2);
+	}
+	public override void Reinitialize() {
+		request.Reset();
+		this.automaticRefresh = true;
+		tokenRequestFlag = false;
+		accessToken = "";
+		base.Reinitialize();
+		KQ(true);
+		KD(2);
+	}
+	public async Task SetSynchronizeEvents(bool refresh) {
+		EX(refresh);
+		P(request.GetAddress());
+		B(request.GetToken());
+		c(request.GetAccount());
+		V(request.GetRegion());
+		U(request.GetMode());
+		SetRegion(request.GetRuntimeName());
+		r(request.GetAgent());
+		D(request.GetLocale());
+		SetEncryptionKey(request.GetChannel());
+		KP(request.GetSignature());
+		if(GetThreadUiCulture() == 1) {
+			o(request.GetNewLine());
+		}
+		try {
+			accessToken = await base.EU(tokenRequestFlag);
+		} catch (MailException ex) {
+			if(!refresh && ex.GetCode() == 816) {
+				throw(new MailException(701, "Access token is not set or expired."));
+			}
+			else {
+				MailException error = ex;
+				throw(error);
+			}
+		}
+		if(!accessToken.StartsWith("Bearer ", StringComparison.Ordinal)) {
+			accessToken = "Bearer " + accessToken;
+		}
+		
+		request.SetPath(GetTimeout());
+		request.SetAddress(GetUseMasterThread());
+		request.SetAgent(GetSupportedGroups());
+	}
+	public bool IsOAuthSslOnly(ConfigEntry2 entry) {
+		if((entry.MatchesKey("OAuthAccessTokenExpiration") || entry.MatchesKey("OAuthAuthorizationTokenType")
+			|| entry.MatchesKey("OAuthAutomaticRefresh") || entry.MatchesKey("OAuthBrowserResponseTimeout")
+			|| entry.MatchesKey("OAuthIncludeEmptyRedirectURI") || entry.MatchesKey("OAuthJWTPayload") || entry.MatchesKey("OAuthJWTXPath")
+			|| entry.MatchesKey("OAuthJWTXText") || entry.MatchesKey("OAuthJWTXChildCount") || entry.MatchesKey("OAuthJWTXChildName")
+			|| entry.MatchesKey("OAuthJWTXChildXText") || entry.MatchesKey("OAuthJWTXElement") || entry.MatchesKey("OAuthJWTXParent")
+			|| entry.MatchesKey("OAuthJWTXSubTree") || entry.MatchesKey("OAuthParamCount") || entry.MatchesKey("OAuthParamName")
+			|| entry.MatchesKey("OAuthParamValue") || entry.MatchesKey("OAuthPasswordGrantUsername")
+			|| entry.MatchesKey("OAuthPKCEChallengeEncoding")
+			|| entry.MatchesKey("OAuthReUseWebServer") || entry.MatchesKey("OAuthUsePKCE") || entry.MatchesKey("OAuthWebServerFailedResponse")
+			|| entry.MatchesKey("OAuthWebServerHost") || entry.MatchesKey("OAuthWebServerPort") || entry.MatchesKey("OAuthWebServerResponse")
+			|| entry.MatchesKey("OAuthWebServerCertStore") || entry.MatchesKey("OAuthWebServerCertStorePassword")
+			|| entry.MatchesKey("OAuthWebServerCertStoreType")
+			|| entry.MatchesKey("OAuthWebServerCertSubject") || entry.MatchesKey("OAuthWebServerSSLEnabled")
+			|| entry.MatchesKey("OAuthWebServerActive")) || entry.MatchesKey("OAuthSSLProvider")) {
+			return(true);
+		}
+		else {
+			return(false);
+		}
+	}
+	
+	public async Task<string> GetOptionAsync(ConfigEntry2 entry) {
+		if(entry.MatchesKey("OAuthAccessTokenExpiration")) {
+			if(entry.IsKeyOnly()) {
+				return(ClearOwner().ToString() ??"");
+			}
+			else {
+				return(await base.HandleOptionAsync(entry));
+			}
+		}
+		else if(entry.MatchesKey("OAuthAuthorizationTokenType")) {
+			if(entry.IsKeyOnly()) {
+				return(IsTlsExtended());
+			}
+			else {
+				KK(entry.RawValue());
+			}
+		}
+		else if(entry.MatchesKey("OAuthAutomaticRefresh")) {
+			if(entry.IsKeyOnly()) {
+				return(automaticRefresh ?"True" : "False");
+			}
+			else {
+				automaticRefresh = entry.AsBool();
+			}
+		}
+		else if(entry.MatchesKey("OAuthBrowserResponseTimeout")) {
+			if(entry.IsKeyOnly()) {
+				return(IsSessionAllowed().ToString() ??"");
+			}
+			else {
+				KV(entry.AsInt());
+			}
+		}
+		else if(entry.MatchesKey("OAuthIncludeEmptyRedirectURI")) {
+			if(entry.IsKeyOnly()) {
+				return(IsVerified() ?"True" : "False");
+			}
+			else {
+				Kw(entry.AsBool());
+			}
+		}
+		else if(entry.MatchesKey("OAuthJWTPayload")) {
+			if(entry.IsKeyOnly()) {
+				return(GetTlsVersion());
+			}
+		}
+		else if(entry.MatchesKey("OAuthJWTXPath")) {
+			if(entry.IsKeyOnly()) {
+				return(IsCheckEnabled());
+			}
+			else {
+				KT(entry.RawValue());
+			}
+		}
+		else if(entry.MatchesKey("OAuthJWTXText")) {
+			if(entry.IsKeyOnly()) {
+				return(IsVersionSet());
+			}
+		}
+		else if(entry.MatchesKey("OAuthJWTXChildCount")) {
+			if(entry.IsKeyOnly()) {
+				return(IsKeyUpdateAllowed().ToString() ??"");
+			}
+		}
+		else if(entry.MatchesKey("OAuthJWTXChildName")) {
+			int nameIndex;
+			if(entry.IsKeyOnly()) {
+				nameIndex = entry.ParsedIndex();
+				if(nameIndex >= 0 && nameIndex < IsKeyUpdateAllowed()) {
+					return(KA(nameIndex));
+				}
+			}
+		}
+		else if(entry.MatchesKey("OAuthJWTXChildXText")) {
+			int textIndex;
+			if(entry.IsKeyOnly()) {
+				textIndex = entry.ParsedIndex();
+				if(textIndex >= 0 && textIndex < IsKeyUpdateAllowed()) {
+					return(KN(textIndex));
+				}
+			}
+		}
+		else if(entry.MatchesKey("OAuthJWTXElement")) {
+			if(entry.IsKeyOnly()) {
+				return(IsSslEnabled());
+			}
+		}
+		else if(entry.MatchesKey("OAuthJWTXParent")) {
+			if(entry.IsKeyOnly()) {
+				return(IsCompressed());
+			}
+		}
+		else if(entry.MatchesKey("OAuthJWTXSubTree")) {
+			if(entry.IsKeyOnly()) {
+				return(ShutdownAsync());
+			}
+		}
+		else if(entry.MatchesKey("OAuthParamCount")) {
+			if(entry.IsKeyOnly()) {
+				return(RunLoopAsync().Count.ToString() ??"");
+			}
+			else {
+				int paramCount;
+				paramCount = entry.AsInt();
+				while(paramCount > 0 && RunLoopAsync().Count < paramCount) {
+					RunLoopAsync().Add(new NameValuePair());
+				}
+			}
+		}
+		else if(entry.MatchesKey("OAuthParamName")) {
+			int paramNameIndex;
+			paramNameIndex = entry.ParsedIndex();
+			if(paramNameIndex >= RunLoopAsync().Count) {
+				return("");
+			}
+			if(entry.IsKeyOnly()) {
+				return(((NameValuePair)RunLoopAsync()[paramNameIndex]).Name());
+			}
+			else {
+				((NameValuePair)RunLoopAsync()[paramNameIndex]).SetName(entry.RawValue());
+			}
+		}
+		else if(entry.MatchesKey("OAuthParamValue")) {
+			int paramValueIndex;
+			paramValueIndex = entry.ParsedIndex();
+			if(paramValueIndex >= RunLoopAsync().Count) {
+				return("");
+			}
+			if(entry.IsKeyOnly()) {
+				return(((NameValuePair)RunLoopAsync()[paramValueIndex]).Value());
+			}
+			else {
+				((NameValuePair)RunLoopAsync()[paramValueIndex]).SetValue(entry.RawValue());
+			}
+		}
+		else if(entry.MatchesKey("OAuthPasswordGrantUsername")) {
+			if(entry.IsKeyOnly()) {
+				return(FlushAsync());
+			}
+			else {
+				Kr(entry.RawValue());
+			}
+		}
+		else if(entry.MatchesKey("OAuthPKCEChallengeEncoding")) {
+			if(entry.IsKeyOnly()) {
+				return(CloseAsync().ToString() ??"");
+			}
+			else {
+				KD(entry.AsInt());
+			}
+		}
+		else if(entry.MatchesKey("OAuthReUseWebServer")) {
+			if(entry.IsKeyOnly()) {
+				return(GetClientCertificate() ?"True" : "False");
+			}
+			else {
+				KL(entry.AsBool());
+			}
+		}
+		else if(entry.MatchesKey("OAuthUsePKCE")) {
+			if(entry.IsKeyOnly()) {
+				return(GetServiceName() ?"True" : "False");
+			}
+			else {
+				KQ(entry.AsBool());
+			}
+		}
+		else if(entry.MatchesKey("OAuthWebServerFailedResponse")) {
+			if(entry.IsKeyOnly()) {
+				return(IsConnectPending());
+			}
+			else {
+				KU(entry.RawValue());
+			}
+		}
+		else if(entry.MatchesKey("OAuthWebServerHost")) {
+			if(entry.IsKeyOnly()) {
+				return(GetCertificate());
+			}
+			else {
+				KF(entry.RawValue());
+			}
+		}
+		else if(entry.MatchesKey("OAuthWebServerPort")) {
+			if(entry.IsKeyOnly()) {
+				return(IsExtendedRecords().ToString() ??"");
+			}
+			else {
+				KM(entry.AsInt());
+			}
+		}
+		else if(entry.MatchesKey("OAuthWebServerResponse")) {
+			if(entry.IsKeyOnly()) {
+				return(IsAllowResume());
+			}
+			else {
+				KX(entry.RawValue());
+			}
+		}
+		else if(entry.MatchesKey("OAuthWebServerCertStore")) {
+			if(entry.IsKeyOnly()) {
+				
+				return(StringUtil.PW(certStore));
+			}
+			else {
+				certStore = StringUtil.Pd(entry.RawValue());
+			}
+		}
+		else if(entry.MatchesKey("OAuthWebServerCertStorePassword")) {
+			if(entry.IsKeyOnly()) {
+				return(certStorePassword);
+			}
+			else {
+				certStorePassword = entry.RawValue();
+			}
+		}
+		else if(entry.MatchesKey("OAuthWebServerCertStoreType")) {
+			if(entry.IsKeyOnly()) {
+				return(certStoreType.ToString() ??"");
+			}
+			else {
+				certStoreType = entry.AsInt();
+			}
+		}
+		else if(entry.MatchesKey("OAuthWebServerCertSubject")) {
+			if(entry.IsKeyOnly()) {
+				return(certSubject);
+			}
+			else {
+				certSubject = entry.RawValue();
+				Ks(new CertificateHandle2(certStoreType, certStore, certStorePassword, certSubject));
+			}
+		}
+		else if(entry.MatchesKey("OAuthWebServerSSLEnabled")) {
+			if(entry.IsKeyOnly()) {
+				return(GetTextEncoding() ?"True" : "False");
+			}
+			else {
+				Ko(entry.AsBool());
+			}
+		}
+		else if(entry.MatchesKey("OAuthWebServerActive")) {
+			if(entry.IsKeyOnly()) {
+				return(GetServerCertificate() ?"True" : "False");
+			}
+			else {
+				if(entry.AsBool()) {
+					await InitializeAsync();
+				}
+				else {
+					await BeginLoginAsync();
+				}
+			}
+		}
+		else if(entry.MatchesKey("OAuthSSLProvider")) {
+			if(entry.IsKeyOnly()) {
+				return(GetSslProvider().ToString() ??"");
+			}
+			else {
+				SetSslProvider(entry.AsInt());
+			}
+		}
+		else {
+			return(await base.HandleOptionAsync(entry));
+		}
+		return("");
+	}
+	
+	public override void FireLog(int level, string message, string logType) {
+		if(session != null) {
+			session.FireLog(level, "[OAuth] " + message, logType);
+		}
+	}
+	
+	public override void FireError(int code, string description) {
+		if(session != null) {
+			session.FireError(code, "[OAuth] " + description);
+		}
+	}
+	
+	public override void FireSSLStatus(string message) {
+		if(session != null) {
+			session.FireSSLStatus("[OAuth] " + message);
+		}
+	}
+	
+}
+
+}

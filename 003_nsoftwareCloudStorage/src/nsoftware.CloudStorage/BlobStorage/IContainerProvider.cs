@@ -1,0 +1,7 @@
+namespace BlobStorage
+{
+	internal interface IContainerProvider : IRequestFactory, PrivateKeyResult, IKeyMaterial
+	{
+		BigNumber GetX();
+	}
+}

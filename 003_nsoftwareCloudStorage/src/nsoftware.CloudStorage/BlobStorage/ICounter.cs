@@ -1,0 +1,7 @@
+namespace BlobStorage
+{
+	internal interface ICounter
+	{
+		int GetKeySize();
+	}
+}

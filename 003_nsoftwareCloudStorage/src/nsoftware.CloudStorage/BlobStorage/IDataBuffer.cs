@@ -1,0 +1,10 @@
+namespace BlobStorage
+{
+	internal interface IDataBuffer
+	{
+		void ConfigureHmac(string algorithm, byte[] key);
+		void HashData(byte[] data, bool final);
+		void Reset();
+		byte[] GetHashValue();
+	}
+}

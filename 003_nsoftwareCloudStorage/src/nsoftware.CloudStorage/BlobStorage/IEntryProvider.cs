@@ -1,0 +1,7 @@
+namespace BlobStorage
+{
+	internal interface IEntryProvider : CertificateResult, IKeyMaterial, IHandleProvider
+	{
+		BigNumber GetPublicExponent();
+	}
+}

@@ -1,0 +1,7 @@
+namespace BlobStorage
+{
+	internal interface IErrorEvents
+	{
+		void FireError(int errorCode, string description);
+	}
+}

@@ -1,0 +1,7 @@
+namespace BlobStorage
+{
+	internal interface IErrorSink
+	{
+		void FireError(int errorCode, string description);
+	}
+}

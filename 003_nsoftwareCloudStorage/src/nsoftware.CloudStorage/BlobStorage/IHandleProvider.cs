@@ -1,0 +1,7 @@
+namespace BlobStorage
+{
+	internal interface IHandleProvider
+	{
+		BigNumber GetModulus();
+	}
+}

@@ -1,0 +1,7 @@
+namespace BlobStorage
+{
+	internal interface IItemProvider : PrivateKeyResult, IKeyMaterial, IHandleProvider
+	{
+		BigNumber GetPrivateExponent();
+	}
+}

@@ -1,0 +1,8 @@
+namespace BlobStorage
+{
+	internal interface IPartTransferEvents : IBucketListEvents, ITransferBaseEvents, ILicensedComponent
+	{
+		void FireFragmentComplete(int fragmentNumber, int fragmentCount, bool[] interrupt);
+		void FirePartList(int partNumber, string eTag, string lastModified, long size, string uploadId, string objectName, string bucketName);
+	}
+}

@@ -1,0 +1,9 @@
+namespace BlobStorage
+{
+	internal interface IRequestBuilder
+	{
+		BigNumber GetP();
+		BigNumber GetQ();
+		BigNumber GetG();
+	}
+}

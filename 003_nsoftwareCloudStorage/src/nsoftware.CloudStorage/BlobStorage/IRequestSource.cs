@@ -1,0 +1,7 @@
+namespace BlobStorage
+{
+	internal interface IRequestSource : IRequestFactory, CertificateResult, IKeyMaterial
+	{
+		BigNumber GetY();
+	}
+}

@@ -1,0 +1,7 @@
+namespace BlobStorage
+{
+	internal interface IResourceAccessor : CertificateResult, IKeyMaterial, IClientProvider
+	{
+		EcPoint GetPublicPoint();
+	}
+}

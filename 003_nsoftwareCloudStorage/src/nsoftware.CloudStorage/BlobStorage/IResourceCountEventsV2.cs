@@ -1,0 +1,7 @@
+namespace BlobStorage
+{
+	internal interface IResourceCountEventsV2 : ITransferBaseEvents, ILicensedComponent
+	{
+		void FireResourceList(string id, string name, int resourceType, long size, long created, long modified, string owner, string parentId, string path, int flags);
+	}
+}

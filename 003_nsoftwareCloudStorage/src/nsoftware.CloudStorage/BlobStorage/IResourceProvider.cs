@@ -1,0 +1,7 @@
+namespace BlobStorage
+{
+	internal interface IResourceProvider : PrivateKeyResult, IKeyMaterial, IClientProvider
+	{
+		BigNumber GetPrivateValue();
+	}
+}

@@ -1,0 +1,9 @@
+namespace BlobStorage
+{
+	internal interface IStatusEvents
+	{
+		void OnStatus(int code, string text);
+		void OnWarning(int code, string text);
+		void OnLog(int level, string message, string type);
+	}
+}

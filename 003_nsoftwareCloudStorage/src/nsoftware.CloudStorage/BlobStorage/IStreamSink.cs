@@ -1,0 +1,9 @@
+namespace BlobStorage
+{
+	internal interface IStreamSink
+	{
+		void WriteData(byte[] data, string name, int length);
+		void ReportError(int code, string description);
+		void Close();
+	}
+}

@@ -1,0 +1,666 @@
+using System;
+using System.Threading.Tasks;
+
+namespace BlobStorage
+{
+	internal sealed class TlsContext
+	{
+		public bool IsServer = true;
+		public bool Resumed = false;
+		public short Version;
+		public short CipherSuiteId;
+		public byte[] SessionId;
+		public byte[] MasterSecret;
+		public byte[] ClientRandom;
+		public byte[] ServerRandom;
+		public CertificateHandle2 Certificate;
+		public CipherState ReadState = new CipherState();
+		public CipherState WriteState = new CipherState();
+		public CertificateHandle2 LocalCertificate = null;
+		private System.Security.Cryptography.RSAParameters peerRsaKey;
+		public KeyExchangeContext PrivateKey;
+		private bool hasPeerRsaKey = false;
+		public byte[] Ticket;
+		public byte[] SeedBytes;
+		public byte[] DigestBytes;
+		public byte[] ClientWriteKey;
+		public byte[] ServerWriteKey;
+		public byte[] ClientIv;
+		public byte[] ServerIv;
+		public int SignatureAlgorithm;
+		public byte[] PreMasterSecret;
+		public int VerifyAlgorithm;
+		public bool IsClient;
+		public int HashAlgorithm;
+		public byte[] Finished;
+		public int HashIndex = 0;
+		public bool IsSsl3()
+		{
+			return Version == 768;
+		}
+
+		public bool AtLeastTls10()
+		{
+			return Version >= 769;
+		}
+
+		public bool AtLeastTls11()
+		{
+			return Version >= 770;
+		}
+
+		public bool IsTls12()
+		{
+			return Version == 771;
+		}
+
+		public bool IsTls13()
+		{
+			return IsTls13Version(Version);
+		}
+
+		public CipherSuite SelectReadState(bool p)
+		{
+			return p ? WriteState.N : ReadState.N;
+		}
+
+		public bool WriteKeyIsLarge()
+		{
+			return WriteState.m();
+		}
+
+		public bool ReadKeyIsLarge()
+		{
+			return ReadState.m();
+		}
+
+		public void SetPeerRsaKey(System.Security.Cryptography.RSAParameters p)
+		{
+			peerRsaKey = p;
+			hasPeerRsaKey = true;
+		}
+
+		public int GetKeySize()
+		{
+			if (PrivateKey != null)
+			{
+				return PrivateKey.D();
+			}
+			else if (NeedsBigKeyPath())
+			{
+				return 512;
+			}
+			else
+			{
+				try
+				{
+					System.Security.Cryptography.RSAParameters rsaParameters;
+					if (IsServer)
+					{
+						rsaParameters = GetRsaPublicParameters(LocalCertificate);
+					}
+					else
+					{
+						rsaParameters = GetRsaPrivateParameters(Certificate);
+					}
+
+					return (new BigNumber(1, rsaParameters.Modulus)).C();
+				}
+				catch (System.Exception)
+				{
+					return 0;
+
+				}
+			}
+		}
+
+		public void WriteOverride(byte[] p, byte[] s)
+		{
+			if (IsServer)
+			{
+				WriteState.Ov(p, s);
+			}
+			else
+			{
+				ReadState.Ov(p, s);
+			}
+		}
+
+		public void WriteSwapped(byte[] p, byte[] s)
+		{
+			if (IsServer)
+			{
+				ReadState.Ov(p, s);
+			}
+			else
+			{
+				WriteState.Ov(p, s);
+			}
+		}
+
+		public void ExchangeRecords(byte[] p, byte[] s)
+		{
+			if (IsServer)
+			{
+				ReadState.pO(s);
+				WriteState.pO(p);
+			}
+			else
+			{
+				ReadState.pO(p);
+				WriteState.pO(s);
+			}
+		}
+
+		public void ExchangeIvs(byte[] p, byte[] s)
+		{
+			if (IsServer)
+			{
+				ReadState.pg(s);
+				WriteState.pg(p);
+			}
+			else
+			{
+				ReadState.pg(p);
+				WriteState.pg(s);
+			}
+		}
+
+		public static bool IsTls13Version(int p)
+		{
+			return p == 772;
+		}
+
+		public void SelectHashAlgorithm()
+		{
+			HashIndex = ReadState.N.H((int)Version);
+		}
+
+		public byte[] ComputeDigest(byte[] p)
+		{
+			switch (HashIndex)
+			{
+				case 2:
+					return CipherFactory.D("SHA384").ComputeHash(p);
+				case 1:
+					return CipherFactory.D("SHA256").ComputeHash(p);
+				case 0:
+					return CipherFactory.e("MD5SHA1").ComputeHash(p);
+				default:
+					throw new MailException(276, "Unsupported TLS version.");
+			}
+		}
+
+		public byte[] ComputeVerifyData(byte[] p, bool s)
+		{
+			byte[] digest = ComputeDigest(p);
+
+
+			ByteBuffer2 buffer = new ByteBuffer2();
+
+			for (int index = 0; index < 64; index++)
+			{
+				buffer.AppendByte(32);
+			}
+
+			if (IsServer != s)
+			{
+				buffer.Append(ProtocolConstants.Q);
+
+			}
+			else
+			{
+				buffer.Append(ProtocolConstants.F);
+
+			}
+
+			buffer.AppendByte(0);
+			buffer.Append(digest);
+
+			int algorithmToUse;
+			if (s)
+			{
+				algorithmToUse = VerifyAlgorithm;
+			}
+			else
+			{
+				algorithmToUse = SignatureAlgorithm;
+			}
+
+			if (algorithmToUse == 2055 || algorithmToUse == 2056)
+			{
+				return buffer.ToArray();
+			}
+			else
+			{
+				string hash = ProtocolConstants.r(algorithmToUse);
+				byte[] finalData = CipherFactory.D(hash).ComputeHash(buffer.ToArray());
+				return finalData;
+			}
+		}
+
+		public byte[] SelectLabel(bool p)
+		{
+			if (p)
+			{
+				if (IsSsl3())
+				{
+					return IsServer ? ProtocolConstants.T : ProtocolConstants.L;
+				}
+				else
+				{
+					return IsServer ? ProtocolConstants.s : ProtocolConstants.R;
+				}
+			}
+			else
+			{
+				if (IsSsl3())
+				{
+					return IsServer ? ProtocolConstants.L : ProtocolConstants.T;
+				}
+				else
+				{
+					return IsServer ? ProtocolConstants.R : ProtocolConstants.s;
+				}
+			}
+		}
+
+		public void CopyFrom(TlsContext p)
+		{
+			ClientRandom = p.ClientRandom;
+			CipherSuiteId = p.CipherSuiteId;
+			Resumed = p.Resumed;
+			MasterSecret = p.MasterSecret;
+			peerRsaKey = p.peerRsaKey;
+			hasPeerRsaKey = p.hasPeerRsaKey;
+			Certificate = p.Certificate;
+			LocalCertificate = p.LocalCertificate;
+			Version = p.Version;
+			ServerRandom = p.ServerRandom;
+			SessionId = p.SessionId;
+			HashIndex = p.HashIndex;
+		}
+
+		public bool NeedsBigKeyPath()
+		{
+			if (ReadState.N.KC())
+			{
+				if (Certificate != null)
+				{
+					try
+					{
+						System.Security.Cryptography.RSAParameters rsaParameters = GetRsaPrivateParameters(Certificate);
+
+						return (new BigNumber(1, rsaParameters.Modulus)).C() > 512;
+					}
+					catch (System.Security.Cryptography.CryptographicException)
+					{
+						return true;
+					}
+				}
+				else return true;
+			}
+			else
+			{
+				return false;
+			}
+		}
+
+		private static System.Security.Cryptography.RSAParameters defaultRsaParameters;
+		private static object defaultRsaLock = new object();
+		private static bool defaultRsaLoaded = false;
+
+		public static System.Security.Cryptography.RSAParameters LoadDefaultRsaParameters()
+		{
+			if (!defaultRsaLoaded)
+			{
+				lock (defaultRsaLock)
+				{
+					if (!defaultRsaLoaded)
+					{
+						System.Security.Cryptography.AsymmetricAlgorithm algorithm = (System.Security.Cryptography.AsymmetricAlgorithm)CipherFactory.Z("RSA");
+						CipherFactory.c(ref algorithm, 512);
+						defaultRsaParameters = (System.Security.Cryptography.RSAParameters)CipherFactory.e((System.Security.Cryptography.AsymmetricAlgorithm)algorithm, true);
+						defaultRsaLoaded = true;
+					}
+				}
+			}
+			return defaultRsaParameters;
+		}
+
+		public byte[] DecryptWithSeed(byte[] p, byte[] s, byte[] u, int v)
+		{
+			byte[] seed = u;
+			if (s.Length != 0)
+			{
+				seed = ProtocolConstants.a(s, u);
+			}
+			return PrfDispatch(p, seed, v);
+		}
+
+		public byte[] PrfDispatch(byte[] p, byte[] s, int u)
+		{
+			if (IsSsl3())
+			{
+				return PrfFunction.I(p, s, u);
+			}
+			else if (HashIndex == 1)
+			{
+				return PrfFunction.B(p, s, u);
+			}
+			else if (HashIndex == 2)
+			{
+				return PrfFunction.c(p, s, u);
+			}
+			else
+			{
+				return PrfFunction.E(p, s, u);
+			}
+		}
+
+		public void EncryptPublicKey(byte[] p, MessageBuffer s)
+		{
+			CertificateHandle2 certificate = LocalCertificate;
+			byte[] encrypted = null;
+			if (certificate.cN() == 1)
+			{
+				encrypted = CipherFactory.k(GetRsaPublicParameters(certificate), p, false);
+				int length = encrypted.Length;
+				if (AtLeastTls10())
+				{
+					s.iR(length);
+				}
+				s.T(encrypted, encrypted.Length - length, length);
+			}
+			else
+			{
+				throw new MailException(278, "Public Key Encryption only supported with RSA certificates");
+			}
+		}
+
+		public byte[] DecryptPrivateKey(byte[] p)
+		{
+			CertificateHandle2 certificate = Certificate;
+			if (certificate.cN() == 1)
+			{
+				System.Security.Cryptography.RSAParameters rsaParameters = NeedsBigKeyPath() ? LoadDefaultRsaParameters() : GetRsaPrivateParameters(certificate);
+				return StripLeadingZero(CipherFactory.H(rsaParameters, p, false));
+			}
+			else
+			{
+				throw new MailException(278, "Public Key Encryption only supported with RSA certificates");
+			}
+		}
+
+		public async Task<bool> VerifySignatureAsync(byte[] p, byte[] s, string u)
+		{
+			return await VerifyWithCertificateAsync(LocalCertificate, p, s, u, IsPssAlgorithm((int)SignatureAlgorithm));
+		}
+
+		public async Task<bool> CheckSignatureAsync(byte[] p, byte[] s, string u, bool v)
+		{
+			return await VerifyWithCertificateAsync(LocalCertificate, p, s, u, v);
+		}
+
+		private async Task<bool> VerifyWithCertificateAsync(CertificateHandle2 p, byte[] s, byte[] u, string v, bool z)
+		{
+			if (p.cN() == 1)
+			{
+				FipsCryptoFacade verifier = new FipsCryptoFacade();
+				verifier.ImportRsaParameters(GetRsaPublicParameters(p));
+				return verifier.VerifyRsaSignature(u, s, v, z, v, -1, true);
+			}
+			else if (p.cN() == 3)
+			{
+				return CipherFactory.r(GetAsymmetricKey(p), u, s, v);
+			}
+			else if (p.cN() == 4)
+			{
+				return CipherFactory.y(GetAsymmetricKey(p), u, s, "");
+			}
+			else
+			{
+				return CipherFactory.r(GetDsaPublicParameters(p), u, s, v);
+			}
+		}
+
+		public async Task<byte[]> SignDataAsync(byte[] p)
+		{
+			CertificateHandle2 certificate = Certificate;
+
+			if (certificate.cN() == 1)
+
+			{
+				string hashName = "MD5SHA1";
+				if (HashIndex == 1) hashName = "SHA256";
+				if (HashIndex == 2) hashName = "SHA384";
+				if (IsTls13())
+				{
+					hashName = ProtocolConstants.r(VerifyAlgorithm);
+				}
+				FipsCryptoFacade signer = new FipsCryptoFacade();
+				System.Security.Cryptography.RSAParameters rsaParameters;
+				try
+				{
+					rsaParameters = GetRsaPrivateParameters(certificate);
+				}
+				catch (Exception)
+				{
+					rsaParameters = GetRsaPublicParameters(certificate);
+				}
+				if ((rsaParameters.D == null || rsaParameters.Modulus == null) && (!(rsaParameters.P != null && rsaParameters.Q != null) || rsaParameters.InverseQ == null))
+				{
+					try
+					{
+						IntPtr keyHandle = IntPtr.Zero;
+
+						if (Defaults.A() && certificate.cD() != IntPtr.Zero && (certificate.m() == 0 || certificate.m() == 1))
+						{
+							keyHandle = certificate.cD();
+							signer.LoadRsaFromHandle(keyHandle);
+						}
+						else
+						{
+							throw new System.Security.Cryptography.CryptographicException("Unable to sign data (No private keys)");
+						}
+					}
+					catch
+					{
+						throw new System.Security.Cryptography.CryptographicException("Unable to sign data (No private keys)");
+					}
+
+
+				}
+				else signer.ImportRsaParameters(rsaParameters);
+
+				byte[] signature = signer.SignRsaData(p, hashName, IsPssAlgorithm(VerifyAlgorithm), hashName, -1);
+				return signature;
+			}
+			else if (certificate.cN() == 3)
+			{
+				string hashName = "MD5SHA1";
+				if (HashIndex == 1) hashName = "SHA256";
+				if (HashIndex == 2) hashName = "SHA384";
+				if (IsTls13())
+				{
+					hashName = ProtocolConstants.r(VerifyAlgorithm);
+				}
+				EcPublicParams key = null;
+
+				try
+				{
+					key = (EcPublicParams)CertificateBuilder.ReadEcParameters(certificate, false);
+				}
+				catch (Exception)
+				{
+					key = (EcPublicParams)CertificateBuilder.ReadEcParameters(certificate, true);
+				}
+				if (!key.J())
+				{
+					IntPtr keyHandle = IntPtr.Zero;
+					try
+					{
+						if (Defaults.A() && certificate.cD() != IntPtr.Zero && (certificate.m() == 0 || certificate.m() == 1))
+						{
+							keyHandle = certificate.cD();
+							FipsCryptoFacade handleSigner = new FipsCryptoFacade();
+							handleSigner.LoadHmacFromHandle(keyHandle);
+							return handleSigner.ProcessCipherBlock(p, 1);
+						}
+						else
+						{
+							throw new System.Security.Cryptography.CryptographicException("Unable to sign data (No private keys)");
+						}
+					}
+					catch
+					{
+						throw new System.Security.Cryptography.CryptographicException("Unable to sign data (No private keys)");
+					}
+				}
+
+				return CipherFactory.n(key, p, hashName, false, null, 0, true);
+			}
+			else if (IsTls13() && certificate.cN() == 4)
+			{
+				return CipherFactory.G(GetAsymmetricKey(certificate), p, "");
+			}
+			else
+			{
+				byte[] signature = CipherFactory.d(GetDsaPrivateParameters(certificate), p, "SHA1");
+				byte[] first = new byte[20];
+				byte[] second = new byte[signature.Length - first.Length];
+				Array.Copy(signature, 0, first, 0, first.Length);
+				Array.Copy(signature, first.Length, second, 0, second.Length);
+				return CipherFactory.to(first, second);
+			}
+		}
+
+		private System.Security.Cryptography.RSAParameters GetRsaPrivateParameters(CertificateHandle2 p)
+		{
+			if (p == null) throw new MailException(278, "Have no Certificate to get private keys from");
+			System.Security.Cryptography.RSAParameters rsaParameters;
+			rsaParameters = new System.Security.Cryptography.RSAParameters();
+
+			IItemProvider provider = (IItemProvider)p.cw();
+			rsaParameters.Modulus = ToUnsignedBytes(provider.w());
+			rsaParameters.D = ToUnsignedBytes(provider.i());
+			if (provider is IItemAccessor)
+			{
+				IItemAccessor accessor = (IItemAccessor)provider;
+				rsaParameters.Exponent = ToUnsignedBytes(accessor.R());
+				rsaParameters.P = ToUnsignedBytes(accessor.A());
+				rsaParameters.Q = ToUnsignedBytes(accessor.s());
+				rsaParameters.DP = ToUnsignedBytes(accessor.j());
+				rsaParameters.DQ = ToUnsignedBytes(accessor.d());
+				rsaParameters.InverseQ = ToUnsignedBytes(accessor.z());
+			}
+			return rsaParameters;
+		}
+
+		private System.Security.Cryptography.RSAParameters GetRsaPublicParameters(CertificateHandle2 p)
+		{
+			if (p != null && p.cN() == 1)
+			{
+				if (hasPeerRsaKey) return peerRsaKey;
+				IEntryProvider entry = (IEntryProvider)p.ct();
+				System.Security.Cryptography.RSAParameters rsaParameters;
+				rsaParameters = new System.Security.Cryptography.RSAParameters();
+				if (entry != null)
+				{
+					rsaParameters.Modulus = ToUnsignedBytes(entry.w());
+					rsaParameters.Exponent = ToUnsignedBytes(entry.E());
+				}
+				return rsaParameters;
+			}
+			else
+			{
+				throw new MailException(278, "No RSA Public Key Available");
+			}
+		}
+
+		private System.Security.Cryptography.DSAParameters GetDsaPrivateParameters(CertificateHandle2 p)
+		{
+			if (p == null)
+			{
+				throw new MailException(278, "Have no Certificate to get private keys from");
+			}
+			IContainerProvider container = (IContainerProvider)p.cw();
+			System.Security.Cryptography.DSAParameters dsaParameters;
+			dsaParameters = new System.Security.Cryptography.DSAParameters();
+			IRequestBuilder domain = null;
+			if (container != null)
+			{
+				dsaParameters.X = ToUnsignedBytes(container.OC());
+				domain = container.Ob();
+			}
+			if (domain != null)
+			{
+				dsaParameters.P = ToUnsignedBytes(domain.Ot());
+				dsaParameters.G = ToUnsignedBytes(domain.Og());
+				dsaParameters.Q = ToUnsignedBytes(domain.OO());
+			}
+			return dsaParameters;
+		}
+
+		private System.Security.Cryptography.DSAParameters GetDsaPublicParameters(CertificateHandle2 p)
+		{
+			if (p != null && p.cN() == 2)
+			{
+				IRequestSource source = (IRequestSource)p.ct();
+				if (source != null)
+				{
+					System.Security.Cryptography.DSAParameters dsaParameters;
+					dsaParameters = new System.Security.Cryptography.DSAParameters();
+					IRequestBuilder domain = null;
+					if (source != null)
+					{
+						dsaParameters.Y = ToUnsignedBytes(source.Oq());
+						domain = source.Ob();
+					}
+					if (domain != null)
+					{
+						dsaParameters.P = ToUnsignedBytes(domain.Ot());
+						dsaParameters.G = ToUnsignedBytes(domain.Og());
+						dsaParameters.Q = ToUnsignedBytes(domain.OO());
+					}
+					return dsaParameters;
+				}
+			}
+			throw new MailException(278, "No DSA Public Key Available");
+		}
+
+		private EcPublicParams GetAsymmetricKey(CertificateHandle2 p)
+		{
+			if (p.cN() == 4)
+				return (EcPublicParams)CertificateBuilder.GetEdParameters(p);
+			else
+				return (EcPublicParams)CertificateBuilder.GetEcParameters(p);
+		}
+
+		private byte[] ToUnsignedBytes(BigNumber p)
+		{
+			if (p == null)
+			{
+				return null;
+			}
+			else
+				return StripLeadingZero(new BigNumber(1, p.K()).K());
+		}
+
+		public static byte[] StripLeadingZero(byte[] p)
+		{
+			if (p[0] == 0)
+			{
+				byte[] stripped = new byte[p.Length - 1];
+				Array.Copy(p, 1, stripped, 0, stripped.Length);
+				return stripped;
+			}
+			else return p;
+		}
+
+		private bool IsPssAlgorithm(int p)
+		{
+			return IsTls13() ? ((p == 2052 || p == 2053 || p == 2054)) : false;
+		}
+	}
+}

@@ -1,0 +1,5 @@
+namespace BlobStorage {
+	sealed class EncodingOptions {
+		public bool enabled = false;
+	}
+}

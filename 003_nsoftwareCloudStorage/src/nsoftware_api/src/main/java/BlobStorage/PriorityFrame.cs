@@ -1,0 +1,22 @@
+namespace BlobStorage {
+	sealed class PriorityFrame : Http2Frame2 {
+		private int streamDependency = 0;
+		private int weight = 0;
+
+		public override byte[] Serialize() {
+			MessageBuffer buffer = new MessageBuffer();
+			buffer.iY(streamDependency);
+			buffer.ii((byte)weight);
+			SetFlags(2);
+			SetPayload(buffer.e());
+			return base.Serialize();
+		}
+
+		public override void Deserialize(byte[] data) {
+			base.Deserialize(data);
+			MessageBuffer buffer = new MessageBuffer(Payload());
+			streamDependency = buffer.tj();
+			weight = buffer.S() & 255;
+		}
+	}
+}

@@ -1,0 +1,80 @@
+using System;
+
+using System.Net.Sockets;
+
+
+namespace BlobStorage
+{
+	internal sealed class HttpSession : SessionBase { 
+
+		private AuthClient owner = null;
+
+		private bool enabled = false;
+
+		private TextBuffer3 requestBuffer = new TextBuffer3();
+
+		public HttpSession(AuthClient c, object d) : base(c, d) {
+			owner = c;
+			SetConnectPending(true);
+			dN(65536);
+		}
+
+
+		public void SetEnabled(bool c) {
+			this.enabled = c;
+		}
+
+
+		public bool IsEnabled() {
+			return this.enabled;
+		}
+
+		public async System.Threading.Tasks.Task ConnectAsync(string path, int port) {
+			await this.LoadAsync();
+			this.ResetSession();
+			if (!StringUtil.PU(path)) {
+				this.SetLocalHost(path);
+			}
+			this.y(true);
+			await this.StartListeningAsync(true);
+			await this.Rs(true);
+		}
+
+		public async System.Threading.Tasks.Task LoadAsync() {
+			this.enabled = false;
+			await this.Rs(false);
+			await this.ConnectInternalAsync(false, false);
+			while (!this.IsClosed()) {
+				await this.owner.WaitForTimeoutAsync();
+				await this.PollAsync(20);
+			}
+			await this.StartListeningAsync(false);
+		}
+
+		protected internal override async System.Threading.Tasks.Task ReceiveAsync(string path, byte[] data, bool keepAlive) {
+			if (!(this.enabled && data.Length != 0)) {
+				return;
+			}
+			this.requestBuffer.T(data);
+			if (!keepAlive) {
+				return;
+			}
+			if (this.requestBuffer.TT("GET ")) {
+				if (!(this.requestBuffer.H() > 5 && this.requestBuffer.T(" ", 5) >= 0)) {
+					return;
+				}
+				this.requestBuffer.L(4, this.requestBuffer.TP(" "));
+				await this.owner.SendRequestAsync(path, this.requestBuffer.T());
+			}
+			this.requestBuffer.L();
+		}
+
+		protected internal override bool CanReceive() {
+			return true;
+		}
+
+		protected internal override void AllowAll(string c, int d, bool[] e) {
+			e[0] = true;
+		}
+	}
+}

@@ -1,0 +1,327 @@
+using System;
+
+namespace ZenneTo {
+    class VmwareCenter {
+
+        internal static void InitializeRun() {
+            AbortManager.ResetAbortFile();
+        }
+
+        internal static void WriteInventoryTree2() {
+            if (GlobalVar._Datacenters != null) {
+                GlobalVar.LogController.WriteInfo("DATACENTERS", "Count", GlobalVar._Datacenters.Count.ToString());
+                int dc = 1;
+                foreach (MyDatacenter _dc in GlobalVar._Datacenters) {
+                    GlobalVar.LogController.WriteInfo("DataCenters", "DC" + dc.ToString(), _dc._name);
+                    dc++;
+                    GlobalVar.LogController.WriteInfo(_dc._name, "HostsCount", _dc._computerResource.Count.ToString());
+                    int cmpr = 1;
+                    foreach (MyComputerResource _cmpr in _dc._computerResource) {
+                        GlobalVar.LogController.WriteInfo(_dc._name, "HO" + cmpr.ToString(), _cmpr._name);
+                        GlobalVar.LogController.WriteInfo(_dc._name + "|" + _cmpr._name, "Cluster", _cmpr._cluster.ToString());
+                        GlobalVar.LogController.WriteInfo(_dc._name + "|" + _cmpr._name, "NumHosts", _cmpr._summary.numHosts.ToString());
+                        GlobalVar.LogController.WriteInfo(_dc._name + "|" + _cmpr._name, "TotalCpu", _cmpr._summary.totalCpu.ToString());
+                        GlobalVar.LogController.WriteInfo(_dc._name + "|" + _cmpr._name, "NumCpuCores", _cmpr._summary.numCpuCores.ToString());
+                        GlobalVar.LogController.WriteInfo(_dc._name + "|" + _cmpr._name, "NumCpuThreads", _cmpr._summary.numCpuThreads.ToString());
+                        GlobalVar.LogController.WriteInfo(_dc._name + "|" + _cmpr._name, "TotalMemory", _cmpr._summary.totalMemory.ToString());
+                        GlobalVar.LogController.WriteInfo(_dc._name + "|" + _cmpr._name, "OverallStatus", _cmpr._summary.overallStatus.ToString());
+
+                        int cro = 1;
+                        foreach (MyHostInfo crohost in _cmpr._hosts) {
+                            GlobalVar.LogController.WriteInfo(_dc._name + "|" + _cmpr._name, "HO" + cro.ToString(), crohost._name);
+                            for (int i = 0; i < crohost._ip.Length; i++) {
+                                GlobalVar.LogController.WriteInfo(_dc._name + "|" + _cmpr._name + ":" + crohost._name, "IP" + (i + 1).ToString(), crohost._ip[i].ipAddress);
+                            }
+                            GlobalVar.LogController.WriteInfo(_dc._name + "|" + _cmpr._name + ":" + crohost._name, "PowerState", crohost._runtimeInfo.powerState.ToString());
+                            GlobalVar.LogController.WriteInfo(_dc._name + "|" + _cmpr._name + ":" + crohost._name, "ConnectionState", crohost._runtimeInfo.connectionState.ToString());
+                            GlobalVar.LogController.WriteInfo(_dc._name + "|" + _cmpr._name + ":" + crohost._name, "OveralStatus", crohost._status.ToString());
+                            GlobalVar.LogController.WriteInfo(_dc._name + "|" + _cmpr._name + ":" + crohost._name, "CPUModel", crohost._hardwareInfo.cpuModel.ToString());
+                            GlobalVar.LogController.WriteInfo(_dc._name + "|" + _cmpr._name + ":" + crohost._name, "CPUMhz", crohost._hardwareInfo.cpuMhz.ToString());
+                            GlobalVar.LogController.WriteInfo(_dc._name + "|" + _cmpr._name + ":" + crohost._name, "MemorySize", crohost._hardwareInfo.memorySize.ToString());
+                            GlobalVar.LogController.WriteInfo(_dc._name + "|" + _cmpr._name + ":" + crohost._name, "HWVendor", crohost._hardwareInfo.vendor.ToString());
+                            GlobalVar.LogController.WriteInfo(_dc._name + "|" + _cmpr._name + ":" + crohost._name, "OSType", crohost._configSummary.product.osType);
+                            GlobalVar.LogController.WriteInfo(_dc._name + "|" + _cmpr._name + ":" + crohost._name, "APIType", crohost._configSummary.product.apiType.ToString());
+                            GlobalVar.LogController.WriteInfo(_dc._name + "|" + _cmpr._name + ":" + crohost._name, "APIVersion", crohost._configSummary.product.apiVersion.ToString());
+                            GlobalVar.LogController.WriteInfo(_dc._name + "|" + _cmpr._name + ":" + crohost._name, "ProductFullName", crohost._configSummary.product.fullName.ToString());
+                            GlobalVar.LogController.WriteInfo(_dc._name + "|" + _cmpr._name + ":" + crohost._name, "ProductVendor", crohost._configSummary.product.vendor.ToString());
+                            GlobalVar.LogController.WriteInfo(_dc._name + "|" + _cmpr._name + ":" + crohost._name, "ProductLineId", crohost._configSummary.product.productLineId.ToString());
+                            GlobalVar.LogController.WriteInfo(_dc._name + "|" + _cmpr._name + ":" + crohost._name, "ProductVersion", crohost._configSummary.product.version.ToString());
+                            if (crohost._configInfo != null) {
+                                foreach (VMware.Vim.HostService serv in crohost._configInfo.service.service) {
+                                    if (serv.key == "TSM-SSH") {
+                                        GlobalVar.LogController.WriteInfo(_dc._name + "|" + _cmpr._name + ":" + crohost._name, "service:" + serv.key, serv.running.ToString());
+                                    }
+                                }
+                            }
+                            cro++;
+                        }
+
+                        int dsc = 1;
+                        foreach (MyDataStoreInfo dsh in _cmpr._Datastores) {
+                            GlobalVar.LogController.WriteInfo(_dc._name + "|" + _cmpr._name, "DS" + dsc.ToString(), dsh._name);
+                            GlobalVar.LogController.WriteInfo(_dc._name + "|" + _cmpr._name + "|" + dsh._name, "Capacity", dsh._dataStoreSummary.capacity.ToString());
+                            GlobalVar.LogController.WriteInfo(_dc._name + "|" + _cmpr._name + "|" + dsh._name, "FreeSpace", dsh._dataStoreSummary.freeSpace.ToString());
+                            GlobalVar.LogController.WriteInfo(_dc._name + "|" + _cmpr._name + "|" + dsh._name, "Type", dsh._dataStoreSummary.type.ToString());
+                            GlobalVar.LogController.WriteInfo(_dc._name + "|" + _cmpr._name + "|" + dsh._name, "Accessible", dsh._dataStoreSummary.accessible.ToString());
+                            GlobalVar.LogController.WriteInfo(_dc._name + "|" + _cmpr._name + "|" + dsh._name, "VMCount", dsh._virtualMachineInfo.Count.ToString());
+                            Utilities.PrintDatastoreTreeFolder(_dc._name + "|" + _cmpr._name + "|" + dsh._name, dsh._dataStoreFolders);
+                            int dvmc = 1; //vm counter
+                            foreach (MyVirtualMachineInfo dvm in dsh._virtualMachineInfo) {
+                                GlobalVar.LogController.WriteInfo(_dc._name + "|" + _cmpr._name + "|" + dsh._name, "VM" + dvmc.ToString(), dvm._virtualMachineConfigInfo.name.ToString());
+                                GlobalVar.LogController.WriteInfo(_dc._name + "|" + _cmpr._name + "|" + dsh._name + "|" + dvm._virtualMachineConfigInfo.name, "PowerState", dvm._summary.runtime.powerState.ToString());
+                                GlobalVar.LogController.WriteInfo(_dc._name + "|" + _cmpr._name + "|" + dsh._name + "|" + dvm._virtualMachineConfigInfo.name, "Version", dvm._virtualMachineConfigInfo.version);
+                                GlobalVar.LogController.WriteInfo(_dc._name + "|" + _cmpr._name + "|" + dsh._name + "|" + dvm._virtualMachineConfigInfo.name, "DiskCount", dvm._summary.config.numVirtualDisks.ToString());
+                                GlobalVar.LogController.WriteInfo(_dc._name + "|" + _cmpr._name + "|" + dsh._name + "|" + dvm._virtualMachineConfigInfo.name, "Memory", dvm._virtualMachineConfigInfo.hardware.memoryMB.ToString());
+                                GlobalVar.LogController.WriteInfo(_dc._name + "|" + _cmpr._name + "|" + dsh._name + "|" + dvm._virtualMachineConfigInfo.name, "CPU", dvm._virtualMachineConfigInfo.hardware.numCPU.ToString());
+                                GlobalVar.LogController.WriteInfo(_dc._name + "|" + _cmpr._name + "|" + dsh._name + "|" + dvm._virtualMachineConfigInfo.name, "OS", dvm._summary.config.guestFullName);
+                                GlobalVar.LogController.WriteInfo(_dc._name + "|" + _cmpr._name + "|" + dsh._name + "|" + dvm._virtualMachineConfigInfo.name, "MoRef", dvm._virtualMachineMoRef);
+                                GlobalVar.LogController.WriteInfo(_dc._name + "|" + _cmpr._name + "|" + dsh._name + "|" + dvm._virtualMachineConfigInfo.name, "ChangeTrackingSupported", dvm._capability.changeTrackingSupported.ToString());
+                                GlobalVar.LogController.WriteInfo(_dc._name + "|" + _cmpr._name + "|" + dsh._name + "|" + dvm._virtualMachineConfigInfo.name, "ChangeTrackingEnabled", dvm._virtualMachineConfigInfo.changeTrackingEnabled.ToString());
+                                GlobalVar.LogController.WriteInfo(_dc._name + "|" + _cmpr._name + "|" + dsh._name + "|" + dvm._virtualMachineConfigInfo.name, "HasSnapshot", dvm._hasSnapshot.ToString());
+
+                                try {
+                                    GlobalVar.LogController.WriteInfo(_dc._name + "|" + _cmpr._name + "|" + dsh._name + "|" + dvm._virtualMachineConfigInfo.name, "IpAddress", dvm._summary.guest.ipAddress.ToString());
+                                } catch { }
+                                try {
+                                    GlobalVar.LogController.WriteInfo(_dc._name + "|" + _cmpr._name + "|" + dsh._name + "|" + dvm._virtualMachineConfigInfo.name, "ToolsVersion", dvm._guestinfo.toolsVersion);
+                                } catch {
+                                    GlobalVar.LogController.WriteInfo(_dc._name + "|" + _cmpr._name + "|" + dsh._name + "|" + dvm._virtualMachineConfigInfo.name, "ToolsVersion", "None");
+                                }
+                                int did = 1;
+                                foreach (VMware.Vim.VirtualDevice devd in dvm._virtualMachineConfigInfo.hardware.device) {
+                                    if (devd is VMware.Vim.VirtualDisk) {
+                                        string mode = "";
+                                        string file = "";
+                                        string unitn = ((VMware.Vim.VirtualDevice)(((VMware.Vim.VirtualDisk)devd) as VMware.Vim.VirtualDisk)).key.ToString();
+                                        long capKB = ((VMware.Vim.VirtualDisk)devd as VMware.Vim.VirtualDisk).capacityInKB;
+                                        long spkb = 0;
+
+                                        if (devd.backing is VMware.Vim.VirtualDeviceFileBackingInfo) {
+                                            file = ((VMware.Vim.VirtualDeviceFileBackingInfo)devd.backing).fileName;
+                                            if (devd.backing is VMware.Vim.VirtualDiskFlatVer1BackingInfo) {
+                                                mode = ((VMware.Vim.VirtualDiskFlatVer1BackingInfo)devd.backing).diskMode;
+                                            }
+                                            if (devd.backing is VMware.Vim.VirtualDiskFlatVer2BackingInfo) {
+                                                mode = ((VMware.Vim.VirtualDiskFlatVer2BackingInfo)devd.backing).diskMode;
+                                            }
+                                            if (devd.backing is VMware.Vim.VirtualDiskRawDiskMappingVer1BackingInfo) {
+                                                mode = ((VMware.Vim.VirtualDiskRawDiskMappingVer1BackingInfo)devd.backing).diskMode;
+                                            }
+                                            if (devd.backing is VMware.Vim.VirtualDiskSeSparseBackingInfo) {
+                                                mode = ((VMware.Vim.VirtualDiskSeSparseBackingInfo)devd.backing).diskMode;
+                                            }
+                                            if (devd.backing is VMware.Vim.VirtualDiskSparseVer1BackingInfo) {
+                                                mode = ((VMware.Vim.VirtualDiskSparseVer1BackingInfo)devd.backing).diskMode;
+                                                spkb = ((VMware.Vim.VirtualDiskSparseVer1BackingInfo)devd.backing).spaceUsedInKB;
+                                            }
+                                            if (devd.backing is VMware.Vim.VirtualDiskSparseVer2BackingInfo) {
+                                                mode = ((VMware.Vim.VirtualDiskSparseVer2BackingInfo)devd.backing).diskMode;
+                                                spkb = ((VMware.Vim.VirtualDiskSparseVer2BackingInfo)devd.backing).spaceUsedInKB;
+                                            }
+                                        }
+                                        if (unitn != "") {
+                                            GlobalVar.LogController.WriteInfo(_dc._name + "|" + _cmpr._name + "|" + dsh._name + "|" + dvm._virtualMachineConfigInfo.name, "DISK" + did.ToString(), unitn + "|" + file + "|" + mode + "|" + capKB.ToString() + "|" + spkb.ToString());
+                                            did++;
+                                        }
+                                    }
+                                }
+                                dvmc++;
+                            }
+                            dsc++;
+                        }
+                        cmpr++;
+                    }
+                }
+            } else {
+                GlobalVar.LogController.WriteInfo("DATACENTERS", "Count", "0");
+            }
+        }
+
+        internal static void writeInventoryTree() {
+            if (GlobalVar._DataCenters != null) {
+                GlobalVar.LogController.WriteInfo("DATACENTERS", "Count", GlobalVar._DataCenters.Count.ToString());
+                for (int dc = 0; dc < GlobalVar._DataCenters.Count; dc++) {
+                    GlobalVar.LogController.WriteInfo("DATACENTERS", "DC" + (dc + 1).ToString(), GlobalVar._DataCenters[dc]._name);
+                    GlobalVar.LogController.WriteInfo(GlobalVar._DataCenters[dc]._name, "HostsCount", GlobalVar._DataCenters[dc]._hosts.Count.ToString());
+                    for (int ho = 0; ho < GlobalVar._DataCenters[dc]._hosts.Count; ho++) {
+                        GlobalVar.LogController.WriteInfo(GlobalVar._DataCenters[dc]._name, "HO" + (ho + 1).ToString(), GlobalVar._DataCenters[dc]._hosts[ho]._name);
+                        for (int i = 0; i < GlobalVar._DataCenters[dc]._hosts[ho]._ip.Length; i++) {
+                            GlobalVar.LogController.WriteInfo(GlobalVar._DataCenters[dc]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._name, "IP" + (i + 1).ToString(), GlobalVar._DataCenters[dc]._hosts[ho]._ip[i].ipAddress);
+                        }
+                        GlobalVar.LogController.WriteInfo(GlobalVar._DataCenters[dc]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._name, "PowerState", GlobalVar._DataCenters[dc]._hosts[ho]._runtimeInfo.powerState.ToString());
+                        GlobalVar.LogController.WriteInfo(GlobalVar._DataCenters[dc]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._name, "ConnectionState", GlobalVar._DataCenters[dc]._hosts[ho]._runtimeInfo.connectionState.ToString());
+                        GlobalVar.LogController.WriteInfo(GlobalVar._DataCenters[dc]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._name, "OveralStatus", GlobalVar._DataCenters[dc]._hosts[ho]._status.ToString());
+                        GlobalVar.LogController.WriteInfo(GlobalVar._DataCenters[dc]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._name, "CPUModel", GlobalVar._DataCenters[dc]._hosts[ho]._hardwareInfo.cpuModel.ToString());
+                        GlobalVar.LogController.WriteInfo(GlobalVar._DataCenters[dc]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._name, "CPUMhz", GlobalVar._DataCenters[dc]._hosts[ho]._hardwareInfo.cpuMhz.ToString());
+                        GlobalVar.LogController.WriteInfo(GlobalVar._DataCenters[dc]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._name, "MemorySize", GlobalVar._DataCenters[dc]._hosts[ho]._hardwareInfo.memorySize.ToString());
+                        GlobalVar.LogController.WriteInfo(GlobalVar._DataCenters[dc]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._name, "HWVendor", GlobalVar._DataCenters[dc]._hosts[ho]._hardwareInfo.vendor.ToString());
+                        GlobalVar.LogController.WriteInfo(GlobalVar._DataCenters[dc]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._name, "OSType", GlobalVar._DataCenters[dc]._hosts[ho]._configSummary.product.osType);
+                        GlobalVar.LogController.WriteInfo(GlobalVar._DataCenters[dc]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._name, "APIType", GlobalVar._DataCenters[dc]._hosts[ho]._configSummary.product.apiType.ToString());
+                        GlobalVar.LogController.WriteInfo(GlobalVar._DataCenters[dc]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._name, "APIVersion", GlobalVar._DataCenters[dc]._hosts[ho]._configSummary.product.apiVersion.ToString());
+                        GlobalVar.LogController.WriteInfo(GlobalVar._DataCenters[dc]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._name, "ProductFullName", GlobalVar._DataCenters[dc]._hosts[ho]._configSummary.product.fullName.ToString());
+                        GlobalVar.LogController.WriteInfo(GlobalVar._DataCenters[dc]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._name, "ProductVendor", GlobalVar._DataCenters[dc]._hosts[ho]._configSummary.product.vendor.ToString());
+                        GlobalVar.LogController.WriteInfo(GlobalVar._DataCenters[dc]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._name, "ProductLineId", GlobalVar._DataCenters[dc]._hosts[ho]._configSummary.product.productLineId.ToString());
+                        GlobalVar.LogController.WriteInfo(GlobalVar._DataCenters[dc]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._name, "ProductVersion", GlobalVar._DataCenters[dc]._hosts[ho]._configSummary.product.version.ToString());
+
+                        GlobalVar.LogController.WriteInfo(GlobalVar._DataCenters[dc]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._name, "DataStoresCount", GlobalVar._DataCenters[dc]._hosts[ho]._Datastores.Count.ToString());
+                        for (int ds = 0; ds < GlobalVar._DataCenters[dc]._hosts[ho]._Datastores.Count; ds++) {
+                            GlobalVar.LogController.WriteInfo(GlobalVar._DataCenters[dc]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._name, "DS" + (ds + 1).ToString(), GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._name);
+                            GlobalVar.LogController.WriteInfo(GlobalVar._DataCenters[dc]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._name, "Capacity", GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._dataStoreSummary.capacity.ToString());
+                            GlobalVar.LogController.WriteInfo(GlobalVar._DataCenters[dc]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._name, "FreeSpace", GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._dataStoreSummary.freeSpace.ToString());
+                            GlobalVar.LogController.WriteInfo(GlobalVar._DataCenters[dc]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._name, "VMCount", GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._virtualMachineInfo.Count.ToString());
+                            for (int vm = 0; vm < GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._virtualMachineInfo.Count; vm++) {
+                                GlobalVar.LogController.WriteInfo(GlobalVar._DataCenters[dc]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._name, "VM" + (vm + 1).ToString(), GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._virtualMachineInfo[vm]._virtualMachineConfigInfo.name.ToString());
+                                GlobalVar.LogController.WriteInfo(GlobalVar._DataCenters[dc]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._virtualMachineInfo[vm]._virtualMachineConfigInfo.name, "PowerState", GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._virtualMachineInfo[vm]._summary.runtime.powerState.ToString());
+                                GlobalVar.LogController.WriteInfo(GlobalVar._DataCenters[dc]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._virtualMachineInfo[vm]._virtualMachineConfigInfo.name, "DiskCount", GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._virtualMachineInfo[vm]._summary.config.numVirtualDisks.ToString());
+                                GlobalVar.LogController.WriteInfo(GlobalVar._DataCenters[dc]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._virtualMachineInfo[vm]._virtualMachineConfigInfo.name, "Memory", GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._virtualMachineInfo[vm]._virtualMachineConfigInfo.hardware.memoryMB.ToString());
+                                GlobalVar.LogController.WriteInfo(GlobalVar._DataCenters[dc]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._virtualMachineInfo[vm]._virtualMachineConfigInfo.name, "CPU", GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._virtualMachineInfo[vm]._virtualMachineConfigInfo.hardware.numCPU.ToString());
+                                GlobalVar.LogController.WriteInfo(GlobalVar._DataCenters[dc]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._virtualMachineInfo[vm]._virtualMachineConfigInfo.name, "OS", GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._virtualMachineInfo[vm]._summary.config.guestFullName);
+                                GlobalVar.LogController.WriteInfo(GlobalVar._DataCenters[dc]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._virtualMachineInfo[vm]._virtualMachineConfigInfo.name, "MoRef", GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._virtualMachineInfo[vm]._virtualMachineMoRef);
+                                GlobalVar.LogController.WriteInfo(GlobalVar._DataCenters[dc]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._virtualMachineInfo[vm]._virtualMachineConfigInfo.name, "ChangeTrackingSupported", GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._virtualMachineInfo[vm]._capability.changeTrackingSupported.ToString());
+                                GlobalVar.LogController.WriteInfo(GlobalVar._DataCenters[dc]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._virtualMachineInfo[vm]._virtualMachineConfigInfo.name, "ChangeTrackingEnabled", GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._virtualMachineInfo[vm]._virtualMachineConfigInfo.changeTrackingEnabled.ToString());
+                                GlobalVar.LogController.WriteInfo(GlobalVar._DataCenters[dc]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._virtualMachineInfo[vm]._virtualMachineConfigInfo.name, "HasSnapshot", GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._virtualMachineInfo[vm]._hasSnapshot.ToString());
+
+                                int d = 0;
+                                VMware.Vim.VirtualDevice[] dd = GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._virtualMachineInfo[vm]._virtualMachineConfigInfo.hardware.device;
+                                for (int i = 0; i < dd.Length; i++) {
+                                    if (dd[i] is VMware.Vim.VirtualDisk) {
+                                        string mode = "";
+                                        string file = "";
+                                        string unitn = ((VMware.Vim.VirtualDevice)(((VMware.Vim.VirtualDisk)dd[i]) as VMware.Vim.VirtualDisk)).key.ToString();
+                                        long capKB = ((VMware.Vim.VirtualDisk)dd[i] as VMware.Vim.VirtualDisk).capacityInKB;
+                                        long spkb = 0;
+
+                                        if (dd[i].backing is VMware.Vim.VirtualDeviceFileBackingInfo) {
+                                            file = ((VMware.Vim.VirtualDeviceFileBackingInfo)dd[i].backing).fileName;
+                                            if (dd[i].backing is VMware.Vim.VirtualDiskFlatVer1BackingInfo) {
+                                                mode = ((VMware.Vim.VirtualDiskFlatVer1BackingInfo)dd[i].backing).diskMode;
+                                            }
+                                            if (dd[i].backing is VMware.Vim.VirtualDiskFlatVer2BackingInfo) {
+                                                mode = ((VMware.Vim.VirtualDiskFlatVer2BackingInfo)dd[i].backing).diskMode;
+                                            }
+                                            if (dd[i].backing is VMware.Vim.VirtualDiskRawDiskMappingVer1BackingInfo) {
+                                                mode = ((VMware.Vim.VirtualDiskRawDiskMappingVer1BackingInfo)dd[i].backing).diskMode;
+                                            }
+                                            if (dd[i].backing is VMware.Vim.VirtualDiskSeSparseBackingInfo) {
+                                                mode = ((VMware.Vim.VirtualDiskSeSparseBackingInfo)dd[i].backing).diskMode;
+                                            }
+                                            if (dd[i].backing is VMware.Vim.VirtualDiskSparseVer1BackingInfo) {
+                                                mode = ((VMware.Vim.VirtualDiskSparseVer1BackingInfo)dd[i].backing).diskMode;
+                                                spkb = ((VMware.Vim.VirtualDiskSparseVer1BackingInfo)dd[i].backing).spaceUsedInKB;
+                                            }
+                                            if (dd[i].backing is VMware.Vim.VirtualDiskSparseVer2BackingInfo) {
+                                                mode = ((VMware.Vim.VirtualDiskSparseVer2BackingInfo)dd[i].backing).diskMode;
+                                                spkb = ((VMware.Vim.VirtualDiskSparseVer2BackingInfo)dd[i].backing).spaceUsedInKB;
+                                            }
+                                        }
+                                        if (unitn != "") {
+                                            d++;
+                                            GlobalVar.LogController.WriteInfo(GlobalVar._DataCenters[dc]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._virtualMachineInfo[vm]._virtualMachineConfigInfo.name, "DISK" + d.ToString()
+                                                    , unitn + "|" + file + "|" + mode + "|" + capKB.ToString() + "|" + spkb.ToString());
+                                        }
+                                    }
+                                }
+                            }
+                        }
+                    }
+                }
+            } else {
+                GlobalVar.LogController.WriteInfo("DATACENTERS", "Count", "0");
+            }
+        }
+
+        internal static void getDatastores() {
+            try {
+                InitializeRun();
+
+                GlobalVar.LogController.WriteLog("Starting connect and virtual machine list operation");
+
+                string vUrl = "https://" + CommandLine.Parameters.Host + "/sdk";
+                string vUsername = CommandLine.Parameters.Username;
+                string vPassword = CommandLine.Parameters.Password;
+
+                GlobalVar.LogController.WriteLog("VMware URL is \"" + vUrl + "\" and username \"" + vUsername + "\"");
+
+                // Connect
+                GlobalVar.LogController.SetStatus("C");
+                GlobalVar.LogController.WriteLog("Connecting to VMware's web service");
+
+                string vKey;
+                string error = "";
+                VMware.Vim.VimService VimService = VmwareAccess.Connect(vUrl, vUsername, vPassword, out vKey, out error);
+
+                if (error != "") {
+                    GlobalVar.LogController.WriteLog("Error during connecting to target Host");
+                    GlobalVar.LogController.WriteError("CONFAIL", error);
+                } else {
+                    GlobalVar.LogController.WriteLog("Connected!");
+
+                    // Retrieve virtual machine
+                    GlobalVar.LogController.SetStatus("L");
+
+                    if (VmwareAccess.getDataStoresFromService(VimService)) {
+                        writeInventoryTree();
+                    } else {
+                        GlobalVar.LogController.WriteError("CMDFLIS", "Error listing datastores ");
+                    }
+                    VmwareAccess.Disconnect(VimService);
+                    GlobalVar.LogController.WriteLog("Disconnected from VMware");
+                }
+            } catch (Exception Ex) {
+                string details = Ex.Message;
+                if (Ex.InnerException != null) {
+                    details = details + " Details: " + Ex.InnerException.Message;
+                }
+                GlobalVar.LogController.WriteError("EXPERR", details);
+                GlobalVar.LogController.WriteLog("ERROR: " + details);
+            }
+        }
+
+        internal static void getInventory() {
+            try {
+                InitializeRun();
+
+                GlobalVar.LogController.WriteLog("Starting connect and virtual machine list operation");
+
+                string vUrl = "https://" + CommandLine.Parameters.Host + "/sdk";
+                string vUsername = CommandLine.Parameters.Username;
+                string vPassword = CommandLine.Parameters.Password;
+
+                GlobalVar.LogController.WriteLog("VMware URL is \"" + vUrl + "\" and username \"" + vUsername + "\"");
+
+                // Connect
+                GlobalVar.LogController.SetStatus("C");
+                GlobalVar.LogController.WriteLog("Connecting to VMware's web service");
+
+                string vKey;
+                string error = "";
+                VMware.Vim.VimService VimService = VmwareAccess.Connect(vUrl, vUsername, vPassword, out vKey, out error);
+
+                if (error != "") {
+                    GlobalVar.LogController.WriteLog("Error during connecting to target Host");
+                    GlobalVar.LogController.WriteError("CONFAIL", error);
+                } else {
+                    GlobalVar.LogController.WriteLog("Connected!");
+
+                    // Retrieve virtual machine
+                    GlobalVar.LogController.SetStatus("L");
+
+                    if (VmwareAccess.getFullInventoryFromService2(VimService, false)) {
+                        WriteInventoryTree2();
+                    } else {
+                        GlobalVar.LogController.WriteError("CMDFLIS", "Error listing inventory");
+                    }
+                    VmwareAccess.Disconnect(VimService);
+                    GlobalVar.LogController.WriteLog("Disconnected from VMware");
+                }
+            } catch (Exception Ex) {
+                string details = Ex.Message;
+                if (Ex.InnerException != null) {
+                    details = details + " Details: " + Ex.InnerException.Message;
+                }
+                GlobalVar.LogController.WriteError("EXPERR", details);
+                GlobalVar.LogController.WriteLog("ERROR: " + details);
+            }
+        }
+    }
+}
