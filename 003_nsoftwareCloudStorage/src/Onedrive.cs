@@ -5,7 +5,7 @@ using BlobStorage;
 
   [DefaultEvent("OnTransfer")]
   [LicenseProvider(typeof(nsoftware.CloudStorage.OnedriveExtraValues))]
-  public class Onedrive : System.ComponentModel.Component, IDriveListEventsV2, ITransferBaseEvents, ILicensedComponent {
+  public class Onedrive : System.ComponentModel.Component, IDriveListEventsV2, IBaseTransferEvents, ISslEvents {
     OneDriveClient obj;
     object syncObj;
 

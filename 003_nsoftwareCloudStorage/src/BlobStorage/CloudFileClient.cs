@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 namespace BlobStorage {
-  internal sealed partial class CloudFileClient : ITimeoutSettings, IDirListEvents, ILicensedComponent 
+  internal sealed partial class CloudFileClient : ITimeoutSettings, IDirListEvents, ISslEvents 
   {
     private bool transferEventOnly;
     private int timeout;

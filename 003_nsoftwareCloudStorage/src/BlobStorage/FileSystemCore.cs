@@ -11,7 +11,7 @@ namespace BlobStorage
 	* Resources can be addressed by their path or by their identifier ("id:").
 	* The list methods make it easy to determine the identifiers of a folder's contents.
 	*/
-	internal class FileSystemCore : JsonNodeBase, ISharedLinkListEvents, ITransferBaseEvents, ILicensedComponent
+	internal class FileSystemCore : JsonNodeBase, ISharedLinkListEvents, IBaseTransferEvents, ISslEvents
 	{
 		private bool allowCopySharedFolders = false;
 		private bool allowFolderDownloads;

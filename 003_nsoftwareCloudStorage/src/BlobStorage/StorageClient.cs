@@ -2,7 +2,7 @@ using System;
 
 namespace BlobStorage
 {
-    class StorageClient : JsonNodeBase, IFileListEvents, ITransferBaseEvents, ILicensedComponent
+    class StorageClient : JsonNodeBase, IFileListEvents, IBaseTransferEvents, ISslEvents
 	{
 		AccountInfo3 account = new AccountInfo3();
 		ObjectList2 appKeys = new ObjectList2();

@@ -5,7 +5,7 @@ namespace BlobStorage
   /// <summary>
   /// Quic TLS state class.
   /// </summary>
-  internal sealed class TlsHandler : IDataSink, ILicensedComponent, ITlsEvents 
+  internal sealed class TlsHandler : IDataSink, ISslEvents, ITlsEvents 
   {
     private bool isWin32 = true;
 

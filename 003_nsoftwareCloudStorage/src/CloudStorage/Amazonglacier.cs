@@ -8,7 +8,7 @@ namespace nsoftware.CloudStorage {
 	/// </summary>
 	[DefaultEvent("OnVaultList")]
 	[LicenseProviderAttribute(typeof(AmazonglacierExtraValues))]
-	public class Amazonglacier : System.ComponentModel.Component, global::BlobStorage.IJobListEvents, global::BlobStorage.ITransferBaseEvents, global::BlobStorage.ILicensedComponent {
+	public class Amazonglacier : System.ComponentModel.Component, global::BlobStorage.IJobListEvents, global::BlobStorage.IBaseTransferEvents, global::BlobStorage.ISslEvents {
 
 		#region Runtime License and Initialization
 

@@ -696,7 +696,7 @@ namespace BlobStorage {
     }
 	}
 
-  internal sealed class AzureBlobEventSink : EventSinkBase, IBlobListEvents, ITransferBaseEvents, ILicensedComponent {
+  internal sealed class AzureBlobEventSink : EventSinkBase, IBlobListEvents, IBaseTransferEvents, ISslEvents {
     //Fields
     private AzureBlobFolder folder = null;
 
@@ -759,7 +759,7 @@ namespace BlobStorage {
     }
   }
 
-  internal sealed class ShareEventSink : EventSinkBase, IShareListEvents, ITransferBaseEvents, ILicensedComponent {
+  internal sealed class ShareEventSink : EventSinkBase, IShareListEvents, IBaseTransferEvents, ISslEvents {
     //Fields
     private AzureFileFolder folder = null;
 
@@ -787,7 +787,7 @@ namespace BlobStorage {
     }
   }
 
-  internal sealed class BucketEventSink : EventSinkBase, IFileListEvents, ITransferBaseEvents, ILicensedComponent {
+  internal sealed class BucketEventSink : EventSinkBase, IFileListEvents, IBaseTransferEvents, ISslEvents {
     //Fields
     private BucketFolder folder = null;
 
@@ -839,7 +839,7 @@ namespace BlobStorage {
 #pragma warning restore 1591
   }
 
-  internal sealed class FileEventSink : EventSinkBase, IMetadataListEvents, ITransferBaseEvents, ILicensedComponent {
+  internal sealed class FileEventSink : EventSinkBase, IMetadataListEvents, IBaseTransferEvents, ISslEvents {
     //Fields
     private LocalCacheFileSystem cache = null;
 
@@ -866,7 +866,7 @@ namespace BlobStorage {
     }
   }
 
-  internal sealed class SharedLinkEventSink : EventSinkBase, ISharedLinkListEvents, ITransferBaseEvents, ILicensedComponent {
+  internal sealed class SharedLinkEventSink : EventSinkBase, ISharedLinkListEvents, IBaseTransferEvents, ISslEvents {
     //Fields
     private ForwardingFileSystem fileSystem = null;
 
@@ -893,7 +893,7 @@ namespace BlobStorage {
 #pragma warning restore 1591
   }
 
-  internal sealed class PermissionEventSink : EventSinkBase, IChangeListEvents, ITransferBaseEvents, ILicensedComponent {
+  internal sealed class PermissionEventSink : EventSinkBase, IChangeListEvents, IBaseTransferEvents, ISslEvents {
     //Fields
     private DriveFileSystem drive = null;
 
@@ -932,7 +932,7 @@ namespace BlobStorage {
 #pragma warning restore 1591
   }
 
-  internal sealed class ObjectEventSink : EventSinkBase, IResourceCountEventsV2, ITransferBaseEvents, ILicensedComponent {
+  internal sealed class ObjectEventSink : EventSinkBase, IResourceCountEventsV2, IBaseTransferEvents, ISslEvents {
     //Fields
     private HadoopFileSystem fileSystem = null;
 
@@ -955,7 +955,7 @@ namespace BlobStorage {
     }
   }
 
-  internal sealed class DriveEventSink : EventSinkBase, IDriveListEventsV2, ITransferBaseEvents, ILicensedComponent {
+  internal sealed class DriveEventSink : EventSinkBase, IDriveListEventsV2, IBaseTransferEvents, ISslEvents {
     //Fields
     private RemoteFileSystem fileSystem = null;
 

@@ -8,7 +8,7 @@ using BlobStorage;
 namespace nsoftware.CloudStorage {
   [DefaultEvent("OnTransfer")]
   [LicenseProvider(typeof(OauthExtraValues))]
-  public class Oauth : System.ComponentModel.Component, BlobStorage.IBrowserEvents, BlobStorage.ILicensedComponent {
+  public class Oauth : System.ComponentModel.Component, BlobStorage.IBrowserEvents, BlobStorage.ISslEvents {
     private static object httpCtx = null;
     private static readonly object licenseManagerLock = new object();
 

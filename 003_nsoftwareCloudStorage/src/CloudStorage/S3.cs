@@ -34,7 +34,7 @@ namespace nsoftware.CloudStorage {
 	#pragma warning restore CS3021
 	[System.ComponentModel.LicenseProvider(typeof(S3ExtraValues))]
 	[System.ComponentModel.DefaultEvent("OnTransfer")]
-	public partial class S3 : System.ComponentModel.Component, BlobStorage.IPartTransferEvents, BlobStorage.IBucketListEvents, BlobStorage.ITransferBaseEvents, ILicensedComponent  {
+	public partial class S3 : System.ComponentModel.Component, BlobStorage.IPartTransferEvents, BlobStorage.IBucketListEvents, BlobStorage.IBaseTransferEvents, ISslEvents  {
 		#region Shared
 		private object syncObj;
 		private static readonly object licenseManagerLock = new object();

@@ -18,7 +18,7 @@ namespace nsoftware.CloudStorage {
   /// </remarks>
   [System.ComponentModel.DefaultEvent("OnTransfer")]
   [LicenseProvider(typeof(nsoftware.CloudStorage.LinodeExtraValues))]
-  public partial class Linode : System.ComponentModel.Component, IStorageComponent, IPartTransferEvents, IBucketListEvents, ITransferBaseEvents, ILicensedComponent {
+  public partial class Linode : System.ComponentModel.Component, IStorageComponent, IPartTransferEvents, IBucketListEvents, IBaseTransferEvents, ISslEvents {
     #region Event Declarations
 
     /// <summary>

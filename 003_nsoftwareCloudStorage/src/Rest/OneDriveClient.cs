@@ -1,6 +1,6 @@
 using System;
 namespace BlobStorage {
-	internal class OneDriveClient : JsonNodeBase, IDriveListEventsV2, ITransferBaseEvents, ILicensedComponent {
+	internal class OneDriveClient : JsonNodeBase, IDriveListEventsV2, IBaseTransferEvents, ISslEvents {
 		private int listDrivesScope = 0;
 		private bool listSharedResources;
 		private int maxResults = -1;

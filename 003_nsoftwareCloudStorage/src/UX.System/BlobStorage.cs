@@ -1,7 +1,7 @@
 namespace BlobStorage {
 using System;
 #pragma warning disable 1591
-internal class BlobStorageClient: RequestBase, IBlobListEvents, ITransferBaseEvents, ILicensedComponent {private long appendedBlockCount;private bool autoAddBlocks;private bool encodeBlockIds;private bool includeSnapshots;private bool includeSoftDeleted;private
+internal class BlobStorageClient: RequestBase, IBlobListEvents, IBaseTransferEvents, ISslEvents {private long appendedBlockCount;private bool autoAddBlocks;private bool encodeBlockIds;private bool includeSnapshots;private bool includeSoftDeleted;private
 bool includeUncommittedBlobs;private int leaseBreakPeriod;private bool listWithMetadata;private int maxResults;private bool sendMetadata;private bool sendMetadataOnCopy;private bool sendMetadataOnPutBlockList;private bool sendMetadataOnSnapshot;private
 long simpleUploadLimit;private bool storePrefixList;private bool useHttps;private SharedKeySigner signer;private OAuthSettings2 oauth;private ObjectList2 signedIdentifiers=new ObjectList2();private ObjectList2 blobs=new ObjectList2();private
 ObjectList2 blocks=new ObjectList2();private ObjectList2 containers=new ObjectList2();private ObjectList2 metadata=new ObjectList2();private ObjectList2 pageRanges=new ObjectList2();private ObjectList2 queryParameters=new ObjectList2();private TextBuffer accessKey=

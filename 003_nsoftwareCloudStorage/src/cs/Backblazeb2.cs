@@ -78,7 +78,7 @@ namespace nsoftware.CloudStorage {
 	/// </remarks>
 	[DefaultEvent("OnTransfer")]
 	[LicenseProvider(typeof(Backblazeb2ExtraValues))]
-	public class Backblazeb2 : Component, BlobStorage.IFileListEvents, BlobStorage.ITransferBaseEvents, BlobStorage.ILicensedComponent {
+	public class Backblazeb2 : Component, BlobStorage.IFileListEvents, BlobStorage.IBaseTransferEvents, BlobStorage.ISslEvents {
 	[DefaultValue("Cloud Storage 2022 - www.vendor.example"), Description("Information about the component. Click to visit the product web page."), ParenthesizePropertyName(true), Editor("nsoftware.CloudStorage.AboutBackblazeb2TypeEditor, nsoftware.CloudStorage.Design, Version=22.0.0.0, Culture=neutral, PublicKeyToken=cdc168f89cffe9cf", "System.Drawing.Design.UITypeEditor, System.Drawing, Version=2.0.0.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a")]
 	public string About { get { return "Cloud Storage 2022 [Build 8669]"; } set {} }
 

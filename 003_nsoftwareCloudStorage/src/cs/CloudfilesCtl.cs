@@ -8,7 +8,7 @@ using System.Threading;
 namespace nsoftware.CloudStorage {
 	[DefaultEvent("OnTransfer")]
 	[LicenseProviderAttribute(typeof(CloudfilesExtraValues))]
-	public class Cloudfiles : System.ComponentModel.Component, IDirListEvents, ILicensedComponent {
+	public class Cloudfiles : System.ComponentModel.Component, IDirListEvents, ISslEvents {
 		private static readonly object licenseManagerLock = new object();
 		private static object httpCtx = null;
 

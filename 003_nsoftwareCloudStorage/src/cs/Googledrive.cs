@@ -17,7 +17,7 @@ namespace nsoftware.CloudStorage {
 /// </summary>
 [LicenseProvider(typeof(GoogledriveExtraValues))]
 [DefaultEvent("OnTransfer")]
-public class Googledrive : Component , BlobStorage.IChangeListEvents, BlobStorage.ITransferBaseEvents, BlobStorage.ILicensedComponent
+public class Googledrive : Component , BlobStorage.IChangeListEvents, BlobStorage.IBaseTransferEvents, BlobStorage.ISslEvents
 {
 private static readonly object licenseManagerLock = new object();
 	private BlobStorage.DriveClient obj;

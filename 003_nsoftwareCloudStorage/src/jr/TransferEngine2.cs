@@ -32,7 +32,7 @@ namespace BlobStorage
     protected internal int ProgressStep = 1;
     protected internal bool IgnoreRange = false;
     protected internal TextBuffer TempPath = new TextBuffer();
-    private ITransferBaseEvents events = null;
+    private IBaseTransferEvents events = null;
     protected internal IStreamAdapter DownloadStream = null;
     protected internal IStreamAdapter UploadStream = null;
     private int progressState = 0;
@@ -54,7 +54,7 @@ namespace BlobStorage
     /******* Constructor *******/
     public TransferEngine2(object owner, object context) : base(owner, context)
     {
-      if (owner is ITransferBaseEvents) events = (ITransferBaseEvents)owner;
+      if (owner is IBaseTransferEvents) events = (IBaseTransferEvents)owner;
       InitializeFields();
     }
 

@@ -32,7 +32,7 @@ namespace nsoftware.CloudStorage {
   /// </summary>
   [DefaultEvent("OnTransfer")]
   [LicenseProvider(typeof(HadoopdfsExtraValues))]
-  public class Hadoopdfs : System.ComponentModel.Component, IResourceCountEventsV2, ITransferBaseEvents, ILicensedComponent {
+  public class Hadoopdfs : System.ComponentModel.Component, IResourceCountEventsV2, IBaseTransferEvents, ISslEvents {
     static object licenseManagerLock = new object();
 
     WebHdfsClient obj;

@@ -2,7 +2,7 @@ using System;
 
 namespace BlobStorage {
 
-    internal class BoxApiClient2 : JsonNodeBase, IMetadataListEvents, ITransferBaseEvents, ILicensedComponent {
+    internal class BoxApiClient2 : JsonNodeBase, IMetadataListEvents, IBaseTransferEvents, ISslEvents {
 
         private int createLinkAccess;
         private bool createLinkAllowDownloads;

@@ -2,7 +2,7 @@ using System;
 
 namespace BlobStorage
 {
-    internal class FileStorageRequest : BlobStorage.RequestBase, BlobStorage.IShareListEvents, BlobStorage.ITransferBaseEvents, BlobStorage.ILicensedComponent
+    internal class FileStorageRequest : BlobStorage.RequestBase, BlobStorage.IShareListEvents, BlobStorage.IBaseTransferEvents, BlobStorage.ISslEvents
     {
         private ObjectList2 metadata = new ObjectList2();
         private ObjectList2 queryParams = new ObjectList2();

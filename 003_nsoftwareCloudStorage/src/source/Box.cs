@@ -207,7 +207,7 @@ namespace nsoftware.CloudStorage {
 
   [DefaultEvent("OnTransfer")]
   [LicenseProvider(typeof(BoxExtraValues))]
-  public class Box : System.ComponentModel.Component, BlobStorage.IMetadataListEvents, BlobStorage.ITransferBaseEvents, BlobStorage.ILicensedComponent {
+  public class Box : System.ComponentModel.Component, BlobStorage.IMetadataListEvents, BlobStorage.IBaseTransferEvents, BlobStorage.ISslEvents {
     public Box() : this((IContainer) null, (string) null) {}
     public Box(string rtk) : this((IContainer) null, rtk) {}
     public Box(IContainer container) : this(container, (string) null) {}

@@ -357,7 +357,7 @@ namespace nsoftware.CloudStorage {
 
   [LicenseProvider(typeof(AzureblobExtraValues))]
   [DefaultEvent("OnTransfer")]
-  public class Azureblob : System.ComponentModel.Component, BlobStorage.IBlobListEvents, BlobStorage.ITransferBaseEvents, BlobStorage.ILicensedComponent {
+  public class Azureblob : System.ComponentModel.Component, BlobStorage.IBlobListEvents, BlobStorage.IBaseTransferEvents, BlobStorage.ISslEvents {
     BlobStorage.BlobStorageClient obj;
     object syncObj;
 

@@ -7,7 +7,7 @@ using BlobStorage;
 namespace nsoftware.CloudStorage {
   [System.ComponentModel.LicenseProviderAttribute(typeof(DropboxExtraValues))]
   [DefaultEvent("OnTransfer")]
-  public class Dropbox : System.ComponentModel.Component, BlobStorage.ISharedLinkListEvents, BlobStorage.ITransferBaseEvents, BlobStorage.ILicensedComponent {
+  public class Dropbox : System.ComponentModel.Component, BlobStorage.ISharedLinkListEvents, BlobStorage.IBaseTransferEvents, BlobStorage.ISslEvents {
     private BlobStorage.FileSystemCore obj;
     private object syncObj;
 

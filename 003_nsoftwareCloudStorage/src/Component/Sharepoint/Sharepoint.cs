@@ -110,7 +110,7 @@ namespace nsoftware.CloudStorage{
 ///
 	[LicenseProviderAttribute(typeof(nsoftware.CloudStorage.SharepointExtraValues))]
 	[DefaultEvent("OnTransfer")]
-	public class Sharepoint : System.ComponentModel.Component, BlobStorage.ISiteListEventsV2 , BlobStorage.ITransferBaseEvents , BlobStorage.ILicensedComponent { 
+	public class Sharepoint : System.ComponentModel.Component, BlobStorage.ISiteListEventsV2 , BlobStorage.IBaseTransferEvents , BlobStorage.ISslEvents { 
 
 		private BlobStorage.CoreClient obj;
 		private System.ComponentModel.License lob;

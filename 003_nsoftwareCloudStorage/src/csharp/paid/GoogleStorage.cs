@@ -285,7 +285,7 @@ namespace nsoftware.CloudStorage {
 	/// </para></remarks>
 	[DefaultEvent("OnTransfer")]
 	[LicenseProvider(typeof(GooglestorageExtraValues))]
-	public partial class Googlestorage: Component, BlobStorage.IGooglestorageEvents, BlobStorage.IBucketListEvents, BlobStorage.ITransferBaseEvents , BlobStorage.ILicensedComponent {
+	public partial class Googlestorage: Component, BlobStorage.IGooglestorageEvents, BlobStorage.IBucketListEvents, BlobStorage.IBaseTransferEvents , BlobStorage.ISslEvents {
 
 		#region Private Code
 		private static readonly object licenseManagerLock = new object();

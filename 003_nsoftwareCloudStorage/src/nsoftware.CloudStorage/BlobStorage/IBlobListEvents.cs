@@ -1,6 +1,6 @@
 namespace BlobStorage
 {
-	internal interface IBlobListEvents : ITransferBaseEvents, ILicensedComponent
+	internal interface IBlobListEvents : IBaseTransferEvents, ISslEvents
 	{
 		void FireBlobList(string name, string snapshot, int blobType, string contentType, long size, string eTag, string lastModified, string leaseState, string leaseStatus, bool isDeleted, bool isCurrent, int accessTier);
 		void FireFragmentComplete(int fragmentNumber, int fragmentCount, bool[] interrupt);

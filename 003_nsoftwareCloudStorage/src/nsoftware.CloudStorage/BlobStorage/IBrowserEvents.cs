@@ -1,6 +1,6 @@
 namespace BlobStorage
 {
-	internal interface IBrowserEvents : ILicensedComponent
+	internal interface IBrowserEvents : ISslEvents
 	{
 		void FireReturnURL(string url, string queryString, string[] responseHeaders, string[] responseBody);
 		void FireLaunchBrowser(string[] url, string[] command);

@@ -1,6 +1,6 @@
 namespace BlobStorage
 {
-	internal interface IBucketListEvents : ITransferBaseEvents, ILicensedComponent
+	internal interface IBucketListEvents : IBaseTransferEvents, ISslEvents
 	{
 		void FireBucketList(string bucketName, string creationDate, string ownerId, string ownerName);
 		void FireMetadataList(string name, string value);

@@ -1,6 +1,6 @@
 namespace BlobStorage
 {
-	internal interface IChangeListEvents : ITransferBaseEvents, ILicensedComponent
+	internal interface IChangeListEvents : IBaseTransferEvents, ISslEvents
 	{
 		void FireChangeList(string changeId, string resourceId, bool removed, string time, int changeType);
 		void FireFragmentComplete(int fragmentNumber, int fragmentCount, bool[] interrupt);

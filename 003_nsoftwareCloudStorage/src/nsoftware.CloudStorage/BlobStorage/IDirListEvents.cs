@@ -1,6 +1,6 @@
 namespace BlobStorage
 {
-	internal interface IDirListEvents : ILicensedComponent
+	internal interface IDirListEvents : ISslEvents
 	{
 		void FireDirList(string name, bool isDir, long size, string lastModified);
 		void FireEndTransfer(int direction);

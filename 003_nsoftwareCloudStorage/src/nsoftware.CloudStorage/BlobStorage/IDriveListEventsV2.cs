@@ -1,6 +1,6 @@
 namespace BlobStorage
 {
-	internal interface IDriveListEventsV2 : ITransferBaseEvents, ILicensedComponent
+	internal interface IDriveListEventsV2 : IBaseTransferEvents, ISslEvents
 	{
 		void FireDriveList(string id, string name, string description, int driveType, string owner, string webUrl);
 		void FireFragmentComplete(int fragmentNumber, int fragmentCount, bool[] interrupt);

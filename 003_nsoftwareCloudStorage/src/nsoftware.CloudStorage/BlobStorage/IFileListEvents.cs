@@ -1,6 +1,6 @@
 namespace BlobStorage
 {
-	internal interface IFileListEvents : ITransferBaseEvents, ILicensedComponent
+	internal interface IFileListEvents : IBaseTransferEvents, ISslEvents
 	{
 		void FireAppKeyList(string id, string name, string capabilities, string bucketId, string namePrefix, long expiration);
 		void FireBucketList(string id, string name, string bucketType, long revision);

@@ -1,6 +1,6 @@
 namespace BlobStorage
 {
-	internal interface IItemListEventsV2 : ITransferBaseEvents, ILicensedComponent
+	internal interface IItemListEventsV2 : IBaseTransferEvents, ISslEvents
 	{
 		void FireFragmentComplete(int fragmentNumber, int fragmentCount, bool[] interrupt);
 		void FireItemList(string id, string name, string path, string parentId, string driveId, int itemType, string createdTime, string modifiedTime, string mimeType, string eTag, long size);

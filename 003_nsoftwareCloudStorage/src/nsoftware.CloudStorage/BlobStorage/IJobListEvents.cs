@@ -1,6 +1,6 @@
 namespace BlobStorage
 {
-	internal interface IJobListEvents : ITransferBaseEvents, ILicensedComponent
+	internal interface IJobListEvents : IBaseTransferEvents, ISslEvents
 	{
 		void FireJobList(int action, string archiveId, long archiveSize, string archiveChecksum, bool completed, string completionDate, string creationDate, string description, string id, string retrievalByteRange, string tier, int statusCode, string statusMessage, string topic, long inventorySize);
 		void FirePartList(string uploadId, string vaultName, string checksum, long rangeStart, long rangeEnd, string archiveId, string description);

@@ -1,6 +1,6 @@
 namespace BlobStorage
 {
-	internal interface IMetadataListEvents : ITransferBaseEvents, ILicensedComponent
+	internal interface IMetadataListEvents : IBaseTransferEvents, ISslEvents
 	{
 		void FireFragmentComplete(int fragmentNumber, int fragmentCount, bool[] interrupt);
 		void FireMetadataList(string scope, string templateKey, int fieldType, string fieldName, string fieldValue, string parentId);

@@ -1,6 +1,6 @@
 namespace BlobStorage
 {
-	internal interface IPartTransferEvents : IBucketListEvents, ITransferBaseEvents, ILicensedComponent
+	internal interface IPartTransferEvents : IBucketListEvents, IBaseTransferEvents, ISslEvents
 	{
 		void FireFragmentComplete(int fragmentNumber, int fragmentCount, bool[] interrupt);
 		void FirePartList(int partNumber, string eTag, string lastModified, long size, string uploadId, string objectName, string bucketName);

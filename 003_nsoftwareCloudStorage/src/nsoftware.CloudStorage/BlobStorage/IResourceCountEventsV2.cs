@@ -1,6 +1,6 @@
 namespace BlobStorage
 {
-	internal interface IResourceCountEventsV2 : ITransferBaseEvents, ILicensedComponent
+	internal interface IResourceCountEventsV2 : IBaseTransferEvents, ISslEvents
 	{
 		void FireResourceList(string id, string name, int resourceType, long size, long created, long modified, string owner, string parentId, string path, int flags);
 	}

@@ -1,6 +1,6 @@
 namespace BlobStorage
 {
-	internal interface IShareListEvents : ITransferBaseEvents, ILicensedComponent
+	internal interface IShareListEvents : IBaseTransferEvents, ISslEvents
 	{
 		void FireFragmentComplete(int fragmentNumber, int fragmentCount, bool[] interrupt);
 		void FireResourceList(string name, string path, string parentPath, int resourceType, string lastModified, long size, string eTag);

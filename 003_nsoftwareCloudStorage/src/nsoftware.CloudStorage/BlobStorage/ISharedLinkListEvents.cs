@@ -1,6 +1,6 @@
 namespace BlobStorage
 {
-	internal interface ISharedLinkListEvents : ITransferBaseEvents, ILicensedComponent
+	internal interface ISharedLinkListEvents : IBaseTransferEvents, ISslEvents
 	{
 		void FireFragmentComplete(int fragmentNumber, int fragmentCount, bool[] interrupt);
 		void FireResourceList(string id, string name, string path, int resourceType, string modifiedTime, long size, int flags, string revision, string contentHash, bool deleted);

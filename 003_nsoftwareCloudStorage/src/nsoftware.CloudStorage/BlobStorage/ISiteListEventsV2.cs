@@ -1,6 +1,6 @@
 namespace BlobStorage
 {
-	internal interface ISiteListEventsV2 : ITransferBaseEvents, ILicensedComponent
+	internal interface ISiteListEventsV2 : IBaseTransferEvents, ISslEvents
 	{
 		void FireDocumentLibraryList(string id, string name, string description, string webUrl, string createdTime);
 		void FireFragmentComplete(int fragmentNumber, int fragmentCount, bool[] interrupt);

@@ -6,7 +6,7 @@ using System.IO;
 
 namespace BlobStorage
 {
-    internal sealed class Http3Connection : QuicConnectionBase, ILicensedComponent
+    internal sealed class Http3Connection : QuicConnectionBase, ISslEvents
     {
         private HttpComponent Dispatcher = null;
         private QpackCodec QpackCoder = null;

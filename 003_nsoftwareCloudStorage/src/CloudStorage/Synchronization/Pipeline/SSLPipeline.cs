@@ -74,7 +74,7 @@ namespace BlobStorage
     SecHandle secContext = null;
     CertificateHandle clientCertificate = null;
     IDataSink dataSink = null;
-    ILicensedComponent eventSink = null;
+    ISslEvents eventSink = null;
 
     #endregion
 
@@ -146,7 +146,7 @@ namespace BlobStorage
 
     public void SetEventSink(Object value)
     {
-      if (value is ILicensedComponent) eventSink = (ILicensedComponent)value;
+      if (value is ISslEvents) eventSink = (ISslEvents)value;
     }
 
     public void SetResumeSession(bool value)

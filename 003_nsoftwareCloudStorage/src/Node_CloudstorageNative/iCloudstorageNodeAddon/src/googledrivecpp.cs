@@ -2,7 +2,7 @@ using System;
 
 namespace BlobStorage
 {
-    internal class DriveClient : JsonNodeBase, IChangeListEvents, ITransferBaseEvents, ILicensedComponent
+    internal class DriveClient : JsonNodeBase, IChangeListEvents, IBaseTransferEvents, ISslEvents
     {
         // Instance data for class.
         private bool includeFolderProperties;

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 
 namespace BlobStorage {
-class WebHdfsClient: JsonNodeBase, IResourceCountEventsV2, ITransferBaseEvents, ILicensedComponent {
+class WebHdfsClient: JsonNodeBase, IResourceCountEventsV2, IBaseTransferEvents, ISslEvents {
 
     private int authMechanism; 
     private ContentSummary contentSummary = new ContentSummary();	 

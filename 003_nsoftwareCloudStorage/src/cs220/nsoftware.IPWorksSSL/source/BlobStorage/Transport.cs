@@ -410,9 +410,9 @@ namespace BlobStorage
 
 		public void SetEventSinks(object sink)
 		{
-			if (sink is ILicensedComponent)
+			if (sink is ISslEvents)
 			{
-				this.component = (ILicensedComponent)sink;
+				this.component = (ISslEvents)sink;
 			}
 			if (sink is ITlsEvents)
 			{
@@ -5876,7 +5876,7 @@ namespace BlobStorage
 
 		private IDataSink dataSink = null;
 
-		private ILicensedComponent component = null;
+		private ISslEvents component = null;
 
 		private ITlsEvents tlsEvents = null;
 

@@ -3,7 +3,7 @@ using System;
 // ShareFile rest service client implementation
 
 namespace BlobStorage {
-  internal sealed class ShareFileClient : JsonNodeBase, IItemListEventsV2, ITransferBaseEvents, ILicensedComponent {
+  internal sealed class ShareFileClient : JsonNodeBase, IItemListEventsV2, IBaseTransferEvents, ISslEvents {
     private bool createPermissionNotify = false; /* CreatePermissionNotify */
     private bool deleteChildItemsPermanently = false; /* DeleteChildItemsPermanently */
     private bool deleteUserCompletely = false; /* DeleteUserCompletely */

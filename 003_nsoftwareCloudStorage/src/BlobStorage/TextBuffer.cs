@@ -1,0 +1,174 @@
+using System;
+using System.Text;
+using System.Text.RegularExpressions;
+
+namespace BlobStorage
+{
+	/// <summary>
+	/// Mutable string buffer shared by the engines; its callers use a readable and a short member dialect.
+	/// </summary>
+	internal sealed class TextBuffer
+	{
+		private string text = "";
+
+		public TextBuffer()
+		{
+		}
+
+		// ---- C-style formatting (%s, %d, %lld, %x, %c, %%) shared with TextBuffer3
+		internal static string FormatText(string format, object[] args)
+		{
+			if (format == null) return "";
+			int next = 0;
+			return Regex.Replace(format, @"%(-?)(0?)(\d*)(?:ll|l|h)?([sdiuxXc%])", m =>
+			{
+				char kind = m.Groups[4].Value[0];
+				if (kind == '%') return "%";
+				object arg = (args != null && next < args.Length) ? args[next++] : null;
+				string value;
+				switch (kind)
+				{
+					case 'x': value = Convert.ToInt64(arg).ToString("x"); break;
+					case 'X': value = Convert.ToInt64(arg).ToString("X"); break;
+					case 'c': value = arg is char ? arg.ToString() : ((char)Convert.ToInt32(arg)).ToString(); break;
+					case 'd': case 'i': case 'u': value = arg == null ? "0" : Convert.ToString(arg, System.Globalization.CultureInfo.InvariantCulture); break;
+					default: value = arg == null ? "" : Convert.ToString(arg, System.Globalization.CultureInfo.InvariantCulture); break;
+				}
+				int width = m.Groups[3].Value.Length > 0 ? int.Parse(m.Groups[3].Value) : 0;
+				if (value.Length < width)
+				{
+					if (m.Groups[1].Value == "-") value = value.PadRight(width);
+					else value = value.PadLeft(width, m.Groups[2].Value == "0" ? '0' : ' ');
+				}
+				return value;
+			});
+		}
+
+		internal static string UrlEncode(string value)
+		{
+			return value == null ? "" : Uri.EscapeDataString(value);
+		}
+
+		internal static string ToHex(byte[] data)
+		{
+			StringBuilder hex = new StringBuilder();
+			if (data != null) foreach (byte b in data) hex.Append(b.ToString("x2"));
+			return hex.ToString();
+		}
+
+		// compare ignoring case
+		public static int TL(string first, string second)
+		{
+			return string.Compare(first ?? "", second ?? "", StringComparison.OrdinalIgnoreCase);
+		}
+
+		// compare ordinally
+		public static int Tw(string first, string second)
+		{
+			return string.CompareOrdinal(first ?? "", second ?? "");
+		}
+
+		public static string Tq(string format, object[] args)
+		{
+			return FormatText(format, args);
+		}
+
+		// ---- read
+		public string n() { return text; }
+		public string GetString() { return text; }
+		public string GetText() { return text; }
+		public string GetValue() { return text; }
+		public override string ToString() { return text; }
+		public int e() { return text.Length; }
+		public int GetLength() { return text.Length; }
+		public int Length() { return text.Length; }
+		public char NT(int index) { return text[index]; }
+		public char CharAt(int index) { return text[index]; }
+		public string Nd(int start) { return start >= text.Length ? "" : text.Substring(start); }
+		public string Substring(int start) { return Nd(start); }
+		public string SubstringFrom(int start) { return Nd(start); }
+		public byte[] D() { return Encoding.UTF8.GetBytes(text); }
+		public long U() { long v; return long.TryParse(text.Trim(), out v) ? v : 0L; }
+		public long ToLong() { return U(); }
+		public int P() { int v; return int.TryParse(text.Trim(), out v) ? v : 0; }
+		public int ToInt() { return P(); }
+
+		// ---- search and compare
+		public int Nr(char c) { return text.IndexOf(c); }
+		public int IndexOf(char c) { return text.IndexOf(c); }
+		public int Ng(char c) { return text.LastIndexOf(c); }
+		public int LastIndexOf(char c) { return text.LastIndexOf(c); }
+		public int Nv(string s) { return text.IndexOf(s, StringComparison.Ordinal); }
+		public int Nb(string s) { return text.LastIndexOf(s, StringComparison.Ordinal); }
+		public bool NI(string s) { return text.IndexOf(s, StringComparison.Ordinal) >= 0; }
+		public bool Contains(string s) { return NI(s); }
+		public bool Nm(string s) { return text.EndsWith(s, StringComparison.Ordinal); }
+		public bool EndsWith(string s) { return Nm(s); }
+		public bool NU(string s) { return text.StartsWith(s, StringComparison.Ordinal); }
+		public bool StartsWith(string s) { return NU(s); }
+		public bool Nx(string s) { return text.Equals(s); }
+		public bool IsEqual(string s) { return Nx(s); }
+		public bool EqualsText(string s) { return Nx(s); }
+		public bool No(string s) { return string.Equals(text, s, StringComparison.OrdinalIgnoreCase); }
+		public bool EqualsIgnoreCase(string s) { return No(s); }
+
+		// ---- write
+		public void k(string s) { text = s ?? ""; }
+		public void Assign(string s) { k(s); }
+		public void Set(string s) { k(s); }
+		public void SetText(string s) { k(s); }
+		public void SetValue(string s) { k(s); }
+		public void NA(TextBuffer other) { text = other.text; }
+		public void CopyFrom(TextBuffer other) { NA(other); }
+		public void AssignFrom(TextBuffer other) { NA(other); }
+		public void I(long value) { text = value.ToString(); }
+		public void H(string s, int length) { k(s == null ? "" : s.Substring(0, Math.Min(length, s.Length))); }
+		public void r(byte[] data, int length) { text = data == null ? "" : Encoding.UTF8.GetString(data, 0, length); }
+		public void n(byte[] data, int length) { r(data, length); }
+		public void y(string format, object[] args) { text = FormatText(format, args); }
+		public void Format(string format, params object[] args) { text = FormatText(format, args); }
+		public void o() { text = ""; }
+		public void Clear() { text = ""; }
+
+		public void x(string s) { text += s; }
+		public void Append(string s) { text += s; }
+		public void J(char c) { text += c; }
+		public void Np(char c) { text += c; }
+		public void AppendChar(char c) { text += c; }
+		public void m(int value) { text += value.ToString(); }
+		public void AppendInt(int value) { m(value); }
+		public void y(long value) { text += value.ToString(); }
+		public void AppendLong(long value) { y(value); }
+		public void L(string format, object[] args) { text += FormatText(format, args); }
+		public void AppendFormat(string format, params object[] args) { text += FormatText(format, args); }
+		public void Nw(string s) { text += UrlEncode(s); }
+		public void AppendUrlEncoded(string s) { Nw(s); }
+		public void AppendEncoded(string s) { Nw(s); }
+		public void Nz(byte[] data) { text += ToHex(data); }
+		public void Nh(byte[] data) { text += ToHex(data); }
+		public void EncodeBase64(string s, int length) { text += Convert.ToBase64String(Encoding.UTF8.GetBytes(s.Substring(0, Math.Min(length, s.Length)))); }
+
+		// ---- edit in place
+		public void a(int start, int end) { text = text.Substring(start, end - start); }
+		public void Slice(int start, int end) { a(start, end); }
+		public void NN(int start) { text = Nd(start); }
+		public void NL(int start) { NN(start); }
+		public void RemoveFirst(int count) { NN(count); }
+		public void RemoveStart(int count) { NN(count); }
+		public void SkipChars(int count) { NN(count); }
+		public void NC(int index) { if (index >= 0 && index < text.Length) text = text.Remove(index, 1); }
+		public void TrimEndChar(char c) { text = text.TrimEnd(c); }
+		public void Tb(string oldValue, string newValue) { if (!string.IsNullOrEmpty(oldValue)) text = text.Replace(oldValue, newValue ?? ""); }
+		public void Replace(string oldValue, string newValue) { Tb(oldValue, newValue); }
+		public void x() { text = text.Trim(); }
+		public void T() { text = text.Trim(); }
+		public void Trim() { text = text.Trim(); }
+		public void TrimText() { text = text.Trim(); }
+		public void TrimWhitespace() { text = text.Trim(); }
+		public void Normalize() { text = text.Trim(); }
+		public void m() { text = text.ToLowerInvariant(); }
+		public void V() { text = text.ToLowerInvariant(); }
+		public void ToLowerInPlace() { text = text.ToLowerInvariant(); }
+		public void UrlDecode() { text = Uri.UnescapeDataString(text.Replace('+', ' ')); }
+	}
+}
