@@ -1,0 +1,12 @@
+using System;
+using BlobStorage;
+
+namespace nsoftware.CloudStorage {
+
+  // Licence provider of the Cloudfiles component (product 30); the key is checked by the component's RTKCheck.
+  internal sealed class CloudfilesExtraValues : System.ComponentModel.LicenseProvider {
+    public override System.ComponentModel.License GetLicense(System.ComponentModel.LicenseContext context, Type type, Object instance, bool allowExceptions) {
+      return LicenseKeyHelper.GetComponentLicense(context, type, instance, 30);
+    }
+  }
+}

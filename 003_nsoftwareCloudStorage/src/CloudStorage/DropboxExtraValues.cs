@@ -1,0 +1,12 @@
+using System;
+using BlobStorage;
+
+namespace nsoftware.CloudStorage {
+
+  // Licence provider of the Dropbox component (product 22); the key is checked by the component's RTKCheck.
+  internal sealed class DropboxExtraValues : System.ComponentModel.LicenseProvider {
+    public override System.ComponentModel.License GetLicense(System.ComponentModel.LicenseContext context, Type type, Object instance, bool allowExceptions) {
+      return LicenseKeyHelper.GetComponentLicense(context, type, instance, 22);
+    }
+  }
+}
