@@ -1,0 +1,34 @@
+using System;
+
+namespace BlobStorage
+{
+	/// <summary>
+	/// Time and copy helpers of the engines: millisecond clock and array copies.
+	/// </summary>
+	internal static class Clock2
+	{
+		private static readonly System.Diagnostics.Stopwatch watch = System.Diagnostics.Stopwatch.StartNew();
+
+		// milliseconds of a monotonic clock
+		public static long J()
+		{
+			return watch.ElapsedMilliseconds;
+		}
+
+		public static long GetTicks()
+		{
+			return J();
+		}
+
+		public static long GetTickCount()
+		{
+			return J();
+		}
+
+		// copy length items from source at sourceIndex to target at targetIndex
+		public static void T(Array source, int sourceIndex, Array target, int targetIndex, int length)
+		{
+			Array.Copy(source, sourceIndex, target, targetIndex, length);
+		}
+	}
+}
