@@ -1,6 +1,8 @@
+using System.Collections.Generic;
+
 namespace ZenneTo
 {
-    class GlobalVar
+    public class GlobalVar
     {
         public const string VERSION = "2.2.2.3";
         public const string EXTERNAL_SUCCESS = "SUCCESS";
@@ -14,8 +16,22 @@ namespace ZenneTo
 		public const int REQUEST_FINISHED = 2;
 		public const int REQUEST_ERROR = 3;
         public static ArgumentsManager CommandLine;
-        public static LogManager LogController;
+        public static Log LogController;
         public static WebUploader webUploader;
+        public static List<MyDataCenterInfo> _DataCenters;
+        public static List<MyDatacenter> _Datacenters;
+        public static bool isVersion4;
+        public static bool isVCenter;
+        public static int ESXiVersionNumber;
+        public static int ESXiMajorVersion;
+        public static int ESXiMinorVersion;
+        public static int ESXiReleaseVersion;
+        public static int ESXiVersionNumberTarget;
+        public static int ESXiMajorVersionTarget;
+        public static int ESXiMinorVersionTarget;
+        public static int ESXiReleaseVersionTarget;
+        public static string sslThumbPrint;
+        public static string sslThumbPrintTarget;
 
         public class VirtualMachineParameterInfo
         {
@@ -25,6 +41,11 @@ namespace ZenneTo
             private string _esx;
             private string _dataCenter;
             private string _dataStore;
+            private string _host;
+            private string _vmUsername;
+            private string _vmPassword;
+            private List<VirtualMachineParameterInfoDiskExcluded> _exludedDisks = new List<VirtualMachineParameterInfoDiskExcluded>();
+            public string quiesce;
 
             public VirtualMachineParameterInfo(string _name, bool _startAfter, bool _registerVM, string _dataCenter, string _dataStore)
             {
@@ -33,6 +54,16 @@ namespace ZenneTo
                 this._registerVM = _registerVM;
                 this._dataCenter = _dataCenter;
                 this._dataStore = _dataStore;
+            }
+
+            public VirtualMachineParameterInfo(string _name, bool _startAfter, bool _registerVM, string _dataCenter, string _dataStore, string _host, string _vmUsername, string _vmPassword, string quiesce, List<VirtualMachineParameterInfoDiskExcluded> _exludedDisks)
+                : this(_name, _startAfter, _registerVM, _dataCenter, _dataStore)
+            {
+                this._host = _host;
+                this._vmUsername = _vmUsername;
+                this._vmPassword = _vmPassword;
+                this.quiesce = quiesce;
+                this._exludedDisks = _exludedDisks;
             }
 
             public string getName
@@ -54,6 +85,106 @@ namespace ZenneTo
             public string getDataStore
             {
                 get { return _dataStore; }
+            }
+            public string getHost
+            {
+                get { return _host; }
+            }
+            public string getVmUsername
+            {
+                get { return _vmUsername; }
+            }
+            public string getVmPassword
+            {
+                get { return _vmPassword; }
+            }
+            public List<VirtualMachineParameterInfoDiskExcluded> getExludedDisks
+            {
+                get { return _exludedDisks; }
+            }
+        }
+
+        public class VirtualMachineParameterInfoDiskExcluded
+        {
+            private string _id;
+
+            public VirtualMachineParameterInfoDiskExcluded(string _id)
+            {
+                this._id = _id;
+            }
+
+            public string getId
+            {
+                get { return _id; }
+            }
+        }
+
+        public class DsFile
+        {
+            private string _path;
+            private string _name;
+            private long _size;
+
+            public DsFile(string _path, string _name, long _size)
+            {
+                this._path = _path;
+                this._name = _name;
+                this._size = _size;
+            }
+        }
+
+        public class DsFolder
+        {
+            private string _name;
+            private string _path;
+            private List<DsFolder> _folders;
+            private List<DsFile> _files;
+
+            public DsFolder(string _name, string _path)
+            {
+                this._name = _name;
+                this._path = _path;
+                this._folders = new List<DsFolder>();
+                this._files = new List<DsFile>();
+            }
+
+            public void addFolder(DsFolder f)
+            {
+                _folders.Add(f);
+            }
+
+            public void setFolder(int i, DsFolder f)
+            {
+                _folders[i] = f;
+            }
+
+            public void addFile(DsFile f)
+            {
+                _files.Add(f);
+            }
+
+            public List<DsFolder> getFolders
+            {
+                get { return _folders; }
+            }
+            public string getPath
+            {
+                get { return _path; }
+            }
+        }
+
+        public class VmDiskFile
+        {
+            private string _name;
+            private string _path;
+
+            public string getName
+            {
+                get { return _name; }
+            }
+            public string getPath
+            {
+                get { return _path; }
             }
         }
     }

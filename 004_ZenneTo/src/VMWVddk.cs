@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System;
-using GlobalVar;
+using static ZenneTo.GlobalVar;
 using System.Security.Cryptography.X509Certificates;
 using System.Net.NetworkInformation;
 using System.Net.Configuration;

@@ -1,5 +1,5 @@
-using ixlebex.vmware;
 using System;
+using static ZenneTo.GlobalVar;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -31,7 +31,7 @@ namespace ZenneTo
                 GlobalVar.LogController.SetStatus("C", "");
                 GlobalVar.LogController.WriteLog("Connecting to VMware's web service");
                 string sslInfo;
-                VmwareService.VimService service = VmwareAccess.Connect(url, username, password, out sslInfo, out err,false);
+                VimService service = VmwareAccess.Connect(url, username, password, out sslInfo, out err,false);
                 if (err != "")
                 {
                     GlobalVar.LogController.WriteLog("Error during connecting to Host");
@@ -50,10 +50,10 @@ namespace ZenneTo
                             ManagedObjectReference _hostRef;
 
                             VmwareAccess.ControlResumeConnection(ref service);
-                            VmwareService.ManagedObjectReference rootRef = new VmwareService.ManagedObjectReference();
+                            ManagedObjectReference rootRef = new ManagedObjectReference();
                             rootRef.type = "ServiceInstance";
                             rootRef.Value = "ServiceInstance";
-                            VmwareService.ServiceContent si = service.RetrieveServiceContent(rootRef);
+                            ServiceContent si = service.RetrieveServiceContent(rootRef);
                             ManagedObjectReference datacenterRef = (ManagedObjectReference)VmwareAccess.GetDecendentMoRef(service, si, null, "Datacenter", _mac.getDataCenter);
                             _virtualMachineRef = VmwareAccess.getVirtualMachineFormDataStore(service, _mac.getDataCenter, _mac.getDataStore, _mac.getName);
                             _hostRef = VmwareAccess.GetHostFromDataStore(service, _mac.getDataCenter, _mac.getDataStore);
@@ -134,7 +134,7 @@ namespace ZenneTo
 
 
                     // Try to connect to VMware
-                    VmwareService.VimService service = VmwareAccess.Connect(url, username, password, out sslInfo, out err, false);
+                    VimService service = VmwareAccess.Connect(url, username, password, out sslInfo, out err, false);
                     if (err != "")
                     {
                         GlobalVar.LogController.WriteLog("Error during connecting to Host");
@@ -145,10 +145,10 @@ namespace ZenneTo
 
                         GlobalVar.LogController.WriteLog("Connected!");
 
-                        VmwareService.ManagedObjectReference rootRef = new VmwareService.ManagedObjectReference();
+                        ManagedObjectReference rootRef = new ManagedObjectReference();
                         rootRef.type = "ServiceInstance";
                         rootRef.Value = "ServiceInstance";
-                        VmwareService.ServiceContent si = service.RetrieveServiceContent(rootRef);
+                        ServiceContent si = service.RetrieveServiceContent(rootRef);
 
 
                         // Parameters control

@@ -1,4 +1,5 @@
 using System;
+using static ZenneTo.GlobalVar;
 using System.Net;
 using System.Collections.Generic;
 using System.Web.Services.Protocols;

@@ -4,10 +4,9 @@ using System.Net.Sockets;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Web.Services.Protocols;
-using ZenneTo.VimApi_52;
 namespace ZenneTo
 {
-    class VMWVddk5
+    partial class VMWVddk5
     {
 
         internal static dynamic getBakingInfo(string backingType)

@@ -48,7 +48,7 @@ namespace ZenneTo
                     GlobalVar.LogController.WriteLog("Rows found " + changeTotalRow.ToString());
 
                     int writeSize = 20971520; //20MB
-                    long originalFileLength = new FileInfo(originalFileName).Length;
+                    long originalFileLength = new System.IO.FileInfo(originalFileName).Length;
                     BinaryWriter binWriter = new BinaryWriter(System.IO.File.Open(destinationFile, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.ReadWrite, System.IO.FileShare.ReadWrite));
                     BinaryReader binReader = new BinaryReader(System.IO.File.Open(originalFileName, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite));
 

@@ -1,9 +1,8 @@
 using System;
-using Vim25Api;
 
 namespace ZenneTo
 {
-    class VMWVddk
+    partial class VMWVddk
     {
         internal static Object getBakingInfo(string backingType)
         {

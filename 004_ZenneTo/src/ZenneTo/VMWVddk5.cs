@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using ZenneTo.VimClient;
 using System.Security.Cryptography;
 using System.Linq;
 

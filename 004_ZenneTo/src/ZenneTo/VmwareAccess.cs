@@ -1,4 +1,5 @@
 using System;
+using static ZenneTo.GlobalVar;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;

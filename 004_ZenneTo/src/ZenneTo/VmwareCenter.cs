@@ -1,4 +1,5 @@
 using System;
+using static ZenneTo.GlobalVar;
 
 namespace ZenneTo {
     class VmwareCenter {
@@ -47,7 +48,7 @@ namespace ZenneTo {
                             GlobalVar.LogController.WriteInfo(_dc._name + "|" + _cmpr._name + ":" + crohost._name, "ProductLineId", crohost._configSummary.product.productLineId.ToString());
                             GlobalVar.LogController.WriteInfo(_dc._name + "|" + _cmpr._name + ":" + crohost._name, "ProductVersion", crohost._configSummary.product.version.ToString());
                             if (crohost._configInfo != null) {
-                                foreach (VMware.Vim.HostService serv in crohost._configInfo.service.service) {
+                                foreach (HostService serv in crohost._configInfo.service.service) {
                                     if (serv.key == "TSM-SSH") {
                                         GlobalVar.LogController.WriteInfo(_dc._name + "|" + _cmpr._name + ":" + crohost._name, "service:" + serv.key, serv.running.ToString());
                                     }
@@ -88,35 +89,35 @@ namespace ZenneTo {
                                     GlobalVar.LogController.WriteInfo(_dc._name + "|" + _cmpr._name + "|" + dsh._name + "|" + dvm._virtualMachineConfigInfo.name, "ToolsVersion", "None");
                                 }
                                 int did = 1;
-                                foreach (VMware.Vim.VirtualDevice devd in dvm._virtualMachineConfigInfo.hardware.device) {
-                                    if (devd is VMware.Vim.VirtualDisk) {
+                                foreach (VirtualDevice devd in dvm._virtualMachineConfigInfo.hardware.device) {
+                                    if (devd is VirtualDisk) {
                                         string mode = "";
                                         string file = "";
-                                        string unitn = ((VMware.Vim.VirtualDevice)(((VMware.Vim.VirtualDisk)devd) as VMware.Vim.VirtualDisk)).key.ToString();
-                                        long capKB = ((VMware.Vim.VirtualDisk)devd as VMware.Vim.VirtualDisk).capacityInKB;
+                                        string unitn = ((VirtualDevice)(((VirtualDisk)devd) as VirtualDisk)).key.ToString();
+                                        long capKB = ((VirtualDisk)devd as VirtualDisk).capacityInKB;
                                         long spkb = 0;
 
-                                        if (devd.backing is VMware.Vim.VirtualDeviceFileBackingInfo) {
-                                            file = ((VMware.Vim.VirtualDeviceFileBackingInfo)devd.backing).fileName;
-                                            if (devd.backing is VMware.Vim.VirtualDiskFlatVer1BackingInfo) {
-                                                mode = ((VMware.Vim.VirtualDiskFlatVer1BackingInfo)devd.backing).diskMode;
+                                        if (devd.backing is VirtualDeviceFileBackingInfo) {
+                                            file = ((VirtualDeviceFileBackingInfo)devd.backing).fileName;
+                                            if (devd.backing is VirtualDiskFlatVer1BackingInfo) {
+                                                mode = ((VirtualDiskFlatVer1BackingInfo)devd.backing).diskMode;
                                             }
-                                            if (devd.backing is VMware.Vim.VirtualDiskFlatVer2BackingInfo) {
-                                                mode = ((VMware.Vim.VirtualDiskFlatVer2BackingInfo)devd.backing).diskMode;
+                                            if (devd.backing is VirtualDiskFlatVer2BackingInfo) {
+                                                mode = ((VirtualDiskFlatVer2BackingInfo)devd.backing).diskMode;
                                             }
-                                            if (devd.backing is VMware.Vim.VirtualDiskRawDiskMappingVer1BackingInfo) {
-                                                mode = ((VMware.Vim.VirtualDiskRawDiskMappingVer1BackingInfo)devd.backing).diskMode;
+                                            if (devd.backing is VirtualDiskRawDiskMappingVer1BackingInfo) {
+                                                mode = ((VirtualDiskRawDiskMappingVer1BackingInfo)devd.backing).diskMode;
                                             }
-                                            if (devd.backing is VMware.Vim.VirtualDiskSeSparseBackingInfo) {
-                                                mode = ((VMware.Vim.VirtualDiskSeSparseBackingInfo)devd.backing).diskMode;
+                                            if (devd.backing is VirtualDiskSeSparseBackingInfo) {
+                                                mode = ((VirtualDiskSeSparseBackingInfo)devd.backing).diskMode;
                                             }
-                                            if (devd.backing is VMware.Vim.VirtualDiskSparseVer1BackingInfo) {
-                                                mode = ((VMware.Vim.VirtualDiskSparseVer1BackingInfo)devd.backing).diskMode;
-                                                spkb = ((VMware.Vim.VirtualDiskSparseVer1BackingInfo)devd.backing).spaceUsedInKB;
+                                            if (devd.backing is VirtualDiskSparseVer1BackingInfo) {
+                                                mode = ((VirtualDiskSparseVer1BackingInfo)devd.backing).diskMode;
+                                                spkb = ((VirtualDiskSparseVer1BackingInfo)devd.backing).spaceUsedInKB;
                                             }
-                                            if (devd.backing is VMware.Vim.VirtualDiskSparseVer2BackingInfo) {
-                                                mode = ((VMware.Vim.VirtualDiskSparseVer2BackingInfo)devd.backing).diskMode;
-                                                spkb = ((VMware.Vim.VirtualDiskSparseVer2BackingInfo)devd.backing).spaceUsedInKB;
+                                            if (devd.backing is VirtualDiskSparseVer2BackingInfo) {
+                                                mode = ((VirtualDiskSparseVer2BackingInfo)devd.backing).diskMode;
+                                                spkb = ((VirtualDiskSparseVer2BackingInfo)devd.backing).spaceUsedInKB;
                                             }
                                         }
                                         if (unitn != "") {
@@ -182,36 +183,36 @@ namespace ZenneTo {
                                 GlobalVar.LogController.WriteInfo(GlobalVar._DataCenters[dc]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._virtualMachineInfo[vm]._virtualMachineConfigInfo.name, "HasSnapshot", GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._virtualMachineInfo[vm]._hasSnapshot.ToString());
 
                                 int d = 0;
-                                VMware.Vim.VirtualDevice[] dd = GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._virtualMachineInfo[vm]._virtualMachineConfigInfo.hardware.device;
+                                VirtualDevice[] dd = GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._virtualMachineInfo[vm]._virtualMachineConfigInfo.hardware.device;
                                 for (int i = 0; i < dd.Length; i++) {
-                                    if (dd[i] is VMware.Vim.VirtualDisk) {
+                                    if (dd[i] is VirtualDisk) {
                                         string mode = "";
                                         string file = "";
-                                        string unitn = ((VMware.Vim.VirtualDevice)(((VMware.Vim.VirtualDisk)dd[i]) as VMware.Vim.VirtualDisk)).key.ToString();
-                                        long capKB = ((VMware.Vim.VirtualDisk)dd[i] as VMware.Vim.VirtualDisk).capacityInKB;
+                                        string unitn = ((VirtualDevice)(((VirtualDisk)dd[i]) as VirtualDisk)).key.ToString();
+                                        long capKB = ((VirtualDisk)dd[i] as VirtualDisk).capacityInKB;
                                         long spkb = 0;
 
-                                        if (dd[i].backing is VMware.Vim.VirtualDeviceFileBackingInfo) {
-                                            file = ((VMware.Vim.VirtualDeviceFileBackingInfo)dd[i].backing).fileName;
-                                            if (dd[i].backing is VMware.Vim.VirtualDiskFlatVer1BackingInfo) {
-                                                mode = ((VMware.Vim.VirtualDiskFlatVer1BackingInfo)dd[i].backing).diskMode;
+                                        if (dd[i].backing is VirtualDeviceFileBackingInfo) {
+                                            file = ((VirtualDeviceFileBackingInfo)dd[i].backing).fileName;
+                                            if (dd[i].backing is VirtualDiskFlatVer1BackingInfo) {
+                                                mode = ((VirtualDiskFlatVer1BackingInfo)dd[i].backing).diskMode;
                                             }
-                                            if (dd[i].backing is VMware.Vim.VirtualDiskFlatVer2BackingInfo) {
-                                                mode = ((VMware.Vim.VirtualDiskFlatVer2BackingInfo)dd[i].backing).diskMode;
+                                            if (dd[i].backing is VirtualDiskFlatVer2BackingInfo) {
+                                                mode = ((VirtualDiskFlatVer2BackingInfo)dd[i].backing).diskMode;
                                             }
-                                            if (dd[i].backing is VMware.Vim.VirtualDiskRawDiskMappingVer1BackingInfo) {
-                                                mode = ((VMware.Vim.VirtualDiskRawDiskMappingVer1BackingInfo)dd[i].backing).diskMode;
+                                            if (dd[i].backing is VirtualDiskRawDiskMappingVer1BackingInfo) {
+                                                mode = ((VirtualDiskRawDiskMappingVer1BackingInfo)dd[i].backing).diskMode;
                                             }
-                                            if (dd[i].backing is VMware.Vim.VirtualDiskSeSparseBackingInfo) {
-                                                mode = ((VMware.Vim.VirtualDiskSeSparseBackingInfo)dd[i].backing).diskMode;
+                                            if (dd[i].backing is VirtualDiskSeSparseBackingInfo) {
+                                                mode = ((VirtualDiskSeSparseBackingInfo)dd[i].backing).diskMode;
                                             }
-                                            if (dd[i].backing is VMware.Vim.VirtualDiskSparseVer1BackingInfo) {
-                                                mode = ((VMware.Vim.VirtualDiskSparseVer1BackingInfo)dd[i].backing).diskMode;
-                                                spkb = ((VMware.Vim.VirtualDiskSparseVer1BackingInfo)dd[i].backing).spaceUsedInKB;
+                                            if (dd[i].backing is VirtualDiskSparseVer1BackingInfo) {
+                                                mode = ((VirtualDiskSparseVer1BackingInfo)dd[i].backing).diskMode;
+                                                spkb = ((VirtualDiskSparseVer1BackingInfo)dd[i].backing).spaceUsedInKB;
                                             }
-                                            if (dd[i].backing is VMware.Vim.VirtualDiskSparseVer2BackingInfo) {
-                                                mode = ((VMware.Vim.VirtualDiskSparseVer2BackingInfo)dd[i].backing).diskMode;
-                                                spkb = ((VMware.Vim.VirtualDiskSparseVer2BackingInfo)dd[i].backing).spaceUsedInKB;
+                                            if (dd[i].backing is VirtualDiskSparseVer2BackingInfo) {
+                                                mode = ((VirtualDiskSparseVer2BackingInfo)dd[i].backing).diskMode;
+                                                spkb = ((VirtualDiskSparseVer2BackingInfo)dd[i].backing).spaceUsedInKB;
                                             }
                                         }
                                         if (unitn != "") {
@@ -248,7 +249,7 @@ namespace ZenneTo {
 
                 string vKey;
                 string error = "";
-                VMware.Vim.VimService VimService = VmwareAccess.Connect(vUrl, vUsername, vPassword, out vKey, out error);
+                VimService VimService = VmwareAccess.Connect(vUrl, vUsername, vPassword, out vKey, out error);
 
                 if (error != "") {
                     GlobalVar.LogController.WriteLog("Error during connecting to target Host");
@@ -295,7 +296,7 @@ namespace ZenneTo {
 
                 string vKey;
                 string error = "";
-                VMware.Vim.VimService VimService = VmwareAccess.Connect(vUrl, vUsername, vPassword, out vKey, out error);
+                VimService VimService = VmwareAccess.Connect(vUrl, vUsername, vPassword, out vKey, out error);
 
                 if (error != "") {
                     GlobalVar.LogController.WriteLog("Error during connecting to target Host");

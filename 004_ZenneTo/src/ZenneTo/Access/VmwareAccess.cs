@@ -1,4 +1,5 @@
 using System;
+using static ZenneTo.GlobalVar;
 using System.Web.Services;
 using System.Net;
 using System.Net.Cache;

@@ -1,4 +1,5 @@
 using System;
+using static ZenneTo.GlobalVar;
 using System.IO;
 
 namespace ZenneTo

@@ -1,5 +1,4 @@
 using System;
-using VimService;
 using System.Web.Services;
 using System.Web.Services.Protocols;
 using System.Security.Cryptography;
@@ -10,13 +9,13 @@ namespace ZenneTo
     partial class VMWVddk5
     {
         internal static VirtualMachineConfigSpec ReadVMConfiguration(String FileConfig,
-                                                    VimService.VimService service,
-                                                    VimService.ServiceContent sic,
-                                                    VimService.ManagedObjectReference dataCenterMoRef,
-                                                    VimService.ManagedObjectReference datastoreMoRef,
+                                                    VimService service,
+                                                    ServiceContent sic,
+                                                    ManagedObjectReference dataCenterMoRef,
+                                                    ManagedObjectReference datastoreMoRef,
                                                     bool use_unicode)
         {
-            VimService.VirtualMachineConfigSpec spec = new VimService.VirtualMachineConfigSpec();
+            VirtualMachineConfigSpec spec = new VirtualMachineConfigSpec();
 
             try
             {
@@ -163,7 +162,7 @@ namespace ZenneTo
                 // "virtualMachineConfigInfo.bootOptions"
                 if (iniConf.IniReadValue("virtualMachineConfigInfo.bootOptions", "present").ToUpper() == "TRUE")
                 {
-                    VimService.VirtualMachineBootOptions bootOptions = new VimService.VirtualMachineBootOptions();
+                    VirtualMachineBootOptions bootOptions = new VirtualMachineBootOptions();
 
                     if (iniConf.IniReadValue("virtualMachineConfigInfo.bootOptions", "bootDelay") != "")
                     {
@@ -214,7 +213,7 @@ namespace ZenneTo
 
                             if (nobo > 0)
                             {
-                                VimService.VirtualMachineBootOptionsBootableDevice[] value = new VimService.VirtualMachineBootOptionsBootableDevice[nobo];
+                                VirtualMachineBootOptionsBootableDevice[] value = new VirtualMachineBootOptionsBootableDevice[nobo];
                                 for (int i = 0; i < nobo; i++)
                                 {
                                     String bType = iniConf.IniReadValue("virtualMachineConfigInfo.bootOptions", "bootOrder." + i.ToString() + ".Type");
@@ -222,31 +221,31 @@ namespace ZenneTo
                                     switch(bType)
                                     {
                                         case ("VirtualMachineBootOptionsBootableCdromDevice"):
-                                            tmpBo = new VimService.VirtualMachineBootOptionsBootableCdromDevice();
+                                            tmpBo = new VirtualMachineBootOptionsBootableCdromDevice();
                                             break;
 
                                         case ("VirtualMachineBootOptionsBootableDiskDevice"):
-                                            tmpBo = new VimService.VirtualMachineBootOptionsBootableDiskDevice();
+                                            tmpBo = new VirtualMachineBootOptionsBootableDiskDevice();
                                             Int32 tmpInt = 0;
                                             Int32.TryParse(iniConf.IniReadValue("virtualMachineConfigInfo.bootOptions", "bootOrder." + i.ToString() + ".deviceKey"), out tmpInt);
-                                            (tmpBo as VimService.VirtualMachineBootOptionsBootableDiskDevice).deviceKey = tmpInt;
+                                            (tmpBo as VirtualMachineBootOptionsBootableDiskDevice).deviceKey = tmpInt;
                                             break;
 
                                         case ("VirtualMachineBootOptionsBootableEthernetDevice"):
-                                            tmpBo = new VimService.VirtualMachineBootOptionsBootableEthernetDevice();
+                                            tmpBo = new VirtualMachineBootOptionsBootableEthernetDevice();
                                             tmpInt = 0;
                                             Int32.TryParse(iniConf.IniReadValue("virtualMachineConfigInfo.bootOptions", "bootOrder." + i.ToString() + ".deviceKey"), out tmpInt);
-                                            (tmpBo as VimService.VirtualMachineBootOptionsBootableEthernetDevice).deviceKey = tmpInt;
+                                            (tmpBo as VirtualMachineBootOptionsBootableEthernetDevice).deviceKey = tmpInt;
 
                                             break;
 
                                         case ("VirtualMachineBootOptionsBootableFloppyDevice"):
-                                            tmpBo = new VimService.VirtualMachineBootOptionsBootableFloppyDevice();
+                                            tmpBo = new VirtualMachineBootOptionsBootableFloppyDevice();
                                             break;
                                     }
 
                                     if (tmpBo != null)
-                                        value[i] = (VimService.VirtualMachineBootOptionsBootableDevice)tmpBo;
+                                        value[i] = (VirtualMachineBootOptionsBootableDevice)tmpBo;
                                 }
                                 bootOptions.bootOrder = value;
                             }
@@ -258,7 +257,7 @@ namespace ZenneTo
 
                 if (iniConf.IniReadValue("virtualMachineConfigInfo.consolePreferences", "present").ToUpper() == "TRUE")
                 {
-                    VimService.VirtualMachineConsolePreferences cp = new VimService.VirtualMachineConsolePreferences();
+                    VirtualMachineConsolePreferences cp = new VirtualMachineConsolePreferences();
                     cp.closeOnPowerOffOrSuspend = iniConf.IniReadValue("virtualMachineConfigInfo.consolePreferences", "closeOnPowerOffOrSuspend").ToUpper() == "TRUE";
                     cp.closeOnPowerOffOrSuspendSpecified = true;
                     cp.enterFullScreenOnPowerOn = iniConf.IniReadValue("virtualMachineConfigInfo.consolePreferences", "enterFullScreenOnPowerOn").ToUpper() == "TRUE";
@@ -271,7 +270,7 @@ namespace ZenneTo
 
                 if (iniConf.IniReadValue("virtualMachineConfigInfo.cpuAffinity", "present").ToUpper() == "TRUE")
                 {
-                    VimService.VirtualMachineAffinityInfo cpuAffInfo = new VirtualMachineAffinityInfo();
+                    VirtualMachineAffinityInfo cpuAffInfo = new VirtualMachineAffinityInfo();
                     ii = 0;
                     Int32.TryParse(iniConf.IniReadValue("virtualMachineConfigInfo.cpuAffinity", "affinitySet.count"), out ii);
                     if (ii > 0)
@@ -290,7 +289,7 @@ namespace ZenneTo
 
                 if (iniConf.IniReadValue("virtualMachineConfigInfo.cpuAllocation", "present").ToUpper() == "TRUE")
                 {
-                    VimService.ResourceAllocationInfo cpuAlloc = new VimService.ResourceAllocationInfo();
+                    ResourceAllocationInfo cpuAlloc = new ResourceAllocationInfo();
                     cpuAlloc.expandableReservation = iniConf.IniReadValue("virtualMachineConfigInfo.cpuAllocation", "expandableReservation").ToUpper() == "TRUE";
                     cpuAlloc.expandableReservationSpecified = true;
 
@@ -326,20 +325,20 @@ namespace ZenneTo
 
                     if (iniConf.IniReadValue("virtualMachineConfigInfo.cpuAllocation", "shares.present").ToUpper() == "TRUE")
                     {
-                        cpuAlloc.shares = new VimService.SharesInfo();
+                        cpuAlloc.shares = new SharesInfo();
 
                         Int32 tmpValue = 0;
                         Int32.TryParse(iniConf.IniReadValue("virtualMachineConfigInfo.cpuAllocation", "shares.shares"), out tmpValue);
                         cpuAlloc.shares.shares = tmpValue;
 
-                        if (VimService.SharesLevel.custom.ToString() == iniConf.IniReadValue("virtualMachineConfigInfo.cpuAllocation", "shares.level"))
-                            cpuAlloc.shares.level = VimService.SharesLevel.custom;
-                        if (VimService.SharesLevel.high.ToString() == iniConf.IniReadValue("virtualMachineConfigInfo.cpuAllocation", "shares.level"))
-                            cpuAlloc.shares.level = VimService.SharesLevel.high;
-                        if (VimService.SharesLevel.low.ToString() == iniConf.IniReadValue("virtualMachineConfigInfo.cpuAllocation", "shares.level"))
-                            cpuAlloc.shares.level = VimService.SharesLevel.low;
-                        if (VimService.SharesLevel.normal.ToString() == iniConf.IniReadValue("virtualMachineConfigInfo.cpuAllocation", "shares.level"))
-                            cpuAlloc.shares.level = VimService.SharesLevel.normal;
+                        if (SharesLevel.custom.ToString() == iniConf.IniReadValue("virtualMachineConfigInfo.cpuAllocation", "shares.level"))
+                            cpuAlloc.shares.level = SharesLevel.custom;
+                        if (SharesLevel.high.ToString() == iniConf.IniReadValue("virtualMachineConfigInfo.cpuAllocation", "shares.level"))
+                            cpuAlloc.shares.level = SharesLevel.high;
+                        if (SharesLevel.low.ToString() == iniConf.IniReadValue("virtualMachineConfigInfo.cpuAllocation", "shares.level"))
+                            cpuAlloc.shares.level = SharesLevel.low;
+                        if (SharesLevel.normal.ToString() == iniConf.IniReadValue("virtualMachineConfigInfo.cpuAllocation", "shares.level"))
+                            cpuAlloc.shares.level = SharesLevel.normal;
                     }
 
                     spec.cpuAllocation = cpuAlloc;
@@ -352,12 +351,12 @@ namespace ZenneTo
 
                     if (ii > 0)
                     {
-                        VimService.VirtualMachineCpuIdInfoSpec[] spec1 = new VimService.VirtualMachineCpuIdInfoSpec[ii];
+                        VirtualMachineCpuIdInfoSpec[] spec1 = new VirtualMachineCpuIdInfoSpec[ii];
                         for (int i = 0; i < ii; i++)
                         {
-                            VimService.VirtualMachineCpuIdInfoSpec spec2 = new VimService.VirtualMachineCpuIdInfoSpec();
+                            VirtualMachineCpuIdInfoSpec spec2 = new VirtualMachineCpuIdInfoSpec();
 
-                            spec2.info = new VimService.HostCpuIdInfo();
+                            spec2.info = new HostCpuIdInfo();
 
                             if (iniConf.IniReadValue("virtualMachineConfigInfo.cpuFeatureMask." + i.ToString(), "eax") != "")
                                 spec2.info.eax = iniConf.IniReadValue("virtualMachineConfigInfo.cpuFeatureMask." + i.ToString(), "eax");
@@ -381,7 +380,7 @@ namespace ZenneTo
 
                             spec2.info.vendor = iniConf.IniReadValue("virtualMachineConfigInfo.cpuFeatureMask." + i.ToString(), "vendor");
 
-                            spec2.operation = VimService.ArrayUpdateOperation.add;
+                            spec2.operation = ArrayUpdateOperation.add;
                             spec1[i] = spec2;
                         }
                         spec.cpuFeatureMask = spec1;
@@ -390,7 +389,7 @@ namespace ZenneTo
 
                 if (iniConf.IniReadValue("virtualMachineConfigInfo.virtualMachineDefaultPowerOpInfo", "present").ToUpper() == "TRUE")
                 {
-                    VimService.VirtualMachineDefaultPowerOpInfo dp = new VimService.VirtualMachineDefaultPowerOpInfo();
+                    VirtualMachineDefaultPowerOpInfo dp = new VirtualMachineDefaultPowerOpInfo();
 
                     if (iniConf.IniReadValue("virtualMachineConfigInfo.virtualMachineDefaultPowerOpInfo", "powerOffType") != "")
                         dp.powerOffType = iniConf.IniReadValue("virtualMachineConfigInfo.virtualMachineDefaultPowerOpInfo", "powerOffType");
@@ -423,10 +422,10 @@ namespace ZenneTo
 
                     if (ii > 0)
                     {
-                        VimService.OptionValue[] value = new VimService.OptionValue[ii];
+                        OptionValue[] value = new OptionValue[ii];
                         for (int i = 0; i < ii; i++)
                         {
-                            VimService.OptionValue tmpEc = new VimService.OptionValue();
+                            OptionValue tmpEc = new OptionValue();
 
                             tmpEc.key = iniConf.IniReadValue("virtualMachineConfigInfo.extraConfig." + i.ToString(), "key");
                             tmpEc.value = iniConf.IniReadValue("virtualMachineConfigInfo.extraConfig." + i.ToString(), "value");
@@ -440,7 +439,7 @@ namespace ZenneTo
 
                 if (iniConf.IniReadValue("virtualMachineConfigInfo.files", "present").ToUpper() == "TRUE")
                 {
-                    VimService.VirtualMachineFileInfo file = new VimService.VirtualMachineFileInfo();
+                    VirtualMachineFileInfo file = new VirtualMachineFileInfo();
 
                     if (version >= 600)
                         if (iniConf.IniReadValue("virtualMachineConfigInfo.files", "ftMetadataDirectory") != "")
@@ -463,7 +462,7 @@ namespace ZenneTo
 
                 if (iniConf.IniReadValue("virtualMachineConfigInfo.virtualMachineFlagInfo", "present").ToUpper() == "TRUE")
                 {
-                    VimService.VirtualMachineFlagInfo flag = new VimService.VirtualMachineFlagInfo();
+                    VirtualMachineFlagInfo flag = new VirtualMachineFlagInfo();
 
                     if (version >= 650)
                     {
@@ -519,7 +518,7 @@ namespace ZenneTo
 
                 if (iniConf.IniReadValue("virtualMachineConfigInfo.ftInfo", "present").ToUpper() == "TRUE")
                 {
-                    VimService.FaultToleranceConfigInfo ftci = new VimService.FaultToleranceConfigInfo();
+                    FaultToleranceConfigInfo ftci = new FaultToleranceConfigInfo();
 
                     if (iniConf.IniReadValue("virtualMachineConfigInfo.ftInfo", "configPaths.present").ToUpper() == "TRUE")
                     {
@@ -607,21 +606,21 @@ namespace ZenneTo
                 if (version >= 510)
                     if (iniConf.IniReadValue("virtualMachineConfigInfo.latencySensitivity", "present").ToUpper() == "TRUE")
                     {
-                        VimService.LatencySensitivity ls = new VimService.LatencySensitivity();
+                        LatencySensitivity ls = new LatencySensitivity();
                         if (iniConf.IniReadValue("virtualMachineConfigInfo.latencySensitivity", "level") == "custom")
-                            ls.level = VimService.LatencySensitivitySensitivityLevel.custom;
+                            ls.level = LatencySensitivitySensitivityLevel.custom;
 
                         if (iniConf.IniReadValue("virtualMachineConfigInfo.latencySensitivity", "level") == "high")
-                            ls.level = VimService.LatencySensitivitySensitivityLevel.high;
+                            ls.level = LatencySensitivitySensitivityLevel.high;
 
                         if (iniConf.IniReadValue("virtualMachineConfigInfo.latencySensitivity", "level") == "low")
-                            ls.level = VimService.LatencySensitivitySensitivityLevel.low;
+                            ls.level = LatencySensitivitySensitivityLevel.low;
 
                         if (iniConf.IniReadValue("virtualMachineConfigInfo.latencySensitivity", "level") == "medium")
-                            ls.level = VimService.LatencySensitivitySensitivityLevel.medium;
+                            ls.level = LatencySensitivitySensitivityLevel.medium;
 
                         if (iniConf.IniReadValue("virtualMachineConfigInfo.latencySensitivity", "level") == "normal")
-                            ls.level = VimService.LatencySensitivitySensitivityLevel.normal;
+                            ls.level = LatencySensitivitySensitivityLevel.normal;
 
                         if (iniConf.IniReadValue("virtualMachineConfigInfo.latencySensitivity", "sensitivity") != "")
                         {
@@ -639,7 +638,7 @@ namespace ZenneTo
                 if (version >= 500)
                     if (iniConf.IniReadValue("virtualMachineConfigInfo.managedBy", "present").ToUpper() == "TRUE")
                     {
-                        VimService.ManagedByInfo mb = new VimService.ManagedByInfo();
+                        ManagedByInfo mb = new ManagedByInfo();
 
                         mb.extensionKey = iniConf.IniReadValue("virtualMachineConfigInfo.managedBy", "extensionKey");
                         mb.type = iniConf.IniReadValue("virtualMachineConfigInfo.managedBy", "type");
@@ -650,7 +649,7 @@ namespace ZenneTo
                 if (version < 600)
                     if (iniConf.IniReadValue("virtualMachineConfigInfo.memoryAffinity", "present").ToUpper() == "TRUE")
                     {
-                        VimService.VirtualMachineAffinityInfo memAffInfo = new VirtualMachineAffinityInfo();
+                        VirtualMachineAffinityInfo memAffInfo = new VirtualMachineAffinityInfo();
                         ii = 0;
                         Int32.TryParse(iniConf.IniReadValue("virtualMachineConfigInfo.memoryAffinity", "affinitySet.count"), out ii);
                         if (ii > 0)
@@ -669,7 +668,7 @@ namespace ZenneTo
 
                 if (iniConf.IniReadValue("virtualMachineConfigInfo.memoryAllocation", "present").ToUpper() == "TRUE")
                 {
-                    VimService.ResourceAllocationInfo memAlloc = new VimService.ResourceAllocationInfo();
+                    ResourceAllocationInfo memAlloc = new ResourceAllocationInfo();
                     memAlloc.expandableReservation = iniConf.IniReadValue("virtualMachineConfigInfo.memoryAllocation", "expandableReservation").ToUpper() == "TRUE";
                     memAlloc.expandableReservationSpecified = true;
 
@@ -705,20 +704,20 @@ namespace ZenneTo
 
                     if (iniConf.IniReadValue("virtualMachineConfigInfo.memoryAllocation", "shares.present").ToUpper() == "TRUE")
                     {
-                        memAlloc.shares = new VimService.SharesInfo();
+                        memAlloc.shares = new SharesInfo();
 
                         Int32 tmpValue = 0;
                         if (Int32.TryParse(iniConf.IniReadValue("virtualMachineConfigInfo.memoryAllocation", "shares.shares"), out tmpValue))
                             memAlloc.shares.shares = tmpValue;
 
-                        if (VimService.SharesLevel.custom.ToString() == iniConf.IniReadValue("virtualMachineConfigInfo.memoryAllocation", "shares.level"))
-                            memAlloc.shares.level = VimService.SharesLevel.custom;
-                        if (VimService.SharesLevel.high.ToString() == iniConf.IniReadValue("virtualMachineConfigInfo.memoryAllocation", "shares.level"))
-                            memAlloc.shares.level = VimService.SharesLevel.high;
-                        if (VimService.SharesLevel.low.ToString() == iniConf.IniReadValue("virtualMachineConfigInfo.memoryAllocation", "shares.level"))
-                            memAlloc.shares.level = VimService.SharesLevel.low;
-                        if (VimService.SharesLevel.normal.ToString() == iniConf.IniReadValue("virtualMachineConfigInfo.memoryAllocation", "shares.level"))
-                            memAlloc.shares.level = VimService.SharesLevel.normal;
+                        if (SharesLevel.custom.ToString() == iniConf.IniReadValue("virtualMachineConfigInfo.memoryAllocation", "shares.level"))
+                            memAlloc.shares.level = SharesLevel.custom;
+                        if (SharesLevel.high.ToString() == iniConf.IniReadValue("virtualMachineConfigInfo.memoryAllocation", "shares.level"))
+                            memAlloc.shares.level = SharesLevel.high;
+                        if (SharesLevel.low.ToString() == iniConf.IniReadValue("virtualMachineConfigInfo.memoryAllocation", "shares.level"))
+                            memAlloc.shares.level = SharesLevel.low;
+                        if (SharesLevel.normal.ToString() == iniConf.IniReadValue("virtualMachineConfigInfo.memoryAllocation", "shares.level"))
+                            memAlloc.shares.level = SharesLevel.normal;
                     }
 
                     if (iniConf.IniReadValue("virtualMachineConfigInfo.memoryAllocation", "reservation") != "")
@@ -737,7 +736,7 @@ namespace ZenneTo
                 if (version < 550)
                     if (iniConf.IniReadValue("virtualMachineConfigInfo.networkShaper", "present").ToUpper() == "TRUE")
                     {
-                        VimService.VirtualMachineNetworkShaperInfo netSpe = new VimService.VirtualMachineNetworkShaperInfo();
+                        VirtualMachineNetworkShaperInfo netSpe = new VirtualMachineNetworkShaperInfo();
 
                         if (iniConf.IniReadValue("virtualMachineConfigInfo.networkShaper", "averageBps") != "")
                         {
@@ -778,7 +777,7 @@ namespace ZenneTo
                 if (version >= 600)
                     if (iniConf.IniReadValue("virtualMachineConfigInfo.repConfig", "present").ToUpper() == "TRUE")
                     {
-                        VimService.ReplicationConfigSpec repSpec = new VimService.ReplicationConfigSpec();
+                        ReplicationConfigSpec repSpec = new ReplicationConfigSpec();
 
                         repSpec.destination = iniConf.IniReadValue("virtualMachineConfigInfo.repConfig", "destination");
 
@@ -787,10 +786,10 @@ namespace ZenneTo
                         
                         if (ii > 0)
                         {
-                            VimService.ReplicationInfoDiskSettings[] tmpValue = new VimService.ReplicationInfoDiskSettings[ii];
+                            ReplicationInfoDiskSettings[] tmpValue = new ReplicationInfoDiskSettings[ii];
                             for (int i = 0; i < ii; i++)
                             {
-                                VimService.ReplicationInfoDiskSettings tmpDisk = new VimService.ReplicationInfoDiskSettings();
+                                ReplicationInfoDiskSettings tmpDisk = new ReplicationInfoDiskSettings();
                                 tmpDisk.diskReplicationId = iniConf.IniReadValue("virtualMachineConfigInfo.repConfig", "disk." + i.ToString() + ".diskReplicationId");
 
                                 Int32 tmpKey = 0;
@@ -844,7 +843,7 @@ namespace ZenneTo
                 if (version >= 510)
                     if (iniConf.IniReadValue("virtualMachineConfigInfo.scheduledHardwareUpgradeInfo", "present").ToUpper() == "TRUE")
                     {
-                        VimService.ScheduledHardwareUpgradeInfo shu = new VimService.ScheduledHardwareUpgradeInfo();
+                        ScheduledHardwareUpgradeInfo shu = new ScheduledHardwareUpgradeInfo();
 
                         shu.scheduledHardwareUpgradeStatus = iniConf.IniReadValue("virtualMachineConfigInfo.scheduledHardwareUpgradeInfo", "scheduledHardwareUpgradeStatus");
                         shu.upgradePolicy = iniConf.IniReadValue("virtualMachineConfigInfo.scheduledHardwareUpgradeInfo", "upgradePolicy");
@@ -857,7 +856,7 @@ namespace ZenneTo
 
                 if (iniConf.IniReadValue("virtualMachineConfigInfo.tools", "present").ToUpper() == "TRUE")
                 {
-                    VimService.ToolsConfigInfo toolInfo = new VimService.ToolsConfigInfo();
+                    ToolsConfigInfo toolInfo = new ToolsConfigInfo();
 
                     toolInfo.afterPowerOn = iniConf.IniReadValue("virtualMachineConfigInfo.tools", "afterPowerOn").ToUpper() == "TRUE";
                     toolInfo.afterPowerOnSpecified = true;
@@ -877,9 +876,9 @@ namespace ZenneTo
                     if (version >= 650)
                         if (iniConf.IniReadValue("virtualMachineConfigInfo.tools", "customizationKeyId.keyId") != "")
                         {
-                            VimService.CryptoKeyId cry = new VimService.CryptoKeyId();
+                            CryptoKeyId cry = new CryptoKeyId();
                             cry.keyId = iniConf.IniReadValue("virtualMachineConfigInfo.tools", "customizationKeyId.keyId");
-                            VimService.KeyProviderId kpi = new VimService.KeyProviderId();
+                            KeyProviderId kpi = new KeyProviderId();
                             cry.providerId = kpi;
                             kpi.id = iniConf.IniReadValue("virtualMachineConfigInfo.tools", "customizationKeyId.providerId.id");
 
@@ -913,7 +912,7 @@ namespace ZenneTo
 
                 if (iniConf.IniReadValue("virtualMachineConfigInfo.vAppConfig", "present").ToUpper() == "TRUE")
                 {
-                    VimService.VmConfigSpec vCspec = new VimService.VmConfigSpec();
+                    VmConfigSpec vCspec = new VmConfigSpec();
 
                     if (iniConf.IniReadValue("virtualMachineConfigInfo.vAppConfig", "eula.present").ToUpper() == "TRUE")
                     {
@@ -944,7 +943,7 @@ namespace ZenneTo
 
                     if (iniConf.IniReadValue("virtualMachineConfigInfo.vAppConfig", "ipAssignment.present").ToUpper() == "TRUE")
                     {
-                        VimService.VAppIPAssignmentInfo ipAssign = new VimService.VAppIPAssignmentInfo();
+                        VAppIPAssignmentInfo ipAssign = new VAppIPAssignmentInfo();
 
                         vCspec.ipAssignment = ipAssign;
 
@@ -999,12 +998,12 @@ namespace ZenneTo
                         Int32.TryParse(iniConf.IniReadValue("virtualMachineConfigInfo.vAppConfig", "ovfSection.count"), out ii);
                         if (ii > 0)
                         {
-                            VimService.VAppOvfSectionSpec[] ovfSectionSpec = new VimService.VAppOvfSectionSpec[ii];
+                            VAppOvfSectionSpec[] ovfSectionSpec = new VAppOvfSectionSpec[ii];
 
                             for (int i = 0; i < ii; i++)
                             {
-                                VimService.VAppOvfSectionSpec ovfSectionSpec2 = new VimService.VAppOvfSectionSpec();
-                                ovfSectionSpec2.info = new VimService.VAppOvfSectionInfo();
+                                VAppOvfSectionSpec ovfSectionSpec2 = new VAppOvfSectionSpec();
+                                ovfSectionSpec2.info = new VAppOvfSectionInfo();
 
                                 ovfSectionSpec2.info.atEnvelopeLevel = iniConf.IniReadValue("virtualMachineConfigInfo.vAppConfig", "ovfSection" + i.ToString() + ".atEnvelopeLevel").ToUpper() =="TRUE";
                                 ovfSectionSpec2.info.atEnvelopeLevelSpecified = true;
@@ -1021,7 +1020,7 @@ namespace ZenneTo
                                 ovfSectionSpec2.info.@namespace = iniConf.IniReadValue("virtualMachineConfigInfo.vAppConfig", "ovfSection" + i.ToString() + ".namespace");
                                 ovfSectionSpec2.info.type = iniConf.IniReadValue("virtualMachineConfigInfo.vAppConfig", "ovfSection" + i.ToString() + ".type");
 
-                                ovfSectionSpec2.operation = VimService.ArrayUpdateOperation.add;
+                                ovfSectionSpec2.operation = ArrayUpdateOperation.add;
 
                                 ovfSectionSpec[i] = ovfSectionSpec2;
                             }
@@ -1036,12 +1035,12 @@ namespace ZenneTo
                         Int32.TryParse(iniConf.IniReadValue("virtualMachineConfigInfo.vAppConfig", "product.count"), out ii);
                         if (ii > 0)
                         {
-                            VimService.VAppProductSpec[] productSpec = new VimService.VAppProductSpec[ii];
+                            VAppProductSpec[] productSpec = new VAppProductSpec[ii];
 
                             for (int i = 0; i < ii; i++)
                             {
-                                VimService.VAppProductSpec   productSpec2 = new VimService.VAppProductSpec();
-                                productSpec2.info = new VimService.VAppProductInfo();
+                                VAppProductSpec   productSpec2 = new VAppProductSpec();
+                                productSpec2.info = new VAppProductInfo();
 
                                 productSpec2.info.appUrl = iniConf.IniReadValue("virtualMachineConfigInfo.vAppConfig", "product" + i.ToString() + ".appUrl");
                                 productSpec2.info.classId = iniConf.IniReadValue("virtualMachineConfigInfo.vAppConfig", "product" + i.ToString() + ".classId");
@@ -1058,7 +1057,7 @@ namespace ZenneTo
                                 productSpec2.info.vendorUrl = iniConf.IniReadValue("virtualMachineConfigInfo.vAppConfig", "product" + i.ToString() + ".vendorUrl");
                                 productSpec2.info.version = iniConf.IniReadValue("virtualMachineConfigInfo.vAppConfig", "product" + i.ToString() + ".version");
 
-                                productSpec2.operation = VimService.ArrayUpdateOperation.add;
+                                productSpec2.operation = ArrayUpdateOperation.add;
 
                                 productSpec[i] = productSpec2;
                             }
@@ -1073,12 +1072,12 @@ namespace ZenneTo
                         Int32.TryParse(iniConf.IniReadValue("virtualMachineConfigInfo.vAppConfig", "property.count"), out ii);
                         if (ii > 0)
                         {
-                            VimService.VAppPropertySpec[] propSpec = new VimService.VAppPropertySpec[ii];
+                            VAppPropertySpec[] propSpec = new VAppPropertySpec[ii];
 
                             for (int i = 0; i < ii; i++)
                             {
-                                VimService.VAppPropertySpec propSpec2 = new VimService.VAppPropertySpec();
-                                propSpec2.info = new VimService.VAppPropertyInfo();
+                                VAppPropertySpec propSpec2 = new VAppPropertySpec();
+                                propSpec2.info = new VAppPropertyInfo();
 
                                 propSpec2.info.category = iniConf.IniReadValue("virtualMachineConfigInfo.vAppConfig", "property" + i.ToString() + ".category");
                                 propSpec2.info.classId = iniConf.IniReadValue("virtualMachineConfigInfo.vAppConfig", "property" + i.ToString() + ".classId");
@@ -1100,7 +1099,7 @@ namespace ZenneTo
 
                                 propSpec2.info.value = iniConf.IniReadValue("virtualMachineConfigInfo.vAppConfig", "property" + i.ToString() + ".value");
 
-                                propSpec2.operation = VimService.ArrayUpdateOperation.add;
+                                propSpec2.operation = ArrayUpdateOperation.add;
 
                                 propSpec[i] = propSpec2;
                             }
@@ -1122,13 +1121,13 @@ namespace ZenneTo
                     String excluded = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "excluded");
 
                     if (excluded.ToUpper() != "TRUE")
-                        if (getDevice(iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "SpecificType")) as VimService.VirtualCdrom == null)
+                        if (getDevice(iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "SpecificType")) as VirtualCdrom == null)
                             nDeviceValued++;
 
                 }
                 #endregion
 
-                VimService.VirtualDeviceConfigSpec[] vds = new VimService.VirtualDeviceConfigSpec[nDeviceValued];
+                VirtualDeviceConfigSpec[] vds = new VirtualDeviceConfigSpec[nDeviceValued];
 
                 Int32 countVds = 0;
                 for (int i = 1; i<=nDevice; i++)
@@ -1140,48 +1139,48 @@ namespace ZenneTo
                         string SpecificType = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "SpecificType");
                         object device = getDevice(SpecificType);
 
-                        if (device as VimService.VirtualCdrom == null)
+                        if (device as VirtualCdrom == null)
                         {
                             if (device != null)
                             {
-                                vds[countVds] = new VimService.VirtualDeviceConfigSpec();
+                                vds[countVds] = new VirtualDeviceConfigSpec();
 
-                                vds[countVds].operation = VimService.VirtualDeviceConfigSpecOperation.add;
+                                vds[countVds].operation = VirtualDeviceConfigSpecOperation.add;
                                 vds[countVds].operationSpecified = true;
                                 
                                 string connectable = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "connectable");
                                 if (connectable.ToUpper() == "TRUE")
                                 {
-                                    VimService.VirtualDeviceConnectInfo conn = new VimService.VirtualDeviceConnectInfo();
+                                    VirtualDeviceConnectInfo conn = new VirtualDeviceConnectInfo();
 
                                     conn.allowGuestControl = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "connectable.allowGuestControl").ToUpper() == "TRUE";
                                     conn.connected = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "connectable.connected").ToUpper() == "TRUE";
                                     conn.startConnected = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "connectable.startConnected").ToUpper() == "TRUE";
                                     conn.status = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "connectable.status");
 
-                                    ((VimService.VirtualDevice)device).connectable = conn;
+                                    ((VirtualDevice)device).connectable = conn;
                                 }
                                 
                                 Int32 controllerKey = 0;
                                 if (Int32.TryParse(iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "controllerKey"), out controllerKey))
                                 {
-                                    ((VimService.VirtualDevice)device).controllerKey = controllerKey;
-                                    ((VimService.VirtualDevice)device).controllerKeySpecified = true;
+                                    ((VirtualDevice)device).controllerKey = controllerKey;
+                                    ((VirtualDevice)device).controllerKeySpecified = true;
                                 }
 
-                                VimService.Description desc = new VimService.Description();
+                                Description desc = new Description();
                                 desc.label = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "deviceInfo.label");
 
-                                if (device as VimService.VirtualCdrom != null)
+                                if (device as VirtualCdrom != null)
                                     desc.summary = "";
                                 else
                                     desc.summary = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "deviceInfo.summary");
 
-                                ((VimService.VirtualDevice)device).deviceInfo = desc;
+                                ((VirtualDevice)device).deviceInfo = desc;
 
                                 Int32 tmpKey = 0;
                                 if (Int32.TryParse(iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "key"), out tmpKey))
-                                    ((VimService.VirtualDevice)device).key = tmpKey;
+                                    ((VirtualDevice)device).key = tmpKey;
 
 
                                 if (version >= 510)
@@ -1191,49 +1190,49 @@ namespace ZenneTo
 
                                         if (iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "slotInfo.ehciPciSlotNumber") != "")
                                         {
-                                            tmpVdsi = new VimService.VirtualUSBControllerPciBusSlotInfo();
+                                            tmpVdsi = new VirtualUSBControllerPciBusSlotInfo();
 
                                             Int32 tmpInt = 0;
                                             if (Int32.TryParse(iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "slotInfo.ehciPciSlotNumber"), out tmpInt))
                                             {
-                                                ((VimService.VirtualUSBControllerPciBusSlotInfo)tmpVdsi).ehciPciSlotNumber = tmpInt;
-                                                ((VimService.VirtualUSBControllerPciBusSlotInfo)tmpVdsi).ehciPciSlotNumberSpecified = true;
+                                                ((VirtualUSBControllerPciBusSlotInfo)tmpVdsi).ehciPciSlotNumber = tmpInt;
+                                                ((VirtualUSBControllerPciBusSlotInfo)tmpVdsi).ehciPciSlotNumberSpecified = true;
                                             }
 
                                             tmpInt = 0;
                                             if (Int32.TryParse(iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "slotInfo.pciSlotNumber"), out tmpInt))
                                             {
-                                                ((VimService.VirtualDevicePciBusSlotInfo)(VimService.VirtualUSBControllerPciBusSlotInfo)tmpVdsi).pciSlotNumber = tmpInt;
+                                                ((VirtualDevicePciBusSlotInfo)(VirtualUSBControllerPciBusSlotInfo)tmpVdsi).pciSlotNumber = tmpInt;
                                             }
                                         }
                                         else if (iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "slotInfo.pciSlotNumber") != "")
                                         {
-                                            tmpVdsi = new VimService.VirtualDevicePciBusSlotInfo();
+                                            tmpVdsi = new VirtualDevicePciBusSlotInfo();
 
                                             Int32 tmpInt = 0;
                                             if (Int32.TryParse(iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "slotInfo.pciSlotNumber"), out tmpInt))
                                             {
-                                                ((VimService.VirtualDevicePciBusSlotInfo)tmpVdsi).pciSlotNumber = tmpInt;
+                                                ((VirtualDevicePciBusSlotInfo)tmpVdsi).pciSlotNumber = tmpInt;
                                             }
                                         }
 
                                         if (tmpVdsi != null)
-                                            ((VimService.VirtualDevice)device).slotInfo = (VimService.VirtualDeviceBusSlotInfo)tmpVdsi;
+                                            ((VirtualDevice)device).slotInfo = (VirtualDeviceBusSlotInfo)tmpVdsi;
                                     }
 
                                 Int32 unitNumber = 0;
                                 if (Int32.TryParse(iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "unitNumber"), out unitNumber))
                                 {
-                                    ((VimService.VirtualDevice)device).unitNumber = unitNumber;
-                                    ((VimService.VirtualDevice)device).unitNumberSpecified = true;
+                                    ((VirtualDevice)device).unitNumber = unitNumber;
+                                    ((VirtualDevice)device).unitNumberSpecified = true;
                                 }
 
-                                if (device as VimService.VirtualSerialPort != null)
-                                    ((VimService.VirtualSerialPort)device).yieldOnPoll = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "VirtualSerialPort.yieldOnPoll").ToUpper() == "TRUE";
+                                if (device as VirtualSerialPort != null)
+                                    ((VirtualSerialPort)device).yieldOnPoll = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "VirtualSerialPort.yieldOnPoll").ToUpper() == "TRUE";
 
-                                if (device as VimService.VirtualUSB != null)
+                                if (device as VirtualUSB != null)
                                 {
-                                    ((VimService.VirtualUSB)device).connected = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "VirtualUSB.connected").ToUpper() == "TRUE";
+                                    ((VirtualUSB)device).connected = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "VirtualUSB.connected").ToUpper() == "TRUE";
 
                                     if (version >= 410)
                                     {
@@ -1247,15 +1246,15 @@ namespace ZenneTo
                                                 for (int ff = 0; ff < usbCount; ff++)
                                                      f[ff] = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "VirtualUSB.family." + ff.ToString());
 
-                                                ((VimService.VirtualUSB)device).family = f;
+                                                ((VirtualUSB)device).family = f;
                                             }
                                         }
 
                                         Int32 prod = 0;
                                         if (Int32.TryParse(iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "VirtualUSB.product"), out prod))
                                         {
-                                            ((VimService.VirtualUSB)device).product = prod;
-                                            ((VimService.VirtualUSB)device).productSpecified = true;
+                                            ((VirtualUSB)device).product = prod;
+                                            ((VirtualUSB)device).productSpecified = true;
                                         }
 
                                         if (iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "VirtualUSB.speed.present").ToUpper() == "TRUE")
@@ -1268,15 +1267,15 @@ namespace ZenneTo
                                                 for (int ff = 0; ff < usbCount; ff++)
                                                     f[ff] = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "VirtualUSB.speed." + ff.ToString());
 
-                                                ((VimService.VirtualUSB)device).speed = f;
+                                                ((VirtualUSB)device).speed = f;
                                             }
                                         }
 
                                         prod = 0;
                                         if (Int32.TryParse(iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "VirtualUSB.product"), out prod))
                                         {
-                                            ((VimService.VirtualUSB)device).vendor = prod;
-                                            ((VimService.VirtualUSB)device).vendorSpecified = true;
+                                            ((VirtualUSB)device).vendor = prod;
+                                            ((VirtualUSB)device).vendorSpecified = true;
                                         }
 
                                     }
@@ -1284,14 +1283,14 @@ namespace ZenneTo
 
  
 
-                                if (device as VimService.VirtualDisk != null)
+                                if (device as VirtualDisk != null)
                                 {
-                                    vds[countVds].fileOperation = VimService.VirtualDeviceConfigSpecFileOperation.create;
+                                    vds[countVds].fileOperation = VirtualDeviceConfigSpecFileOperation.create;
                                     vds[countVds].fileOperationSpecified = true;
 
                                     Int64 tmpInt64 = 0L;
                                     Int64.TryParse(iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "virtualDisk.capacityInKB"), out tmpInt64);
-                                    ((VimService.VirtualDisk)device).capacityInKB = tmpInt64;
+                                    ((VirtualDisk)device).capacityInKB = tmpInt64;
 
                                     if (version >= 550)
                                         if (iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "virtualDisk.capacityInBytes") != "")
@@ -1299,15 +1298,15 @@ namespace ZenneTo
                                             tmpInt64 = 0L;
                                             if (Int64.TryParse(iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "virtualDisk.capacityInBytes"), out tmpInt64))
                                             {
-                                                ((VimService.VirtualDisk)device).capacityInBytes = tmpInt64;
-                                                ((VimService.VirtualDisk)device).capacityInBytesSpecified = true;
+                                                ((VirtualDisk)device).capacityInBytes = tmpInt64;
+                                                ((VirtualDisk)device).capacityInBytesSpecified = true;
                                             }
                                         }
 
 
                                     if (version >= 550)
                                         if (iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "virtualDisk.diskObjectId") != "")
-                                            ((VimService.VirtualDisk)device).diskObjectId = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "virtualDisk.diskObjectId");
+                                            ((VirtualDisk)device).diskObjectId = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "virtualDisk.diskObjectId");
 
                                     if (version >= 600)
                                         if (iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "VirtualDisk.iofilter.present").ToUpper() == "TRUE")
@@ -1320,7 +1319,7 @@ namespace ZenneTo
                                                 for (int ff = 0; ff < iof; ff++)
                                                     f[ff] = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "VirtualDisk.iofilter." + ff.ToString());
 
-                                                ((VimService.VirtualDisk)device).iofilter = f;
+                                                ((VirtualDisk)device).iofilter = f;
                                             }
                                         }
                                         
@@ -1328,32 +1327,32 @@ namespace ZenneTo
                                     if (version < 410)
                                         if (iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "VirtualDisk.shares.present").ToUpper() == "TRUE")
                                         {
-                                            VimService.SharesInfo sh = new VimService.SharesInfo();
+                                            SharesInfo sh = new SharesInfo();
 
                                             if (iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "VirtualDisk.shares.level") == "custom")
-                                                sh.level = VimService.SharesLevel.custom;
+                                                sh.level = SharesLevel.custom;
 
                                             if (iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "VirtualDisk.shares.level") == "high")
-                                                sh.level = VimService.SharesLevel.high;
+                                                sh.level = SharesLevel.high;
 
                                             if (iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "VirtualDisk.shares.level") == "low")
-                                                sh.level = VimService.SharesLevel.low;
+                                                sh.level = SharesLevel.low;
 
                                             if (iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "VirtualDisk.shares.level") == "normal")
-                                                sh.level = VimService.SharesLevel.normal;
+                                                sh.level = SharesLevel.normal;
 
                                             Int32 tmpInt = 0;
                                             if (Int32.TryParse(iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "VirtualDisk.shares.shares"), out tmpInt))
                                                 sh.shares = tmpInt;
 
-                                            ((VimService.VirtualDisk)device).shares = sh;
+                                            ((VirtualDisk)device).shares = sh;
                                         }
 
                                     if (version < 650)
                                         if (version >= 410)
                                         if (iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "VirtualDisk.storageIOAllocation.present").ToUpper() == "TRUE")
                                         {
-                                            VimService.StorageIOAllocationInfo sioa = new VimService.StorageIOAllocationInfo();
+                                            StorageIOAllocationInfo sioa = new StorageIOAllocationInfo();
 
                                             if (iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "VirtualDisk.storageIOAllocation.limit") != "")
                                             {
@@ -1378,19 +1377,19 @@ namespace ZenneTo
 
                                             if (iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "VirtualDisk.storageIOAllocation.shares.present").ToUpper() == "TRUE")
                                             {
-                                                VimService.SharesInfo sio = new VimService.SharesInfo();
+                                                SharesInfo sio = new SharesInfo();
 
                                                 if (iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "VirtualDisk.storageIOAllocation.shares.level") == "custom")
-                                                    sio.level = VimService.SharesLevel.custom;
+                                                    sio.level = SharesLevel.custom;
 
                                                 if (iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "VirtualDisk.storageIOAllocation.shares.level") == "high")
-                                                    sio.level = VimService.SharesLevel.high;
+                                                    sio.level = SharesLevel.high;
 
                                                 if (iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "VirtualDisk.storageIOAllocation.shares.level") == "low")
-                                                    sio.level = VimService.SharesLevel.low;
+                                                    sio.level = SharesLevel.low;
 
                                                 if (iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "VirtualDisk.storageIOAllocation.shares.level") == "normal")
-                                                    sio.level = VimService.SharesLevel.normal;
+                                                    sio.level = SharesLevel.normal;
 
 
                                                 Int32 tmpInt = 0;
@@ -1400,7 +1399,7 @@ namespace ZenneTo
                                                 sioa.shares = sio;
                                             }
 
-                                            ((VimService.VirtualDisk)device).storageIOAllocation = sioa;
+                                            ((VirtualDisk)device).storageIOAllocation = sioa;
                                         }
 
                                     
@@ -1408,17 +1407,17 @@ namespace ZenneTo
                                     {
                                         if (iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "VirtualDisk.vDiskId.id") != "")
                                         {
-                                            VimService.ID id = new VimService.ID();
+                                            ID id = new ID();
                                             id.id = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "VirtualDisk.vDiskId.id");
 
-                                            ((VimService.VirtualDisk)device).vDiskId = id;
+                                            ((VirtualDisk)device).vDiskId = id;
                                         }
                                     }
 
                                     if (version >= 550)
                                         if (iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "VirtualDisk.vFlashCacheConfigInfo.present").ToUpper() == "TRUE")
                                         {
-                                            VimService.VirtualDiskVFlashCacheConfigInfo vfc = new VimService.VirtualDiskVFlashCacheConfigInfo();
+                                            VirtualDiskVFlashCacheConfigInfo vfc = new VirtualDiskVFlashCacheConfigInfo();
 
                                             if (iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "VirtualDisk.vFlashCacheConfigInfo.blockSizeInKB") != "")
                                             {
@@ -1449,28 +1448,28 @@ namespace ZenneTo
                                             if (iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "VirtualDisk.vFlashCacheConfigInfo.vFlashModule") != "")
                                                 vfc.vFlashModule = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "VirtualDisk.vFlashCacheConfigInfo.vFlashModule");
 
-                                            ((VimService.VirtualDisk)device).vFlashCacheConfigInfo = vfc;
+                                            ((VirtualDisk)device).vFlashCacheConfigInfo = vfc;
                                         }
 
                                 }
 
 
-                                if (device as VimService.VirtualEthernetCard != null)
+                                if (device as VirtualEthernetCard != null)
                                 {
                                     if (iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "virtualEthernetCard.addressType") != "")
-                                        ((VimService.VirtualEthernetCard)device).addressType = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "virtualEthernetCard.addressType");
+                                        ((VirtualEthernetCard)device).addressType = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "virtualEthernetCard.addressType");
 
                                     if (version >= 600)
                                         if (iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "virtualEthernetCard.externalId") != "")
-                                            ((VimService.VirtualEthernetCard)device).externalId = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "virtualEthernetCard.externalId");
+                                            ((VirtualEthernetCard)device).externalId = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "virtualEthernetCard.externalId");
 
                                     if (iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "virtualEthernetCard.macAddress") != "")
-                                        ((VimService.VirtualEthernetCard)device).macAddress = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "virtualEthernetCard.macAddress");
+                                        ((VirtualEthernetCard)device).macAddress = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "virtualEthernetCard.macAddress");
  
                                     if (version >= 600)
                                         if (iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "virtualEthernetCard.resourceAllocation.present").ToUpper() == "TRUE")
                                         {
-                                            VimService.VirtualEthernetCardResourceAllocation vecra = new VimService.VirtualEthernetCardResourceAllocation();
+                                            VirtualEthernetCardResourceAllocation vecra = new VirtualEthernetCardResourceAllocation();
 
                                             Int32 tmpLimit = 0;
                                             if (Int32.TryParse(iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "virtualEthernetCard.resourceAllocation.limit"), out tmpLimit))
@@ -1488,19 +1487,19 @@ namespace ZenneTo
 
                                             if (iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "virtualEthernetCard.resourceAllocation.share.present").ToUpper() == "TRUE")
                                             {
-                                                VimService.SharesInfo tmpShare = new VimService.SharesInfo();
+                                                SharesInfo tmpShare = new SharesInfo();
 
                                                 if (iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "virtualEthernetCard.resourceAllocation.share.level") == "custom")
-                                                    tmpShare.level = VimService.SharesLevel.custom;
+                                                    tmpShare.level = SharesLevel.custom;
 
                                                 if (iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "virtualEthernetCard.resourceAllocation.share.level") == "high")
-                                                    tmpShare.level = VimService.SharesLevel.high;
+                                                    tmpShare.level = SharesLevel.high;
 
                                                 if (iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "virtualEthernetCard.resourceAllocation.share.level") == "low")
-                                                    tmpShare.level = VimService.SharesLevel.low;
+                                                    tmpShare.level = SharesLevel.low;
 
                                                 if (iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "virtualEthernetCard.resourceAllocation.share.level") == "normal")
-                                                    tmpShare.level = VimService.SharesLevel.normal;
+                                                    tmpShare.level = SharesLevel.normal;
 
                                                 Int32 shareShare = 0;
                                                 if (Int32.TryParse(iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "virtualEthernetCard.resourceAllocation.share.shares"), out shareShare))
@@ -1509,25 +1508,25 @@ namespace ZenneTo
                                                 vecra.share = tmpShare;
                                             }
 
-                                            ((VimService.VirtualEthernetCard)device).resourceAllocation = vecra;
+                                            ((VirtualEthernetCard)device).resourceAllocation = vecra;
                                         }
 
                                     if (version >= 600)
-                                        ((VimService.VirtualEthernetCard)device).uptCompatibilityEnabled = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "virtualEthernetCard.uptCompatibilityEnabled").ToUpper() == "TRUE";
+                                        ((VirtualEthernetCard)device).uptCompatibilityEnabled = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "virtualEthernetCard.uptCompatibilityEnabled").ToUpper() == "TRUE";
 
-                                    ((VimService.VirtualEthernetCard)device).wakeOnLanEnabled = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "virtualEthernetCard.wakeOnLanEnabled").ToUpper() == "TRUE";
+                                    ((VirtualEthernetCard)device).wakeOnLanEnabled = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "virtualEthernetCard.wakeOnLanEnabled").ToUpper() == "TRUE";
 
-                                    if (device as VimService.VirtualSriovEthernetCard != null)
+                                    if (device as VirtualSriovEthernetCard != null)
                                     {
-                                        ((VimService.VirtualSriovEthernetCard)device).allowGuestOSMtuChange = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "VirtualSriovEthernetCard.allowGuestOSMtuChange").ToUpper() == "TRUE";
+                                        ((VirtualSriovEthernetCard)device).allowGuestOSMtuChange = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "VirtualSriovEthernetCard.allowGuestOSMtuChange").ToUpper() == "TRUE";
                                         if (iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "VirtualSriovEthernetCard.sriovBacking.present").ToUpper() == "TRUE")
                                         {
-                                            VimService.VirtualSriovEthernetCardSriovBackingInfo vsec = new VimService.VirtualSriovEthernetCardSriovBackingInfo();
+                                            VirtualSriovEthernetCardSriovBackingInfo vsec = new VirtualSriovEthernetCardSriovBackingInfo();
                                             
  
                                             if (iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "VirtualSriovEthernetCard.sriovBacking.physicalFunctionBacking.present").ToUpper() == "TRUE")
                                             {
-                                                VimService.VirtualPCIPassthroughDeviceBackingInfo pfb = new VimService.VirtualPCIPassthroughDeviceBackingInfo();
+                                                VirtualPCIPassthroughDeviceBackingInfo pfb = new VirtualPCIPassthroughDeviceBackingInfo();
 
                                                 pfb.deviceId = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "VirtualSriovEthernetCard.sriovBacking.physicalFunctionBacking.deviceId");
 
@@ -1552,7 +1551,7 @@ namespace ZenneTo
 
                                             if (iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "VirtualSriovEthernetCard.sriovBacking.virtualFunctionBacking.present").ToUpper() == "TRUE")
                                             {
-                                                VimService.VirtualPCIPassthroughDeviceBackingInfo vfb = new VimService.VirtualPCIPassthroughDeviceBackingInfo();
+                                                VirtualPCIPassthroughDeviceBackingInfo vfb = new VirtualPCIPassthroughDeviceBackingInfo();
 
                                                 vfb.deviceId = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "VirtualSriovEthernetCard.sriovBacking.virtualFunctionBacking.deviceId");
 
@@ -1582,17 +1581,17 @@ namespace ZenneTo
                                                 vsec.virtualFunctionIndexSpecified = true;
                                             }
 
-                                            ((VimService.VirtualSriovEthernetCard)device).sriovBacking = vsec;
+                                            ((VirtualSriovEthernetCard)device).sriovBacking = vsec;
                                         }
 
                                     }
 
                                 }
 
-                                if (device as VimService.VirtualMachineVideoCard != null)
+                                if (device as VirtualMachineVideoCard != null)
                                 {
-                                    ((VimService.VirtualMachineVideoCard)device).enable3DSupport = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "virtualMachineVideoCard.enable3DSupport").ToUpper() == "TRUE";
-                                    ((VimService.VirtualMachineVideoCard)device).enable3DSupportSpecified = true;
+                                    ((VirtualMachineVideoCard)device).enable3DSupport = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "virtualMachineVideoCard.enable3DSupport").ToUpper() == "TRUE";
+                                    ((VirtualMachineVideoCard)device).enable3DSupportSpecified = true;
 
                                     if (version >= 600)
                                         if (iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "virtualMachineVideoCard.graphicsMemorySizeInKB") != "")
@@ -1600,39 +1599,39 @@ namespace ZenneTo
                                             Int64 tmpInt = 0;
                                             if (Int64.TryParse(iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "virtualMachineVideoCard.graphicsMemorySizeInKB"), out tmpInt))
                                             {
-                                                ((VimService.VirtualMachineVideoCard)device).graphicsMemorySizeInKB = tmpInt;
-                                                ((VimService.VirtualMachineVideoCard)device).graphicsMemorySizeInKBSpecified = true;
+                                                ((VirtualMachineVideoCard)device).graphicsMemorySizeInKB = tmpInt;
+                                                ((VirtualMachineVideoCard)device).graphicsMemorySizeInKBSpecified = true;
                                             }
                                         }
 
                                     Int32 tmpInt2 = 0;
                                     if (Int32.TryParse(iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "virtualMachineVideoCard.numDisplays"), out tmpInt2))
                                     {
-                                        ((VimService.VirtualMachineVideoCard)device).numDisplays = tmpInt2;
-                                        ((VimService.VirtualMachineVideoCard)device).numDisplaysSpecified = true;
+                                        ((VirtualMachineVideoCard)device).numDisplays = tmpInt2;
+                                        ((VirtualMachineVideoCard)device).numDisplaysSpecified = true;
                                     }
 
                                     if (version >= 510)
-                                        ((VimService.VirtualMachineVideoCard)device).use3dRenderer = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "virtualMachineVideoCard.use3dRenderer");
+                                        ((VirtualMachineVideoCard)device).use3dRenderer = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "virtualMachineVideoCard.use3dRenderer");
 
-                                    ((VimService.VirtualMachineVideoCard)device).useAutoDetect = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "virtualMachineVideoCard.useAutoDetect").ToUpper() == "TRUE";
-                                    ((VimService.VirtualMachineVideoCard)device).useAutoDetectSpecified = true;
+                                    ((VirtualMachineVideoCard)device).useAutoDetect = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "virtualMachineVideoCard.useAutoDetect").ToUpper() == "TRUE";
+                                    ((VirtualMachineVideoCard)device).useAutoDetectSpecified = true;
 
                                     if (iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "virtualMachineVideoCard.videoRamSizeInKB") != "")
                                     {
                                         Int64 tmpInt = 0;
                                         Int64.TryParse(iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "virtualMachineVideoCard.videoRamSizeInKB"), out tmpInt);
-                                        ((VimService.VirtualMachineVideoCard)device).videoRamSizeInKB = tmpInt;
-                                        ((VimService.VirtualMachineVideoCard)device).videoRamSizeInKBSpecified = true;
+                                        ((VirtualMachineVideoCard)device).videoRamSizeInKB = tmpInt;
+                                        ((VirtualMachineVideoCard)device).videoRamSizeInKBSpecified = true;
                                     }
 
                                 }
 
-                                if (device as VimService.VirtualController != null)
+                                if (device as VirtualController != null)
                                 {
                                     Int32 tmpInt = 0;
                                     if (Int32.TryParse(iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "busNumber"), out tmpInt))
-                                        ((VimService.VirtualController)device).busNumber = tmpInt;
+                                        ((VirtualController)device).busNumber = tmpInt;
 
                                     if (iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "VirtualController.device.present").ToUpper() == "TRUE")
                                     {
@@ -1648,56 +1647,56 @@ namespace ZenneTo
                                                 value[j] = tmpInt;
                                             }
 
-                                            ((VimService.VirtualController)device).device = value;
+                                            ((VirtualController)device).device = value;
                                         }
                                     }
 
                                     tmpInt = 0;
 
                                     string controllerType = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "VirtualController.type");
-                                    if (device as VimService.VirtualUSBXHCIController != null)
+                                    if (device as VirtualUSBXHCIController != null)
                                     {
-                                        ((VimService.VirtualUSBXHCIController)device).autoConnectDevices = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "VirtualUSBXHCIController.autoConnectDevices").ToUpper() == "TRUE";
-                                        ((VimService.VirtualUSBXHCIController)device).autoConnectDevicesSpecified = true;
+                                        ((VirtualUSBXHCIController)device).autoConnectDevices = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "VirtualUSBXHCIController.autoConnectDevices").ToUpper() == "TRUE";
+                                        ((VirtualUSBXHCIController)device).autoConnectDevicesSpecified = true;
                                     }
 
-                                    if (device as VimService.VirtualSCSIController != null)
+                                    if (device as VirtualSCSIController != null)
                                     {
-                                        ((VimService.VirtualSCSIController)device).hotAddRemove = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "virtualSCSIController.hotAddRemove").ToUpper() == "TRUE";
-                                        ((VimService.VirtualSCSIController)device).hotAddRemoveSpecified = true;
+                                        ((VirtualSCSIController)device).hotAddRemove = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "virtualSCSIController.hotAddRemove").ToUpper() == "TRUE";
+                                        ((VirtualSCSIController)device).hotAddRemoveSpecified = true;
 
                                         if (iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "virtualSCSIController.scsiCtlrUnitNumber") != "")
                                         {
                                             Int32 tmpCht = 0;
                                             if (Int32.TryParse(iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "virtualSCSIController.scsiCtlrUnitNumber"), out tmpCht))
                                             {
-                                                ((VimService.VirtualSCSIController)device).scsiCtlrUnitNumber = tmpCht;
-                                                ((VimService.VirtualSCSIController)device).scsiCtlrUnitNumberSpecified = true;
+                                                ((VirtualSCSIController)device).scsiCtlrUnitNumber = tmpCht;
+                                                ((VirtualSCSIController)device).scsiCtlrUnitNumberSpecified = true;
                                             }
                                         }
 
-                                        VimService.VirtualSCSISharing tmpVss = VimService.VirtualSCSISharing.noSharing;
+                                        VirtualSCSISharing tmpVss = VirtualSCSISharing.noSharing;
                                         if (iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "virtualSCSIController.sharedBus") == "noSharing")
-                                            tmpVss = VimService.VirtualSCSISharing.noSharing;
+                                            tmpVss = VirtualSCSISharing.noSharing;
 
                                         if (iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "virtualSCSIController.sharedBus") == "physicalSharing")
-                                            tmpVss = VimService.VirtualSCSISharing.physicalSharing;
+                                            tmpVss = VirtualSCSISharing.physicalSharing;
 
                                         if (iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "virtualSCSIController.sharedBus") == "virtualSharing")
-                                            tmpVss = VimService.VirtualSCSISharing.virtualSharing;
+                                            tmpVss = VirtualSCSISharing.virtualSharing;
 
-                                        (device as VimService.VirtualSCSIController).sharedBus= tmpVss;
+                                        (device as VirtualSCSIController).sharedBus= tmpVss;
 
                                     }
 
 
-                                    if (device as VimService.VirtualUSBController != null)
+                                    if (device as VirtualUSBController != null)
                                     {
-                                        ((VimService.VirtualUSBController)device).autoConnectDevices = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "VirtualUSBController.autoConnectDevices").ToUpper() == "TRUE";
-                                        ((VimService.VirtualUSBController)device).autoConnectDevicesSpecified = true;
+                                        ((VirtualUSBController)device).autoConnectDevices = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "VirtualUSBController.autoConnectDevices").ToUpper() == "TRUE";
+                                        ((VirtualUSBController)device).autoConnectDevicesSpecified = true;
 
-                                        ((VimService.VirtualUSBController)device).ehciEnabled = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "VirtualUSBController.ehciEnabled").ToUpper() == "TRUE";
-                                        ((VimService.VirtualUSBController)device).ehciEnabledSpecified = true;
+                                        ((VirtualUSBController)device).ehciEnabled = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "VirtualUSBController.ehciEnabled").ToUpper() == "TRUE";
+                                        ((VirtualUSBController)device).ehciEnabledSpecified = true;
                                     }
                                 }
 
@@ -1709,26 +1708,26 @@ namespace ZenneTo
                                     
                                     if (backInfo != null)
                                     {
-                                        if (backInfo as VimService.VirtualDeviceDeviceBackingInfo != null)
+                                        if (backInfo as VirtualDeviceDeviceBackingInfo != null)
                                         {
-                                            ((VimService.VirtualDeviceDeviceBackingInfo)backInfo).deviceName = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.deviceName");
-                                            ((VimService.VirtualDeviceDeviceBackingInfo)backInfo).useAutoDetect = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.useAutoDetect").ToUpper() == "TRUE";
-                                            ((VimService.VirtualDeviceDeviceBackingInfo)backInfo).useAutoDetectSpecified = true;
+                                            ((VirtualDeviceDeviceBackingInfo)backInfo).deviceName = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.deviceName");
+                                            ((VirtualDeviceDeviceBackingInfo)backInfo).useAutoDetect = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.useAutoDetect").ToUpper() == "TRUE";
+                                            ((VirtualDeviceDeviceBackingInfo)backInfo).useAutoDetectSpecified = true;
                                             
-                                            if (backInfo as VimService.VirtualCdromPassthroughBackingInfo != null)
-                                                ((VimService.VirtualCdromPassthroughBackingInfo)backInfo).exclusive = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.exclusive").ToUpper() == "TRUE";
+                                            if (backInfo as VirtualCdromPassthroughBackingInfo != null)
+                                                ((VirtualCdromPassthroughBackingInfo)backInfo).exclusive = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.exclusive").ToUpper() == "TRUE";
 
-                                            if (backInfo as VimService.VirtualDiskRawDiskVer2BackingInfo != null)
+                                            if (backInfo as VirtualDiskRawDiskVer2BackingInfo != null)
                                             {
-                                                ((VimService.VirtualDiskRawDiskVer2BackingInfo)backInfo).changeId = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.changeId");
-                                                ((VimService.VirtualDiskRawDiskVer2BackingInfo)backInfo).descriptorFileName = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.descriptorFileName");
+                                                ((VirtualDiskRawDiskVer2BackingInfo)backInfo).changeId = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.changeId");
+                                                ((VirtualDiskRawDiskVer2BackingInfo)backInfo).descriptorFileName = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.descriptorFileName");
 
                                                 if (version >= 600)
-                                                    ((VimService.VirtualDiskRawDiskVer2BackingInfo)backInfo).sharing = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.sharing");
+                                                    ((VirtualDiskRawDiskVer2BackingInfo)backInfo).sharing = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.sharing");
 
-                                                ((VimService.VirtualDiskRawDiskVer2BackingInfo)backInfo).uuid = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.uuid");
+                                                ((VirtualDiskRawDiskVer2BackingInfo)backInfo).uuid = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.uuid");
 
-                                                if (backInfo as VimService.VirtualDiskPartitionedRawDiskVer2BackingInfo != null)
+                                                if (backInfo as VirtualDiskPartitionedRawDiskVer2BackingInfo != null)
                                                 {
                                                     Int32 numPar = 0;
                                                     Int32.TryParse(iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.partition.count"), out numPar);
@@ -1741,78 +1740,78 @@ namespace ZenneTo
                                                             Int32.TryParse(iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.partition." + j.ToString()), out tmpPar1);
                                                             tmpPar[j] = tmpPar1;
                                                         }
-                                                        ((VimService.VirtualDiskPartitionedRawDiskVer2BackingInfo)backInfo).partition = tmpPar;
+                                                        ((VirtualDiskPartitionedRawDiskVer2BackingInfo)backInfo).partition = tmpPar;
                                                     }
 
                                                 }
                                             }
 
-                                            if ((backInfo as VimService.VirtualEthernetCardNetworkBackingInfo != null) && (version < 400))
-                                                ((VimService.VirtualEthernetCardNetworkBackingInfo)backInfo).inPassthroughMode = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.inPassthroughMode").ToUpper() == "TRUE";
+                                            if ((backInfo as VirtualEthernetCardNetworkBackingInfo != null) && (version < 400))
+                                                ((VirtualEthernetCardNetworkBackingInfo)backInfo).inPassthroughMode = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.inPassthroughMode").ToUpper() == "TRUE";
 
-                                            if (backInfo as VimService.VirtualPCIPassthroughDeviceBackingInfo != null)
+                                            if (backInfo as VirtualPCIPassthroughDeviceBackingInfo != null)
                                             {
-                                                ((VimService.VirtualPCIPassthroughDeviceBackingInfo)backInfo).deviceId = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.deviceId");
-                                                ((VimService.VirtualPCIPassthroughDeviceBackingInfo)backInfo).id = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.id");
-                                                ((VimService.VirtualPCIPassthroughDeviceBackingInfo)backInfo).systemId = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.systemId");
+                                                ((VirtualPCIPassthroughDeviceBackingInfo)backInfo).deviceId = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.deviceId");
+                                                ((VirtualPCIPassthroughDeviceBackingInfo)backInfo).id = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.id");
+                                                ((VirtualPCIPassthroughDeviceBackingInfo)backInfo).systemId = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.systemId");
 
                                                 Int16 tmpInt = 0;
                                                 if (Int16.TryParse(iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.vendorId"), out tmpInt))
-                                                    ((VimService.VirtualPCIPassthroughDeviceBackingInfo)backInfo).vendorId = tmpInt;
+                                                    ((VirtualPCIPassthroughDeviceBackingInfo)backInfo).vendorId = tmpInt;
                                             }
 
-                                            if (backInfo as VimService.VirtualPointingDeviceDeviceBackingInfo != null)
-                                                ((VimService.VirtualPointingDeviceDeviceBackingInfo)backInfo).hostPointingDevice = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.hostPointingDevice");
+                                            if (backInfo as VirtualPointingDeviceDeviceBackingInfo != null)
+                                                ((VirtualPointingDeviceDeviceBackingInfo)backInfo).hostPointingDevice = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.hostPointingDevice");
 
-                                            if (backInfo as VimService.VirtualUSBRemoteHostBackingInfo != null)
-                                                ((VimService.VirtualUSBRemoteHostBackingInfo)backInfo).hostname = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.hostname");
+                                            if (backInfo as VirtualUSBRemoteHostBackingInfo != null)
+                                                ((VirtualUSBRemoteHostBackingInfo)backInfo).hostname = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.hostname");
 
 
                                         }
 
-                                        if (backInfo as VimService.VirtualDeviceFileBackingInfo != null)
+                                        if (backInfo as VirtualDeviceFileBackingInfo != null)
                                         {
                                             if (version >= 550)
                                                 if (iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.backingObjectId") != "")
-                                                    ((VimService.VirtualDeviceFileBackingInfo)backInfo).backingObjectId = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.backingObjectId");
+                                                    ((VirtualDeviceFileBackingInfo)backInfo).backingObjectId = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.backingObjectId");
 
-                                            ((VimService.VirtualDeviceFileBackingInfo)backInfo).fileName = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.fileName");
-                                            ((VimService.VirtualDeviceFileBackingInfo)backInfo).datastore = datastoreMoRef;
+                                            ((VirtualDeviceFileBackingInfo)backInfo).fileName = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.fileName");
+                                            ((VirtualDeviceFileBackingInfo)backInfo).datastore = datastoreMoRef;
 
-                                            if (backInfo as VimService.VirtualCdromIsoBackingInfo != null)
+                                            if (backInfo as VirtualCdromIsoBackingInfo != null)
                                             {
-                                                ((VimService.VirtualDeviceFileBackingInfo)backInfo).fileName = null;
-                                                ((VimService.VirtualDeviceFileBackingInfo)backInfo).datastore = null;
+                                                ((VirtualDeviceFileBackingInfo)backInfo).fileName = null;
+                                                ((VirtualDeviceFileBackingInfo)backInfo).datastore = null;
                                             }
 
-                                            if (backInfo as VimService.VirtualDiskFlatVer1BackingInfo != null)
+                                            if (backInfo as VirtualDiskFlatVer1BackingInfo != null)
                                             {
-                                                ((VimService.VirtualDiskFlatVer1BackingInfo)backInfo).parent = null;
+                                                ((VirtualDiskFlatVer1BackingInfo)backInfo).parent = null;
 
-                                                ((VimService.VirtualDiskFlatVer1BackingInfo)backInfo).contentId = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.contentId");
+                                                ((VirtualDiskFlatVer1BackingInfo)backInfo).contentId = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.contentId");
 
-                                                ((VimService.VirtualDiskFlatVer1BackingInfo)backInfo).diskMode = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.diskMode");
-                                                ((VimService.VirtualDiskFlatVer1BackingInfo)backInfo).split = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.split").ToUpper() == "TRUE";
-                                                ((VimService.VirtualDiskFlatVer1BackingInfo)backInfo).splitSpecified = true;
+                                                ((VirtualDiskFlatVer1BackingInfo)backInfo).diskMode = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.diskMode");
+                                                ((VirtualDiskFlatVer1BackingInfo)backInfo).split = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.split").ToUpper() == "TRUE";
+                                                ((VirtualDiskFlatVer1BackingInfo)backInfo).splitSpecified = true;
 
-                                                ((VimService.VirtualDiskFlatVer1BackingInfo)backInfo).writeThrough = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.writeThrough").ToUpper() == "TRUE";
-                                                ((VimService.VirtualDiskFlatVer1BackingInfo)backInfo).writeThroughSpecified = true;
+                                                ((VirtualDiskFlatVer1BackingInfo)backInfo).writeThrough = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.writeThrough").ToUpper() == "TRUE";
+                                                ((VirtualDiskFlatVer1BackingInfo)backInfo).writeThroughSpecified = true;
                                             }
 
-                                            if (backInfo as VimService.VirtualDiskFlatVer2BackingInfo != null)
+                                            if (backInfo as VirtualDiskFlatVer2BackingInfo != null)
                                             {
-                                                ((VimService.VirtualDiskFlatVer2BackingInfo)backInfo).parent = null;
+                                                ((VirtualDiskFlatVer2BackingInfo)backInfo).parent = null;
 
                                                 if (iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.contentId") != "")
-                                                    ((VimService.VirtualDiskFlatVer2BackingInfo)backInfo).contentId = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.contentId");
+                                                    ((VirtualDiskFlatVer2BackingInfo)backInfo).contentId = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.contentId");
 
                                                 if (version >= 500)
                                                     if (iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.deltaDiskFormat") != "")
-                                                        ((VimService.VirtualDiskFlatVer2BackingInfo)backInfo).deltaDiskFormat = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.deltaDiskFormat");
+                                                        ((VirtualDiskFlatVer2BackingInfo)backInfo).deltaDiskFormat = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.deltaDiskFormat");
 
                                                 if (version >= 600)
                                                     if (iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.deltaDiskFormatVariant") != "")
-                                                        ((VimService.VirtualDiskFlatVer2BackingInfo)backInfo).deltaDiskFormatVariant = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.deltaDiskFormatVariant");
+                                                        ((VirtualDiskFlatVer2BackingInfo)backInfo).deltaDiskFormatVariant = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.deltaDiskFormatVariant");
 
                                                 if (version >= 510)
                                                     if (iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.deltaGrainSize") != "")
@@ -1820,194 +1819,194 @@ namespace ZenneTo
                                                         Int32 tmpInt = 0;
                                                         if (Int32.TryParse(iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.deltaGrainSize"), out tmpInt))
                                                         {
-                                                            ((VimService.VirtualDiskFlatVer2BackingInfo)backInfo).deltaGrainSize = tmpInt;
-                                                            ((VimService.VirtualDiskFlatVer2BackingInfo)backInfo).deltaGrainSizeSpecified = true;
+                                                            ((VirtualDiskFlatVer2BackingInfo)backInfo).deltaGrainSize = tmpInt;
+                                                            ((VirtualDiskFlatVer2BackingInfo)backInfo).deltaGrainSizeSpecified = true;
                                                         }
                                                     }
 
                                                 if (version >= 500)
                                                 {
-                                                    ((VimService.VirtualDiskFlatVer2BackingInfo)backInfo).digestEnabled = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.digestEnabled").ToUpper() == "TRUE";
-                                                    ((VimService.VirtualDiskFlatVer2BackingInfo)backInfo).digestEnabledSpecified = true;
+                                                    ((VirtualDiskFlatVer2BackingInfo)backInfo).digestEnabled = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.digestEnabled").ToUpper() == "TRUE";
+                                                    ((VirtualDiskFlatVer2BackingInfo)backInfo).digestEnabledSpecified = true;
                                                 }
 
-                                                ((VimService.VirtualDiskFlatVer2BackingInfo)backInfo).diskMode = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.diskMode");
-                                                ((VimService.VirtualDiskFlatVer2BackingInfo)backInfo).eagerlyScrub = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.eagerlyScrub").ToUpper() == "TRUE";
-                                                ((VimService.VirtualDiskFlatVer2BackingInfo)backInfo).eagerlyScrubSpecified = true;
+                                                ((VirtualDiskFlatVer2BackingInfo)backInfo).diskMode = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.diskMode");
+                                                ((VirtualDiskFlatVer2BackingInfo)backInfo).eagerlyScrub = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.eagerlyScrub").ToUpper() == "TRUE";
+                                                ((VirtualDiskFlatVer2BackingInfo)backInfo).eagerlyScrubSpecified = true;
 
                                                 if (version >= 650)
                                                 {
                                                     if (iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.keyId.present").ToUpper() == "TRUE")
                                                     {
-                                                        VimService.CryptoKeyId vmwCry = new VimService.CryptoKeyId();
+                                                        CryptoKeyId vmwCry = new CryptoKeyId();
                                                         vmwCry.keyId = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.keyId.keyId");
-                                                        VimService.KeyProviderId vmwKpi = new VimService.KeyProviderId();
+                                                        KeyProviderId vmwKpi = new KeyProviderId();
                                                         vmwKpi.id = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.keyId.providerId.id");
 
                                                         vmwCry.providerId = vmwKpi;
-                                                        ((VimService.VirtualDiskFlatVer2BackingInfo)backInfo).keyId = vmwCry;
+                                                        ((VirtualDiskFlatVer2BackingInfo)backInfo).keyId = vmwCry;
                                                     }
                                                 }
 
                                                 if (version >= 600)
                                                     if (iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.sharing") != "")
-                                                        ((VimService.VirtualDiskFlatVer2BackingInfo)backInfo).sharing = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.sharing");
+                                                        ((VirtualDiskFlatVer2BackingInfo)backInfo).sharing = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.sharing");
 
-                                                ((VimService.VirtualDiskFlatVer2BackingInfo)backInfo).split = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.split").ToUpper() == "TRUE";
-                                                ((VimService.VirtualDiskFlatVer2BackingInfo)backInfo).splitSpecified = true;
+                                                ((VirtualDiskFlatVer2BackingInfo)backInfo).split = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.split").ToUpper() == "TRUE";
+                                                ((VirtualDiskFlatVer2BackingInfo)backInfo).splitSpecified = true;
 
-                                                ((VimService.VirtualDiskFlatVer2BackingInfo)backInfo).thinProvisioned = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.thinProvisioned").ToUpper() == "TRUE";
-                                                ((VimService.VirtualDiskFlatVer2BackingInfo)backInfo).thinProvisionedSpecified = true;
+                                                ((VirtualDiskFlatVer2BackingInfo)backInfo).thinProvisioned = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.thinProvisioned").ToUpper() == "TRUE";
+                                                ((VirtualDiskFlatVer2BackingInfo)backInfo).thinProvisionedSpecified = true;
 
-                                                ((VimService.VirtualDiskFlatVer2BackingInfo)backInfo).writeThrough = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.writeThrough").ToUpper() == "TRUE";
-                                                ((VimService.VirtualDiskFlatVer2BackingInfo)backInfo).writeThroughSpecified = true;
+                                                ((VirtualDiskFlatVer2BackingInfo)backInfo).writeThrough = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.writeThrough").ToUpper() == "TRUE";
+                                                ((VirtualDiskFlatVer2BackingInfo)backInfo).writeThroughSpecified = true;
 
                                                 if (iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.uuid") != "")
-                                                    ((VimService.VirtualDiskFlatVer2BackingInfo)backInfo).uuid = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.uuid");
+                                                    ((VirtualDiskFlatVer2BackingInfo)backInfo).uuid = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.uuid");
 
                                             }
 
-                                            if (backInfo as VimService.VirtualDiskRawDiskMappingVer1BackingInfo != null)
+                                            if (backInfo as VirtualDiskRawDiskMappingVer1BackingInfo != null)
                                             {
-                                                ((VimService.VirtualDiskRawDiskMappingVer1BackingInfo)backInfo).parent = null;
-                                                ((VimService.VirtualDiskRawDiskMappingVer1BackingInfo)backInfo).compatibilityMode = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.compatibilityMode");
-                                                ((VimService.VirtualDiskRawDiskMappingVer1BackingInfo)backInfo).contentId = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.contentId");
-                                                ((VimService.VirtualDiskRawDiskMappingVer1BackingInfo)backInfo).deviceName = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.deviceName");
-                                                ((VimService.VirtualDiskRawDiskMappingVer1BackingInfo)backInfo).diskMode = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.diskMode");
-                                                ((VimService.VirtualDiskRawDiskMappingVer1BackingInfo)backInfo).lunUuid = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.lunUuid");
+                                                ((VirtualDiskRawDiskMappingVer1BackingInfo)backInfo).parent = null;
+                                                ((VirtualDiskRawDiskMappingVer1BackingInfo)backInfo).compatibilityMode = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.compatibilityMode");
+                                                ((VirtualDiskRawDiskMappingVer1BackingInfo)backInfo).contentId = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.contentId");
+                                                ((VirtualDiskRawDiskMappingVer1BackingInfo)backInfo).deviceName = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.deviceName");
+                                                ((VirtualDiskRawDiskMappingVer1BackingInfo)backInfo).diskMode = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.diskMode");
+                                                ((VirtualDiskRawDiskMappingVer1BackingInfo)backInfo).lunUuid = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.lunUuid");
 
                                                 if (version >= 600)
-                                                    ((VimService.VirtualDiskRawDiskMappingVer1BackingInfo)backInfo).sharing = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.sharing");
+                                                    ((VirtualDiskRawDiskMappingVer1BackingInfo)backInfo).sharing = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.sharing");
 
-                                                ((VimService.VirtualDiskRawDiskMappingVer1BackingInfo)backInfo).uuid = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.uuid");
+                                                ((VirtualDiskRawDiskMappingVer1BackingInfo)backInfo).uuid = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.uuid");
                                             }
 
-                                            if (backInfo as VimService.VirtualDiskSeSparseBackingInfo != null)
+                                            if (backInfo as VirtualDiskSeSparseBackingInfo != null)
                                             {
-                                                ((VimService.VirtualDiskSeSparseBackingInfo)backInfo).parent = null;
-                                                ((VimService.VirtualDiskSeSparseBackingInfo)backInfo).contentId = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.contentId");
-                                                ((VimService.VirtualDiskSeSparseBackingInfo)backInfo).deltaDiskFormat = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.deltaDiskFormat");
-                                                ((VimService.VirtualDiskSeSparseBackingInfo)backInfo).digestEnabled = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.digestEnabled").ToUpper() == "TRUE";
-                                                ((VimService.VirtualDiskSeSparseBackingInfo)backInfo).digestEnabledSpecified = true;
-                                                ((VimService.VirtualDiskSeSparseBackingInfo)backInfo).diskMode = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.diskMode");
+                                                ((VirtualDiskSeSparseBackingInfo)backInfo).parent = null;
+                                                ((VirtualDiskSeSparseBackingInfo)backInfo).contentId = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.contentId");
+                                                ((VirtualDiskSeSparseBackingInfo)backInfo).deltaDiskFormat = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.deltaDiskFormat");
+                                                ((VirtualDiskSeSparseBackingInfo)backInfo).digestEnabled = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.digestEnabled").ToUpper() == "TRUE";
+                                                ((VirtualDiskSeSparseBackingInfo)backInfo).digestEnabledSpecified = true;
+                                                ((VirtualDiskSeSparseBackingInfo)backInfo).diskMode = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.diskMode");
 
                                                 Int32 tmpInt = 0;
                                                 if (Int32.TryParse(iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.grainSize"), out tmpInt))
                                                 {
-                                                    ((VimService.VirtualDiskSeSparseBackingInfo)backInfo).grainSize = tmpInt;
-                                                    ((VimService.VirtualDiskSeSparseBackingInfo)backInfo).grainSizeSpecified = true;
+                                                    ((VirtualDiskSeSparseBackingInfo)backInfo).grainSize = tmpInt;
+                                                    ((VirtualDiskSeSparseBackingInfo)backInfo).grainSizeSpecified = true;
                                                 }
 
                                                 if (version >= 650)
                                                     if (iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.keyId.present").ToUpper() == "TRUE")
                                                     {
-                                                        VimService.CryptoKeyId vmwCry = new VimService.CryptoKeyId();
+                                                        CryptoKeyId vmwCry = new CryptoKeyId();
                                                         vmwCry.keyId = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.keyId.keyId");
-                                                        VimService.KeyProviderId vmwKpi = new VimService.KeyProviderId();
+                                                        KeyProviderId vmwKpi = new KeyProviderId();
                                                         vmwKpi.id = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.keyId.providerId.id");
 
                                                         vmwCry.providerId = vmwKpi;
-                                                        ((VimService.VirtualDiskSeSparseBackingInfo)backInfo).keyId = vmwCry;
+                                                        ((VirtualDiskSeSparseBackingInfo)backInfo).keyId = vmwCry;
                                                     }
 
-                                                ((VimService.VirtualDiskSeSparseBackingInfo)backInfo).uuid = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.uuid");
-                                                ((VimService.VirtualDiskSeSparseBackingInfo)backInfo).writeThrough = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.writeThrough").ToUpper() == "TRUE";
-                                                ((VimService.VirtualDiskSeSparseBackingInfo)backInfo).writeThroughSpecified = true;
+                                                ((VirtualDiskSeSparseBackingInfo)backInfo).uuid = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.uuid");
+                                                ((VirtualDiskSeSparseBackingInfo)backInfo).writeThrough = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.writeThrough").ToUpper() == "TRUE";
+                                                ((VirtualDiskSeSparseBackingInfo)backInfo).writeThroughSpecified = true;
                                             }
 
-                                            if (backInfo as VimService.VirtualDiskSparseVer1BackingInfo != null)
+                                            if (backInfo as VirtualDiskSparseVer1BackingInfo != null)
                                             {
-                                                ((VimService.VirtualDiskSparseVer1BackingInfo)backInfo).parent = null;
-                                                ((VimService.VirtualDiskSparseVer1BackingInfo)backInfo).contentId = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.contentId");
-                                                ((VimService.VirtualDiskSparseVer1BackingInfo)backInfo).diskMode = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.diskMode");
+                                                ((VirtualDiskSparseVer1BackingInfo)backInfo).parent = null;
+                                                ((VirtualDiskSparseVer1BackingInfo)backInfo).contentId = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.contentId");
+                                                ((VirtualDiskSparseVer1BackingInfo)backInfo).diskMode = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.diskMode");
                                                 
                                                 Int64 tmpInt = 0;
                                                 if (Int64.TryParse(iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.spaceUsedInKB"), out tmpInt))
                                                 {
-                                                    ((VimService.VirtualDiskSparseVer1BackingInfo)backInfo).spaceUsedInKB = tmpInt;
-                                                    ((VimService.VirtualDiskSparseVer1BackingInfo)backInfo).spaceUsedInKBSpecified = true;
+                                                    ((VirtualDiskSparseVer1BackingInfo)backInfo).spaceUsedInKB = tmpInt;
+                                                    ((VirtualDiskSparseVer1BackingInfo)backInfo).spaceUsedInKBSpecified = true;
                                                 }
 
-                                                ((VimService.VirtualDiskSparseVer1BackingInfo)backInfo).split = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.split").ToUpper() == "TRUE";
-                                                ((VimService.VirtualDiskSparseVer1BackingInfo)backInfo).splitSpecified = true;
+                                                ((VirtualDiskSparseVer1BackingInfo)backInfo).split = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.split").ToUpper() == "TRUE";
+                                                ((VirtualDiskSparseVer1BackingInfo)backInfo).splitSpecified = true;
 
-                                                ((VimService.VirtualDiskSparseVer1BackingInfo)backInfo).writeThrough = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.writeThrough").ToUpper() == "TRUE";
-                                                ((VimService.VirtualDiskSparseVer1BackingInfo)backInfo).writeThroughSpecified = true;
+                                                ((VirtualDiskSparseVer1BackingInfo)backInfo).writeThrough = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.writeThrough").ToUpper() == "TRUE";
+                                                ((VirtualDiskSparseVer1BackingInfo)backInfo).writeThroughSpecified = true;
                                             }
 
-                                            if (backInfo as VimService.VirtualDiskSparseVer2BackingInfo != null)
+                                            if (backInfo as VirtualDiskSparseVer2BackingInfo != null)
                                             {
-                                                ((VimService.VirtualDiskSparseVer2BackingInfo)backInfo).parent = null;
-                                                ((VimService.VirtualDiskSparseVer2BackingInfo)backInfo).contentId = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.contentId");
-                                                ((VimService.VirtualDiskSparseVer2BackingInfo)backInfo).diskMode = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.diskMode");
+                                                ((VirtualDiskSparseVer2BackingInfo)backInfo).parent = null;
+                                                ((VirtualDiskSparseVer2BackingInfo)backInfo).contentId = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.contentId");
+                                                ((VirtualDiskSparseVer2BackingInfo)backInfo).diskMode = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.diskMode");
                                                 
                                                 if (version >= 650)
                                                     if (iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.keyId.present").ToUpper() == "TRUE")
                                                     {
-                                                        VimService.CryptoKeyId vmwCry = new VimService.CryptoKeyId();
+                                                        CryptoKeyId vmwCry = new CryptoKeyId();
                                                         vmwCry.keyId = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.keyId.keyId");
-                                                        VimService.KeyProviderId vmwKpi = new VimService.KeyProviderId();
+                                                        KeyProviderId vmwKpi = new KeyProviderId();
                                                         vmwKpi.id = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.keyId.providerId.id");
 
                                                         vmwCry.providerId = vmwKpi;
-                                                        ((VimService.VirtualDiskSparseVer2BackingInfo)backInfo).keyId = vmwCry;
+                                                        ((VirtualDiskSparseVer2BackingInfo)backInfo).keyId = vmwCry;
                                                     }
 
                                                 Int64 tmpInt = 0;
                                                 if (Int64.TryParse(iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.spaceUsedInKB"), out tmpInt))
                                                 {
-                                                    ((VimService.VirtualDiskSparseVer2BackingInfo)backInfo).spaceUsedInKB = tmpInt;
-                                                    ((VimService.VirtualDiskSparseVer2BackingInfo)backInfo).spaceUsedInKBSpecified = true;
+                                                    ((VirtualDiskSparseVer2BackingInfo)backInfo).spaceUsedInKB = tmpInt;
+                                                    ((VirtualDiskSparseVer2BackingInfo)backInfo).spaceUsedInKBSpecified = true;
                                                 }
 
-                                                ((VimService.VirtualDiskSparseVer2BackingInfo)backInfo).split = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.split").ToUpper() == "TRUE";
-                                                ((VimService.VirtualDiskSparseVer2BackingInfo)backInfo).splitSpecified = true;
+                                                ((VirtualDiskSparseVer2BackingInfo)backInfo).split = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.split").ToUpper() == "TRUE";
+                                                ((VirtualDiskSparseVer2BackingInfo)backInfo).splitSpecified = true;
 
 
-                                                ((VimService.VirtualDiskSparseVer2BackingInfo)backInfo).uuid = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.uuid");
-                                                ((VimService.VirtualDiskSparseVer2BackingInfo)backInfo).writeThrough = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.writeThrough").ToUpper() == "TRUE";
-                                                ((VimService.VirtualDiskSparseVer2BackingInfo)backInfo).writeThroughSpecified = true;
+                                                ((VirtualDiskSparseVer2BackingInfo)backInfo).uuid = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.uuid");
+                                                ((VirtualDiskSparseVer2BackingInfo)backInfo).writeThrough = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.writeThrough").ToUpper() == "TRUE";
+                                                ((VirtualDiskSparseVer2BackingInfo)backInfo).writeThroughSpecified = true;
                                             }
                                         }
 
-                                        if (backInfo as VimService.VirtualDevicePipeBackingInfo != null)
+                                        if (backInfo as VirtualDevicePipeBackingInfo != null)
                                         {
-                                            (backInfo as VimService.VirtualDevicePipeBackingInfo).pipeName = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.pipeName");
+                                            (backInfo as VirtualDevicePipeBackingInfo).pipeName = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.pipeName");
 
-                                            if (backInfo as VimService.VirtualSerialPortPipeBackingInfo != null)
+                                            if (backInfo as VirtualSerialPortPipeBackingInfo != null)
                                             {
-                                                ((VimService.VirtualSerialPortPipeBackingInfo)backInfo).endpoint = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.endpoint");
-                                                ((VimService.VirtualSerialPortPipeBackingInfo)backInfo).noRxLoss = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.noRxLoss").ToUpper() == "TRUE";
+                                                ((VirtualSerialPortPipeBackingInfo)backInfo).endpoint = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.endpoint");
+                                                ((VirtualSerialPortPipeBackingInfo)backInfo).noRxLoss = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.noRxLoss").ToUpper() == "TRUE";
                                             }
                                         }
 
-                                        if (backInfo as VimService.VirtualDeviceRemoteDeviceBackingInfo != null)
+                                        if (backInfo as VirtualDeviceRemoteDeviceBackingInfo != null)
                                         {
-                                            ((VimService.VirtualDeviceRemoteDeviceBackingInfo)backInfo).deviceName = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.deviceName");
-                                            ((VimService.VirtualDeviceRemoteDeviceBackingInfo)backInfo).useAutoDetect = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.useAutoDetect").ToUpper() == "TRUE";
-                                            ((VimService.VirtualDeviceRemoteDeviceBackingInfo)backInfo).useAutoDetectSpecified = true;
+                                            ((VirtualDeviceRemoteDeviceBackingInfo)backInfo).deviceName = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.deviceName");
+                                            ((VirtualDeviceRemoteDeviceBackingInfo)backInfo).useAutoDetect = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.useAutoDetect").ToUpper() == "TRUE";
+                                            ((VirtualDeviceRemoteDeviceBackingInfo)backInfo).useAutoDetectSpecified = true;
 
 
-                                            if (backInfo as VimService.VirtualCdromRemotePassthroughBackingInfo != null)
-                                                ((VimService.VirtualCdromRemotePassthroughBackingInfo)backInfo).exclusive = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.exclusive").ToUpper() == "TRUE";
+                                            if (backInfo as VirtualCdromRemotePassthroughBackingInfo != null)
+                                                ((VirtualCdromRemotePassthroughBackingInfo)backInfo).exclusive = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.exclusive").ToUpper() == "TRUE";
 
-                                            if (backInfo as VimService.VirtualUSBRemoteClientBackingInfo != null)
-                                                ((VimService.VirtualUSBRemoteClientBackingInfo)backInfo).hostname = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.hostname");
+                                            if (backInfo as VirtualUSBRemoteClientBackingInfo != null)
+                                                ((VirtualUSBRemoteClientBackingInfo)backInfo).hostname = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.hostname");
 
                                         }
 
-                                        if (backInfo as VimService.VirtualDeviceURIBackingInfo != null)
+                                        if (backInfo as VirtualDeviceURIBackingInfo != null)
                                         {
-                                            ((VimService.VirtualDeviceURIBackingInfo)backInfo).direction = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.direction");
-                                            ((VimService.VirtualDeviceURIBackingInfo)backInfo).proxyURI = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.proxyURI");
-                                            ((VimService.VirtualDeviceURIBackingInfo)backInfo).serviceURI = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.serviceURI");
+                                            ((VirtualDeviceURIBackingInfo)backInfo).direction = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.direction");
+                                            ((VirtualDeviceURIBackingInfo)backInfo).proxyURI = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.proxyURI");
+                                            ((VirtualDeviceURIBackingInfo)backInfo).serviceURI = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.serviceURI");
                                         }
 
-                                        if (backInfo as VimService.VirtualEthernetCardDistributedVirtualPortBackingInfo != null)
+                                        if (backInfo as VirtualEthernetCardDistributedVirtualPortBackingInfo != null)
                                         {
                                             if (iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.port.present").ToUpper() == "TRUE")
                                             {
-                                                VimService.DistributedVirtualSwitchPortConnection tmpDist = new VimService.DistributedVirtualSwitchPortConnection();
+                                                DistributedVirtualSwitchPortConnection tmpDist = new DistributedVirtualSwitchPortConnection();
      
                                                 Int32 tmpInt = 0;
                                                 if (Int32.TryParse(iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.port.connectionCookie"), out tmpInt))
@@ -2019,24 +2018,24 @@ namespace ZenneTo
                                                 tmpDist.portKey  = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.port.portKey");
                                                 tmpDist.switchUuid = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.port.switchUuid");
 
-                                                ((VimService.VirtualEthernetCardDistributedVirtualPortBackingInfo)backInfo).port = tmpDist;
+                                                ((VirtualEthernetCardDistributedVirtualPortBackingInfo)backInfo).port = tmpDist;
                                             }
                                         }
 
-                                        if (backInfo as VimService.VirtualEthernetCardOpaqueNetworkBackingInfo != null)
+                                        if (backInfo as VirtualEthernetCardOpaqueNetworkBackingInfo != null)
                                         {
-                                            ((VimService.VirtualEthernetCardOpaqueNetworkBackingInfo)backInfo).opaqueNetworkId = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.opaqueNetworkId");
-                                            ((VimService.VirtualEthernetCardOpaqueNetworkBackingInfo)backInfo).opaqueNetworkType = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.opaqueNetworkType");
+                                            ((VirtualEthernetCardOpaqueNetworkBackingInfo)backInfo).opaqueNetworkId = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.opaqueNetworkId");
+                                            ((VirtualEthernetCardOpaqueNetworkBackingInfo)backInfo).opaqueNetworkType = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.opaqueNetworkType");
                                         }
 
-                                        if ((backInfo as VimService.VirtualPCIPassthroughPluginBackingInfo != null) && (backInfo as VimService.VirtualPCIPassthroughVmiopBackingInfo != null))
-                                            ((VimService.VirtualPCIPassthroughVmiopBackingInfo)backInfo).vgpu = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.vgpu");
+                                        if ((backInfo as VirtualPCIPassthroughPluginBackingInfo != null) && (backInfo as VirtualPCIPassthroughVmiopBackingInfo != null))
+                                            ((VirtualPCIPassthroughVmiopBackingInfo)backInfo).vgpu = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.vgpu");
 
-                                        if (backInfo as VimService.VirtualSriovEthernetCardSriovBackingInfo != null)
+                                        if (backInfo as VirtualSriovEthernetCardSriovBackingInfo != null)
                                         {
                                             if (iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.physicalFunctionBacking.present").ToUpper() == "TRUE")
                                             {
-                                                VimService.VirtualPCIPassthroughDeviceBackingInfo tmpMod = new VimService.VirtualPCIPassthroughDeviceBackingInfo();
+                                                VirtualPCIPassthroughDeviceBackingInfo tmpMod = new VirtualPCIPassthroughDeviceBackingInfo();
 
                                                 tmpMod.deviceId = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.physicalFunctionBacking.deviceId");
                                                 tmpMod.deviceName = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.physicalFunctionBacking.deviceName");
@@ -2049,12 +2048,12 @@ namespace ZenneTo
                                                 if (Int16.TryParse(iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.physicalFunctionBacking.vendorId"), out tmpInt))
                                                     tmpMod.vendorId = tmpInt;
 
-                                                ((VimService.VirtualSriovEthernetCardSriovBackingInfo)backInfo).physicalFunctionBacking = tmpMod;
+                                                ((VirtualSriovEthernetCardSriovBackingInfo)backInfo).physicalFunctionBacking = tmpMod;
                                             }
 
                                             if (iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.virtualFunctionBacking.present").ToUpper() == "TRUE")
                                             {
-                                                VimService.VirtualPCIPassthroughDeviceBackingInfo tmpMod = new VimService.VirtualPCIPassthroughDeviceBackingInfo();
+                                                VirtualPCIPassthroughDeviceBackingInfo tmpMod = new VirtualPCIPassthroughDeviceBackingInfo();
 
                                                 tmpMod.deviceId = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.virtualFunctionBacking.deviceId");
                                                 tmpMod.deviceName = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.virtualFunctionBacking.deviceName");
@@ -2067,19 +2066,19 @@ namespace ZenneTo
                                                 if (Int16.TryParse(iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.virtualFunctionBacking.vendorId"), out tmpInt))
                                                     tmpMod.vendorId = tmpInt;
 
-                                                ((VimService.VirtualSriovEthernetCardSriovBackingInfo)backInfo).virtualFunctionBacking = tmpMod;
+                                                ((VirtualSriovEthernetCardSriovBackingInfo)backInfo).virtualFunctionBacking = tmpMod;
                                             }
 
                                             Int32 tmpIndex = 0;
                                             if (Int32.TryParse(iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "backing.virtualFunctionIndex"), out tmpIndex))
                                             {
-                                                ((VimService.VirtualSriovEthernetCardSriovBackingInfo)backInfo).virtualFunctionIndex = tmpIndex;
-                                                ((VimService.VirtualSriovEthernetCardSriovBackingInfo)backInfo).virtualFunctionIndexSpecified = true;
+                                                ((VirtualSriovEthernetCardSriovBackingInfo)backInfo).virtualFunctionIndex = tmpIndex;
+                                                ((VirtualSriovEthernetCardSriovBackingInfo)backInfo).virtualFunctionIndexSpecified = true;
                                             }
                                         }
 
-                                        VimService.VirtualDevice tmpDev = (device as VimService.VirtualDevice);
-                                        tmpDev.backing = (VimService.VirtualDeviceBackingInfo) backInfo;
+                                        VirtualDevice tmpDev = (device as VirtualDevice);
+                                        tmpDev.backing = (VirtualDeviceBackingInfo) backInfo;
                                     }
                                     else
                                     {
@@ -2090,7 +2089,7 @@ namespace ZenneTo
                                     }
                                 }
 
-                                vds[countVds].device = (VimService.VirtualDevice) device;
+                                vds[countVds].device = (VirtualDevice) device;
                                 
 
                                 countVds++;

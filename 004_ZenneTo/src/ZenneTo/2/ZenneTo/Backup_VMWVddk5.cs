@@ -1,4 +1,5 @@
 using System;
+using static ZenneTo.GlobalVar;
 using System.IO;
 using System.Linq;
 using System.Collections.Generic;
@@ -327,7 +328,7 @@ namespace ZenneTo
                                                     Int64 diskChaSize = 0;
                                                     if (Int64.TryParse(iniHelpFBC.IniReadValue("Change", "TotalByte"), out diskChaSize))
                                                     {
-                                                        long fileibdSize = new FileInfo(FirstBackupPath + "\\" + diskKey + ".ibd").Length;
+                                                        long fileibdSize = new System.IO.FileInfo(FirstBackupPath + "\\" + diskKey + ".ibd").Length;
                                                         if (fileibdSize != diskChaSize)
                                                         {
                                                             GlobalVar.LogController.WriteLog("The size of disk " + diskKey + " does not match! " + fileibdSize + "<>" + diskChaSize);

@@ -1,0 +1,8 @@
+using System.Net;
+
+namespace ZenneTo
+{
+    public class MyWebClient : WebClient
+    {
+    }
+}

@@ -1,0 +1,76 @@
+// Stand-in for the vSphere vim25 web service proxy (VimService).
+using System;
+using System.Web.Services.Protocols;
+
+namespace ZenneTo
+{
+    public partial class VimService : SoapHttpClientProtocol
+    {
+        public dynamic BeginSearchDatastoreSubFolders_Task(params object[] a) { throw new NotImplementedException(); }
+        public dynamic EndSearchDatastoreSubFolders_Task(params object[] a) { throw new NotImplementedException(); }
+        public dynamic BeginCloneVM_Task(params object[] a) { throw new NotImplementedException(); }
+        public dynamic EndCloneVM_Task(params object[] a) { throw new NotImplementedException(); }
+        public dynamic CloneVM_Task(params object[] a) { throw new NotImplementedException(); }
+        public dynamic RetrieveServiceContent(params object[] a) { throw new NotImplementedException(); }
+        public dynamic BeginCopyDatastoreFile_Task(params object[] a) { throw new NotImplementedException(); }
+        public dynamic EndCopyDatastoreFile_Task(params object[] a) { throw new NotImplementedException(); }
+        public dynamic CopyDatastoreFile_Task(params object[] a) { throw new NotImplementedException(); }
+        public dynamic SearchDatastoreSubFolders_Task(params object[] a) { throw new NotImplementedException(); }
+        public dynamic ContinueRetrievePropertiesEx(params object[] a) { throw new NotImplementedException(); }
+        public dynamic CreateContainerView(params object[] a) { throw new NotImplementedException(); }
+        public dynamic RetrievePropertiesEx(params object[] a) { throw new NotImplementedException(); }
+        public dynamic AnswerVM(params object[] a) { throw new NotImplementedException(); }
+        public dynamic MakeDirectory(params object[] a) { throw new NotImplementedException(); }
+        public dynamic BeginDestroy_Task(params object[] a) { throw new NotImplementedException(); }
+        public dynamic EndDestroy_Task(params object[] a) { throw new NotImplementedException(); }
+        public dynamic RefreshStorageInfo(params object[] a) { throw new NotImplementedException(); }
+        public dynamic QueryChangedDiskAreas(params object[] a) { throw new NotImplementedException(); }
+        public dynamic BeginPowerOnMultiVM_Task(params object[] a) { throw new NotImplementedException(); }
+        public dynamic EndPowerOnMultiVM_Task(params object[] a) { throw new NotImplementedException(); }
+        public dynamic BeginPowerOnVM_Task(params object[] a) { throw new NotImplementedException(); }
+        public dynamic EndPowerOnVM_Task(params object[] a) { throw new NotImplementedException(); }
+        public dynamic PowerOnVM_Task(params object[] a) { throw new NotImplementedException(); }
+        public dynamic ShutdownGuest(params object[] a) { throw new NotImplementedException(); }
+        public dynamic BeginPowerOffVM_Task(params object[] a) { throw new NotImplementedException(); }
+        public dynamic EndPowerOffVM_Task(params object[] a) { throw new NotImplementedException(); }
+        public dynamic PowerOffVM_Task(params object[] a) { throw new NotImplementedException(); }
+        public dynamic DeleteFileInGuest(params object[] a) { throw new NotImplementedException(); }
+        public dynamic InitiateFileTransferToGuest(params object[] a) { throw new NotImplementedException(); }
+        public dynamic StartProgramInGuest(params object[] a) { throw new NotImplementedException(); }
+        public dynamic CreateSnapshotEx_Task(params object[] a) { throw new NotImplementedException(); }
+        public dynamic BeginCreateSnapshot_Task(params object[] a) { throw new NotImplementedException(); }
+        public dynamic EndCreateSnapshot_Task(params object[] a) { throw new NotImplementedException(); }
+        public dynamic CreateSnapshot_Task(params object[] a) { throw new NotImplementedException(); }
+        public dynamic BeginRemoveSnapshot_Task(params object[] a) { throw new NotImplementedException(); }
+        public dynamic EndRemoveSnapshot_Task(params object[] a) { throw new NotImplementedException(); }
+        public dynamic RemoveSnapshot_Task(params object[] a) { throw new NotImplementedException(); }
+        public dynamic PowerOnMultiVM_Task(params object[] a) { throw new NotImplementedException(); }
+        public dynamic CreateVM_Task(params object[] a) { throw new NotImplementedException(); }
+        public dynamic BeginCreateVM_Task(params object[] a) { throw new NotImplementedException(); }
+        public dynamic EndCreateVM_Task(params object[] a) { throw new NotImplementedException(); }
+        public dynamic BeginReconfigVM_Task(params object[] a) { throw new NotImplementedException(); }
+        public dynamic EndReconfigVM_Task(params object[] a) { throw new NotImplementedException(); }
+        public dynamic ReconfigVM_Task(params object[] a) { throw new NotImplementedException(); }
+        public dynamic BeginRegisterVM_Task(params object[] a) { throw new NotImplementedException(); }
+        public dynamic EndRegisterVM_Task(params object[] a) { throw new NotImplementedException(); }
+        public dynamic RegisterVM_Task(params object[] a) { throw new NotImplementedException(); }
+        public dynamic BeginSearchDatastore_Task(params object[] a) { throw new NotImplementedException(); }
+        public dynamic EndSearchDatastore_Task(params object[] a) { throw new NotImplementedException(); }
+        public dynamic SearchDatastore_Task(params object[] a) { throw new NotImplementedException(); }
+        public dynamic BeginRebootGuest(params object[] a) { throw new NotImplementedException(); }
+        public dynamic EndRebootGuest(params object[] a) { throw new NotImplementedException(); }
+        public dynamic QueryHostConnectionInfo(params object[] a) { throw new NotImplementedException(); }
+        public dynamic RetrieveProperties(params object[] a) { throw new NotImplementedException(); }
+        public dynamic Logout(params object[] a) { throw new NotImplementedException(); }
+        public dynamic CreateFilter(params object[] a) { throw new NotImplementedException(); }
+        public dynamic WaitForUpdates(params object[] a) { throw new NotImplementedException(); }
+        public dynamic Login(params object[] a) { throw new NotImplementedException(); }
+        public dynamic DestroyPropertyFilter(params object[] a) { throw new NotImplementedException(); }
+        public dynamic BeginMoveDatastoreFile_Task(params object[] a) { throw new NotImplementedException(); }
+        public dynamic EndMoveDatastoreFile_Task(params object[] a) { throw new NotImplementedException(); }
+        public dynamic BeginDeleteDatastoreFile_Task(params object[] a) { throw new NotImplementedException(); }
+        public dynamic EndDeleteDatastoreFile_Task(params object[] a) { throw new NotImplementedException(); }
+        public dynamic DeleteDatastoreFile_Task(params object[] a) { throw new NotImplementedException(); }
+        public dynamic MoveDatastoreFile_Task(params object[] a) { throw new NotImplementedException(); }
+    }
+}
