@@ -24,7 +24,7 @@ namespace ExchangeAuthentication.Managers
 
         public GraphClientManager()
         {
-            this.graphService = new GraphServiceClient(Utility.GetHttpClient(), null);
+            this.graphService = new GraphServiceClient(Utility.GetHttpClient(), (IAuthenticationProvider)null);
             this.permissionsManager = new PermissionsManager(this.graphService);
         }
 

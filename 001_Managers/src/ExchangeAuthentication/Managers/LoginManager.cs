@@ -78,6 +78,7 @@ namespace ExchangeAuthentication.Managers
         {
             var publicClientApp = PublicClientApplicationBuilder
                 .Create(generalClientID)
+                .WithAuthority(CommandLine.Parameters.Authority).WithInstanceDiscovery(false)
                 .WithDefaultRedirectUri()
                 .Build();
             return publicClientApp;
