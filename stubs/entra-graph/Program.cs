@@ -4,6 +4,7 @@
 //   --port 0 (default) takes a free port; the first line printed is "LISTENING https://127.0.0.1:<port>"
 //   --cert writes the (self-signed) server certificate there, for the client to trust
 //   --deny makes the sign-in refuse every device code
+//   --until-stdin-closes stops the stand-in when its standard input closes (as when the test that started it ends)
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -29,6 +30,7 @@ namespace EntraGraph
                 if (args[i] == "--port") port = int.Parse(args[++i]);
                 else if (args[i] == "--cert") certPath = args[++i];
                 else if (args[i] == "--deny") deny = true;
+                else if (args[i] == "--until-stdin-closes") new Thread(() => { Console.In.ReadToEnd(); Environment.Exit(0); }) { IsBackground = true }.Start();
                 else throw new ArgumentException("unknown argument " + args[i]);
             }
 
