@@ -22,6 +22,8 @@ namespace BlobStorage
 		public static byte[] gs(string text, string charset) { return Encoding.GetEncoding(charset).GetBytes(text ?? ""); }
 		public static string gR(byte[] data, string charset) { return data == null ? "" : Encoding.GetEncoding(charset).GetString(data); }
 		public static string r(byte[] data, int offset, int length, string charset) { return Encoding.GetEncoding(charset).GetString(data, offset, length); }
+		public static byte[] TO(string text) { return Encoding.UTF8.GetBytes(text ?? ""); }
+		public static string TJ(byte[] data) { return data == null ? "" : Encoding.UTF8.GetString(data); }
 		public static byte[] Tw(int value) { return Ta(value.ToString()); }
 
 		// ---- slices

@@ -1,0 +1,23 @@
+using System;
+using BlobStorage;
+
+namespace nsoftware.CloudStorage {
+	using ProviderLicense = BlobStorage.ProviderLicense;
+  
+  public class Amazons3ErrorEventArgs : EventArgs {
+    internal string Charset = null;
+    internal int _ErrorCode = 0;
+    public int ErrorCode {
+      get {
+        return _ErrorCode;
+      }
+    }
+    internal string _Description = null;
+    public string Description {
+      get {
+        return _Description;
+      }
+    }
+    public Amazons3ErrorEventArgs() {}
+  }
+}

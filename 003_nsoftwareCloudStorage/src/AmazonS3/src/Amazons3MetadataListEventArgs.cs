@@ -1,0 +1,23 @@
+using System;
+using BlobStorage;
+
+namespace nsoftware.CloudStorage {
+	using ProviderLicense = BlobStorage.ProviderLicense;
+  
+  public class Amazons3MetadataListEventArgs : EventArgs {
+    internal string Charset = null;
+    internal string _Name = null;
+    public string Name {
+      get {
+        return _Name;
+      }
+    }
+    internal string _Value = null;
+    public string Value {
+      get {
+        return _Value;
+      }
+    }
+    public Amazons3MetadataListEventArgs() {}
+  }
+}
