@@ -7,7 +7,7 @@ namespace BlobStorage {
 //*******************************************************************************
 //* Usage: exception that carries an error code.
 //*******************************************************************************
-class MailException : Exception {
+class MailException : MailProtocolException {
 	// Returns the message of the exception, including the inner message of type initialization errors.
 	public static string DescribeError(Exception error) {
 		if (error is TypeInitializationException) return error.Message + "\r\n" + error.InnerException.Message; else return error.Message;
@@ -34,7 +34,7 @@ class MailException : Exception {
 
 	private int code = 0;
 
-	public MailException(Exception inner, int errorCode, string message) : base(message, inner) {
+	public MailException(Exception inner, int errorCode, string message) : base(inner, errorCode, message) {
 		code = errorCode;
 	}
 

@@ -1,0 +1,31 @@
+using System;
+using System.Text;
+
+namespace BlobStorage
+{
+	/// <summary>
+	/// Text builder of the header and regex writers (pq appends, I reads, pF sets the length).
+	/// </summary>
+	internal sealed class HeaderWriter
+	{
+		private readonly StringBuilder text;
+
+		public HeaderWriter()
+		{
+			text = new StringBuilder();
+		}
+
+		public HeaderWriter(string value)
+		{
+			text = new StringBuilder(value ?? "");
+		}
+
+		public void pq(string value) { text.Append(value); }
+		public void Append(string value) { text.Append(value); }
+		public void Append(char value) { text.Append(value); }
+		public string I() { return text.ToString(); }
+		public string GetText() { return text.ToString(); }
+		public override string ToString() { return text.ToString(); }
+		public void pF(int length) { text.Length = length; }
+	}
+}

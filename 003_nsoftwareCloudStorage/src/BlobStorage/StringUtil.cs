@@ -1,0 +1,34 @@
+using System;
+using System.Text;
+
+namespace BlobStorage
+{
+	/// <summary>
+	/// String and byte helpers of the engines (the StringUtil dialect of ByteSlicer's conversions).
+	/// </summary>
+	internal static class StringUtil
+	{
+		// default charset
+		public static Encoding U() { return ByteSlicer.c(); }
+
+		// ---- text to bytes
+		public static byte[] Pd(string text) { return ByteSlicer.Ta(text); }
+		public static byte[] Py(string text) { return ByteSlicer.Ta(text); }
+		public static byte[] PA(string text) { return ByteSlicer.Ta(text); }
+		public static byte[] Xf(string text, string charset) { return ByteSlicer.gs(text, charset); }
+		public static byte[] I(int value) { return ByteSlicer.Tw(value); }
+
+		// ---- bytes to text
+		public static string PL(byte[] data) { return ByteSlicer.TK(data); }
+		public static string XR(byte[] data, int offset, int length) { return ByteSlicer.QT(data, offset, length); }
+		public static string a(byte[] data, int offset, int length, string charset) { return ByteSlicer.r(data, offset, length, charset); }
+
+		// ---- slices
+		public static byte[] a(byte[] data, int offset, int length) { return ByteSlicer.T(data, offset, length); }
+		public static byte[] SubArray(byte[] data, int offset, int length) { return ByteSlicer.T(data, offset, length); }
+		public static string XP(string text, int start, int end) { return ByteSlicer.Z(text, start, end); }
+		public static string XU(string text, int start) { return ByteSlicer.gX(text, start); }
+
+		public static bool Xd(string first, string second) { return ByteSlicer.gw(first, second); }
+	}
+}
