@@ -1,0 +1,9 @@
+namespace BlobStorage
+{
+	/// <summary>
+	/// Marker interface of the engines' provider interfaces (no members).
+	/// </summary>
+	internal interface ICertificateValidator
+	{
+	}
+}
