@@ -21,6 +21,7 @@ namespace BlobStorage
 		}
 
 		public void pq(string value) { text.Append(value); }
+		public void pq(char value) { text.Append(value); }
 		public void Append(string value) { text.Append(value); }
 		public void Append(char value) { text.Append(value); }
 		public string I() { return text.ToString(); }

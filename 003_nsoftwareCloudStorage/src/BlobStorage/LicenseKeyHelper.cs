@@ -69,6 +69,25 @@ namespace BlobStorage
 		public static void CheckKey(string runtimeKey) { r(runtimeKey); }
 		public static void PrepareFipsCompliance(string runtimeKey) { r(runtimeKey); }
 
+		// ---- the installed-licence check of CloudStorage.CheckLicense / CheckCtrlLicense (OO, v, a)
+		// true when the library runs as the "nugetcore" platform build
+		public static bool v;
+
+		public static void OO(int productId, string licenseKey, ref int verificationCode, ref string originalEntry, bool quiet)
+		{
+			// no licence is installed on this node: code 1 (none found), no serial entry
+			verificationCode = 1;
+			originalEntry = null;
+			throw new LicenseException(null, null, "No license is installed on this system (product " + productId + ", node " + NodeIdentity.B() + ").");
+		}
+
+		// tells the user about the missing licence; there is no one to answer on this host, so the answer is Cancel
+		public static int a(string message, string caption, LicenseButton buttons)
+		{
+			Console.Error.WriteLine(caption + ": " + message);
+			return (int)(buttons == LicenseButton.OK ? LicenseResult.OK : LicenseResult.Cancel);
+		}
+
 		// ---- the licence providers' shared path (the *ExtraValues classes)
 		internal static License GetComponentLicense(LicenseContext context, Type type, object instance, int productId)
 		{

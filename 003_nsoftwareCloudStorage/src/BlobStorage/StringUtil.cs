@@ -20,6 +20,7 @@ namespace BlobStorage
 
 		// ---- bytes to text
 		public static string PL(byte[] data) { return ByteSlicer.TK(data); }
+		public static string PW(byte[] data) { return ByteSlicer.TK(data); }
 		public static string XR(byte[] data, int offset, int length) { return ByteSlicer.QT(data, offset, length); }
 		public static string a(byte[] data, int offset, int length, string charset) { return ByteSlicer.r(data, offset, length, charset); }
 
@@ -28,6 +29,10 @@ namespace BlobStorage
 		public static byte[] SubArray(byte[] data, int offset, int length) { return ByteSlicer.T(data, offset, length); }
 		public static string XP(string text, int start, int end) { return ByteSlicer.Z(text, start, end); }
 		public static string XU(string text, int start) { return ByteSlicer.gX(text, start); }
+
+		// hexadecimal text to number
+		public static long Pv(string hex) { return ByteSlicer.TE(hex); }
+		public static long PQ(string hex) { return ByteSlicer.TE(hex); }
 
 		public static bool Xd(string first, string second) { return ByteSlicer.gw(first, second); }
 	}

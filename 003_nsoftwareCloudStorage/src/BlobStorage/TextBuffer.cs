@@ -123,6 +123,7 @@ namespace BlobStorage
 		public void AssignFrom(TextBuffer other) { NA(other); }
 		public void I(long value) { text = value.ToString(); }
 		public void H(string s, int length) { k(s == null ? "" : s.Substring(0, Math.Min(length, s.Length))); }
+		public void T(byte[] data) { text = data == null ? "" : Encoding.UTF8.GetString(data); }
 		public void r(byte[] data, int length) { text = data == null ? "" : Encoding.UTF8.GetString(data, 0, length); }
 		public void n(byte[] data, int length) { r(data, length); }
 		public void y(string format, object[] args) { text = FormatText(format, args); }
@@ -130,7 +131,7 @@ namespace BlobStorage
 		public void o() { text = ""; }
 		public void Clear() { text = ""; }
 
-		public void x(string s) { text += s; }
+		public int x(string s) { text += s; return 0; }
 		public void Append(string s) { text += s; }
 		public void J(char c) { text += c; }
 		public void Np(char c) { text += c; }

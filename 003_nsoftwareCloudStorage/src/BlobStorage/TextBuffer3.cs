@@ -64,6 +64,7 @@ namespace BlobStorage
 		public void Ts(TextBuffer3 other) { text = other.text; }
 		public void CopyFrom(TextBuffer3 other) { Ts(other); }
 		public void k(long value) { text = value.ToString(); }
+		public void r(int value) { text = value.ToString(); }
 		public void e(string s, int length) { m(s == null ? "" : s.Substring(0, Math.Min(length, s.Length))); }
 		public void Q(byte[] data) { text = data == null ? "" : Encoding.UTF8.GetString(data); }
 		public void J(byte[] data, int length) { text = data == null ? "" : Encoding.UTF8.GetString(data, 0, length); }
@@ -72,7 +73,7 @@ namespace BlobStorage
 		public void Clear() { text = ""; }
 		public void Reset() { text = ""; }
 
-		public void a(string s) { text += s; }
+		public int a(string s) { text += s; return 0; }
 		public void Append(string s) { text += s; }
 		public void AppendText(string s) { text += s; }
 		public void AppendSegment(string s) { text += s; }

@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 
 namespace nsoftware.CloudStorage {
+#if BOX_INLINE_EVENTARGS // repeats of CloudStorage/Box*EventArgs.cs, which are the copies built
   #region Event Handler Delegates
   #region EndTransfer
   [EditorBrowsable(EditorBrowsableState.Never)]
@@ -204,6 +205,7 @@ namespace nsoftware.CloudStorage {
   #endregion
 
   #endregion
+#endif
 
   [DefaultEvent("OnTransfer")]
   [LicenseProvider(typeof(BoxExtraValues))]

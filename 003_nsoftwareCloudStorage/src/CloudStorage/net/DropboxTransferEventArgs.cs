@@ -1,0 +1,52 @@
+using System;
+using BlobStorage;
+
+namespace nsoftware.CloudStorage {
+	using ProviderLicense = BlobStorage.ProviderLicense;
+  
+  public class DropboxTransferEventArgs : EventArgs {
+    internal string Charset = null;
+    internal int _Direction = 0;
+    public int Direction {
+      get {
+        return _Direction;
+      }
+    }
+    internal long _BytesTransferred = 0;
+    public long BytesTransferred {
+      get {
+        return _BytesTransferred;
+      }
+    }
+    internal int _PercentDone = 0;
+    public int PercentDone {
+      get {
+        return _PercentDone;
+      }
+    }
+    internal byte[] _TextB = null;
+    public byte[] TextB {
+      get {
+        return _TextB;
+      }
+    }
+    public string Text {
+      get {
+        return TextEncoding.T(TextB, Charset);
+      }
+    }
+    internal string _ErrorCode = null;
+    public string ErrorCode {
+      get {
+        return _ErrorCode;
+      }
+    }
+    internal string _Description = null;
+    public string Description {
+      get {
+        return _Description;
+      }
+    }
+    public DropboxTransferEventArgs() {}
+  }
+}

@@ -1,0 +1,17 @@
+using System;
+using BlobStorage;
+
+namespace nsoftware.CloudStorage {
+	using ProviderLicense = BlobStorage.ProviderLicense;
+  
+  public class LinodeSSLStatusEventArgs : EventArgs {
+    internal string Charset = null;
+    internal string _Message = null;
+    public string Message {
+      get {
+        return _Message;
+      }
+    }
+    public LinodeSSLStatusEventArgs() {}
+  }
+}

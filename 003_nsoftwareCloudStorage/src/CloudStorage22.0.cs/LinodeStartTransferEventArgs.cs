@@ -1,0 +1,17 @@
+using System;
+using BlobStorage;
+
+namespace nsoftware.CloudStorage {
+	using ProviderLicense = BlobStorage.ProviderLicense;
+  
+  public class LinodeStartTransferEventArgs : EventArgs {
+    internal string Charset = null;
+    internal int _Direction = 0;
+    public int Direction {
+      get {
+        return _Direction;
+      }
+    }
+    public LinodeStartTransferEventArgs() {}
+  }
+}
