@@ -1,0 +1,26 @@
+using System.ComponentModel;
+using Xunit;
+
+namespace BackEnd.Tests.CloudStorage
+{
+	// The library's licence check (nsoftware.CloudStorage.CloudStorage, as the component library calls it):
+	// no licence is installed and no key exists, so the check refuses.
+	public class LicenceTests
+	{
+		[Fact]
+		public void CheckCtrlLicense_WithNoLicenceInstalled_RefusesAndReportsTheNode()
+		{
+			int verCode = -1;
+			string origEntry = "unset";
+			string nodeId = null;
+
+			LicenseException refused = Assert.Throws<LicenseException>(() =>
+				nsoftware.CloudStorage.CloudStorage.CheckCtrlLicense(96, ref verCode, ref origEntry, ref nodeId));
+
+			Assert.Equal(1, verCode);
+			Assert.Null(origEntry);
+			Assert.False(string.IsNullOrEmpty(nodeId));
+			Assert.Contains(nodeId, refused.Message);
+		}
+	}
+}
