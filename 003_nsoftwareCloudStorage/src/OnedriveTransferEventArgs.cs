@@ -35,18 +35,6 @@ namespace nsoftware.CloudStorage {
         return TextEncoding.T(TextB, Charset);
       }
     }
-    internal string _ErrorCode = null;
-    public string ErrorCode {
-      get {
-        return _ErrorCode;
-      }
-    }
-    internal string _Description = null;
-    public string Description {
-      get {
-        return _Description;
-      }
-    }
     public OnedriveTransferEventArgs() {}
   }
 }

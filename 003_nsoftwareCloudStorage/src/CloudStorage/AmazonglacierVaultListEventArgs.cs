@@ -42,18 +42,6 @@ namespace nsoftware.CloudStorage {
         return _Size;
       }
     }
-    internal string _ErrorCode = null;
-    public string ErrorCode {
-      get {
-        return _ErrorCode;
-      }
-    }
-    internal string _Description = null;
-    public string Description {
-      get {
-        return _Description;
-      }
-    }
     public AmazonglacierVaultListEventArgs() {}
   }
 }

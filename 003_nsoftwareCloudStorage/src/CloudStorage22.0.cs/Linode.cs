@@ -2,6 +2,7 @@ namespace nsoftware.CloudStorage {
   using System;
   using System.ComponentModel;
   using BlobStorage;
+  using nsoftware.@async.CloudStorage;
   
   /// <summary>
 	///   The Linode component is used for interacting with Linode cloud storage.

@@ -6,8 +6,8 @@ namespace nsoftware.CloudStorage {
   
   public class LinodeErrorEventArgs : EventArgs {
     internal string Charset = null;
-    internal string _ErrorCode = null;
-    public string ErrorCode {
+    internal int _ErrorCode = 0;
+    public int ErrorCode {
       get {
         return _ErrorCode;
       }

@@ -4,6 +4,7 @@ using System.Runtime.InteropServices;
 using System.IO;
 using nsoftware.CloudStorage;
 using BlobStorage;
+using nsoftware.@async.CloudStorage;
 namespace nsoftware.CloudStorage {
   [System.ComponentModel.LicenseProviderAttribute(typeof(DropboxExtraValues))]
   [DefaultEvent("OnTransfer")]
