@@ -40,6 +40,12 @@ namespace BlobStorage
 		public static long TE(string hex) { return Convert.ToInt64(hex, 16); }
 		public static long Tz(string hex) { return Convert.ToInt64(hex, 16); }
 
+		public static bool pH(string text) { return string.IsNullOrEmpty(text); }
+
+		public static string ToHex(byte[] data) { return TextBuffer.ToHex(data); }
+
+		public static byte[] CopyOf(byte[] data) { return data == null ? null : (byte[])data.Clone(); }
+
 		public static bool gw(string first, string second) { return string.Equals(first, second, StringComparison.OrdinalIgnoreCase); }
 
 		// ---- 32-bit integers packed big endian (U/Qb) and little endian (L/Qn)

@@ -34,6 +34,24 @@ namespace BlobStorage
 		public static long Pv(string hex) { return ByteSlicer.TE(hex); }
 		public static long PQ(string hex) { return ByteSlicer.TE(hex); }
 
+		public static bool PU(string text) { return string.IsNullOrEmpty(text); }
+		public static bool pH(string text) { return string.IsNullOrEmpty(text); }
+
+		// unsigned integer as length bytes, big endian (Xp), and back (Xj)
+		public static byte[] Xp(long value, int length)
+		{
+			byte[] data = new byte[length];
+			ByteSlicer.U(value, data, 0, length);
+			return data;
+		}
+
+		public static long Xj(byte[] data, int offset, int length)
+		{
+			long value = 0;
+			for (int i = 0; i < length; i++) value = (value << 8) | data[offset + i];
+			return value;
+		}
+
 		public static bool Xd(string first, string second) { return ByteSlicer.gw(first, second); }
 	}
 }
