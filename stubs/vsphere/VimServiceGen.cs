@@ -11,14 +11,10 @@ namespace ZenneTo
         public dynamic BeginCloneVM_Task(params object[] a) { throw new NotImplementedException(); }
         public dynamic EndCloneVM_Task(params object[] a) { throw new NotImplementedException(); }
         public dynamic CloneVM_Task(params object[] a) { throw new NotImplementedException(); }
-        public dynamic RetrieveServiceContent(params object[] a) { throw new NotImplementedException(); }
         public dynamic BeginCopyDatastoreFile_Task(params object[] a) { throw new NotImplementedException(); }
         public dynamic EndCopyDatastoreFile_Task(params object[] a) { throw new NotImplementedException(); }
         public dynamic CopyDatastoreFile_Task(params object[] a) { throw new NotImplementedException(); }
         public dynamic SearchDatastoreSubFolders_Task(params object[] a) { throw new NotImplementedException(); }
-        public dynamic ContinueRetrievePropertiesEx(params object[] a) { throw new NotImplementedException(); }
-        public dynamic CreateContainerView(params object[] a) { throw new NotImplementedException(); }
-        public dynamic RetrievePropertiesEx(params object[] a) { throw new NotImplementedException(); }
         public dynamic AnswerVM(params object[] a) { throw new NotImplementedException(); }
         public dynamic MakeDirectory(params object[] a) { throw new NotImplementedException(); }
         public dynamic BeginDestroy_Task(params object[] a) { throw new NotImplementedException(); }
@@ -60,11 +56,8 @@ namespace ZenneTo
         public dynamic BeginRebootGuest(params object[] a) { throw new NotImplementedException(); }
         public dynamic EndRebootGuest(params object[] a) { throw new NotImplementedException(); }
         public dynamic QueryHostConnectionInfo(params object[] a) { throw new NotImplementedException(); }
-        public dynamic RetrieveProperties(params object[] a) { throw new NotImplementedException(); }
-        public dynamic Logout(params object[] a) { throw new NotImplementedException(); }
         public dynamic CreateFilter(params object[] a) { throw new NotImplementedException(); }
         public dynamic WaitForUpdates(params object[] a) { throw new NotImplementedException(); }
-        public dynamic Login(params object[] a) { throw new NotImplementedException(); }
         public dynamic DestroyPropertyFilter(params object[] a) { throw new NotImplementedException(); }
         public dynamic BeginMoveDatastoreFile_Task(params object[] a) { throw new NotImplementedException(); }
         public dynamic EndMoveDatastoreFile_Task(params object[] a) { throw new NotImplementedException(); }

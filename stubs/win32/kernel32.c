@@ -176,3 +176,33 @@ long WritePrivateProfileStringW(const wchar16 *section, const wchar16 *key, cons
 	free(s); free(k); free(v); free(p);
 	return ok;
 }
+
+/* Library loading (LoadLibraryW / SetDllDirectoryW / FreeLibrary) as ZenneTo's VDDK loader calls them: a library
+ * is "loaded" when its file exists (the VDDK wrapper's DownloadDisks is a stand-in inside ZenneTo, so there is
+ * no native code to map); the handle is a fresh number, 0 when the file is missing. */
+#include <sys/stat.h>
+
+static long next_module = 0x1000;
+
+void *LoadLibraryW(const wchar16 *path)
+{
+	char *p = to_utf8(path);
+	struct stat st;
+	void *h = (p && stat(p, &st) == 0 && S_ISREG(st.st_mode)) ? (void *)(next_module += 0x10) : NULL;
+	free(p);
+	return h;
+}
+
+int SetDllDirectoryW(const wchar16 *path)
+{
+	char *p = to_utf8(path);
+	struct stat st;
+	int ok = !p || (stat(p, &st) == 0 && S_ISDIR(st.st_mode));
+	free(p);
+	return ok;
+}
+
+int FreeLibrary(void *h)
+{
+	return h != NULL;
+}

@@ -1,0 +1,345 @@
+// Stand-in for the vSphere vim25 web service (the VimService proxy and the ESXi host behind it).
+// It keeps a small inventory described by the text file that the environment variable
+// ZENNETO_VSPHERE_INVENTORY names, one item a line:
+//   user NAME / password PASS / version 6.7.0 / datacenter NAME / host NAME IP
+//   datastore NAME FOLDER          (the datastore is a local folder, served over HTTP by DatastoreServer)
+//   vm NAME DATASTORE VMXPATH      (VMXPATH relative to the datastore folder)
+//   disk VMNAME KEY VMDKPATH       (a flat disk file, relative to the datastore folder)
+// Registering a VM appends its "vm" and "disk" lines to the file. Snapshots, tasks and the changed areas
+// (block hashes kept in the folder FILE.cbt beside the inventory) are the host's own state.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Web.Services.Protocols;
+
+namespace ZenneTo
+{
+    [System.Web.Services.WebServiceBinding(Name = "VimBinding", Namespace = "urn:vim25")]
+    public partial class VimService : SoapHttpClientProtocol
+    {
+        class MO
+        {
+            public ManagedObjectReference Ref;
+            public ManagedObjectReference Parent;
+            public Dictionary<string, object> Props = new Dictionary<string, object>();
+        }
+
+        static Dictionary<string, MO> objects;
+        static string inventoryFile;
+        static string user, password, version = "6.7.0";
+        static int taskCounter;
+        bool loggedIn;
+
+        static ManagedObjectReference Ref(string type, string value)
+        {
+            return new ManagedObjectReference { type = type, Value = value };
+        }
+
+        static MO Get(ManagedObjectReference r)
+        {
+            MO mo;
+            if (r == null || !objects.TryGetValue(r.Value, out mo))
+                throw new SoapException("The object has already been deleted or has not been completely created", SoapException.ClientFaultCode);
+            return mo;
+        }
+
+        static MO Add(string type, string value, ManagedObjectReference parent)
+        {
+            MO mo = new MO { Ref = Ref(type, value), Parent = parent };
+            objects[value] = mo;
+            return mo;
+        }
+
+        static ManagedObjectReference[] OfType(string type)
+        {
+            return objects.Values.Where(o => o.Ref.type == type).Select(o => o.Ref).ToArray();
+        }
+
+        static void Load()
+        {
+            if (objects != null)
+                return;
+            inventoryFile = Environment.GetEnvironmentVariable("ZENNETO_VSPHERE_INVENTORY");
+            if (String.IsNullOrEmpty(inventoryFile) || !File.Exists(inventoryFile))
+                throw new WebException("No host: set ZENNETO_VSPHERE_INVENTORY to the stand-in's inventory file", WebExceptionStatus.ConnectFailure);
+            objects = new Dictionary<string, MO>();
+            Add("ServiceInstance", "ServiceInstance", null);
+            Add("PropertyCollector", "propertyCollector", null);
+            Add("ViewManager", "ViewManager", null);
+            Add("FileManager", "FileManager", null);
+            Add("SessionManager", "SessionManager", null);
+            Add("Folder", "group-d1", null).Props["name"] = "Datacenters";
+            foreach (string line in File.ReadAllLines(inventoryFile))
+                Apply(line.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries));
+        }
+
+        static void Apply(string[] w)
+        {
+            if (w.Length < 2 || w[0].StartsWith("#"))
+                return;
+            switch (w[0])
+            {
+                case "user": user = w[1]; break;
+                case "password": password = w[1]; break;
+                case "version": version = w[1]; break;
+                case "datacenter":
+                    MO dc = Add("Datacenter", "ha-datacenter", Ref("Folder", "group-d1"));
+                    MO hf = Add("Folder", "group-h4", dc.Ref);
+                    MO vf = Add("Folder", "group-v3", dc.Ref);
+                    dc.Props["name"] = w[1];
+                    dc.Props["hostFolder"] = hf.Ref;
+                    dc.Props["vmFolder"] = vf.Ref;
+                    hf.Props["name"] = "host";
+                    vf.Props["name"] = "vm";
+                    break;
+                case "host":
+                    MO cr = Add("ComputeResource", "ha-compute-res", Ref("Folder", "group-h4"));
+                    MO h = Add("HostSystem", "ha-host", cr.Ref);
+                    Add("ResourcePool", "ha-root-pool", cr.Ref).Props["name"] = "Resources";
+                    HostNetworkInfo network = new HostNetworkInfo
+                    {
+                        vnic = new HostVirtualNic[] { new HostVirtualNic { spec = new HostVirtualNicSpec { ip = new HostIpConfig { ipAddress = w[2] } } } }
+                    };
+                    Add("HostNetworkSystem", "networkSystem", h.Ref).Props["networkInfo"] = network;
+                    AboutInfo product = About();
+                    cr.Props["name"] = w[1];
+                    cr.Props["host"] = new ManagedObjectReference[] { h.Ref };
+                    cr.Props["resourcePool"] = Ref("ResourcePool", "ha-root-pool");
+                    cr.Props["summary"] = new ComputeResourceSummary { numHosts = 1, totalCpu = 8000, numCpuCores = 4, numCpuThreads = 8, totalMemory = 17179869184L, overallStatus = ManagedEntityStatus.green };
+                    h.Props["name"] = w[1];
+                    h.Props["configManager"] = new HostConfigManager { networkSystem = Ref("HostNetworkSystem", "networkSystem") };
+                    h.Props["config"] = new HostConfigInfo { product = product, network = network, service = new HostServiceInfo { service = new HostService[] { new HostService { key = "TSM-SSH", running = false } } } };
+                    h.Props["summary"] = new HostListSummary
+                    {
+                        hardware = new HostHardwareSummary { cpuModel = "Stand-in CPU", cpuMhz = 2000, memorySize = 17179869184L, vendor = "Stand-in" },
+                        overallStatus = ManagedEntityStatus.green,
+                        runtime = new HostRuntimeInfo { powerState = "poweredOn", connectionState = "connected" },
+                        config = new HostConfigSummary { name = w[1], product = product }
+                    };
+                    SetList(Ref("Folder", "group-h4"), "childEntity", cr.Ref);
+                    break;
+                case "datastore":
+                    MO ds = Add("Datastore", "datastore-" + w[1], Ref("Folder", "group-s5"));
+                    ds.Props["name"] = w[1];
+                    ds.Props["folder"] = w[2];
+                    ds.Props["browser"] = Ref("HostDatastoreBrowser", "datastoreBrowser-" + w[1]);
+                    ds.Props["vm"] = new ManagedObjectReference[0];
+                    DriveInfo drive = new DriveInfo(Path.GetFullPath(w[2]));
+                    ds.Props["summary"] = new DatastoreSummary { accessible = true, name = w[1], type = "VMFS", capacity = drive.TotalSize, freeSpace = drive.AvailableFreeSpace, datastore = ds.Ref, url = "ds:///vmfs/volumes/" + w[1] + "/" };
+                    ds.Props["info"] = new DatastoreInfo { name = w[1], freeSpace = drive.AvailableFreeSpace, url = "ds:///vmfs/volumes/" + w[1] + "/" };
+                    ds.Props["host"] = new DatastoreHostMount[] { new DatastoreHostMount { key = Ref("HostSystem", "ha-host"), mountInfo = new HostMountInfo { accessible = true } } };
+                    foreach (string owner in new string[] { "ha-datacenter", "ha-compute-res", "ha-host" })
+                        SetList(Ref("X", owner), "datastore", ds.Ref);
+                    break;
+                case "vm":
+                    MO vm = Add("VirtualMachine", "vm-" + w[1], Ref("Folder", "group-v3"));
+                    vm.Props["name"] = w[1];
+                    vm.Props["datastoreName"] = w[2];
+                    vm.Props["vmx"] = w[3];
+                    vm.Props["powerState"] = "poweredOff";
+                    vm.Props["disks"] = new List<string[]>();
+                    SetList(Ref("Datastore", "datastore-" + w[2]), "vm", vm.Ref);
+                    SetList(Ref("Folder", "group-v3"), "childEntity", vm.Ref);
+                    break;
+                case "disk":
+                    ((List<string[]>)objects["vm-" + w[1]].Props["disks"]).Add(new string[] { w[2], w[3] });
+                    break;
+            }
+        }
+
+        static void SetList(ManagedObjectReference owner, string name, ManagedObjectReference item)
+        {
+            MO mo = objects[owner.Value];
+            object old;
+            mo.Props.TryGetValue(name, out old);
+            List<ManagedObjectReference> l = old == null ? new List<ManagedObjectReference>() : ((ManagedObjectReference[])old).ToList();
+            l.Add(item);
+            mo.Props[name] = l.ToArray();
+        }
+
+        static AboutInfo About()
+        {
+            return new AboutInfo
+            {
+                fullName = "VMware ESXi " + version + " build-0 (stand-in)", version = version, build = "0", name = "VMware ESXi",
+                apiType = "HostAgent", apiVersion = version, osType = "vmnix-x86", productLineId = "embeddedEsx", vendor = "VMware, Inc.",
+                licenseProductName = "VMware ESX Server", licenseProductVersion = version.Split('.')[0] + ".0", localeBuild = "000", localeVersion = "INTL"
+            };
+        }
+
+        // The datastore folder on this machine, and the path of a file given as "[datastore] relative/path".
+        internal static string DatastoreFolder(string name)
+        {
+            Load();
+            MO ds;
+            if (!objects.TryGetValue("datastore-" + name, out ds))
+                throw new SoapException("Datastore " + name + " not found", SoapException.ClientFaultCode);
+            return (string)ds.Props["folder"];
+        }
+
+        internal static string LocalPath(string dsPath)
+        {
+            string ds = dsPath.Substring(1, dsPath.IndexOf(']') - 1);
+            return Path.Combine(DatastoreFolder(ds), dsPath.Substring(dsPath.IndexOf(']') + 1).Trim());
+        }
+
+        // ---------------------------------------------------------------- properties of a VM, made from its files
+        static object VmProperty(MO vm, string name)
+        {
+            string ds = (string)vm.Props["datastoreName"];
+            List<VirtualDevice> devices = new List<VirtualDevice>();
+            long totalKB = 0;
+            foreach (string[] d in (List<string[]>)vm.Props["disks"])
+            {
+                long size = new System.IO.FileInfo(LocalPath("[" + ds + "] " + d[1])).Length;
+                totalKB += size / 1024;
+                devices.Add(new VirtualDisk
+                {
+                    key = Int32.Parse(d[0]), controllerKey = 1000, unitNumber = devices.Count, capacityInKB = size / 1024, capacityInBytes = size,
+                    deviceInfo = new Description { label = "Hard disk " + (devices.Count + 1), summary = (size / 1024).ToString("N0") + " KB" },
+                    backing = new VirtualDiskFlatVer2BackingInfo { fileName = "[" + ds + "] " + d[1], diskMode = "persistent", thinProvisioned = false, changeId = ChangeId(vm, d) }
+                });
+            }
+            switch (name)
+            {
+                case "name": return vm.Props["name"];
+                case "config":
+                    return new VirtualMachineConfigInfo
+                    {
+                        name = vm.Props["name"], guestFullName = "Other Linux (64-bit)", guestId = "otherLinux64Guest", version = "vmx-13",
+                        uuid = "564d" + vm.Ref.Value.GetHashCode().ToString("x8"), instanceUuid = "5200" + vm.Ref.Value.GetHashCode().ToString("x8"),
+                        changeTrackingEnabled = true, annotation = "", firmware = "bios", template = false,
+                        files = new VirtualMachineFileInfo { vmPathName = "[" + ds + "] " + vm.Props["vmx"] },
+                        hardware = new VirtualHardware { numCPU = 1, numCoresPerSocket = 1, memoryMB = 512, device = devices.ToArray() }
+                    };
+                case "datastore": return new ManagedObjectReference[] { Ref("Datastore", "datastore-" + ds) };
+                case "layoutEx":
+                    return new VirtualMachineFileLayoutEx { snapshot = vm.Props.ContainsKey("snapshot") ? new object[1] : null, file = new VirtualMachineFileLayoutExFileInfo[0] };
+                case "layoutEx.file": return new VirtualMachineFileLayoutExFileInfo[0];
+                case "summary":
+                    return new VirtualMachineSummary
+                    {
+                        config = new VirtualMachineConfigSummary { name = (string)vm.Props["name"], guestFullName = "Other Linux (64-bit)", numVirtualDisks = devices.Count, vmPathName = "[" + ds + "] " + vm.Props["vmx"] },
+                        runtime = new VirtualMachineRuntimeInfo { powerState = vm.Props["powerState"] },
+                        guest = new VirtualMachineGuestSummary { ipAddress = "" }
+                    };
+                case "runtime": return new VirtualMachineRuntimeInfo { powerState = vm.Props["powerState"] };
+                case "capability": return new VirtualMachineCapability { changeTrackingSupported = true };
+                case "guest": return new GuestInfo { toolsVersion = "0" };
+                case "resourcePool": return Ref("ResourcePool", "ha-root-pool");
+                case "parent": return vm.Parent;
+            }
+            return null;
+        }
+
+        static string ChangeId(MO vm, string[] disk)
+        {
+            return null;
+        }
+
+        static object Property(MO mo, string path)
+        {
+            string[] parts = path.Split('.');
+            object v;
+            if (mo.Ref.type == "VirtualMachine")
+            {
+                v = VmProperty(mo, path);
+                if (v != null || path == "snapshot")
+                    return v;
+                v = VmProperty(mo, parts[0]);
+            }
+            else if (path == "parent")
+                return mo.Parent;
+            else if (mo.Ref.type == "SessionManager" && path == "currentSession")
+                return new UserSession { userName = user };
+            else if (!mo.Props.TryGetValue(parts[0], out v) && !mo.Props.TryGetValue(path, out v))
+                return null;
+            else if (mo.Props.ContainsKey(path))
+                return mo.Props[path];
+            for (int i = 1; i < parts.Length && v != null; i++)
+            {
+                System.Reflection.FieldInfo f = v.GetType().GetField(parts[i]);
+                v = f == null ? null : f.GetValue(v);
+            }
+            return v;
+        }
+
+        static bool IsA(string type, string wanted)
+        {
+            return type == wanted || wanted == "ManagedEntity" || (wanted == "ComputeResource" && type == "ClusterComputeResource");
+        }
+
+        // ---------------------------------------------------------------- the vim25 calls
+        public ServiceContent RetrieveServiceContent(ManagedObjectReference _this)
+        {
+            Load();
+            return new ServiceContent
+            {
+                about = About(), rootFolder = Ref("Folder", "group-d1"), propertyCollector = Ref("PropertyCollector", "propertyCollector"),
+                viewManager = Ref("ViewManager", "ViewManager"), fileManager = Ref("FileManager", "FileManager"), sessionManager = Ref("SessionManager", "SessionManager")
+            };
+        }
+
+        public UserSession Login(ManagedObjectReference _this, string userName, string password, string locale)
+        {
+            if (userName != user || password != VimService.password)
+                throw new SoapException("Cannot complete login due to an incorrect user name or password.", SoapException.ClientFaultCode);
+            loggedIn = true;
+            Uri u = new Uri(Url);
+            CookieContainer.Add(u, new Cookie("vmware_soap_session", "\"" + Guid.NewGuid().ToString() + "\"", "/", u.Host));
+            return new UserSession { userName = userName };
+        }
+
+        public void Logout(ManagedObjectReference _this)
+        {
+            loggedIn = false;
+        }
+
+        public ManagedObjectReference CreateContainerView(ManagedObjectReference _this, ManagedObjectReference container, string[] type, bool recursive)
+        {
+            return Ref("ContainerView", "session[" + String.Join(",", type) + "]");
+        }
+
+        public ObjectContent[] RetrieveProperties(ManagedObjectReference _this, PropertyFilterSpec[] specSet)
+        {
+            if (!loggedIn)
+                throw new SoapException("The session is not authenticated.", SoapException.ClientFaultCode);
+            List<ObjectContent> result = new List<ObjectContent>();
+            foreach (PropertyFilterSpec spec in specSet)
+            {
+                // Objects reached: a container view or a folder traversal reaches every object, else the object itself.
+                List<MO> reached = new List<MO>();
+                foreach (ObjectSpec os in spec.objectSet)
+                {
+                    bool all = os.obj.type == "ContainerView" || (os.selectSet != null && os.selectSet.Length > 0);
+                    if (all)
+                        reached.AddRange(objects.Values.Where(o => o.Ref.Value != os.obj.Value || !os.skip));
+                    else if (!os.skip)
+                        reached.Add(Get(os.obj));
+                }
+                foreach (MO mo in reached.Distinct())
+                {
+                    foreach (PropertySpec ps in spec.propSet.Where(p => IsA(mo.Ref.type, p.type)))
+                    {
+                        string[] paths = ps.all || ps.pathSet == null ? mo.Props.Keys.ToArray() : ps.pathSet;
+                        DynamicProperty[] props = paths.Select(p => new DynamicProperty { name = p, val = Property(mo, p) }).Where(p => p.val != null).ToArray();
+                        result.Add(new ObjectContent { obj = mo.Ref, propSet = props.Length > 0 ? props : null });
+                    }
+                }
+            }
+            return result.ToArray();
+        }
+
+        public RetrieveResult RetrievePropertiesEx(ManagedObjectReference _this, PropertyFilterSpec[] specSet, RetrieveOptions options)
+        {
+            return new RetrieveResult { objects = RetrieveProperties(_this, specSet) };
+        }
+
+        public RetrieveResult ContinueRetrievePropertiesEx(ManagedObjectReference _this, string token)
+        {
+            return null;
+        }
+    }
+}
