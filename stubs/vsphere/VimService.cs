@@ -107,7 +107,7 @@ namespace ZenneTo
                     cr.Props["name"] = w[1];
                     cr.Props["host"] = new ManagedObjectReference[] { h.Ref };
                     cr.Props["resourcePool"] = Ref("ResourcePool", "ha-root-pool");
-                    cr.Props["summary"] = new ComputeResourceSummary { numHosts = 1, totalCpu = 8000, numCpuCores = 4, numCpuThreads = 8, totalMemory = 17179869184L, overallStatus = ManagedEntityStatus.green };
+                    cr.Props["summary"] = new ComputeResourceSummary { numHosts = 1, totalCpu = 8000, numCpuCores = 4, numCpuThreads = 8, totalMemory = 16384, overallStatus = ManagedEntityStatus.green };
                     h.Props["name"] = w[1];
                     h.Props["configManager"] = new HostConfigManager { networkSystem = Ref("HostNetworkSystem", "networkSystem") };
                     h.Props["config"] = new HostConfigInfo { product = product, network = network, service = new HostServiceInfo { service = new HostService[] { new HostService { key = "TSM-SSH", running = false } } } };
@@ -199,7 +199,7 @@ namespace ZenneTo
                 {
                     key = Int32.Parse(d[0]), controllerKey = 1000, unitNumber = devices.Count, capacityInKB = size / 1024, capacityInBytes = size,
                     deviceInfo = new Description { label = "Hard disk " + (devices.Count + 1), summary = (size / 1024).ToString("N0") + " KB" },
-                    backing = new VirtualDiskFlatVer2BackingInfo { fileName = "[" + ds + "] " + d[1], diskMode = "persistent", thinProvisioned = false, changeId = ChangeId(vm, d) }
+                    backing = new VirtualDiskFlatVer2BackingInfo { fileName = "[" + ds + "] " + d[1], datastore = Ref("Datastore", "datastore-" + ds), diskMode = "persistent", thinProvisioned = false, changeId = ChangeId(vm, d) }
                 });
             }
             switch (name)
@@ -208,9 +208,9 @@ namespace ZenneTo
                 case "config":
                     return new VirtualMachineConfigInfo
                     {
-                        name = vm.Props["name"], guestFullName = "Other Linux (64-bit)", guestId = "otherLinux64Guest", version = "vmx-13",
+                        name = (string)vm.Props["name"], guestFullName = "Other Linux (64-bit)", guestId = "otherLinux64Guest", version = "vmx-13",
                         uuid = "564d" + vm.Ref.Value.GetHashCode().ToString("x8"), instanceUuid = "5200" + vm.Ref.Value.GetHashCode().ToString("x8"),
-                        changeTrackingEnabled = true, annotation = "", firmware = "bios", template = false,
+                        changeTrackingEnabled = true, annotation = "", firmware = "bios", template = false, vmxConfigChecksum = new byte[0],
                         files = new VirtualMachineFileInfo { vmPathName = "[" + ds + "] " + vm.Props["vmx"] },
                         hardware = new VirtualHardware { numCPU = 1, numCoresPerSocket = 1, memoryMB = 512, device = devices.ToArray() }
                     };
@@ -229,14 +229,124 @@ namespace ZenneTo
                 case "capability": return new VirtualMachineCapability { changeTrackingSupported = true };
                 case "guest": return new GuestInfo { toolsVersion = "0" };
                 case "resourcePool": return Ref("ResourcePool", "ha-root-pool");
+                case "snapshot": return vm.Props.ContainsKey("snapshot") ? vm.Props["snapshot"] : null;
                 case "parent": return vm.Parent;
             }
             return null;
         }
 
+        // ---------------------------------------------------------------- changed block tracking
+        const int Block = 65536;
+
+        static string CbtFolder
+        {
+            get { string d = inventoryFile + ".cbt"; Directory.CreateDirectory(d); return d; }
+        }
+
+        static string[] BlockHashes(string file)
+        {
+            List<string> hashes = new List<string>();
+            using (System.Security.Cryptography.MD5 md5 = System.Security.Cryptography.MD5.Create())
+            using (FileStream fs = File.OpenRead(file))
+            {
+                byte[] buf = new byte[Block];
+                int n;
+                while ((n = fs.Read(buf, 0, Block)) > 0)
+                    hashes.Add(BitConverter.ToString(md5.ComputeHash(buf, 0, n)).Replace("-", ""));
+            }
+            return hashes.ToArray();
+        }
+
+        // The change id of a disk as it is now; the block hashes it stands for are kept to answer QueryChangedDiskAreas later.
         static string ChangeId(MO vm, string[] disk)
         {
-            return null;
+            string[] hashes = BlockHashes(LocalPath("[" + vm.Props["datastoreName"] + "] " + disk[1]));
+            string id;
+            using (System.Security.Cryptography.MD5 md5 = System.Security.Cryptography.MD5.Create())
+                id = "52 " + BitConverter.ToString(md5.ComputeHash(System.Text.Encoding.ASCII.GetBytes(String.Join("", hashes)))).Replace("-", " ").ToLower().Substring(0, 23) + "/" + hashes.Length;
+            File.WriteAllLines(Path.Combine(CbtFolder, vm.Props["name"] + "-" + disk[0] + "-" + id.Replace(" ", "").Replace("/", "_")), hashes);
+            return id;
+        }
+
+        public DiskChangeInfo QueryChangedDiskAreas(ManagedObjectReference _this, ManagedObjectReference snapshot, int deviceKey, long startOffset, string changeId)
+        {
+            MO vm = Get(_this);
+            string[] disk = ((List<string[]>)vm.Props["disks"]).First(d => Int32.Parse(d[0]) == deviceKey);
+            string file = LocalPath("[" + vm.Props["datastoreName"] + "] " + disk[1]);
+            long size = new System.IO.FileInfo(file).Length;
+            string[] now = BlockHashes(file), before = null;
+            if (changeId != "*")
+            {
+                string saved = Path.Combine(CbtFolder, vm.Props["name"] + "-" + disk[0] + "-" + changeId.Replace(" ", "").Replace("/", "_"));
+                if (!File.Exists(saved))
+                    throw new SoapException("Error caused by file " + disk[1] + ": unknown change id " + changeId, SoapException.ServerFaultCode);
+                before = File.ReadAllLines(saved);
+            }
+            List<DiskChangeExtent> areas = new List<DiskChangeExtent>();
+            for (int b = (int)(startOffset / Block); b < now.Length; b++)
+            {
+                if (before != null && b < before.Length && before[b] == now[b])
+                    continue;
+                long start = (long)b * Block, length = Math.Min(Block, size - start);
+                DiskChangeExtent last = areas.LastOrDefault();
+                if (last != null && last.start + last.length == start)
+                    last.length += length;
+                else
+                    areas.Add(new DiskChangeExtent { start = start, length = length });
+            }
+            return new DiskChangeInfo { startOffset = startOffset, length = size - startOffset, changedArea = areas.ToArray() };
+        }
+
+        public void RefreshStorageInfo(ManagedObjectReference _this)
+        {
+            Get(_this);
+        }
+
+        // ---------------------------------------------------------------- tasks and snapshots (tasks finish at once)
+        static ManagedObjectReference Task(string entity, Action work)
+        {
+            MO task = Add("Task", "task-" + (++taskCounter), null);
+            TaskInfo info = new TaskInfo { key = task.Ref.Value, task = task.Ref, entityName = entity, progress = 100, state = TaskInfoState.success };
+            try
+            {
+                work();
+            }
+            catch (Exception e)
+            {
+                info.state = TaskInfoState.error;
+                info.error = new LocalizedMethodFault { fault = "SystemError", localizedMessage = e.Message };
+            }
+            task.Props["info"] = info;
+            return task.Ref;
+        }
+
+        public ManagedObjectReference CreateSnapshot_Task(ManagedObjectReference _this, string name, string description, bool memory, bool quiesce)
+        {
+            MO vm = Get(_this);
+            return Task((string)vm.Props["name"], delegate
+            {
+                if (vm.Props.ContainsKey("snapshot"))
+                    throw new InvalidOperationException("The stand-in keeps one snapshot a VM");
+                MO snap = Add("VirtualMachineSnapshot", "snapshot-" + (++taskCounter), null);
+                snap.Props["config"] = VmProperty(vm, "config");
+                snap.Props["vm"] = vm.Ref;
+                vm.Props["snapshot"] = new VirtualMachineSnapshotInfo
+                {
+                    currentSnapshot = snap.Ref,
+                    rootSnapshotList = new VirtualMachineSnapshotTree[] { new VirtualMachineSnapshotTree { snapshot = snap.Ref, vm = vm.Ref, name = name, description = description, id = taskCounter, createTime = DateTime.Now } }
+                };
+            });
+        }
+
+        public ManagedObjectReference RemoveSnapshot_Task(ManagedObjectReference _this, bool removeChildren, bool consolidate, bool consolidateSpecified)
+        {
+            MO snap = Get(_this);
+            MO vm = Get((ManagedObjectReference)snap.Props["vm"]);
+            return Task((string)vm.Props["name"], delegate
+            {
+                vm.Props.Remove("snapshot");
+                objects.Remove(snap.Ref.Value);
+            });
         }
 
         static object Property(MO mo, string path)

@@ -19,8 +19,6 @@ namespace ZenneTo
         public dynamic MakeDirectory(params object[] a) { throw new NotImplementedException(); }
         public dynamic BeginDestroy_Task(params object[] a) { throw new NotImplementedException(); }
         public dynamic EndDestroy_Task(params object[] a) { throw new NotImplementedException(); }
-        public dynamic RefreshStorageInfo(params object[] a) { throw new NotImplementedException(); }
-        public dynamic QueryChangedDiskAreas(params object[] a) { throw new NotImplementedException(); }
         public dynamic BeginPowerOnMultiVM_Task(params object[] a) { throw new NotImplementedException(); }
         public dynamic EndPowerOnMultiVM_Task(params object[] a) { throw new NotImplementedException(); }
         public dynamic BeginPowerOnVM_Task(params object[] a) { throw new NotImplementedException(); }
@@ -36,10 +34,8 @@ namespace ZenneTo
         public dynamic CreateSnapshotEx_Task(params object[] a) { throw new NotImplementedException(); }
         public dynamic BeginCreateSnapshot_Task(params object[] a) { throw new NotImplementedException(); }
         public dynamic EndCreateSnapshot_Task(params object[] a) { throw new NotImplementedException(); }
-        public dynamic CreateSnapshot_Task(params object[] a) { throw new NotImplementedException(); }
         public dynamic BeginRemoveSnapshot_Task(params object[] a) { throw new NotImplementedException(); }
         public dynamic EndRemoveSnapshot_Task(params object[] a) { throw new NotImplementedException(); }
-        public dynamic RemoveSnapshot_Task(params object[] a) { throw new NotImplementedException(); }
         public dynamic PowerOnMultiVM_Task(params object[] a) { throw new NotImplementedException(); }
         public dynamic CreateVM_Task(params object[] a) { throw new NotImplementedException(); }
         public dynamic BeginCreateVM_Task(params object[] a) { throw new NotImplementedException(); }
