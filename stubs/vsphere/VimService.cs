@@ -143,6 +143,9 @@ namespace ZenneTo
                     SetList(Ref("Datastore", "datastore-" + w[2]), "vm", vm.Ref);
                     SetList(Ref("Folder", "group-v3"), "childEntity", vm.Ref);
                     break;
+                case "power":
+                    objects["vm-" + w[1]].Props["powerState"] = w[2];
+                    break;
                 case "disk":
                     ((List<string[]>)objects["vm-" + w[1]].Props["disks"]).Add(new string[] { w[2], w[3] });
                     break;
@@ -182,7 +185,7 @@ namespace ZenneTo
         internal static string LocalPath(string dsPath)
         {
             string ds = dsPath.Substring(1, dsPath.IndexOf(']') - 1);
-            return Path.Combine(DatastoreFolder(ds), dsPath.Substring(dsPath.IndexOf(']') + 1).Trim());
+            return Path.Combine(DatastoreFolder(ds), dsPath.Substring(dsPath.IndexOf(']') + 1).Trim().TrimStart('/'));
         }
 
         // ---------------------------------------------------------------- properties of a VM, made from its files
@@ -295,6 +298,78 @@ namespace ZenneTo
                     areas.Add(new DiskChangeExtent { start = start, length = length });
             }
             return new DiskChangeInfo { startOffset = startOffset, length = size - startOffset, changedArea = areas.ToArray() };
+        }
+
+        // ---------------------------------------------------------------- datastore files and VM registration
+        static void Remember(string line)
+        {
+            File.AppendAllText(inventoryFile, line + "\n");
+            Apply(line.Split(' '));
+        }
+
+        public void MakeDirectory(ManagedObjectReference _this, string name, ManagedObjectReference datacenter, bool createParentDirectories, bool createParentDirectoriesSpecified)
+        {
+            string dir = LocalPath(name);
+            if (Directory.Exists(dir))
+                throw new SoapException("Cannot complete the operation because the file or folder " + name + " already exists", SoapException.ClientFaultCode);
+            if (!createParentDirectories && !Directory.Exists(Path.GetDirectoryName(dir)))
+                throw new SoapException("File " + name + " was not found", SoapException.ClientFaultCode);
+            Directory.CreateDirectory(dir);
+        }
+
+        public ManagedObjectReference SearchDatastore_Task(ManagedObjectReference _this, string datastorePath, HostDatastoreBrowserSearchSpec searchSpec)
+        {
+            MO task = null;
+            HostDatastoreBrowserSearchResults result = new HostDatastoreBrowserSearchResults { folderPath = datastorePath };
+            ManagedObjectReference t = Task(datastorePath, delegate
+            {
+                string dir = LocalPath(datastorePath);
+                List<FileInfo> files = new List<FileInfo>();
+                foreach (string d in Directory.GetDirectories(dir))
+                    files.Add(new FolderFileInfo { path = Path.GetFileName(d) });
+                foreach (string f in Directory.GetFiles(dir))
+                    files.Add(new FileInfo { path = Path.GetFileName(f), fileSize = new System.IO.FileInfo(f).Length });
+                result.file = files.ToArray();
+            });
+            task = objects[t.Value];
+            ((TaskInfo)task.Props["info"]).result = result;
+            return t;
+        }
+
+        // Registers the .vmx: the VM's disks are the files its "scsiX:Y.fileName" / "ideX:Y.fileName" lines name, in its folder.
+        public ManagedObjectReference RegisterVM_Task(ManagedObjectReference _this, string path, string name, bool asTemplate, ManagedObjectReference pool, ManagedObjectReference host)
+        {
+            return Task(name, delegate
+            {
+                string ds = path.Substring(1, path.IndexOf(']') - 1);
+                string vmx = path.Substring(path.IndexOf(']') + 1).Trim().TrimStart('/');
+                if (objects.ContainsKey("vm-" + name))
+                    throw new InvalidOperationException("The specified key, name, or identifier '" + name + "' already exists.");
+                string[] lines = File.ReadAllLines(LocalPath(path));
+                Remember("vm " + name + " " + ds + " " + vmx);
+                int key = 2000;
+                foreach (string line in lines)
+                {
+                    string[] kv = line.Split(new char[] { '=' }, 2);
+                    if (kv.Length == 2 && System.Text.RegularExpressions.Regex.IsMatch(kv[0].Trim(), @"^(scsi|ide|sata|nvme)\d+:\d+\.fileName$"))
+                    {
+                        string disk = kv[1].Trim().Trim('"');
+                        if (disk.EndsWith(".vmdk", StringComparison.OrdinalIgnoreCase))
+                            Remember("disk " + name + " " + (key++) + " " + (disk.StartsWith("[") ? disk.Substring(disk.IndexOf(']') + 1).Trim() : Path.GetDirectoryName(vmx) + "/" + disk));
+                    }
+                }
+            });
+        }
+
+        public ManagedObjectReference PowerOnVM_Task(ManagedObjectReference _this, ManagedObjectReference host)
+        {
+            MO vm = Get(_this);
+            return Task((string)vm.Props["name"], delegate
+            {
+                if ((string)vm.Props["powerState"] == "poweredOn")
+                    throw new InvalidOperationException("The attempted operation cannot be performed in the current state (Powered on).");
+                Remember("power " + vm.Props["name"] + " poweredOn");
+            });
         }
 
         public void RefreshStorageInfo(ManagedObjectReference _this)

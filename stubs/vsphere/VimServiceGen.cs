@@ -16,14 +16,12 @@ namespace ZenneTo
         public dynamic CopyDatastoreFile_Task(params object[] a) { throw new NotImplementedException(); }
         public dynamic SearchDatastoreSubFolders_Task(params object[] a) { throw new NotImplementedException(); }
         public dynamic AnswerVM(params object[] a) { throw new NotImplementedException(); }
-        public dynamic MakeDirectory(params object[] a) { throw new NotImplementedException(); }
         public dynamic BeginDestroy_Task(params object[] a) { throw new NotImplementedException(); }
         public dynamic EndDestroy_Task(params object[] a) { throw new NotImplementedException(); }
         public dynamic BeginPowerOnMultiVM_Task(params object[] a) { throw new NotImplementedException(); }
         public dynamic EndPowerOnMultiVM_Task(params object[] a) { throw new NotImplementedException(); }
         public dynamic BeginPowerOnVM_Task(params object[] a) { throw new NotImplementedException(); }
         public dynamic EndPowerOnVM_Task(params object[] a) { throw new NotImplementedException(); }
-        public dynamic PowerOnVM_Task(params object[] a) { throw new NotImplementedException(); }
         public dynamic ShutdownGuest(params object[] a) { throw new NotImplementedException(); }
         public dynamic BeginPowerOffVM_Task(params object[] a) { throw new NotImplementedException(); }
         public dynamic EndPowerOffVM_Task(params object[] a) { throw new NotImplementedException(); }
@@ -45,10 +43,8 @@ namespace ZenneTo
         public dynamic ReconfigVM_Task(params object[] a) { throw new NotImplementedException(); }
         public dynamic BeginRegisterVM_Task(params object[] a) { throw new NotImplementedException(); }
         public dynamic EndRegisterVM_Task(params object[] a) { throw new NotImplementedException(); }
-        public dynamic RegisterVM_Task(params object[] a) { throw new NotImplementedException(); }
         public dynamic BeginSearchDatastore_Task(params object[] a) { throw new NotImplementedException(); }
         public dynamic EndSearchDatastore_Task(params object[] a) { throw new NotImplementedException(); }
-        public dynamic SearchDatastore_Task(params object[] a) { throw new NotImplementedException(); }
         public dynamic BeginRebootGuest(params object[] a) { throw new NotImplementedException(); }
         public dynamic EndRebootGuest(params object[] a) { throw new NotImplementedException(); }
         public dynamic QueryHostConnectionInfo(params object[] a) { throw new NotImplementedException(); }

@@ -28,8 +28,8 @@ namespace ZenneTo
     public class DynamicProperty { public string name; public object val; }
     public class FaultToleranceConfigInfo { public dynamic configPaths; public dynamic instanceUuids; public dynamic role; public bool orphaned; public bool orphanedSpecified; }
     public class FileInfo { public string path; public long fileSize; }
-    public class FileQueryFlags {  }
-    public class FolderFileInfo {  }
+    public class FileQueryFlags { public bool fileType; public bool fileOwner; public bool fileOwnerSpecified; public bool fileSize; }
+    public class FolderFileInfo : FileInfo {  }
     public class GuestFileAttributes { public dynamic modificationTime; public dynamic accessTime; }
     public class GuestInfo { public string toolsVersion; }
     public class GuestPosixFileAttributes : GuestFileAttributes {  }
@@ -38,8 +38,8 @@ namespace ZenneTo
     public class HostConfigManager { public dynamic networkSystem; }
     public class HostConfigSummary { public dynamic product; public string name; }
     public class HostCpuIdInfo { public dynamic eax; public dynamic ebx; public dynamic ecx; public dynamic edx; public int level; public dynamic vendor; }
-    public class HostDatastoreBrowserSearchResults { public dynamic file; public dynamic folderPath; }
-    public class HostDatastoreBrowserSearchSpec { public dynamic details; public bool sortFoldersFirst; public bool sortFoldersFirstSpecified; }
+    public class HostDatastoreBrowserSearchResults { public FileInfo[] file; public string folderPath; }
+    public class HostDatastoreBrowserSearchSpec { public FileQueryFlags details; public bool sortFoldersFirst; public bool sortFoldersFirstSpecified; }
     public class HostHardwareSummary { public dynamic cpuModel; public long cpuMhz; public long memorySize; public dynamic vendor; }
     public class HostIpConfig { public dynamic ipAddress; }
     public class HostListSummary { public dynamic hardware; public dynamic overallStatus; public dynamic runtime; public dynamic config; }
