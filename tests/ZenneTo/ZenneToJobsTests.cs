@@ -34,11 +34,15 @@ namespace BackEnd.Tests.ZenneTo
             Directory.Delete(dir, true);
         }
 
+        static readonly string bin = Path.GetDirectoryName(typeof(ZenneToJobsTests).Assembly.Location);
+        string host = "127.0.0.1:1";
+        int runs;
+
         (int code, string status) Run(params string[] args)
         {
-            string exe = Path.Combine(Path.GetDirectoryName(typeof(ZenneToJobsTests).Assembly.Location), "ZenneTo.exe");
-            string log = Path.Combine(dir, args[0] + ".ini");
-            ProcessStartInfo psi = new ProcessStartInfo("mono", "\"" + exe + "\" " + args[0] + " -LogFile \"" + log + "\" -Host 127.0.0.1:1 " + String.Join(" ", args, 1, args.Length - 1))
+            string exe = Path.Combine(bin, "ZenneTo.exe");
+            string log = Path.Combine(dir, args[0] + (++runs) + ".ini");
+            ProcessStartInfo psi = new ProcessStartInfo("mono", "\"" + exe + "\" " + args[0] + " -LogFile \"" + log + "\" -Host " + host + " " + String.Join(" ", args, 1, args.Length - 1))
             {
                 UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true
             };
@@ -49,6 +53,116 @@ namespace BackEnd.Tests.ZenneTo
                 p.WaitForExit();
                 return (p.ExitCode, File.ReadAllText(log));
             }
+        }
+
+        string Ds(string path)
+        {
+            return Path.Combine(dir, "ds1", path);
+        }
+
+        // The VDDK wrapper library the backup loads from beside the program, in the Windows path form the code builds.
+        static void InstallVddkWrapper()
+        {
+            string wrapper = bin + "\\IxlebexVDDK67\\IxlebexVDDK67.dll";
+            if (!File.Exists(wrapper))
+                File.WriteAllText(wrapper, "VDDK wrapper stand-in (DownloadDisks is in ZenneTo.exe)");
+        }
+
+        [Fact]
+        public void Backup_FullThenIncremental_WritesBackupFolderWithChangedAreasOnly()
+        {
+            InstallVddkWrapper();
+            string dest = Path.Combine(dir, "backups");
+            Directory.CreateDirectory(dest);
+            string vm = "-DestinationPath \"" + dest + "\" -BackupNumber 3 -VM \"vm1|ha-datacenter|datastore1|0|0|0\"";
+            var (code, status) = Run("backup", "-Username root -Password secret -BackupType F " + vm);
+            Assert.Equal(0, code);
+            Assert.Contains("Result=Success", status);
+            string vm1 = Path.Combine(dest, "vm1") + Path.DirectorySeparatorChar;
+            Assert.Equal(3 << 20, new System.IO.FileInfo(vm1 + "001\\2000.ibd").Length);
+            Assert.Equal(1 << 20, new System.IO.FileInfo(vm1 + "001\\2001.ibd").Length);
+            Assert.True(File.Exists(vm1 + "001\\configuration.ibi"));
+
+            using (FileStream disk = File.OpenWrite(Ds("vm1/vm1-flat.vmdk")))
+            {
+                disk.Position = 5 * 65536;
+                disk.Write(new byte[] { 1, 2, 3 }, 0, 3);
+            }
+            (code, status) = Run("backup", "-Username root -Password secret -BackupType I " + vm);
+            Assert.Equal(0, code);
+            Assert.Contains("NUMBER=002", File.ReadAllText(vm1 + "bklist.ibi"));
+            Assert.Equal(65536, new System.IO.FileInfo(vm1 + "002\\2000.ibd").Length);
+            Assert.Equal(0, new System.IO.FileInfo(vm1 + "002\\2001.ibd").Length);
+            Assert.Contains("Start=327680", File.ReadAllText(vm1 + "002\\2000.cha"));
+        }
+
+        [Fact]
+        public void Restore_UploadsFolderToDatastore_RegistersAndStartsVm()
+        {
+            string src = Path.Combine(dir, "restore", "vm4");
+            Directory.CreateDirectory(src);
+            byte[] data = new byte[300000];
+            new Random(4).NextBytes(data);
+            File.WriteAllBytes(Path.Combine(src, "vm4.vmdk"), data);
+            File.WriteAllText(Path.Combine(src, "vm4.vmx"), "displayName = \"old\"\nscsi0:0.fileName = \"vm4.vmdk\"\n");
+            using (Process server = StartDatastoreServer())
+            {
+                try
+                {
+                    var (code, status) = Run("restore", "-Username root -Password secret -SourcePath \"" + src + "\" -VM \"vm4|ha-datacenter|datastore1|1|1|0\"");
+                    Assert.Equal(0, code);
+                    Assert.Contains("Result=Success", status);
+                }
+                finally
+                {
+                    server.Kill();
+                    server.WaitForExit();
+                }
+            }
+            Assert.Equal(data, File.ReadAllBytes(Ds("vm4/vm4.vmdk")));
+            Assert.Contains("displayName = \"vm4\"", File.ReadAllText(Ds("vm4/vm4.vmx")));
+            string inv = File.ReadAllText(inventory);
+            Assert.Contains("disk vm4 2000 vm4/vm4.vmdk", inv);
+            Assert.Contains("power vm4 poweredOn", inv);
+        }
+
+        Process StartDatastoreServer()
+        {
+            System.Net.Sockets.TcpListener probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            ProcessStartInfo psi = new ProcessStartInfo("mono", "\"" + Path.Combine(bin, "DatastoreServer.exe") + "\" \"" + inventory + "\" " + port)
+            {
+                UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardInput = true
+            };
+            Process server = Process.Start(psi);
+            Assert.StartsWith("listening on", server.StandardOutput.ReadLine());
+            host = "127.0.0.1:" + port;
+            return server;
+        }
+
+        [Fact]
+        public void Register_AddsExistingVmxToInventory()
+        {
+            Directory.CreateDirectory(Ds("vm3"));
+            File.WriteAllBytes(Ds("vm3/vm3.vmdk"), new byte[65536]);
+            File.WriteAllText(Ds("vm3/vm3.vmx"), "scsi0:0.fileName = \"vm3.vmdk\"\n");
+            var (code, status) = Run("register", "-Username root -Password secret -VmxPath \"[datastore1] vm3/vm3.vmx\" -VM \"vm3|ha-datacenter|datastore1|0|1|0\"");
+            Assert.Equal(0, code);
+            Assert.Contains("Result=Success", status);
+            Assert.Contains("vm vm3 datastore1 vm3/vm3.vmx", File.ReadAllText(inventory));
+        }
+
+        [Fact]
+        public void Backup_OfVmTheHostLacks_EndsInNotFoundError()
+        {
+            InstallVddkWrapper();
+            string dest = Path.Combine(dir, "backups");
+            Directory.CreateDirectory(dest);
+            var (code, status) = Run("backup", "-Username root -Password secret -BackupType F -DestinationPath \"" + dest + "\" -VM \"vm9|ha-datacenter|datastore1|0|0|0\"");
+            Assert.Equal(3, code);
+            Assert.Contains("VMNTF|Virtual machine \"vm9\" was not found", status);
         }
 
         [Fact]
