@@ -59,7 +59,7 @@ namespace ZenneTo
 
         static void Load()
         {
-            if (objects != null)
+            if (objects != null && inventoryFile == Environment.GetEnvironmentVariable("ZENNETO_VSPHERE_INVENTORY"))
                 return;
             inventoryFile = Environment.GetEnvironmentVariable("ZENNETO_VSPHERE_INVENTORY");
             if (String.IsNullOrEmpty(inventoryFile) || !File.Exists(inventoryFile))

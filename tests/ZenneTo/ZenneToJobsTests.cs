@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using Xunit;
+using ZenneTo;
 
 namespace BackEnd.Tests.ZenneTo
 {
@@ -140,6 +141,46 @@ namespace BackEnd.Tests.ZenneTo
             Assert.StartsWith("listening on", server.StandardOutput.ReadLine());
             host = "127.0.0.1:" + port;
             return server;
+        }
+
+        // WebDowloader2 (issue 16): a datastore file over the host's /folder URL with the session's cookie.
+        [Fact]
+        public void WebDowloader2_DownloadsDatastoreFile_AndMissingFileGivesError()
+        {
+            byte[] data = new byte[200000];
+            new Random(2).NextBytes(data);
+            File.WriteAllBytes(Ds("vm2/notes.bin"), data);
+            string log = Path.Combine(dir, "download.ini");
+            using (Process server = StartDatastoreServer())
+            {
+                try
+                {
+                    Environment.SetEnvironmentVariable("ZENNETO_VSPHERE_INVENTORY", inventory);
+                    GlobalVar.CommandLine = new ArgumentsManager(new[] { "download", "-Host", host });
+                    GlobalVar.LogController = new Log(log);
+                    System.Net.ServicePointManager.ServerCertificateValidationCallback = delegate { return true; };
+                    VimService service = new VimService { Url = "https://" + host + "/sdk", CookieContainer = new System.Net.CookieContainer() };
+                    ServiceContent sc = service.RetrieveServiceContent(new ManagedObjectReference { type = "ServiceInstance", Value = "ServiceInstance" });
+                    service.Login(sc.sessionManager, "root", "secret", null);
+                    WebDowloader2 downloader = new WebDowloader2(service, "root", "secret");
+
+                    string err = "";
+                    string target = Path.Combine(dir, "notes.bin");
+                    long n = downloader.DownloadFile("https://" + host + "/folder/vm2/notes.bin?dcPath=ha-datacenter&dsName=datastore1", target, "root", "secret", data.Length, ref err);
+                    Assert.Equal("", err);
+                    Assert.Equal(data.Length, n);
+                    Assert.Equal(data, File.ReadAllBytes(target));
+
+                    n = downloader.DownloadFile("https://" + host + "/folder/vm2/missing.bin?dcPath=ha-datacenter&dsName=datastore1", Path.Combine(dir, "missing.bin"), "root", "secret", 10, ref err);
+                    Assert.Equal(0, n);
+                    Assert.Contains("404", err);
+                }
+                finally
+                {
+                    server.Kill();
+                    server.WaitForExit();
+                }
+            }
         }
 
         [Fact]

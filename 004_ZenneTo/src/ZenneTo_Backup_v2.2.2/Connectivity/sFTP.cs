@@ -35,7 +35,7 @@ namespace ZenneTo
             }
         }
 
-        public sFTP(string host, string username, string password)
+        public sFTP(string host, string username, string password, int port = 22)
         {
             _password = password;
 
@@ -44,7 +44,7 @@ namespace ZenneTo
 
             kauthMethod.AuthenticationPrompt += HandleKeyEvent;
 
-            var connectionInfo = new ConnectionInfo(host, username, PauthMethod, kauthMethod);
+            var connectionInfo = new ConnectionInfo(host, port, username, PauthMethod, kauthMethod);
 
             _CFtp = new Renci.SshNet.SftpClient(connectionInfo);
             _SCP = new Renci.SshNet.ScpClient(connectionInfo);
