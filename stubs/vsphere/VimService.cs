@@ -219,7 +219,7 @@ namespace ZenneTo
                     };
                 case "datastore": return new ManagedObjectReference[] { Ref("Datastore", "datastore-" + ds) };
                 case "layoutEx":
-                    return new VirtualMachineFileLayoutEx { snapshot = vm.Props.ContainsKey("snapshot") ? new object[1] : null, file = new VirtualMachineFileLayoutExFileInfo[0] };
+                    return new VirtualMachineFileLayoutEx { snapshot = vm.Props.ContainsKey("snapshot") ? new VirtualMachineFileLayoutExSnapshotLayout[1] : null, file = new VirtualMachineFileLayoutExFileInfo[0] };
                 case "layoutEx.file": return new VirtualMachineFileLayoutExFileInfo[0];
                 case "summary":
                     return new VirtualMachineSummary
