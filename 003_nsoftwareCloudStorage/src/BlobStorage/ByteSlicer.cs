@@ -10,6 +10,44 @@ namespace BlobStorage
 	{
 		private static readonly Encoding Latin1 = Encoding.GetEncoding(28591);
 
+		// ---- used by the TLS connection
+		// seconds since 1970
+		public static long B() { return (long)(DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds; }
+		// a copy
+		public static byte[] H(byte[] data) { return data == null ? null : (byte[])data.Clone(); }
+		// big-endian integer of length bytes
+		public static int P(byte[] data, int offset, int length) { int value = 0; for (int i = 0; i < length; i++) value = (value << 8) | data[offset + i]; return value; }
+		// split on a separator, trimming (trim) and dropping empty items (skipEmpty)
+		public static string[] P(string text, string separator, bool trim, bool skipEmpty)
+		{
+			string[] parts = (text ?? "").Split(new string[] { separator }, StringSplitOptions.None);
+			System.Collections.Generic.List<string> result = new System.Collections.Generic.List<string>();
+			foreach (string part in parts) { string item = trim ? part.Trim() : part; if (item.Length > 0 || !skipEmpty) result.Add(item); }
+			if (result.Count == 1 && result[0].Length == 0) return new string[0];
+			return result.ToArray();
+		}
+		public static string[] gM(string text, string separator) { return P(text, separator, true, true); }
+		// lower-case hex text as bytes
+		public static byte[] TH(byte[] data) { return Tx(BitConverter.ToString(data ?? new byte[0]).Replace("-", "").ToLowerInvariant()); }
+		public static string Tv(int value) { return value.ToString("X"); }
+		// hex of a value, bytes wide
+		public static string gu(int value, int bytes) { return ((uint)value).ToString("X" + (2 * bytes)); }
+		public static string k(uint value, int bytes, bool upper) { string hex = value.ToString("x" + (2 * bytes)); return upper ? hex.ToUpperInvariant() : hex; }
+		public static byte[] bt(byte[] first, byte[] second) { byte[] result = new byte[first.Length + second.Length]; Array.Copy(first, result, first.Length); Array.Copy(second, 0, result, first.Length, second.Length); return result; }
+		public static bool gv(byte[] first, byte[] second)
+		{
+			if (first == null || second == null || first.Length != second.Length) return first == second;
+			int diff = 0; for (int i = 0; i < first.Length; i++) diff |= first[i] ^ second[i];
+			return diff == 0;
+		}
+		public static bool pH(string text) { return text == null || text.Length == 0; }
+		// PEM text of DER bytes
+		public static byte[] gK(byte[] der, string label)
+		{
+			string body = Convert.ToBase64String(der, Base64FormattingOptions.InsertLineBreaks).Replace("\r\n", "\n");
+			return Tx("-----BEGIN " + label + "-----\n" + body + "\n-----END " + label + "-----\n");
+		}
+
 		// default charset of the engines
 		public static Encoding c() { return Encoding.Default; }
 

@@ -14,6 +14,23 @@ namespace BlobStorage
 			Array.Clear(data, offset, length);
 		}
 
+		// the hash algorithm of a name, as the TLS connection creates it
+		public static HashAlgorithm Z(string hashName)
+		{
+			return k(hashName);
+		}
+
+		// random bytes
+		public static byte[] XB(int length)
+		{
+			byte[] bytes = new byte[length];
+			using (RandomNumberGenerator rng = RandomNumberGenerator.Create())
+			{
+				rng.GetBytes(bytes);
+			}
+			return bytes;
+		}
+
 		// the hash algorithm of a name (SHA1, SHA256, MD5, RIPEMD160 ...)
 		public static HashAlgorithm k(string hashName)
 		{

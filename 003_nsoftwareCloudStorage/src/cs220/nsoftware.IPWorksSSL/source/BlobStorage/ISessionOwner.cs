@@ -1,0 +1,32 @@
+using System.Collections;
+
+namespace BlobStorage
+{
+	/// <summary>
+	/// A cache of resumable TLS sessions by session id.
+	/// </summary>
+	internal class ISessionOwner
+	{
+		private readonly Hashtable sessions = new Hashtable();
+
+		public ISessionOwner()
+		{
+		}
+
+		public void B(TlsResumableSession session)
+		{
+			lock (this.sessions)
+			{
+				this.sessions[ByteSlicer.TH(session.B())] = session;
+			}
+		}
+
+		public TlsResumableSession c(byte[] sessionId)
+		{
+			lock (this.sessions)
+			{
+				return (TlsResumableSession)this.sessions[ByteSlicer.TH(sessionId)];
+			}
+		}
+	}
+}

@@ -1,0 +1,91 @@
+namespace BlobStorage
+{
+	/// <summary>
+	/// What a TLS client keeps to resume a session: id, master (or resumption) secret, ticket and host.
+	/// </summary>
+	internal sealed class TlsResumableSession
+	{
+		private byte[] sessionId;
+		private byte[] secret;
+		private byte[] ticket = ProviderBase.EmptyBytes;
+		private byte[] nonce = ProviderBase.EmptyBytes;
+		private string host = "";
+		private bool tls13 = false;
+		private int cipherSuite = 0;
+		private long ageAdd = 0;
+		private long received = 0;
+		private long lifetime = 0;
+
+		public TlsResumableSession(byte[] sessionId, byte[] secret)
+		{
+			this.sessionId = sessionId ?? ProviderBase.EmptyBytes;
+			this.secret = secret ?? ProviderBase.EmptyBytes;
+		}
+
+		public void a(string host)
+		{
+			this.host = host ?? "";
+		}
+
+		// whether the session belongs to the host
+		public bool T(string host)
+		{
+			return this.host.Equals(host ?? "", System.StringComparison.OrdinalIgnoreCase);
+		}
+
+		// whether there is something to resume with
+		public bool k()
+		{
+			if (this.lifetime > 0 && ByteSlicer.B() - this.received > this.lifetime)
+			{
+				return false;
+			}
+			return this.secret.Length != 0 && (this.sessionId.Length != 0 || this.ticket.Length != 0);
+		}
+
+		public byte[] B() { return this.sessionId; }
+		public byte[] c() { return this.secret; }
+		public byte[] V() { return this.ticket; }
+		public byte[] o() { return this.nonce; }
+		public bool I() { return this.tls13; }
+		public int r() { return this.cipherSuite; }
+
+		public bool y(byte[] sessionId)
+		{
+			return ByteSlicer.gv(this.sessionId, sessionId);
+		}
+
+		// obfuscated ticket age in milliseconds (RFC 8446, 4.2.11.1)
+		public long G()
+		{
+			return ((ByteSlicer.B() - this.received) * 1000L + this.ageAdd) & 0xFFFFFFFFL;
+		}
+
+		// a TLS 1.3 ticket
+		public void N(byte[] sessionId, byte[] resumptionSecret, byte[] ticket, long lifetime, long ageAdd, byte[] nonce, string host, int cipherSuite)
+		{
+			this.sessionId = sessionId ?? ProviderBase.EmptyBytes;
+			this.secret = resumptionSecret ?? ProviderBase.EmptyBytes;
+			this.ticket = ticket;
+			this.lifetime = lifetime;
+			this.ageAdd = ageAdd;
+			this.nonce = nonce;
+			this.host = host ?? "";
+			this.cipherSuite = cipherSuite;
+			this.tls13 = true;
+			this.received = ByteSlicer.B();
+		}
+
+		// a TLS 1.2 session ticket (RFC 5077)
+		public void OX(byte[] sessionId, byte[] masterSecret, byte[] ticket, long lifetime, string host)
+		{
+			this.sessionId = sessionId;
+			this.secret = masterSecret ?? this.secret;
+			this.ticket = ticket;
+			this.lifetime = lifetime;
+			this.host = host ?? "";
+			this.tls13 = false;
+			this.received = ByteSlicer.B();
+		}
+	}
+}

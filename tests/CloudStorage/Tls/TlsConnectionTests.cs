@@ -1,0 +1,180 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using BlobStorage;
+using Xunit;
+
+namespace BackEnd.Tests.CloudStorage.Tls
+{
+	// The project's own TLS client (BlobStorage.TlsConnection) against a local `openssl s_server`
+	// that the test starts on 127.0.0.1 with a certificate it makes, and stops.
+	public class TlsConnectionTests : IDisposable
+	{
+		private readonly string folder;
+		private readonly int port;
+		private readonly Process server;
+		private readonly StringBuilder serverOutput = new StringBuilder();
+
+		public TlsConnectionTests()
+		{
+			this.folder = Path.Combine(Path.GetTempPath(), "tls-test-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(this.folder);
+			Run("openssl", "req -x509 -newkey rsa:2048 -nodes -sha256 -days 2 -subj /CN=localhost -addext subjectAltName=DNS:localhost -keyout key.pem -out cert.pem");
+			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			this.port = ((IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+			ProcessStartInfo start = new ProcessStartInfo("openssl", "s_server -quiet -tls1_2 -accept 127.0.0.1:" + this.port + " -cert cert.pem -key key.pem");
+			start.WorkingDirectory = this.folder;
+			start.UseShellExecute = false;
+			start.RedirectStandardInput = true;
+			start.RedirectStandardOutput = true;
+			start.RedirectStandardError = true;
+			this.server = Process.Start(start);
+			this.server.OutputDataReceived += (s, e) => { if (e.Data != null) lock (this.serverOutput) this.serverOutput.AppendLine(e.Data); };
+			this.server.ErrorDataReceived += (s, e) => { };
+			this.server.BeginOutputReadLine();
+			this.server.BeginErrorReadLine();
+			DateTime deadline = DateTime.Now.AddSeconds(10);
+			while (true)
+			{
+				try
+				{
+					using (TcpClient check = new TcpClient("127.0.0.1", this.port)) { }
+					break;
+				}
+				catch (SocketException)
+				{
+					if (DateTime.Now > deadline) throw;
+					Thread.Sleep(100);
+				}
+			}
+		}
+
+		public void Dispose()
+		{
+			try { if (!this.server.HasExited) this.server.Kill(); } catch (InvalidOperationException) { }
+			this.server.WaitForExit(5000);
+			this.server.Dispose();
+			try { Directory.Delete(this.folder, true); } catch (IOException) { }
+		}
+
+		private void Run(string file, string arguments)
+		{
+			ProcessStartInfo start = new ProcessStartInfo(file, arguments);
+			start.WorkingDirectory = this.folder;
+			start.UseShellExecute = false;
+			start.RedirectStandardOutput = true;
+			start.RedirectStandardError = true;
+			using (Process process = Process.Start(start))
+			{
+				process.StandardError.ReadToEnd();
+				process.WaitForExit();
+				Assert.Equal(0, process.ExitCode);
+			}
+		}
+
+		// the socket below the TLS connection, as a transport pumps it
+		private sealed class SocketSink : IDataSink, ISslEvents
+		{
+			public readonly NetworkStream Stream;
+			public readonly StringBuilder Received = new StringBuilder();
+			public readonly List<string> Status = new List<string>();
+			public readonly List<string> ServerAuthentication = new List<string>();
+			public bool HandshakeEnded;
+			public MailProtocolException Error;
+
+			public SocketSink(NetworkStream stream) { this.Stream = stream; }
+
+			public override void NE() { this.HandshakeEnded = true; }
+			public override void NF(MailProtocolException error) { this.Error = error; }
+			public override void NK(byte[] sent) { }
+			public override void NN(bool closed) { }
+			public override void Ni() { }
+			public override int OE(byte[] data, int offset, int count) { this.Received.Append(Encoding.ASCII.GetString(data, offset, count)); return count; }
+			public override void Ol(byte[] data, int offset, int count, int mode, int total) { this.Stream.Write(data, offset, count); }
+			public void FireSSLStatus(string message) { this.Status.Add(message); }
+			public void FireSSLServerAuthentication(byte[] certEncoded, string certSubject, string certIssuer, string status, bool[] accept)
+			{
+				this.ServerAuthentication.Add(certSubject + " | " + status + " | " + accept[0]);
+			}
+		}
+
+		private static void Pump(TlsConnection connection, SocketSink sink, Func<bool> done)
+		{
+			byte[] buffer = new byte[16384];
+			while (!done())
+			{
+				int read = sink.Stream.Read(buffer, 0, buffer.Length);
+				if (read <= 0) throw new IOException("server closed the connection");
+				connection.ProcessIncoming(buffer, 0, read);
+			}
+		}
+
+		private TlsConnection Connect(TcpClient client, SocketSink sink, string trustedCertificates)
+		{
+			TlsConnection connection = new TlsConnection(true, 0);
+			connection.SetServerName("localhost");
+			connection.SetProtocolMask(3072);
+			if (trustedCertificates != null) connection.SetRevocationUrl(trustedCertificates);
+			connection.SetEventSinks(sink);
+			connection.StartHandshake(sink);
+			return connection;
+		}
+
+		[Fact]
+		public void Tls12HandshakeAndALineEachWay()
+		{
+			using (TcpClient client = new TcpClient("127.0.0.1", this.port))
+			{
+				client.ReceiveTimeout = 10000;
+				SocketSink sink = new SocketSink(client.GetStream());
+				TlsConnection connection = Connect(client, sink, File.ReadAllText(Path.Combine(this.folder, "cert.pem")));
+				Pump(connection, sink, () => sink.HandshakeEnded);
+				Assert.Null(sink.Error);
+				Assert.False(connection.IsHandshakeInProgress());
+				Assert.Equal("TLS1.2", connection.GetConnectionInfo()["SSLNegotiatedVersion"]);
+				Assert.Contains(sink.Status, s => s.StartsWith("Negotiated SSL parameters:"));
+				Assert.Equal(new[] { "CN=localhost | OK | True" }, sink.ServerAuthentication);
+
+				byte[] line = Encoding.ASCII.GetBytes("hello from the client\n");
+				connection.WriteAppData(line, 0, line.Length, 0);
+				this.server.StandardInput.Write("hello from the server\n");
+				this.server.StandardInput.Flush();
+				Pump(connection, sink, () => sink.Received.ToString().Contains("\n"));
+				Assert.Equal("hello from the server\n", sink.Received.ToString());
+				DateTime deadline = DateTime.Now.AddSeconds(10);
+				while (!this.ServerSaw("hello from the client") && DateTime.Now < deadline) Thread.Sleep(50);
+				Assert.True(this.ServerSaw("hello from the client"));
+				connection.CloseConnection();
+			}
+		}
+
+		[Fact]
+		public void UntrustedServerCertificateIsRefused()
+		{
+			using (TcpClient client = new TcpClient("127.0.0.1", this.port))
+			{
+				client.ReceiveTimeout = 10000;
+				SocketSink sink = new SocketSink(client.GetStream());
+				TlsConnection connection = Connect(client, sink, null);
+				MailProtocolException refused = Assert.Throws<MailProtocolException>(() => Pump(connection, sink, () => sink.HandshakeEnded));
+				Assert.Contains("Server certificate validation failed", refused.Message);
+				Assert.Single(sink.ServerAuthentication);
+				Assert.EndsWith("| False", sink.ServerAuthentication[0]);
+				Assert.Contains("not trusted", sink.ServerAuthentication[0]);
+				Assert.True(connection.IsHandshakeInProgress());
+			}
+		}
+
+		private bool ServerSaw(string text)
+		{
+			lock (this.serverOutput) return this.serverOutput.ToString().Contains(text);
+		}
+	}
+}
