@@ -16,8 +16,8 @@ namespace BackEnd.Tests.CloudStorage.Tls
 	public class TlsConnectionTests : IDisposable
 	{
 		private readonly string folder;
-		private readonly int port;
-		private readonly Process server;
+		private int port;
+		private Process server;
 		private readonly StringBuilder serverOutput = new StringBuilder();
 
 		public TlsConnectionTests()
@@ -25,11 +25,15 @@ namespace BackEnd.Tests.CloudStorage.Tls
 			this.folder = Path.Combine(Path.GetTempPath(), "tls-test-" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(this.folder);
 			Run("openssl", "req -x509 -newkey rsa:2048 -nodes -sha256 -days 2 -subj /CN=localhost -addext subjectAltName=DNS:localhost -keyout key.pem -out cert.pem");
+		}
+
+		private void StartServer(string options)
+		{
 			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
 			probe.Start();
 			this.port = ((IPEndPoint)probe.LocalEndpoint).Port;
 			probe.Stop();
-			ProcessStartInfo start = new ProcessStartInfo("openssl", "s_server -quiet -tls1_2 -accept 127.0.0.1:" + this.port + " -cert cert.pem -key key.pem");
+			ProcessStartInfo start = new ProcessStartInfo("openssl", "s_server -quiet -tls1_2 -accept 127.0.0.1:" + this.port + " -cert cert.pem -key key.pem" + options);
 			start.WorkingDirectory = this.folder;
 			start.UseShellExecute = false;
 			start.RedirectStandardInput = true;
@@ -58,9 +62,12 @@ namespace BackEnd.Tests.CloudStorage.Tls
 
 		public void Dispose()
 		{
-			try { if (!this.server.HasExited) this.server.Kill(); } catch (InvalidOperationException) { }
-			this.server.WaitForExit(5000);
-			this.server.Dispose();
+			if (this.server != null)
+			{
+				try { if (!this.server.HasExited) this.server.Kill(); } catch (InvalidOperationException) { }
+				this.server.WaitForExit(5000);
+				this.server.Dispose();
+			}
 			try { Directory.Delete(this.folder, true); } catch (IOException) { }
 		}
 
@@ -127,9 +134,13 @@ namespace BackEnd.Tests.CloudStorage.Tls
 			return connection;
 		}
 
-		[Fact]
-		public void Tls12HandshakeAndALineEachWay()
+		// ECDHE_RSA with AES-GCM (the server's choice), and RSA key exchange with AES-CBC and HMAC-SHA256
+		[Theory]
+		[InlineData("", "TLS_ECDHE_RSA_WITH_AES_128_GCM_SHA256")]
+		[InlineData(" -cipher AES128-SHA256", "TLS_RSA_WITH_AES_128_CBC_SHA256")]
+		public void Tls12HandshakeAndALineEachWay(string serverOptions, string suite)
 		{
+			this.StartServer(serverOptions);
 			using (TcpClient client = new TcpClient("127.0.0.1", this.port))
 			{
 				client.ReceiveTimeout = 10000;
@@ -139,6 +150,7 @@ namespace BackEnd.Tests.CloudStorage.Tls
 				Assert.Null(sink.Error);
 				Assert.False(connection.IsHandshakeInProgress());
 				Assert.Equal("TLS1.2", connection.GetConnectionInfo()["SSLNegotiatedVersion"]);
+				Assert.Equal(suite, connection.GetConnectionInfo()["SSLNegotiatedCipherSuite"]);
 				Assert.Contains(sink.Status, s => s.StartsWith("Negotiated SSL parameters:"));
 				Assert.Equal(new[] { "CN=localhost | OK | True" }, sink.ServerAuthentication);
 
@@ -158,6 +170,7 @@ namespace BackEnd.Tests.CloudStorage.Tls
 		[Fact]
 		public void UntrustedServerCertificateIsRefused()
 		{
+			this.StartServer("");
 			using (TcpClient client = new TcpClient("127.0.0.1", this.port))
 			{
 				client.ReceiveTimeout = 10000;

@@ -364,21 +364,6 @@ namespace BlobStorage
 			return hash;   // MD5SHA1: no DigestInfo
 		}
 
-		private static BigInteger ToInteger(byte[] bigEndian)
-		{
-			byte[] little = new byte[bigEndian.Length + 1];
-			for (int i = 0; i < bigEndian.Length; i++) little[i] = bigEndian[bigEndian.Length - 1 - i];
-			return new BigInteger(little);
-		}
-
-		private static byte[] ToBytes(BigInteger value, int length)
-		{
-			byte[] little = value.ToByteArray();
-			byte[] result = new byte[length];
-			for (int i = 0; i < length && i < little.Length; i++) result[length - 1 - i] = little[i];
-			return result;
-		}
-
 		private static byte[] RsaSign(RSAParameters key, byte[] hash)
 		{
 			byte[] digestInfo = DigestInfo(hash);
@@ -387,20 +372,20 @@ namespace BlobStorage
 			em[1] = 1;
 			for (int i = 2; i < k - digestInfo.Length - 1; i++) em[i] = 0xFF;
 			Array.Copy(digestInfo, 0, em, k - digestInfo.Length, digestInfo.Length);
-			BigInteger s = BigInteger.ModPow(ToInteger(em), ToInteger(key.D), ToInteger(key.Modulus));
-			return ToBytes(s, k);
+			BigInteger s = BigInteger.ModPow(TlsKeyExchange.ToInteger(em), TlsKeyExchange.ToInteger(key.D), TlsKeyExchange.ToInteger(key.Modulus));
+			return TlsKeyExchange.ToBytes(s, k);
 		}
 
 		private static bool RsaVerify(RSAParameters key, byte[] hash, byte[] signature, string hashName, bool isPss)
 		{
 			int k = key.Modulus.Length;
-			BigInteger n = ToInteger(key.Modulus);
-			BigInteger s = ToInteger(signature);
+			BigInteger n = TlsKeyExchange.ToInteger(key.Modulus);
+			BigInteger s = TlsKeyExchange.ToInteger(signature);
 			if (s >= n)
 			{
 				return false;
 			}
-			byte[] em = ToBytes(BigInteger.ModPow(s, ToInteger(key.Exponent), n), k);
+			byte[] em = TlsKeyExchange.ToBytes(BigInteger.ModPow(s, TlsKeyExchange.ToInteger(key.Exponent), n), k);
 			if (isPss)
 			{
 				return PssVerify(em, hash, hashName, ModulusBits(key.Modulus) - 1);
