@@ -78,7 +78,6 @@ namespace BlobStorage
 		public static long TE(string hex) { return Convert.ToInt64(hex, 16); }
 		public static long Tz(string hex) { return Convert.ToInt64(hex, 16); }
 
-		public static bool pH(string text) { return string.IsNullOrEmpty(text); }
 
 		public static string ToHex(byte[] data) { return TextBuffer.ToHex(data); }
 
