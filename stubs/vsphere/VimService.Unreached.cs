@@ -1,4 +1,5 @@
-// Stand-in for the vSphere vim25 web service proxy (VimService).
+// Stand-in for the vSphere vim25 web service proxy (VimService): the calls that ZenneTo's code makes but that none of
+// its jobs (inventory, datastores, backup, restore, register) reaches on the stand-in host; they throw NotImplementedException.
 using System;
 using System.Web.Services.Protocols;
 
