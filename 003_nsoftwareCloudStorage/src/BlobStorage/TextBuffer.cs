@@ -152,6 +152,9 @@ namespace BlobStorage
 		// ---- edit in place
 		public void a(int start, int end) { text = text.Substring(start, end - start); }
 		public void Slice(int start, int end) { a(start, end); }
+		public void SetSubstring(int start, int end) { a(start, end); }
+		public void SubstringInPlace(int start, int length) { text = text.Substring(start, length); }
+		public void SliceFrom(int start) { NN(start); }
 		public void NN(int start) { text = Nd(start); }
 		public void NL(int start) { NN(start); }
 		public void RemoveFirst(int count) { NN(count); }

@@ -90,6 +90,7 @@ namespace BlobStorage
 		public void AppendUrlEncoded(string s) { TF(s); }
 		public void AppendEncoded(string s) { TF(s); }
 		public void AppendEscaped(string s) { TF(s); }
+		public void Tb(byte[] data) { text += TextBuffer.ToHex(data); }
 		public void EnsureTrailingSlash() { if (!text.EndsWith("/")) text += "/"; }
 
 		// ---- edit in place
