@@ -1,0 +1,22 @@
+using System;
+
+namespace BlobStorage
+{
+  /// <summary>
+  /// Base of the transfer components: holds the stream the received data is written to.
+  /// </summary>
+  internal abstract class ComponentBase : ITimeoutSettings
+  {
+    protected internal IStreamAdapter OutputStream = null;
+
+    protected ComponentBase(object monitor) : base(monitor)
+    {
+    }
+
+    // The stream the received data goes to (null when it goes to a file or to memory).
+    public IStreamAdapter H()
+    {
+      return OutputStream;
+    }
+  }
+}

@@ -1,0 +1,907 @@
+using System;
+using System.IO;
+using System.Net.Security;
+using System.Net.Sockets;
+using System.Security.Authentication;
+using System.Security.Cryptography.X509Certificates;
+using System.Text;
+
+namespace BlobStorage
+{
+  /// <summary>
+  /// HTTP/1.1 client base of the synchronous engines: builds the request from the URL, the action, the
+  /// headers and the body set on it, sends it over TCP (TLS through the platform's SslStream for https),
+  /// reads the status line, headers and body, and fires the transfer events the engines relay.
+  /// </summary>
+  internal abstract class HttpComponent : ComponentBase, ISslEvents
+  {
+    /// <summary>Expected length of the body in one direction (0 send, 1 receive); -1 when not known.</summary>
+    internal sealed class TransferState
+    {
+      public long a = -1;
+    }
+
+    /// <summary>Copy of the body bytes sent, kept when TransferredRequest is on.</summary>
+    internal sealed class TransferLog
+    {
+      private MemoryStream data = new MemoryStream();
+
+      public void Append(byte[] buffer, int offset, int count)
+      {
+        data.Write(buffer, offset, count);
+      }
+
+      public void Clear()
+      {
+        data.SetLength(0);
+      }
+
+      public byte[] o()
+      {
+        return data.ToArray();
+      }
+    }
+
+    private const int ActionGet = 0, ActionPost = 1, ActionHead = 2, ActionPut = 3, ActionDelete = 4;
+
+    private ISslEvents sslEvents = null;
+    protected internal TransferState[] t = new TransferState[] { new TransferState(), new TransferState() };
+    protected internal TransferLog transferLog = new TransferLog();
+    protected internal byte[] sentHeaderBytes = null;
+
+    private string url = "";
+    private string customMethod = "";
+    private string contentType = "";
+    private string otherHeaders = "";
+    private string userName = "";
+    private string password = "";
+    private string authorization = "";
+    private int authScheme = 0;
+    private int followRedirects = 0;
+    private bool encodeUrl = false;
+    private bool logTransfers = false;
+    private bool alwaysFireStartTransfer = false;
+    private MemoryStream postData = new MemoryStream();
+    private string localFile = "";
+    private string attachedFile = "";
+    private bool append = false;
+    private IStreamAdapter uploadStream = null;
+    private long transferLimit = 0;
+    private int bufferSize = 64 * 1024;
+    private string localHost = "";
+    private int sslProvider = 0;
+    private string sslAcceptServerCert = "";
+    private byte[] sslServerCert = null;
+
+    private string statusLine = "";
+    private int statusCode = 0;
+    private ObjectList2 responseHeaders = new ObjectList2();
+    private StringBuilder transferredHeaders = new StringBuilder();
+    private MemoryStream responseBody = new MemoryStream();
+    private string returnedContentType = "";
+    private int bodyMode = 0;
+    private int responseState = 0;
+    private long totalBytes = 0;
+    private bool idle = true;
+    private volatile bool cancelled = false;
+    private Socket socket = null;
+
+    protected HttpComponent(object owner, object context) : base(context)
+    {
+      if (owner is ISslEvents) sslEvents = (ISslEvents)owner;
+    }
+
+    /******* Request settings *******/
+
+    public string GetUrl()
+    {
+      return url;
+    }
+
+    public void SetUrl(string value)
+    {
+      url = value ?? "";
+    }
+
+    // Sets the method sent instead of the action's own (PATCH, MOVE...); empty restores the action's.
+    public void SetRedirectUrl(string method)
+    {
+      customMethod = method ?? "";
+    }
+
+    public string GetContentType()
+    {
+      return contentType;
+    }
+
+    public void SetContentType(string value)
+    {
+      contentType = value ?? "";
+    }
+
+    public string GetOtherHeaders()
+    {
+      return otherHeaders;
+    }
+
+    public void SetOtherHeaders(string value)
+    {
+      otherHeaders = value ?? "";
+    }
+
+    public void SetPostData(byte[] data)
+    {
+      postData.SetLength(0);
+      if (data != null) postData.Write(data, 0, data.Length);
+    }
+
+    public void AppendPostData(byte[] data, int offset, int length)
+    {
+      postData.SetLength(0);
+      if (data != null && length > 0) postData.Write(data, offset, length);
+    }
+
+    public void SetUsername(string value)
+    {
+      userName = value ?? "";
+    }
+
+    public void SetPassword(string value)
+    {
+      password = value ?? "";
+    }
+
+    public string GetAuthorization()
+    {
+      return authorization;
+    }
+
+    public void SetAuthorization(string value)
+    {
+      authorization = value ?? "";
+    }
+
+    public void SetAuthScheme(int scheme)
+    {
+      authScheme = scheme;
+    }
+
+    public void ResetAuthentication()
+    {
+      userName = "";
+      password = "";
+      authorization = "";
+      authScheme = 0;
+    }
+
+    public int GetFollowRedirects()
+    {
+      return followRedirects;
+    }
+
+    public void SetFollowRedirects(int value)
+    {
+      followRedirects = value;
+    }
+
+    public string GetLocalHost()
+    {
+      return localHost;
+    }
+
+    public void SetLocalHost(string value)
+    {
+      localHost = value ?? "";
+    }
+
+    public int GetSslProvider()
+    {
+      return sslProvider;
+    }
+
+    public void SetSslProvider(int value)
+    {
+      sslProvider = value;
+    }
+
+    // Encoded certificate (or "*") of a server accepted even when the platform does not trust it.
+    public string GetSslAcceptServerCert()
+    {
+      return sslAcceptServerCert;
+    }
+
+    public void SetSslAcceptServerCert(string value)
+    {
+      sslAcceptServerCert = value ?? "";
+    }
+
+    public byte[] GetSslServerCert()
+    {
+      return sslServerCert;
+    }
+
+    // The received body goes to this file (empty: to memory).
+    public void U(string fileName)
+    {
+      localFile = fileName ?? "";
+    }
+
+    // The request body is read from this file (empty: from the post data).
+    public void c(string fileName)
+    {
+      attachedFile = fileName ?? "";
+    }
+
+    public void SetAppend(bool value)
+    {
+      append = value;
+    }
+
+    // The received body goes to this stream.
+    public void SetProxyUrl(IStreamAdapter stream)
+    {
+      OutputStream = stream;
+    }
+
+    public void SetUploadStream(IStreamAdapter stream)
+    {
+      uploadStream = stream;
+    }
+
+    // At most this many body bytes are received (0: no limit).
+    public void SetTransferLimit(long limit)
+    {
+      transferLimit = limit;
+    }
+
+    public void va(int size)
+    {
+      if (size > 0) bufferSize = size;
+    }
+
+    public bool HasTransferLog()
+    {
+      return logTransfers;
+    }
+
+    public void ResetTransferLog()
+    {
+      transferLog.Clear();
+    }
+
+    public bool IsIdle()
+    {
+      return idle;
+    }
+
+    public void DoEvents()
+    {
+      if (cancelled) throw new MailProtocolException(301, "Interrupted.");
+    }
+
+    /******* Response *******/
+
+    public string GetStatusLine()
+    {
+      return statusLine;
+    }
+
+    public int GetStatusCode()
+    {
+      return statusCode;
+    }
+
+    public ObjectList2 GetResponseHeaders()
+    {
+      return responseHeaders;
+    }
+
+    public string GetTransferredHeaders()
+    {
+      return transferredHeaders.ToString();
+    }
+
+    public byte[] GetResponseBody()
+    {
+      return responseBody.ToArray();
+    }
+
+    public string GetReturnedContentType()
+    {
+      return returnedContentType;
+    }
+
+    // How the body of the message being transferred is delimited: 0 none (read to close), 1 length, 2 chunked.
+    public int GetBodyMode()
+    {
+      return bodyMode;
+    }
+
+    // Direction of the transfer in progress: 0 sending, 1 receiving.
+    public int GetResponseState()
+    {
+      return responseState;
+    }
+
+    public long GetTotalBytes()
+    {
+      return totalBytes;
+    }
+
+    /******* Configuration *******/
+
+    protected internal override string ApplyConfig(ConfigEntry entry)
+    {
+      return HandleProperty(entry);
+    }
+
+    protected internal virtual string HandleProperty(ConfigEntry entry)
+    {
+      if (entry.NameEquals("TransferredRequest"))
+      {
+        if (entry.IsFlag()) return logTransfers ? "On" : "Off";
+        logTransfers = entry.AsBool() || string.Compare(entry.GetValue(), "On", StringComparison.OrdinalIgnoreCase) == 0;
+      }
+      else if (entry.NameEquals("EncodeURL"))
+      {
+        if (entry.IsFlag()) return encodeUrl ? "True" : "False";
+        encodeUrl = entry.AsBool();
+      }
+      else if (entry.NameEquals("AlwaysFireStartTransfer"))
+      {
+        if (entry.IsFlag()) return alwaysFireStartTransfer ? "True" : "False";
+        alwaysFireStartTransfer = entry.AsBool();
+      }
+      else if (entry.NameEquals("StatusCode"))
+      {
+        if (entry.IsFlag()) return statusCode.ToString();
+      }
+      else if (entry.NameEquals("StatusLine"))
+      {
+        if (entry.IsFlag()) return statusLine;
+      }
+      else if (entry.NameEquals("TransferredHeaders"))
+      {
+        if (entry.IsFlag()) return GetTransferredHeaders();
+      }
+      else if (entry.NameEquals("FollowRedirects"))
+      {
+        if (entry.IsFlag()) return followRedirects.ToString();
+        followRedirects = entry.AsInt();
+      }
+      else
+      {
+        return base.ApplyConfig(entry);
+      }
+      return "";
+    }
+
+    public virtual void Reset()
+    {
+      url = "";
+      customMethod = "";
+      contentType = "";
+      otherHeaders = "";
+      ResetAuthentication();
+      followRedirects = 0;
+      postData.SetLength(0);
+      localFile = "";
+      attachedFile = "";
+      append = false;
+      OutputStream = null;
+      uploadStream = null;
+      transferLimit = 0;
+      ClearResponse();
+    }
+
+    public virtual void Cancel()
+    {
+      cancelled = true;
+      Socket s = socket;
+      if (s != null)
+      {
+        try
+        {
+          s.Close();
+        }
+        catch (Exception)
+        {
+        }
+      }
+    }
+
+    /******* Events (the engines override them to relay to their component) *******/
+
+    public virtual void FireHeader(string field, string value)
+    {
+    }
+
+    public virtual void FireStartTransfer(int direction)
+    {
+    }
+
+    public virtual void FireTransfer(int direction, long bytesTransferred, int percentDone, byte[] text)
+    {
+    }
+
+    public virtual void FireEndTransfer(int direction)
+    {
+    }
+
+    public virtual void FireLog(int logLevel, string message, string logType)
+    {
+    }
+
+    public virtual void FireStatus(int code, string description)
+    {
+    }
+
+    public virtual void FireStatusLine(string httpVersion, int statusCode, string description)
+    {
+    }
+
+    public virtual void FireWarning(int code, string description)
+    {
+    }
+
+    public virtual void FireRedirect(string location, bool[] accept)
+    {
+    }
+
+    public virtual void FireSSLStatus(string message)
+    {
+      if (sslEvents != null && sslEvents != this) sslEvents.FireSSLStatus(message);
+    }
+
+    public virtual void FireSSLServerAuthentication(byte[] certEncoded, string certSubject, string certIssuer, string status, bool[] accept)
+    {
+      if (sslEvents != null && sslEvents != this) sslEvents.FireSSLServerAuthentication(certEncoded, certSubject, certIssuer, status, accept);
+    }
+
+    /******* Sending *******/
+
+    // Sends the request for the action (0 GET, 1 POST, 2 HEAD, 3 PUT, 4 DELETE) and reads the response.
+    public void SendAction(int action)
+    {
+      string method;
+      switch (action)
+      {
+        case ActionGet: method = "GET"; break;
+        case ActionPost: method = "POST"; break;
+        case ActionHead: method = "HEAD"; break;
+        case ActionPut: method = "PUT"; break;
+        case ActionDelete: method = "DELETE"; break;
+        default: throw new MailProtocolException(202, "Invalid HTTP action.");
+      }
+      if (customMethod.Length > 0) method = customMethod;
+      if (url.Length == 0) throw new MailProtocolException(202, "No URL specified.");
+
+      lock (SyncRoot)
+      {
+        if (!idle) throw new MailProtocolException(603, "Component is busy.");
+        idle = false;
+      }
+      cancelled = false;
+      try
+      {
+        string target = url;
+        bool sendBody = action == ActionPost || action == ActionPut;
+        for (int hops = 0; ; hops++)
+        {
+          Exchange(method, target, sendBody);
+          string location = FindHeader("Location");
+          bool redirect = (statusCode == 301 || statusCode == 302 || statusCode == 303 || statusCode == 307 || statusCode == 308) && location.Length > 0;
+          if (!redirect || followRedirects == 0 || hops >= 20) break;
+          Uri next = new Uri(new Uri(target), location);
+          if (followRedirects == 2 && next.Scheme != new Uri(target).Scheme) break;
+          bool[] accept = new bool[] { true };
+          FireRedirect(next.AbsoluteUri, accept);
+          if (!accept[0]) break;
+          if (statusCode == 303 || ((statusCode == 301 || statusCode == 302) && method == "POST"))
+          {
+            method = "GET";
+            sendBody = false;
+          }
+          target = next.AbsoluteUri;
+        }
+        if (statusCode < 200 || statusCode >= 300)
+        {
+          throw new MailProtocolException(151, "HTTP protocol error. " + statusLine.Substring(Math.Min(statusLine.Length, statusLine.IndexOf(' ') + 1)));
+        }
+      }
+      finally
+      {
+        idle = true;
+      }
+    }
+
+    private void ClearResponse()
+    {
+      statusLine = "";
+      statusCode = 0;
+      responseHeaders.Clear();
+      transferredHeaders.Length = 0;
+      responseBody.SetLength(0);
+      returnedContentType = "";
+      bodyMode = 0;
+      responseState = 0;
+      totalBytes = 0;
+      t[0].a = -1;
+      t[1].a = -1;
+    }
+
+    private string FindHeader(string name)
+    {
+      for (int i = 0; i < responseHeaders.Count; i++)
+      {
+        HeaderEntry header = (HeaderEntry)responseHeaders[i];
+        if (header.e(name)) return header.GetValue();
+      }
+      return "";
+    }
+
+    private void Exchange(string method, string target, bool sendBody)
+    {
+      ClearResponse();
+      transferLog.Clear();
+      sentHeaderBytes = null;
+
+      Uri uri;
+      try
+      {
+        uri = new Uri(encodeUrl ? Uri.EscapeUriString(target) : target);
+      }
+      catch (UriFormatException e)
+      {
+        throw new MailProtocolException(202, "Invalid URL: " + e.Message);
+      }
+      bool secure = string.Compare(uri.Scheme, "https", StringComparison.OrdinalIgnoreCase) == 0;
+      if (!secure && string.Compare(uri.Scheme, "http", StringComparison.OrdinalIgnoreCase) != 0)
+        throw new MailProtocolException(202, "Unsupported URL scheme: " + uri.Scheme);
+
+      Stream body = null;
+      long bodyLength = 0;
+      bool closeBody = false;
+      if (sendBody)
+      {
+        if (attachedFile.Length > 0)
+        {
+          try
+          {
+            body = new FileStream(attachedFile, FileMode.Open, FileAccess.Read);
+          }
+          catch (IOException e)
+          {
+            throw new MailProtocolException(611, MailProtocolException.DescribeError(e));
+          }
+          closeBody = true;
+          bodyLength = body.Length;
+        }
+        else if (uploadStream != null)
+        {
+          body = uploadStream;
+          bodyLength = uploadStream.CanSeek ? uploadStream.Length - uploadStream.Position : -1;
+        }
+        else
+        {
+          body = new MemoryStream(postData.ToArray());
+          bodyLength = body.Length;
+        }
+      }
+
+      try
+      {
+        Stream net = Connect(uri, secure);
+        try
+        {
+          StringBuilder head = new StringBuilder();
+          head.Append(method).Append(' ').Append(uri.PathAndQuery).Append(" HTTP/1.1\r\n");
+          head.Append("Host: ").Append(uri.IsDefaultPort ? uri.Host : uri.Host + ":" + uri.Port).Append("\r\n");
+          head.Append("Accept-Encoding: identity\r\n");
+          head.Append("User-Agent: nsoftware.CloudStorage\r\n");
+          string auth = BuildAuthorization();
+          if (auth.Length > 0) head.Append("Authorization: ").Append(auth).Append("\r\n");
+          if (sendBody && contentType.Length > 0) head.Append("Content-Type: ").Append(contentType).Append("\r\n");
+          if (sendBody)
+          {
+            if (bodyLength >= 0) head.Append("Content-Length: ").Append(bodyLength).Append("\r\n");
+            else head.Append("Transfer-Encoding: chunked\r\n");
+          }
+          head.Append("Connection: close\r\n");
+          foreach (string line in otherHeaders.Split(new string[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries))
+          {
+            head.Append(line).Append("\r\n");
+          }
+          head.Append("\r\n");
+          byte[] headBytes = Encoding.UTF8.GetBytes(head.ToString());
+          if (logTransfers) sentHeaderBytes = headBytes;
+          FireLog(2, head.ToString().TrimEnd('\r', '\n'), "Request");
+          net.Write(headBytes, 0, headBytes.Length);
+
+          if (sendBody) SendBody(net, body, bodyLength);
+          net.Flush();
+
+          ReadResponse(net, method == "HEAD");
+        }
+        finally
+        {
+          net.Close();
+          socket = null;
+        }
+      }
+      catch (MailProtocolException)
+      {
+        throw;
+      }
+      catch (Exception e)
+      {
+        if (cancelled) throw new MailProtocolException(301, "Interrupted.");
+        if (e is SocketException || e.InnerException is SocketException)
+        {
+          SocketException se = e as SocketException ?? (SocketException)e.InnerException;
+          if (se.SocketErrorCode == SocketError.TimedOut) throw new MailProtocolException(301, "Timeout.");
+        }
+        if (e is AuthenticationException) throw new MailProtocolException(270, "SSL handshake failed: " + e.Message);
+        throw new MailProtocolException(e);
+      }
+      finally
+      {
+        if (closeBody) body.Close();
+      }
+    }
+
+    private string BuildAuthorization()
+    {
+      if (authorization.Length > 0)
+      {
+        if (authScheme == 6 && authorization.IndexOf(' ') < 0) return "Bearer " + authorization;
+        return authorization;
+      }
+      if (authScheme == 0 && userName.Length > 0)
+      {
+        return "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(userName + ":" + password));
+      }
+      return "";
+    }
+
+    private Stream Connect(Uri uri, bool secure)
+    {
+      Socket s = null;
+      try
+      {
+        System.Net.IPAddress[] addresses = System.Net.Dns.GetHostAddresses(uri.DnsSafeHost);
+        if (addresses.Length == 0) throw new MailProtocolException(11001, "Host not found: " + uri.Host);
+        System.Net.IPAddress address = addresses[0];
+        s = new Socket(address.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
+        if (Timeout > 0)
+        {
+          s.SendTimeout = Timeout * 1000;
+          s.ReceiveTimeout = Timeout * 1000;
+        }
+        if (localHost.Length > 0) s.Bind(new System.Net.IPEndPoint(System.Net.IPAddress.Parse(localHost), 0));
+        socket = s;
+        IAsyncResult pending = s.BeginConnect(address, uri.Port, null, null);
+        if (!pending.AsyncWaitHandle.WaitOne(Timeout > 0 ? Timeout * 1000 : -1))
+        {
+          s.Close();
+          throw new MailProtocolException(301, "Timeout.");
+        }
+        s.EndConnect(pending);
+        FireLog(2, "Connected to " + address + ":" + uri.Port + ".", "Info");
+      }
+      catch (SocketException e)
+      {
+        if (s != null) s.Close();
+        if (cancelled) throw new MailProtocolException(301, "Interrupted.");
+        throw new MailProtocolException((int)e.SocketErrorCode, "Could not connect to " + uri.Host + ":" + uri.Port + ": " + e.Message);
+      }
+
+      Stream net = new NetworkStream(s, true);
+      if (!secure) return net;
+
+      SslStream ssl = new SslStream(net, false, ValidateServerCertificate);
+      FireSSLStatus("Starting TLS handshake with " + uri.Host + ".");
+      ssl.AuthenticateAsClient(uri.Host, null, SslProtocols.Tls12 | SslProtocols.Tls11 | SslProtocols.Tls, false);
+      FireSSLStatus("TLS handshake done: " + ssl.SslProtocol + ", " + ssl.CipherAlgorithm + ".");
+      return ssl;
+    }
+
+    private bool ValidateServerCertificate(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors errors)
+    {
+      if (certificate == null) return false;
+      byte[] encoded = certificate.GetRawCertData();
+      sslServerCert = encoded;
+      bool accept = errors == SslPolicyErrors.None;
+      if (!accept && sslAcceptServerCert.Length > 0)
+      {
+        accept = sslAcceptServerCert == "*" || sslAcceptServerCert == Convert.ToBase64String(encoded) || string.Compare(sslAcceptServerCert, certificate.GetCertHashString(), StringComparison.OrdinalIgnoreCase) == 0;
+      }
+      bool[] answer = new bool[] { accept };
+      FireSSLServerAuthentication(encoded, certificate.Subject, certificate.Issuer, errors == SslPolicyErrors.None ? "OK" : errors.ToString(), answer);
+      return answer[0];
+    }
+
+    private void SendBody(Stream net, Stream body, long bodyLength)
+    {
+      responseState = 0;
+      bodyMode = bodyLength >= 0 ? 1 : 2;
+      t[0].a = bodyLength;
+      totalBytes = 0;
+      FireStartTransfer(0);
+      byte[] buffer = new byte[bufferSize];
+      int read;
+      while ((read = body.Read(buffer, 0, buffer.Length)) > 0)
+      {
+        if (cancelled) throw new MailProtocolException(301, "Interrupted.");
+        if (bodyLength < 0)
+        {
+          byte[] size = Encoding.ASCII.GetBytes(read.ToString("x") + "\r\n");
+          net.Write(size, 0, size.Length);
+        }
+        net.Write(buffer, 0, read);
+        if (bodyLength < 0) net.Write(ProviderBase.CrLf, 0, 2);
+        if (logTransfers) transferLog.Append(buffer, 0, read);
+        totalBytes += read;
+        byte[] chunk = new byte[read];
+        Array.Copy(buffer, chunk, read);
+        FireTransfer(0, totalBytes, bodyLength > 0 ? (int)(totalBytes * 100 / bodyLength) : 0, chunk);
+      }
+      if (bodyLength < 0)
+      {
+        byte[] last = Encoding.ASCII.GetBytes("0\r\n\r\n");
+        net.Write(last, 0, last.Length);
+      }
+      FireEndTransfer(0);
+    }
+
+    private string ReadLine(Stream net)
+    {
+      MemoryStream line = new MemoryStream();
+      while (true)
+      {
+        int b = net.ReadByte();
+        if (b < 0)
+        {
+          if (line.Length == 0) return null;
+          break;
+        }
+        if (b == '\n') break;
+        line.WriteByte((byte)b);
+      }
+      byte[] bytes = line.ToArray();
+      int length = bytes.Length;
+      if (length > 0 && bytes[length - 1] == '\r') length--;
+      return Encoding.UTF8.GetString(bytes, 0, length);
+    }
+
+    private void ReadResponse(Stream net, bool isHead)
+    {
+      string line;
+      do
+      {
+        line = ReadLine(net);
+        if (line == null) throw new MailProtocolException(152, "The server closed the connection without a response.");
+        statusLine = line;
+        string[] parts = line.Split(new char[] { ' ' }, 3);
+        if (parts.Length < 2 || !parts[0].StartsWith("HTTP/") || !int.TryParse(parts[1], out statusCode))
+          throw new MailProtocolException(152, "Invalid HTTP status line: " + line);
+        FireStatusLine(parts[0].Substring(5), statusCode, parts.Length > 2 ? parts[2] : "");
+        responseHeaders.Clear();
+        transferredHeaders.Length = 0;
+        while ((line = ReadLine(net)) != null && line.Length > 0)
+        {
+          transferredHeaders.Append(line).Append("\r\n");
+          int colon = line.IndexOf(':');
+          if (colon <= 0) continue;
+          HeaderEntry header = new HeaderEntry(line.Substring(0, colon).Trim(), line.Substring(colon + 1).Trim());
+          responseHeaders.Add(header);
+          FireHeader(header.GetName(), header.GetValue());
+        }
+      }
+      while (statusCode >= 100 && statusCode < 200);
+
+      returnedContentType = FindHeader("Content-Type");
+      FireLog(2, statusLine, "Response");
+
+      long length = -1;
+      bool chunked = string.Compare(FindHeader("Transfer-Encoding"), "chunked", StringComparison.OrdinalIgnoreCase) == 0;
+      string lengthValue = FindHeader("Content-Length");
+      if (!chunked && lengthValue.Length > 0) long.TryParse(lengthValue, out length);
+      bool noBody = isHead || statusCode == 204 || statusCode == 304;
+
+      responseState = 1;
+      bodyMode = chunked ? 2 : (length >= 0 ? 1 : 0);
+      t[1].a = noBody ? 0 : length;
+      totalBytes = 0;
+
+      bool success = statusCode >= 200 && statusCode < 300;
+      Stream sink = null;
+      bool closeSink = false;
+      if (success && OutputStream != null)
+      {
+        sink = OutputStream;
+      }
+      else if (success && localFile.Length > 0)
+      {
+        try
+        {
+          sink = new FileStream(localFile, append ? FileMode.Append : FileMode.Create, FileAccess.Write);
+        }
+        catch (IOException e)
+        {
+          throw new MailProtocolException(611, MailProtocolException.DescribeError(e));
+        }
+        closeSink = true;
+      }
+      else
+      {
+        sink = responseBody;
+      }
+
+      try
+      {
+        if (success || alwaysFireStartTransfer) FireStartTransfer(1);
+        if (!noBody)
+        {
+          if (chunked)
+          {
+            while (true)
+            {
+              string sizeLine = ReadLine(net);
+              if (sizeLine == null) break;
+              int semi = sizeLine.IndexOf(';');
+              if (semi >= 0) sizeLine = sizeLine.Substring(0, semi);
+              long size = Convert.ToInt64(sizeLine.Trim(), 16);
+              if (size == 0)
+              {
+                while ((line = ReadLine(net)) != null && line.Length > 0)
+                {
+                }
+                break;
+              }
+              CopyBody(net, sink, size, -1);
+              ReadLine(net);
+            }
+          }
+          else
+          {
+            CopyBody(net, sink, length, length);
+          }
+        }
+        if (success || alwaysFireStartTransfer) FireEndTransfer(1);
+      }
+      finally
+      {
+        if (closeSink) sink.Close();
+        else if (sink != responseBody) sink.Flush();
+      }
+    }
+
+    private void CopyBody(Stream net, Stream sink, long count, long expected)
+    {
+      byte[] buffer = new byte[bufferSize];
+      while (count != 0)
+      {
+        int want = count < 0 || count > buffer.Length ? buffer.Length : (int)count;
+        int read = net.Read(buffer, 0, want);
+        if (read <= 0)
+        {
+          if (count > 0) throw new MailProtocolException(152, "The connection was closed before the whole body arrived.");
+          break;
+        }
+        if (cancelled) throw new MailProtocolException(301, "Interrupted.");
+        if (count > 0) count -= read;
+        if (transferLimit > 0 && totalBytes + read > transferLimit) read = (int)(transferLimit - totalBytes);
+        if (read > 0)
+        {
+          sink.Write(buffer, 0, read);
+          totalBytes += read;
+          byte[] chunk = new byte[read];
+          Array.Copy(buffer, chunk, read);
+          FireTransfer(1, totalBytes, expected > 0 ? (int)(totalBytes * 100 / expected) : 0, chunk);
+        }
+        if (transferLimit > 0 && totalBytes >= transferLimit) break;
+      }
+    }
+  }
+}
