@@ -77,5 +77,21 @@ namespace BlobStorage
 			}
 			return result.ToArray();
 		}
+	
+		// digest modes (f): 4 SHA-256; whether the digest is given hex-encoded
+		private bool encodeDigest = true;
+
+		public void a(bool encode) { encodeDigest = encode; }
+
+		// compute the digest of the input (digest modes)
+		public void r()
+		{
+			if (mode != 4) throw new MailProtocolException(202, "Unsupported hash algorithm.");
+			using (System.Security.Cryptography.SHA256 sha = System.Security.Cryptography.SHA256.Create())
+			{
+				byte[] digest = sha.ComputeHash(input);
+				output = encodeDigest ? ByteSlicer.Od(digest, false) : digest;
+			}
+		}
 	}
 }

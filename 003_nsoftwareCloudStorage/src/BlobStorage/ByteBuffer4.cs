@@ -39,7 +39,7 @@ namespace BlobStorage
 		public byte[] ToArray() { return Q(); }
 		public byte[] GetBytes() { return Q(); }
 		public byte[] S(int start) { return start >= length ? new byte[0] : ByteSlicer.T(data, start, length - start); }
-		public Stream n() { return new MemoryStream(Q(), false); }
+		public byte[] n() { return data; }
 
 		// ---- assign
 		public void e() { length = 0; }
@@ -56,8 +56,8 @@ namespace BlobStorage
 		public void r(byte value) { Ensure(length + 1); data[length++] = value; }
 		public void x(byte[] bytes, int count) { Write(bytes, 0, count); }
 
-		// ---- shrink
-		public void T(int newLength) { if (newLength >= 0 && newLength < length) length = newLength; }
+		// ---- resize
+		public void T(int newLength) { if (newLength < 0) return; Ensure(newLength); length = newLength; }
 		public void I(int count)
 		{
 			if (count >= length) { length = 0; return; }

@@ -66,5 +66,19 @@ namespace BlobStorage
 			for (int i = length - 1; i >= 0; i--) value = (value << 8) | data[offset + i];
 			return value;
 		}
+	
+		// hex digits of data, as ASCII bytes (upper or lower case)
+		public static byte[] Od(byte[] data, bool upperCase)
+		{
+			StringBuilder hex = new StringBuilder(data.Length * 2);
+			foreach (byte b in data) hex.Append(b.ToString(upperCase ? "X2" : "x2"));
+			return Encoding.ASCII.GetBytes(hex.ToString());
+		}
+
+		// the current time as an HTTP date (RFC 1123)
+		public static string I()
+		{
+			return DateTime.UtcNow.ToString("r", System.Globalization.CultureInfo.InvariantCulture);
+		}
 	}
 }

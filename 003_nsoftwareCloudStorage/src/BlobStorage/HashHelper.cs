@@ -43,5 +43,89 @@ namespace BlobStorage
 		{
 			return algorithm.Hash;
 		}
-	}
+		
+		// a hash algorithm by name; provider: 1 managed, 2 FIPS, 3 platform (all the platform's here)
+		public static System.Security.Cryptography.HashAlgorithm iN(string name, int provider)
+		{
+			string key = (name ?? "").Replace("-", "").ToUpperInvariant();
+			System.Security.Cryptography.HashAlgorithm algorithm;
+			switch (key)
+			{
+				case "MD5": algorithm = System.Security.Cryptography.MD5.Create(); break;
+				case "SHA1": algorithm = System.Security.Cryptography.SHA1.Create(); break;
+				case "SHA256": algorithm = System.Security.Cryptography.SHA256.Create(); break;
+				case "SHA384": algorithm = System.Security.Cryptography.SHA384.Create(); break;
+				case "SHA512": algorithm = System.Security.Cryptography.SHA512.Create(); break;
+				default: throw new System.Security.Cryptography.CryptographicException("Unsupported hash algorithm: " + name);
+			}
+			return algorithm;
+		}
+
+		// the digest of data by the named hash
+		public static byte[] ii(string name, byte[] data)
+		{
+			using (System.Security.Cryptography.HashAlgorithm algorithm = iN(name, 3))
+			{
+				return algorithm.ComputeHash(data);
+			}
+		}
+
+		// PBKDF2 (RFC 8018) with the named HMAC: length bytes from password and salt
+		public static byte[] P(int iterations, string hmacName, byte[] password, byte[] salt, int length)
+		{
+			using (System.Security.Cryptography.HMAC hmac = System.Security.Cryptography.HMAC.Create(hmacName))
+			{
+				if (hmac == null) throw new System.Security.Cryptography.CryptographicException("Unsupported HMAC: " + hmacName);
+				hmac.Key = password;
+				byte[] result = new byte[length];
+				int done = 0;
+				for (int block = 1; done < length; block++)
+				{
+					byte[] input = new byte[salt.Length + 4];
+					Array.Copy(salt, input, salt.Length);
+					input[salt.Length] = (byte)(block >> 24);
+					input[salt.Length + 1] = (byte)(block >> 16);
+					input[salt.Length + 2] = (byte)(block >> 8);
+					input[salt.Length + 3] = (byte)block;
+					byte[] u = hmac.ComputeHash(input);
+					byte[] t = (byte[])u.Clone();
+					for (int i = 1; i < iterations; i++)
+					{
+						u = hmac.ComputeHash(u);
+						for (int k = 0; k < t.Length; k++) t[k] ^= u[k];
+					}
+					int count = Math.Min(t.Length, length - done);
+					Array.Copy(t, 0, result, done, count);
+					done += count;
+				}
+				return result;
+			}
+		}
+
+		// a symmetric cipher by name (the ones the platform has)
+		public static System.Security.Cryptography.SymmetricAlgorithm a(string name)
+		{
+			switch ((name ?? "").ToLowerInvariant())
+			{
+				case "aes": return System.Security.Cryptography.Aes.Create();
+				case "rijndael": return System.Security.Cryptography.Rijndael.Create();
+				case "des": return System.Security.Cryptography.DES.Create();
+				case "3des": return System.Security.Cryptography.TripleDES.Create();
+				case "rc2": return System.Security.Cryptography.RC2.Create();
+				default: throw new System.Security.Cryptography.CryptographicException("Unsupported algorithm: " + name);
+			}
+		}
+
+		// key size in bits
+		public static void m(System.Security.Cryptography.SymmetricAlgorithm algorithm, int keySize) { algorithm.KeySize = keySize; }
+		public static int n(System.Security.Cryptography.SymmetricAlgorithm algorithm) { return algorithm.KeySize; }
+
+		// block size in bits
+		public static int U(System.Security.Cryptography.SymmetricAlgorithm algorithm) { return algorithm.BlockSize; }
+
+		public static void U(System.Security.Cryptography.SymmetricAlgorithm algorithm, byte[] key) { algorithm.Key = key; }
+		public static void x(System.Security.Cryptography.SymmetricAlgorithm algorithm, byte[] iv) { algorithm.IV = iv; }
+		public static void G(System.Security.Cryptography.SymmetricAlgorithm algorithm, System.Security.Cryptography.CipherMode mode) { algorithm.Mode = mode; }
+		public static void e(System.Security.Cryptography.SymmetricAlgorithm algorithm, System.Security.Cryptography.PaddingMode padding) { algorithm.Padding = padding; }
+}
 }

@@ -61,6 +61,7 @@ namespace BlobStorage
     private bool encodeUrl = false;
     private bool logTransfers = false;
     private bool alwaysFireStartTransfer = false;
+    private bool closeStreamAfterTransfer = true;
     private MemoryStream postData = new MemoryStream();
     private string localFile = "";
     private string attachedFile = "";
@@ -259,6 +260,12 @@ namespace BlobStorage
       if (size > 0) bufferSize = size;
     }
 
+    // Whether the upload and download streams are closed when a transfer is done.
+    public bool aQ()
+    {
+      return closeStreamAfterTransfer;
+    }
+
     public bool HasTransferLog()
     {
       return logTransfers;
@@ -351,6 +358,11 @@ namespace BlobStorage
       {
         if (entry.IsFlag()) return alwaysFireStartTransfer ? "True" : "False";
         alwaysFireStartTransfer = entry.AsBool();
+      }
+      else if (entry.NameEquals("CloseStreamAfterTransfer"))
+      {
+        if (entry.IsFlag()) return closeStreamAfterTransfer ? "True" : "False";
+        closeStreamAfterTransfer = entry.AsBool();
       }
       else if (entry.NameEquals("StatusCode"))
       {

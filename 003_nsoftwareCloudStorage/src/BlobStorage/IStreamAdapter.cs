@@ -8,5 +8,55 @@ namespace BlobStorage
 	/// </summary>
 	internal abstract class IStreamAdapter : Stream
 	{
+		// the adapter as a System.IO.Stream
+		public Stream K
+		{
+			get { return this; }
+		}
+
+		// close
+		public void Kd()
+		{
+			Close();
+		}
+
+		// read up to count bytes into buffer at offset; 0 at the end
+		public int OY(byte[] buffer, int offset, int count)
+		{
+			return Read(buffer, offset, count);
+		}
+
+		// read as many bytes as fill buffer (fewer only at the end)
+		public int KR(byte[] buffer)
+		{
+			int total = 0;
+			int read;
+			while (total < buffer.Length && (read = Read(buffer, total, buffer.Length - total)) > 0) total += read;
+			return total;
+		}
+
+		// write all of data
+		public void Ki(byte[] data)
+		{
+			if (data != null && data.Length > 0) Write(data, 0, data.Length);
+		}
+
+		// finish what is pending (the last block of a transform) without closing
+		public virtual void Kj()
+		{
+			Flush();
+		}
+
+		// move to position from the start; returns the new position
+		public long KA(long position)
+		{
+			return Seek(position, SeekOrigin.Begin);
+		}
+
+		// whether the stream can seek
+		public bool FO()
+		{
+			return CanSeek;
+		}
 	}
 }

@@ -87,7 +87,12 @@ namespace BlobStorage
 		public string Nd(int start) { return start >= text.Length ? "" : text.Substring(start); }
 		public string Substring(int start) { return Nd(start); }
 		public string SubstringFrom(int start) { return Nd(start); }
-		public byte[] D() { return Encoding.UTF8.GetBytes(text); }
+		public byte[] D() { return binary != null && (object)binaryText == (object)text ? (byte[])binary.Clone() : Encoding.UTF8.GetBytes(text); }
+
+		// binary contents (keys, IVs): D() gives these bytes back while the text is not changed
+		private byte[] binary;
+		private string binaryText;
+		public void T(byte[] data) { binary = data == null ? new byte[0] : (byte[])data.Clone(); text = binaryText = new string(Array.ConvertAll(binary, b => (char)b)); }
 		public long U() { long v; return long.TryParse(text.Trim(), out v) ? v : 0L; }
 		public long ToLong() { return U(); }
 		public int P() { int v; return int.TryParse(text.Trim(), out v) ? v : 0; }

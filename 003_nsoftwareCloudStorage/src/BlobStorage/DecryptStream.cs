@@ -1,0 +1,69 @@
+using System;
+using System.IO;
+using System.Security.Cryptography;
+
+namespace BlobStorage
+{
+	/// <summary>
+	/// A write-through stream adapter: the ciphertext written to it is decrypted into the target stream.
+	/// </summary>
+	internal sealed class DecryptStream : IStreamAdapter
+	{
+		private IStreamAdapter target;
+		private CryptoStream crypto;
+		private bool finished = false;
+
+		public DecryptStream(IStreamAdapter target, ICryptoTransform decryptor)
+		{
+			this.target = target;
+			crypto = new CryptoStream(new NonClosingStream(target), decryptor, CryptoStreamMode.Write);
+		}
+
+		public override bool CanRead { get { return false; } }
+		public override bool CanSeek { get { return false; } }
+		public override bool CanWrite { get { return true; } }
+		public override long Length { get { throw new NotSupportedException(); } }
+		public override long Position { get { throw new NotSupportedException(); } set { throw new NotSupportedException(); } }
+		public override void Flush() { target.Flush(); }
+		public override int Read(byte[] buffer, int offset, int count) { throw new NotSupportedException(); }
+		public override long Seek(long offset, SeekOrigin origin) { throw new NotSupportedException(); }
+		public override void SetLength(long value) { throw new NotSupportedException(); }
+		public override void Write(byte[] buffer, int offset, int count) { crypto.Write(buffer, offset, count); }
+
+		// decrypt and write the last block, leaving the target open
+		public override void Kj()
+		{
+			if (finished) return;
+			finished = true;
+			crypto.FlushFinalBlock();
+			target.Flush();
+		}
+
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing)
+			{
+				Kj();
+				target.Close();
+			}
+			base.Dispose(disposing);
+		}
+
+		// keeps CryptoStream from closing the target
+		private sealed class NonClosingStream : Stream
+		{
+			private Stream inner;
+			public NonClosingStream(Stream inner) { this.inner = inner; }
+			public override bool CanRead { get { return false; } }
+			public override bool CanSeek { get { return false; } }
+			public override bool CanWrite { get { return true; } }
+			public override long Length { get { throw new NotSupportedException(); } }
+			public override long Position { get { throw new NotSupportedException(); } set { throw new NotSupportedException(); } }
+			public override void Flush() { inner.Flush(); }
+			public override int Read(byte[] buffer, int offset, int count) { throw new NotSupportedException(); }
+			public override long Seek(long offset, SeekOrigin origin) { throw new NotSupportedException(); }
+			public override void SetLength(long value) { throw new NotSupportedException(); }
+			public override void Write(byte[] buffer, int offset, int count) { inner.Write(buffer, offset, count); }
+		}
+	}
+}

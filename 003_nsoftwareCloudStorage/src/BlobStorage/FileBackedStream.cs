@@ -1,0 +1,15 @@
+using System;
+using System.IO;
+
+namespace BlobStorage
+{
+	/// <summary>
+	/// A file created (or truncated) for writing, as a stream adapter.
+	/// </summary>
+	internal sealed class FileBackedStream : FileReader
+	{
+		public FileBackedStream(string path) : base(new FileStream(path, FileMode.Create, FileAccess.Write, FileShare.Read))
+		{
+		}
+	}
+}
