@@ -41,6 +41,12 @@ namespace BlobStorage
 			if (data != null && data.Length > 0) Write(data, 0, data.Length);
 		}
 
+		// write count bytes of buffer from offset
+		public void Ou(byte[] buffer, int offset, int count)
+		{
+			Write(buffer, offset, count);
+		}
+
 		// finish what is pending (the last block of a transform) without closing
 		public virtual void Kj()
 		{

@@ -27,6 +27,8 @@ namespace BlobStorage
 		private bool Escape8BitActive = true;
 		private bool EscapeForwardSlashesActive = true;
 		private ScopeStack statestack = new ScopeStack();
+		private System.Collections.Generic.Stack<string> savedPaths = new System.Collections.Generic.Stack<string>();
+		private int outputFormat = 0;
 
 		// Constructor
 		public JsonTextWriter(object owner, object sync) : base(sync)
@@ -55,7 +57,7 @@ namespace BlobStorage
 		{
 			document.vC(value);
 		}
-		public void SetInputData(string value)
+		public void SetInput(string value)
 		{
 			Data = value;
 		}
@@ -63,17 +65,17 @@ namespace BlobStorage
 		{
 			return OutputData.ToString();
 		}
-		public ObjectList2 GetChildren()
+		public ObjectList2 GetXChildren()
 		{
 			return document.AH();
 		}
 
-		public int GetChildCount()
+		public int GetXChildCount()
 		{
 			return document.Au();
 		}
 
-		public string GetElementName()
+		public string GetXElement()
 		{
 			return document.Aj();
 		}
@@ -83,12 +85,12 @@ namespace BlobStorage
 			return document.qcx;
 		}
 
-		public string GetParentPath()
+		public string GetXParent()
 		{
 			return document.AE();
 		}
 
-		public string GetSubTree()
+		public string GetXSubTree()
 		{
 			return document.AR();
 		}
@@ -103,7 +105,7 @@ namespace BlobStorage
 			return document.AQ();
 		}
 
-		public string GetText()
+		public string GetXText()
 		{
 			return document.As();
 		}
@@ -267,13 +269,31 @@ namespace BlobStorage
 			WriteValue(value, 6);
 		}
 
-		public bool HasXPath(string pattern)
+		public bool XPathExists(string pattern)
 		{
 			return document.vX(pattern);
 		}
-		public bool TryXPath(string pattern)
+		public bool TrySetXPath(string pattern)
 		{
 			return document.vE(pattern);
+		}
+
+		// remember the current XPath (RestoreState goes back to it)
+		public bool SaveState()
+		{
+			savedPaths.Push(document.AQ());
+			return true;
+		}
+
+		public void RestoreState(bool saved)
+		{
+			if (saved && savedPaths.Count > 0) document.vw(savedPaths.Pop());
+		}
+
+		// the output format of the written JSON (kept for the OutputFormat setting)
+		public void SetOutputFormat(int format)
+		{
+			outputFormat = format;
 		}
 
 		// properties' get & let
