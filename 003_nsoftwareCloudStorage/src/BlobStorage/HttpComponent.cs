@@ -162,6 +162,11 @@ namespace BlobStorage
       authorization = value ?? "";
     }
 
+    public virtual int GetAuthMechanism()
+    {
+      return authScheme;
+    }
+
     public void SetAuthScheme(int scheme)
     {
       authScheme = scheme;
@@ -456,7 +461,23 @@ namespace BlobStorage
     {
     }
 
-    public virtual void FireRedirect(string location, bool[] accept)
+    // A redirect to location: accept[0] false keeps it from being followed.
+    public virtual void FireFirewallCheck(string location, bool[] accept)
+    {
+    }
+
+    // Connection status: connectionEvent is "Connected" or "Disconnected" (code 0 when it went well).
+    public virtual void FireProxyResponse(string connectionEvent, int code, string description, string extra)
+    {
+    }
+
+    // A Set-Cookie header of the response.
+    public virtual void FireCookie(string name, string value, string expires, string domain, string path, bool secure)
+    {
+    }
+
+    // The request of the action is over (whether it went well or not).
+    internal virtual void FinishTransfer(int action)
     {
     }
 
@@ -507,7 +528,7 @@ namespace BlobStorage
           Uri next = new Uri(new Uri(target), location);
           if (followRedirects == 2 && next.Scheme != new Uri(target).Scheme) break;
           bool[] accept = new bool[] { true };
-          FireRedirect(next.AbsoluteUri, accept);
+          FireFirewallCheck(next.AbsoluteUri, accept);
           if (!accept[0]) break;
           if (statusCode == 303 || ((statusCode == 301 || statusCode == 302) && method == "POST"))
           {

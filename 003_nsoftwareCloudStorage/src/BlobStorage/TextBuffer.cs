@@ -92,7 +92,7 @@ namespace BlobStorage
 		// binary contents (keys, IVs): D() gives these bytes back while the text is not changed
 		private byte[] binary;
 		private string binaryText;
-		public void T(byte[] data) { binary = data == null ? new byte[0] : (byte[])data.Clone(); text = binaryText = new string(Array.ConvertAll(binary, b => (char)b)); }
+		public void T(byte[] data) { binary = data == null ? new byte[0] : (byte[])data.Clone(); text = binaryText = Encoding.UTF8.GetString(binary); }
 		public long U() { long v; return long.TryParse(text.Trim(), out v) ? v : 0L; }
 		public long ToLong() { return U(); }
 		public int P() { int v; return int.TryParse(text.Trim(), out v) ? v : 0; }
@@ -128,7 +128,6 @@ namespace BlobStorage
 		public void AssignFrom(TextBuffer other) { NA(other); }
 		public void I(long value) { text = value.ToString(); }
 		public void H(string s, int length) { k(s == null ? "" : s.Substring(0, Math.Min(length, s.Length))); }
-		public void T(byte[] data) { text = data == null ? "" : Encoding.UTF8.GetString(data); }
 		public void r(byte[] data, int length) { text = data == null ? "" : Encoding.UTF8.GetString(data, 0, length); }
 		public void n(byte[] data, int length) { r(data, length); }
 		public void y(string format, object[] args) { text = FormatText(format, args); }
