@@ -1,9 +1,9 @@
 namespace BlobStorage
 {
 	/// <summary>
-	/// Base of the secure channels (the managed TLS connection, the platform one).
+	/// Common type of the secure channels (the managed TLS connection, the platform one).
 	/// </summary>
-	internal abstract class ISecureChannel
+	internal interface ISecureChannel
 	{
 	}
 }

@@ -1,0 +1,68 @@
+using System;
+using System.Security.Cryptography;
+
+namespace BlobStorage
+{
+	/// <summary>
+	/// The crypto helpers (hashes, RSA key parameters) as the mono crypto classes call them: the same work as
+	/// HashHelper under the other member names of that code.
+	/// </summary>
+	internal static class CipherFactory
+	{
+		// the hash algorithm of a name
+		public static HashAlgorithm D(string hashName)
+		{
+			return HashHelper.k(hashName);
+		}
+
+		// hash size in bits
+		public static int k(HashAlgorithm algorithm)
+		{
+			return HashHelper.Q(algorithm);
+		}
+
+		// the value of a finished hash
+		public static byte[] Q(HashAlgorithm algorithm)
+		{
+			return HashHelper.H(algorithm);
+		}
+
+		// RSA parameters as RSACryptoServiceProvider takes them: modulus and exponent without leading zero
+		// bytes, the private exponent as long as the modulus, the CRT values half as long
+		public static void @is(ref RSAParameters parameters)
+		{
+			parameters.Modulus = TrimLeadingZeros(parameters.Modulus);
+			parameters.Exponent = TrimLeadingZeros(parameters.Exponent);
+			if (parameters.Modulus == null) return;
+			int length = parameters.Modulus.Length;
+			int half = (length + 1) / 2;
+			parameters.D = FitLength(parameters.D, length);
+			parameters.P = FitLength(parameters.P, half);
+			parameters.Q = FitLength(parameters.Q, half);
+			parameters.DP = FitLength(parameters.DP, half);
+			parameters.DQ = FitLength(parameters.DQ, half);
+			parameters.InverseQ = FitLength(parameters.InverseQ, half);
+		}
+
+		private static byte[] TrimLeadingZeros(byte[] value)
+		{
+			if (value == null) return null;
+			int start = 0;
+			while (start < value.Length - 1 && value[start] == 0) start++;
+			if (start == 0) return value;
+			byte[] result = new byte[value.Length - start];
+			Array.Copy(value, start, result, 0, result.Length);
+			return result;
+		}
+
+		private static byte[] FitLength(byte[] value, int length)
+		{
+			if (value == null) return null;
+			value = TrimLeadingZeros(value);
+			if (value.Length >= length) return value;
+			byte[] result = new byte[length];
+			Array.Copy(value, 0, result, length - value.Length, value.Length);
+			return result;
+		}
+	}
+}
