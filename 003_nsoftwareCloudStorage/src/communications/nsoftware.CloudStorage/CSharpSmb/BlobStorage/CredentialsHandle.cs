@@ -3,7 +3,6 @@ using System.Security;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using nsoftware.Sys.Internal.Public;
-using nsoftware.Sys.Internal.X509;
 using nsoftware.CloudStorage;
 #pragma warning disable 1591
 namespace BlobStorage{
