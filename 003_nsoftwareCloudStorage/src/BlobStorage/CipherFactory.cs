@@ -27,6 +27,44 @@ namespace BlobStorage
 			return HashHelper.H(algorithm);
 		}
 
+		// random bytes
+		public static byte[] iP(int length)
+		{
+			return HashHelper.XB(length);
+		}
+
+		// count random bytes into data from offset
+		public static void A(byte[] data, int offset, int count)
+		{
+			byte[] random = HashHelper.XB(count);
+			Array.Copy(random, 0, data, offset, count);
+		}
+
+		// the unsigned big-endian bytes of a number
+		public static byte[] iO(BigNumber number)
+		{
+			return number.K();
+		}
+
+		// whether size is one of the legal key sizes
+		public static bool tj(KeySizes[] legalSizes, int size)
+		{
+			foreach (KeySizes range in legalSizes)
+			{
+				if (range.SkipSize == 0 ? size == range.MinSize : size >= range.MinSize && size <= range.MaxSize && (size - range.MinSize) % range.SkipSize == 0)
+				{
+					return true;
+				}
+			}
+			return false;
+		}
+
+		// the error of a key size not among the legal ones
+		public static void @if(KeySizes[] legalSizes)
+		{
+			throw new CryptographicException("Specified key is not a valid size for this algorithm.");
+		}
+
 		// RSA parameters as RSACryptoServiceProvider takes them: modulus and exponent without leading zero
 		// bytes, the private exponent as long as the modulus, the CRT values half as long
 		public static void @is(ref RSAParameters parameters)
