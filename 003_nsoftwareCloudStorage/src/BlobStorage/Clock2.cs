@@ -3,16 +3,16 @@ using System;
 namespace BlobStorage
 {
 	/// <summary>
-	/// Time and copy helpers of the engines: millisecond clock and array copies.
+	/// Time and copy helpers of the engines: milliseconds since 1970 UTC and array copies.
 	/// </summary>
 	internal static class Clock2
 	{
-		private static readonly System.Diagnostics.Stopwatch watch = System.Diagnostics.Stopwatch.StartNew();
+		private static readonly DateTime epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 
-		// milliseconds of a monotonic clock
+		// the current time in milliseconds since 1970 UTC (compared with file times and stored token times)
 		public static long J()
 		{
-			return watch.ElapsedMilliseconds;
+			return (long)(DateTime.UtcNow - epoch).TotalMilliseconds;
 		}
 
 		public static long GetTicks()
