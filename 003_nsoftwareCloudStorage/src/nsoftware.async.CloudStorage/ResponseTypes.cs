@@ -1,6 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using System.ComponentModel;
+using nsoftware.CloudStorage;
 
 namespace nsoftware.async.CloudStorage {
 public sealed class SharePointSiteList : System.ICloneable, System.Collections.Generic.IList<SharePointSite>, System.Collections.IList {
