@@ -1,14 +1,8 @@
-using System.Security.Cryptography;
-
 namespace BlobStorage {
 	/// <summary>
-	/// Entropy source of the hash DRBG (HashRandomGenerator): bytes from the system's random generator.
+	/// Entropy source of the hash DRBG (HashRandomGenerator): the RandomSource of the HMAC DRBG under the name
+	/// this code gives it.
 	/// </summary>
-	internal sealed class SecureRandomSource {
-		private readonly RandomNumberGenerator source = RandomNumberGenerator.Create();
-
-		public void NextBytes(byte[] data) {
-			source.GetBytes(data);
-		}
+	internal sealed class SecureRandomSource : RandomSource {
 	}
 }
