@@ -23,6 +23,16 @@ namespace BlobStorage
 			base.IV = iv;
 		}
 
+		public virtual void SetIV(byte[] iv)
+		{
+			base.IV = iv;
+		}
+
+		public virtual byte[] GetIV()
+		{
+			return base.IV;
+		}
+
 		// block size in bits
 		public int P()
 		{

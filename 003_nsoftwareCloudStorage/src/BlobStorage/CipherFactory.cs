@@ -27,6 +27,20 @@ namespace BlobStorage
 			return HashHelper.H(algorithm);
 		}
 
+		// the HMAC of a name (HMACSHA1, HMACSHA256...)
+		public static KeyedHashAlgorithm T(string hmacName)
+		{
+			KeyedHashAlgorithm hmac = HMAC.Create(hmacName);
+			if (hmac == null) throw new CryptographicException("Could not create keyed hash algorithm: \"" + hmacName + "\" not supported.");
+			return hmac;
+		}
+
+		// set the key of an HMAC
+		public static void y(KeyedHashAlgorithm hmac, byte[] key)
+		{
+			hmac.Key = key;
+		}
+
 		// random bytes
 		public static byte[] iP(int length)
 		{

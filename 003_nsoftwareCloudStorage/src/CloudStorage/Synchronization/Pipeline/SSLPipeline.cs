@@ -232,7 +232,7 @@ namespace BlobStorage
 
             SecHandle negotiatedCredHandle = CertLib.AcquireCredentials(enabledProtocols, partyIsClient, verifyPeer, credentialOption, serviceClass, serverName, requestedHostName, certContext, null);
             credentials = new CredentialHandle(negotiatedCredHandle);
-            credentials.Initialize(enabledProtocols, partyIsClient, verifyPeer, credentialOption, serviceClass, serverName, requestedHostName, certContext);
+            credentials.Configure(enabledProtocols, partyIsClient, verifyPeer, credentialOption, serviceClass, serverName, requestedHostName, certContext);
             eventSink.FireSSLStatus(DescribeEnabledProtocols(enabledProtocols));
           }
           catch (NSSystemException e)
@@ -512,10 +512,10 @@ namespace BlobStorage
 
       if (asnExt == null)
       {
-        lmessage = SSLSockFilter.InitalizeSecurityContext(credentials.GetHandle(), targetName, inSecurityContextReqAttrib, ref outSecurityContextSetAttrib, ref timestamp, ref secContext, null, 0, ref outsecbuf);
+        lmessage = SSLSockFilter.InitalizeSecurityContext(credentials.GetCredentials(), targetName, inSecurityContextReqAttrib, ref outSecurityContextSetAttrib, ref timestamp, ref secContext, null, 0, ref outsecbuf);
       } else
       {
-        lmessage = SSLSockFilter.InitalizeSecurityContext(credentials.GetHandle(), targetName, inSecurityContextReqAttrib, ref outSecurityContextSetAttrib, ref timestamp, ref secContext, asnExt, (uint)asnExt.Length, ref outsecbuf);
+        lmessage = SSLSockFilter.InitalizeSecurityContext(credentials.GetCredentials(), targetName, inSecurityContextReqAttrib, ref outSecurityContextSetAttrib, ref timestamp, ref secContext, asnExt, (uint)asnExt.Length, ref outsecbuf);
       }
 
       if (lmessage == 0x00090312 && outsecbuf.cbBuffer != 0 && SSLSockFilter.GetPVBuffer(outsecbuf) != IntPtr.Zero)
@@ -559,7 +559,7 @@ namespace BlobStorage
         reqcontattr |= 2;
       }
 
-      iasc = SSLSockFilter.GetSecurityContext(dataQueue, inbuffers, reqcontattr, credentials.GetHandle(), isServer, dataQueueAvail, decryptedAvail, ref outbuf, ref secContext, ref outattr, ref outtime);
+      iasc = SSLSockFilter.GetSecurityContext(dataQueue, inbuffers, reqcontattr, credentials.GetCredentials(), isServer, dataQueueAvail, decryptedAvail, ref outbuf, ref secContext, ref outattr, ref outtime);
 
       bool hasOutput;
       if (iasc != 0 && iasc != 0x00090312)
@@ -1107,7 +1107,7 @@ namespace BlobStorage
           return;
         }
 
-        int sspiErrorCode = SSLSockFilter.InitalizeSecurityContext(credentials.GetHandle(), targetName, RequestFlags, ref outContextAttrib, ref outExpiry, ref secContext, null, 0, ref messageBuffer);
+        int sspiErrorCode = SSLSockFilter.InitalizeSecurityContext(credentials.GetCredentials(), targetName, RequestFlags, ref outContextAttrib, ref outExpiry, ref secContext, null, 0, ref messageBuffer);
 
         if (sspiErrorCode >= 0)
         {
@@ -1145,7 +1145,7 @@ namespace BlobStorage
     {
       SecBuffer alertBuffer;
       alertBuffer = default(SecBuffer);
-      int status = SSLSockFilter.BuildAlertMessage(ref alertBuffer, credentials.GetHandle(), secContext, RequestFlags, !partyIsClient, isFatal, (uint)alertCode);
+      int status = SSLSockFilter.BuildAlertMessage(ref alertBuffer, credentials.GetCredentials(), secContext, RequestFlags, !partyIsClient, isFatal, (uint)alertCode);
       if (status < 0)
       {
         throw new MailProtocolException(string.Format("Error during build alert message: {0}", NSSystem.FormatMessage(status)));
