@@ -10,13 +10,13 @@ namespace BlobStorage
 	internal sealed class DecryptStream : IStreamAdapter
 	{
 		private IStreamAdapter target;
-		private CryptoStream crypto;
+		private System.Security.Cryptography.CryptoStream crypto;
 		private bool finished = false;
 
 		public DecryptStream(IStreamAdapter target, ICryptoTransform decryptor)
 		{
 			this.target = target;
-			crypto = new CryptoStream(new NonClosingStream(target), decryptor, CryptoStreamMode.Write);
+			crypto = new System.Security.Cryptography.CryptoStream(new NonClosingStream(target), decryptor, CryptoStreamMode.Write);
 		}
 
 		public override bool CanRead { get { return false; } }
