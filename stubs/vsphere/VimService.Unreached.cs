@@ -1,4 +1,5 @@
-// Stand-in for the vSphere vim25 web service proxy (VimService).
+// Stand-in for the vSphere vim25 web service proxy (VimService): the calls that ZenneTo's code makes but that none of
+// its jobs (inventory, datastores, backup, restore, register) reaches on the stand-in host; they throw NotImplementedException.
 using System;
 using System.Web.Services.Protocols;
 
@@ -11,25 +12,17 @@ namespace ZenneTo
         public dynamic BeginCloneVM_Task(params object[] a) { throw new NotImplementedException(); }
         public dynamic EndCloneVM_Task(params object[] a) { throw new NotImplementedException(); }
         public dynamic CloneVM_Task(params object[] a) { throw new NotImplementedException(); }
-        public dynamic RetrieveServiceContent(params object[] a) { throw new NotImplementedException(); }
         public dynamic BeginCopyDatastoreFile_Task(params object[] a) { throw new NotImplementedException(); }
         public dynamic EndCopyDatastoreFile_Task(params object[] a) { throw new NotImplementedException(); }
         public dynamic CopyDatastoreFile_Task(params object[] a) { throw new NotImplementedException(); }
         public dynamic SearchDatastoreSubFolders_Task(params object[] a) { throw new NotImplementedException(); }
-        public dynamic ContinueRetrievePropertiesEx(params object[] a) { throw new NotImplementedException(); }
-        public dynamic CreateContainerView(params object[] a) { throw new NotImplementedException(); }
-        public dynamic RetrievePropertiesEx(params object[] a) { throw new NotImplementedException(); }
         public dynamic AnswerVM(params object[] a) { throw new NotImplementedException(); }
-        public dynamic MakeDirectory(params object[] a) { throw new NotImplementedException(); }
         public dynamic BeginDestroy_Task(params object[] a) { throw new NotImplementedException(); }
         public dynamic EndDestroy_Task(params object[] a) { throw new NotImplementedException(); }
-        public dynamic RefreshStorageInfo(params object[] a) { throw new NotImplementedException(); }
-        public dynamic QueryChangedDiskAreas(params object[] a) { throw new NotImplementedException(); }
         public dynamic BeginPowerOnMultiVM_Task(params object[] a) { throw new NotImplementedException(); }
         public dynamic EndPowerOnMultiVM_Task(params object[] a) { throw new NotImplementedException(); }
         public dynamic BeginPowerOnVM_Task(params object[] a) { throw new NotImplementedException(); }
         public dynamic EndPowerOnVM_Task(params object[] a) { throw new NotImplementedException(); }
-        public dynamic PowerOnVM_Task(params object[] a) { throw new NotImplementedException(); }
         public dynamic ShutdownGuest(params object[] a) { throw new NotImplementedException(); }
         public dynamic BeginPowerOffVM_Task(params object[] a) { throw new NotImplementedException(); }
         public dynamic EndPowerOffVM_Task(params object[] a) { throw new NotImplementedException(); }
@@ -40,10 +33,8 @@ namespace ZenneTo
         public dynamic CreateSnapshotEx_Task(params object[] a) { throw new NotImplementedException(); }
         public dynamic BeginCreateSnapshot_Task(params object[] a) { throw new NotImplementedException(); }
         public dynamic EndCreateSnapshot_Task(params object[] a) { throw new NotImplementedException(); }
-        public dynamic CreateSnapshot_Task(params object[] a) { throw new NotImplementedException(); }
         public dynamic BeginRemoveSnapshot_Task(params object[] a) { throw new NotImplementedException(); }
         public dynamic EndRemoveSnapshot_Task(params object[] a) { throw new NotImplementedException(); }
-        public dynamic RemoveSnapshot_Task(params object[] a) { throw new NotImplementedException(); }
         public dynamic PowerOnMultiVM_Task(params object[] a) { throw new NotImplementedException(); }
         public dynamic CreateVM_Task(params object[] a) { throw new NotImplementedException(); }
         public dynamic BeginCreateVM_Task(params object[] a) { throw new NotImplementedException(); }
@@ -53,18 +44,13 @@ namespace ZenneTo
         public dynamic ReconfigVM_Task(params object[] a) { throw new NotImplementedException(); }
         public dynamic BeginRegisterVM_Task(params object[] a) { throw new NotImplementedException(); }
         public dynamic EndRegisterVM_Task(params object[] a) { throw new NotImplementedException(); }
-        public dynamic RegisterVM_Task(params object[] a) { throw new NotImplementedException(); }
         public dynamic BeginSearchDatastore_Task(params object[] a) { throw new NotImplementedException(); }
         public dynamic EndSearchDatastore_Task(params object[] a) { throw new NotImplementedException(); }
-        public dynamic SearchDatastore_Task(params object[] a) { throw new NotImplementedException(); }
         public dynamic BeginRebootGuest(params object[] a) { throw new NotImplementedException(); }
         public dynamic EndRebootGuest(params object[] a) { throw new NotImplementedException(); }
         public dynamic QueryHostConnectionInfo(params object[] a) { throw new NotImplementedException(); }
-        public dynamic RetrieveProperties(params object[] a) { throw new NotImplementedException(); }
-        public dynamic Logout(params object[] a) { throw new NotImplementedException(); }
         public dynamic CreateFilter(params object[] a) { throw new NotImplementedException(); }
         public dynamic WaitForUpdates(params object[] a) { throw new NotImplementedException(); }
-        public dynamic Login(params object[] a) { throw new NotImplementedException(); }
         public dynamic DestroyPropertyFilter(params object[] a) { throw new NotImplementedException(); }
         public dynamic BeginMoveDatastoreFile_Task(params object[] a) { throw new NotImplementedException(); }
         public dynamic EndMoveDatastoreFile_Task(params object[] a) { throw new NotImplementedException(); }
