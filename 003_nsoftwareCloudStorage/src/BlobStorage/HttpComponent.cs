@@ -70,6 +70,8 @@ namespace BlobStorage
     private long transferLimit = 0;
     private int bufferSize = 64 * 1024;
     private string sslAcceptServerCert = "";
+    // TLS versions the internal provider offers: 192 TLS 1.0, 768 TLS 1.1, 3072 TLS 1.2
+    private int sslEnabledProtocols = 4032;
     private byte[] sslServerCert = null;
 
     private string statusLine = "";
@@ -391,6 +393,11 @@ namespace BlobStorage
       {
         if (entry.IsFlag()) return alwaysFireStartTransfer ? "True" : "False";
         alwaysFireStartTransfer = entry.AsBool();
+      }
+      else if (entry.NameEquals("SSLEnabledProtocols"))
+      {
+        if (entry.IsFlag()) return sslEnabledProtocols.ToString();
+        sslEnabledProtocols = entry.AsInt();
       }
       else if (entry.NameEquals("CloseStreamAfterTransfer"))
       {
@@ -774,6 +781,12 @@ namespace BlobStorage
       Stream net = new NetworkStream(s, true);
       if (!secure) return net;
 
+      if (GetSslProvider() == 2)
+      {
+        FireSSLStatus("Starting TLS handshake with " + uri.Host + " (internal provider).");
+        return new OwnTlsStream(this, net, uri.Host);
+      }
+
       SslStream ssl = new SslStream(net, false, ValidateServerCertificate);
       FireSSLStatus("Starting TLS handshake with " + uri.Host + ".");
       ssl.AuthenticateAsClient(uri.Host, null, SslProtocols.Tls12 | SslProtocols.Tls11 | SslProtocols.Tls, false);
@@ -781,16 +794,124 @@ namespace BlobStorage
       return ssl;
     }
 
+    // Whether a server certificate the platform does not trust is accepted by SSLAcceptServerCert.
+    private bool AcceptsServerCert(byte[] encoded)
+    {
+      if (sslAcceptServerCert.Length == 0) return false;
+      if (sslAcceptServerCert == "*" || sslAcceptServerCert == Convert.ToBase64String(encoded)) return true;
+      return string.Compare(sslAcceptServerCert, new X509Certificate2(encoded).Thumbprint, StringComparison.OrdinalIgnoreCase) == 0;
+    }
+
+    /// <summary>
+    /// The project's own TLS client (TlsConnection) over the socket, as a stream (SSLProvider internal).
+    /// </summary>
+    private sealed class OwnTlsStream : Stream
+    {
+      private readonly HttpComponent owner;
+      private readonly Stream net;
+      private readonly TlsConnection tls = new TlsConnection(true, 0);
+      private readonly Sink sink;
+      private readonly MemoryStream received = new MemoryStream();
+      private bool closed = false;
+
+      private sealed class Sink : IDataSink, ISslEvents
+      {
+        private readonly OwnTlsStream stream;
+        public bool HandshakeEnded;
+
+        public Sink(OwnTlsStream stream) { this.stream = stream; }
+        public override void NE() { HandshakeEnded = true; }
+        public override void NF(MailProtocolException error) { stream.owner.FireError(error.GetErrorCode(), error.Message); }
+        public override void NK(byte[] sent) { }
+        public override void NN(bool closed) { stream.closed = closed; }
+        public override void Ni() { }
+        public override int OE(byte[] data, int offset, int count)
+        {
+          long position = stream.received.Position;
+          stream.received.Seek(0, SeekOrigin.End);
+          stream.received.Write(data, offset, count);
+          stream.received.Position = position;
+          return count;
+        }
+        public override void Ol(byte[] data, int offset, int count, int mode, int total) { stream.net.Write(data, offset, count); }
+        public void FireSSLStatus(string message) { stream.owner.FireSSLStatus(message); }
+        public void FireSSLServerAuthentication(byte[] certEncoded, string certSubject, string certIssuer, string status, bool[] accept)
+        {
+          stream.owner.sslServerCert = certEncoded;
+          if (!accept[0] && stream.owner.AcceptsServerCert(certEncoded)) accept[0] = true;
+          stream.owner.FireSSLServerAuthentication(certEncoded, certSubject, certIssuer, status, accept);
+        }
+      }
+
+      public OwnTlsStream(HttpComponent owner, Stream net, string host)
+      {
+        this.owner = owner;
+        this.net = net;
+        sink = new Sink(this);
+        tls.SetServerName(host);
+        tls.SetProtocolMask(owner.sslEnabledProtocols);
+        tls.SetEventSinks(sink);
+        tls.StartHandshake(sink);
+        byte[] buffer = new byte[16384];
+        while (!sink.HandshakeEnded)
+        {
+          int read = net.Read(buffer, 0, buffer.Length);
+          if (read <= 0) throw new MailProtocolException(270, "The server closed the connection during the TLS handshake.");
+          tls.ProcessIncoming(buffer, 0, read);
+        }
+      }
+
+      public override bool CanRead { get { return true; } }
+      public override bool CanSeek { get { return false; } }
+      public override bool CanWrite { get { return true; } }
+      public override long Length { get { throw new NotSupportedException(); } }
+      public override long Position { get { throw new NotSupportedException(); } set { throw new NotSupportedException(); } }
+      public override void Flush() { net.Flush(); }
+      public override long Seek(long offset, SeekOrigin origin) { throw new NotSupportedException(); }
+      public override void SetLength(long value) { throw new NotSupportedException(); }
+
+      public override void Write(byte[] buffer, int offset, int count)
+      {
+        tls.WriteAppData(buffer, offset, count, 0);
+      }
+
+      public override int Read(byte[] buffer, int offset, int count)
+      {
+        byte[] chunk = new byte[16384];
+        while (received.Position == received.Length && !closed)
+        {
+          int read = net.Read(chunk, 0, chunk.Length);
+          if (read <= 0) break;
+          tls.ProcessIncoming(chunk, 0, read);
+        }
+        int available = received.Read(buffer, offset, count);
+        if (received.Position == received.Length) received.SetLength(0);
+        return available;
+      }
+
+      protected override void Dispose(bool disposing)
+      {
+        if (disposing)
+        {
+          try
+          {
+            tls.CloseConnection();
+          }
+          catch (Exception)
+          {
+          }
+          net.Close();
+        }
+        base.Dispose(disposing);
+      }
+    }
+
     private bool ValidateServerCertificate(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors errors)
     {
       if (certificate == null) return false;
       byte[] encoded = certificate.GetRawCertData();
       sslServerCert = encoded;
-      bool accept = errors == SslPolicyErrors.None;
-      if (!accept && sslAcceptServerCert.Length > 0)
-      {
-        accept = sslAcceptServerCert == "*" || sslAcceptServerCert == Convert.ToBase64String(encoded) || string.Compare(sslAcceptServerCert, certificate.GetCertHashString(), StringComparison.OrdinalIgnoreCase) == 0;
-      }
+      bool accept = errors == SslPolicyErrors.None || AcceptsServerCert(encoded);
       bool[] answer = new bool[] { accept };
       FireSSLServerAuthentication(encoded, certificate.Subject, certificate.Issuer, errors == SslPolicyErrors.None ? "OK" : errors.ToString(), answer);
       return answer[0];

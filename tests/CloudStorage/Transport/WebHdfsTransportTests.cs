@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.Security.Cryptography.X509Certificates;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -107,8 +109,10 @@ namespace BackEnd.Tests.CloudStorage.Transport
 			public void FireProgress(int direction, long bytesTransferred, long totalBytes, int percentDone) { }
 			public void FireStartTransfer(int direction) { if (direction == 1) Starts++; }
 			public void FireTransfer(int direction, long bytesTransferred, int percentDone, byte[] text) { if (direction == 1) Body.Write(text, 0, text.Length); }
-			public void FireSSLStatus(string message) { }
-			public void FireSSLServerAuthentication(byte[] certEncoded, string certSubject, string certIssuer, string status, bool[] accept) { }
+			public readonly List<string> SslStatus = new List<string>();
+			public readonly List<string> ServerAuthentication = new List<string>();
+			public void FireSSLStatus(string message) { SslStatus.Add(message); }
+			public void FireSSLServerAuthentication(byte[] certEncoded, string certSubject, string certIssuer, string status, bool[] accept) { ServerAuthentication.Add(certSubject + " | " + accept[0]); }
 		}
 
 		[Fact]
@@ -146,6 +150,84 @@ namespace BackEnd.Tests.CloudStorage.Transport
 
 				Assert.Equal(600, error.GetErrorCode());
 				Assert.Equal("Server Error [FileNotFoundException]: File /nowhere does not exist.", error.Message);
+			}
+		}
+
+		// https through the project's own TLS client (SSLProvider internal) to `openssl s_server -WWW` on
+		// 127.0.0.1, which answers from files (HTTP/1.0, the body ends with the connection); the server's
+		// self-made certificate is accepted by its thumbprint (SSLAcceptServerCert).
+		[Fact]
+		public void ListStatus_OverHttpsWithTheInternalTlsProvider()
+		{
+			string folder = Path.Combine(Path.GetTempPath(), "webhdfs-tls-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(Path.Combine(folder, "webhdfs", "v1"));
+			File.WriteAllText(Path.Combine(folder, "webhdfs", "v1", "data?op=LISTSTATUS"), "{\"FileStatuses\":{\"FileStatus\":[{\"pathSuffix\":\"b.bin\",\"type\":\"FILE\",\"length\":7}]}}");
+			Process server = null;
+			try
+			{
+				RunOpenssl(folder, "req -x509 -newkey rsa:2048 -nodes -sha256 -days 2 -subj /CN=localhost -keyout key.pem -out cert.pem");
+				TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+				probe.Start();
+				int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+				probe.Stop();
+				ProcessStartInfo start = new ProcessStartInfo("openssl", "s_server -quiet -tls1_2 -WWW -accept 127.0.0.1:" + port + " -cert cert.pem -key key.pem")
+				{ WorkingDirectory = folder, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true, RedirectStandardInput = true };
+				server = Process.Start(start);
+				server.BeginOutputReadLine();
+				server.BeginErrorReadLine();
+				WaitForPort(port);
+
+				Owner owner = new Owner();
+				WebHdfsClient engine = new WebHdfsClient(owner, new object());
+				engine.SetBasePath("https://127.0.0.1:" + port + "/webhdfs/v1");
+				engine.SetSSLProvider(2);
+				engine.SetSslAcceptServerCert(new X509Certificate2(Path.Combine(folder, "cert.pem")).Thumbprint);
+
+				engine.ListStatus("/data");
+
+				Assert.Equal(new[] { "CN=localhost | True" }, owner.ServerAuthentication);
+				Assert.Contains(owner.SslStatus, m => m.StartsWith("Negotiated SSL parameters:"));
+				Assert.Contains("Content-type: text/plain", owner.Headers);
+				Assert.Equal(new[] { "b.bin|0|7" }, owner.Resources);
+			}
+			finally
+			{
+				if (server != null)
+				{
+					try { if (!server.HasExited) server.Kill(); } catch (InvalidOperationException) { }
+					server.WaitForExit(5000);
+					server.Dispose();
+				}
+				try { Directory.Delete(folder, true); } catch (IOException) { }
+			}
+		}
+
+		private static void RunOpenssl(string folder, string arguments)
+		{
+			ProcessStartInfo start = new ProcessStartInfo("openssl", arguments) { WorkingDirectory = folder, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
+			using (Process process = Process.Start(start))
+			{
+				process.StandardError.ReadToEnd();
+				process.WaitForExit();
+				Assert.Equal(0, process.ExitCode);
+			}
+		}
+
+		private static void WaitForPort(int port)
+		{
+			DateTime deadline = DateTime.Now.AddSeconds(10);
+			while (true)
+			{
+				try
+				{
+					using (new TcpClient("127.0.0.1", port)) { }
+					return;
+				}
+				catch (SocketException)
+				{
+					if (DateTime.Now > deadline) throw;
+					Thread.Sleep(100);
+				}
 			}
 		}
 	}

@@ -30,7 +30,7 @@ namespace BlobStorage
 		protected internal LocalAddress pqj = new LocalAddress();
 		protected internal static AnyAddress rsr = new AnyAddress();
 
-		// TLS settings: provider (0 platform, 1 the project's own), start mode (0 automatic, 1 implicit,
+		// TLS settings: provider (0 automatic, 1 platform, 2 internal: the project's own), start mode (0 automatic, 1 implicit,
 		// 2 explicit, 3 none), the local certificate
 		private int sslProvider = 0;
 		private int sslStartMode = 3;
@@ -75,7 +75,7 @@ namespace BlobStorage
 
 		public void SetSSLProvider(int provider)
 		{
-			if (provider < 0 || provider > 1) throw new MailProtocolException(202, "Invalid SSLProvider.");
+			if (provider < 0 || provider > 2) throw new MailProtocolException(202, "Invalid SSLProvider.");
 			sslProvider = provider;
 		}
 
@@ -136,11 +136,11 @@ namespace BlobStorage
 			System.Threading.Thread.Sleep(milliseconds);
 		}
 
-		// load the TLS provider before a server starts: the project's own TLS (1) and the platform's
-		// SslStream (0) need no loading here, so only an unknown provider is refused
+		// load the TLS provider before a server starts: the project's own TLS (2) and the platform's
+		// (0, 1) need no loading here, so only an unknown provider is refused
 		public static void gw(bool stateDirty, int provider)
 		{
-			if (provider < 0 || provider > 1) throw new MailProtocolException(202, "Invalid SSLProvider.");
+			if (provider < 0 || provider > 2) throw new MailProtocolException(202, "Invalid SSLProvider.");
 		}
 
 		// the handshake ended; error is null where it succeeded
