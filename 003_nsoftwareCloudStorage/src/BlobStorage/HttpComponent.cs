@@ -69,6 +69,8 @@ namespace BlobStorage
     private IStreamAdapter uploadStream = null;
     private long transferLimit = 0;
     private int bufferSize = 64 * 1024;
+    private FirewallSettings2 firewall = new FirewallSettings2();
+    private ProxySettings proxy = new ProxySettings();
     private string sslAcceptServerCert = "";
     // TLS versions the internal provider offers: 192 TLS 1.0, 768 TLS 1.1, 3072 TLS 1.2
     private int sslEnabledProtocols = 4032;
@@ -187,6 +189,47 @@ namespace BlobStorage
       password = "";
       authorization = "";
       authScheme = 0;
+    }
+
+    public FirewallSettings2 GetFirewall()
+    {
+      return firewall;
+    }
+
+    public void SetFirewall(FirewallSettings2 value)
+    {
+      firewall = value ?? new FirewallSettings2();
+    }
+
+    public FirewallSettings2 HO()
+    {
+      return GetFirewall();
+    }
+
+    public void Hm(FirewallSettings2 value)
+    {
+      SetFirewall(value);
+    }
+
+    public ProxySettings GetProxy()
+    {
+      return proxy;
+    }
+
+    public void SetProxySettings(ProxySettings value)
+    {
+      proxy = value ?? new ProxySettings();
+    }
+
+    public ProxySettings BG()
+    {
+      return GetProxy();
+    }
+
+    // Whether plain HTTP requests go to the proxy with the absolute URL (not tunnelled).
+    private bool ForwardsThroughProxy(bool secure)
+    {
+      return proxy.GetServer().Length > 0 && !secure && proxy.GetSSL() != 3;
     }
 
     public int GetFollowRedirects()
@@ -674,7 +717,9 @@ namespace BlobStorage
         try
         {
           StringBuilder head = new StringBuilder();
-          head.Append(method).Append(' ').Append(uri.PathAndQuery).Append(" HTTP/1.1\r\n");
+          head.Append(method).Append(' ').Append(ForwardsThroughProxy(secure) ? uri.AbsoluteUri : uri.PathAndQuery).Append(" HTTP/1.1\r\n");
+          if (ForwardsThroughProxy(secure) && proxy.GetAuthScheme() == 0 && proxy.GetUser().Length > 0)
+            head.Append("Proxy-Authorization: Basic ").Append(Convert.ToBase64String(Encoding.UTF8.GetBytes(proxy.GetUser() + ":" + proxy.GetPassword()))).Append("\r\n");
           head.Append("Host: ").Append(uri.IsDefaultPort ? uri.Host : uri.Host + ":" + uri.Port).Append("\r\n");
           head.Append("Accept-Encoding: identity\r\n");
           head.Append("User-Agent: nsoftware.CloudStorage\r\n");
@@ -747,10 +792,14 @@ namespace BlobStorage
     private Stream OpenConnection(Uri uri, bool secure)
     {
       Socket s = null;
+      bool viaProxy = proxy.GetServer().Length > 0;
+      bool viaFirewall = !viaProxy && firewall.GetFirewallType() != 0 && firewall.GetHost().Length > 0;
+      string connectHost = viaProxy ? proxy.GetServer() : viaFirewall ? firewall.GetHost() : uri.DnsSafeHost;
+      int connectPort = viaProxy ? proxy.GetPort() : viaFirewall ? firewall.GetPort() : uri.Port;
       try
       {
-        System.Net.IPAddress[] addresses = System.Net.Dns.GetHostAddresses(uri.DnsSafeHost);
-        if (addresses.Length == 0) throw new MailProtocolException(11001, "Host not found: " + uri.Host);
+        System.Net.IPAddress[] addresses = System.Net.Dns.GetHostAddresses(connectHost);
+        if (addresses.Length == 0) throw new MailProtocolException(11001, "Host not found: " + connectHost);
         System.Net.IPAddress address = addresses[0];
         s = new Socket(address.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
         if (Timeout > 0)
@@ -761,24 +810,38 @@ namespace BlobStorage
         string localHost = GetLocalHost();
         if (localHost.Length > 0 || LocalPort > 0) s.Bind(new System.Net.IPEndPoint(localHost.Length > 0 ? System.Net.IPAddress.Parse(localHost) : (address.AddressFamily == AddressFamily.InterNetworkV6 ? System.Net.IPAddress.IPv6Any : System.Net.IPAddress.Any), LocalPort));
         socket = s;
-        IAsyncResult pending = s.BeginConnect(address, uri.Port, null, null);
+        IAsyncResult pending = s.BeginConnect(address, connectPort, null, null);
         if (!pending.AsyncWaitHandle.WaitOne(Timeout > 0 ? Timeout * 1000 : -1))
         {
           s.Close();
           throw new MailProtocolException(301, "Timeout.");
         }
         s.EndConnect(pending);
-        FireLog(2, "Connected to " + address + ":" + uri.Port + ".", "Info");
+        FireLog(2, "Connected to " + address + ":" + connectPort + ".", "Info");
         FireProxyResponse("Connected", 0, "OK", "");
       }
       catch (SocketException e)
       {
         if (s != null) s.Close();
         if (cancelled) throw new MailProtocolException(301, "Interrupted.");
-        throw new MailProtocolException((int)e.SocketErrorCode, "Could not connect to " + uri.Host + ":" + uri.Port + ": " + e.Message);
+        throw new MailProtocolException((int)e.SocketErrorCode, "Could not connect to " + connectHost + ":" + connectPort + ": " + e.Message);
       }
 
       Stream net = new NetworkStream(s, true);
+      try
+      {
+        if (viaFirewall) NegotiateFirewall(net, uri.DnsSafeHost, uri.Port);
+        else if (viaProxy && (secure || proxy.GetSSL() == 3))
+        {
+          string credentials = proxy.GetAuthScheme() == 0 && proxy.GetUser().Length > 0 ? proxy.GetUser() + ":" + proxy.GetPassword() : "";
+          OpenTunnel(net, uri.DnsSafeHost, uri.Port, credentials);
+        }
+      }
+      catch (Exception)
+      {
+        net.Close();
+        throw;
+      }
       if (!secure) return net;
 
       if (GetSslProvider() == 2)
@@ -792,6 +855,110 @@ namespace BlobStorage
       ssl.AuthenticateAsClient(uri.Host, null, SslProtocols.Tls12 | SslProtocols.Tls11 | SslProtocols.Tls, false);
       FireSSLStatus("TLS handshake done: " + ssl.SslProtocol + ", " + ssl.CipherAlgorithm + ".");
       return ssl;
+    }
+
+    // Asks an HTTP proxy or tunnel firewall for a tunnel to host:port (CONNECT).
+    private void OpenTunnel(Stream net, string host, int port, string credentials)
+    {
+      StringBuilder request = new StringBuilder();
+      request.Append("CONNECT ").Append(host).Append(':').Append(port).Append(" HTTP/1.1\r\nHost: ").Append(host).Append(':').Append(port).Append("\r\n");
+      if (credentials.Length > 0) request.Append("Proxy-Authorization: Basic ").Append(Convert.ToBase64String(Encoding.UTF8.GetBytes(credentials))).Append("\r\n");
+      request.Append("\r\n");
+      byte[] bytes = Encoding.ASCII.GetBytes(request.ToString());
+      net.Write(bytes, 0, bytes.Length);
+      string status = ReadLine(net);
+      if (status == null) throw new MailProtocolException(273, "The proxy closed the connection.");
+      string[] parts = status.Split(' ');
+      string line;
+      while ((line = ReadLine(net)) != null && line.Length > 0)
+      {
+      }
+      if (parts.Length < 2 || parts[1] != "200") throw new MailProtocolException(273, "The proxy refused the tunnel: " + status);
+    }
+
+    // Connects through the firewall to host:port (tunnel, SOCKS4, SOCKS4A, SOCKS5).
+    private void NegotiateFirewall(Stream net, string host, int port)
+    {
+      int type = firewall.GetFirewallType();
+      if (type == 1)
+      {
+        OpenTunnel(net, host, port, firewall.GetUser().Length > 0 ? firewall.GetUser() + ":" + firewall.GetPassword() : "");
+        return;
+      }
+      if (type == 2 || type == 10)
+      {
+        MemoryStream request = new MemoryStream();
+        request.WriteByte(4);
+        request.WriteByte(1);
+        request.WriteByte((byte)(port >> 8));
+        request.WriteByte((byte)port);
+        byte[] address = new byte[] { 0, 0, 0, 1 };
+        if (type == 2)
+        {
+          System.Net.IPAddress ipv4 = Array.Find(System.Net.Dns.GetHostAddresses(host), a => a.AddressFamily == AddressFamily.InterNetwork);
+          if (ipv4 == null) throw new MailProtocolException(274, "SOCKS4 needs an IPv4 address for " + host + ".");
+          address = ipv4.GetAddressBytes();
+        }
+        request.Write(address, 0, 4);
+        byte[] user = Encoding.ASCII.GetBytes(firewall.GetUser());
+        request.Write(user, 0, user.Length);
+        request.WriteByte(0);
+        if (type == 10)
+        {
+          byte[] name = Encoding.ASCII.GetBytes(host);
+          request.Write(name, 0, name.Length);
+          request.WriteByte(0);
+        }
+        net.Write(request.ToArray(), 0, (int)request.Length);
+        byte[] reply = ReadExactly(net, 8);
+        if (reply[1] != 90) throw new MailProtocolException(274, "The SOCKS4 firewall refused the connection (code " + reply[1] + ").");
+        return;
+      }
+      // SOCKS5
+      bool login = firewall.GetUser().Length > 0;
+      net.Write(login ? new byte[] { 5, 2, 0, 2 } : new byte[] { 5, 1, 0 }, 0, login ? 4 : 3);
+      byte[] choice = ReadExactly(net, 2);
+      if (choice[1] == 2)
+      {
+        byte[] user = Encoding.UTF8.GetBytes(firewall.GetUser());
+        byte[] password = Encoding.UTF8.GetBytes(firewall.GetPassword());
+        MemoryStream auth = new MemoryStream();
+        auth.WriteByte(1);
+        auth.WriteByte((byte)user.Length);
+        auth.Write(user, 0, user.Length);
+        auth.WriteByte((byte)password.Length);
+        auth.Write(password, 0, password.Length);
+        net.Write(auth.ToArray(), 0, (int)auth.Length);
+        if (ReadExactly(net, 2)[1] != 0) throw new MailProtocolException(274, "The SOCKS5 firewall refused the user name and password.");
+      }
+      else if (choice[1] != 0)
+      {
+        throw new MailProtocolException(274, "The SOCKS5 firewall accepts none of the offered authentication methods.");
+      }
+      byte[] hostBytes = Encoding.ASCII.GetBytes(host);
+      MemoryStream connect = new MemoryStream();
+      connect.Write(new byte[] { 5, 1, 0, 3, (byte)hostBytes.Length }, 0, 5);
+      connect.Write(hostBytes, 0, hostBytes.Length);
+      connect.WriteByte((byte)(port >> 8));
+      connect.WriteByte((byte)port);
+      net.Write(connect.ToArray(), 0, (int)connect.Length);
+      byte[] head = ReadExactly(net, 4);
+      if (head[1] != 0) throw new MailProtocolException(274, "The SOCKS5 firewall refused the connection (code " + head[1] + ").");
+      int addressLength = head[3] == 1 ? 4 : head[3] == 4 ? 16 : ReadExactly(net, 1)[0];
+      ReadExactly(net, addressLength + 2);
+    }
+
+    private static byte[] ReadExactly(Stream net, int count)
+    {
+      byte[] data = new byte[count];
+      int done = 0;
+      while (done < count)
+      {
+        int read = net.Read(data, done, count - done);
+        if (read <= 0) throw new MailProtocolException(274, "The firewall closed the connection.");
+        done += read;
+      }
+      return data;
     }
 
     // Whether a server certificate the platform does not trust is accepted by SSLAcceptServerCert.
