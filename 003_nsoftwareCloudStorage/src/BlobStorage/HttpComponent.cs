@@ -53,6 +53,7 @@ namespace BlobStorage
     private string customMethod = "";
     private string contentType = "";
     private string otherHeaders = "";
+    private string range = "";
     private string userName = "";
     private string password = "";
     private string authorization = "";
@@ -71,7 +72,7 @@ namespace BlobStorage
     private int bufferSize = 64 * 1024;
     private FirewallSettings2 firewall = new FirewallSettings2();
     private ProxySettings proxy = new ProxySettings();
-    private string sslAcceptServerCert = "";
+    private CertificateHandle sslAcceptServerCert = null;
     // TLS versions the internal provider offers: 192 TLS 1.0, 768 TLS 1.1, 3072 TLS 1.2
     private int sslEnabledProtocols = 4032;
     private byte[] sslServerCert = null;
@@ -139,6 +140,17 @@ namespace BlobStorage
     public void SetOtherHeaders(string value)
     {
       otherHeaders = value ?? "";
+    }
+
+    // The byte range asked for ("bytes=0-99"); empty for the whole body.
+    public string GetRange()
+    {
+      return range;
+    }
+
+    public void SetRange(string value)
+    {
+      range = value ?? "";
     }
 
     public void SetPostData(byte[] data)
@@ -242,20 +254,57 @@ namespace BlobStorage
       followRedirects = value;
     }
 
-    // Encoded certificate (or "*") of a server accepted even when the platform does not trust it.
-    public string GetSslAcceptServerCert()
+    // The server certificate accepted even when the platform does not trust it.
+    public CertificateHandle GetSSLAcceptServerCert()
     {
       return sslAcceptServerCert;
     }
 
-    public void SetSslAcceptServerCert(string value)
+    public void SetSSLAcceptServerCert(CertificateHandle value)
     {
-      sslAcceptServerCert = value ?? "";
+      sslAcceptServerCert = value;
     }
 
-    public byte[] GetSslServerCert()
+    public CertificateHandle GetSslAcceptServerCert()
     {
-      return sslServerCert;
+      return GetSSLAcceptServerCert();
+    }
+
+    public void SetSslAcceptServerCert(CertificateHandle value)
+    {
+      SetSSLAcceptServerCert(value);
+    }
+
+    // The certificate the server presented on the last connection (null before any).
+    public CertificateHandle GetSSLServerCert()
+    {
+      return sslServerCert == null ? null : new CertificateHandle(new X509Certificate2(sslServerCert).RawData);
+    }
+
+    public CertificateHandle GetSslServerCert()
+    {
+      return GetSSLServerCert();
+    }
+
+    // The client certificate and the TLS provider (0 automatic, 1 platform, 2 internal).
+    public CertificateHandle GetSSLCert()
+    {
+      return aB();
+    }
+
+    public CertificateHandle GetSslCert()
+    {
+      return aB();
+    }
+
+    public void SetSslCert(CertificateHandle certificate)
+    {
+      al(certificate);
+    }
+
+    public int GetSSLProvider()
+    {
+      return GetSslProvider();
     }
 
     // The received body goes to this file (empty: to memory).
@@ -723,6 +772,7 @@ namespace BlobStorage
           head.Append("Host: ").Append(uri.IsDefaultPort ? uri.Host : uri.Host + ":" + uri.Port).Append("\r\n");
           head.Append("Accept-Encoding: identity\r\n");
           head.Append("User-Agent: nsoftware.CloudStorage\r\n");
+          if (range.Length > 0) head.Append("Range: ").Append(range.StartsWith("bytes=") ? range : "bytes=" + range).Append("\r\n");
           string auth = BuildAuthorization();
           if (auth.Length > 0) head.Append("Authorization: ").Append(auth).Append("\r\n");
           if (sendBody && contentType.Length > 0) head.Append("Content-Type: ").Append(contentType).Append("\r\n");
@@ -964,9 +1014,12 @@ namespace BlobStorage
     // Whether a server certificate the platform does not trust is accepted by SSLAcceptServerCert.
     private bool AcceptsServerCert(byte[] encoded)
     {
-      if (sslAcceptServerCert.Length == 0) return false;
-      if (sslAcceptServerCert == "*" || sslAcceptServerCert == Convert.ToBase64String(encoded)) return true;
-      return string.Compare(sslAcceptServerCert, new X509Certificate2(encoded).Thumbprint, StringComparison.OrdinalIgnoreCase) == 0;
+      if (sslAcceptServerCert == null) return false;
+      byte[] presented = new X509Certificate2(encoded).RawData;
+      byte[] accepted = sslAcceptServerCert.aS();
+      if (presented.Length != accepted.Length) return false;
+      for (int i = 0; i < presented.Length; i++) if (presented[i] != accepted[i]) return false;
+      return true;
     }
 
     /// <summary>

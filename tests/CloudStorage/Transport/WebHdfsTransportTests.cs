@@ -155,7 +155,7 @@ namespace BackEnd.Tests.CloudStorage.Transport
 
 		// https through the project's own TLS client (SSLProvider internal) to `openssl s_server -WWW` on
 		// 127.0.0.1, which answers from files (HTTP/1.0, the body ends with the connection); the server's
-		// self-made certificate is accepted by its thumbprint (SSLAcceptServerCert).
+		// self-made certificate is accepted as SSLAcceptServerCert.
 		[Fact]
 		public void ListStatus_OverHttpsWithTheInternalTlsProvider()
 		{
@@ -181,7 +181,7 @@ namespace BackEnd.Tests.CloudStorage.Transport
 				WebHdfsClient engine = new WebHdfsClient(owner, new object());
 				engine.SetBasePath("https://127.0.0.1:" + port + "/webhdfs/v1");
 				engine.SetSSLProvider(2);
-				engine.SetSslAcceptServerCert(new X509Certificate2(Path.Combine(folder, "cert.pem")).Thumbprint);
+				engine.SetSSLAcceptServerCert(new CertificateHandle(new X509Certificate2(Path.Combine(folder, "cert.pem")).RawData));
 
 				engine.ListStatus("/data");
 
