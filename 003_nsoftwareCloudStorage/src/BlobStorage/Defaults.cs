@@ -1,0 +1,76 @@
+using System;
+using System.Threading.Tasks;
+
+namespace BlobStorage
+{
+	/// <summary>
+	/// Root of the async components (ExpectClient and the transport above it, CertStoreManager,
+	/// RequestSigner, TextProcessor): their lock, the error an event left pending, the GUI hooks and the
+	/// option handling their subclasses extend.
+	/// </summary>
+	internal abstract class Defaults
+	{
+		// the lock of the component
+		protected internal object t;
+
+		// the error left pending for the caller (V sets it, i throws it)
+		protected internal MailException bck = null;
+
+		// whether the component is disposed
+		protected internal bool bco = false;
+
+		protected Defaults(object syncRoot)
+		{
+			t = syncRoot ?? new object();
+		}
+
+		// leave an error pending (the first one is kept)
+		public void V(MailException error)
+		{
+			lock (t)
+			{
+				if (bck == null) bck = error;
+			}
+		}
+
+		// throw the pending error, if any
+		public void i()
+		{
+			MailException error;
+			lock (t)
+			{
+				error = bck;
+				bck = null;
+			}
+			if (error != null) throw error;
+		}
+
+		public virtual void FireError(int errorCode, string description)
+		{
+		}
+
+		// the options of this level; the ones not known here are refused
+		protected internal virtual Task<string> HandleOptionAsync(ConfigEntry2 option)
+		{
+			throw new MailException(202, "Unknown config property name \"" + option.Key() + "\".");
+		}
+
+		public virtual Task WaitForIdleAsync()
+		{
+			return Task.Delay(1);
+		}
+
+		public virtual void OnGuiChanged(bool value)
+		{
+		}
+
+		public virtual void SetGuiAvailable(bool value)
+		{
+		}
+
+		public virtual bool IsGuiAvailable()
+		{
+			return false;
+		}
+	}
+}

@@ -1,0 +1,17 @@
+using System;
+using System.Threading.Tasks;
+
+namespace BlobStorage
+{
+	/// <summary>
+	/// Task helpers of the async transport.
+	/// </summary>
+	internal static class TaskHelper
+	{
+		// run a task without waiting for it; its failure is observed, not thrown
+		public static void a(Task task)
+		{
+			task.ContinueWith(done => { Exception ignored = done.Exception; }, TaskContinuationOptions.OnlyOnFaulted);
+		}
+	}
+}
