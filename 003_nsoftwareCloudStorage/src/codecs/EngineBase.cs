@@ -1,0 +1,1033 @@
+using System;
+using System.IO;
+using System.Text;
+using System.Xml;
+
+namespace BlobStorage {
+	// The S3 REST engine the S3-style components' engines derive from: bucket, object, multipart, version,
+	// ACL and presigned-link requests, signed with AWS Signature Version 4 and sent through
+	// the HTTP transport (TransferEngine2/HttpComponent). Results come back in the bucket, object, part and
+	// metadata lists and through the list events. The components call it by the short names at the end.
+	internal abstract class EngineBase<TBucket, TObject, TPart> : TransferEngine2
+		where TBucket : CredentialArgs
+		where TObject : TransferArgs
+		where TPart : ObjectArgs {
+		protected internal TextBuffer Bucket = new TextBuffer();
+		private int serviceProvider;
+		private string accessKey = "";
+		private string secretKey = "";
+		private string region = "";
+		private string customUrl = "";
+		private string accessToken = "";
+		private string projectId = "";
+		private int accessPolicy = 0;
+		private string contentDisposition = "";
+		private string contentType = "";
+		private byte[] objectData = new byte[0];
+		private string objectDelimiter = "";
+		private string objectMarker = "";
+		private string objectPrefix = "";
+		private string otherHeaders = "";
+		private string partMarker = "";
+		private string versionId = "";
+		private string versionMarker = "";
+		private bool versioningEnabled = false;
+		private bool useSsl = true;
+		private bool useVirtualHosting = true;
+		private ObjectList2 metadata = new ObjectList2();
+		private ObjectList2 queryParams = new ObjectList2();
+		private IBucketListEvents listEvents = null;
+
+		protected EngineBase(object o, object o2, int provider) : base(o, o2) {
+			serviceProvider = provider;
+			if(o is IBucketListEvents) listEvents = (IBucketListEvents)o;
+		}
+
+		protected internal abstract TBucket CreateBucketInfo();
+
+		protected internal abstract TObject CreateObjectInfo();
+
+		protected internal abstract TPart CreatePartInfo();
+
+		protected internal abstract ObjectList2 GetFolderList();
+
+		protected internal abstract ObjectList2 GetObjectList();
+
+		protected internal abstract ObjectList2 GetPartList();
+
+		/******* Events (the engines relay them to their component) *******/
+
+		public virtual void FireBucketEntry(string bucketName, string creationDate, string ownerId, string ownerName) {
+			if(listEvents != null) listEvents.FireBucketList(bucketName, creationDate, ownerId, ownerName);
+		}
+
+		public virtual void FireFragmentComplete(int fragmentNumber, int fragmentCount, bool[] interrupt) {
+		}
+
+		public virtual void FireMetadataEntry(string name, string value) {
+			if(listEvents != null) listEvents.FireMetadataList(name, value);
+		}
+
+		public virtual void FireObjectEntry(string bucketName, string objectName, string lastModified, long size, string eTag, string ownerId, string ownerName, string uploadId, string versionId, bool latestVersion, bool deleted) {
+			if(listEvents != null) listEvents.FireObjectList(bucketName, objectName, lastModified, size, eTag, ownerId, ownerName, uploadId, versionId, latestVersion, deleted);
+		}
+
+		public virtual void FirePartEntry(int partNumber, string objectName, string lastModified, long size, string eTag, string ownerId, string ownerName) {
+		}
+
+		public virtual void FirePrefixEntry(string bucketName, string prefix) {
+			if(listEvents != null) listEvents.FirePrefixList(bucketName, prefix);
+		}
+
+		/******* Settings *******/
+
+		public virtual void SetAccessToken(string str) {
+			accessToken = str ?? "";
+		}
+
+		public virtual string GetAccessToken() {
+			return accessToken;
+		}
+
+		public string GetProjectId() {
+			return projectId;
+		}
+
+		public void SetProjectId(string str) {
+			projectId = str ?? "";
+		}
+
+		public int GetServiceProvider() {
+			return serviceProvider;
+		}
+
+		public void SetServiceProvider(int num) {
+			if(num < 0 || (num > 12 && num != 255)) throw new MailProtocolException(202, "Invalid service provider.");
+			serviceProvider = num;
+		}
+
+		protected internal override string HandleProperty(ConfigEntry name) {
+			return GetConfigValue(name);
+		}
+
+		protected internal virtual string GetConfigValue(ConfigEntry name) {
+			if(name.NameEquals("URL")) {
+				if(name.IsFlag()) return customUrl;
+				customUrl = name.GetValue().TrimEnd('/');
+			}
+			else {
+				return base.HandleProperty(name);
+			}
+			return "";
+		}
+
+		public override void Reset() {
+			base.Reset();
+			Bucket.o();
+			accessKey = ""; secretKey = ""; region = "us-east-1"; customUrl = "";
+			accessPolicy = 0; contentDisposition = ""; contentType = ""; objectData = new byte[0];
+			objectDelimiter = ""; objectMarker = ""; objectPrefix = ""; otherHeaders = ""; partMarker = "";
+			versionId = ""; versionMarker = ""; versioningEnabled = false; useSsl = true; useVirtualHosting = true;
+			metadata.Clear(); queryParams.Clear();
+			GetFolderList().Clear(); GetObjectList().Clear(); GetPartList().Clear();
+		}
+
+		/******* Requests *******/
+
+		// Clears the query parameters and headers of the previous request.
+		protected internal void PrepareRequest() {
+			ExtraHeaders.Clear();
+			RequestHeaders.Clear();
+		}
+
+		// The service's host for the provider and region (the URL config setting overrides it).
+		protected internal string GetServiceHost() {
+			string r = region.Length > 0 ? region : "us-east-1";
+			switch(serviceProvider) {
+				case 0: return r == "us-east-1" ? "s3.amazonaws.com" : "s3." + r + ".amazonaws.com";
+				case 1: return r + ".digitaloceanspaces.com";
+				case 2: return "storage.googleapis.com";
+				case 3: return "s3." + r + ".wasabisys.com";
+				case 4: return "s3." + r + ".backblazeb2.com";
+				case 5: return "obs." + r + ".myhuaweicloud.com";
+				case 6: return "oss-" + r + ".aliyuncs.com";
+				case 7: return "s3." + r + ".cloud-object-storage.appdomain.cloud";
+				case 8: return projectId + ".compat.objectstorage." + r + ".oraclecloud.com";
+				case 9: return r + ".linodeobjects.com";
+				case 10: return projectId + ".r2.cloudflarestorage.com";
+				case 11: return "s3." + r + ".lyvecloud.seagate.com";
+				case 12: return "s3-standard.oortech.com";
+				default:
+					throw new MailProtocolException(202, "The URL config setting must be set for a custom service provider.");
+			}
+		}
+
+		// Writes the request URL (without its query) for the bucket and object into result.
+		protected internal void BuildRequestUrl(string bucket, string objectName, TextBuffer result) {
+			string scheme = useSsl ? "https://" : "http://";
+			string host;
+			if(customUrl.Length > 0) {
+				int sep = customUrl.IndexOf("://");
+				if(sep > 0) {
+					scheme = customUrl.Substring(0, sep + 3);
+					host = customUrl.Substring(sep + 3);
+				}
+				else host = customUrl;
+			}
+			else host = GetServiceHost();
+			StringBuilder url = new StringBuilder(scheme);
+			bucket = bucket ?? "";
+			if(bucket.Length > 0 && useVirtualHosting) {
+				url.Append(bucket).Append('.').Append(host).Append('/');
+			}
+			else {
+				url.Append(host).Append('/');
+				if(bucket.Length > 0) url.Append(EncodePath(bucket)).Append('/');
+			}
+			if(!string.IsNullOrEmpty(objectName)) url.Append(EncodePath(objectName));
+			result.k(url.ToString());
+		}
+
+		private static string EncodePath(string path) {
+			string[] segments = path.Split('/');
+			for(int i = 0; i < segments.Length; i++) segments[i] = Uri.EscapeDataString(segments[i]);
+			return string.Join("/", segments);
+		}
+
+		// Percent-encodes all but the unreserved characters (A-Z a-z 0-9 - _ . ~), as SigV4 wants.
+		private static string EncodeQuery(string value) {
+			StringBuilder sb = new StringBuilder();
+			foreach(byte b in Encoding.UTF8.GetBytes(value ?? "")) {
+				char ch = (char)b;
+				if((ch >= 'A' && ch <= 'Z') || (ch >= 'a' && ch <= 'z') || (ch >= '0' && ch <= '9') || ch == '-' || ch == '_' || ch == '.' || ch == '~') sb.Append(ch);
+				else sb.Append('%').Append(b.ToString("X2"));
+			}
+			return sb.ToString();
+		}
+
+		// The query parameters (the engine's and the caller's) as signer pairs.
+		private ObjectList BuildQuery() {
+			ObjectList query = new ObjectList();
+			for(int i = 0; i < ExtraHeaders.Count; i++) AddPair(query, ((TextPair)ExtraHeaders[i]).GetName(), ((TextPair)ExtraHeaders[i]).GetValue());
+			for(int i = 0; i < queryParams.Count; i++) AddPair(query, ((TextPair)queryParams[i]).GetName(), ((TextPair)queryParams[i]).GetValue());
+			return query;
+		}
+
+		private static void AddPair(ObjectList list, string name, string value) {
+			ErrorBase pair = new ErrorBase();
+			pair.I(name);
+			pair.V(value ?? "");
+			list.Add(pair);
+		}
+
+		private static string JoinQuery(ObjectList query) {
+			StringBuilder sb = new StringBuilder();
+			for(int i = 0; i < query.Count; i++) {
+				ErrorBase pair = (ErrorBase)query[i];
+				sb.Append(i == 0 ? '?' : '&').Append(EncodeQuery(pair.P())).Append('=').Append(EncodeQuery(pair.r()));
+			}
+			return sb.ToString();
+		}
+
+		private static string Hex(byte[] data) {
+			StringBuilder sb = new StringBuilder();
+			foreach(byte b in data) sb.Append(b.ToString("x2"));
+			return sb.ToString();
+		}
+
+		private static string Sha256Hex(byte[] data) {
+			using(System.Security.Cryptography.SHA256 sha = System.Security.Cryptography.SHA256.Create()) return Hex(sha.ComputeHash(data));
+		}
+
+		private static byte[] HmacSha256(byte[] key, string data) {
+			using(System.Security.Cryptography.HMACSHA256 hmac = new System.Security.Cryptography.HMACSHA256(key)) return hmac.ComputeHash(Encoding.UTF8.GetBytes(data));
+		}
+
+		private static int ComparePairs(object x, object y) {
+			int cmp = string.CompareOrdinal(((ErrorBase)x).P(), ((ErrorBase)y).P());
+			return cmp != 0 ? cmp : string.CompareOrdinal(((ErrorBase)x).r(), ((ErrorBase)y).r());
+		}
+
+		// Signs the request with AWS Signature Version 4. Headers (lower-case names) get x-amz-date and host
+		// (host is removed again, the transport sends it) and the value of the Authorization header is returned;
+		// with presign the X-Amz-* parameters and the signature go into the query instead and "" is returned.
+		protected internal string SignRequest(bool presign, string method, string url, ObjectList query, ObjectList headers, string payloadHash, int expires, DateTime now) {
+			if(accessKey.Length == 0) throw new MailProtocolException(603, "AccessKey must be specified.");
+			if(secretKey.Length == 0) throw new MailProtocolException(603, "SecretKey must be specified.");
+			if(presign && (expires < 1 || expires > 604800)) throw new MailProtocolException(202, "Expires must be a value between 1 and 604800 (inclusive).");
+			Uri uri = new Uri(url);
+			string host = uri.IsDefaultPort ? uri.Host : uri.Host + ":" + uri.Port;
+			string amzDate = now.ToString("yyyyMMddTHHmmssZ", System.Globalization.CultureInfo.InvariantCulture);
+			string scope = amzDate.Substring(0, 8) + "/" + (region.Length > 0 ? region : "us-east-1") + "/s3/aws4_request";
+			if(presign) {
+				AddPair(query, "X-Amz-Algorithm", "AWS4-HMAC-SHA256");
+				AddPair(query, "X-Amz-Credential", accessKey + "/" + scope);
+				AddPair(query, "X-Amz-Date", amzDate);
+				AddPair(query, "X-Amz-Expires", expires.ToString());
+				AddPair(query, "X-Amz-SignedHeaders", "host");
+			}
+			else {
+				AddPair(headers, "x-amz-date", amzDate);
+			}
+			ObjectList signed = new ObjectList();
+			signed.AddRange(headers);
+			if(!presign) AddPair(signed, "host", host);
+			else {
+				signed.Clear();
+				AddPair(signed, "host", host);
+			}
+			object[] sortedHeaders = signed.ToArray();
+			Array.Sort(sortedHeaders, ComparePairs);
+			ObjectList encodedQuery = new ObjectList();
+			for(int i = 0; i < query.Count; i++) AddPair(encodedQuery, EncodeQuery(((ErrorBase)query[i]).P()), EncodeQuery(((ErrorBase)query[i]).r()));
+			object[] sortedQuery = encodedQuery.ToArray();
+			Array.Sort(sortedQuery, ComparePairs);
+
+			StringBuilder canonical = new StringBuilder();
+			canonical.Append(method).Append('\n').Append(uri.AbsolutePath).Append('\n');
+			for(int i = 0; i < sortedQuery.Length; i++) {
+				if(i > 0) canonical.Append('&');
+				canonical.Append(((ErrorBase)sortedQuery[i]).P()).Append('=').Append(((ErrorBase)sortedQuery[i]).r());
+			}
+			canonical.Append('\n');
+			StringBuilder signedNames = new StringBuilder();
+			for(int i = 0; i < sortedHeaders.Length; i++) {
+				ErrorBase header = (ErrorBase)sortedHeaders[i];
+				canonical.Append(header.P()).Append(':').Append(header.r().Trim()).Append('\n');
+				if(i > 0) signedNames.Append(';');
+				signedNames.Append(header.P());
+			}
+			canonical.Append('\n').Append(signedNames).Append('\n').Append(payloadHash);
+
+			string stringToSign = "AWS4-HMAC-SHA256\n" + amzDate + "\n" + scope + "\n" + Sha256Hex(Encoding.UTF8.GetBytes(canonical.ToString()));
+			byte[] key = HmacSha256(Encoding.UTF8.GetBytes("AWS4" + secretKey), amzDate.Substring(0, 8));
+			key = HmacSha256(key, region.Length > 0 ? region : "us-east-1");
+			key = HmacSha256(key, "s3");
+			key = HmacSha256(key, "aws4_request");
+			string signature = Hex(HmacSha256(key, stringToSign));
+			if(presign) {
+				AddPair(query, "X-Amz-Signature", signature);
+				return "";
+			}
+			return "AWS4-HMAC-SHA256 Credential=" + accessKey + "/" + scope + ",SignedHeaders=" + signedNames + ",Signature=" + signature;
+		}
+
+		// Signs and sends the request for the URL (without query) with the action and body; the response is
+		// read into the transport's buffers; an error reply ends in the engine's error (OnResponseError).
+		protected internal override void SendRequestRaw(string url, int action, byte[] data, int length, bool parseResponse) {
+			if(data == null) data = new byte[0];
+			if(length >= 0 && length < data.Length) {
+				byte[] cut = new byte[length];
+				Array.Copy(data, cut, length);
+				data = cut;
+			}
+			string method;
+			if(action == (int)HTTPActions.atGet) method = "GET";
+			else if(action == (int)HTTPActions.atPost) method = "POST";
+			else if(action == (int)HTTPActions.atHead) method = "HEAD";
+			else if(action == (int)HTTPActions.atPut) method = "PUT";
+			else if(action == (int)HTTPActions.atDelete) method = "DELETE";
+			else if(action == (int)HTTPActions.atPatch) method = "PATCH";
+			else method = "MOVE";
+
+			ObjectList query = BuildQuery();
+			ObjectList headers = new ObjectList();
+			string payloadHash = Sha256Hex(data);
+			AddPair(headers, "x-amz-content-sha256", payloadHash);
+			for(int i = 0; i < RequestHeaders.Count; i++) {
+				TextPair header = (TextPair)RequestHeaders[i];
+				AddPair(headers, header.GetName().ToLowerInvariant(), header.GetValue());
+			}
+			foreach(string line in otherHeaders.Split(new string[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries)) {
+				int colon = line.IndexOf(':');
+				if(colon > 0) AddPair(headers, line.Substring(0, colon).Trim().ToLowerInvariant(), line.Substring(colon + 1).Trim());
+			}
+			string authorization = SignRequest(false, method, url, query, headers, payloadHash, 0, DateTime.UtcNow);
+
+			StringBuilder head = new StringBuilder();
+			for(int i = 0; i < headers.Count; i++) {
+				ErrorBase header = (ErrorBase)headers[i];
+				head.Append(header.P()).Append(": ").Append(header.r()).Append("\r\n");
+			}
+			SetUrl(url + JoinQuery(query));
+			SetOtherHeaders(head.ToString());
+			SetContentType("");
+			SetAuthorization(authorization);
+			SetPostData(data);
+			bool sendsBody = action == (int)HTTPActions.atPut || action == (int)HTTPActions.atPost;
+			if(!sendsBody && data.Length > 0) throw new MailProtocolException(202, "A request body needs a PUT or POST.");
+			PerformRequest(action, parseResponse);
+			ObjectList2 received = GetResponseHeaders();
+			for(int i = 0; i < received.Count; i++) {
+				HeaderEntry header = (HeaderEntry)received[i];
+				FireHeader(header.GetName(), header.GetValue());
+			}
+		}
+
+		// An error reply: the service's code and message become the engine's error.
+		protected internal override void OnResponseError(TextBuffer response) {
+			string code = "";
+			string message = "";
+			try {
+				XmlDocument doc = new XmlDocument();
+				doc.LoadXml(response.n());
+				code = ChildText(doc.DocumentElement, "Code");
+				message = ChildText(doc.DocumentElement, "Message");
+			}
+			catch(XmlException) {
+				return;
+			}
+			if(code.Length == 0 && message.Length == 0) return;
+			throw new MailProtocolException(600, code + ": " + message);
+		}
+
+		protected internal override void OnResponseReceived(TextBuffer response) {
+		}
+
+		private void Send(int action, string bucket, string objectName, byte[] body) {
+			TextBuffer url = new TextBuffer();
+			BuildRequestUrl(bucket, objectName, url);
+			SendRequestRaw(url.n(), action, body, -1, false);
+		}
+
+		private XmlElement ReadXml() {
+			byte[] body = GetResponseBody();
+			if(body.Length == 0) return null;
+			XmlDocument doc = new XmlDocument();
+			using(MemoryStream ms = new MemoryStream(body)) doc.Load(ms);
+			return doc.DocumentElement;
+		}
+
+		private static string ChildText(XmlNode node, string name) {
+			if(node == null) return "";
+			foreach(XmlNode child in node.ChildNodes) {
+				if(child.NodeType == XmlNodeType.Element && child.LocalName == name) return child.InnerText;
+			}
+			return "";
+		}
+
+		private static long ChildLong(XmlNode node, string name) {
+			long value;
+			return long.TryParse(ChildText(node, name), out value) ? value : 0;
+		}
+
+		private static XmlNode Child(XmlNode node, string name) {
+			if(node == null) return null;
+			foreach(XmlNode child in node.ChildNodes) {
+				if(child.NodeType == XmlNodeType.Element && child.LocalName == name) return child;
+			}
+			return null;
+		}
+
+		private void AddAclHeader() {
+			string[] acl = { "private", "public-read", "public-read-write", "authenticated-read", "bucket-owner-read", "bucket-owner-full-control" };
+			if(accessPolicy >= 0 && accessPolicy < acl.Length) SetCookie("x-amz-acl", acl[accessPolicy]);
+		}
+
+		private void AddMetadataHeaders() {
+			for(int i = 0; i < metadata.Count; i++) {
+				TextPair item = (TextPair)metadata[i];
+				SetCookie("x-amz-meta-" + item.GetName(), item.GetValue());
+			}
+		}
+
+		private void AddObjectHeaders() {
+			if(contentType.Length > 0) SetCookie("Content-Type", contentType);
+			if(contentDisposition.Length > 0) SetCookie("Content-Disposition", contentDisposition);
+			AddAclHeader();
+			AddMetadataHeaders();
+		}
+
+		private void CheckBucket() {
+			if(Bucket.e() == 0) throw new MailProtocolException(202, "Bucket must be set.");
+		}
+
+		// The body to upload: the upload stream, else the local file, else ObjectData.
+		private byte[] ReadUploadData() {
+			if(UploadStream != null) {
+				MemoryStream ms = new MemoryStream();
+				UploadStream.CopyTo(ms);
+				if(aQ()) UploadStream.Close();
+				return ms.ToArray();
+			}
+			if(LocalFile.Length() > 0) {
+				try {
+					return File.ReadAllBytes(GetLocalFilePath());
+				}
+				catch(IOException e) {
+					throw new MailProtocolException(611, "Cannot open file \"" + GetLocalFilePath() + "\" for reading: " + e.Message);
+				}
+			}
+			return objectData;
+		}
+
+		// The downloaded body goes to the download stream, else the local file, else ObjectData.
+		private void StoreDownloadData() {
+			byte[] body = GetResponseBody();
+			if(DownloadStream != null) {
+				DownloadStream.Write(body, 0, body.Length);
+				if(aQ()) DownloadStream.Close();
+				objectData = new byte[0];
+			}
+			else if(LocalFile.Length() > 0) {
+				using(FileStream fs = new FileStream(GetLocalFilePath(), StartByte > 0 ? FileMode.Append : FileMode.Create, FileAccess.Write)) fs.Write(body, 0, body.Length);
+				objectData = new byte[0];
+			}
+			else objectData = body;
+		}
+
+		private void ReadMetadataHeaders() {
+			metadata.Clear();
+			ObjectList2 received = GetResponseHeaders();
+			for(int i = 0; i < received.Count; i++) {
+				HeaderEntry header = (HeaderEntry)received[i];
+				if(header.GetName().StartsWith("x-amz-meta-", StringComparison.OrdinalIgnoreCase)) {
+					string name = header.GetName().Substring(11);
+					metadata.Add(new TextPair(name, header.GetValue()));
+					FireMetadataEntry(name, header.GetValue());
+				}
+			}
+		}
+
+		public void ListBuckets() {
+			PrepareRequest();
+			Send((int)HTTPActions.atGet, "", "", null);
+			GetFolderList().Clear();
+			XmlElement root = ReadXml();
+			XmlNode owner = Child(root, "Owner");
+			XmlNode list = Child(root, "Buckets");
+			if(list == null) return;
+			foreach(XmlNode node in list.ChildNodes) {
+				if(node.NodeType != XmlNodeType.Element || node.LocalName != "Bucket") continue;
+				TBucket info = CreateBucketInfo();
+				info.SetBucketName(ChildText(node, "Name"));
+				info.SetCreationDate(ChildText(node, "CreationDate"));
+				info.SetOwnerId(ChildText(owner, "ID"));
+				info.SetOwnerName(ChildText(owner, "DisplayName"));
+				GetFolderList().Add(info);
+				FireBucketEntry(info.GetBucketName(), info.GetCreationDate(), info.GetOwnerId(), info.GetOwnerName());
+			}
+		}
+
+		public void CreateBucket() {
+			CheckBucket();
+			PrepareRequest();
+			AddAclHeader();
+			string body = "";
+			if(serviceProvider == 0 && region.Length > 0 && region != "us-east-1") {
+				body = "<CreateBucketConfiguration xmlns=\"http://s3.amazonaws.com/doc/2006-03-01/\"><LocationConstraint>" + region + "</LocationConstraint></CreateBucketConfiguration>";
+			}
+			Send((int)HTTPActions.atPut, Bucket.n(), "", Encoding.UTF8.GetBytes(body));
+		}
+
+		public void DeleteBucket() {
+			CheckBucket();
+			PrepareRequest();
+			Send((int)HTTPActions.atDelete, Bucket.n(), "", null);
+		}
+
+		public bool BucketExists() {
+			CheckBucket();
+			PrepareRequest();
+			try {
+				Send((int)HTTPActions.atHead, Bucket.n(), "", null);
+			}
+			catch(MailProtocolException) {
+				if(GetStatusCode() == 404) return false;
+				throw;
+			}
+			return true;
+		}
+
+		public string GetBucketLocation() {
+			CheckBucket();
+			PrepareRequest();
+			AddExtraHeader("location", "");
+			Send((int)HTTPActions.atGet, Bucket.n(), "", null);
+			XmlElement root = ReadXml();
+			return root == null ? "" : root.InnerText;
+		}
+
+		public void UpdateBucketACL() {
+			CheckBucket();
+			PrepareRequest();
+			AddExtraHeader("acl", "");
+			AddAclHeader();
+			Send((int)HTTPActions.atPut, Bucket.n(), "", null);
+		}
+
+		public void UpdateObjectACL(string objectName) {
+			CheckBucket();
+			PrepareRequest();
+			AddExtraHeader("acl", "");
+			if(versionId.Length > 0) AddExtraHeader("versionId", versionId);
+			AddAclHeader();
+			Send((int)HTTPActions.atPut, Bucket.n(), objectName, null);
+		}
+
+		private void SetVersioning(string status) {
+			CheckBucket();
+			PrepareRequest();
+			AddExtraHeader("versioning", "");
+			string body = "<VersioningConfiguration xmlns=\"http://s3.amazonaws.com/doc/2006-03-01/\"><Status>" + status + "</Status></VersioningConfiguration>";
+			Send((int)HTTPActions.atPut, Bucket.n(), "", Encoding.UTF8.GetBytes(body));
+		}
+
+		public void EnableVersioning() {
+			SetVersioning("Enabled");
+			versioningEnabled = true;
+		}
+
+		public void DisableVersioning() {
+			SetVersioning("Suspended");
+			versioningEnabled = false;
+		}
+
+		public bool CheckVersioningEnabled() {
+			CheckBucket();
+			PrepareRequest();
+			AddExtraHeader("versioning", "");
+			Send((int)HTTPActions.atGet, Bucket.n(), "", null);
+			versioningEnabled = ChildText(ReadXml(), "Status") == "Enabled";
+			return versioningEnabled;
+		}
+
+		public void CreateObject(string objectName) {
+			CheckBucket();
+			PrepareRequest();
+			AddObjectHeaders();
+			byte[] body = ReadUploadData();
+			Send((int)HTTPActions.atPut, Bucket.n(), objectName, body);
+		}
+
+		// Appends the upload data at the end of the object (providers with appendable objects).
+		public void AppendObject(string objectName) {
+			CheckBucket();
+			long position = 0;
+			PrepareRequest();
+			try {
+				Send((int)HTTPActions.atHead, Bucket.n(), objectName, null);
+				long.TryParse(GetHeaderValue("Content-Length"), out position);
+			}
+			catch(MailProtocolException) {
+				if(GetStatusCode() != 404) throw;
+			}
+			PrepareRequest();
+			AddExtraHeader("append", "");
+			AddExtraHeader("position", position.ToString());
+			AddObjectHeaders();
+			Send((int)HTTPActions.atPost, Bucket.n(), objectName, ReadUploadData());
+		}
+
+		public void GetObject(string objectName) {
+			CheckBucket();
+			if(DownloadStream == null && LocalFile.Length() > 0 && !Overwrite && StartByte == 0 && File.Exists(GetLocalFilePath())) {
+				throw new MailProtocolException(608, "LocalFile exists and Overwrite is set to False.");
+			}
+			PrepareRequest();
+			if(versionId.Length > 0) AddExtraHeader("versionId", versionId);
+			TextBuffer range = new TextBuffer();
+			BuildRangeHeader(range);
+			if(range.e() > 0) SetCookie("Range", range.n());
+			Send((int)HTTPActions.atGet, Bucket.n(), objectName, null);
+			ReadMetadataHeaders();
+			StoreDownloadData();
+		}
+
+		public void GetTorrent(string objectName) {
+			CheckBucket();
+			PrepareRequest();
+			AddExtraHeader("torrent", "");
+			Send((int)HTTPActions.atGet, Bucket.n(), objectName, null);
+			StoreDownloadData();
+		}
+
+		public void GetObjectInfo(string objectName) {
+			CheckBucket();
+			PrepareRequest();
+			if(versionId.Length > 0) AddExtraHeader("versionId", versionId);
+			Send((int)HTTPActions.atHead, Bucket.n(), objectName, null);
+			TObject info = CreateObjectInfo();
+			long size;
+			long.TryParse(GetHeaderValue("Content-Length"), out size);
+			info.SetBucketName(Bucket.n());
+			info.SetObjectName(objectName);
+			info.SetLastModified(GetHeaderValue("Last-Modified"));
+			info.SetSize(size);
+			info.SetETag(GetHeaderValue("ETag"));
+			info.SetVersionId(GetHeaderValue("x-amz-version-id"));
+			info.SetLatestVersion(true);
+			GetObjectList().Clear();
+			GetObjectList().Add(info);
+			FireObjectEntry(info.GetBucketName(), info.GetObjectName(), info.GetLastModified(), info.GetSize(), info.GetETag(), "", "", "", info.GetVersionId(), true, false);
+			ReadMetadataHeaders();
+		}
+
+		public void DeleteObject(string objectName) {
+			CheckBucket();
+			PrepareRequest();
+			if(versionId.Length > 0) AddExtraHeader("versionId", versionId);
+			Send((int)HTTPActions.atDelete, Bucket.n(), objectName, null);
+		}
+
+		private string CopySource(string srcObjectName) {
+			string source = "/" + Bucket.n() + "/" + EncodePath(srcObjectName);
+			if(versionId.Length > 0) source += "?versionId=" + EncodeQuery(versionId);
+			return source;
+		}
+
+		public void CopyObject(string srcObjectName, string destBucket, string destObjectName) {
+			CheckBucket();
+			PrepareRequest();
+			SetCookie("x-amz-copy-source", CopySource(srcObjectName));
+			if(metadata.Count > 0) SetCookie("x-amz-metadata-directive", "REPLACE");
+			AddObjectHeaders();
+			Send((int)HTTPActions.atPut, destBucket.Length > 0 ? destBucket : Bucket.n(), destObjectName, null);
+		}
+
+		public string StartMultipartUpload(string objectName) {
+			CheckBucket();
+			PrepareRequest();
+			AddExtraHeader("uploads", "");
+			AddObjectHeaders();
+			Send((int)HTTPActions.atPost, Bucket.n(), objectName, null);
+			GetPartList().Clear();
+			return ChildText(ReadXml(), "UploadId");
+		}
+
+		public void UploadPart(string objectName, int partNumber, string uploadId) {
+			CheckBucket();
+			PrepareRequest();
+			AddExtraHeader("partNumber", partNumber.ToString());
+			AddExtraHeader("uploadId", uploadId);
+			byte[] body = ReadUploadData();
+			Send((int)HTTPActions.atPut, Bucket.n(), objectName, body);
+			AddPart(partNumber, objectName, "", body.Length, GetHeaderValue("ETag"));
+		}
+
+		public void CopyPart(string srcObjectName, string destBucket, string destObjectName, int destPartNumber, string destUploadId) {
+			CheckBucket();
+			PrepareRequest();
+			AddExtraHeader("partNumber", destPartNumber.ToString());
+			AddExtraHeader("uploadId", destUploadId);
+			SetCookie("x-amz-copy-source", CopySource(srcObjectName));
+			if(Range.e() > 0) SetCookie("x-amz-copy-source-range", "bytes=" + Range.n());
+			Send((int)HTTPActions.atPut, destBucket.Length > 0 ? destBucket : Bucket.n(), destObjectName, null);
+			XmlElement root = ReadXml();
+			AddPart(destPartNumber, destObjectName, ChildText(root, "LastModified"), 0, ChildText(root, "ETag"));
+		}
+
+		private void AddPart(int partNumber, string objectName, string lastModified, long size, string eTag) {
+			ObjectList2 parts = GetPartList();
+			for(int i = 0; i < parts.Count; i++) {
+				if(((TPart)parts[i]).GetPartNumber() == partNumber) {
+					parts.RemoveAt(i);
+					break;
+				}
+			}
+			TPart part = CreatePartInfo();
+			part.SetPartNumber(partNumber);
+			part.SetObjectName(objectName);
+			part.SetLastModified(lastModified);
+			part.SetSize(size);
+			part.SetETag(eTag);
+			parts.Add(part);
+		}
+
+		// Completes the upload from the parts in the part list (listed from the service when it is empty).
+		public void CompleteMultipartUpload(string objectName, string uploadId) {
+			CheckBucket();
+			if(GetPartList().Count == 0) ListParts(objectName, uploadId);
+			ObjectList2 parts = GetPartList();
+			TPart[] sorted = new TPart[parts.Count];
+			parts.CopyTo(sorted);
+			Array.Sort(sorted, (x, y) => x.GetPartNumber().CompareTo(y.GetPartNumber()));
+			StringBuilder body = new StringBuilder("<CompleteMultipartUpload>");
+			foreach(TPart part in sorted) {
+				body.Append("<Part><PartNumber>").Append(part.GetPartNumber()).Append("</PartNumber><ETag>").Append(SecurityElementEscape(part.GetETag())).Append("</ETag></Part>");
+			}
+			body.Append("</CompleteMultipartUpload>");
+			PrepareRequest();
+			AddExtraHeader("uploadId", uploadId);
+			Send((int)HTTPActions.atPost, Bucket.n(), objectName, Encoding.UTF8.GetBytes(body.ToString()));
+			XmlElement root = ReadXml();
+			if(root != null && root.LocalName == "Error") throw new MailProtocolException(600, ChildText(root, "Code") + ": " + ChildText(root, "Message"));
+			GetPartList().Clear();
+		}
+
+		private static string SecurityElementEscape(string text) {
+			return System.Security.SecurityElement.Escape(text);
+		}
+
+		public void AbortMultipartUpload(string objectName, string uploadId) {
+			CheckBucket();
+			PrepareRequest();
+			AddExtraHeader("uploadId", uploadId);
+			Send((int)HTTPActions.atDelete, Bucket.n(), objectName, null);
+			GetPartList().Clear();
+		}
+
+		public void ListParts(string objectName, string uploadId) {
+			CheckBucket();
+			PrepareRequest();
+			AddExtraHeader("uploadId", uploadId);
+			if(partMarker.Length > 0) AddExtraHeader("part-number-marker", partMarker);
+			Send((int)HTTPActions.atGet, Bucket.n(), objectName, null);
+			if(partMarker.Length == 0) GetPartList().Clear();
+			XmlElement root = ReadXml();
+			XmlNode owner = Child(root, "Owner");
+			foreach(XmlNode node in root.ChildNodes) {
+				if(node.NodeType != XmlNodeType.Element || node.LocalName != "Part") continue;
+				int number;
+				int.TryParse(ChildText(node, "PartNumber"), out number);
+				AddPart(number, objectName, ChildText(node, "LastModified"), ChildLong(node, "Size"), ChildText(node, "ETag"));
+				FirePartEntry(number, objectName, ChildText(node, "LastModified"), ChildLong(node, "Size"), ChildText(node, "ETag"), ChildText(owner, "ID"), ChildText(owner, "DisplayName"));
+			}
+			partMarker = ChildText(root, "IsTruncated") == "true" ? ChildText(root, "NextPartNumberMarker") : "";
+		}
+
+		public void ListObjects() {
+			CheckBucket();
+			PrepareRequest();
+			if(objectPrefix.Length > 0) AddExtraHeader("prefix", objectPrefix);
+			if(objectDelimiter.Length > 0) AddExtraHeader("delimiter", objectDelimiter);
+			if(objectMarker.Length > 0) AddExtraHeader("marker", objectMarker);
+			Send((int)HTTPActions.atGet, Bucket.n(), "", null);
+			if(objectMarker.Length == 0 || !AccumulatePages) GetObjectList().Clear();
+			XmlElement root = ReadXml();
+			string last = "";
+			foreach(XmlNode node in root.ChildNodes) {
+				if(node.NodeType != XmlNodeType.Element) continue;
+				if(node.LocalName == "Contents") {
+					XmlNode owner = Child(node, "Owner");
+					TObject info = CreateObjectInfo();
+					info.SetBucketName(Bucket.n());
+					info.SetObjectName(ChildText(node, "Key"));
+					info.SetLastModified(ChildText(node, "LastModified"));
+					info.SetSize(ChildLong(node, "Size"));
+					info.SetETag(ChildText(node, "ETag"));
+					info.SetOwnerId(ChildText(owner, "ID"));
+					info.SetOwnerName(ChildText(owner, "DisplayName"));
+					info.SetLatestVersion(true);
+					GetObjectList().Add(info);
+					last = info.GetObjectName();
+					FireObjectEntry(info.GetBucketName(), info.GetObjectName(), info.GetLastModified(), info.GetSize(), info.GetETag(), info.GetOwnerId(), info.GetOwnerName(), "", "", true, false);
+				}
+				else if(node.LocalName == "CommonPrefixes") {
+					string prefix = ChildText(node, "Prefix");
+					last = prefix;
+					FirePrefixEntry(Bucket.n(), prefix);
+				}
+			}
+			if(ChildText(root, "IsTruncated") == "true") {
+				string next = ChildText(root, "NextMarker");
+				objectMarker = next.Length > 0 ? next : last;
+			}
+			else objectMarker = "";
+		}
+
+		public void ListVersions() {
+			CheckBucket();
+			PrepareRequest();
+			AddExtraHeader("versions", "");
+			if(objectPrefix.Length > 0) AddExtraHeader("prefix", objectPrefix);
+			if(objectDelimiter.Length > 0) AddExtraHeader("delimiter", objectDelimiter);
+			if(objectMarker.Length > 0) AddExtraHeader("key-marker", objectMarker);
+			if(versionMarker.Length > 0) AddExtraHeader("version-id-marker", versionMarker);
+			Send((int)HTTPActions.atGet, Bucket.n(), "", null);
+			if((objectMarker.Length == 0 && versionMarker.Length == 0) || !AccumulatePages) GetObjectList().Clear();
+			XmlElement root = ReadXml();
+			foreach(XmlNode node in root.ChildNodes) {
+				if(node.NodeType != XmlNodeType.Element) continue;
+				if(node.LocalName == "Version" || node.LocalName == "DeleteMarker") {
+					XmlNode owner = Child(node, "Owner");
+					TObject info = CreateObjectInfo();
+					info.SetBucketName(Bucket.n());
+					info.SetObjectName(ChildText(node, "Key"));
+					info.SetLastModified(ChildText(node, "LastModified"));
+					info.SetSize(ChildLong(node, "Size"));
+					info.SetETag(ChildText(node, "ETag"));
+					info.SetOwnerId(ChildText(owner, "ID"));
+					info.SetOwnerName(ChildText(owner, "DisplayName"));
+					info.SetVersionId(ChildText(node, "VersionId"));
+					info.SetLatestVersion(ChildText(node, "IsLatest") == "true");
+					info.SetDeleted(node.LocalName == "DeleteMarker");
+					GetObjectList().Add(info);
+					FireObjectEntry(info.GetBucketName(), info.GetObjectName(), info.GetLastModified(), info.GetSize(), info.GetETag(), info.GetOwnerId(), info.GetOwnerName(), "", info.GetVersionId(), info.GetLatestVersion(), info.GetDeleted());
+				}
+				else if(node.LocalName == "CommonPrefixes") {
+					FirePrefixEntry(Bucket.n(), ChildText(node, "Prefix"));
+				}
+			}
+			if(ChildText(root, "IsTruncated") == "true") {
+				objectMarker = ChildText(root, "NextKeyMarker");
+				versionMarker = ChildText(root, "NextVersionIdMarker");
+			}
+			else {
+				objectMarker = "";
+				versionMarker = "";
+			}
+		}
+
+		public void ListMultipartUploads() {
+			CheckBucket();
+			PrepareRequest();
+			AddExtraHeader("uploads", "");
+			if(objectPrefix.Length > 0) AddExtraHeader("prefix", objectPrefix);
+			if(objectDelimiter.Length > 0) AddExtraHeader("delimiter", objectDelimiter);
+			if(objectMarker.Length > 0) AddExtraHeader("key-marker", objectMarker);
+			Send((int)HTTPActions.atGet, Bucket.n(), "", null);
+			if(objectMarker.Length == 0 || !AccumulatePages) GetObjectList().Clear();
+			XmlElement root = ReadXml();
+			foreach(XmlNode node in root.ChildNodes) {
+				if(node.NodeType != XmlNodeType.Element || node.LocalName != "Upload") continue;
+				XmlNode owner = Child(node, "Owner");
+				TObject info = CreateObjectInfo();
+				info.SetBucketName(Bucket.n());
+				info.SetObjectName(ChildText(node, "Key"));
+				info.SetLastModified(ChildText(node, "Initiated"));
+				info.SetOwnerId(ChildText(owner, "ID"));
+				info.SetOwnerName(ChildText(owner, "DisplayName"));
+				info.SetUploadId(ChildText(node, "UploadId"));
+				GetObjectList().Add(info);
+				FireObjectEntry(info.GetBucketName(), info.GetObjectName(), info.GetLastModified(), 0, "", info.GetOwnerId(), info.GetOwnerName(), info.GetUploadId(), "", false, false);
+			}
+			objectMarker = ChildText(root, "IsTruncated") == "true" ? ChildText(root, "NextKeyMarker") : "";
+		}
+
+		// A presigned GET link for the object, valid for the given number of seconds.
+		public string GetLink(string objectName, int expires) {
+			CheckBucket();
+			PrepareRequest();
+			if(versionId.Length > 0) AddExtraHeader("versionId", versionId);
+			TextBuffer url = new TextBuffer();
+			BuildRequestUrl(Bucket.n(), objectName, url);
+			ObjectList query = BuildQuery();
+			SignRequest(true, "GET", url.n(), query, new ObjectList(), "UNSIGNED-PAYLOAD", expires, DateTime.UtcNow);
+			return url.n() + JoinQuery(query);
+		}
+
+		// Sends a request of the caller's method for the object (empty: the bucket); the reply body is in ObjectData.
+		public void SendCustomRequest(string httpMethod, string objectName, string requestBody) {
+			PrepareRequest();
+			string method = (httpMethod ?? "").ToUpperInvariant();
+			int action;
+			switch(method) {
+				case "GET": action = (int)HTTPActions.atGet; break;
+				case "POST": action = (int)HTTPActions.atPost; break;
+				case "HEAD": action = (int)HTTPActions.atHead; break;
+				case "PUT": action = (int)HTTPActions.atPut; break;
+				case "DELETE": action = (int)HTTPActions.atDelete; break;
+				default: throw new MailProtocolException(202, "Unsupported HTTP method: " + httpMethod);
+			}
+			AddObjectHeaders();
+			Send(action, Bucket.n(), objectName, Encoding.UTF8.GetBytes(requestBody ?? ""));
+			objectData = GetResponseBody();
+		}
+
+		/******* Members as the components call them *******/
+
+		public void SetAccessKey(string str) { accessKey = str ?? ""; }
+		public string P() { return accessKey; }
+		public void P(string str) { SetAccessKey(str); }
+		public void P(string objectName, string uploadId) { CompleteMultipartUpload(objectName, uploadId); }
+		public int c() { return accessPolicy; }
+		public void f(int num) { accessPolicy = num; }
+		public string T() { return Bucket.n(); }
+		public void r(string str) { Bucket.k(str); }
+		public ObjectList2 L() { return GetFolderList(); }
+		public string e() { return contentDisposition; }
+		public new void c(string str) { contentDisposition = str ?? ""; }
+		public string y() { return contentType; }
+		public void V(string str) { contentType = str ?? ""; }
+		public int MN() { return GetEncryptionAlgorithm(); }
+		public void hw(int num) { SetEncryptionAlgorithm(num); }
+		public string Mw() { return EncryptionPassword.n(); }
+		public void hj(string str) { EncryptionPassword.k(str); }
+		public int cE() { return GetFollowRedirects(); }
+		public void HN(int num) { SetFollowRedirects(num); }
+		public bool BI() { return IsIdle(); }
+		public string Mi() { return GetLocalFilePath(); }
+		public void hz(string str) { SetLocalFile(str); }
+		public string Kw() { return GetLocalHost(); }
+		public void Kl(string str) { SetLocalHost(str); }
+		public new ObjectList2 H() { return metadata; }
+		public byte[] B() { return objectData; }
+		public void x(byte[] data) { objectData = data ?? new byte[0]; }
+		public string I() { return objectDelimiter; }
+		public void Z(string str) { objectDelimiter = str ?? ""; }
+		public string Z() { return objectMarker; }
+		public void fP(string str) { objectMarker = str ?? ""; }
+		public string Pn() { return objectPrefix; }
+		public void ff(string str) { objectPrefix = str ?? ""; }
+		public ObjectList2 U() { return GetObjectList(); }
+		public string Pg() { return otherHeaders; }
+		public void fq(string str) { otherHeaders = str ?? ""; }
+		public bool Ms() { return GetOverwrite(); }
+		public void MO(bool flag) { SetOverwrite(flag); }
+		public ObjectList2 cp() { return GetResponseHeaders(); }
+		public string PR() { return partMarker; }
+		public void fh(string str) { partMarker = str ?? ""; }
+		public ObjectList2 Ps() { return GetPartList(); }
+		public ObjectList2 Pc() { return queryParams; }
+		public string PM() { return Range.n(); }
+		public void fd(string str) { Range.k(str); }
+		public string Po() { return region; }
+		public void fK(string str) { region = str ?? ""; }
+		public string PW() { return secretKey; }
+		public void fa(string str) { secretKey = str ?? ""; }
+		public int aZ() { return GetSslProvider(); }
+		public void aE(int num) { SetSslProvider(num); }
+		public long Md() { return GetStartByte(); }
+		public void Mb(long num) { SetStartByte(num); }
+		public void Kv(int num) { SetTimeout(num); }
+		public bool PA() { return useSsl; }
+		public void fV(bool flag) { useSsl = flag; }
+		public bool Pk() { return useVirtualHosting; }
+		public void fe(bool flag) { useVirtualHosting = flag; }
+		public string Pv() { return versionId; }
+		public void ft(string str) { versionId = str ?? ""; }
+		public bool PF() { return versioningEnabled; }
+		public void fi(bool flag) { versioningEnabled = flag; }
+		public string PQ() { return versionMarker; }
+		public void fg(string str) { versionMarker = str ?? ""; }
+		public int gW() { return GetServiceProvider(); }
+		public void Jq(int num) { SetServiceProvider(num); }
+
+		public void a(string objectName, string uploadId) { AbortMultipartUpload(objectName, uploadId); }
+		public void T(string name, string value) { metadata.Add(new TextPair(name, value)); }
+		public void r(string name, string value) { queryParams.Add(new TextPair(name, value)); }
+		public void fM(string objectName) { AppendObject(objectName); }
+		public bool PB() { return BucketExists(); }
+		public bool PH() { return CheckVersioningEnabled(); }
+		public void o(string srcObjectName, string destBucket, string destObjectName) { CopyObject(srcObjectName, destBucket, destObjectName); }
+		public void a(string srcObjectName, string destBucket, string destObjectName, int destPartNumber, string destUploadId) { CopyPart(srcObjectName, destBucket, destObjectName, destPartNumber, destUploadId); }
+		public void PI() { CreateBucket(); }
+		public void fO(string objectName) { CreateObject(objectName); }
+		public void PZ() { DeleteBucket(); }
+		public void fx(string objectName) { DeleteObject(objectName); }
+		public void PX() { DisableVersioning(); }
+		public void Tw() { DoEvents(); }
+		public void PU() { EnableVersioning(); }
+		public string gn() { return GetBucketLocation(); }
+		public string y(string objectName, int expires) { return GetLink(objectName, expires); }
+		public void fN(string objectName) { GetObject(objectName); }
+		public void fZ(string objectName) { GetObjectInfo(objectName); }
+		public void JP(string objectName) { GetTorrent(objectName); }
+		public void Kh() { Cancel(); }
+		public void gP() { ListBuckets(); }
+		public void gc() { ListMultipartUploads(); }
+		public void go() { ListObjects(); }
+		public void k(string objectName, string uploadId) { ListParts(objectName, uploadId); }
+		public void gT() { ListVersions(); }
+		public void Ku() { Reset(); }
+		public void hF() { otherHeaders = ""; contentType = ""; contentDisposition = ""; Range.o(); SetStartByte(0); }
+		public void D(string httpMethod, string objectName, string requestBody) { SendCustomRequest(httpMethod, objectName, requestBody); }
+		public void Mp(IStreamAdapter stream) { SetDownloadStream(stream); }
+		public void MK(IStreamAdapter stream) { SetUploadStream2(stream); }
+		public string Jf(string objectName) { return StartMultipartUpload(objectName); }
+		public void gL() { UpdateBucketACL(); }
+		public void JJ(string objectName) { UpdateObjectACL(objectName); }
+		public void a(string objectName, int partNumber, string uploadId) { UploadPart(objectName, partNumber, uploadId); }
+	}
+}

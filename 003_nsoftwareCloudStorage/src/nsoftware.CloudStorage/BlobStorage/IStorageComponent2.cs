@@ -1,0 +1,6 @@
+namespace BlobStorage
+{
+	internal interface IStorageComponent2 : IPartTransferEvents
+	{
+	}
+}

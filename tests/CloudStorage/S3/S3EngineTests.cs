@@ -1,0 +1,244 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Text;
+using BlobStorage;
+using Xunit;
+
+namespace BackEnd.Tests.CloudStorage.S3
+{
+  // The Amazons3 component's jobs on its engine (ForwardingClient over EngineBase), set up as the component's
+  // constructor and property setters set it up, against s3rver on 127.0.0.1 (moto_server).
+  public class S3EngineTests : IClassFixture<S3Server>
+  {
+    private readonly S3Server server;
+
+    public S3EngineTests(S3Server server)
+    {
+      this.server = server;
+    }
+
+    internal sealed class Sink : IStorageComponent2
+    {
+      public List<string> Buckets = new List<string>();
+      public List<string> Objects = new List<string>();
+      public List<string> Prefixes = new List<string>();
+      public Dictionary<string, string> Metadata = new Dictionary<string, string>();
+      public void FireFragmentComplete(int fragmentNumber, int fragmentCount, bool[] interrupt) { }
+      public void FirePartList(int partNumber, string objectName, string lastModified, long size, string eTag, string ownerId, string ownerName) { }
+      public void FireBucketList(string bucketName, string creationDate, string ownerId, string ownerName) { Buckets.Add(bucketName); }
+      public void FireMetadataList(string name, string value) { Metadata[name] = value; }
+      public void FireObjectList(string bucketName, string objectName, string lastModified, long size, string eTag, string ownerId, string ownerName, string uploadId, string versionId, bool latestVersion, bool deleted) { Objects.Add(objectName + ":" + size); }
+      public void FirePrefixList(string bucketName, string prefix) { Prefixes.Add(prefix); }
+      public void FireEndTransfer(int direction) { }
+      public void FireError(int errorCode, string description) { }
+      public void FireHeader(string field, string value) { }
+      public void FireLog(int logLevel, string message, string logType) { }
+      public void FireProgress(int direction, long bytesTransferred, long totalBytes, int percentDone) { }
+      public void FireStartTransfer(int direction) { }
+      public void FireTransfer(int direction, long bytesTransferred, int percentDone, byte[] text) { }
+      public void FireSSLStatus(string message) { }
+      public void FireSSLServerAuthentication(byte[] certEncoded, string certSubject, string certIssuer, string status, bool[] accept) { }
+    }
+
+    // As Amazons3's constructor, then AccessKey, SecretKey, Config("URL=...") and UseVirtualHosting = false.
+    private ForwardingClient NewEngine(Sink sink, string bucket)
+    {
+      ForwardingClient obj = new ForwardingClient(sink, new object());
+      obj.SetText("CloudStorage"); obj.SetTag("8669"); obj.P(""); obj.f(0); obj.r(""); obj.hw(0); obj.HN(0); obj.hz(""); obj.MO(false); obj.fK("us-east-1"); obj.fa(""); obj.aE(0); obj.Kv(60);
+      obj.P(S3Server.AccessKey);
+      obj.fa(S3Server.SecretKey);
+      obj.ApplyConfig("URL=" + server.Url);
+      obj.fe(false);
+      obj.r(bucket);
+      return obj;
+    }
+
+    private ForwardingClient NewBucket(Sink sink, string bucket)
+    {
+      ForwardingClient obj = NewEngine(sink, bucket);
+      obj.PI();
+      return obj;
+    }
+
+    private static void Put(ForwardingClient obj, string name, string text)
+    {
+      obj.x(Encoding.UTF8.GetBytes(text));
+      obj.fO(name);
+    }
+
+    [Fact]
+    public void CreatesTwoBucketsAndListsThem()
+    {
+      Sink sink = new Sink();
+      ForwardingClient obj = NewEngine(sink, "first-bucket");
+      obj.PI();
+      obj.r("second-bucket");
+      obj.PI();
+      obj.gP();
+      Assert.Contains("first-bucket", sink.Buckets);
+      Assert.Contains("second-bucket", sink.Buckets);
+      Assert.True(obj.L().Count >= 2);
+      Assert.True(obj.PB());
+    }
+
+    [Fact]
+    public void UploadsSmallAndMultipartObjectsAndListsThemByPrefix()
+    {
+      Sink sink = new Sink();
+      ForwardingClient obj = NewBucket(sink, "upload-bucket");
+      Put(obj, "docs/small.txt", "small object");
+      string uploadId = obj.Jf("docs/big.bin");
+      string[] parts = { new string('a', 5 * 1024 * 1024), new string('b', 5 * 1024 * 1024), "last part" };
+      for (int i = 0; i < parts.Length; i++)
+      {
+        obj.x(Encoding.UTF8.GetBytes(parts[i]));
+        obj.a("docs/big.bin", i + 1, uploadId);
+      }
+      obj.P("docs/big.bin", uploadId);
+      Put(obj, "other/skip.txt", "not listed");
+
+      obj.ff("docs/");
+      obj.go();
+      Assert.Equal(new[] { "docs/big.bin:" + (10 * 1024 * 1024 + 9), "docs/small.txt:12" }, sink.Objects.ToArray());
+      Assert.Equal(2, obj.U().Count);
+    }
+
+    [Fact]
+    public void DownloadsWholeObjectAndARange()
+    {
+      Sink sink = new Sink();
+      ForwardingClient obj = NewBucket(sink, "download-bucket");
+      Put(obj, "data.txt", "0123456789abcdef");
+      string file = Path.Combine(Path.GetTempPath(), "s3-download-" + Guid.NewGuid().ToString("N"));
+      try
+      {
+        obj.x(null);
+        obj.hz(file);
+        obj.fN("data.txt");
+        Assert.Equal("0123456789abcdef", File.ReadAllText(file));
+      }
+      finally
+      {
+        File.Delete(file);
+      }
+      obj.hz("");
+      obj.fd("4-7");
+      obj.fN("data.txt");
+      Assert.Equal("4567", Encoding.UTF8.GetString(obj.B()));
+    }
+
+    [Fact]
+    public void CopiesAndDeletesAnObject()
+    {
+      Sink sink = new Sink();
+      ForwardingClient obj = NewBucket(sink, "copy-bucket");
+      NewBucket(new Sink(), "copy-target");
+      Put(obj, "source.txt", "copied text");
+      obj.o("source.txt", "copy-target", "copy.txt");
+      obj.fx("source.txt");
+
+      obj.go();
+      Assert.Empty(sink.Objects);
+      obj.r("copy-target");
+      obj.fN("copy.txt");
+      Assert.Equal("copied text", Encoding.UTF8.GetString(obj.B()));
+    }
+
+    [Fact]
+    public void SetsAndReadsMetadata()
+    {
+      Sink sink = new Sink();
+      ForwardingClient obj = NewBucket(sink, "meta-bucket");
+      obj.T("owner", "backup");
+      obj.T("kind", "daily");
+      obj.V("text/plain");
+      Put(obj, "meta.txt", "with metadata");
+      obj.H().Clear();
+
+      obj.fZ("meta.txt");
+      Assert.Equal("backup", sink.Metadata["owner"]);
+      Assert.Equal("daily", sink.Metadata["kind"]);
+      Assert.Equal(2, obj.H().Count);
+      Assert.Equal(new[] { "meta.txt:13" }, sink.Objects.ToArray());
+    }
+
+    [Fact]
+    public void PresignedLinkIsAcceptedByTheServer()
+    {
+      Sink sink = new Sink();
+      ForwardingClient obj = NewBucket(sink, "link-bucket");
+      Put(obj, "shared file.txt", "shared by link");
+      string link = obj.y("shared file.txt", 300);
+      Assert.Contains("X-Amz-Signature=", link);
+      using (WebClient client = new WebClient())
+      {
+        Assert.Equal("shared by link", client.DownloadString(link));
+      }
+    }
+
+    [Fact]
+    public void MissingBucketEndsInTheServersErrorCodeAndMessage()
+    {
+      ForwardingClient obj = NewEngine(new Sink(), "no-such-bucket");
+      MailProtocolException e = Assert.Throws<MailProtocolException>(() => obj.go());
+      Assert.Equal(600, e.GetErrorCode());
+      Assert.StartsWith("NoSuchBucket: The specified bucket does not exist", e.Message);
+      Assert.False(obj.PB());
+    }
+
+    private static ErrorBase Pair(string name, string value)
+    {
+      ErrorBase pair = new ErrorBase();
+      pair.I(name);
+      pair.V(value);
+      return pair;
+    }
+
+    // AWS's published Signature Version 4 examples for S3 (GET Object with a Range header, and its presigned URL).
+    [Fact]
+    public void SignsAsAwsPublishedExamples()
+    {
+      ForwardingClient obj = new ForwardingClient(new Sink(), new object());
+      obj.P("AKIAIOSFODNN7EXAMPLE");
+      obj.fa("wJalrXUtnFEMI/K7MDENG/bPxRfiCYEXAMPLEKEY");
+      obj.fK("us-east-1");
+      DateTime when = new DateTime(2013, 5, 24, 0, 0, 0, DateTimeKind.Utc);
+      string empty = "e3b0c44298fc1c149afbf4c8996fb92427ae41e4649b934ca495991b7852b855";
+      ObjectList headers = new ObjectList();
+      headers.Add(Pair("range", "bytes=0-9"));
+      headers.Add(Pair("x-amz-content-sha256", empty));
+      string auth = obj.SignRequest(false, "GET", "https://examplebucket.s3.amazonaws.com/test.txt", new ObjectList(), headers, empty, 0, when);
+      Assert.Equal("AWS4-HMAC-SHA256 Credential=AKIAIOSFODNN7EXAMPLE/20130524/us-east-1/s3/aws4_request,SignedHeaders=host;range;x-amz-content-sha256;x-amz-date,Signature=f0e8bdb87c964420e857bd35b5d6ed310bd44f0170aba48dd91039c6036bdb41", auth);
+
+      ObjectList query = new ObjectList();
+      obj.SignRequest(true, "GET", "https://examplebucket.s3.amazonaws.com/test.txt", query, new ObjectList(), "UNSIGNED-PAYLOAD", 86400, when);
+      Assert.Equal("aeeed9bbccd4d02ee5c0109b86d86835f995330da4c265957d157751f604d404", ((ErrorBase)query[query.Count - 1]).r());
+      Assert.Throws<MailProtocolException>(() => obj.SignRequest(true, "GET", "https://examplebucket.s3.amazonaws.com/test.txt", new ObjectList(), new ObjectList(), "UNSIGNED-PAYLOAD", 604801, when));
+    }
+
+    [Fact]
+    public void ListingPagesThroughTheObjectMarker()
+    {
+      Sink sink = new Sink();
+      ForwardingClient obj = NewBucket(sink, "page-bucket");
+      Put(obj, "a.txt", "a");
+      Put(obj, "b.txt", "bb");
+      Put(obj, "c/d.txt", "ddd");
+      obj.r("max-keys", "1");
+      obj.Z("/");
+      int pages = 0;
+      do
+      {
+        obj.go();
+        pages++;
+      }
+      while (obj.Z().Length > 0 && pages < 10);
+      Assert.True(pages > 1);
+      Assert.Equal(new[] { "a.txt:1", "b.txt:2" }, sink.Objects.ToArray());
+      Assert.Contains("c/", sink.Prefixes);
+      Assert.Equal(2, obj.U().Count);
+    }
+  }
+}
