@@ -4,14 +4,14 @@ namespace BlobStorage {
 		private ObjectList2 folderList;
 		private ObjectList2 objectList;
 		private ObjectList2 partList;
-		private IStorageComponent2 events;
+		private IPartTransferEvents events;
 
 		public ListEventForwarder(object o, object o2) : base(o, o2, 0) {
 			folderList = new ObjectList2();
 			objectList = new ObjectList2();
 			partList = new ObjectList2();
 			events = null;
-			if(o is IStorageComponent2) events = (IStorageComponent2)o;
+			if(o is IPartTransferEvents) events = (IPartTransferEvents)o;
 		}
 	}
 }
