@@ -240,5 +240,57 @@ namespace BackEnd.Tests.CloudStorage.S3
       Assert.Contains("c/", sink.Prefixes);
       Assert.Equal(2, obj.U().Count);
     }
+
+    // As S3's constructor, then ServiceProvider, AccessKey, SecretKey and UseVirtualHosting.
+    private static ListEventForwarder NewS3Engine(Sink sink, int provider)
+    {
+      ListEventForwarder obj = new ListEventForwarder(sink, new object());
+      obj.SetText("CloudStorage"); ((ProviderBase)obj).SetTag("8669"); obj.P(""); obj.f(0); obj.r(""); obj.hw(0); obj.HN(0); obj.hz(""); obj.MO(false); obj.fK("us-east-1"); obj.fa(""); obj.aE(0); obj.Kv(60);
+      obj.Jq(provider);
+      obj.P(S3Server.AccessKey);
+      obj.fa(S3Server.SecretKey);
+      return obj;
+    }
+
+    [Fact]
+    public void S3ComponentEngineRunsOnACustomProviderUrl()
+    {
+      Sink sink = new Sink();
+      ListEventForwarder obj = NewS3Engine(sink, 255);
+      obj.ApplyConfig("URL=" + server.Url);
+      obj.fe(false);
+      obj.r("custom-provider-bucket");
+      obj.PI();
+      obj.x(Encoding.UTF8.GetBytes("via S3"));
+      obj.fO("s3.txt");
+      obj.go();
+      obj.fN("s3.txt");
+      Assert.Equal(new[] { "s3.txt:6" }, sink.Objects.ToArray());
+      Assert.Equal("via S3", Encoding.UTF8.GetString(obj.B()));
+    }
+
+    [Fact]
+    public void ServiceProviderAndUrlStyleChooseTheRequestUrl()
+    {
+      ListEventForwarder obj = NewS3Engine(new Sink(), 0);
+      TextBuffer url = new TextBuffer();
+      obj.BuildRequestUrl("bkt", "a dir/k+1.txt", url);
+      Assert.Equal("https://bkt.s3.amazonaws.com/a%20dir/k%2B1.txt", url.n());
+      obj.fK("eu-west-1");
+      obj.fe(false);
+      obj.BuildRequestUrl("bkt", "k", url);
+      Assert.Equal("https://s3.eu-west-1.amazonaws.com/bkt/k", url.n());
+      obj.Jq(3);
+      obj.fV(false);
+      obj.BuildRequestUrl("bkt", "", url);
+      Assert.Equal("http://s3.eu-west-1.wasabisys.com/bkt/", url.n());
+      obj.Jq(9);
+      obj.fe(true);
+      obj.BuildRequestUrl("bkt", "k", url);
+      Assert.Equal("http://bkt.eu-west-1.linodeobjects.com/k", url.n());
+      obj.Jq(255);
+      Assert.Throws<MailProtocolException>(() => obj.BuildRequestUrl("bkt", "k", url));
+      Assert.Throws<MailProtocolException>(() => obj.Jq(13));
+    }
   }
 }
