@@ -312,9 +312,14 @@ namespace BlobStorage {
 			return "AWS4-HMAC-SHA256 Credential=" + accessKey + "/" + scope + ",SignedHeaders=" + signedNames + ",Signature=" + signature;
 		}
 
+		protected internal override void SendRequestRaw(string url, int action, byte[] data, int length, bool parseResponse) {
+			WriteChunk(url, action, data, length, parseResponse);
+		}
+
 		// Signs and sends the request for the URL (without query) with the action and body; the response is
 		// read into the transport's buffers; an error reply ends in the engine's error (OnResponseError).
-		protected internal override void SendRequestRaw(string url, int action, byte[] data, int length, bool parseResponse) {
+		// With an access token (OAuth providers) the request carries it instead of a signature.
+		protected internal virtual void WriteChunk(string url, int action, byte[] data, int length, bool parseResponse) {
 			if(data == null) data = new byte[0];
 			if(length >= 0 && length < data.Length) {
 				byte[] cut = new byte[length];
@@ -342,7 +347,7 @@ namespace BlobStorage {
 				int colon = line.IndexOf(':');
 				if(colon > 0) AddPair(headers, line.Substring(0, colon).Trim().ToLowerInvariant(), line.Substring(colon + 1).Trim());
 			}
-			string authorization = SignRequest(false, method, url, query, headers, payloadHash, 0, DateTime.UtcNow);
+			string authorization = accessToken.Length > 0 ? "Bearer " + accessToken : SignRequest(false, method, url, query, headers, payloadHash, 0, DateTime.UtcNow);
 
 			StringBuilder head = new StringBuilder();
 			for(int i = 0; i < headers.Count; i++) {
@@ -925,10 +930,76 @@ namespace BlobStorage {
 			objectData = GetResponseBody();
 		}
 
+		/******* Reading the last reply by path (the derived engines' parsing) *******/
+
+		private XmlNode xpathNode = null;
+
+		// Finds the element at the path (/A/B, by local names) in the last reply's XML; true when it is there.
+		protected internal bool SelectXPath(string path) {
+			xpathNode = null;
+			XmlNode node;
+			try {
+				node = ReadXml();
+			}
+			catch(XmlException) {
+				return false;
+			}
+			string[] names = path.Trim('/').Split('/');
+			if(node == null || node.LocalName != names[0]) return false;
+			for(int i = 1; i < names.Length && node != null; i++) node = Child(node, names[i]);
+			xpathNode = node;
+			return node != null;
+		}
+
+		protected internal bool HasXPath(string path) {
+			return SelectXPath(path);
+		}
+
+		// Text of the element the last SelectXPath/HasXPath found.
+		protected internal string GetXText() {
+			return xpathNode == null ? "" : xpathNode.InnerText;
+		}
+
+		protected internal int GetXTextInt() {
+			int value;
+			return int.TryParse(GetXText(), out value) ? value : 0;
+		}
+
+		/******* Sending the object data (the derived engines' uploads) *******/
+
+		// The object data set on the engine (ObjectData).
+		protected internal byte[] UploadData {
+			get { return objectData; }
+		}
+
+		// Sends the upload stream, else the local file, else the data, to the URL.
+		protected internal void SendRequestData(string url, int action, byte[] data) {
+			byte[] saved = objectData;
+			objectData = data ?? new byte[0];
+			try {
+				SendRequestRaw(url, action, ReadUploadData(), -1, false);
+			}
+			finally {
+				objectData = saved;
+			}
+		}
+
+		public string GetAccessKey() {
+			return accessKey;
+		}
+
+		public string GetSecretKey() {
+			return secretKey;
+		}
+
+		public void SetSecretKey(string str) {
+			secretKey = str ?? "";
+		}
+
 		/******* Members as the components call them *******/
 
 		public void SetAccessKey(string str) { accessKey = str ?? ""; }
-		public string P() { return accessKey; }
+		public string P() { return GetAccessKey(); }
 		public void P(string str) { SetAccessKey(str); }
 		public void P(string objectName, string uploadId) { CompleteMultipartUpload(objectName, uploadId); }
 		public int c() { return accessPolicy; }
@@ -974,8 +1045,8 @@ namespace BlobStorage {
 		public void fd(string str) { Range.k(str); }
 		public string Po() { return region; }
 		public void fK(string str) { region = str ?? ""; }
-		public string PW() { return secretKey; }
-		public void fa(string str) { secretKey = str ?? ""; }
+		public string PW() { return GetSecretKey(); }
+		public void fa(string str) { SetSecretKey(str); }
 		public int aZ() { return GetSslProvider(); }
 		public void aE(int num) { SetSslProvider(num); }
 		public long Md() { return GetStartByte(); }
