@@ -17,6 +17,7 @@ namespace BlobStorage
 		private int nextId = 0;
 		private bool waiting = false;
 		private bool useHttps = false;
+		private List<KeyValuePair<string, string>> pending = new List<KeyValuePair<string, string>>();
 
 		public WebServer(OAuthAuthorizer owner, object syncRoot) : base(owner, syncRoot)
 		{
@@ -34,10 +35,17 @@ namespace BlobStorage
 			return waiting;
 		}
 
-		// let the connections' threads run while waiting
+		// while waiting: handle the browser requests received so far on this (the waiting) thread
 		public void Kl()
 		{
-			Thread.Sleep(10);
+			KeyValuePair<string, string>[] received;
+			lock (pending)
+			{
+				received = pending.ToArray();
+				pending.Clear();
+			}
+			foreach (KeyValuePair<string, string> request in received) owner.HandleRedirect(request.Key, request.Value);
+			if (received.Length == 0) Thread.Sleep(10);
 		}
 
 		public bool aY()
@@ -133,7 +141,14 @@ namespace BlobStorage
 					B(id);
 					return;
 				}
-				owner.HandleRedirect(id, requestLine[1]);
+				if (waiting)
+				{
+					lock (pending) pending.Add(new KeyValuePair<string, string>(id, requestLine[1]));
+				}
+				else
+				{
+					owner.HandleRedirect(id, requestLine[1]);
+				}
 			}
 			catch (Exception ex)
 			{

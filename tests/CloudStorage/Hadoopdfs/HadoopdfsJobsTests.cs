@@ -1,0 +1,99 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using BlobStorage;
+using Xunit;
+
+namespace BackEnd.Tests.CloudStorage.Hadoopdfs
+{
+	// The Hadoopdfs component's jobs, through its engine (WebHdfsClient) set up as the component's constructor
+	// sets it up, against the WebHDFS stand-in (stubs/cloud-apis WebHdfsApi) on 127.0.0.1.
+	public class HadoopdfsJobsTests
+	{
+		private sealed class Owner : IResourceCountEventsV2
+		{
+			public readonly List<string> Resources = new List<string>();
+			public void FireResourceList(string name, string path, int fileType, long modificationTime, long accessTime, long size, string permission, string owner, string group, int replication)
+			{
+				Resources.Add(name + "|" + path + "|" + fileType + "|" + size + "|" + permission);
+			}
+			public void FireEndTransfer(int direction) { }
+			public void FireError(int errorCode, string description) { }
+			public void FireHeader(string field, string value) { }
+			public void FireLog(int logLevel, string message, string logType) { }
+			public void FireProgress(int direction, long bytesTransferred, long totalBytes, int percentDone) { }
+			public void FireStartTransfer(int direction) { }
+			public void FireTransfer(int direction, long bytesTransferred, int percentDone, byte[] text) { }
+			public void FireSSLStatus(string message) { }
+			public void FireSSLServerAuthentication(byte[] certEncoded, string certSubject, string certIssuer, string status, bool[] accept) { }
+		}
+
+		// new Hadoopdfs(): the same engine calls as its constructor, then its URL property.
+		private static WebHdfsClient NewEngine(Owner owner, CloudApisServer server)
+		{
+			WebHdfsClient obj = new WebHdfsClient(owner, new object());
+			obj.SetText("CloudStorage");
+			obj.SetTag("8669");
+			obj.SetAuthMechanism(0);
+			obj.SetDelegationToken("");
+			obj.SetEncryptionAlgorithm(0);
+			obj.SetLocalFile("");
+			obj.SetOverwrite(false);
+			obj.SetSSLProvider(0);
+			obj.SetTimeout(60);
+			obj.SetBasePath(server.BaseUrl + "webhdfs/v1");
+			return obj;
+		}
+
+		[Fact]
+		public void MakeDirectoryUploadAppendListDownloadMoveSetPermissionDelete()
+		{
+			using (CloudApisServer server = new CloudApisServer("WebHdfsApi"))
+			{
+				Owner owner = new Owner();
+				WebHdfsClient obj = NewEngine(owner, server);
+				string local = Path.Combine(server.DataFolder, "upload.txt");
+				File.WriteAllText(local, "hello ");
+
+				Assert.Equal("/backup", obj.MakeDirectories("backup/"));        // MakeDirectory
+				obj.SetLocalFile(local);
+				Assert.Equal("/backup/a.txt", obj.CreateFile("backup/a.txt"));  // UploadFile from LocalFile
+				obj.SetLocalFile("");
+				obj.SetPayload(Encoding.ASCII.GetBytes("world"));
+				obj.WriteEmpty("/backup/a.txt");                                // AppendFile from ResourceData
+				obj.SetPayload(null);
+
+				obj.ListStatus("/backup");                                      // ListResources
+				Assert.Equal(new[] { "a.txt|/backup/a.txt|0|11|644" }, owner.Resources);
+
+				obj.OpenFile("/backup/a.txt");                                  // DownloadFile to ResourceData
+				Assert.Equal("hello world", Encoding.ASCII.GetString(obj.GetBodyMode()));
+
+				obj.RenameFile("/backup/a.txt", "/backup/b.txt");               // MoveResource
+				obj.SetPermission("/backup/b.txt", "600");                      // SetPermission
+				owner.Resources.Clear();
+				obj.Post("/backup/b.txt");                                      // GetResourceInfo
+				Assert.Equal(new[] { "b.txt|/backup/b.txt|0|11|600" }, owner.Resources);
+
+				obj.DeleteFile("/backup");                                      // DeleteResource
+				Assert.False(Directory.Exists(Path.Combine(server.DataFolder, "root", "backup")));
+			}
+		}
+
+		[Fact]
+		public void AMissingPath_EndsInTheEnginesError()
+		{
+			using (CloudApisServer server = new CloudApisServer("WebHdfsApi"))
+			{
+				WebHdfsClient obj = NewEngine(new Owner(), server);
+
+				MailProtocolException error = Assert.Throws<MailProtocolException>(() => obj.OpenFile("/nowhere/x.txt"));
+
+				Assert.Equal(600, error.GetErrorCode());
+				Assert.Equal("Server Error [FileNotFoundException]: File does not exist: /nowhere/x.txt", error.Message);
+			}
+		}
+	}
+}

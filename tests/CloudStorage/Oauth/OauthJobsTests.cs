@@ -1,0 +1,138 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Threading;
+using BlobStorage;
+using BackEnd.Tests.CloudStorage.Hadoopdfs;
+using Xunit;
+
+namespace BackEnd.Tests.CloudStorage.Oauth
+{
+	// The Oauth component's jobs, through its engine (OAuthAuthorizer) set up as the component's constructor
+	// sets it up, against the OAuth 2.0 stand-in (stubs/cloud-apis OAuthApi) on 127.0.0.1.
+	public class OauthJobsTests
+	{
+		// The component side: its LaunchBrowser event stands in for the user's browser, which follows the
+		// authorization URL to the server and is sent back to the engine's own redirect web server.
+		private sealed class Owner : IBrowserEvents
+		{
+			public readonly List<string> ReturnUrls = new List<string>();
+			public string BrowserLanded = "";
+			public Thread Browser;
+			public void FireLaunchBrowser(string[] url, string[] command)
+			{
+				command[0] = "";
+				string start = url[0];
+				Browser = new Thread(() =>
+				{
+					try
+					{
+						HttpWebRequest request = (HttpWebRequest)WebRequest.Create(start);
+						using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
+						using (StreamReader reader = new StreamReader(response.GetResponseStream()))
+						{
+							BrowserLanded = response.ResponseUri.GetLeftPart(UriPartial.Authority) + " " + reader.ReadToEnd();
+						}
+					}
+					catch (Exception e) { BrowserLanded = e.Message; }
+				}) { IsBackground = true };
+				Browser.Start();
+			}
+			public void FireReturnURL(string path, string query, string[] headers, string[] body) { ReturnUrls.Add(query); }
+			public void FireConnected(int statusCode, string description) { }
+			public void FireConnectionStatus(string connectionEvent, int statusCode, string description) { }
+			public void FireDisconnected(int statusCode, string description) { }
+			public void FireRedirect(string location, bool[] accept) { }
+			public void FireSetCookie(string name, string value, string expires, string domain, string path, bool secure) { }
+			public void FireStatus(string HTTPVersion, int statusCode, string description) { }
+			public void FireEndTransfer(int direction) { }
+			public void FireError(int errorCode, string description) { }
+			public void FireHeader(string field, string value) { }
+			public void FireLog(int logLevel, string message, string logType) { }
+			public void FireProgress(int direction, long bytesTransferred, long totalBytes, int percentDone) { }
+			public void FireStartTransfer(int direction) { }
+			public void FireTransfer(int direction, long bytesTransferred, int percentDone, byte[] text) { }
+			public void FireSSLStatus(string message) { }
+			public void FireSSLServerAuthentication(byte[] certEncoded, string certSubject, string certIssuer, string status, bool[] accept) { }
+		}
+
+		private static CloudApisServer StartServer()
+		{
+			return new CloudApisServer("OAuthApi", folder => File.WriteAllText(Path.Combine(folder, "clients.txt"), "backup-app s3cret-value http://localhost:\n"));
+		}
+
+		// new Oauth(): the same engine calls as its constructor, then ClientId, ClientSecret, ServerAuthURL, ServerTokenURL.
+		private static OAuthAuthorizer NewEngine(Owner owner, CloudApisServer server, string secret)
+		{
+			OAuthAuthorizer obj = new OAuthAuthorizer(owner, new object());
+			obj.SetText("CloudStorage");
+			obj.SetTag("8669");
+			obj.SetFollowRedirects(0);
+			obj.SetSslProvider(0);
+			obj.SetTimeout(60);
+			obj.ClientId("backup-app");
+			obj.ClientSecret(secret);
+			obj.Head(server.BaseUrl + "authorize");
+			obj.ServerTokenUrl(server.BaseUrl + "token");
+			return obj;
+		}
+
+		private static string UserInfo(CloudApisServer server, string authorization)
+		{
+			HttpWebRequest request = (HttpWebRequest)WebRequest.Create(server.BaseUrl + "userinfo");
+			request.Headers["Authorization"] = authorization;
+			try
+			{
+				using (WebResponse response = request.GetResponse())
+				using (StreamReader reader = new StreamReader(response.GetResponseStream())) return reader.ReadToEnd();
+			}
+			catch (WebException e) { return ((HttpWebResponse)e.Response).StatusCode.ToString(); }
+		}
+
+		[Fact]
+		public void AuthorizationCode_ThroughItsOwnRedirectServer_ThenRefresh()
+		{
+			using (CloudApisServer server = StartServer())
+			{
+				Owner owner = new Owner();
+				OAuthAuthorizer obj = NewEngine(owner, server, "s3cret-value");
+				obj.Scope("files");
+				obj.ApplyConfig("BrowserResponseTimeout=20");                   // Config(): no endless wait if the redirect never comes
+
+				string first = obj.GetAuthorizationHeader();                    // GetAuthorization (GrantType 0)
+				owner.Browser.Join(5000);
+
+				Assert.StartsWith("Bearer ", first);
+				Assert.NotEqual("", obj.AuthorizationCode());
+				Assert.Contains("Authorization Successful", owner.BrowserLanded);
+				Assert.Contains("\"sub\":\"user-backup-app\"", UserInfo(server, first));
+				Assert.NotEqual("", obj.RefreshToken());
+
+				string second = obj.GetAuthorizationHeader();                   // refreshes with RefreshToken
+				Assert.NotEqual(first, second);
+				Assert.Equal("Unauthorized", UserInfo(server, first));
+				Assert.Contains("\"scope\":\"files\"", UserInfo(server, second));
+			}
+		}
+
+		[Fact]
+		public void ClientCredentials_GetsAToken_AndAWrongSecretEndsInTheEnginesError()
+		{
+			using (CloudApisServer server = StartServer())
+			{
+				OAuthAuthorizer obj = NewEngine(new Owner(), server, "s3cret-value");
+				obj.GrantType(3);
+
+				string header = obj.GetAuthorizationHeader();
+				Assert.Contains("\"sub\":\"backup-app\"", UserInfo(server, header));
+
+				OAuthAuthorizer wrong = NewEngine(new Owner(), server, "not-the-secret");
+				wrong.GrantType(3);
+				MailProtocolException error = Assert.Throws<MailProtocolException>(() => wrong.GetAuthorizationHeader());
+				Assert.Equal("", wrong.AccessToken());
+				Assert.Contains("401", error.Message);
+			}
+		}
+	}
+}
