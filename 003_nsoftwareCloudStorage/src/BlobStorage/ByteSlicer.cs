@@ -123,5 +123,8 @@ namespace BlobStorage
 		{
 			return DateTime.UtcNow.ToString("r", System.Globalization.CultureInfo.InvariantCulture);
 		}
+	
+		// Azureblob
+		public static string SubstringFrom(string text, int start) { return gX(text, start); }
 	}
 }

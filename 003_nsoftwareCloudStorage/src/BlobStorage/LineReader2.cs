@@ -57,5 +57,26 @@ namespace BlobStorage
 		{
 			return current;
 		}
+	
+		// Azureblob: readable names of J, a(bool), a() and V()
+		public void Load(string text, string separator)
+		{
+			J(text, separator);
+		}
+
+		public void SetSkipEmpty(bool skip)
+		{
+			a(skip);
+		}
+
+		public bool MoveNext()
+		{
+			return a();
+		}
+
+		public string GetCurrent()
+		{
+			return V();
+		}
 	}
 }

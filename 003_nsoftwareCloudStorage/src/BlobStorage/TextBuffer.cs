@@ -178,5 +178,9 @@ namespace BlobStorage
 		public void V() { text = text.ToLowerInvariant(); }
 		public void ToLowerInPlace() { text = text.ToLowerInvariant(); }
 		public void UrlDecode() { text = Uri.UnescapeDataString(text.Replace('+', ' ')); }
+	
+		// Azureblob: Append(text, length) appends the first length characters base64-encoded, as EncodeBase64 (KeyedSlot.CopyTo of the block ids)
+		public void Append(string s, int length) { EncodeBase64(s, length); }
+		public void DecodeBase64() { text = Encoding.UTF8.GetString(Convert.FromBase64String(text)); }
 	}
 }

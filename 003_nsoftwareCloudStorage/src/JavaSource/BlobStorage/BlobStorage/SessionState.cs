@@ -340,6 +340,17 @@ namespace BlobStorage
         {
             return MemberwiseClone();
         }
+    
+        // Azureblob: the access-tier-inferred flag is the active flag
+        public bool IsInferred()
+        {
+            return IsActive();
+        }
+
+        public void SetInferred(bool value)
+        {
+            SetActive(value);
+        }
     }
 
 }
