@@ -532,6 +532,7 @@ namespace BlobStorage
         case ActionHead: method = "HEAD"; break;
         case ActionPut: method = "PUT"; break;
         case ActionDelete: method = "DELETE"; break;
+        case ActionReset: ResetState(); return;
         default: throw new MailProtocolException(202, "Invalid HTTP action.");
       }
       if (customMethod.Length > 0) method = customMethod;
@@ -977,6 +978,27 @@ namespace BlobStorage
         }
         if (transferLimit > 0 && totalBytes >= transferLimit) break;
       }
+    }
+  
+    // Azureblob: action 4 (OAuthAuthorizer.Reset, the OAuth settings of the Azure engine) resets the request state as Reset does, without the engine's override
+    private const int ActionReset = 4;
+
+    private void ResetState()
+    {
+      url = "";
+      customMethod = "";
+      contentType = "";
+      otherHeaders = "";
+      ResetAuthentication();
+      followRedirects = 0;
+      postData.SetLength(0);
+      localFile = "";
+      attachedFile = "";
+      append = false;
+      OutputStream = null;
+      uploadStream = null;
+      transferLimit = 0;
+      ClearResponse();
     }
   }
 }
