@@ -254,5 +254,37 @@ namespace BackEnd.Tests.CloudStorage.Azureblob
 			Assert.Equal(600, error.GetErrorCode());
 			Assert.StartsWith("Server Error [ContainerNotFound]", error.Message);
 		}
+
+		[Fact]
+		public void ServerRefusalsBecomeTheEnginesErrors()
+		{
+			BlobStorageClient obj = NewContainer(new Events());
+
+			// a HEAD has no body: the error comes from the x-ms-error-code header
+			MailProtocolException missing = Assert.Throws<MailProtocolException>(() => obj.GetBlobProperties("nothing-here.txt"));
+			Assert.Equal(600, missing.GetErrorCode());
+			Assert.StartsWith("Server Error [BlobNotFound]", missing.Message);
+
+			// a request signed with another key is refused (azurite answers AuthorizationFailure, not Azure's AuthenticationFailed)
+			BlobStorageClient wrongKey = Client(new Events(), obj.GetContainerName());
+			wrongKey.SetAccessKey(Convert.ToBase64String(Encoding.ASCII.GetBytes("not the account key")));
+			MailProtocolException refused = Assert.Throws<MailProtocolException>(() => wrongKey.ListBlobs());
+			Assert.Equal(600, refused.GetErrorCode());
+			Assert.StartsWith("Server Error [AuthorizationFailure]", refused.Message);
+		}
+
+		[Fact]
+		public void BlockListStringRules()
+		{
+			BlobStorageClient obj = NewContainer(new Events());
+			obj.SetContentBytes(Encoding.UTF8.GetBytes("abc"));
+			obj.StageBlock("list.bin", "one");
+			MailProtocolException bad = Assert.Throws<MailProtocolException>(() => obj.CommitBlockListFromString("list.bin", "U:one,X:two"));
+			Assert.Equal(202, bad.GetErrorCode());
+			Assert.Throws<MailProtocolException>(() => obj.CommitBlockListFromString("list.bin", "U:"));
+
+			obj.CommitBlockListFromString("list.bin", "U:one");
+			Assert.Equal("abc", Download(obj, "list.bin"));
+		}
 	}
 }
