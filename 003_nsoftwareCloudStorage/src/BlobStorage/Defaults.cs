@@ -72,5 +72,18 @@ namespace BlobStorage
 		{
 			return false;
 		}
+
+		// the crypto settings of ProviderBase under the names the crypto classes read them by:
+		// the empty byte array, FIPS compliance mode, weak algorithms allowed, the random generator (2: hash DRBG),
+		// and whether the platform (Windows) crypto may be used
+		public static byte[] bbw { get { return ProviderBase.EmptyBytes; } }
+		public static bool bce { get { return ProviderBase.UseFipsCompliantApi; } }
+		public static bool bcf { get { return ProviderBase.AllowWeakAlgorithms; } }
+		public static int bch { get { return ProviderBase.RngAlgorithm; } }
+
+		public static bool A()
+		{
+			return ProviderBase.IsWindowsOs();
+		}
 	}
 }

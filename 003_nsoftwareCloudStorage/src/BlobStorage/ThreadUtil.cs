@@ -16,5 +16,11 @@ namespace BlobStorage
 				Monitor.PulseAll(monitor);
 			}
 		}
+
+		// copy length bytes of source from sourceIndex into destination at destinationIndex
+		public static void T(byte[] source, int sourceIndex, byte[] destination, int destinationIndex, int length)
+		{
+			PlatformUtil.CopyBytes(source, sourceIndex, destination, destinationIndex, length);
+		}
 	}
 }

@@ -94,5 +94,59 @@ namespace BackEnd.Tests.CloudStorage.Tls
 			key.Prime = BigEndian(BigInteger.Parse("0FFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFF61", NumberStyles.HexNumber));
 			Assert.Throws<System.Security.Cryptography.CryptographicException>(() => elGamal.ImportKey(key));
 		}
+		private static byte[] FromHex(string hex)
+		{
+			byte[] bytes = new byte[hex.Length / 2];
+			for (int i = 0; i < bytes.Length; i++) bytes[i] = Convert.ToByte(hex.Substring(i * 2, 2), 16);
+			return bytes;
+		}
+
+		[Fact]
+		public void GcmMatchesSp80038dTestCase16InPiecesAndRefusesATamperedTag()
+		{
+			byte[] key = FromHex("feffe9928665731c6d6a8f9467308308feffe9928665731c6d6a8f9467308308");
+			byte[] iv = FromHex("cafebabefacedbaddecaf888");
+			byte[] aad = FromHex("feedfacedeadbeeffeedfacedeadbeefabaddad2");
+			byte[] plain = FromHex("d9313225f88406e5a55909c5aff5269a86a7a9531534f7da2e4c303d8a318a721c3c0c95956809532fcf0e2449a6b525b16aedf5aa0de657ba637b39");
+			GcmAlgorithm gcm = new GcmAlgorithm();
+			IFinalTransform encryptor = gcm.CreateEncryptor(key, iv, aad);
+			byte[] cipher = new byte[plain.Length];
+			encryptor.TransformBlock(plain, 0, 21, cipher, 0);
+			Array.Copy(encryptor.TransformFinalBlock(plain, 21, plain.Length - 21), 0, cipher, 21, plain.Length - 21);
+			Assert.Equal("522dc1f099567d07f47f37a32a84427d643a8cdcbfe5c0c97598a2bd2555d1aa8cb08e48590dbb3da7b08b1056828838c5f61e6393ba7a0abcc9f662", Hex(cipher));
+			byte[] tag = encryptor.ReadOutput();
+			Assert.Equal("76fc6ece0f4e1768cddf8853bb2d551b", Hex(tag));
+
+			Assert.Equal(plain, gcm.CreateDecryptor(key, iv, aad, tag).TransformFinalBlock(cipher, 0, cipher.Length));
+			tag[0] ^= 1;
+			Assert.Throws<System.Security.Cryptography.CryptographicException>(() => gcm.CreateDecryptor(key, iv, aad, tag).TransformFinalBlock(cipher, 0, cipher.Length));
+		}
+
+		[Fact]
+		public void IdeaMatchesTheReferenceVectorAndPbkdf2Rfc6070()
+		{
+			IdeaAlgorithm idea = new IdeaAlgorithm();
+			idea.Mode = System.Security.Cryptography.CipherMode.ECB;
+			byte[] key = FromHex("00010002000300040005000600070008");
+			byte[] cipher = idea.CreateEncryptor(key, new byte[8]).TransformFinalBlock(FromHex("0000000100020003"), 0, 8);
+			Assert.Equal("11fbed2b01986de5", Hex(cipher));
+			Assert.Equal("0000000100020003", Hex(idea.CreateDecryptor(key, new byte[8]).TransformFinalBlock(cipher, 0, 8)));
+
+			Pbkdf2KeyDeriver pbkdf2 = new Pbkdf2KeyDeriver();
+			Assert.Equal("4b007901b765489abead49d926f721d065a429c1", Hex(pbkdf2.ComputePbkdf2(new System.Security.Cryptography.HMACSHA1(), Encoding.ASCII.GetBytes("password"), Encoding.ASCII.GetBytes("salt"), 4096, 160)));
+		}
+
+		[Fact]
+		public void ChaCha20HeaderProtectionMaskMatchesRfc9001()
+		{
+			// RFC 9001 A.5: counter and nonce from the sample, mask = ChaCha20 over five zero bytes
+			byte[] sample = FromHex("5e5cd55c41f69080575d7999c25a5bfb");
+			byte[] nonce = new byte[12];
+			Array.Copy(sample, 4, nonce, 0, 12);
+			WideBlockAlgorithm chacha = new WideBlockAlgorithm();
+			chacha.SetStartCounter(BitConverter.ToUInt32(sample, 0));
+			byte[] mask = chacha.CreateEncryptor(FromHex("25a282b9e82f06f21f488917a4fc8f1b73573685608597d0efcb076b0ab7a7a4"), nonce).TransformFinalBlock(new byte[5], 0, 5);
+			Assert.Equal("aefefe7d03", Hex(mask));
+		}
 	}
 }
