@@ -55,5 +55,31 @@ namespace BlobStorage {
 			}
 			IVValue = (byte[])iv.Clone();
 		}
+
+		private byte[] associatedData = new byte[0];
+		private byte[] tag = new byte[0];
+
+		// the nonce
+		public void CO(byte[] iv) {
+			SetIV(iv);
+		}
+
+		// the additional authenticated data
+		public void B(byte[] aad) {
+			associatedData = aad;
+		}
+
+		public byte[] I() {
+			return associatedData;
+		}
+
+		// the tag to check when decrypting
+		public void n(byte[] expectedTag) {
+			tag = expectedTag;
+		}
+
+		public byte[] V() {
+			return tag;
+		}
 	}
 }
