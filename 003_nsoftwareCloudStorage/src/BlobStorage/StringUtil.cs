@@ -53,5 +53,7 @@ namespace BlobStorage
 		}
 
 		public static bool Xd(string first, string second) { return ByteSlicer.gw(first, second); }
+		// the pieces of text between the separators
+		public static string[] Xn(string text, string separator) { return text.Split(new string[] { separator }, System.StringSplitOptions.None); }
 	}
 }
