@@ -8,6 +8,18 @@ namespace BlobStorage
 	/// </summary>
 	internal static class ThreadUtil
 	{
+		// wait until woken on monitor or milliseconds pass: at once when the caller holds the monitor,
+		// else as a task to await
+		public static System.Threading.Tasks.Task q(object monitor, int milliseconds)
+		{
+			if (Monitor.IsEntered(monitor))
+			{
+				Monitor.Wait(monitor, milliseconds);
+				return System.Threading.Tasks.Task.FromResult(0);
+			}
+			return System.Threading.Tasks.Task.Delay(milliseconds);
+		}
+
 		// wake every thread waiting on monitor
 		public static void u(object monitor)
 		{

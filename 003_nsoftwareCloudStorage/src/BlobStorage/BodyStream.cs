@@ -1,0 +1,53 @@
+using System;
+using System.IO;
+using System.Threading.Tasks;
+
+namespace BlobStorage
+{
+	/// <summary>
+	/// Base of the async transport's body streams: a read-only, forward-only Stream unless the subclass
+	/// says more, with the reads the transport adds (whole buffer, skip) and WriteByte taking an int.
+	/// </summary>
+	internal abstract class BodyStream : Stream
+	{
+		public override bool CanRead { get { return true; } }
+		public override bool CanSeek { get { return false; } }
+		public override bool CanWrite { get { return false; } }
+		public override long Length { get { throw new NotSupportedException(); } }
+		public override long Position { get { throw new NotSupportedException(); } set { throw new NotSupportedException(); } }
+		public override void Flush() { }
+		public override long Seek(long offset, SeekOrigin origin) { throw new NotSupportedException(); }
+		public override void SetLength(long value) { throw new NotSupportedException(); }
+		public override void Write(byte[] buffer, int offset, int count) { throw new NotSupportedException(); }
+
+		public virtual void WriteByte(int value)
+		{
+			Write(new byte[] { (byte)value }, 0, 1);
+		}
+
+		// read into the whole buffer
+		public virtual int Read(byte[] buffer)
+		{
+			return Read(buffer, 0, buffer.Length);
+		}
+
+		public virtual Task<int> ReadAsync(byte[] buffer)
+		{
+			return ReadAsync(buffer, 0, buffer.Length);
+		}
+
+		// read and drop count bytes; returns how many there were
+		public virtual long Skip(long count)
+		{
+			byte[] buffer = new byte[(int)Math.Min(count, 65536)];
+			long skipped = 0;
+			while (skipped < count)
+			{
+				int read = Read(buffer, 0, (int)Math.Min(buffer.Length, count - skipped));
+				if (read <= 0) break;
+				skipped += read;
+			}
+			return skipped;
+		}
+	}
+}
