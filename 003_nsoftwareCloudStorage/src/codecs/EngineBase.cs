@@ -355,8 +355,8 @@ namespace BlobStorage {
 				head.Append(header.P()).Append(": ").Append(header.r()).Append("\r\n");
 			}
 			SetUrl(url + JoinQuery(query));
-			SetOtherHeaders(head.ToString());
-			SetContentType("");
+			base.SetOtherHeaders(head.ToString());
+			base.SetContentType("");
 			SetAuthorization(authorization);
 			SetPostData(data);
 			bool sendsBody = action == (int)HTTPActions.atPut || action == (int)HTTPActions.atPost;
@@ -996,55 +996,114 @@ namespace BlobStorage {
 			secretKey = str ?? "";
 		}
 
-		/******* Members as the components call them *******/
+		/******* Settings and results as the components call them *******/
 
 		public void SetAccessKey(string str) { accessKey = str ?? ""; }
+		public int GetAccessPolicy() { return accessPolicy; }
+		public void SetAccessPolicy(int num) { accessPolicy = num; }
+		public string GetBucket() { return Bucket.n(); }
+		public void SetBucket(string str) { Bucket.k(str); }
+		public ObjectList2 GetBuckets() { return GetFolderList(); }
+		public string GetContentDisposition() { return contentDisposition; }
+		public void SetContentDisposition(string str) { contentDisposition = str ?? ""; }
+		public new string GetContentType() { return contentType; }
+		public new void SetContentType(string str) { contentType = str ?? ""; }
+		public string GetObjectContentType() { return GetContentType(); }
+		public void SetObjectContentType(string str) { SetContentType(str); }
+		public string GetLocalFile() { return GetLocalFilePath(); }
+		public ObjectList2 GetMetadata() { return metadata; }
+		public void AddMetadata(string name, string value) { metadata.Add(new TextPair(name, value)); }
+		public void AddMetadataItem(string name, string value) { AddMetadata(name, value); }
+		public byte[] GetObjectData() { return objectData; }
+		public void SetObjectData(byte[] data) { objectData = data ?? new byte[0]; }
+		public string GetObjectDelimiter() { return objectDelimiter; }
+		public void SetObjectDelimiter(string str) { objectDelimiter = str ?? ""; }
+		public string GetObjectMarker() { return objectMarker; }
+		public void SetObjectMarker(string str) { objectMarker = str ?? ""; }
+		public string GetObjectPrefix() { return objectPrefix; }
+		public void SetObjectPrefix(string str) { objectPrefix = str ?? ""; }
+		public ObjectList2 GetObjects() { return GetObjectList(); }
+		public new string GetOtherHeaders() { return otherHeaders; }
+		public new void SetOtherHeaders(string str) { otherHeaders = str ?? ""; }
+		public ObjectList2 GetParsedHeaders() { return GetResponseHeaders(); }
+		public string GetPartMarker() { return partMarker; }
+		public void SetPartMarker(string str) { partMarker = str ?? ""; }
+		public ObjectList2 GetParts() { return GetPartList(); }
+		public ObjectList2 GetQueryParams() { return queryParams; }
+		public void AddQueryParam(string name, string value) { queryParams.Add(new TextPair(name, value)); }
+		public void AddQueryParameter(string name, string value) { AddQueryParam(name, value); }
+		public string GetRange() { return Range.n(); }
+		public void SetRange(string str) { Range.k(str); }
+		public string GetRegion() { return region; }
+		public void SetRegion(string str) { region = str ?? ""; }
+		public bool GetUseSsl() { return useSsl; }
+		public void SetUseSsl(bool flag) { useSsl = flag; }
+		public bool GetUseSSL() { return GetUseSsl(); }
+		public void SetUseSSL(bool flag) { SetUseSsl(flag); }
+		public bool GetUseVirtualHosting() { return useVirtualHosting; }
+		public void SetUseVirtualHosting(bool flag) { useVirtualHosting = flag; }
+		public string GetVersionId() { return versionId; }
+		public void SetVersionId(string str) { versionId = str ?? ""; }
+		public bool GetVersioningEnabled() { return versioningEnabled; }
+		public void SetVersioningEnabled(bool flag) { versioningEnabled = flag; }
+		public string GetVersionMarker() { return versionMarker; }
+		public void SetVersionMarker(string str) { versionMarker = str ?? ""; }
+		public new void SetUploadStream(IStreamAdapter stream) { SetUploadStream2(stream); }
+		public void SetObjectUploadStream(IStreamAdapter stream) { SetUploadStream2(stream); }
+		public void SetObjectDownloadStream(IStreamAdapter stream) { SetDownloadStream(stream); }
+		public void CopyObjectTo(string srcObjectName, string destBucket, string destObjectName) { CopyObject(srcObjectName, destBucket, destObjectName); }
+		public void SendCustom(string httpMethod, string objectName, string requestBody) { SendCustomRequest(httpMethod, objectName, requestBody); }
+		public void Interrupt() { Cancel(); }
+		public void ResetHeaders() { otherHeaders = ""; contentType = ""; contentDisposition = ""; Range.o(); SetStartByte(0); }
+
+		/******* The same members by the short names Amazons3, S3 and others call *******/
+
 		public string P() { return GetAccessKey(); }
 		public void P(string str) { SetAccessKey(str); }
 		public void P(string objectName, string uploadId) { CompleteMultipartUpload(objectName, uploadId); }
-		public int c() { return accessPolicy; }
-		public void f(int num) { accessPolicy = num; }
-		public string T() { return Bucket.n(); }
-		public void r(string str) { Bucket.k(str); }
-		public ObjectList2 L() { return GetFolderList(); }
-		public string e() { return contentDisposition; }
-		public new void c(string str) { contentDisposition = str ?? ""; }
-		public string y() { return contentType; }
-		public void V(string str) { contentType = str ?? ""; }
+		public int c() { return GetAccessPolicy(); }
+		public void f(int num) { SetAccessPolicy(num); }
+		public string T() { return GetBucket(); }
+		public void r(string str) { SetBucket(str); }
+		public ObjectList2 L() { return GetBuckets(); }
+		public string e() { return GetContentDisposition(); }
+		public new void c(string str) { SetContentDisposition(str); }
+		public string y() { return GetContentType(); }
+		public void V(string str) { SetContentType(str); }
 		public int MN() { return GetEncryptionAlgorithm(); }
 		public void hw(int num) { SetEncryptionAlgorithm(num); }
-		public string Mw() { return EncryptionPassword.n(); }
-		public void hj(string str) { EncryptionPassword.k(str); }
+		public string Mw() { return GetEncryptionPassword(); }
+		public void hj(string str) { SetEncryptionPassword(str); }
 		public int cE() { return GetFollowRedirects(); }
 		public void HN(int num) { SetFollowRedirects(num); }
 		public bool BI() { return IsIdle(); }
-		public string Mi() { return GetLocalFilePath(); }
+		public string Mi() { return GetLocalFile(); }
 		public void hz(string str) { SetLocalFile(str); }
 		public string Kw() { return GetLocalHost(); }
 		public void Kl(string str) { SetLocalHost(str); }
-		public new ObjectList2 H() { return metadata; }
-		public byte[] B() { return objectData; }
-		public void x(byte[] data) { objectData = data ?? new byte[0]; }
-		public string I() { return objectDelimiter; }
-		public void Z(string str) { objectDelimiter = str ?? ""; }
-		public string Z() { return objectMarker; }
-		public void fP(string str) { objectMarker = str ?? ""; }
-		public string Pn() { return objectPrefix; }
-		public void ff(string str) { objectPrefix = str ?? ""; }
-		public ObjectList2 U() { return GetObjectList(); }
-		public string Pg() { return otherHeaders; }
-		public void fq(string str) { otherHeaders = str ?? ""; }
+		public new ObjectList2 H() { return GetMetadata(); }
+		public byte[] B() { return GetObjectData(); }
+		public void x(byte[] data) { SetObjectData(data); }
+		public string I() { return GetObjectDelimiter(); }
+		public void Z(string str) { SetObjectDelimiter(str); }
+		public string Z() { return GetObjectMarker(); }
+		public void fP(string str) { SetObjectMarker(str); }
+		public string Pn() { return GetObjectPrefix(); }
+		public void ff(string str) { SetObjectPrefix(str); }
+		public ObjectList2 U() { return GetObjects(); }
+		public string Pg() { return GetOtherHeaders(); }
+		public void fq(string str) { SetOtherHeaders(str); }
 		public bool Ms() { return GetOverwrite(); }
 		public void MO(bool flag) { SetOverwrite(flag); }
-		public ObjectList2 cp() { return GetResponseHeaders(); }
-		public string PR() { return partMarker; }
-		public void fh(string str) { partMarker = str ?? ""; }
-		public ObjectList2 Ps() { return GetPartList(); }
-		public ObjectList2 Pc() { return queryParams; }
-		public string PM() { return Range.n(); }
-		public void fd(string str) { Range.k(str); }
-		public string Po() { return region; }
-		public void fK(string str) { region = str ?? ""; }
+		public ObjectList2 cp() { return GetParsedHeaders(); }
+		public string PR() { return GetPartMarker(); }
+		public void fh(string str) { SetPartMarker(str); }
+		public ObjectList2 Ps() { return GetParts(); }
+		public ObjectList2 Pc() { return GetQueryParams(); }
+		public string PM() { return GetRange(); }
+		public void fd(string str) { SetRange(str); }
+		public string Po() { return GetRegion(); }
+		public void fK(string str) { SetRegion(str); }
 		public string PW() { return GetSecretKey(); }
 		public void fa(string str) { SetSecretKey(str); }
 		public int aZ() { return GetSslProvider(); }
@@ -1052,22 +1111,22 @@ namespace BlobStorage {
 		public long Md() { return GetStartByte(); }
 		public void Mb(long num) { SetStartByte(num); }
 		public void Kv(int num) { SetTimeout(num); }
-		public bool PA() { return useSsl; }
-		public void fV(bool flag) { useSsl = flag; }
-		public bool Pk() { return useVirtualHosting; }
-		public void fe(bool flag) { useVirtualHosting = flag; }
-		public string Pv() { return versionId; }
-		public void ft(string str) { versionId = str ?? ""; }
-		public bool PF() { return versioningEnabled; }
-		public void fi(bool flag) { versioningEnabled = flag; }
-		public string PQ() { return versionMarker; }
-		public void fg(string str) { versionMarker = str ?? ""; }
+		public bool PA() { return GetUseSsl(); }
+		public void fV(bool flag) { SetUseSsl(flag); }
+		public bool Pk() { return GetUseVirtualHosting(); }
+		public void fe(bool flag) { SetUseVirtualHosting(flag); }
+		public string Pv() { return GetVersionId(); }
+		public void ft(string str) { SetVersionId(str); }
+		public bool PF() { return GetVersioningEnabled(); }
+		public void fi(bool flag) { SetVersioningEnabled(flag); }
+		public string PQ() { return GetVersionMarker(); }
+		public void fg(string str) { SetVersionMarker(str); }
 		public int gW() { return GetServiceProvider(); }
 		public void Jq(int num) { SetServiceProvider(num); }
 
 		public void a(string objectName, string uploadId) { AbortMultipartUpload(objectName, uploadId); }
-		public void T(string name, string value) { metadata.Add(new TextPair(name, value)); }
-		public void r(string name, string value) { queryParams.Add(new TextPair(name, value)); }
+		public void T(string name, string value) { AddMetadata(name, value); }
+		public void r(string name, string value) { AddQueryParam(name, value); }
 		public void fM(string objectName) { AppendObject(objectName); }
 		public bool PB() { return BucketExists(); }
 		public bool PH() { return CheckVersioningEnabled(); }
@@ -1085,17 +1144,17 @@ namespace BlobStorage {
 		public void fN(string objectName) { GetObject(objectName); }
 		public void fZ(string objectName) { GetObjectInfo(objectName); }
 		public void JP(string objectName) { GetTorrent(objectName); }
-		public void Kh() { Cancel(); }
+		public void Kh() { Interrupt(); }
 		public void gP() { ListBuckets(); }
 		public void gc() { ListMultipartUploads(); }
 		public void go() { ListObjects(); }
 		public void k(string objectName, string uploadId) { ListParts(objectName, uploadId); }
 		public void gT() { ListVersions(); }
 		public void Ku() { Reset(); }
-		public void hF() { otherHeaders = ""; contentType = ""; contentDisposition = ""; Range.o(); SetStartByte(0); }
+		public void hF() { ResetHeaders(); }
 		public void D(string httpMethod, string objectName, string requestBody) { SendCustomRequest(httpMethod, objectName, requestBody); }
 		public void Mp(IStreamAdapter stream) { SetDownloadStream(stream); }
-		public void MK(IStreamAdapter stream) { SetUploadStream2(stream); }
+		public void MK(IStreamAdapter stream) { SetUploadStream(stream); }
 		public string Jf(string objectName) { return StartMultipartUpload(objectName); }
 		public void gL() { UpdateBucketACL(); }
 		public void JJ(string objectName) { UpdateObjectACL(objectName); }
