@@ -1288,5 +1288,25 @@ namespace BlobStorage
       transferLimit = 0;
       ClearResponse();
     }
+
+    // Amazons3/S3: the server certificate to accept and the server's certificate as certificate handles
+    private CertificateHandle acceptedServerCert = null;
+
+    public CertificateHandle aR()
+    {
+      return acceptedServerCert;
+    }
+
+    public void aJ(CertificateHandle certificate)
+    {
+      acceptedServerCert = certificate;
+      SetSslAcceptServerCert(certificate == null ? "" : Convert.ToBase64String(certificate.aS()));
+    }
+
+    public CertificateHandle Hv()
+    {
+      byte[] encoded = GetSslServerCert();
+      return encoded == null || encoded.Length == 0 ? null : new CertificateHandle(encoded);
+    }
   }
 }

@@ -35,5 +35,11 @@ namespace BlobStorage
       if (seconds < 0) throw new MailProtocolException(202, "Timeout cannot be negative.");
       Timeout = seconds;
     }
+
+    // Amazons3/S3: Timeout as the components read it
+    public int J()
+    {
+      return GetTimeout();
+    }
   }
 }

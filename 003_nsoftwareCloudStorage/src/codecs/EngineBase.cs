@@ -999,6 +999,7 @@ namespace BlobStorage {
 		/******* Settings and results as the components call them *******/
 
 		public void SetAccessKey(string str) { accessKey = str ?? ""; }
+		public void SetProxy(ProxySettings proxy) { SetProxySettings(proxy); }
 		public int GetAccessPolicy() { return accessPolicy; }
 		public void SetAccessPolicy(int num) { accessPolicy = num; }
 		public string GetBucket() { return Bucket.n(); }
@@ -1108,6 +1109,7 @@ namespace BlobStorage {
 		public void fa(string str) { SetSecretKey(str); }
 		public int aZ() { return GetSslProvider(); }
 		public void aE(int num) { SetSslProvider(num); }
+		public void aE(ProxySettings proxy) { SetProxySettings(proxy); }
 		public long Md() { return GetStartByte(); }
 		public void Mb(long num) { SetStartByte(num); }
 		public void Kv(int num) { SetTimeout(num); }
