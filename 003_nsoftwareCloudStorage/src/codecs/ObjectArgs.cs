@@ -67,5 +67,9 @@ namespace BlobStorage {
 		public void SetOwnerName(string str) {
 			ownerName = str ?? "";
 		}
+
+		public object Clone() {
+			return MemberwiseClone();
+		}
 	}
 }

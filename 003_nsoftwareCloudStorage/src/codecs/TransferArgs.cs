@@ -107,5 +107,9 @@ namespace BlobStorage {
 		public void SetDeleted(bool flag) {
 			deleted = flag;
 		}
+
+		public object Clone() {
+			return MemberwiseClone();
+		}
 	}
 }

@@ -1,0 +1,25 @@
+using System;
+
+namespace nsoftware.CloudStorage {
+/// <summary>
+/// A bucket of a bucket listing, an item of S3BucketList.
+/// </summary>
+public class S3Bucket : System.ICloneable {
+  private BlobStorage.CredentialArgs obj = null;
+
+  internal S3Bucket(BlobStorage.CredentialArgs obj)
+  {
+    this.obj = obj;
+  }
+
+  internal BlobStorage.CredentialArgs Unwrap()
+  {
+    return obj;
+  }
+
+  public object Clone()
+  {
+    return new S3Bucket((BlobStorage.CredentialArgs)this.obj.Clone());
+  }
+}
+}
