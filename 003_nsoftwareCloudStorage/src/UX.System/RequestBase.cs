@@ -42,6 +42,11 @@ namespace BlobStorage
 			return parts.Length < 3 ? "" : parts[2].Trim();
 		}
 
+		public virtual string GetRange()
+		{
+			return httpRange;
+		}
+
 		public virtual void SetRange(string value)
 		{
 			httpRange = value ?? "";

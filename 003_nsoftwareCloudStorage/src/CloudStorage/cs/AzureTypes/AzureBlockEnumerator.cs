@@ -1,0 +1,44 @@
+using System;
+
+namespace nsoftware.CloudStorage {
+public class AzureBlockEnumerator : System.Collections.Generic.IEnumerator<AzureBlock>, System.Collections.IEnumerator {
+  private BlobStorage.ObjectWrapper Wrap;
+  private System.Collections.IEnumerator m_Enumerator = null;
+  internal AzureBlockEnumerator(System.Collections.IEnumerator enumerator, BlobStorage.ObjectWrapper wrap) {
+    m_Enumerator = enumerator;
+    Wrap = wrap;
+  }
+
+  protected object WrapHelper(object o)
+  {
+    return o == null ? null : Wrap(o);
+  }
+
+  public AzureBlock Current  {
+    get {
+      return (AzureBlock)WrapHelper(m_Enumerator.Current);
+    }
+  }
+
+  object System.Collections.IEnumerator.Current  {
+    get {
+      return WrapHelper(m_Enumerator.Current);
+    }
+  }
+
+  public bool MoveNext()
+  {
+    return m_Enumerator.MoveNext();
+  }
+
+  public void Reset()
+  {
+    m_Enumerator.Reset();
+  }
+
+  public void Dispose()
+  {
+    m_Enumerator = null;
+  }
+}
+}
