@@ -45,5 +45,11 @@ namespace BlobStorage
     {
       value = value.Length == 0 ? more : value + ", " + more;
     }
+
+    // Azure File request (FileStorageRequest): I() is GetName()
+    public string I()
+    {
+      return GetName();
+    }
   }
 }

@@ -182,5 +182,10 @@ namespace BlobStorage
 		// Azureblob: Append(text, length) appends the first length characters base64-encoded, as EncodeBase64 (KeyedSlot.CopyTo of the block ids)
 		public void Append(string s, int length) { EncodeBase64(s, length); }
 		public void DecodeBase64() { text = Encoding.UTF8.GetString(Convert.FromBase64String(text)); }
+
+		// Azure File request (FileStorageRequest): y with one or two values, a() decodes the URL-encoded text
+		public void y(string format, object arg) { y(format, new object[] { arg }); }
+		public void y(string format, object arg1, object arg2) { y(format, new object[] { arg1, arg2 }); }
+		public void a() { UrlDecode(); }
 	}
 }

@@ -147,5 +147,66 @@ namespace BlobStorage
 			BodyWriter.WriteText(value);
 			BodyWriter.EndElement();
 		}
+
+		/******* the names FileStorageRequest calls these by *******/
+		protected internal ResponseDocument A
+		{
+			get { return ResponseParser; }
+		}
+
+		protected internal void W()
+		{
+			ResetParser();
+		}
+
+		protected internal void J(string path)
+		{
+			SetXPath(path);
+		}
+
+		protected internal void J(string path, int index, string child)
+		{
+			SetXPath(path, index, child);
+		}
+
+		protected internal bool e(string path)
+		{
+			return HasXPath(path);
+		}
+
+		protected internal bool P(string path, TextBuffer value)
+		{
+			return TryGetXText(path, value);
+		}
+
+		protected internal void T(string path, int index)
+		{
+			SelectChild(path, index);
+		}
+
+		protected internal string a()
+		{
+			return GetXElement();
+		}
+
+		protected internal string U()
+		{
+			return GetXText();
+		}
+
+		protected internal int r()
+		{
+			return GetXChildCount();
+		}
+
+		protected internal int pI()
+		{
+			return GetXInt();
+		}
+
+		protected internal long pV()
+		{
+			return GetXLong();
+		}
 	}
 }

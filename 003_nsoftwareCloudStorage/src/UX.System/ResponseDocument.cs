@@ -131,5 +131,16 @@ namespace BlobStorage
 			}
 			return node;
 		}
+
+		// FileStorageRequest's names of SetInput and Parse
+		public void r(string text)
+		{
+			SetInput(text);
+		}
+
+		public void k()
+		{
+			Parse();
+		}
 	}
 }

@@ -166,5 +166,44 @@ namespace BlobStorage
 			}
 			headers.Add(new TextPair(name, value));
 		}
+
+		/******* the names FileStorageRequest calls these by *******/
+		public void B()
+		{
+			account = "";
+			key = "";
+			contentLength = 0;
+			lastStringToSign = "";
+		}
+
+		public string c()
+		{
+			return GetLastStringToSign();
+		}
+
+		public void bO(string account, string key)
+		{
+			SetCredentials(account, key);
+		}
+
+		public void a(long length)
+		{
+			SetContentLength(length);
+		}
+
+		public void a(string service, string resource, ObjectList2 queryParams, TextBuffer result)
+		{
+			SignSas(service, resource, queryParams, result);
+		}
+
+		public void a(string verb, string url, ObjectList2 queryParams, ObjectList2 headers, TextBuffer result)
+		{
+			Sign(verb, url, queryParams, headers, result);
+		}
+
+		public static void bq(string path, TextBuffer url)
+		{
+			AppendEncodedPath(path, url);
+		}
 	}
 }
