@@ -42,6 +42,17 @@ namespace BlobStorage
 			return parts.Length < 3 ? "" : parts[2].Trim();
 		}
 
+		// the component's SetDownloadStream/SetUploadStream
+		public void AttachDownloadStream(IStreamAdapter stream)
+		{
+			SetDownloadStream(stream);
+		}
+
+		public void AttachUploadStream(IStreamAdapter stream)
+		{
+			SetUploadStream2(stream);
+		}
+
 		public virtual string GetRange()
 		{
 			return httpRange;

@@ -185,20 +185,32 @@ namespace BackEnd.Tests.CloudStorage.Azureblob
 		}
 
 		[Fact]
-		public void CopiesSnapshotsLeasesAndUpdatesMetadata()
+		public void CopiesBlob()
+		{
+			BlobStorageClient obj = NewContainer(new Events());
+			Upload(obj, "src.txt", "original");
+			obj.CopyBlob("src.txt", "copy.txt", "");
+			Assert.Equal("original", Download(obj, "copy.txt"));
+		}
+
+		[Fact]
+		public void SnapshotsBlob()
 		{
 			Events events = new Events();
 			BlobStorageClient obj = NewContainer(events);
 			Upload(obj, "src.txt", "original");
-			obj.CopyBlob("src.txt", "copy.txt", "");
-			Assert.Equal("original", Download(obj, "copy.txt"));
-
 			string snapshot = obj.CreateSnapshot("src.txt");
 			Assert.NotEqual("", snapshot);
 			obj.ApplyConfig("IncludeSnapshots=true");
 			obj.ListBlobs();
 			Assert.Contains("src.txt@snapshot:0:8", events.Blobs);
+		}
 
+		[Fact]
+		public void LeasesBlob()
+		{
+			BlobStorageClient obj = NewContainer(new Events());
+			Upload(obj, "src.txt", "original");
 			obj.ManageLease("src.txt", 0, "", -1);
 			string lease = obj.GetLeaseId();
 			Assert.NotEqual("", lease);
@@ -208,12 +220,19 @@ namespace BackEnd.Tests.CloudStorage.Azureblob
 			obj.SetLeaseId(lease);
 			obj.ManageLease("src.txt", 3, "", -1);
 			Assert.Equal("", obj.GetLeaseId());
+			obj.DeleteBlob("src.txt", 2);
+		}
 
+		[Fact]
+		public void UpdatesMetadata()
+		{
+			Events events = new Events();
+			BlobStorageClient obj = NewContainer(events);
+			Upload(obj, "doc.txt", "text");
 			obj.AddMetadataEntry("owner", "backup");
-			obj.SetBlobMetadata("copy.txt");
+			obj.SetBlobMetadata("doc.txt");
 			obj.GetMetadataEntries().Clear();
-			events.Metadata.Clear();
-			obj.GetBlobProperties("copy.txt");
+			obj.GetBlobProperties("doc.txt");
 			Assert.Equal(new[] { "owner=backup" }, events.Metadata.ToArray());
 		}
 
