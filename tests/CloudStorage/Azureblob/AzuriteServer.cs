@@ -14,7 +14,7 @@ namespace BackEnd.Tests.CloudStorage.Azureblob
 		public const string Account = "devstoreaccount1";
 		public const string Key = "Eby8vdM02xNOcqFlqUwJPLlmEtlCDXJ1OUzFT50uSRZ6IFsuFq2UVErCz4I6tq/K1SZFPTOtr/KBHBeksoGMGw==";
 
-		private readonly Process process;
+		private Process process;
 		private readonly string folder;
 
 		public int Port { get; private set; }
@@ -29,29 +29,37 @@ namespace BackEnd.Tests.CloudStorage.Azureblob
 			probe.Stop();
 			folder = Path.Combine(Path.GetTempPath(), "azurite-" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(folder);
-			ProcessStartInfo start = new ProcessStartInfo(program, "--blobHost 127.0.0.1 --blobPort " + Port + " --location " + folder +
-				" --disableProductStyleUrl --disableTelemetry --silent");
-			start.UseShellExecute = false;
-			start.RedirectStandardOutput = true;
-			start.RedirectStandardError = true;
-			process = Process.Start(start);
-			process.OutputDataReceived += (s, e) => { };
-			process.ErrorDataReceived += (s, e) => { };
-			process.BeginOutputReadLine();
-			process.BeginErrorReadLine();
-			DateTime deadline = DateTime.Now.AddSeconds(30);
-			while (true)
+			try
 			{
-				try
+				ProcessStartInfo start = new ProcessStartInfo(program, "--blobHost 127.0.0.1 --blobPort " + Port + " --location " + folder +
+					" --disableProductStyleUrl --disableTelemetry --silent");
+				start.UseShellExecute = false;
+				start.RedirectStandardOutput = true;
+				start.RedirectStandardError = true;
+				process = Process.Start(start);
+				process.OutputDataReceived += (s, e) => { };
+				process.ErrorDataReceived += (s, e) => { };
+				process.BeginOutputReadLine();
+				process.BeginErrorReadLine();
+				DateTime deadline = DateTime.Now.AddSeconds(30);
+				while (true)
 				{
-					using (TcpClient check = new TcpClient("127.0.0.1", Port)) { }
-					break;
+					try
+					{
+						using (TcpClient check = new TcpClient("127.0.0.1", Port)) { }
+						break;
+					}
+					catch (SocketException)
+					{
+						if (process.HasExited || DateTime.Now > deadline) throw new InvalidOperationException("azurite-blob did not start (" + program + ")");
+						Thread.Sleep(100);
+					}
 				}
-				catch (SocketException)
-				{
-					if (process.HasExited || DateTime.Now > deadline) throw new InvalidOperationException("azurite-blob did not start (" + program + ")");
-					Thread.Sleep(100);
-				}
+			}
+			catch
+			{
+				Dispose();
+				throw;
 			}
 		}
 
@@ -63,9 +71,12 @@ namespace BackEnd.Tests.CloudStorage.Azureblob
 
 		public void Dispose()
 		{
-			try { if (!process.HasExited) process.Kill(); } catch (InvalidOperationException) { }
-			process.WaitForExit(5000);
-			process.Dispose();
+			if (process != null)
+			{
+				try { if (!process.HasExited) process.Kill(); } catch (InvalidOperationException) { }
+				process.WaitForExit(5000);
+				process.Dispose();
+			}
 			try { Directory.Delete(folder, true); } catch (IOException) { }
 		}
 	}
