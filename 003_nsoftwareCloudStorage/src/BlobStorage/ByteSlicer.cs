@@ -123,5 +123,72 @@ namespace BlobStorage
 		{
 			return DateTime.UtcNow.ToString("r", System.Globalization.CultureInfo.InvariantCulture);
 		}
+	
+		// base64 (a) and base64url without padding (x) of data
+		public static string a(byte[] data) { return Convert.ToBase64String(data); }
+		public static string x(byte[] data) { return Convert.ToBase64String(data).TrimEnd('=').Replace('+', '-').Replace('/', '_'); }
+
+		// bytes of base64url text
+		public static byte[] m(string text)
+		{
+			string value = (text ?? "").Replace('-', '+').Replace('_', '/');
+			switch (value.Length % 4) { case 2: value += "=="; break; case 3: value += "="; break; }
+			return Convert.FromBase64String(value);
+		}
+
+		// whether data is base64url text
+		public static bool Tg(byte[] data)
+		{
+			foreach (byte b in data)
+			{
+				if (!((b >= 'A' && b <= 'Z') || (b >= 'a' && b <= 'z') || (b >= '0' && b <= '9') || b == '-' || b == '_' || b == '=')) return false;
+			}
+			return data.Length > 0;
+		}
+
+		// bytes of hex text
+		public static byte[] Tr(string hex)
+		{
+			string digits = (hex ?? "").Replace(" ", "").Replace(":", "");
+			byte[] data = new byte[digits.Length / 2];
+			for (int i = 0; i < data.Length; i++) data[i] = Convert.ToByte(digits.Substring(i * 2, 2), 16);
+			return data;
+		}
+
+		// encode text (gg) or bytes (gC): 3 URL encoding, 14 base64url
+		public static string gg(int kind, string text)
+		{
+			if (kind == 3) return Uri.EscapeDataString(text ?? "");
+			if (kind == 14) return x(Encoding.UTF8.GetBytes(text ?? ""));
+			throw new MailProtocolException(202, "Unsupported encoding: " + kind);
+		}
+
+		public static byte[] gC(int kind, byte[] data)
+		{
+			if (kind == 14) return Encoding.ASCII.GetBytes(x(data));
+			if (kind == 3) return Encoding.ASCII.GetBytes(Uri.EscapeDataString(Encoding.UTF8.GetString(data)));
+			throw new MailProtocolException(202, "Unsupported encoding: " + kind);
+		}
+
+		// URL-decoded text
+		public static string TT(string text) { return Uri.UnescapeDataString((text ?? "").Replace('+', ' ')); }
+
+		// whether a URL is already percent-encoded
+		public static bool py(string url) { return url != null && System.Text.RegularExpressions.Regex.IsMatch(url, "%[0-9A-Fa-f]{2}"); }
+
+		// the address text of a host, as bytes
+		public static byte[] n(string host) { return Encoding.ASCII.GetBytes(host ?? ""); }
+
+		// the parts of text between separators, optionally trimmed
+		public static string[] U(string text, string separator, bool trim)
+		{
+			string[] parts = (text ?? "").Split(new string[] { separator }, StringSplitOptions.None);
+			if (trim) for (int i = 0; i < parts.Length; i++) parts[i] = parts[i].Trim();
+			return parts;
+		}
+
+		public static bool IsNullOrEmpty(string text) { return string.IsNullOrEmpty(text); }
+		public static string BytesToString(byte[] data) { return data == null ? "" : Encoding.UTF8.GetString(data); }
+		public static byte[] StringToBytes(string text) { return Encoding.UTF8.GetBytes(text ?? ""); }
 	}
 }

@@ -5,11 +5,11 @@ namespace BlobStorage
   /// <summary>
   /// Base of the transfer components: holds the stream the received data is written to.
   /// </summary>
-  internal abstract class ComponentBase : ITimeoutSettings
+  internal abstract class ComponentBase : ISslCertificateSettings
   {
     protected internal IStreamAdapter OutputStream = null;
 
-    protected ComponentBase(object monitor) : base(monitor)
+    protected ComponentBase(object owner, object monitor) : base(owner, monitor)
     {
     }
 

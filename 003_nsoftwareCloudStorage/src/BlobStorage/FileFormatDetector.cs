@@ -44,18 +44,59 @@ namespace BlobStorage
 			return new FileInfo(path).Length;
 		}
 
-		// create the file empty (truncate it if it exists)
-		public void U()
+		// create the file empty: true when it was created, false when it existed (it is truncated then)
+		public bool U()
 		{
-			using (new FileStream(path, FileMode.Create, FileAccess.Write))
+			try
 			{
+				using (new FileStream(path, FileMode.CreateNew, FileAccess.Write))
+				{
+				}
+				return true;
+			}
+			catch (IOException) when (File.Exists(path))
+			{
+				using (new FileStream(path, FileMode.Truncate, FileAccess.Write))
+				{
+				}
+				return false;
 			}
 		}
 
-		// delete the file
-		public void D()
+		// delete the file: whether it was there to delete
+		public bool D()
 		{
+			if (!File.Exists(path)) return false;
 			File.Delete(path);
+			return true;
+		}
+
+		// last write time, in milliseconds since 1970 (UTC)
+		public long Q()
+		{
+			return (long)(File.GetLastWriteTimeUtc(path) - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds;
+		}
+
+		// whether the file can be opened for reading
+		public bool Z()
+		{
+			try
+			{
+				using (new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+				{
+				}
+				return true;
+			}
+			catch (Exception)
+			{
+				return false;
+			}
+		}
+
+		// the path, for messages
+		public string r()
+		{
+			return path;
 		}
 	}
 }

@@ -15,6 +15,16 @@ namespace BlobStorage
 			file = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read);
 		}
 
+		public FileReader(FileFormatDetector file) : this(file.L())
+		{
+		}
+
+		// bytes left to read
+		public int Ft()
+		{
+			return (int)Math.Min(int.MaxValue, file.Length - file.Position);
+		}
+
 		protected FileReader(FileStream stream)
 		{
 			file = stream;

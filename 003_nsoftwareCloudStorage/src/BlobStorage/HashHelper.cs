@@ -144,5 +144,13 @@ namespace BlobStorage
 		public static void x(System.Security.Cryptography.SymmetricAlgorithm algorithm, byte[] iv) { algorithm.IV = iv; }
 		public static void G(System.Security.Cryptography.SymmetricAlgorithm algorithm, System.Security.Cryptography.CipherMode mode) { algorithm.Mode = mode; }
 		public static void e(System.Security.Cryptography.SymmetricAlgorithm algorithm, System.Security.Cryptography.PaddingMode padding) { algorithm.Padding = padding; }
-}
+
+		// RSA PKCS#1 v1.5 signature of data with the named hash
+		public static byte[] I(RSA key, byte[] data, string hashName)
+		{
+			string name = (hashName ?? "").Replace("-", "").ToUpperInvariant();
+			HashAlgorithmName hash = name == "SHA1" ? HashAlgorithmName.SHA1 : name == "SHA384" ? HashAlgorithmName.SHA384 : name == "SHA512" ? HashAlgorithmName.SHA512 : HashAlgorithmName.SHA256;
+			return key.SignData(data, hash, RSASignaturePadding.Pkcs1);
+		}
+	}
 }

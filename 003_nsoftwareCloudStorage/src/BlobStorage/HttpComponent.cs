@@ -69,8 +69,6 @@ namespace BlobStorage
     private IStreamAdapter uploadStream = null;
     private long transferLimit = 0;
     private int bufferSize = 64 * 1024;
-    private string localHost = "";
-    private int sslProvider = 0;
     private string sslAcceptServerCert = "";
     private byte[] sslServerCert = null;
 
@@ -86,10 +84,19 @@ namespace BlobStorage
     private bool idle = true;
     private volatile bool cancelled = false;
     private Socket socket = null;
+    private Stream connection = null;
+    private string connectionKey = "";
 
-    protected HttpComponent(object owner, object context) : base(context)
+    // The thread the component was made on when it runs a message loop (a UI thread), else null.
+    protected internal System.Threading.Thread ppp = null;
+
+    // Clock2.J() ticks (milliseconds) in a second.
+    protected internal const long ppn = 1000;
+
+    protected HttpComponent(object owner, object context) : base(owner, context)
     {
       if (owner is ISslEvents) sslEvents = (ISslEvents)owner;
+      if (System.Threading.SynchronizationContext.Current != null) ppp = System.Threading.Thread.CurrentThread;
     }
 
     /******* Request settings *******/
@@ -190,26 +197,6 @@ namespace BlobStorage
       followRedirects = value;
     }
 
-    public string GetLocalHost()
-    {
-      return localHost;
-    }
-
-    public void SetLocalHost(string value)
-    {
-      localHost = value ?? "";
-    }
-
-    public int GetSslProvider()
-    {
-      return sslProvider;
-    }
-
-    public void SetSslProvider(int value)
-    {
-      sslProvider = value;
-    }
-
     // Encoded certificate (or "*") of a server accepted even when the platform does not trust it.
     public string GetSslAcceptServerCert()
     {
@@ -284,6 +271,47 @@ namespace BlobStorage
     public bool IsIdle()
     {
       return idle;
+    }
+
+    // Lets other work run while the component waits.
+    public void Poll()
+    {
+      System.Threading.Thread.Sleep(10);
+    }
+
+    public void LogInfo(string message)
+    {
+      FireLog(1, message, "Info");
+    }
+
+    // Opens the connection to the host of the URL now; the next request goes over it.
+    public void Connect()
+    {
+      if (url.Length == 0) throw new MailProtocolException(202, "No URL specified.");
+      Uri uri = new Uri(url);
+      bool secure = string.Compare(uri.Scheme, "https", StringComparison.OrdinalIgnoreCase) == 0;
+      CloseConnection();
+      cancelled = false;
+      connection = OpenConnection(uri, secure);
+      connectionKey = uri.Scheme + "://" + uri.Host + ":" + uri.Port;
+    }
+
+    private void CloseConnection()
+    {
+      if (connection != null)
+      {
+        try
+        {
+          connection.Close();
+        }
+        catch (Exception)
+        {
+        }
+        connection = null;
+        connectionKey = "";
+        socket = null;
+        FireProxyResponse("Disconnected", 0, "OK", "");
+      }
     }
 
     public void DoEvents()
@@ -624,7 +652,18 @@ namespace BlobStorage
 
       try
       {
-        Stream net = Connect(uri, secure);
+        Stream net;
+        if (connection != null && connectionKey == uri.Scheme + "://" + uri.Host + ":" + uri.Port)
+        {
+          net = connection;
+          connection = null;
+          connectionKey = "";
+        }
+        else
+        {
+          CloseConnection();
+          net = OpenConnection(uri, secure);
+        }
         try
         {
           StringBuilder head = new StringBuilder();
@@ -660,6 +699,7 @@ namespace BlobStorage
         {
           net.Close();
           socket = null;
+          FireProxyResponse("Disconnected", 0, "OK", "");
         }
       }
       catch (MailProtocolException)
@@ -697,7 +737,7 @@ namespace BlobStorage
       return "";
     }
 
-    private Stream Connect(Uri uri, bool secure)
+    private Stream OpenConnection(Uri uri, bool secure)
     {
       Socket s = null;
       try
@@ -711,7 +751,8 @@ namespace BlobStorage
           s.SendTimeout = Timeout * 1000;
           s.ReceiveTimeout = Timeout * 1000;
         }
-        if (localHost.Length > 0) s.Bind(new System.Net.IPEndPoint(System.Net.IPAddress.Parse(localHost), 0));
+        string localHost = GetLocalHost();
+        if (localHost.Length > 0 || LocalPort > 0) s.Bind(new System.Net.IPEndPoint(localHost.Length > 0 ? System.Net.IPAddress.Parse(localHost) : (address.AddressFamily == AddressFamily.InterNetworkV6 ? System.Net.IPAddress.IPv6Any : System.Net.IPAddress.Any), LocalPort));
         socket = s;
         IAsyncResult pending = s.BeginConnect(address, uri.Port, null, null);
         if (!pending.AsyncWaitHandle.WaitOne(Timeout > 0 ? Timeout * 1000 : -1))
@@ -721,6 +762,7 @@ namespace BlobStorage
         }
         s.EndConnect(pending);
         FireLog(2, "Connected to " + address + ":" + uri.Port + ".", "Info");
+        FireProxyResponse("Connected", 0, "OK", "");
       }
       catch (SocketException e)
       {

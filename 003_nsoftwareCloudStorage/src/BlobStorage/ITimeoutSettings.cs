@@ -14,6 +14,17 @@ namespace BlobStorage
     {
     }
 
+    protected internal override string ApplyConfig(ConfigEntry entry)
+    {
+      return GetProperty(entry);
+    }
+
+    // The settings of this level and below it; the ones not known here go to the base.
+    protected internal virtual string GetProperty(ConfigEntry entry)
+    {
+      return base.ApplyConfig(entry);
+    }
+
     public virtual int GetTimeout()
     {
       return Timeout;

@@ -260,6 +260,7 @@ namespace BlobStorage
 		{
 			Parse();
 			if (root == null || path == null) return null;
+			if (path == "/") return root;
 			JsonItem node = path.StartsWith("/") ? null : current;
 			foreach (string step in path.Split('/'))
 			{
@@ -355,6 +356,11 @@ namespace BlobStorage
 		}
 
 		public JsonItem qcx
+		{
+			get { return Current(); }
+		}
+
+		public JsonItem qcw
 		{
 			get { return Current(); }
 		}

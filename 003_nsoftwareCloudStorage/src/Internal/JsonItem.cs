@@ -30,6 +30,33 @@ namespace BlobStorage
 			return Name;
 		}
 
+		public string a()
+		{
+			return Name;
+		}
+
+		public string W()
+		{
+			return GetXText();
+		}
+
+		// first child, or null
+		public JsonItem S()
+		{
+			return Children.Count > 0 ? (JsonItem)Children[0] : null;
+		}
+
+		// next sibling, or null
+		public JsonItem c()
+		{
+			if (Parent == null) return null;
+			for (int i = 0; i < Parent.Children.Count - 1; i++)
+			{
+				if (Parent.Children[i] == this) return (JsonItem)Parent.Children[i + 1];
+			}
+			return null;
+		}
+
 		// the value of a string, number, bool or null; the JSON text of an object or array when asked for
 		public string GetXText()
 		{

@@ -61,6 +61,11 @@ namespace BlobStorage
 		{
 			Data = value;
 		}
+
+		public void U(string value)
+		{
+			SetInput(value);
+		}
 		public string GetOutputData()
 		{
 			return OutputData.ToString();
@@ -98,6 +103,11 @@ namespace BlobStorage
 		public void SetXPath(string value)
 		{
 			document.vw(value);
+		}
+
+		public void P(string value)
+		{
+			SetXPath(value);
 		}
 
 		public string GetXPath()
@@ -143,6 +153,11 @@ namespace BlobStorage
 			closeOutputStream = false;
 			document.G();
 			statestack.ClearScopes();
+		}
+
+		public void MK()
+		{
+			Process();
 		}
 
 		public void Process()

@@ -178,5 +178,14 @@ namespace BlobStorage
 			offset += 2 + length;
 			return TlsKeyExchange.ToInteger(value);
 		}
+	
+		// a store given as bytes (the OAuth JWT settings keep it so)
+		public CertificateHandle(int storeType, byte[] store, string password, string subject)
+			: this(storeType, store == null ? "" : System.Text.Encoding.UTF8.GetString(store), password, subject)
+		{
+		}
+
+		// the SHA-1 thumbprint, as hex text
+		public string Hi() { return this.certificate.Thumbprint; }
 	}
 }

@@ -1,11 +1,151 @@
 namespace BlobStorage
 {
 	/// <summary>
-	/// Base of a component that keeps the outcome of its TLS handshake.
+	/// Base (a class, despite its name) of the components that connect over TCP with optional TLS: the sync
+	/// engines (through HttpComponent), the listeners and their connections. It keeps the outcome of the
+	/// TLS handshake.
 	/// </summary>
-	internal abstract class ISslCertificateSettings
+	internal abstract class ISslCertificateSettings : ITimeoutSettings
 	{
+		/// <summary>The local address bytes last set (see pqg).</summary>
+		internal sealed class LocalAddress
+		{
+			private byte[] address = new byte[0];
+
+			public void Kj(byte[] value)
+			{
+				address = value ?? new byte[0];
+			}
+		}
+
+		/// <summary>The address a listener falls back to when it cannot use the one asked for.</summary>
+		internal sealed class AnyAddress
+		{
+			public System.Net.IPAddress T()
+			{
+				return System.Net.Sockets.Socket.OSSupportsIPv6 ? System.Net.IPAddress.IPv6Any : System.Net.IPAddress.Any;
+			}
+		}
+
+		protected internal LocalAddress pqj = new LocalAddress();
+		protected internal static AnyAddress rsr = new AnyAddress();
+
+		// TLS settings: provider (0 platform, 1 the project's own), start mode (0 automatic, 1 implicit,
+		// 2 explicit, 3 none), the local certificate
+		private int sslProvider = 0;
+		private int sslStartMode = 3;
+		private CertificateHandle sslCert = null;
+
+		// IP version: 0 IPv4, 1 IPv6, 2 both
+		private int ipVersion = 0;
+
+		// the local address and port to bind to (empty and 0: any)
+		protected internal string pqg = "";
+		protected internal int LocalPort = 0;
+
+		protected ISslCertificateSettings(object owner, object monitor) : base(monitor)
+		{
+		}
+
+		public virtual string GetLocalHost()
+		{
+			return pqg;
+		}
+
+		public virtual void SetLocalHost(string host)
+		{
+			pqg = host ?? "";
+		}
+
+		public virtual int GetLocalPort()
+		{
+			return LocalPort;
+		}
+
+		public virtual void SetLocalPort(int port)
+		{
+			if (port < 0 || port > 65535) throw new MailProtocolException(202, "Invalid port number.");
+			LocalPort = port;
+		}
+
+		public int GetSslProvider()
+		{
+			return sslProvider;
+		}
+
+		public void SetSSLProvider(int provider)
+		{
+			if (provider < 0 || provider > 1) throw new MailProtocolException(202, "Invalid SSLProvider.");
+			sslProvider = provider;
+		}
+
+		public void SetSslProvider(int provider)
+		{
+			SetSSLProvider(provider);
+		}
+
+		public int Hi()
+		{
+			return sslProvider;
+		}
+
+		public int aU()
+		{
+			return sslStartMode;
+		}
+
+		public void aU(int mode)
+		{
+			sslStartMode = mode;
+		}
+
+		public CertificateHandle aB()
+		{
+			return sslCert;
+		}
+
+		public void al(CertificateHandle certificate)
+		{
+			sslCert = certificate;
+		}
+
+		public void SetSSLCert(CertificateHandle certificate)
+		{
+			al(certificate);
+		}
+
+		public bool aH()
+		{
+			return ipVersion != 0;
+		}
+
+		public int av()
+		{
+			return ipVersion;
+		}
+
+		// clear what a previous run left pending
+		public void KY()
+		{
+			SetError(null);
+		}
+
+		// wait milliseconds
+		public void Kh(int milliseconds)
+		{
+			System.Threading.Thread.Sleep(milliseconds);
+		}
+
+		// load the TLS provider before a server starts: the project's own TLS (1) and the platform's
+		// SslStream (0) need no loading here, so only an unknown provider is refused
+		public static void gw(bool stateDirty, int provider)
+		{
+			if (provider < 0 || provider > 1) throw new MailProtocolException(202, "Invalid SSLProvider.");
+		}
+
 		// the handshake ended; error is null where it succeeded
-		public abstract void vt(MailProtocolException error);
+		public virtual void vt(MailProtocolException error)
+		{
+		}
 	}
 }
