@@ -42,7 +42,7 @@ namespace BlobStorage
       }
     }
 
-    private const int ActionGet = 0, ActionPost = 1, ActionHead = 2, ActionPut = 3, ActionDelete = 4;
+    private const int ActionGet = 1, ActionPost = 2, ActionHead = 3, ActionPut = 5, ActionDelete = 6;
 
     private ISslEvents sslEvents = null;
     protected internal TransferState[] t = new TransferState[] { new TransferState(), new TransferState() };
@@ -521,7 +521,7 @@ namespace BlobStorage
 
     /******* Sending *******/
 
-    // Sends the request for the action (0 GET, 1 POST, 2 HEAD, 3 PUT, 4 DELETE) and reads the response.
+    // Sends the request for the action (1 GET, 2 POST, 3 HEAD, 5 PUT, 6 DELETE) and reads the response.
     public void SendAction(int action)
     {
       string method;

@@ -41,7 +41,7 @@ internal sealed class StringList2 {
   }  // GetCount()
 
   public void Clear() {
-    this.items.n(0);
+    this.items.Clear();
   }  // Clear()
 
   // get item at index as integer, 0 when not a number

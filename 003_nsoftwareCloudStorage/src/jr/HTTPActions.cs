@@ -1,14 +1,15 @@
 namespace BlobStorage
 {
-  /// <summary>The HTTP actions an engine sends (HttpComponent.SendAction takes the first five).</summary>
+  /// <summary>The HTTP actions the engines send (HttpComponent.SendAction takes GET, POST, HEAD, PUT and
+  /// DELETE; PATCH and MOVE go as a PUT with the method set).</summary>
   internal enum HTTPActions
   {
-    atGet = 0,
-    atPost = 1,
-    atHead = 2,
-    atPut = 3,
-    atDelete = 4,
-    atPatch = 5,
-    atMove = 6
+    atGet = 1,
+    atPost = 2,
+    atHead = 3,
+    atPut = 5,
+    atDelete = 6,
+    atPatch = 7,
+    atMove = 8
   }
 }
