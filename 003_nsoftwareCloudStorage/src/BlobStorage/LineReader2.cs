@@ -57,5 +57,26 @@ namespace BlobStorage
 		{
 			return current;
 		}
+	
+		// Backblazeb2 (StorageClient) calls these under their readable names
+		public void SetText(string text, string separator)
+		{
+			J(text, separator);
+		}
+
+		public void SetSkipEmpty(bool skip)
+		{
+			a(skip);
+		}
+
+		public bool MoveNext()
+		{
+			return a();
+		}
+
+		public string GetLine()
+		{
+			return V();
+		}
 	}
 }

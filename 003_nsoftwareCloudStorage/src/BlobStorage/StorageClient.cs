@@ -1512,7 +1512,7 @@ namespace BlobStorage
 				}
 				if (HasPathWithSuffix(path.GetString(), "/contentLength"))
 				{
-					part.SetUploadTimestamp(ReadLong());
+					part.SetContentLength(ReadLong());
 				}
 
 				target.Add(part);
@@ -1870,7 +1870,7 @@ namespace BlobStorage
 		{
 			if (listEvents != null)
 			{
-				listEvents.FireAppKeyList(keyId, keyName, bucketId, prefix, capabilities, expirationTimestamp);
+				listEvents.FireAppKeyList(keyId, keyName, capabilities, bucketId, prefix, expirationTimestamp);
 			}
 		}
 

@@ -714,5 +714,49 @@ namespace BlobStorage
 		}
 
 		#endregion
+	
+		#region Backblazeb2 (StorageClient) calls these under other names
+
+		public void StartObject()
+		{
+			WriteStartObject();
+		}
+
+		public void EndObject()
+		{
+			WriteEndObject();
+		}
+
+		public void StartArray()
+		{
+			WriteStartArray();
+		}
+
+		public void EndArray()
+		{
+			WriteEndArray();
+		}
+
+		public void WriteName(string value)
+		{
+			WritePropertyName(value);
+		}
+
+		public string GetJson()
+		{
+			return GetOutputData();
+		}
+
+		public void SetPath(string value)
+		{
+			SetXPath(value);
+		}
+
+		public void Parse()
+		{
+			Process();
+		}
+
+		#endregion
 	}
 }

@@ -1,0 +1,11 @@
+using System;
+
+namespace BlobStorage
+{
+	/// <summary>
+	/// One metadata (file info / bucket info) name and value.
+	/// </summary>
+	class MetadataItem : TextPair
+	{
+	}
+}
