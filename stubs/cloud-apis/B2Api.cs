@@ -2,14 +2,19 @@
 // buckets, simple and large-file uploads, listings, downloads, hiding, copying and deleting file versions, kept in
 // memory. Its master application key is written to DATAFOLDER/master-key.txt ("keyId\nkey") when it starts; every
 // token it hands out is its own random value. Written from what BlobStorage.StorageClient sends.
+// The engine authorizes at the fixed B2 address, so it reaches this stand-in through its Proxy setting: the
+// stand-in also listens on 127.0.0.1 as a plain forward HTTP proxy (its port in DATAFOLDER/proxy-port.txt) that
+// hands every request it gets in absolute form (Proxy SSL "never") to this API, whatever host it names.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
+using System.Threading;
 using System.Web;
 using System.Web.Script.Serialization;
 
@@ -50,6 +55,59 @@ namespace CloudApis
                     "listFiles", "readFiles", "shareFiles", "writeFiles", "deleteFiles" } };
             keys[master.Id] = master;
             File.WriteAllText(Path.Combine(dataFolder, "master-key.txt"), master.Id + "\n" + master.Secret + "\n");
+            var proxy = new TcpListener(IPAddress.Loopback, 0);
+            proxy.Start();
+            File.WriteAllText(Path.Combine(dataFolder, "proxy-port.txt"), ((IPEndPoint)proxy.LocalEndpoint).Port + "\n");
+            new Thread(() => ServeProxy(proxy)) { IsBackground = true }.Start();
+        }
+
+        void ServeProxy(TcpListener proxy)
+        {
+            while (true)
+            {
+                TcpClient client = proxy.AcceptTcpClient();
+                new Thread(() => Forward(client)) { IsBackground = true }.Start();
+            }
+        }
+
+        // Reads a proxied request's head, turns its absolute-form target into origin form for this API and pipes
+        // the rest both ways (the engine sends Connection: close).
+        void Forward(TcpClient client)
+        {
+            var target = new Uri(baseUrl);
+            try
+            {
+                using (client)
+                using (var server = new TcpClient(target.Host, target.Port))
+                {
+                    NetworkStream from = client.GetStream(), to = server.GetStream();
+                    var head = new StringBuilder();
+                    int b;
+                    while ((b = from.ReadByte()) >= 0)
+                    {
+                        head.Append((char)b);
+                        if (head.Length >= 4 && head.ToString(head.Length - 4, 4) == "\r\n\r\n") break;
+                    }
+                    string[] lines = head.ToString().Split(new[] { "\r\n" }, StringSplitOptions.None);
+                    string[] request = lines[0].Split(' ');
+                    Uri absolute;
+                    if (request.Length != 3 || !Uri.TryCreate(request[1], UriKind.Absolute, out absolute))
+                    {
+                        byte[] refused = Encoding.ASCII.GetBytes("HTTP/1.1 400 Bad Request\r\nContent-Length: 0\r\nConnection: close\r\n\r\n");
+                        from.Write(refused, 0, refused.Length);
+                        return;
+                    }
+                    request[1] = absolute.PathAndQuery;
+                    lines[0] = string.Join(" ", request);
+                    for (int i = 1; i < lines.Length; i++)
+                        if (lines[i].StartsWith("Host:", StringComparison.OrdinalIgnoreCase)) lines[i] = "Host: " + target.Authority;
+                    byte[] rewritten = Encoding.ASCII.GetBytes(string.Join("\r\n", lines));
+                    to.Write(rewritten, 0, rewritten.Length);
+                    new Thread(() => { try { from.CopyTo(to); } catch (Exception) { } }) { IsBackground = true }.Start();
+                    to.CopyTo(from);
+                }
+            }
+            catch (Exception) { }
         }
 
         static string NewId(int length)

@@ -1,24 +1,17 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
-using System.Threading;
 
 namespace BackEnd.Tests.CloudStorage.Backblazeb2
 {
-	// Starts stubs/cloud-apis' B2Api on 127.0.0.1 and, in front of it, a small forward HTTP proxy: the engine
-	// authorizes at the fixed B2 address, so it is pointed at the stand-in by its Proxy setting (no SSL to the
-	// proxy: requests in absolute form), and the proxy hands each request to the stand-in. Both stop on Dispose.
-	sealed class B2StandIn : IDisposable
+	// Starts stubs/cloud-apis' B2Api on 127.0.0.1 (stopped on Dispose). The engine authorizes at the fixed B2
+	// address, so it is pointed at the stand-in by its Proxy setting: the stand-in's forward proxy port, no SSL.
+	public sealed class B2StandIn : IDisposable
 	{
 		readonly Process process;
-		readonly TcpListener proxy;
-		readonly Uri target;
 		public readonly string Folder;
 		public readonly string KeyId, Key;
-		public int ProxyPort { get { return ((IPEndPoint)proxy.LocalEndpoint).Port; } }
+		public readonly int ProxyPort;
 
 		public B2StandIn()
 		{
@@ -34,14 +27,11 @@ namespace BackEnd.Tests.CloudStorage.Backblazeb2
 			process = Process.Start(start);
 			string line = process.StandardOutput.ReadLine() ?? "";
 			if (!line.StartsWith("LISTENING ")) throw new InvalidOperationException("B2Api did not start: " + line);
-			target = new Uri(line.Substring(10).Trim());
 			string[] master = File.ReadAllLines(Path.Combine(Folder, "master-key.txt"));
 			KeyId = master[0];
 			Key = master[1];
 
-			proxy = new TcpListener(IPAddress.Loopback, 0);
-			proxy.Start();
-			new Thread(Serve) { IsBackground = true }.Start();
+			ProxyPort = int.Parse(File.ReadAllText(Path.Combine(Folder, "proxy-port.txt")).Trim());
 		}
 
 		static string FindRoot()
@@ -51,49 +41,8 @@ namespace BackEnd.Tests.CloudStorage.Backblazeb2
 			return dir ?? Directory.GetCurrentDirectory();
 		}
 
-		void Serve()
-		{
-			while (true)
-			{
-				TcpClient client;
-				try { client = proxy.AcceptTcpClient(); }
-				catch (Exception) { return; }
-				new Thread(() => Forward(client)) { IsBackground = true }.Start();
-			}
-		}
-
-		// Reads the request head, turns the absolute-form target into origin form for the stand-in and pipes
-		// the rest both ways (the engine asks for Connection: close).
-		void Forward(TcpClient client)
-		{
-			using (client)
-			using (var server = new TcpClient(target.Host, target.Port))
-			{
-				NetworkStream from = client.GetStream(), to = server.GetStream();
-				var head = new StringBuilder();
-				int b;
-				while ((b = from.ReadByte()) >= 0)
-				{
-					head.Append((char)b);
-					if (head.Length >= 4 && head.ToString(head.Length - 4, 4) == "\r\n\r\n") break;
-				}
-				string[] lines = head.ToString().Split(new[] { "\r\n" }, StringSplitOptions.None);
-				string[] request = lines[0].Split(' ');
-				request[1] = new Uri(request[1]).PathAndQuery;
-				lines[0] = string.Join(" ", request);
-				for (int i = 1; i < lines.Length; i++)
-					if (lines[i].StartsWith("Host:", StringComparison.OrdinalIgnoreCase)) lines[i] = "Host: " + target.Authority;
-				byte[] rewritten = Encoding.ASCII.GetBytes(string.Join("\r\n", lines));
-				to.Write(rewritten, 0, rewritten.Length);
-				var upstream = new Thread(() => { try { from.CopyTo(to); } catch (Exception) { } }) { IsBackground = true };
-				upstream.Start();
-				try { to.CopyTo(from); } catch (Exception) { }
-			}
-		}
-
 		public void Dispose()
 		{
-			proxy.Stop();
 			try { process.StandardInput.Close(); } catch (Exception) { }
 			if (!process.WaitForExit(5000)) process.Kill();
 			process.Dispose();

@@ -9,19 +9,20 @@ namespace BackEnd.Tests.CloudStorage.Backblazeb2
 {
 	// Backblazeb2's jobs, behind the licence check: its engine StorageClient, set up as the component's
 	// constructor and setters do, against the B2 stand-in (stubs/cloud-apis B2Api) reached through the Proxy setting.
-	public class Backblazeb2Tests : IFileListEvents, IDisposable
+	public class Backblazeb2Tests : IFileListEvents, IClassFixture<B2StandIn>
 	{
-		readonly B2StandIn standIn = new B2StandIn();
+		readonly B2StandIn standIn;
 		readonly StorageClient b2;
 		readonly string work;
 		readonly List<string> buckets = new List<string>();
 		readonly List<string[]> fileList = new List<string[]>();
 		readonly List<string[]> appKeys = new List<string[]>();
 
-		public Backblazeb2Tests()
+		public Backblazeb2Tests(B2StandIn standIn)
 		{
+			this.standIn = standIn;
 			b2 = NewEngine(standIn.KeyId, standIn.Key);
-			work = Path.Combine(standIn.Folder, "work");
+			work = Path.Combine(standIn.Folder, Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(work);
 		}
 
@@ -42,11 +43,6 @@ namespace BackEnd.Tests.CloudStorage.Backblazeb2
 			engine.SetApplicationKeyId(keyId);
 			engine.WriteEmpty(key);
 			return engine;
-		}
-
-		public void Dispose()
-		{
-			standIn.Dispose();
 		}
 
 		string MakeFile(string name, int size)
@@ -102,9 +98,9 @@ namespace BackEnd.Tests.CloudStorage.Backblazeb2
 			b2.CreateBucket("backup-two", "");
 			b2.ListBuckets();
 
-			Assert.Equal(new[] { id + " backup-one allPrivate", "? backup-two allPrivate" },
-				buckets.Select(b => b.StartsWith(id) ? b : "? " + b.Split(' ')[1] + " " + b.Split(' ')[2]).ToArray());
-			Assert.Equal(2, b2.GetBuckets().Count);
+			Assert.Contains(id + " backup-one allPrivate", buckets);
+			Assert.Single(buckets, b => b.EndsWith(" backup-two allPrivate"));
+			Assert.Equal(buckets.Count, b2.GetBuckets().Count);
 		}
 
 		[Fact]
