@@ -667,7 +667,7 @@ namespace BlobStorage
         try
         {
           StringBuilder head = new StringBuilder();
-          head.Append(method).Append(' ').Append(ViaPlainProxy(secure) ? uri.AbsoluteUri : uri.PathAndQuery).Append(" HTTP/1.1\r\n");
+          head.Append(method).Append(' ').Append(uri.PathAndQuery).Append(" HTTP/1.1\r\n");
           head.Append("Host: ").Append(uri.IsDefaultPort ? uri.Host : uri.Host + ":" + uri.Port).Append("\r\n");
           head.Append("Accept-Encoding: identity\r\n");
           head.Append("User-Agent: nsoftware.CloudStorage\r\n");
@@ -743,7 +743,7 @@ namespace BlobStorage
       Socket s = null;
       try
       {
-        System.Net.IPAddress[] addresses = System.Net.Dns.GetHostAddresses(proxy.GetServer().Length > 0 ? proxy.GetServer() : uri.DnsSafeHost);
+        System.Net.IPAddress[] addresses = System.Net.Dns.GetHostAddresses(uri.DnsSafeHost);
         if (addresses.Length == 0) throw new MailProtocolException(11001, "Host not found: " + uri.Host);
         System.Net.IPAddress address = addresses[0];
         s = new Socket(address.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
@@ -755,7 +755,7 @@ namespace BlobStorage
         string localHost = GetLocalHost();
         if (localHost.Length > 0 || LocalPort > 0) s.Bind(new System.Net.IPEndPoint(localHost.Length > 0 ? System.Net.IPAddress.Parse(localHost) : (address.AddressFamily == AddressFamily.InterNetworkV6 ? System.Net.IPAddress.IPv6Any : System.Net.IPAddress.Any), LocalPort));
         socket = s;
-        IAsyncResult pending = s.BeginConnect(address, proxy.GetServer().Length > 0 ? proxy.GetPort() : uri.Port, null, null);
+        IAsyncResult pending = s.BeginConnect(address, uri.Port, null, null);
         if (!pending.AsyncWaitHandle.WaitOne(Timeout > 0 ? Timeout * 1000 : -1))
         {
           s.Close();
@@ -773,8 +773,7 @@ namespace BlobStorage
       }
 
       Stream net = new NetworkStream(s, true);
-      if (!secure || ViaPlainProxy(secure)) return net;
-      if (proxy.GetServer().Length > 0) OpenTunnel(net, uri);
+      if (!secure) return net;
 
       SslStream ssl = new SslStream(net, false, ValidateServerCertificate);
       FireSSLStatus("Starting TLS handshake with " + uri.Host + ".");
@@ -991,37 +990,5 @@ namespace BlobStorage
       range = value ?? "";
     }
 
-    /******* Backblazeb2 (StorageClient): the Proxy setting *******/
-
-    private ProxySettings proxy = new ProxySettings();
-
-    public ProxySettings GetProxy()
-    {
-      return proxy;
-    }
-
-    public void SetProxySettings(ProxySettings value)
-    {
-      proxy = value ?? new ProxySettings();
-    }
-
-    // A proxy told to use no SSL gets every request in absolute form over plain HTTP; otherwise https goes
-    // through a CONNECT tunnel.
-    private bool ViaPlainProxy(bool secure)
-    {
-      return proxy.GetServer().Length > 0 && (!secure || proxy.GetSsl() == ProxySettings.SslNever);
-    }
-
-    private void OpenTunnel(Stream net, Uri uri)
-    {
-      byte[] connect = Encoding.ASCII.GetBytes("CONNECT " + uri.Host + ":" + uri.Port + " HTTP/1.1\r\nHost: " + uri.Host + ":" + uri.Port + "\r\n\r\n");
-      net.Write(connect, 0, connect.Length);
-      string status = ReadLine(net) ?? "";
-      string line;
-      while ((line = ReadLine(net)) != null && line.Length > 0) { }
-      string[] parts = status.Split(' ');
-      if (parts.Length < 2 || parts[1] != "200") throw new MailProtocolException(273, "The proxy refused the tunnel: " + status);
-      FireProxyResponse("Connected", 0, "OK", "");
-    }
   }
 }
