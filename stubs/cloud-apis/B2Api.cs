@@ -3,16 +3,20 @@
 // memory. Its master application key is written to DATAFOLDER/master-key.txt ("keyId\nkey") when it starts; every
 // token it hands out is its own random value. Written from what BlobStorage.StorageClient sends.
 // The engine authorizes at the fixed B2 address, so it reaches this stand-in through its Proxy setting: the
-// stand-in also listens on 127.0.0.1 as a plain forward HTTP proxy (its port in DATAFOLDER/proxy-port.txt) that
-// hands every request it gets in absolute form (Proxy SSL "never") to this API, whatever host it names.
+// stand-in also listens on 127.0.0.1 as a forward HTTP proxy (its port in DATAFOLDER/proxy-port.txt) that hands
+// every request to this API, whatever host it names; https ones (CONNECT) it ends with TLS under a certificate of
+// its own (DATAFOLDER/proxy-cert.pem, made with openssl), which the client accepts in SSLServerAuthentication.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Security;
 using System.Net.Sockets;
+using System.Security.Authentication;
 using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
 using System.Web;
@@ -44,6 +48,7 @@ namespace CloudApis
         readonly List<FileVersion> files = new List<FileVersion>();
         readonly Dictionary<string, Token> tokens = new Dictionary<string, Token>();
         string baseUrl, accountId;
+        X509Certificate2 proxyCertificate;
         long clock;
 
         public void Start(string baseUrl, string dataFolder)
@@ -55,6 +60,7 @@ namespace CloudApis
                     "listFiles", "readFiles", "shareFiles", "writeFiles", "deleteFiles" } };
             keys[master.Id] = master;
             File.WriteAllText(Path.Combine(dataFolder, "master-key.txt"), master.Id + "\n" + master.Secret + "\n");
+            proxyCertificate = MakeCertificate(dataFolder);
             var proxy = new TcpListener(IPAddress.Loopback, 0);
             proxy.Start();
             File.WriteAllText(Path.Combine(dataFolder, "proxy-port.txt"), ((IPEndPoint)proxy.LocalEndpoint).Port + "\n");
@@ -70,8 +76,10 @@ namespace CloudApis
             }
         }
 
-        // Reads a proxied request's head, turns its absolute-form target into origin form for this API and pipes
-        // the rest both ways (the engine sends Connection: close).
+        // A proxied request: in absolute form (plain HTTP), or a CONNECT tunnel (https, the fixed B2 address) that
+        // this proxy ends itself with TLS under its own certificate (DATAFOLDER/proxy-cert.pem, made with openssl
+        // when it starts). Either way the request goes on to this API in origin form, and the rest is piped both
+        // ways (the engine sends Connection: close).
         void Forward(TcpClient client)
         {
             var target = new Uri(baseUrl);
@@ -80,34 +88,74 @@ namespace CloudApis
                 using (client)
                 using (var server = new TcpClient(target.Host, target.Port))
                 {
-                    NetworkStream from = client.GetStream(), to = server.GetStream();
-                    var head = new StringBuilder();
-                    int b;
-                    while ((b = from.ReadByte()) >= 0)
-                    {
-                        head.Append((char)b);
-                        if (head.Length >= 4 && head.ToString(head.Length - 4, 4) == "\r\n\r\n") break;
-                    }
-                    string[] lines = head.ToString().Split(new[] { "\r\n" }, StringSplitOptions.None);
+                    Stream from = client.GetStream(), to = server.GetStream();
+                    string[] lines = ReadHead(from);
                     string[] request = lines[0].Split(' ');
                     Uri absolute;
-                    if (request.Length != 3 || !Uri.TryCreate(request[1], UriKind.Absolute, out absolute))
+                    if (request.Length == 3 && request[0] == "CONNECT")
+                    {
+                        byte[] established = Encoding.ASCII.GetBytes("HTTP/1.1 200 Connection established\r\n\r\n");
+                        from.Write(established, 0, established.Length);
+                        var tls = new SslStream(from, false);
+                        tls.AuthenticateAsServer(proxyCertificate, false, SslProtocols.Tls12 | SslProtocols.Tls11 | SslProtocols.Tls, false);
+                        from = tls;
+                        lines = ReadHead(from);
+                        request = lines[0].Split(' ');
+                    }
+                    else if (request.Length == 3 && Uri.TryCreate(request[1], UriKind.Absolute, out absolute))
+                    {
+                        request[1] = absolute.PathAndQuery;
+                    }
+                    else
                     {
                         byte[] refused = Encoding.ASCII.GetBytes("HTTP/1.1 400 Bad Request\r\nContent-Length: 0\r\nConnection: close\r\n\r\n");
                         from.Write(refused, 0, refused.Length);
                         return;
                     }
-                    request[1] = absolute.PathAndQuery;
                     lines[0] = string.Join(" ", request);
                     for (int i = 1; i < lines.Length; i++)
                         if (lines[i].StartsWith("Host:", StringComparison.OrdinalIgnoreCase)) lines[i] = "Host: " + target.Authority;
                     byte[] rewritten = Encoding.ASCII.GetBytes(string.Join("\r\n", lines));
                     to.Write(rewritten, 0, rewritten.Length);
-                    new Thread(() => { try { from.CopyTo(to); } catch (Exception) { } }) { IsBackground = true }.Start();
+                    Stream source = from;
+                    new Thread(() => { try { source.CopyTo(to); } catch (Exception) { } }) { IsBackground = true }.Start();
                     to.CopyTo(from);
+                    from.Close();
                 }
             }
             catch (Exception) { }
+        }
+
+        static string[] ReadHead(Stream stream)
+        {
+            var head = new StringBuilder();
+            int b;
+            while ((b = stream.ReadByte()) >= 0)
+            {
+                head.Append((char)b);
+                if (head.Length >= 4 && head.ToString(head.Length - 4, 4) == "\r\n\r\n") break;
+            }
+            return head.ToString().Split(new[] { "\r\n" }, StringSplitOptions.None);
+        }
+
+        static X509Certificate2 MakeCertificate(string folder)
+        {
+            string key = Path.Combine(folder, "proxy-key.pem"), cert = Path.Combine(folder, "proxy-cert.pem"), pfx = Path.Combine(folder, "proxy.pfx");
+            Run("req -x509 -newkey rsa:2048 -nodes -days 30 -subj /CN=api.backblazeb2.com -keyout \"" + key + "\" -out \"" + cert + "\"");
+            Run("pkcs12 -export -certpbe PBE-SHA1-3DES -keypbe PBE-SHA1-3DES -macalg sha1 -passout pass:b2 -inkey \"" + key + "\" -in \"" + cert + "\" -out \"" + pfx + "\"");
+            return new X509Certificate2(pfx, "b2", X509KeyStorageFlags.Exportable);
+        }
+
+        static void Run(string arguments)
+        {
+            var start = new System.Diagnostics.ProcessStartInfo("openssl", arguments) { UseShellExecute = false, RedirectStandardError = true, RedirectStandardOutput = true };
+            using (var process = System.Diagnostics.Process.Start(start))
+            {
+                string errors = process.StandardError.ReadToEnd();
+                process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                if (process.ExitCode != 0) throw new InvalidOperationException("openssl " + arguments + ": " + errors);
+            }
         }
 
         static string NewId(int length)

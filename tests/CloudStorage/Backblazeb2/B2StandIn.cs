@@ -1,17 +1,20 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Security.Cryptography.X509Certificates;
 
 namespace BackEnd.Tests.CloudStorage.Backblazeb2
 {
 	// Starts stubs/cloud-apis' B2Api on 127.0.0.1 (stopped on Dispose). The engine authorizes at the fixed B2
-	// address, so it is pointed at the stand-in by its Proxy setting: the stand-in's forward proxy port, no SSL.
+	// address, so it is pointed at the stand-in by its Proxy setting (the stand-in's forward proxy), whose
+	// certificate the test accepts.
 	public sealed class B2StandIn : IDisposable
 	{
 		readonly Process process;
 		public readonly string Folder;
 		public readonly string KeyId, Key;
 		public readonly int ProxyPort;
+		public readonly byte[] Certificate;
 
 		public B2StandIn()
 		{
@@ -32,6 +35,7 @@ namespace BackEnd.Tests.CloudStorage.Backblazeb2
 			Key = master[1];
 
 			ProxyPort = int.Parse(File.ReadAllText(Path.Combine(Folder, "proxy-port.txt")).Trim());
+			Certificate = new X509Certificate2(Path.Combine(Folder, "proxy-cert.pem")).RawData;
 		}
 
 		static string FindRoot()

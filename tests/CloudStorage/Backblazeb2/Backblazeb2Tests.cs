@@ -38,7 +38,6 @@ namespace BackEnd.Tests.CloudStorage.Backblazeb2
 			var proxy = new ProxySettings();
 			proxy.SetServer("127.0.0.1");
 			proxy.SetPort(standIn.ProxyPort);
-			proxy.SetSsl(ProxySettings.SslNever);
 			engine.SetProxySettings(proxy);
 			engine.SetApplicationKeyId(keyId);
 			engine.WriteEmpty(key);
@@ -248,6 +247,10 @@ namespace BackEnd.Tests.CloudStorage.Backblazeb2
 		public void FireStartTransfer(int direction) { }
 		public void FireTransfer(int direction, long bytesTransferred, int percentDone, byte[] text) { }
 		public void FireSSLStatus(string message) { }
-		public void FireSSLServerAuthentication(byte[] certEncoded, string certSubject, string certIssuer, string status, bool[] accept) { }
+		// What a user does for a server whose certificate is not trusted: accept it when it is the one expected.
+		public void FireSSLServerAuthentication(byte[] certEncoded, string certSubject, string certIssuer, string status, bool[] accept)
+		{
+			if (certEncoded != null && certEncoded.SequenceEqual(standIn.Certificate)) accept[0] = true;
+		}
 	}
 }
