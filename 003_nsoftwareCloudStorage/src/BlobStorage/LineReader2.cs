@@ -58,8 +58,8 @@ namespace BlobStorage
 			return current;
 		}
 	
-		// Backblazeb2 (StorageClient) calls these under their readable names
-		public void SetText(string text, string separator)
+		// Azureblob: readable names of J, a(bool), a() and V()
+		public void Load(string text, string separator)
 		{
 			J(text, separator);
 		}
@@ -72,6 +72,17 @@ namespace BlobStorage
 		public bool MoveNext()
 		{
 			return a();
+		}
+
+		public string GetCurrent()
+		{
+			return V();
+		}
+
+		// Backblazeb2 (StorageClient) calls these under other readable names
+		public void SetText(string text, string separator)
+		{
+			J(text, separator);
 		}
 
 		public string GetLine()

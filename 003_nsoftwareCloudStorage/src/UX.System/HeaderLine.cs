@@ -3,9 +3,9 @@ using System;
 namespace BlobStorage
 {
 	/// <summary>
-	/// One header line parsed from a raw header text; folded continuation lines are appended to its value.
+	/// A request header read from a "Name: value" line; folded continuation lines are appended to its value.
 	/// </summary>
-	class HeaderLine : TextPair
+	internal sealed class HeaderLine : TextPair
 	{
 		public void AppendValue(string text)
 		{
