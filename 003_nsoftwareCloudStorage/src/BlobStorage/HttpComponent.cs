@@ -776,7 +776,6 @@ namespace BlobStorage
           if (range.Length > 0) head.Append("Range: ").Append(range.StartsWith("bytes=") ? range : "bytes=" + range).Append("\r\n");
           string auth = BuildAuthorization();
           if (auth.Length > 0) head.Append("Authorization: ").Append(auth).Append("\r\n");
-          if (range.Length > 0) head.Append("Range: bytes=").Append(range).Append("\r\n");
           if (sendBody && contentType.Length > 0) head.Append("Content-Type: ").Append(contentType).Append("\r\n");
           if (sendBody)
           {
@@ -1322,16 +1321,6 @@ namespace BlobStorage
       }
     }
   
-    /******* Backblazeb2 (StorageClient) *******/
-
-    private string range = "";
-
-    // The byte range asked for in a Range header (empty: none).
-    public void SetRange(string value)
-    {
-      range = value ?? "";
-    }
-
 
     // Azureblob: action 4 (OAuthAuthorizer.Reset, the OAuth settings of the Azure engine) resets the request state as Reset does, without the engine's override
     private const int ActionReset = 4;
