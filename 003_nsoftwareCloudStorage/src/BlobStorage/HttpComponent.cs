@@ -1343,24 +1343,20 @@ namespace BlobStorage
       ClearResponse();
     }
 
-    // Amazons3/S3: the server certificate to accept and the server's certificate as certificate handles
-    private CertificateHandle acceptedServerCert = null;
-
+    // Amazons3/S3: the server certificate to accept and the server's certificate, under their short names
     public CertificateHandle aR()
     {
-      return acceptedServerCert;
+      return GetSslAcceptServerCert();
     }
 
     public void aJ(CertificateHandle certificate)
     {
-      acceptedServerCert = certificate;
-      SetSslAcceptServerCert(certificate == null ? "" : Convert.ToBase64String(certificate.aS()));
+      SetSslAcceptServerCert(certificate);
     }
 
     public CertificateHandle Hv()
     {
-      byte[] encoded = GetSslServerCert();
-      return encoded == null || encoded.Length == 0 ? null : new CertificateHandle(encoded);
+      return GetSslServerCert();
     }
   }
 }
