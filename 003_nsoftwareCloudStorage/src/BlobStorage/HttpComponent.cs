@@ -1321,6 +1321,7 @@ namespace BlobStorage
       }
     }
   
+
     // Azureblob: action 4 (OAuthAuthorizer.Reset, the OAuth settings of the Azure engine) resets the request state as Reset does, without the engine's override
     private const int ActionReset = 4;
 
@@ -1340,6 +1341,22 @@ namespace BlobStorage
       uploadStream = null;
       transferLimit = 0;
       ClearResponse();
+    }
+
+    // Amazons3/S3: the server certificate to accept and the server's certificate, under their short names
+    public CertificateHandle aR()
+    {
+      return GetSslAcceptServerCert();
+    }
+
+    public void aJ(CertificateHandle certificate)
+    {
+      SetSslAcceptServerCert(certificate);
+    }
+
+    public CertificateHandle Hv()
+    {
+      return GetSslServerCert();
     }
   }
 }

@@ -78,5 +78,16 @@ namespace BlobStorage
 		{
 			return V();
 		}
+
+		// Backblazeb2 (StorageClient) calls these under other readable names
+		public void SetText(string text, string separator)
+		{
+			J(text, separator);
+		}
+
+		public string GetLine()
+		{
+			return V();
+		}
 	}
 }
