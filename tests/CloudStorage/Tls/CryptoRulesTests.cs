@@ -148,5 +148,28 @@ namespace BackEnd.Tests.CloudStorage.Tls
 			byte[] mask = chacha.CreateEncryptor(FromHex("25a282b9e82f06f21f488917a4fc8f1b73573685608597d0efcb076b0ab7a7a4"), nonce).TransformFinalBlock(new byte[5], 0, 5);
 			Assert.Equal("aefefe7d03", Hex(mask));
 		}
+
+		[Fact]
+		public void RsaEngineInteroperatesWithTheFrameworkForPkcs1AndOaepAndChecksPss()
+		{
+			System.Security.Cryptography.RSACryptoServiceProvider framework = new System.Security.Cryptography.RSACryptoServiceProvider(1024);
+			RsaEngineWrapper rsa = new RsaEngineWrapper();
+			rsa.LoadParameters(framework.ExportParameters(true));
+			byte[] hash = System.Security.Cryptography.SHA256.Create().ComputeHash(Encoding.ASCII.GetBytes("backup set"));
+
+			byte[] signature = rsa.SignHash(hash, "SHA256", false, "", 0);
+			Assert.True(framework.VerifyHash(hash, System.Security.Cryptography.CryptoConfig.MapNameToOID("SHA256"), signature));
+			Assert.True(rsa.VerifyHash(hash, signature, "SHA256", false, "", 0, false));
+
+			byte[] secret = Encoding.ASCII.GetBytes("session key");
+			Assert.Equal(secret, rsa.DecryptWithPadding(framework.Encrypt(secret, false), false, null, "SHA1", "SHA1"));
+			Assert.Equal(secret, rsa.DecryptWithPadding(framework.Encrypt(secret, true), true, null, "SHA1", "SHA1"));
+			Assert.Equal(secret, framework.Decrypt(rsa.EncryptWithPadding(secret, true, null, "SHA1", "SHA1"), true));
+
+			byte[] pss = rsa.SignHash(hash, "SHA256", true, "SHA256", 32);
+			Assert.True(rsa.VerifyHash(hash, pss, "SHA256", true, "SHA256", 32, false));
+			pss[pss.Length - 1] ^= 1;
+			Assert.False(rsa.VerifyHash(hash, pss, "SHA256", true, "SHA256", 32, false));
+		}
 	}
 }
