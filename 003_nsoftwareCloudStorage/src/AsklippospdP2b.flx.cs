@@ -83,6 +83,8 @@ namespace BlobStorage
 	public static bool UseFipsCompliantApi = false;
 
 	protected internal static bool AllowWeakAlgorithms = true;
+	// Blowfish keys shorter than 112 bits allowed
+	public static bool AllowShortKeys = false;
 	protected internal static bool UseExtendedMasterSecret = true;
 	protected internal static int RngAlgorithm = 1;
 

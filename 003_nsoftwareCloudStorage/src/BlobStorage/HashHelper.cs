@@ -152,5 +152,11 @@ namespace BlobStorage
 			HashAlgorithmName hash = name == "SHA1" ? HashAlgorithmName.SHA1 : name == "SHA384" ? HashAlgorithmName.SHA384 : name == "SHA512" ? HashAlgorithmName.SHA512 : HashAlgorithmName.SHA256;
 			return key.SignData(data, hash, RSASignaturePadding.Pkcs1);
 		}
+
+		// random bytes (as BlowfishAlgorithm names it)
+		public static byte[] GetRandomBytes(int length)
+		{
+			return XB(length);
+		}
 	}
 }

@@ -171,5 +171,22 @@ namespace BackEnd.Tests.CloudStorage.Tls
 			pss[pss.Length - 1] ^= 1;
 			Assert.False(rsa.VerifyHash(hash, pss, "SHA256", true, "SHA256", 32, false));
 		}
+
+		[Fact]
+		public void BlowfishMatchesTheReferenceVectorAndRoundTripsInCbc()
+		{
+			BlowfishAlgorithm blowfish = new BlowfishAlgorithm();
+			blowfish.Mode = System.Security.Cryptography.CipherMode.ECB;
+			Assert.Equal("4ef997456198dd78", Hex(blowfish.CreateEncryptor(new byte[8], null).TransformFinalBlock(new byte[8], 0, 8)));
+
+			blowfish.Mode = System.Security.Cryptography.CipherMode.CBC;
+			blowfish.Padding = System.Security.Cryptography.PaddingMode.PKCS7;
+			byte[] key = FromHex("f0e1d2c3b4a5968778695a4b3c2d1e0f");
+			byte[] iv = FromHex("fedcba9876543210");
+			byte[] plain = Encoding.ASCII.GetBytes("7654321 Now is the time for ");
+			byte[] cipher = blowfish.CreateEncryptor(key, iv).TransformFinalBlock(plain, 0, plain.Length);
+			Assert.Equal(32, cipher.Length);
+			Assert.Equal(plain, blowfish.CreateDecryptor(key, iv).TransformFinalBlock(cipher, 0, cipher.Length));
+		}
 	}
 }
