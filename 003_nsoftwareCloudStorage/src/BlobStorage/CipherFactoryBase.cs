@@ -3,12 +3,12 @@ namespace BlobStorage {
 
     /// <summary>
     /// Base of the symmetric engines that pick a SymmetricAlgorithm by name (CngSymmetricFactory): the
-    /// algorithm, the transform made from it and the direction.
+    /// managed engine (algorithm, transform, direction, running data) with the setup named Initialize.
     /// </summary>
-    internal abstract class CipherFactoryBase {
-        protected SymmetricAlgorithm q = null;
-        protected ICryptoTransform b = null;
-        protected bool M = false;
+    internal abstract class CipherFactoryBase : SymmetricAlgorithmBase {
+        public override void Configure(string algorithm, byte[] key, byte[] iv, bool decrypt, CipherMode mode, PaddingMode padding, string options) {
+            Initialize(algorithm, key, iv, decrypt, mode, padding, options);
+        }
 
         // pick the algorithm and make the transform: name, key, IV, decrypt, mode, padding, options
         public abstract void Initialize(string algorithm, byte[] key, byte[] iv, bool decrypt, CipherMode mode, PaddingMode padding, string options);

@@ -188,5 +188,20 @@ namespace BackEnd.Tests.CloudStorage.Tls
 			Assert.Equal(32, cipher.Length);
 			Assert.Equal(plain, blowfish.CreateDecryptor(key, iv).TransformFinalBlock(cipher, 0, cipher.Length));
 		}
+
+		[Fact]
+		public void FipsCryptoFacadeCounterModeMatchesSp80038aAsTheTicketsUseIt()
+		{
+			// SP 800-38A F.5.1: AES-128 CTR, mode 6 with the IV as the initial counter
+			byte[] key = FromHex("2b7e151628aed2a6abf7158809cf4f3c");
+			byte[] counter = FromHex("f0f1f2f3f4f5f6f7f8f9fafbfcfdfeff");
+			byte[] plain = FromHex("6bc1bee22e409f96e93d7e117393172aae2d8a571e03ac9c9eb76fac45af8e51");
+			FipsCryptoFacade aes = new FipsCryptoFacade();
+			aes.InitializeSymmetric("AES", key, counter, false, (System.Security.Cryptography.CipherMode)6, System.Security.Cryptography.PaddingMode.None, 0, "");
+			byte[] cipher = aes.TransformSymmetric(plain, 0, plain.Length, true);
+			Assert.Equal("874d6191b620e3261bef6864990db6ce9806f66b7970fdff8617187bb9fffdff", Hex(cipher));
+			aes.InitializeSymmetric("AES", key, counter, false, (System.Security.Cryptography.CipherMode)6, System.Security.Cryptography.PaddingMode.None, 0, "");
+			Assert.Equal(plain, aes.TransformSymmetric(cipher, 0, cipher.Length, true));
+		}
 	}
 }

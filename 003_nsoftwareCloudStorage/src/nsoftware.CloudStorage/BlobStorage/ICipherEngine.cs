@@ -10,5 +10,7 @@ namespace BlobStorage
 		void SetAuthentication(byte[] nonce, int tagLength, byte[] associatedData);
 		byte[] EncryptAuthenticated(byte[] data, int offset, int count, bool final);
 		byte[] DecryptAuthenticated(byte[] data, int offset, int count, bool final);
+		void g(string algorithm, byte[] key, byte[] iv, bool decrypt, CipherMode mode, PaddingMode padding, string options);
+		byte[] w(byte[] data, int offset, int count, bool final);
 	}
 }

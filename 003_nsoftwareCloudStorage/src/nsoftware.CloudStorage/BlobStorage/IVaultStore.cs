@@ -13,5 +13,7 @@ namespace BlobStorage
 		bool Verify(byte[] data, byte[] signature, bool prehashed, byte[] context);
 		byte[] ComputeSharedSecret(EcPublicParams peerKey, int length, byte[] salt, byte[] info, byte[] extra);
 		byte[] DeriveKey(EcPublicParams peerKey, string algorithm, byte[] salt, byte[] info, byte[] partyUInfo, byte[] partyVInfo, byte[] suppInfo);
+		void b(int operation);
+		byte[] g(byte[] data);
 	}
 }

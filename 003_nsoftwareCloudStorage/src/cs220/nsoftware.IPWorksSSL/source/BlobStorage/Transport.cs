@@ -1044,7 +1044,7 @@ namespace BlobStorage
 			PacketBuffer message = this.CreateHandshakeHeader(4);
 			byte[] ticket = this.EncryptTicket(this.activeSession.qgo.t.Ip(), this.activeSession.qgp, ByteSlicer.B());
 			message.WriteInt32(604800);
-			message.WriteBytes(CryptoFacade.GenerateRandomBytes(4));
+			message.WriteBytes(FipsCryptoFacade.GenerateRandomBytes(4));
 			message.WriteByteValue(0);
 			message.WriteUInt16(ticket.Length);
 			message.WriteBytes(ticket);
@@ -5129,10 +5129,10 @@ namespace BlobStorage
 			byte[] binderSecret = CipherNames.Ow(cipher.pZ(), earlySecret, HostNameMatcher.aK, TlsConnection.HashBytes(cipher.pL(), ProviderBase.EmptyBytes), HostNameMatcher.aH);
 			byte[] helloHash = TlsConnection.HashBytes(cipher.pL(), truncatedHello.ToArray());
 			byte[] bindingKey = CipherNames.x(cipher.pZ(), binderSecret, HostNameMatcher.Y, ProviderBase.EmptyBytes, cipher.D(), HostNameMatcher.aH);
-			CryptoFacade hmac = new CryptoFacade();
-			hmac.StartHmac(CipherNames.vN(cipher.pZ()), bindingKey);
-			hmac.ProcessHashBlock(helloHash, true);
-			return hmac.GetHash();
+			FipsCryptoFacade hmac = new FipsCryptoFacade();
+			hmac.InitializeHmac(CipherNames.vN(cipher.pZ()), bindingKey);
+			hmac.UpdateHmac(helloHash, true);
+			return hmac.GetMacOutput();
 		}
 
 		private byte[] FindPsk(byte[] extension, byte[] clientHello, int[] selectedIndex)
@@ -5203,25 +5203,25 @@ namespace BlobStorage
 		{
 			byte[] encryptionKey = ByteSlicer.T(TlsConnection.TicketKey, 0, 16);
 			byte[] macKey = ByteSlicer.T(TlsConnection.TicketKey, 16, 16);
-			byte[] iv = CryptoFacade.GenerateRandomBytes(16);
+			byte[] iv = FipsCryptoFacade.GenerateRandomBytes(16);
 			PacketBuffer state = new PacketBuffer();
 			state.WriteUInt16(772);
 			state.WriteUInt16(cipherSuite);
 			state.WriteUInt16(secret.Length);
 			state.WriteBytes(secret);
 			state.WriteUInt32(issued);
-			CryptoFacade aes = new CryptoFacade();
+			FipsCryptoFacade aes = new FipsCryptoFacade();
 			aes.InitializeSymmetric("AES", encryptionKey, iv, false, TlsConnection.CounterMode, PaddingMode.None, 0, "");
-			byte[] encrypted = aes.TransformCipherBlock(state.ToArray(), 0, state.GetLength(), true);
+			byte[] encrypted = aes.TransformSymmetric(state.ToArray(), 0, state.GetLength(), true);
 			PacketBuffer ticket = new PacketBuffer();
 			ticket.WriteBytes(ByteSlicer.Tx("TLS13 Ticket Key"));
 			ticket.WriteBytes(iv);
 			ticket.WriteUInt16(encrypted.Length);
 			ticket.WriteBytes(encrypted);
-			CryptoFacade hmac = new CryptoFacade();
-			hmac.StartHmac("HMACSHA256", macKey);
-			hmac.ProcessHashBlock(ticket.ToArray(), true);
-			ticket.WriteBytes(hmac.GetHash());
+			FipsCryptoFacade hmac = new FipsCryptoFacade();
+			hmac.InitializeHmac("HMACSHA256", macKey);
+			hmac.UpdateHmac(ticket.ToArray(), true);
+			ticket.WriteBytes(hmac.GetMacOutput());
 			return ticket.ToArray();
 		}
 
@@ -5235,16 +5235,16 @@ namespace BlobStorage
 			byte[] encrypted = reader.ReadBytes(reader.ReadInt16());
 			byte[] mac = reader.ReadBytes(32);
 			byte[] signedPart = ByteSlicer.T(ticket, 0, 34 + encrypted.Length);
-			CryptoFacade hmac = new CryptoFacade();
-			hmac.StartHmac("HMACSHA256", macKey);
-			hmac.ProcessHashBlock(signedPart, true);
-			if (!ByteSlicer.gv(hmac.GetHash(), mac))
+			FipsCryptoFacade hmac = new FipsCryptoFacade();
+			hmac.InitializeHmac("HMACSHA256", macKey);
+			hmac.UpdateHmac(signedPart, true);
+			if (!ByteSlicer.gv(hmac.GetMacOutput(), mac))
 			{
 				throw new MailProtocolException("Invalid ticket mac");
 			}
-			CryptoFacade aes = new CryptoFacade();
+			FipsCryptoFacade aes = new FipsCryptoFacade();
 			aes.InitializeSymmetric("AES", encryptionKey, iv, false, TlsConnection.CounterMode, PaddingMode.None, 0, "");
-			byte[] decrypted = aes.TransformCipherBlock(encrypted, 0, encrypted.Length, true);
+			byte[] decrypted = aes.TransformSymmetric(encrypted, 0, encrypted.Length, true);
 			reader = new PacketBuffer(decrypted);
 			reader.ReadInt16();
 			cipherSuite[0] = (int)reader.ReadInt16();
@@ -5896,6 +5896,6 @@ namespace BlobStorage
 
 		public static int[] CertificateTypes = new int[1];
 
-		private static byte[] TicketKey = CryptoFacade.GenerateRandomBytes(32);
+		private static byte[] TicketKey = FipsCryptoFacade.GenerateRandomBytes(32);
 	}
 }
