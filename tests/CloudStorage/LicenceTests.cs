@@ -22,5 +22,16 @@ namespace BackEnd.Tests.CloudStorage
 			Assert.False(string.IsNullOrEmpty(nodeId));
 			Assert.Contains(nodeId, refused.Message);
 		}
+
+		[Fact]
+		public void ComponentMethod_WithNoRuntimeKey_IsRefusedByItsRTKCheck()
+		{
+			var s3 = new nsoftware.CloudStorage.Amazons3();
+			s3.Bucket = "backups";
+
+			Assert.Throws<LicenseException>(() => s3.ListBuckets());
+			// the refusal is not remembered as a pass: the next call is refused again
+			Assert.Throws<LicenseException>(() => s3.CreateBucket());
+		}
 	}
 }
