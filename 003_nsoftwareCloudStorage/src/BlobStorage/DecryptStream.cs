@@ -16,19 +16,16 @@ namespace BlobStorage
 		public DecryptStream(IStreamAdapter target, ICryptoTransform decryptor)
 		{
 			this.target = target;
-			crypto = new System.Security.Cryptography.CryptoStream(new NonClosingStream(target), decryptor, CryptoStreamMode.Write);
+			crypto = new System.Security.Cryptography.CryptoStream(new NonClosingStream(target.K), decryptor, CryptoStreamMode.Write);
 		}
 
-		public override bool CanRead { get { return false; } }
-		public override bool CanSeek { get { return false; } }
-		public override bool CanWrite { get { return true; } }
-		public override long Length { get { throw new NotSupportedException(); } }
-		public override long Position { get { throw new NotSupportedException(); } set { throw new NotSupportedException(); } }
-		public override void Flush() { target.Flush(); }
 		public override int Read(byte[] buffer, int offset, int count) { throw new NotSupportedException(); }
-		public override long Seek(long offset, SeekOrigin origin) { throw new NotSupportedException(); }
-		public override void SetLength(long value) { throw new NotSupportedException(); }
-		public override void Write(byte[] buffer, int offset, int count) { crypto.Write(buffer, offset, count); }
+
+		public override int Write(byte[] buffer, int offset, int count)
+		{
+			crypto.Write(buffer, offset, count);
+			return count;
+		}
 
 		// decrypt and write the last block, leaving the target open
 		public override void Kj()
@@ -39,14 +36,10 @@ namespace BlobStorage
 			target.Flush();
 		}
 
-		protected override void Dispose(bool disposing)
+		public override void Close()
 		{
-			if (disposing)
-			{
-				Kj();
-				target.Close();
-			}
-			base.Dispose(disposing);
+			Kj();
+			target.Close();
 		}
 
 		// keeps CryptoStream from closing the target

@@ -741,7 +741,7 @@ namespace BlobStorage
         else if (uploadStream != null)
         {
           body = uploadStream;
-          bodyLength = uploadStream.CanSeek ? uploadStream.Length - uploadStream.Position : -1;
+          bodyLength = uploadStream.K.CanSeek ? uploadStream.K.Length - uploadStream.K.Position : -1;
         }
         else
         {
