@@ -70,9 +70,25 @@ namespace BackEnd.Tests.CloudStorage.Transport
 							}
 							LastBody = body;
 							byte[] bytes = Encoding.UTF8.GetBytes(body);
-							byte[] head = Encoding.ASCII.GetBytes("HTTP/1.1 " + status + "\r\nContent-Type: application/json\r\nContent-Length: " + bytes.Length + "\r\nConnection: close\r\n\r\n");
-							stream.Write(head, 0, head.Length);
-							stream.Write(bytes, 0, bytes.Length);
+							if (status.StartsWith("200"))
+							{
+								byte[] head = Encoding.ASCII.GetBytes("HTTP/1.1 " + status + "\r\nContent-Type: application/json\r\nContent-Length: " + bytes.Length + "\r\nConnection: close\r\n\r\n");
+								stream.Write(head, 0, head.Length);
+								stream.Write(bytes, 0, bytes.Length);
+							}
+							else
+							{
+								// errors go chunked, in two chunks
+								int half = bytes.Length / 2;
+								byte[] head = Encoding.ASCII.GetBytes("HTTP/1.1 " + status + "\r\nContent-Type: application/json\r\nTransfer-Encoding: chunked\r\nConnection: close\r\n\r\n" + half.ToString("x") + "\r\n");
+								stream.Write(head, 0, head.Length);
+								stream.Write(bytes, 0, half);
+								byte[] middle = Encoding.ASCII.GetBytes("\r\n" + (bytes.Length - half).ToString("x") + ";part=2\r\n");
+								stream.Write(middle, 0, middle.Length);
+								stream.Write(bytes, half, bytes.Length - half);
+								byte[] end = Encoding.ASCII.GetBytes("\r\n0\r\n\r\n");
+								stream.Write(end, 0, end.Length);
+							}
 						}
 					}
 				}
@@ -138,6 +154,7 @@ namespace BackEnd.Tests.CloudStorage.Transport
 			}
 		}
 
+		// the server's error body comes chunked
 		[Fact]
 		public void ListStatus_OfAMissingFolder_ThrowsTheServersRemoteException()
 		{
