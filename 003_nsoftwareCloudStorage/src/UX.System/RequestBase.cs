@@ -42,6 +42,12 @@ namespace BlobStorage
 			return parts.Length < 3 ? "" : parts[2].Trim();
 		}
 
+		// the component's LocalFile
+		public string GetLocalFile()
+		{
+			return GetLocalFilePath();
+		}
+
 		// the component's SetDownloadStream/SetUploadStream
 		public void AttachDownloadStream(IStreamAdapter stream)
 		{
