@@ -9,7 +9,6 @@ namespace BlobStorage
 	{
 		protected internal ResponseDocument ResponseParser = new ResponseDocument();
 		protected internal XmlBodyWriter BodyWriter = new XmlBodyWriter();
-		private string httpRange = "";
 
 		public RequestBase(object owner, object context) : base(owner, context)
 		{
@@ -59,14 +58,15 @@ namespace BlobStorage
 			SetUploadStream2(stream);
 		}
 
-		public virtual string GetRange()
+		// the Range header of the request (HttpComponent's), overridable by the engines
+		public new virtual string GetRange()
 		{
-			return httpRange;
+			return base.GetRange();
 		}
 
-		public virtual void SetRange(string value)
+		public new virtual void SetRange(string value)
 		{
-			httpRange = value ?? "";
+			base.SetRange(value);
 		}
 
 		/******* XML response *******/

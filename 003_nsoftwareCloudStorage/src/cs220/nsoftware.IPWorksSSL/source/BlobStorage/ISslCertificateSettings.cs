@@ -147,5 +147,17 @@ namespace BlobStorage
 		public virtual void vt(MailProtocolException error)
 		{
 		}
+
+		// Azureblob: the readable names its SSLCert and SSLAcceptServerCert properties call through this base
+		public void SetSslCert(CertificateHandle certificate)
+		{
+			al(certificate);
+		}
+
+		public CertificateHandle GetSslAcceptServerCert()
+		{
+			HttpComponent http = this as HttpComponent;
+			return http != null ? http.GetSSLAcceptServerCert() : null;
+		}
 	}
 }
