@@ -51,5 +51,16 @@ namespace BlobStorage
 		{
 			revision = value;
 		}
+
+		// Cloudfiles (BucketFolder) calls these under short names: a() the name, T() the id
+		public string a()
+		{
+			return bucketName;
+		}
+
+		public string T()
+		{
+			return bucketId;
+		}
 	}
 }

@@ -112,5 +112,21 @@ namespace BlobStorage
 		{
 			uploadTimestamp = value;
 		}
+
+		// Cloudfiles (BucketFolder) calls these under short names: Mu() the action, Ml() the id, Mw() the name
+		public string Mu()
+		{
+			return action;
+		}
+
+		public string Ml()
+		{
+			return fileId;
+		}
+
+		public string Mw()
+		{
+			return fileName;
+		}
 	}
 }

@@ -1358,7 +1358,7 @@ namespace BlobStorage {
         ListBuckets();
         bool found = false;
         for (int i = 0; i < GetBuckets().Count; i++) {
-          rrC info = (rrC)GetBuckets()[i];
+          BucketInfo info = (BucketInfo)GetBuckets()[i];
           CacheBucket(info.a(), info.T());
           if (bucket.Nx(info.a())) {
             bucketId.k(info.T());
@@ -1456,9 +1456,9 @@ namespace BlobStorage {
         do {
           ListFileVersions(bucket.n());
         } while (GetLength(GetFileVersionCursor()) > 0);
-        rro version = null;
+        FileEntry version = null;
         for (int i = ConfigureSecondary().Count - 1; i >= 0; i--) {
-          version = (rro)ConfigureSecondary()[i];
+          version = (FileEntry)ConfigureSecondary()[i];
           if (CompareOrdinal("start", version.Mu()) == 0) {
             CancelLargeFile(version.Ml());
           }
@@ -1502,9 +1502,9 @@ namespace BlobStorage {
       do {
         ListFileNames(sourceBucket.n());
       } while (GetLength(GetFileVersionCursor()) > 0);
-      rro version = null;
+      FileEntry version = null;
       for (int i = ConfigureSecondary().Count - 1; i >= 0; i--) {
-        version = (rro)ConfigureSecondary()[i];
+        version = (FileEntry)ConfigureSecondary()[i];
         if (CompareOrdinal(sourceFile.n(), version.Mw()) == 0) {
           sourceFile.k(version.Ml());
           break;
