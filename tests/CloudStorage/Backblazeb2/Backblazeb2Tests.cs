@@ -17,6 +17,7 @@ namespace BackEnd.Tests.CloudStorage.Backblazeb2
 		readonly List<string> buckets = new List<string>();
 		readonly List<string[]> fileList = new List<string[]>();
 		readonly List<string[]> appKeys = new List<string[]>();
+		readonly List<string> partList = new List<string>();
 
 		public Backblazeb2Tests(B2StandIn standIn)
 		{
@@ -214,6 +215,23 @@ namespace BackEnd.Tests.CloudStorage.Backblazeb2
 			Assert.Equal(new[] { "a,b", "c,d", "e" }, pages);
 		}
 
+		// The parts of an unfinished large file are listed with their own size and upload time.
+		[Fact]
+		public void ListParts_OfAnUnfinishedLargeFile_GivesEachPartsSize()
+		{
+			string bucketId = b2.CreateBucket("backup-parts", "allPrivate");
+			string fileId = b2.StartLargeFile(bucketId, "parts.bin");
+			b2.SetLocalFile(MakeFile("part1.bin", 1000));
+			b2.UploadPart(fileId, 1);
+			b2.SetLocalFile("");
+
+			b2.ListParts(fileId);
+
+			Assert.Equal("1 1000", partList.Single());
+			Assert.Equal(1000L, ((PartEntry)b2.GetParts()[0]).GetContentLength());
+			Assert.True(((PartEntry)b2.GetParts()[0]).GetUploadTimestamp() > 1000L);
+		}
+
 		// IFileListEvents: what the component would turn into its events.
 		Action<int> fragmentSeen = n => { };
 
@@ -238,7 +256,10 @@ namespace BackEnd.Tests.CloudStorage.Backblazeb2
 		}
 
 		public void FireMetadataList(string name, string value, string resourceId, string resourceName) { }
-		public void FirePartList(int partNumber, string fileId, long size, long uploadTimestamp, string checksum) { }
+		public void FirePartList(int partNumber, string fileId, long size, long uploadTimestamp, string checksum)
+		{
+			partList.Add(partNumber + " " + size);
+		}
 		public void FireEndTransfer(int direction) { }
 		public void FireError(int errorCode, string description) { }
 		public void FireHeader(string field, string value) { }
