@@ -42,6 +42,22 @@ namespace BlobStorage
 			return parts.Length < 3 ? "" : parts[2].Trim();
 		}
 
+		// the component's SetDownloadStream/SetUploadStream
+		public void AttachDownloadStream(IStreamAdapter stream)
+		{
+			SetDownloadStream(stream);
+		}
+
+		public void AttachUploadStream(IStreamAdapter stream)
+		{
+			SetUploadStream2(stream);
+		}
+
+		public virtual string GetRange()
+		{
+			return httpRange;
+		}
+
 		public virtual void SetRange(string value)
 		{
 			httpRange = value ?? "";
@@ -141,6 +157,67 @@ namespace BlobStorage
 			BodyWriter.StartElement(name, "");
 			BodyWriter.WriteText(value);
 			BodyWriter.EndElement();
+		}
+
+		/******* the names FileStorageRequest calls these by *******/
+		protected internal ResponseDocument A
+		{
+			get { return ResponseParser; }
+		}
+
+		protected internal void W()
+		{
+			ResetParser();
+		}
+
+		protected internal void J(string path)
+		{
+			SetXPath(path);
+		}
+
+		protected internal void J(string path, int index, string child)
+		{
+			SetXPath(path, index, child);
+		}
+
+		protected internal bool e(string path)
+		{
+			return HasXPath(path);
+		}
+
+		protected internal bool P(string path, TextBuffer value)
+		{
+			return TryGetXText(path, value);
+		}
+
+		protected internal void T(string path, int index)
+		{
+			SelectChild(path, index);
+		}
+
+		protected internal string a()
+		{
+			return GetXElement();
+		}
+
+		protected internal string U()
+		{
+			return GetXText();
+		}
+
+		protected internal int r()
+		{
+			return GetXChildCount();
+		}
+
+		protected internal int pI()
+		{
+			return GetXInt();
+		}
+
+		protected internal long pV()
+		{
+			return GetXLong();
 		}
 	}
 }
