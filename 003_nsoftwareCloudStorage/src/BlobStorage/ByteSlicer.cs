@@ -190,5 +190,8 @@ namespace BlobStorage
 		public static bool IsNullOrEmpty(string text) { return string.IsNullOrEmpty(text); }
 		public static string BytesToString(byte[] data) { return data == null ? "" : Encoding.UTF8.GetString(data); }
 		public static byte[] StringToBytes(string text) { return Encoding.UTF8.GetBytes(text ?? ""); }
+
+		// Onedrive (OneDriveClient): whether the bytes are well-formed UTF-8
+		public static bool pa(byte[] data) { try { new UTF8Encoding(false, true).GetString(data ?? new byte[0]); return true; } catch (ArgumentException) { return false; } }
 	}
 }

@@ -178,5 +178,10 @@ namespace BlobStorage
 		public void V() { text = text.ToLowerInvariant(); }
 		public void ToLowerInPlace() { text = text.ToLowerInvariant(); }
 		public void UrlDecode() { text = Uri.UnescapeDataString(text.Replace('+', ' ')); }
+
+		// Onedrive (OneDriveClient): the query re-encoding (a() decodes in place, L(bytes) takes UTF-8 bytes) and the Range header (o(bytes) appends)
+		public void a() { UrlDecode(); }
+		public void L(byte[] data) { text = data == null ? "" : Encoding.UTF8.GetString(data); }
+		public void o(byte[] data) { if (data != null) text += Encoding.UTF8.GetString(data); }
 	}
 }

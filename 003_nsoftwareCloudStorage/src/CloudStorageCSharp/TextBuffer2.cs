@@ -49,6 +49,19 @@ internal sealed class TextBuffer2 {
     return 0;
   }  // Append(string)
 
+  // Googledrive (DriveClient): x() the length, U() the text, Kp(extension) appends the extension
+  public int x() {
+    return buffer.Length;
+  }
+
+  public string U() {
+    return buffer;
+  }
+
+  public void Kp(string extension) {
+    buffer += extension;
+  }
+
   public TextBuffer2() {
   }
 

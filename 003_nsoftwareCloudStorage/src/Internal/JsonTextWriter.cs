@@ -714,5 +714,39 @@ namespace BlobStorage
 		}
 
 		#endregion
+
+		#region Googledrive, Onedrive, Sharepoint (DriveClient, OneDriveClient, CoreClient) call these under other names
+
+		public void MF()
+		{
+			WriteStartObject();
+		}
+
+		public void MN()
+		{
+			WriteEndObject();
+		}
+
+		public void y(string name)
+		{
+			WritePropertyName(name);
+		}
+
+		public void gC(string name, string value, int type)
+		{
+			WriteProperty(name, value, type);
+		}
+
+		public string hA()
+		{
+			return GetOutputData();
+		}
+
+		public string Mb()
+		{
+			return GetXText();
+		}
+
+		#endregion
 	}
 }

@@ -11,5 +11,40 @@ namespace BlobStorage
 		{
 			return MemberwiseClone();
 		}
+
+		// Sharepoint (CoreClient.ClientId, the site listing): the site's id, name and URL
+		private string id = "";
+		private string name = "";
+		private string webUrl = "";
+
+		public string GetId()
+		{
+			return id;
+		}
+
+		public void SetId(string value)
+		{
+			id = value;
+		}
+
+		public string GetName()
+		{
+			return name;
+		}
+
+		public void SetName(string value)
+		{
+			name = value;
+		}
+
+		public string GetWebUrl()
+		{
+			return webUrl;
+		}
+
+		public void SetWebUrl(string value)
+		{
+			webUrl = value;
+		}
 	}
 }
