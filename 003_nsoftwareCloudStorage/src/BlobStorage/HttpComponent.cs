@@ -532,6 +532,7 @@ namespace BlobStorage
         case ActionHead: method = "HEAD"; break;
         case ActionPut: method = "PUT"; break;
         case ActionDelete: method = "DELETE"; break;
+        case 4: ClearRequest(); return;
         default: throw new MailProtocolException(202, "Invalid HTTP action.");
       }
       if (customMethod.Length > 0) method = customMethod;
@@ -977,6 +978,24 @@ namespace BlobStorage
         }
         if (transferLimit > 0 && totalBytes >= transferLimit) break;
       }
+    }
+
+    /******* Dropbox (FileSystemCore): action 4, the reset its OAuth settings (OAuthAuthorizer.Reset) send *******/
+
+    // Clears the request and the last response without the overrides of Reset (which send this action).
+    private void ClearRequest()
+    {
+      url = "";
+      customMethod = "";
+      contentType = "";
+      otherHeaders = "";
+      postData.SetLength(0);
+      localFile = "";
+      attachedFile = "";
+      append = false;
+      uploadStream = null;
+      transferLimit = 0;
+      ClearResponse();
     }
   }
 }
