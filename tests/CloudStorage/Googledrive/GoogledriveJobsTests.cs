@@ -88,5 +88,132 @@ namespace BackEnd.Tests.CloudStorage.Googledrive
 			Assert.Equal(new[] { "a.txt|0|11|False", "backup|1|0|False" }, owner.Resources);
 			Assert.Equal("hello drive", Download(id));
 		}
+
+		[Fact]
+		public void UploadsByResumableUploadInFragments()
+		{
+			obj.SetDeferRequest(true);                                              // UseResumableUpload
+			obj.ApplyConfig("FragmentSize=4");
+			string id = Upload("big.txt", "0123456789");
+			Assert.Equal(3, owner.Fragments);
+			obj.SetDeferRequest(false);
+			Assert.Equal("0123456789", Download(id));
+		}
+
+		[Fact]
+		public void CopiesAndUpdatesResource()
+		{
+			string id = Upload("a.txt", "first");
+			string copy = obj.CopyFile(id, "copy.txt", "");                         // CopyResource
+			Assert.Equal("first", Download(copy));
+
+			obj.BuildRequestBytes(id);                                              // GetResourceInfo
+			((DriveFile) obj.GetResourceList()[0]).L("renamed.txt");
+			obj.SetUploadContent(Encoding.UTF8.GetBytes("second"));
+			obj.ResumeUpload(id);                                                   // UpdateResource
+			obj.SetUploadContent(null);
+			owner.Resources.Clear();
+			obj.BuildRequestBytes(id);
+			Assert.Equal(new[] { "renamed.txt|0|6|False" }, owner.Resources);
+			Assert.Equal("second", Download(id));
+			Assert.Equal("first", Download(copy));
+		}
+
+		[Fact]
+		public void TrashesRestoresAndDeletesResource()
+		{
+			string id = Upload("a.txt", "x");
+			obj.ParseStatusDescription(id);                                         // TrashResource
+			obj.BuildRequestBytes(id);
+			Assert.True(((DriveFile) obj.GetResourceList()[0]).Ps());
+			obj.ParseStatusCode(id);                                                // RestoreResource
+			obj.BuildRequestBytes(id);
+			Assert.False(((DriveFile) obj.GetResourceList()[0]).Ps());
+			obj.BuildRequestHeaders(id);                                            // DeleteResource
+			owner.Resources.Clear();
+			obj.ListFiles();
+			Assert.Empty(owner.Resources);
+		}
+
+		[Fact]
+		public void CreatesPermissionOnResource()
+		{
+			string id = Upload("a.txt", "x");
+			PermissionItem permission = new PermissionItem();                       // Permissions collection item, added
+			permission.hj(1);
+			permission.hd(2);
+			permission.hz(0);
+			permission.hA("friend@example.test");
+			obj.GetPermissionItems().Add(permission);
+			obj.CreatePermissions(id);                                              // UpdatePermissions
+			obj.ListPermissions(id);                                                // ListPermissions
+			Assert.Equal(new[] { "2|0|friend@example.test" }, owner.Permissions);
+			Assert.Equal(permission.e(), ((PermissionItem) obj.GetPermissionItems()[0]).e());
+		}
+
+		[Fact]
+		public void ReadsAccount()
+		{
+			Upload("a.txt", "12345");
+			obj.FetchAbout();                                                       // GetAccountInfo
+			AboutInfo about = obj.GetAboutInfo();
+			Assert.Equal("tester@example.test", about.GetEmail());
+			Assert.Equal(5L, about.GetQuotaUsage());
+		}
+
+		[Fact]
+		public void ListsChangesAfterUpload()
+		{
+			obj.FetchStartPageToken();                                              // GetCurrentChangeMarker
+			string id = Upload("a.txt", "x");
+			obj.ListChanges();                                                      // ListChanges
+			Assert.Contains(id + "|False|0", owner.Changes);
+			owner.Changes.Clear();
+			obj.ListChanges();
+			Assert.Empty(owner.Changes);
+		}
+
+		[Fact]
+		public void CreatesSharedDriveAndAddsMember()
+		{
+			string drive = obj.CreateSharedDrive("Team", Guid.NewGuid().ToString());   // CreateSharedDrive
+			string member = obj.CreateSharedDrivePermission(drive, 2, 0, "member@example.test");   // AddSharedDriveMember
+			Assert.NotEqual("", member);
+			obj.ListSharedDrives();                                                 // ListSharedDrives
+			Assert.Equal(new[] { drive + "|Team|False" }, owner.SharedDrives);
+			obj.ListPermissions(drive);
+			Assert.Contains("2|0|member@example.test", owner.Permissions);
+		}
+
+		[Fact]
+		public void MissingResourceEndsInEngineError()
+		{
+			MailProtocolException e = Assert.Throws<MailProtocolException>(() => obj.BuildRequestBytes("nosuchid"));
+			Assert.Equal(600, MailProtocolException.ErrorCodeOf(e));
+			Assert.Contains("File not found: nosuchid.", e.Message);
+		}
+
+		[Fact]
+		public void RejectedTokenEndsInAuthorizationError()
+		{
+			obj.SetAuthorization("Bearer wrong");
+			MailProtocolException e = Assert.Throws<MailProtocolException>(() => obj.ListFiles());
+			Assert.Equal(603, MailProtocolException.ErrorCodeOf(e));
+		}
+
+		[Fact]
+		public void ListsFoldersOnlyPageByPage()
+		{
+			obj.WriteString("f1", "");
+			obj.WriteString("f2", "");
+			Upload("a.txt", "x");
+			obj.SetListResourcesMode(2);                                            // ListResourcesMode: folders only
+			obj.SetMaxResults(1);
+			obj.ListFiles();
+			Assert.NotEqual("", obj.GetFilesPageToken());                          // ResourceMarker
+			obj.ListFiles();
+			Assert.Equal("", obj.GetFilesPageToken());
+			Assert.Equal(new[] { "f1|1|0|False", "f2|1|0|False" }, owner.Resources);
+		}
 	}
 }

@@ -27,6 +27,16 @@ namespace BlobStorage
             usageInDriveTrash = 0;
         }
 
+        // Read by GDriveAccount (Googledrive.Account).
+        public bool GetCanCreateDrives() { return canCreateDrives; }
+        public string GetEmail() { return email; }
+        public string GetDisplayName() { return displayName; }
+        public string GetPermissionId() { return permissionId; }
+        public long GetQuotaLimit() { return quotaLimit; }
+        public long GetQuotaUsage() { return quotaUsage; }
+        public long GetUsageInDrive() { return usageInDrive; }
+        public long GetUsageInDriveTrash() { return usageInDriveTrash; }
+
         public void hi(bool value) { canCreateDrives = value; }
         public void hA(string value) { email = value; }
         public void hs(string value) { displayName = value; }
