@@ -59,7 +59,7 @@ namespace BlobStorage {
 
 			SendRequestText(url.n(), 1, "");
 			sites.Clear();
-			base.SetAuthorizationValue("/json/value");
+			((JsonNodeBase) this).SetAuthorizationValue("/json/value");
 			for (int count = GetTotalBytes(), index = 1; !(index > count); index++) {
 				NativeSharePointSite site = new NativeSharePointSite();
 				path.y("/json/value/[%d]", new object[] { index });
