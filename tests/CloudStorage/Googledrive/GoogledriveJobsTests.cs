@@ -156,9 +156,9 @@ namespace BackEnd.Tests.CloudStorage.Googledrive
 		{
 			Upload("a.txt", "12345");
 			obj.FetchAbout();                                                       // GetAccountInfo
-			AboutInfo about = obj.GetAboutInfo();
-			Assert.Equal("tester@example.test", about.GetEmail());
-			Assert.Equal(5L, about.GetQuotaUsage());
+			nsoftware.CloudStorage.GDriveAccount account = new nsoftware.CloudStorage.GDriveAccount(obj.GetAboutInfo());   // Account
+			Assert.Equal("tester@example.test", account.Email);
+			Assert.Equal(5L, account.StorageQuotaUsage);
 		}
 
 		[Fact]
