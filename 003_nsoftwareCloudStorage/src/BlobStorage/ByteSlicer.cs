@@ -193,5 +193,8 @@ namespace BlobStorage
 
 		// Onedrive (OneDriveClient): whether the bytes are well-formed UTF-8
 		public static bool pa(byte[] data) { try { new UTF8Encoding(false, true).GetString(data ?? new byte[0]); return true; } catch (ArgumentException) { return false; } }
+
+		// Azureblob
+		public static string SubstringFrom(string text, int start) { return gX(text, start); }
 	}
 }

@@ -183,5 +183,9 @@ namespace BlobStorage
 		public void a() { UrlDecode(); }
 		public void L(byte[] data) { text = data == null ? "" : Encoding.UTF8.GetString(data); }
 		public void o(byte[] data) { if (data != null) text += Encoding.UTF8.GetString(data); }
+	
+		// Azureblob: Append(text, length) appends the first length characters base64-encoded, as EncodeBase64 (KeyedSlot.CopyTo of the block ids)
+		public void Append(string s, int length) { EncodeBase64(s, length); }
+		public void DecodeBase64() { text = Encoding.UTF8.GetString(Convert.FromBase64String(text)); }
 	}
 }
