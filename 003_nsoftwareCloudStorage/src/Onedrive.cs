@@ -52,8 +52,8 @@ using BlobStorage;
         obj.SetEncryptionAlgorithm(0);
         obj.SetLocalFile("");
         obj.SetOverwrite(false);
-        obj.aE(0);
-        obj.Kv(60);
+        obj.SetSSLProvider(0);
+        obj.SetTimeout(60);
       }
       catch (MailProtocolException) {}
       if (rtk != null) {
@@ -915,7 +915,7 @@ using BlobStorage;
   public String LocalHost {
     get {
       try {
-        return obj.Kw();
+        return obj.GetLocalHost();
       }
       catch(MailProtocolException ex) {
         throw new CloudStorageOnedriveException(ex);
@@ -923,7 +923,7 @@ using BlobStorage;
     }
     set {
       try {
-        obj.Kl(value);
+        obj.SetLocalHost(value);
       }
       catch(MailProtocolException ex) {
         throw new CloudStorageOnedriveException(ex);
@@ -1074,7 +1074,7 @@ using BlobStorage;
     public QueryParamList QueryParams {
     get {
       try {
-        return new QueryParamList(obj.ii(), false);
+        return new QueryParamList(obj.CustomHeaders(), false);
       }
       catch(MailProtocolException ex) {
         throw new CloudStorageOnedriveException(ex);
@@ -1366,7 +1366,7 @@ using BlobStorage;
   public OnedriveSSLProviders SSLProvider {
     get {
       try {
-        return (OnedriveSSLProviders)obj.aZ();
+        return (OnedriveSSLProviders)obj.GetSslProvider();
       }
       catch(MailProtocolException ex) {
         throw new CloudStorageOnedriveException(ex);
@@ -1374,7 +1374,7 @@ using BlobStorage;
     }
     set {
       try {
-        obj.aE((int)value);
+        obj.SetSSLProvider((int)value);
       }
       catch(MailProtocolException ex) {
         throw new CloudStorageOnedriveException(ex);
@@ -1443,7 +1443,7 @@ using BlobStorage;
     }
     set {
       try {
-        obj.Kv(value);
+        obj.SetTimeout(value);
       }
       catch(MailProtocolException ex) {
         throw new CloudStorageOnedriveException(ex);

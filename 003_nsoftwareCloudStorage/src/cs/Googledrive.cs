@@ -1289,7 +1289,7 @@ private static readonly object licenseManagerLock = new object();
 	public Certificate SSLAcceptServerCert {
     get {
       try { 
-        BlobStorage.CertificateHandle val = obj.GetSSLAcceptServerCert();
+        BlobStorage.CertificateHandle val = obj.aR();
         return val != null ? new Certificate(val) : null;
       } catch (BlobStorage.MailProtocolException ex) {
         throw new CloudStorageGoogledriveException(ex);
@@ -1297,7 +1297,7 @@ private static readonly object licenseManagerLock = new object();
     }
     set {
       try {
-        obj.SetSSLAcceptServerCert(value != null ? value.Unwrap() : null);
+        obj.aJ(value != null ? value.Unwrap() : null);
       } catch (BlobStorage.MailProtocolException ex) {
         throw new CloudStorageGoogledriveException(ex);
       }
@@ -1317,7 +1317,7 @@ private static readonly object licenseManagerLock = new object();
 	public Certificate SSLCert {
     get {
       try { 
-        BlobStorage.CertificateHandle val = obj.GetSSLCert();
+        BlobStorage.CertificateHandle val = obj.aB();
         return val != null ? new Certificate(val) : null;
       } catch (BlobStorage.MailProtocolException ex) {
         throw new CloudStorageGoogledriveException(ex);
@@ -1344,7 +1344,7 @@ private static readonly object licenseManagerLock = new object();
 	public GoogledriveSSLProviders SSLProvider {
     get {
       try { 
-        return (GoogledriveSSLProviders)obj.GetSSLProvider();
+        return (GoogledriveSSLProviders)obj.GetSslProvider();
       } catch (BlobStorage.MailProtocolException ex) {
         throw new CloudStorageGoogledriveException(ex);
       }
@@ -1369,7 +1369,7 @@ private static readonly object licenseManagerLock = new object();
 	public Certificate SSLServerCert {
     get {
       try { 
-        BlobStorage.CertificateHandle val = obj.GetSSLServerCert();
+        BlobStorage.CertificateHandle val = obj.Hv();
         return val != null ? new Certificate(val) : null;
       } catch (BlobStorage.MailProtocolException ex) {
         throw new CloudStorageGoogledriveException(ex);

@@ -987,7 +987,7 @@ private bool ShouldSerializeProxy() { return this.Proxy != null; }
 [Category("SharePoint"), Description("Additional query parameters to be included in the request."), DesignerSerializationVisibility(DesignerSerializationVisibility.Content), Browsable(true)]
 public QueryParamList QueryParams {
 	get {
-		try { return new QueryParamList(this.obj.GetQueryParams(), false);}
+		try { return new QueryParamList(this.obj.CustomHeaders(), false);}
 		catch(BlobStorage.MailProtocolException e) { throw new CloudStorageSharepointException(e); }
 	}
 }
@@ -1225,12 +1225,12 @@ public SharePointSiteList Sites {
 public Certificate SSLAcceptServerCert {
 	get { 
 		try { 
-			BlobStorage.CertificateHandle o = this.obj.GetSSLAcceptServerCert();
+			BlobStorage.CertificateHandle o = this.obj.aR();
 			return o != null ? new Certificate(o) : null;}
 		catch(BlobStorage.MailProtocolException e){ throw new CloudStorageSharepointException(e); }
 	}
 	set {
-		try { this.obj.SetSSLAcceptServerCert(value != null ? value.Unwrap() : null);;}
+		try { this.obj.aJ(value != null ? value.Unwrap() : null);;}
 		catch(BlobStorage.MailProtocolException e) { throw new CloudStorageSharepointException(e); }
 	}
 }
@@ -1242,7 +1242,7 @@ private bool ShouldSerializeSSLAcceptServerCert() { return SSLAcceptServerCert !
 public Certificate SSLCert {
 	get { 
 		try { 
-			BlobStorage.CertificateHandle o = this.obj.GetSSLCert();
+			BlobStorage.CertificateHandle o = this.obj.aB();
 			return o != null ? new Certificate(o) : null;}
 		catch(BlobStorage.MailProtocolException e){ throw new CloudStorageSharepointException(e); }
 	}
@@ -1265,7 +1265,7 @@ private bool ShouldSerializeSSLCert() { return SSLCert != null; }
 [Category("SharePoint"), Description("This specifies the SSL/TLS implementation to use."), DefaultValue(SharepointSSLProviders.sslpAutomatic), DesignerSerializationVisibility(DesignerSerializationVisibility.Visible), Browsable(true)]
 public SharepointSSLProviders SSLProvider {
 	get {
-		try { return (SharepointSSLProviders) this.obj.GetSSLProvider();}
+		try { return (SharepointSSLProviders) this.obj.GetSslProvider();}
 		catch(BlobStorage.MailProtocolException e) { throw new CloudStorageSharepointException(e); }
 	}
 	set {
@@ -1279,7 +1279,7 @@ public SharepointSSLProviders SSLProvider {
 public Certificate SSLServerCert {
 	get { 
 		try { 
-			BlobStorage.CertificateHandle o = this.obj.GetSSLServerCert();
+			BlobStorage.CertificateHandle o = this.obj.Hv();
 			return o != null ? new Certificate(o) : null;}
 		catch(BlobStorage.MailProtocolException e){ throw new CloudStorageSharepointException(e); }
 	}

@@ -1,0 +1,15 @@
+using System;
+
+namespace nsoftware.CloudStorage {
+/// <summary>
+/// The OAuth settings of a component (its OAuth property), over the engine's client configuration.
+/// </summary>
+public class OAuthSettings {
+  private BlobStorage.ClientConfig obj = null;
+
+  internal OAuthSettings(BlobStorage.ClientConfig obj)
+  {
+    this.obj = obj;
+  }
+}
+}
