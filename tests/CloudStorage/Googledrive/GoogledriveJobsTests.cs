@@ -42,17 +42,25 @@ namespace BackEnd.Tests.CloudStorage.Googledrive
 		// new Googledrive(): the engine calls of its constructor, then Config("URL=...") and Authorization.
 		public GoogledriveJobsTests()
 		{
-			obj = new DriveClient(owner, new object());
-			((ProviderBase) obj).SetText("CloudStorage");
-			obj.SetTag("8669");
-			obj.SetAuthorization("");
-			obj.SetEncryptionAlgorithm(0);
-			obj.SetLocalFile("");
-			obj.SetOverwrite(false);
-			((ISslCertificateSettings) obj).SetSSLProvider(0);
-			obj.SetTimeout(60);
-			obj.ApplyConfig("URL=" + server.BaseUrl);
-			obj.SetAuthorization("Bearer " + server.Token);
+			try
+			{
+				obj = new DriveClient(owner, new object());
+				((ProviderBase) obj).SetText("CloudStorage");
+				obj.SetTag("8669");
+				obj.SetAuthorization("");
+				obj.SetEncryptionAlgorithm(0);
+				obj.SetLocalFile("");
+				obj.SetOverwrite(false);
+				((ISslCertificateSettings) obj).SetSSLProvider(0);
+				obj.SetTimeout(60);
+				obj.ApplyConfig("URL=" + server.BaseUrl);
+				obj.SetAuthorization("Bearer " + server.Token);
+			}
+			catch (Exception)
+			{
+				server.Dispose();
+				throw;
+			}
 		}
 
 		public void Dispose()

@@ -40,17 +40,25 @@ namespace BackEnd.Tests.CloudStorage.Onedrive
 		// Config("Endpoint=...") and Authorization.
 		public OnedriveJobsTests()
 		{
-			obj = new OneDriveClient(owner, new object());
-			obj.SetText("CloudStorage");
-			obj.SetTag("8669");
-			obj.SetAuthorization("");
-			obj.SetEncryptionAlgorithm(0);
-			obj.SetLocalFile("");
-			obj.SetOverwrite(false);
-			obj.SetSSLProvider(0);
-			obj.SetTimeout(60);
-			obj.ApplyConfig("Endpoint=" + server.BaseUrl);
-			obj.SetAuthorization("Bearer " + server.Token);
+			try
+			{
+				obj = new OneDriveClient(owner, new object());
+				obj.SetText("CloudStorage");
+				obj.SetTag("8669");
+				obj.SetAuthorization("");
+				obj.SetEncryptionAlgorithm(0);
+				obj.SetLocalFile("");
+				obj.SetOverwrite(false);
+				obj.SetSSLProvider(0);
+				obj.SetTimeout(60);
+				obj.ApplyConfig("Endpoint=" + server.BaseUrl);
+				obj.SetAuthorization("Bearer " + server.Token);
+			}
+			catch (Exception)
+			{
+				server.Dispose();
+				throw;
+			}
 		}
 
 		public void Dispose()

@@ -41,18 +41,26 @@ namespace BackEnd.Tests.CloudStorage.Sharepoint
 		// jobs on items work in the root site's first document library.
 		public SharepointJobsTests()
 		{
-			obj = new CoreClient(owner, new object());
-			obj.SetText("CloudStorage");
-			((ProviderBase) obj).SetTag("8669");
-			obj.SetAuthorization("");
-			obj.SetEncryptionAlgorithm(0);
-			obj.SetLocalFile("");
-			obj.SetOverwrite(false);
-			obj.SetSiteId("");
-			obj.SetSSLProvider(0);
-			obj.SetTimeout(60);
-			obj.ApplyConfig("URL=" + server.BaseUrl);
-			obj.SetAuthorization("Bearer " + server.Token);
+			try
+			{
+				obj = new CoreClient(owner, new object());
+				obj.SetText("CloudStorage");
+				((ProviderBase) obj).SetTag("8669");
+				obj.SetAuthorization("");
+				obj.SetEncryptionAlgorithm(0);
+				obj.SetLocalFile("");
+				obj.SetOverwrite(false);
+				obj.SetSiteId("");
+				obj.SetSSLProvider(0);
+				obj.SetTimeout(60);
+				obj.ApplyConfig("URL=" + server.BaseUrl);
+				obj.SetAuthorization("Bearer " + server.Token);
+			}
+			catch (Exception)
+			{
+				server.Dispose();
+				throw;
+			}
 		}
 
 		public void Dispose()
