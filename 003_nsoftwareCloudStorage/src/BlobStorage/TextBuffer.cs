@@ -179,13 +179,17 @@ namespace BlobStorage
 		public void ToLowerInPlace() { text = text.ToLowerInvariant(); }
 		public void UrlDecode() { text = Uri.UnescapeDataString(text.Replace('+', ' ')); }
 
-		// Onedrive (OneDriveClient): the query re-encoding (a() decodes in place, L(bytes) takes UTF-8 bytes) and the Range header (o(bytes) appends)
-		public void a() { UrlDecode(); }
+		// Onedrive (OneDriveClient): the query re-encoding (a() decodes in place, below; L(bytes) takes UTF-8 bytes) and the Range header (o(bytes) appends)
 		public void L(byte[] data) { text = data == null ? "" : Encoding.UTF8.GetString(data); }
 		public void o(byte[] data) { if (data != null) text += Encoding.UTF8.GetString(data); }
 	
 		// Azureblob: Append(text, length) appends the first length characters base64-encoded, as EncodeBase64 (KeyedSlot.CopyTo of the block ids)
 		public void Append(string s, int length) { EncodeBase64(s, length); }
 		public void DecodeBase64() { text = Encoding.UTF8.GetString(Convert.FromBase64String(text)); }
+
+		// Azure File request (FileStorageRequest): y with one or two values, a() decodes the URL-encoded text
+		public void y(string format, object arg) { y(format, new object[] { arg }); }
+		public void y(string format, object arg1, object arg2) { y(format, new object[] { arg1, arg2 }); }
+		public void a() { UrlDecode(); }
 	}
 }

@@ -1289,7 +1289,7 @@ private static readonly object licenseManagerLock = new object();
 	public Certificate SSLAcceptServerCert {
     get {
       try { 
-        BlobStorage.CertificateHandle val = obj.aR();
+        BlobStorage.CertificateHandle val = obj.GetSSLAcceptServerCert();
         return val != null ? new Certificate(val) : null;
       } catch (BlobStorage.MailProtocolException ex) {
         throw new CloudStorageGoogledriveException(ex);
@@ -1297,7 +1297,7 @@ private static readonly object licenseManagerLock = new object();
     }
     set {
       try {
-        obj.aJ(value != null ? value.Unwrap() : null);
+        obj.SetSSLAcceptServerCert(value != null ? value.Unwrap() : null);
       } catch (BlobStorage.MailProtocolException ex) {
         throw new CloudStorageGoogledriveException(ex);
       }
@@ -1317,7 +1317,7 @@ private static readonly object licenseManagerLock = new object();
 	public Certificate SSLCert {
     get {
       try { 
-        BlobStorage.CertificateHandle val = obj.aB();
+        BlobStorage.CertificateHandle val = obj.GetSSLCert();
         return val != null ? new Certificate(val) : null;
       } catch (BlobStorage.MailProtocolException ex) {
         throw new CloudStorageGoogledriveException(ex);
@@ -1344,7 +1344,7 @@ private static readonly object licenseManagerLock = new object();
 	public GoogledriveSSLProviders SSLProvider {
     get {
       try { 
-        return (GoogledriveSSLProviders)obj.GetSslProvider();
+        return (GoogledriveSSLProviders)obj.GetSSLProvider();
       } catch (BlobStorage.MailProtocolException ex) {
         throw new CloudStorageGoogledriveException(ex);
       }
@@ -1369,7 +1369,7 @@ private static readonly object licenseManagerLock = new object();
 	public Certificate SSLServerCert {
     get {
       try { 
-        BlobStorage.CertificateHandle val = obj.Hv();
+        BlobStorage.CertificateHandle val = obj.GetSSLServerCert();
         return val != null ? new Certificate(val) : null;
       } catch (BlobStorage.MailProtocolException ex) {
         throw new CloudStorageGoogledriveException(ex);

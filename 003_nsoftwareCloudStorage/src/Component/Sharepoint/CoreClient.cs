@@ -13,6 +13,11 @@ namespace BlobStorage {
 			return sites;
 		}
 
+		// The query parameters added to every request (AddQueryParam).
+		public ObjectList2 GetQueryParams() {
+			return CustomHeaders();
+		}
+
 		public ObjectList2 GetDocumentLibraries() {
 			return Drives();
 		}
