@@ -1343,23 +1343,20 @@ namespace BlobStorage
       ClearResponse();
     }
 
-    // Amazons3/S3: the server certificate to accept and the server's certificate as certificate handles
-    private CertificateHandle acceptedServerCert = null;
-
+    // Amazons3/S3: the server certificate to accept and the server's certificate, under their short names
     public CertificateHandle aR()
     {
-      return acceptedServerCert;
+      return GetSslAcceptServerCert();
     }
 
     public void aJ(CertificateHandle certificate)
     {
-      acceptedServerCert = certificate;
-      SetSSLAcceptServerCert(certificate);
+      SetSslAcceptServerCert(certificate);
     }
 
     public CertificateHandle Hv()
     {
-      return GetSSLServerCert();
+      return GetSslServerCert();
     }
   }
 }
