@@ -5,7 +5,7 @@ namespace BlobStorage
 	/// <summary>
 	/// Time and copy helpers of the engines: millisecond clock and array copies.
 	/// </summary>
-	internal static class Clock2
+	internal class Clock2
 	{
 		private static readonly System.Diagnostics.Stopwatch watch = System.Diagnostics.Stopwatch.StartNew();
 
@@ -29,6 +29,19 @@ namespace BlobStorage
 		public static void T(Array source, int sourceIndex, Array target, int targetIndex, int length)
 		{
 			Array.Copy(source, sourceIndex, target, targetIndex, length);
+		}
+
+		// Dropbox (FileSystemCore): a date read in one format and written in another
+		private DateTime date;
+
+		public Clock2(string value, string format)
+		{
+			date = DateTime.ParseExact(value, format, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AdjustToUniversal | System.Globalization.DateTimeStyles.AssumeUniversal);
+		}
+
+		public string FormatAs(string format)
+		{
+			return date.ToString(format, System.Globalization.CultureInfo.InvariantCulture);
 		}
 	}
 }

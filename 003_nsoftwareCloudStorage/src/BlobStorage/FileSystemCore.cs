@@ -848,14 +848,14 @@ namespace BlobStorage
 			}
 			else
 			{
-				if (isExport && LocalFile.GetLength() > 0 && (this.DownloadStream == null))
+				if (isExport && LocalFile.Length() > 0 && (this.DownloadStream == null))
 				{
 					TextBuffer extension = new TextBuffer();
 					TextBuffer localName = new TextBuffer();
 					extension.Set(".");
 					extension.Append(entry.GetExportAs());
 					extension.ToLowerInPlace();
-					localName.Set(LocalFile.GetString());
+					localName.Set(LocalFile.GetText());
 					localName.ToLowerInPlace();
 					if (!localName.EndsWith(extension.GetString()))
 					{
@@ -1529,12 +1529,12 @@ namespace BlobStorage
 					if (mode == 1)
 					{
 						continuing = this.recursiveMarker.GetLength() > 0;
-						cursor.Assign(this.recursiveMarker);
+						cursor.AssignFrom(this.recursiveMarker);
 					}
 					else
 					{
 						continuing = this.listMarker.GetLength() > 0;
-						cursor.Assign(continuing ? this.listMarker : this.nextChangeMarker);
+						cursor.AssignFrom(continuing ? this.listMarker : this.nextChangeMarker);
 					}
 					url.Set("https://api.dropboxapi.com/2/files/list_folder");
 					if (cursor.GetLength() > 0)

@@ -159,12 +159,12 @@ namespace BlobStorage
       password = value ?? "";
     }
 
-    public string GetAuthorization()
+    public virtual string GetAuthorization()
     {
       return authorization;
     }
 
-    public void SetAuthorization(string value)
+    public virtual void SetAuthorization(string value)
     {
       authorization = value ?? "";
     }

@@ -714,5 +714,44 @@ namespace BlobStorage
 		}
 
 		#endregion
+
+		#region Dropbox (FileSystemCore) names of the writer and reader members
+
+		public void StartObject()
+		{
+			WriteStartObject();
+		}
+
+		public void EndObject()
+		{
+			WriteEndObject();
+		}
+
+		public void StartProperty(string name)
+		{
+			WritePropertyName(name);
+		}
+
+		public string ToJson()
+		{
+			return GetOutputData();
+		}
+
+		public void Load(string value)
+		{
+			SetInput(value);
+		}
+
+		public void Parse()
+		{
+			Process();
+		}
+
+		public void SelectPath(string value)
+		{
+			SetXPath(value);
+		}
+
+		#endregion
 	}
 }
