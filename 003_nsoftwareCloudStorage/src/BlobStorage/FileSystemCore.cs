@@ -318,11 +318,11 @@ namespace BlobStorage
 			renameIfExists = value;
 		}
 
-		public byte[] GetRequestData()
+		public byte[] iR()
 		{
 			return requestData.GetBytes();
 		}
-		public void SetRequestData(byte[] value)
+		public void Ck(byte[] value)
 		{
 			requestData.SetBytes(value);
 		}

@@ -532,6 +532,7 @@ namespace BlobStorage
         case ActionHead: method = "HEAD"; break;
         case ActionPut: method = "PUT"; break;
         case ActionDelete: method = "DELETE"; break;
+        case 4: ClearRequest(); return;
         default: throw new MailProtocolException(202, "Invalid HTTP action.");
       }
       if (customMethod.Length > 0) method = customMethod;
@@ -667,12 +668,13 @@ namespace BlobStorage
         try
         {
           StringBuilder head = new StringBuilder();
-          head.Append(method).Append(' ').Append(uri.PathAndQuery).Append(" HTTP/1.1\r\n");
+          head.Append(method).Append(' ').Append(ViaPlainProxy(secure) ? uri.AbsoluteUri : uri.PathAndQuery).Append(" HTTP/1.1\r\n");
           head.Append("Host: ").Append(uri.IsDefaultPort ? uri.Host : uri.Host + ":" + uri.Port).Append("\r\n");
           head.Append("Accept-Encoding: identity\r\n");
           head.Append("User-Agent: nsoftware.CloudStorage\r\n");
           string auth = BuildAuthorization();
           if (auth.Length > 0) head.Append("Authorization: ").Append(auth).Append("\r\n");
+          if (range.Length > 0) head.Append("Range: bytes=").Append(range).Append("\r\n");
           if (sendBody && contentType.Length > 0) head.Append("Content-Type: ").Append(contentType).Append("\r\n");
           if (sendBody)
           {
@@ -742,7 +744,7 @@ namespace BlobStorage
       Socket s = null;
       try
       {
-        System.Net.IPAddress[] addresses = System.Net.Dns.GetHostAddresses(uri.DnsSafeHost);
+        System.Net.IPAddress[] addresses = System.Net.Dns.GetHostAddresses(proxy.GetServer().Length > 0 ? proxy.GetServer() : uri.DnsSafeHost);
         if (addresses.Length == 0) throw new MailProtocolException(11001, "Host not found: " + uri.Host);
         System.Net.IPAddress address = addresses[0];
         s = new Socket(address.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
@@ -754,7 +756,7 @@ namespace BlobStorage
         string localHost = GetLocalHost();
         if (localHost.Length > 0 || LocalPort > 0) s.Bind(new System.Net.IPEndPoint(localHost.Length > 0 ? System.Net.IPAddress.Parse(localHost) : (address.AddressFamily == AddressFamily.InterNetworkV6 ? System.Net.IPAddress.IPv6Any : System.Net.IPAddress.Any), LocalPort));
         socket = s;
-        IAsyncResult pending = s.BeginConnect(address, uri.Port, null, null);
+        IAsyncResult pending = s.BeginConnect(address, proxy.GetServer().Length > 0 ? proxy.GetPort() : uri.Port, null, null);
         if (!pending.AsyncWaitHandle.WaitOne(Timeout > 0 ? Timeout * 1000 : -1))
         {
           s.Close();
@@ -772,7 +774,8 @@ namespace BlobStorage
       }
 
       Stream net = new NetworkStream(s, true);
-      if (!secure) return net;
+      if (!secure || ViaPlainProxy(secure)) return net;
+      if (proxy.GetServer().Length > 0) OpenTunnel(net, uri);
 
       SslStream ssl = new SslStream(net, false, ValidateServerCertificate);
       FireSSLStatus("Starting TLS handshake with " + uri.Host + ".");
@@ -977,6 +980,67 @@ namespace BlobStorage
         }
         if (transferLimit > 0 && totalBytes >= transferLimit) break;
       }
+    }
+  
+    /******* Backblazeb2 (StorageClient) *******/
+
+    private string range = "";
+
+    // The byte range asked for in a Range header (empty: none).
+    public void SetRange(string value)
+    {
+      range = value ?? "";
+    }
+
+    /******* Backblazeb2 (StorageClient): the Proxy setting *******/
+
+    private ProxySettings proxy = new ProxySettings();
+
+    public ProxySettings GetProxy()
+    {
+      return proxy;
+    }
+
+    public void SetProxySettings(ProxySettings value)
+    {
+      proxy = value ?? new ProxySettings();
+    }
+
+    // A proxy told to use no SSL gets every request in absolute form over plain HTTP; otherwise https goes
+    // through a CONNECT tunnel.
+    private bool ViaPlainProxy(bool secure)
+    {
+      return proxy.GetServer().Length > 0 && (!secure || proxy.GetSsl() == ProxySettings.SslNever);
+    }
+
+    private void OpenTunnel(Stream net, Uri uri)
+    {
+      byte[] connect = Encoding.ASCII.GetBytes("CONNECT " + uri.Host + ":" + uri.Port + " HTTP/1.1\r\nHost: " + uri.Host + ":" + uri.Port + "\r\n\r\n");
+      net.Write(connect, 0, connect.Length);
+      string status = ReadLine(net) ?? "";
+      string line;
+      while ((line = ReadLine(net)) != null && line.Length > 0) { }
+      string[] parts = status.Split(' ');
+      if (parts.Length < 2 || parts[1] != "200") throw new MailProtocolException(273, "The proxy refused the tunnel: " + status);
+      FireProxyResponse("Connected", 0, "OK", "");
+    }
+
+    /******* Dropbox (FileSystemCore): action 4, the reset its OAuth settings (OAuthAuthorizer.Reset) send *******/
+
+    // Clears the request and the last response without the overrides of Reset (which send this action).
+    private void ClearRequest()
+    {
+      url = "";
+      customMethod = "";
+      contentType = "";
+      otherHeaders = "";
+      postData.SetLength(0);
+      localFile = "";
+      attachedFile = "";
+      append = false;
+      uploadStream = null;
+      transferLimit = 0;
+      ClearResponse();
     }
   }
 }

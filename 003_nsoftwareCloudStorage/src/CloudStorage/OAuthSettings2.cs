@@ -119,7 +119,7 @@ namespace BlobStorage
 
 		public bool IsOAuthSetting(ConfigEntry entry)
 		{
-			if (!(
+			if ((
 			entry.NameEquals("OAuthAccessTokenExpiration") ||
 			entry.NameEquals("OAuthAuthorizationTokenType") ||
 			entry.NameEquals("OAuthAutomaticRefresh") ||

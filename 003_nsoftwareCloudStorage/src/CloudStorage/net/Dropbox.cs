@@ -64,8 +64,8 @@ namespace nsoftware.CloudStorage {
         obj.SetEncryptionAlgorithm(0);
         obj.SetLocalFile("");
         obj.SetOverwrite(false);
-        obj.aE(0);
-        obj.Kv(60);
+        obj.SetSslProvider(0);
+        obj.SetTimeout(60);
       } catch(BlobStorage.MailProtocolException) {}
       if (rtk != null) {
         this.rtk = rtk;
@@ -708,7 +708,7 @@ namespace nsoftware.CloudStorage {
     [Description("Details about the current user's account and space usage.")]
     [ReadOnly(true)]
     public DropboxAccount Account {
-      get {try{BlobStorage.AccountInfo2 ret=(BlobStorage.AccountInfo2)obj.J();return ret!=null?new DropboxAccount(ret):null;}catch(BlobStorage.MailProtocolException ex){throw new CloudStorageDropboxException(ex);}}
+      get {try{BlobStorage.AccountInfo2 ret=(BlobStorage.AccountInfo2)obj.GetAccount();return ret!=null?new DropboxAccount(ret):null;}catch(BlobStorage.MailProtocolException ex){throw new CloudStorageDropboxException(ex);}}
     }
     [EditorBrowsable(EditorBrowsableState.Never)]
     private bool ShouldSerializeAccount() { return false; }
@@ -729,7 +729,7 @@ namespace nsoftware.CloudStorage {
     [DefaultValue("")]
     [Description("A marker indicating what page of changes to return next.")]
     public string ChangeMarker {
-      get { try { return obj.G(); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); } }
+      get { try { return obj.GetListMarker(); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); } }
       set { try { obj.Get(value); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); } }
     }
 
@@ -739,8 +739,8 @@ namespace nsoftware.CloudStorage {
     [DefaultValue(DropboxDownloadTypes.ddtFileContent)]
     [Description("The download type to use for file resources.")]
     public DropboxDownloadTypes DownloadType {
-      get {try{return (DropboxDownloadTypes)obj.x();}catch(BlobStorage.MailProtocolException ex){throw new CloudStorageDropboxException(ex);}}
-      set {try{obj.S((int)value);}catch(BlobStorage.MailProtocolException ex){throw new CloudStorageDropboxException(ex);}}
+      get {try{return (DropboxDownloadTypes)obj.GetDownloadType();}catch(BlobStorage.MailProtocolException ex){throw new CloudStorageDropboxException(ex);}}
+      set {try{obj.SetDownloadType((int)value);}catch(BlobStorage.MailProtocolException ex){throw new CloudStorageDropboxException(ex);}}
     }
 
     [Browsable(true)]
@@ -768,8 +768,8 @@ namespace nsoftware.CloudStorage {
     [Category("Dropbox")]
     [Description("A set of properties related to firewall access.")]
     public Firewall Firewall {
-      get {try{BlobStorage.FirewallSettings2 ret=(BlobStorage.FirewallSettings2)obj.HO();return ret!=null?new Firewall(ret):null;}catch(BlobStorage.MailProtocolException ex){throw new CloudStorageDropboxException(ex);}}
-      set {try{obj.Hm(value != null ? value.Unwrap() : null);}catch(BlobStorage.MailProtocolException ex){throw new CloudStorageDropboxException(ex);}}
+      get {try{BlobStorage.FirewallSettings2 ret=(BlobStorage.FirewallSettings2)obj.GetFirewall();return ret!=null?new Firewall(ret):null;}catch(BlobStorage.MailProtocolException ex){throw new CloudStorageDropboxException(ex);}}
+      set {try{obj.SetFirewall(value != null ? value.Unwrap() : null);}catch(BlobStorage.MailProtocolException ex){throw new CloudStorageDropboxException(ex);}}
     }
     [EditorBrowsable(EditorBrowsableState.Never)]
     private bool ShouldSerializeFirewall() { return this.Firewall != null; }
@@ -800,8 +800,8 @@ namespace nsoftware.CloudStorage {
     [DefaultValue("")]
     [Description("The name of the local host or user-assigned IP interface through which connections are initiated or accepted.")]
     public string LocalHost {
-      get { try { return obj.Kw(); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); } }
-      set { try { obj.Kl(value); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); } }
+      get { try { return obj.GetLocalHost(); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); } }
+      set { try { obj.SetLocalHost(value); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); } }
     }
 
     [Browsable(false)]
@@ -810,7 +810,7 @@ namespace nsoftware.CloudStorage {
     [DefaultValue("")]
     [Description("A marker indicating what page of changes to return in the future.")]
     public string NextChangeMarker {
-      get { try { return obj.k(); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); } }
+      get { try { return obj.GetNextChangeMarker(); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); } }
       set { try { obj.DeleteEntry(value); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); } }
     }
 
@@ -820,7 +820,7 @@ namespace nsoftware.CloudStorage {
     [Description("This property holds the OAuth Settings.")]
     [ReadOnly(true)]
     public OAuthSettings OAuth {
-      get {try{BlobStorage.ClientConfig ret=(BlobStorage.ClientConfig)obj.im();return ret!=null?new OAuthSettings(ret):null;}catch(BlobStorage.MailProtocolException ex){throw new CloudStorageDropboxException(ex);}}
+      get {try{BlobStorage.ClientConfig ret=(BlobStorage.ClientConfig)obj.GetOAuth();return ret!=null?new OAuthSettings(ret):null;}catch(BlobStorage.MailProtocolException ex){throw new CloudStorageDropboxException(ex);}}
     }
     [EditorBrowsable(EditorBrowsableState.Never)]
     private bool ShouldSerializeOAuth() { return false; }
@@ -869,7 +869,7 @@ namespace nsoftware.CloudStorage {
     [Category("Dropbox")]
     [Description("Additional query parameters to be included in the request.")]
     public QueryParamList QueryParams {
-      get {try{return new QueryParamList(obj.iN(), false);}catch(BlobStorage.MailProtocolException ex){throw new CloudStorageDropboxException(ex);}}
+      get {try{return new QueryParamList(obj.GetQueryParams(), false);}catch(BlobStorage.MailProtocolException ex){throw new CloudStorageDropboxException(ex);}}
     }
 
     [Browsable(false)]
@@ -900,8 +900,8 @@ namespace nsoftware.CloudStorage {
     [DefaultValue("")]
     [Description("A marker indicating what page of resources to return next.")]
     public string ResourceMarker {
-      get { try { return obj.id(); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); } }
-      set { try { obj.CS(value); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); } }
+      get { try { return obj.GetRecursiveMarker(); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); } }
+      set { try { obj.SetRecursiveMarker(value); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); } }
     }
 
     [Browsable(false)]
@@ -909,7 +909,7 @@ namespace nsoftware.CloudStorage {
     [Category("Dropbox")]
     [Description("A collection of resources.")]
     public DropboxResourceList Resources {
-      get {try{return new DropboxResourceList(obj.iB(), false);}catch(BlobStorage.MailProtocolException ex){throw new CloudStorageDropboxException(ex);}}
+      get {try{return new DropboxResourceList(obj.GetResources(), false);}catch(BlobStorage.MailProtocolException ex){throw new CloudStorageDropboxException(ex);}}
     }
 
     [Browsable(false)]
@@ -918,8 +918,8 @@ namespace nsoftware.CloudStorage {
     [DefaultValue("")]
     [Description("Resource categories to restrict the search to.")]
     public string SearchCategories {
-      get { try { return obj.iY(); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); } }
-      set { try { obj.Cm(value); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); } }
+      get { try { return obj.GetFileCategories(); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); } }
+      set { try { obj.SetFileCategories(value); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); } }
     }
 
     [Browsable(false)]
@@ -928,8 +928,8 @@ namespace nsoftware.CloudStorage {
     [DefaultValue("")]
     [Description("File extensions to restrict the search to.")]
     public string SearchFileExtensions {
-      get { try { return obj.iC(); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); } }
-      set { try { obj.CL(value); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); } }
+      get { try { return obj.GetFileExtensions(); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); } }
+      set { try { obj.SetFileExtensions(value); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); } }
     }
 
     [Browsable(false)]
@@ -938,8 +938,8 @@ namespace nsoftware.CloudStorage {
     [DefaultValue(DropboxSearchKinds.dskActive)]
     [Description("The kind of resources to search for.")]
     public DropboxSearchKinds SearchKind {
-      get {try{return (DropboxSearchKinds)obj.iJ();}catch(BlobStorage.MailProtocolException ex){throw new CloudStorageDropboxException(ex);}}
-      set {try{obj.CD((int)value);}catch(BlobStorage.MailProtocolException ex){throw new CloudStorageDropboxException(ex);}}
+      get {try{return (DropboxSearchKinds)obj.GetSearchMode();}catch(BlobStorage.MailProtocolException ex){throw new CloudStorageDropboxException(ex);}}
+      set {try{obj.SetSearchMode((int)value);}catch(BlobStorage.MailProtocolException ex){throw new CloudStorageDropboxException(ex);}}
     }
 
     [Browsable(false)]
@@ -948,8 +948,8 @@ namespace nsoftware.CloudStorage {
     [DefaultValue("")]
     [Description("A marker indicating what page of search results to return next.")]
     public string SearchMarker {
-      get { try { return obj.ip(); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); } }
-      set { try { obj.CQ(value); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); } }
+      get { try { return obj.GetSearchMarker(); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); } }
+      set { try { obj.SetSearchMarker(value); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); } }
     }
 
     [Browsable(false)]
@@ -958,8 +958,8 @@ namespace nsoftware.CloudStorage {
     [DefaultValue(false)]
     [Description("Whether to match against resource names only when searching.")]
     public bool SearchNamesOnly {
-      get { try { return obj.iG(); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); } }
-      set { try { obj.Ca(value); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); } }
+      get { try { return obj.GetSearchFilenameOnly(); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); } }
+      set { try { obj.SetSearchFilenameOnly(value); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); } }
     }
 
     [Browsable(false)]
@@ -968,8 +968,8 @@ namespace nsoftware.CloudStorage {
     [DefaultValue("")]
     [Description("A marker indicating what page of shared links to return next.")]
     public string SharedLinkMarker {
-      get { try { return obj.iw(); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); } }
-      set { try { obj.CV(value); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); } }
+      get { try { return obj.GetSharedLinksMarker(); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); } }
+      set { try { obj.SetSharedLinksMarker(value); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); } }
     }
 
     [Browsable(false)]
@@ -977,7 +977,7 @@ namespace nsoftware.CloudStorage {
     [Category("Dropbox")]
     [Description("A collection of shared links created by the current user.")]
     public DropboxSharedLinkList SharedLinks {
-      get {try{return new DropboxSharedLinkList(obj.ie(), false);}catch(BlobStorage.MailProtocolException ex){throw new CloudStorageDropboxException(ex);}}
+      get {try{return new DropboxSharedLinkList(obj.GetSharedLinks(), false);}catch(BlobStorage.MailProtocolException ex){throw new CloudStorageDropboxException(ex);}}
     }
 
     [Browsable(true)]
@@ -986,8 +986,8 @@ namespace nsoftware.CloudStorage {
     [Description("Instructs the component to unconditionally accept the server certificate that matches the supplied certificate.")]
     [Editor("nsoftware.CloudStorage.CertificateUITypeEditor, nsoftware.CloudStorage.Design, Version=22.0.0.0, Culture=neutral, PublicKeyToken=cdc168f89cffe9cf", "System.Drawing.Design.UITypeEditor, System.Drawing, Version=2.0.0.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a")]
     public Certificate SSLAcceptServerCert {
-      get {try{BlobStorage.CertificateHandle ret=(BlobStorage.CertificateHandle)obj.aR();return ret!=null?new Certificate(ret):null;}catch(BlobStorage.MailProtocolException ex){throw new CloudStorageDropboxException(ex);}}
-      set {try{obj.aJ(value != null ? value.Unwrap() : null);}catch(BlobStorage.MailProtocolException ex){throw new CloudStorageDropboxException(ex);}}
+      get {try{BlobStorage.CertificateHandle ret=(BlobStorage.CertificateHandle)obj.GetSslAcceptServerCert();return ret!=null?new Certificate(ret):null;}catch(BlobStorage.MailProtocolException ex){throw new CloudStorageDropboxException(ex);}}
+      set {try{obj.SetSslAcceptServerCert(value != null ? value.Unwrap() : null);}catch(BlobStorage.MailProtocolException ex){throw new CloudStorageDropboxException(ex);}}
     }
     [EditorBrowsable(EditorBrowsableState.Never)]
     private bool ShouldSerializeSSLAcceptServerCert() { return SSLAcceptServerCert != null; }
@@ -998,7 +998,7 @@ namespace nsoftware.CloudStorage {
     [Description("The certificate to be used during SSL negotiation.")]
     [Editor("nsoftware.CloudStorage.CertificateUITypeEditor, nsoftware.CloudStorage.Design, Version=22.0.0.0, Culture=neutral, PublicKeyToken=cdc168f89cffe9cf", "System.Drawing.Design.UITypeEditor, System.Drawing, Version=2.0.0.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a")]
     public Certificate SSLCert {
-      get {try{BlobStorage.CertificateHandle ret=(BlobStorage.CertificateHandle)obj.aB();return ret!=null?new Certificate(ret):null;}catch(BlobStorage.MailProtocolException ex){throw new CloudStorageDropboxException(ex);}}
+      get {try{BlobStorage.CertificateHandle ret=(BlobStorage.CertificateHandle)obj.GetSslCert();return ret!=null?new Certificate(ret):null;}catch(BlobStorage.MailProtocolException ex){throw new CloudStorageDropboxException(ex);}}
       set {try{((BlobStorage.ISslCertificateSettings)obj).al(value != null ? value.Unwrap() : null);}catch(BlobStorage.MailProtocolException ex){throw new CloudStorageDropboxException(ex);}}
     }
     [EditorBrowsable(EditorBrowsableState.Never)]
@@ -1010,8 +1010,8 @@ namespace nsoftware.CloudStorage {
     [Category("Dropbox")]
     [Description("This specifies the SSL/TLS implementation to use.")]
     public DropboxSSLProviders SSLProvider {
-      get { try { return (DropboxSSLProviders)obj.aZ(); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); } }
-      set { try { obj.aE((int)value); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); } }
+      get { try { return (DropboxSSLProviders)obj.GetSslProvider(); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); } }
+      set { try { obj.SetSslProvider((int)value); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); } }
     }
 
     [Browsable(true)]
@@ -1020,7 +1020,7 @@ namespace nsoftware.CloudStorage {
     [Description("The server certificate for the last established connection.")]
     [ReadOnly(true)]
     public Certificate SSLServerCert {
-      get {try{BlobStorage.CertificateHandle ret=(BlobStorage.CertificateHandle)obj.Hv();return ret!=null?new Certificate(ret):null;}catch(BlobStorage.MailProtocolException ex){throw new CloudStorageDropboxException(ex);}}
+      get {try{BlobStorage.CertificateHandle ret=(BlobStorage.CertificateHandle)obj.GetSslServerCert();return ret!=null?new Certificate(ret):null;}catch(BlobStorage.MailProtocolException ex){throw new CloudStorageDropboxException(ex);}}
     }
     [EditorBrowsable(EditorBrowsableState.Never)]
     private bool ShouldSerializeSSLServerCert() { return false; }
@@ -1042,7 +1042,7 @@ namespace nsoftware.CloudStorage {
     [Description("A timeout for the component.")]
     public int Timeout {
       get { try { return ((BlobStorage.ITimeoutSettings)obj).J(); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); } }
-      set { try { obj.Kv(value); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); } }
+      set { try { obj.SetTimeout(value); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); } }
     }
 
     [Browsable(false)]
@@ -1051,8 +1051,8 @@ namespace nsoftware.CloudStorage {
     [DefaultValue("")]
     [Description("The Id of the resumable upload session.")]
     public string UploadSessionId {
-      get { try { return obj.iq(); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); } }
-      set { try { obj.Rk(value); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); } }
+      get { try { return obj.GetUploadSessionId(); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); } }
+      set { try { obj.SetUploadSessionId(value); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); } }
     }
 
     [Browsable(false)]
@@ -1072,7 +1072,7 @@ namespace nsoftware.CloudStorage {
 
     public void Authorize() {
       RTKCheck();
-      try { obj.ia(); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); }
+      try { obj.Authorize(); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); }
     }
 
     public void CalcAuthorization() {
@@ -1098,37 +1098,37 @@ namespace nsoftware.CloudStorage {
 
     public string CreateFolder(string newFolderPath) {
       RTKCheck();
-      try { return obj.Rg(newFolderPath); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); }
+      try { return obj.CreateFolder(newFolderPath); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); }
     }
 
     public string CreateLink(string resource) {
       RTKCheck();
-      try { return obj.RS(resource); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); }
+      try { return obj.CreateLink(resource); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); }
     }
 
     public void DeleteResource(string resource) {
       RTKCheck();
-      try { obj.Ru(resource); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); }
+      try { obj.DeleteResource(resource); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); }
     }
 
     public void DownloadFile(string resource) {
       RTKCheck();
-      try { obj.Rm(resource); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); }
+      try { obj.DownloadResource(resource); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); }
     }
 
     public void GetAccountInfo() {
       RTKCheck();
-      try { obj.iL(); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); }
+      try { obj.GetAccountInfo(); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); }
     }
 
     public void GetCurrentChangeMarker(string folderResource) {
       RTKCheck();
-      try { obj.RE(folderResource); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); }
+      try { obj.GetLatestChangeMarker(folderResource); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); }
     }
 
     public void GetResourceInfo(string resource) {
       RTKCheck();
-      try { obj.RL(resource); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); }
+      try { obj.ListResource(resource); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); }
     }
 
     public void Interrupt() {
@@ -1138,22 +1138,22 @@ namespace nsoftware.CloudStorage {
 
     public void ListChanges(string folderResource) {
       RTKCheck();
-      try { obj.Rp(folderResource); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); }
+      try { obj.ListFolder(folderResource); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); }
     }
 
     public void ListResources(string folderResource) {
       RTKCheck();
-      try { obj.RY(folderResource); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); }
+      try { obj.ListFolderRecursive(folderResource); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); }
     }
 
     public void ListRevisions(string fileResource) {
       RTKCheck();
-      try { obj.RN(fileResource); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); }
+      try { obj.ListRevisions(fileResource); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); }
     }
 
     public void ListSharedLinks(string resource) {
       RTKCheck();
-      try { obj.RD(resource); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); }
+      try { obj.ListSharedLinks(resource); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); }
     }
 
     public void MoveResource(string fromResource, string toResourcePath) {
@@ -1168,22 +1168,22 @@ namespace nsoftware.CloudStorage {
 
     public string RestoreResource(string revision, string toResourcePath) {
       RTKCheck();
-      try { return obj.P(revision, toResourcePath); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); }
+      try { return obj.RestoreResource(revision, toResourcePath); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); }
     }
 
     public void RevokeLink(string sharedLink) {
       RTKCheck();
-      try { obj.RO(sharedLink); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); }
+      try { obj.RevokeLink(sharedLink); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); }
     }
 
     public void Search(string folderResource, string query) {
       RTKCheck();
-      try { obj.y(folderResource, query); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); }
+      try { obj.Search(folderResource, query); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); }
     }
 
     public void SendCustomRequest(string httpMethod, string requestPath, string requestBody) {
       RTKCheck();
-      try { obj.S(httpMethod, requestPath, requestBody); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); }
+      try { obj.SendCustomRequest(httpMethod, requestPath, requestBody); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); }
     }
 
     public void SetDownloadStream(Stream downloadStream) {
@@ -1198,12 +1198,12 @@ namespace nsoftware.CloudStorage {
 
     public string UploadFile(string newFileResource) {
       RTKCheck();
-      try { return obj.RQ(newFileResource); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); }
+      try { return obj.UploadFile(newFileResource); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); }
     }
 
     public bool WaitForChanges(int timeout) {
       RTKCheck();
-      try { return obj.Rj(timeout); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); }
+      try { return obj.WaitForChanges(timeout); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); }
     }
     private System.ComponentModel.License lob;
   }
