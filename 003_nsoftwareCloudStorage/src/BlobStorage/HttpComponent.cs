@@ -1042,5 +1042,37 @@ namespace BlobStorage
       transferLimit = 0;
       ClearResponse();
     }
+
+    /******* ShareFile (ShareFileClient): a request to url by its method *******/
+
+    public void Get(string url)
+    {
+      SetUrl(url);
+      SendAction(ActionGet);
+    }
+
+    public void Post(string url)
+    {
+      SetUrl(url);
+      SendAction(ActionPost);
+    }
+
+    public void Put(string url)
+    {
+      SetUrl(url);
+      SendAction(ActionPut);
+    }
+
+    public void Delete(string url)
+    {
+      SetUrl(url);
+      SendAction(ActionDelete);
+    }
+
+    public void Head(string url)
+    {
+      SetUrl(url);
+      SendAction(ActionHead);
+    }
   }
 }

@@ -753,5 +753,19 @@ namespace BlobStorage
 		}
 
 		#endregion
+
+		#region ShareFile (ShareFileClient) names of the writer and reader members
+
+		public string GetOutput()
+		{
+			return GetOutputData();
+		}
+
+		public string GetValue()
+		{
+			return GetXText();
+		}
+
+		#endregion
 	}
 }
