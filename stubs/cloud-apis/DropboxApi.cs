@@ -1,7 +1,10 @@
 // Stand-in for the Dropbox API v2 (api.dropboxapi.com, content.dropboxapi.com and notify.dropboxapi.com, /2/...):
 // files and folders with their revisions, copies, moves, deletes and restores, search, shared links, the account and
-// its space usage, list cursors and the longpoll for changes, kept in memory. Requests reach it as
-// /<host>/2/<route> (e.g. /api.dropboxapi.com/2/files/list_folder), as a forward proxy in front of it hands them on.
+// its space usage, list cursors and the longpoll for changes, kept in memory. The engine sends to the fixed Dropbox
+// hosts, so it reaches this stand-in through its Proxy setting: the stand-in also listens on 127.0.0.1 as a forward
+// HTTP proxy (its port in DATAFOLDER/proxy-port.txt) that hands every request to this API as /<host>/2/<route>
+// (e.g. /api.dropboxapi.com/2/files/list_folder); https ones (CONNECT) it ends with TLS under a certificate of its
+// own (DATAFOLDER/proxy-cert.pem, made with openssl), which the client accepts in SSLServerAuthentication.
 // Its access token is its own random value, written to DATAFOLDER/access-token.txt when it starts; every request but
 // the longpoll must carry it as "Authorization: Bearer <token>". Written from what BlobStorage.FileSystemCore sends.
 using System;
@@ -9,7 +12,11 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Security;
+using System.Net.Sockets;
+using System.Security.Authentication;
 using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
 using System.Web.Script.Serialization;
@@ -46,6 +53,7 @@ namespace CloudApis
         readonly Dictionary<string, Session> sessions = new Dictionary<string, Session>();
         readonly List<Change> changes = new List<Change>();
         string baseUrl, token, accountId;
+        X509Certificate2 proxyCertificate;
         long seq, nextId, nextRev;
 
         public void Start(string baseUrl, string dataFolder)
@@ -55,6 +63,104 @@ namespace CloudApis
             accountId = "dbid:" + NewToken(20);
             File.WriteAllText(Path.Combine(dataFolder, "access-token.txt"), token);
             entries[""] = new Entry { Id = "id:root", Display = "", Folder = true };
+            proxyCertificate = MakeCertificate(dataFolder);
+            var proxy = new TcpListener(IPAddress.Loopback, 0);
+            proxy.Start();
+            File.WriteAllText(Path.Combine(dataFolder, "proxy-port.txt"), ((IPEndPoint)proxy.LocalEndpoint).Port + "\n");
+            new Thread(() => ServeProxy(proxy)) { IsBackground = true }.Start();
+        }
+
+        void ServeProxy(TcpListener proxy)
+        {
+            while (true)
+            {
+                TcpClient client = proxy.AcceptTcpClient();
+                new Thread(() => Forward(client)) { IsBackground = true }.Start();
+            }
+        }
+
+        // A proxied request: in absolute form (plain HTTP), or a CONNECT tunnel (https, the fixed Dropbox hosts) that
+        // this proxy ends itself with TLS under its own certificate. Either way the request goes on to this API as
+        // /<host><path>, and the rest is piped both ways (the engine sends Connection: close).
+        void Forward(TcpClient client)
+        {
+            var target = new Uri(baseUrl);
+            try
+            {
+                using (client)
+                using (var server = new TcpClient(target.Host, target.Port))
+                {
+                    Stream from = client.GetStream(), to = server.GetStream();
+                    string[] lines = ReadHead(from);
+                    string[] request = lines[0].Split(' ');
+                    Uri absolute;
+                    if (request.Length == 3 && request[0] == "CONNECT")
+                    {
+                        string host = request[1].Split(':')[0];
+                        byte[] established = Encoding.ASCII.GetBytes("HTTP/1.1 200 Connection established\r\n\r\n");
+                        from.Write(established, 0, established.Length);
+                        var tls = new SslStream(from, false);
+                        tls.AuthenticateAsServer(proxyCertificate, false, SslProtocols.Tls12 | SslProtocols.Tls11 | SslProtocols.Tls, false);
+                        from = tls;
+                        lines = ReadHead(from);
+                        request = lines[0].Split(' ');
+                        if (request.Length != 3) return;
+                        request[1] = "/" + host + request[1];
+                    }
+                    else if (request.Length == 3 && Uri.TryCreate(request[1], UriKind.Absolute, out absolute))
+                    {
+                        request[1] = "/" + absolute.Host + absolute.PathAndQuery;
+                    }
+                    else
+                    {
+                        byte[] refused = Encoding.ASCII.GetBytes("HTTP/1.1 400 Bad Request\r\nContent-Length: 0\r\nConnection: close\r\n\r\n");
+                        from.Write(refused, 0, refused.Length);
+                        return;
+                    }
+                    lines[0] = string.Join(" ", request);
+                    for (int i = 1; i < lines.Length; i++)
+                        if (lines[i].StartsWith("Host:", StringComparison.OrdinalIgnoreCase)) lines[i] = "Host: " + target.Authority;
+                    byte[] rewritten = Encoding.ASCII.GetBytes(string.Join("\r\n", lines));
+                    to.Write(rewritten, 0, rewritten.Length);
+                    Stream source = from;
+                    new Thread(() => { try { source.CopyTo(to); } catch (Exception) { } }) { IsBackground = true }.Start();
+                    to.CopyTo(from);
+                    from.Close();
+                }
+            }
+            catch (Exception) { }
+        }
+
+        static string[] ReadHead(Stream stream)
+        {
+            var head = new StringBuilder();
+            int b;
+            while ((b = stream.ReadByte()) >= 0)
+            {
+                head.Append((char)b);
+                if (head.Length >= 4 && head.ToString(head.Length - 4, 4) == "\r\n\r\n") break;
+            }
+            return head.ToString().Split(new[] { "\r\n" }, StringSplitOptions.None);
+        }
+
+        static X509Certificate2 MakeCertificate(string folder)
+        {
+            string key = Path.Combine(folder, "proxy-key.pem"), cert = Path.Combine(folder, "proxy-cert.pem"), pfx = Path.Combine(folder, "proxy.pfx");
+            Run("req -x509 -newkey rsa:2048 -nodes -days 30 -subj /CN=api.dropboxapi.com -keyout \"" + key + "\" -out \"" + cert + "\"");
+            Run("pkcs12 -export -certpbe PBE-SHA1-3DES -keypbe PBE-SHA1-3DES -macalg sha1 -passout pass:dropbox -inkey \"" + key + "\" -in \"" + cert + "\" -out \"" + pfx + "\"");
+            return new X509Certificate2(pfx, "dropbox", X509KeyStorageFlags.Exportable);
+        }
+
+        static void Run(string arguments)
+        {
+            var start = new System.Diagnostics.ProcessStartInfo("openssl", arguments) { UseShellExecute = false, RedirectStandardError = true, RedirectStandardOutput = true };
+            using (var process = System.Diagnostics.Process.Start(start))
+            {
+                string errors = process.StandardError.ReadToEnd();
+                process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                if (process.ExitCode != 0) throw new InvalidOperationException("openssl " + arguments + ": " + errors);
+            }
         }
 
         public void Handle(HttpListenerContext context)

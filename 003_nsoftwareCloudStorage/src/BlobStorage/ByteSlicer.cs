@@ -190,5 +190,7 @@ namespace BlobStorage
 		public static bool IsNullOrEmpty(string text) { return string.IsNullOrEmpty(text); }
 		public static string BytesToString(byte[] data) { return data == null ? "" : Encoding.UTF8.GetString(data); }
 		public static byte[] StringToBytes(string text) { return Encoding.UTF8.GetBytes(text ?? ""); }
+		// Azureblob
+		public static string SubstringFrom(string text, int start) { return gX(text, start); }
 	}
 }

@@ -30,18 +30,24 @@ namespace BlobStorage
 		{
 			Array.Copy(source, sourceIndex, target, targetIndex, length);
 		}
-
-		// Dropbox (FileSystemCore): a date read in one format and written in another
+	
+		// Azureblob: a date read with a .NET pattern, written with another
 		private DateTime date;
 
-		public Clock2(string value, string format)
+		public Clock2(string value, string pattern)
 		{
-			date = DateTime.ParseExact(value, format, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AdjustToUniversal | System.Globalization.DateTimeStyles.AssumeUniversal);
+			date = DateTime.ParseExact(value, pattern, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AdjustToUniversal | System.Globalization.DateTimeStyles.AssumeUniversal);
 		}
 
+		public string Format(string pattern)
+		{
+			return date.ToString(pattern, System.Globalization.CultureInfo.InvariantCulture);
+		}
+
+		// Dropbox (FileSystemCore): the date written in another format
 		public string FormatAs(string format)
 		{
-			return date.ToString(format, System.Globalization.CultureInfo.InvariantCulture);
+			return Format(format);
 		}
 	}
 }

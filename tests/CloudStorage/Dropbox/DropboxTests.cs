@@ -9,12 +9,15 @@ using Xunit;
 namespace BackEnd.Tests.CloudStorage.Dropbox
 {
 	// The Dropbox component's jobs, run on its engine (FileSystemCore, set up as the component's constructor and
-	// setters do) against the Dropbox stand-in (stubs/cloud-apis DropboxApi) reached through the Proxy setting.
-	public class DropboxTests : IDisposable
+	// setters do) against the Dropbox stand-in (stubs/cloud-apis DropboxApi) reached through the Proxy setting (https
+	// through the CONNECT tunnel its proxy ends with TLS).
+	public class DropboxTests : IClassFixture<DropboxStandIn>, IDisposable
 	{
-		// The event sink the component is to its engine: keeps the listed resources and shared links.
+		// The event sink the component is to its engine: keeps the listed resources and shared links, and accepts
+		// the stand-in's certificate.
 		sealed class Sink : ISharedLinkListEvents
 		{
+			public byte[] Certificate;
 			public readonly List<string[]> Resources = new List<string[]>();
 			public readonly List<string[]> Links = new List<string[]>();
 			public int Fragments;
@@ -35,17 +38,20 @@ namespace BackEnd.Tests.CloudStorage.Dropbox
 			public void FireStartTransfer(int direction) { }
 			public void FireTransfer(int direction, long bytesTransferred, int percentDone, byte[] text) { }
 			public void FireSSLStatus(string message) { }
-			public void FireSSLServerAuthentication(byte[] certEncoded, string certSubject, string certIssuer, string status, bool[] accept) { }
+			public void FireSSLServerAuthentication(byte[] certEncoded, string certSubject, string certIssuer, string status, bool[] accept)
+			{
+				if (certEncoded != null && certEncoded.SequenceEqual(Certificate)) accept[0] = true;
+			}
 		}
 
-		readonly DropboxStandIn standIn = new DropboxStandIn();
 		readonly Sink sink = new Sink();
 		readonly FileSystemCore engine;
 		readonly string work = Path.Combine(Path.GetTempPath(), "dropboxtests-" + Guid.NewGuid().ToString("N"));
 
-		public DropboxTests()
+		public DropboxTests(DropboxStandIn standIn)
 		{
 			Directory.CreateDirectory(work);
+			sink.Certificate = standIn.Certificate;
 			engine = new FileSystemCore(sink, new object());
 			engine.SetText("CloudStorage");
 			engine.SetTag("8669");
@@ -58,14 +64,12 @@ namespace BackEnd.Tests.CloudStorage.Dropbox
 			var proxy = new ProxySettings();
 			proxy.SetServer("127.0.0.1");
 			proxy.SetPort(standIn.ProxyPort);
-			proxy.SetSsl(ProxySettings.SslNever);
 			engine.SetProxySettings(proxy);
 			engine.SetAuthorization("Bearer " + standIn.Token);
 		}
 
 		public void Dispose()
 		{
-			standIn.Dispose();
 			try { Directory.Delete(work, true); } catch (Exception) { }
 		}
 
@@ -94,14 +98,15 @@ namespace BackEnd.Tests.CloudStorage.Dropbox
 		[Fact]
 		public void ListsAFolder()
 		{
-			engine.CreateFolder("/docs");
-			Upload("/docs/a.txt", "alpha");
-			Upload("/top.txt", "top");
+			engine.CreateFolder("/l");
+			engine.CreateFolder("/l/docs");
+			Upload("/l/docs/a.txt", "alpha");
+			Upload("/l/top.txt", "top");
 			Listed();
-			engine.ListFolderRecursive("/docs");
-			Assert.Equal(new[] { "/docs/a.txt" }, Listed());
-			engine.ListFolderRecursive("");
-			Assert.Equal(new[] { "/docs", "/top.txt" }, Listed());
+			engine.ListFolderRecursive("/l/docs");
+			Assert.Equal(new[] { "/l/docs/a.txt" }, Listed());
+			engine.ListFolderRecursive("/l");
+			Assert.Equal(new[] { "/l/docs", "/l/top.txt" }, Listed());
 		}
 
 		[Fact]
@@ -188,11 +193,11 @@ namespace BackEnd.Tests.CloudStorage.Dropbox
 		{
 			Upload("/shared.txt", "share me");
 			string url = engine.CreateLink("/shared.txt");
-			engine.ListSharedLinks("");
+			engine.ListSharedLinks("/shared.txt");
 			Assert.Equal(new[] { url, "/shared.txt" }, sink.Links.Single());
 			engine.RevokeLink(url);
 			sink.Links.Clear();
-			engine.ListSharedLinks("");
+			engine.ListSharedLinks("/shared.txt");
 			Assert.Empty(sink.Links);
 		}
 
