@@ -255,10 +255,14 @@ namespace BackEnd.Tests.CloudStorage.Dropbox
 		}
 
 		[Fact]
-		public void RejectsAPathOutsideTheFolderTreeBeforeSending()
+		public void RefusesWhatBreaksItsRulesBeforeSending()
 		{
-			var e = Assert.Throws<MailProtocolException>(() => engine.CreateFolder("a/id:b"));
-			Assert.Equal(604, e.GetErrorCode());
+			Assert.Equal(604, Assert.Throws<MailProtocolException>(() => engine.CreateFolder("a/id:b")).GetErrorCode());
+			Assert.Equal(202, Assert.Throws<MailProtocolException>(() => engine.WaitForChanges(30)).GetErrorCode());
+			engine.DeleteEntry("Cmarker");
+			Assert.Equal(202, Assert.Throws<MailProtocolException>(() => engine.WaitForChanges(10)).GetErrorCode());
+			engine.ApplyConfig("CreateLinkVisibility=2");
+			Assert.Equal(202, Assert.Throws<MailProtocolException>(() => engine.CreateLink("/any.txt")).GetErrorCode());
 		}
 	}
 }
