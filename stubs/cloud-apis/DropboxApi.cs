@@ -297,8 +297,7 @@ namespace CloudApis
                     if (folder == null || folder.Deleted) throw new ApiError(409, "path", "not_found");
                     if (!folder.Folder) throw new ApiError(409, "path", "not_folder");
                     bool recursive = Bool(a, "recursive");
-                    var list = Under(Lower(path), recursive).Select(e => (object)Meta(e)).ToList();
-                    return new Dictionary<string, object> { { "entries", list }, { "cursor", Cursor(path, recursive, seq) }, { "has_more", false } };
+                    return Page(path, recursive, seq, 0, Int(a, "limit", 0));
                 }
                 case "files/list_folder/get_latest_cursor":
                 {
@@ -310,7 +309,13 @@ namespace CloudApis
                 case "files/list_folder/continue":
                 {
                     string path; bool recursive; long since;
-                    ReadCursor(Str(a, "cursor"), out path, out recursive, out since);
+                    string cursor = Str(a, "cursor");
+                    if (cursor.StartsWith("P"))
+                    {
+                        string[] page = Encoding.UTF8.GetString(Convert.FromBase64String(cursor.Substring(1))).Split(new[] { '|' }, 4);
+                        return Page(page[3], page[0] == "1", long.Parse(page[1]), int.Parse(page[2].Split(':')[0]), int.Parse(page[2].Split(':')[1]));
+                    }
+                    ReadCursor(cursor, out path, out recursive, out since);
                     var list = new List<object>();
                     foreach (string changed in changes.Where(c => c.Seq > since && Within(c.PathLower, Lower(path), recursive)).Select(c => c.PathLower).Distinct())
                     {
@@ -519,6 +524,19 @@ namespace CloudApis
         string Cursor(string path, bool recursive, long at)
         {
             return "C" + Convert.ToBase64String(Encoding.UTF8.GetBytes((recursive ? "1" : "0") + at + "|" + path));
+        }
+
+        // A page of a folder's listing from offset (limit 0: all of it); while more remain its cursor goes on with
+        // the listing, and the last page's cursor lists the changes since the listing began (at).
+        Dictionary<string, object> Page(string path, bool recursive, long at, int offset, int limit)
+        {
+            var all = Under(Lower(path), recursive).ToList();
+            int take = limit > 0 ? limit : all.Count;
+            bool more = offset + take < all.Count;
+            string cursor = more ? "P" + Convert.ToBase64String(Encoding.UTF8.GetBytes((recursive ? "1" : "0") + "|" + at + "|" + (offset + take) + ":" + limit + "|" + path))
+                : Cursor(path, recursive, at);
+            return new Dictionary<string, object> { { "entries", all.Skip(offset).Take(take).Select(e => (object)Meta(e)).ToList() },
+                { "cursor", cursor }, { "has_more", more } };
         }
 
         static void ReadCursor(string cursor, out string path, out bool recursive, out long since)

@@ -110,6 +110,21 @@ namespace BackEnd.Tests.CloudStorage.Dropbox
 		}
 
 		[Fact]
+		public void ListsAFolderInPagesByItsResourceMarker()
+		{
+			engine.CreateFolder("/p");
+			foreach (string name in new[] { "a", "b", "c" }) Upload("/p/" + name + ".txt", name);
+			Listed();
+			engine.ApplyConfig("MaxResults=2");
+			engine.ListFolderRecursive("/p");
+			Assert.Equal(new[] { "/p/a.txt", "/p/b.txt" }, Listed());
+			Assert.NotEqual("", engine.GetRecursiveMarker());
+			engine.ListFolderRecursive("/p");
+			Assert.Equal(new[] { "/p/c.txt" }, Listed());
+			Assert.Equal("", engine.GetRecursiveMarker());
+		}
+
+		[Fact]
 		public void CreatesAFolder()
 		{
 			string id = engine.CreateFolder("reports");
