@@ -714,8 +714,8 @@ namespace BlobStorage
 		}
 
 		#endregion
-
-		#region Dropbox (FileSystemCore) names of the writer and reader members
+	
+		#region Backblazeb2 (StorageClient) calls these under other names
 
 		public void StartObject()
 		{
@@ -726,6 +726,40 @@ namespace BlobStorage
 		{
 			WriteEndObject();
 		}
+
+		public void StartArray()
+		{
+			WriteStartArray();
+		}
+
+		public void EndArray()
+		{
+			WriteEndArray();
+		}
+
+		public void WriteName(string value)
+		{
+			WritePropertyName(value);
+		}
+
+		public string GetJson()
+		{
+			return GetOutputData();
+		}
+
+		public void SetPath(string value)
+		{
+			SetXPath(value);
+		}
+
+		public void Parse()
+		{
+			Process();
+		}
+
+		#endregion
+
+		#region Dropbox (FileSystemCore) names of the writer and reader members
 
 		public void StartProperty(string name)
 		{
@@ -740,11 +774,6 @@ namespace BlobStorage
 		public void Load(string value)
 		{
 			SetInput(value);
-		}
-
-		public void Parse()
-		{
-			Process();
 		}
 
 		public void SelectPath(string value)
