@@ -1358,5 +1358,37 @@ namespace BlobStorage
     {
       return GetSslServerCert();
     }
+
+    /******* ShareFile (ShareFileClient): a request to url by its method *******/
+
+    public void Get(string url)
+    {
+      SetUrl(url);
+      SendAction(ActionGet);
+    }
+
+    public void Post(string url)
+    {
+      SetUrl(url);
+      SendAction(ActionPost);
+    }
+
+    public void Put(string url)
+    {
+      SetUrl(url);
+      SendAction(ActionPut);
+    }
+
+    public void Delete(string url)
+    {
+      SetUrl(url);
+      SendAction(ActionDelete);
+    }
+
+    public void Head(string url)
+    {
+      SetUrl(url);
+      SendAction(ActionHead);
+    }
   }
 }

@@ -792,5 +792,43 @@ namespace BlobStorage
 		}
 
 		#endregion
+
+		#region Dropbox (FileSystemCore) names of the writer and reader members
+
+		public void StartProperty(string name)
+		{
+			WritePropertyName(name);
+		}
+
+		public string ToJson()
+		{
+			return GetOutputData();
+		}
+
+		public void Load(string value)
+		{
+			SetInput(value);
+		}
+
+		public void SelectPath(string value)
+		{
+			SetXPath(value);
+		}
+
+		#endregion
+
+		#region ShareFile (ShareFileClient) names of the writer and reader members
+
+		public string GetOutput()
+		{
+			return GetOutputData();
+		}
+
+		public string GetValue()
+		{
+			return GetXText();
+		}
+
+		#endregion
 	}
 }
