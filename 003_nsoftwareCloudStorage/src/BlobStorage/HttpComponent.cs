@@ -405,6 +405,7 @@ namespace BlobStorage
         connectionKey = "";
         socket = null;
         FireProxyResponse("Disconnected", 0, "OK", "");
+          FireStatus(0, "OK");
       }
     }
 
@@ -576,6 +577,7 @@ namespace BlobStorage
     {
     }
 
+    // The connection closed (code 0 when it went well).
     public virtual void FireStatus(int code, string description)
     {
     }
@@ -584,6 +586,7 @@ namespace BlobStorage
     {
     }
 
+    // The connection opened (code 0 when it went well).
     public virtual void FireWarning(int code, string description)
     {
     }
@@ -803,6 +806,7 @@ namespace BlobStorage
           net.Close();
           socket = null;
           FireProxyResponse("Disconnected", 0, "OK", "");
+          FireStatus(0, "OK");
         }
       }
       catch (MailProtocolException)
@@ -870,6 +874,7 @@ namespace BlobStorage
         s.EndConnect(pending);
         FireLog(2, "Connected to " + address + ":" + connectPort + ".", "Info");
         FireProxyResponse("Connected", 0, "OK", "");
+        FireWarning(0, "OK");
       }
       catch (SocketException e)
       {
