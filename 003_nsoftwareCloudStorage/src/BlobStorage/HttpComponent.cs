@@ -405,7 +405,7 @@ namespace BlobStorage
         connectionKey = "";
         socket = null;
         FireProxyResponse("Disconnected", 0, "OK", "");
-          FireStatus(0, "OK");
+        FireStatus(0, "OK");
       }
     }
 
