@@ -175,12 +175,12 @@ namespace BlobStorage
       password = value ?? "";
     }
 
-    public string GetAuthorization()
+    public virtual string GetAuthorization()
     {
       return authorization;
     }
 
-    public void SetAuthorization(string value)
+    public virtual void SetAuthorization(string value)
     {
       authorization = value ?? "";
     }
@@ -405,6 +405,7 @@ namespace BlobStorage
         connectionKey = "";
         socket = null;
         FireProxyResponse("Disconnected", 0, "OK", "");
+        FireStatus(0, "OK");
       }
     }
 
@@ -576,6 +577,7 @@ namespace BlobStorage
     {
     }
 
+    // The connection closed (code 0 when it went well).
     public virtual void FireStatus(int code, string description)
     {
     }
@@ -584,6 +586,7 @@ namespace BlobStorage
     {
     }
 
+    // The connection opened (code 0 when it went well).
     public virtual void FireWarning(int code, string description)
     {
     }
@@ -741,7 +744,7 @@ namespace BlobStorage
         else if (uploadStream != null)
         {
           body = uploadStream;
-          bodyLength = uploadStream.CanSeek ? uploadStream.Length - uploadStream.Position : -1;
+          bodyLength = uploadStream.K.CanSeek ? uploadStream.K.Length - uploadStream.K.Position : -1;
         }
         else
         {
@@ -803,6 +806,7 @@ namespace BlobStorage
           net.Close();
           socket = null;
           FireProxyResponse("Disconnected", 0, "OK", "");
+          FireStatus(0, "OK");
         }
       }
       catch (MailProtocolException)
@@ -870,6 +874,7 @@ namespace BlobStorage
         s.EndConnect(pending);
         FireLog(2, "Connected to " + address + ":" + connectPort + ".", "Info");
         FireProxyResponse("Connected", 0, "OK", "");
+        FireWarning(0, "OK");
       }
       catch (SocketException e)
       {
@@ -1357,6 +1362,38 @@ namespace BlobStorage
     public CertificateHandle Hv()
     {
       return GetSslServerCert();
+    }
+
+    /******* ShareFile (ShareFileClient): a request to url by its method *******/
+
+    public void Get(string url)
+    {
+      SetUrl(url);
+      SendAction(ActionGet);
+    }
+
+    public void Post(string url)
+    {
+      SetUrl(url);
+      SendAction(ActionPost);
+    }
+
+    public void Put(string url)
+    {
+      SetUrl(url);
+      SendAction(ActionPut);
+    }
+
+    public void Delete(string url)
+    {
+      SetUrl(url);
+      SendAction(ActionDelete);
+    }
+
+    public void Head(string url)
+    {
+      SetUrl(url);
+      SendAction(ActionHead);
     }
   }
 }
