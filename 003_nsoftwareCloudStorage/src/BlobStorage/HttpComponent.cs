@@ -978,5 +978,13 @@ namespace BlobStorage
         if (transferLimit > 0 && totalBytes >= transferLimit) break;
       }
     }
-  }
+  
+
+    // --- Amazonglacier (GlacierRequest sends each request by its method's name) ---
+    public void Get(string url) { SetUrl(url); SendAction(ActionGet); }
+    public void Post(string url) { SetUrl(url); SendAction(ActionPost); }
+    public void Put(string url) { SetUrl(url); SendAction(ActionPut); }
+    public void Delete(string url) { SetUrl(url); SendAction(ActionDelete); }
+    public void Head(string url) { SetUrl(url); SendAction(ActionHead); }
+}
 }

@@ -64,5 +64,20 @@ namespace BlobStorage
 		{
 			return CanSeek;
 		}
+
+		// --- Amazonglacier (the XML reader ContentWriter reads a file through these) ---
+
+		// read one byte; -1 at the end
+		public int Kz()
+		{
+			return ReadByte();
+		}
+
+		// bytes left to read (0 at the end, and when the length is unknown)
+		public int Ft()
+		{
+			if (CanSeek) return (int)System.Math.Min(int.MaxValue, System.Math.Max(0L, Length - Position));
+			return 0;
+		}
 	}
 }

@@ -53,5 +53,20 @@ namespace BlobStorage
 		}
 
 		public static bool Xd(string first, string second) { return ByteSlicer.gw(first, second); }
-	}
+	
+
+		// --- Amazonglacier (the names the XML reader ContentWriter calls; the same as ByteSlicer's) ---
+		public static string gX(string text, int start) { return ByteSlicer.gX(text, start); }
+		public static string Z(string text, int start, int end) { return ByteSlicer.Z(text, start, end); }
+		public static long TE(string hex) { return ByteSlicer.TE(hex); }
+		public static bool gw(string first, string second) { return ByteSlicer.gw(first, second); }
+		// bytes as text in the named encoding (UTF-8 when the name is empty or unknown)
+		public static string gi(byte[] data, string encoding)
+		{
+			System.Text.Encoding enc = System.Text.Encoding.UTF8;
+			try { if (!string.IsNullOrEmpty(encoding)) enc = System.Text.Encoding.GetEncoding(encoding); }
+			catch (System.ArgumentException) { }
+			return enc.GetString(data);
+		}
+}
 }

@@ -138,7 +138,8 @@ namespace BlobStorage
 		public int x(string s) { text += s; return 0; }
 		public void Append(string s) { text += s; }
 		public void J(char c) { text += c; }
-		public void Np(char c) { text += c; }
+		// trim c from both ends (GlacierRequest, its only caller, unquotes a JSON string value so)
+		public void Np(char c) { text = text.Trim(c); }
 		public void AppendChar(char c) { text += c; }
 		public void m(int value) { text += value.ToString(); }
 		public void AppendInt(int value) { m(value); }
@@ -178,5 +179,10 @@ namespace BlobStorage
 		public void V() { text = text.ToLowerInvariant(); }
 		public void ToLowerInPlace() { text = text.ToLowerInvariant(); }
 		public void UrlDecode() { text = Uri.UnescapeDataString(text.Replace('+', ' ')); }
-	}
+	
+
+		// --- Amazonglacier (GlacierRequest gathers its tree hashes with it) ---
+		// append the first length chars of s
+		public void T(string s, int length) { text += s == null ? "" : s.Substring(0, Math.Min(length, s.Length)); }
+}
 }

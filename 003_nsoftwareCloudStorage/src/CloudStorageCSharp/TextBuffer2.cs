@@ -52,5 +52,10 @@ internal sealed class TextBuffer2 {
   public TextBuffer2() {
   }
 
+  // --- Amazonglacier (GlacierRequest asks the local file name's length so) ---
+  public int x() {
+    return Length();
+  }
+
 }  // TextBuffer2
 }  // namespace BlobStorage

@@ -435,5 +435,9 @@ namespace BlobStorage
 				throw new MailProtocolException(10232, "Invalid number: " + value);
 			return number;
 		}
-	}
+	
+
+		// --- Amazonglacier (the name GlacierRequest forgets the document by) ---
+		public void k() { G(); }
+}
 }

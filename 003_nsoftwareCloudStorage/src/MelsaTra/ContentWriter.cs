@@ -673,7 +673,7 @@ namespace BlobStorage
       this.ParseChunk(rawText);
     }
 
-    private void DetectEncoding(ByteStream inputStream)
+    private void DetectEncoding(IStreamAdapter inputStream)
     {
       this.detectedEncoding = "";
       bool isUTF16;
@@ -756,7 +756,7 @@ namespace BlobStorage
 
     public void ParseFile(string documentURL)
     {
-      ByteStream fileStream;
+      IStreamAdapter fileStream;
       System.IO.TextReader r;
       fileStream = null;
       r = null;
@@ -766,7 +766,7 @@ namespace BlobStorage
         fileStream = new FileReader(documentURL);
         this.DetectEncoding(fileStream);
         ((ProviderBase)this).SetCharset(this.detectedEncoding);
-        r = PlatformUtil.CreateStreamReader((ByteStream)(global::System.IO.Stream)new BufferedStreamAdapter((global::System.IO.Stream)fileStream), this.GetCharset());
+        r = PlatformUtil.CreateStreamReader((IStreamAdapter)(global::System.IO.Stream)new BufferedStreamAdapter((global::System.IO.Stream)fileStream), this.GetCharset());
         char[] chunk;
         chunk = new char[TEXT_DATA_OPTIMALIZED_LEN];
         int charsGot;
@@ -2806,5 +2806,15 @@ namespace BlobStorage
         this.handler.FireError(errnm, message);
       }
     }
-  }
+  
+
+    // --- Amazonglacier (the names GlacierRequest calls) ---
+    public void PT() { this.Reset(); }
+    public void IU(bool b) { this.SetBuildDom(b); }
+    public void Z(string rawText) { this.Parse(rawText); }
+    public bool Io(string vl) { return this.HasXPath(vl); }
+    public void Ib(string vl) { this.SetXPath(vl); }
+    public string PA() { return this.GetNodeText(); }
+    public int Pd() { return this.GetChildCount(); }
+}
 }

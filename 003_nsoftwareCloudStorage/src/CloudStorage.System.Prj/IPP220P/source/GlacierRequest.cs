@@ -18,7 +18,7 @@ namespace BlobStorage {
 		private int partSize = 1;
 		private long archiveSize = 0L;
 		private bool useHttps = true;
-		private ryT notificationConfig = new ryT();
+		private VaultNotificationSettings notificationConfig = new VaultNotificationSettings();
 		private TextBuffer requestId = new TextBuffer();
 		private ByteBuffer4 archiveData = new ByteBuffer4();
 		private TextBuffer jobOutputText = new TextBuffer();
@@ -146,10 +146,10 @@ namespace BlobStorage {
 		public ObjectList2 ResetAuthentication() {
 			return uploads;
 		}
-		public ryT ClientId() {
+		public VaultNotificationSettings ClientId() {
 			return notificationConfig;
 		}
-		public void SetNotificationConfig(ryT z) {
+		public void SetNotificationConfig(VaultNotificationSettings z) {
 			notificationConfig = z;
 		}
 		public string GetTotalBytes() {
