@@ -68,5 +68,5 @@ namespace BlobStorage
 			catch (System.ArgumentException) { }
 			return enc.GetString(data);
 		}
-}
+	}
 }

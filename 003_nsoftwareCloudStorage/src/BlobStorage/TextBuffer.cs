@@ -180,9 +180,12 @@ namespace BlobStorage
 		public void ToLowerInPlace() { text = text.ToLowerInvariant(); }
 		public void UrlDecode() { text = Uri.UnescapeDataString(text.Replace('+', ' ')); }
 	
+		// Azureblob: Append(text, length) appends the first length characters base64-encoded, as EncodeBase64 (KeyedSlot.CopyTo of the block ids)
+		public void Append(string s, int length) { EncodeBase64(s, length); }
+		public void DecodeBase64() { text = Encoding.UTF8.GetString(Convert.FromBase64String(text)); }
 
 		// --- Amazonglacier (GlacierRequest gathers its tree hashes with it) ---
 		// append the first length chars of s
 		public void T(string s, int length) { text += s == null ? "" : s.Substring(0, Math.Min(length, s.Length)); }
-}
+	}
 }

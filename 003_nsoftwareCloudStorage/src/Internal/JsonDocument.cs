@@ -439,5 +439,5 @@ namespace BlobStorage
 
 		// --- Amazonglacier (the name GlacierRequest forgets the document by) ---
 		public void k() { G(); }
-}
+	}
 }

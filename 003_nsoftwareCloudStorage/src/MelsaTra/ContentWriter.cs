@@ -2806,7 +2806,6 @@ namespace BlobStorage
         this.handler.FireError(errnm, message);
       }
     }
-  
 
     // --- Amazonglacier (the names GlacierRequest calls) ---
     public void PT() { this.Reset(); }
@@ -2816,5 +2815,5 @@ namespace BlobStorage
     public void Ib(string vl) { this.SetXPath(vl); }
     public string PA() { return this.GetNodeText(); }
     public int Pd() { return this.GetChildCount(); }
-}
+  }
 }
