@@ -1,0 +1,61 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using BlobStorage;
+using BackEnd.Tests.CloudStorage.Hadoopdfs;
+using Xunit;
+
+namespace BackEnd.Tests.CloudStorage.Amazonglacier
+{
+	// Multipart uploads (which moto's Glacier lacks) through the engine, against the Glacier stand-in
+	// (stubs/cloud-apis GlacierApi), which checks each request's SigV4 signature and the SHA-256 tree hashes.
+	public class GlacierMultipartTests
+	{
+		private static CloudApisServer StartServer()
+		{
+			return new CloudApisServer("GlacierApi", folder => File.WriteAllText(Path.Combine(folder, "credentials.txt"),
+				"AKIAIOSFODNN7EXAMPLE wJalrXUtnFEMI/K7MDENG/bPxRfiCYEXAMPLEKEY\n"));
+		}
+
+		[Fact]
+		public void UploadsAnArchiveInParts()
+		{
+			using (CloudApisServer server = StartServer())
+			{
+				AmazonglacierJobsTests.Owner owner = new AmazonglacierJobsTests.Owner();
+				GlacierRequest obj = AmazonglacierJobsTests.NewEngine(owner, server.BaseUrl);
+				obj.InitiateDeleteVault("archive");                                    // CreateVault
+				string uploadId = obj.StartMultipartUpload("archive", "big backup");    // StartMultipartUpload (1 MB parts)
+
+				obj.SetArchiveData(Encoding.ASCII.GetBytes(new string('a', 1024 * 1024)));
+				obj.UploadPart("archive", uploadId, 0);                               // UploadPart
+				obj.SetArchiveData(Encoding.ASCII.GetBytes("and the rest"));
+				obj.UploadPart("archive", uploadId, 1);
+
+				obj.ListParts("archive", uploadId);                                    // ListParts
+				Assert.Equal(new[] { "0|1048576", "1048576|12" }, owner.Parts.Select(p => string.Join("|", p.Split('|').Skip(2).Take(2))));
+
+				string archiveId = obj.SetCookie("archive", uploadId);                  // CompleteMultipartUpload
+				Assert.NotEqual("", archiveId);
+				obj.GetMultipartUploadStatus("archive");                               // ListMultipartUploads
+				Assert.Empty(owner.Uploads);
+			}
+		}
+
+		[Fact]
+		public void AWronglySignedRequestEndsInTheServersErrorCodeAndMessage()
+		{
+			using (CloudApisServer server = StartServer())
+			{
+				GlacierRequest obj = AmazonglacierJobsTests.NewEngine(new AmazonglacierJobsTests.Owner(), server.BaseUrl);
+				obj.SetSecretKey("not-the-secret-key");
+
+				MailProtocolException error = Assert.Throws<MailProtocolException>(() => obj.InitiateDeleteVault("archive"));
+
+				Assert.Equal(600, error.GetErrorCode());
+				Assert.Equal("InvalidSignatureException:The request signature we calculated does not match the signature you provided.", error.Message);
+			}
+		}
+	}
+}
