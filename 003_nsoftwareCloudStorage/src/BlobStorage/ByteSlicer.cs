@@ -192,5 +192,8 @@ namespace BlobStorage
 		public static byte[] StringToBytes(string text) { return Encoding.UTF8.GetBytes(text ?? ""); }
 		// Azureblob
 		public static string SubstringFrom(string text, int start) { return gX(text, start); }
+		// Amazonglacier (ArchiveData), Hadoopdfs (ResourceData): the length bytes of data from offset
+		public static byte[] Slice(byte[] data, int offset, int length) { byte[] part = new byte[length]; Array.Copy(data, offset, part, 0, length); return part; }
+		public static byte[] CopyBytes(byte[] data, int offset, int length) { return Slice(data, offset, length); }
 	}
 }

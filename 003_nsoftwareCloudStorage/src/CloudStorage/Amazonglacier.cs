@@ -945,7 +945,7 @@ namespace nsoftware.CloudStorage {
 			{
 				try
 				{
-					return obj.GetMultipartUploadMarker();
+					return obj.GetUploadMarker();
 				}
 				catch(global::BlobStorage.MailProtocolException e)
 				{
@@ -956,7 +956,7 @@ namespace nsoftware.CloudStorage {
 			{
 				try
 				{
-					obj.SetMultipartUploadMarker(value);
+					obj.SetUploadMarker(value);
 				}
 				catch(global::BlobStorage.MailProtocolException e)
 				{
@@ -1010,7 +1010,7 @@ namespace nsoftware.CloudStorage {
 				try
 				{
 					
-					obj.SetNotificationInfo(value == null ? null : value.Unwrap());
+					obj.SetNotificationConfig(value == null ? null : value.Unwrap());
 
 				}
 				catch(global::BlobStorage.MailProtocolException e)
@@ -1609,7 +1609,7 @@ namespace nsoftware.CloudStorage {
             RTKCheck();
 			try {
 				
-				return obj.CreateJob(vaultName, jobType, archiveId, SNSTopic);
+				return obj.InitiateJob(vaultName, jobType, archiveId, SNSTopic);
 				
 			}
 			catch(global::BlobStorage.MailProtocolException e)
@@ -1704,7 +1704,7 @@ namespace nsoftware.CloudStorage {
             RTKCheck();
 			try {
 				
-				obj.ProcessEvents();
+				obj.DoEvents();
 				
 			}
 			catch(global::BlobStorage.MailProtocolException e)
@@ -1726,7 +1726,7 @@ namespace nsoftware.CloudStorage {
             RTKCheck();
 			try {
 				
-				obj.GetJobInfo(vaultName, jobId);
+				obj.DescribeJob(vaultName, jobId);
 				
 			}
 			catch(global::BlobStorage.MailProtocolException e)
@@ -1748,7 +1748,7 @@ namespace nsoftware.CloudStorage {
             RTKCheck();
 			try {
 				
-				obj.DownloadJobOutput(vaultName, jobId);
+				obj.RetrieveJobOutput(vaultName, jobId);
 				
 			}
 			catch(global::BlobStorage.MailProtocolException e)

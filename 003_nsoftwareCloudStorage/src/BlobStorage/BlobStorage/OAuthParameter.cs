@@ -37,5 +37,8 @@ namespace BlobStorage
 
 		// whether it is sent with the request (false: received in a response)
 		public bool n() { return requestParam; }
+
+		// --- Oauth (its Params list copies its items with it) ---
+		public object Clone() { return MemberwiseClone(); }
 	}
 }

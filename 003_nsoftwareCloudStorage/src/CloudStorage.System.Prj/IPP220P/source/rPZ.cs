@@ -1,6 +1,6 @@
 namespace BlobStorage {
 	// A Glacier job as the engine lists it (ListJobs, GetJobInfo).
-	internal sealed class rPZ {
+	internal sealed class rPZ : System.ICloneable {
 		private int jobType = 0;
 		private string archiveId = "";
 		private long archiveSize = 0L;
@@ -46,5 +46,6 @@ namespace BlobStorage {
 		public string MR() { return vaultArn; }
 		public void Tn(long z) { inventorySize = z; }
 		public long Md() { return inventorySize; }
+		public object Clone() { return MemberwiseClone(); }
 	}
 }

@@ -1,6 +1,6 @@
 namespace BlobStorage {
 	// A Glacier vault as the engine lists it (ListVaults, GetVaultInfo).
-	internal sealed class ryE {
+	internal sealed class ryE : System.ICloneable {
 		private string creationDate = "";
 		private string lastInventoryDate = "";
 		private string vaultArn = "";
@@ -19,5 +19,6 @@ namespace BlobStorage {
 		public int Q() { return archiveCount; }
 		public void k(long z) { size = z; }
 		public long W() { return size; }
+		public object Clone() { return MemberwiseClone(); }
 	}
 }

@@ -1,6 +1,6 @@
 namespace BlobStorage {
 	// A Glacier multipart upload in progress as the engine lists it (ListMultipartUploads).
-	internal sealed class rya {
+	internal sealed class rya : System.ICloneable {
 		private string archiveDescription = "";
 		private string creationDate = "";
 		private string uploadId = "";
@@ -17,5 +17,6 @@ namespace BlobStorage {
 		// part size in MB
 		public void T(int z) { partSize = z; }
 		public int U() { return partSize; }
+		public object Clone() { return MemberwiseClone(); }
 	}
 }

@@ -1,6 +1,6 @@
 namespace BlobStorage {
 	// A part of a Glacier multipart upload as the engine lists it (ListParts) and completes the upload with.
-	internal sealed class ryr {
+	internal sealed class ryr : System.ICloneable {
 		private string archiveDescription = "";
 		private string creationDate = "";
 		private string uploadId = "";
@@ -23,5 +23,6 @@ namespace BlobStorage {
 		public string x() { return treeHash; }
 		public void y(string z) { vaultArn = z ?? ""; }
 		public string U() { return vaultArn; }
+		public object Clone() { return MemberwiseClone(); }
 	}
 }
