@@ -65,7 +65,7 @@ namespace BackEnd.Tests.CloudStorage.Amazonglacier
 		}
 
 		[Fact]
-		public void CreateAndListVaults_UploadAnArchive_StartAndListAJob()
+		public void CreateAndListVaults_UploadAnArchive_StartListAndCollectAJob()
 		{
 			using (MotoGlacierServer server = new MotoGlacierServer())
 			{
@@ -79,8 +79,13 @@ namespace BackEnd.Tests.CloudStorage.Amazonglacier
 				Assert.EndsWith(":vaults/backups", owner.Vaults.First(v => v.StartsWith("backups|")));
 				Assert.Equal(2, obj.GetVaults().Count);
 
-				obj.SetArchiveData(Encoding.ASCII.GetBytes("the first backup"));
-				string archiveId = obj.UploadArchive("backups", "first");      // UploadArchive from ArchiveData
+				byte[] backup = Enumerable.Range(0, 200000).Select(i => (byte)(i * 7 % 256)).ToArray();
+				string local = Path.Combine(Path.GetTempPath(), "p011-glacier-" + Guid.NewGuid().ToString("N"));
+				File.WriteAllBytes(local, backup);
+				obj.SetLocalFile(local);
+				string archiveId = obj.UploadArchive("backups", "first");      // UploadArchive from LocalFile
+				obj.SetLocalFile("");
+				File.Delete(local);
 				Assert.NotEqual("", archiveId);
 
 				string jobId = obj.InitiateJob("backups", 0, archiveId, "");   // CreateJob: archive retrieval
@@ -88,6 +93,17 @@ namespace BackEnd.Tests.CloudStorage.Amazonglacier
 				obj.GetJobOutput("backups");                                    // ListJobs
 				Assert.Equal(new[] { "0|" + archiveId + "||" + jobId }, owner.Jobs.Select(j => string.Join("|", j.Split('|').Take(4))));
 				Assert.Equal(1, obj.GetJobs().Count);
+
+				DateTime until = DateTime.UtcNow.AddSeconds(15);                // moto completes a standard retrieval after 5 s
+				do
+				{
+					System.Threading.Thread.Sleep(500);
+					obj.GetJobOutput("backups");                                // ListJobs again (moto answers GetJobInfo as text/html)
+				}
+				while (!((rPZ)obj.GetJobs()[0]).Mj() && DateTime.UtcNow < until);
+				Assert.True(((rPZ)obj.GetJobs()[0]).Mj());
+				obj.RetrieveJobOutput("backups", jobId);                        // GetJobOutput to ArchiveData
+				Assert.Equal(backup, obj.GetArchiveData());
 			}
 		}
 	}
