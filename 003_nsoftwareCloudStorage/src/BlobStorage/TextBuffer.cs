@@ -185,6 +185,11 @@ namespace BlobStorage
 		public void Append(string s, int length) { EncodeBase64(s, length); }
 		public void DecodeBase64() { text = Encoding.UTF8.GetString(Convert.FromBase64String(text)); }
 
+		// Azure File request (FileStorageRequest): y with one or two values, a() decodes the URL-encoded text
+		public void y(string format, object arg) { y(format, new object[] { arg }); }
+		public void y(string format, object arg1, object arg2) { y(format, new object[] { arg1, arg2 }); }
+		public void a() { UrlDecode(); }
+
 		// --- Amazonglacier (GlacierRequest gathers its tree hashes with it) ---
 		// append the first length chars of s
 		public void T(string s, int length) { text += s == null ? "" : s.Substring(0, Math.Min(length, s.Length)); }

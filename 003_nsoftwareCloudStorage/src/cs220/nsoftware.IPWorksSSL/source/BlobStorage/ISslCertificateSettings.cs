@@ -147,5 +147,13 @@ namespace BlobStorage
 		public virtual void vt(MailProtocolException error)
 		{
 		}
+
+		// --- Amazonglacier, Oauth: the components reach their engine's certificate and firewall settings
+		// through this base; the engines (HttpComponent) hold them
+		public FirewallSettings2 GetFirewall() { return ((HttpComponent)this).GetFirewall(); }
+		public CertificateHandle GetSslAcceptServerCert() { return ((HttpComponent)this).GetSslAcceptServerCert(); }
+		public CertificateHandle GetSslServerCert() { return ((HttpComponent)this).GetSslServerCert(); }
+		public CertificateHandle GetSslCert() { return ((HttpComponent)this).GetSslCert(); }
+		public void SetSslCert(CertificateHandle certificate) { ((HttpComponent)this).SetSslCert(certificate); }
 	}
 }

@@ -1,0 +1,38 @@
+using System;
+using System.Threading;
+
+namespace BlobStorage
+{
+	/// <summary>
+	/// Thread helpers of the async transport.
+	/// </summary>
+	internal static class ThreadUtil
+	{
+		// wait until woken on monitor or milliseconds pass: at once when the caller holds the monitor,
+		// else as a task to await
+		public static System.Threading.Tasks.Task q(object monitor, int milliseconds)
+		{
+			if (Monitor.IsEntered(monitor))
+			{
+				Monitor.Wait(monitor, milliseconds);
+				return System.Threading.Tasks.Task.FromResult(0);
+			}
+			return System.Threading.Tasks.Task.Delay(milliseconds);
+		}
+
+		// wake every thread waiting on monitor
+		public static void u(object monitor)
+		{
+			lock (monitor)
+			{
+				Monitor.PulseAll(monitor);
+			}
+		}
+
+		// copy length bytes of source from sourceIndex into destination at destinationIndex
+		public static void T(byte[] source, int sourceIndex, byte[] destination, int destinationIndex, int length)
+		{
+			PlatformUtil.CopyBytes(source, sourceIndex, destination, destinationIndex, length);
+		}
+	}
+}
