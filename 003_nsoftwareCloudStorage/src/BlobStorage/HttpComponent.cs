@@ -787,6 +787,7 @@ namespace BlobStorage
           {
             head.Append(line).Append("\r\n");
           }
+          head.Append(CookieHeader());
           head.Append("\r\n");
           byte[] headBytes = Encoding.UTF8.GetBytes(head.ToString());
           if (logTransfers) sentHeaderBytes = headBytes;
@@ -1365,5 +1366,42 @@ namespace BlobStorage
     public void Put(string url) { SetUrl(url); SendAction(ActionPut); }
     public void Delete(string url) { SetUrl(url); SendAction(ActionDelete); }
     public void Head(string url) { SetUrl(url); SendAction(ActionHead); }
+
+    // --- Oauth: the cookies sent with each request (AddCookie, Cookies) and the connection state (Connected) ---
+    private ObjectList2 cookies = new ObjectList2();
+
+    public ObjectList2 GetCookies()
+    {
+      return cookies;
+    }
+
+    public void SetCookie(string name, string value)
+    {
+      cookies.Add(new TextPair(name, value));
+    }
+
+    private string CookieHeader()
+    {
+      if (cookies.Count == 0) return "";
+      StringBuilder header = new StringBuilder("Cookie: ");
+      for (int i = 0; i < cookies.Count; i++)
+      {
+        TextPair cookie = (TextPair)cookies[i];
+        if (i > 0) header.Append("; ");
+        header.Append(cookie.GetName()).Append('=').Append(cookie.GetValue());
+      }
+      return header.Append("\r\n").ToString();
+    }
+
+    public bool IsConnected()
+    {
+      return connection != null;
+    }
+
+    public void SetConnectionState(bool connected)
+    {
+      if (connected) Connect();
+      else CloseConnection();
+    }
   }
 }
