@@ -175,12 +175,12 @@ namespace BlobStorage
       password = value ?? "";
     }
 
-    public string GetAuthorization()
+    public virtual string GetAuthorization()
     {
       return authorization;
     }
 
-    public void SetAuthorization(string value)
+    public virtual void SetAuthorization(string value)
     {
       authorization = value ?? "";
     }
@@ -741,7 +741,7 @@ namespace BlobStorage
         else if (uploadStream != null)
         {
           body = uploadStream;
-          bodyLength = uploadStream.CanSeek ? uploadStream.Length - uploadStream.Position : -1;
+          bodyLength = uploadStream.K.CanSeek ? uploadStream.K.Length - uploadStream.K.Position : -1;
         }
         else
         {
@@ -1360,12 +1360,37 @@ namespace BlobStorage
       return GetSslServerCert();
     }
 
-    // --- Amazonglacier (GlacierRequest sends each request by its method's name) ---
-    public void Get(string url) { SetUrl(url); SendAction(ActionGet); }
-    public void Post(string url) { SetUrl(url); SendAction(ActionPost); }
-    public void Put(string url) { SetUrl(url); SendAction(ActionPut); }
-    public void Delete(string url) { SetUrl(url); SendAction(ActionDelete); }
-    public void Head(string url) { SetUrl(url); SendAction(ActionHead); }
+    /******* ShareFile (ShareFileClient): a request to url by its method *******/
+
+    public void Get(string url)
+    {
+      SetUrl(url);
+      SendAction(ActionGet);
+    }
+
+    public void Post(string url)
+    {
+      SetUrl(url);
+      SendAction(ActionPost);
+    }
+
+    public void Put(string url)
+    {
+      SetUrl(url);
+      SendAction(ActionPut);
+    }
+
+    public void Delete(string url)
+    {
+      SetUrl(url);
+      SendAction(ActionDelete);
+    }
+
+    public void Head(string url)
+    {
+      SetUrl(url);
+      SendAction(ActionHead);
+    }
 
     // --- Oauth: the cookies sent with each request (AddCookie, Cookies) and the connection state (Connected) ---
     private ObjectList2 cookies = new ObjectList2();

@@ -53,7 +53,8 @@ namespace BlobStorage
 		}
 
 		public static bool Xd(string first, string second) { return ByteSlicer.gw(first, second); }
-	
+		// the pieces of text between the separators
+		public static string[] Xn(string text, string separator) { return text.Split(new string[] { separator }, System.StringSplitOptions.None); }
 
 		// --- Amazonglacier (the names the XML reader ContentWriter calls; the same as ByteSlicer's) ---
 		public static string gX(string text, int start) { return ByteSlicer.gX(text, start); }

@@ -180,6 +180,10 @@ namespace BlobStorage
 		public void V() { text = text.ToLowerInvariant(); }
 		public void ToLowerInPlace() { text = text.ToLowerInvariant(); }
 		public void UrlDecode() { text = Uri.UnescapeDataString(text.Replace('+', ' ')); }
+
+		// Onedrive (OneDriveClient): the query re-encoding (a() decodes in place, below; L(bytes) takes UTF-8 bytes) and the Range header (o(bytes) appends)
+		public void L(byte[] data) { text = data == null ? "" : Encoding.UTF8.GetString(data); }
+		public void o(byte[] data) { if (data != null) text += Encoding.UTF8.GetString(data); }
 	
 		// Azureblob: Append(text, length) appends the first length characters base64-encoded, as EncodeBase64 (KeyedSlot.CopyTo of the block ids)
 		public void Append(string s, int length) { EncodeBase64(s, length); }

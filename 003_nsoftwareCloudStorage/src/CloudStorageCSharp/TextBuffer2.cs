@@ -49,12 +49,20 @@ internal sealed class TextBuffer2 {
     return 0;
   }  // Append(string)
 
-  public TextBuffer2() {
+  // Googledrive (DriveClient): x() the length, U() the text, Kp(extension) appends the extension
+  public int x() {
+    return buffer.Length;
   }
 
-  // --- Amazonglacier (GlacierRequest asks the local file name's length so) ---
-  public int x() {
-    return Length();
+  public string U() {
+    return buffer;
+  }
+
+  public void Kp(string extension) {
+    buffer += extension;
+  }
+
+  public TextBuffer2() {
   }
 
 }  // TextBuffer2

@@ -148,12 +148,22 @@ namespace BlobStorage
 		{
 		}
 
-		// --- Amazonglacier, Oauth: the components reach their engine's certificate and firewall settings
-		// through this base; the engines (HttpComponent) hold them
-		public FirewallSettings2 GetFirewall() { return ((HttpComponent)this).GetFirewall(); }
-		public CertificateHandle GetSslAcceptServerCert() { return ((HttpComponent)this).GetSslAcceptServerCert(); }
+		// Azureblob: the readable names its SSLCert and SSLAcceptServerCert properties call through this base
+		public void SetSslCert(CertificateHandle certificate)
+		{
+			al(certificate);
+		}
+
+		public CertificateHandle GetSslAcceptServerCert()
+		{
+			HttpComponent http = this as HttpComponent;
+			return http != null ? http.GetSSLAcceptServerCert() : null;
+		}
+
+		// --- Amazonglacier, Oauth: the other certificate and firewall settings the components reach through
+		// this base; the engines (HttpComponent) hold them
+		public CertificateHandle GetSslCert() { return aB(); }
 		public CertificateHandle GetSslServerCert() { return ((HttpComponent)this).GetSslServerCert(); }
-		public CertificateHandle GetSslCert() { return ((HttpComponent)this).GetSslCert(); }
-		public void SetSslCert(CertificateHandle certificate) { ((HttpComponent)this).SetSslCert(certificate); }
+		public FirewallSettings2 GetFirewall() { return ((HttpComponent)this).GetFirewall(); }
 	}
 }
