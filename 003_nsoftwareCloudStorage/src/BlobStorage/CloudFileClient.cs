@@ -353,7 +353,7 @@ namespace BlobStorage {
     ///  Retrieves/Changes all properties including component-specific ones.
     /// Also serves to invoke CopyFile.
     /// </summary>
-    protected internal override string GetConfig(ConfigEntry entry) {
+    protected internal override string ApplyConfig(ConfigEntry entry) {
       if (entry.NameEquals("AllowTransferEventOnly")) {
         if (entry.IsFlag()) {
           return transferEventOnly.ToString() ?? "";

@@ -41,5 +41,10 @@ namespace BlobStorage
     {
       return GetTimeout();
     }
+  
+    // Cloudfiles: CloudFileClient overrides this to stop its provider's running transfer; nothing runs at this level
+    public virtual void Interrupt()
+    {
+    }
   }
 }
