@@ -175,12 +175,12 @@ namespace BlobStorage
       password = value ?? "";
     }
 
-    public string GetAuthorization()
+    public virtual string GetAuthorization()
     {
       return authorization;
     }
 
-    public void SetAuthorization(string value)
+    public virtual void SetAuthorization(string value)
     {
       authorization = value ?? "";
     }
@@ -741,7 +741,7 @@ namespace BlobStorage
         else if (uploadStream != null)
         {
           body = uploadStream;
-          bodyLength = uploadStream.CanSeek ? uploadStream.Length - uploadStream.Position : -1;
+          bodyLength = uploadStream.K.CanSeek ? uploadStream.K.Length - uploadStream.K.Position : -1;
         }
         else
         {
@@ -1357,6 +1357,38 @@ namespace BlobStorage
     public CertificateHandle Hv()
     {
       return GetSslServerCert();
+    }
+
+    /******* ShareFile (ShareFileClient): a request to url by its method *******/
+
+    public void Get(string url)
+    {
+      SetUrl(url);
+      SendAction(ActionGet);
+    }
+
+    public void Post(string url)
+    {
+      SetUrl(url);
+      SendAction(ActionPost);
+    }
+
+    public void Put(string url)
+    {
+      SetUrl(url);
+      SendAction(ActionPut);
+    }
+
+    public void Delete(string url)
+    {
+      SetUrl(url);
+      SendAction(ActionDelete);
+    }
+
+    public void Head(string url)
+    {
+      SetUrl(url);
+      SendAction(ActionHead);
     }
   }
 }

@@ -758,5 +758,77 @@ namespace BlobStorage
 		}
 
 		#endregion
+
+		#region Googledrive, Onedrive, Sharepoint (DriveClient, OneDriveClient, CoreClient) call these under other names
+
+		public void MF()
+		{
+			WriteStartObject();
+		}
+
+		public void MN()
+		{
+			WriteEndObject();
+		}
+
+		public void y(string name)
+		{
+			WritePropertyName(name);
+		}
+
+		public void gC(string name, string value, int type)
+		{
+			WriteProperty(name, value, type);
+		}
+
+		public string hA()
+		{
+			return GetOutputData();
+		}
+
+		public string Mb()
+		{
+			return GetXText();
+		}
+
+		#endregion
+
+		#region Dropbox (FileSystemCore) names of the writer and reader members
+
+		public void StartProperty(string name)
+		{
+			WritePropertyName(name);
+		}
+
+		public string ToJson()
+		{
+			return GetOutputData();
+		}
+
+		public void Load(string value)
+		{
+			SetInput(value);
+		}
+
+		public void SelectPath(string value)
+		{
+			SetXPath(value);
+		}
+
+		#endregion
+
+		#region ShareFile (ShareFileClient) names of the writer and reader members
+
+		public string GetOutput()
+		{
+			return GetOutputData();
+		}
+
+		public string GetValue()
+		{
+			return GetXText();
+		}
+
+		#endregion
 	}
 }
