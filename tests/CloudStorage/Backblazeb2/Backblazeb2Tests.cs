@@ -29,13 +29,18 @@ namespace BackEnd.Tests.CloudStorage.Backblazeb2
 
 		StorageClient NewEngine(string keyId, string key)
 		{
+			// as Backblazeb2's constructor sets it up
 			var engine = new StorageClient(this, new object());
+			engine.SetText("CloudStorage");
+			((ProviderBase)engine).SetTag("8669");
 			engine.WriteEmpty("");
 			engine.SetApplicationKeyId("");
-			engine.SetEncryptionAlgorithm(0);
+			engine.SetEncryptionAlgorithm((int)nsoftware.CloudStorage.Backblazeb2EncryptionAlgorithms.eaAES);
 			engine.SetLocalFile("");
 			engine.SetOverwrite(false);
-			engine.SetSslProvider(0);
+			engine.SetSslProvider((int)nsoftware.CloudStorage.Backblazeb2SSLProviders.sslpAutomatic);
+			engine.SetTimeout(60);
+			// as its Proxy, ApplicationKeyId and ApplicationKey setters do
 			var proxy = new ProxySettings();
 			proxy.SetServer("127.0.0.1");
 			proxy.SetPort(standIn.ProxyPort);
