@@ -112,15 +112,22 @@ namespace BlobStorage {
             return NCryptFinalizeKey(key, flags);
         }
 
-        // encrypt with OAEP padding
-        public static uint p(IntPtr key, byte[] input, int length, ref CngNative.OaepPaddingInfo padding, byte[] output, int outputLength, out int result, uint flags) {
+        private delegate uint OaepCall(IntPtr key, byte[] input, int length, ref OaepInfo padding, byte[] output, int outputLength, out int result, uint flags);
+
+        // an OAEP call with the label pinned for it
+        private static uint WithOaep(OaepCall call, IntPtr key, byte[] input, int length, ref CngNative.OaepPaddingInfo padding, byte[] output, int outputLength, out int result, uint flags) {
             GCHandle label = GCHandle.Alloc(padding.a, GCHandleType.Pinned);
             try {
                 OaepInfo info = new OaepInfo { AlgId = padding.t, Label = padding.a == null ? IntPtr.Zero : label.AddrOfPinnedObject(), LabelLength = padding.baj };
-                return NCryptEncryptOaep(key, input, length, ref info, output, outputLength, out result, flags);
+                return call(key, input, length, ref info, output, outputLength, out result, flags);
             } finally {
                 label.Free();
             }
+        }
+
+        // encrypt with OAEP padding
+        public static uint p(IntPtr key, byte[] input, int length, ref CngNative.OaepPaddingInfo padding, byte[] output, int outputLength, out int result, uint flags) {
+            return WithOaep(NCryptEncryptOaep, key, input, length, ref padding, output, outputLength, out result, flags);
         }
 
         public static uint T(IntPtr key, byte[] input, int length, IntPtr padding, byte[] output, int outputLength, out int result, uint flags) {
@@ -129,13 +136,7 @@ namespace BlobStorage {
 
         // decrypt with OAEP padding
         public static uint w(IntPtr key, byte[] input, int length, ref CngNative.OaepPaddingInfo padding, byte[] output, int outputLength, out int result, uint flags) {
-            GCHandle label = GCHandle.Alloc(padding.a, GCHandleType.Pinned);
-            try {
-                OaepInfo info = new OaepInfo { AlgId = padding.t, Label = padding.a == null ? IntPtr.Zero : label.AddrOfPinnedObject(), LabelLength = padding.baj };
-                return NCryptDecryptOaep(key, input, length, ref info, output, outputLength, out result, flags);
-            } finally {
-                label.Free();
-            }
+            return WithOaep(NCryptDecryptOaep, key, input, length, ref padding, output, outputLength, out result, flags);
         }
 
         public static uint n(IntPtr key, byte[] input, int length, IntPtr padding, byte[] output, int outputLength, out int result, uint flags) {
