@@ -11,12 +11,14 @@ namespace BlobStorage {
 		private uint[] state = new uint[16];
 		private byte[] keystream = new byte[64];
 		private int used = 64;
+		private bool wideCounter = false;
 
 		// start: key, nonce, initial block counter
 		public void a(byte[] key, byte[] nonce, long counter) {
 			if (key.Length != 32) throw new CryptographicException("ChaCha20 requires a 256-bit key.");
 			state[0] = 0x61707865; state[1] = 0x3320646e; state[2] = 0x79622d32; state[3] = 0x6b206574;
 			for (int i = 0; i < 8; i++) state[4 + i] = BitConverter.ToUInt32(key, i * 4);
+			wideCounter = nonce.Length == 8;
 			if (nonce.Length == 12) {
 				state[12] = (uint)counter;
 				for (int i = 0; i < 3; i++) state[13 + i] = BitConverter.ToUInt32(nonce, i * 4);
@@ -65,6 +67,7 @@ namespace BlobStorage {
 				keystream[i * 4 + 3] = (byte)(word >> 24);
 			}
 			state[12] = unchecked(state[12] + 1);
+			if (wideCounter && state[12] == 0) state[13] = unchecked(state[13] + 1);
 			used = 0;
 		}
 
