@@ -172,5 +172,13 @@ namespace BlobStorage
 			public override void Write(byte[] buffer, int offset, int count) { Adapter.Write(buffer, offset, count); }
 			public override void Close() { Adapter.Close(); base.Close(); }
 		}
+
+		// --- Amazonglacier (the XML reader ContentWriter reads a file's first bytes with it) ---
+
+		// read one byte; -1 at the end
+		public int Kz()
+		{
+			return ReadByte();
+		}
 	}
 }
