@@ -36,7 +36,7 @@ namespace BackEnd.Tests.CloudStorage.Onedrive
 		private readonly Owner owner = new Owner();
 		private readonly OneDriveClient obj;
 
-		// new Onedrive(): the engine calls of its constructor (SSLProvider and Timeout by their built names), then
+		// new Onedrive(): the engine calls of its constructor, then
 		// Config("Endpoint=...") and Authorization.
 		public OnedriveJobsTests()
 		{
