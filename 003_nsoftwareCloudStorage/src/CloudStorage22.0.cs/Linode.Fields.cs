@@ -1,0 +1,6 @@
+namespace nsoftware.CloudStorage {
+  // The Linode component's engine.
+  public partial class Linode {
+    private BlobStorage.LinodeStorageBase obj;
+  }
+}

@@ -1,0 +1,12 @@
+namespace BlobStorage {
+	// The fields of S3ComplianceBase (the Wasabi component's engine).
+	internal sealed partial class S3ComplianceBase {
+		private ObjectList2 folderList;
+		private ObjectList2 objectList;
+		private ObjectList2 partList;
+		private ICloudComponent2 events;
+		private BucketComplianceData bucketCompliance;
+		private ObjectComplianceData objectCompliance;
+		private bool overwriteOnRename;
+	}
+}

@@ -1,0 +1,7 @@
+namespace BlobStorage
+{
+	// The events the Ibmstorage component takes from its engine.
+	internal interface ICloudComponent3 : IPartTransferEvents
+	{
+	}
+}
