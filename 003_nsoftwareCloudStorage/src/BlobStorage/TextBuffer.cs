@@ -187,5 +187,8 @@ namespace BlobStorage
 		public void y(string format, object arg) { y(format, new object[] { arg }); }
 		public void y(string format, object arg1, object arg2) { y(format, new object[] { arg1, arg2 }); }
 		public void a() { UrlDecode(); }
+
+		// Googlestorage (S3ClientBase): SetString sets the text
+		public void SetString(string s) { k(s); }
 	}
 }

@@ -1161,5 +1161,26 @@ namespace BlobStorage {
 		public void gL() { UpdateBucketACL(); }
 		public void JJ(string objectName) { UpdateObjectACL(objectName); }
 		public void a(string objectName, int partNumber, string uploadId) { UploadPart(objectName, partNumber, uploadId); }
+
+		/******* Wasabi, Googlestorage *******/
+
+		// Composes the object from the objects named in the part list (in part-number order) by a
+		// PUT ...?compose with a ComposeRequest body.
+		public void ComposeObjects(string composedObjectName) {
+			CheckBucket();
+			ObjectList2 parts = GetPartList();
+			TPart[] sorted = new TPart[parts.Count];
+			parts.CopyTo(sorted);
+			Array.Sort(sorted, (x, y) => x.GetPartNumber().CompareTo(y.GetPartNumber()));
+			StringBuilder body = new StringBuilder("<ComposeRequest>");
+			foreach(TPart part in sorted) {
+				body.Append("<Component><Name>").Append(SecurityElementEscape(part.GetObjectName())).Append("</Name></Component>");
+			}
+			body.Append("</ComposeRequest>");
+			PrepareRequest();
+			AddExtraHeader("compose", "");
+			AddObjectHeaders();
+			Send((int)HTTPActions.atPut, Bucket.n(), composedObjectName, Encoding.UTF8.GetBytes(body.ToString()));
+		}
 	}
 }

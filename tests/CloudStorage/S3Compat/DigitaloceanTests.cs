@@ -1,0 +1,30 @@
+using BackEnd.Tests.CloudStorage.S3;
+using BlobStorage;
+using Xunit;
+
+namespace BackEnd.Tests.CloudStorage.S3Compat
+{
+  // Digitalocean's jobs on its engine WasabiFileSystem.
+  public class DigitaloceanTests : S3CompatJobs
+  {
+    public DigitaloceanTests(S3Server server) : base(server)
+    {
+    }
+
+    protected override string Prefix { get { return "do-"; } }
+
+    // As Digitalocean's constructor, then Region (moto's), AccessKey, SecretKey, Config("URL=..."), UseVirtualHosting = false and Bucket.
+    internal override EngineBase<CredentialArgs, TransferArgs, ObjectArgs> NewEngine(string bucket)
+    {
+      WasabiFileSystem obj = new WasabiFileSystem(sink, new object());
+      obj.SetText("CloudStorage"); ((ProviderBase)obj).SetTag("8669"); obj.P(""); obj.f(0); obj.r(""); obj.hw(0); obj.HN(0); obj.hz(""); obj.MO(false); obj.fK("nyc3"); obj.fa(""); obj.aE(0); obj.Kv(60);
+      obj.fK("us-east-1"); // moto_server takes the region of the signature as the bucket's, and knows only AWS regions
+      obj.P(S3Server.AccessKey);
+      obj.fa(S3Server.SecretKey);
+      obj.ApplyConfig("URL=" + server.Url);
+      obj.fe(false);
+      obj.r(bucket);
+      return obj;
+    }
+  }
+}
