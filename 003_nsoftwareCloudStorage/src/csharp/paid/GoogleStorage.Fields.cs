@@ -1,0 +1,6 @@
+namespace nsoftware.CloudStorage {
+	// The Googlestorage component's engine.
+	public partial class Googlestorage {
+		private BlobStorage.S3ClientBase obj;
+	}
+}
