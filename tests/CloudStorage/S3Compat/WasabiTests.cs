@@ -1,3 +1,5 @@
+using System.Text;
+using BackEnd.Tests.CloudStorage.Hadoopdfs;
 using BackEnd.Tests.CloudStorage.S3;
 using BlobStorage;
 using Xunit;
@@ -24,6 +26,87 @@ namespace BackEnd.Tests.CloudStorage.S3Compat
       m_obj.SetUseVirtualHosting(false);
       m_obj.SetBucket(bucket);
       return m_obj;
+    }
+
+    // Wasabi's own requests (compliance, rename, compose) against the Wasabi stand-in (stubs/cloud-apis WasabiApi),
+    // which Config("URL=...") points the engine at.
+    private S3ComplianceBase NewWasabiEngine(CloudApisServer wasabi, string bucket)
+    {
+      S3ComplianceBase m_obj = (S3ComplianceBase)NewEngine(bucket);
+      m_obj.ApplyConfig("URL=" + wasabi.BaseUrl);
+      m_obj.CreateBucket();
+      return m_obj;
+    }
+
+    [Fact]
+    public void UpdatesAndGetsBucketAndObjectCompliance()
+    {
+      using (CloudApisServer wasabi = new CloudApisServer("WasabiApi"))
+      {
+        S3ComplianceBase m_obj = NewWasabiEngine(wasabi, "compliance");
+        m_obj.GetBucketCompliance().SetStatus("enabled");
+        m_obj.GetBucketCompliance().SetRetentionDays(30);
+        m_obj.GetBucketCompliance().SetConditionalHold("false");
+        m_obj.GetBucketCompliance().SetDeleteAfterRetention("true");
+        m_obj.WriteCompliance("");
+        m_obj.SetObjectData(Encoding.UTF8.GetBytes("kept"));
+        m_obj.CreateObject("held.txt");
+        m_obj.GetObjectCompliance().SetLegalHold("true");
+        m_obj.GetObjectCompliance().SetRetentionTime("2030-01-01T00:00:00Z");
+        m_obj.WriteCompliance("held.txt");
+
+        S3ComplianceBase other = (S3ComplianceBase)NewEngine("compliance");
+        other.ApplyConfig("URL=" + wasabi.BaseUrl);
+        other.ParseCompliance("");
+        Assert.Equal("enabled", other.GetBucketCompliance().GetStatus());
+        Assert.Equal(30, other.GetBucketCompliance().GetRetentionDays());
+        Assert.Equal("true", other.GetBucketCompliance().GetDeleteAfterRetention());
+        other.ParseCompliance("held.txt");
+        Assert.Equal("true", other.GetObjectCompliance().GetLegalHold());
+        Assert.Equal("2030-01-01T00:00:00Z", other.GetObjectCompliance().GetRetentionTime());
+      }
+    }
+
+    [Fact]
+    public void RenamesAnObjectAndKeepsAnExistingTargetWhenOverwriteOnRenameIsOff()
+    {
+      using (CloudApisServer wasabi = new CloudApisServer("WasabiApi"))
+      {
+        S3ComplianceBase m_obj = NewWasabiEngine(wasabi, "rename");
+        Put(m_obj, "old.txt", "renamed");
+        Put(m_obj, "taken.txt", "kept");
+        m_obj.CopyObjectWithoutPrefix("old.txt", "new.txt");
+        m_obj.GetObject("new.txt");
+        Assert.Equal("renamed", Encoding.UTF8.GetString(m_obj.GetObjectData()));
+        Assert.Throws<MailProtocolException>(() => m_obj.GetObject("old.txt"));
+
+        m_obj.ApplyConfig("OverwriteOnRename=false");
+        MailProtocolException e = Assert.Throws<MailProtocolException>(() => m_obj.CopyObjectWithoutPrefix("new.txt", "taken.txt"));
+        Assert.StartsWith("ObjectExists:", e.Message);
+        m_obj.GetObject("taken.txt");
+        Assert.Equal("kept", Encoding.UTF8.GetString(m_obj.GetObjectData()));
+      }
+    }
+
+    [Fact]
+    public void ComposesAnObjectFromTheObjectsInParts()
+    {
+      using (CloudApisServer wasabi = new CloudApisServer("WasabiApi"))
+      {
+        S3ComplianceBase m_obj = NewWasabiEngine(wasabi, "compose");
+        Put(m_obj, "part-b", "world");
+        Put(m_obj, "part-a", "hello ");
+        foreach (string[] item in new[] { new[] { "2", "part-b" }, new[] { "1", "part-a" } })
+        {
+          ObjectArgs part = new ObjectArgs();
+          part.SetPartNumber(int.Parse(item[0]));
+          part.SetObjectName(item[1]);
+          m_obj.GetParts().Add(part);
+        }
+        m_obj.ComposeObjects("whole.txt");
+        m_obj.GetObject("whole.txt");
+        Assert.Equal("hello world", Encoding.UTF8.GetString(m_obj.GetObjectData()));
+      }
     }
   }
 }
