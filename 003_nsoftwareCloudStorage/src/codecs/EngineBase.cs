@@ -347,7 +347,8 @@ namespace BlobStorage {
 				int colon = line.IndexOf(':');
 				if(colon > 0) AddPair(headers, line.Substring(0, colon).Trim().ToLowerInvariant(), line.Substring(colon + 1).Trim());
 			}
-			string authorization = accessToken.Length > 0 ? "Bearer " + accessToken : SignRequest(false, method, url, query, headers, payloadHash, 0, DateTime.UtcNow);
+			// (an access token from the OAuth settings comes with its "Bearer " already)
+			string authorization = accessToken.Length > 0 ? (accessToken.StartsWith("Bearer ", StringComparison.Ordinal) ? accessToken : "Bearer " + accessToken) : SignRequest(false, method, url, query, headers, payloadHash, 0, DateTime.UtcNow);
 
 			StringBuilder head = new StringBuilder();
 			for(int i = 0; i < headers.Count; i++) {

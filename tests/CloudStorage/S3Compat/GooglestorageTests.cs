@@ -1,3 +1,5 @@
+using System.IO;
+using BackEnd.Tests.CloudStorage.Hadoopdfs;
 using BackEnd.Tests.CloudStorage.S3;
 using BlobStorage;
 using Xunit;
@@ -31,5 +33,34 @@ namespace BackEnd.Tests.CloudStorage.S3Compat
     }
 
     internal override void CopyObject(EngineBase<CredentialArgs, TransferArgs, ObjectArgs> obj, string src, string destBucket, string dest) { obj.CopyObjectTo(src, destBucket, dest); }
+
+    // OAuth: with a client id in the OAuth settings (GetAuthClient, as the OAuth property sets them) the engine
+    // gets its token from the token server (client credentials, the OAuth stand-in stubs/cloud-apis OAuthApi)
+    // before its first request, and sends it as the Bearer authorization instead of a signature.
+    [Fact]
+    public void AuthorizesThroughOAuthBeforeItsFirstRequest()
+    {
+      using (CloudApisServer oauth = new CloudApisServer("OAuthApi", folder => File.WriteAllText(Path.Combine(folder, "clients.txt"), "gcs-backup gcs-secret\n")))
+      {
+        S3ClientBase obj = (S3ClientBase)NewEngine(Prefix + "oauth");
+        obj.GetAuthClient().SetDeviceName("gcs-backup");
+        obj.GetAuthClient().SetSessionKey("gcs-secret");
+        obj.GetAuthClient().SetReadTimeout(3);
+        obj.GetAuthClient().SetLocale(oauth.BaseUrl + "token");
+        obj.CreateBucket();
+        string token = obj.GetAuthClient().GetServerAddress();
+        Assert.NotEqual("", token);
+        Assert.Equal("Bearer " + token, obj.GetAuthorization());
+        ListBuckets(obj);
+        Assert.Contains(Prefix + "oauth", sink.Buckets);
+
+        S3ClientBase wrong = (S3ClientBase)NewEngine(Prefix + "oauth-refused");
+        wrong.GetAuthClient().SetDeviceName("gcs-backup");
+        wrong.GetAuthClient().SetSessionKey("not-the-secret");
+        wrong.GetAuthClient().SetReadTimeout(3);
+        wrong.GetAuthClient().SetLocale(oauth.BaseUrl + "token");
+        Assert.Throws<MailProtocolException>(() => wrong.CreateBucket());
+      }
+    }
   }
 }
