@@ -116,5 +116,21 @@ namespace BlobStorage
 			Array.Copy(value, 0, result, length - value.Length, value.Length);
 			return result;
 		}
+
+		// RequestSigner (s3compat): the hash of data by a hash name ("sha-256"), the HMAC of data under key by an
+		// HMAC name ("HMACSHA256", "hmacSHA1")
+		public static byte[] S(string hashName, byte[] data)
+		{
+			return HashHelper.ii(hashName, data);
+		}
+
+		public static byte[] W(string hmacName, byte[] key, byte[] data)
+		{
+			using (KeyedHashAlgorithm hmac = T(hmacName.ToUpperInvariant()))
+			{
+				y(hmac, key);
+				return hmac.ComputeHash(data);
+			}
+		}
 	}
 }

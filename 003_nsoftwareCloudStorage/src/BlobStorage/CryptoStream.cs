@@ -79,5 +79,17 @@ namespace BlobStorage
 		{
 			return Convert.ToByte(Encoding.ASCII.GetString(data, pos, 2), 16);
 		}
+
+		// RequestSigner (s3compat): bytes base64-encoded; bytes hex-encoded (upper-case digits when upper)
+		public static byte[] XR(byte[] data)
+		{
+			return Encoding.ASCII.GetBytes(Convert.ToBase64String(data));
+		}
+
+		public static byte[] OF(byte[] data, bool upper)
+		{
+			string hex = BitConverter.ToString(data).Replace("-", "");
+			return Encoding.ASCII.GetBytes(upper ? hex : hex.ToLowerInvariant());
+		}
 	}
 }

@@ -85,5 +85,22 @@ namespace BlobStorage
 		{
 			return ProviderBase.IsWindowsOs();
 		}
+
+		// RequestSigner (s3compat): the length of a text (0 for null); ordinal compares of two texts,
+		// c ignoring case
+		protected internal static int o(string text)
+		{
+			return text == null ? 0 : text.Length;
+		}
+
+		protected internal static int c(string first, string second)
+		{
+			return string.Compare(first, second, StringComparison.OrdinalIgnoreCase);
+		}
+
+		protected internal static int B(string first, string second)
+		{
+			return string.CompareOrdinal(first, second);
+		}
 	}
 }

@@ -55,5 +55,9 @@ namespace BlobStorage
 		public static bool Xd(string first, string second) { return ByteSlicer.gw(first, second); }
 		// the pieces of text between the separators
 		public static string[] Xn(string text, string separator) { return text.Split(new string[] { separator }, System.StringSplitOptions.None); }
+
+		// RequestSigner (s3compat): bytes as text of a charset; bytes base64-encoded
+		public static string XG(byte[] data, string charset) { return ByteSlicer.r(data, 0, data.Length, charset); }
+		public static byte[] e(byte[] data) { return Encoding.ASCII.GetBytes(Convert.ToBase64String(data)); }
 	}
 }

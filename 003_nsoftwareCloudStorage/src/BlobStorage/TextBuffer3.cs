@@ -5,9 +5,12 @@ namespace BlobStorage
 {
 	/// <summary>
 	/// Mutable string buffer (the TextBuffer3 dialect: T() read, m() assign, a() append, H() length, L() clear).
+	/// Its byte conversions (n, Q, J, x) treat the text as a byte string, one char a byte (ISO-8859-1), so
+	/// binary values such as RequestSigner's digests and HMAC keys pass through it unchanged.
 	/// </summary>
 	internal sealed class TextBuffer3
 	{
+		private static readonly Encoding Latin1 = Encoding.GetEncoding(28591);
 		private string text = "";
 
 		public TextBuffer3()
@@ -33,7 +36,7 @@ namespace BlobStorage
 		public char Tl(int index) { return text[index]; }
 		public char CharAt(int index) { return text[index]; }
 		public string Th(int start) { return start >= text.Length ? "" : text.Substring(start); }
-		public byte[] n() { return Encoding.UTF8.GetBytes(text); }
+		public byte[] n() { return Latin1.GetBytes(text); }
 		public long x() { long v; return long.TryParse(text.Trim(), out v) ? v : 0L; }
 		public int GetInt() { int v; return int.TryParse(text.Trim(), out v) ? v : 0; }
 		public int ToInt() { return GetInt(); }
@@ -65,9 +68,10 @@ namespace BlobStorage
 		public void CopyFrom(TextBuffer3 other) { Ts(other); }
 		public void k(long value) { text = value.ToString(); }
 		public void r(int value) { text = value.ToString(); }
-		public void e(string s, int length) { m(s == null ? "" : s.Substring(0, Math.Min(length, s.Length))); }
-		public void Q(byte[] data) { text = data == null ? "" : Encoding.UTF8.GetString(data); }
-		public void J(byte[] data, int length) { text = data == null ? "" : Encoding.UTF8.GetString(data, 0, length); }
+		public int e(string s, int length) { m(s == null ? "" : s.Substring(0, Math.Min(length, s.Length))); return text.Length; }
+		public void Q(byte[] data) { text = data == null ? "" : Latin1.GetString(data); }
+		public void J(byte[] data, int length) { text = data == null ? "" : Latin1.GetString(data, 0, length); }
+		public void x(byte[] data, int length) { J(data, length); }
 		public void U(string format, object[] args) { text = TextBuffer.FormatText(format, args); }
 		public void L() { text = ""; }
 		public void Clear() { text = ""; }
@@ -110,5 +114,19 @@ namespace BlobStorage
 		public void TrimStart() { text = text.TrimStart(); }
 		public void J() { text = text.ToLowerInvariant(); }
 		public void m() { text = text.ToLowerInvariant(); }
+
+		// RequestSigner (s3compat): appends value percent-encoded (%XX of its UTF-8 bytes), keeping the characters
+		// the safe table marks (indexed from ' ', 32) and those in keep
+		public void n(string value, bool[] safe, string keep)
+		{
+			StringBuilder sb = new StringBuilder(text);
+			foreach (byte b in Encoding.UTF8.GetBytes(value ?? ""))
+			{
+				bool kept = (b >= 32 && b - 32 < safe.Length && safe[b - 32]) || (keep ?? "").IndexOf((char)b) >= 0;
+				if (kept) sb.Append((char)b);
+				else sb.Append('%').Append(b.ToString("X2"));
+			}
+			text = sb.ToString();
+		}
 	}
 }

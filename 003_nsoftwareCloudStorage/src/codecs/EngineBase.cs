@@ -229,87 +229,17 @@ namespace BlobStorage {
 			return sb.ToString();
 		}
 
-		private static string Hex(byte[] data) {
-			StringBuilder sb = new StringBuilder();
-			foreach(byte b in data) sb.Append(b.ToString("x2"));
-			return sb.ToString();
-		}
-
-		private static string Sha256Hex(byte[] data) {
-			using(System.Security.Cryptography.SHA256 sha = System.Security.Cryptography.SHA256.Create()) return Hex(sha.ComputeHash(data));
-		}
-
-		private static byte[] HmacSha256(byte[] key, string data) {
-			using(System.Security.Cryptography.HMACSHA256 hmac = new System.Security.Cryptography.HMACSHA256(key)) return hmac.ComputeHash(Encoding.UTF8.GetBytes(data));
-		}
-
-		private static int ComparePairs(object x, object y) {
-			int cmp = string.CompareOrdinal(((ErrorBase)x).P(), ((ErrorBase)y).P());
-			return cmp != 0 ? cmp : string.CompareOrdinal(((ErrorBase)x).r(), ((ErrorBase)y).r());
-		}
-
-		// Signs the request with AWS Signature Version 4. Headers (lower-case names) get x-amz-date and host
-		// (host is removed again, the transport sends it) and the value of the Authorization header is returned;
-		// with presign the X-Amz-* parameters and the signature go into the query instead and "" is returned.
+		// Signs the request with AWS Signature Version 4 through RequestSigner. Headers get Date, x-amz-date and
+		// host (host is removed again, the transport sends it) and the value of the Authorization header is
+		// returned; with presign the X-Amz-* parameters and the signature go into the query instead and "" is returned.
 		protected internal string SignRequest(bool presign, string method, string url, ObjectList query, ObjectList headers, string payloadHash, int expires, DateTime now) {
-			if(accessKey.Length == 0) throw new MailProtocolException(603, "AccessKey must be specified.");
-			if(secretKey.Length == 0) throw new MailProtocolException(603, "SecretKey must be specified.");
-			if(presign && (expires < 1 || expires > 604800)) throw new MailProtocolException(202, "Expires must be a value between 1 and 604800 (inclusive).");
-			Uri uri = new Uri(url);
-			string host = uri.IsDefaultPort ? uri.Host : uri.Host + ":" + uri.Port;
-			string amzDate = now.ToString("yyyyMMddTHHmmssZ", System.Globalization.CultureInfo.InvariantCulture);
-			string scope = amzDate.Substring(0, 8) + "/" + (region.Length > 0 ? region : "us-east-1") + "/s3/aws4_request";
-			if(presign) {
-				AddPair(query, "X-Amz-Algorithm", "AWS4-HMAC-SHA256");
-				AddPair(query, "X-Amz-Credential", accessKey + "/" + scope);
-				AddPair(query, "X-Amz-Date", amzDate);
-				AddPair(query, "X-Amz-Expires", expires.ToString());
-				AddPair(query, "X-Amz-SignedHeaders", "host");
-			}
-			else {
-				AddPair(headers, "x-amz-date", amzDate);
-			}
-			ObjectList signed = new ObjectList();
-			signed.AddRange(headers);
-			if(!presign) AddPair(signed, "host", host);
-			else {
-				signed.Clear();
-				AddPair(signed, "host", host);
-			}
-			object[] sortedHeaders = signed.ToArray();
-			Array.Sort(sortedHeaders, ComparePairs);
-			ObjectList encodedQuery = new ObjectList();
-			for(int i = 0; i < query.Count; i++) AddPair(encodedQuery, EncodeQuery(((ErrorBase)query[i]).P()), EncodeQuery(((ErrorBase)query[i]).r()));
-			object[] sortedQuery = encodedQuery.ToArray();
-			Array.Sort(sortedQuery, ComparePairs);
-
-			StringBuilder canonical = new StringBuilder();
-			canonical.Append(method).Append('\n').Append(uri.AbsolutePath).Append('\n');
-			for(int i = 0; i < sortedQuery.Length; i++) {
-				if(i > 0) canonical.Append('&');
-				canonical.Append(((ErrorBase)sortedQuery[i]).P()).Append('=').Append(((ErrorBase)sortedQuery[i]).r());
-			}
-			canonical.Append('\n');
-			StringBuilder signedNames = new StringBuilder();
-			for(int i = 0; i < sortedHeaders.Length; i++) {
-				ErrorBase header = (ErrorBase)sortedHeaders[i];
-				canonical.Append(header.P()).Append(':').Append(header.r().Trim()).Append('\n');
-				if(i > 0) signedNames.Append(';');
-				signedNames.Append(header.P());
-			}
-			canonical.Append('\n').Append(signedNames).Append('\n').Append(payloadHash);
-
-			string stringToSign = "AWS4-HMAC-SHA256\n" + amzDate + "\n" + scope + "\n" + Sha256Hex(Encoding.UTF8.GetBytes(canonical.ToString()));
-			byte[] key = HmacSha256(Encoding.UTF8.GetBytes("AWS4" + secretKey), amzDate.Substring(0, 8));
-			key = HmacSha256(key, region.Length > 0 ? region : "us-east-1");
-			key = HmacSha256(key, "s3");
-			key = HmacSha256(key, "aws4_request");
-			string signature = Hex(HmacSha256(key, stringToSign));
-			if(presign) {
-				AddPair(query, "X-Amz-Signature", signature);
-				return "";
-			}
-			return "AWS4-HMAC-SHA256 Credential=" + accessKey + "/" + scope + ",SignedHeaders=" + signedNames + ",Signature=" + signature;
+			RequestSigner signer = new RequestSigner(this);
+			signer.SetCredentials(accessKey, secretKey, "s3");
+			signer.SetSigningEpoch((long)(now.ToUniversalTime() - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds);
+			signer.SetExpiresSeconds(expires);
+			TextBuffer3 authorization = new TextBuffer3();
+			signer.SignRequest(presign, method, region.Length > 0 ? region : "us-east-1", url, query, headers, payloadHash, authorization);
+			return presign ? "" : authorization.T();
 		}
 
 		protected internal override void SendRequestRaw(string url, int action, byte[] data, int length, bool parseResponse) {
@@ -337,7 +267,7 @@ namespace BlobStorage {
 
 			ObjectList query = BuildQuery();
 			ObjectList headers = new ObjectList();
-			string payloadHash = Sha256Hex(data);
+			string payloadHash = Encoding.ASCII.GetString(CryptoStream.OF(CipherFactory.S("sha-256", data), false));
 			AddPair(headers, "x-amz-content-sha256", payloadHash);
 			for(int i = 0; i < RequestHeaders.Count; i++) {
 				TextPair header = (TextPair)RequestHeaders[i];

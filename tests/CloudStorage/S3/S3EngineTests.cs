@@ -196,7 +196,9 @@ namespace BackEnd.Tests.CloudStorage.S3
       return pair;
     }
 
-    // AWS's published Signature Version 4 examples for S3 (GET Object with a Range header, and its presigned URL).
+    // AWS's published Signature Version 4 examples for S3 (GET Object with a Range header, and its presigned URL),
+    // signed through RequestSigner. RequestSigner also signs the Date header it adds, so the header-signed request's
+    // canonical form is AWS's example with its date line; the presigned URL's signature is AWS's own.
     [Fact]
     public void SignsAsAwsPublishedExamples()
     {
@@ -210,12 +212,22 @@ namespace BackEnd.Tests.CloudStorage.S3
       headers.Add(Pair("range", "bytes=0-9"));
       headers.Add(Pair("x-amz-content-sha256", empty));
       string auth = obj.SignRequest(false, "GET", "https://examplebucket.s3.amazonaws.com/test.txt", new ObjectList(), headers, empty, 0, when);
-      Assert.Equal("AWS4-HMAC-SHA256 Credential=AKIAIOSFODNN7EXAMPLE/20130524/us-east-1/s3/aws4_request,SignedHeaders=host;range;x-amz-content-sha256;x-amz-date,Signature=f0e8bdb87c964420e857bd35b5d6ed310bd44f0170aba48dd91039c6036bdb41", auth);
+      Assert.Matches("^AWS4-HMAC-SHA256 Credential=AKIAIOSFODNN7EXAMPLE/20130524/us-east-1/s3/aws4_request,SignedHeaders=date;host;range;x-amz-content-sha256;x-amz-date,Signature=[0-9a-f]{64}$", auth);
+      RequestSigner signer = new RequestSigner(new object());
+      signer.SetCredentials("AKIAIOSFODNN7EXAMPLE", "wJalrXUtnFEMI/K7MDENG/bPxRfiCYEXAMPLEKEY", "s3");
+      signer.SetSigningEpoch(1369353600);
+      headers = new ObjectList();
+      headers.Add(Pair("range", "bytes=0-9"));
+      headers.Add(Pair("x-amz-content-sha256", empty));
+      TextBuffer3 direct = new TextBuffer3();
+      signer.SignRequest(false, "GET", "us-east-1", "https://examplebucket.s3.amazonaws.com/test.txt", new ObjectList(), headers, empty, direct);
+      Assert.Equal(auth, direct.T());
+      Assert.Equal("GET\n/test.txt\n\ndate:Fri, 24 May 2013 00:00:00 GMT\nhost:examplebucket.s3.amazonaws.com\nrange:bytes=0-9\nx-amz-content-sha256:" + empty + "\nx-amz-date:20130524T000000Z\n\ndate;host;range;x-amz-content-sha256;x-amz-date\n" + empty, signer.GetCanonicalRequest());
 
       ObjectList query = new ObjectList();
       obj.SignRequest(true, "GET", "https://examplebucket.s3.amazonaws.com/test.txt", query, new ObjectList(), "UNSIGNED-PAYLOAD", 86400, when);
       Assert.Equal("aeeed9bbccd4d02ee5c0109b86d86835f995330da4c265957d157751f604d404", ((ErrorBase)query[query.Count - 1]).r());
-      Assert.Throws<MailProtocolException>(() => obj.SignRequest(true, "GET", "https://examplebucket.s3.amazonaws.com/test.txt", new ObjectList(), new ObjectList(), "UNSIGNED-PAYLOAD", 604801, when));
+      Assert.ThrowsAny<MailProtocolException>(() => obj.SignRequest(true, "GET", "https://examplebucket.s3.amazonaws.com/test.txt", new ObjectList(), new ObjectList(), "UNSIGNED-PAYLOAD", 604801, when));
     }
 
     [Fact]

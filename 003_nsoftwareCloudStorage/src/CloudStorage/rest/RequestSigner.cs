@@ -1005,7 +1005,7 @@ namespace BlobStorage
 		/// </summary>
 		public static void EncodeToAscii(TextBuffer3 input, TextBuffer3 result)
 		{
-			byte[] bytes = StringUtil.Pd(input.T());
+			byte[] bytes = input.n();
 			byte[] encoded = CryptoStream.OF(bytes, false);
 			result.m(StringUtil.XG(encoded, "US-ASCII"));
 		}
@@ -1139,7 +1139,7 @@ namespace BlobStorage
 			TextBuffer3 hash = new TextBuffer3();
 			try
 			{
-				hash.m(StringUtil.PW(CipherFactory.W("HMACSHA256", key.n(), data.n())));
+				hash.Q(CipherFactory.W("HMACSHA256", key.n(), data.n()));
 			}
 			catch (System.Exception)
 			{
