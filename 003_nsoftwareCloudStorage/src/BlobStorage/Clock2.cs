@@ -43,5 +43,11 @@ namespace BlobStorage
 		{
 			return date.ToString(pattern, System.Globalization.CultureInfo.InvariantCulture);
 		}
+
+		// Dropbox (FileSystemCore): the date written in another format
+		public string FormatAs(string format)
+		{
+			return Format(format);
+		}
 	}
 }

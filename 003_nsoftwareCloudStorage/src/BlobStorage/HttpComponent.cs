@@ -405,6 +405,7 @@ namespace BlobStorage
         connectionKey = "";
         socket = null;
         FireProxyResponse("Disconnected", 0, "OK", "");
+        FireStatus(0, "OK");
       }
     }
 
@@ -576,6 +577,7 @@ namespace BlobStorage
     {
     }
 
+    // The connection closed (code 0 when it went well).
     public virtual void FireStatus(int code, string description)
     {
     }
@@ -584,6 +586,7 @@ namespace BlobStorage
     {
     }
 
+    // The connection opened (code 0 when it went well).
     public virtual void FireWarning(int code, string description)
     {
     }
@@ -787,6 +790,7 @@ namespace BlobStorage
           {
             head.Append(line).Append("\r\n");
           }
+          head.Append(CookieHeader());
           head.Append("\r\n");
           byte[] headBytes = Encoding.UTF8.GetBytes(head.ToString());
           if (logTransfers) sentHeaderBytes = headBytes;
@@ -803,6 +807,7 @@ namespace BlobStorage
           net.Close();
           socket = null;
           FireProxyResponse("Disconnected", 0, "OK", "");
+          FireStatus(0, "OK");
         }
       }
       catch (MailProtocolException)
@@ -870,6 +875,7 @@ namespace BlobStorage
         s.EndConnect(pending);
         FireLog(2, "Connected to " + address + ":" + connectPort + ".", "Info");
         FireProxyResponse("Connected", 0, "OK", "");
+        FireWarning(0, "OK");
       }
       catch (SocketException e)
       {
@@ -1357,6 +1363,75 @@ namespace BlobStorage
     public CertificateHandle Hv()
     {
       return GetSslServerCert();
+    }
+
+    /******* ShareFile (ShareFileClient): a request to url by its method *******/
+
+    public void Get(string url)
+    {
+      SetUrl(url);
+      SendAction(ActionGet);
+    }
+
+    public void Post(string url)
+    {
+      SetUrl(url);
+      SendAction(ActionPost);
+    }
+
+    public void Put(string url)
+    {
+      SetUrl(url);
+      SendAction(ActionPut);
+    }
+
+    public void Delete(string url)
+    {
+      SetUrl(url);
+      SendAction(ActionDelete);
+    }
+
+    public void Head(string url)
+    {
+      SetUrl(url);
+      SendAction(ActionHead);
+    }
+
+    // --- Oauth: the cookies sent with each request (AddCookie, Cookies) and the connection state (Connected) ---
+    private ObjectList2 cookies = new ObjectList2();
+
+    public ObjectList2 GetCookies()
+    {
+      return cookies;
+    }
+
+    public void SetCookie(string name, string value)
+    {
+      cookies.Add(new TextPair(name, value));
+    }
+
+    private string CookieHeader()
+    {
+      if (cookies.Count == 0) return "";
+      StringBuilder header = new StringBuilder("Cookie: ");
+      for (int i = 0; i < cookies.Count; i++)
+      {
+        TextPair cookie = (TextPair)cookies[i];
+        if (i > 0) header.Append("; ");
+        header.Append(cookie.GetName()).Append('=').Append(cookie.GetValue());
+      }
+      return header.Append("\r\n").ToString();
+    }
+
+    public bool IsConnected()
+    {
+      return connection != null;
+    }
+
+    public void SetConnectionState(bool connected)
+    {
+      if (connected) Connect();
+      else CloseConnection();
     }
   }
 }

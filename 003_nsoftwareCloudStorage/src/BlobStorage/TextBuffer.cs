@@ -129,7 +129,8 @@ namespace BlobStorage
 		public void I(long value) { text = value.ToString(); }
 		public void H(string s, int length) { k(s == null ? "" : s.Substring(0, Math.Min(length, s.Length))); }
 		public void r(byte[] data, int length) { text = data == null ? "" : Encoding.UTF8.GetString(data, 0, length); }
-		public void n(byte[] data, int length) { r(data, length); }
+		// append length bytes, one char a byte (GlacierRequest, its only caller, reads an archive in 64 KB chunks into it and sends it as ByteSlicer.Tx gives the chars back)
+		public void n(byte[] data, int length) { if (data != null) text += Encoding.GetEncoding(28591).GetString(data, 0, length); }
 		public void y(string format, object[] args) { text = FormatText(format, args); }
 		public void Format(string format, params object[] args) { text = FormatText(format, args); }
 		public void o() { text = ""; }
@@ -138,7 +139,8 @@ namespace BlobStorage
 		public int x(string s) { text += s; return 0; }
 		public void Append(string s) { text += s; }
 		public void J(char c) { text += c; }
-		public void Np(char c) { text += c; }
+		// trim c from both ends (GlacierRequest, its only caller, unquotes a JSON string value so)
+		public void Np(char c) { text = text.Trim(c); }
 		public void AppendChar(char c) { text += c; }
 		public void m(int value) { text += value.ToString(); }
 		public void AppendInt(int value) { m(value); }
@@ -194,5 +196,9 @@ namespace BlobStorage
 
 		// Googlestorage (S3ClientBase): SetString sets the text
 		public void SetString(string s) { k(s); }
+
+		// --- Amazonglacier (GlacierRequest gathers its tree hashes with it) ---
+		// append the first length chars of s
+		public void T(string s, int length) { text += s == null ? "" : s.Substring(0, Math.Min(length, s.Length)); }
 	}
 }

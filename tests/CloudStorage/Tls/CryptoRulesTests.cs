@@ -171,5 +171,37 @@ namespace BackEnd.Tests.CloudStorage.Tls
 			pss[pss.Length - 1] ^= 1;
 			Assert.False(rsa.VerifyHash(hash, pss, "SHA256", true, "SHA256", 32, false));
 		}
+
+		[Fact]
+		public void BlowfishMatchesTheReferenceVectorAndRoundTripsInCbc()
+		{
+			BlowfishAlgorithm blowfish = new BlowfishAlgorithm();
+			blowfish.Mode = System.Security.Cryptography.CipherMode.ECB;
+			Assert.Equal("4ef997456198dd78", Hex(blowfish.CreateEncryptor(new byte[8], null).TransformFinalBlock(new byte[8], 0, 8)));
+
+			blowfish.Mode = System.Security.Cryptography.CipherMode.CBC;
+			blowfish.Padding = System.Security.Cryptography.PaddingMode.PKCS7;
+			byte[] key = FromHex("f0e1d2c3b4a5968778695a4b3c2d1e0f");
+			byte[] iv = FromHex("fedcba9876543210");
+			byte[] plain = Encoding.ASCII.GetBytes("7654321 Now is the time for ");
+			byte[] cipher = blowfish.CreateEncryptor(key, iv).TransformFinalBlock(plain, 0, plain.Length);
+			Assert.Equal(32, cipher.Length);
+			Assert.Equal(plain, blowfish.CreateDecryptor(key, iv).TransformFinalBlock(cipher, 0, cipher.Length));
+		}
+
+		[Fact]
+		public void FipsCryptoFacadeCounterModeMatchesSp80038aAsTheTicketsUseIt()
+		{
+			// SP 800-38A F.5.1: AES-128 CTR, mode 6 with the IV as the initial counter
+			byte[] key = FromHex("2b7e151628aed2a6abf7158809cf4f3c");
+			byte[] counter = FromHex("f0f1f2f3f4f5f6f7f8f9fafbfcfdfeff");
+			byte[] plain = FromHex("6bc1bee22e409f96e93d7e117393172aae2d8a571e03ac9c9eb76fac45af8e51");
+			FipsCryptoFacade aes = new FipsCryptoFacade();
+			aes.InitializeSymmetric("AES", key, counter, false, (System.Security.Cryptography.CipherMode)6, System.Security.Cryptography.PaddingMode.None, 0, "");
+			byte[] cipher = aes.TransformSymmetric(plain, 0, plain.Length, true);
+			Assert.Equal("874d6191b620e3261bef6864990db6ce9806f66b7970fdff8617187bb9fffdff", Hex(cipher));
+			aes.InitializeSymmetric("AES", key, counter, false, (System.Security.Cryptography.CipherMode)6, System.Security.Cryptography.PaddingMode.None, 0, "");
+			Assert.Equal(plain, aes.TransformSymmetric(cipher, 0, cipher.Length, true));
+		}
 	}
 }

@@ -159,5 +159,11 @@ namespace BlobStorage
 			HttpComponent http = this as HttpComponent;
 			return http != null ? http.GetSSLAcceptServerCert() : null;
 		}
+
+		// --- Amazonglacier, Oauth: the other certificate and firewall settings the components reach through
+		// this base; the engines (HttpComponent) hold them
+		public CertificateHandle GetSslCert() { return aB(); }
+		public CertificateHandle GetSslServerCert() { return ((HttpComponent)this).GetSslServerCert(); }
+		public FirewallSettings2 GetFirewall() { return ((HttpComponent)this).GetFirewall(); }
 	}
 }
