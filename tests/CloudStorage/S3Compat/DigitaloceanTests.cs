@@ -11,13 +11,22 @@ namespace BackEnd.Tests.CloudStorage.S3Compat
     {
     }
 
+    protected override string DefaultObjectUrl { get { return "https://bkt.nyc3.digitaloceanspaces.com/a%20b/c.txt"; } }
+
     protected override string Prefix { get { return "do-"; } }
 
-    // As Digitalocean's constructor, then Region (moto's), AccessKey, SecretKey, Config("URL=..."), UseVirtualHosting = false and Bucket.
-    internal override EngineBase<CredentialArgs, TransferArgs, ObjectArgs> NewEngine(string bucket)
+    // As Digitalocean's constructor sets the engine up.
+    internal override EngineBase<CredentialArgs, TransferArgs, ObjectArgs> NewDefaultEngine()
     {
       WasabiFileSystem obj = new WasabiFileSystem(sink, new object());
       obj.SetText("CloudStorage"); ((ProviderBase)obj).SetTag("8669"); obj.P(""); obj.f(0); obj.r(""); obj.hw(0); obj.HN(0); obj.hz(""); obj.MO(false); obj.fK("nyc3"); obj.fa(""); obj.aE(0); obj.Kv(60);
+      return obj;
+    }
+
+    // Then Region (moto's), AccessKey, SecretKey, Config("URL=..."), UseVirtualHosting = false and Bucket.
+    internal override EngineBase<CredentialArgs, TransferArgs, ObjectArgs> NewEngine(string bucket)
+    {
+      WasabiFileSystem obj = (WasabiFileSystem)NewDefaultEngine();
       obj.fK("us-east-1"); // moto_server takes the region of the signature as the bucket's, and knows only AWS regions
       obj.P(S3Server.AccessKey);
       obj.fa(S3Server.SecretKey);

@@ -13,16 +13,24 @@ namespace BackEnd.Tests.CloudStorage.S3Compat
     {
     }
 
+    protected override string DefaultObjectUrl { get { return "https://bkt.storage.googleapis.com/a%20b/c.txt"; } }
+
     protected override string Prefix { get { return "google-"; } }
 
     protected override bool HasMultipart { get { return false; } }
 
-    // As Googlestorage's constructor, then Region (moto's), Config("AccessKey=..."), Config("SecretKey=...")
-    // (the HMAC keys), Config("URL=..."), UseVirtualHosting = false and Bucket.
-    internal override EngineBase<CredentialArgs, TransferArgs, ObjectArgs> NewEngine(string bucket)
+    // As Googlestorage's constructor sets the engine up.
+    internal override EngineBase<CredentialArgs, TransferArgs, ObjectArgs> NewDefaultEngine()
     {
       S3ClientBase obj = new S3ClientBase(sink, new object());
       obj.SetText("CloudStorage"); ((ProviderBase)obj).SetTag("8669"); obj.SetAccessPolicy(0); obj.SetAccessToken(""); obj.SetBucket(""); obj.SetEncryptionAlgorithm(0); obj.SetFollowRedirects(0); obj.SetLocalFile(""); obj.SetOverwrite(false); obj.SetProjectId(""); obj.SetRegion("us"); obj.SetSSLProvider(0); obj.SetTimeout(60);
+      return obj;
+    }
+
+    // Then Region (moto's), Config("AccessKey=..."), Config("SecretKey=...") (the HMAC keys), Config("URL=..."), UseVirtualHosting = false and Bucket.
+    internal override EngineBase<CredentialArgs, TransferArgs, ObjectArgs> NewEngine(string bucket)
+    {
+      S3ClientBase obj = (S3ClientBase)NewDefaultEngine();
       obj.SetRegion("us-east-1"); // moto_server takes the region of the signature as the bucket's, and knows only AWS regions
       obj.ApplyConfig("AccessKey=" + S3Server.AccessKey);
       obj.ApplyConfig("SecretKey=" + S3Server.SecretKey);

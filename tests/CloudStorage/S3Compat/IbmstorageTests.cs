@@ -11,13 +11,22 @@ namespace BackEnd.Tests.CloudStorage.S3Compat
     {
     }
 
+    protected override string DefaultObjectUrl { get { return "https://bkt.s3.us.cloud-object-storage.appdomain.cloud/a%20b/c.txt"; } }
+
     protected override string Prefix { get { return "ibm-"; } }
 
-    // As Ibmstorage's constructor, then Region (moto's), AccessKey, SecretKey, Config("URL=..."), UseVirtualHosting = false and Bucket.
-    internal override EngineBase<CredentialArgs, TransferArgs, ObjectArgs> NewEngine(string bucket)
+    // As Ibmstorage's constructor sets the engine up.
+    internal override EngineBase<CredentialArgs, TransferArgs, ObjectArgs> NewDefaultEngine()
     {
       IbmStorageBase obj = new IbmStorageBase(sink, new object());
       obj.SetText("CloudStorage"); obj.SetTag("8669"); obj.P(""); obj.f(0); obj.r(""); obj.hw(0); obj.HN(0); obj.hz(""); obj.MO(false); obj.fK("us"); obj.fa(""); obj.aE(0); obj.Kv(60);
+      return obj;
+    }
+
+    // Then Region (moto's), AccessKey, SecretKey, Config("URL=..."), UseVirtualHosting = false and Bucket.
+    internal override EngineBase<CredentialArgs, TransferArgs, ObjectArgs> NewEngine(string bucket)
+    {
+      IbmStorageBase obj = (IbmStorageBase)NewDefaultEngine();
       obj.fK("us-east-1"); // moto_server takes the region of the signature as the bucket's, and knows only AWS regions
       obj.P(S3Server.AccessKey);
       obj.fa(S3Server.SecretKey);

@@ -31,6 +31,12 @@ namespace BackEnd.Tests.CloudStorage.S3Compat
 
     protected virtual bool HasMultipart { get { return true; } }
 
+    // A new engine set up as the component's constructor sets it up (its default region and provider).
+    internal abstract EngineBase<CredentialArgs, TransferArgs, ObjectArgs> NewDefaultEngine();
+
+    // The URL of bucket "bkt", object "a b/c.txt" at the component's own service endpoint for its default region.
+    protected abstract string DefaultObjectUrl { get; }
+
     // The component's public methods, as they call the engine.
     internal virtual void CreateBucket(EngineBase<CredentialArgs, TransferArgs, ObjectArgs> obj) { obj.PI(); }
     internal virtual void ListBuckets(EngineBase<CredentialArgs, TransferArgs, ObjectArgs> obj) { obj.gP(); }
@@ -163,6 +169,18 @@ namespace BackEnd.Tests.CloudStorage.S3Compat
     private EngineBase<CredentialArgs, TransferArgs, ObjectArgs> NewEngineFor(EngineBase<CredentialArgs, TransferArgs, ObjectArgs> obj)
     {
       return NewEngine(obj.GetBucket());
+    }
+
+    [Fact]
+    public void BuildsTheServiceEndpointOfItsDefaultRegionUnlessTheUrlSettingIsSet()
+    {
+      EngineBase<CredentialArgs, TransferArgs, ObjectArgs> obj = NewDefaultEngine();
+      TextBuffer url = new TextBuffer();
+      obj.BuildRequestUrl("bkt", "a b/c.txt", url);
+      Assert.Equal(DefaultObjectUrl, url.n());
+      obj.ApplyConfig("URL=" + server.Url);
+      obj.BuildRequestUrl("bkt", "a b/c.txt", url);
+      Assert.Equal(server.Url.Replace("http://", "http://bkt.") + "/a%20b/c.txt", url.n());
     }
 
     [Fact]
