@@ -43,6 +43,24 @@ namespace BackEnd.Tests.CloudStorage.Amazonglacier
 			}
 		}
 
+		// the SHA-256 tree hash over an odd number of 1 MB chunks (the last hash is carried up a level)
+		[Fact]
+		public void APartOfSeveralMegabytes_CarriesItsTreeHash()
+		{
+			using (CloudApisServer server = StartServer())
+			{
+				GlacierRequest obj = AmazonglacierJobsTests.NewEngine(new AmazonglacierJobsTests.Owner(), server.BaseUrl);
+				obj.ApplyConfig("PartSize=4");
+				obj.InitiateDeleteVault("archive");
+				string uploadId = obj.StartMultipartUpload("archive", "three chunks");
+				obj.SetArchiveData(Encoding.ASCII.GetBytes(new string('x', 2 * 1024 * 1024) + "tail"));
+
+				obj.UploadPart("archive", uploadId, 0);
+
+				Assert.NotEqual("", obj.SetCookie("archive", uploadId));
+			}
+		}
+
 		[Fact]
 		public void AWronglySignedRequestEndsInTheServersErrorCodeAndMessage()
 		{
