@@ -1433,5 +1433,11 @@ namespace BlobStorage
       if (connected) Connect();
       else CloseConnection();
     }
+
+    // Box (BoxApiClient2): sets whether the streams are closed when a transfer is done (aQ reads it)
+    public void af(bool value)
+    {
+      closeStreamAfterTransfer = value;
+    }
   }
 }

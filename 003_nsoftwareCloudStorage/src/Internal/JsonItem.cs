@@ -95,5 +95,11 @@ namespace BlobStorage
 					break;
 			}
 		}
+
+		// Box (BoxApiClient2): the kind of the node
+		public int n()
+		{
+			return Kind;
+		}
 	}
 }

@@ -830,5 +830,39 @@ namespace BlobStorage
 		}
 
 		#endregion
+
+		#region Box (BoxApiClient2) names of the writer and reader members
+
+		public void I(string value, int type)
+		{
+			WriteValue(value, type);
+		}
+
+		public void Mv()
+		{
+			WriteStartArray();
+		}
+
+		public void Mh()
+		{
+			WriteEndArray();
+		}
+
+		public void W(string value)
+		{
+			WriteRaw(value);
+		}
+
+		public JsonItem hz()
+		{
+			return GetCurrentNode();
+		}
+
+		public void e(bool value)
+		{
+			SetShowXText(value);
+		}
+
+		#endregion
 	}
 }
