@@ -199,5 +199,8 @@ namespace BlobStorage
 		// Amazonglacier (ArchiveData), Hadoopdfs (ResourceData): the length bytes of data from offset
 		public static byte[] Slice(byte[] data, int offset, int length) { byte[] part = new byte[length]; Array.Copy(data, offset, part, 0, length); return part; }
 		public static byte[] CopyBytes(byte[] data, int offset, int length) { return Slice(data, offset, length); }
+
+		// Box (HeaderParser): the text from start up to end
+		public static string Substring(string text, int start, int end) { return Z(text, start, end); }
 	}
 }

@@ -10,5 +10,11 @@ namespace BlobStorage
     {
       return list.Count == 0 ? null : list[list.Count - 1];
     }
+
+    // Box (HeaderParser): the last item of the list
+    public static object Last(ObjectList2 list)
+    {
+      return B(list);
+    }
   }
 }
