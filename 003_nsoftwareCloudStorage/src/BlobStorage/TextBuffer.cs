@@ -194,6 +194,9 @@ namespace BlobStorage
 		public void y(string format, object arg1, object arg2) { y(format, new object[] { arg1, arg2 }); }
 		public void a() { UrlDecode(); }
 
+		// Googlestorage (S3ClientBase): SetString sets the text
+		public void SetString(string s) { k(s); }
+
 		// --- Amazonglacier (GlacierRequest gathers its tree hashes with it) ---
 		// append the first length chars of s
 		public void T(string s, int length) { text += s == null ? "" : s.Substring(0, Math.Min(length, s.Length)); }
