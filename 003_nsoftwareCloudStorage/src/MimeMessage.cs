@@ -315,7 +315,7 @@ internal sealed class MimeMessage : ITimeoutSettings
 
 	public void SetTempFilePath(string path)
 	{
-		tempFilePath = ByteSlicer.n(path);
+		tempFilePath = path ?? "";
 	}
 
 	public string GetTempFilePath()
@@ -985,7 +985,7 @@ internal sealed class MimeMessage : ITimeoutSettings
 	{
 		if ( sink != null )
 		{
-			sink.M(partIndex, name, value);
+			sink.Handle(partIndex, name, value);
 		}
 	}
 
@@ -993,7 +993,7 @@ internal sealed class MimeMessage : ITimeoutSettings
 	{
 		if ( sink != null )
 		{
-				sink.C(percent);
+				sink.Begin(percent);
 		}
 	}
 
@@ -1003,6 +1003,12 @@ internal sealed class MimeMessage : ITimeoutSettings
 	}
 
 	private static System.Random random = new System.Random();
+
+	// transport (MIME: MimePart2): the charset new parts take
+	public string Fb()
+	{
+		return State.GetEncodeCharset();
+	}
 }
 
 /* package-scope */

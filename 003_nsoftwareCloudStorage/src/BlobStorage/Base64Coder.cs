@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Text;
 
 namespace BlobStorage
@@ -93,5 +94,151 @@ namespace BlobStorage
 				output = encodeDigest ? ByteSlicer.Od(digest, false) : digest;
 			}
 		}
-	}
+	
+		// transport (MIME: MimeMessage): stream coding of a part's body, from ptn to pto
+		public IStreamAdapter ptn { get; set; }
+		public IStreamAdapter pto { get; set; }
+
+		private bool uuencoded = false;
+
+		// quoted-printable decoding; invalid escapes are kept as they are when asked to
+		public void ad(bool ignoreInvalid)
+		{
+			byte[] data = ReadAll();
+			MemoryStream result = new MemoryStream();
+			for (int i = 0; i < data.Length; i++)
+			{
+				byte b = data[i];
+				if (b != '=')
+				{
+					result.WriteByte(b);
+					continue;
+				}
+				if (i + 2 < data.Length && Uri.IsHexDigit((char)data[i + 1]) && Uri.IsHexDigit((char)data[i + 2]))
+				{
+					result.WriteByte(Convert.ToByte(((char)data[i + 1]).ToString() + (char)data[i + 2], 16));
+					i += 2;
+				}
+				else if (i + 1 < data.Length && (data[i + 1] == '\r' || data[i + 1] == '\n'))
+				{
+					if (data[i + 1] == '\r' && i + 2 < data.Length && data[i + 2] == '\n') i++;
+					i++;
+				}
+				else if (i + 1 >= data.Length)
+				{
+				}
+				else if (ignoreInvalid)
+				{
+					result.WriteByte(b);
+				}
+				else
+				{
+					throw new MailProtocolException(305, "Invalid quoted-printable encoding.");
+				}
+			}
+			WriteAll(result.ToArray());
+		}
+
+		// base64 decoding
+		public void Ty()
+		{
+			string text = Encoding.ASCII.GetString(ReadAll());
+			StringBuilder clean = new StringBuilder(text.Length);
+			foreach (char c in text)
+			{
+				if (!char.IsWhiteSpace(c)) clean.Append(c);
+			}
+			try
+			{
+				WriteAll(Convert.FromBase64String(clean.ToString()));
+			}
+			catch (FormatException)
+			{
+				throw new MailProtocolException(305, "Invalid base64 encoding.");
+			}
+		}
+
+		// uuencoding: U() chooses it, Td() decodes
+		public void U()
+		{
+			uuencoded = true;
+		}
+
+		public void Td()
+		{
+			if (!uuencoded) throw new MailProtocolException(202, "Unsupported encoding.");
+			string[] lines = Encoding.ASCII.GetString(ReadAll()).Replace("\r", "").Split('\n');
+			MemoryStream result = new MemoryStream();
+			bool inBody = false;
+			foreach (string line in lines)
+			{
+				if (!inBody)
+				{
+					inBody = line.StartsWith("begin ", StringComparison.Ordinal);
+					continue;
+				}
+				if (line == "end" || line.Length == 0) break;
+				int count = (line[0] - 32) & 63;
+				for (int i = 1, done = 0; done < count; i += 4)
+				{
+					int[] v = new int[4];
+					for (int k = 0; k < 4; k++) v[k] = i + k < line.Length ? (line[i + k] - 32) & 63 : 0;
+					byte[] three = { (byte)((v[0] << 2) | (v[1] >> 4)), (byte)((v[1] << 4) | (v[2] >> 2)), (byte)((v[2] << 6) | v[3]) };
+					for (int k = 0; k < 3 && done < count; k++, done++) result.WriteByte(three[k]);
+				}
+			}
+			uuencoded = false;
+			WriteAll(result.ToArray());
+		}
+
+		// quoted-printable encoding, lines of at most 76 characters
+		public void TG()
+		{
+			byte[] data = ReadAll();
+			StringBuilder text = new StringBuilder();
+			int lineLength = 0;
+			for (int i = 0; i < data.Length; i++)
+			{
+				byte b = data[i];
+				if (b == '\r' && i + 1 < data.Length && data[i + 1] == '\n')
+				{
+					text.Append("\r\n");
+					lineLength = 0;
+					i++;
+					continue;
+				}
+				bool last = i + 1 >= data.Length || data[i + 1] == '\r';
+				string piece = (b >= 33 && b <= 126 && b != '=') || ((b == ' ' || b == '\t') && !last) ? ((char)b).ToString() : "=" + b.ToString("X2");
+				if (lineLength + piece.Length > 75)
+				{
+					text.Append("=\r\n");
+					lineLength = 0;
+				}
+				text.Append(piece);
+				lineLength += piece.Length;
+			}
+			WriteAll(Encoding.ASCII.GetBytes(text.ToString()));
+		}
+
+		// base64 encoding, lines of 76 characters
+		public void TE()
+		{
+			string text = Convert.ToBase64String(ReadAll(), Base64FormattingOptions.InsertLineBreaks);
+			WriteAll(Encoding.ASCII.GetBytes(text));
+		}
+
+		private byte[] ReadAll()
+		{
+			MemoryStream data = new MemoryStream();
+			byte[] buffer = new byte[65536];
+			int count;
+			while ((count = ptn.Read(buffer)) > 0) data.Write(buffer, 0, count);
+			return data.ToArray();
+		}
+
+		private void WriteAll(byte[] data)
+		{
+			pto.Ou(data, 0, data.Length);
+		}
+}
 }

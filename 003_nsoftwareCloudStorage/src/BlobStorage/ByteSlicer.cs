@@ -165,6 +165,7 @@ namespace BlobStorage
 
 		public static byte[] gC(int kind, byte[] data)
 		{
+			if (kind == 1) return Encoding.ASCII.GetBytes(Convert.ToBase64String(data));
 			if (kind == 14) return Encoding.ASCII.GetBytes(x(data));
 			if (kind == 3) return Encoding.ASCII.GetBytes(Uri.EscapeDataString(Encoding.UTF8.GetString(data)));
 			throw new MailProtocolException(202, "Unsupported encoding: " + kind);
@@ -199,5 +200,12 @@ namespace BlobStorage
 		// Amazonglacier (ArchiveData), Hadoopdfs (ResourceData): the length bytes of data from offset
 		public static byte[] Slice(byte[] data, int offset, int length) { byte[] part = new byte[length]; Array.Copy(data, offset, part, 0, length); return part; }
 		public static byte[] CopyBytes(byte[] data, int offset, int length) { return Slice(data, offset, length); }
-	}
+	
+		// transport (MIME: MimeMessage, HeaderParser, MimePart2)
+		public static string Substring(string text, int start, int end) { return Z(text, start, end); }
+		// the four bytes of a number, high byte first
+		public static byte[] pL(int value) { return new byte[] { (byte)(value >> 24), (byte)(value >> 16), (byte)(value >> 8), (byte)value }; }
+		// the text of the bytes in the default charset
+		public static string T(byte[] data) { return data == null ? "" : QT(data, 0, data.Length); }
+}
 }

@@ -79,5 +79,21 @@ namespace BlobStorage
 		{
 			return Convert.ToByte(Encoding.ASCII.GetString(data, pos, 2), 16);
 		}
-	}
+	
+		// transport (MIME: MimeHeaderCodec2): whether encoded output is folded into lines, the data, the result
+		public void Xj(bool fold)
+		{
+			if (!fold) lineLength = 0;
+		}
+
+		public void U(byte[] data)
+		{
+			n(data);
+		}
+
+		public byte[] P()
+		{
+			return r();
+		}
+}
 }

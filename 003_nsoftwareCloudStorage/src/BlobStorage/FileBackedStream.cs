@@ -11,5 +11,10 @@ namespace BlobStorage
 		public FileBackedStream(string path) : base(new FileStream(path, FileMode.Create, FileAccess.Write, FileShare.Read))
 		{
 		}
+
+		// transport (MIME: MimeMessage): the temporary file the detector named
+		public FileBackedStream(FileFormatDetector file) : this(file.L())
+		{
+		}
 	}
 }

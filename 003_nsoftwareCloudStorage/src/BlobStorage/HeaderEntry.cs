@@ -51,5 +51,11 @@ namespace BlobStorage
     {
       return GetName();
     }
-  }
+  
+    // transport (MIME: MimeMessage): replaces the value
+    public void Q(string newValue)
+    {
+      value = newValue ?? "";
+    }
+}
 }

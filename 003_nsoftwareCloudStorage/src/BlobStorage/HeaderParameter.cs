@@ -205,5 +205,19 @@ namespace BlobStorage {
       if (!extended) return;
       value = DecodeExtended(value, charset, language);
     }
-  }
+  
+    // transport (MIME: MimePart2): the parameters of a header value, the name test and the value
+    public static ObjectList2 I(string text) {
+      ObjectList2 result = new ObjectList2();
+      ObjectList list = ParseHeader(text);
+      for (int i = 0; i < list.Count; i++) result.Add(list[i]);
+      return result;
+    }
+    public bool a(string otherName) {
+      return NameMatches(otherName);
+    }
+    public string H() {
+      return GetValue();
+    }
+}
 }

@@ -6,7 +6,7 @@ namespace BlobStorage
 	/// <summary>
 	/// String and byte helpers of the engines (the StringUtil dialect of ByteSlicer's conversions).
 	/// </summary>
-	internal static class StringUtil
+	internal class StringUtil
 	{
 		// default charset
 		public static Encoding U() { return ByteSlicer.c(); }
@@ -69,5 +69,8 @@ namespace BlobStorage
 			catch (System.ArgumentException) { }
 			return enc.GetString(data);
 		}
-	}
+	
+		// transport (MIME: MimeHeaderCodec2): the text of the bytes in the charset
+		public static string XG(byte[] data, string charset) { return ByteSlicer.gR(data, charset); }
+}
 }

@@ -10,5 +10,11 @@ namespace BlobStorage
     {
       return list.Count == 0 ? null : list[list.Count - 1];
     }
-  }
+  
+    // transport (MIME: HeaderParser): the last item of the list (null when empty)
+    public static object Last(ObjectList list)
+    {
+      return list.Count == 0 ? null : list[list.Count - 1];
+    }
+}
 }

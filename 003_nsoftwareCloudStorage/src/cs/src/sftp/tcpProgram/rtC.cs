@@ -515,6 +515,27 @@ namespace BlobStorage
             return ((encodeCharset != null) && (encodeCharset.Length > 0)) ?	ByteSlicer.gs(s, encodeCharset) :
 													ByteSlicer.Ta(s);
 		}
+
+        // transport (MIME: MimeMessage): the charset, header encoding and decoding under the names it calls
+        internal string Q()
+        {
+            return GetDecodeCharset();
+        }
+
+        internal string x(string name, string value, int wrap)
+        {
+            return EncodeHeader(name, value, wrap);
+        }
+
+        internal string KX(byte[] b)
+        {
+            return DecodeBytesToString(b);
+        }
+
+        internal string Ku(string c)
+        {
+            return DecodeHeader(c);
+        }
 	}
 
 /// <summary>
