@@ -94,7 +94,7 @@ namespace BlobStorage
 				output = encodeDigest ? ByteSlicer.Od(digest, false) : digest;
 			}
 		}
-	
+
 		// transport (MIME: MimeMessage): stream coding of a part's body, from ptn to pto
 		public IStreamAdapter ptn { get; set; }
 		public IStreamAdapter pto { get; set; }
@@ -240,5 +240,5 @@ namespace BlobStorage
 		{
 			pto.Ou(data, 0, data.Length);
 		}
-}
+	}
 }

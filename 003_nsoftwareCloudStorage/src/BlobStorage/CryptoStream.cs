@@ -79,7 +79,19 @@ namespace BlobStorage
 		{
 			return Convert.ToByte(Encoding.ASCII.GetString(data, pos, 2), 16);
 		}
-	
+
+		// RequestSigner (s3compat): bytes base64-encoded; bytes hex-encoded (upper-case digits when upper)
+		public static byte[] XR(byte[] data)
+		{
+			return Encoding.ASCII.GetBytes(Convert.ToBase64String(data));
+		}
+
+		public static byte[] OF(byte[] data, bool upper)
+		{
+			string hex = BitConverter.ToString(data).Replace("-", "");
+			return Encoding.ASCII.GetBytes(upper ? hex : hex.ToLowerInvariant());
+		}
+
 		// transport (MIME: MimeHeaderCodec2): whether encoded output is folded into lines, the data, the result
 		public void Xj(bool fold)
 		{
@@ -95,5 +107,5 @@ namespace BlobStorage
 		{
 			return r();
 		}
-}
+	}
 }

@@ -205,7 +205,7 @@ namespace BlobStorage {
       if (!extended) return;
       value = DecodeExtended(value, charset, language);
     }
-  
+
     // transport (MIME: MimePart2): the parameters of a header value, the name test and the value
     public static ObjectList2 I(string text) {
       ObjectList2 result = new ObjectList2();
@@ -219,5 +219,5 @@ namespace BlobStorage {
     public string H() {
       return GetValue();
     }
-}
+  }
 }

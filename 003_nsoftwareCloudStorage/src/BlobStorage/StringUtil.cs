@@ -56,6 +56,10 @@ namespace BlobStorage
 		// the pieces of text between the separators
 		public static string[] Xn(string text, string separator) { return text.Split(new string[] { separator }, System.StringSplitOptions.None); }
 
+		// RequestSigner (s3compat): bytes as text of a charset; bytes base64-encoded
+		public static string XG(byte[] data, string charset) { return ByteSlicer.r(data, 0, data.Length, charset); }
+		public static byte[] e(byte[] data) { return Encoding.ASCII.GetBytes(Convert.ToBase64String(data)); }
+
 		// --- Amazonglacier (the names the XML reader ContentWriter calls; the same as ByteSlicer's) ---
 		public static string gX(string text, int start) { return ByteSlicer.gX(text, start); }
 		public static string Z(string text, int start, int end) { return ByteSlicer.Z(text, start, end); }
@@ -69,8 +73,5 @@ namespace BlobStorage
 			catch (System.ArgumentException) { }
 			return enc.GetString(data);
 		}
-	
-		// transport (MIME: MimeHeaderCodec2): the text of the bytes in the charset
-		public static string XG(byte[] data, string charset) { return ByteSlicer.gR(data, charset); }
-}
+	}
 }

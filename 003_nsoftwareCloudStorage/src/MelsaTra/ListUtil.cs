@@ -10,11 +10,11 @@ namespace BlobStorage
     {
       return list.Count == 0 ? null : list[list.Count - 1];
     }
-  
-    // transport (MIME: HeaderParser): the last item of the list (null when empty)
-    public static object Last(ObjectList list)
+
+    // Box (HeaderParser): the last item of the list
+    public static object Last(ObjectList2 list)
     {
-      return list.Count == 0 ? null : list[list.Count - 1];
+      return B(list);
     }
-}
+  }
 }
