@@ -91,5 +91,21 @@ namespace BlobStorage
 			string hex = BitConverter.ToString(data).Replace("-", "");
 			return Encoding.ASCII.GetBytes(upper ? hex : hex.ToLowerInvariant());
 		}
+
+		// transport (MIME: MimeHeaderCodec2): whether encoded output is folded into lines, the data, the result
+		public void Xj(bool fold)
+		{
+			if (!fold) lineLength = 0;
+		}
+
+		public void U(byte[] data)
+		{
+			n(data);
+		}
+
+		public byte[] P()
+		{
+			return r();
+		}
 	}
 }
