@@ -91,9 +91,9 @@ namespace BlobStorage
 			for (int i = 0; i < length; i++) data[offset + i] = (byte)(value >> (8 * (length - 1 - i)));
 		}
 
-		public static int Qb(byte[] data, int offset, int length)
+		public static long Qb(byte[] data, int offset, int length)
 		{
-			int value = 0;
+			long value = 0;
 			for (int i = 0; i < length; i++) value = (value << 8) | data[offset + i];
 			return value;
 		}
@@ -103,9 +103,9 @@ namespace BlobStorage
 			for (int i = 0; i < length; i++) data[offset + i] = (byte)(value >> (8 * i));
 		}
 
-		public static int Qn(byte[] data, int offset, int length)
+		public static long Qn(byte[] data, int offset, int length)
 		{
-			int value = 0;
+			long value = 0;
 			for (int i = length - 1; i >= 0; i--) value = (value << 8) | data[offset + i];
 			return value;
 		}

@@ -1,0 +1,60 @@
+using System;
+using BlobStorage;
+using Xunit;
+
+namespace BackEnd.Tests.CloudStorage.Quic
+{
+	// The QUIC frame files in the build: variable-length integers (RFC 9000 16) and frames written then parsed back.
+	public class QuicFrameTests
+	{
+		private static string Hex(byte[] data)
+		{
+			return BitConverter.ToString(data).Replace("-", "").ToLowerInvariant();
+		}
+
+		[Theory]
+		[InlineData(37L, "25")]
+		[InlineData(15293L, "7bbd")]
+		[InlineData(494878333L, "9d7f3e7d")]
+		[InlineData(151288809941952652L, "c2197c5eff14e88c")]
+		public void VarIntMatchesRfc9000SamplesBothWays(long value, string hex)
+		{
+			VarIntBuffer w = new VarIntBuffer();
+			w.WriteVarInt(value);
+			Assert.Equal(hex, Hex(w.ToArray()));
+			Assert.Equal(hex.Length / 2, VarIntBuffer.VarIntLength(value));
+			Assert.Equal(value, new VarIntBuffer(w.ToArray()).GetLength());
+		}
+
+		[Fact]
+		public void StreamAndAckFramesRoundTripThroughParseFrames()
+		{
+			VarIntBuffer w = new VarIntBuffer();
+			byte[] data = new byte[] { 1, 2, 3, 4, 5 };
+			new StreamFrame(4, 1000, data.Length, data, true).WritePayload(w);
+			AckFrame ack = new AckFrame();
+			ack.AckDelay = 25;
+			ack.AckRanges = new long[] { 90, 100, 70, 80 };
+			ack.WritePayload(w);
+
+			ObjectList2 frames = Frame.ParseFrames(w.ToArray());
+			Assert.Equal(2, frames.Count);
+			StreamFrame s = Assert.IsType<StreamFrame>(frames[0]);
+			Assert.Equal(4L, s.StreamId);
+			Assert.Equal(1000L, s.Offset);
+			Assert.True(s.IsFinished());
+			Assert.Equal(data, s.Data);
+			AckFrame a = Assert.IsType<AckFrame>(frames[1]);
+			Assert.Equal(25, a.AckDelay);
+			Assert.Equal(new long[] { 90, 100, 70, 80 }, a.AckRanges);
+		}
+
+		[Fact]
+		public void StreamFrameLongerThanThePacketIsRefused()
+		{
+			// STREAM with offset and length bits: stream 0, offset 0, length 10, but only 2 bytes follow
+			byte[] bytes = new byte[] { 0x0e, 0x00, 0x00, 0x0a, 0x01, 0x02 };
+			Assert.Throws<MailProtocolException>(() => Frame.ParseFrames(bytes));
+		}
+	}
+}
