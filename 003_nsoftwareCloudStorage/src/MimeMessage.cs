@@ -315,7 +315,7 @@ internal sealed class MimeMessage : ITimeoutSettings
 
 	public void SetTempFilePath(string path)
 	{
-		tempFilePath = ByteSlicer.n(path);
+		tempFilePath = path ?? "";
 	}
 
 	public string GetTempFilePath()
@@ -1003,6 +1003,12 @@ internal sealed class MimeMessage : ITimeoutSettings
 	}
 
 	private static System.Random random = new System.Random();
+
+	// MimePart2: the charset a new part takes from the message
+	public string Fb()
+	{
+		return State.Q();
+	}
 }
 
 /* package-scope */

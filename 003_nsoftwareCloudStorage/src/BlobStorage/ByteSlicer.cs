@@ -166,6 +166,7 @@ namespace BlobStorage
 		public static byte[] gC(int kind, byte[] data)
 		{
 			if (kind == 14) return Encoding.ASCII.GetBytes(x(data));
+			if (kind == 1) return Encoding.ASCII.GetBytes(Convert.ToBase64String(data));
 			if (kind == 3) return Encoding.ASCII.GetBytes(Uri.EscapeDataString(Encoding.UTF8.GetString(data)));
 			throw new MailProtocolException(202, "Unsupported encoding: " + kind);
 		}
@@ -202,5 +203,8 @@ namespace BlobStorage
 
 		// Box (HeaderParser): the text from start up to end
 		public static string Substring(string text, int start, int end) { return Z(text, start, end); }
+		// Box (MimeMessage, MimePart2): the four bytes of a number (most significant first); bytes as text in the default charset
+		public static byte[] pL(int value) { return new byte[] { (byte)(value >> 24), (byte)(value >> 16), (byte)(value >> 8), (byte)value }; }
+		public static string T(byte[] data) { return TK(data); }
 	}
 }

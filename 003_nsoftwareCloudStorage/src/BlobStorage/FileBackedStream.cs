@@ -11,5 +11,10 @@ namespace BlobStorage
 		public FileBackedStream(string path) : base(new FileStream(path, FileMode.Create, FileAccess.Write, FileShare.Read))
 		{
 		}
+
+		// Box (MimeMessage): the temporary file FileFormatDetector.V made
+		public FileBackedStream(FileFormatDetector file) : this(file.L())
+		{
+		}
 	}
 }

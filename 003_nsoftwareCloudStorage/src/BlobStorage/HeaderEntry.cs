@@ -51,5 +51,11 @@ namespace BlobStorage
     {
       return GetName();
     }
+
+    // Box (MimeMessage): Q sets the value (the decoded header value)
+    public void Q(string newValue)
+    {
+      value = newValue ?? "";
+    }
   }
 }

@@ -205,5 +205,20 @@ namespace BlobStorage {
       if (!extended) return;
       value = DecodeExtended(value, charset, language);
     }
+
+    // Box (MimePart2): the parameters of a header value (I), whether the name matches (a), the value (H)
+    public static ObjectList2 I(string text) {
+      ObjectList parameters = ParseHeader(text);
+      ObjectList2 list = new ObjectList2();
+      for (int i = 0; i < parameters.Count; i++)
+        list.Add(parameters[i]);
+      return list;
+    }
+    public bool a(string otherName) {
+      return NameMatches(otherName);
+    }
+    public string H() {
+      return GetValue();
+    }
   }
 }

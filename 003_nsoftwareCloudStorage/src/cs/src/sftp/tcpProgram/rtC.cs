@@ -515,6 +515,27 @@ namespace BlobStorage
             return ((encodeCharset != null) && (encodeCharset.Length > 0)) ?	ByteSlicer.gs(s, encodeCharset) :
 													ByteSlicer.Ta(s);
 		}
+
+		// MimeMessage: the charset of the message's own text (Q), its headers encoded (x) and decoded (KX, Ku)
+		internal string Q()
+		{
+			return GetEncodeCharset();
+		}
+
+		internal string x(string c, string d, int e)
+		{
+			return EncodeHeader(c, d, e);
+		}
+
+		internal string KX(byte[] b)
+		{
+			return DecodeBytesToString(b);
+		}
+
+		internal string Ku(string c)
+		{
+			return DecodeHeader(c);
+		}
 	}
 
 /// <summary>
