@@ -383,7 +383,7 @@ namespace CloudApis
                 item.Name = name;
             }
             if (a.ContainsKey("description")) item.Description = Str(a, "description");
-            if (a.ContainsKey("tags")) item.Tags = ((object[])a["tags"]).Select(t => t.ToString()).ToList();
+            if (a.ContainsKey("tags")) item.Tags = ((System.Collections.IEnumerable)a["tags"]).Cast<object>().Select(t => t.ToString()).ToList();
             if (a.ContainsKey("shared_link"))
             {
                 var link = a["shared_link"] as Dictionary<string, object>;
