@@ -3,7 +3,7 @@ using System.IO;
 namespace BlobStorage
 {
 	/// <summary>
-	/// A buffered stream adapter over a stream being written (MimeMessage writes decoded parts and files through it).
+	/// A buffered stream adapter over another stream (the MIME message writes its files through it).
 	/// </summary>
 	internal sealed class BufferingStream : IStreamAdapter
 	{

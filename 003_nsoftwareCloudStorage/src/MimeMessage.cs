@@ -985,7 +985,7 @@ internal sealed class MimeMessage : ITimeoutSettings
 	{
 		if ( sink != null )
 		{
-			sink.M(partIndex, name, value);
+			sink.Handle(partIndex, name, value);
 		}
 	}
 
@@ -993,7 +993,7 @@ internal sealed class MimeMessage : ITimeoutSettings
 	{
 		if ( sink != null )
 		{
-				sink.C(percent);
+				sink.Begin(percent);
 		}
 	}
 
@@ -1004,10 +1004,10 @@ internal sealed class MimeMessage : ITimeoutSettings
 
 	private static System.Random random = new System.Random();
 
-	// MimePart2: the charset a new part takes from the message
+	// transport (MIME: MimePart2): the charset new parts take
 	public string Fb()
 	{
-		return State.Q();
+		return State.GetEncodeCharset();
 	}
 }
 

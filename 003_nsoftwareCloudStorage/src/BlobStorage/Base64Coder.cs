@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Text;
 
 namespace BlobStorage
@@ -94,107 +95,106 @@ namespace BlobStorage
 			}
 		}
 
-		// MimeMessage: a part's content coded from the stream ptn into the stream pto
-		public IStreamAdapter ptn;
-		public IStreamAdapter pto;
+		// transport (MIME: MimeMessage): stream coding of a part's body, from ptn to pto
+		public IStreamAdapter ptn { get; set; }
+		public IStreamAdapter pto { get; set; }
 
-		private byte[] ReadSource()
-		{
-			System.IO.MemoryStream data = new System.IO.MemoryStream();
-			byte[] buffer = new byte[65536];
-			int count;
-			while ((count = ptn.Read(buffer)) > 0) data.Write(buffer, 0, count);
-			return data.ToArray();
-		}
+		private bool uuencoded = false;
 
-		private void WriteTarget(byte[] data)
-		{
-			if (data.Length > 0) pto.Ou(data, 0, data.Length);
-		}
-
-		// quoted-printable (RFC 2045) decoding; an invalid escape is kept as it is when ignoreInvalid, else an error
+		// quoted-printable decoding; invalid escapes are kept as they are when asked to
 		public void ad(bool ignoreInvalid)
 		{
-			byte[] data = ReadSource();
-			System.IO.MemoryStream result = new System.IO.MemoryStream();
+			byte[] data = ReadAll();
+			MemoryStream result = new MemoryStream();
 			for (int i = 0; i < data.Length; i++)
 			{
 				byte b = data[i];
-				if (b != '=') { result.WriteByte(b); continue; }
+				if (b != '=')
+				{
+					result.WriteByte(b);
+					continue;
+				}
 				if (i + 2 < data.Length && Uri.IsHexDigit((char)data[i + 1]) && Uri.IsHexDigit((char)data[i + 2]))
 				{
 					result.WriteByte(Convert.ToByte(((char)data[i + 1]).ToString() + (char)data[i + 2], 16));
 					i += 2;
-					continue;
 				}
-				int j = i + 1;
-				while (j < data.Length && (data[j] == ' ' || data[j] == '\t')) j++;
-				if (j >= data.Length) { i = j; continue; }
-				if (data[j] == '\r' || data[j] == '\n')
+				else if (i + 1 < data.Length && (data[i + 1] == '\r' || data[i + 1] == '\n'))
 				{
-					// soft line break
-					if (data[j] == '\r' && j + 1 < data.Length && data[j + 1] == '\n') j++;
-					i = j;
-					continue;
+					if (data[i + 1] == '\r' && i + 2 < data.Length && data[i + 2] == '\n') i++;
+					i++;
 				}
-				if (!ignoreInvalid) throw new MailProtocolException(305, "Invalid quoted-printable encoding.");
-				result.WriteByte(b);
+				else if (i + 1 >= data.Length)
+				{
+				}
+				else if (ignoreInvalid)
+				{
+					result.WriteByte(b);
+				}
+				else
+				{
+					throw new MailProtocolException(305, "Invalid quoted-printable encoding.");
+				}
 			}
-			WriteTarget(result.ToArray());
+			WriteAll(result.ToArray());
 		}
 
-		// base64 decoding (line breaks and other characters outside the alphabet are skipped)
+		// base64 decoding
 		public void Ty()
 		{
-			StringBuilder text = new StringBuilder();
-			foreach (byte b in ReadSource())
+			string text = Encoding.ASCII.GetString(ReadAll());
+			StringBuilder clean = new StringBuilder(text.Length);
+			foreach (char c in text)
 			{
-				if ((b >= 'A' && b <= 'Z') || (b >= 'a' && b <= 'z') || (b >= '0' && b <= '9') || b == '+' || b == '/') text.Append((char)b);
+				if (!char.IsWhiteSpace(c)) clean.Append(c);
 			}
-			while (text.Length % 4 != 0) text.Append('=');
-			WriteTarget(Convert.FromBase64String(text.ToString()));
+			try
+			{
+				WriteAll(Convert.FromBase64String(clean.ToString()));
+			}
+			catch (FormatException)
+			{
+				throw new MailProtocolException(305, "Invalid base64 encoding.");
+			}
 		}
 
-		// uuencoded content: U reads it and skips up to the "begin" line, Td decodes the lines up to "end"
-		private string[] uuLines = new string[0];
-		private int uuLine = 0;
-
+		// uuencoding: U() chooses it, Td() decodes
 		public void U()
 		{
-			uuLines = Encoding.ASCII.GetString(ReadSource()).Replace("\r\n", "\n").Split('\n');
-			uuLine = 0;
-			while (uuLine < uuLines.Length && !uuLines[uuLine].StartsWith("begin", StringComparison.Ordinal)) uuLine++;
-			if (uuLine < uuLines.Length) uuLine++;
-			else uuLine = 0;
+			uuencoded = true;
 		}
 
 		public void Td()
 		{
-			System.IO.MemoryStream result = new System.IO.MemoryStream();
-			for (; uuLine < uuLines.Length; uuLine++)
+			if (!uuencoded) throw new MailProtocolException(202, "Unsupported encoding.");
+			string[] lines = Encoding.ASCII.GetString(ReadAll()).Replace("\r", "").Split('\n');
+			MemoryStream result = new MemoryStream();
+			bool inBody = false;
+			foreach (string line in lines)
 			{
-				string line = uuLines[uuLine];
-				if (line.StartsWith("end", StringComparison.Ordinal)) break;
-				if (line.Length == 0) continue;
-				int length = (line[0] - ' ') & 63;
-				int pos = 1;
-				while (length > 0)
+				if (!inBody)
 				{
-					int[] c = new int[4];
-					for (int k = 0; k < 4; k++) c[k] = pos + k < line.Length ? (line[pos + k] - ' ') & 63 : 0;
-					byte[] three = { (byte)((c[0] << 2) | (c[1] >> 4)), (byte)((c[1] << 4) | (c[2] >> 2)), (byte)((c[2] << 6) | c[3]) };
-					result.Write(three, 0, Math.Min(3, length));
-					length -= 3;
-					pos += 4;
+					inBody = line.StartsWith("begin ", StringComparison.Ordinal);
+					continue;
+				}
+				if (line == "end" || line.Length == 0) break;
+				int count = (line[0] - 32) & 63;
+				for (int i = 1, done = 0; done < count; i += 4)
+				{
+					int[] v = new int[4];
+					for (int k = 0; k < 4; k++) v[k] = i + k < line.Length ? (line[i + k] - 32) & 63 : 0;
+					byte[] three = { (byte)((v[0] << 2) | (v[1] >> 4)), (byte)((v[1] << 4) | (v[2] >> 2)), (byte)((v[2] << 6) | v[3]) };
+					for (int k = 0; k < 3 && done < count; k++, done++) result.WriteByte(three[k]);
 				}
 			}
-			WriteTarget(result.ToArray());
+			uuencoded = false;
+			WriteAll(result.ToArray());
 		}
 
-		// quoted-printable (RFC 2045) encoding: line breaks kept, lines folded at 76 characters
+		// quoted-printable encoding, lines of at most 76 characters
 		public void TG()
 		{
-			byte[] data = ReadSource();
+			byte[] data = ReadAll();
 			StringBuilder text = new StringBuilder();
 			int lineLength = 0;
 			for (int i = 0; i < data.Length; i++)
@@ -207,8 +207,8 @@ namespace BlobStorage
 					i++;
 					continue;
 				}
-				bool lineEnd = i + 1 == data.Length || data[i + 1] == '\r';
-				string piece = (b >= 33 && b <= 126 && b != '=') || ((b == ' ' || b == '\t') && !lineEnd) ? ((char)b).ToString() : "=" + b.ToString("X2");
+				bool last = i + 1 >= data.Length || data[i + 1] == '\r';
+				string piece = (b >= 33 && b <= 126 && b != '=') || ((b == ' ' || b == '\t') && !last) ? ((char)b).ToString() : "=" + b.ToString("X2");
 				if (lineLength + piece.Length > 75)
 				{
 					text.Append("=\r\n");
@@ -217,13 +217,28 @@ namespace BlobStorage
 				text.Append(piece);
 				lineLength += piece.Length;
 			}
-			WriteTarget(Encoding.ASCII.GetBytes(text.ToString()));
+			WriteAll(Encoding.ASCII.GetBytes(text.ToString()));
 		}
 
-		// base64 encoding in lines of 76 characters
+		// base64 encoding, lines of 76 characters
 		public void TE()
 		{
-			WriteTarget(Encoding.ASCII.GetBytes(Convert.ToBase64String(ReadSource(), Base64FormattingOptions.InsertLineBreaks)));
+			string text = Convert.ToBase64String(ReadAll(), Base64FormattingOptions.InsertLineBreaks);
+			WriteAll(Encoding.ASCII.GetBytes(text));
+		}
+
+		private byte[] ReadAll()
+		{
+			MemoryStream data = new MemoryStream();
+			byte[] buffer = new byte[65536];
+			int count;
+			while ((count = ptn.Read(buffer)) > 0) data.Write(buffer, 0, count);
+			return data.ToArray();
+		}
+
+		private void WriteAll(byte[] data)
+		{
+			pto.Ou(data, 0, data.Length);
 		}
 	}
 }

@@ -12,7 +12,7 @@ namespace BlobStorage
 		{
 		}
 
-		// Box (MimeMessage): the temporary file FileFormatDetector.V made
+		// transport (MIME: MimeMessage): the temporary file the detector named
 		public FileBackedStream(FileFormatDetector file) : this(file.L())
 		{
 		}

@@ -52,7 +52,7 @@ namespace BlobStorage
       return GetName();
     }
 
-    // Box (MimeMessage): Q sets the value (the decoded header value)
+    // transport (MIME: MimeMessage): replaces the value
     public void Q(string newValue)
     {
       value = newValue ?? "";

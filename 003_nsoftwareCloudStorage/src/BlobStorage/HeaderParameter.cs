@@ -206,13 +206,12 @@ namespace BlobStorage {
       value = DecodeExtended(value, charset, language);
     }
 
-    // Box (MimePart2): the parameters of a header value (I), whether the name matches (a), the value (H)
+    // transport (MIME: MimePart2): the parameters of a header value, the name test and the value
     public static ObjectList2 I(string text) {
-      ObjectList parameters = ParseHeader(text);
-      ObjectList2 list = new ObjectList2();
-      for (int i = 0; i < parameters.Count; i++)
-        list.Add(parameters[i]);
-      return list;
+      ObjectList2 result = new ObjectList2();
+      ObjectList list = ParseHeader(text);
+      for (int i = 0; i < list.Count; i++) result.Add(list[i]);
+      return result;
     }
     public bool a(string otherName) {
       return NameMatches(otherName);

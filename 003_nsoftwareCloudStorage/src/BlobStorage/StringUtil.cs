@@ -6,7 +6,7 @@ namespace BlobStorage
 	/// <summary>
 	/// String and byte helpers of the engines (the StringUtil dialect of ByteSlicer's conversions).
 	/// </summary>
-	internal static class StringUtil
+	internal class StringUtil
 	{
 		// default charset
 		public static Encoding U() { return ByteSlicer.c(); }

@@ -516,26 +516,26 @@ namespace BlobStorage
 													ByteSlicer.Ta(s);
 		}
 
-		// MimeMessage: the charset of the message's own text (Q), its headers encoded (x) and decoded (KX, Ku)
-		internal string Q()
-		{
-			return GetEncodeCharset();
-		}
+        // transport (MIME: MimeMessage): the charset, header encoding and decoding under the names it calls
+        internal string Q()
+        {
+            return GetDecodeCharset();
+        }
 
-		internal string x(string c, string d, int e)
-		{
-			return EncodeHeader(c, d, e);
-		}
+        internal string x(string name, string value, int wrap)
+        {
+            return EncodeHeader(name, value, wrap);
+        }
 
-		internal string KX(byte[] b)
-		{
-			return DecodeBytesToString(b);
-		}
+        internal string KX(byte[] b)
+        {
+            return DecodeBytesToString(b);
+        }
 
-		internal string Ku(string c)
-		{
-			return DecodeHeader(c);
-		}
+        internal string Ku(string c)
+        {
+            return DecodeHeader(c);
+        }
 	}
 
 /// <summary>
