@@ -49,5 +49,36 @@ namespace BlobStorage
 		{
 			return Format(format);
 		}
+
+		// Cloudfiles: a date read with the first of CloudFileClient's patterns that fits (milliseconds since
+		// 1970 UTC), moved by the local offset and written with the DateFormat setting
+		public Clock2(long milliseconds)
+		{
+			date = epoch.AddMilliseconds(milliseconds);
+		}
+
+		public static long J(string value, string[] patterns, bool universal)
+		{
+			System.Globalization.DateTimeStyles styles = System.Globalization.DateTimeStyles.AdjustToUniversal |
+				(universal ? System.Globalization.DateTimeStyles.AssumeUniversal : System.Globalization.DateTimeStyles.AssumeLocal);
+			DateTime parsed = DateTime.ParseExact(value, patterns, System.Globalization.CultureInfo.InvariantCulture, styles);
+			return (long)(parsed - epoch).TotalMilliseconds;
+		}
+
+		// the local time zone's offset from UTC at this date, in milliseconds
+		public int H()
+		{
+			return (int)TimeZoneInfo.Local.GetUtcOffset(date).TotalMilliseconds;
+		}
+
+		public void o(int milliseconds)
+		{
+			date = date.AddMilliseconds(milliseconds);
+		}
+
+		public string r(string pattern)
+		{
+			return Format(pattern);
+		}
 	}
 }

@@ -463,7 +463,7 @@ namespace BlobStorage {
             sink.SetOwner(azureBlob);
           }
 
-          return azureBlob.GetPropertyValue(entry);
+          return azureBlob.HandleProperty(entry);
         }
         case 11: // AzureFile
         {
@@ -1632,19 +1632,19 @@ namespace BlobStorage {
 
         case 6: // AzureBlob
         {
-          azureBlob.I(path.n(), recursiveDirList);
+          azureBlob.ListDirectory(path.n(), recursiveDirList);
           break;
         }
 
         case 11: // AzureFile
         {
-          azureFile.r(path.n());
+          azureFile.ListDirectory(path.n());
           break;
         }
 
         case 12: // BackblazeB2
         {
-          backblaze.c(path.n(), recursiveDirList);
+          backblaze.ListDirectory(path.n(), recursiveDirList);
           break;
         }
 
@@ -1803,13 +1803,13 @@ namespace BlobStorage {
 
         case 6: // AzureBlob
         {
-          azureBlob.r(path.n());
+          azureBlob.MakeDirectory(path.n());
           break;
         }
 
         case 11: // AzureFile
         {
-          azureFile.y(path.n());
+          azureFile.MakeDirectory(path.n());
           break;
         }
 
@@ -1954,13 +1954,13 @@ namespace BlobStorage {
 
         case 6: // AzureBlob
         {
-          azureBlob.W(path.n());
+          azureBlob.RemoveDirectory(path.n());
           break;
         }
 
         case 11: // AzureFile
         {
-          azureFile.m(path.n());
+          azureFile.RemoveDirectory(path.n());
           break;
         }
 
@@ -2225,7 +2225,7 @@ namespace BlobStorage {
         {
           azureBlob.SetUploadStream2(uploadStream);
           azureBlob.SetStartByte(0);
-          azureBlob.D(path.n());
+          azureBlob.UploadFile(path.n());
           break;
         }
 
@@ -2241,7 +2241,7 @@ namespace BlobStorage {
         {
           backblaze.SetUploadStream2(uploadStream);
           backblaze.SetStartByte(0);
-          backblaze.e(path.n(), overwrite);
+          backblaze.UploadFile(path.n(), overwrite);
           break;
         }
 
@@ -2456,13 +2456,13 @@ namespace BlobStorage {
 
         case 11: // AzureFile
         {
-          azureFile.T(path.n(), destination);
+          azureFile.CopyItem(path.n(), destination);
           break;
         }
 
         case 12: // BackblazeB2
         {
-          backblaze.y(path.n(), destination);
+          backblaze.CopyItem(path.n(), destination);
           break;
         }
 

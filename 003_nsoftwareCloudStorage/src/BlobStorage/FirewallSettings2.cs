@@ -52,5 +52,9 @@ namespace BlobStorage
 		{
 			return firewallType ^ port ^ host.GetHashCode() ^ user.GetHashCode();
 		}
+
+		// Cloudfiles: CloudFileClient copies AutoDetect by these short names before comparing the settings
+		public bool J() { return GetAutoDetect(); }
+		public void G(bool value) { SetAutoDetect(value); }
 	}
 }

@@ -1439,5 +1439,16 @@ namespace BlobStorage
     {
       closeStreamAfterTransfer = value;
     }
+
+    // Cloudfiles: CloudFileClient drops its provider engine's connection and sets its LocalHost by these short names
+    public void HW()
+    {
+      CloseConnection();
+    }
+
+    public void Kl(string host)
+    {
+      SetLocalHost(host);
+    }
   }
 }

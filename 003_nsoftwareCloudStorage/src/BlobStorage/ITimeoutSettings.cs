@@ -46,5 +46,11 @@ namespace BlobStorage
     public virtual void Interrupt()
     {
     }
+
+    // Cloudfiles: CloudFileClient sets its provider engine's timeout by this short name
+    public void Kv(int seconds)
+    {
+      SetTimeout(seconds);
+    }
   }
 }

@@ -1113,5 +1113,44 @@ namespace BlobStorage {
 			AddObjectHeaders();
 			Send((int)HTTPActions.atPut, Bucket.n(), composedObjectName, Encoding.UTF8.GetBytes(body.ToString()));
 		}
+			/******* Cloudfiles (CloudFileClient's S3-style providers and their file systems) *******/
+
+		private bool listByPrefix;
+
+		public void SetDelimiter(string str) { SetObjectDelimiter(str); }
+		public void SetPrefix(string str) { SetObjectPrefix(str); }
+		public string GetMarker() { return GetObjectMarker(); }
+		public void SetMarker(string str) { SetObjectMarker(str); }
+		public void SetListByPrefix(bool flag) { listByPrefix = flag; }
+		public void fw(bool flag) { SetListByPrefix(flag); }
+
+		// Deletes every object whose name starts with the folder's prefix, then the folder object itself.
+		public void DeleteFolderObjects(string folder) {
+			string prefix = folder;
+			if(prefix.Length > 0 && !prefix.EndsWith("/")) prefix += "/";
+			string oldPrefix = objectPrefix, oldDelimiter = objectDelimiter;
+			System.Collections.Generic.List<string> names = new System.Collections.Generic.List<string>();
+			try {
+				objectPrefix = prefix; objectDelimiter = ""; objectMarker = "";
+				do {
+					ListObjects();
+					for(int j = 0; j < GetObjectList().Count; j++) {
+						string name = ((TObject)GetObjectList()[j]).GetObjectName();
+						if(!names.Contains(name)) names.Add(name);
+					}
+				} while(objectMarker.Length > 0);
+			}
+			finally {
+				objectPrefix = oldPrefix; objectDelimiter = oldDelimiter; objectMarker = "";
+			}
+			foreach(string name in names) DeleteObject(name);
+			if(!names.Contains(prefix) && prefix.Length > 0) DeleteObject(prefix);
+		}
+
+		// Moves an object of the selected bucket to destBucket/destObjectName: a copy, then a delete of the source.
+		public void MoveObject(string srcObjectName, string destBucket, string destObjectName) {
+			CopyObject(srcObjectName, destBucket, destObjectName);
+			DeleteObject(srcObjectName);
+		}
 	}
 }

@@ -50,7 +50,7 @@ namespace nsoftware.CloudStorage {
 				this.obj.SetRemoteFile("");
 				this.obj.SetRemoteDirectory("");
 				this.obj.SetFirewallType(0);
-				this.obj.SetTimeoutValue(60);
+				this.obj.SetTimeout(60);
 			} catch (MailProtocolException) {
 			}
 			if (rtk != null) {
@@ -903,14 +903,14 @@ namespace nsoftware.CloudStorage {
 		public int Timeout {
 			get {
 				try {
-					return this.obj.GetTimeoutValue();
+					return this.obj.GetTimeout();
 				} catch (MailProtocolException e) {
 					throw new CloudStorageCloudfilesException(e);
 				}
 			}
 			set {
 				try {
-					this.obj.SetTimeoutValue(value);
+					this.obj.SetTimeout(value);
 				} catch (MailProtocolException e) {
 					throw new CloudStorageCloudfilesException(e);
 				}

@@ -165,5 +165,11 @@ namespace BlobStorage
 		public CertificateHandle GetSslCert() { return aB(); }
 		public CertificateHandle GetSslServerCert() { return ((HttpComponent)this).GetSslServerCert(); }
 		public FirewallSettings2 GetFirewall() { return ((HttpComponent)this).GetFirewall(); }
+
+		// Cloudfiles: CloudFileClient sets its provider engine's SSL provider by this short name
+		public void aE(int provider)
+		{
+			SetSslProvider(provider);
+		}
 	}
 }

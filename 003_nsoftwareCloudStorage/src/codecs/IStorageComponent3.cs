@@ -1,0 +1,4 @@
+namespace BlobStorage {
+	internal interface IStorageComponent3 {
+	}
+}
