@@ -52,7 +52,7 @@ namespace BackEnd.Tests.ZenneTo
 
         public void Dispose()
         {
-            sshd.Kill();
+            try { if (!sshd.HasExited) sshd.Kill(); } catch (InvalidOperationException) { }
             sshd.WaitForExit();
             Directory.Delete(dir, true);
         }

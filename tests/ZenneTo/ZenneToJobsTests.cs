@@ -116,7 +116,7 @@ namespace BackEnd.Tests.ZenneTo
                 }
                 finally
                 {
-                    server.Kill();
+                    try { if (!server.HasExited) server.Kill(); } catch (InvalidOperationException) { }
                     server.WaitForExit();
                 }
             }
@@ -177,7 +177,7 @@ namespace BackEnd.Tests.ZenneTo
                 }
                 finally
                 {
-                    server.Kill();
+                    try { if (!server.HasExited) server.Kill(); } catch (InvalidOperationException) { }
                     server.WaitForExit();
                 }
             }
