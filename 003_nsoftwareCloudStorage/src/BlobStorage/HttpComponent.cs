@@ -1450,5 +1450,12 @@ namespace BlobStorage
     {
       SetLocalHost(host);
     }
+
+    // Cloudfiles (CloudStorageCore's Box file system): the code of a status line ("HTTP/1.1 404 Not Found" -> "404")
+    public string ParseStatusCode(string statusLine)
+    {
+      string[] parts = statusLine.Split(' ');
+      return parts.Length > 1 ? parts[1] : "";
+    }
   }
 }

@@ -173,5 +173,14 @@ namespace BlobStorage {
 		public void B(int z) {
 			hashLevel = z;
 		}
+
+		// Cloudfiles (CloudStorageCore's OneDrive file system): id and name by their readable names
+		public string GetId() {
+			return U();
+		}
+
+		public void SetName(string z) {
+			KW(z);
+		}
 	}
 }

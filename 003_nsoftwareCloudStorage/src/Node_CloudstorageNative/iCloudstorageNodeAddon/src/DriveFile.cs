@@ -69,5 +69,11 @@ namespace BlobStorage
         public void pI(string value) { ownerEmail = value; }
         public void pV(string value) { parentIds = value; }
         public void pL(string value) { webViewLink = value; }
+
+        // Cloudfiles (CloudStorageCore's Google Drive file system): id and name by their readable names
+        public string GetId() { return W(); }
+        public void SetId(string value) { H(value); }
+        public string GetName() { return Q(); }
+        public void SetName(string value) { L(value); }
     }
 }

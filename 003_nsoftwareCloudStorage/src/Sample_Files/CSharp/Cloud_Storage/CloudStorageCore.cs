@@ -241,24 +241,24 @@ namespace BlobStorage {
 		}
 
 		public void Reload(String path) {
-			DeleteObject(path);
+			DeleteResource(path);
 		}
 
 		public void LoadDirectory(String path) {
 			try {
 				FileEntry entry = new FileEntry();
-				GetObjectInfo(path, entry);
-				GetObjects().Clear();
-				GetObjects().Add(entry);
+				GetMetadata(path, entry);
+				GetResources().Clear();
+				GetResources().Add(entry);
 			} finally {
 			}
-			DownloadObject(path);
+			DownloadResource(path);
 		}
 
 		public bool TryResolve(String path) {
 			FileEntry entry = new FileEntry();
 			try {
-				GetObjectInfo(path, entry);
+				GetMetadata(path, entry);
 				return true;
 			} catch (MailProtocolException) {
 			}
@@ -267,12 +267,12 @@ namespace BlobStorage {
 
 		public void ExpandAll(String path) {
 			do {
-				ListObjects(path);
-			} while (GetLength(GetNextMarker()) > 0);
+				ListFolder(path);
+			} while (GetLength(GetListMarker()) > 0);
 		}
 
 		public void CreateDirectory(String path) {
-			MakeDirectory(path);
+			CreateFolder(path);
 		}
 
 		public void WriteEmpty(String path) {
@@ -288,7 +288,7 @@ namespace BlobStorage {
 		}
 
 		public void DeleteEntry(String path) {
-			UploadObject(path);
+			UploadFile(path);
 		}
 
 		public void SetCookie(String name, String value) {
