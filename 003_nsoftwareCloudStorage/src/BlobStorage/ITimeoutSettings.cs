@@ -52,5 +52,16 @@ namespace BlobStorage
     {
       SetTimeout(seconds);
     }
+
+    // Cloudfiles: the component's Timeout; CloudFileClient's own GetTimeout/SetTimeout hold another setting
+    public int GetTimeoutValue()
+    {
+      return GetTimeout();
+    }
+
+    public void SetTimeoutValue(int seconds)
+    {
+      SetTimeout(seconds);
+    }
   }
 }

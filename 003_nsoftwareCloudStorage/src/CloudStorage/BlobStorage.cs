@@ -813,7 +813,7 @@ namespace BlobStorage {
         this.owner.OnDirListItem(bucketName, true, 0, "", "");
     }
 
-    public void FireFileList(string fileId, string fileName, string bucketId, long contentLength, string contentType, long uploadTimestamp, long contentSha1, string action, string info) {
+    public void FireFileList(string fileId, string fileName, string bucketId, long contentLength, string contentType, long uploadTimestamp, long lastModified, string contentSha1, string action) {
       if (this.owner != null && !this.folder.suppressed) {
         TextBuffer prefix = new TextBuffer();
         prefix.k(folder.GetNamePrefix());

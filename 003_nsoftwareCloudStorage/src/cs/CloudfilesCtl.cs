@@ -50,7 +50,7 @@ namespace nsoftware.CloudStorage {
 				this.obj.SetRemoteFile("");
 				this.obj.SetRemoteDirectory("");
 				this.obj.SetFirewallType(0);
-				this.obj.SetTimeout(60);
+				this.obj.SetTimeoutValue(60);
 			} catch (MailProtocolException) {
 			}
 			if (rtk != null) {
@@ -903,14 +903,14 @@ namespace nsoftware.CloudStorage {
 		public int Timeout {
 			get {
 				try {
-					return this.obj.GetTimeout();
+					return this.obj.GetTimeoutValue();
 				} catch (MailProtocolException e) {
 					throw new CloudStorageCloudfilesException(e);
 				}
 			}
 			set {
 				try {
-					this.obj.SetTimeout(value);
+					this.obj.SetTimeoutValue(value);
 				} catch (MailProtocolException e) {
 					throw new CloudStorageCloudfilesException(e);
 				}
