@@ -17,6 +17,7 @@ namespace BackEnd.Tests.CloudStorage.Cloudfiles
 		protected readonly string work;
 		protected readonly List<string> listed = new List<string>();
 		protected byte[] acceptedCertificate;
+		protected string lastModified;
 
 		protected CloudfilesTests()
 		{
@@ -148,6 +149,7 @@ namespace BackEnd.Tests.CloudStorage.Cloudfiles
 		public void FireDirList(string name, bool isDir, long size, string lastModified)
 		{
 			listed.Add(name + " " + isDir + " " + size);
+			this.lastModified = lastModified;
 		}
 		public void FireEndTransfer(int direction) { }
 		public void FireError(int errorCode, string description) { }
@@ -179,6 +181,22 @@ namespace BackEnd.Tests.CloudStorage.Cloudfiles
 			proxy.SetServer("127.0.0.1");
 			proxy.SetPort(server.Port);
 			files.SetProxy(proxy);
+		}
+
+		// The listing's rules: RemoteFile is a file mask (case ignored by default), dates come in DateFormat.
+		[Fact]
+		public void ListDirectory_WithAFileMask_ListsOnlyMatchingNamesDatedInDateFormat()
+		{
+			string bucket = NewBucket();
+			Upload(bucket, "keep.TXT", "1");
+			Upload(bucket, "skip.bin", "2");
+			listed.Clear();
+			files.SetRemoteDirectory("/" + bucket);
+			files.SetRemoteFile("*.t?t");
+			files.ExecuteList();
+
+			Assert.Equal(new[] { "keep.TXT False 1" }, listed);
+			Assert.Matches(@"^\d{4}-\d\d-\d\dT\d\d:\d\d:\d\d$", lastModified);
 		}
 	}
 
