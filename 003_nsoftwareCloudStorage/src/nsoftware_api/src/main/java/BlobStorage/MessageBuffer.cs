@@ -8,6 +8,14 @@ namespace BlobStorage {
 		public MessageBuffer(byte[] data) : base(data) {
 		}
 
+		public MessageBuffer(byte[] data, int offset, int length) : base(data, offset, length) {
+		}
+
+		protected int count {
+			get { return dataLength; }
+			set { dataLength = value; }
+		}
+
 		public void iB(int value) {
 			WriteInt24(value);
 		}
@@ -36,7 +44,7 @@ namespace BlobStorage {
 			return (int)(ReadIntegerBytes(3) & 0xffffff);
 		}
 
-		public int S() {
+		public byte S() {
 			return ReadByte();
 		}
 
@@ -58,6 +66,106 @@ namespace BlobStorage {
 
 		public void WriteByte(int value) {
 			WriteByteValue(value);
+		}
+
+		public void WriteInt16(int value) {
+			WriteUInt16(value);
+		}
+
+		public int ReadUInt24() {
+			return (int)(ReadIntegerBytes(3) & 0xffffff);
+		}
+
+		public int Remaining() {
+			return GetRemaining();
+		}
+
+		public void Skip(int count) {
+			EnsureReadable(count);
+			position += count;
+		}
+
+		public byte[] GetRange(int offset, int length) {
+			return CopyRange(offset, length);
+		}
+
+		public void Append(byte[] data) {
+			if (dataLength + data.Length > buffer.Length) {
+				byte[] b = new byte[dataLength + data.Length];
+				Array.Copy(buffer, 0, b, 0, dataLength);
+				buffer = b;
+			}
+			Array.Copy(data, 0, buffer, dataLength, data.Length);
+			dataLength += data.Length;
+		}
+
+		public virtual void Reset() {
+			position = 0;
+			dataLength = 0;
+		}
+
+		public void T(byte[] data, int offset, int length) {
+			WriteRange(data, offset, length);
+		}
+
+		public void iR(int value) {
+			WriteUInt16(value);
+		}
+
+		public void iN(int value) {
+			WriteByteValue(value);
+		}
+
+		public void id(short value) {
+			WriteInt16(value);
+		}
+
+		public void iC(long value) {
+			WriteUInt32(value);
+		}
+
+		public void iJ(long value) {
+			WriteInt64(value);
+		}
+
+		public int tM() {
+			return ReadUInt16();
+		}
+
+		public int o() {
+			return GetLength();
+		}
+
+		public int c() {
+			return GetRemaining();
+		}
+
+		public int U() {
+			return GetPosition();
+		}
+
+		public void U(int position) {
+			SetPosition(position);
+		}
+
+		public void m(int count) {
+			Skip(count);
+		}
+
+		public byte[] y() {
+			return GetRawBuffer();
+		}
+
+		public byte J(int offset) {
+			return GetByteAt(offset);
+		}
+
+		public void P() {
+			ResetPosition();
+		}
+
+		public void qq() {
+			Reset();
 		}
 	}
 }
