@@ -167,5 +167,33 @@ namespace BlobStorage {
 		public void qq() {
 			Reset();
 		}
+
+		public byte[] U(int offset, int length) {
+			return CopyRange(offset, length);
+		}
+
+		public int x(int offset) {
+			return ReadInt24At(offset) & 0xffffff;
+		}
+
+		public byte[] a(int offset) {
+			return CopyFromOffset(offset);
+		}
+
+		public void d(int offset, int value) {
+			WriteShortAt(offset, value);
+		}
+
+		public void B(byte[] data) {
+			SetBuffer(data);
+		}
+
+		public void Write(byte[] data) {
+			WriteBytes(data);
+		}
+
+		public byte[] GetBytes() {
+			return ToArray();
+		}
 	}
 }
