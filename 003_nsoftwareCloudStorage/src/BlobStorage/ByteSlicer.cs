@@ -110,12 +110,10 @@ namespace BlobStorage
 			return value;
 		}
 	
-		// hex digits of data, as ASCII bytes (upper or lower case)
-		public static byte[] Od(byte[] data, bool upperCase)
+		// base64 of data, as ASCII bytes (TransferEngine2's encoded digest: Box's "Digest: sha=...")
+		public static byte[] Od(byte[] data, bool lineBreaks)
 		{
-			StringBuilder hex = new StringBuilder(data.Length * 2);
-			foreach (byte b in data) hex.Append(b.ToString(upperCase ? "X2" : "x2"));
-			return Encoding.ASCII.GetBytes(hex.ToString());
+			return Encoding.ASCII.GetBytes(Convert.ToBase64String(data, lineBreaks ? Base64FormattingOptions.InsertLineBreaks : Base64FormattingOptions.None));
 		}
 
 		// the current time as an HTTP date (RFC 1123)

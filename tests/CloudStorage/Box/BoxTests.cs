@@ -1,3 +1,4 @@
+using System.IO;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -95,6 +96,36 @@ namespace BackEnd.Tests.CloudStorage.Box
 			engine.SetContentBuffer(new byte[0]);
 			engine.DownloadFile(file);
 			Assert.Equal("hello box", Encoding.UTF8.GetString(engine.GetContentBuffer()));
+		}
+
+		[Fact]
+		public void UploadsALargeFileInChunksAndDownloadsIt()
+		{
+			string folder = Folder("chunks");
+			byte[] data = new byte[2500000];
+			new Random(7).NextBytes(data);
+			string path = Path.Combine(Path.GetTempPath(), "box-" + Guid.NewGuid().ToString("N"));
+			File.WriteAllBytes(path, data);
+			try
+			{
+				engine.SetContentBuffer(new byte[0]);
+				engine.SetLocalFile(path);
+				engine.SetDeferRequest(true);
+				string file = engine.UploadFile("big.bin", folder);
+				engine.SetDeferRequest(false);
+				engine.SetLocalFile("");
+				Assert.StartsWith("f:", file);
+
+				engine.SetContentBuffer(new byte[0]);
+				engine.DownloadFile(file);
+				Assert.Equal(data, engine.GetContentBuffer());
+			}
+			finally
+			{
+				engine.SetDeferRequest(false);
+				engine.SetLocalFile("");
+				File.Delete(path);
+			}
 		}
 
 		[Fact]
