@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 
@@ -6,7 +7,8 @@ namespace BlobStorage
 {
 	/// <summary>
 	/// An X.509 certificate of the TLS client: a peer certificate from its DER encoding, or a local one
-	/// from a store (PEM text or a PKCS#12 file), with its key.
+	/// from a store (PEM text, a DER certificate or a PKCS#12 file or blob), with its key. The async
+	/// engine calls the same class CertificateHandle2 (see CertificateHandle2.cs).
 	/// </summary>
 	internal sealed class CertificateHandle
 	{
@@ -15,11 +17,32 @@ namespace BlobStorage
 		private readonly int storeType;
 		private readonly string store = "";
 		private readonly string password = "";
+		private readonly string options = "";
+		private bool allowEdit;
+		private readonly Hashtable attributes = new Hashtable();
+		private readonly Hashtable editedExtensions = new Hashtable();
+
+		// an empty certificate (a certificate manager's current certificate before one is chosen)
+		public CertificateHandle()
+		{
+		}
 
 		public CertificateHandle(byte[] encoded)
 		{
-			this.certificate = new X509Certificate2(encoded);
-			this.chain.Add(this.certificate);
+			string text = LooksLikeText(encoded) ? System.Text.Encoding.ASCII.GetString(encoded) : null;
+			if (text != null && text.IndexOf("-----BEGIN CERTIFICATE-----", StringComparison.Ordinal) >= 0)
+			{
+				foreach (byte[] der in PemBlocks(text))
+				{
+					this.chain.Add(new X509Certificate2(der));
+				}
+				this.certificate = this.chain[0];
+			}
+			else
+			{
+				this.certificate = new X509Certificate2(encoded);
+				this.chain.Add(this.certificate);
+			}
 		}
 
 		// storeType: 7 and 9 PEM text (one or a chain), others a PKCS#12 file or blob named by store
@@ -39,17 +62,85 @@ namespace BlobStorage
 			{
 				this.chain.Import(this.store, this.password, X509KeyStorageFlags.Exportable);
 			}
+			this.certificate = this.Select(subject);
+		}
+
+		// a store given as bytes: PEM text, a DER certificate, a PKCS#12 blob, or the name of a file
+		public CertificateHandle(int storeType, byte[] store, string password, string subject)
+		{
+			this.storeType = storeType;
+			this.password = password ?? "";
+			store = store ?? new byte[0];
+			string text = LooksLikeText(store) ? System.Text.Encoding.UTF8.GetString(store) : null;
+			if (text != null && text.IndexOf("-----BEGIN CERTIFICATE-----", StringComparison.Ordinal) >= 0)
+			{
+				this.store = text;
+				foreach (byte[] der in PemBlocks(text))
+				{
+					this.chain.Add(new X509Certificate2(der));
+				}
+			}
+			else if (text != null && text.Length > 0 && System.IO.File.Exists(text))
+			{
+				this.store = text;
+				this.chain.Import(text, this.password, X509KeyStorageFlags.Exportable);
+			}
+			else if (store.Length > 0 && store[0] == 0x30 && IsCertificate(store))
+			{
+				this.chain.Add(new X509Certificate2(store));
+			}
+			else
+			{
+				this.chain.Import(store, this.password, X509KeyStorageFlags.Exportable);
+			}
+			this.certificate = this.Select(subject);
+		}
+
+		// the certificate manager's form: options is its configuration text for the store
+		public CertificateHandle(int storeType, byte[] store, string password, string subject, string options)
+			: this(storeType, store, password, subject)
+		{
+			this.options = options ?? "";
+		}
+
+		private X509Certificate2 Select(string subject)
+		{
 			foreach (X509Certificate2 item in this.chain)
 			{
 				if (subject == null || subject.Length == 0 || subject == "*" || item.Subject.IndexOf(subject, StringComparison.OrdinalIgnoreCase) >= 0)
 				{
-					this.certificate = item;
-					break;
+					return item;
 				}
 			}
-			if (this.certificate == null)
+			throw new MailProtocolException(279, "Certificate not found: " + subject);
+		}
+
+		private static bool LooksLikeText(byte[] data)
+		{
+			if (data == null || data.Length == 0)
 			{
-				throw new MailProtocolException(279, "Certificate not found: " + subject);
+				return false;
+			}
+			foreach (byte b in data)
+			{
+				if (b == 0 || (b < 0x20 && b != '\r' && b != '\n' && b != '\t'))
+				{
+					return false;
+				}
+			}
+			return true;
+		}
+
+		private static bool IsCertificate(byte[] data)
+		{
+			try
+			{
+				new X509Certificate2(data);
+				return true;
+			}
+			catch (CryptographicException)
+			{
+				return false;
 			}
 		}
 
@@ -178,14 +269,445 @@ namespace BlobStorage
 			offset += 2 + length;
 			return TlsKeyExchange.ToInteger(value);
 		}
-	
-		// a store given as bytes (the OAuth JWT settings keep it so)
-		public CertificateHandle(int storeType, byte[] store, string password, string subject)
-			: this(storeType, store == null ? "" : System.Text.Encoding.UTF8.GetString(store), password, subject)
-		{
-		}
 
 		// the SHA-1 thumbprint, as hex text
-		public string Hi() { return this.certificate.Thumbprint; }
+		public string Hi() { return this.GetThumbprint(); }
+
+		// ---- names of the certificate manager (CertificateManager) and the async engine (CertificateHandle2)
+
+		public string GetSubject() { return this.certificate == null ? "" : this.certificate.Subject; }
+		public string Bk() { return this.GetSubject(); }
+		public string GetIssuer() { return this.certificate == null ? "" : this.certificate.Issuer; }
+		public string BH() { return this.GetIssuer(); }
+		public string GetCommonName() { return this.certificate == null ? "" : this.certificate.GetNameInfo(X509NameType.SimpleName, false); }
+
+		public byte[] GetEncoded() { return this.certificate == null ? new byte[0] : this.certificate.RawData; }
+		public byte[] Bp() { return this.GetEncoded(); }
+		public byte[] Bc() { return this.GetEncoded(); }
+		public byte[] GetRawData() { return this.GetEncoded(); }
+		public byte[] GetCertBytes() { return this.GetEncoded(); }
+		public byte[] GetEncodedData() { return this.GetEncoded(); }
+		public bool HasEncodedData() { return this.certificate != null; }
+
+		// the serial number as hex text
+		public string GetSerialNumber() { return this.certificate == null ? "" : this.certificate.SerialNumber; }
+		public string cE() { return this.GetSerialNumber(); }
+
+		// the SHA-1 thumbprint as hex text (what excluded roots name)
+		public string GetThumbprint() { return this.certificate == null ? "" : this.certificate.Thumbprint; }
+		public string cA() { return this.GetThumbprint(); }
+
+		// the SHA-256 hash of the encoded certificate, as hex text and as bytes
+		public string cY() { return ByteSlicer.ToHex(this.aa()); }
+		public byte[] aa()
+		{
+			using (SHA256 sha = SHA256.Create())
+			{
+				return sha.ComputeHash(this.GetEncoded());
+			}
+		}
+
+		// key type: 1 RSA, 2 DSA, 3 EC
+		public int cN() { return this.aZ(); }
+		public int GetKeyType() { return this.aZ(); }
+
+		// the public key algorithm's name
+		public string GetKeyAlgorithm()
+		{
+			if (this.certificate == null) return "";
+			string oid = this.certificate.PublicKey.Oid.Value;
+			if (oid == "1.2.840.10040.4.1") return "X957_DSA";
+			if (oid == "1.2.840.10045.2.1") return "IdEcPublicKey";
+			if (oid == "1.3.101.112" || oid == "1.3.101.113") return "EdDSA";
+			return "RSA";
+		}
+
+		public string GetAlgorithm()
+		{
+			if (this.certificate == null) return "";
+			Oid oid = this.certificate.PublicKey.Oid;
+			return string.IsNullOrEmpty(oid.FriendlyName) ? oid.Value : oid.FriendlyName;
+		}
+
+		// the signature algorithm's name (sha256RSA...)
+		public string GetSignatureAlgorithm()
+		{
+			if (this.certificate == null) return "";
+			Oid oid = this.certificate.SignatureAlgorithm;
+			return string.IsNullOrEmpty(oid.FriendlyName) ? oid.Value : oid.FriendlyName;
+		}
+		public string cI() { return this.GetSignatureAlgorithm(); }
+
+		// the public key (the subjectPublicKey bits)
+		public byte[] GetEncodedPublicKey() { return this.certificate == null ? new byte[0] : this.certificate.PublicKey.EncodedKeyValue.RawData; }
+
+		public bool HasPrivateKey() { return this.certificate != null && this.certificate.HasPrivateKey; }
+		public bool IsPkcs11() { return this.storeType == 23; }
+		// certificates made by this process are kept as PKCS#12 blobs, so none is marked generated
+		public bool IsGenerated() { return false; }
+
+		// the keys as the PKCS and TLS code takes them (RSA: IItemProvider / IEntryProvider, DSA:
+		// IContainerProvider / IRequestSource, EC: IResourceProvider / IResourceAccessor, EdDSA: EdPrivateKey /
+		// EdPublicKey); set when the certificate's key is read into those key types
+		private PrivateKeyResult privateKey = null;
+		private CertificateResult publicKey = null;
+
+		public PrivateKeyResult GetPrivateKey() { return this.privateKey; }
+		public CertificateResult GetPublicKey() { return this.publicKey; }
+		public PrivateKeyResult cw() { return this.GetPrivateKey(); }
+		public CertificateResult ct() { return this.GetPublicKey(); }
+
+		// the store type it came from (0 and 1 are the user's and the machine's system stores)
+		public int m() { return this.storeType; }
+
+		// this machine has no system certificate store: no native context
+		public IntPtr cD() { return IntPtr.Zero; }
+		public IntPtr GetHandle() { return IntPtr.Zero; }
+		public IntPtr GetContextHandle() { return IntPtr.Zero; }
+		public int GetErrorFlags() { return 0; }
+
+		public string GetFriendlyName()
+		{
+			string name = (string)this.attributes["FriendlyName"];
+			return name != null ? name : (this.certificate == null ? "" : this.certificate.FriendlyName);
+		}
+
+		// the key-value attributes kept with the certificate (JWK "alg"/"kid", PKCS#11 settings)
+		public Hashtable GetAttributes() { return this.attributes; }
+
+		public bool GetAllowEdit() { return this.allowEdit; }
+		public void SetAllowEdit(bool value) { this.allowEdit = value; }
+		public bool IsModifiable() { return this.allowEdit; }
+		public void SetModifiable(bool value) { this.allowEdit = value; }
+
+		// 0 inside its validity period, -1 not yet valid, 1 expired
+		public int CheckValidity()
+		{
+			if (this.certificate == null) return 0;
+			DateTime now = DateTime.Now;
+			if (now < this.certificate.NotBefore) return -1;
+			if (now > this.certificate.NotAfter) return 1;
+			return 0;
+		}
+		public int Bl() { return this.CheckValidity(); }
+
+		// the certificate and the chain it came with
+		public CertificateHandle[] GetChain() { return this.certificate == null ? new CertificateHandle[0] : this.m(""); }
+		public CertificateHandle[] BN() { return this.GetChain(); }
+
+		// the chain as a degenerate PKCS#7 SignedData (certificates only)
+		public byte[] GetPkcs7()
+		{
+			System.IO.MemoryStream certs = new System.IO.MemoryStream();
+			foreach (CertificateHandle item in this.GetChain())
+			{
+				byte[] der = item.GetEncoded();
+				certs.Write(der, 0, der.Length);
+			}
+			byte[] signedData = Der(0x30, Join(
+				Der(0x02, new byte[] { 1 }),
+				Der(0x31, new byte[0]),
+				Der(0x30, CryptoConfig.EncodeOID("1.2.840.113549.1.7.1")),
+				Der(0xA0, certs.ToArray()),
+				Der(0x31, new byte[0])));
+			return Der(0x30, Join(CryptoConfig.EncodeOID("1.2.840.113549.1.7.2"), Der(0xA0, signedData)));
+		}
+		public byte[] ExportPkcs7() { return this.GetPkcs7(); }
+
+		public void Release()
+		{
+			this.editedExtensions.Clear();
+			this.attributes.Clear();
+		}
+		public void Free() { this.Release(); }
+
+		// ---- extensions
+
+		// the value of the extension with this OID (as edited), or null when the certificate has none
+		public byte[] GetExtension(string oid)
+		{
+			if (this.editedExtensions.ContainsKey(oid))
+			{
+				return (byte[])this.editedExtensions[oid];
+			}
+			if (this.certificate == null)
+			{
+				return null;
+			}
+			foreach (X509Extension extension in this.certificate.Extensions)
+			{
+				if (extension.Oid.Value == oid)
+				{
+					return extension.RawData;
+				}
+			}
+			return null;
+		}
+		public byte[] GetExtensionValue(string oid) { return this.GetExtension(oid); }
+
+		// the certificate's extensions (as edited)
+		public ObjectList2 GetExtensions()
+		{
+			ObjectList2 result = new ObjectList2();
+			Hashtable seen = new Hashtable();
+			if (this.certificate != null)
+			{
+				foreach (X509Extension extension in this.certificate.Extensions)
+				{
+					seen[extension.Oid.Value] = true;
+					byte[] value = this.GetExtension(extension.Oid.Value);
+					if (value != null)
+					{
+						result.Add(new ExtensionItem(extension.Oid.Value, value, extension.Critical));
+					}
+				}
+			}
+			foreach (DictionaryEntry edited in this.editedExtensions)
+			{
+				if (!seen.ContainsKey(edited.Key) && edited.Value != null)
+				{
+					result.Add(new ExtensionItem((string)edited.Key, (byte[])edited.Value, false));
+				}
+			}
+			return result;
+		}
+
+		// the key facts a new certificate sharing this one's key is made from
+		public CertMatch GetCertMatch()
+		{
+			return this.certificate == null ? null : new CertMatch(this.GetEncoded(), this.GetSubject(), this.GetKeyAlgorithm());
+		}
+		public CertMatch GetKeyInfo() { return this.GetCertMatch(); }
+
+		public void SetExtension(string oid, byte[] value)
+		{
+			if (!this.allowEdit)
+			{
+				throw new MailProtocolException(279, "The certificate cannot be modified.");
+			}
+			this.editedExtensions[oid] = value;
+		}
+		public void SetExtensionValue(string oid, byte[] value) { this.SetExtension(oid, value); }
+
+		private static readonly string[] UsageNames = { "decipherOnly", "encipherOnly", "cRLSign", "keyCertSign", "keyAgreement", "dataEncipherment", "keyEncipherment", "nonRepudiation", "digitalSignature" };
+
+		// key usage flags: 0x80 digitalSignature, 0x40 nonRepudiation, 0x20 keyEncipherment, 0x10 dataEncipherment,
+		// 0x08 keyAgreement, 0x04 keyCertSign, 0x02 cRLSign, 0x01 encipherOnly, 0x8000 decipherOnly
+		public void SetUsageFlags(int flags)
+		{
+			byte[] bits = (flags & 0xFF00) != 0 ? new byte[] { (byte)(flags & 0xFF), (byte)((flags >> 8) & 0xFF) } : new byte[] { (byte)(flags & 0xFF) };
+			int unused = 0;
+			while (unused < 7 && (bits[bits.Length - 1] & (1 << unused)) == 0) unused++;
+			this.SetExtension("2.5.29.15", flags == 0 ? null : Der(0x03, Join(new byte[] { (byte)unused }, bits)));
+		}
+
+		// key usage as names separated by commas (digitalSignature, keyEncipherment...)
+		public void SetUsage(string usage)
+		{
+			int flags = 0;
+			foreach (string part in (usage ?? "").Split(','))
+			{
+				string name = part.Trim();
+				for (int i = 0; i < UsageNames.Length; i++)
+				{
+					if (name.Length > 0 && string.Equals(name, UsageNames[i], StringComparison.OrdinalIgnoreCase))
+					{
+						flags |= i == 0 ? 0x8000 : 1 << (i - 1);
+					}
+				}
+			}
+			this.SetUsageFlags(flags);
+		}
+
+		// extended key usage: OIDs separated by commas
+		public string GetExtendedKeyUsage()
+		{
+			byte[] value = this.GetExtension("2.5.29.37");
+			if (value == null) return "";
+			string result = "";
+			foreach (byte[] item in Children(value, 0))
+			{
+				result += (result.Length > 0 ? "," : "") + DecodeOid(Content(item));
+			}
+			return result;
+		}
+		public string GetEnhancedKeyUsage() { return this.GetExtendedKeyUsage(); }
+
+		public void SetExtendedKeyUsage(string usage)
+		{
+			System.IO.MemoryStream oids = new System.IO.MemoryStream();
+			foreach (string part in (usage ?? "").Split(','))
+			{
+				if (part.Trim().Length == 0) continue;
+				byte[] oid = CryptoConfig.EncodeOID(part.Trim());
+				oids.Write(oid, 0, oid.Length);
+			}
+			this.SetExtension("2.5.29.37", oids.Length == 0 ? null : Der(0x30, oids.ToArray()));
+		}
+
+		// subject alternative names separated by commas (DNS names, e-mail addresses, URIs, IP addresses)
+		public string GetSubjectAltNames()
+		{
+			byte[] value = this.GetExtension("2.5.29.17");
+			if (value == null) return "";
+			string result = "";
+			foreach (byte[] item in Children(value, 0))
+			{
+				byte[] content = Content(item);
+				string name = (item[0] & 0x1F) == 7 ? new System.Net.IPAddress(content).ToString() : System.Text.Encoding.ASCII.GetString(content);
+				if ((item[0] & 0x20) == 0 && (item[0] & 0x1F) != 0 && (item[0] & 0x1F) != 3 && (item[0] & 0x1F) != 5)
+				{
+					result += (result.Length > 0 ? "," : "") + name;
+				}
+			}
+			return result;
+		}
+		public string BA() { return this.GetSubjectAltNames(); }
+
+		public void SetSubjectAltNames(string names)
+		{
+			System.IO.MemoryStream encoded = new System.IO.MemoryStream();
+			foreach (string part in (names ?? "").Split(','))
+			{
+				string name = part.Trim();
+				if (name.Length == 0) continue;
+				System.Net.IPAddress address;
+				byte[] item = System.Net.IPAddress.TryParse(name, out address) ? Der(0x87, address.GetAddressBytes())
+					: Der(name.IndexOf('@') > 0 ? 0x81 : (name.IndexOf("://", StringComparison.Ordinal) > 0 ? 0x86 : 0x82), System.Text.Encoding.ASCII.GetBytes(name));
+				encoded.Write(item, 0, item.Length);
+			}
+			this.SetExtension("2.5.29.17", encoded.Length == 0 ? null : Der(0x30, encoded.ToArray()));
+		}
+
+		// the URLs of the CRL distribution points
+		public ObjectList2 GetCrlDistributionPoints()
+		{
+			ObjectList2 result = new ObjectList2();
+			byte[] value = this.GetExtension("2.5.29.31");
+			if (value != null)
+			{
+				CollectUris(value, result);
+			}
+			return result;
+		}
+		public ObjectList2 BG() { return this.GetCrlDistributionPoints(); }
+
+		// the authority information access: pairs of access method OID and location (UriEntry)
+		public ObjectList2 aQ()
+		{
+			ObjectList2 result = new ObjectList2();
+			byte[] value = this.GetExtension("1.3.6.1.5.5.7.1.1");
+			if (value == null) return result;
+			foreach (byte[] description in Children(value, 0))
+			{
+				System.Collections.Generic.List<byte[]> parts = Children(description, 0);
+				if (parts.Count < 2 || parts[1][0] != 0x86) continue;
+				result.Add(DecodeOid(Content(parts[0])));
+				result.Add(new UriEntry(System.Text.Encoding.ASCII.GetString(Content(parts[1]))));
+			}
+			return result;
+		}
+		public ObjectList2 Br() { return this.aQ(); }
+
+		private static void CollectUris(byte[] element, ObjectList2 result)
+		{
+			if (element[0] == 0x86)
+			{
+				result.Add(System.Text.Encoding.ASCII.GetString(Content(element)));
+			}
+			else if ((element[0] & 0x20) != 0)
+			{
+				foreach (byte[] child in Children(element, 0))
+				{
+					CollectUris(child, result);
+				}
+			}
+		}
+
+		// ---- DER: whole elements (tag, length, content)
+
+		private static int HeaderLength(byte[] data, int offset, out int length)
+		{
+			int first = data[offset + 1];
+			if ((first & 0x80) == 0)
+			{
+				length = first;
+				return 2;
+			}
+			int count = first & 0x7F;
+			length = 0;
+			for (int i = 0; i < count; i++)
+			{
+				length = (length << 8) | data[offset + 2 + i];
+			}
+			return 2 + count;
+		}
+
+		private static byte[] Content(byte[] element)
+		{
+			int length;
+			int header = HeaderLength(element, 0, out length);
+			return ByteSlicer.T(element, header, length);
+		}
+
+		private static System.Collections.Generic.List<byte[]> Children(byte[] element, int offset)
+		{
+			System.Collections.Generic.List<byte[]> result = new System.Collections.Generic.List<byte[]>();
+			int length;
+			int position = offset + HeaderLength(element, offset, out length);
+			int end = position + length;
+			while (position < end)
+			{
+				int childLength;
+				int header = HeaderLength(element, position, out childLength);
+				result.Add(ByteSlicer.T(element, position, header + childLength));
+				position += header + childLength;
+			}
+			return result;
+		}
+
+		private static string DecodeOid(byte[] content)
+		{
+			System.Text.StringBuilder text = new System.Text.StringBuilder();
+			long value = 0;
+			for (int i = 0; i < content.Length; i++)
+			{
+				value = (value << 7) | (long)(content[i] & 0x7F);
+				if ((content[i] & 0x80) == 0)
+				{
+					if (text.Length == 0)
+					{
+						long first = Math.Min(value / 40, 2);
+						text.Append(first).Append('.').Append(value - first * 40);
+					}
+					else
+					{
+						text.Append('.').Append(value);
+					}
+					value = 0;
+				}
+			}
+			return text.ToString();
+		}
+
+		private static byte[] Der(int tag, byte[] content)
+		{
+			byte[] length;
+			if (content.Length < 0x80) length = new byte[] { (byte)content.Length };
+			else if (content.Length < 0x100) length = new byte[] { 0x81, (byte)content.Length };
+			else if (content.Length < 0x10000) length = new byte[] { 0x82, (byte)(content.Length >> 8), (byte)content.Length };
+			else length = new byte[] { 0x83, (byte)(content.Length >> 16), (byte)(content.Length >> 8), (byte)content.Length };
+			return Join(new byte[] { (byte)tag }, length, content);
+		}
+
+		private static byte[] Join(params byte[][] parts)
+		{
+			System.IO.MemoryStream result = new System.IO.MemoryStream();
+			foreach (byte[] part in parts)
+			{
+				result.Write(part, 0, part.Length);
+			}
+			return result.ToArray();
+		}
 	}
 }
