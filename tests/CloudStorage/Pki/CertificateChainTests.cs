@@ -1,0 +1,126 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using BlobStorage;
+using Xunit;
+
+namespace BackEnd.Tests.CloudStorage.Pki
+{
+	// The certificate chain check as the TLS client (TlsConnection.VerifyPeerCertificate) calls it, and the
+	// certificate facts it and the OCSP/CRL checks rest on, on a root -> intermediate -> leaf chain made
+	// with openssl (and a second, unrelated root).
+	public class CertificateChainTests : IDisposable
+	{
+		private readonly string folder;
+
+		public CertificateChainTests()
+		{
+			this.folder = Path.Combine(Path.GetTempPath(), "pki-test-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(this.folder);
+			File.WriteAllText(Path.Combine(this.folder, "ca.ext"), "basicConstraints=critical,CA:TRUE\nkeyUsage=keyCertSign,cRLSign\n");
+			File.WriteAllText(Path.Combine(this.folder, "leaf.ext"),
+				"subjectAltName=DNS:localhost,IP:127.0.0.1\nextendedKeyUsage=serverAuth\n" +
+				"authorityInfoAccess=OCSP;URI:http://127.0.0.1:1/ocsp,caIssuers;URI:http://127.0.0.1:1/int.crt\n" +
+				"crlDistributionPoints=URI:http://127.0.0.1:1/int.crl\n");
+			Run("req -x509 -newkey rsa:2048 -nodes -keyout root.key -out root.pem -subj /CN=Test_Root -days 2 -addext basicConstraints=critical,CA:TRUE -addext keyUsage=keyCertSign,cRLSign");
+			Run("req -x509 -newkey rsa:2048 -nodes -keyout other.key -out other.pem -subj /CN=Other_Root -days 2 -addext basicConstraints=critical,CA:TRUE");
+			Run("req -newkey rsa:2048 -nodes -keyout int.key -out int.csr -subj /CN=Test_Intermediate");
+			Run("x509 -req -in int.csr -CA root.pem -CAkey root.key -CAcreateserial -out int.pem -days 2 -extfile ca.ext");
+			Run("req -newkey rsa:2048 -nodes -keyout leaf.key -out leaf.csr -subj /CN=localhost");
+			Run("x509 -req -in leaf.csr -CA int.pem -CAkey int.key -CAcreateserial -out leaf.pem -days 2 -extfile leaf.ext");
+		}
+
+		public void Dispose()
+		{
+			try { Directory.Delete(this.folder, true); } catch (IOException) { }
+		}
+
+		private void Run(string arguments)
+		{
+			ProcessStartInfo start = new ProcessStartInfo("openssl", arguments);
+			start.WorkingDirectory = this.folder;
+			start.UseShellExecute = false;
+			start.RedirectStandardOutput = true;
+			start.RedirectStandardError = true;
+			using (Process process = Process.Start(start))
+			{
+				process.StandardOutput.ReadToEnd();
+				process.StandardError.ReadToEnd();
+				process.WaitForExit();
+				Assert.Equal(0, process.ExitCode);
+			}
+		}
+
+		private string Pem(string name)
+		{
+			return File.ReadAllText(Path.Combine(this.folder, name));
+		}
+
+		// the chain as the TLS client passes it: the peer's certificates as PEM, leaf first
+		private uint Verify(string trusted, string hostName, string[] messages)
+		{
+			CertificateHandle leaf = new CertificateHandle(7, this.Pem("leaf.pem"), "", "*");
+			ObjectList2 chain = new ObjectList2();
+			chain.Add(this.Pem("leaf.pem"));
+			chain.Add(this.Pem("int.pem"));
+			return CertificateHelper.VerifyCertificateChain(leaf, chain, trusted, "", "", 0, hostName, "", new string[1], messages, 0, false);
+		}
+
+		[Fact]
+		public void ChainToATrustedRootPassesAndIsRefusedForAnotherRootOrAnotherHost()
+		{
+			string[] messages = new string[1];
+			Assert.Equal(HostNameMatcher.qgc, this.Verify(this.Pem("root.pem"), "localhost", messages));
+			Assert.Equal("OK", messages[0]);
+
+			uint untrusted = this.Verify(this.Pem("other.pem"), "localhost", messages);
+			Assert.NotEqual(HostNameMatcher.qgc, untrusted);
+			Assert.Contains("not trusted", messages[0]);
+
+			uint wrongHost = this.Verify(this.Pem("root.pem"), "www.example.com", messages);
+			Assert.NotEqual(HostNameMatcher.qgc, wrongHost);
+			Assert.NotEqual(untrusted, wrongHost);
+		}
+
+		// what the name, OCSP and CRL checks read from a certificate, and its chain from a PEM store
+		[Fact]
+		public void CertificateGivesItsNamesAccessLocationsAndChain()
+		{
+			CertificateHandle leaf = new CertificateHandle(File.ReadAllBytes(Path.Combine(this.folder, "leaf.pem")));
+			Assert.Equal("localhost,127.0.0.1", leaf.GetSubjectAltNames());
+			Assert.Equal("1.3.6.1.5.5.7.3.1", leaf.GetExtendedKeyUsage());
+			Assert.Equal(new object[] { "http://127.0.0.1:1/int.crl" }, leaf.GetCrlDistributionPoints().ToArray());
+			ObjectList2 access = leaf.Br();
+			Assert.Equal(4, access.Count);
+			Assert.Equal("1.3.6.1.5.5.7.48.1", access[0]);
+			Assert.Equal("http://127.0.0.1:1/ocsp", ((UriEntry)access[1]).t);
+			Assert.Equal("1.3.6.1.5.5.7.48.2", access[2]);
+			Assert.Equal("http://127.0.0.1:1/int.crt", ((UriEntry)access[3]).t);
+			Assert.Equal(0, leaf.CheckValidity());
+			Assert.Equal("CN=Test_Intermediate", leaf.GetIssuer());
+
+			CertificateHandle stored = new CertificateHandle(9, this.Pem("leaf.pem") + this.Pem("int.pem"), "", "localhost");
+			CertificateHandle[] chain = stored.GetChain();
+			Assert.Equal(2, chain.Length);
+			Assert.Equal("CN=localhost", chain[0].GetSubject());
+			Assert.Equal("CN=Test_Intermediate", chain[1].GetSubject());
+			Assert.Throws<MailProtocolException>(() => new CertificateHandle(9, this.Pem("int.pem"), "", "nobody"));
+		}
+
+		// extensions change only while the certificate is open for editing
+		[Fact]
+		public void ExtensionsAreEditedOnlyWhenAllowed()
+		{
+			CertificateHandle leaf = new CertificateHandle(7, this.Pem("leaf.pem"), "", "*");
+			Assert.Throws<MailProtocolException>(() => leaf.SetUsageFlags(0xA0));
+			leaf.SetAllowEdit(true);
+			leaf.SetUsage("digitalSignature, keyEncipherment");
+			Assert.Equal(new byte[] { 0x03, 0x02, 0x05, 0xA0 }, leaf.GetExtension("2.5.29.15"));
+			leaf.SetSubjectAltNames("a.example.com, 10.0.0.1");
+			Assert.Equal("a.example.com,10.0.0.1", leaf.GetSubjectAltNames());
+			leaf.SetExtendedKeyUsage("1.3.6.1.5.5.7.3.2");
+			Assert.Equal("1.3.6.1.5.5.7.3.2", leaf.GetEnhancedKeyUsage());
+			Assert.Contains(leaf.GetExtensions().ToArray(), e => ((ExtensionItem)e).GetOid() == "2.5.29.15");
+		}
+	}
+}
