@@ -205,5 +205,68 @@ namespace BlobStorage
 		public static byte[] pL(int value) { return new byte[] { (byte)(value >> 24), (byte)(value >> 16), (byte)(value >> 8), (byte)value }; }
 		// the text of the bytes in the default charset
 		public static string T(byte[] data) { return data == null ? "" : QT(data, 0, data.Length); }
+
+		// ---- p8pki (certificate helper, certificate manager, OCSP)
+		public static bool IsEmpty(string text) { return pH(text); }
+		public static bool EqualsIgnoreCase(string first, string second) { return gw(first, second); }
+		public static bool AreEqual(byte[] first, byte[] second) { return gv(first, second); }
+		public static byte[] Copy(byte[] data) { return H(data); }
+		public static byte[] Clone(byte[] data) { return H(data); }
+		// text as bytes and back, one byte a character
+		public static byte[] ToBytes(string text) { return Tx(text); }
+		public static byte[] GetBytes(string text) { return Tx(text); }
+		public static byte[] EncodeString(string text) { return Tx(text); }
+		public static string ToText(byte[] data) { return Tm(data); }
+		public static string GetString(byte[] data) { return Tm(data); }
+		public static string ToFileName(byte[] data) { return Tm(data); }
+		public static string GetStringRange(byte[] data, int offset, int end) { return Latin1.GetString(data, offset, (end < 0 ? data.Length : end) - offset); }
+		public static byte[] ToUtf8Bytes(string text) { return TO(text); }
+		public static string SliceFrom(string text, int start) { return gX(text, start); }
+		public static string[] Split(string text, string separator) { return P(text, separator, false, false); }
+		public static string[] SplitOn(string text, string separator) { return P(text, separator, true, true); }
+		public static string[] Tokenize(string text, string separator, bool trim, bool skipEmpty) { return P(text, separator, trim, skipEmpty); }
+		// a system store's name as the registry keeps it
+		public static string DecodeStoreName(string name) { return name ?? ""; }
+		public static byte[] FromHex(string hex) { return Tr(hex); }
+		// a serial number given as hex text
+		public static byte[] SerialToBytes(string hex) { return Tr(hex); }
+		public static byte[] FromBase64(string text) { return Convert.FromBase64String((text ?? "").Replace("\r", "").Replace("\n", "").Trim()); }
+		public static byte[] Base64Encode(byte[] data, bool lineBreaks) { return Od(data, lineBreaks); }
+		public static byte[] ToBase64(byte[] data) { return Od(data, false); }
+		// PEM of DER bytes under a label
+		public static byte[] ToPem(byte[] der, string label) { return gK(der, label); }
+		public static byte[] PemEncode(byte[] der, string label) { return gK(der, label); }
+		// bytes that are not printable text
+		public static bool IsBinary(byte[] data)
+		{
+			if (data == null) return false;
+			foreach (byte b in data)
+			{
+				if (b < 0x20 && b != '\r' && b != '\n' && b != '\t') return true;
+				if (b > 0x7E) return true;
+			}
+			return false;
+		}
+		// bytes (ConvertBytes) or text (ConvertText) encoded: 1 base64, 8 hex
+		public static byte[] ConvertBytes(int kind, byte[] data)
+		{
+			if (kind == 1) return Od(data, false);
+			if (kind == 8) return Tx(BitConverter.ToString(data ?? new byte[0]).Replace("-", ""));
+			throw new MailProtocolException(202, "Unsupported encoding: " + kind);
+		}
+		public static string ConvertText(int kind, string text) { return Tm(ConvertBytes(kind, TO(text))); }
+		// the first length bytes, zero-padded
+		public static byte[] Resize(int length, byte[] data)
+		{
+			byte[] result = new byte[length];
+			Array.Copy(data, result, Math.Min(length, data.Length));
+			return result;
+		}
+		// the key usage flags as BIT STRING bytes (first byte the low flags, then the high ones)
+		public static byte[] ToBitBytes(int flags, int length)
+		{
+			if (length > 1 && (flags & 0xFF00) != 0) return new byte[] { (byte)(flags & 0xFF), (byte)((flags >> 8) & 0xFF) };
+			return new byte[] { (byte)(flags & 0xFF) };
+		}
 	}
 }

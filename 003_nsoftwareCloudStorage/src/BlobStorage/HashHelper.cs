@@ -158,5 +158,15 @@ namespace BlobStorage
 		{
 			return XB(length);
 		}
+
+		// ---- p8pki (OCSP, certificate helper)
+		// the hash of data with the named algorithm
+		public static byte[] ComputeHash(string hashName, byte[] data)
+		{
+			using (HashAlgorithm algorithm = k(hashName))
+			{
+				return algorithm.ComputeHash(data);
+			}
+		}
 	}
 }

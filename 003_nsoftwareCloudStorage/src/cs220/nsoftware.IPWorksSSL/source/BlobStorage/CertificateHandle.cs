@@ -287,6 +287,7 @@ namespace BlobStorage
 		public byte[] GetRawData() { return this.GetEncoded(); }
 		public byte[] GetCertBytes() { return this.GetEncoded(); }
 		public byte[] GetEncodedData() { return this.GetEncoded(); }
+		public byte[] GetCertificateBytes() { return this.GetEncoded(); }
 		public bool HasEncodedData() { return this.certificate != null; }
 
 		// the serial number as hex text
@@ -365,6 +366,7 @@ namespace BlobStorage
 		public IntPtr GetHandle() { return IntPtr.Zero; }
 		public IntPtr GetContextHandle() { return IntPtr.Zero; }
 		public int GetErrorFlags() { return 0; }
+		public int GetStatusFlags() { return 0; }
 
 		public string GetFriendlyName()
 		{
@@ -394,6 +396,7 @@ namespace BlobStorage
 		// the certificate and the chain it came with
 		public CertificateHandle[] GetChain() { return this.certificate == null ? new CertificateHandle[0] : this.m(""); }
 		public CertificateHandle[] BN() { return this.GetChain(); }
+		public CertificateHandle[] Z() { return this.GetChain(); }
 
 		// the chain as a degenerate PKCS#7 SignedData (certificates only)
 		public byte[] GetPkcs7()

@@ -177,5 +177,49 @@ namespace BlobStorage
 			}
 			return (tls13 ? "TLS 1.3 alert " : "alert ") + alert.ToString();
 		}
+
+		// ---- p8pki (the certificate chain check)
+		// chain status: accepted, outside the validity period (CERT_E_EXPIRED), not trusted (CERT_E_UNTRUSTEDROOT)
+		public static readonly uint Ok = 0;
+		public static readonly uint NotTimeValid = 0x800B0101;
+		public static readonly uint Untrusted = 0x800B0109;
+
+		// whether a certificate subject's common name names the host (a leading "*." matches one label)
+		public static bool MatchesSubject(string subject, string hostName)
+		{
+			foreach (string part in (subject ?? "").Split(','))
+			{
+				string item = part.Trim();
+				if (item.StartsWith("CN=", StringComparison.OrdinalIgnoreCase) && MatchesHostName(item.Substring(3).Trim('"', ' '), hostName))
+				{
+					return true;
+				}
+			}
+			return false;
+		}
+
+		// whether one of the subject alternative names (separated by commas) names the host
+		public static bool MatchesAltNames(string altNames, string hostName)
+		{
+			foreach (string part in (altNames ?? "").Split(','))
+			{
+				if (MatchesHostName(part.Trim(), hostName))
+				{
+					return true;
+				}
+			}
+			return false;
+		}
+
+		private static bool MatchesHostName(string pattern, string hostName)
+		{
+			if (pattern.Length == 0 || string.IsNullOrEmpty(hostName)) return false;
+			if (pattern.StartsWith("*.", StringComparison.Ordinal))
+			{
+				int dot = hostName.IndexOf('.');
+				return dot > 0 && string.Equals(hostName.Substring(dot), pattern.Substring(1), StringComparison.OrdinalIgnoreCase);
+			}
+			return string.Equals(pattern, hostName, StringComparison.OrdinalIgnoreCase);
+		}
 	}
 }
