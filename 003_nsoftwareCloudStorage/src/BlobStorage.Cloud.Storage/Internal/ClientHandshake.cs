@@ -32,6 +32,7 @@ namespace BlobStorage
             machine.Builder.Start(ref machine);
             return machine.Builder.Task;
         }
+#if STUB_COPY
         [System.Runtime.CompilerServices.AsyncStateMachine(typeof(ApplyStateAsyncState))]
         private Task ApplyStateAsync(TlsContext context)
         {
@@ -43,6 +44,7 @@ namespace BlobStorage
             machine.Builder.Start(ref machine);
             return machine.Builder.Task;
         }
+#endif
         [System.Runtime.CompilerServices.AsyncStateMachine(typeof(ClientFinishedFlow))]
         private Task ProcessAlert(HttpProxySettings session)
         {
@@ -253,6 +255,7 @@ namespace BlobStorage
             machine.Builder.Start(ref machine);
             return machine.Builder.Task;
         }
+#if STUB_COPY
         [System.Runtime.CompilerServices.AsyncStateMachine(typeof(EcdhKeyExchangeStateMachine))]
         private Task ReadCertificateVerify(MessageBuffer reader, int phase)
         {
@@ -265,6 +268,7 @@ namespace BlobStorage
             machine.Builder.Start(ref machine);
             return machine.Builder.Task;
         }
+#endif
         [System.Runtime.CompilerServices.AsyncStateMachine(typeof(DhKeyExchangeStateMachine))]
         private Task ReadServerKeyExchange(MessageBuffer reader, int phase)
         {
@@ -277,6 +281,7 @@ namespace BlobStorage
             machine.Builder.Start(ref machine);
             return machine.Builder.Task;
         }
+#if STUB_COPY
         [System.Runtime.CompilerServices.AsyncStateMachine(typeof(ReadCertificateRequestState))]
         private Task ReadCertificateRequest(MessageBuffer reader, int phase)
         {
@@ -289,6 +294,7 @@ namespace BlobStorage
             machine.Builder.Start(ref machine);
             return machine.Builder.Task;
         }
+#endif
         [System.Runtime.CompilerServices.AsyncStateMachine(typeof(SendAlertState))]
         private Task SendAlert(int flightIndex)
         {
@@ -400,6 +406,7 @@ namespace BlobStorage
             machine.builder.Start(ref machine);
             return machine.builder.Task;
         }
+#if STUB_COPY
         [System.Runtime.CompilerServices.AsyncStateMachine(typeof(SendErrorState))]
         private Task SendError(string messageName)
         {
@@ -411,6 +418,8 @@ namespace BlobStorage
             machine.builder.Start(ref machine);
             return machine.builder.Task;
         }
+#endif
+#if STUB_COPY
         [System.Runtime.CompilerServices.AsyncStateMachine(typeof(FlushOutputState))]
         private Task FlushOutput()
         {
@@ -421,6 +430,7 @@ namespace BlobStorage
             machine.builder.Start(ref machine);
             return machine.builder.Task;
         }
+#endif
         [System.Runtime.CompilerServices.AsyncStateMachine(typeof(ReadClientFinishedState))]
         private Task ReadClientFinished()
         {
