@@ -62,7 +62,9 @@ namespace BlobStorage
 		public static string r(byte[] data, int offset, int length, string charset) { return Encoding.GetEncoding(charset).GetString(data, offset, length); }
 		public static byte[] TO(string text) { return Encoding.UTF8.GetBytes(text ?? ""); }
 		public static string TJ(byte[] data) { return data == null ? "" : Encoding.UTF8.GetString(data); }
-		public static byte[] Tw(int value) { return Ta(value.ToString()); }
+		// the network-order bytes of an integer, without leading zero bytes (one byte for 0..255: HeaderParameter's
+		// decoded bytes, EdDSA's context length)
+		public static byte[] Tw(int value) { byte[] data = { (byte)(value >> 24), (byte)(value >> 16), (byte)(value >> 8), (byte)value }; int start = 0; while (start < 3 && data[start] == 0) start++; return T(data, start, 4 - start); }
 
 		// ---- slices
 		public static string Z(string text, int start, int end) { return text.Substring(start, end - start); }

@@ -158,5 +158,76 @@ namespace BlobStorage
 		{
 			return XB(length);
 		}
+
+		// --- p8ed (EdwardsDsa): ECDSA signatures as DER SEQUENCE { INTEGER r, INTEGER s } ---
+		// the DER encoding of r and s (unsigned big-endian bytes)
+		public static byte[] ip(byte[] r, byte[] s)
+		{
+			byte[] first = DerInteger(r);
+			byte[] second = DerInteger(s);
+			byte[] content = new byte[first.Length + second.Length];
+			Array.Copy(first, content, first.Length);
+			Array.Copy(second, 0, content, first.Length, second.Length);
+			return DerItem(0x30, content);
+		}
+
+		// r and s of a DER-encoded signature into parts; false where signature is not one
+		public static bool iJ(byte[] signature, SignatureBlob parts)
+		{
+			int offset = 0;
+			byte[] sequence = DerRead(signature, ref offset, 0x30);
+			if (sequence == null || offset != signature.Length) return false;
+			offset = 0;
+			byte[] r = DerRead(sequence, ref offset, 0x02);
+			byte[] s = r == null ? null : DerRead(sequence, ref offset, 0x02);
+			if (s == null || offset != sequence.Length) return false;
+			parts.t = r;
+			parts.p = s;
+			return true;
+		}
+
+		private static byte[] DerInteger(byte[] value)
+		{
+			int start = 0;
+			while (start < value.Length - 1 && value[start] == 0) start++;
+			bool pad = value.Length == 0 || (value[start] & 0x80) != 0;
+			byte[] content = new byte[value.Length - start + (pad ? 1 : 0)];
+			Array.Copy(value, start, content, pad ? 1 : 0, value.Length - start);
+			return DerItem(0x02, content);
+		}
+
+		private static byte[] DerItem(byte tag, byte[] content)
+		{
+			int lengthBytes = content.Length < 128 ? 0 : content.Length < 256 ? 1 : 2;
+			byte[] item = new byte[2 + lengthBytes + content.Length];
+			item[0] = tag;
+			if (lengthBytes == 0) item[1] = (byte)content.Length;
+			else
+			{
+				item[1] = (byte)(0x80 | lengthBytes);
+				for (int i = 0; i < lengthBytes; i++) item[2 + i] = (byte)(content.Length >> (8 * (lengthBytes - 1 - i)));
+			}
+			Array.Copy(content, 0, item, 2 + lengthBytes, content.Length);
+			return item;
+		}
+
+		private static byte[] DerRead(byte[] data, ref int offset, byte tag)
+		{
+			if (data == null || offset + 2 > data.Length || data[offset] != tag) return null;
+			int length = data[offset + 1];
+			int position = offset + 2;
+			if ((length & 0x80) != 0)
+			{
+				int count = length & 0x7F;
+				if (count == 0 || count > 2 || position + count > data.Length) return null;
+				length = 0;
+				for (int i = 0; i < count; i++) length = (length << 8) | data[position++];
+			}
+			if (position + length > data.Length) return null;
+			byte[] content = new byte[length];
+			Array.Copy(data, position, content, 0, length);
+			offset = position + length;
+			return content;
+		}
 	}
 }
