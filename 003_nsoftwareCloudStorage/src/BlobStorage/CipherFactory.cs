@@ -132,5 +132,16 @@ namespace BlobStorage
 				return hmac.ComputeHash(data);
 			}
 		}
+
+		// --- p8ed (EdDsaAlgorithm, Zi.cs): ECDSA signatures as DER SEQUENCE { INTEGER r, INTEGER s } ---
+		public static byte[] to(byte[] r, byte[] s)
+		{
+			return HashHelper.ip(r, s);
+		}
+
+		public static bool td(byte[] signature, nb parts)
+		{
+			return HashHelper.iJ(signature, parts);
+		}
 	}
 }

@@ -166,20 +166,19 @@ namespace BlobStorage
 			}
 		}
 
-		// whether the key is one of its curve: key lengths, and when strict the public key a point of the
-		// curve that the private key (if any) gives
+		// whether the key is one of its curve: key lengths and the public key a point of the curve; when strict
+		// also the public key the one the private key (if any) gives
 		public bool G(bool strict)
 		{
 			if (this.n() > 0)
 			{
 				if (this.N == null || this.N.Length != this.n()) return false;
 				if (this.s != null && this.s.Length != (this.J() ? 56 : this.n())) return false;
-				if (!strict) return true;
 				ScalarValue point = new ScalarValue();
 				EdwardsPoint edwardsPoint = new EdwardsPoint();
 				if (this.o() && !EncodingOps.TP(ref point, this.N)) return false;
 				if (this.U() && !EncodingOps.To(ref edwardsPoint, this.N)) return false;
-				if (this.s == null) return true;
+				if (!strict || this.s == null) return true;
 				EdKeyParameters derived = new EdKeyParameters();
 				derived.a(this, true);
 				derived.G();
@@ -187,14 +186,18 @@ namespace BlobStorage
 			}
 			EdCurveParameters parameters = this.k();
 			if (parameters == null || this.O == null || this.A == null || this.O.Length == 0 || this.A.Length == 0) return false;
-			if (!strict) return true;
 			System.Numerics.BigInteger p = FieldNumber.FromBytes(parameters.plp, 0, parameters.plp.Length);
 			System.Numerics.BigInteger x = FieldNumber.FromBytes(this.O, 0, this.O.Length);
 			System.Numerics.BigInteger y = FieldNumber.FromBytes(this.A, 0, this.A.Length);
 			if (x >= p || y >= p) return false;
 			System.Numerics.BigInteger a = FieldNumber.FromBytes(parameters.E, 0, parameters.E.Length);
 			System.Numerics.BigInteger b = FieldNumber.FromBytes(parameters.I, 0, parameters.I.Length);
-			return System.Numerics.BigInteger.Remainder(y * y - (x * x * x + a * x + b), p).IsZero;
+			if (!System.Numerics.BigInteger.Remainder(y * y - (x * x * x + a * x + b), p).IsZero) return false;
+			if (!strict || this.pkv == null) return true;
+			EdKeyParameters derivedPoint = new EdKeyParameters();
+			derivedPoint.a(this, true);
+			derivedPoint.G();
+			return FieldNumber.FromBytes(derivedPoint.O, 0, derivedPoint.O.Length) == x && FieldNumber.FromBytes(derivedPoint.A, 0, derivedPoint.A.Length) == y;
 		}
 	}
 }

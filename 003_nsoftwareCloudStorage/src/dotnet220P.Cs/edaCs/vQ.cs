@@ -1,0 +1,9 @@
+namespace BlobStorage
+{
+	/// <summary>
+	/// An Ed448 point of EdDsaAlgorithm: EdwardsPoint (EdwardsDsa's) under the name Zi.cs uses.
+	/// </summary>
+	internal sealed class vQ : EdwardsPoint
+	{
+	}
+}

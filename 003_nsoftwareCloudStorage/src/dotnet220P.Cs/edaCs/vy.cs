@@ -1,0 +1,9 @@
+namespace BlobStorage
+{
+	/// <summary>
+	/// An Ed25519 point of EdDsaAlgorithm's verification: CurvePoint (EdwardsDsa's) under the name Zi.cs uses.
+	/// </summary>
+	internal sealed class vy : CurvePoint
+	{
+	}
+}
