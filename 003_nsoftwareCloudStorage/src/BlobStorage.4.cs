@@ -248,7 +248,7 @@ namespace BlobStorage {
       await xml.pA();
     }
 
-    protected internal override async Task<string> GetSettingAsync(ConfigEntry2 config) {
+    protected internal override async Task<string> HandleOptionAsync(ConfigEntry2 config) {
       if (config.MatchesKey("HTMLComments")
           || config.MatchesKey("ErrorOnEmptyAttr")
           || config.MatchesKey("CheckPendingException")
@@ -412,7 +412,7 @@ namespace BlobStorage {
         return xml.pY();
       }
       else {
-        return await base.GetSettingAsync(config);
+        return await base.HandleOptionAsync(config);
       }
 
       return "";
@@ -440,79 +440,79 @@ namespace BlobStorage {
 
     public void RaiseComment(string text) {
       if (callbacks != null) {
-        callbacks.b(text);
+        callbacks.RaiseComment(text);
       }
     }
 
     public void RaiseAttribute(string name, string value) {
       if (callbacks != null) {
-        callbacks.j(name, value);
+        callbacks.RaiseAttribute(name, value);
       }
     }
 
     public void RaiseProcessingInstruction(string text) {
       if (callbacks != null) {
-        callbacks.p(text);
+        callbacks.RaiseProcessingInstruction(text);
       }
     }
 
     public void RaiseEntity(string name) {
       if (callbacks != null) {
-        callbacks.n(name);
+        callbacks.RaiseEntity(name);
       }
     }
 
     public void RaiseElement(string name, string[] attributes) {
       if (callbacks != null) {
-        callbacks.t(name, attributes);
+        callbacks.RaiseElement(name, attributes);
       }
     }
 
     public void RaiseXmlDeclaration(string version, string encoding, string standalone, bool flag) {
       if (callbacks != null) {
-        callbacks.K(version, encoding, standalone, flag);
+        callbacks.RaiseXmlDeclaration(version, encoding, standalone, flag);
       }
     }
 
     public void RaiseDocType(string name, string publicId, string systemId, bool flag) {
       if (callbacks != null) {
-        callbacks.P(name, publicId, systemId, flag);
+        callbacks.RaiseDocType(name, publicId, systemId, flag);
       }
     }
 
     public void RaiseCData(string text) {
       if (callbacks != null) {
-        callbacks.L(text);
+        callbacks.RaiseCData(text);
       }
     }
 
     public void RaiseNotice(string text) {
       if (callbacks != null) {
-        callbacks.T(text);
+        callbacks.RaiseNotice(text);
       }
     }
 
     public void RaiseWarning(string name, string text) {
       if (callbacks != null) {
-        callbacks.q(name, text);
+        callbacks.RaiseWarning(name, text);
       }
     }
 
     public void RaiseEndElement(string name) {
       if (callbacks != null) {
-        callbacks.w(name);
+        callbacks.RaiseEndElement(name);
       }
     }
 
     public override void FireError(int code, string description) {
       if (callbacks != null) {
-        callbacks.M(code, description);
+        callbacks.RaiseError(code, description);
       }
     }
 
     public void RaiseProcessingMessage(string message) {
       if (callbacks != null) {
-        callbacks.q(message);
+        callbacks.RaiseCharacters(message);
       }
     }
   }

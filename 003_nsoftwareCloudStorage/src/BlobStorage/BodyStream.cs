@@ -49,5 +49,26 @@ namespace BlobStorage
 			}
 			return skipped;
 		}
+
+		// --- p7b: the reads, writes, flush and close the XML readers/writers call ---
+		public Task<int> a(byte[] buffer, int offset, int count)
+		{
+			return ReadAsync(buffer, offset, count);
+		}
+
+		public Task T(byte[] buffer, int offset, int count)
+		{
+			return WriteAsync(buffer, offset, count);
+		}
+
+		public Task P()
+		{
+			return FlushAsync();
+		}
+
+		public void qv()
+		{
+			Close();
+		}
 	}
 }

@@ -205,5 +205,8 @@ namespace BlobStorage
 		public static byte[] pL(int value) { return new byte[] { (byte)(value >> 24), (byte)(value >> 16), (byte)(value >> 8), (byte)value }; }
 		// the text of the bytes in the default charset
 		public static string T(byte[] data) { return data == null ? "" : QT(data, 0, data.Length); }
+
+		// --- p7b: XmlWriterCore takes the text after a position ---
+		public static string Substring(string text, int start) { return gX(text, start); }
 	}
 }

@@ -102,5 +102,35 @@ namespace BlobStorage
 		{
 			return string.CompareOrdinal(first, second);
 		}
+
+		// --- p7b: TextProcessor passes the disposed state on to its XML parser and writer ---
+		public virtual void F(bool value)
+		{
+			bco = value;
+		}
+
+		// --- p7b: the charset of the async XML/JSON engines (AsyncXmlWriter, TextProcessor: bcj and Y;
+		// StreamProcessor: Codec), the settings object they hand their parser, and the length of a text ---
+		protected internal MimeHeaderCodec bcj = new MimeHeaderCodec(false);
+
+		protected internal MimeHeaderCodec Codec
+		{
+			get { return bcj; }
+		}
+
+		protected internal void Y(string charset)
+		{
+			bcj.SetCharsetSpec(charset);
+		}
+
+		protected internal object Settings
+		{
+			get { return t; }
+		}
+
+		protected internal static int TextLength(string text)
+		{
+			return o(text);
+		}
 	}
 }

@@ -6,7 +6,7 @@ namespace BlobStorage
 	/// <summary>
 	/// A file the async transport writes to (a session recording, a download).
 	/// </summary>
-	internal sealed class FileSink
+	internal sealed class FileSink : BodyStream
 	{
 		private FileStream file;
 
@@ -26,6 +26,40 @@ namespace BlobStorage
 		public void qv()
 		{
 			file.Close();
+		}
+
+		// --- p7b: a new file written as the body stream the XML/JSON writers and TransferEngine take ---
+		public FileSink(string path) : this(path, false, FileShare.Read)
+		{
+		}
+
+		public override bool CanRead { get { return false; } }
+		public override bool CanWrite { get { return true; } }
+
+		public override int Read(byte[] buffer, int offset, int count)
+		{
+			throw new NotSupportedException();
+		}
+
+		public override void Write(byte[] buffer, int offset, int count)
+		{
+			file.Write(buffer, offset, count);
+		}
+
+		public override System.Threading.Tasks.Task WriteAsync(byte[] buffer, int offset, int count, System.Threading.CancellationToken cancellationToken)
+		{
+			return file.WriteAsync(buffer, offset, count, cancellationToken);
+		}
+
+		public override void Flush()
+		{
+			file.Flush();
+		}
+
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing) file.Dispose();
+			base.Dispose(disposing);
 		}
 	}
 }

@@ -73,5 +73,11 @@ namespace BlobStorage
 			catch (System.ArgumentException) { }
 			return enc.GetString(data);
 		}
+
+		// --- p7b: XmlDocumentLoader reads the lengths of the saved document tree (big endian, as Xp writes them) ---
+		public static int y(byte[] data, int offset, int length) { return (int)Xj(data, offset, length); }
+		// text of bytes in the default charset (TextProcessor's written XML); text as bytes of a charset (StreamProcessor's JSON)
+		public static string Pe(byte[] data) { return ByteSlicer.T(data); }
+		public static byte[] GetBytes(string text, string charset) { return string.IsNullOrEmpty(charset) ? ByteSlicer.Ta(text) : ByteSlicer.gs(text, charset); }
 	}
 }

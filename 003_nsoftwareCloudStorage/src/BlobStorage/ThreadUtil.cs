@@ -34,5 +34,18 @@ namespace BlobStorage
 		{
 			PlatformUtil.CopyBytes(source, sourceIndex, destination, destinationIndex, length);
 		}
+
+		// --- p7b: the XML and JSON readers (TextProcessor, StreamProcessor) read a body as text of a charset
+		// (UTF-8 when the name is empty) ---
+		public static System.IO.TextReader CreateReader(System.IO.Stream stream, string charset)
+		{
+			System.Text.Encoding encoding = string.IsNullOrEmpty(charset) ? new System.Text.UTF8Encoding(false) : System.Text.Encoding.GetEncoding(charset);
+			return new System.IO.StreamReader(stream, encoding);
+		}
+
+		public static System.IO.TextReader v(System.IO.Stream stream, string charset)
+		{
+			return CreateReader(stream, charset);
+		}
 	}
 }

@@ -86,7 +86,7 @@ namespace BlobStorage
         {
             return buffer.ToArray();
         }
-        protected internal override string ProcessOption(ConfigEntry g)
+        protected internal override string GetProperty(ConfigEntry g)
         {
             if (g.NameEquals("CloseStream"))
             {
@@ -98,7 +98,7 @@ namespace BlobStorage
                 if (g.IsFlag()) return this.GetQuoteChar().ToString() ?? "";
                 this.SetQuoteChar(g.GetValue()[0]);
             }
-            else return base.ProcessOption(g);
+            else return base.GetProperty(g);
             return "";
         }
         public void Reset()
@@ -366,7 +366,7 @@ namespace BlobStorage
                 if (!w.IsDefault())
                 {
                     w.SetDefault(true);
-                    WriteRaw("");
+                    WriteRaw(" xmlns");
                     if (w.GetPrefix().Length > 0)
                     {
                         WriteRaw(":" + w.GetPrefix());

@@ -74,5 +74,27 @@ namespace BlobStorage
 			else
 				defaultState = context;
 		}
+
+		// --- p7b: StreamProcessor's names for the same operations ---
+		public void Clear()
+		{
+			ClearScopes();
+		}
+
+		public void CountItem()
+		{
+			Increment();
+		}
+
+		public int ItemCount()
+		{
+			return CountInScope();
+		}
+
+		// nothing written yet
+		public bool IsIdle()
+		{
+			return this.headGuy == null && defaultState == 0;
+		}
 	}
 }

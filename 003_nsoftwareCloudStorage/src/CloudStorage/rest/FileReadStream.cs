@@ -6,7 +6,7 @@ namespace BlobStorage
 	/// <summary>
 	/// Reads a file in chunks (RequestSigner reads the AWS config and credentials files through it).
 	/// </summary>
-	internal sealed class FileReadStream
+	internal sealed class FileReadStream : BodyStream
 	{
 		private readonly FileStream stream;
 
@@ -25,6 +25,23 @@ namespace BlobStorage
 		public void qv()
 		{
 			stream.Dispose();
+		}
+
+		// --- p7b: read as the body stream the XML/JSON readers and TransferEngine take ---
+		public override int Read(byte[] buffer, int offset, int count)
+		{
+			return stream.Read(buffer, offset, count);
+		}
+
+		public override Task<int> ReadAsync(byte[] buffer, int offset, int count, System.Threading.CancellationToken cancellationToken)
+		{
+			return stream.ReadAsync(buffer, offset, count, cancellationToken);
+		}
+
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing) stream.Dispose();
+			base.Dispose(disposing);
 		}
 	}
 }

@@ -10,5 +10,15 @@ namespace BlobStorage
 		void LogTrace(string message);
 		void Flush();
 		void Close();
+
+		// --- p7b: the events StreamProcessor (the JSON reader/writer) fires ---
+		void OnError(int code, string description);
+		void OnText(string text);
+		void OnName(string name);
+		void OnValue(string value);
+		void OnRaw(string text);
+		void OnWrite(string text);
+		void OnEnd();
+		void OnClose();
 	}
 }

@@ -377,7 +377,7 @@ public async Task WriteXmlDeclarationAsync(String version, bool hasEncoding, boo
     continue;
    }
    mapping.SetDefault(true);
-   await WriteUnescaped("");
+   await WriteUnescaped(" xmlns");
    if (mapping.GetNewLine().Length > 0) {
     await WriteUnescaped(":" + mapping.GetNewLine());
    }

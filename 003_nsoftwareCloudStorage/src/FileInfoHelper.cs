@@ -1,0 +1,23 @@
+using System;
+using System.IO;
+
+namespace BlobStorage {
+  // A file path as TextProcessor checks it, and files opened as body streams (XmlDocumentLoader).
+  internal sealed class FileInfoHelper {
+    private string path;
+
+    public FileInfoHelper(string path) {
+      this.path = path;
+    }
+
+    // does the file exist
+    public bool e() {
+      return File.Exists(path);
+    }
+
+    // open a file as a body stream
+    public static object S(string path, FileMode mode, FileAccess access, FileShare share) {
+      return new StreamAdapter(new FileStream(path, mode, access, share));
+    }
+  }
+}
