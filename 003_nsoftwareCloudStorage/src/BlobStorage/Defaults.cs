@@ -111,16 +111,16 @@ namespace BlobStorage
 
 		// --- p7b: the charset of the async XML/JSON engines (AsyncXmlWriter, TextProcessor: bcj and Y;
 		// StreamProcessor: Codec), the settings object they hand their parser, and the length of a text ---
-		protected internal MimeHeaderCodec bcj = new MimeHeaderCodec(false);
+		protected internal MimeHeaderCodec2 bcj = new MimeHeaderCodec2(false);
 
-		protected internal MimeHeaderCodec Codec
+		protected internal MimeHeaderCodec2 Codec
 		{
 			get { return bcj; }
 		}
 
 		protected internal void Y(string charset)
 		{
-			bcj.SetCharsetSpec(charset);
+			bcj.ParseCharset(charset);
 		}
 
 		protected internal object Settings

@@ -352,5 +352,18 @@ sealed class MimeHeaderCodec2 : StringUtil {
 	internal byte[] EncodeToBytes(string text) {
 		return (object)encodingCharset != null && encodingCharset.Length > 0 ? StringUtil.Xf(text, encodingCharset) : StringUtil.Py(text);
 	}
+
+	// --- p7b: the names the async XML/JSON/MIME engines (AsyncXmlWriter, TextProcessor, StreamProcessor,
+	// MimeReader) call: the charset, text to bytes and back, header encoding and decoding ---
+	internal void SetCharset(string value) { ParseCharset(value); }
+	internal string GetReadEncoding() { return GetDecodingCharset(); }
+	internal string GetWriteEncoding() { return GetEncodingCharset(); }
+	internal string H() { return GetEncodingCharset(); }
+	internal string k() { return GetDecodingCharset(); }
+	internal string G() { return GetDecodingCharset(); }
+	internal byte[] e(string text) { return EncodeToBytes(text); }
+	internal string V(byte[] data) { return DecodeBytes(data); }
+	internal string V(string name, string value, int wrap) { return EncodeHeader(name, value, wrap); }
+	internal string a(string encodedHeader) { return DecodeHeader(encodedHeader); }
 }
 }

@@ -537,16 +537,9 @@ namespace BlobStorage
             return DecodeHeader(c);
         }
 
-        // --- p7b: the XML writers and JSON reader (XmlWriterCore, AsyncXmlWriter, TextProcessor, StreamProcessor)
-        // read and set the charset and encode text under these names ---
+        // --- p7b: XmlWriterCore reads the charset and encodes text under these names ---
         internal string GetCharsetName() { return GetEncodeCharset(); }
         internal byte[] Encode(string s) { return EncodeString(s); }
-        internal void SetCharset(string charset) { SetCharsetSpec(charset); }
-        internal string GetReadEncoding() { return GetDecodeCharset(); }
-        internal string GetWriteEncoding() { return GetEncodeCharset(); }
-        internal string H() { return GetEncodeCharset(); }
-        internal byte[] e(string s) { return EncodeString(s); }
-        internal string k() { return GetDecodeCharset(); }
 	}
 
 /// <summary>
