@@ -207,5 +207,12 @@ namespace BlobStorage
 		public static byte[] pL(int value) { return new byte[] { (byte)(value >> 24), (byte)(value >> 16), (byte)(value >> 8), (byte)value }; }
 		// the text of the bytes in the default charset
 		public static string T(byte[] data) { return data == null ? "" : QT(data, 0, data.Length); }
+		// ---- p8pkcs (Pkcs12Archive)
+		// true when the data is binary DER (a SEQUENCE), not base64 text
+		public static bool Tu(byte[] data) { return data != null && data.Length > 0 && data[0] == 0x30; }
+		// the data decoded: 1 from base64 text
+		public static byte[] gt(int encoding, byte[] data) { return encoding == 1 ? Convert.FromBase64String(Tm(data).Replace("\r", "").Replace("\n", "").Trim()) : data; }
+		// the bytes as hexadecimal text
+		public static string x(byte[] data, int offset, int length) { return BitConverter.ToString(data, offset, length).Replace("-", ""); }
 	}
 }

@@ -2,7 +2,9 @@ using System;
 
 namespace BlobStorage {
 	internal sealed partial class CertificateBuilder {
+#if STUB_COPY
 		public static string LastError;
+#endif
 public static bool ValidatePuttyKey(string text, System.Collections.Hashtable headers, System.Collections.Hashtable keyData)
 {
     int pos = 0;
@@ -515,6 +517,7 @@ public static bool ValidatePuttyKey(string text, System.Collections.Hashtable he
 			return parts.ToArray();
 		}
 
+#if STUB_COPY
 		private static System.Threading.Tasks.Task<byte[]> DownloadBytesAsync(string url, ObjectList headers, byte[] body) {
 			DownloadState state = new DownloadState();
 			state.Builder = System.Runtime.CompilerServices.AsyncTaskMethodBuilder<byte[]>.Create();
@@ -525,11 +528,13 @@ public static bool ValidatePuttyKey(string text, System.Collections.Hashtable he
 			state.Builder.Start<DownloadState>(ref state);
 			return state.Builder.Task;
 		}
+#endif
 
 		public static uint VerifyCertificateChain(CertificateHandle2 certificate, ObjectList chain, string trustedCerts, string purpose, int options, string serverName, string allowedSignatures, string[] errors, string[] messages, int revocationFlags) {
 			return (VerifyChainCore(certificate, chain, trustedCerts, "", purpose, options, serverName, allowedSignatures, errors, messages, revocationFlags, true));
 		}
 
+#if STUB_COPY
 		public static System.Threading.Tasks.Task<uint> VerifyCertificateChainAsync(CertificateHandle2 certificate, ObjectList chain, string trustedCerts, string purpose, int options, string serverName, string allowedSignatures, string[] errors, string[] messages, int revocationFlags) {
 			ChainStatusState state = new ChainStatusState();
 			state.Builder = new System.Runtime.CompilerServices.AsyncTaskMethodBuilder<uint>();
@@ -547,6 +552,7 @@ public static bool ValidatePuttyKey(string text, System.Collections.Hashtable he
 			state.Builder.Start<ChainStatusState>(ref state);
 			return state.Builder.Task;
 		}
+#endif
 
 		public static uint VerifyChainCore(CertificateHandle2 certificate, ObjectList chain, string trustedCerts, string excludedRoots, string purpose, int options, string serverName, string allowedSignatures, string[] errors, string[] messages, int revocationFlags, bool searchMachineStore) {
 			uint result = ProtocolConstants.t;
@@ -678,6 +684,7 @@ public static bool ValidatePuttyKey(string text, System.Collections.Hashtable he
 			return (result);
 		}
 
+#if STUB_COPY
 		public static System.Threading.Tasks.Task<uint> VerifyChainCoreAsync(CertificateHandle2 certificate, ObjectList chain, string trustedCerts, string excludedRoots, string purpose, int options, string serverName, string allowedSignatures, string[] errors, string[] messages, int revocationFlags, bool searchMachineStore) {
 			ChainValidationState state = new ChainValidationState();
 			state.Builder = System.Runtime.CompilerServices.AsyncTaskMethodBuilder<uint>.Create();
@@ -697,6 +704,7 @@ public static bool ValidatePuttyKey(string text, System.Collections.Hashtable he
 			state.Builder.Start<ChainValidationState>(ref state);
 			return state.Builder.Task;
 		}
+#endif
 		public static bool CheckRevocationList(CertificateHandle2 certificate, int chainIndex, CertificateHandle2 chainCert, ObjectList chain, string trustedCerts, bool required) {
 			ObjectList crlUrls = certificate.BG();
 			if (crlUrls.Count == 0) {
@@ -754,6 +762,7 @@ public static bool ValidatePuttyKey(string text, System.Collections.Hashtable he
 			return true;
 		}
 
+#if STUB_COPY
 		public static System.Threading.Tasks.Task<bool> CheckRevocationListAsync(CertificateHandle2 certificate, int chainIndex, CertificateHandle2 chainCert, ObjectList chain, string trustedCerts, bool required) {
 			CheckRevocationState state = new CheckRevocationState();
 			state.Builder = System.Runtime.CompilerServices.AsyncTaskMethodBuilder<bool>.Create();
@@ -767,5 +776,6 @@ public static bool ValidatePuttyKey(string text, System.Collections.Hashtable he
 			state.Builder.Start<CheckRevocationState>(ref state);
 			return state.Builder.Task;
 		}
+#endif
 	}
 }

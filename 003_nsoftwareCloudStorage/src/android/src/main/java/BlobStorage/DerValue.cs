@@ -88,7 +88,8 @@ internal sealed class DerValue {
 
   public byte[] Encode() {
     byte[] body = Content;
-    if (IsConstructed) {
+    // a constructed element made from its content bytes keeps them
+    if (IsConstructed && Items.Count > 0) {
       MemoryStream items = new MemoryStream();
       foreach (DerValue item in Items) {
         byte[] encoded = item.Encode();

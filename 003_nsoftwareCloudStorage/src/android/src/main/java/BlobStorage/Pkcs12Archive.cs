@@ -171,7 +171,7 @@ internal sealed class Pkcs12Archive {
         if (ProviderBase.UseFipsCompliantApi) {
           throw new CryptographicException("Error decrypting. RC4 is not supported in FIPS compliance mode.");
         }
-        return Rc4Stub.DecryptRc4(data, key);
+        return Rc4Unsupported.Decrypt(data, key);
       }
       SymmetricAlgorithm symmetric;
       if (algorithm.Equals("1.2.840.113549.1.12.1.3") || algorithm.Equals("1.2.840.113549.1.12.1.4")) {

@@ -11,7 +11,6 @@ internal class SigningKey {
   protected RSAParameters rsaKey;
   protected DSAParameters dsaKey;
   protected EdKeyParameters ecKey = null;
-  protected byte[] privateValue = null;
   protected string algorithmOid = "";
   protected bool hasPrivate = false;
   protected string name = "";
@@ -77,7 +76,7 @@ internal class SigningKey {
     get { return dsaKey; }
   }
 
-  // elliptic-curve key (curve and public point)
+  // elliptic-curve or EdDSA key (curve, public point, private value)
   public EdKeyParameters K {
     get { return ecKey; }
   }
@@ -111,7 +110,13 @@ internal class SigningKey {
     key.algorithmOid = algorithmOid;
     key.rsaKey = new RSAParameters { Modulus = rsaKey.Modulus, Exponent = rsaKey.Exponent };
     key.dsaKey = new DSAParameters { P = dsaKey.P, Q = dsaKey.Q, G = dsaKey.G, Y = dsaKey.Y };
-    key.ecKey = ecKey;
+    if (ecKey != null) {
+      key.ecKey = new EdKeyParameters();
+      key.ecKey.pkw = ecKey.pkw;
+      key.ecKey.N = ecKey.N;
+      key.ecKey.O = ecKey.O;
+      key.ecKey.A = ecKey.A;
+    }
   }
 
   // same public key
@@ -125,8 +130,9 @@ internal class SigningKey {
       case 2:
         return SameBytes(dsaKey.Y, other.dsaKey.Y) && SameBytes(dsaKey.P, other.dsaKey.P);
       case 3:
+        return ecKey.pkw == other.ecKey.pkw && SameBytes(ecKey.O, other.ecKey.O) && SameBytes(ecKey.A, other.ecKey.A);
       case 4:
-        return ecKey != null && other.ecKey != null && ecKey.pkw == other.ecKey.pkw && SameBytes(ecKey.Point, other.ecKey.Point);
+        return ecKey.pkw == other.ecKey.pkw && SameBytes(ecKey.N, other.ecKey.N);
     }
     return false;
   }
@@ -184,23 +190,29 @@ internal class SigningKey {
     } else if (oid.Equals("1.2.840.10045.2.1")) {
       DerValue ecPrivate = DerValue.Decode(keyData);
       EdKeyParameters ec = new EdKeyParameters();
-      ec.pkw = CurveGroup(algorithm[1].OidValue());
+      ec.I(algorithm[1].OidValue());
+      ec.pkv = ecPrivate[1].Content;
       for (int i = 2; i < ecPrivate.Count; i++) {
         if (ecPrivate[i].Tag == 0xA1) {
-          ec.Point = BitStringBytes(ecPrivate[i][0]);
+          SetPoint(ec, BitStringBytes(ecPrivate[i][0]));
         }
       }
       keyType = 3;
       ecKey = ec;
-      privateValue = ecPrivate[1].Content;
       hasPrivate = true;
     } else if (oid.Equals("1.3.101.112") || oid.Equals("1.3.101.113")) {
       EdKeyParameters ed = new EdKeyParameters();
-      privateValue = DerValue.Decode(keyData).Content;
+      ed.I(oid);
+      ed.s = DerValue.Decode(keyData).Content;
       for (int i = 3; i < info.Count; i++) {
         if (info[i].Tag == 0x81 || info[i].Tag == 0xA1) {
-          ed.Point = info[i].Tag == 0x81 ? ByteSlicer.T(info[i].Content, 1, info[i].Content.Length - 1) : BitStringBytes(info[i][0]);
+          byte[] publicKey = info[i].Tag == 0x81 ? info[i].Content : info[i][0].Content;
+          // a BIT STRING's unused-bits byte, when the key is written with one
+          ed.N = publicKey.Length == ed.n() + 1 ? ByteSlicer.T(publicKey, 1, publicKey.Length - 1) : publicKey;
         }
+      }
+      if (ed.N == null || ed.N.Length == 0) {
+        ed.G();
       }
       keyType = 4;
       ecKey = ed;
@@ -228,14 +240,15 @@ internal class SigningKey {
       SetDsa(dsa, false);
     } else if (oid.Equals("1.2.840.10045.2.1")) {
       EdKeyParameters ec = new EdKeyParameters();
-      ec.pkw = CurveGroup(algorithm[1].OidValue());
-      ec.Point = keyData;
+      ec.I(algorithm[1].OidValue());
+      SetPoint(ec, keyData);
       keyType = 3;
       ecKey = ec;
       hasPrivate = false;
     } else if (oid.Equals("1.3.101.112") || oid.Equals("1.3.101.113")) {
       EdKeyParameters ed = new EdKeyParameters();
-      ed.Point = keyData;
+      ed.I(oid);
+      ed.N = keyData;
       keyType = 4;
       ecKey = ed;
       hasPrivate = false;
@@ -272,17 +285,11 @@ internal class SigningKey {
     hasPrivate = isPrivate;
   }
 
-  private static int CurveGroup(string oid) {
-    if (oid.Equals("1.2.840.10045.3.1.7")) {
-      return 23;
-    }
-    if (oid.Equals("1.3.132.0.34")) {
-      return 24;
-    }
-    if (oid.Equals("1.3.132.0.35")) {
-      return 25;
-    }
-    return 0;
+  // an uncompressed point (04 X Y) of an ECDSA curve
+  private static void SetPoint(EdKeyParameters key, byte[] point) {
+    int size = (point.Length - 1) / 2;
+    key.O = ByteSlicer.T(point, 1, size);
+    key.A = ByteSlicer.T(point, 1 + size, size);
   }
 
   private static byte[] BitStringBytes(DerValue bitString) {

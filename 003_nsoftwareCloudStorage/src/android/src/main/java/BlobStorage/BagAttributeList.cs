@@ -1,0 +1,6 @@
+namespace BlobStorage {
+// The bagAttributes SET OF BagAttributeSet of a PKCS#12 SafeBag.
+internal sealed class BagAttributeList {
+  public ObjectList2 n = new ObjectList2();
+}
+}
