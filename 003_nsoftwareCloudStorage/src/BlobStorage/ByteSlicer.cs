@@ -214,5 +214,8 @@ namespace BlobStorage
 		public static byte[] gt(int encoding, byte[] data) { return encoding == 1 ? Convert.FromBase64String(Tm(data).Replace("\r", "").Replace("\n", "").Trim()) : data; }
 		// the bytes as hexadecimal text
 		public static string x(byte[] data, int offset, int length) { return BitConverter.ToString(data, offset, length).Replace("-", ""); }
+
+		// --- p7b: XmlWriterCore takes the text after a position ---
+		public static string Substring(string text, int start) { return gX(text, start); }
 	}
 }
