@@ -492,94 +492,41 @@ namespace BlobStorage
 		}
 		public void SetExtensionValue(string oid, byte[] value) { this.SetExtension(oid, value); }
 
-		private static readonly string[] UsageNames = { "decipherOnly", "encipherOnly", "cRLSign", "keyCertSign", "keyAgreement", "dataEncipherment", "keyEncipherment", "nonRepudiation", "digitalSignature" };
-
 		// key usage flags: 0x80 digitalSignature, 0x40 nonRepudiation, 0x20 keyEncipherment, 0x10 dataEncipherment,
 		// 0x08 keyAgreement, 0x04 keyCertSign, 0x02 cRLSign, 0x01 encipherOnly, 0x8000 decipherOnly
 		public void SetUsageFlags(int flags)
 		{
-			byte[] bits = (flags & 0xFF00) != 0 ? new byte[] { (byte)(flags & 0xFF), (byte)((flags >> 8) & 0xFF) } : new byte[] { (byte)(flags & 0xFF) };
-			int unused = 0;
-			while (unused < 7 && (bits[bits.Length - 1] & (1 << unused)) == 0) unused++;
-			this.SetExtension("2.5.29.15", flags == 0 ? null : Der(0x03, Join(new byte[] { (byte)unused }, bits)));
+			this.SetExtension("2.5.29.15", CertificateHelper.EncodeKeyUsage(flags));
 		}
 
 		// key usage as names separated by commas (digitalSignature, keyEncipherment...)
 		public void SetUsage(string usage)
 		{
-			int flags = 0;
-			foreach (string part in (usage ?? "").Split(','))
-			{
-				string name = part.Trim();
-				for (int i = 0; i < UsageNames.Length; i++)
-				{
-					if (name.Length > 0 && string.Equals(name, UsageNames[i], StringComparison.OrdinalIgnoreCase))
-					{
-						flags |= i == 0 ? 0x8000 : 1 << (i - 1);
-					}
-				}
-			}
-			this.SetUsageFlags(flags);
+			this.SetUsageFlags(CertificateHelper.ParseKeyUsage(usage));
 		}
 
 		// extended key usage: OIDs separated by commas
 		public string GetExtendedKeyUsage()
 		{
-			byte[] value = this.GetExtension("2.5.29.37");
-			if (value == null) return "";
-			string result = "";
-			foreach (byte[] item in Children(value, 0))
-			{
-				result += (result.Length > 0 ? "," : "") + DecodeOid(Content(item));
-			}
-			return result;
+			return CertificateHelper.FormatExtendedKeyUsage(this.GetExtension("2.5.29.37"));
 		}
 		public string GetEnhancedKeyUsage() { return this.GetExtendedKeyUsage(); }
 
 		public void SetExtendedKeyUsage(string usage)
 		{
-			System.IO.MemoryStream oids = new System.IO.MemoryStream();
-			foreach (string part in (usage ?? "").Split(','))
-			{
-				if (part.Trim().Length == 0) continue;
-				byte[] oid = CryptoConfig.EncodeOID(part.Trim());
-				oids.Write(oid, 0, oid.Length);
-			}
-			this.SetExtension("2.5.29.37", oids.Length == 0 ? null : Der(0x30, oids.ToArray()));
+			this.SetExtension("2.5.29.37", (usage ?? "").Trim().Length == 0 ? null : CertificateHelper.EncodeExtendedKeyUsage(usage));
 		}
 
 		// subject alternative names separated by commas (DNS names, e-mail addresses, URIs, IP addresses)
 		public string GetSubjectAltNames()
 		{
-			byte[] value = this.GetExtension("2.5.29.17");
-			if (value == null) return "";
-			string result = "";
-			foreach (byte[] item in Children(value, 0))
-			{
-				byte[] content = Content(item);
-				string name = (item[0] & 0x1F) == 7 ? new System.Net.IPAddress(content).ToString() : System.Text.Encoding.ASCII.GetString(content);
-				if ((item[0] & 0x20) == 0 && (item[0] & 0x1F) != 0 && (item[0] & 0x1F) != 3 && (item[0] & 0x1F) != 5)
-				{
-					result += (result.Length > 0 ? "," : "") + name;
-				}
-			}
-			return result;
+			return CertificateHelper.FormatSubjectAltNames(this.GetExtension("2.5.29.17"));
 		}
 		public string BA() { return this.GetSubjectAltNames(); }
 
 		public void SetSubjectAltNames(string names)
 		{
-			System.IO.MemoryStream encoded = new System.IO.MemoryStream();
-			foreach (string part in (names ?? "").Split(','))
-			{
-				string name = part.Trim();
-				if (name.Length == 0) continue;
-				System.Net.IPAddress address;
-				byte[] item = System.Net.IPAddress.TryParse(name, out address) ? Der(0x87, address.GetAddressBytes())
-					: Der(name.IndexOf('@') > 0 ? 0x81 : (name.IndexOf("://", StringComparison.Ordinal) > 0 ? 0x86 : 0x82), System.Text.Encoding.ASCII.GetBytes(name));
-				encoded.Write(item, 0, item.Length);
-			}
-			this.SetExtension("2.5.29.17", encoded.Length == 0 ? null : Der(0x30, encoded.ToArray()));
+			this.SetExtension("2.5.29.17", CertificateHelper.EncodeSubjectAltNames(names));
 		}
 
 		// the URLs of the CRL distribution points
