@@ -19,5 +19,10 @@ namespace BlobStorage {
     public static object S(string path, FileMode mode, FileAccess access, FileShare share) {
       return new StreamAdapter(new FileStream(path, mode, access, share));
     }
+
+  // ---- p8pkcs (CertificateBuilder): the file's length
+  public long GetLength() {
+    return new FileInfo(path).Length;
   }
+}
 }

@@ -20,6 +20,7 @@ namespace BlobStorage
 		public int Tag
 		{
 			get { return this.tag; }
+			set { this.tag = value; }
 		}
 
 		public int N
@@ -93,5 +94,11 @@ namespace BlobStorage
 		{
 			return this.Encode();
 		}
-	}
+
+		// ---- p8pkcs (CertificateBuilder): the whole element
+		public OctetString GetEncoded()
+		{
+			return new OctetString(this.Encode());
+		}
+}
 }

@@ -55,6 +55,19 @@ internal sealed class AsymmetricKeyPair {
 
   public DSAParameters x() { return key.S(); }
 
+  // the elliptic-curve (ECDSA) or EdDSA key
+  public EcPublicParams GetEcKey() { return EcPublicParams.FromKeyParameters(key.K); }
+
+  public EcPublicParams EcKey {
+    get { return GetEcKey(); }
+  }
+
+  public EcPublicParams GetEdKey() { return EcPublicParams.FromKeyParameters(key.K); }
+
+  public EcPublicParams EdKey {
+    get { return GetEdKey(); }
+  }
+
   public string av() { return key.YY(); }
 
   public void SetName(string name) { key.SetName(name); }

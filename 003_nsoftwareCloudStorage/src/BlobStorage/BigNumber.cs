@@ -162,5 +162,17 @@ namespace BlobStorage
 			}
 			return result;
 		}
-	}
+
+		// ---- p8pkcs (CertificateBuilder): the two's-complement big-endian bytes, shortest form
+		public byte[] ToByteArray()
+		{
+			byte[] little = this.value.ToByteArray();
+			byte[] result = new byte[little.Length];
+			for (int i = 0; i < little.Length; i++)
+			{
+				result[i] = little[little.Length - 1 - i];
+			}
+			return result;
+		}
+}
 }

@@ -143,5 +143,118 @@ namespace BlobStorage
 		{
 			return HashHelper.iJ(signature, parts);
 		}
-	}
+
+		// ---- p8pkcs (CertificateBuilder: certificates, requests and key stores)
+
+		// the signature of data: RSA PKCS#1 v1.5, DSA (r and s, each as long as q) or ECDSA (r and s, each
+		// as long as the field) over the named hash, EdDSA over the data itself
+		public static byte[] Sign(RSAParameters key, byte[] data, string hashName)
+		{
+			using (RSA rsa = RSA.Create())
+			{
+				@is(ref key);
+				rsa.ImportParameters(key);
+				return rsa.SignData(data, ToHashName(hashName), RSASignaturePadding.Pkcs1);
+			}
+		}
+
+		public static byte[] Sign(DSAParameters key, byte[] data, string hashName)
+		{
+			using (DSACryptoServiceProvider dsa = new DSACryptoServiceProvider())
+			{
+				dsa.ImportParameters(key);
+				return dsa.SignData(data);
+			}
+		}
+
+		public static byte[] Sign(EcPublicParams key, byte[] data, string hashName)
+		{
+			EdwardsDsa signer = new EdwardsDsa();
+			signer.ImportKeyParameters(key.ToKeyParameters());
+			if (key.IsEdwards())
+			{
+				return signer.SignData(data);
+			}
+			return signer.SignHash(HashHelper.k(hashName).ComputeHash(data));
+		}
+
+		public static bool Verify(RSAParameters key, byte[] signature, byte[] data, string hashName)
+		{
+			using (RSA rsa = RSA.Create())
+			{
+				@is(ref key);
+				rsa.ImportParameters(new RSAParameters { Modulus = key.Modulus, Exponent = key.Exponent });
+				return rsa.VerifyData(data, signature, ToHashName(hashName), RSASignaturePadding.Pkcs1);
+			}
+		}
+
+		public static bool Verify(DSAParameters key, byte[] signature, byte[] data, string hashName)
+		{
+			using (DSACryptoServiceProvider dsa = new DSACryptoServiceProvider())
+			{
+				dsa.ImportParameters(new DSAParameters { P = key.P, Q = key.Q, G = key.G, Y = key.Y });
+				return dsa.VerifyData(data, signature);
+			}
+		}
+
+		public static bool Verify(EcPublicParams key, byte[] signature, byte[] data, string hashName)
+		{
+			EdwardsDsa verifier = new EdwardsDsa();
+			verifier.ImportKeyParameters(key.ToKeyParameters());
+			if (key.IsEdwards())
+			{
+				return verifier.VerifyData(data, signature);
+			}
+			return verifier.VerifyHash(HashHelper.k(hashName).ComputeHash(data), signature);
+		}
+
+		private static HashAlgorithmName ToHashName(string hashName)
+		{
+			switch ((hashName ?? "").Replace("-", "").ToUpperInvariant())
+			{
+				case "MD5": return HashAlgorithmName.MD5;
+				case "SHA1": return HashAlgorithmName.SHA1;
+				case "SHA384": return HashAlgorithmName.SHA384;
+				case "SHA512": return HashAlgorithmName.SHA512;
+				case "SHA256": return HashAlgorithmName.SHA256;
+				default: throw new CryptographicException("Unsupported hash: " + hashName);
+			}
+		}
+
+		// an unsigned big-endian number as the content of a positive INTEGER
+		public static byte[] ToUnsignedInteger(byte[] value)
+		{
+			if (value.Length > 0 && value[0] >= 128)
+			{
+				byte[] result = new byte[value.Length + 1];
+				Array.Copy(value, 0, result, 1, value.Length);
+				return result;
+			}
+			return value;
+		}
+
+		public static HashAlgorithm CreateHash(string hashName) { return HashHelper.k(hashName); }
+		public static byte[] GetHash(HashAlgorithm algorithm) { return algorithm.Hash; }
+		public static KeyedHashAlgorithm CreateHmac(string hmacName) { return T(hmacName); }
+		public static void SetHmacKey(KeyedHashAlgorithm hmac, byte[] key) { y(hmac, key); }
+		public static SymmetricAlgorithm CreateSymmetric(string name) { return HashHelper.a(name); }
+		public static SymmetricAlgorithm CreateSymmetricAlgorithm(string name) { return HashHelper.a(name.Equals("tripledes") ? "3des" : name); }
+		public static void SetMode(SymmetricAlgorithm algorithm, CipherMode mode) { algorithm.Mode = mode; }
+		public static void SetCipherMode(SymmetricAlgorithm algorithm, CipherMode mode) { algorithm.Mode = mode; }
+		public static void SetPadding(SymmetricAlgorithm algorithm, PaddingMode padding) { algorithm.Padding = padding; }
+		public static byte[] DerivePbkdf2(int iterations, string hmacName, byte[] password, byte[] salt, int length) { return HashHelper.P(iterations, hmacName, password, salt, length); }
+		public static byte[] RandomBytes(int length) { return HashHelper.XB(length); }
+		public static void FillRandom(byte[] data) { using (RandomNumberGenerator random = RandomNumberGenerator.Create()) random.GetBytes(data); }
+		public static void NormalizeRsaParameters(ref RSAParameters parameters) { @is(ref parameters); }
+
+		// DSA parameters without leading zero bytes
+		public static void NormalizeDsaParameters(ref DSAParameters parameters)
+		{
+			parameters.P = TrimLeadingZeros(parameters.P);
+			parameters.Q = TrimLeadingZeros(parameters.Q);
+			parameters.G = TrimLeadingZeros(parameters.G);
+			parameters.Y = TrimLeadingZeros(parameters.Y);
+			parameters.X = TrimLeadingZeros(parameters.X);
+		}
+}
 }

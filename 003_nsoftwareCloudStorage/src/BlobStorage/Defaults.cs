@@ -132,5 +132,9 @@ namespace BlobStorage
 		{
 			return o(text);
 		}
-	}
+
+		// ---- p8pkcs (CertificateBuilder)
+		public static byte[] EmptyBytes { get { return ProviderBase.EmptyBytes; } }
+		public static bool FipsMode { get { return ProviderBase.UseFipsCompliantApi; } }
+}
 }

@@ -5,7 +5,7 @@ namespace BlobStorage
 	/// <summary>
 	/// An EdDSA private key (RFC 8032): the 32 (Ed25519) or 57 (Ed448) bytes of the secret of a curve.
 	/// </summary>
-	internal sealed class EdPrivateKey
+	internal sealed class EdPrivateKey : PrivateKeyResult
 	{
 		private readonly EdCurve curve;
 		private readonly byte[] keyBytes;

@@ -5,7 +5,7 @@ namespace BlobStorage
 	/// <summary>
 	/// An EdDSA public key (RFC 8032): the encoded point, 32 (Ed25519) or 57 (Ed448) bytes.
 	/// </summary>
-	internal sealed class EdPublicKey
+	internal sealed class EdPublicKey : CertificateResult
 	{
 		private readonly EdCurve curve;
 		private readonly byte[] keyBytes;

@@ -22,6 +22,8 @@ namespace BlobStorage
 			private byte[] data = new byte[0];
 			public byte[] Data { get { return this.data; } set { this.data = value ?? new byte[0]; } }
 			public byte[] Y { get { return this.data; } set { this.data = value ?? new byte[0]; } }
+			// p8pkcs (CertificateBuilder)
+			public byte[] Content { get { return this.data; } set { this.data = value ?? new byte[0]; } }
 		}
 
 		// the critical flag: p / Value, and its BOOLEAN content Y
@@ -30,6 +32,9 @@ namespace BlobStorage
 			public bool p;
 			public byte[] Y = new byte[0];
 			public bool Value { get { return this.p; } set { this.p = value; this.Y = value ? new byte[] { 255 } : new byte[0]; } }
+			// p8pkcs (CertificateBuilder)
+			public bool IsPresent { get { return this.p; } set { this.p = value; } }
+			public byte[] Content { get { return this.Y; } set { this.Y = value ?? new byte[0]; } }
 		}
 
 		public readonly OidField ExtnId = new OidField();
@@ -40,6 +45,10 @@ namespace BlobStorage
 		public OctetsField qay { get { return this.ExtnValue; } }
 		public CriticalField q { get { return this.Critical; } }
 		public OidField ExtensionId { get { return this.ExtnId; } }
+		// p8pkcs (CertificateBuilder)
+		public OidField extnId { get { return this.ExtnId; } }
+		public OctetsField extnValue { get { return this.ExtnValue; } }
+		public CriticalField critical { get { return this.Critical; } }
 		public OctetsField ExtensionValue { get { return this.ExtnValue; } }
 
 		public ExtensionEntry()

@@ -79,5 +79,55 @@ namespace BlobStorage
 		// text of bytes in the default charset (TextProcessor's written XML); text as bytes of a charset (StreamProcessor's JSON)
 		public static string Pe(byte[] data) { return ByteSlicer.T(data); }
 		public static byte[] GetBytes(string text, string charset) { return string.IsNullOrEmpty(charset) ? ByteSlicer.Ta(text) : ByteSlicer.gs(text, charset); }
-	}
+
+		// ---- p8pkcs (CertificateBuilder)
+		public static string Slice(string text, int start, int end) { return text.Substring(start, end - start); }
+		public static string SubstringFrom(string text, int start) { return start >= text.Length ? "" : text.Substring(start); }
+		public static bool EqualsIgnoreCase(string first, string second) { return string.Equals(first, second, StringComparison.OrdinalIgnoreCase); }
+		public static bool IsNullOrEmpty(string text) { return string.IsNullOrEmpty(text); }
+		public static int ParseInt(string text) { return int.Parse(text, System.Globalization.CultureInfo.InvariantCulture); }
+		public static byte[] GetUtf8Bytes(string text) { return Encoding.UTF8.GetBytes(text ?? ""); }
+		public static byte[] GetAsciiBytes(string text) { return Encoding.ASCII.GetBytes(text ?? ""); }
+		public static byte[] GetPasswordBytes(string password) { return Encoding.UTF8.GetBytes(password ?? ""); }
+		public static string GetString(byte[] data) { return data == null ? "" : Encoding.UTF8.GetString(data); }
+		public static string BytesToString(byte[] data) { return data == null ? "" : ByteSlicer.Tm(data); }
+		public static string ToAsciiString(byte[] data) { return data == null ? "" : ByteSlicer.Tm(data); }
+		public static string DecodeUtf8(byte[] data) { return data == null ? "" : Encoding.UTF8.GetString(data); }
+		public static string DecodeString(byte[] data, string charset) { return data == null ? "" : Encoding.GetEncoding(charset).GetString(data); }
+		public static byte[] EncodeString(string text, string charset) { return Encoding.GetEncoding(charset).GetBytes(text ?? ""); }
+		public static string ToHexString(byte[] data) { return BitConverter.ToString(data ?? new byte[0]).Replace("-", ""); }
+		public static byte[] FromHex(string hex)
+		{
+			byte[] result = new byte[hex.Length / 2];
+			for (int i = 0; i < result.Length; i++) result[i] = Convert.ToByte(hex.Substring(2 * i, 2), 16);
+			return result;
+		}
+		// the bytes as hexadecimal text (encoding 8), upper case
+		public static byte[] Encode(int encoding, byte[] data, int offset, int length) { return ToHexBytes(encoding, ByteSlicer.T(data, offset, length), true); }
+		public static byte[] ToHexBytes(int encoding, byte[] data, bool upperCase)
+		{
+			string hex = BitConverter.ToString(data).Replace("-", "");
+			return Encoding.ASCII.GetBytes(upperCase ? hex : hex.ToLowerInvariant());
+		}
+		public static byte[] Base64Encode(byte[] data, bool lineBreaks) { return Encoding.ASCII.GetBytes(Convert.ToBase64String(data, lineBreaks ? Base64FormattingOptions.InsertLineBreaks : Base64FormattingOptions.None)); }
+		// four bytes, high byte first
+		public static byte[] IntToBytes(int value) { return new byte[] { (byte)(value >> 24), (byte)(value >> 16), (byte)(value >> 8), (byte)value }; }
+		public static bool StartsWithZero(byte[] data) { return data != null && data.Length > 0 && data[0] == 0; }
+		public static byte[] PrependZeros(int count, byte[] data)
+		{
+			byte[] result = new byte[data.Length + count];
+			Array.Copy(data, 0, result, count, data.Length);
+			return result;
+		}
+		public static byte[] ToPem(byte[] der, string label) { return ByteSlicer.gK(der, label); }
+		// PEM text of data with headers, its base64 in lines of lineLength
+		public static byte[] EncodePem(byte[] data, string label, int encoding, int lineLength, string headers)
+		{
+			string body = Convert.ToBase64String(data);
+			StringBuilder text = new StringBuilder("-----BEGIN " + label + "-----\r\n" + (headers ?? ""));
+			for (int i = 0; i < body.Length; i += lineLength) text.Append(body.Substring(i, Math.Min(lineLength, body.Length - i))).Append("\r\n");
+			text.Append("-----END " + label + "-----\r\n");
+			return Encoding.ASCII.GetBytes(text.ToString());
+		}
+}
 }

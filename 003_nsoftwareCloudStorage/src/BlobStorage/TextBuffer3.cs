@@ -128,5 +128,8 @@ namespace BlobStorage
 			}
 			text = sb.ToString();
 		}
-	}
+
+		// ---- p8pkcs (CertificateBuilder's name reader)
+		public void Assign(TextBuffer3 other) { Ts(other); }
+}
 }

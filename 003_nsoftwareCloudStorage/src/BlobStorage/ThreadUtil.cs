@@ -47,5 +47,11 @@ namespace BlobStorage
 		{
 			return CreateReader(stream, charset);
 		}
-	}
+
+		// ---- p8pkcs (CertificateBuilder's name table)
+		public static void SetValue(System.Collections.Hashtable table, object key, object value) { lock (table.SyncRoot) table[key] = value; }
+		public static object GetValue(System.Collections.Hashtable table, object key) { lock (table.SyncRoot) return table[key]; }
+		public static System.Collections.IEnumerator GetKeys(System.Collections.Hashtable table) { lock (table.SyncRoot) return new System.Collections.ArrayList(table.Keys).GetEnumerator(); }
+		public static void CopyArray(System.Array source, int sourceIndex, System.Array destination, int destinationIndex, int length) { System.Array.Copy(source, sourceIndex, destination, destinationIndex, length); }
+}
 }

@@ -90,5 +90,74 @@ namespace BlobStorage
 			key.G();
 			this.FromKey(key);
 		}
-	}
+
+		// ---- p8pkcs (CertificateBuilder): the key under the certificate builder's names
+		public int Curve { get { return this.M; } set { this.M = value; } }
+		public byte[] D { get { return this.fkx; } set { this.fkx = value; } }
+		public byte[] X { get { return this.E; } set { this.E = value; } }
+		public byte[] Y { get { return this.fky; } set { this.fky = value; } }
+		public byte[] PrivateKey { get { return this.fla; } set { this.fla = value; } }
+		public byte[] PublicKey { get { return this.fkz; } set { this.fkz = value; } }
+		public int GetCurveId() { return this.M; }
+		public bool HasPublicKey() { return this.e(); }
+		public bool IsEdwards() { return this.QQ(); }
+		public string GetOid() { return this.GetCurveOid(); }
+
+		// the OID of the curve (ECDSA) or of the algorithm (EdDSA)
+		public string GetCurveOid()
+		{
+			switch (this.M)
+			{
+				case 0: return "1.2.840.10045.3.1.7";
+				case 1: return "1.3.132.0.34";
+				case 2: return "1.3.132.0.35";
+				case 3: return "1.3.101.112";
+				case 4: return "1.3.101.113";
+				case 5: return "1.3.101.110";
+				case 6: return "1.3.101.111";
+			}
+			throw new System.Security.Cryptography.CryptographicException("Unsupported curve.");
+		}
+
+		// the uncompressed point 04 X Y
+		public byte[] GetPublicPoint(bool compressed)
+		{
+			int size = GetFieldSize(this.M);
+			byte[] point = new byte[1 + 2 * size];
+			point[0] = 4;
+			System.Array.Copy(PadToLength(this.E, size), 0, point, 1, size);
+			System.Array.Copy(PadToLength(this.fky, size), 0, point, 1 + size, size);
+			return point;
+		}
+
+		// bytes of a field element of a curve
+		public static int GetFieldSize(int curve)
+		{
+			return curve == 0 ? 32 : curve == 1 ? 48 : curve == 2 ? 66 : 32;
+		}
+
+		// a big-endian number as length bytes
+		public static byte[] PadToLength(byte[] value, int length)
+		{
+			if (value == null) return new byte[length];
+			int start = 0;
+			while (value.Length - start > length && value[start] == 0) start++;
+			byte[] result = new byte[length];
+			int count = value.Length - start;
+			System.Array.Copy(value, start, result, length - count, count);
+			return result;
+		}
+
+		internal EdKeyParameters ToKeyParameters()
+		{
+			return this.ToKey();
+		}
+
+		internal static EcPublicParams FromKeyParameters(EdKeyParameters key)
+		{
+			EcPublicParams result = new EcPublicParams();
+			result.FromKey(key);
+			return result;
+		}
+}
 }

@@ -8,5 +8,11 @@ namespace BlobStorage
 		BigNumber GetExponent2();
 		BigNumber GetCoefficient();
 		BigNumber GetPublicExponent();
+		// p8pkcs: as CertificateBuilder calls them
+		BigNumber GetP();
+		BigNumber GetQ();
+		BigNumber GetDP();
+		BigNumber GetDQ();
+		BigNumber GetInverseQ();
 	}
 }

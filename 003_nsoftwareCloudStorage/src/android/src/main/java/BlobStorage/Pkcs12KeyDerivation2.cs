@@ -39,6 +39,20 @@ internal sealed class Pkcs12KeyDerivation2 {
     return Derive(2, iterations, length);
   }
 
+  // ---- the names CertificateBuilder and the key store (EncDec) call
+  public void SetSalt(byte[] value) { f(value); }
+  public void I(byte[] value) { f(value); }
+  public void SetHashAlgorithm(string name) { P(name); }
+  public void B(string name) { P(name); }
+  public void SetPassword(string value) { r(value); }
+  public void c(string value) { r(value); }
+  public byte[] DeriveKey(int iterations, int length) { return Derive(1, iterations, length); }
+  public byte[] a(int iterations, int length) { return Derive(1, iterations, length); }
+  public byte[] DeriveIv(int iterations, int length) { return Derive(2, iterations, length); }
+  public byte[] H(int iterations, int length) { return Derive(2, iterations, length); }
+  // MAC key bytes (ID 3)
+  public byte[] DeriveMacKey(int iterations, int length) { return Derive(3, iterations, length); }
+
   private byte[] Derive(byte id, int iterations, int length) {
     using (HashAlgorithm hash = HashHelper.k(hashName)) {
       int u = hash.HashSize / 8;

@@ -286,6 +286,43 @@ internal class SigningKey {
   }
 
   // an uncompressed point (04 X Y) of an ECDSA curve
+  internal void SetCurveKey(EdKeyParameters key, bool isPrivate) {
+    keyType = key.Z() ? 4 : 3;
+    ecKey = key;
+    hasPrivate = isPrivate;
+  }
+
+  // ---- the SubjectPublicKeyInfo encoding of the public part
+  internal byte[] EncodePublicKeyInfo() {
+    DerValue algorithm;
+    byte[] publicKey;
+    switch (keyType) {
+      case 1:
+        algorithm = DerValue.Sequence(DerValue.Oid("1.2.840.113549.1.1.1"), DerValue.Null());
+        publicKey = DerValue.Sequence(DerValue.Integer(rsaKey.Modulus), DerValue.Integer(rsaKey.Exponent)).Encode();
+        break;
+      case 2:
+        algorithm = DerValue.Sequence(DerValue.Oid("1.2.840.10040.4.1"),
+          DerValue.Sequence(DerValue.Integer(dsaKey.P), DerValue.Integer(dsaKey.Q), DerValue.Integer(dsaKey.G)));
+        publicKey = DerValue.Integer(dsaKey.Y).Encode();
+        break;
+      case 3:
+        EcPublicParams ec = EcPublicParams.FromKeyParameters(ecKey);
+        algorithm = DerValue.Sequence(DerValue.Oid("1.2.840.10045.2.1"), DerValue.Oid(ec.GetCurveOid()));
+        publicKey = ec.GetPublicPoint(false);
+        break;
+      case 4:
+        algorithm = DerValue.Sequence(DerValue.Oid(EcPublicParams.FromKeyParameters(ecKey).GetCurveOid()));
+        publicKey = ecKey.N;
+        break;
+      default:
+        throw new MailProtocolException(288, "No key to encode.");
+    }
+    byte[] bits = new byte[publicKey.Length + 1];
+    Buffer.BlockCopy(publicKey, 0, bits, 1, publicKey.Length);
+    return DerValue.Sequence(algorithm, new DerValue(0x03, bits)).Encode();
+  }
+
   private static void SetPoint(EdKeyParameters key, byte[] point) {
     int size = (point.Length - 1) / 2;
     key.O = ByteSlicer.T(point, 1, size);

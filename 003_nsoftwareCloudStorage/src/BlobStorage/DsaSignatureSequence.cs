@@ -1,0 +1,30 @@
+namespace BlobStorage
+{
+	/// <summary>
+	/// Dss-Sig-Value ::= SEQUENCE { r INTEGER, s INTEGER } (a DSA signature).
+	/// </summary>
+	internal sealed class DsaSignatureSequence : Asn1Value
+	{
+		public IntegerField r = new IntegerField();
+		public IntegerField s = new IntegerField();
+
+		// reads the sequence from data at offset (after a BIT STRING's unused-bits byte)
+		public void DecodeAt(byte[] data, int offset)
+		{
+			byte[] element = new byte[data.Length - offset];
+			System.Array.Copy(data, offset, element, 0, element.Length);
+			this.FromDer(DerValue.Decode(element));
+		}
+
+		internal override DerValue ToDer()
+		{
+			return DerValue.Sequence(DerValue.Integer(this.r.Content), DerValue.Integer(this.s.Content));
+		}
+
+		internal override void FromDer(DerValue value)
+		{
+			this.r.Content = value[0].UnsignedValue();
+			this.s.Content = value[1].UnsignedValue();
+		}
+	}
+}

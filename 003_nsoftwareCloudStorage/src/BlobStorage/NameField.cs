@@ -1,0 +1,21 @@
+namespace BlobStorage
+{
+	/// <summary>
+	/// A Name field (issuer, subject) holding its RDNSequence.
+	/// </summary>
+	internal sealed class NameField : Asn1Value
+	{
+		public DistinguishedName RdnSequence = new DistinguishedName();
+
+		internal override DerValue ToDer()
+		{
+			return this.RdnSequence.ToDer();
+		}
+
+		internal override void FromDer(DerValue value)
+		{
+			this.RdnSequence = new DistinguishedName();
+			this.RdnSequence.FromDer(value);
+		}
+	}
+}

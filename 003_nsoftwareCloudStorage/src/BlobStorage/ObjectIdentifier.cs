@@ -1,0 +1,27 @@
+namespace BlobStorage
+{
+	/// <summary>
+	/// An OBJECT IDENTIFIER in dotted form.
+	/// </summary>
+	internal sealed class ObjectIdentifier : Asn1Value
+	{
+		public string Value = "";
+
+		// the value as the key-store code names it
+		public string M
+		{
+			get { return this.Value; }
+			set { this.Value = value; }
+		}
+
+		internal override DerValue ToDer()
+		{
+			return DerValue.Oid(this.Value);
+		}
+
+		internal override void FromDer(DerValue value)
+		{
+			this.Value = value.OidValue();
+		}
+	}
+}

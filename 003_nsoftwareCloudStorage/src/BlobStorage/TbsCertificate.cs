@@ -1,0 +1,70 @@
+namespace BlobStorage
+{
+	/// <summary>
+	/// TBSCertificate ::= SEQUENCE { version [0] EXPLICIT, serialNumber, signature, issuer, validity,
+	/// subject, subjectPublicKeyInfo, extensions [3] EXPLICIT OPTIONAL } (RFC 5280). A certificate read
+	/// from its encoding encodes back to the same bytes (its signature stays valid).
+	/// </summary>
+	internal sealed class TbsCertificate : Asn1Value
+	{
+		public ExplicitField version = new ExplicitField(0);
+		public IntegerField serialNumber = new IntegerField();
+		public AlgorithmId signature = new AlgorithmId();
+		public NameField issuer = new NameField();
+		public Validity validity = new Validity();
+		public NameField subject = new NameField();
+		public Asn1Element subjectPublicKeyInfo = new Asn1Element();
+		public ExplicitBytes extensions = new ExplicitBytes(3);
+
+		private DerValue decoded = null;
+
+		internal override DerValue ToDer()
+		{
+			if (this.decoded != null)
+			{
+				return this.decoded;
+			}
+			DerValue sequence = DerValue.Sequence();
+			if (this.version.Inner != null)
+			{
+				sequence.Items.Add(this.version.ToDer());
+			}
+			sequence.Items.Add(this.serialNumber.ToDer());
+			sequence.Items.Add(this.signature.ToDer());
+			sequence.Items.Add(this.issuer.ToDer());
+			sequence.Items.Add(this.validity.ToDer());
+			sequence.Items.Add(this.subject.ToDer());
+			sequence.Items.Add(Of(this.subjectPublicKeyInfo));
+			if (this.extensions.IsPresent)
+			{
+				sequence.Items.Add(this.extensions.ToDer());
+			}
+			return sequence;
+		}
+
+		internal override void FromDer(DerValue value)
+		{
+			int index = 0;
+			if (value[0].Tag == 0xA0)
+			{
+				this.version.FromDer(value[0]);
+				index = 1;
+			}
+			this.serialNumber.FromDer(value[index]);
+			this.signature.FromDer(value[index + 1]);
+			this.issuer.FromDer(value[index + 2]);
+			this.validity.FromDer(value[index + 3]);
+			this.subject.FromDer(value[index + 4]);
+			this.subjectPublicKeyInfo = new Asn1Element();
+			this.subjectPublicKeyInfo.Decode(value[index + 5].Encode());
+			for (int i = index + 6; i < value.Count; i++)
+			{
+				if (value[i].Tag == 0xA3)
+				{
+					this.extensions.FromDer(value[i]);
+				}
+			}
+			this.decoded = value;
+		}
+	}
+}

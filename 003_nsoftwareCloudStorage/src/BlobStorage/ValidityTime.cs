@@ -1,0 +1,22 @@
+namespace BlobStorage
+{
+	/// <summary>
+	/// A UTCTime (tag 23) or GeneralizedTime (tag 24) of a certificate's validity.
+	/// </summary>
+	internal sealed class ValidityTime : Asn1Value
+	{
+		public string Encoded = "";
+		public int TimeType = 23;
+
+		internal override DerValue ToDer()
+		{
+			return new DerValue(this.TimeType, System.Text.Encoding.ASCII.GetBytes(this.Encoded));
+		}
+
+		internal override void FromDer(DerValue value)
+		{
+			this.TimeType = value.Tag;
+			this.Encoded = System.Text.Encoding.ASCII.GetString(value.Content);
+		}
+	}
+}

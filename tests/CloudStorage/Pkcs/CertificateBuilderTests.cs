@@ -1,0 +1,121 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Text;
+using BlobStorage;
+using Xunit;
+
+namespace BackEnd.Tests.CloudStorage.Pkcs
+{
+	// The certificate builder (BlobStorage.CertificateBuilder) as the certificate manager calls it: a new
+	// key and self-signed certificate in a PKCS#12 store, a certificate signing request; openssl reads
+	// what it wrote.
+	public class CertificateBuilderTests : IDisposable
+	{
+		private readonly string folder;
+
+		public CertificateBuilderTests()
+		{
+			this.folder = Path.Combine(Path.GetTempPath(), "certbuilder-test-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(this.folder);
+		}
+
+		public void Dispose()
+		{
+			try { Directory.Delete(this.folder, true); } catch (IOException) { }
+		}
+
+		private string Openssl(string arguments)
+		{
+			ProcessStartInfo start = new ProcessStartInfo("openssl", arguments);
+			start.WorkingDirectory = this.folder;
+			start.UseShellExecute = false;
+			start.RedirectStandardOutput = true;
+			start.RedirectStandardError = true;
+			using (Process process = Process.Start(start))
+			{
+				string output = process.StandardOutput.ReadToEnd();
+				string error = process.StandardError.ReadToEnd();
+				process.WaitForExit();
+				Assert.True(process.ExitCode == 0, "openssl " + arguments + ": " + error + output);
+				return output + error;
+			}
+		}
+
+		private static ObjectList Extensions()
+		{
+			ObjectList extensions = new ObjectList();
+			// basicConstraints CA:TRUE, critical
+			extensions.Add(new ExtensionItem("2.5.29.19", new byte[] { 0x30, 0x03, 0x01, 0x01, 0xFF }, true));
+			return extensions;
+		}
+
+		[Theory]
+		[InlineData("RSA", 2048)]
+		[InlineData("ECDSA_P256", 0)]
+		public void NewKeyAndSelfSignedCertificateInPfxStore(string keyAlgorithm, int keySize)
+		{
+			byte[] pfx = CertificateBuilder.CreateEncryptedKeyBlob("CN=builder.example, O=Back end", 4660, "secret", 0, 30, null, null, Extensions(), keySize, "sha256", keyAlgorithm);
+			File.WriteAllBytes(Path.Combine(this.folder, "store.pfx"), pfx);
+
+			// openssl opens the store (RC2-40 certificate bag: the legacy provider), the key matches
+			Openssl("pkcs12 -legacy -in store.pfx -passin pass:secret -nokeys -out cert.pem");
+			Openssl("pkcs12 -legacy -in store.pfx -passin pass:secret -nocerts -nodes -out key.pem");
+			string text = Openssl("x509 -in cert.pem -noout -text");
+			Assert.Contains("CN = builder.example, O = Back end", text);
+			Assert.Contains("Serial Number: 4660", text);
+			Assert.Contains("CA:TRUE", text);
+			Assert.Contains("OK", Openssl("verify -CAfile cert.pem cert.pem"));
+			string certificateKey = Openssl("x509 -in cert.pem -noout -pubkey");
+			string storeKey = Openssl("pkey -in key.pem -pubout");
+			Assert.Equal(certificateKey, storeKey);
+
+			// and the store's own PKCS#12 reader reads it back
+			Pkcs12Archive archive = new Pkcs12Archive();
+			archive.LoadPkcs12(pfx, "secret");
+			Assert.True(archive.Certificate.K.B(archive.PrivateKey.n()));
+		}
+
+		[Fact]
+		public void CertificateSigningRequestVerifiedByOpenssl()
+		{
+			AsymmetricKeyPair key = CertificateBuilder.GenerateKeyPair("RSA", 2048);
+			CsrResult request = CertificateBuilder.BuildSignedResponse(key, "CN=request.example, OU=\"Backup, Restore\"", "sha256", Extensions());
+			File.WriteAllBytes(Path.Combine(this.folder, "request.pem"), StringUtil.ToPem(request.Encode(), "CERTIFICATE REQUEST"));
+
+			string text = Openssl("req -in request.pem -verify -noout -text");
+			Assert.Contains("verify OK", text);
+			Assert.Contains("CN = request.example, OU = \"Backup, Restore\"", text);
+			Assert.Contains("CA:TRUE", text);
+
+			// the request read back: its subject and key
+			CsrResult read = new CsrResult();
+			read.Decode(request.Encode());
+			Assert.Equal("CN=request.example, OU=\"Backup, Restore\"", CertificateBuilder.ToDistinguishedNameString(read.requestInfo.subject.RdnSequence));
+		}
+
+		[Fact]
+		public void CertificateTimesAreUtcTimeBefore2050AndGeneralizedTimeFrom2050()
+		{
+			int[] tag = new int[1];
+			Assert.Equal("491231235959Z", CertificateBuilder.EncodeCertificateTime(new DateTime(2049, 12, 31, 23, 59, 59), tag));
+			Assert.Equal(23, tag[0]);
+			Assert.Equal("20500101000000Z", CertificateBuilder.EncodeCertificateTime(new DateTime(2050, 1, 1), tag));
+			Assert.Equal(24, tag[0]);
+			Assert.Equal(new DateTime(2049, 12, 31, 23, 59, 59), CertificateBuilder.ParseAsn1Time(23, "491231235959Z").ToUniversalTime());
+			Assert.Equal(new DateTime(1950, 1, 1), CertificateBuilder.ParseAsn1Time(23, "500101000000Z").ToUniversalTime());
+		}
+
+		[Fact]
+		public void DistinguishedNamesParseFormatAndNormalize()
+		{
+			DistinguishedName name = CertificateBuilder.ParseDistinguishedName("CN=Name, O=\"Org, Inc\", E=a@b.example");
+			Assert.Equal(3, name.Items.Count);
+			Assert.Equal("CN=Name, O=\"Org, Inc\", E=a@b.example", CertificateBuilder.ToDistinguishedNameString(name));
+			Assert.Equal("E=a@b.example, O=\"Org, Inc\", CN=Name", CertificateBuilder.FormatDistinguishedName(name, true));
+			// the email and state aliases, sorted by type
+			Assert.Equal("CN=Name,E=x@y,ST=State", CertificateBuilder.NormalizeDistinguishedName("S=State, EMAIL=x@y, CN=Name"));
+			Assert.True(CertificateBuilder.DistinguishedNameContains("EMAIL=x@y, CN=Name", "EMAILADDRESS=x@y, CN=Name, S=State"));
+		}
+	}
+}
