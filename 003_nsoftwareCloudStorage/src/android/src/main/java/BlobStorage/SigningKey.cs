@@ -4,8 +4,10 @@ using System.Security.Cryptography;
 
 namespace BlobStorage {
 // A key of the certificate store: RSA, DSA, elliptic-curve or EdDSA, public or with its private
-// part, read from its PKCS#8 / PKCS#1 / SubjectPublicKeyInfo encoding.
-internal class SigningKey {
+// part, read from its PKCS#8 / PKCS#1 / SubjectPublicKeyInfo encoding. It is the key material a
+// certificate hands out through the provider interfaces (IItemAccessor RSA private, IEntryProvider
+// RSA public, IContainerProvider / IRequestSource DSA, IResourceProvider / IResourceAccessor EC).
+internal class SigningKey : IItemAccessor, IEntryProvider, IContainerProvider, IRequestSource, IRequestBuilder, IResourceProvider, IResourceAccessor {
   // key types: 1 RSA, 2 DSA, 3 elliptic curve, 4 EdDSA
   protected int keyType = 0;
   protected RSAParameters rsaKey;
@@ -150,6 +152,42 @@ internal class SigningKey {
     }
     return true;
   }
+
+  // ---- the provider interfaces (numbers as BigNumber)
+  private static BigNumber Number(byte[] value) {
+    return value == null ? null : new BigNumber(1, value);
+  }
+
+  public BigNumber GetModulus() { return Number(rsaKey.Modulus); }
+  public BigNumber GetPublicExponent() { return Number(rsaKey.Exponent); }
+  public BigNumber GetExponent() { return Number(rsaKey.Exponent); }
+  public BigNumber GetPrivateExponent() { return Number(rsaKey.D); }
+  public BigNumber GetPrime1() { return Number(rsaKey.P); }
+  public BigNumber GetPrime2() { return Number(rsaKey.Q); }
+  public BigNumber GetExponent1() { return Number(rsaKey.DP); }
+  public BigNumber GetExponent2() { return Number(rsaKey.DQ); }
+  public BigNumber GetCoefficient() { return Number(rsaKey.InverseQ); }
+  public BigNumber GetDP() { return Number(rsaKey.DP); }
+  public BigNumber GetDQ() { return Number(rsaKey.DQ); }
+  public BigNumber GetInverseQ() { return Number(rsaKey.InverseQ); }
+
+  // RSA primes, or the DSA domain's p and q
+  public BigNumber GetP() { return keyType == 2 ? Number(dsaKey.P) : Number(rsaKey.P); }
+  public BigNumber GetQ() { return keyType == 2 ? Number(dsaKey.Q) : Number(rsaKey.Q); }
+  public BigNumber GetG() { return Number(dsaKey.G); }
+  public BigNumber GetX() { return Number(dsaKey.X); }
+  public BigNumber GetY() { return Number(dsaKey.Y); }
+  public IRequestBuilder GetParameters() { return this; }
+
+  // elliptic-curve keys of the TLS curves
+  public EcCurve GetCurve() {
+    return ecKey == null ? null : EcCurve.ForGroup(ecKey.pkw == 0 ? 23 : ecKey.pkw == 1 ? 24 : ecKey.pkw == 2 ? 25 : -1);
+  }
+  public BigNumber GetD() { return ecKey == null ? null : Number(ecKey.pkv); }
+  public BigNumber GetPrivateValue() { return GetD(); }
+  public EcPoint GetPoint() { return ecKey == null ? null : new EcPoint(Number(ecKey.O), Number(ecKey.A)); }
+  public EcPoint GetPublicPoint() { return GetPoint(); }
+  public EcDomainParameters GetDomainParameters() { return new EcDomainParameters(); }
 
   // ---- reading the encodings
   // PKCS#8 PrivateKeyInfo, PKCS#1 RSAPrivateKey, SubjectPublicKeyInfo or PKCS#1 RSAPublicKey
