@@ -28,6 +28,7 @@ namespace BackEnd.Tests.CloudStorage.Pki
 			Run("x509 -req -in int.csr -CA root.pem -CAkey root.key -CAcreateserial -out int.pem -days 2 -extfile ca.ext");
 			Run("req -newkey rsa:2048 -nodes -keyout leaf.key -out leaf.csr -subj /CN=localhost");
 			Run("x509 -req -in leaf.csr -CA int.pem -CAkey int.key -CAcreateserial -out leaf.pem -days 2 -extfile leaf.ext");
+			Run("pkcs12 -export -in leaf.pem -inkey leaf.key -certfile int.pem -passout pass:secret -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1 -out leaf.p12");
 		}
 
 		public void Dispose()
@@ -105,6 +106,22 @@ namespace BackEnd.Tests.CloudStorage.Pki
 			Assert.Equal("CN=localhost", chain[0].GetSubject());
 			Assert.Equal("CN=Test_Intermediate", chain[1].GetSubject());
 			Assert.Throws<MailProtocolException>(() => new CertificateHandle(9, this.Pem("int.pem"), "", "nobody"));
+		}
+
+		// a PKCS#12 store gives the certificate and its keys as the signing code takes them
+		[Fact]
+		public void Pkcs12StoreGivesTheKeysAndRefusesAWrongPassword()
+		{
+			byte[] pfx = File.ReadAllBytes(Path.Combine(this.folder, "leaf.p12"));
+			CertificateHandle stored = new CertificateHandle(3, pfx, "secret", "localhost");
+			Assert.True(stored.HasPrivateKey());
+			SigningKey privateKey = Assert.IsAssignableFrom<SigningKey>(stored.GetPrivateKey());
+			Assert.IsAssignableFrom<IItemProvider>(stored.cw());
+			SigningKey publicKey = Assert.IsAssignableFrom<SigningKey>(stored.GetPublicKey());
+			Assert.False(publicKey.HasPrivateKey());
+			Assert.Equal(publicKey.o().Modulus, privateKey.U().Modulus);
+			Assert.Null(new CertificateHandle(7, this.Pem("leaf.pem"), "", "*").GetPrivateKey());
+			Assert.ThrowsAny<Exception>(() => new CertificateHandle(3, pfx, "wrong", "*"));
 		}
 
 		// extensions change only while the certificate is open for editing

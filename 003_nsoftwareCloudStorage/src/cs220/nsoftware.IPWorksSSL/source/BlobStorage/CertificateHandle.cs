@@ -347,16 +347,57 @@ namespace BlobStorage
 		// certificates made by this process are kept as PKCS#12 blobs, so none is marked generated
 		public bool IsGenerated() { return false; }
 
-		// the keys as the PKCS and TLS code takes them (RSA: IItemProvider / IEntryProvider, DSA:
-		// IContainerProvider / IRequestSource, EC: IResourceProvider / IResourceAccessor, EdDSA: EdPrivateKey /
-		// EdPublicKey); set when the certificate's key is read into those key types
-		private PrivateKeyResult privateKey = null;
-		private CertificateResult publicKey = null;
+		// the keys as the PKCS and TLS code takes them: a SigningKey, which is the RSA (IItemAccessor /
+		// IEntryProvider), DSA (IContainerProvider / IRequestSource) and EC (IResourceProvider /
+		// IResourceAccessor) key material; the private key is there when the store gave one (RSA, DSA)
+		private SigningKey privateKey;
+		private SigningKey publicKey;
 
-		public PrivateKeyResult GetPrivateKey() { return this.privateKey; }
-		public CertificateResult GetPublicKey() { return this.publicKey; }
+		public PrivateKeyResult GetPrivateKey()
+		{
+			if (this.privateKey == null && this.HasPrivateKey())
+			{
+				AsymmetricAlgorithm key = this.certificate.PrivateKey;
+				SigningKey loaded = new SigningKey();
+				if (key is RSA)
+				{
+					loaded.SetRsa(((RSA)key).ExportParameters(true), true);
+				}
+				else if (key is DSA)
+				{
+					loaded.SetDsa(((DSA)key).ExportParameters(true), true);
+				}
+				else
+				{
+					return null;
+				}
+				this.privateKey = loaded;
+			}
+			return this.privateKey;
+		}
+
+		public CertificateResult GetPublicKey()
+		{
+			if (this.publicKey == null && this.certificate != null)
+			{
+				SigningKey loaded = new SigningKey();
+				loaded.LoadDer(this.GetPublicKeyInfo());
+				this.publicKey = loaded;
+			}
+			return this.publicKey;
+		}
+
 		public PrivateKeyResult cw() { return this.GetPrivateKey(); }
 		public CertificateResult ct() { return this.GetPublicKey(); }
+
+		// the SubjectPublicKeyInfo of the certificate (the seventh element of the TBS with a version)
+		private byte[] GetPublicKeyInfo()
+		{
+			Asn1Detector reader = new Asn1Detector(this.certificate.RawData);
+			reader.Decode();
+			Asn1Detector tbs = reader.GetChild(0);
+			return tbs.GetChild(tbs.GetChild(0).GetTag() == 0xA0 ? 6 : 5).Encoded;
+		}
 
 		// the store type it came from (0 and 1 are the user's and the machine's system stores)
 		public int m() { return this.storeType; }
