@@ -83,6 +83,22 @@ namespace BackEnd.Tests.CloudStorage.Pki
 			Assert.NotEqual(untrusted, wrongHost);
 		}
 
+		// the CA bundle file the chain check looks for the root in (as /etc/ssl/certs/ca-certificates.crt)
+		[Fact]
+		public void RootIsFoundByNameInACaBundleFile()
+		{
+			string bundle = Path.Combine(this.folder, "bundle.pem");
+			File.WriteAllText(bundle, this.Pem("other.pem") + this.Pem("root.pem"));
+			FileCertificateStore store = new FileCertificateStore();
+			store.Open(6, ByteSlicer.ToBytes(bundle), null);
+			CertMatch root = store.FindCertificate("CN=Test_Root", new byte[0]);
+			Assert.Equal(new CertificateHandle(7, this.Pem("root.pem"), "", "*").GetEncoded(), root.GetEncoded());
+			Assert.Equal("RSA", root.GetKeyAlgorithm());
+			Assert.Null(store.FindCertificate("CN=Test_Intermediate", new byte[0]));
+			Assert.Null(store.FindCertificate("CN=Test_Root", new byte[20]));
+			store.Close();
+		}
+
 		// what the name, OCSP and CRL checks read from a certificate, and its chain from a PEM store
 		[Fact]
 		public void CertificateGivesItsNamesAccessLocationsAndChain()
