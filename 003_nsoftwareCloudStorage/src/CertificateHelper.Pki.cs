@@ -193,11 +193,10 @@ namespace BlobStorage
 			return result;
 		}
 
-		public static byte[] EncodeSubjectAltNames(string names)
+		// subject alternative names separated by commas: an IP address, an e-mail address, a URI or a DNS name each
+		public static GeneralNames ParseSubjectAltNames(string names)
 		{
-			Asn1Detector writer = new Asn1Detector();
-			writer.BeginSequence();
-			bool any = false;
+			GeneralNames result = new GeneralNames();
 			foreach (string part in (names ?? "").Split(','))
 			{
 				string name = part.Trim();
@@ -205,11 +204,14 @@ namespace BlobStorage
 				UriEntry entry = new UriEntry(name);
 				System.Net.IPAddress address;
 				entry.SetTag(System.Net.IPAddress.TryParse(name, out address) ? 0x87 : (name.IndexOf('@') > 0 ? 0x81 : (name.IndexOf("://", StringComparison.Ordinal) > 0 ? 0x86 : 0x82)));
-				writer.AddEncoded(entry.Encode());
-				any = true;
+				result.Add(entry);
 			}
-			writer.EndSequence();
-			return any ? writer.GetEncoded() : null;
+			return result;
+		}
+
+		public static byte[] EncodeSubjectAltNames(string names)
+		{
+			return (names ?? "").Trim().Length == 0 ? null : ParseSubjectAltNames(names).Encode();
 		}
 	}
 }

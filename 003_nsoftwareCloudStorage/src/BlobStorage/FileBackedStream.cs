@@ -16,5 +16,11 @@ namespace BlobStorage
 		public FileBackedStream(FileFormatDetector file) : this(file.L())
 		{
 		}
+
+		// ---- p8pki (certificate manager: the exported certificate written to its file)
+		public void WriteBytes(byte[] data)
+		{
+			this.Write(data, 0, data.Length);
+		}
 	}
 }

@@ -98,5 +98,23 @@ namespace BlobStorage
 		{
 			return path;
 		}
+
+		// ---- p8pki (certificate manager, store reader)
+		public bool Exists()
+		{
+			return this.a();
+		}
+
+		// last write time (UTC ticks), to see a CA bundle changed
+		public long GetLastWriteTicks()
+		{
+			return File.GetLastWriteTimeUtc(path).Ticks;
+		}
+
+		// whether the store data names a file (rather than holding the store itself)
+		public bool IsFileFormat()
+		{
+			return path.Length > 0 && path.IndexOf('\0') < 0 && this.a();
+		}
 	}
 }

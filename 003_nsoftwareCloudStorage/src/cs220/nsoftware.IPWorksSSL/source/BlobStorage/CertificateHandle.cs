@@ -38,10 +38,34 @@ namespace BlobStorage
 				}
 				this.certificate = this.chain[0];
 			}
+			else if (text != null && IsBase64(text))
+			{
+				this.certificate = new X509Certificate2(Convert.FromBase64String(text));
+				this.chain.Add(this.certificate);
+			}
 			else
 			{
 				this.certificate = new X509Certificate2(encoded);
 				this.chain.Add(this.certificate);
+			}
+		}
+
+		// a certificate as PEM or base64 text
+		public CertificateHandle(string encoded)
+			: this(System.Text.Encoding.ASCII.GetBytes(encoded ?? ""))
+		{
+		}
+
+		private static bool IsBase64(string text)
+		{
+			try
+			{
+				Convert.FromBase64String(text);
+				return true;
+			}
+			catch (FormatException)
+			{
+				return false;
 			}
 		}
 
