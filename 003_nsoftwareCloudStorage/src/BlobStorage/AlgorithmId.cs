@@ -59,5 +59,8 @@ namespace BlobStorage
 				this.parameters.SetPresent(false);
 			}
 		}
-	}
+
+		public ObjectIdentifier g { get { return this.algorithm; } }
+		public Asn1Value N { get { return this.parameters; } }
+}
 }

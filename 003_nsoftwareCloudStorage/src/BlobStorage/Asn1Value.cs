@@ -42,5 +42,10 @@ namespace BlobStorage
 			}
 			throw new MailException(280, "Cannot encode " + (value == null ? "null" : value.GetType().Name) + " as ASN.1.");
 		}
-	}
+
+		public void S(bool present)
+		{
+			this.SetPresent(present);
+		}
+}
 }

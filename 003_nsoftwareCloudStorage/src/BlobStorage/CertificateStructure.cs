@@ -33,5 +33,12 @@ namespace BlobStorage
 			this.signatureAlgorithm.FromDer(value[1]);
 			this.signature.FromDer(value[2]);
 		}
-	}
+
+		// ---- the names of the certificate helper's code (SignedCertificate)
+		public TbsCertificate a { get { return this.TBSCertificate; } }
+		public AlgorithmId K { get { return this.signatureAlgorithm; } }
+		public BitString N { get { return this.signature; } }
+		public void f(byte[] data) { this.Decode(data); }
+		public byte[] c() { return this.Encode(); }
+}
 }

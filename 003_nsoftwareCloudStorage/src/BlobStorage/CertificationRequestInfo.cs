@@ -36,5 +36,12 @@ namespace BlobStorage
 			}
 			this.decoded = value;
 		}
-	}
+
+		// ---- the names of the certificate helper's code
+		public IntegerField q { get { return this.version; } }
+		public NameField K { get { return this.subject; } }
+		public Asn1Element t { get { return this.subjectPublicKeyInfo; } set { this.subjectPublicKeyInfo = value; } }
+		public RequestAttributes b { get { return this.attributes; } }
+		public byte[] c() { return this.Encode(); }
+}
 }

@@ -39,5 +39,11 @@ namespace BlobStorage
 			this.signatureAlgorithm.FromDer(value[1]);
 			this.signature.FromDer(value[2]);
 		}
-	}
+
+		// ---- the names of the certificate helper's code (CertificationRequest)
+		public CertificationRequestInfo b { get { return this.requestInfo; } }
+		public AlgorithmId n { get { return this.signatureAlgorithm; } }
+		public BitString t { get { return this.signature; } }
+		public void f(byte[] data) { this.Decode(data); }
+}
 }

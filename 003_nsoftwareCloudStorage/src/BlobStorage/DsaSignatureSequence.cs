@@ -26,5 +26,11 @@ namespace BlobStorage
 			this.r.Content = value[0].UnsignedValue();
 			this.s.Content = value[1].UnsignedValue();
 		}
-	}
+
+		// ---- the names of the certificate helper's code (DsaSignatureEncoder)
+		public IntegerField K { get { return this.r; } }
+		public IntegerField Y { get { return this.s; } }
+		public byte[] c() { return this.Encode(); }
+		public void gp(byte[] data, int offset) { this.DecodeAt(data, offset); }
+}
 }

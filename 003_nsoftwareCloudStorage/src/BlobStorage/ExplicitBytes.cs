@@ -25,5 +25,17 @@ namespace BlobStorage
 			this.IsPresent = true;
 			this.Content = value[0].Encode();
 		}
-	}
+
+		public bool p
+		{
+			get { return this.IsPresent; }
+			set { this.IsPresent = value; }
+		}
+
+		public byte[] Y
+		{
+			get { return this.Content; }
+			set { this.Content = value; }
+		}
+}
 }

@@ -30,5 +30,11 @@ namespace BlobStorage
 		{
 			this.Inner = new Asn1Raw(value[0]);
 		}
-	}
+
+		public object l
+		{
+			get { return this.Inner; }
+			set { this.Inner = value; }
+		}
+}
 }

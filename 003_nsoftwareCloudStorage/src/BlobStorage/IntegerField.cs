@@ -30,5 +30,11 @@ namespace BlobStorage
 		{
 			this.Content = value.Content;
 		}
-	}
+
+		public byte[] Y
+		{
+			get { return this.Content; }
+			set { this.Content = value; }
+		}
+}
 }

@@ -17,5 +17,11 @@ namespace BlobStorage
 			this.RdnSequence = new DistinguishedName();
 			this.RdnSequence.FromDer(value);
 		}
-	}
+
+		public DistinguishedName K
+		{
+			get { return this.RdnSequence; }
+			set { this.RdnSequence = value; }
+		}
+}
 }

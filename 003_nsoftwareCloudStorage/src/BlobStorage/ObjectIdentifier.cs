@@ -23,5 +23,11 @@ namespace BlobStorage
 		{
 			this.Value = value.OidValue();
 		}
-	}
+
+		public string K
+		{
+			get { return this.Value; }
+			set { this.Value = value; }
+		}
+}
 }

@@ -54,5 +54,18 @@ namespace BlobStorage
 				this.Values.Add(attribute);
 			}
 		}
-	}
+
+		public bool p
+		{
+			get { return this.IsPresent; }
+			set { this.IsPresent = value; }
+		}
+
+		// the values as the certificate helper's code gives them
+		public ObjectList2 n
+		{
+			get { ObjectList2 list = new ObjectList2(); foreach (object value in this.Values) list.Add(value); return list; }
+			set { this.Values = new ObjectList(); foreach (object item in value) this.Values.Add(item); }
+		}
+}
 }

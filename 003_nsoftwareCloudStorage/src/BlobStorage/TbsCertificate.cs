@@ -66,5 +66,16 @@ namespace BlobStorage
 			}
 			this.decoded = value;
 		}
-	}
+
+		// ---- the names of the certificate helper's code
+		public ExplicitField t { get { return this.version; } }
+		public IntegerField a { get { return this.serialNumber; } }
+		public NameField N { get { return this.issuer; } }
+		public Validity qak { get { return this.validity; } }
+		public NameField B { get { return this.subject; } }
+		public Asn1Element qal { get { return this.subjectPublicKeyInfo; } set { this.subjectPublicKeyInfo = value; } }
+		public AlgorithmId qaj { get { return this.signature; } }
+		public ExplicitBytes Extensions { get { return this.extensions; } }
+		public byte[] c() { return this.Encode(); }
+}
 }

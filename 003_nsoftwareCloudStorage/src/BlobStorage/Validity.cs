@@ -18,5 +18,8 @@ namespace BlobStorage
 			this.notBefore.FromDer(value[0]);
 			this.notAfter.FromDer(value[1]);
 		}
-	}
+
+		public ValidityTime a { get { return this.notBefore; } }
+		public ValidityTime T { get { return this.notAfter; } }
+}
 }

@@ -18,5 +18,17 @@ namespace BlobStorage
 			this.TimeType = value.Tag;
 			this.Encoded = System.Text.Encoding.ASCII.GetString(value.Content);
 		}
-	}
+
+		public string b
+		{
+			get { return this.Encoded; }
+			set { this.Encoded = value; }
+		}
+
+		public int N
+		{
+			get { return this.TimeType; }
+			set { this.TimeType = value; }
+		}
+}
 }

@@ -1,0 +1,2 @@
+// The certificate helper's code calls a request's attributes RequestExtensions.
+global using RequestExtensions = BlobStorage.RequestAttributes;
