@@ -81,6 +81,9 @@ internal sealed class AsymmetricKeyPair {
     return pair;
   }
 
+  // same public key
+  public bool CE(AsymmetricKeyPair other) { return other != null && key.B(other.key); }
+
   // PKCS#8, PKCS#1 or SubjectPublicKeyInfo encoding
   internal void LoadDer(byte[] der) { key.LoadDer(der); }
 

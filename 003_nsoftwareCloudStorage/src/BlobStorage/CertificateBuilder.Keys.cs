@@ -120,5 +120,18 @@ case "2.16.840.1.101.3.4.3.2": return "dsa-with-sha256";
 }
 return oid;
 }
+// reads a key (PEM text or base64 of its PKCS#8, PKCS#1 or SubjectPublicKeyInfo encoding) into key
+public static void YH(AsymmetricKeyPair key, string text) {
+CertificateHelper.aX(key.Key, text);
+}
+// the index of the first certificate (ChainLink, Certificate2) of the list whose subject matches, or -1
+public static int bK(ObjectList certificates, string subject) {
+for (int index = 0; index < certificates.Count; index++) {
+object item = certificates[index];
+ChainLink link = item is Certificate2 ? ((Certificate2) item).M : item as ChainLink;
+if (link != null && CertificateHelper.SubjectMatches(link.Subject, subject)) return index;
+}
+return -1;
+}
 }
 }

@@ -21,5 +21,17 @@ namespace BlobStorage
 		{
 			this.Decode(data);
 		}
-	}
+
+		// the structure as the key-store code names it
+		public CertificateStructure K
+		{
+			get { return this.Certificate; }
+		}
+
+		// the subject name
+		public string Subject
+		{
+			get { return CertificateBuilder.ToDistinguishedNameString(this.Certificate.TBSCertificate.subject.RdnSequence); }
+		}
+}
 }

@@ -46,7 +46,7 @@ namespace BlobStorage
 
 		// "*" matches any; a full name matches itself; "CN=a, O=b" matches a name holding each of its
 		// parts; a text without "=" matches the common name
-		private static bool SubjectMatches(string certificateSubject, string subject)
+		internal static bool SubjectMatches(string certificateSubject, string subject)
 		{
 			if (subject == null || subject.Length == 0 || subject.Equals("*"))
 			{

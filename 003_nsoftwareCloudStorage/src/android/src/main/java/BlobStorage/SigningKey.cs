@@ -121,6 +121,15 @@ internal class SigningKey : IItemAccessor, IEntryProvider, IContainerProvider, I
     }
   }
 
+  // the key and its name, copied from another
+  internal void CopyFrom(SigningKey other) {
+    other.CopyPublicTo(this);
+    rsaKey = other.rsaKey;
+    dsaKey = other.dsaKey;
+    ecKey = other.ecKey;
+    hasPrivate = other.hasPrivate;
+  }
+
   // same public key
   public bool B(SigningKey other) {
     if (other == null || other.keyType != keyType) {
