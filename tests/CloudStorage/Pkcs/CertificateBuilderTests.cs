@@ -95,6 +95,37 @@ namespace BackEnd.Tests.CloudStorage.Pkcs
 		}
 
 		[Fact]
+		public void RequestSignedByIssuerInPfxStore()
+		{
+			Openssl("req -x509 -newkey rsa:2048 -nodes -days 5 -subj /CN=BackupCA -addext basicConstraints=critical,CA:TRUE -addext keyUsage=keyCertSign -keyout ca.key -out ca.pem");
+			Openssl("pkcs12 -export -legacy -in ca.pem -inkey ca.key -passout pass:capass -out ca.pfx");
+			Openssl("req -new -newkey rsa:2048 -nodes -subj /CN=leaf.example -addext subjectAltName=DNS:leaf.example -keyout leaf.key -out leaf.csr");
+			CertificateHandle issuer = new CertificateHandle(2, Path.Combine(this.folder, "ca.pfx"), "capass", "*");
+
+			string leaf = CertificateBuilder.SignCertificateRequest(File.ReadAllBytes(Path.Combine(this.folder, "leaf.csr")), 77, 0, 10, issuer, "sha256");
+			File.WriteAllText(Path.Combine(this.folder, "leaf.pem"), leaf);
+
+			Assert.Contains("leaf.pem: OK", Openssl("verify -CAfile ca.pem leaf.pem"));
+			string text = Openssl("x509 -in leaf.pem -noout -text");
+			Assert.Contains("Issuer: CN = BackupCA", text);
+			Assert.Contains("DNS:leaf.example", text);
+
+			// the signature checks against the issuer, not against another key
+			CertificateStructure certificate = new CertificateStructure();
+			certificate.Decode(CertificateHelperPem(leaf));
+			Assert.True(CertificateBuilder.VerifyCertificateSignature(certificate, issuer));
+			CertificateStructure other = CertificateBuilder.BuildCertificate(CertificateBuilder.GenerateKeyPair("RSA", 1024), "CN=BackupCA", 1, 0, 1, null, null, "sha256");
+			Assert.False(CertificateBuilder.VerifyCertificateSignature(certificate, new CertificateHandle(other.Encode())));
+		}
+
+		private static byte[] CertificateHelperPem(string pem)
+		{
+			string body = pem.Substring(pem.IndexOf("-----BEGIN CERTIFICATE-----") + 27);
+			body = body.Substring(0, body.IndexOf("-----END"));
+			return Convert.FromBase64String(body.Replace("\r", "").Replace("\n", ""));
+		}
+
+		[Fact]
 		public void CertificateTimesAreUtcTimeBefore2050AndGeneralizedTimeFrom2050()
 		{
 			int[] tag = new int[1];
