@@ -133,5 +133,125 @@ if (link != null && CertificateHelper.SubjectMatches(link.Subject, subject)) ret
 }
 return -1;
 }
+// ---- the key formats the key store reads (ParseInputData)
+// the key as PEM text (PKCS#8 PRIVATE KEY, or PUBLIC KEY)
+static string RU(AsymmetricKeyPair key) {
+return key.Key.ExportPem();
+}
+// a public key from PEM text (PUBLIC KEY, RSA PUBLIC KEY)
+static void Yc(AsymmetricKeyPair key, string text) {
+CertificateHelper.aX(key.Key, text);
+}
+// a PKCS#1 / SEC1 private key: 1 RSA, 2 DSA, 3 EC
+static void J(AsymmetricKeyPair key, int type, byte[] body) {
+key.Key.LoadTypedPrivateKey(type, body);
+}
+// a PKCS#8 private key, encrypted or not
+static void P(AsymmetricKeyPair key, byte[] body, bool publicOnly, bool encrypted, string password) {
+if (encrypted) key.Key.LoadEncryptedPrivateKeyInfo(body, password);
+else key.LoadDer(body);
+}
+// an SSH public key blob (SSH2 PUBLIC KEY body, or the raw blob)
+static void YQ(AsymmetricKeyPair key, byte[] blob) {
+key.Key.LoadSshPublicKey(blob);
+}
+// an OpenSSH public key line: type, base64 blob, comment
+static void Yd(AsymmetricKeyPair key, string line) {
+string[] parts = line.Trim().Split(' ');
+if (parts.Length < 2 || !parts[0].StartsWith("ssh-", StringComparison.Ordinal) && !parts[0].StartsWith("ecdsa-", StringComparison.Ordinal)) throw new MailException(500, "Not an OpenSSH public key.");
+key.Key.LoadSshPublicKey(Convert.FromBase64String(parts[1]));
+}
+// a JSON web key
+static void Yw(AsymmetricKeyPair key, string text) {
+key.Key.LoadJwk(text);
+}
+// the certificates (X509Certificate elements) and keys (RSAKeyValue, DSAKeyValue) of XML text
+static void E(string text, ObjectList certificates, ObjectList keys) {
+int found = 0;
+foreach (System.Text.RegularExpressions.Match match in System.Text.RegularExpressions.Regex.Matches(text, "<X509Certificate>([^<]*)</X509Certificate>")) {
+certificates.Add(new Certificate2(Convert.FromBase64String(match.Groups[1].Value.Trim())));
+found++;
+}
+foreach (System.Text.RegularExpressions.Match match in System.Text.RegularExpressions.Regex.Matches(text, "<(RSA|DSA)KeyValue>.*?</(RSA|DSA)KeyValue>", System.Text.RegularExpressions.RegexOptions.Singleline)) {
+AsymmetricKeyPair key = new AsymmetricKeyPair();
+key.Key.LoadXmlKey(match.Value);
+keys.Add(key);
+found++;
+}
+if (found == 0) throw new MailException(500, "No XML certificate or key found.");
+}
+// a PuTTY private key file (PPK version 2, unencrypted or aes256-cbc), its MAC checked
+static void r(AsymmetricKeyPair key, string text, string password) {
+string[] lines = text.Replace("\r\n", "\n").Replace("\r", "\n").Split('\n');
+Hashtable fields = new Hashtable();
+string publicText = "", privateText = "";
+for (int index = 0; index < lines.Length; index++) {
+int colon = lines[index].IndexOf(": ", StringComparison.Ordinal);
+if (colon < 0) continue;
+string name = lines[index].Substring(0, colon);
+string value = lines[index].Substring(colon + 2).Trim();
+fields[name] = value;
+if (name.Equals("Public-Lines") || name.Equals("Private-Lines")) {
+int count = int.Parse(value);
+System.Text.StringBuilder body = new System.Text.StringBuilder();
+for (int line = 0; line < count; line++) body.Append(lines[index + 1 + line].Trim());
+if (name.Equals("Public-Lines")) publicText = body.ToString(); else privateText = body.ToString();
+index += count;
+}
+}
+if (fields["PuTTY-User-Key-File-3"] != null) throw new MailException(271, CertStoreErrorMessage.Replace(" in FIPS compliance mode", ""));
+string algorithm = (string) fields["PuTTY-User-Key-File-2"];
+if (algorithm == null) throw new MailException(500, "Not a PuTTY key file.");
+string encryption = (string) fields["Encryption"] ?? "none";
+string comment = (string) fields["Comment"] ?? "";
+byte[] publicBlob = Convert.FromBase64String(publicText);
+byte[] privateBlob = Convert.FromBase64String(privateText);
+if (encryption.Equals("aes256-cbc")) privateBlob = DecryptAes256Blob(privateBlob, null, password, encryption);
+else if (!encryption.Equals("none")) throw new MailException(271, "Cannot open certificate store: Unknown algorithm identifer \"" + encryption + "\".");
+System.IO.MemoryStream macData = new System.IO.MemoryStream();
+foreach (byte[] part in new byte[][] { System.Text.Encoding.ASCII.GetBytes(algorithm), System.Text.Encoding.ASCII.GetBytes(encryption), System.Text.Encoding.UTF8.GetBytes(comment), publicBlob, privateBlob }) {
+macData.Write(StringUtil.IntToBytes(part.Length), 0, 4);
+macData.Write(part, 0, part.Length);
+}
+byte[] macKey = SHA1.Create().ComputeHash(System.Text.Encoding.UTF8.GetBytes("putty-private-key-file-mac-key" + (encryption.Equals("none") ? "" : password)));
+string mac = StringUtil.ToHexString(new HMACSHA1(macKey).ComputeHash(macData.ToArray()));
+if (!StringUtil.EqualsIgnoreCase(mac, (string) fields["Private-MAC"] ?? "")) throw new MailException(271, LastError);
+key.Key.LoadSshPublicKey(publicBlob);
+key.Key.LoadPuttyPrivate(privateBlob);
+}
+// an OpenSSH private key (openssh-key-v1, not encrypted)
+static void m(AsymmetricKeyPair key, byte[] body, string password) {
+key.Key.LoadOpenSshPrivateKey(body);
+}
+// an SSH2 (RFC 4716 / ssh.com) encrypted private key: the 3DES-CBC key of its passphrase is not derived here
+static void y(AsymmetricKeyPair key, byte[] body, string password) {
+throw new MailException(271, "Cannot open certificate store: SSH2 encrypted private keys are not supported.");
+}
+// the PEM blocks of text
+static bool T(string text, ObjectList tags, ObjectList headers, ObjectList bodies) {
+return ParsePemBlocks(text, tags, headers, bodies);
+}
+// the position of the first character at or after pos that is not white space
+static int bY(string text, int pos) {
+while (pos < text.Length && char.IsWhiteSpace(text[pos])) pos++;
+return pos;
+}
+// the line of text at pos in line[0]; the position after it
+static int z(string text, int pos, string[] line) {
+int end = text.IndexOf('\n', pos);
+if (end < 0) end = text.Length;
+line[0] = text.Substring(pos, end - pos).TrimEnd('\r');
+return end < text.Length ? end + 1 : end;
+}
+// the contents of a file
+public static byte[] Rp(string path) {
+return ReadAllFileBytes(path);
+}
+// equal byte arrays
+public static bool Yz(byte[] first, byte[] second) {
+if (first == null || second == null || first.Length != second.Length) return first == second;
+for (int index = 0; index < first.Length; index++) if (first[index] != second[index]) return false;
+return true;
+}
 }
 }

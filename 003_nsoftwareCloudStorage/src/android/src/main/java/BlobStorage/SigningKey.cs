@@ -198,6 +198,337 @@ internal class SigningKey : IItemAccessor, IEntryProvider, IContainerProvider, I
   public EcPoint GetPublicPoint() { return GetPoint(); }
   public EcDomainParameters GetDomainParameters() { return new EcDomainParameters(); }
 
+  // ---- the other key formats of the certificate stores
+
+  // PKCS#1 / SEC1 private keys: 1 RSA PRIVATE KEY, 2 DSA PRIVATE KEY, 3 EC PRIVATE KEY
+  internal void LoadTypedPrivateKey(int type, byte[] der) {
+    DerValue key = DerValue.Decode(der);
+    if (type == 1) {
+      LoadRsaPrivate(key);
+    } else if (type == 2) {
+      DSAParameters dsa = new DSAParameters();
+      dsa.P = key[1].UnsignedValue();
+      dsa.Q = key[2].UnsignedValue();
+      dsa.G = Pad(key[3].UnsignedValue(), dsa.P.Length);
+      dsa.Y = Pad(key[4].UnsignedValue(), dsa.P.Length);
+      dsa.X = Pad(key[5].UnsignedValue(), dsa.Q.Length);
+      SetDsa(dsa, true);
+    } else if (type == 3) {
+      EdKeyParameters ec = new EdKeyParameters();
+      ec.pkv = key[1].Content;
+      for (int i = 2; i < key.Count; i++) {
+        if (key[i].Tag == 0xA0) {
+          ec.I(key[i][0].OidValue());
+        } else if (key[i].Tag == 0xA1) {
+          SetPoint(ec, BitStringBytes(key[i][0]));
+        }
+      }
+      SetCurveKey(ec, true);
+      algorithmOid = "1.2.840.10045.2.1";
+    } else {
+      throw new MailProtocolException(500, "Private key could not be parsed.");
+    }
+  }
+
+  // PKCS#8 EncryptedPrivateKeyInfo: PBES2 (PBKDF2 with HMAC-SHA256, AES-CBC or DES-EDE3-CBC) or
+  // PKCS#12 PBE with SHA-1 and 3DES
+  internal void LoadEncryptedPrivateKeyInfo(byte[] der, string password) {
+    DerValue info = DerValue.Decode(der);
+    string algorithm = info[0][0].OidValue();
+    byte[] encrypted = info[1].Content;
+    byte[] plain;
+    try {
+      if (algorithm.Equals("1.2.840.113549.1.5.13")) {
+        DerValue kdf = info[0][1][0];
+        DerValue scheme = info[0][1][1];
+        DerValue kdfParams = kdf[1];
+        string prf = "hmacsha1";
+        for (int i = 2; i < kdfParams.Count; i++) {
+          if (kdfParams[i].Tag == 0x30 && kdfParams[i][0].OidValue().Equals("1.2.840.113549.2.9")) {
+            prf = "hmacsha256";
+          }
+        }
+        string cipherOid = scheme[0].OidValue();
+        string cipher = cipherOid.Equals("2.16.840.1.101.3.4.1.42") ? "AES-256-CBC" : cipherOid.Equals("2.16.840.1.101.3.4.1.2") ? "AES-128-CBC" : cipherOid.Equals("1.2.840.113549.3.7") ? "DES-EDE3-CBC" : null;
+        if (cipher == null) {
+          throw new MailProtocolException(271, "Cannot open certificate store: The specified encryption algorithm is not supported for PBES2, oid=" + cipherOid);
+        }
+        plain = CertificateHelper.b(encrypted, password, cipher, kdfParams[0].Content, false, prf, kdfParams[1].IntValue(), scheme[1].Content);
+      } else if (algorithm.Equals("1.2.840.113549.1.12.1.3")) {
+        DerValue parameters = info[0][1];
+        Pkcs12KeyDerivation2 derivation = new Pkcs12KeyDerivation2();
+        derivation.f(parameters[0].Content);
+        derivation.P("SHA1");
+        derivation.r(password);
+        int iterations = parameters[1].IntValue();
+        using (SymmetricAlgorithm tripleDes = HashHelper.a("3des")) {
+          plain = tripleDes.CreateDecryptor(derivation.o(iterations, 24), derivation.U(iterations, 8)).TransformFinalBlock(encrypted, 0, encrypted.Length);
+        }
+      } else {
+        throw new MailProtocolException(271, "Cannot open certificate store: Unknown algorithm identifer \"" + algorithm + "\".");
+      }
+    } catch (CryptographicException ex) {
+      throw new MailProtocolException(ex, 271, "Cannot open certificate store: The specified password is not correct.");
+    }
+    LoadDer(plain);
+  }
+
+  // an SSH public key blob (RFC 4253 / RFC 5656 / RFC 8709): ssh-rsa, ssh-dss, ecdsa-sha2-*, ssh-ed25519
+  internal void LoadSshPublicKey(byte[] blob) {
+    int position = 0;
+    string type = System.Text.Encoding.ASCII.GetString(SshString(blob, ref position));
+    if (type.Equals("ssh-rsa")) {
+      byte[] exponent = SshString(blob, ref position);
+      byte[] modulus = SshString(blob, ref position);
+      SetRsa(new RSAParameters { Modulus = Unsigned(modulus), Exponent = Unsigned(exponent) }, false);
+    } else if (type.Equals("ssh-dss")) {
+      DSAParameters dsa = new DSAParameters();
+      dsa.P = Unsigned(SshString(blob, ref position));
+      dsa.Q = Unsigned(SshString(blob, ref position));
+      dsa.G = Pad(Unsigned(SshString(blob, ref position)), dsa.P.Length);
+      dsa.Y = Pad(Unsigned(SshString(blob, ref position)), dsa.P.Length);
+      SetDsa(dsa, false);
+    } else if (type.StartsWith("ecdsa-sha2-", StringComparison.Ordinal)) {
+      string curve = System.Text.Encoding.ASCII.GetString(SshString(blob, ref position));
+      EdKeyParameters ec = new EdKeyParameters();
+      ec.I(curve.Equals("nistp256") ? "1.2.840.10045.3.1.7" : curve.Equals("nistp384") ? "1.3.132.0.34" : "1.3.132.0.35");
+      SetPoint(ec, SshString(blob, ref position));
+      SetCurveKey(ec, false);
+    } else if (type.Equals("ssh-ed25519")) {
+      EdKeyParameters ed = new EdKeyParameters();
+      ed.I("1.3.101.112");
+      ed.N = SshString(blob, ref position);
+      SetCurveKey(ed, false);
+    } else {
+      throw new MailProtocolException(500, "Unsupported SSH key type: " + type);
+    }
+  }
+
+  private static byte[] SshString(byte[] data, ref int position) {
+    if (position + 4 > data.Length) {
+      throw new MailProtocolException(500, "The SSH key is truncated.");
+    }
+    int length = (data[position] << 24) | (data[position + 1] << 16) | (data[position + 2] << 8) | data[position + 3];
+    position += 4;
+    if (length < 0 || position + length > data.Length) {
+      throw new MailProtocolException(500, "The SSH key is truncated.");
+    }
+    byte[] value = ByteSlicer.T(data, position, length);
+    position += length;
+    return value;
+  }
+
+  private static byte[] Unsigned(byte[] mpint) {
+    int start = 0;
+    while (start < mpint.Length - 1 && mpint[start] == 0) {
+      start++;
+    }
+    return ByteSlicer.T(mpint, start, mpint.Length - start);
+  }
+
+  // the private part of a PuTTY key (its public part already read): RSA d, p, q, iqmp; DSA x;
+  // ECDSA d; Ed25519 the private key
+  internal void LoadPuttyPrivate(byte[] blob) {
+    int position = 0;
+    if (keyType == 1) {
+      RSAParameters rsa = rsaKey;
+      int size = rsa.Modulus.Length;
+      rsa.D = Pad(Unsigned(SshString(blob, ref position)), size);
+      rsa.P = Pad(Unsigned(SshString(blob, ref position)), (size + 1) / 2);
+      rsa.Q = Pad(Unsigned(SshString(blob, ref position)), (size + 1) / 2);
+      rsa.InverseQ = Pad(Unsigned(SshString(blob, ref position)), (size + 1) / 2);
+      BigInteger d = ToInteger(rsa.D);
+      rsa.DP = Pad(FromInteger(d % (ToInteger(rsa.P) - 1)), (size + 1) / 2);
+      rsa.DQ = Pad(FromInteger(d % (ToInteger(rsa.Q) - 1)), (size + 1) / 2);
+      SetRsa(rsa, true);
+    } else if (keyType == 2) {
+      DSAParameters dsa = dsaKey;
+      dsa.X = Pad(Unsigned(SshString(blob, ref position)), dsa.Q.Length);
+      SetDsa(dsa, true);
+    } else if (keyType == 3) {
+      ecKey.pkv = Unsigned(SshString(blob, ref position));
+      hasPrivate = true;
+    } else if (keyType == 4) {
+      ecKey.s = SshString(blob, ref position);
+      hasPrivate = true;
+    }
+  }
+
+  // an OpenSSH private key (openssh-key-v1) that is not encrypted
+  internal void LoadOpenSshPrivateKey(byte[] data) {
+    byte[] magic = System.Text.Encoding.ASCII.GetBytes("openssh-key-v1\0");
+    for (int i = 0; i < magic.Length; i++) {
+      if (data.Length <= i || data[i] != magic[i]) {
+        throw new MailProtocolException(500, "Not an OpenSSH private key.");
+      }
+    }
+    int position = magic.Length;
+    string cipher = System.Text.Encoding.ASCII.GetString(SshString(data, ref position));
+    SshString(data, ref position);
+    SshString(data, ref position);
+    if (!cipher.Equals("none")) {
+      throw new MailProtocolException(271, "Cannot open certificate store: encrypted OpenSSH private keys (" + cipher + ", bcrypt) are not supported.");
+    }
+    position += 4;
+    LoadSshPublicKey(SshString(data, ref position));
+    byte[] section = SshString(data, ref position);
+    int inner = 8;
+    string type = System.Text.Encoding.ASCII.GetString(SshString(section, ref inner));
+    if (type.Equals("ssh-rsa")) {
+      SshString(section, ref inner);
+      SshString(section, ref inner);
+      byte[] d = SshString(section, ref inner);
+      byte[] iqmp = SshString(section, ref inner);
+      byte[] p = SshString(section, ref inner);
+      byte[] q = SshString(section, ref inner);
+      System.IO.MemoryStream blob = new System.IO.MemoryStream();
+      foreach (byte[] part in new byte[][] { d, p, q, iqmp }) {
+        blob.Write(new byte[] { (byte) (part.Length >> 24), (byte) (part.Length >> 16), (byte) (part.Length >> 8), (byte) part.Length }, 0, 4);
+        blob.Write(part, 0, part.Length);
+      }
+      LoadPuttyPrivate(blob.ToArray());
+    } else if (type.Equals("ssh-ed25519")) {
+      SshString(section, ref inner);
+      ecKey.s = ByteSlicer.T(SshString(section, ref inner), 0, 32);
+      hasPrivate = true;
+    } else if (type.StartsWith("ecdsa-sha2-", StringComparison.Ordinal)) {
+      SshString(section, ref inner);
+      SshString(section, ref inner);
+      ecKey.pkv = Unsigned(SshString(section, ref inner));
+      hasPrivate = true;
+    } else {
+      throw new MailProtocolException(500, "Unsupported SSH key type: " + type);
+    }
+  }
+
+  // a JSON Web Key (RFC 7517): kty RSA, EC or OKP
+  internal void LoadJwk(string json) {
+    string kty = JsonField(json, "kty");
+    if (kty == null) {
+      throw new MailProtocolException(500, "Not a JSON web key.");
+    }
+    if (kty.Equals("RSA")) {
+      RSAParameters rsa = new RSAParameters();
+      rsa.Modulus = JsonBytes(json, "n");
+      rsa.Exponent = JsonBytes(json, "e");
+      bool isPrivate = JsonField(json, "d") != null;
+      if (isPrivate) {
+        int size = rsa.Modulus.Length;
+        rsa.D = Pad(JsonBytes(json, "d"), size);
+        rsa.P = Pad(JsonBytes(json, "p"), (size + 1) / 2);
+        rsa.Q = Pad(JsonBytes(json, "q"), (size + 1) / 2);
+        rsa.DP = Pad(JsonBytes(json, "dp"), (size + 1) / 2);
+        rsa.DQ = Pad(JsonBytes(json, "dq"), (size + 1) / 2);
+        rsa.InverseQ = Pad(JsonBytes(json, "qi"), (size + 1) / 2);
+      }
+      SetRsa(rsa, isPrivate);
+    } else if (kty.Equals("EC") || kty.Equals("OKP")) {
+      string crv = JsonField(json, "crv") ?? "";
+      EdKeyParameters key = new EdKeyParameters();
+      key.I(crv.Equals("P-256") ? "1.2.840.10045.3.1.7" : crv.Equals("P-384") ? "1.3.132.0.34" : crv.Equals("P-521") ? "1.3.132.0.35" : crv.Equals("Ed25519") ? "1.3.101.112" : crv.Equals("Ed448") ? "1.3.101.113" : crv);
+      bool isPrivate = JsonField(json, "d") != null;
+      if (kty.Equals("EC")) {
+        key.O = JsonBytes(json, "x");
+        key.A = JsonBytes(json, "y");
+        key.pkv = isPrivate ? JsonBytes(json, "d") : null;
+      } else {
+        key.N = JsonBytes(json, "x");
+        key.s = isPrivate ? JsonBytes(json, "d") : null;
+      }
+      SetCurveKey(key, isPrivate);
+    } else {
+      throw new MailProtocolException(500, "Unsupported JSON web key type: " + kty);
+    }
+  }
+
+  private static string JsonField(string json, string name) {
+    System.Text.RegularExpressions.Match match = System.Text.RegularExpressions.Regex.Match(json, "\"" + name + "\"\\s*:\\s*\"([^\"]*)\"");
+    return match.Success ? match.Groups[1].Value : null;
+  }
+
+  private static byte[] JsonBytes(string json, string name) {
+    string value = JsonField(json, name);
+    if (value == null) {
+      throw new MailProtocolException(500, "The JSON web key has no " + name + ".");
+    }
+    value = value.Replace('-', '+').Replace('_', '/');
+    return Convert.FromBase64String(value + new string('=', (4 - value.Length % 4) % 4));
+  }
+
+  // an XML key (RSAKeyValue or DSAKeyValue, base64 elements)
+  internal void LoadXmlKey(string xml) {
+    if (xml.IndexOf("<RSAKeyValue>", StringComparison.Ordinal) >= 0) {
+      RSAParameters rsa = new RSAParameters();
+      rsa.Modulus = XmlBytes(xml, "Modulus");
+      rsa.Exponent = XmlBytes(xml, "Exponent");
+      bool isPrivate = XmlBytes(xml, "D") != null;
+      if (isPrivate) {
+        int size = rsa.Modulus.Length;
+        rsa.D = Pad(XmlBytes(xml, "D"), size);
+        rsa.P = Pad(XmlBytes(xml, "P"), (size + 1) / 2);
+        rsa.Q = Pad(XmlBytes(xml, "Q"), (size + 1) / 2);
+        rsa.DP = Pad(XmlBytes(xml, "DP"), (size + 1) / 2);
+        rsa.DQ = Pad(XmlBytes(xml, "DQ"), (size + 1) / 2);
+        rsa.InverseQ = Pad(XmlBytes(xml, "InverseQ"), (size + 1) / 2);
+      }
+      SetRsa(rsa, isPrivate);
+    } else if (xml.IndexOf("<DSAKeyValue>", StringComparison.Ordinal) >= 0) {
+      DSAParameters dsa = new DSAParameters();
+      dsa.P = XmlBytes(xml, "P");
+      dsa.Q = XmlBytes(xml, "Q");
+      dsa.G = XmlBytes(xml, "G");
+      dsa.Y = XmlBytes(xml, "Y");
+      dsa.X = XmlBytes(xml, "X");
+      SetDsa(dsa, dsa.X != null);
+    } else {
+      throw new MailProtocolException(500, "Not an XML key.");
+    }
+  }
+
+  private static byte[] XmlBytes(string xml, string name) {
+    System.Text.RegularExpressions.Match match = System.Text.RegularExpressions.Regex.Match(xml, "<" + name + ">([^<]*)</" + name + ">");
+    return match.Success ? Convert.FromBase64String(match.Groups[1].Value.Trim()) : null;
+  }
+
+  // ---- writing: PEM text of the key (PKCS#8 PRIVATE KEY, or PUBLIC KEY when public)
+  internal string ExportPem() {
+    if (!hasPrivate) {
+      return ByteSlicer.Tm(ByteSlicer.gK(EncodePublicKeyInfo(), "PUBLIC KEY"));
+    }
+    DerValue algorithm;
+    DerValue privateKey;
+    switch (keyType) {
+      case 1:
+        algorithm = DerValue.Sequence(DerValue.Oid("1.2.840.113549.1.1.1"), DerValue.Null());
+        privateKey = DerValue.Sequence(DerValue.Integer(0), DerValue.Integer(rsaKey.Modulus), DerValue.Integer(rsaKey.Exponent),
+          DerValue.Integer(rsaKey.D), DerValue.Integer(rsaKey.P), DerValue.Integer(rsaKey.Q), DerValue.Integer(rsaKey.DP),
+          DerValue.Integer(rsaKey.DQ), DerValue.Integer(rsaKey.InverseQ));
+        break;
+      case 2:
+        algorithm = DerValue.Sequence(DerValue.Oid("1.2.840.10040.4.1"),
+          DerValue.Sequence(DerValue.Integer(dsaKey.P), DerValue.Integer(dsaKey.Q), DerValue.Integer(dsaKey.G)));
+        privateKey = DerValue.Integer(dsaKey.X);
+        break;
+      case 3:
+        EcPublicParams ec = EcPublicParams.FromKeyParameters(ecKey);
+        algorithm = DerValue.Sequence(DerValue.Oid("1.2.840.10045.2.1"), DerValue.Oid(ec.GetCurveOid()));
+        byte[] point = ec.GetPublicPoint(false);
+        byte[] bits = new byte[point.Length + 1];
+        Buffer.BlockCopy(point, 0, bits, 1, point.Length);
+        privateKey = DerValue.Sequence(DerValue.Integer(1), DerValue.OctetString(EcPublicParams.PadToLength(ecKey.pkv, EcPublicParams.GetFieldSize(ecKey.pkw))),
+          new DerValue(0xA1, new DerValue(0x03, bits)));
+        break;
+      case 4:
+        algorithm = DerValue.Sequence(DerValue.Oid(EcPublicParams.FromKeyParameters(ecKey).GetCurveOid()));
+        privateKey = DerValue.OctetString(ecKey.s);
+        break;
+      default:
+        throw new MailProtocolException(288, "No key to encode.");
+    }
+    byte[] info = DerValue.Sequence(DerValue.Integer(0), algorithm, DerValue.OctetString(privateKey.Encode())).Encode();
+    return ByteSlicer.Tm(ByteSlicer.gK(info, "PRIVATE KEY"));
+  }
+
   // ---- reading the encodings
   // PKCS#8 PrivateKeyInfo, PKCS#1 RSAPrivateKey, SubjectPublicKeyInfo or PKCS#1 RSAPublicKey
   internal void LoadDer(byte[] der) {
