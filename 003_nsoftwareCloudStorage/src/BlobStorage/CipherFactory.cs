@@ -143,5 +143,48 @@ namespace BlobStorage
 		{
 			return HashHelper.iJ(signature, parts);
 		}
+
+		// --- p8ed: signatures of data with a key: RSAParameters (PKCS#1 v1.5 with the named hash),
+		// DSAParameters (r || s over SHA-1), EcPublicParams (EdDSA over the data where hashName is null, else
+		// ECDSA r || s over the named hash of the data); Verify takes the same keys (ECDSA: DER or r || s) ---
+		public static byte[] Sign(object key, byte[] data, string hashName)
+		{
+			if (key is RSAParameters)
+			{
+				using (RSA rsa = RSA.Create())
+				{
+					rsa.ImportParameters((RSAParameters)key);
+					return rsa.SignData(data, HashHelper.HashName(hashName), RSASignaturePadding.Pkcs1);
+				}
+			}
+			if (key is DSAParameters)
+			{
+				using (DSACryptoServiceProvider dsa = new DSACryptoServiceProvider())
+				{
+					dsa.ImportParameters((DSAParameters)key);
+					return dsa.SignData(data);
+				}
+			}
+			if (key is EcPublicParams)
+			{
+				EdDsaAlgorithm dsa = new EdDsaAlgorithm();
+				dsa.ImportParameters((EcPublicParams)key);
+				if (hashName == null) return dsa.SignData(data);
+				return dsa.SignHash(D(hashName).ComputeHash(data));
+			}
+			throw new CryptographicException("Unsupported key type.");
+		}
+
+		public static bool Verify(object key, byte[] signature, byte[] data, string hashName)
+		{
+			if (key is EcPublicParams)
+			{
+				EdDsaAlgorithm dsa = new EdDsaAlgorithm();
+				dsa.ImportParameters((EcPublicParams)key);
+				if (hashName == null) return dsa.VerifyData(data, signature);
+				return dsa.VerifyHash(D(hashName).ComputeHash(data), signature);
+			}
+			return HashHelper.J(key, signature, data, hashName);
+		}
 	}
 }

@@ -229,5 +229,43 @@ namespace BlobStorage
 			offset = position + length;
 			return content;
 		}
+
+		// --- p8ed: verify a signature of data with a public key: RSAParameters (PKCS#1 v1.5 with the named
+		// hash), DSAParameters (r || s over SHA-1), EdKeyParameters (EdDSA over the data where hashName is
+		// null, else ECDSA over the named hash of the data, DER or r || s) ---
+		public static bool J(object key, byte[] signature, byte[] data, string hashName)
+		{
+			if (key is RSAParameters)
+			{
+				using (RSA rsa = RSA.Create())
+				{
+					rsa.ImportParameters((RSAParameters)key);
+					return rsa.VerifyData(data, signature, HashName(hashName), RSASignaturePadding.Pkcs1);
+				}
+			}
+			if (key is DSAParameters)
+			{
+				using (DSACryptoServiceProvider dsa = new DSACryptoServiceProvider())
+				{
+					dsa.ImportParameters((DSAParameters)key);
+					return dsa.VerifyData(data, signature);
+				}
+			}
+			if (key is EdKeyParameters)
+			{
+				EdwardsDsa dsa = new EdwardsDsa();
+				dsa.ImportKeyParameters((EdKeyParameters)key);
+				if (hashName == null) return dsa.VerifyData(data, signature);
+				return dsa.VerifyHash(k(hashName).ComputeHash(data), signature);
+			}
+			throw new CryptographicException("Unsupported key type.");
+		}
+
+		// the HashAlgorithmName of a hash name (SHA1, SHA-256 ...)
+		internal static HashAlgorithmName HashName(string hashName)
+		{
+			string name = (hashName ?? "").Replace("-", "").ToUpperInvariant();
+			return name == "SHA1" ? HashAlgorithmName.SHA1 : name == "SHA384" ? HashAlgorithmName.SHA384 : name == "SHA512" ? HashAlgorithmName.SHA512 : name == "MD5" ? HashAlgorithmName.MD5 : HashAlgorithmName.SHA256;
+		}
 	}
 }

@@ -39,7 +39,8 @@ namespace BackEnd.Tests.CloudStorage.EdDsa
 			{
 				EdDsaAlgorithm dsa = Signer(v[0], v[1], v[2]);
 				byte[] signature = Bytes(v[3]);
-				Assert.Equal(signature, dsa.SignData(Bytes(v[4])));
+				Assert.Equal(signature, CipherFactory.Sign(dsa.ExportParameters(true), Bytes(v[4]), null));
+				Assert.True(CipherFactory.Verify(dsa.ExportParameters(false), signature, Bytes(v[4]), null));
 
 				EdDsaAlgorithm verifier = new EdDsaAlgorithm();
 				verifier.ImportParameters(dsa.ExportParameters(false));
@@ -61,14 +62,16 @@ namespace BackEnd.Tests.CloudStorage.EdDsa
 			key.fky = Bytes("7903fe1008b8bc99a41ae9e95628bc64f2f1b20c2d7e9f5177a3c294d4462299");
 			EdDsaAlgorithm dsa = new EdDsaAlgorithm();
 			dsa.ImportParameters(key);
-			byte[] hash = SHA256.Create().ComputeHash(Encoding.ASCII.GetBytes("sample"));
+			byte[] sample = Encoding.ASCII.GetBytes("sample");
 			byte[] der = Bytes("304502201082b025d135518d891d25a45e72c4eac2837605f56266c20237308012f93f840221009b3352cf9fdcc01e542fd498d3c580b63a26d9b8924c3f19c75e5792ae24fd22");
-			Assert.True(dsa.VerifyHash(hash, der));
+			Assert.True(CipherFactory.Verify(key, der, sample, "SHA256"));
 			der[10] ^= 0x01;
-			Assert.False(dsa.VerifyHash(hash, der));
+			Assert.False(CipherFactory.Verify(key, der, sample, "SHA256"));
 
-			byte[] own = dsa.SignHash(hash);
+			// signing gives r || s, as the certificate builder encodes it
+			byte[] own = CipherFactory.Sign(key, sample, "SHA256");
 			Assert.Equal(64, own.Length);
+			byte[] hash = SHA256.Create().ComputeHash(sample);
 			Assert.True(dsa.VerifyHash(hash, own));
 			hash[0] ^= 0x01;
 			Assert.False(dsa.VerifyHash(hash, own));

@@ -42,10 +42,8 @@ namespace BackEnd.Tests.CloudStorage.EdDsa
 			EdwardsDsa dsa = Signer(oid, privateKey, publicKey);
 			Assert.Equal(Bytes(signature), dsa.SignData(Bytes(message)));
 
-			// a verifier holding only the exported public key
-			EdwardsDsa verifier = new EdwardsDsa();
-			verifier.ImportKeyParameters(dsa.ExportKeyParameters(false));
-			Assert.True(verifier.VerifyData(Bytes(message), Bytes(signature)));
+			// a certificate's public key only, verified as CertificateHelper.VerifySignature does
+			Assert.True(HashHelper.J((object)dsa.ExportKeyParameters(false), Bytes(signature), Bytes(message), (string)null));
 		}
 
 		[Fact]
