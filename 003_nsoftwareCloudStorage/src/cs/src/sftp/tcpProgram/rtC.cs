@@ -536,6 +536,10 @@ namespace BlobStorage
         {
             return DecodeHeader(c);
         }
+
+        // --- p7b: XmlWriterCore reads the charset and encodes text under these names ---
+        internal string GetCharsetName() { return GetEncodeCharset(); }
+        internal byte[] Encode(string s) { return EncodeString(s); }
 	}
 
 /// <summary>
