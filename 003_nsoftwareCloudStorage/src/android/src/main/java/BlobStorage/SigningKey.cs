@@ -4,14 +4,15 @@ using System.Security.Cryptography;
 
 namespace BlobStorage {
 // A key of the certificate store: RSA, DSA, elliptic-curve or EdDSA, public or with its private
-// part, read from its PKCS#8 / PKCS#1 / SubjectPublicKeyInfo encoding.
-internal class SigningKey {
+// part, read from its PKCS#8 / PKCS#1 / SubjectPublicKeyInfo encoding. It is the key material a
+// certificate hands out through the provider interfaces (IItemAccessor RSA private, IEntryProvider
+// RSA public, IContainerProvider / IRequestSource DSA, IResourceProvider / IResourceAccessor EC).
+internal class SigningKey : IItemAccessor, IEntryProvider, IContainerProvider, IRequestSource, IRequestBuilder, IResourceProvider, IResourceAccessor {
   // key types: 1 RSA, 2 DSA, 3 elliptic curve, 4 EdDSA
   protected int keyType = 0;
   protected RSAParameters rsaKey;
   protected DSAParameters dsaKey;
   protected EdKeyParameters ecKey = null;
-  protected byte[] privateValue = null;
   protected string algorithmOid = "";
   protected bool hasPrivate = false;
   protected string name = "";
@@ -77,7 +78,7 @@ internal class SigningKey {
     get { return dsaKey; }
   }
 
-  // elliptic-curve key (curve and public point)
+  // elliptic-curve or EdDSA key (curve, public point, private value)
   public EdKeyParameters K {
     get { return ecKey; }
   }
@@ -111,7 +112,13 @@ internal class SigningKey {
     key.algorithmOid = algorithmOid;
     key.rsaKey = new RSAParameters { Modulus = rsaKey.Modulus, Exponent = rsaKey.Exponent };
     key.dsaKey = new DSAParameters { P = dsaKey.P, Q = dsaKey.Q, G = dsaKey.G, Y = dsaKey.Y };
-    key.ecKey = ecKey;
+    if (ecKey != null) {
+      key.ecKey = new EdKeyParameters();
+      key.ecKey.pkw = ecKey.pkw;
+      key.ecKey.N = ecKey.N;
+      key.ecKey.O = ecKey.O;
+      key.ecKey.A = ecKey.A;
+    }
   }
 
   // same public key
@@ -125,8 +132,9 @@ internal class SigningKey {
       case 2:
         return SameBytes(dsaKey.Y, other.dsaKey.Y) && SameBytes(dsaKey.P, other.dsaKey.P);
       case 3:
+        return ecKey.pkw == other.ecKey.pkw && SameBytes(ecKey.O, other.ecKey.O) && SameBytes(ecKey.A, other.ecKey.A);
       case 4:
-        return ecKey != null && other.ecKey != null && ecKey.pkw == other.ecKey.pkw && SameBytes(ecKey.Point, other.ecKey.Point);
+        return ecKey.pkw == other.ecKey.pkw && SameBytes(ecKey.N, other.ecKey.N);
     }
     return false;
   }
@@ -144,6 +152,42 @@ internal class SigningKey {
     }
     return true;
   }
+
+  // ---- the provider interfaces (numbers as BigNumber)
+  private static BigNumber Number(byte[] value) {
+    return value == null ? null : new BigNumber(1, value);
+  }
+
+  public BigNumber GetModulus() { return Number(rsaKey.Modulus); }
+  public BigNumber GetPublicExponent() { return Number(rsaKey.Exponent); }
+  public BigNumber GetExponent() { return Number(rsaKey.Exponent); }
+  public BigNumber GetPrivateExponent() { return Number(rsaKey.D); }
+  public BigNumber GetPrime1() { return Number(rsaKey.P); }
+  public BigNumber GetPrime2() { return Number(rsaKey.Q); }
+  public BigNumber GetExponent1() { return Number(rsaKey.DP); }
+  public BigNumber GetExponent2() { return Number(rsaKey.DQ); }
+  public BigNumber GetCoefficient() { return Number(rsaKey.InverseQ); }
+  public BigNumber GetDP() { return Number(rsaKey.DP); }
+  public BigNumber GetDQ() { return Number(rsaKey.DQ); }
+  public BigNumber GetInverseQ() { return Number(rsaKey.InverseQ); }
+
+  // RSA primes, or the DSA domain's p and q
+  public BigNumber GetP() { return keyType == 2 ? Number(dsaKey.P) : Number(rsaKey.P); }
+  public BigNumber GetQ() { return keyType == 2 ? Number(dsaKey.Q) : Number(rsaKey.Q); }
+  public BigNumber GetG() { return Number(dsaKey.G); }
+  public BigNumber GetX() { return Number(dsaKey.X); }
+  public BigNumber GetY() { return Number(dsaKey.Y); }
+  public IRequestBuilder GetParameters() { return this; }
+
+  // elliptic-curve keys of the TLS curves
+  public EcCurve GetCurve() {
+    return ecKey == null ? null : EcCurve.ForGroup(ecKey.pkw == 0 ? 23 : ecKey.pkw == 1 ? 24 : ecKey.pkw == 2 ? 25 : -1);
+  }
+  public BigNumber GetD() { return ecKey == null ? null : Number(ecKey.pkv); }
+  public BigNumber GetPrivateValue() { return GetD(); }
+  public EcPoint GetPoint() { return ecKey == null ? null : new EcPoint(Number(ecKey.O), Number(ecKey.A)); }
+  public EcPoint GetPublicPoint() { return GetPoint(); }
+  public EcDomainParameters GetDomainParameters() { return new EcDomainParameters(); }
 
   // ---- reading the encodings
   // PKCS#8 PrivateKeyInfo, PKCS#1 RSAPrivateKey, SubjectPublicKeyInfo or PKCS#1 RSAPublicKey
@@ -184,23 +228,29 @@ internal class SigningKey {
     } else if (oid.Equals("1.2.840.10045.2.1")) {
       DerValue ecPrivate = DerValue.Decode(keyData);
       EdKeyParameters ec = new EdKeyParameters();
-      ec.pkw = CurveGroup(algorithm[1].OidValue());
+      ec.I(algorithm[1].OidValue());
+      ec.pkv = ecPrivate[1].Content;
       for (int i = 2; i < ecPrivate.Count; i++) {
         if (ecPrivate[i].Tag == 0xA1) {
-          ec.Point = BitStringBytes(ecPrivate[i][0]);
+          SetPoint(ec, BitStringBytes(ecPrivate[i][0]));
         }
       }
       keyType = 3;
       ecKey = ec;
-      privateValue = ecPrivate[1].Content;
       hasPrivate = true;
     } else if (oid.Equals("1.3.101.112") || oid.Equals("1.3.101.113")) {
       EdKeyParameters ed = new EdKeyParameters();
-      privateValue = DerValue.Decode(keyData).Content;
+      ed.I(oid);
+      ed.s = DerValue.Decode(keyData).Content;
       for (int i = 3; i < info.Count; i++) {
         if (info[i].Tag == 0x81 || info[i].Tag == 0xA1) {
-          ed.Point = info[i].Tag == 0x81 ? ByteSlicer.T(info[i].Content, 1, info[i].Content.Length - 1) : BitStringBytes(info[i][0]);
+          byte[] publicKey = info[i].Tag == 0x81 ? info[i].Content : info[i][0].Content;
+          // a BIT STRING's unused-bits byte, when the key is written with one
+          ed.N = publicKey.Length == ed.n() + 1 ? ByteSlicer.T(publicKey, 1, publicKey.Length - 1) : publicKey;
         }
+      }
+      if (ed.N == null || ed.N.Length == 0) {
+        ed.G();
       }
       keyType = 4;
       ecKey = ed;
@@ -228,14 +278,15 @@ internal class SigningKey {
       SetDsa(dsa, false);
     } else if (oid.Equals("1.2.840.10045.2.1")) {
       EdKeyParameters ec = new EdKeyParameters();
-      ec.pkw = CurveGroup(algorithm[1].OidValue());
-      ec.Point = keyData;
+      ec.I(algorithm[1].OidValue());
+      SetPoint(ec, keyData);
       keyType = 3;
       ecKey = ec;
       hasPrivate = false;
     } else if (oid.Equals("1.3.101.112") || oid.Equals("1.3.101.113")) {
       EdKeyParameters ed = new EdKeyParameters();
-      ed.Point = keyData;
+      ed.I(oid);
+      ed.N = keyData;
       keyType = 4;
       ecKey = ed;
       hasPrivate = false;
@@ -272,17 +323,48 @@ internal class SigningKey {
     hasPrivate = isPrivate;
   }
 
-  private static int CurveGroup(string oid) {
-    if (oid.Equals("1.2.840.10045.3.1.7")) {
-      return 23;
+  // an uncompressed point (04 X Y) of an ECDSA curve
+  internal void SetCurveKey(EdKeyParameters key, bool isPrivate) {
+    keyType = key.Z() ? 4 : 3;
+    ecKey = key;
+    hasPrivate = isPrivate;
+  }
+
+  // ---- the SubjectPublicKeyInfo encoding of the public part
+  internal byte[] EncodePublicKeyInfo() {
+    DerValue algorithm;
+    byte[] publicKey;
+    switch (keyType) {
+      case 1:
+        algorithm = DerValue.Sequence(DerValue.Oid("1.2.840.113549.1.1.1"), DerValue.Null());
+        publicKey = DerValue.Sequence(DerValue.Integer(rsaKey.Modulus), DerValue.Integer(rsaKey.Exponent)).Encode();
+        break;
+      case 2:
+        algorithm = DerValue.Sequence(DerValue.Oid("1.2.840.10040.4.1"),
+          DerValue.Sequence(DerValue.Integer(dsaKey.P), DerValue.Integer(dsaKey.Q), DerValue.Integer(dsaKey.G)));
+        publicKey = DerValue.Integer(dsaKey.Y).Encode();
+        break;
+      case 3:
+        EcPublicParams ec = EcPublicParams.FromKeyParameters(ecKey);
+        algorithm = DerValue.Sequence(DerValue.Oid("1.2.840.10045.2.1"), DerValue.Oid(ec.GetCurveOid()));
+        publicKey = ec.GetPublicPoint(false);
+        break;
+      case 4:
+        algorithm = DerValue.Sequence(DerValue.Oid(EcPublicParams.FromKeyParameters(ecKey).GetCurveOid()));
+        publicKey = ecKey.N;
+        break;
+      default:
+        throw new MailProtocolException(288, "No key to encode.");
     }
-    if (oid.Equals("1.3.132.0.34")) {
-      return 24;
-    }
-    if (oid.Equals("1.3.132.0.35")) {
-      return 25;
-    }
-    return 0;
+    byte[] bits = new byte[publicKey.Length + 1];
+    Buffer.BlockCopy(publicKey, 0, bits, 1, publicKey.Length);
+    return DerValue.Sequence(algorithm, new DerValue(0x03, bits)).Encode();
+  }
+
+  private static void SetPoint(EdKeyParameters key, byte[] point) {
+    int size = (point.Length - 1) / 2;
+    key.O = ByteSlicer.T(point, 1, size);
+    key.A = ByteSlicer.T(point, 1 + size, size);
   }
 
   private static byte[] BitStringBytes(DerValue bitString) {
