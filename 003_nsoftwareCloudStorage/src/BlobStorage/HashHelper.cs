@@ -159,6 +159,16 @@ namespace BlobStorage
 			return XB(length);
 		}
 
+		// ---- p8pki (OCSP, certificate helper)
+		// the hash of data with the named algorithm
+		public static byte[] ComputeHash(string hashName, byte[] data)
+		{
+			using (HashAlgorithm algorithm = k(hashName))
+			{
+				return algorithm.ComputeHash(data);
+			}
+		}
+
 		// --- p8ed (EdwardsDsa): ECDSA signatures as DER SEQUENCE { INTEGER r, INTEGER s } ---
 		// the DER encoding of r and s (unsigned big-endian bytes)
 		public static byte[] ip(byte[] r, byte[] s)
