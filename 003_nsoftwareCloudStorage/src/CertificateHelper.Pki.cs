@@ -11,8 +11,6 @@ namespace BlobStorage
 	/// </summary>
 	internal sealed partial class CertificateHelper
 	{
-		private static readonly string[] KeyUsageNames = { "digitalSignature", "nonRepudiation", "keyEncipherment", "dataEncipherment", "keyAgreement", "keyCertSign", "cRLSign", "encipherOnly", "decipherOnly" };
-
 		// the OCSP response's extensions as ExtensionItem
 		public static ObjectList2 ToExtensionList(ExtensionCollection extensions)
 		{
@@ -113,14 +111,15 @@ namespace BlobStorage
 			return Asn1Detector.Tlv(3, content);
 		}
 
+		// key usage as the names of CertificateBuilder.KeyUsageNames ("Digital Signatures, Key Encryption")
 		public static string FormatKeyUsage(int flags)
 		{
 			string result = "";
-			for (int i = 0; i < KeyUsageNames.Length; i++)
+			for (int i = 0; i < CertificateBuilder.KeyUsageNames.Length; i++)
 			{
-				if ((flags & KeyUsageFlag(i)) != 0)
+				if ((flags & CertificateBuilder.KeyUsageBits[i]) != 0)
 				{
-					result += (result.Length > 0 ? "," : "") + KeyUsageNames[i];
+					result += (result.Length > 0 ? ", " : "") + CertificateBuilder.KeyUsageNames[i];
 				}
 			}
 			return result;
@@ -132,20 +131,15 @@ namespace BlobStorage
 			int flags = 0;
 			foreach (string part in (names ?? "").Split(','))
 			{
-				for (int i = 0; i < KeyUsageNames.Length; i++)
+				for (int i = 0; i < CertificateBuilder.KeyUsageNames.Length; i++)
 				{
-					if (string.Equals(part.Trim(), KeyUsageNames[i], StringComparison.OrdinalIgnoreCase))
+					if (string.Equals(part.Trim(), CertificateBuilder.KeyUsageNames[i], StringComparison.OrdinalIgnoreCase))
 					{
-						flags |= KeyUsageFlag(i);
+						flags |= CertificateBuilder.KeyUsageBits[i];
 					}
 				}
 			}
 			return flags;
-		}
-
-		private static int KeyUsageFlag(int index)
-		{
-			return index == 8 ? 0x8000 : 0x80 >> index;
 		}
 
 		// extended key usage: OIDs separated by commas, as the extension's SEQUENCE OF OID
@@ -212,6 +206,136 @@ namespace BlobStorage
 		public static byte[] EncodeSubjectAltNames(string names)
 		{
 			return (names ?? "").Trim().Length == 0 ? null : ParseSubjectAltNames(names).Encode();
+		}
+
+		// ---- certificates and requests: names, keys, times
+
+		// the DSA key parameters of a certificate (DSAParameters; with the private part when there is one)
+		private static object o(CertificateHandle certificate)
+		{
+			System.Security.Cryptography.X509Certificates.X509Certificate2 x509 = certificate.Certificate;
+			if (x509.HasPrivateKey && x509.PrivateKey is System.Security.Cryptography.DSA)
+			{
+				return ((System.Security.Cryptography.DSA)x509.PrivateKey).ExportParameters(true);
+			}
+			return ((System.Security.Cryptography.DSA)x509.PublicKey.Key).ExportParameters(false);
+		}
+
+		// a distinguished name from its text, and back
+		private static DistinguishedName T(string subject)
+		{
+			return CertificateBuilder.ParseDistinguishedName(subject);
+		}
+
+		private static string e(DistinguishedName name)
+		{
+			return CertificateBuilder.ToDistinguishedNameString(name);
+		}
+
+		// the SubjectPublicKeyInfo of a key, and a key from one
+		private static Asn1Element bS(SigningKey key)
+		{
+			Asn1Element info = new Asn1Element();
+			info.Decode(key.EncodePublicKeyInfo());
+			return info;
+		}
+
+		private static void Xh(SigningKey key, Asn1Element publicKeyInfo)
+		{
+			key.LoadDer(publicKeyInfo.Encode());
+		}
+
+		// a validity time: UTCTime (23) for 1950 to 2049, else GeneralizedTime (24), format[0] the tag
+		private static string Q(DateTime time, int[] format)
+		{
+			DateTime utc = time.ToUniversalTime();
+			if (utc.Year >= 1950 && utc.Year < 2050)
+			{
+				format[0] = 23;
+				return utc.ToString("yyMMddHHmmss", System.Globalization.CultureInfo.InvariantCulture) + "Z";
+			}
+			format[0] = 24;
+			return utc.ToString("yyyyMMddHHmmss", System.Globalization.CultureInfo.InvariantCulture) + "Z";
+		}
+
+		// the body of the first PEM block with this label, or null
+		private static byte[] ag(string text, string label)
+		{
+			ObjectList2 tags = new ObjectList2();
+			ObjectList2 headers = new ObjectList2();
+			ObjectList2 bodies = new ObjectList2();
+			try
+			{
+				ParsePem(text ?? "", tags, headers, bodies);
+			}
+			catch (FormatException)
+			{
+				return null;
+			}
+			for (int i = 0; i < tags.Count; i++)
+			{
+				if (label.Equals(tags[i])) return (byte[])bodies[i];
+			}
+			return null;
+		}
+
+		// the short names of the attribute OIDs of a distinguished name
+		private static readonly Hashtable AttributeAliases = NewAttributeAliases();
+
+		private static Hashtable NewAttributeAliases()
+		{
+			Hashtable aliases = new Hashtable();
+			aliases["2.5.4.3"] = "CN";
+			aliases["2.5.4.4"] = "SN";
+			aliases["2.5.4.5"] = "SERIALNUMBER";
+			aliases["2.5.4.6"] = "C";
+			aliases["2.5.4.7"] = "L";
+			aliases["2.5.4.8"] = "S";
+			aliases["2.5.4.9"] = "STREET";
+			aliases["2.5.4.10"] = "O";
+			aliases["2.5.4.11"] = "OU";
+			aliases["2.5.4.12"] = "T";
+			aliases["2.5.4.42"] = "G";
+			aliases["2.5.4.43"] = "I";
+			aliases["1.2.840.113549.1.9.1"] = "E";
+			aliases["0.9.2342.19200300.100.1.25"] = "DC";
+			aliases["0.9.2342.19200300.100.1.1"] = "UID";
+			return aliases;
+		}
+
+		private static string J(string oid)
+		{
+			return (string)AttributeAliases[oid];
+		}
+
+		// the text of an attribute value given as DER (#hex in a name): its string, else hex again
+		private static string a(Asn1Element value)
+		{
+			switch (value.Tag)
+			{
+				case 0x0C: case 0x13: case 0x14: case 0x16: case 0x1A:
+					return System.Text.Encoding.UTF8.GetString(value.Content);
+				case 0x1E:
+					return System.Text.Encoding.BigEndianUnicode.GetString(value.Content);
+			}
+			return "#" + ByteSlicer.ToHex(value.Encode());
+		}
+
+		// the name of a signature algorithm OID the named list above does not hold
+		private static string YS(string oid)
+		{
+			switch (oid)
+			{
+				case "1.2.840.113549.1.1.2": return "RSA_MD2RSA";
+				case "1.2.840.113549.1.1.3": return "RSA_MD4RSA";
+				case "1.2.840.113549.1.1.11": return "RSA_SHA256RSA";
+				case "1.2.840.113549.1.1.12": return "RSA_SHA384RSA";
+				case "1.2.840.113549.1.1.13": return "RSA_SHA512RSA";
+				case "1.2.840.113549.1.1.14": return "RSA_SHA224RSA";
+				case "2.16.840.1.101.3.4.3.1": return "dsa-with-sha224";
+				case "2.16.840.1.101.3.4.3.2": return "dsa-with-sha256";
+			}
+			return oid;
 		}
 	}
 }

@@ -174,5 +174,11 @@ namespace BlobStorage
 			}
 			return result;
 		}
-}
+
+		// ---- p8pki (CertificateHelper): the INTEGER content of the number (two's complement, shortest)
+		public byte[] J()
+		{
+			return this.ToByteArray();
+		}
+	}
 }

@@ -232,6 +232,8 @@ namespace BlobStorage
 		public static byte[] ToUtf8Bytes(string text) { return TO(text); }
 		public static string SliceFrom(string text, int start) { return gX(text, start); }
 		public static string[] Split(string text, string separator) { return P(text, separator, false, false); }
+		public static string[] Split(string text, string separator, bool trim) { return P(text, separator, trim, false); }
+		public static string Slice(string text, int start, int end) { return Z(text, start, end); }
 		public static string[] SplitOn(string text, string separator) { return P(text, separator, true, true); }
 		public static string[] Tokenize(string text, string separator, bool trim, bool skipEmpty) { return P(text, separator, trim, skipEmpty); }
 		// a system store's name as the registry keeps it

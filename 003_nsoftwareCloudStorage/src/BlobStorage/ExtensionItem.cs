@@ -30,5 +30,8 @@ namespace BlobStorage
 		public void SetValue(byte[] value) { this.value = value ?? new byte[0]; }
 		public bool IsCritical() { return this.critical; }
 		public void SetCritical(bool value) { this.critical = value; }
+		public string a() { return this.oid; }
+		public byte[] H() { return this.value; }
+		public bool S() { return this.critical; }
 	}
 }

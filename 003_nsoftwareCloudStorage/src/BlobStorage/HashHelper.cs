@@ -277,5 +277,40 @@ namespace BlobStorage
 			string name = (hashName ?? "").Replace("-", "").ToUpperInvariant();
 			return name == "SHA1" ? HashAlgorithmName.SHA1 : name == "SHA384" ? HashAlgorithmName.SHA384 : name == "SHA512" ? HashAlgorithmName.SHA512 : name == "MD5" ? HashAlgorithmName.MD5 : HashAlgorithmName.SHA256;
 		}
+
+		// ---- p8pki (CertificateHelper): signatures with the key parameters the certificate gives
+		// (RSAParameters, DSAParameters, EdKeyParameters of an ECDSA or EdDSA key; EdDSA without a hash);
+		// J (p8ed, above) verifies them
+		public static byte[] I(object key, byte[] data, string hashName)
+		{
+			if (key is RSAParameters)
+			{
+				if (((RSAParameters)key).D == null) throw new CryptographicException("The certificate has no private key.");
+				return CipherFactory.Sign((RSAParameters)key, data, hashName);
+			}
+			if (key is DSAParameters)
+			{
+				return CipherFactory.Sign((DSAParameters)key, data, hashName);
+			}
+			return CipherFactory.Sign(EcPublicParams.FromKeyParameters((EdKeyParameters)key), data, hashName);
+		}
+
+		// an unsigned number without its leading zero bytes
+		public static byte[] Xf(byte[] value)
+		{
+			int start = 0;
+			while (start < value.Length - 1 && value[start] == 0) start++;
+			return ByteSlicer.T(value, start, value.Length - start);
+		}
+
+		public static KeyedHashAlgorithm Xv(string hmacName)
+		{
+			return CipherFactory.T(hmacName);
+		}
+
+		public static void T(KeyedHashAlgorithm hmac, byte[] key)
+		{
+			CipherFactory.y(hmac, key);
+		}
 	}
 }

@@ -147,7 +147,8 @@ namespace BackEnd.Tests.CloudStorage.Pki
 			CertificateHandle leaf = new CertificateHandle(7, this.Pem("leaf.pem"), "", "*");
 			Assert.Throws<MailProtocolException>(() => leaf.SetUsageFlags(0xA0));
 			leaf.SetAllowEdit(true);
-			leaf.SetUsage("digitalSignature, keyEncipherment");
+			leaf.SetUsage("Digital Signatures, Key Encryption");
+			Assert.Equal("Digital Signatures, Key Encryption", CertificateHelper.FormatKeyUsage(CertificateHelper.DecodeKeyUsage(leaf.GetExtension("2.5.29.15"))));
 			Assert.Equal(new byte[] { 0x03, 0x02, 0x05, 0xA0 }, leaf.GetExtension("2.5.29.15"));
 			leaf.SetSubjectAltNames("a.example.com, 10.0.0.1");
 			Assert.Equal("a.example.com,10.0.0.1", leaf.GetSubjectAltNames());

@@ -10,12 +10,11 @@ namespace BlobStorage
 	/// </summary>
 	internal sealed partial class CertificateHelper
 	{
-		// the RSA private key of a certificate
-		public static RSA U(CertificateHandle certificate)
+		// the RSA key parameters of a certificate (RSAParameters; with the private part when the store gave
+		// the key): what the JWT is signed with (HashHelper.I) and a signature is checked with (HashHelper.J)
+		public static object U(CertificateHandle certificate)
 		{
-			RSA key = certificate.GetRsaPrivateKey();
-			if (key == null) throw new MailProtocolException(815, "The certificate has no RSA private key.");
-			return key;
+			return certificate.HasPrivateKey() ? certificate.GetRsaPrivateParameters() : certificate.GetRsaPublicKey();
 		}
 
 		// the contents of a file

@@ -38,5 +38,18 @@ internal sealed class X509CertificateData {
   private readonly CertificateReader reader;
 
   private SigningKey publicKey = null;
+
+  // ---- p8pki (CertificateHelper.ParseInputData): the certificate's encoding, as Raw.Data
+  internal sealed class RawData {
+    public byte[] Data;
+  }
+
+  public RawData Raw {
+    get {
+      RawData raw = new RawData();
+      raw.Data = GetEncoded();
+      return raw;
+    }
+  }
 }
 }
