@@ -1,4 +1,5 @@
 using System;
+using System.Security.Cryptography.X509Certificates;
 
 namespace BlobStorage
 {
@@ -6,7 +7,7 @@ namespace BlobStorage
 	/// A certificate store the certificate manager opens by store type (the system stores, a file or blob of
 	/// certificates, a PKCS#12 or PKCS#7 store).
 	/// </summary>
-	internal abstract class CertificateStore
+	internal abstract partial class CertificateStore
 	{
 		public abstract void Open(int storeType, byte[] storeData, string password);
 
@@ -19,5 +20,15 @@ namespace BlobStorage
 		{
 			throw new MailProtocolException(702, "A signed certificate request can only be imported into a Windows certificate store.");
 		}
+
+		// a certificate request signed with the key of the store's certificate by the platform (Windows
+		// CryptoAPI); empty where the store cannot, so the manager signs it itself
+		public virtual string SignRequest(byte[] request, int serialNumber, int validityOffset, int validityDays, string signatureAlgorithm)
+		{
+			return "";
+		}
+
+		// the certificates the store holds (what EnumerateCertificates lists)
+		protected abstract X509Certificate2Collection Certificates();
 	}
 }

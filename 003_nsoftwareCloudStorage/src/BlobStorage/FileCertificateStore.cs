@@ -47,6 +47,11 @@ namespace BlobStorage
 			return null;
 		}
 
+		protected override X509Certificate2Collection Certificates()
+		{
+			return this.certificates;
+		}
+
 		public override void Close()
 		{
 			this.certificates.Clear();

@@ -7,9 +7,9 @@ namespace BlobStorage
 	/// A system certificate store (0 the user's, 1 the machine's; its name, such as "Root" or "MY", is the
 	/// store data) through the framework's X509Store: found by subject, added to, exported as PKCS#12.
 	/// </summary>
-	internal sealed class ManagedCertificateStore : CertificateStore
+	internal class ManagedCertificateStore : CertificateStore
 	{
-		private X509Store store;
+		protected X509Store store;
 
 		public ManagedCertificateStore()
 		{
@@ -54,6 +54,11 @@ namespace BlobStorage
 		public byte[] ExportPfx(string password)
 		{
 			return this.store.Certificates.Export(X509ContentType.Pkcs12, password);
+		}
+
+		protected override X509Certificate2Collection Certificates()
+		{
+			return this.store.Certificates;
 		}
 
 		public override void Close()
