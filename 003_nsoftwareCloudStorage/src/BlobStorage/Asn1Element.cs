@@ -75,6 +75,12 @@ namespace BlobStorage
 			this.content = Asn1Detector.ContentOf(element);
 		}
 
+		// an element given whole (EncodedElement: a request attribute's value)
+		public void SetEncoded(byte[] data)
+		{
+			this.Decode(data);
+		}
+
 		public void f(byte[] data)
 		{
 			this.Decode(data);

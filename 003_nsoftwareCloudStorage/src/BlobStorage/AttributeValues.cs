@@ -29,5 +29,11 @@ namespace BlobStorage
 			element.Decode(Asn1Value.Of(value).Encode());
 			return element;
 		}
+
+		// ---- p8pki (certificate manager: a request attribute's value)
+		public void AddValue(object value)
+		{
+			this.Add(value);
+		}
 	}
 }

@@ -29,5 +29,12 @@ namespace BlobStorage
 			get { return this.Value; }
 			set { this.Value = value; }
 		}
-}
+
+		// ---- p8pki (certificate manager: a request attribute's type)
+		public string Oid
+		{
+			get { return this.Value; }
+			set { this.Value = value; }
+		}
+	}
 }

@@ -10,7 +10,7 @@ namespace BlobStorage
 	/// from a store (PEM text, a DER certificate or a PKCS#12 file or blob), with its key. The async
 	/// engine calls the same class CertificateHandle2 (see CertificateHandle2.cs).
 	/// </summary>
-	internal sealed class CertificateHandle
+	internal sealed partial class CertificateHandle
 	{
 		private readonly X509Certificate2 certificate;
 		private readonly X509Certificate2Collection chain = new X509Certificate2Collection();
@@ -18,6 +18,7 @@ namespace BlobStorage
 		private readonly string store = "";
 		private readonly string password = "";
 		private readonly string options = "";
+		private readonly byte[] storeData = new byte[0];
 		private bool allowEdit;
 		private readonly Hashtable attributes = new Hashtable();
 		private readonly Hashtable editedExtensions = new Hashtable();
@@ -82,6 +83,20 @@ namespace BlobStorage
 					this.chain.Add(new X509Certificate2(der));
 				}
 			}
+			else if (storeType == 0 || storeType == 1)
+			{
+				// a system store (0 the user's, 1 the machine's) named by store ("MY", "Root"...)
+				X509Store system = new X509Store(this.store.Length == 0 ? "MY" : this.store, storeType == 1 ? StoreLocation.LocalMachine : StoreLocation.CurrentUser);
+				system.Open(OpenFlags.ReadOnly | OpenFlags.OpenExistingOnly);
+				try
+				{
+					this.chain.AddRange(system.Certificates);
+				}
+				finally
+				{
+					system.Close();
+				}
+			}
 			else
 			{
 				this.chain.Import(this.store, this.password, X509KeyStorageFlags.Exportable);
@@ -95,6 +110,7 @@ namespace BlobStorage
 			this.storeType = storeType;
 			this.password = password ?? "";
 			store = store ?? new byte[0];
+			this.storeData = store;
 			string text = LooksLikeText(store) ? System.Text.Encoding.UTF8.GetString(store) : null;
 			if (text != null && text.IndexOf("-----BEGIN CERTIFICATE-----", StringComparison.Ordinal) >= 0)
 			{
@@ -423,6 +439,24 @@ namespace BlobStorage
 			return tbs.GetChild(tbs.GetChild(0).GetTag() == 0xA0 ? 6 : 5).Encoded;
 		}
 
+		// the store the certificate came from, as the certificate manager opens it (a system store, a
+		// PKCS#12 file or blob); null for the others
+		public CertificateStore GetStore()
+		{
+			CertificateStore opened = null;
+			if (this.storeType == 0 || this.storeType == 1)
+			{
+				opened = new ManagedCertificateStore();
+				opened.Open(this.storeType, ByteSlicer.ToBytes(this.store), this.password);
+			}
+			else if (this.storeType == 2 || this.storeType == 3)
+			{
+				opened = new BufferCertificateStore();
+				opened.Open(this.storeType, this.storeType == 2 ? ByteSlicer.ToBytes(this.store) : this.storeData, this.password);
+			}
+			return opened;
+		}
+
 		// the store type it came from (0 and 1 are the user's and the machine's system stores)
 		public int m() { return this.storeType; }
 
@@ -466,10 +500,19 @@ namespace BlobStorage
 		// the chain as a degenerate PKCS#7 SignedData (certificates only)
 		public byte[] GetPkcs7()
 		{
-			System.IO.MemoryStream certs = new System.IO.MemoryStream();
+			System.Collections.Generic.List<byte[]> certificates = new System.Collections.Generic.List<byte[]>();
 			foreach (CertificateHandle item in this.GetChain())
 			{
-				byte[] der = item.GetEncoded();
+				certificates.Add(item.GetEncoded());
+			}
+			return Pkcs7Of(certificates);
+		}
+
+		internal static byte[] Pkcs7Of(System.Collections.Generic.List<byte[]> certificates)
+		{
+			System.IO.MemoryStream certs = new System.IO.MemoryStream();
+			foreach (byte[] der in certificates)
+			{
 				certs.Write(der, 0, der.Length);
 			}
 			byte[] signedData = Der(0x30, Join(

@@ -740,5 +740,10 @@ internal class SigningKey : IItemAccessor, IEntryProvider, IContainerProvider, I
     }
     return result;
   }
+
+  // ---- p8pki (certificate manager): the key's kind
+  public bool IsRsa() { return T(); }
+  public bool IsDsa() { return e(); }
+  public bool IsEllipticCurve() { return a() || r(); }
 }
 }
