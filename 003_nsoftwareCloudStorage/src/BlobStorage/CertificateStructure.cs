@@ -3,7 +3,7 @@ namespace BlobStorage
 	/// <summary>
 	/// Certificate ::= SEQUENCE { tbsCertificate, signatureAlgorithm, signatureValue BIT STRING }
 	/// </summary>
-	internal sealed class CertificateStructure : Asn1Value
+	internal class CertificateStructure : Asn1Value
 	{
 		public TbsCertificate TBSCertificate = new TbsCertificate();
 		public AlgorithmId signatureAlgorithm = new AlgorithmId();
@@ -34,11 +34,7 @@ namespace BlobStorage
 			this.signature.FromDer(value[2]);
 		}
 
-		// ---- the names of the certificate helper's code (SignedCertificate)
-		public TbsCertificate a { get { return this.TBSCertificate; } }
-		public AlgorithmId K { get { return this.signatureAlgorithm; } }
-		public BitString N { get { return this.signature; } }
-		public void f(byte[] data) { this.Decode(data); }
-		public byte[] c() { return this.Encode(); }
+		// the TBSCertificate as the key-store code names it
+		public TbsCertificate N { get { return this.TBSCertificate; } }
 }
 }

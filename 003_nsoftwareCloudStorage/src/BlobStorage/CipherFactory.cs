@@ -256,5 +256,11 @@ namespace BlobStorage
 			parameters.Y = TrimLeadingZeros(parameters.Y);
 			parameters.X = TrimLeadingZeros(parameters.X);
 		}
+
+		// the key store's names (EncDec)
+		public static SymmetricAlgorithm G(string name) { return HashHelper.a(name); }
+		public static void U(SymmetricAlgorithm algorithm, PaddingMode padding) { algorithm.Padding = padding; }
+		public static void o(SymmetricAlgorithm algorithm, CipherMode mode) { algorithm.Mode = mode; }
+		public static void i(SymmetricAlgorithm algorithm, int keySize) { algorithm.KeySize = keySize; }
 }
 }

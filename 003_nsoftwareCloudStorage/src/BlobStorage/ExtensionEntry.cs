@@ -82,5 +82,8 @@ namespace BlobStorage
 			}
 			this.ExtnValue.Data = reader.QT();
 		}
-	}
+
+		// ---- p8pkcs: the certificate of an entry CertificateBuilder.SortByChainOrder orders
+		public ChainLink N = null;
+}
 }

@@ -23,5 +23,7 @@ namespace BlobStorage
 			get { return this.RdnSequence; }
 			set { this.RdnSequence = value; }
 		}
+
+		public DistinguishedName ixc { get { return this.RdnSequence; } }
 }
 }

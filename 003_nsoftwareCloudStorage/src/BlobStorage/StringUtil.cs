@@ -129,5 +129,32 @@ namespace BlobStorage
 			text.Append("-----END " + label + "-----\r\n");
 			return Encoding.ASCII.GetBytes(text.ToString());
 		}
+
+		// ---- p8pkcs (the key store: EncDec, clsUtils)
+		public static byte[] o(byte[] data) { return ByteSlicer.H(data); }
+		public static byte[] k(byte[] der, string label) { return ByteSlicer.gK(der, label); }
+		// the parts of text between separators, trimmed, empty parts left out when asked
+		public static string[] m(string text, string separator, bool trim) { return m(text, separator, trim, false); }
+		public static string[] m(string text, string separator, bool trim, bool removeEmpty)
+		{
+			System.Collections.Generic.List<string> parts = new System.Collections.Generic.List<string>();
+			foreach (string part in text.Split(new string[] { separator }, StringSplitOptions.None))
+			{
+				string value = trim ? part.Trim() : part;
+				if (!removeEmpty || value.Length > 0) parts.Add(value);
+			}
+			return parts.ToArray();
+		}
+		// data decoded: 1 base64 text, 8 hexadecimal text
+		public static byte[] U(int encoding, byte[] data)
+		{
+			string text = Encoding.ASCII.GetString(data).Replace("\r", "").Replace("\n", "").Trim();
+			return encoding == 8 ? FromHex(text) : Convert.FromBase64String(text);
+		}
+		public static byte[] W(string base64) { return Convert.FromBase64String(base64.Replace("\r", "").Replace("\n", "").Trim()); }
+		// true when data is binary DER (a SEQUENCE), not text
+		public static bool Pg(byte[] data) { return ByteSlicer.Tu(data); }
+		// a serial number in hexadecimal text as bytes
+		public static byte[] Po(string hex) { hex = (hex ?? "").Replace(" ", ""); return FromHex(hex.Length % 2 == 1 ? "0" + hex : hex); }
 }
 }

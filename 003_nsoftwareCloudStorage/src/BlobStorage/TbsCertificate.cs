@@ -77,5 +77,7 @@ namespace BlobStorage
 		public AlgorithmId qaj { get { return this.signature; } }
 		public ExplicitBytes Extensions { get { return this.extensions; } }
 		public byte[] c() { return this.Encode(); }
+
+		public NameField ixf { get { return this.issuer; } }
 }
 }

@@ -53,5 +53,8 @@ namespace BlobStorage
 		public static object GetValue(System.Collections.Hashtable table, object key) { lock (table.SyncRoot) return table[key]; }
 		public static System.Collections.IEnumerator GetKeys(System.Collections.Hashtable table) { lock (table.SyncRoot) return new System.Collections.ArrayList(table.Keys).GetEnumerator(); }
 		public static void CopyArray(System.Array source, int sourceIndex, System.Array destination, int destinationIndex, int length) { System.Array.Copy(source, sourceIndex, destination, destinationIndex, length); }
+
+		public static object m(System.Collections.Hashtable table, object key) { return GetValue(table, key); }
+		public static void i(System.Collections.Hashtable table, object key, object value) { SetValue(table, key, value); }
 }
 }

@@ -18,6 +18,15 @@ internal sealed class CertificateReader {
 
   public byte[] Encoded = ProviderBase.EmptyBytes;
 
+  // the certificate's structure
+  public SignedCertificate N {
+    get {
+      SignedCertificate certificate = new SignedCertificate();
+      certificate.Decode(Encoded);
+      return certificate;
+    }
+  }
+
   public string Subject = "";
 
   public string Issuer = "";
