@@ -118,6 +118,31 @@ namespace BackEnd.Tests.CloudStorage.Pkcs
 			Assert.False(CertificateBuilder.VerifyCertificateSignature(certificate, new CertificateHandle(other.Encode())));
 		}
 
+		[Fact]
+		public void RevocationListReadAndItsSignatureCheckedAgainstTheIssuer()
+		{
+			File.WriteAllText(Path.Combine(this.folder, "index.txt"), "");
+			File.WriteAllText(Path.Combine(this.folder, "crlnumber"), "01\n");
+			File.WriteAllText(Path.Combine(this.folder, "ca.cnf"), "[ ca ]\ndefault_ca = CA_default\n[ CA_default ]\ndatabase = index.txt\ncrlnumber = crlnumber\ndefault_md = sha256\ndefault_crl_days = 30\n");
+			Openssl("req -x509 -newkey rsa:2048 -nodes -days 5 -subj /CN=CrlCA/O=Backend -keyout ca.key -out ca.pem");
+			Openssl("req -new -newkey rsa:2048 -nodes -subj /CN=revoked -keyout r.key -out r.csr");
+			Openssl("x509 -req -in r.csr -CA ca.pem -CAkey ca.key -set_serial 0x1234 -days 2 -out r.pem");
+			Openssl("ca -config ca.cnf -cert ca.pem -keyfile ca.key -revoke r.pem");
+			Openssl("ca -config ca.cnf -cert ca.pem -keyfile ca.key -gencrl -out crl.pem");
+
+			CrlInfo crl = new CrlInfo();
+			crl.o(File.ReadAllBytes(Path.Combine(this.folder, "crl.pem")));
+			CertificateHandle issuer = new CertificateHandle(CertificateHelperPem(File.ReadAllText(Path.Combine(this.folder, "ca.pem"))));
+			Assert.Equal(CertificateBuilder.NormalizeDistinguishedName(issuer.Certificate.Subject), crl.a);
+			Assert.True(CertificateBuilder.VerifySignatureData(crl.ftd, crl.M, crl.K, issuer));
+			Assert.Equal(new byte[] { 0x12, 0x34 }, (byte[])crl.t[0]);
+
+			// a list changed after signing is refused
+			byte[] altered = (byte[])crl.M.Clone();
+			altered[altered.Length - 1] ^= 1;
+			Assert.False(CertificateBuilder.VerifySignatureData(crl.ftd, altered, crl.K, issuer));
+		}
+
 		private static byte[] CertificateHelperPem(string pem)
 		{
 			string body = pem.Substring(pem.IndexOf("-----BEGIN CERTIFICATE-----") + 27);
