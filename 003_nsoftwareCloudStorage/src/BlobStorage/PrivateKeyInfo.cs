@@ -5,7 +5,7 @@ namespace BlobStorage
 	/// attributes [0] IMPLICIT OPTIONAL, publicKey [1] IMPLICIT OPTIONAL } (RFC 5958). The key-store code
 	/// names the fields t (version), g (algorithm), ixw (private key), ixx (public key).
 	/// </summary>
-	internal sealed class PrivateKeyInfo : Asn1Value
+	internal class PrivateKeyInfo : Asn1Value
 	{
 		public IntegerField Version = new IntegerField();
 		public AlgorithmId Algorithm = new AlgorithmId();
