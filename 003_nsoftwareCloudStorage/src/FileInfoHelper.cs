@@ -19,5 +19,23 @@ namespace BlobStorage {
     public static object S(string path, FileMode mode, FileAccess access, FileShare share) {
       return new StreamAdapter(new FileStream(path, mode, access, share));
     }
+
+    // the path
+    public string T() {
+      return path;
+    }
+
+    // the length of the file
+    public long U() {
+      return new FileInfo(path).Length;
+    }
+
+    // a new empty temporary file, in folder when one is given
+    public static FileInfoHelper n(string folder) {
+      if (folder == null || folder.Length == 0) return new FileInfoHelper(Path.GetTempFileName());
+      string file = Path.Combine(folder, Path.GetRandomFileName());
+      using (new FileStream(file, FileMode.CreateNew)) { }
+      return new FileInfoHelper(file);
+    }
   }
 }

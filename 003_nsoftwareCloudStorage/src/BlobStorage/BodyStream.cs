@@ -70,5 +70,21 @@ namespace BlobStorage
 		{
 			Close();
 		}
+
+		// --- p7b: MimeReader: can the stream seek, the bytes left to read, a write ---
+		public bool qR()
+		{
+			return CanSeek;
+		}
+
+		public int qN()
+		{
+			return (int)(Length - Position);
+		}
+
+		public void s(byte[] buffer, int offset, int count)
+		{
+			Write(buffer, offset, count);
+		}
 	}
 }

@@ -132,5 +132,9 @@ namespace BlobStorage
 		{
 			return o(text);
 		}
+
+		// --- p7b: MimeReader: the end of a header block, and a line break ---
+		public static byte[] bca { get { return new byte[] { 13, 10, 13, 10 }; } }
+		public static byte[] bbz { get { return new byte[] { 13, 10 }; } }
 	}
 }

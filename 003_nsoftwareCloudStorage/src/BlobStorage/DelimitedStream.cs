@@ -80,7 +80,7 @@ internal sealed class DelimitedStream : BodyStream {
 		
 		try {
 			int count = source.Read(buffer, remaining, bufferLength - remaining);
-			this.reading = !(count == -1);
+			this.reading = !(count <= 0);
 			
 			if(!this.reading) {
 				count = 0; //flag as done reading. but process currently stored data so we don't lose any.
@@ -103,7 +103,7 @@ internal sealed class DelimitedStream : BodyStream {
 		
 		try {
 			int count = await source.ReadAsync(buffer, remaining, bufferLength - remaining);
-			this.reading = !(count == -1);
+			this.reading = !(count <= 0);
 			
 			if(!this.reading) {
 				count = 0; //flag as done reading. but process currently stored data so we don't lose any.
@@ -128,7 +128,7 @@ internal sealed class DelimitedStream : BodyStream {
 		try {
 			//fill remaining bytes in buffer
 			int count = source.Read(buffer, remaining, size - remaining);
-			this.reading = !(count == -1);
+			this.reading = !(count <= 0);
 			if(!this.reading) {
 				count = 0; //flag as done reading. but process currently stored data so we don't lose any.
 			}
@@ -154,7 +154,7 @@ internal sealed class DelimitedStream : BodyStream {
 		try {
 			//fill remaining bytes in buffer
 			int count = await source.ReadAsync(buffer, remaining, size - remaining);
-			this.reading = !(count == -1);
+			this.reading = !(count <= 0);
 			if(!this.reading) {
 				count = 0; //flag as done reading. but process currently stored data so we don't lose any.
 			}

@@ -61,5 +61,9 @@ namespace BlobStorage
 			if (disposing) file.Dispose();
 			base.Dispose(disposing);
 		}
+
+		public FileSink(FileInfoHelper file) : this(file.T())
+		{
+		}
 	}
 }

@@ -79,5 +79,20 @@ namespace BlobStorage
 		// text of bytes in the default charset (TextProcessor's written XML); text as bytes of a charset (StreamProcessor's JSON)
 		public static string Pe(byte[] data) { return ByteSlicer.T(data); }
 		public static byte[] GetBytes(string text, string charset) { return string.IsNullOrEmpty(charset) ? ByteSlicer.Ta(text) : ByteSlicer.gs(text, charset); }
+		// MimeReader: a path setting (null as empty); the bytes of an int (big endian); bytes as digits
+		// (format 1: hexadecimal); text split at a separator (each piece trimmed when asked)
+		public static string P(string value) { return value ?? ""; }
+		public static byte[] PX(int value) { return ByteSlicer.pL(value); }
+		public static byte[] c(int format, byte[] data)
+		{
+			if (format != 1) throw new MailException(202, "Unsupported encoding format: " + format);
+			return Encoding.ASCII.GetBytes(BitConverter.ToString(data).Replace("-", "").ToLowerInvariant());
+		}
+		public static string[] m(string text, string separator, bool trim)
+		{
+			string[] pieces = text.Split(new string[] { separator }, System.StringSplitOptions.None);
+			if (trim) for (int i = 0; i < pieces.Length; i++) pieces[i] = pieces[i].Trim();
+			return pieces;
+		}
 	}
 }

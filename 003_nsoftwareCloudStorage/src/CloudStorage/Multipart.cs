@@ -1453,13 +1453,13 @@ namespace BlobStorage
     public void NotifyData(int index, string name, byte[] value)
     {
       if (handler != null)
-        handler.K(index, name, value);
+        handler.Handle(index, name, value);
     }
 
     public void NotifyProgress(int value)
     {
       if (handler != null)
-        handler.b(value);
+        handler.Begin(value);
     }
 
     public void AddPart(MimePart value)

@@ -38,6 +38,15 @@ namespace BlobStorage
 			return stream.ReadAsync(buffer, offset, count, cancellationToken);
 		}
 
+		public override bool CanSeek { get { return true; } }
+		public override long Length { get { return stream.Length; } }
+		public override long Position { get { return stream.Position; } set { stream.Position = value; } }
+
+		public override long Seek(long offset, SeekOrigin origin)
+		{
+			return stream.Seek(offset, origin);
+		}
+
 		protected override void Dispose(bool disposing)
 		{
 			if (disposing) stream.Dispose();
