@@ -19,5 +19,14 @@ namespace BlobStorage {
     public static object S(string path, FileMode mode, FileAccess access, FileShare share) {
       return new StreamAdapter(new FileStream(path, mode, access, share));
     }
+
+    // --- p7a: TransferClient's upload and download files: the length, the delete
+    public long U() {
+      return new FileInfo(path).Length;
+    }
+
+    public void x() {
+      File.Delete(path);
+    }
   }
 }

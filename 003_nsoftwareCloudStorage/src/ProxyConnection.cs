@@ -71,11 +71,11 @@ internal partial class ProxyConnection : ExpectClient, ISslEvents
 				{
 					if (Request.IsKeyOnly())
 					{
-						result = StringUtil.BytesToText(Owner.GetOutputBuffer());
+						result = StringUtil.PL(Owner.GetOutputBuffer());
 					}
 					else
 					{
-						Owner.SetOutputData(StringUtil.TextToBytes(Request.Value()));
+						Owner.SetOutputData(StringUtil.Py(Request.Value()));
 					}
 				}
 				else if (Request.MatchesKey("FirewallListener"))
@@ -170,7 +170,7 @@ internal partial class ProxyConnection : ExpectClient, ISslEvents
 				{
 					if (Request.IsKeyOnly())
 					{
-						result = Owner.GetUseMasterThread().ToString() ?? "";
+						result = ((ExpectClient)Owner).GetUseMasterThread().ToString() ?? "";
 					}
 					else
 					{
@@ -1046,7 +1046,7 @@ internal partial class ProxyConnection : ExpectClient, ISslEvents
 				}
 				else
 				{
-					remainingWait = Owner.GetTimeout() * Owner.TimeoutMultiplier;
+					remainingWait = ((ExpectClient)Owner).GetTimeout() * Owner.TimeoutMultiplier;
 				}
 				while (true)
 				{
@@ -1054,9 +1054,9 @@ internal partial class ProxyConnection : ExpectClient, ISslEvents
 					{
 						afterWait = false;
 						remainingWait -= 20;
-						if (ThreadUtil.CurrentThread() == Owner.MasterThread)
+						if (ThreadUtil.v() == Owner.MasterThread)
 						{
-							lockTarget = Owner.syncRoot;
+							lockTarget = Owner.t;
 							lockTaken = false;
 							try
 							{
@@ -1087,7 +1087,7 @@ internal partial class ProxyConnection : ExpectClient, ISslEvents
 					{
 						break;
 					}
-					TaskAwaiter waitAwaiter = ThreadUtil.WaitAsync(Owner.syncRoot, 20).GetAwaiter();
+					TaskAwaiter waitAwaiter = ThreadUtil.q(Owner.t, 20).GetAwaiter();
 					if (!waitAwaiter.IsCompleted)
 					{
 						State = num = 0;
@@ -1313,7 +1313,7 @@ internal partial class ProxyConnection : ExpectClient, ISslEvents
 							TaskAwaiter<bool> awaiter;
 							if (num != 0)
 							{
-								awaiter = Owner.NegotiateSslAsync(TimeoutMs).GetAwaiter();
+								awaiter = Owner.SetupSslAsync(TimeoutMs).GetAwaiter();
 								if (!awaiter.IsCompleted)
 								{
 									State = num = 0;

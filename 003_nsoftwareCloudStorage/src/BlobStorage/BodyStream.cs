@@ -70,5 +70,31 @@ namespace BlobStorage
 		{
 			Close();
 		}
+
+		// --- p7a: the names the async transport (ProxyConnection, TransferClient, HttpClientSession) writes a
+		// whole array by, the stream that holds the data and the length of the data
+		public void Cs(byte[] data)
+		{
+			Write(data, 0, data.Length);
+		}
+
+		// the stream that holds the data (the wrapped one, where there is one)
+		public virtual Stream t
+		{
+			get { return this; }
+		}
+
+		// the length of the data, 0 where it is not known
+		public virtual long qN()
+		{
+			try
+			{
+				return Length;
+			}
+			catch (NotSupportedException)
+			{
+				return 0L;
+			}
+		}
 	}
 }

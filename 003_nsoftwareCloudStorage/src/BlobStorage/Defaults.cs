@@ -132,5 +132,30 @@ namespace BlobStorage
 		{
 			return o(text);
 		}
+
+		// --- p7a: the object the component's SyncRoot property sets (the async components' context) and gets
+		protected internal object context = null;
+
+		public virtual void SetContext(object value)
+		{
+			context = value;
+			if (value != null) t = value;
+		}
+
+		// --- p7a: CRLF and the blank line that ends an HTTP header block; the TLS provider chosen for all
+		// connections (false: the project's own TLS); the platforms the transport tells apart
+		public static byte[] bbz = new byte[] { 13, 10 };
+		public static byte[] bby = new byte[] { 13, 10, 13, 10 };
+		public static bool UsePlatformSecurity = false;
+
+		public static bool IsMacPlatform()
+		{
+			return Environment.OSVersion.Platform == PlatformID.MacOSX;
+		}
+
+		public static bool R()
+		{
+			return !A();
+		}
 	}
 }

@@ -26,5 +26,31 @@ namespace BlobStorage
 		{
 			file.Close();
 		}
+
+		// --- p7a: TransferClient's download file: its length, the write position, async writes, the close
+		public void T(long length)
+		{
+			file.SetLength(length);
+		}
+
+		public void r(long position)
+		{
+			file.Seek(position, SeekOrigin.Begin);
+		}
+
+		public System.Threading.Tasks.Task r(byte[] data, int offset, int count)
+		{
+			return file.WriteAsync(data, offset, count);
+		}
+
+		public void P(byte[] data)
+		{
+			file.Write(data, 0, data.Length);
+		}
+
+		public void a()
+		{
+			file.Close();
+		}
 	}
 }

@@ -13,7 +13,7 @@ namespace BlobStorage {
 		private int sendState = 0;
 		private int recvState = 0;
 		private bool isEnabled = true;
-		byte[] recvBuffer = Defaults.EmptyBytes;
+		byte[] recvBuffer = Defaults.bbw;
 		private int bufferSize = 2048;
 
 		private bool isConnectPending = false;
@@ -44,9 +44,9 @@ namespace BlobStorage {
 
 
 		protected internal FirewallSettings proxy = new FirewallSettings();
-		private byte[] outputBuffer = Defaults.EmptyBytes;
+		private byte[] outputBuffer = Defaults.bbw;
 		private bool isRenegotiating = false;
-		private byte[] inputBuffer = Defaults.EmptyBytes;
+		private byte[] inputBuffer = Defaults.bbw;
 		private HandshakeState handshakeState = new HandshakeState();
 
 
@@ -59,7 +59,7 @@ namespace BlobStorage {
 		private int writeOffset = 0;
 		private int readOffset = 0;
 		private bool isClosing = false;
-		byte[] tempBuffer = Defaults.EmptyBytes;
+		byte[] tempBuffer = Defaults.bbw;
 
 		private bool isSuspended = false;
 		private HandshakeContext handshaker = null;
@@ -102,7 +102,7 @@ namespace BlobStorage {
 		private bool resumableFlag = false;
 		private bool handshakeFinished = false;
 		private bool isHeartbeatOn = false;
-		byte[] masterSecret = Defaults.EmptyBytes;
+		byte[] masterSecret = Defaults.bbw;
 		private string clientCertName = "";
 		private RenegotiationInfo tlsOptions = new RenegotiationInfo();
 		private string allSignatureSchemes = "rsa_pss_sha256,rsa_pss_sha384,rsa_pss_sha512,rsa_pkcs1_sha256,rsa_pkcs1_sha384,rsa_pkcs1_sha512,ecdsa_secp256r1_sha256,ecdsa_secp384r1_sha384,ecdsa_secp521r1_sha512,ed25519,ed448";
@@ -196,7 +196,7 @@ namespace BlobStorage {
 			sendState = 0;
 			recvState = 0;
 			isEnabled = true;
-			recvBuffer = Defaults.EmptyBytes;
+			recvBuffer = Defaults.bbw;
 			bufferSize = 2048;
 			isConnectPending = false;
 			remotePort = 0;
@@ -216,9 +216,9 @@ namespace BlobStorage {
 			serviceName = "";
 
 			proxy = new FirewallSettings();
-			outputBuffer = Defaults.EmptyBytes;
+			outputBuffer = Defaults.bbw;
 			isRenegotiating = false;
-			inputBuffer = Defaults.EmptyBytes;
+			inputBuffer = Defaults.bbw;
 			handshakeState = new HandshakeState();
 
 			userAgent = "";
@@ -228,7 +228,7 @@ namespace BlobStorage {
 			writeOffset = 0;
 			readOffset = 0;
 			isClosing = false;
-			tempBuffer = Defaults.EmptyBytes;
+			tempBuffer = Defaults.bbw;
 			isSuspended = false;
 			isWriting = false;
 			alertInfo = null;
@@ -326,9 +326,9 @@ namespace BlobStorage {
 		}
 
 		public override void OnGuiChanged(bool aa) {
-			if (aa && !isDisposed) {
+			if (aa && !bco) {
 				try {
-					TaskHelper.FireAndForget(ConnectInternalAsync(false, false));
+					TaskHelper.a(ConnectInternalAsync(false, false));
 				}
 				catch (System.Exception) {
 				}
@@ -506,7 +506,7 @@ namespace BlobStorage {
         public void SetConnectPending(bool aa) {
 			isConnectPending = aa;
 			if (aa && autoReconnect) {
-				TaskHelper.FireAndForget(StartReadingAsync(false));
+				TaskHelper.a(StartReadingAsync(false));
 			}
 
 			bool ab = connectionState == 2;
@@ -816,7 +816,7 @@ namespace BlobStorage {
 		public void SetOutputBuffer(byte[] aa, int ab, int ac) {
 			if (connectionState == 0 || connectionState == 3) {
 				if (aa == null) {
-					outputBuffer = Defaults.EmptyBytes;
+					outputBuffer = Defaults.bbw;
 				} else {
 					outputBuffer = new byte[ac];
 					Array.Copy(aa, ab, outputBuffer, 0, ac);
@@ -971,6 +971,633 @@ namespace BlobStorage {
 
 		public bool IsDisconnecting() {
 			return connectionState == 3;
+		}
+
+		// --- p7a: the members the other pieces of ProxyConnection, TransferClient and the connection call
+		public virtual void FireSSLStatus(string message)
+		{
+			if (eventSink != null) eventSink.FireSSLStatus(message);
+		}
+
+		public virtual void FireSSLServerAuthentication(byte[] certEncoded, string certSubject, string certIssuer, string status, bool[] accept)
+		{
+			if (eventSink != null) eventSink.FireSSLServerAuthentication(certEncoded, certSubject, certIssuer, status, accept);
+		}
+
+
+		// the token the connection's waits are cancelled by
+		private CancellationTokenSource cancelSource = new CancellationTokenSource();
+		internal CancellationToken bbu { get { return cancelSource.Token; } }
+
+		// SOCKS error texts: SOCKS5 reply codes 0-8 and SOCKS4 reply codes 90-93
+		internal static string[] bnn = new string[] { "Succeeded", "General SOCKS server failure", "Connection not allowed by ruleset", "Network unreachable", "Host unreachable", "Connection refused", "TTL expired", "Command not supported", "Address type not supported" };
+		internal static string[] bno = new string[] { "Request granted", "Request rejected or failed", "Request rejected because SOCKS server cannot connect to identd on the client", "Request rejected because the client program and identd report different user-ids" };
+
+		private int optionFlags = 0;
+		private bool useHttpPolicyFileMethod = false;
+
+		// the options this level knows (ParseStateMachine); the others go to ExpectClient
+		protected internal override Task<string> HandleOptionAsync(ConfigEntry2 option)
+		{
+			ParseStateMachine stateMachine = new ParseStateMachine();
+			stateMachine.Owner = this;
+			stateMachine.Request = option;
+			stateMachine.Builder = AsyncTaskMethodBuilder<string>.Create();
+			stateMachine.State = -1;
+			stateMachine.Builder.Start(ref stateMachine);
+			return stateMachine.Builder.Task;
+		}
+
+		private Task<string> ConfigAsync(ConfigEntry2 option)
+		{
+			return base.HandleOptionAsync(option);
+		}
+
+		private sealed partial class ParseStateMachine
+		{
+			public int State;
+			public AsyncTaskMethodBuilder<string> Builder;
+			public ProxyConnection Owner;
+			public ConfigEntry2 Request;
+			private TaskAwaiter<string> pendingAwaiter;
+			private string resultText;
+			private ISocketTransport boundBuffer;
+			private System.Collections.Hashtable connectionInfo;
+		}
+
+		// wait (within the timeout) while the connection is up, so a disconnect can complete
+		internal Task NegotiateAsync()
+		{
+			NegotiateStateMachine stateMachine = new NegotiateStateMachine();
+			stateMachine.Owner = this;
+			stateMachine.Builder = AsyncTaskMethodBuilder.Create();
+			stateMachine.State = -1;
+			stateMachine.Builder.Start(ref stateMachine);
+			return stateMachine.Builder.Task;
+		}
+
+		// start TLS on the connected socket within timeout seconds
+		internal Task WriteAsync(int timeout)
+		{
+			StartSslMachine stateMachine = new StartSslMachine();
+			stateMachine.Owner = this;
+			stateMachine.TimeoutMs = timeout;
+			stateMachine.Builder = AsyncTaskMethodBuilder.Create();
+			stateMachine.State = -1;
+			stateMachine.Builder.Start(ref stateMachine);
+			return stateMachine.Builder.Task;
+		}
+
+		internal Task CloseAsync()
+		{
+			return DisconnectAsync();
+		}
+
+		// whether the project's own TLS is used (SSLProvider 2, or 0 with the platform's not chosen)
+		public bool IsInternalSecurity()
+		{
+			return sslProvider == 2 || (sslProvider == 0 && !(Defaults.UsePlatformSecurity && Defaults.A()));
+		}
+
+		public void SetInternalSecurity(bool value)
+		{
+			sslProvider = value ? 2 : 1;
+		}
+
+		private void RefreshSettings()
+		{
+			UpdateEffectiveVersion();
+		}
+
+		// the receive side: accept data (or stop), the end-of-line bytes, the maximum line length
+		internal async Task Rs(bool accept)
+		{
+			isEnabled = accept;
+			if (connectionState != 2 && connectionState != 1) return;
+			if (accept)
+			{
+				AcceptStateMachine stateMachine = new AcceptStateMachine();
+				stateMachine.Owner = this;
+				stateMachine.Builder = AsyncTaskMethodBuilder.Create();
+				stateMachine.State = -1;
+				stateMachine.Builder.Start(ref stateMachine);
+				await stateMachine.Builder.Task;
+			}
+			else
+			{
+				await connection.gw(false);
+			}
+		}
+
+		internal bool Ep()
+		{
+			return isEnabled;
+		}
+
+		internal void RT(byte[] eol)
+		{
+			connection.gv(eol ?? Defaults.bbw);
+		}
+
+		internal byte[] EI()
+		{
+			return connection.bt();
+		}
+
+		internal void dN(int length)
+		{
+			SetMaxLineLength(length);
+		}
+
+		public int GetMaxLineLength()
+		{
+			return bufferSize;
+		}
+
+		public void SetMaxLineLength(int value)
+		{
+			if (value < 0) throw new MailException(202, "Invalid MaxLineLength.");
+			bufferSize = value;
+		}
+
+		private Task StartReadingAsync(bool pause)
+		{
+			connection.Od(isConnectPending);
+			if (!pause && connectionState == 2) return connection.gw(isEnabled);
+			return Task.CompletedTask;
+		}
+
+		private Task ProcessIncomingAsync(int count)
+		{
+			return connection.FlushAsync();
+		}
+
+		// the socket options, kept by the connection
+		public bool GetTcpNoDelay() { return ((BufferedSocketChannel)connection).GetTcpNoDelay(); }
+		public void SetTcpNoDelay(bool value) { ((BufferedSocketChannel)connection).SetTcpNoDelay(value); }
+		public int GetInBufferSize() { return ((TcpClientConnection)connection).GetReceiveBufferSize(); }
+		public void SetInBufferSize(int value) { ((TcpClientConnection)connection).SetReceiveBufferSize(value); }
+		public int GetOutBufferSize() { return ((TcpClientConnection)connection).GetSendBufferSize(); }
+		public void SetOutBufferSize(int value) { ((TcpClientConnection)connection).SetSendBufferSize(value); }
+		public bool GetTcpKeepAlive() { return ((TcpClientConnection)connection).IsKeepAliveEnabled(); }
+		public void SetTcpKeepAlive(bool value) { ((TcpClientConnection)connection).SetKeepAlive(value); }
+		public int GetKeepAliveTime() { return ((TcpClientConnection)connection).GetKeepAliveTime(); }
+		public void SetKeepAliveTime(int value) { ((TcpClientConnection)connection).SetKeepAliveTime(value); }
+		public int GetKeepAliveInterval() { return ((TcpClientConnection)connection).GetKeepAliveInterval(); }
+		public void SetKeepAliveInterval(int value) { ((TcpClientConnection)connection).SetKeepAliveInterval(value); }
+		public bool GetLinger() { return ((TcpClientConnection)connection).IsLingerEnabled(); }
+		public void SetLinger(bool value) { ((TcpClientConnection)connection).SetLinger(value); }
+		public int GetLingerTime() { return ((TcpClientConnection)connection).GetLingerTime(); }
+		public void SetLingerTime(int value) { ((TcpClientConnection)connection).SetLingerTime(value); }
+		public long GetMaxTransferRate() { return connection.GetMaxTransferRate(); }
+		public void SetMaxTransferRate(long value) { connection.SetMaxTransferRate(value); }
+		public bool GetUseHttpPolicyFileMethod() { return useHttpPolicyFileMethod; }
+		public void SetUseHttpPolicyFileMethod(bool value) { useHttpPolicyFileMethod = value; }
+
+		// the events of the connection, to the owner (ITransferEvents) and to the subclasses
+		public virtual void FireLog(int level, string message, string logType)
+		{
+		}
+
+		internal virtual async Task dF(MailException error)
+		{
+			if (error != null && connectionState == 1) connectionState = 0;
+			h(error == null ? "Connected." : "Connect failed.", error);
+			if (owner != null) owner.OnConnected(error == null ? 0 : error.GetCode(), error == null ? "OK" : error.GetMessage());
+		}
+
+		internal virtual async Task dh(MailException error)
+		{
+			connectionState = 0;
+			if (owner != null) owner.OnDisconnected(error == null ? 0 : error.GetCode(), error == null ? "OK" : error.GetMessage());
+		}
+
+		internal void h(string connectionEvent, MailException error)
+		{
+			if (owner != null) owner.OnConnectionStatus(connectionEvent, error == null ? 0 : error.GetCode(), error == null ? "OK" : error.GetMessage());
+		}
+
+		// an error of any kind left pending, as a MailException; null clears the pending error
+		internal void V(Exception error)
+		{
+			if (error == null)
+			{
+				lock (t) bck = null;
+				return;
+			}
+			base.V(error as MailException ?? new MailException(error));
+		}
+
+		internal MailException E()
+		{
+			return bck;
+		}
+
+		// whether the connection goes through a firewall (proxy)
+		internal bool EU()
+		{
+			return proxy != null && proxy.GetFirewallType() != 0 && proxy.GetEnabled();
+		}
+
+		// connected: the connection is up for sending and reading
+		private void gV()
+		{
+			localHost = connection.GetLocalAddress();
+			localPort = connection.GetLocalPort();
+			connectionState = 2;
+		}
+
+		// before TLS starts: the security info of a previous session is gone
+		private void gr()
+		{
+			tlsExtensions = "";
+		}
+
+		private Task gQ()
+		{
+			return connection.ReleaseTransformAsync();
+		}
+
+		// the TLS provider settings of all connections
+		internal static void Q(bool internalSecurity, string cipherSuites)
+		{
+			if (!internalSecurity && !Defaults.A()) throw new MailException(702, "The platform security API is not available on this system.");
+		}
+
+		// the channel's calls: the socket is up or ended, data came in, the socket can be written again
+		internal Task ConnectionOpenedAsync()
+		{
+			ConnectionLoop stateMachine = new ConnectionLoop();
+			stateMachine.Owner = this;
+			stateMachine.Builder = AsyncTaskMethodBuilder.Create();
+			stateMachine.State = -1;
+			stateMachine.Builder.Start(ref stateMachine);
+			return stateMachine.Builder.Task;
+		}
+
+		internal Task ConnectionEndedAsync(MailException error)
+		{
+			return CompleteConnectAsync(error);
+		}
+
+		internal Task ReceiveDataAsync(byte[] data, bool endOfLine)
+		{
+			SetInputCount(InputCount + data.Length);
+			return WriteLoopAsync(data, endOfLine);
+		}
+
+		internal async Task ReadyToSendAsync()
+		{
+			if (owner != null) owner.OnReadyToSend();
+		}
+
+		// data in: to the owner's DataIn (TransferClient reads lines and transfers from it)
+		public virtual async Task UploadDataAsync(byte[] data, bool endOfLine)
+		{
+			if (owner != null) owner.OnDataIn(data, endOfLine);
+		}
+
+		private async Task K(byte[] data, bool endOfLine)
+		{
+			await UploadDataAsync(data, endOfLine);
+		}
+
+		private Task X(byte[] data, bool endOfLine)
+		{
+			return WriteLoopAsync(data, endOfLine);
+		}
+
+		// record mode (lastError bytes a record): data waits in inboundRecords until a record is whole
+		private async Task d(byte[] data, int offset, int count, bool endOfLine)
+		{
+			if (count > 0) inboundRecords.AppendOrAssignRange(data, offset, count);
+			while (lastError > 0 && inboundRecords.GetLength() >= lastError)
+			{
+				byte[] record = inboundRecords.GetRange(0, lastError);
+				inboundRecords.RemoveRange(0, lastError);
+				await K(record, true);
+			}
+			if (lastError == 0 && inboundRecords.GetLength() > 0)
+			{
+				byte[] rest = inboundRecords.ToArray();
+				inboundRecords.Reset();
+				await K(rest, endOfLine);
+			}
+		}
+
+		private async Task dR(int recordLength)
+		{
+			lastError = recordLength;
+		}
+
+		// data out: sent data is reported to TransferClient's transfer count
+		public virtual async Task ReportChunkAsync(int count, byte[] data)
+		{
+		}
+
+		internal virtual async Task SendChunkAsync(byte[] data, int mode)
+		{
+			await l(data, 0, data.Length, mode);
+		}
+
+		internal async Task l(byte[] data, int offset, int count, int mode)
+		{
+			if (connectionState != 2) throw new MailException(1117, "Action impossible while not connected.");
+			bool restoreTimeout = Timeout > 0 && StartTicks == 0L;
+			if (restoreTimeout) ResetSession();
+			try
+			{
+				await connection.q(data, offset, count, mode);
+			}
+			finally
+			{
+				if (restoreTimeout)
+				{
+					StartTicks = 0L;
+					if (SynchronizeEvents) ((ExpectClient)this).Release();
+				}
+			}
+		}
+
+		private Task f(byte[] data, int offset, int count)
+		{
+			return l(data, offset, count, 2);
+		}
+
+		private Task Rz(byte[] data)
+		{
+			return l(data, 0, data.Length, 2);
+		}
+
+		// raw bytes to the socket (the firewall negotiation, before the connection is up)
+		internal Task OF(byte[] data)
+		{
+			return connection.p(data, 0, data.Length);
+		}
+
+		// the rest of an HTTP CONNECT request: the host, the user agent and the blank line's start
+		private string EY()
+		{
+			string headers = "Host: " + remoteHost + ":" + remotePort.ToString() + "\r\n";
+			if (userAgent.Length > 0) headers += "User-Agent: " + userAgent + "\r\n";
+			return headers;
+		}
+
+		// the firewall negotiation: the data the firewall answers with waits in recvQueue
+		private void ON(byte[] data)
+		{
+			recvQueue.AppendOrAssign(data);
+		}
+
+		// HTTP tunnel: the reply's header block came whole (end of line set to the blank line)
+		private async Task y(byte[] data, bool endOfLine)
+		{
+			if (!endOfLine) return;
+			string reply = StringUtil.XR(data, 0, data.Length);
+			int lineEnd = reply.IndexOf("\r\n", StringComparison.Ordinal);
+			string statusLine = lineEnd < 0 ? reply : reply.Substring(0, lineEnd);
+			string[] parts = statusLine.Split(' ');
+			if (parts.Length < 2 || !parts[0].StartsWith("HTTP/", StringComparison.Ordinal) || !parts[1].StartsWith("2", StringComparison.Ordinal))
+			{
+				throw new MailException(118, "Firewall error. " + statusLine);
+			}
+			connection.Od(isRenegotiating);
+			connection.gv(inputBuffer ?? Defaults.bbw);
+			await FirewallCompleteAsync();
+		}
+
+		// the NTLM/Negotiate tunnels (4, 5, 8) send and read as the HTTP tunnel does
+		private Task EN() { return SendProxyConnectAsync(); }
+		private Task Es() { return SendProxyConnectAsync(); }
+
+		private async Task k(byte[] data, bool endOfLine)
+		{
+			connection.gv(Defaults.bby);
+			await y(data, endOfLine);
+		}
+
+		private Task s(byte[] data, bool endOfLine)
+		{
+			return k(data, endOfLine);
+		}
+
+		// SOCKS4: the request with the address; SOCKS4a: with the host name
+		private async Task EL()
+		{
+			System.Net.IPAddress address = ThreadUtil.x(remoteHost, false);
+			byte[] ip = address.GetAddressBytes();
+			if (ip.Length != 4) throw new MailException(118, "Firewall error. SOCKS4 needs an IPv4 address.");
+			byte[] user = StringUtil.Py(proxy.GetUser());
+			byte[] request = new byte[9 + user.Length];
+			request[0] = 4;
+			request[1] = 1;
+			request[2] = (byte)(remotePort >> 8);
+			request[3] = (byte)(remotePort & 255);
+			Array.Copy(ip, 0, request, 4, 4);
+			Array.Copy(user, 0, request, 8, user.Length);
+			request[8 + user.Length] = 0;
+			await OF(request);
+		}
+
+		private Task EW()
+		{
+			Socks4ConnectSender stateMachine = new Socks4ConnectSender();
+			stateMachine.Owner = this;
+			stateMachine.Builder = AsyncTaskMethodBuilder.Create();
+			stateMachine.State = -1;
+			stateMachine.Builder.Start(ref stateMachine);
+			return stateMachine.Builder.Task;
+		}
+
+		// the 8-byte SOCKS4 reply
+		private async Task n(byte[] data, bool endOfLine)
+		{
+			if (recvQueue.GetLength() < 8) return;
+			byte[] reply = recvQueue.GetRange(0, 8);
+			recvQueue.Reset();
+			connection.Oz(0);
+			connection.Od(isRenegotiating);
+			connection.gv(inputBuffer ?? Defaults.bbw);
+			ReplyErrorReporter stateMachine = new ReplyErrorReporter();
+			stateMachine.Owner = this;
+			stateMachine.Reply = reply;
+			stateMachine.Builder = AsyncTaskMethodBuilder.Create();
+			stateMachine.State = -1;
+			stateMachine.Builder.Start(ref stateMachine);
+			await stateMachine.Builder.Task;
+		}
+
+		private sealed partial class ReplyErrorReporter
+		{
+			public int State;
+			public AsyncTaskMethodBuilder Builder;
+			public ProxyConnection Owner;
+			public byte[] Reply;
+			private string ErrorText;
+			private Exception CaughtError;
+			private TaskAwaiter Awaiter;
+		}
+
+		// SOCKS5: the greeting, the user/password request, the connect request and the replies
+		private Task EZ()
+		{
+			GreetingSender stateMachine = new GreetingSender();
+			stateMachine.Owner = this;
+			stateMachine.Builder = AsyncTaskMethodBuilder.Create();
+			stateMachine.State = -1;
+			stateMachine.Builder.Start(ref stateMachine);
+			return stateMachine.Builder.Task;
+		}
+
+		private Task gp()
+		{
+			AuthRequestSender stateMachine = new AuthRequestSender();
+			stateMachine.Owner = this;
+			stateMachine.Builder = AsyncTaskMethodBuilder.Create();
+			stateMachine.State = -1;
+			stateMachine.Builder.Start(ref stateMachine);
+			return stateMachine.Builder.Task;
+		}
+
+		private Task gI()
+		{
+			DomainConnectSender stateMachine = new DomainConnectSender();
+			stateMachine.Owner = this;
+			stateMachine.Builder = AsyncTaskMethodBuilder.Create();
+			stateMachine.State = -1;
+			stateMachine.Builder.Start(ref stateMachine);
+			return stateMachine.Builder.Task;
+		}
+
+		private Task gg()
+		{
+			BindSender stateMachine = new BindSender();
+			stateMachine.Owner = this;
+			stateMachine.Builder = AsyncTaskMethodBuilder.Create();
+			stateMachine.State = -1;
+			stateMachine.Builder.Start(ref stateMachine);
+			return stateMachine.Builder.Task;
+		}
+
+		private Task gE()
+		{
+			return EZ();
+		}
+
+		private async Task v(byte[] data, bool endOfLine)
+		{
+			byte[] reply = recvQueue.ToArray();
+			recvQueue.Reset();
+			if (sendState == 4)
+			{
+				connection.Oz(0);
+				connection.Od(isRenegotiating);
+				connection.gv(inputBuffer ?? Defaults.bbw);
+			}
+			AuthNegotiator stateMachine = new AuthNegotiator();
+			stateMachine.Owner = this;
+			stateMachine.ReplyBytes = reply;
+			stateMachine.Builder = AsyncTaskMethodBuilder.Create();
+			stateMachine.State = -1;
+			stateMachine.Builder.Start(ref stateMachine);
+			await stateMachine.Builder.Task;
+		}
+
+		// the connect reply's address: its type and first byte came; the rest (and the port) follows
+		private void m(byte addressType, byte first)
+		{
+			sendState = 4;
+			switch (addressType)
+			{
+				case 1:
+					serverName = (first & 255).ToString() + ".";
+					connection.Oz(5);
+					break;
+				case 3:
+					serverName = "";
+					connection.Oz((first & 255) + 2);
+					break;
+				default:
+					serverName = StringUtil.Z(first) + ":";
+					connection.Oz(17);
+					break;
+			}
+		}
+
+		private Task dv(byte[] addressBytes)
+		{
+			ReplyAddressReader stateMachine = new ReplyAddressReader();
+			stateMachine.Owner = this;
+			stateMachine.AddressBytes = addressBytes;
+			stateMachine.Builder = AsyncTaskMethodBuilder.Create();
+			stateMachine.State = -1;
+			stateMachine.Builder.Start(ref stateMachine);
+			return stateMachine.Builder.Task;
+		}
+
+		// a SOCKS5 address: type 1 (IPv4), 4 (IPv6) or 3 (length and name); empty: 0.0.0.0
+		private byte[] dx(string host)
+		{
+			System.Net.IPAddress address;
+			if (host.Length == 0) return new byte[] { 1, 0, 0, 0, 0 };
+			if (System.Net.IPAddress.TryParse(host, out address))
+			{
+				byte[] ip = address.GetAddressBytes();
+				byte[] result = new byte[ip.Length + 1];
+				result[0] = (byte)(ip.Length == 4 ? 1 : 4);
+				Array.Copy(ip, 0, result, 1, ip.Length);
+				return result;
+			}
+			byte[] name = StringUtil.Py(host);
+			byte[] named = new byte[name.Length + 2];
+			named[0] = 3;
+			named[1] = (byte)name.Length;
+			Array.Copy(name, 0, named, 2, name.Length);
+			return named;
+		}
+
+		private sealed partial class AcceptStateMachine
+		{
+			void IAsyncStateMachine.MoveNext()
+			{
+				int num = State;
+				try
+				{
+					TaskAwaiter awaiter;
+					if (num == 0)
+					{
+						awaiter = Awaiter;
+						Awaiter = default(TaskAwaiter);
+						State = num = -1;
+					}
+					else
+					{
+						Owner.isEnabled = true;
+						awaiter = Owner.connection.gw(true).GetAwaiter();
+						if (!awaiter.IsCompleted)
+						{
+							State = num = 0;
+							Awaiter = awaiter;
+							AcceptStateMachine stateMachine = this;
+							Builder.AwaitUnsafeOnCompleted(ref awaiter, ref stateMachine);
+							return;
+						}
+					}
+					awaiter.GetResult();
+				}
+				catch (Exception exception)
+				{
+					State = -2;
+					Builder.SetException(exception);
+					return;
+				}
+				State = -2;
+				Builder.SetResult();
+			}
+
+			void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine stateMachine)
+			{
+			}
 		}
 	}
 }

@@ -79,5 +79,25 @@ namespace BlobStorage
 		// text of bytes in the default charset (TextProcessor's written XML); text as bytes of a charset (StreamProcessor's JSON)
 		public static string Pe(byte[] data) { return ByteSlicer.T(data); }
 		public static byte[] GetBytes(string text, string charset) { return string.IsNullOrEmpty(charset) ? ByteSlicer.Ta(text) : ByteSlicer.gs(text, charset); }
+		// --- p7a: the text helpers of the async transport (ProxyConnection)
+		public static string SafeTrim(string text) { return text == null ? "" : text.Trim(); }
+		public static string SubstringRange(string text, int start, int end) { return text.Substring(start, end - start); }
+		public static string SubstringFrom(string text, int start) { return text.Substring(start); }
+		public static bool EqualsIgnoreCase(string first, string second) { return string.Equals(first, second, StringComparison.OrdinalIgnoreCase); }
+		public static string BytesToHex(byte[] data) { return data == null ? "" : BitConverter.ToString(data).Replace("-", ""); }
+
+		public static byte[] HexToBytes(string hex)
+		{
+			hex = SafeTrim(hex);
+			byte[] data = new byte[hex.Length / 2];
+			for (int i = 0; i < data.Length; i++) data[i] = Convert.ToByte(hex.Substring(2 * i, 2), 16);
+			return data;
+		}
+
+		// two hex digits of a byte (an IPv6 address read from a SOCKS5 reply)
+		public static string Z(byte value) { return value.ToString("x2"); }
+
+		// a text that may be null, as a text (TransferClient's paths)
+		public static string P(string text) { return text ?? ""; }
 	}
 }

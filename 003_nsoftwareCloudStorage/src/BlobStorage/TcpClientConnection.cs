@@ -449,9 +449,9 @@ namespace BlobStorage
                     int num2 = writePosition;
                     if (activeTransform != null)
                     {
-                        if (activeTransform.bA())
+                        if (activeTransform.HasBufferedData())
                         {
-                            int num3 = activeTransform.F(array, num2, num);
+                            int num3 = activeTransform.ReadDecrypted(array, num2, num);
                             owner.RecordData(1, array, num2, num3);
                             writePosition = WrapIndex(writePosition, num3);
                             dataReceived = true;

@@ -46,6 +46,42 @@ namespace BlobStorage
 		public static System.IO.TextReader v(System.IO.Stream stream, string charset)
 		{
 			return CreateReader(stream, charset);
+
+		}
+
+		// --- p7a: the calls of the async socket connection (TcpClientConnection, ProxyConnection)
+		// the address of a host name or literal; preferIPv6 picks an IPv6 address where there is one
+		public static System.Net.IPAddress x(string host, bool preferIPv6)
+		{
+			System.Net.IPAddress address;
+			if (System.Net.IPAddress.TryParse(host, out address)) return address;
+			System.Net.IPAddress[] all = System.Net.Dns.GetHostAddresses(host);
+			foreach (System.Net.IPAddress candidate in all)
+			{
+				if ((candidate.AddressFamily == System.Net.Sockets.AddressFamily.InterNetworkV6) == preferIPv6) return candidate;
+			}
+			if (all.Length == 0) throw new MailException(102, "Cannot resolve host \"" + host + "\".");
+			return all[0];
+		}
+
+		public static Thread v()
+		{
+			return Thread.CurrentThread;
+		}
+
+		public static string GetPeerAddress(System.Net.Sockets.Socket socket)
+		{
+			return ((System.Net.IPEndPoint)socket.RemoteEndPoint).Address.ToString();
+		}
+
+		public static int GetPeerPort(System.Net.Sockets.Socket socket)
+		{
+			return ((System.Net.IPEndPoint)socket.RemoteEndPoint).Port;
+		}
+
+		public static object GetValue(System.Collections.Hashtable table, object key)
+		{
+			return table[key];
 		}
 	}
 }

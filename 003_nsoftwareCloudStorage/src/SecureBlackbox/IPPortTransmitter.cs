@@ -13,17 +13,17 @@ namespace BlobStorage
 
             if (this.connectionState == 2) {
                 if (this.expectedHost == null) {
-                    this.sendQueue.OF(buffer, 0, this.isDebug ? this.debugLevel : buffer.Length);
-                    if (flush || (this.retryWindow > 0 && this.sendQueue.V() >= this.retryWindow)) {
+                    this.sendQueue.AppendOrAssignRange(buffer, 0, this.isDebug ? this.debugLevel : buffer.Length);
+                    if (flush || (this.retryWindow > 0 && this.sendQueue.GetLength() >= this.retryWindow)) {
                         await this.Rs(false);
                         if (this.proxyUser == null) {
-                            this.expectedHost = this.sendQueue.G();
+                            this.expectedHost = this.sendQueue.GetTextWithCharset();
                         }
                         else {
-                            this.expectedHost = StringUtil.XG(this.sendQueue.I(), this.proxyUser);
+                            this.expectedHost = StringUtil.XG(this.sendQueue.ToArray(), this.proxyUser);
                         }
 
-                        this.sendQueue.B();
+                        this.sendQueue.Reset();
                         ThreadUtil.u(((Defaults)this).t);
                     }
                 }
@@ -49,12 +49,12 @@ namespace BlobStorage
             }
 
             try {
-                if (this.proxy != null && this.proxy.qv() != 0 && this.proxy.qE()) {
-                    if (this.proxy.qv() != 1) {
+                if (this.proxy != null && this.proxy.GetFirewallType() != 0 && this.proxy.GetEnabled()) {
+                    if (this.proxy.GetFirewallType() != 1) {
                         this.ON(buffer);
                     }
 
-                    switch (this.proxy.qv())
+                    switch (this.proxy.GetFirewallType())
                     {
                         case 1:
                             await this.y(buffer, flush);
@@ -99,7 +99,7 @@ namespace BlobStorage
                 }
 
                 try {
-                    await this.connection.v(false, false);
+                    await this.connection.RunSessionAsync(false, false);
                 }
                 catch (MailException) { }
             }
@@ -125,7 +125,7 @@ namespace BlobStorage
             }
 
             if (this.proxy != null) {
-                this.proxy.AW(false);
+                this.proxy.SetConnected(false);
             }
         }
 
@@ -145,7 +145,7 @@ namespace BlobStorage
         {
             bool isSecure;
             this.gr();
-            isSecure = this.j();
+            isSecure = this.IsInternalSecurity();
             //Negotiate SSL.
             this.isLocked = true;
             IAsyncStreamReader session = null;
@@ -252,7 +252,7 @@ namespace BlobStorage
             }
 
             this.h("Remote host connection complete.", (MailException)null);
-            await this.gH();
+            await this.ReconnectAsync();
         }
 
         private async Task ReconnectAsync()
@@ -269,7 +269,7 @@ namespace BlobStorage
                     switch (this.effectiveVersion)
                     {
                         case 1:
-                            retry = await this.dL(timeout);
+                            retry = await this.SetupSslAsync(timeout);
                             break;
                         case 2:
                             switch (this.handshakeCount)
@@ -280,7 +280,7 @@ namespace BlobStorage
                                     await this.connection.gw(true);
                                     return;
                                 case 2:
-                                    retry = await this.dL(timeout);
+                                    retry = await this.SetupSslAsync(timeout);
                                     break;
                             }
                             break;
@@ -296,7 +296,7 @@ namespace BlobStorage
                     this.V(cs);
                     await this.dF(this.E());
                     try {
-                        await this.connection.v(false, false);
+                        await this.connection.RunSessionAsync(false, false);
                     }
                     catch (MailException) { }
                 }

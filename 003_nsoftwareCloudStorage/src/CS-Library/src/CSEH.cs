@@ -7,10 +7,12 @@ namespace BlobStorage {
   {
     #region Methods
 
+#if STUB_COPY
     public async Task ConnectAsync()
     {
       await ConnectAsync(GetRemoteHost(), GetRemotePort());
     }
+#endif
 
     public async Task ConnectAsync(string host, int port)
     {
@@ -60,8 +62,8 @@ namespace BlobStorage {
       retryWindow = code;
       proxyUser = text;
       expectedHost = null;
-      sendQueue.B();
-      sendQueue.a(bcj.k());
+      sendQueue.Reset();
+      sendQueue.SetCharset(bcj.k());
       await Rs(true);
       while (expectedHost == null)
       {
@@ -91,7 +93,7 @@ namespace BlobStorage {
 
     public async Task SendStringAsync(string text)
     {
-      await Rz(StringUtil.Xf(text, Og()));
+      await Rz(StringUtil.Xf(text, GetTextEncoding()));
     }
 
     public async Task SendLineAsync(string line)
@@ -134,7 +136,7 @@ namespace BlobStorage {
       }
     }
 
-    private async Task ConnectInternalAsync(bool reconnect, bool initial)
+    internal async Task ConnectInternalAsync(bool reconnect, bool initial)
     {
       int savedTimeout = Timeout;
       long savedTicks = StartTicks;
@@ -154,35 +156,35 @@ namespace BlobStorage {
         if (reconnect)
         {
           UpdateEffectiveVersion();
-          if (!IsConnected() && proxy != null && proxy.ql() && !proxy.qu())
+          if (!IsConnected() && proxy != null && proxy.GetAutoDetect() && !proxy.IsConnected())
           {
             if (!ProxyCredential.IsBypassed(remoteHost, remotePort, null))
               ApplyProxyFromEnvironment();
             else
-              proxy.Q(0);
+              proxy.SetFirewallType(0);
           }
           bool authenticated = ProxyCredential.MatchesBypassList(GetUserAgent(), remoteHost, remotePort, null);
-          if (proxy != null) proxy.Z(!authenticated);
+          if (proxy != null) proxy.SetEnabled(!authenticated);
           if (EU())
           {
-            await connection.OY(proxy.qK());
-            connection.OX(proxy.qN());
+            await connection.SetRemoteHostAsync(proxy.GetHost());
+            connection.SetRemotePort(proxy.GetPort());
           }
           else
           {
-            await connection.OY(remoteHost);
-            connection.OX(remotePort);
+            await connection.SetRemoteHostAsync(remoteHost);
+            connection.SetRemotePort(remotePort);
           }
           tlsExtensions = "";
           connectionState = 1;
           sendState = 0;
-          sendQueue.B();
+          sendQueue.Reset();
           V(null);
           await connection.gw(true);
         }
         else if (connectionState == 0)
         {
-          await connection.v(false, false);
+          await connection.RunSessionAsync(false, false);
           return;
         }
         else
@@ -192,7 +194,7 @@ namespace BlobStorage {
         int previousState = connectionState;
         try
         {
-          await connection.v(reconnect, initial);
+          await connection.RunSessionAsync(reconnect, initial);
         }
         catch (MailException ex)
         {
@@ -211,7 +213,7 @@ namespace BlobStorage {
             {
               bool wasConnected = connectionState == 2;
               connectionState = 0;
-              await connection.v(false, false);
+              await connection.RunSessionAsync(false, false);
               if (wasConnected)
                 await dh(ex);
               throw ex;

@@ -101,7 +101,7 @@ namespace BlobStorage
                             }
                             throw new MailException(118, string.Concat("Firewall error. ", this.ErrorText, "."));
                         }
-                        awaiter = this.Owner.gD().GetAwaiter();
+                        awaiter = this.Owner.FirewallCompleteAsync().GetAwaiter();
                         if (!awaiter.IsCompleted)
                         {
                             this.State = state = 0;
@@ -227,8 +227,8 @@ namespace BlobStorage
                     }
                     else
                     {
-                        this.UserBytes = StringUtil.Py(this.Owner.proxy.qh());
-                        this.PasswordBytes = StringUtil.Py(this.Owner.proxy.qF());
+                        this.UserBytes = StringUtil.Py(this.Owner.proxy.GetUser());
+                        this.PasswordBytes = StringUtil.Py(this.Owner.proxy.GetPassword());
                         this.Request = new byte[3 + this.UserBytes.Length + this.PasswordBytes.Length];
                         this.Request[0] = 1;
                         this.Request[1] = (byte)this.UserBytes.Length;
@@ -358,7 +358,7 @@ namespace BlobStorage
                     }
                     else
                     {
-                        this.UserBytes = StringUtil.Py(this.Owner.proxy.qh());
+                        this.UserBytes = StringUtil.Py(this.Owner.proxy.GetUser());
                         this.HostBytes = StringUtil.Py(this.Owner.remoteHost);
                         this.HostLength = this.HostBytes.Length;
                         this.Request = new byte[8 + this.UserBytes.Length + 1 + this.HostLength + 1];
@@ -537,7 +537,7 @@ namespace BlobStorage
                             case 2:
                                 if (this.ReplyBytes[1] != 0)
                                 {
-                                    throw new MailException(118, string.Concat("Firewall error. User ", this.Owner.proxy.qh(), " not accepted."));
+                                    throw new MailException(118, string.Concat("Firewall error. User ", this.Owner.proxy.GetUser(), " not accepted."));
                                 }
                                 this.Owner.sendState = 3;
                                 pending = this.Owner.gI();
@@ -673,28 +673,28 @@ namespace BlobStorage
                                 {
                                     Task pending = null;
                                     int awaitState = 1;
-                                    if (this.Owner.proxy == null || this.Owner.proxy.qv() == 0 || !this.Owner.proxy.qE())
+                                    if (this.Owner.proxy == null || this.Owner.proxy.GetFirewallType() == 0 || !this.Owner.proxy.GetEnabled())
                                     {
-                                        pending = this.Owner.gD();
+                                        pending = this.Owner.FirewallCompleteAsync();
                                     }
                                     else
                                     {
                                         this.Owner.isRenegotiating = this.Owner.connection.gu();
                                         this.Owner.inputBuffer = this.Owner.connection.bt();
                                         this.Owner.connection.Od(false);
-                                        this.Phase = this.Owner.proxy.qv();
+                                        this.Phase = this.Owner.proxy.GetFirewallType();
                                         switch (this.Phase)
                                         {
                                             case 1:
                                                 this.Owner.connection.gv(Defaults.bby);
-                                                this.Owner.recvQueue.B();
+                                                this.Owner.recvQueue.Reset();
                                                 this.Owner.tempBuffer = null;
-                                                pending = this.Owner.Eo();
+                                                pending = this.Owner.SendProxyConnectAsync();
                                                 awaitState = 2;
                                                 break;
                                             case 8:
                                                 this.Owner.connection.Od(true);
-                                                this.Owner.recvQueue.B();
+                                                this.Owner.recvQueue.Reset();
                                                 this.Owner.tempBuffer = null;
                                                 this.Owner.handshakeState.n();
                                                 pending = this.Owner.EN();
@@ -703,7 +703,7 @@ namespace BlobStorage
                                             case 4:
                                             case 5:
                                                 this.Owner.connection.Od(true);
-                                                this.Owner.recvQueue.B();
+                                                this.Owner.recvQueue.Reset();
                                                 this.Owner.tempBuffer = null;
                                                 pending = this.Owner.Es();
                                                 awaitState = 4;
@@ -771,7 +771,7 @@ namespace BlobStorage
                                 }
                                 else
                                 {
-                                    awaiter = this.Owner.connection.v(false, false).GetAwaiter();
+                                    awaiter = this.Owner.connection.RunSessionAsync(false, false).GetAwaiter();
                                     if (!awaiter.IsCompleted)
                                     {
                                         this.State = state = 8;
@@ -841,7 +841,7 @@ namespace BlobStorage
                         }
                         else
                         {
-                            awaiter = this.Owner.gD().GetAwaiter();
+                            awaiter = this.Owner.FirewallCompleteAsync().GetAwaiter();
                             if (!awaiter.IsCompleted)
                             {
                                 this.State = state = 0;
@@ -882,7 +882,7 @@ namespace BlobStorage
                                 else if (this.Owner.serverName.Length == 0)
                                 {
                                     this.Index = this.AddressBytes.Length - 2;
-                                    this.Owner.serverName = StringUtil.Xw(this.AddressBytes, 0, this.Index);
+                                    this.Owner.serverName = StringUtil.XR(this.AddressBytes, 0, this.Index);
                                 }
                                 else
                                 {
@@ -900,7 +900,7 @@ namespace BlobStorage
                             catch (Exception parseError)
                             {
                                 this.CaughtError = parseError;
-                                throw new MailException(118, string.Concat("Firewall error. ", StringUtil.Pn(this.Owner.tempBuffer), "."));
+                                throw new MailException(118, string.Concat("Firewall error. ", StringUtil.PL(this.Owner.tempBuffer), "."));
                             }
                             if (this.Owner.localHost.Length == 0)
                             {
@@ -912,7 +912,7 @@ namespace BlobStorage
                             {
                                 this.Owner.remoteHost = this.Owner.serverName;
                                 this.Owner.remotePort = this.Port;
-                                awaiter = this.Owner.gD().GetAwaiter();
+                                awaiter = this.Owner.FirewallCompleteAsync().GetAwaiter();
                                 if (!awaiter.IsCompleted)
                                 {
                                     this.State = state = 1;

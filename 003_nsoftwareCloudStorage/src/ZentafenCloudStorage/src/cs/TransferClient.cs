@@ -449,7 +449,7 @@ internal class TransferClient : ProxyConnection
 
   private async Task CopyStreamAsync(BodyStream source, int mode, BodyStream target)
   {
-    byte[] chunk = new byte[this.EM() == 0 ? 65536 : this.EM()];
+    byte[] chunk = new byte[this.GetOutBufferSize() == 0 ? 65536 : this.GetOutBufferSize()];
     try
     {
       while (true)
@@ -464,7 +464,7 @@ internal class TransferClient : ProxyConnection
           throw new MailException(305, ex.Message);
         }
 
-        if (read == -1)
+        if (read <= 0)
         {
           break;
         }
@@ -545,7 +545,7 @@ internal class TransferClient : ProxyConnection
 
   protected internal virtual string DecodeText(byte[] data, int offset, int count)
   {
-    return StringUtil.Xw(data, offset, count);
+    return StringUtil.XR(data, offset, count);
   }
 
   public override async Task UploadDataAsync(byte[] data, bool complete)
@@ -603,6 +603,12 @@ internal class TransferClient : ProxyConnection
 
   public virtual void FireEndTransfer(int direction)
   {
+  }
+
+  // --- p7a: an error of the transfer, as the Error event reports it
+  public void M(MailException error)
+  {
+    this.FireError(error.GetCode(), error.GetMessage());
   }
 }
 }

@@ -365,5 +365,10 @@ sealed class MimeHeaderCodec2 : StringUtil {
 	internal string V(byte[] data) { return DecodeBytes(data); }
 	internal string V(string name, string value, int wrap) { return EncodeHeader(name, value, wrap); }
 	internal string a(string encodedHeader) { return DecodeHeader(encodedHeader); }
+
+	// --- p7a: a range of bytes as text of the charset (TransferEngine's response body)
+	internal string k(byte[] data, int offset, int length) {
+		return DecodeRange(data, offset, length);
+	}
 }
 }

@@ -1,0 +1,640 @@
+using System;
+using System.Net.Sockets;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace BlobStorage
+{
+	/// <summary>
+	/// Base of the async socket connection of ProxyConnection (TcpClientConnection): the receive buffer the socket
+	/// fills, the delivery of its data to the owner (whole, by end-of-line or by fixed-size records), the TLS
+	/// transform the data passes through, the send side's state and the close handshake.
+	/// </summary>
+	internal abstract class BufferedSocketChannel : Defaults, IUploadSession
+	{
+		// the connection that owns this channel and receives its data and events
+		protected internal ProxyConnection owner;
+
+		// the connected socket (null when closed), and one given to use by the next connect
+		protected internal Socket socket;
+		protected internal Socket replacementSocket;
+
+		// received data not yet delivered: receiveBuffer[readPosition..writePosition); scanPosition is where
+		// the end-of-line search goes on from
+		protected internal byte[] receiveBuffer = new byte[65536];
+		protected internal byte[] overflowBuffer = new byte[65536];
+		protected internal byte[] callerBuffer;
+		protected internal int readPosition;
+		protected internal int scanPosition;
+		protected internal int writePosition;
+
+		// 0 closed, 1 connected, 2 closing
+		protected internal int closeState;
+
+		// whether to go on reading from the socket, whether the socket can be written to
+		protected internal bool dataReceived;
+		protected internal bool canWrite;
+		protected internal bool suppressErrors;
+		protected internal bool autoFlush;
+		protected internal bool isBlocking = true;
+		protected internal bool isHalted;
+		protected internal bool pendingHalt;
+		protected internal bool isBusy;
+		protected internal bool sendLockTaken;
+
+		protected internal MailException lastError;
+		protected internal TaskCompletionSource<int> disposeSignal;
+		protected internal SemaphoreSlim sendLock = new SemaphoreSlim(1, 1);
+		protected internal IAsyncStreamReader activeTransform;
+		protected internal Thread workerThread;
+
+		// what the last send wrote, and the bandwidth window
+		protected internal int bytesWritten;
+		protected internal long rateStamp;
+		protected internal long bytesInWindow;
+		private long maxTransferRate;
+
+		// delivery: end-of-line bytes, fixed record length, single-line mode, reading while a response is due
+		private byte[] eol = new byte[0];
+		private int recordLength;
+		private bool singleLine;
+		private bool responsePending;
+
+		// options: share the local port, reconnect on failure, ignore reset errors, use the thread pool,
+		// shut TLS down gracefully, flush on delivery, use a reserved local port
+		private bool shareLocalPort;
+		private bool reconnectOnFail;
+		private bool autoRead;
+		private bool flagged;
+		private bool preserveState = true;
+		private bool needsFlush;
+		private bool closeRequested;
+
+		private readonly object waiter = new object();
+
+		protected BufferedSocketChannel(ProxyConnection owner, Socket socket, object syncRoot) : base(syncRoot)
+		{
+			this.owner = owner;
+			this.replacementSocket = socket;
+		}
+
+		protected abstract Task OnOpenAsync();
+
+		protected abstract Task OnDetachAsync();
+
+		public abstract Task OnReadyAsync();
+
+		public abstract Task WriteBytesAsync(byte[] buffer, int offset, int length, int timeout, bool block);
+
+		// whether the socket is open
+		public bool IsClosed()
+		{
+			return socket != null && closeState == 1;
+		}
+
+		public bool IsSuspended()
+		{
+			return shareLocalPort;
+		}
+
+		public void SetSuspended(bool value)
+		{
+			shareLocalPort = value;
+		}
+
+		public bool IsCloseRequested()
+		{
+			return closeRequested;
+		}
+
+		public bool IsReconnectOnFail()
+		{
+			return reconnectOnFail;
+		}
+
+		public void SetReconnectOnFail(bool value)
+		{
+			reconnectOnFail = value;
+		}
+
+		public bool IsAutoRead()
+		{
+			return autoRead;
+		}
+
+		public void SetAutoRead(bool value)
+		{
+			autoRead = value;
+		}
+
+		public bool IsFlagged()
+		{
+			return flagged;
+		}
+
+		public void SetFlagged(bool value)
+		{
+			flagged = value;
+		}
+
+		public bool IsPreserveState()
+		{
+			return preserveState;
+		}
+
+		public void SetPreserveState(bool value)
+		{
+			preserveState = value;
+		}
+
+		public void SetNeedsFlush(bool value)
+		{
+			needsFlush = value;
+			if (value && socket != null)
+			{
+				TaskHelper.a(FlushAsync());
+			}
+		}
+
+		public long GetMaxTransferRate()
+		{
+			return maxTransferRate;
+		}
+
+		public void SetMaxTransferRate(long value)
+		{
+			maxTransferRate = value;
+		}
+
+		public void ReplaceSocket(Socket value)
+		{
+			if (socket != null)
+			{
+				throw new MailException(211, "Action impossible in control's present state.");
+			}
+			replacementSocket = value;
+		}
+
+		// the socket in use (the owner compares it to see whether a connect has ended)
+		public object gO()
+		{
+			return socket;
+		}
+
+		// end-of-line bytes data is delivered by (empty: as it comes)
+		public byte[] bt()
+		{
+			return eol;
+		}
+
+		public void gv(byte[] value)
+		{
+			eol = value ?? new byte[0];
+			scanPosition = readPosition;
+		}
+
+		// fixed record length data is delivered by (0: none)
+		public void Oz(int value)
+		{
+			recordLength = value;
+		}
+
+		// single-line mode: deliver one line at a time and wait to be asked for the next
+		public bool gu()
+		{
+			return singleLine;
+		}
+
+		public void Od(bool value)
+		{
+			singleLine = value;
+		}
+
+		// a response is due: keep reading while the owner waits for it
+		public void gM(bool value)
+		{
+			responsePending = value;
+		}
+
+		// start or stop reading from the socket
+		public async Task gw(bool value)
+		{
+			isHalted = !value;
+			if (!value || socket == null)
+			{
+				return;
+			}
+			await FlushAsync();
+			if (pendingHalt)
+			{
+				// the peer closed while data waited to be read: close once it is all delivered
+				if (!HasUnreadData())
+				{
+					pendingHalt = false;
+					await RunSessionAsync(false, false);
+				}
+				return;
+			}
+			await OnReadyAsync();
+		}
+
+		// connect (connect true) or close the socket; wait: the owner waits for the outcome itself
+		public async Task RunSessionAsync(bool connect, bool wait)
+		{
+			if (connect)
+			{
+				lastError = null;
+				try
+				{
+					await OnOpenAsync();
+				}
+				finally
+				{
+					// the connect going on in the background finishes once the open has returned
+					if (sendLockTaken)
+					{
+						sendLockTaken = false;
+						sendLock.Release();
+					}
+				}
+				return;
+			}
+			if (socket == null && closeState == 0)
+			{
+				return;
+			}
+			closeState = 2;
+			if (activeTransform != null && preserveState)
+			{
+				try
+				{
+					await activeTransform.ShutdownAsync();
+				}
+				catch (Exception)
+				{
+				}
+			}
+			activeTransform = null;
+			await OnDetachAsync();
+			await NotifyDisconnectAsync(lastError);
+		}
+
+		// send all of the data
+		public async Task p(byte[] buffer, int offset, int length)
+		{
+			await q(buffer, offset, length, 0);
+		}
+
+		public async Task q(byte[] buffer, int offset, int length, int timeout)
+		{
+			if (activeTransform != null)
+			{
+				await activeTransform.SendPlainAsync(buffer, offset, length);
+			}
+			else
+			{
+				await WriteBytesAsync(buffer, offset, length, timeout, true);
+			}
+		}
+
+		// put a TLS session on the connection and run its handshake
+		public async Task gR(IAsyncStreamReader session)
+		{
+			activeTransform = session;
+			await session.OpenAsync(this);
+		}
+
+		public async Task ReleaseTransformAsync()
+		{
+			IAsyncStreamReader transform = activeTransform;
+			activeTransform = null;
+			if (transform != null)
+			{
+				await transform.ShutdownAsync();
+			}
+		}
+
+		public async Task CloseTransformAsync()
+		{
+			activeTransform = null;
+			await OnDetachAsync();
+		}
+
+		// read what the socket has into the connection's buffers
+		public void bK()
+		{
+			TaskHelper.a(OnReadyAsync());
+		}
+
+		protected int GetFreeSpace()
+		{
+			if (readPosition > 0)
+			{
+				Array.Copy(receiveBuffer, readPosition, receiveBuffer, 0, writePosition - readPosition);
+				writePosition -= readPosition;
+				scanPosition = Math.Max(0, scanPosition - readPosition);
+				readPosition = 0;
+			}
+			if (writePosition == receiveBuffer.Length && eol.Length > 0)
+			{
+				// a line longer than the buffer: grow it
+				byte[] larger = new byte[receiveBuffer.Length * 2];
+				Array.Copy(receiveBuffer, larger, writePosition);
+				receiveBuffer = larger;
+			}
+			return receiveBuffer.Length - writePosition;
+		}
+
+		protected int WrapIndex(int index, int count)
+		{
+			return index + count;
+		}
+
+		protected bool HasUnreadData()
+		{
+			return writePosition > readPosition;
+		}
+
+		// the socket has delivered data (or ended)
+		protected void OnSocketCompleted(object sender, SocketAsyncEventArgs args)
+		{
+			TaskHelper.a(ReceiveCompletedAsync(args));
+		}
+
+		private async Task ReceiveCompletedAsync(SocketAsyncEventArgs args)
+		{
+			if (args.UserToken != socket)
+			{
+				return;
+			}
+			int count = args.BytesTransferred;
+			if (args.SocketError != SocketError.Success || count == 0)
+			{
+				if (args.SocketError != SocketError.Success && !(autoRead && args.SocketError == SocketError.ConnectionReset))
+				{
+					lastError = new MailException((int)args.SocketError, "Connection error: " + args.SocketError.ToString());
+				}
+				await FlushAsync();
+				if (isHalted && HasUnreadData())
+				{
+					pendingHalt = true;
+					return;
+				}
+				try
+				{
+					await RunSessionAsync(false, false);
+				}
+				catch (Exception)
+				{
+				}
+				return;
+			}
+			owner.RecordData(0, args.Buffer, args.Offset, count);
+			owner.RefreshTimer(count);
+			if (args.Buffer == receiveBuffer)
+			{
+				writePosition = WrapIndex(writePosition, count);
+			}
+			dataReceived = true;
+			await FlushAsync();
+			if (socket != null)
+			{
+				await OnReadyAsync();
+			}
+		}
+
+		// deliver the buffered data to the owner: by line, by record or as it is
+		public async Task FlushAsync()
+		{
+			if (isBusy)
+			{
+				return;
+			}
+			isBusy = true;
+			try
+			{
+				while (!isHalted && writePosition > readPosition)
+				{
+					byte[] data;
+					bool endOfLine = false;
+					if (eol.Length > 0)
+					{
+						int found = IndexOf(receiveBuffer, scanPosition, writePosition, eol);
+						if (found < 0)
+						{
+							scanPosition = Math.Max(readPosition, writePosition - eol.Length + 1);
+							break;
+						}
+						data = StringUtil.a(receiveBuffer, readPosition, found - readPosition);
+						readPosition = found + eol.Length;
+						scanPosition = readPosition;
+						endOfLine = true;
+					}
+					else if (recordLength > 0)
+					{
+						if (writePosition - readPosition < recordLength)
+						{
+							break;
+						}
+						data = StringUtil.a(receiveBuffer, readPosition, recordLength);
+						readPosition += recordLength;
+						scanPosition = readPosition;
+					}
+					else
+					{
+						data = StringUtil.a(receiveBuffer, readPosition, writePosition - readPosition);
+						readPosition = writePosition;
+						scanPosition = readPosition;
+					}
+					await owner.ReceiveDataAsync(data, endOfLine);
+					if (singleLine && endOfLine)
+					{
+						isHalted = true;
+					}
+				}
+			}
+			finally
+			{
+				isBusy = false;
+			}
+			TriggerWaiter();
+		}
+
+		private static int IndexOf(byte[] buffer, int start, int end, byte[] pattern)
+		{
+			for (int i = Math.Max(start, 0); i <= end - pattern.Length; i++)
+			{
+				int j = 0;
+				while (j < pattern.Length && buffer[i + j] == pattern[j])
+				{
+					j++;
+				}
+				if (j == pattern.Length)
+				{
+					return i;
+				}
+			}
+			return -1;
+		}
+
+		// wait until a pending delivery or close has moved on
+		protected async Task FlushPendingAsync(int milliseconds)
+		{
+			await ThreadUtil.q(waiter, milliseconds);
+		}
+
+		protected void TriggerWaiter()
+		{
+			ThreadUtil.u(waiter);
+			ThreadUtil.u(owner.t);
+		}
+
+		protected void ReportError(MailException error)
+		{
+			if (!suppressErrors && lastError == null)
+			{
+				lastError = error;
+			}
+		}
+
+		protected async Task ReportErrorAsync(MailException error)
+		{
+			if (error != null)
+			{
+				owner.V(error);
+			}
+			await owner.ConnectionEndedAsync(error);
+		}
+
+		// the connection is up: tell the owner
+		protected async Task InitializeAsync()
+		{
+			await owner.ConnectionOpenedAsync();
+		}
+
+		protected async Task NotifyDisconnectAsync(MailException error)
+		{
+			if (closeState == 0 && socket == null && error == null && !HasUnreadData())
+			{
+				closeState = 0;
+			}
+			readPosition = scanPosition = writePosition = 0;
+			closeState = 0;
+			await owner.ConnectionEndedAsync(error);
+			TriggerWaiter();
+		}
+
+		protected void NotifyOwnerIdle()
+		{
+			TriggerWaiter();
+		}
+
+		protected void NotifyOwnerAsync()
+		{
+			TaskHelper.a(owner.ReadyToSendAsync());
+		}
+
+		// data sent: the owner counts it for its transfer events
+		protected async Task SendToOwnerAsync(int count, byte[] data)
+		{
+			await owner.ReportChunkAsync(count, data);
+		}
+
+		// keep the send rate under MaxTransferRate (bytes per second)
+		protected async Task MonitorBandwidthAsync()
+		{
+			if (maxTransferRate <= 0)
+			{
+				return;
+			}
+			long elapsed = Clock.a() - rateStamp;
+			if (elapsed >= 1000)
+			{
+				bytesInWindow = 0;
+				rateStamp = Clock.a();
+				return;
+			}
+			if (bytesInWindow >= maxTransferRate)
+			{
+				await Task.Delay((int)(1000 - elapsed));
+				bytesInWindow = 0;
+				rateStamp = Clock.a();
+			}
+		}
+
+		// IUploadSession: the TLS session sends its records, hands up plaintext and reports its end
+		public async Task<int> WriteAndFlushAsync(byte[] buffer, int offset, int count)
+		{
+			await WriteBytesAsync(buffer, offset, count, 1, true);
+			return bytesWritten;
+		}
+
+		public async Task WriteFrameAsync(byte[] buffer, int offset, int count, int frameType, int flags)
+		{
+			await WriteBytesAsync(buffer, offset, count, frameType, true);
+		}
+
+		public void ForwardBytes(byte[] data)
+		{
+			if (data == null || data.Length == 0)
+			{
+				return;
+			}
+			if (GetFreeSpace() < data.Length)
+			{
+				byte[] larger = new byte[writePosition + data.Length];
+				Array.Copy(receiveBuffer, larger, writePosition);
+				receiveBuffer = larger;
+			}
+			Array.Copy(data, 0, receiveBuffer, writePosition, data.Length);
+			writePosition += data.Length;
+		}
+
+		public void HandleError(MailException error)
+		{
+			ReportError(error);
+		}
+
+		public async Task FinishAsync()
+		{
+			await FlushAsync();
+		}
+
+		public void Shutdown(bool graceful)
+		{
+			preserveState = graceful;
+			TaskHelper.a(RunSessionAsync(false, false));
+		}
+
+		public async Task WaitOwnerQueueAsync()
+		{
+			while (isBusy)
+			{
+				await FlushPendingAsync(10);
+			}
+		}
+
+		// TcpNoDelay, applied to the socket when it is open
+		private bool noDelay;
+
+		public bool GetTcpNoDelay()
+		{
+			return noDelay;
+		}
+
+		public void SetTcpNoDelay(bool value)
+		{
+			noDelay = value;
+			if (socket != null)
+			{
+				socket.NoDelay = value;
+			}
+		}
+
+		// what the TLS session negotiated (SSLNegotiated* settings); null without TLS
+		public System.Collections.Hashtable GetProperties()
+		{
+			return activeTransform == null ? null : activeTransform.GetConnectionInfo();
+		}
+	}
+}
