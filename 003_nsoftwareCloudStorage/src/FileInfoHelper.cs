@@ -25,9 +25,13 @@ namespace BlobStorage {
       return path;
     }
 
-    // the length of the file
+    // --- p7a: TransferClient's upload and download files: the length, the delete
     public long U() {
       return new FileInfo(path).Length;
+    }
+
+    public void x() {
+      File.Delete(path);
     }
 
     // a new empty temporary file, in folder when one is given
