@@ -160,5 +160,18 @@ namespace BlobStorage
 		{
 			return !A();
 		}
+
+		// --- p7b: DatagramSocket: the charset text is sent in; an error met outside a call (a receive):
+		// the error event, and the error left pending for the next call ---
+		protected internal string Og()
+		{
+			return bcj.GetEncodingCharset();
+		}
+
+		public void M(MailException error)
+		{
+			FireError(error.GetCode(), error.GetMessage());
+			V(error);
+		}
 	}
 }
