@@ -63,6 +63,24 @@ namespace BackEnd.Tests.CloudStorage.Xml
 			Assert.True(await engine.TryLoadAsync("/List/Item[@id='1']"));
 			Assert.False(await engine.TryLoadAsync("/List/Missing"));
 			Assert.True(await engine.TryLoadAsync("/List/Empty"));
+
+			// the tree saved to a file and loaded again (XmlDocumentLoader) walks the same
+			string file = System.IO.Path.GetTempFileName();
+			try
+			{
+				await engine.SaveAsync(file);
+				TextProcessor loaded = new TextProcessor(new Events(), new object());
+				await loaded.LoadFragmentAsync(file);
+				loaded.SetIncludeElementPrefix("/List/Item[@id='2']");
+				Assert.Equal("2", await loaded.ResolveStringAsync("id"));
+				Assert.Equal("http://example.com/ns/", loaded.GetFireAttributeEvent());
+				loaded.SetIncludeElementPrefix("/List");
+				Assert.Equal(3, loaded.GetCount());
+			}
+			finally
+			{
+				System.IO.File.Delete(file);
+			}
 		}
 
 		[Fact]
