@@ -20,6 +20,28 @@ namespace BlobStorage {
       return new StreamAdapter(new FileStream(path, mode, access, share));
     }
 
+    // the path
+    public string T() {
+      return path;
+    }
+
+    // --- p7a: TransferClient's upload and download files: the length, the delete
+    public long U() {
+      return new FileInfo(path).Length;
+    }
+
+    public void x() {
+      File.Delete(path);
+    }
+
+    // a new empty temporary file, in folder when one is given
+    public static FileInfoHelper n(string folder) {
+      if (folder == null || folder.Length == 0) return new FileInfoHelper(Path.GetTempFileName());
+      string file = Path.Combine(folder, Path.GetRandomFileName());
+      using (new FileStream(file, FileMode.CreateNew)) { }
+      return new FileInfoHelper(file);
+    }
+
   // ---- p8pkcs (CertificateBuilder): the file's length
   public long GetLength() {
     return new FileInfo(path).Length;

@@ -133,8 +133,50 @@ namespace BlobStorage
 			return o(text);
 		}
 
+		// --- p7b: MimeReader: the end of a header block (CRLF as bbz below) ---
+		public static byte[] bca { get { return new byte[] { 13, 10, 13, 10 }; } }
+
+		// --- p7a: the object the component's SyncRoot property sets (the async components' context) and gets
+		protected internal object context = null;
+
+		public virtual void SetContext(object value)
+		{
+			context = value;
+			if (value != null) t = value;
+		}
+
+		// --- p7a: CRLF and the blank line that ends an HTTP header block; the TLS provider chosen for all
+		// connections (false: the project's own TLS); the platforms the transport tells apart
+		public static byte[] bbz = new byte[] { 13, 10 };
+		public static byte[] bby = new byte[] { 13, 10, 13, 10 };
+		public static bool UsePlatformSecurity = false;
+
+		public static bool IsMacPlatform()
+		{
+			return Environment.OSVersion.Platform == PlatformID.MacOSX;
+		}
+
+		public static bool R()
+		{
+			return !A();
+		}
+
+		// --- p7b: DatagramSocket: the charset text is sent in; an error met outside a call (a receive):
+		// the error event, and the error left pending for the next call ---
+		protected internal string Og()
+		{
+			return bcj.GetEncodingCharset();
+		}
+
+		public void M(MailException error)
+		{
+			FireError(error.GetCode(), error.GetMessage());
+			V(error);
+		}
+
+
 		// ---- p8pkcs (CertificateBuilder)
 		public static byte[] EmptyBytes { get { return ProviderBase.EmptyBytes; } }
 		public static bool FipsMode { get { return ProviderBase.UseFipsCompliantApi; } }
-}
+	}
 }

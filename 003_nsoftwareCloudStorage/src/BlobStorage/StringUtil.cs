@@ -79,11 +79,43 @@ namespace BlobStorage
 		// text of bytes in the default charset (TextProcessor's written XML); text as bytes of a charset (StreamProcessor's JSON)
 		public static string Pe(byte[] data) { return ByteSlicer.T(data); }
 		public static byte[] GetBytes(string text, string charset) { return string.IsNullOrEmpty(charset) ? ByteSlicer.Ta(text) : ByteSlicer.gs(text, charset); }
+		// MimeReader: a path setting (null as empty); the bytes of an int (big endian); bytes as digits
+		// (format 1: hexadecimal); text split at a separator (each piece trimmed when asked)
+		public static byte[] PX(int value) { return ByteSlicer.pL(value); }
+		public static byte[] c(int format, byte[] data)
+		{
+			if (format != 1) throw new MailException(202, "Unsupported encoding format: " + format);
+			return Encoding.ASCII.GetBytes(BitConverter.ToString(data).Replace("-", "").ToLowerInvariant());
+		}
+		public static string[] m(string text, string separator, bool trim)
+		{
+			string[] pieces = text.Split(new string[] { separator }, System.StringSplitOptions.None);
+			if (trim) for (int i = 0; i < pieces.Length; i++) pieces[i] = pieces[i].Trim();
+			return pieces;
+		}
+		// --- p7a: the text helpers of the async transport (ProxyConnection)
+		public static string SafeTrim(string text) { return text == null ? "" : text.Trim(); }
+		public static string SubstringRange(string text, int start, int end) { return text.Substring(start, end - start); }
+		public static bool EqualsIgnoreCase(string first, string second) { return string.Equals(first, second, StringComparison.OrdinalIgnoreCase); }
+		public static string BytesToHex(byte[] data) { return data == null ? "" : BitConverter.ToString(data).Replace("-", ""); }
+
+		public static byte[] HexToBytes(string hex)
+		{
+			hex = SafeTrim(hex);
+			byte[] data = new byte[hex.Length / 2];
+			for (int i = 0; i < data.Length; i++) data[i] = Convert.ToByte(hex.Substring(2 * i, 2), 16);
+			return data;
+		}
+
+		// two hex digits of a byte (an IPv6 address read from a SOCKS5 reply)
+		public static string Z(byte value) { return value.ToString("x2"); }
+
+		// a text that may be null, as a text (TransferClient's paths)
+		public static string P(string text) { return text ?? ""; }
 
 		// ---- p8pkcs (CertificateBuilder)
 		public static string Slice(string text, int start, int end) { return text.Substring(start, end - start); }
 		public static string SubstringFrom(string text, int start) { return start >= text.Length ? "" : text.Substring(start); }
-		public static bool EqualsIgnoreCase(string first, string second) { return string.Equals(first, second, StringComparison.OrdinalIgnoreCase); }
 		public static bool IsNullOrEmpty(string text) { return string.IsNullOrEmpty(text); }
 		public static int ParseInt(string text) { return int.Parse(text, System.Globalization.CultureInfo.InvariantCulture); }
 		public static byte[] GetUtf8Bytes(string text) { return Encoding.UTF8.GetBytes(text ?? ""); }
@@ -134,7 +166,6 @@ namespace BlobStorage
 		public static byte[] o(byte[] data) { return ByteSlicer.H(data); }
 		public static byte[] k(byte[] der, string label) { return ByteSlicer.gK(der, label); }
 		// the parts of text between separators, trimmed, empty parts left out when asked
-		public static string[] m(string text, string separator, bool trim) { return m(text, separator, trim, false); }
 		public static string[] m(string text, string separator, bool trim, bool removeEmpty)
 		{
 			System.Collections.Generic.List<string> parts = new System.Collections.Generic.List<string>();
@@ -156,5 +187,5 @@ namespace BlobStorage
 		public static bool Pg(byte[] data) { return ByteSlicer.Tu(data); }
 		// a serial number in hexadecimal text as bytes
 		public static byte[] Po(string hex) { hex = (hex ?? "").Replace(" ", ""); return FromHex(hex.Length % 2 == 1 ? "0" + hex : hex); }
-}
+	}
 }
