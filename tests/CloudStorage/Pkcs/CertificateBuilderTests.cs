@@ -143,6 +143,20 @@ namespace BackEnd.Tests.CloudStorage.Pkcs
 			Assert.False(CertificateBuilder.VerifySignatureData(crl.ftd, altered, crl.K, issuer));
 		}
 
+		[Fact]
+		public void EcdsaSignedCertificateCheckedAgainstItsIssuer()
+		{
+			Openssl("req -x509 -newkey ec -pkeyopt ec_paramgen_curve:P-256 -nodes -days 5 -subj /CN=EcCA -keyout ca.key -out ca.pem");
+			Openssl("req -new -newkey ec -pkeyopt ec_paramgen_curve:P-256 -nodes -subj /CN=ecleaf -keyout leaf.key -out leaf.csr");
+			Openssl("x509 -req -in leaf.csr -CA ca.pem -CAkey ca.key -set_serial 5 -days 2 -sha256 -out leaf.pem");
+			CertificateHandle issuer = new CertificateHandle(CertificateHelperPem(File.ReadAllText(Path.Combine(this.folder, "ca.pem"))));
+			CertificateStructure leaf = new CertificateStructure();
+			leaf.Decode(CertificateHelperPem(File.ReadAllText(Path.Combine(this.folder, "leaf.pem"))));
+			Assert.True(CertificateBuilder.VerifyCertificateSignature(leaf, issuer));
+			CertificateHandle self = new CertificateHandle(CertificateHelperPem(File.ReadAllText(Path.Combine(this.folder, "leaf.pem"))));
+			Assert.False(CertificateBuilder.VerifyCertificateSignature(leaf, self));
+		}
+
 		private static byte[] CertificateHelperPem(string pem)
 		{
 			string body = pem.Substring(pem.IndexOf("-----BEGIN CERTIFICATE-----") + 27);
