@@ -70,5 +70,42 @@ namespace BlobStorage
 		{
 			Close();
 		}
+
+		// --- p7b: MimeReader: can the stream seek, the bytes left to read, a write ---
+		public bool qR()
+		{
+			return CanSeek;
+		}
+
+		public void s(byte[] buffer, int offset, int count)
+		{
+			Write(buffer, offset, count);
+		}
+
+		// --- p7a: the names the async transport (ProxyConnection, TransferClient, HttpClientSession) writes a
+		// whole array by, the stream that holds the data and the length of the data
+		public void Cs(byte[] data)
+		{
+			Write(data, 0, data.Length);
+		}
+
+		// the stream that holds the data (the wrapped one, where there is one)
+		public virtual Stream t
+		{
+			get { return this; }
+		}
+
+		// the length of the data left to read (as Java's available(): MimeReader, HttpClientSession), 0 where it is not known
+		public virtual int qN()
+		{
+			try
+			{
+				return (int)(Length - Position);
+			}
+			catch (NotSupportedException)
+			{
+				return 0;
+			}
+		}
 	}
 }

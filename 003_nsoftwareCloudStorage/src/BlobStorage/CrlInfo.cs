@@ -1,67 +1,69 @@
-using System;
-using System.Security.Cryptography.X509Certificates;
-
 namespace BlobStorage
 {
 	/// <summary>
-	/// A certificate revocation list (RFC 5280) as the CRL check reads it: the issuer's name (normalized as
-	/// CertificateHelper.NormalizeDistinguishedName gives it), the signature and what it signs, and the
-	/// serial numbers revoked with their dates. As the check passes them to VerifySignature (signature
-	/// first), SignedData holds the signature (the BIT STRING's content) and Signature the signed
-	/// TBSCertList. The async check reads the same as a, ftd, M, K, t, p and loads with o.
+	/// A certificate revocation list (RFC 5280 CertificateList) read from its DER (or PEM) encoding: its
+	/// issuer (normalized name), the signed tbsCertList and its signature, the serial numbers revoked and
+	/// their revocation dates. The certificate helper names the members Load, IssuerName, SignedData
+	/// (the signature), Signature (the signed data), SignatureAlgorithm, RevokedSerials, RevocationDates;
+	/// the key store o, a, ftd, M, K, t, p.
 	/// </summary>
 	internal sealed class CrlInfo
 	{
-		public string IssuerName = "";
-		public byte[] SignedData = new byte[0];
-		public byte[] Signature = new byte[0];
-		public string SignatureAlgorithm = "";
-		public ObjectList2 RevokedSerials = new ObjectList2();
-		public ObjectList2 RevocationDates = new ObjectList2();
+		public string a = "";
+		public byte[] ftd = new byte[0];
+		public byte[] M = new byte[0];
+		public string K = "";
+		public ObjectList2 t = new ObjectList2();
+		public ObjectList2 p = new ObjectList2();
 
-		public CrlInfo()
+		public void o(byte[] data)
 		{
-		}
-
-		public void Load(byte[] data)
-		{
-			Asn1Detector crl = new Asn1Detector(data);
-			crl.Decode();
-			Asn1Detector tbs = crl.GetChild(0);
-			this.Signature = tbs.Encoded;
-			Asn1Detector algorithm = crl.GetChild(1);
-			this.SignatureAlgorithm = algorithm.GetChild(0).ReadOid();
-			this.SignedData = crl.GetChild(2).GetOctets();
-
-			int index = tbs.GetChild(0).GetTag() == 0x02 ? 1 : 0;
-			this.IssuerName = CertificateHelper.NormalizeDistinguishedName(new X500DistinguishedName(tbs.GetChild(index + 1).Encoded).Name);
-			index += 3;
-			if (index < tbs.GetChildCount() && (tbs.GetChild(index).GetTag() == 0x17 || tbs.GetChild(index).GetTag() == 0x18))
+			string text = System.Text.Encoding.ASCII.GetString(data);
+			if (text.IndexOf("-----BEGIN X509 CRL-----", System.StringComparison.Ordinal) >= 0)
 			{
-				index++;
+				int start = text.IndexOf("-----BEGIN X509 CRL-----", System.StringComparison.Ordinal) + 24;
+				int end = text.IndexOf("-----END X509 CRL-----", start, System.StringComparison.Ordinal);
+				data = System.Convert.FromBase64String(text.Substring(start, end - start).Replace("\r", "").Replace("\n", "").Trim());
 			}
-			this.RevokedSerials.Clear();
-			this.RevocationDates.Clear();
-			if (index < tbs.GetChildCount() && tbs.GetChild(index).GetTag() == 0x30)
+			DerValue list;
+			try
 			{
-				Asn1Detector revoked = tbs.GetChild(index);
-				for (int i = 0; i < revoked.GetChildCount(); i++)
+				list = DerValue.Decode(data);
+			}
+			catch (System.FormatException ex)
+			{
+				throw new MailException(280, "Invalid CRL: " + ex.Message);
+			}
+			DerValue tbs = list[0];
+			this.M = tbs.Encode();
+			this.K = list[1][0].OidValue();
+			this.ftd = list[2].Content;
+			int index = tbs[0].Tag == 0x02 ? 1 : 0;
+			DistinguishedName issuer = new DistinguishedName();
+			issuer.FromDer(tbs[index + 1]);
+			this.a = CertificateBuilder.NormalizeDistinguishedName(CertificateBuilder.ToDistinguishedNameString(issuer));
+			this.t.Clear();
+			this.p.Clear();
+			for (int i = index + 3; i < tbs.Count; i++)
+			{
+				if (tbs[i].Tag != 0x30)
 				{
-					Asn1Detector entry = revoked.GetChild(i);
-					this.RevokedSerials.Add(entry.GetChild(0).GetOctets());
-					DateValue date = new DateValue();
-					date.Decode(entry.GetChild(1).Encoded);
-					this.RevocationDates.Add(date.Format());
+					continue;
+				}
+				foreach (DerValue revoked in tbs[i].Items)
+				{
+					this.t.Add(revoked[0].Content);
+					this.p.Add(CertificateBuilder.ParseAsn1Time(revoked[1].Tag, System.Text.Encoding.ASCII.GetString(revoked[1].Content)));
 				}
 			}
 		}
 
-		public void o(byte[] data) { this.Load(data); }
-		public string a { get { return this.IssuerName; } }
-		public byte[] ftd { get { return this.SignedData; } }
-		public byte[] M { get { return this.Signature; } }
-		public string K { get { return this.SignatureAlgorithm; } }
-		public ObjectList2 t { get { return this.RevokedSerials; } }
-		public ObjectList2 p { get { return this.RevocationDates; } }
+		public void Load(byte[] data) { this.o(data); }
+		public string IssuerName { get { return this.a; } }
+		public byte[] SignedData { get { return this.ftd; } }
+		public byte[] Signature { get { return this.M; } }
+		public string SignatureAlgorithm { get { return this.K; } }
+		public ObjectList2 RevokedSerials { get { return this.t; } }
+		public ObjectList2 RevocationDates { get { return this.p; } }
 	}
 }
