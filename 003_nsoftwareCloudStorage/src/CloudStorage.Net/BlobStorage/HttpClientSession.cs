@@ -7,7 +7,7 @@ using System.Threading.Tasks;
 namespace BlobStorage {
 	internal partial class HttpClientSession : TransferClient {
 		// doSend (async)
-		internal override async Task<int> doSend(byte[] Data, int i, int R) {
+		internal virtual async Task<int> doSend(byte[] Data, int i, int R) {
 			if ((Data == null) || (Data.Length == 0) || (R == 0)) {
 				try {
 					await Rs(false);
@@ -185,7 +185,7 @@ namespace BlobStorage {
 		}
 
 		// doSendRequestTrailer (async)
-		internal override async Task<ObjectList> doSendRequestTrailer(string P) {
+		internal virtual async Task<ObjectList> doSendRequestTrailer(string P) {
 			try
 		{
 				ObjectList tEv = new ObjectList();
