@@ -1461,6 +1461,8 @@ namespace BlobStorage {
 
 		private Task gI()
 		{
+			// the connect reply's first five bytes: version, reply code, reserved, address type, address start
+			connection.Oz(5);
 			DomainConnectSender stateMachine = new DomainConnectSender();
 			stateMachine.Owner = this;
 			stateMachine.Builder = AsyncTaskMethodBuilder.Create();
@@ -1494,6 +1496,7 @@ namespace BlobStorage {
 				connection.Od(isRenegotiating);
 				connection.gv(inputBuffer ?? Defaults.bbw);
 			}
+			bool addressRead = sendState == 4;
 			AuthNegotiator stateMachine = new AuthNegotiator();
 			stateMachine.Owner = this;
 			stateMachine.ReplyBytes = reply;
@@ -1501,6 +1504,11 @@ namespace BlobStorage {
 			stateMachine.State = -1;
 			stateMachine.Builder.Start(ref stateMachine);
 			await stateMachine.Builder.Task;
+			// a CONNECT is through once the bound address of its reply is read
+			if (addressRead && !isSuspended && connectionState == 1)
+			{
+				await FirewallCompleteAsync();
+			}
 		}
 
 		// the connect reply's address: its type and first byte came; the rest (and the port) follows
