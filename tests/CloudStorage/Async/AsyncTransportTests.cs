@@ -108,6 +108,7 @@ namespace BackEnd.Tests.CloudStorage.Async
 				{
 					await client.ConnectAsync("127.0.0.1", server.Port);
 					client.RT(Defaults.bbz);
+					await client.Rs(false);
 					await client.SendHeadersAsync("GET /chain HTTP/1.0", "\r\n\r\n");
 					Assert.Equal("HTTP/1.0 203 Served Here", client.receivedLine);
 					await client.ResetState3();
@@ -145,6 +146,7 @@ namespace BackEnd.Tests.CloudStorage.Async
 				{
 					await client.ConnectAsync("backend.test", 8080);
 					client.RT(Defaults.bbz);
+					await client.Rs(false);
 					await client.SendHeadersAsync("GET /tunnel HTTP/1.0", "\r\n\r\n");
 					Assert.Equal("HTTP/1.0 203 Served Here", client.receivedLine);
 				}).GetAwaiter().GetResult();
@@ -262,6 +264,7 @@ namespace BackEnd.Tests.CloudStorage.Async
 				{
 					await client.ConnectAsync("backend.test", 2121);
 					client.RT(Defaults.bbz);
+					await client.Rs(false);
 					await client.ResetState3();
 					Assert.Equal("220 through the firewall", client.receivedLine);
 				}).GetAwaiter().GetResult();
@@ -288,6 +291,23 @@ namespace BackEnd.Tests.CloudStorage.Async
 			Assert.Equal("3", config("LogLevel"));
 			MailException error = Assert.ThrowsAny<MailException>(() => config("NoSuchSetting=1"));
 			Assert.Equal(202, error.GetCode());
+		}
+
+		// nothing listens on the port: the connect fails with the socket's error and the Connected event
+		// reports it
+		[Fact]
+		public void RefusedConnectFailsWithTheConnectedEventsError()
+		{
+			TcpListener closed = new TcpListener(IPAddress.Loopback, 0);
+			closed.Start();
+			int port = ((IPEndPoint)closed.LocalEndpoint).Port;
+			closed.Stop();
+			TransferEvents events = new TransferEvents();
+			TransferClient client = new TransferClient(events, new object());
+			MailException error = Assert.ThrowsAny<MailException>(() => client.ConnectAsync("127.0.0.1", port).GetAwaiter().GetResult());
+			Assert.Equal(700, error.GetCode());
+			Assert.Contains("connected 700", events.Log);
+			Assert.False(client.IsConnected());
 		}
 	}
 }
