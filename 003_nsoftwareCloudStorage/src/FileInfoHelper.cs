@@ -20,6 +20,11 @@ namespace BlobStorage {
       return new StreamAdapter(new FileStream(path, mode, access, share));
     }
 
+    // the path
+    public string T() {
+      return path;
+    }
+
     // --- p7a: TransferClient's upload and download files: the length, the delete
     public long U() {
       return new FileInfo(path).Length;
@@ -27,6 +32,14 @@ namespace BlobStorage {
 
     public void x() {
       File.Delete(path);
+    }
+
+    // a new empty temporary file, in folder when one is given
+    public static FileInfoHelper n(string folder) {
+      if (folder == null || folder.Length == 0) return new FileInfoHelper(Path.GetTempFileName());
+      string file = Path.Combine(folder, Path.GetRandomFileName());
+      using (new FileStream(file, FileMode.CreateNew)) { }
+      return new FileInfoHelper(file);
     }
   }
 }

@@ -133,6 +133,9 @@ namespace BlobStorage
 			return o(text);
 		}
 
+		// --- p7b: MimeReader: the end of a header block (CRLF as bbz below) ---
+		public static byte[] bca { get { return new byte[] { 13, 10, 13, 10 }; } }
+
 		// --- p7a: the object the component's SyncRoot property sets (the async components' context) and gets
 		protected internal object context = null;
 
@@ -156,6 +159,19 @@ namespace BlobStorage
 		public static bool R()
 		{
 			return !A();
+		}
+
+		// --- p7b: DatagramSocket: the charset text is sent in; an error met outside a call (a receive):
+		// the error event, and the error left pending for the next call ---
+		protected internal string Og()
+		{
+			return bcj.GetEncodingCharset();
+		}
+
+		public void M(MailException error)
+		{
+			FireError(error.GetCode(), error.GetMessage());
+			V(error);
 		}
 	}
 }
