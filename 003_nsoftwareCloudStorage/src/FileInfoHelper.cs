@@ -41,5 +41,10 @@ namespace BlobStorage {
       using (new FileStream(file, FileMode.CreateNew)) { }
       return new FileInfoHelper(file);
     }
+
+  // ---- p8pkcs (CertificateBuilder): the file's length
+  public long GetLength() {
+    return new FileInfo(path).Length;
   }
+}
 }

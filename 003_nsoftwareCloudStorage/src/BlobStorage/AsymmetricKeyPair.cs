@@ -55,6 +55,19 @@ internal sealed class AsymmetricKeyPair {
 
   public DSAParameters x() { return key.S(); }
 
+  // the elliptic-curve (ECDSA) or EdDSA key
+  public EcPublicParams GetEcKey() { return EcPublicParams.FromKeyParameters(key.K); }
+
+  public EcPublicParams EcKey {
+    get { return GetEcKey(); }
+  }
+
+  public EcPublicParams GetEdKey() { return EcPublicParams.FromKeyParameters(key.K); }
+
+  public EcPublicParams EdKey {
+    get { return GetEdKey(); }
+  }
+
   public string av() { return key.YY(); }
 
   public void SetName(string name) { key.SetName(name); }
@@ -67,6 +80,9 @@ internal sealed class AsymmetricKeyPair {
     pair.key = key.n();
     return pair;
   }
+
+  // same public key
+  public bool CE(AsymmetricKeyPair other) { return other != null && key.B(other.key); }
 
   // PKCS#8, PKCS#1 or SubjectPublicKeyInfo encoding
   internal void LoadDer(byte[] der) { key.LoadDer(der); }

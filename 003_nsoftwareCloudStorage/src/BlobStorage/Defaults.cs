@@ -173,5 +173,9 @@ namespace BlobStorage
 			FireError(error.GetCode(), error.GetMessage());
 			V(error);
 		}
+
+		// ---- p8pkcs (CertificateBuilder)
+		public static byte[] EmptyBytes { get { return ProviderBase.EmptyBytes; } }
+		public static bool FipsMode { get { return ProviderBase.UseFipsCompliantApi; } }
 	}
 }
