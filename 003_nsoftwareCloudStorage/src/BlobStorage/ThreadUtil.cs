@@ -79,11 +79,6 @@ namespace BlobStorage
 			return ((System.Net.IPEndPoint)socket.RemoteEndPoint).Port;
 		}
 
-		public static object GetValue(System.Collections.Hashtable table, object key)
-		{
-			return table[key];
-		}
-
 		// ---- p8pkcs (CertificateBuilder's name table)
 		public static void SetValue(System.Collections.Hashtable table, object key, object value) { lock (table.SyncRoot) table[key] = value; }
 		public static object GetValue(System.Collections.Hashtable table, object key) { lock (table.SyncRoot) return table[key]; }
