@@ -289,7 +289,7 @@ namespace BlobStorage
 		{
 			if (activeTransform != null)
 			{
-				await activeTransform.SendPlainAsync(buffer, offset, length);
+				await activeTransform.EncryptAndSendAsync(buffer, offset, length, 0);
 			}
 			else
 			{
@@ -394,6 +394,11 @@ namespace BlobStorage
 			if (args.Buffer == receiveBuffer)
 			{
 				writePosition = WrapIndex(writePosition, count);
+			}
+			else if (activeTransform != null)
+			{
+				// TLS records: the session takes them and hands the plaintext back (WriteAndFlushAsync)
+				await activeTransform.SendPlainAsync(args.Buffer, args.Offset, count);
 			}
 			dataReceived = true;
 			await FlushAsync();
@@ -562,32 +567,35 @@ namespace BlobStorage
 			}
 		}
 
-		// IUploadSession: the TLS session sends its records, hands up plaintext and reports its end
+		// IUploadSession: the TLS session hands up the plaintext it decrypted (all of it is taken), sends its
+		// records, reports plaintext it sent out of band, and ends the connection
 		public async Task<int> WriteAndFlushAsync(byte[] buffer, int offset, int count)
 		{
-			await WriteBytesAsync(buffer, offset, count, 1, true);
-			return bytesWritten;
+			if (count > 0)
+			{
+				if (GetFreeSpace() < count)
+				{
+					byte[] larger = new byte[writePosition + count];
+					Array.Copy(receiveBuffer, larger, writePosition);
+					receiveBuffer = larger;
+				}
+				Array.Copy(buffer, offset, receiveBuffer, writePosition, count);
+				writePosition += count;
+			}
+			return count;
 		}
 
-		public async Task WriteFrameAsync(byte[] buffer, int offset, int count, int frameType, int flags)
+		public async Task WriteFrameAsync(byte[] buffer, int offset, int count, int frameType, int plainCount)
 		{
-			await WriteBytesAsync(buffer, offset, count, frameType, true);
+			await WriteBytesAsync(buffer, offset, count, 1, true);
 		}
 
 		public void ForwardBytes(byte[] data)
 		{
-			if (data == null || data.Length == 0)
+			if (data != null && data.Length > 0)
 			{
-				return;
+				TaskHelper.a(SendToOwnerAsync(data.Length, data));
 			}
-			if (GetFreeSpace() < data.Length)
-			{
-				byte[] larger = new byte[writePosition + data.Length];
-				Array.Copy(receiveBuffer, larger, writePosition);
-				receiveBuffer = larger;
-			}
-			Array.Copy(data, 0, receiveBuffer, writePosition, data.Length);
-			writePosition += data.Length;
 		}
 
 		public void HandleError(MailException error)

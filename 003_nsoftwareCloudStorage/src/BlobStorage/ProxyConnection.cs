@@ -1224,6 +1224,21 @@ namespace BlobStorage {
 			if (!internalSecurity && !Defaults.A()) throw new MailException(702, "The platform security API is not available on this system.");
 		}
 
+		// the TLS session's call (SslConnection): the negotiation ended, error null where it succeeded
+		internal void dT(MailException error)
+		{
+			if (error == null)
+			{
+				handshakeCount = 3;
+			}
+			else
+			{
+				V(error);
+				TaskHelper.a(connection.RunSessionAsync(false, false));
+			}
+			ThreadUtil.u(t);
+		}
+
 		// the channel's calls: the socket is up or ended, data came in, the socket can be written again
 		internal Task ConnectionOpenedAsync()
 		{
