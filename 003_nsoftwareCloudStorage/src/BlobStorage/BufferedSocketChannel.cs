@@ -72,6 +72,9 @@ namespace BlobStorage
 
 		private readonly object waiter = new object();
 
+		// counts the data that came in (FlushAsync goes on while it changes)
+		private int arrivals;
+
 		protected BufferedSocketChannel(ProxyConnection owner, Socket socket, object syncRoot) : base(syncRoot)
 		{
 			this.owner = owner;
@@ -328,7 +331,7 @@ namespace BlobStorage
 
 		protected int GetFreeSpace()
 		{
-			if (readPosition > 0)
+			if (readPosition > 0 && !isBusy)
 			{
 				Array.Copy(receiveBuffer, readPosition, receiveBuffer, 0, writePosition - readPosition);
 				writePosition -= readPosition;
@@ -394,16 +397,18 @@ namespace BlobStorage
 			if (args.Buffer == receiveBuffer)
 			{
 				writePosition = WrapIndex(writePosition, count);
+				Interlocked.Increment(ref arrivals);
 			}
 			else if (activeTransform != null)
 			{
 				// TLS records: the session takes them and hands the plaintext back (WriteAndFlushAsync)
 				await activeTransform.SendPlainAsync(args.Buffer, args.Offset, count);
 			}
-			dataReceived = true;
 			await FlushAsync();
 			if (socket != null)
 			{
+				// the next receive may be posted now the data is delivered
+				dataReceived = true;
 				await OnReadyAsync();
 			}
 		}
@@ -411,58 +416,90 @@ namespace BlobStorage
 		// deliver the buffered data to the owner: by line, by record or as it is
 		public async Task FlushAsync()
 		{
-			if (isBusy)
+			lock (waiter)
 			{
-				return;
-			}
-			isBusy = true;
-			try
-			{
-				while (!isHalted && writePosition > readPosition)
+				if (isBusy)
 				{
-					byte[] data;
-					bool endOfLine = false;
-					if (eol.Length > 0)
+					return;
+				}
+				isBusy = true;
+			}
+			while (true)
+			{
+				int seen = arrivals;
+				try
+				{
+					await DeliverAsync();
+				}
+				catch (Exception)
+				{
+					lock (waiter) isBusy = false;
+					throw;
+				}
+				lock (waiter)
+				{
+					// data that came while the delivery ran is delivered too
+					if (seen == arrivals || isHalted)
 					{
-						int found = IndexOf(receiveBuffer, scanPosition, writePosition, eol);
-						if (found < 0)
+						isBusy = false;
+						break;
+					}
+				}
+			}
+			TriggerWaiter();
+		}
+
+		private async Task DeliverAsync()
+		{
+			while (!isHalted && writePosition > readPosition)
+			{
+				byte[] data;
+				bool endOfLine = false;
+				if (eol.Length > 0)
+				{
+					int found = IndexOf(receiveBuffer, scanPosition, writePosition, eol);
+					int maxLine = owner.GetMaxLineLength();
+					if (found < 0)
+					{
+						if (maxLine <= 0 || writePosition - readPosition < maxLine)
 						{
 							scanPosition = Math.Max(readPosition, writePosition - eol.Length + 1);
 							break;
 						}
-						data = StringUtil.a(receiveBuffer, readPosition, found - readPosition);
-						readPosition = found + eol.Length;
-						scanPosition = readPosition;
-						endOfLine = true;
-					}
-					else if (recordLength > 0)
-					{
-						if (writePosition - readPosition < recordLength)
-						{
-							break;
-						}
-						data = StringUtil.a(receiveBuffer, readPosition, recordLength);
-						readPosition += recordLength;
-						scanPosition = readPosition;
+						// a line longer than MaxLineLength comes in parts
+						data = StringUtil.a(receiveBuffer, readPosition, maxLine);
+						readPosition += maxLine;
 					}
 					else
 					{
-						data = StringUtil.a(receiveBuffer, readPosition, writePosition - readPosition);
-						readPosition = writePosition;
-						scanPosition = readPosition;
+						data = StringUtil.a(receiveBuffer, readPosition, found - readPosition);
+						readPosition = found + eol.Length;
+						endOfLine = true;
 					}
-					await owner.ReceiveDataAsync(data, endOfLine);
-					if (singleLine && endOfLine)
+					scanPosition = readPosition;
+				}
+				else if (recordLength > 0)
+				{
+					if (writePosition - readPosition < recordLength)
 					{
-						isHalted = true;
+						break;
 					}
+					data = StringUtil.a(receiveBuffer, readPosition, recordLength);
+					readPosition += recordLength;
+					scanPosition = readPosition;
+				}
+				else
+				{
+					data = StringUtil.a(receiveBuffer, readPosition, writePosition - readPosition);
+					readPosition = writePosition;
+					scanPosition = readPosition;
+				}
+				await owner.ReceiveDataAsync(data, endOfLine);
+				if (singleLine && endOfLine)
+				{
+					isHalted = true;
 				}
 			}
-			finally
-			{
-				isBusy = false;
-			}
-			TriggerWaiter();
 		}
 
 		private static int IndexOf(byte[] buffer, int start, int end, byte[] pattern)
@@ -581,6 +618,7 @@ namespace BlobStorage
 				}
 				Array.Copy(buffer, offset, receiveBuffer, writePosition, count);
 				writePosition += count;
+				Interlocked.Increment(ref arrivals);
 			}
 			return count;
 		}
