@@ -161,6 +161,12 @@ namespace BlobStorage
 			return !A();
 		}
 
+		// the error left pending (ProxyConnection, SslConnection: the connect and the TLS negotiation's outcome)
+		internal MailException E()
+		{
+			return bck;
+		}
+
 		// --- p7b: DatagramSocket: the charset text is sent in; an error met outside a call (a receive):
 		// the error event, and the error left pending for the next call ---
 		protected internal string Og()

@@ -1188,10 +1188,6 @@ namespace BlobStorage {
 			base.V(error as MailException ?? new MailException(error));
 		}
 
-		internal MailException E()
-		{
-			return bck;
-		}
 
 		// whether the connection goes through a firewall (proxy)
 		internal bool EU()
