@@ -180,6 +180,7 @@ namespace BlobStorage
 			V(error);
 		}
 
+
 		// ---- p8pkcs (CertificateBuilder)
 		public static byte[] EmptyBytes { get { return ProviderBase.EmptyBytes; } }
 		public static bool FipsMode { get { return ProviderBase.UseFipsCompliantApi; } }

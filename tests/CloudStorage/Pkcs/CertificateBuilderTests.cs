@@ -95,6 +95,62 @@ namespace BackEnd.Tests.CloudStorage.Pkcs
 		}
 
 		[Fact]
+		public void RequestSignedByIssuerInPfxStore()
+		{
+			Openssl("req -x509 -newkey rsa:2048 -nodes -days 5 -subj /CN=BackupCA -addext basicConstraints=critical,CA:TRUE -addext keyUsage=keyCertSign -keyout ca.key -out ca.pem");
+			Openssl("pkcs12 -export -legacy -in ca.pem -inkey ca.key -passout pass:capass -out ca.pfx");
+			Openssl("req -new -newkey rsa:2048 -nodes -subj /CN=leaf.example -addext subjectAltName=DNS:leaf.example -keyout leaf.key -out leaf.csr");
+			CertificateHandle issuer = new CertificateHandle(2, Path.Combine(this.folder, "ca.pfx"), "capass", "*");
+
+			string leaf = CertificateBuilder.SignCertificateRequest(File.ReadAllBytes(Path.Combine(this.folder, "leaf.csr")), 77, 0, 10, issuer, "sha256");
+			File.WriteAllText(Path.Combine(this.folder, "leaf.pem"), leaf);
+
+			Assert.Contains("leaf.pem: OK", Openssl("verify -CAfile ca.pem leaf.pem"));
+			string text = Openssl("x509 -in leaf.pem -noout -text");
+			Assert.Contains("Issuer: CN = BackupCA", text);
+			Assert.Contains("DNS:leaf.example", text);
+
+			// the signature checks against the issuer, not against another key
+			CertificateStructure certificate = new CertificateStructure();
+			certificate.Decode(CertificateHelperPem(leaf));
+			Assert.True(CertificateBuilder.VerifyCertificateSignature(certificate, issuer));
+			CertificateStructure other = CertificateBuilder.BuildCertificate(CertificateBuilder.GenerateKeyPair("RSA", 1024), "CN=BackupCA", 1, 0, 1, null, null, "sha256");
+			Assert.False(CertificateBuilder.VerifyCertificateSignature(certificate, new CertificateHandle(other.Encode())));
+		}
+
+		[Fact]
+		public void RevocationListReadAndItsSignatureCheckedAgainstTheIssuer()
+		{
+			File.WriteAllText(Path.Combine(this.folder, "index.txt"), "");
+			File.WriteAllText(Path.Combine(this.folder, "crlnumber"), "01\n");
+			File.WriteAllText(Path.Combine(this.folder, "ca.cnf"), "[ ca ]\ndefault_ca = CA_default\n[ CA_default ]\ndatabase = index.txt\ncrlnumber = crlnumber\ndefault_md = sha256\ndefault_crl_days = 30\n");
+			Openssl("req -x509 -newkey rsa:2048 -nodes -days 5 -subj /CN=CrlCA/O=Backend -keyout ca.key -out ca.pem");
+			Openssl("req -new -newkey rsa:2048 -nodes -subj /CN=revoked -keyout r.key -out r.csr");
+			Openssl("x509 -req -in r.csr -CA ca.pem -CAkey ca.key -set_serial 0x1234 -days 2 -out r.pem");
+			Openssl("ca -config ca.cnf -cert ca.pem -keyfile ca.key -revoke r.pem");
+			Openssl("ca -config ca.cnf -cert ca.pem -keyfile ca.key -gencrl -out crl.pem");
+
+			CrlInfo crl = new CrlInfo();
+			crl.o(File.ReadAllBytes(Path.Combine(this.folder, "crl.pem")));
+			CertificateHandle issuer = new CertificateHandle(CertificateHelperPem(File.ReadAllText(Path.Combine(this.folder, "ca.pem"))));
+			Assert.Equal(CertificateBuilder.NormalizeDistinguishedName(issuer.Certificate.Subject), crl.a);
+			Assert.True(CertificateBuilder.VerifySignatureData(crl.ftd, crl.M, crl.K, issuer));
+			Assert.Equal(new byte[] { 0x12, 0x34 }, (byte[])crl.t[0]);
+
+			// a list changed after signing is refused
+			byte[] altered = (byte[])crl.M.Clone();
+			altered[altered.Length - 1] ^= 1;
+			Assert.False(CertificateBuilder.VerifySignatureData(crl.ftd, altered, crl.K, issuer));
+		}
+
+		private static byte[] CertificateHelperPem(string pem)
+		{
+			string body = pem.Substring(pem.IndexOf("-----BEGIN CERTIFICATE-----") + 27);
+			body = body.Substring(0, body.IndexOf("-----END"));
+			return Convert.FromBase64String(body.Replace("\r", "").Replace("\n", ""));
+		}
+
+		[Fact]
 		public void CertificateTimesAreUtcTimeBefore2050AndGeneralizedTimeFrom2050()
 		{
 			int[] tag = new int[1];
