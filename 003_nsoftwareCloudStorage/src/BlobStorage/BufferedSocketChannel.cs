@@ -72,6 +72,9 @@ namespace BlobStorage
 
 		private readonly object waiter = new object();
 
+		// counts the data that came in (FlushAsync goes on while it changes)
+		private int arrivals;
+
 		protected BufferedSocketChannel(ProxyConnection owner, Socket socket, object syncRoot) : base(syncRoot)
 		{
 			this.owner = owner;
@@ -289,7 +292,7 @@ namespace BlobStorage
 		{
 			if (activeTransform != null)
 			{
-				await activeTransform.SendPlainAsync(buffer, offset, length);
+				await activeTransform.EncryptAndSendAsync(buffer, offset, length, 0);
 			}
 			else
 			{
@@ -328,7 +331,7 @@ namespace BlobStorage
 
 		protected int GetFreeSpace()
 		{
-			if (readPosition > 0)
+			if (readPosition > 0 && !isBusy)
 			{
 				Array.Copy(receiveBuffer, readPosition, receiveBuffer, 0, writePosition - readPosition);
 				writePosition -= readPosition;
@@ -394,11 +397,18 @@ namespace BlobStorage
 			if (args.Buffer == receiveBuffer)
 			{
 				writePosition = WrapIndex(writePosition, count);
+				Interlocked.Increment(ref arrivals);
 			}
-			dataReceived = true;
+			else if (activeTransform != null)
+			{
+				// TLS records: the session takes them and hands the plaintext back (WriteAndFlushAsync)
+				await activeTransform.SendPlainAsync(args.Buffer, args.Offset, count);
+			}
 			await FlushAsync();
 			if (socket != null)
 			{
+				// the next receive may be posted now the data is delivered
+				dataReceived = true;
 				await OnReadyAsync();
 			}
 		}
@@ -406,58 +416,90 @@ namespace BlobStorage
 		// deliver the buffered data to the owner: by line, by record or as it is
 		public async Task FlushAsync()
 		{
-			if (isBusy)
+			lock (waiter)
 			{
-				return;
-			}
-			isBusy = true;
-			try
-			{
-				while (!isHalted && writePosition > readPosition)
+				if (isBusy)
 				{
-					byte[] data;
-					bool endOfLine = false;
-					if (eol.Length > 0)
+					return;
+				}
+				isBusy = true;
+			}
+			while (true)
+			{
+				int seen = arrivals;
+				try
+				{
+					await DeliverAsync();
+				}
+				catch (Exception)
+				{
+					lock (waiter) isBusy = false;
+					throw;
+				}
+				lock (waiter)
+				{
+					// data that came while the delivery ran is delivered too
+					if (seen == arrivals || isHalted)
 					{
-						int found = IndexOf(receiveBuffer, scanPosition, writePosition, eol);
-						if (found < 0)
+						isBusy = false;
+						break;
+					}
+				}
+			}
+			TriggerWaiter();
+		}
+
+		private async Task DeliverAsync()
+		{
+			while (!isHalted && writePosition > readPosition)
+			{
+				byte[] data;
+				bool endOfLine = false;
+				if (eol.Length > 0)
+				{
+					int found = IndexOf(receiveBuffer, scanPosition, writePosition, eol);
+					int maxLine = owner.GetMaxLineLength();
+					if (found < 0)
+					{
+						if (maxLine <= 0 || writePosition - readPosition < maxLine)
 						{
 							scanPosition = Math.Max(readPosition, writePosition - eol.Length + 1);
 							break;
 						}
-						data = StringUtil.a(receiveBuffer, readPosition, found - readPosition);
-						readPosition = found + eol.Length;
-						scanPosition = readPosition;
-						endOfLine = true;
-					}
-					else if (recordLength > 0)
-					{
-						if (writePosition - readPosition < recordLength)
-						{
-							break;
-						}
-						data = StringUtil.a(receiveBuffer, readPosition, recordLength);
-						readPosition += recordLength;
-						scanPosition = readPosition;
+						// a line longer than MaxLineLength comes in parts
+						data = StringUtil.a(receiveBuffer, readPosition, maxLine);
+						readPosition += maxLine;
 					}
 					else
 					{
-						data = StringUtil.a(receiveBuffer, readPosition, writePosition - readPosition);
-						readPosition = writePosition;
-						scanPosition = readPosition;
+						data = StringUtil.a(receiveBuffer, readPosition, found - readPosition);
+						readPosition = found + eol.Length;
+						endOfLine = true;
 					}
-					await owner.ReceiveDataAsync(data, endOfLine);
-					if (singleLine && endOfLine)
+					scanPosition = readPosition;
+				}
+				else if (recordLength > 0)
+				{
+					if (writePosition - readPosition < recordLength)
 					{
-						isHalted = true;
+						break;
 					}
+					data = StringUtil.a(receiveBuffer, readPosition, recordLength);
+					readPosition += recordLength;
+					scanPosition = readPosition;
+				}
+				else
+				{
+					data = StringUtil.a(receiveBuffer, readPosition, writePosition - readPosition);
+					readPosition = writePosition;
+					scanPosition = readPosition;
+				}
+				await owner.ReceiveDataAsync(data, endOfLine);
+				if (singleLine && endOfLine)
+				{
+					isHalted = true;
 				}
 			}
-			finally
-			{
-				isBusy = false;
-			}
-			TriggerWaiter();
 		}
 
 		private static int IndexOf(byte[] buffer, int start, int end, byte[] pattern)
@@ -562,32 +604,36 @@ namespace BlobStorage
 			}
 		}
 
-		// IUploadSession: the TLS session sends its records, hands up plaintext and reports its end
+		// IUploadSession: the TLS session hands up the plaintext it decrypted (all of it is taken), sends its
+		// records, reports plaintext it sent out of band, and ends the connection
 		public async Task<int> WriteAndFlushAsync(byte[] buffer, int offset, int count)
 		{
-			await WriteBytesAsync(buffer, offset, count, 1, true);
-			return bytesWritten;
+			if (count > 0)
+			{
+				if (GetFreeSpace() < count)
+				{
+					byte[] larger = new byte[writePosition + count];
+					Array.Copy(receiveBuffer, larger, writePosition);
+					receiveBuffer = larger;
+				}
+				Array.Copy(buffer, offset, receiveBuffer, writePosition, count);
+				writePosition += count;
+				Interlocked.Increment(ref arrivals);
+			}
+			return count;
 		}
 
-		public async Task WriteFrameAsync(byte[] buffer, int offset, int count, int frameType, int flags)
+		public async Task WriteFrameAsync(byte[] buffer, int offset, int count, int frameType, int plainCount)
 		{
-			await WriteBytesAsync(buffer, offset, count, frameType, true);
+			await WriteBytesAsync(buffer, offset, count, 1, true);
 		}
 
 		public void ForwardBytes(byte[] data)
 		{
-			if (data == null || data.Length == 0)
+			if (data != null && data.Length > 0)
 			{
-				return;
+				TaskHelper.a(SendToOwnerAsync(data.Length, data));
 			}
-			if (GetFreeSpace() < data.Length)
-			{
-				byte[] larger = new byte[writePosition + data.Length];
-				Array.Copy(receiveBuffer, larger, writePosition);
-				receiveBuffer = larger;
-			}
-			Array.Copy(data, 0, receiveBuffer, writePosition, data.Length);
-			writePosition += data.Length;
 		}
 
 		public void HandleError(MailException error)

@@ -604,11 +604,5 @@ internal class TransferClient : ProxyConnection
   public virtual void FireEndTransfer(int direction)
   {
   }
-
-  // --- p7a: an error of the transfer, as the Error event reports it
-  public void M(MailException error)
-  {
-    this.FireError(error.GetCode(), error.GetMessage());
-  }
 }
 }
