@@ -15,7 +15,7 @@ namespace BlobStorage
 		public static ObjectList2 ToExtensionList(ExtensionCollection extensions)
 		{
 			ObjectList2 result = new ObjectList2();
-			foreach (ExtensionEntry entry in extensions.c())
+			foreach (ExtensionEntry entry in extensions.Entries)
 			{
 				result.Add(new ExtensionItem(entry.ExtnId.Value, entry.ExtnValue.Data, entry.Critical.Value));
 			}
@@ -336,6 +336,50 @@ namespace BlobStorage
 				case "2.16.840.1.101.3.4.3.2": return "dsa-with-sha256";
 			}
 			return oid;
+		}
+
+		// a distinguished name as text (the OCSP responder's name)
+		public static string FormatName(DistinguishedName name)
+		{
+			return CertificateBuilder.ToDistinguishedNameString(name);
+		}
+
+		// the extensions a certification request asks for (its extensionRequest attribute, or the
+		// extensions it was given), and those as ExtensionItem
+		private static ExtensionCollection Yn(RequestAttributes attributes)
+		{
+			ExtensionCollection result = new ExtensionCollection();
+			foreach (object value in attributes.Values)
+			{
+				if (value is ExtensionItem)
+				{
+					ExtensionItem item = (ExtensionItem)value;
+					ExtensionEntry entry = new ExtensionEntry();
+					entry.ExtnId.Value = item.GetOid();
+					entry.ExtnValue.Data = item.GetValue();
+					entry.Critical.Value = item.IsCritical();
+					result.AddEntry(entry);
+				}
+				else if (value is Attribute3 && ((Attribute3)value).Type.Value == "1.2.840.113549.1.9.14")
+				{
+					Attribute3 attribute = (Attribute3)value;
+					for (int i = 0; i < attribute.Values.Count; i++)
+					{
+						ExtensionCollection requested = new ExtensionCollection();
+						requested.Decode(attribute.Values.U(i).Encode());
+						foreach (ExtensionEntry entry in requested.Entries)
+						{
+							result.AddEntry(entry);
+						}
+					}
+				}
+			}
+			return result;
+		}
+
+		private static ObjectList2 Yp(ExtensionCollection extensions)
+		{
+			return ToExtensionList(extensions);
 		}
 	}
 }

@@ -79,7 +79,7 @@ ObjectList result = new ObjectList();
 if (encoded == null) return result;
 ExtensionList list = new ExtensionList();
 list.Decode(encoded);
-ObjectList2 entries = list.c();
+ObjectList2 entries = list.Entries;
 for (int index = 0; index < entries.Count; index++) {
 Extension entry = (Extension) entries[index];
 result.Add(new CustomExtension(entry.ExtnId.Value, entry.ExtnValue.Data, entry.Critical.Value));

@@ -49,7 +49,7 @@ namespace BlobStorage
             certificate.a.qaj.g.K = algorithmOid;
             if (((object)extensions) != null && extensions.Count > 0)
             {
-                certificate.a.c.p = true;
+                certificate.a.Extensions.p = true;
                 ExtensionCollection extensionList = new ExtensionCollection();
                 for (int i = 0; i < extensions.Count; i++)
                 {
@@ -69,7 +69,7 @@ namespace BlobStorage
                     }
                     extensionList.Nh(entry);
                 }
-                certificate.a.c.Y = extensionList.c();
+                certificate.a.Extensions.Y = extensionList.c();
             }
             byte[] toBeSigned = certificate.a.c();
             byte[] signature = null;

@@ -36,5 +36,9 @@ namespace BlobStorage
 
 		// the TBSCertificate as the key-store code names it
 		public TbsCertificate N { get { return this.TBSCertificate; } }
-}
+
+		// ---- p8pki (OCSP client): the signed body and its TBSCertificate
+		public CertificateStructure Body { get { return this; } }
+		public TbsCertificate Tbs { get { return this.TBSCertificate; } }
+	}
 }

@@ -42,5 +42,8 @@ namespace BlobStorage
 				this.items.Add(rdn);
 			}
 		}
+
+		// ---- p8pki (OCSP client: a responder's name, formatted by CertificateHelper.FormatName)
+		public DistinguishedName Name { get { return this; } }
 	}
 }

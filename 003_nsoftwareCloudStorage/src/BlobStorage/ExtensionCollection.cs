@@ -20,7 +20,10 @@ namespace BlobStorage
 		public void AddExtension(ExtensionEntry entry) { this.AddEntry(entry); }
 
 		// the entries
-		public ObjectList2 c() { return this.entries; }
+		internal ObjectList2 Entries { get { return this.entries; } }
+
+		// the encoding (the certificate helper's name)
+		public byte[] c() { return this.Encode(); }
 
 		public byte[] Encode()
 		{

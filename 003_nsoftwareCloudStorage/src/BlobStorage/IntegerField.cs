@@ -36,5 +36,8 @@ namespace BlobStorage
 			get { return this.Content; }
 			set { this.Content = value; }
 		}
-}
+
+		// ---- p8pki (OCSP client: a CertID's serial number, the INTEGER's content)
+		public byte[] Data { get { return this.Content; } }
+	}
 }

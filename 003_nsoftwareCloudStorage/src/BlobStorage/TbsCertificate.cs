@@ -79,5 +79,36 @@ namespace BlobStorage
 		public byte[] c() { return this.Encode(); }
 
 		public NameField ixf { get { return this.issuer; } }
-}
+
+		// ---- p8pki (OCSP client: a CertID's issuer name, key and serial number)
+		public NameField Subject { get { return this.subject; } }
+		public IntegerField Serial { get { return this.serialNumber; } }
+		public SubjectKeyInfo PublicKeyInfo { get { return new SubjectKeyInfo(this.subjectPublicKeyInfo); } }
+
+		// the subjectPublicKey BIT STRING of a SubjectPublicKeyInfo: KeyData the element, KeyBits its bits
+		internal sealed class SubjectKeyInfo
+		{
+			private readonly Asn1Element keyBits = new Asn1Element();
+
+			public SubjectKeyInfo(Asn1Element info)
+			{
+				Asn1Detector reader = new Asn1Detector(info.Encode());
+				reader.Decode();
+				this.keyBits.Decode(reader.GetChild(1).Encoded);
+			}
+
+			public Asn1Element KeyData { get { return this.keyBits; } }
+
+			public Asn1Element KeyBits
+			{
+				get
+				{
+					Asn1Element bits = new Asn1Element();
+					bits.SetTag(3);
+					bits.Content = ByteSlicer.T(this.keyBits.Content, 1, this.keyBits.Content.Length - 1);
+					return bits;
+				}
+			}
+		}
+	}
 }

@@ -36,10 +36,10 @@ namespace BackEnd.Tests.CloudStorage.Pki
 
 			ExtensionCollection extensions = new ExtensionCollection();
 			extensions.Decode(block);
-			Assert.Equal(certificate.Extensions.Count, extensions.c().Count);
+			Assert.Equal(certificate.Extensions.Count, extensions.Entries.Count);
 			for (int i = 0; i < certificate.Extensions.Count; i++)
 			{
-				ExtensionEntry entry = (ExtensionEntry)extensions.c()[i];
+				ExtensionEntry entry = (ExtensionEntry)extensions.Entries[i];
 				Assert.Equal(certificate.Extensions[i].Oid.Value, entry.ExtnId.Value);
 				Assert.Equal(certificate.Extensions[i].Critical, entry.Critical.Value);
 				Assert.Equal(certificate.Extensions[i].RawData, entry.ExtensionValue.Data);

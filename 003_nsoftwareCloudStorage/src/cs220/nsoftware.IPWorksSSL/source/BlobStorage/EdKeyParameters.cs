@@ -199,5 +199,11 @@ namespace BlobStorage
 			derivedPoint.G();
 			return FieldNumber.FromBytes(derivedPoint.O, 0, derivedPoint.O.Length) == x && FieldNumber.FromBytes(derivedPoint.A, 0, derivedPoint.A.Length) == y;
 		}
+
+		// ---- p8pki (CertificateHelper): the signature algorithm OID of an EdDSA key
+		public string Q()
+		{
+			return this.U() ? "1.3.101.113" : "1.3.101.112";
+		}
 	}
 }

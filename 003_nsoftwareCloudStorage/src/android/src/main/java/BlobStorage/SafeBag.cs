@@ -32,5 +32,8 @@ internal sealed class SafeBag {
       }
     }
   }
+
+  // ---- p8pki (CertificateHelper: a certificate bag's id)
+  public Asn1Oid N { get { return n; } }
 }
 }

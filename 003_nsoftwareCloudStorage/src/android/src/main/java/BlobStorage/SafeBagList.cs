@@ -20,5 +20,10 @@ internal sealed class SafeBagList {
   public SafeBag NM(int index) {
     return (SafeBag) bags[index];
   }
+
+  // ---- p8pki (CertificateHelper: a bag added)
+  public void Nh(SafeBag bag) {
+    bags.Add((object) bag);
+  }
 }
 }

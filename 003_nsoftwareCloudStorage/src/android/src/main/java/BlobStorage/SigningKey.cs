@@ -745,5 +745,9 @@ internal class SigningKey : IItemAccessor, IEntryProvider, IContainerProvider, I
   public bool IsRsa() { return T(); }
   public bool IsDsa() { return e(); }
   public bool IsEllipticCurve() { return a() || r(); }
+
+  // ---- p8pki (CertificateHelper): an EdDSA key's parameters (pzt, Q)
+  public EdKeyParameters pzt { get { return K; } }
+  public EdKeyParameters Q() { return K; }
 }
 }

@@ -51,5 +51,14 @@ internal sealed class X509CertificateData {
       return raw;
     }
   }
+
+  // ---- p8pki (OCSP client): the certificate's structure
+  public CertificateStructure Certificate {
+    get {
+      CertificateStructure structure = new CertificateStructure();
+      structure.Decode(GetEncoded());
+      return structure;
+    }
+  }
 }
 }

@@ -1,0 +1,19 @@
+namespace BlobStorage
+{
+	/// <summary>
+	/// A certificate's private key (PrivateKeyResult, as CertificateHandle.GetPrivateKey gives it) as the
+	/// signing code takes it: the SigningKey (OCSP request signing, BlobStorage.5.cs).
+	/// </summary>
+	internal static class PrivateKeyResultExtensions
+	{
+		public static SigningKey ToSigningKey(this PrivateKeyResult key)
+		{
+			SigningKey signingKey = key as SigningKey;
+			if (signingKey == null)
+			{
+				throw new MailProtocolException(282, "The certificate's private key cannot sign here.");
+			}
+			return signingKey;
+		}
+	}
+}
