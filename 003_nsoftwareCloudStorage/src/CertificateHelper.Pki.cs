@@ -11,6 +11,17 @@ namespace BlobStorage
 	/// </summary>
 	internal sealed partial class CertificateHelper
 	{
+		// the EC public key parameters (EdKeyParameters) of a certificate, as the TLS key exchange takes them
+		public static object S(CertificateHandle certificate)
+		{
+			return certificate.GetEcPublicKey();
+		}
+
+		public static object V(CertificateHandle certificate)
+		{
+			return certificate.GetEcPublicKey();
+		}
+
 		// the OCSP response's extensions as ExtensionItem
 		public static ObjectList2 ToExtensionList(ExtensionCollection extensions)
 		{

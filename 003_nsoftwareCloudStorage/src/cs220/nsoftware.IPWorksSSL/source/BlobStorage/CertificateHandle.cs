@@ -370,12 +370,11 @@ namespace BlobStorage
 			return string.IsNullOrEmpty(oid.FriendlyName) ? oid.Value : oid.FriendlyName;
 		}
 
-		// the signature algorithm's name (sha256RSA...)
+		// the signature algorithm's name as the chain check knows it (RSA_SHA256RSA, ECDSA_SHA256...)
 		public string GetSignatureAlgorithm()
 		{
 			if (this.certificate == null) return "";
-			Oid oid = this.certificate.SignatureAlgorithm;
-			return string.IsNullOrEmpty(oid.FriendlyName) ? oid.Value : oid.FriendlyName;
+			return CertificateHelper.GetSignatureAlgorithmName(this.certificate.SignatureAlgorithm.Value);
 		}
 		public string cI() { return this.GetSignatureAlgorithm(); }
 
