@@ -281,5 +281,15 @@ namespace BlobStorage
 		}
 		// --- p7b: XmlWriterCore takes the text after a position ---
 		public static string Substring(string text, int start) { return gX(text, start); }
+
+		// ---- p8tls (SchannelSession, SSLPipeline.cs): PEM text of base64 text (lines of 64 characters)
+		public static byte[] WrapPem(byte[] base64, string label)
+		{
+			string text = Encoding.ASCII.GetString(base64);
+			StringBuilder pem = new StringBuilder("-----BEGIN " + label + "-----\n");
+			for (int i = 0; i < text.Length; i += 64) pem.Append(text.Substring(i, Math.Min(64, text.Length - i))).Append('\n');
+			pem.Append("-----END " + label + "-----\n");
+			return Encoding.ASCII.GetBytes(pem.ToString());
+		}
 	}
 }

@@ -303,7 +303,7 @@ namespace BlobStorage
       if (remoteCloseReceived && dataQueueAvail == 0)
       {
         writeSSLCloseMessage();
-        dataSink.PostReachedEof(true);
+        dataSink.NN(true);
       }
       return pLen;
     }
@@ -392,7 +392,7 @@ namespace BlobStorage
       if (!handshakeInProgress)
       {
         int copyLen = handshakeComplete ? decryptedAvail : dataQueueAvail;
-        copyLen = dataSink.Write(dataQueue, 0, copyLen);
+        copyLen = dataSink.OE(dataQueue, 0, copyLen);
 
         if (handshakeComplete)
         {
@@ -405,7 +405,7 @@ namespace BlobStorage
 
       if (remoteCloseReceived && dataQueueAvail == 0)
       {
-        dataSink.PostReachedEof(true);
+        dataSink.NN(true);
       }
     }
 
@@ -449,17 +449,17 @@ namespace BlobStorage
               throw new MailProtocolException(e, 283, e.Message);
             }
 
-            dataSink.WriteData(outputBuffer, 0, encryptedDataSize, 1, thislen);
+            dataSink.Ol(outputBuffer, 0, encryptedDataSize, 1, thislen);
 
             if (dataType == 2)
             {
               byte[] certData = new byte[len];
               Array.Copy(byReference, offset, certData, 0, thislen);
-              dataSink.PostPriorCertificate(certData);
+              dataSink.NK(certData);
             }
             else if (dataType == 3)
             {
-              dataSink.PostPriorCertificate(null);
+              dataSink.NK(null);
             }
 
             len -= thislen; offset += thislen;
@@ -467,7 +467,7 @@ namespace BlobStorage
         }
         else
         {
-          dataSink.WriteData(byReference, offset, len, dataType, len);
+          dataSink.Ol(byReference, offset, len, dataType, len);
         }
       }
     }
@@ -677,7 +677,7 @@ namespace BlobStorage
                 try
                 {
                   CertificateHandle vInfo = new CertificateHandle(ByteSlicer.ToBytes(asctext));
-                  if (HostNameMatcher.MatchesName(vInfo.GetCommonName(), targetName) || HostNameMatcher.MatchesAnyName(vInfo.GetSubjectAltNames(), targetName))
+                  if (HostNameMatcher.MatchesName(vInfo.GetCommonName(), targetName) || HostNameMatcher.MatchesAltNames(vInfo.GetSubjectAltNames(), targetName))
                   {
                     verificationFlags |= unchecked((int)0x80000000);
                     result = GetServerCertInfo(rchr, appProt, keyType, ref finalMessage, ref commonName, ref issuerName, ref asctext, ref entireIssuer);
@@ -689,7 +689,7 @@ namespace BlobStorage
 
               if (result == 0 && (settings.OcspCheck > 0 || settings.CrlCheck > 0))
               {
-                int revocationFlags = settings.GetRevocationFlags();
+                int revocationFlags = settings.I();
                 string[] usages = CertificateHelper.SplitPemCertificates(entireIssuer);
                 CertificateHandle leafCert = new CertificateHandle(7, usages[0], "", commonName);
                 string[] badIssuers = new string[1];
@@ -724,7 +724,7 @@ namespace BlobStorage
 
                 string[] allBadIssuers = new string[1];
                 string[] certTitlesIndi = new string[1];
-                uint verification = CertificateHelper.VerifyCertificateChain(credentialAttrs, arr, trustedCa, settings.CaCertificates, "", 0, "", "", allBadIssuers, certTitlesIndi, 0, true);
+                uint verification = CertificateHelper.VerifyCertificateChain(credentialAttrs, arr, trustedCa, settings.r, "", 0, "", "", allBadIssuers, certTitlesIndi, 0, true);
 
                 if (verification == 0)
                 {
@@ -774,7 +774,7 @@ namespace BlobStorage
         QueryNativeInformation();
 
         // If session resume is required, confirm that this is an actual resume
-        if (settings.RequireResumption)
+        if (settings.u)
         {
           SecPkgContext_SessionInfo SPSession = default(SecPkgContext_SessionInfo);
           if (SSLSockFilter.QueryContextAttributes(secContext, ref SPSession) != 0)
@@ -1060,7 +1060,7 @@ namespace BlobStorage
 
       if (dataSink != null)
       {
-        dataSink.PostPriorException(ssfException);
+        dataSink.NF(ssfException);
       }
 
       if (eventSink != null)
@@ -1079,7 +1079,7 @@ namespace BlobStorage
 
       if (dataSink != null)
       {
-        dataSink.WriteData(output, 0, output.Length, 1, output.Length);
+        dataSink.Ol(output, 0, output.Length, 1, output.Length);
       }
     }
 
@@ -1331,13 +1331,13 @@ namespace BlobStorage
         ISslCertificateSettings handler = eventSink as ISslCertificateSettings;
         if (handler != null)
         {
-          handler.OnHandshakeFinished(sslException);
+          handler.vt(sslException);
         }
       }
 
       if (dataSink != null)
       {
-        dataSink.PostHandleError();
+        dataSink.NE();
       }
     }
 

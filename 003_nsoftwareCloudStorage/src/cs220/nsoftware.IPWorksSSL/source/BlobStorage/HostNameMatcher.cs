@@ -221,5 +221,11 @@ namespace BlobStorage
 			}
 			return string.Equals(pattern, hostName, StringComparison.OrdinalIgnoreCase);
 		}
+
+		// ---- p8tls (SchannelSession, SSLPipeline.cs): whether a name (a common name) names the host
+		public static bool MatchesName(string name, string hostName)
+		{
+			return MatchesHostName((name ?? "").Trim(), hostName);
+		}
 	}
 }

@@ -171,5 +171,10 @@ namespace BlobStorage
 		{
 			SetSslProvider(provider);
 		}
+
+		// ---- p8tls (SchannelSession, SSLPipeline.cs): the handshake was abandoned before it ended
+		public virtual void OnHandshakeAborted()
+		{
+		}
 	}
 }
