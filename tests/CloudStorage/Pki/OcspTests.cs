@@ -1,0 +1,95 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using BlobStorage;
+using Xunit;
+
+namespace BackEnd.Tests.CloudStorage.Pki
+{
+	// The OCSP client of the chain check (CertificateHelper.CheckOcspStatus): its request as openssl reads
+	// it, and openssl's answers (good, revoked) read back, the responder being the issuing CA.
+	public class OcspTests : IDisposable
+	{
+		private readonly string folder;
+		private readonly DateTime revokedTime = DateTime.UtcNow.AddHours(-1);
+
+		public OcspTests()
+		{
+			this.folder = Path.Combine(Path.GetTempPath(), "ocsp-test-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(this.folder);
+			Run("req -x509 -newkey rsa:2048 -nodes -keyout ca.key -out ca.pem -subj /CN=Ocsp_CA -days 2 -addext basicConstraints=critical,CA:TRUE");
+			Run("req -newkey rsa:2048 -nodes -keyout leaf.key -out leaf.csr -subj /CN=leaf");
+			Run("x509 -req -in leaf.csr -CA ca.pem -CAkey ca.key -set_serial 0x1234 -out leaf.pem -days 2");
+		}
+
+		public void Dispose()
+		{
+			try { Directory.Delete(this.folder, true); } catch (IOException) { }
+		}
+
+		private string Run(string arguments)
+		{
+			ProcessStartInfo start = new ProcessStartInfo("openssl", arguments);
+			start.WorkingDirectory = this.folder;
+			start.UseShellExecute = false;
+			start.RedirectStandardOutput = true;
+			start.RedirectStandardError = true;
+			using (Process process = Process.Start(start))
+			{
+				string output = process.StandardOutput.ReadToEnd();
+				process.StandardError.ReadToEnd();
+				process.WaitForExit();
+				Assert.Equal(0, process.ExitCode);
+				return output;
+			}
+		}
+
+		private byte[] Der(string pem)
+		{
+			return new CertificateHandle(File.ReadAllBytes(Path.Combine(this.folder, pem))).GetEncoded();
+		}
+
+		// the responder's index: the leaf valid, or revoked
+		private SingleResponse2 Ask(bool revoked)
+		{
+			string expiry = DateTime.UtcNow.AddDays(2).ToString("yyMMddHHmmss") + "Z";
+			string revokedAt = revoked ? this.revokedTime.ToString("yyMMddHHmmss") + "Z" : "";
+			File.WriteAllText(Path.Combine(this.folder, "index.txt"), (revoked ? "R" : "V") + "\t" + expiry + "\t" + revokedAt + "\t1234\tunknown\t/CN=leaf\n");
+
+			OcspClient client = new OcspClient();
+			client.SetIssuerKeyHash(this.Der("ca.pem"));
+			client.AddRequestCertificate(this.Der("leaf.pem"));
+			File.WriteAllBytes(Path.Combine(this.folder, "req.der"), client.EncodeRequest());
+			string request = Run("ocsp -reqin req.der -req_text");
+			Assert.Contains("Serial Number: 1234", request);
+			Assert.Contains("Hash Algorithm: sha1", request);
+
+			Run("ocsp -index index.txt -rsigner ca.pem -rkey ca.key -CA ca.pem -reqin req.der -respout resp.der -ndays 1");
+			client.ParseResponse(File.ReadAllBytes(Path.Combine(this.folder, "resp.der")));
+			Assert.Equal(1, client.GetResponses().Count);
+			return (SingleResponse2)client.GetResponses()[0];
+		}
+
+		[Fact]
+		public void GoodAndRevokedAnswersOfOpensslAreRead()
+		{
+			Assert.Equal(TUb.t, this.Ask(false).CertStatus);
+			SingleResponse2 revoked = this.Ask(true);
+			Assert.Equal(TUb.M, revoked.CertStatus);
+			Assert.Equal(this.revokedTime.ToString("yyyy-MM-dd HH:mm:ss"), revoked.RevocationTime);
+		}
+
+		// an answer about another certificate than the one asked for is refused
+		[Fact]
+		public void AnswerForAnotherCertificateIsRefused()
+		{
+			this.Ask(false);
+			OcspClient other = new OcspClient();
+			other.SetIssuerKeyHash(this.Der("ca.pem"));
+			other.AddRequestCertificate(this.Der("ca.pem"));
+			other.EncodeRequest();
+			MailProtocolException refused = Assert.Throws<MailProtocolException>(() => other.ParseResponse(File.ReadAllBytes(Path.Combine(this.folder, "resp.der"))));
+			Assert.Contains("Invalid response", refused.Message);
+		}
+	}
+}
