@@ -1188,10 +1188,6 @@ namespace BlobStorage {
 			base.V(error as MailException ?? new MailException(error));
 		}
 
-		internal MailException E()
-		{
-			return bck;
-		}
 
 		// whether the connection goes through a firewall (proxy)
 		internal bool EU()
@@ -1222,6 +1218,21 @@ namespace BlobStorage {
 		internal static void Q(bool internalSecurity, string cipherSuites)
 		{
 			if (!internalSecurity && !Defaults.A()) throw new MailException(702, "The platform security API is not available on this system.");
+		}
+
+		// the TLS session's call (SslConnection): the negotiation ended, error null where it succeeded
+		internal void dT(MailException error)
+		{
+			if (error == null)
+			{
+				handshakeCount = 3;
+			}
+			else
+			{
+				V(error);
+				TaskHelper.a(connection.RunSessionAsync(false, false));
+			}
+			ThreadUtil.u(t);
 		}
 
 		// the channel's calls: the socket is up or ended, data came in, the socket can be written again
@@ -1461,6 +1472,8 @@ namespace BlobStorage {
 
 		private Task gI()
 		{
+			// the connect reply's first five bytes: version, reply code, reserved, address type, address start
+			connection.Oz(5);
 			DomainConnectSender stateMachine = new DomainConnectSender();
 			stateMachine.Owner = this;
 			stateMachine.Builder = AsyncTaskMethodBuilder.Create();
@@ -1494,6 +1507,7 @@ namespace BlobStorage {
 				connection.Od(isRenegotiating);
 				connection.gv(inputBuffer ?? Defaults.bbw);
 			}
+			bool addressRead = sendState == 4;
 			AuthNegotiator stateMachine = new AuthNegotiator();
 			stateMachine.Owner = this;
 			stateMachine.ReplyBytes = reply;
@@ -1501,6 +1515,11 @@ namespace BlobStorage {
 			stateMachine.State = -1;
 			stateMachine.Builder.Start(ref stateMachine);
 			await stateMachine.Builder.Task;
+			// a CONNECT is through once the bound address of its reply is read
+			if (addressRead && !isSuspended && connectionState == 1)
+			{
+				await FirewallCompleteAsync();
+			}
 		}
 
 		// the connect reply's address: its type and first byte came; the rest (and the port) follows
