@@ -20,7 +20,15 @@ namespace BlobStorage
 			this.Close();
 			string name = ByteSlicer.ToText(storeData);
 			this.store = new X509Store(name.Length == 0 ? "MY" : name, storeType == 1 ? StoreLocation.LocalMachine : StoreLocation.CurrentUser);
-			this.store.Open(OpenFlags.ReadWrite | OpenFlags.OpenExistingOnly);
+			try
+			{
+				this.store.Open(OpenFlags.ReadWrite | OpenFlags.OpenExistingOnly);
+			}
+			catch (System.Security.Cryptography.CryptographicException)
+			{
+				// a store this user may only read (the machine's, without rights to change it)
+				this.store.Open(OpenFlags.ReadOnly | OpenFlags.OpenExistingOnly);
+			}
 		}
 
 		public StoreCertificate FindCertificate(string subject, byte[] thumbprint)
