@@ -206,28 +206,16 @@ namespace BlobStorage
 			}
 		}
 
-		// a certificate and its RSA or DSA key as PKCS#12
+		// a certificate and its key as PKCS#12
 		private static byte[] BuildPkcs12(byte[] certificate, string password, SigningKey key, string friendlyName)
 		{
-			System.Security.Cryptography.X509Certificates.X509Certificate2 x509 = new System.Security.Cryptography.X509Certificates.X509Certificate2(certificate);
-			if (key.T())
-			{
-				System.Security.Cryptography.RSACryptoServiceProvider rsa = new System.Security.Cryptography.RSACryptoServiceProvider();
-				rsa.ImportParameters(key.U());
-				x509.PrivateKey = rsa;
-			}
-			else if (key.e())
-			{
-				System.Security.Cryptography.DSACryptoServiceProvider dsa = new System.Security.Cryptography.DSACryptoServiceProvider();
-				dsa.ImportParameters(key.S());
-				x509.PrivateKey = dsa;
-			}
-			else
-			{
-				throw new MailProtocolException(271, "Cannot open certificate store: only RSA and DSA keys are joined to a certificate.");
-			}
-			if (friendlyName != null) x509.FriendlyName = friendlyName;
-			return x509.Export(System.Security.Cryptography.X509Certificates.X509ContentType.Pkcs12, password);
+			// p8pkcs: the store is written by the certificate builder (X509Certificate2 takes no private key
+			// under Mono: PlatformNotSupportedException)
+			CertificateStructure structure = new CertificateStructure();
+			structure.Decode(certificate);
+			AsymmetricKeyPair pair = new AsymmetricKeyPair();
+			pair.Key.CopyFrom(key);
+			return CertificateBuilder.BuildPkcs12Container(structure, password, pair, null);
 		}
 	}
 }

@@ -7,7 +7,7 @@ using Xunit;
 namespace BackEnd.Tests.CloudStorage.Pkcs
 {
 	// The certificate store's collection (BlobStorage.CertificateCollection) as a component imports a
-	// store: a PFX store that openssl makes, the certificate chosen by subject, its private key.
+	// store: a PFX store or PEM text that openssl makes, the certificate chosen by subject, its private key.
 	public class CertificateCollectionTests : IDisposable
 	{
 		private readonly string folder;
@@ -64,6 +64,18 @@ namespace BackEnd.Tests.CloudStorage.Pkcs
 
 			MailProtocolException error = Assert.Throws<MailProtocolException>(() => collection.SelectBySubject("CN=other.example"));
 			Assert.Contains("No certificate in the store matches the given subject.", error.Message);
+		}
+
+		[Fact]
+		public void PemKeyAndCertificateAreJoined()
+		{
+			File.WriteAllText(Path.Combine(this.folder, "both.pem"), File.ReadAllText(Path.Combine(this.folder, "first.key")) + File.ReadAllText(Path.Combine(this.folder, "first.pem")));
+			CertificateCollection collection = new CertificateCollection();
+			collection.ImportRaw(Read("both.pem"));
+
+			Assert.Contains("CN=first.example", collection.GetCertificate().t.Subject);
+			Assert.True(collection.HasRsaKey());
+			Assert.True(collection.GetCertificate().K.B(collection.GetPrivateKey().n()));
 		}
 	}
 }
