@@ -262,5 +262,111 @@ namespace BlobStorage
 		public static void U(SymmetricAlgorithm algorithm, PaddingMode padding) { algorithm.Padding = padding; }
 		public static void o(SymmetricAlgorithm algorithm, CipherMode mode) { algorithm.Mode = mode; }
 		public static void i(SymmetricAlgorithm algorithm, int keySize) { algorithm.KeySize = keySize; }
+
+		// ---- p8hs (async TLS engine: CipherSuite, TlsContext)
+		// the HMAC of a name from the platform provider
+		public static KeyedHashAlgorithm z(string hmacName, bool platform)
+		{
+			return T(hmacName);
+		}
+
+		// the IV / key of a cipher
+		public static void P(SymmetricAlgorithm algorithm, byte[] iv)
+		{
+			if (algorithm is AeadAlgorithmBase) ((AeadAlgorithmBase)algorithm).SetIV(iv);
+			else algorithm.IV = iv;
+		}
+
+		public static byte[] P(SymmetricAlgorithm algorithm)
+		{
+			return algorithm.IV;
+		}
+
+		public static void A(SymmetricAlgorithm algorithm, byte[] key)
+		{
+			if (algorithm is AeadAlgorithmBase) ((AeadAlgorithmBase)algorithm).SetKey(key);
+			else algorithm.Key = key;
+		}
+
+		// a TLS record cipher by name (AES-GCM, AES, 3DES...) from a provider
+		public static SymmetricAlgorithm W(string cipherName, int provider)
+		{
+			if (cipherName == "AES-GCM") return new GcmAlgorithm();
+			return G(cipherName);
+		}
+
+		// a hash by name, MD5SHA1 the TLS 1.0/1.1 handshake hash (MD5 and SHA-1 side by side)
+		public static HashAlgorithm e(string hashName)
+		{
+			if (hashName == "MD5SHA1") return new Md5Sha1Hash();
+			return D(hashName);
+		}
+
+		// an asymmetric algorithm of a name, its key size, its parameters
+		public static object Z(string name)
+		{
+			return AsymmetricAlgorithm.Create(name);
+		}
+
+		public static void c(ref AsymmetricAlgorithm algorithm, int keySize)
+		{
+			algorithm.KeySize = keySize;
+		}
+
+		public static object e(AsymmetricAlgorithm algorithm, bool includePrivate)
+		{
+			return ((RSA)algorithm).ExportParameters(includePrivate);
+		}
+
+		// RSA encryption / decryption (PKCS#1 v1.5, OAEP if asked)
+		public static byte[] k(RSAParameters key, byte[] data, bool oaep)
+		{
+			using (RSA rsa = RSA.Create())
+			{
+				rsa.ImportParameters(new RSAParameters { Modulus = key.Modulus, Exponent = key.Exponent });
+				return rsa.Encrypt(data, oaep ? RSAEncryptionPadding.OaepSHA1 : RSAEncryptionPadding.Pkcs1);
+			}
+		}
+
+		public static byte[] H(RSAParameters key, byte[] data, bool oaep)
+		{
+			using (RSA rsa = RSA.Create())
+			{
+				@is(ref key);
+				rsa.ImportParameters(key);
+				return rsa.Decrypt(data, oaep ? RSAEncryptionPadding.OaepSHA1 : RSAEncryptionPadding.Pkcs1);
+			}
+		}
+
+		// ECDSA / EdDSA / DSA signatures and their checks, as Sign / Verify make them
+		public static bool r(EcPublicParams key, byte[] data, byte[] signature, string hashName)
+		{
+			return Verify(key, signature, data, hashName);
+		}
+
+		public static bool r(DSAParameters key, byte[] data, byte[] signature, string hashName)
+		{
+			return Verify(key, signature, data, hashName);
+		}
+
+		public static bool y(EcPublicParams key, byte[] data, byte[] signature, string hashName)
+		{
+			return Verify(key, signature, data, hashName);
+		}
+
+		public static byte[] n(EcPublicParams key, byte[] data, string hashName, bool raw, byte[] context, int contextLength, bool der)
+		{
+			return Sign(key, data, hashName);
+		}
+
+		public static byte[] G(EcPublicParams key, byte[] data, string hashName)
+		{
+			return Sign(key, data, hashName);
+		}
+
+		public static byte[] d(DSAParameters key, byte[] data, string hashName)
+		{
+			return Sign(key, data, hashName);
+		}
 }
 }

@@ -737,7 +737,7 @@ namespace BlobStorage
                 CipherFactory.U(cipher, PaddingMode.None);
             } else {
 	            if (cipher is CngAesGcm) {
-		            (cipher as CngAesGcm).K(true);
+		            (cipher as CngAesGcm).SetRawMode(true);
 	            }
             }
 

@@ -187,5 +187,12 @@ namespace BlobStorage
 		public static bool Pg(byte[] data) { return ByteSlicer.Tu(data); }
 		// a serial number in hexadecimal text as bytes
 		public static byte[] Po(string hex) { hex = (hex ?? "").Replace(" ", ""); return FromHex(hex.Length % 2 == 1 ? "0" + hex : hex); }
-	}
+	
+		// ---- p8hs (async TLS engine)
+		// a number as hexadecimal text of (at least) the given number of bytes
+		public static string XX(int value, int bytes, bool lowerCase)
+		{
+			return value.ToString((lowerCase ? "x" : "X") + (bytes * 2).ToString());
+		}
+}
 }

@@ -159,5 +159,11 @@ namespace BlobStorage
 			result.FromKey(key);
 			return result;
 		}
-}
+
+		// ---- p8hs (async TLS engine: TlsContext signs with it only when it holds its private part)
+		public bool HasPrivateKey()
+		{
+			return (this.fkx != null && this.fkx.Length > 0) || (this.fla != null && this.fla.Length > 0);
+		}
+	}
 }

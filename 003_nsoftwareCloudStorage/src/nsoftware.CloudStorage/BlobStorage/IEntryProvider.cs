@@ -5,5 +5,7 @@ namespace BlobStorage
 		BigNumber GetPublicExponent();
 		// p8pkcs: as CertificateBuilder calls them
 		BigNumber GetExponent();
+		// p8hs: the modulus (TlsContext's RSA parameters)
+		BigNumber GetModulus();
 	}
 }

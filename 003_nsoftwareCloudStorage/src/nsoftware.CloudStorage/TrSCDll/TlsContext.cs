@@ -173,7 +173,7 @@ namespace BlobStorage
 
 		public void SelectHashAlgorithm()
 		{
-			HashIndex = ReadState.N.H((int)Version);
+			HashIndex = ReadState.N.GetPrfHash((int)Version);
 		}
 
 		public byte[] ComputeDigest(byte[] p)
@@ -283,7 +283,7 @@ namespace BlobStorage
 
 		public bool NeedsBigKeyPath()
 		{
-			if (ReadState.N.KC())
+			if (ReadState.N.IsExport())
 			{
 				if (Certificate != null)
 				{
@@ -495,7 +495,7 @@ namespace BlobStorage
 				{
 					key = (EcPublicParams)CertificateBuilder.ReadEcParameters(certificate, true);
 				}
-				if (!key.J())
+				if (!key.HasPrivateKey())
 				{
 					IntPtr keyHandle = IntPtr.Zero;
 					try
@@ -542,17 +542,17 @@ namespace BlobStorage
 			rsaParameters = new System.Security.Cryptography.RSAParameters();
 
 			IItemProvider provider = (IItemProvider)p.cw();
-			rsaParameters.Modulus = ToUnsignedBytes(provider.w());
-			rsaParameters.D = ToUnsignedBytes(provider.i());
+			rsaParameters.Modulus = ToUnsignedBytes(provider.GetModulus());
+			rsaParameters.D = ToUnsignedBytes(provider.GetPrivateExponent());
 			if (provider is IItemAccessor)
 			{
 				IItemAccessor accessor = (IItemAccessor)provider;
-				rsaParameters.Exponent = ToUnsignedBytes(accessor.R());
-				rsaParameters.P = ToUnsignedBytes(accessor.A());
-				rsaParameters.Q = ToUnsignedBytes(accessor.s());
-				rsaParameters.DP = ToUnsignedBytes(accessor.j());
-				rsaParameters.DQ = ToUnsignedBytes(accessor.d());
-				rsaParameters.InverseQ = ToUnsignedBytes(accessor.z());
+				rsaParameters.Exponent = ToUnsignedBytes(accessor.GetPublicExponent());
+				rsaParameters.P = ToUnsignedBytes(accessor.GetPrime1());
+				rsaParameters.Q = ToUnsignedBytes(accessor.GetPrime2());
+				rsaParameters.DP = ToUnsignedBytes(accessor.GetExponent1());
+				rsaParameters.DQ = ToUnsignedBytes(accessor.GetExponent2());
+				rsaParameters.InverseQ = ToUnsignedBytes(accessor.GetCoefficient());
 			}
 			return rsaParameters;
 		}
@@ -567,8 +567,8 @@ namespace BlobStorage
 				rsaParameters = new System.Security.Cryptography.RSAParameters();
 				if (entry != null)
 				{
-					rsaParameters.Modulus = ToUnsignedBytes(entry.w());
-					rsaParameters.Exponent = ToUnsignedBytes(entry.E());
+					rsaParameters.Modulus = ToUnsignedBytes(entry.GetModulus());
+					rsaParameters.Exponent = ToUnsignedBytes(entry.GetPublicExponent());
 				}
 				return rsaParameters;
 			}
@@ -590,14 +590,14 @@ namespace BlobStorage
 			IRequestBuilder domain = null;
 			if (container != null)
 			{
-				dsaParameters.X = ToUnsignedBytes(container.OC());
-				domain = container.Ob();
+				dsaParameters.X = ToUnsignedBytes(container.GetX());
+				domain = container.GetParameters();
 			}
 			if (domain != null)
 			{
-				dsaParameters.P = ToUnsignedBytes(domain.Ot());
-				dsaParameters.G = ToUnsignedBytes(domain.Og());
-				dsaParameters.Q = ToUnsignedBytes(domain.OO());
+				dsaParameters.P = ToUnsignedBytes(domain.GetP());
+				dsaParameters.G = ToUnsignedBytes(domain.GetG());
+				dsaParameters.Q = ToUnsignedBytes(domain.GetQ());
 			}
 			return dsaParameters;
 		}
@@ -614,14 +614,14 @@ namespace BlobStorage
 					IRequestBuilder domain = null;
 					if (source != null)
 					{
-						dsaParameters.Y = ToUnsignedBytes(source.Oq());
-						domain = source.Ob();
+						dsaParameters.Y = ToUnsignedBytes(source.GetY());
+						domain = source.GetParameters();
 					}
 					if (domain != null)
 					{
-						dsaParameters.P = ToUnsignedBytes(domain.Ot());
-						dsaParameters.G = ToUnsignedBytes(domain.Og());
-						dsaParameters.Q = ToUnsignedBytes(domain.OO());
+						dsaParameters.P = ToUnsignedBytes(domain.GetP());
+						dsaParameters.G = ToUnsignedBytes(domain.GetG());
+						dsaParameters.Q = ToUnsignedBytes(domain.GetQ());
 					}
 					return dsaParameters;
 				}
