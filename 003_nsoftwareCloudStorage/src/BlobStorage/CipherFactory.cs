@@ -291,7 +291,6 @@ namespace BlobStorage
 		// a TLS record cipher by name (AES-GCM, AES, 3DES...) from a provider
 		public static SymmetricAlgorithm W(string cipherName, int provider)
 		{
-			if (cipherName == "AES-GCM") return new GcmAlgorithm();
 			return G(cipherName);
 		}
 

@@ -1388,5 +1388,48 @@ namespace BlobStorage
             }
             return false;
         }
-    }
+
+		// ---- p8hs: the names the async TLS engine (ClientHandshake) calls these members by
+		public static byte[] ill { get { return Md5Pad1; } }
+		public static byte[] ilm { get { return ShaPad1; } }
+		public static byte[] w { get { return Md5Pad2; } }
+		public static byte[] L { get { return ShaPad2; } }
+		public static string B(int number) { return GetDisplayName(number); }
+		public static bool Bc(int number) { return IsEcCipherSuite(number); }
+		public static bool BE(int[] numbers) { return ContainsEcCipherSuite(numbers); }
+		public static byte[] a(int hashType, byte[] secret, byte[] label, byte[] context, int length, byte[] prefix) { return ExpandLabel(hashType, secret, label, context, length, prefix); }
+		public static byte[] H(int hashType, byte[] secret, byte[] label, byte[] context, byte[] prefix) { return DeriveSecret(hashType, secret, label, context, prefix); }
+		// HKDF extract (RFC 5869): the HMAC of the input key under the salt
+		public static byte[] c(int hashType, byte[] salt, byte[] inputKey) { return Hmac(hashType, salt, inputKey); }
+		// the hash name of a digest type
+		public static string o(int hashType) {
+			switch (hashType) {
+			case 1: return "MD5";
+			case 2: return "SHA1";
+			case 3: return "SHA256";
+			case 4: return "SHA384";
+			case 5: return "SHA512";
+			default: return null;
+			}
+		}
+		public int pd() { return GetHashType(); }
+		public int pq() { return GetMacSize(); }
+		public int pK() { return GetKeyLength(); }
+		public int pF() { return GetKeyMaterialLength(); }
+		public int pN() { return GetIvLength(); }
+		public string ps() { return GetHashName(); }
+		public string pb() { return GetCipherName(); }
+		public string pz() { return GetName(); }
+		public string ph() { return GetKeyExchangeName(); }
+		public int pv() { return GetKeyExchange(); }
+		public int Kt() { return GetNumber(); }
+		public bool KC() { return IsExport(); }
+		public int KF() { return GetVerifyDataLength(); }
+		public bool pw() { return IsAead(); }
+		public bool Kg() { return IsRsaSigned(); }
+		public byte[] pY() { return GetMacKey(); }
+		public byte[] pR() { return GetPad1(); }
+		public byte[] pA() { return GetPad2(); }
+		public byte[] G(byte[] data) { return ComputeMac(data); }
+	}
 }

@@ -128,6 +128,7 @@ namespace BlobStorage
 				case "rijndael": return System.Security.Cryptography.Rijndael.Create();
 				case "des": return System.Security.Cryptography.DES.Create();
 				case "3des": return System.Security.Cryptography.TripleDES.Create();
+				case "aes-gcm": return new GcmAlgorithm();
 				case "rc2": return System.Security.Cryptography.RC2.Create();
 				default: throw new System.Security.Cryptography.CryptographicException("Unsupported algorithm: " + name);
 			}

@@ -48,5 +48,58 @@ namespace BlobStorage
 			System.Array.Copy(second, 0, result, first.Length, second.Length);
 			return result;
 		}
-}
+
+		// the labels of the TLS 1.2 PRF and the TLS 1.3 key schedule (as HostNameMatcher holds them for TlsConnection)
+		public static readonly byte[] P = HostNameMatcher.a;
+		public static readonly byte[] g = HostNameMatcher.qfz;
+		public static readonly byte[] j = HostNameMatcher.i;
+		public static readonly byte[] ilz = HostNameMatcher.f;
+		public static readonly byte[] M = HostNameMatcher.d;
+		public static readonly byte[] ima = HostNameMatcher.m;
+		public static readonly byte[] Pg = HostNameMatcher.aH;
+		public static readonly byte[] imf = HostNameMatcher.B;
+		public static readonly byte[] imd = HostNameMatcher.E;
+		public static readonly byte[] X = HostNameMatcher.l;
+		public static readonly byte[] PP = HostNameMatcher.aa;
+		public static readonly byte[] Pn = HostNameMatcher.aK;
+		public static readonly byte[] v = HostNameMatcher.Y;
+		public static readonly byte[] Z = HostNameMatcher.Z;
+		public static readonly byte[] HelloRetryRandom = HostNameMatcher.ai;
+		public static readonly byte[] Tls12DowngradeSentinel = HostNameMatcher.av;
+		public static readonly byte[] Tls11DowngradeSentinel = HostNameMatcher.aS;
+
+		// group name -> id, id -> name
+		public static int D(string groupName)
+		{
+			return HostNameMatcher.J(groupName);
+		}
+
+		public static string k(int groupId)
+		{
+			return HostNameMatcher.T(groupId);
+		}
+
+		// signature scheme name -> id, id -> name
+		public static int o(string schemeName)
+		{
+			return HostNameMatcher.r(schemeName);
+		}
+
+		public static string G(int scheme)
+		{
+			return HostNameMatcher.W(scheme);
+		}
+
+		// an alert's description
+		public static string H(int alert, bool tls13)
+		{
+			return HostNameMatcher.n(alert, tls13);
+		}
+
+		// first, second and third one after the other
+		public static byte[] OC(byte[] first, byte[] second, byte[] third)
+		{
+			return HostNameMatcher.S(first, second, third);
+		}
+	}
 }

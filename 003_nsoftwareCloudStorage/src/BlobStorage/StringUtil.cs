@@ -194,5 +194,45 @@ namespace BlobStorage
 		{
 			return value.ToString((lowerCase ? "x" : "X") + (bytes * 2).ToString());
 		}
-}
+
+		// a number as hexadecimal text
+		public static string Pk(int value)
+		{
+			return value.ToString("X");
+		}
+
+		// bytes as hexadecimal text (the key log's form)
+		public static string PM(byte[] data)
+		{
+			return data == null ? "" : BitConverter.ToString(data).Replace("-", "").ToLowerInvariant();
+		}
+
+		// a big-endian number of length bytes at offset
+		public static int Q(byte[] data, int offset, int length)
+		{
+			return (int)Xj(data, offset, length);
+		}
+
+		// a number as hexadecimal text of (at least) the given number of digits
+		public static string XE(int value, int digits)
+		{
+			return value.ToString("X" + digits.ToString());
+		}
+
+		// first followed by second
+		public static byte[] Xs(byte[] first, byte[] second)
+		{
+			return ProtocolConstants.a(first, second);
+		}
+
+		// the same bytes
+		public static bool XX(byte[] first, byte[] second)
+		{
+			if (first == null || second == null) return first == second;
+			if (first.Length != second.Length) return false;
+			int difference = 0;
+			for (int i = 0; i < first.Length; i++) difference |= first[i] ^ second[i];
+			return difference == 0;
+		}
+	}
 }
