@@ -1431,5 +1431,21 @@ namespace BlobStorage
 		public byte[] pR() { return GetPad1(); }
 		public byte[] pA() { return GetPad2(); }
 		public byte[] G(byte[] data) { return ComputeMac(data); }
+		public int pu() { return GetTagLength(); }
+		public byte[] pl() { return GetLocalKey(); }
+		public bool pX() { return IsRc4(); }
+		public byte[] pM() { return cipher.Key; }
+		// the AEAD parameters of the next record: its nonce and additional data, and for decryption the tag to check
+		public void B(byte[] nonce, byte[] additionalData, byte[] tag) {
+			AeadAlgorithmBase aead = cipher as AeadAlgorithmBase;
+			if (aead == null) return;
+			if (tag != null && tag.Length != 0) {
+				decryptor = (ICryptoTransform) aead.CreateDecryptor(aead.Key, nonce, additionalData, tag);
+			} else {
+				encryptor = (ICryptoTransform) aead.CreateEncryptor(aead.Key, nonce, additionalData);
+			}
+		}
+		public byte[] D(byte[] data) { return Decrypt(data); }
+		public static int[] a(string names, int maxVersion, bool includeExport, int mode, bool restricted) { return Filter(names, maxVersion, includeExport, mode, restricted); }
 	}
 }

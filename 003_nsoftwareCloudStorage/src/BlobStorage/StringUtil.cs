@@ -190,7 +190,7 @@ namespace BlobStorage
 	
 		// ---- p8hs (async TLS engine)
 		// a number as hexadecimal text of (at least) the given number of bytes
-		public static string XX(int value, int bytes, bool lowerCase)
+		public static string XX(long value, int bytes, bool lowerCase)
 		{
 			return value.ToString((lowerCase ? "x" : "X") + (bytes * 2).ToString());
 		}
@@ -233,6 +233,12 @@ namespace BlobStorage
 			int difference = 0;
 			for (int i = 0; i < first.Length; i++) difference |= first[i] ^ second[i];
 			return difference == 0;
+		}
+
+		// the time now in seconds (session tickets' issue time)
+		public static long o()
+		{
+			return DateTime.UtcNow.Ticks / TimeSpan.TicksPerSecond;
 		}
 	}
 }
