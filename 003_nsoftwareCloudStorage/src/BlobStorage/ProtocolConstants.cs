@@ -22,5 +22,83 @@ namespace BlobStorage
 		{
 			return HostNameMatcher.MatchesAltNames(altNames, hostName);
 		}
+	
+		// ---- p8hs (async TLS engine: TlsContext, CipherSuite)
+		// the Finished labels of SSL 3.0 (sender CLNT / SRVR) and TLS, and the TLS 1.3 CertificateVerify contexts
+		// (RFC 8446 section 4.4.3), as TlsContext picks them (its IsServer is set for the client's side)
+		public static readonly byte[] T = new byte[] { 0x43, 0x4C, 0x4E, 0x54 };
+		public static readonly byte[] L = new byte[] { 0x53, 0x52, 0x56, 0x52 };
+		public static readonly byte[] s = System.Text.Encoding.ASCII.GetBytes("client finished");
+		public static readonly byte[] R = System.Text.Encoding.ASCII.GetBytes("server finished");
+		public static readonly byte[] F = System.Text.Encoding.ASCII.GetBytes("TLS 1.3, client CertificateVerify");
+		public static readonly byte[] Q = System.Text.Encoding.ASCII.GetBytes("TLS 1.3, server CertificateVerify");
+
+		// the hash of a signature scheme
+		public static string r(int scheme)
+		{
+			return TlsConnection.GetHashNameFromSignature(scheme);
+		}
+
+		// first followed by second
+		public static byte[] a(byte[] first, byte[] second)
+		{
+			byte[] result = new byte[first.Length + second.Length];
+			System.Array.Copy(first, 0, result, 0, first.Length);
+			System.Array.Copy(second, 0, result, first.Length, second.Length);
+			return result;
+		}
+
+		// the labels of the TLS 1.2 PRF and the TLS 1.3 key schedule (as HostNameMatcher holds them for TlsConnection)
+		public static readonly byte[] P = HostNameMatcher.a;
+		public static readonly byte[] g = HostNameMatcher.qfz;
+		public static readonly byte[] j = HostNameMatcher.i;
+		public static readonly byte[] ilz = HostNameMatcher.f;
+		public static readonly byte[] M = HostNameMatcher.d;
+		public static readonly byte[] ima = HostNameMatcher.m;
+		public static readonly byte[] Pg = HostNameMatcher.aH;
+		public static readonly byte[] imf = HostNameMatcher.B;
+		public static readonly byte[] imd = HostNameMatcher.E;
+		public static readonly byte[] X = HostNameMatcher.l;
+		public static readonly byte[] PP = HostNameMatcher.aa;
+		public static readonly byte[] Pn = HostNameMatcher.aK;
+		public static readonly byte[] v = HostNameMatcher.Y;
+		public static readonly byte[] Z = HostNameMatcher.Z;
+		public static readonly byte[] HelloRetryRandom = HostNameMatcher.ai;
+		public static readonly byte[] Tls12DowngradeSentinel = HostNameMatcher.av;
+		public static readonly byte[] Tls11DowngradeSentinel = HostNameMatcher.aS;
+
+		// group name -> id, id -> name
+		public static int D(string groupName)
+		{
+			return HostNameMatcher.J(groupName);
+		}
+
+		public static string k(int groupId)
+		{
+			return HostNameMatcher.T(groupId);
+		}
+
+		// signature scheme name -> id, id -> name
+		public static int o(string schemeName)
+		{
+			return HostNameMatcher.r(schemeName);
+		}
+
+		public static string G(int scheme)
+		{
+			return HostNameMatcher.W(scheme);
+		}
+
+		// an alert's description
+		public static string H(int alert, bool tls13)
+		{
+			return HostNameMatcher.n(alert, tls13);
+		}
+
+		// first, second and third one after the other
+		public static byte[] OC(byte[] first, byte[] second, byte[] third)
+		{
+			return HostNameMatcher.S(first, second, third);
+		}
 	}
 }

@@ -187,5 +187,58 @@ namespace BlobStorage
 		public static bool Pg(byte[] data) { return ByteSlicer.Tu(data); }
 		// a serial number in hexadecimal text as bytes
 		public static byte[] Po(string hex) { hex = (hex ?? "").Replace(" ", ""); return FromHex(hex.Length % 2 == 1 ? "0" + hex : hex); }
+	
+		// ---- p8hs (async TLS engine)
+		// a number as hexadecimal text of (at least) the given number of bytes
+		public static string XX(long value, int bytes, bool lowerCase)
+		{
+			return value.ToString((lowerCase ? "x" : "X") + (bytes * 2).ToString());
+		}
+
+		// a number as hexadecimal text
+		public static string Pk(int value)
+		{
+			return value.ToString("X");
+		}
+
+		// bytes as hexadecimal text (the key log's form)
+		public static string PM(byte[] data)
+		{
+			return data == null ? "" : BitConverter.ToString(data).Replace("-", "").ToLowerInvariant();
+		}
+
+		// a big-endian number of length bytes at offset
+		public static int Q(byte[] data, int offset, int length)
+		{
+			return (int)Xj(data, offset, length);
+		}
+
+		// a number as hexadecimal text of (at least) the given number of digits
+		public static string XE(int value, int digits)
+		{
+			return value.ToString("X" + digits.ToString());
+		}
+
+		// first followed by second
+		public static byte[] Xs(byte[] first, byte[] second)
+		{
+			return ProtocolConstants.a(first, second);
+		}
+
+		// the same bytes
+		public static bool XX(byte[] first, byte[] second)
+		{
+			if (first == null || second == null) return first == second;
+			if (first.Length != second.Length) return false;
+			int difference = 0;
+			for (int i = 0; i < first.Length; i++) difference |= first[i] ^ second[i];
+			return difference == 0;
+		}
+
+		// the time now in seconds (session tickets' issue time)
+		public static long o()
+		{
+			return DateTime.UtcNow.Ticks / TimeSpan.TicksPerSecond;
+		}
 	}
 }
