@@ -46,5 +46,14 @@ namespace BlobStorage {
   public long GetLength() {
     return new FileInfo(path).Length;
   }
+
+  // ---- p8store (CertStoreManager: the CA bundle files and their cache)
+  public bool Exists() {
+    return File.Exists(path);
+  }
+
+  public long GetLastWriteTicks() {
+    return File.GetLastWriteTimeUtc(path).Ticks;
+  }
 }
 }

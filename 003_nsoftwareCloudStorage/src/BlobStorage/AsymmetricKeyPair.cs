@@ -90,5 +90,12 @@ internal sealed class AsymmetricKeyPair {
   internal SigningKey Key {
     get { return key; }
   }
+
+  // ---- p8store (CertStoreManager's keys made by the sync certificate code): a pair holding a SigningKey
+  internal static AsymmetricKeyPair FromKey(SigningKey key) {
+    AsymmetricKeyPair pair = new AsymmetricKeyPair();
+    pair.key = key;
+    return pair;
+  }
 }
 }

@@ -184,5 +184,16 @@ namespace BlobStorage
 		// ---- p8pkcs (CertificateBuilder)
 		public static byte[] EmptyBytes { get { return ProviderBase.EmptyBytes; } }
 		public static bool FipsMode { get { return ProviderBase.UseFipsCompliantApi; } }
-	}
+	
+		// ---- p8store (CertStoreManager, CertificateChainChecker): the platform and whether its security API
+		// may be used (Windows before Vista has no "CA" store to search), the component's lock under the
+		// constructor's name, the pending error thrown or read, and a setting given as "name=value"
+		public static bool IsWindows() { return ProviderBase.IsWindowsOs(); }
+		public static bool NativeApiAvailable { get { return ProviderBase.UseSecurityApi; } }
+		public static bool IsLegacyWindows() { return IsWindows() && Environment.OSVersion.Version.Major < 6; }
+		protected internal object owner { get { return t; } }
+		protected internal MailException pendingError { get { return bck; } }
+		protected internal void ThrowPendingError() { i(); }
+		public Task<string> h(string setting) { return HandleOptionAsync(new ConfigEntry2(setting)); }
+}
 }

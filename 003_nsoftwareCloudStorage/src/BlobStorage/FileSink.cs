@@ -65,5 +65,11 @@ namespace BlobStorage
 		public FileSink(FileInfoHelper file) : this(file.T())
 		{
 		}
+	
+		// ---- p8store (CertStoreManager: a created certificate written to its file)
+		public void Write(byte[] data)
+		{
+			this.Write(data, 0, data.Length);
+		}
 	}
 }

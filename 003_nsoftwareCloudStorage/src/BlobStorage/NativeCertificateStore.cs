@@ -48,5 +48,16 @@ namespace BlobStorage
 				this.store.Add(certificate);
 			}
 		}
+	
+		// ---- p8store (CertStoreManager): a key's chain and one certificate imported, by the async code's names
+		public void ImportKey(byte[] chain, string alias, int importAction)
+		{
+			this.ImportChain(chain, alias, importAction);
+		}
+
+		public void ImportCert(byte[] certificate, int importAction)
+		{
+			this.ImportCertificate(certificate, importAction);
+		}
 	}
 }

@@ -180,5 +180,19 @@ namespace BlobStorage
 
 		public byte[] ToArray() { return this.node.GetEncoded(); }
 		public byte[] Tm() { return this.node.GetEncoded(); }
+	
+		// ---- p8store (CertStoreManager: the extensions of a certificate request): the elements written, each as
+		// its DER encoding
+		public ObjectList GetChildren()
+		{
+			Asn1Detector written = new Asn1Detector(this.ToArray());
+			written.Decode();
+			ObjectList children = new ObjectList();
+			for (int i = 0; i < written.GetChildCount(); i++)
+			{
+				children.Add(written.GetChild(i).GetEncoded());
+			}
+			return children;
+		}
 	}
 }

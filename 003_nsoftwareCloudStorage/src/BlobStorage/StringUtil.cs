@@ -187,5 +187,24 @@ namespace BlobStorage
 		public static bool Pg(byte[] data) { return ByteSlicer.Tu(data); }
 		// a serial number in hexadecimal text as bytes
 		public static byte[] Po(string hex) { hex = (hex ?? "").Replace(" ", ""); return FromHex(hex.Length % 2 == 1 ? "0" + hex : hex); }
-	}
+	
+		// ---- p8store (CertStoreManager): store data, paths and texts as the certificate manager converts them
+		public static byte[] CopyRange(byte[] data, int offset, int length) { return ByteSlicer.Slice(data, offset, length); }
+		public static string Encode(int kind, string text) { return ByteSlicer.ConvertText(kind, text); }
+		public static byte[] EncodeBytes(int kind, byte[] data) { return ByteSlicer.ConvertBytes(kind, data); }
+		public static string GetText(byte[] data) { return ByteSlicer.GetString(data); }
+		public static string GetTextRange(byte[] data, int offset, int end) { return ByteSlicer.GetStringRange(data, offset, end); }
+		public static bool IsBinary(byte[] data) { return ByteSlicer.IsBinary(data); }
+		public static string ToPath(byte[] data) { return ByteSlicer.ToText(data); }
+		public static byte[] ParseData(string text) { return ByteSlicer.EncodeString(text); }
+		public static byte[] ToBytes(string text) { return ByteSlicer.ToBytes(text); }
+		public static string ToHex(byte[] data) { return ByteSlicer.ToHex(data); }
+		public static byte[] IntToBytes(int flags, int length) { return ByteSlicer.ToBitBytes(flags, length); }
+		public static byte[] Clone(byte[] data) { return ByteSlicer.Copy(data); }
+		public static byte[] ToBase64(byte[] data, bool lineBreaks) { return ByteSlicer.Base64Encode(data, lineBreaks); }
+		public static byte[] Base64Encode(byte[] data) { return ByteSlicer.ToBase64(data); }
+		public static byte[] PemEncode(byte[] der, string label) { return ByteSlicer.PemEncode(der, label); }
+		public static string[] Split(string text, string separator) { return ByteSlicer.Split(text, separator); }
+		public static string NormalizeName(string name) { return ByteSlicer.DecodeStoreName(name); }
+}
 }

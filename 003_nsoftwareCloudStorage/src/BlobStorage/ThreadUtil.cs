@@ -87,5 +87,8 @@ namespace BlobStorage
 
 		public static object m(System.Collections.Hashtable table, object key) { return GetValue(table, key); }
 		public static void i(System.Collections.Hashtable table, object key, object value) { SetValue(table, key, value); }
+
+		// ---- p8store (CertStoreManager): the keys of a table
+		public static System.Collections.IEnumerator GetKeyEnumerator(System.Collections.Hashtable table) { return PlatformUtil.GetDictionaryKeyEnumerator(table); }
 }
 }

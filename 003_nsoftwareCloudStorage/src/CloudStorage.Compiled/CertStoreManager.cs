@@ -159,7 +159,7 @@ return exportedData;
 internal string GetOutputFormat() {
 if (StringUtil.EqualsIgnoreCase(outputFormat, "OpenSSHPublicKey")) return "OpenSSH"; else return outputFormat;
 }
-protected internal override async Task<string> ProcessRequest(ConfigEntry2 entry) {
+protected internal override async Task<string> HandleOptionAsync(ConfigEntry2 entry) {
 if (entry.MatchesKey("CertValidityTime")) {
 if (entry.IsKeyOnly()) {
 int days = GetValidityTime();
@@ -576,7 +576,7 @@ certs = null;
 CertificateBuilder.CheckRevocationList(currentCert, 0, currentCert, chain, "", true);
 chain = null;
 } else {
-string result = await base.ProcessRequest(entry);
+string result = await base.HandleOptionAsync(entry);
 return result;
 }
 return "";
