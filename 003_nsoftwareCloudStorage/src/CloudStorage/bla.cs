@@ -8,7 +8,7 @@ namespace BlobStorage {
             int headerOffset = buffer.U();
             byte contentType = buffer.S();
             int bodyLength = buffer.tq();
-            int bodyEnd = headerOffset + 4;
+            int bodyEnd = bodyLength + 4;
             byte handshakeType = contentType;
             switch (handshakeType) {
                 case 4:
