@@ -92,6 +92,17 @@ namespace BlobStorage
 		public void pg(byte[] iv)
 		{
 			fixedIv = iv ?? Defaults.bbw;
+			N.SetLocalKey(fixedIv);
+		}
+
+		public byte[] r()
+		{
+			return fixedIv;
+		}
+
+		public long U()
+		{
+			return NextSequence();
 		}
 	}
 }

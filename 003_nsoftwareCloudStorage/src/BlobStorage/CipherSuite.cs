@@ -1431,5 +1431,12 @@ namespace BlobStorage
 		public byte[] pR() { return GetPad1(); }
 		public byte[] pA() { return GetPad2(); }
 		public byte[] G(byte[] data) { return ComputeMac(data); }
+		public int pu() { return GetTagLength(); }
+		public byte[] pl() { return GetLocalKey(); }
+		public bool pX() { return IsRc4(); }
+		public byte[] pM() { return cipher.Key; }
+		public void B(byte[] nonce, byte[] additionalData, byte[] tag) { ProcessAeadBlocks(nonce, additionalData, tag); }
+		public byte[] D(byte[] data) { return Decrypt(data); }
+		public static int[] a(string names, int maxVersion, bool includeExport, int mode, bool restricted) { return Filter(names, maxVersion, includeExport, mode, restricted); }
 	}
 }

@@ -1157,5 +1157,14 @@ namespace BlobStorage
 			}
 		}
 
+		// the fields of the ClientKeyExchange flight's state machine (its MoveNext is in the CSharpSmb piece)
+		private sealed partial class ReadServerFlight
+		{
+			public int State;
+			public AsyncTaskMethodBuilder Builder;
+			public ClientHandshake Owner;
+			private TaskAwaiter Awaiter;
+			private int Flight;
+		}
 	}
 }

@@ -87,7 +87,7 @@ namespace BlobStorage
 		private byte[] clientHandshakeTrafficSecret = null;
 		private byte[] serverHandshakeTrafficSecret = null;
 		private HttpProxySettings serverNameIndication = null;
-		private HttpProxySettings recordCache = null;
+		private TlsSessionCache recordCache = null;
 		private byte[] resumptionContext = Defaults.bbw;
 		private byte[] resumptionNonce = Defaults.bbw;
 		private byte[] pskBinder = Defaults.bbw;
@@ -375,17 +375,17 @@ namespace BlobStorage
 			return message;
 		}
 
-		// set the length of a handshake message and add it to the transcript
+		// set the length of a handshake message
 		private void Tn(MessageBuffer message)
 		{
 			message.e(1, message.o() - 4);
-			this.handshakeMessages.T(message.y(), 0, message.o());
 		}
 
-		// send a handshake message
+		// send a handshake message (it joins the transcript)
 		private async Task Ts(MessageBuffer message)
 		{
 			Tn(message);
+			this.handshakeMessages.T(message.y(), 0, message.o());
 			await B((byte)22, this.currentSession.Version, message);
 		}
 
@@ -546,6 +546,589 @@ namespace BlobStorage
 				return;
 			}
 			this.handshakeMessages.T(message.y(), offset, length);
+		}
+
+		// ---- the records received
+		// the next whole record of the input from offset (SSL 2 ClientHello records too), the rest kept for later
+		private MessageBuffer k(MessageBuffer input, int offset)
+		{
+			int available = input.o() - offset;
+			if (available < 5)
+			{
+				SaveRemainder(input, offset);
+				return null;
+			}
+			byte contentType = input.J(offset);
+			if (contentType >= 20 && contentType <= 24)
+			{
+				int payloadLength = ((input.J(offset + 3) & 255) << 8) | (input.J(offset + 4) & 255);
+				if (available < payloadLength + 5)
+				{
+					SaveRemainder(input, offset);
+					return null;
+				}
+				return new MessageBuffer(input.y(), offset, payloadLength + 5);
+			}
+			if (this.isClient)
+			{
+				throw new MailException(276, "Unrecognized SSL packet data received.");
+			}
+			int ssl2Length = (((input.J(offset) & 255) << 8) | (input.J(offset + 1) & 255)) & 32767;
+			if (available < ssl2Length + 2)
+			{
+				SaveRemainder(input, offset);
+				return null;
+			}
+			return new MessageBuffer(input.y(), offset, ssl2Length + 2);
+		}
+
+		private void SaveRemainder(MessageBuffer input, int offset)
+		{
+			int remaining = input.o() - offset;
+			this.pendingInput = remaining == 0 ? null : StringUtil.a(input.y(), offset, remaining);
+		}
+
+		// one record
+		private async Task Td(MessageBuffer record)
+		{
+			await ProcessRecordAsync(record);
+		}
+
+		// the handshake messages of a handshake record
+		private async Task n(MessageBuffer record, int length)
+		{
+			await DrainRecordsAsync(record, length);
+		}
+
+		// one handshake message
+		private async Task TU(MessageBuffer message)
+		{
+			await ReadHandshakeMessage(message);
+		}
+
+		// an alert record
+		private async Task TF(MessageBuffer record)
+		{
+			await HandleAlertAsync(record);
+		}
+
+		// application data
+		private async Task s(MessageBuffer record, int length)
+		{
+			await WriteBufferAsync(record, length);
+		}
+
+		// the first record of a client (SSL 2 ClientHello)
+		private async Task Tl(MessageBuffer record)
+		{
+			await ReadSsl2RecordAsync(record);
+		}
+
+		// data after the connection's close goes through as it is
+		private async Task c(byte[] data, int offset, int count)
+		{
+			await WriteOutputAsync(data, offset, count);
+		}
+
+		// the decrypted data waiting for the owner is taken now (close_notify received)
+		private async Task BG()
+		{
+			await FlushPendingAsync();
+		}
+
+		// a KeyUpdate / close alert of TLS 1.3 joins the transcript
+		private void TJ(MessageBuffer record)
+		{
+			h((byte)21, record, 0, record.o());
+		}
+
+		// ChangeCipherSpec received: the read keys of the new state come in
+		private void Br()
+		{
+			if (this.activeState == null)
+			{
+				this.activeState = this.currentSession;
+			}
+			this.activeState.ReadState = this.currentSession.ReadState;
+			this.activeState.ReadState.o();
+			Ty("ChangeCipherSpec message received. Switching read context");
+			this.activeState.CopyFrom(this.currentSession);
+		}
+
+		// NewSessionTicket: kept for resumption; the length read
+		private int E(MessageBuffer message, bool tls13)
+		{
+			int start = message.U();
+			if (tls13)
+			{
+				long lifetime = StringUtil.Xj(message.ix(4), 0, 4);
+				long ageAdd = StringUtil.Xj(message.ix(4), 0, 4);
+				byte[] nonce = message.ix(message.S());
+				byte[] ticket = message.ix(message.tM());
+				ObjectList types = new ObjectList();
+				ObjectList values = new ObjectList();
+				ClientHandshake.T(message, 2, 2, 2, types, values);
+				this.serverNameIndication = new HttpProxySettings(this.activeState.SessionId, this.activeState.SeedBytes);
+				this.serverNameIndication.SetTicket(ticket, lifetime, ageAdd, nonce, this.pskIdentity, this.activeState.ReadState.N.Kt(), true);
+			}
+			else
+			{
+				long lifetime = StringUtil.Xj(message.ix(4), 0, 4);
+				byte[] ticket = message.ix(message.tM());
+				byte[] sessionId = (this.currentSession.SessionId != null && this.currentSession.SessionId.Length != 0) ? this.currentSession.SessionId : GenerateRandomKey();
+				this.serverNameIndication = new HttpProxySettings(sessionId, this.currentSession.MasterSecret);
+				this.serverNameIndication.SetTicket(ticket, lifetime, 0, Defaults.bbw, this.pskIdentity, this.currentSession.ReadState.N.Kt(), false);
+			}
+			return message.U() - start;
+		}
+
+		// the extensions of EncryptedExtensions
+		private async Task<int> TQ(MessageBuffer message)
+		{
+			return await ParseHelloExtensionsAsync(message);
+		}
+
+		// a ClientHello reaches a client only by the peer's fault
+		private async Task Q(MessageBuffer message, int length)
+		{
+			if (this.isClient)
+			{
+				await SendError("ClientHello");
+			}
+			throw new MailException(278, "The internal security API of this component does not accept TLS connections.");
+		}
+
+		// the list readers of the extensions (a length of sizeBytes, then items)
+		internal static int T(MessageBuffer data, int sizeBytes, int typeSize, int itemLengthSize, ObjectList types, ObjectList items)
+		{
+			int read = sizeBytes;
+			int total = ReadNumber(data, sizeBytes);
+			while (read < total + sizeBytes)
+			{
+				if (typeSize > 0)
+				{
+					types.Add(ReadNumber(data, typeSize));
+				}
+				read += typeSize;
+				int itemLength = ReadNumber(data, itemLengthSize);
+				read += itemLengthSize;
+				items.Add(data.ix(itemLength));
+				read += itemLength;
+			}
+			return read;
+		}
+
+		internal static int v(MessageBuffer data, int sizeBytes, int intSize, ObjectList values)
+		{
+			int read = 0;
+			int total = ReadNumber(data, sizeBytes);
+			while (read < total)
+			{
+				values.Add(ReadNumber(data, intSize));
+				read += intSize;
+			}
+			return read + sizeBytes;
+		}
+
+		private static int ReadNumber(MessageBuffer data, int size)
+		{
+			switch (size)
+			{
+				case 1: return data.S() & 255;
+				case 2: return data.tM();
+				case 3: return data.tq();
+				case 4: return (int)StringUtil.Xj(data.ix(4), 0, 4);
+				default: throw new MailException(276, "Invalid size=" + size.ToString());
+			}
+		}
+
+		// the signature schemes of a list that the local certificate's key can make
+		internal static ObjectList ParseSignatureSchemes(CertificateHandle2 certificate, string schemeList)
+		{
+			string[] names = StringUtil.m(schemeList, ",", true, false);
+			ObjectList usable = new ObjectList();
+			int keyType = certificate == null ? 0 : certificate.cN();
+			for (int i = 0; i < names.Length; i++)
+			{
+				int scheme = ProtocolConstants.o(names[i]);
+				if (keyType == 1 && (scheme == 2052 || scheme == 2053 || scheme == 2054))
+				{
+					usable.Add(scheme);
+				}
+				else if (keyType == 3)
+				{
+					int curve = ((EcPublicParams)CertificateBuilder.GetEcParameters(certificate)).M;
+					if ((curve == 0 && scheme == 1027) || (curve == 1 && scheme == 1283) || (curve == 2 && scheme == 1539))
+					{
+						usable.Add(scheme);
+					}
+				}
+				else if (keyType == 4)
+				{
+					int curve = ((EcPublicParams)CertificateBuilder.GetEdParameters(certificate)).M;
+					if ((curve == 3 && scheme == 2055) || (curve == 4 && scheme == 2056))
+					{
+						usable.Add(scheme);
+					}
+				}
+			}
+			return usable;
+		}
+
+		// the whole certificate chain is read (else the first certificate only)
+		private bool ShouldReadChain()
+		{
+			return this.returnChainInfo;
+		}
+
+		// the TLS 1.3 server's side is done with its flight
+		private void SetHandshakeComplete(bool complete)
+		{
+			this.currentSession.M = !complete;
+		}
+
+		// the hash of a name for the key exchange's signatures
+		private System.Security.Cryptography.HashAlgorithm TE(string hashName)
+		{
+			return CipherFactory.e(hashName);
+		}
+
+		// ---- the state machines of the CSharpSmb piece, started
+		// the peer's certificate chain, checked, and accepted by the owner
+		private Task<bool> HandleRecordAsync(CertificateHandle2 certificate, ObjectList certificates)
+		{
+			ValidateServerCertificate machine = new ValidateServerCertificate();
+			machine.Builder = AsyncTaskMethodBuilder<bool>.Create();
+			machine.Owner = this;
+			machine.Context = certificate;
+			machine.Certificates = certificates;
+			machine.State = -1;
+			machine.Builder.Start(ref machine);
+			return machine.Builder.Task;
+		}
+
+		// the signature of the server's key exchange parameters, checked
+		private Task WriteHandshakeAsync(byte[] parameters, MessageBuffer message, string hashName, bool pss)
+		{
+			VerifyKeyExchangeSignature machine = new VerifyKeyExchangeSignature();
+			machine.Builder = AsyncTaskMethodBuilder.Create();
+			machine.Owner = this;
+			machine.ServerParams = parameters;
+			machine.Writer = message;
+			machine.SignatureAlgorithm = hashName;
+			machine.IsClient = pss;
+			machine.State = -1;
+			machine.Builder.Start(ref machine);
+			return machine.Builder.Task;
+		}
+
+		// the signature of the server's own key exchange parameters
+		private Task<byte[]> SignKeyExchangeAsync(byte[] parameters, string hashName)
+		{
+			ComputeSignatureHash machine = new ComputeSignatureHash();
+			machine.Builder = AsyncTaskMethodBuilder<byte[]>.Create();
+			machine.Owner = this;
+			machine.Input = parameters;
+			machine.HashName = hashName;
+			machine.State = -1;
+			machine.Builder.Start(ref machine);
+			return machine.Builder.Task;
+		}
+
+		// the version a server answers a client's with
+		private Task<short> NegotiateVersionAsync(short version)
+		{
+			NegotiateVersion machine = new NegotiateVersion();
+			machine.Builder = AsyncTaskMethodBuilder<short>.Create();
+			machine.Owner = this;
+			machine.Version = version;
+			machine.State = -1;
+			machine.Builder.Start(ref machine);
+			return machine.Builder.Task;
+		}
+
+		// ---- the messages the engine sends (as TlsConnection sends them)
+		private async Task SendChangeCipherSpecAsync()
+		{
+			MessageBuffer message = new MessageBuffer();
+			message.iN(1);
+			await B((byte)20, this.currentSession.Version, message);
+			if (this.isClient)
+			{
+				this.serverNameIndication = new HttpProxySettings(this.currentSession.SessionId, this.currentSession.MasterSecret);
+				this.serverNameIndication.SetHost(this.pskIdentity);
+			}
+			else
+			{
+				SetRecordWriter(new HttpProxySettings(this.currentSession.SessionId, this.currentSession.MasterSecret));
+			}
+			if (!this.isClient || this.activeState == null)
+			{
+				this.activeState = this.currentSession;
+			}
+			this.activeState.WriteState = this.currentSession.WriteState;
+			this.activeState.WriteState.o();
+			Ty("ChangeCipherSpec message sent. Switching write context");
+		}
+
+		private async Task SendFinishedAsync(TlsContext session)
+		{
+			byte[] label = session.SelectLabel(true);
+			MessageBuffer message = TX((byte)20);
+			byte[] verifyData = ComputeVerifyData(session, label, true);
+			if (this.isClient)
+			{
+				this.heartbeatExtensionData = verifyData;
+			}
+			else
+			{
+				this.cdj = verifyData;
+			}
+			message.T(verifyData);
+			await Ts(message);
+			Ty("Finished message sent");
+		}
+
+		private async Task SendCertificateAsync()
+		{
+			MessageBuffer message = TX((byte)11);
+			if (this.ccr)
+			{
+				byte[] context = this.currentSession.CertificateRequestContext;
+				message.iN(context == null ? 0 : context.Length);
+				if (context != null)
+				{
+					message.T(context);
+				}
+			}
+			if (this.ecCurveParams == null)
+			{
+				message.iB(0);
+				Ty("Client certificate is not specified.");
+			}
+			else
+			{
+				byte[] encoded = this.ecCurveParams.aS();
+				MessageBuffer chain = new MessageBuffer();
+				chain.iB(encoded.Length);
+				chain.T(encoded);
+				if (this.ccr)
+				{
+					chain.iR(0);
+				}
+				message.iB(chain.o());
+				message.T(chain.y(), 0, chain.o());
+			}
+			await Ts(message);
+			if (this.ecCurveParams != null)
+			{
+				Ty("Certificate sent to peer");
+			}
+		}
+
+		private async Task SendServerHelloDoneAsync()
+		{
+			await Ts(TX((byte)14));
+			Ty("ServerHelloDone message sent");
+		}
+
+		private async Task SendCertificateRequestAsync()
+		{
+			MessageBuffer message = TX((byte)13);
+			message.iN(2);
+			message.iN(1);
+			message.iN(2);
+			if (this.currentSession.IsTls12())
+			{
+				byte[] algorithms = ParseHashSignatureAlgorithms("sha256-rsa,sha1-dsa");
+				message.iR(algorithms.Length);
+				message.T(algorithms);
+			}
+			message.iR(0);
+			await Ts(message);
+			this.handshakeStage = 3;
+			Ty("CertificateRequest message sent");
+		}
+
+		private async Task SendTls13CertificateRequestAsync()
+		{
+			MessageBuffer message = TX((byte)13);
+			byte[] context = this.currentSession.CertificateRequestContext;
+			message.iN(context == null ? 0 : context.Length);
+			if (context != null)
+			{
+				message.T(context);
+			}
+			string[] schemeNames = StringUtil.m(this.signatureAlgorithmsText, ",", true, false);
+			MessageBuffer extensions = new MessageBuffer();
+			extensions.iR(13);
+			extensions.iR(schemeNames.Length * 2 + 2);
+			extensions.iR(schemeNames.Length * 2);
+			for (int i = 0; i < schemeNames.Length; i++)
+			{
+				extensions.iR(ProtocolConstants.o(schemeNames[i]));
+			}
+			message.iR(extensions.o());
+			message.T(extensions.e());
+			await Ts(message);
+			Ty("CertificateRequest message sent");
+		}
+
+		private async Task SendServerKeyExchangeAsync()
+		{
+			switch (this.currentSession.ReadState.N.pv())
+			{
+				case 2:
+					if (this.currentSession.NeedsBigKeyPath())
+					{
+						await SendRsaServerKeyExchangeAsync();
+					}
+					break;
+				case 5:
+				case 6:
+				case 7:
+				case 8:
+				case 9:
+				case 10:
+					await SendDhServerKeyExchangeAsync();
+					break;
+				case 11:
+				case 12:
+				case 15:
+					await SendEcdhServerKeyExchangeAsync();
+					break;
+			}
+		}
+
+		// the hash and signature ids of TLS 1.2 for a hash of the session's PRF
+		private string KeyExchangeHash(MessageBuffer message, bool isRsa, bool writeIds)
+		{
+			string hashName = isRsa ? "MD5SHA1" : "SHA1";
+			if (this.currentSession.IsTls12())
+			{
+				string algorithm = "sha1";
+				hashName = "SHA1";
+				if (isRsa && this.currentSession.HashIndex == 1)
+				{
+					algorithm = "sha256";
+					hashName = "SHA256";
+				}
+				if (isRsa && this.currentSession.HashIndex == 2)
+				{
+					algorithm = "sha384";
+					hashName = "SHA384";
+				}
+				if (writeIds)
+				{
+					message.T(ParseHashSignatureAlgorithms(algorithm + (isRsa ? "-rsa" : "-dsa")));
+				}
+			}
+			return hashName;
+		}
+
+		private async Task SendRsaServerKeyExchangeAsync()
+		{
+			System.Security.Cryptography.RSAParameters rsaParameters = TlsContext.LoadDefaultRsaParameters();
+			byte[] modulus = TlsContext.StripLeadingZero(rsaParameters.Modulus);
+			byte[] exponent = TlsContext.StripLeadingZero(rsaParameters.Exponent);
+			this.currentSession.SetPeerRsaKey(rsaParameters);
+			MessageBuffer parameters = new MessageBuffer();
+			parameters.iR(modulus.Length);
+			parameters.T(modulus);
+			parameters.iR(exponent.Length);
+			parameters.T(exponent);
+			byte[] parameterBytes = parameters.e();
+			MessageBuffer message = TX((byte)12);
+			message.T(parameterBytes);
+			string hashName = KeyExchangeHash(message, this.currentSession.ReadState.N.Kg(), true);
+			byte[] signature = await SignKeyExchangeAsync(parameterBytes, hashName);
+			message.iR(signature.Length);
+			message.T(signature);
+			await Ts(message);
+			Ty("ServerKeyExchange message with ephemeral RSA keys sent");
+		}
+
+		private async Task SendDhServerKeyExchangeAsync()
+		{
+			KeyExchangeContext exchange = KeyExchangeContext.H();
+			exchange.B(this.currentSession.ReadState.N.IsExport(), 2048, false);
+			byte[] prime = TlsContext.StripLeadingZero(exchange.GetPrime());
+			byte[] generator = exchange.GetGenerator();
+			byte[] publicKey = TlsContext.StripLeadingZero(exchange.pb());
+			MessageBuffer parameters = new MessageBuffer();
+			parameters.iR(prime.Length);
+			parameters.T(prime);
+			parameters.iR(generator.Length);
+			parameters.T(generator);
+			parameters.iR(publicKey.Length);
+			parameters.T(publicKey);
+			byte[] parameterBytes = parameters.e();
+			MessageBuffer message = TX((byte)12);
+			message.T(parameterBytes);
+			if (!this.currentSession.ReadState.N.IsAnonymous())
+			{
+				string hashName = KeyExchangeHash(message, this.currentSession.ReadState.N.Kg(), true);
+				byte[] signature = await SignKeyExchangeAsync(parameterBytes, hashName);
+				message.iR(signature.Length);
+				message.T(signature);
+			}
+			this.currentSession.PrivateKey = exchange;
+			await Ts(message);
+			Ty("ServerKeyExchange message with Diffie-Hellman keys sent");
+		}
+
+		private async Task SendEcdhServerKeyExchangeAsync()
+		{
+			KeyExchangeContext exchange = this.currentSession.PrivateKey;
+			exchange.B();
+			byte[] publicKey = exchange.pb();
+			MessageBuffer parameters = new MessageBuffer();
+			parameters.iN(3);
+			parameters.iR(exchange.I());
+			parameters.iN(publicKey.Length);
+			parameters.T(publicKey);
+			byte[] parameterBytes = parameters.e();
+			MessageBuffer message = TX((byte)12);
+			message.T(parameterBytes);
+			if (!this.currentSession.ReadState.N.IsAnonymous())
+			{
+				string hashName = "MD5SHA1";
+				if (this.currentSession.IsTls12())
+				{
+					int hashId = this.currentSession.HashIndex == 1 ? 4 : (this.currentSession.HashIndex == 2 ? 5 : 2);
+					hashName = hashId == 4 ? "SHA256" : (hashId == 5 ? "SHA384" : "SHA1");
+					message.iN(hashId);
+					message.iN(this.currentSession.ReadState.N.pv() == 11 ? 3 : 1);
+				}
+				byte[] signature = await SignKeyExchangeAsync(parameterBytes, hashName);
+				message.iR(signature.Length);
+				message.T(signature);
+			}
+			await Ts(message);
+			Ty("ServerKeyExchange message with Elliptic Curve Diffie-Hellman keys sent");
+		}
+
+		private async Task SendHelloRetryRequestAsync(TlsContext session, int group, int cipherSuite)
+		{
+			MessageBuffer message = TX((byte)2);
+			message.iR(771);
+			message.T(ProtocolConstants.HelloRetryRandom);
+			message.iN(session.SessionId.Length);
+			message.T(session.SessionId);
+			message.iR(cipherSuite);
+			message.iN(session.ReadState.x());
+			MessageBuffer extensions = new MessageBuffer();
+			extensions.iR(51);
+			extensions.iR(2);
+			extensions.iR(group);
+			extensions.iR(43);
+			extensions.iR(2);
+			extensions.id(session.Version);
+			message.iR(extensions.o());
+			message.T(extensions.e());
+			await Ts(message);
+			Ty("HelloRetryRequest message sent");
+			session.ims = true;
 		}
 	}
 }

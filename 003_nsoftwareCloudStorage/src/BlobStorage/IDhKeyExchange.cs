@@ -22,5 +22,17 @@ namespace BlobStorage
 				default: return -1;
 			}
 		}
+
+		// select the named curve; generate makes the key pair at once
+		public abstract void B(int group, bool generate);
+
+		// make a new key pair
+		public abstract void B();
+
+		// the peer's key of a certificate (fixed ECDH)
+		public abstract void o(EcPublicParams key);
+
+		// the peer's public value
+		public abstract void qR(byte[] peerKey);
 	}
 }

@@ -25,6 +25,107 @@ namespace BlobStorage
 			return new KeyExchangeContext(TlsKeyExchange.y());
 		}
 
+		private TlsEcdhKeyExchange Ec()
+		{
+			TlsEcdhKeyExchange ec = exchange as TlsEcdhKeyExchange;
+			if (ec == null)
+			{
+				throw new MailException(276, "Not an elliptic-curve key exchange.");
+			}
+			return ec;
+		}
+
+		public override void B(int group, bool generate)
+		{
+			Ec().a(group, generate);
+		}
+
+		public override void B()
+		{
+			Ec().T();
+		}
+
+		public override void o(EcPublicParams key)
+		{
+			Ec().a(IDhKeyExchange.c(key.M), false);
+			byte[] point = new byte[1 + key.E.Length + key.fky.Length];
+			point[0] = 4;
+			System.Array.Copy(key.E, 0, point, 1, key.E.Length);
+			System.Array.Copy(key.fky, 0, point, 1 + key.E.Length, key.fky.Length);
+			exchange.vp(point);
+		}
+
+		public override void qR(byte[] peerKey)
+		{
+			exchange.vp(peerKey);
+		}
+
+		// a finite-field group (named, or for a server the default one), export or not
+		public void B(bool export, int group, bool isGroup)
+		{
+			exchange.S(export, group, isGroup);
+		}
+
+		// the server's finite-field parameters
+		public void SetPrime(byte[] prime)
+		{
+			exchange.J(prime);
+		}
+
+		public void SetGenerator(byte[] generator)
+		{
+			exchange.B(generator);
+		}
+
+		public byte[] GetPrime()
+		{
+			return exchange.L();
+		}
+
+		public byte[] GetGenerator()
+		{
+			return exchange.n();
+		}
+
+		// make the key pair where there is none
+		public void a()
+		{
+			exchange.H();
+		}
+
+		// the local public value
+		public byte[] pC()
+		{
+			return exchange.vv();
+		}
+
+		public byte[] pb()
+		{
+			return exchange.vN();
+		}
+
+		// the shared secret: computed now (pO), computed and kept (pq), the kept one (pg)
+		public byte[] pO()
+		{
+			return exchange.vK();
+		}
+
+		public void pq()
+		{
+			exchange.vh();
+		}
+
+		public byte[] pg()
+		{
+			return exchange.vF();
+		}
+
+		// the group id (TLS 1.3 key share)
+		public int I()
+		{
+			return exchange.T();
+		}
+
 		// strength in bits
 		public int D()
 		{

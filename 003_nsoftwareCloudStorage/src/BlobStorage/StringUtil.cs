@@ -234,5 +234,11 @@ namespace BlobStorage
 			for (int i = 0; i < first.Length; i++) difference |= first[i] ^ second[i];
 			return difference == 0;
 		}
+
+		// the time now in seconds (session tickets' issue time)
+		public static long o()
+		{
+			return DateTime.UtcNow.Ticks / TimeSpan.TicksPerSecond;
+		}
 	}
 }

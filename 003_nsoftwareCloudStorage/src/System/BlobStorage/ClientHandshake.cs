@@ -10,8 +10,8 @@ namespace BlobStorage
     {
         private async Task ProcessCertificate(MessageBuffer reader, int messageLength)
         {
-            LogHandshakeEvent("Certificate message received");
-            if (isTls13)
+            Ty("Certificate message received");
+            if (ccr)
             {
                 if (handshakeStage != 3 && handshakeStage != 31)
                 {
@@ -24,7 +24,7 @@ namespace BlobStorage
             }
 
             int contextLength;
-            if (isTls13)
+            if (ccr)
             {
                 contextLength = reader.ReadByte();
                 reader.ReadBytes(contextLength);
@@ -44,7 +44,7 @@ namespace BlobStorage
                     byte[] certBytes = reader.ReadBytes(certLength);
                     certificates.Add(certBytes);
                     consumed += certLength;
-                    if (isTls13)
+                    if (ccr)
                     {
                         int extensionsLength = reader.ReadUInt16();
                         consumed += 2;
@@ -52,11 +52,11 @@ namespace BlobStorage
                         {
                             ObjectList extensionTypes = new ObjectList();
                             ObjectList extensionValues = new ObjectList();
-                            extensionsRead = ClientHandshake.ReadExtensionList(reader, 2, 2, 2, extensionTypes, extensionValues);
+                            extensionsRead = ClientHandshake.T(reader, 2, 2, 2, extensionTypes, extensionValues);
                             consumed += extensionsRead;
                             if (extensionsLength != extensionsRead)
                             {
-                                await SendAlertAsync(50, "Invalid contentLen");
+                                await T(50, "Invalid contentLen");
                             }
                         }
                     }
@@ -70,24 +70,24 @@ namespace BlobStorage
 
             if (certificates.Count > 0)
             {
-                currentSession.PeerCertificate = new CertificateHandle2((byte[])certificates[0]);
+                currentSession.LocalCertificate = new CertificateHandle2((byte[])certificates[0]);
             }
 
-            if (currentSession.PeerCertificate == null ? (!isClient && requireClientCertificate) : false)
+            if (currentSession.LocalCertificate == null ? (!isClient && requireClientCertificate) : false)
             {
                 throw new MailException(276, "Client did not send any certificates and SSLAuthenticateClients is true");
             }
 
-            await HandleRecordAsync(currentSession.PeerCertificate, certificates);
-            if (currentSession.Suite.Algorithm.GetKeyExchangeType() == 13 || currentSession.Suite.Algorithm.GetKeyExchangeType() == 14)
+            await HandleRecordAsync(currentSession.LocalCertificate, certificates);
+            if (currentSession.ReadState.N.pv() == 13 || currentSession.ReadState.N.pv() == 14)
             {
-                KeyExchangeContext context = KeyExchangeContext.CreateEcdh();
+                KeyExchangeContext context = KeyExchangeContext.U();
                 IDhKeyExchange exchange = context;
-                exchange.SetPeerParameters((EcPublicParams)CertificateBuilder.GetEcParameters(currentSession.PeerCertificate));
-                currentSession.KeyExchange = context;
+                exchange.o((EcPublicParams)CertificateBuilder.GetEcParameters(currentSession.LocalCertificate));
+                currentSession.PrivateKey = context;
             }
 
-            if (!isClient || isTls13)
+            if (!isClient || ccr)
             {
                 handshakeStage = 4;
             }
@@ -95,19 +95,19 @@ namespace BlobStorage
 
         private async Task ProcessCertificateVerify(MessageBuffer reader, int messageLength)
         {
-            LogHandshakeEvent("CertificateVerify message received");
+            Ty("CertificateVerify message received");
             if (handshakeStage != 4)
             {
                 await SendError("CertificateVerify");
             }
 
             string hashName = "";
-            if (currentSession.UsesSignatureAlgorithms() || currentSession.UsesTls13())
+            if (currentSession.IsTls12() || currentSession.IsTls13())
             {
                 int scheme = reader.ReadUInt16();
-                if (currentSession.UsesTls13())
+                if (currentSession.IsTls13())
                 {
-                    currentSession.PeerSignatureScheme = scheme;
+                    currentSession.SignatureAlgorithm = scheme;
                 }
                 else
                 {
@@ -116,7 +116,7 @@ namespace BlobStorage
 
                 if (isLogging)
                 {
-                    LogMessage("CertificateVerify SignatureScheme:" + ProtocolConstants.GetSignatureSchemeName(scheme));
+                    LogMessage("CertificateVerify SignatureScheme:" + ProtocolConstants.G(scheme));
                 }
             }
 
@@ -124,16 +124,16 @@ namespace BlobStorage
             LogHexDump("signature", signature);
             byte[] handshakeData = GetHandshakeMessages();
             LogHexDump("data for h2 : hsMessages", handshakeData);
-            bool isRsa = currentSession.PeerCertificate.GetKeyType() == 1;
+            bool isRsa = currentSession.LocalCertificate.cN() == 1;
             if (hashName.Length == 0)
             {
                 hashName = (isRsa ? "MD5SHA1" : "SHA1");
-                if (isRsa && currentSession.PrfHash == 1)
+                if (isRsa && currentSession.HashIndex == 1)
                 {
                     hashName = "SHA256";
                 }
 
-                if (isRsa && currentSession.PrfHash == 2)
+                if (isRsa && currentSession.HashIndex == 2)
                 {
                     hashName = "SHA384";
                 }
@@ -146,10 +146,10 @@ namespace BlobStorage
             }
             else
             {
-                if (currentSession.UsesTls13())
+                if (currentSession.IsTls13())
                 {
-                    hashName = ProtocolConstants.GetSignatureSchemeHash(currentSession.PeerSignatureScheme);
-                    toVerify = currentSession.BuildVerifyInput(handshakeData, false);
+                    hashName = ProtocolConstants.r(currentSession.SignatureAlgorithm);
+                    toVerify = currentSession.ComputeVerifyData(handshakeData, false);
                 }
                 else
                 {
@@ -161,7 +161,7 @@ namespace BlobStorage
 
             if (!(await currentSession.VerifySignatureAsync(toVerify, signature, hashName)))
             {
-                LogHandshakeEvent("Could not validate client certificate verify message");
+                Ty("Could not validate client certificate verify message");
                 throw new MailException(276, "Could not verify certificate verify signature");
             }
 
@@ -170,13 +170,13 @@ namespace BlobStorage
 
         private async Task ProcessServerKeyExchange(MessageBuffer reader, int messageLength)
         {
-            LogHandshakeEvent("ServerKeyExchange message received");
+            Ty("ServerKeyExchange message received");
             if (handshakeStage != 1)
             {
                 await SendError("ServerKeyExchange");
             }
 
-            switch (currentSession.Suite.Algorithm.GetKeyExchangeType())
+            switch (currentSession.ReadState.N.pv())
             {
                 case 1:
                 case 2:
@@ -199,7 +199,7 @@ namespace BlobStorage
 
         private async Task ProcessCertificateRequest13(MessageBuffer reader, int messageLength)
         {
-            LogHandshakeEvent("CertificateRequest message received");
+            Ty("CertificateRequest message received");
             if (handshakeStage != 31)
             {
                 await SendError("CertificateRequest");
@@ -215,7 +215,7 @@ namespace BlobStorage
             extensions.Append(reader.ReadBytes(extensionsLength));
             if (messageLength < extensionsLength)
             {
-                await SendAlertAsync(40, "Failed to parse the extensions of CertificateRequest.");
+                await T(40, "Failed to parse the extensions of CertificateRequest.");
             }
             else
             {
@@ -227,7 +227,7 @@ namespace BlobStorage
                     messageLength = messageLength - 4 - extensionLength;
                     if (extensionLength > extensions.Remaining())
                     {
-                        await SendAlertAsync(40, "Invalid extension: bad length.");
+                        await T(40, "Invalid extension: bad length.");
                         return;
                     }
 
@@ -237,11 +237,11 @@ namespace BlobStorage
                         case 50:
                             {
                                 ObjectList offeredSchemes = new ObjectList();
-                                ClientHandshake.ReadValueList(extensions, 2, 2, offeredSchemes);
+                                ClientHandshake.v(extensions, 2, 2, offeredSchemes);
                                 ObjectList supportedSchemes = ClientHandshake.ParseSignatureSchemes(ecCurveParams, signatureAlgorithmsText);
                                 if (supportedSchemes.Count == 0)
                                 {
-                                    await SendAlertAsync(40, "Invalid signature schemes: " + signatureAlgorithmsText);
+                                    await T(40, "Invalid signature schemes: " + signatureAlgorithmsText);
                                 }
 
                                 int chosenScheme = 0;
@@ -265,46 +265,46 @@ namespace BlobStorage
 
                                 if (chosenScheme == 0)
                                 {
-                                    await SendAlertAsync(109, "No matching signature scheme.");
+                                    await T(109, "No matching signature scheme.");
                                 }
 
                                 if (extensionType == 50)
                                 {
                                     if (isLogging)
                                     {
-                                        LogMessage("Selected Tls13_OurSignatureScheme(EXT_SIG_ALG_CERT):" + ProtocolConstants.GetSignatureSchemeName(chosenScheme));
+                                        LogMessage("Selected Tls13_OurSignatureScheme(EXT_SIG_ALG_CERT):" + ProtocolConstants.G(chosenScheme));
                                     }
 
                                     hasSignatureAlgorithmsCert = true;
-                                    currentSession.OwnSignatureScheme = chosenScheme;
+                                    currentSession.VerifyAlgorithm = chosenScheme;
                                 }
                                 else if (!hasSignatureAlgorithmsCert)
                                 {
                                     if (isLogging)
                                     {
-                                        LogMessage("Selected Tls13_OurSignatureScheme(EXT_SIG_ALG):" + ProtocolConstants.GetSignatureSchemeName(chosenScheme));
+                                        LogMessage("Selected Tls13_OurSignatureScheme(EXT_SIG_ALG):" + ProtocolConstants.G(chosenScheme));
                                     }
 
-                                    currentSession.OwnSignatureScheme = chosenScheme;
+                                    currentSession.VerifyAlgorithm = chosenScheme;
                                 }
 
                                 break;
                             }
                         default:
                             extensions.Skip(extensionLength);
-                            LogHandshakeEvent("Unknown extention \"" + extensionType + "\" in the CertificateRequest, ignore it.");
+                            Ty("Unknown extention \"" + extensionType + "\" in the CertificateRequest, ignore it.");
                             break;
                     }
                 }
 
                 handshakeStage = 3;
-                currentSession.CertificateRequested = true;
+                currentSession.Resumed = true;
             }
         }
 
         private async Task ProcessCertificateRequest12(MessageBuffer reader, int messageLength)
         {
-            LogHandshakeEvent("CertificateRequest message received");
+            Ty("CertificateRequest message received");
             if (handshakeStage != 1)
             {
                 await SendError("CertificateRequest");
@@ -319,22 +319,22 @@ namespace BlobStorage
 
             int authoritiesLength = reader.ReadUInt16();
             reader.ReadBytes(authoritiesLength);
-            currentSession.CertificateRequested = true;
+            currentSession.Resumed = true;
         }
 
         private async Task ReadCertificateVerify(MessageBuffer reader, int messageLength)
         {
-            KeyExchangeContext context = KeyExchangeContext.CreateEcdh();
+            KeyExchangeContext context = KeyExchangeContext.U();
             int paramsStart = reader.GetPosition();
             byte curveType = reader.ReadByte();
             if (curveType == 3)
             {
                 int groupId = reader.ReadUInt16() & 65535;
-                LogHandshakeEvent("Selected Group: " + ProtocolConstants.GetGroupName(groupId));
+                Ty("Selected Group: " + ProtocolConstants.k(groupId));
                 byte[] serverPoint = reader.ReadBytes(reader.ReadByte() & 255);
                 IDhKeyExchange exchange = context;
-                exchange.SetGroup(groupId, false);
-                exchange.SetPeerPublicKey(serverPoint);
+                exchange.B(groupId, false);
+                exchange.qR(serverPoint);
             }
             else
             {
@@ -344,11 +344,11 @@ namespace BlobStorage
             int paramsEnd = reader.GetPosition();
             int paramsLength = paramsEnd - paramsStart;
             byte[] serverParams = reader.GetRange(paramsStart, paramsLength);
-            if (!currentSession.Suite.Algorithm.IsAnonymous())
+            if (!currentSession.ReadState.N.IsAnonymous())
             {
                 bool usePss = false;
-                string hashName = currentSession.Suite.Algorithm.UsesRsaSignature() ? "MD5SHA1" : "SHA1";
-                if (currentSession.UsesSignatureAlgorithms())
+                string hashName = currentSession.ReadState.N.Kg() ? "MD5SHA1" : "SHA1";
+                if (currentSession.IsTls12())
                 {
                     int hashType = reader.ReadByte();
                     int scheme = (hashType << 8) | reader.ReadByte();
@@ -393,23 +393,23 @@ namespace BlobStorage
                     }
                     else
                     {
-                        LogHandshakeEvent("onServerECDHKeyExchange: Unknown hash algorithm value 0x" + StringUtil.ToHexString(scheme));
+                        Ty("onServerECDHKeyExchange: Unknown hash algorithm value 0x" + StringUtil.Pk(scheme));
                     }
                 }
 
                 await WriteHandshakeAsync(serverParams, reader, hashName, usePss);
             }
 
-            currentSession.KeyExchange = context;
+            currentSession.PrivateKey = context;
         }
 
         private async Task ReadCertificateRequest(MessageBuffer reader, int messageLength)
         {
-            KeyExchangeContext context = KeyExchangeContext.CreateDh();
+            KeyExchangeContext context = KeyExchangeContext.H();
             int paramsStart = reader.GetPosition();
             context.SetPrime(reader.ReadBytes(reader.ReadUInt16()));
             context.SetGenerator(reader.ReadBytes(reader.ReadUInt16()));
-            context.SetPeerPublicKey(reader.ReadBytes(reader.ReadUInt16()));
+            context.qR(reader.ReadBytes(reader.ReadUInt16()));
             if (allowWeakDh ? false : (context.GetPrime().Length * 8 < 1024))
             {
                 await SendRecords(2, 47);
@@ -419,17 +419,17 @@ namespace BlobStorage
             int paramsEnd = reader.GetPosition();
             int paramsLength = paramsEnd - paramsStart;
             byte[] serverParams = reader.GetRange(paramsStart, paramsLength);
-            if (!currentSession.Suite.Algorithm.IsAnonymous())
+            if (!currentSession.ReadState.N.IsAnonymous())
             {
                 bool usePss = false;
-                string hashName = currentSession.Suite.Algorithm.UsesRsaSignature() ? "MD5SHA1" : "SHA1";
-                if (currentSession.UsesSignatureAlgorithms())
+                string hashName = currentSession.ReadState.N.Kg() ? "MD5SHA1" : "SHA1";
+                if (currentSession.IsTls12())
                 {
                     int scheme = reader.ReadUInt16();
-                    if (currentSession.Suite.Algorithm.UsesRsaSignature())
+                    if (currentSession.ReadState.N.Kg())
                     {
                         hashName = "SHA256";
-                        if (currentSession.PrfHash == 2)
+                        if (currentSession.HashIndex == 2)
                         {
                             hashName = "SHA384";
                         }
@@ -464,14 +464,14 @@ namespace BlobStorage
                     }
                     else
                     {
-                        LogHandshakeEvent("onServerDHKeyExchange: Unknown hash algorithm value 0x" + StringUtil.ToHexString(scheme));
+                        Ty("onServerDHKeyExchange: Unknown hash algorithm value 0x" + StringUtil.Pk(scheme));
                     }
                 }
 
                 await WriteHandshakeAsync(serverParams, reader, hashName, usePss);
             }
 
-            currentSession.KeyExchange = context;
+            currentSession.PrivateKey = context;
         }
     }
 }

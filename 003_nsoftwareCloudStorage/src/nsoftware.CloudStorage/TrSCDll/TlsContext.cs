@@ -662,5 +662,23 @@ namespace BlobStorage
 		{
 			return IsTls13() ? ((p == 2052 || p == 2053 || p == 2054)) : false;
 		}
+
+		// ---- p8hs: the names the ClientHandshake pieces call these members by
+		public byte[] img { get { return ClientRandom; } set { ClientRandom = value; } }
+		public byte[] X { get { return MasterSecret; } }
+		public byte[] w { get { return SeedBytes; } }
+		public short q { get { return Version; } }
+		public int imt { get { return HashAlgorithm; } set { HashAlgorithm = value; } }
+		public bool t { get { return Resumed; } set { Resumed = value; } }
+		public CipherState e { get { return ReadState; } }
+		public bool n() { return ReadState.m(); }
+		public bool r() { return AtLeastTls11(); }
+		public bool T() { return AtLeastTls10(); }
+		// a HelloRetryRequest was received (TLS 1.3)
+		public bool ims;
+		// the client's side of a TLS 1.3 handshake
+		public bool M;
+		// the TLS 1.3 CertificateRequest's context
+		public byte[] CertificateRequestContext;
 	}
 }

@@ -195,5 +195,13 @@ namespace BlobStorage {
 		public byte[] GetBytes() {
 			return ToArray();
 		}
+
+		// ---- p8hs (ClientHandshake): a buffer of a capacity; count random bytes written
+		public MessageBuffer(int size) : base(size) {
+		}
+
+		public void iw(int count) {
+			WriteBytes(CipherFactory.iP(count));
+		}
 	}
 }

@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 namespace BlobStorage {
 	internal sealed partial class ClientHandshake : IAsyncStreamReader {
 		internal async Task ReadSsl2ClientHelloAsync(MessageBuffer message) {
-			Log("ClientHello (SSL2) message received");
+			Ty("ClientHello (SSL2) message received");
 			short version = message.ReadInt16();
 			if (version < 768) {
 				throw new MailException(278, "SSL2 not supported");
@@ -23,15 +23,15 @@ namespace BlobStorage {
 				cipherSpecs[index] = message.ReadInt24();
 			}
 
-			Log(FormatCipherSuites(cipherSpecs));
+			Ty(FormatCipherSuites(cipherSpecs));
 			CipherSuite selectedCipher = CipherSuite.Select(cipherSpecs, ecCurveParams, null, allowedCipherSuites, clientAuthEnabled, cipherSuitePolicy, false, version);
 			if (selectedCipher == null) {
 				await SendRecords(2, 40);
 				throw new MailException(278, "Could not agree on a cipher suite");
 			}
 
-			Log(FormatSelectedVersion(version));
-			Log("Selected Cipher Suite: " + selectedCipher?.ToString());
+			Ty(FormatSelectedVersion(version));
+			Ty("Selected Cipher Suite: " + selectedCipher?.ToString());
 
 			byte[] sessionId = message.ReadBytes(sessionIdLength);
 			sessionId = GenerateRandomKey();
@@ -64,23 +64,23 @@ namespace BlobStorage {
 		}
 
 		internal async Task ApplyStateAsync(TlsContext context) {
-			MessageBuffer message = CreateHandshakeMessage(8);
+			MessageBuffer message = TX((byte)8);
 			MessageBuffer extensions = new MessageBuffer();
 			message.WriteInt16(extensions.GetLength());
 			message.Write(extensions.GetBytes());
-			await SendHandshakeMessageAsync(message);
-			Log("Encrypted Extensions message sent");
+			await Ts(message);
+			Ty("Encrypted Extensions message sent");
 		}
 
 		internal async Task RunClientFinishedFlowAsync(HttpProxySettings resumeSession) {
 			await SendFinished(currentSession);
 
-			if (isTls13) {
+			if (ccr) {
 				ComputeHandshakeKeys();
 				await ApplyStateAsync(currentSession);
 
 				if (!isVersionSupported) {
-					if (clientAuthEnabled && !currentSession.ReadState.CipherSuite.IsPsk()) {
+					if (clientAuthEnabled && !currentSession.isVersionSupported) {
 						await WriteChangeCipherSpec();
 					}
 					await DrainPending();
@@ -89,7 +89,7 @@ namespace BlobStorage {
 
 				await SendCertificate(currentSession);
 				SetHandshakeComplete(true);
-				handshakeStage = (clientAuthEnabled && !currentSession.ReadState.CipherSuite.IsPsk()) ? 3 : 8;
+				handshakeStage = (clientAuthEnabled && !currentSession.isVersionSupported) ? 3 : 8;
 				return;
 			}
 
@@ -107,25 +107,25 @@ namespace BlobStorage {
 				return;
 			}
 
-			PrepareClientFlight();
+			BA();
 			try {
-				if (ecCurveParams != null && !currentSession.ReadState.CipherSuite.IsPsk()) {
+				if (ecCurveParams != null && !currentSession.isVersionSupported) {
 					await DrainPending();
 				}
 				await ReadVerifyData();
-				if (clientAuthEnabled && !currentSession.ReadState.CipherSuite.IsPsk()) {
+				if (clientAuthEnabled && !currentSession.isVersionSupported) {
 					await ReadAlert();
 				}
 				await ReadHandshake();
 			}
 			finally {
-				await CompleteFlightAsync();
+				await Bo();
 			}
 		}
 
 		internal async Task ReadServerHelloAsync(MessageBuffer message, int length) {
 			bool retryRequested = false;
-			Log("ServerHello message received");
+			Ty("ServerHello message received");
 
 			if (handshakeStage != 0) {
 				await SendError("ServerHello");
@@ -140,9 +140,9 @@ namespace BlobStorage {
 			currentSession.ServerRandom = message.ReadBytes(32);
 			LogHexDump("ServerRandom", currentSession.ServerRandom);
 
-			if (StringUtil.BytesEqual(currentSession.ServerRandom, ProtocolConstants.HelloRetryRandom)) {
+			if (StringUtil.XX(currentSession.ServerRandom, ProtocolConstants.HelloRetryRandom)) {
 				if (currentSession.IsClient) {
-					await SendFatalAlertAsync(10, "HELLO_RETRY_REQUEST can only be sent once.");
+					await T(10, "HELLO_RETRY_REQUEST can only be sent once.");
 				}
 				retryRequested = true;
 				currentSession.IsClient = true;
@@ -159,9 +159,9 @@ namespace BlobStorage {
 				}
 			}
 
-			isTls13 = TlsContext.IsTls13Version(serverVersion);
+			ccr = TlsContext.IsTls13Version(serverVersion);
 
-			if (isTls13) {
+			if (ccr) {
 				bool versionFound = false;
 				for (int versionIndex = 0; versionIndex < supportedVersions.Count; versionIndex++) {
 					if (serverVersion == (int)supportedVersions[versionIndex]) {
@@ -170,10 +170,10 @@ namespace BlobStorage {
 					}
 				}
 				if (!versionFound) {
-					await SendFatalAlertAsync(70, "Invalid version.");
+					await T(70, "Invalid version.");
 				}
 
-				Log(FormatSelectedVersion(serverVersion));
+				Ty(FormatSelectedVersion(serverVersion));
 				currentSession.SessionId = message.ReadBytes(message.ReadByte());
 				length -= currentSession.SessionId.Length + 1;
 				short cipherSuiteId = message.ReadInt16();
@@ -187,10 +187,10 @@ namespace BlobStorage {
 					}
 				}
 				if (!cipherFound) {
-					await SendFatalAlertAsync(47, "Cipher suite invalid.");
+					await T(47, "Cipher suite invalid.");
 				}
 
-				Log("Selected cipher suite: " + CipherSuite.GetName(cipherSuiteId));
+				Ty("Selected cipher suite: " + CipherSuite.B(cipherSuiteId));
 				currentSession.ReadState.SetCipherSuiteId(cipherSuiteId);
 				currentSession.WriteState.SetCipherSuiteId(cipherSuiteId);
 				byte legacyCompression = message.ReadByte();
@@ -212,42 +212,42 @@ namespace BlobStorage {
 								if (retryRequested) {
 									bool groupMatched = false;
 									int requestedGroup = message.ReadInt16();
-									string[] groupNames = StringUtil.Split("ecdhe_x25519,ecdhe_x448,ecdhe_secp256r1,ecdhe_secp384r1,ecdhe_secp521r1,ffdhe_2048,ffdhe_3072,ffdhe_4096,ffdhe_6144,ffdhe_8192", ",", true, false);
+									string[] groupNames = StringUtil.m("ecdhe_x25519,ecdhe_x448,ecdhe_secp256r1,ecdhe_secp384r1,ecdhe_secp521r1,ffdhe_2048,ffdhe_3072,ffdhe_4096,ffdhe_6144,ffdhe_8192", ",", true, false);
 
 									for (int groupIndex = 0; groupIndex < groupNames.Length; groupIndex++) {
-										if (requestedGroup == ProtocolConstants.GetGroupId(groupNames[groupIndex])) {
+										if (requestedGroup == ProtocolConstants.D(groupNames[groupIndex])) {
 											groupMatched = true;
 											break;
 										}
 									}
 
 									if (!groupMatched) {
-										await SendFatalAlertAsync(50, "Cannot find a matching group id in HELLO_RETRY_REQUEST, the selected groupid is: " + requestedGroup.ToString());
+										await T(50, "Cannot find a matching group id in HELLO_RETRY_REQUEST, the selected groupid is: " + requestedGroup.ToString());
 									}
 
 									currentSession.HashAlgorithm = requestedGroup;
 								}
 								else {
 									if (currentSession.PrivateKey != null) {
-										await SendFatalAlertAsync(47, "The server sent more than one server_share entry.");
+										await T(47, "The server sent more than one server_share entry.");
 									}
 
 									int groupId = message.ReadInt16();
-									Log("Selected Group: " + ProtocolConstants.GetGroupName(groupId));
+									Ty("Selected Group: " + ProtocolConstants.k(groupId));
 									int keyShareLength = message.ReadInt16();
 									groupKey = message.ReadBytes(keyShareLength);
 									LogHexDump("group_key", groupKey);
 
 									for (int shareIndex = 0; shareIndex < keyExchanges.Count; shareIndex++) {
 										KeyExchangeContext shareGroup = (KeyExchangeContext)keyExchanges[shareIndex];
-										if (shareGroup.GetGroupId() == groupId) {
+										if (shareGroup.I() == groupId) {
 											currentSession.PrivateKey = shareGroup;
 											break;
 										}
 									}
 
 									if (currentSession.PrivateKey == null) {
-										await SendFatalAlertAsync(47, "No matching group found.");
+										await T(47, "No matching group found.");
 									}
 								}
 								break;
@@ -258,7 +258,7 @@ namespace BlobStorage {
 									isVersionSupported = true;
 								}
 								else {
-									await SendFatalAlertAsync(47, "Invalid EXT_PRE_SHARED_KEY.");
+									await T(47, "Invalid EXT_PRE_SHARED_KEY.");
 								}
 								break;
 							}
@@ -277,7 +277,7 @@ namespace BlobStorage {
 
 					if (!retryRequested) {
 						LogHexDump("group_key", groupKey);
-						currentSession.PrivateKey.SetPeerPublicKey(groupKey);
+						currentSession.PrivateKey.qR(groupKey);
 						ComputeHandshakeKeys();
 					}
 				}
@@ -287,13 +287,13 @@ namespace BlobStorage {
 					currentSession.SelectHashAlgorithm();
 					byte[] paddedRecord = handshakeMessages.ToArray();
 					int splitOffset = paddedRecord.Length - (message.GetLength() - 4 - 1);
-					byte[] encryptedRecord = currentSession.ComputeDigest(handshakeMessages.Slice(0, splitOffset));
-					handshakeMessages.Clear();
+					byte[] encryptedRecord = currentSession.ComputeDigest(handshakeMessages.U(0, splitOffset));
+					handshakeMessages.qq();
 					handshakeMessages.WriteByte(254);
 					handshakeMessages.Write(new byte[2]);
 					handshakeMessages.WriteByte(encryptedRecord.Length);
 					handshakeMessages.Write(encryptedRecord);
-					handshakeMessages.Write(paddedRecord, splitOffset, paddedRecord.Length - splitOffset);
+					handshakeMessages.T(paddedRecord, splitOffset, paddedRecord.Length - splitOffset);
 					await WriteServerHello();
 				}
 				else {
@@ -302,7 +302,7 @@ namespace BlobStorage {
 				return;
 			}
 
-			if (IsDowngradeProtectionEnabled()) {
+			if (D()) {
 				byte[] downgradeSentinel = null;
 				string downgradeMessage = "";
 
@@ -325,7 +325,7 @@ namespace BlobStorage {
 					}
 
 					if (downgradeIndex < 0) {
-						await SendFatalAlertAsync(47, downgradeMessage);
+						await T(47, downgradeMessage);
 					}
 				}
 			}
@@ -347,8 +347,8 @@ namespace BlobStorage {
 				ParseExtensions(message, extensionsLength);
 			}
 
-			Log(FormatSelectedVersion(currentSession.Version));
-			Log("Selected " + currentSession.ReadState.CipherSuite?.ToString() + " cipher suite");
+			Ty(FormatSelectedVersion(currentSession.Version));
+			Ty("Selected " + currentSession.ReadState.N?.ToString() + " cipher suite");
 			handshakeStage = 1;
 			isVersionSupported = false;
 
@@ -369,7 +369,7 @@ namespace BlobStorage {
 					}
 
 					isVersionSupported = true;
-					Log("Resuming previous SSL session.");
+					Ty("Resuming previous SSL session.");
 				}
 			}
 		}
