@@ -588,54 +588,6 @@ namespace BlobStorage
 			this.pendingInput = remaining == 0 ? null : StringUtil.a(input.y(), offset, remaining);
 		}
 
-		// one record
-		private async Task Td(MessageBuffer record)
-		{
-			await ProcessRecordAsync(record);
-		}
-
-		// the handshake messages of a handshake record
-		private async Task n(MessageBuffer record, int length)
-		{
-			await DrainRecordsAsync(record, length);
-		}
-
-		// one handshake message
-		private async Task TU(MessageBuffer message)
-		{
-			await ReadHandshakeMessage(message);
-		}
-
-		// an alert record
-		private async Task TF(MessageBuffer record)
-		{
-			await HandleAlertAsync(record);
-		}
-
-		// application data
-		private async Task s(MessageBuffer record, int length)
-		{
-			await WriteBufferAsync(record, length);
-		}
-
-		// the first record of a client (SSL 2 ClientHello)
-		private async Task Tl(MessageBuffer record)
-		{
-			await ReadSsl2RecordAsync(record);
-		}
-
-		// data after the connection's close goes through as it is
-		private async Task c(byte[] data, int offset, int count)
-		{
-			await WriteOutputAsync(data, offset, count);
-		}
-
-		// the decrypted data waiting for the owner is taken now (close_notify received)
-		private async Task BG()
-		{
-			await FlushPendingAsync();
-		}
-
 		// a KeyUpdate / close alert of TLS 1.3 joins the transcript
 		private void TJ(MessageBuffer record)
 		{
@@ -680,12 +632,6 @@ namespace BlobStorage
 				this.serverNameIndication.SetTicket(ticket, lifetime, 0, Defaults.bbw, this.pskIdentity, this.currentSession.ReadState.N.Kt(), false);
 			}
 			return message.U() - start;
-		}
-
-		// the extensions of EncryptedExtensions
-		private async Task<int> TQ(MessageBuffer message)
-		{
-			return await ParseHelloExtensionsAsync(message);
 		}
 
 		// a ClientHello reaches a client only by the peer's fault
@@ -1129,6 +1075,29 @@ namespace BlobStorage
 			await Ts(message);
 			Ty("HelloRetryRequest message sent");
 			session.ims = true;
+		}
+
+		// TLS 1.3: the application traffic secrets of the transcript so far, their keys and IVs (the session
+		// applies them with RestoreCipherState)
+		private void Ti(bool sending)
+		{
+			byte[] messages = GetHandshakeMessages();
+			LogHexDump("data for h4, hsMessages", messages);
+			byte[] transcriptHash = this.activeState.ComputeDigest(messages);
+			LogHexDump("h4", transcriptHash);
+			CipherSuite cipher = this.activeState.SelectReadState(sending);
+			byte[] clientSecret = CipherSuite.H(cipher.pd(), this.activeState.MasterSecret, HostNameMatcher.R, transcriptHash, ProtocolConstants.Pg);
+			if (keyLogFile.Length > 0) AppendLogLine("CLIENT_TRAFFIC_SECRET_0", this.activeState.img, clientSecret);
+			LogHexDump("context.Tls13_ClientTrafficSecret", clientSecret);
+			byte[] serverSecret = CipherSuite.H(cipher.pd(), this.activeState.MasterSecret, HostNameMatcher.P, transcriptHash, ProtocolConstants.Pg);
+			if (keyLogFile.Length > 0) AppendLogLine("SERVER_TRAFFIC_SECRET_0", this.activeState.img, serverSecret);
+			LogHexDump("context.Tls13_ServerTrafficSecret", serverSecret);
+			this.activeState.DigestBytes = CipherSuite.H(cipher.pd(), this.activeState.MasterSecret, HostNameMatcher.g, transcriptHash, ProtocolConstants.Pg);
+			if (keyLogFile.Length > 0) AppendLogLine("EXPORTER_SECRET", this.activeState.img, this.activeState.DigestBytes);
+			this.activeState.ClientWriteKey = CipherSuite.a(cipher.pd(), clientSecret, StringUtil.Pd("key"), Defaults.bbw, cipher.pK(), ProtocolConstants.Pg);
+			this.activeState.ServerWriteKey = CipherSuite.a(cipher.pd(), clientSecret, StringUtil.Pd("iv"), Defaults.bbw, cipher.pN(), ProtocolConstants.Pg);
+			this.activeState.ClientIv = CipherSuite.a(cipher.pd(), serverSecret, StringUtil.Pd("key"), Defaults.bbw, cipher.pK(), ProtocolConstants.Pg);
+			this.activeState.ServerIv = CipherSuite.a(cipher.pd(), serverSecret, StringUtil.Pd("iv"), Defaults.bbw, cipher.pN(), ProtocolConstants.Pg);
 		}
 	}
 }

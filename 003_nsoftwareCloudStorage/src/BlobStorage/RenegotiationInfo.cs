@@ -20,5 +20,10 @@ namespace BlobStorage {
 			else if (CheckOcsp == 2) flags |= 8;
 			return flags;
 		}
+
+		// ---- p8hs: the names ClientHandshake reads them by
+		public bool t { get { return UseExtendedMasterSecret; } }
+		public bool O { get { return RequireSessionReuse; } }
+		public string M { get { return ExcludedCACerts; } }
 	}
 }

@@ -190,7 +190,7 @@ namespace BlobStorage
 	
 		// ---- p8hs (async TLS engine)
 		// a number as hexadecimal text of (at least) the given number of bytes
-		public static string XX(int value, int bytes, bool lowerCase)
+		public static string XX(long value, int bytes, bool lowerCase)
 		{
 			return value.ToString((lowerCase ? "x" : "X") + (bytes * 2).ToString());
 		}

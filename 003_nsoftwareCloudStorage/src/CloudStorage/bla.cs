@@ -28,7 +28,7 @@ namespace BlobStorage {
                         LogHexDump("EncryptedExtensions", buffer.U(headerOffset, bodyEnd));
                     }
                     h(contentType, buffer, headerOffset, bodyEnd);
-                    int extensionsLength = await TQ(buffer);
+                    int extensionsLength = await ParseHelloExtensionsAsync(buffer);
                     if (extensionsLength != bodyLength) {
                         await T(50, "Invalid Encrypted Extensions length.");
                     }
@@ -109,7 +109,7 @@ namespace BlobStorage {
                     }
                     await ReadSessionTicket();
                     if (ccr && !currentSession.M) {
-                        await Th(true);
+                        await SendNewSessionTicketAsync(true);
                     }
                     break;
                 case 0:

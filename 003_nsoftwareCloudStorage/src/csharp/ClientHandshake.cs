@@ -105,7 +105,7 @@ namespace BlobStorage
 			MessageBuffer record = input, headerBuffer = new MessageBuffer();
 			if (handshakeStage == 20)
 			{
-				await c(record.y(), 0, record.o());
+				await WriteOutputAsync(record.y(), 0, record.o());
 			}
 			else
 			{
@@ -140,10 +140,10 @@ namespace BlobStorage
 				switch (contentType)
 				{
 				case 22:
-					await n(record, payloadLength);
+					await DrainRecordsAsync(record, payloadLength);
 					break;
 				case 21:
-					await TF(record);
+					await HandleAlertAsync(record);
 					break;
 				case 20:
 					if (!isClient && this.currentSession.X == null)
@@ -153,12 +153,12 @@ namespace BlobStorage
 					Br();
 					break;
 				case 23:
-					await s(record, payloadLength);
+					await WriteBufferAsync(record, payloadLength);
 					break;
 				default:
 					if (handshakeStage == 2)
 					{
-						await Tl(input);
+						await ReadSsl2RecordAsync(input);
 						break;
 					}
 					throw new MailException(278, "SSL data packet with unknown Content Type");
@@ -186,7 +186,7 @@ namespace BlobStorage
 		{
 			MessageBuffer record = new MessageBuffer();
 			byte contentType = input.S();
-			short version = input.tM();
+			short version = (short)input.tM();
 			int recordLength = input.tM();
 			MessageBuffer nonce = null;
 			MessageBuffer additionalData = null;
@@ -372,7 +372,7 @@ namespace BlobStorage
 				if (chunk != null && chunk.o() != 0)
 				{
 					offset += chunk.o();
-					await Td(chunk);
+					await ProcessRecordAsync(chunk);
 				}
 				else
 				{

@@ -45,7 +45,7 @@ namespace BlobStorage
 			int x;
 			if (this.cdl != null)
 			{
-				x = await this.cdl.K(data, offset, count);
+				x = await this.cdl.WriteAndFlushAsync(data, offset, count);
 			}
 			else
 			{
@@ -74,7 +74,7 @@ namespace BlobStorage
 				bool flag = recordSize == remaining;
 				if (flag)
 				{
-					await this.TU(buffer);
+					await this.ReadHandshakeMessage(buffer);
 					this.serverRandomBuffer = null;
 					remaining -= recordSize;
 				}
@@ -84,7 +84,7 @@ namespace BlobStorage
 					if (flag2)
 					{
 						MessageBuffer chunk = new MessageBuffer(buffer.ix(recordSize));
-						await this.TU(chunk);
+						await this.ReadHandshakeMessage(chunk);
 						this.serverRandomBuffer = null;
 						remaining -= recordSize;
 						chunk = null;
@@ -119,7 +119,7 @@ namespace BlobStorage
 					break;
 				}
 				MessageBuffer chunk = new MessageBuffer(H.ix(recordLength + 4));
-				await this.TU(chunk);
+				await this.ReadHandshakeMessage(chunk);
 				chunk = null;
 			}
 			this.cbq = H.ix(H.c());
@@ -138,7 +138,7 @@ namespace BlobStorage
 			bool flag2 = b2 == 0;
 			if (flag2)
 			{
-				await this.BG();
+				await this.FlushPendingAsync();
 				this.Ty("Received ALERT_CLOSE_NOTIFY, closing SSL connection");
 				bool flag3 = this.handshakeStage != 20;
 				if (flag3)

@@ -80,7 +80,7 @@ namespace BlobStorage {
 				await ApplyStateAsync(currentSession);
 
 				if (!isVersionSupported) {
-					if (clientAuthEnabled && !currentSession.isVersionSupported) {
+					if (clientAuthEnabled && !isVersionSupported) {
 						await WriteChangeCipherSpec();
 					}
 					await DrainPending();
@@ -89,7 +89,7 @@ namespace BlobStorage {
 
 				await SendCertificate(currentSession);
 				SetHandshakeComplete(true);
-				handshakeStage = (clientAuthEnabled && !currentSession.isVersionSupported) ? 3 : 8;
+				handshakeStage = (clientAuthEnabled && !isVersionSupported) ? 3 : 8;
 				return;
 			}
 
@@ -109,11 +109,11 @@ namespace BlobStorage {
 
 			BA();
 			try {
-				if (ecCurveParams != null && !currentSession.isVersionSupported) {
+				if (ecCurveParams != null && !isVersionSupported) {
 					await DrainPending();
 				}
 				await ReadVerifyData();
-				if (clientAuthEnabled && !currentSession.isVersionSupported) {
+				if (clientAuthEnabled && !isVersionSupported) {
 					await ReadAlert();
 				}
 				await ReadHandshake();
