@@ -48,8 +48,10 @@ namespace BlobStorage
 		private string allowedCipherSuites = "*";
 		private bool cipherSuitePolicy = false;
 		private bool clientAuthEnabled = false;
-		private object cco = null;
-		private object cdo = null;
+		private string cco = "";
+		private bool cdo = false;
+		private int dhKeySize = 2048;
+		private bool verifyCertificate = true;
 
 		// ---- the connection
 		private IUploadSession cdl = null;
@@ -100,23 +102,23 @@ namespace BlobStorage
 		}
 
 		// ---- the settings IPPortTransmitter.SetupSslAsync gives the engine
-		internal void T(bool value) { this.cce = value; }
+		internal void T(bool value) { this.verifyPeers = value; }
 		internal void y(string value) { this.signatureHashList = value ?? ""; }
 		internal void P(string value) { this.cipherSuiteList = value ?? ""; }
 		internal void k(string value) { this.signatureAlgorithmsText = value ?? ""; }
-		internal void n(string value) { this.offeredGroupNames = value ?? ""; }
-		internal void m(string value) { this.supportedGroupsText = value ?? ""; }
+		internal void n(string value) { this.supportedGroupsText = value ?? ""; }
+		internal void m(string value) { this.offeredGroupNames = value ?? ""; }
 		internal void J(string value) { this.alpnProtocolList = value ?? ""; }
-		internal void Ta(string value) { this.keyLogFile = value ?? ""; }
-		internal void U(bool value) { this.resumptionEnabled = value; }
-		internal void o(byte[] value) { this.maxFragmentData = value; this.sendMaxFragment = value != null; }
+		internal void Ta(byte[] value) { this.emptyKey = value; }
+		internal void U(bool value) { this.allowWeakDh = value; }
+		internal void o(int value) { this.dhKeySize = value; }
 		internal void Z(string value) { this.cdf = value ?? ""; }
-		internal void Q(byte[] value) { this.emptyKey = value; }
-		internal void G(string value) { this.cipherSuiteList = value ?? ""; }
+		internal void Q(bool value) { this.isRecordLogging = value; }
+		internal void G(string value) { this.cco = value ?? ""; }
 		internal void W(RenegotiationInfo value) { this.secureRenegotiation = value ?? new RenegotiationInfo(); }
-		internal void a(bool value) { this.allowWeakDh = value; }
+		internal void a(bool value) { this.cdo = value; }
 		internal void bq(string value) { this.caCertificatePath = value ?? ""; }
-		internal void r(string value) { this.certificateName = value ?? ""; }
+		internal void r(string value) { this.keyLogFile = value ?? ""; }
 
 		// the negotiated ALPN protocol
 		internal string I() { return this.selectedAlpn; }
@@ -124,7 +126,7 @@ namespace BlobStorage
 		// ---- IAsyncStreamReader
 		public void SetCertificateName(string name) { this.certificateName = name ?? ""; }
 		public void SetTargetHost(string host) { this.pskIdentity = host ?? ""; }
-		public void SetVerifyCertificate(bool verify) { this.verifyPeers = verify; }
+		public void SetVerifyCertificate(bool verify) { this.verifyCertificate = verify; }
 		public void SetClientCertificate(CertificateHandle2 certificate) { this.ecCurveParams = certificate; }
 		public void SetCredentials(object value) { this.credentials = value; this.serverNameIndication = value as HttpProxySettings; }
 		public object GetCredentials() { return this.serverNameIndication; }
@@ -997,7 +999,7 @@ namespace BlobStorage
 		private async Task SendDhServerKeyExchangeAsync()
 		{
 			KeyExchangeContext exchange = KeyExchangeContext.H();
-			exchange.B(this.currentSession.ReadState.N.IsExport(), 2048, false);
+			exchange.B(this.currentSession.ReadState.N.IsExport(), this.dhKeySize, false);
 			byte[] prime = TlsContext.StripLeadingZero(exchange.GetPrime());
 			byte[] generator = exchange.GetGenerator();
 			byte[] publicKey = TlsContext.StripLeadingZero(exchange.pb());

@@ -582,7 +582,7 @@ namespace BlobStorage
                         {
                             this.events.FireSSLStatus(this.DescribeCipherSuites(this.inBuffer));
 
-                            ServerHelloInfo hi = this.ParseServerHello(SSLSockFilter.GetBuffer(ocout));
+                            ServerHello hi = this.ParseServerHello(SSLSockFilter.GetBuffer(ocout));
                             this.events.FireSSLStatus("Selected TLS Version: " + hi.Q());
                             this.events.FireSSLStatus("Selected Cipher Suite: " + hi.n());
 
@@ -601,7 +601,7 @@ namespace BlobStorage
                 {
                     if (this.GetRecordType(this.inBuffer) == 2) // server hello
                     {
-                        ServerHelloInfo hi = this.ParseServerHello(this.inBuffer);
+                        ServerHello hi = this.ParseServerHello(this.inBuffer);
                         if (hi != null)
                         {
                             this.events.FireSSLStatus("Selected TLS Version: " + hi.Q());
@@ -1422,7 +1422,7 @@ namespace BlobStorage
             return null;
         }
 
-        private ServerHelloInfo ParseServerHello(byte[] b)
+        private ServerHello ParseServerHello(byte[] b)
         {
             try
             {
@@ -1447,7 +1447,7 @@ namespace BlobStorage
                     return null;
                 // server hello
                 byte[] sh = gn.ix(slen32);
-                ServerHelloInfo ser = new ServerHelloInfo();
+                ServerHello ser = new ServerHello();
                 ser.T(sh, new int[1]);
                 return ser;
             }
