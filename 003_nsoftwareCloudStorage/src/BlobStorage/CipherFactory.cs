@@ -337,35 +337,52 @@ namespace BlobStorage
 			}
 		}
 
-		// ECDSA / EdDSA / DSA signatures and their checks, as Sign / Verify make them
-		public static bool r(EcPublicParams key, byte[] data, byte[] signature, string hashName)
+		// ECDSA / DSA signatures of a hash and their checks, EdDSA over the data itself (TlsContext passes the
+		// signature first, then what was signed)
+		public static bool r(EcPublicParams key, byte[] signature, byte[] hash, string hashName)
 		{
-			return Verify(key, signature, data, hashName);
+			EdwardsDsa verifier = new EdwardsDsa();
+			verifier.ImportKeyParameters(key.ToKeyParameters());
+			if (key.IsEdwards())
+			{
+				return verifier.VerifyData(hash, signature);
+			}
+			return verifier.VerifyHash(hash, signature);
 		}
 
-		public static bool r(DSAParameters key, byte[] data, byte[] signature, string hashName)
+		public static bool r(DSAParameters key, byte[] signature, byte[] hash, string hashName)
 		{
-			return Verify(key, signature, data, hashName);
+			using (DSACryptoServiceProvider dsa = new DSACryptoServiceProvider())
+			{
+				dsa.ImportParameters(new DSAParameters { P = key.P, Q = key.Q, G = key.G, Y = key.Y });
+				return dsa.VerifySignature(hash, signature);
+			}
 		}
 
-		public static bool y(EcPublicParams key, byte[] data, byte[] signature, string hashName)
+		public static bool y(EcPublicParams key, byte[] signature, byte[] data, string hashName)
 		{
-			return Verify(key, signature, data, hashName);
+			return r(key, signature, data, hashName);
 		}
 
-		public static byte[] n(EcPublicParams key, byte[] data, string hashName, bool raw, byte[] context, int contextLength, bool der)
+		public static byte[] n(EcPublicParams key, byte[] hash, string hashName, bool raw, byte[] context, int contextLength, bool der)
 		{
-			return Sign(key, data, hashName);
+			EdwardsDsa signer = new EdwardsDsa();
+			signer.ImportKeyParameters(key.ToKeyParameters());
+			return key.IsEdwards() ? signer.SignData(hash) : signer.SignHash(hash);
 		}
 
 		public static byte[] G(EcPublicParams key, byte[] data, string hashName)
 		{
-			return Sign(key, data, hashName);
+			return n(key, data, hashName, false, null, 0, true);
 		}
 
-		public static byte[] d(DSAParameters key, byte[] data, string hashName)
+		public static byte[] d(DSAParameters key, byte[] hash, string hashName)
 		{
-			return Sign(key, data, hashName);
+			using (DSACryptoServiceProvider dsa = new DSACryptoServiceProvider())
+			{
+				dsa.ImportParameters(key);
+				return dsa.CreateSignature(hash);
+			}
 		}
 }
 }

@@ -6,7 +6,7 @@ namespace BlobStorage {
 
 		public GcmAlgorithm() {
 			LegalBlockSizesValue = new KeySizes[]{new KeySizes(128,128,0)};
-			LegalKeySizesValue = new KeySizes[]{new KeySizes(256,256,0)};
+			LegalKeySizesValue = new KeySizes[]{new KeySizes(128,256,64)};
 			fjk = new KeySizes[]{new KeySizes(128,128,64)};
 			KeySizeValue = 256;
 			BlockSizeValue = 128;

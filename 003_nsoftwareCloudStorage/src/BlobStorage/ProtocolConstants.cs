@@ -24,15 +24,14 @@ namespace BlobStorage
 		}
 	
 		// ---- p8hs (async TLS engine: TlsContext, CipherSuite)
-		// the Finished labels of SSL 3.0 (sender CLNT / SRVR) and TLS
-		public static readonly byte[] L = new byte[] { 0x43, 0x4C, 0x4E, 0x54 };
-		public static readonly byte[] T = new byte[] { 0x53, 0x52, 0x56, 0x52 };
-		public static readonly byte[] R = System.Text.Encoding.ASCII.GetBytes("client finished");
-		public static readonly byte[] s = System.Text.Encoding.ASCII.GetBytes("server finished");
-
-		// the TLS 1.3 CertificateVerify contexts (RFC 8446 section 4.4.3)
-		public static readonly byte[] Q = System.Text.Encoding.ASCII.GetBytes("TLS 1.3, client CertificateVerify");
-		public static readonly byte[] F = System.Text.Encoding.ASCII.GetBytes("TLS 1.3, server CertificateVerify");
+		// the Finished labels of SSL 3.0 (sender CLNT / SRVR) and TLS, and the TLS 1.3 CertificateVerify contexts
+		// (RFC 8446 section 4.4.3), as TlsContext picks them (its IsServer is set for the client's side)
+		public static readonly byte[] T = new byte[] { 0x43, 0x4C, 0x4E, 0x54 };
+		public static readonly byte[] L = new byte[] { 0x53, 0x52, 0x56, 0x52 };
+		public static readonly byte[] s = System.Text.Encoding.ASCII.GetBytes("client finished");
+		public static readonly byte[] R = System.Text.Encoding.ASCII.GetBytes("server finished");
+		public static readonly byte[] F = System.Text.Encoding.ASCII.GetBytes("TLS 1.3, client CertificateVerify");
+		public static readonly byte[] Q = System.Text.Encoding.ASCII.GetBytes("TLS 1.3, server CertificateVerify");
 
 		// the hash of a signature scheme
 		public static string r(int scheme)

@@ -408,7 +408,7 @@ namespace BlobStorage
 			{
 				FipsCryptoFacade verifier = new FipsCryptoFacade();
 				verifier.ImportRsaParameters(GetRsaPublicParameters(p));
-				return verifier.VerifyRsaSignature(u, s, v, z, v, -1, true);
+				return verifier.VerifyRsaSignature(s, u, v, z, v, -1, true);
 			}
 			else if (p.cN() == 3)
 			{

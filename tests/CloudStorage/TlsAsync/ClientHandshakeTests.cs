@@ -1,0 +1,219 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using BlobStorage;
+using Xunit;
+
+namespace BackEnd.Tests.CloudStorage.TlsAsync
+{
+	// The async TLS engine (BlobStorage.ClientHandshake) set up as IPPortTransmitter.SetupSslAsync sets it up,
+	// against a local `openssl s_server` that the test starts on 127.0.0.1 with a certificate it makes, and stops.
+	public class ClientHandshakeTests : IDisposable
+	{
+		private readonly string folder;
+		private int port;
+		private Process server;
+		private readonly StringBuilder serverOutput = new StringBuilder();
+
+		public ClientHandshakeTests()
+		{
+			this.folder = Path.Combine(Path.GetTempPath(), "tlsasync-test-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(this.folder);
+			Run("openssl", "req -x509 -newkey rsa:2048 -nodes -sha256 -days 2 -subj /CN=localhost -addext subjectAltName=DNS:localhost -keyout key.pem -out cert.pem");
+		}
+
+		private void StartServer(string options)
+		{
+			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			this.port = ((IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+			ProcessStartInfo start = new ProcessStartInfo("openssl", "s_server -quiet -tls1_2 -accept 127.0.0.1:" + this.port + " -cert cert.pem -key key.pem" + options);
+			start.WorkingDirectory = this.folder;
+			start.UseShellExecute = false;
+			start.RedirectStandardInput = true;
+			start.RedirectStandardOutput = true;
+			start.RedirectStandardError = true;
+			this.server = Process.Start(start);
+			this.server.OutputDataReceived += (s, e) => { if (e.Data != null) lock (this.serverOutput) this.serverOutput.AppendLine(e.Data); };
+			this.server.ErrorDataReceived += (s, e) => { };
+			this.server.BeginOutputReadLine();
+			this.server.BeginErrorReadLine();
+			DateTime deadline = DateTime.Now.AddSeconds(10);
+			while (true)
+			{
+				try
+				{
+					using (TcpClient check = new TcpClient("127.0.0.1", this.port)) { }
+					break;
+				}
+				catch (SocketException)
+				{
+					if (DateTime.Now > deadline) throw;
+					Thread.Sleep(100);
+				}
+			}
+		}
+
+		public void Dispose()
+		{
+			if (this.server != null)
+			{
+				try { if (!this.server.HasExited) this.server.Kill(); } catch (InvalidOperationException) { }
+				this.server.WaitForExit(5000);
+				this.server.Dispose();
+			}
+			try { Directory.Delete(this.folder, true); } catch (IOException) { }
+		}
+
+		private void Run(string file, string arguments)
+		{
+			ProcessStartInfo start = new ProcessStartInfo(file, arguments);
+			start.WorkingDirectory = this.folder;
+			start.UseShellExecute = false;
+			start.RedirectStandardOutput = true;
+			start.RedirectStandardError = true;
+			using (Process process = Process.Start(start))
+			{
+				process.StandardError.ReadToEnd();
+				process.WaitForExit();
+				Assert.Equal(0, process.ExitCode);
+			}
+		}
+
+		// the socket below the engine, as the transport (BufferedSocketChannel) gives it, and the owner's SSL events
+		private sealed class Transport : IUploadSession, ISslEvents
+		{
+			public readonly NetworkStream Stream;
+			public readonly StringBuilder Received = new StringBuilder();
+			public readonly List<string> Status = new List<string>();
+			public readonly List<string> ServerAuthentication = new List<string>();
+			public bool Finished;
+			public MailException Error;
+
+			public Transport(NetworkStream stream) { this.Stream = stream; }
+
+			public Task<int> WriteAndFlushAsync(byte[] buffer, int offset, int count) { this.Received.Append(Encoding.ASCII.GetString(buffer, offset, count)); return Task.FromResult(count); }
+			public Task WriteFrameAsync(byte[] buffer, int offset, int count, int frameType, int flags) { this.Stream.Write(buffer, offset, count); return Task.CompletedTask; }
+			public void ForwardBytes(byte[] data) { }
+			public void HandleError(MailException error) { this.Error = error; }
+			public Task FinishAsync() { this.Finished = true; return Task.CompletedTask; }
+			public void Shutdown(bool graceful) { }
+			public Task WaitOwnerQueueAsync() { return Task.CompletedTask; }
+			public void FireSSLStatus(string message) { this.Status.Add(message); }
+			public void FireSSLServerAuthentication(byte[] certEncoded, string certSubject, string certIssuer, string status, bool[] accept)
+			{
+				this.ServerAuthentication.Add(certSubject + " | " + status + " | " + accept[0]);
+			}
+		}
+
+		// the engine as IPPortTransmitter.SetupSslAsync makes it for TLS 1.2 (the component's defaults), trusting the given CA certificates
+		private static ClientHandshake Create(Transport transport, string trustedCertificates)
+		{
+			ClientHandshake engine = new ClientHandshake(true, 0);
+			engine.T(true);
+			engine.y("sha512-ecdsa,sha512-rsa,sha512-dsa,sha384-ecdsa,sha384-rsa,sha384-dsa,sha256-ecdsa,sha256-rsa,sha256-dsa,sha224-ecdsa,sha224-rsa,sha224-dsa,sha1-ecdsa,sha1-rsa,sha1-dsa");
+			engine.P("ecdhe_secp256r1,ecdhe_secp384r1,ecdhe_secp521r1");
+			engine.k("rsa_pss_sha256,rsa_pss_sha384,rsa_pss_sha512,rsa_pkcs1_sha256,rsa_pkcs1_sha384,rsa_pkcs1_sha512,ecdsa_secp256r1_sha256,ecdsa_secp384r1_sha384,ecdsa_secp521r1_sha512,ed25519,ed448");
+			engine.n("ecdhe_x25519,ecdhe_x448,ecdhe_secp256r1,ecdhe_secp384r1,ecdhe_secp521r1,ffdhe_2048,ffdhe_3072,ffdhe_4096,ffdhe_6144,ffdhe_8192");
+			engine.m("ecdhe_x25519,ecdhe_secp256r1,ecdhe_secp384r1,ffdhe_2048,ffdhe_3072");
+			engine.J("");
+			engine.Ta(new byte[0]);
+			engine.U(false);
+			engine.o(2048);
+			engine.Z("");
+			engine.Q(false);
+			engine.G(trustedCertificates ?? "");
+			engine.W(new RenegotiationInfo());
+			engine.a(false);
+			engine.bq("");
+			engine.r("");
+			engine.SetStatusListener(transport);
+			engine.SetClientCertificate(null);
+			engine.SetVerifyCertificate(true);
+			engine.SetCredentials(null);
+			engine.SetLogSink(null);
+			engine.SetProtocols(3072);
+			engine.SetTargetHost("localhost");
+			engine.SetResumeSession(false);
+			engine.SetReturnChainInfo(true);
+			engine.SetCertificateName("");
+			engine.SetAllowRenegotiation(false);
+			engine.SetCaCertificatePath("");
+			return engine;
+		}
+
+		private static void Pump(ClientHandshake engine, Transport transport, Func<bool> done)
+		{
+			byte[] buffer = new byte[16384];
+			while (!done())
+			{
+				int read = transport.Stream.Read(buffer, 0, buffer.Length);
+				if (read <= 0) throw new IOException("server closed the connection");
+				engine.SendPlainAsync(buffer, 0, read).GetAwaiter().GetResult();
+			}
+		}
+
+		[Theory]
+		[InlineData("", "TLS_ECDHE_RSA_WITH_AES_128_GCM_SHA256")]
+		[InlineData(" -cipher AES128-SHA256", "TLS_RSA_WITH_AES_128_CBC_SHA256")]
+		public void Tls12HandshakeAndALineEachWay(string serverOptions, string suite)
+		{
+			this.StartServer(serverOptions);
+			using (TcpClient client = new TcpClient("127.0.0.1", this.port))
+			{
+				client.ReceiveTimeout = 10000;
+				Transport transport = new Transport(client.GetStream());
+				ClientHandshake engine = Create(transport, File.ReadAllText(Path.Combine(this.folder, "cert.pem")));
+				engine.OpenAsync(transport).GetAwaiter().GetResult();
+				Pump(engine, transport, () => transport.Finished);
+				Assert.Null(transport.Error);
+				Assert.Null(engine.cdk);
+				Assert.Equal("TLS1.2", engine.GetConnectionInfo()["SSLNegotiatedVersion"]);
+				Assert.Equal(suite, engine.GetConnectionInfo()["SSLNegotiatedCipherSuite"]);
+				Assert.Contains(transport.Status, s => s.StartsWith("Negotiated SSL parameters:"));
+				Assert.Equal(new[] { "CN=localhost | OK | True" }, transport.ServerAuthentication);
+
+				byte[] line = Encoding.ASCII.GetBytes("hello from the client\n");
+				engine.EncryptAndSendAsync(line, 0, line.Length, 0).GetAwaiter().GetResult();
+				this.server.StandardInput.Write("hello from the server\n");
+				this.server.StandardInput.Flush();
+				Pump(engine, transport, () => transport.Received.ToString().Contains("\n"));
+				Assert.Equal("hello from the server\n", transport.Received.ToString());
+				DateTime deadline = DateTime.Now.AddSeconds(10);
+				while (!this.ServerSaw("hello from the client") && DateTime.Now < deadline) Thread.Sleep(50);
+				Assert.True(this.ServerSaw("hello from the client"));
+				engine.ShutdownAsync().GetAwaiter().GetResult();
+			}
+		}
+
+		[Fact]
+		public void UntrustedServerCertificateIsRefused()
+		{
+			this.StartServer("");
+			using (TcpClient client = new TcpClient("127.0.0.1", this.port))
+			{
+				client.ReceiveTimeout = 10000;
+				Transport transport = new Transport(client.GetStream());
+				ClientHandshake engine = Create(transport, null);
+				engine.OpenAsync(transport).GetAwaiter().GetResult();
+				MailException refused = Assert.ThrowsAny<MailException>(() => Pump(engine, transport, () => transport.Finished));
+				Assert.Single(transport.ServerAuthentication);
+				Assert.EndsWith("| False", transport.ServerAuthentication[0]);
+				Assert.NotNull(engine.cdk);
+				Assert.Contains("certificate", refused.Message);
+			}
+		}
+
+		private bool ServerSaw(string text)
+		{
+			lock (this.serverOutput) return this.serverOutput.ToString().Contains(text);
+		}
+	}
+}
