@@ -1435,7 +1435,16 @@ namespace BlobStorage
 		public byte[] pl() { return GetLocalKey(); }
 		public bool pX() { return IsRc4(); }
 		public byte[] pM() { return cipher.Key; }
-		public void B(byte[] nonce, byte[] additionalData, byte[] tag) { ProcessAeadBlocks(nonce, additionalData, tag); }
+		// the AEAD parameters of the next record: its nonce and additional data, and for decryption the tag to check
+		public void B(byte[] nonce, byte[] additionalData, byte[] tag) {
+			AeadAlgorithmBase aead = cipher as AeadAlgorithmBase;
+			if (aead == null) return;
+			if (tag != null && tag.Length != 0) {
+				decryptor = (ICryptoTransform) aead.CreateDecryptor(aead.Key, nonce, additionalData, tag);
+			} else {
+				encryptor = (ICryptoTransform) aead.CreateEncryptor(aead.Key, nonce, additionalData);
+			}
+		}
 		public byte[] D(byte[] data) { return Decrypt(data); }
 		public static int[] a(string names, int maxVersion, bool includeExport, int mode, bool restricted) { return Filter(names, maxVersion, includeExport, mode, restricted); }
 	}

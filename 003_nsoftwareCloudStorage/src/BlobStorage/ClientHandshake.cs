@@ -462,7 +462,7 @@ namespace BlobStorage
 					additionalData.id(version);
 					additionalData.iR(data.Length);
 				}
-				suite.ProcessAeadBlocks(nonce.e(), additionalData.e(), null);
+				suite.B(nonce.e(), additionalData.e(), null);
 				byte[] encrypted = suite.Encrypt(data);
 				if (this.ccr)
 				{

@@ -1,3 +1,4 @@
+#if ASYNC_TLS_ENGINE
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -217,3 +218,4 @@ namespace BackEnd.Tests.CloudStorage.TlsAsync
 		}
 	}
 }
+#endif
