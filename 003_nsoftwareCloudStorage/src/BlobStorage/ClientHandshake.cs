@@ -729,12 +729,6 @@ namespace BlobStorage
 			return this.returnChainInfo;
 		}
 
-		// the TLS 1.3 server's side is done with its flight
-		private void SetHandshakeComplete(bool complete)
-		{
-			this.currentSession.M = !complete;
-		}
-
 		// the hash of a name for the key exchange's signatures
 		private System.Security.Cryptography.HashAlgorithm TE(string hashName)
 		{

@@ -36,7 +36,7 @@ namespace BlobStorage
 		// the hash of a signature scheme
 		public static string r(int scheme)
 		{
-			return TlsConnection.GetHashNameFromSignature(scheme);
+			return HostNameMatcher.D(scheme);
 		}
 
 		// first followed by second

@@ -35,7 +35,7 @@ namespace BackEnd.Tests.CloudStorage.TlsAsync
 			probe.Start();
 			this.port = ((IPEndPoint)probe.LocalEndpoint).Port;
 			probe.Stop();
-			ProcessStartInfo start = new ProcessStartInfo("openssl", "s_server -quiet -tls1_2 -accept 127.0.0.1:" + this.port + " -cert cert.pem -key key.pem" + options);
+			ProcessStartInfo start = new ProcessStartInfo("openssl", "s_server -quiet " + (options.Contains("-tls1_3") ? "" : "-tls1_2 ") + "-accept 127.0.0.1:" + this.port + " -cert cert.pem -key key.pem" + options);
 			start.WorkingDirectory = this.folder;
 			start.UseShellExecute = false;
 			start.RedirectStandardInput = true;
@@ -190,6 +190,33 @@ namespace BackEnd.Tests.CloudStorage.TlsAsync
 				DateTime deadline = DateTime.Now.AddSeconds(10);
 				while (!this.ServerSaw("hello from the client") && DateTime.Now < deadline) Thread.Sleep(50);
 				Assert.True(this.ServerSaw("hello from the client"));
+				engine.ShutdownAsync().GetAwaiter().GetResult();
+			}
+		}
+
+		// TLS 1.3 (the key share groups limited to the ones the key exchange makes)
+		[Fact]
+		public void Tls13HandshakeAndALineEachWay()
+		{
+			this.StartServer(" -tls1_3");
+			using (TcpClient client = new TcpClient("127.0.0.1", this.port))
+			{
+				client.ReceiveTimeout = 10000;
+				Transport transport = new Transport(client.GetStream());
+				ClientHandshake engine = Create(transport, File.ReadAllText(Path.Combine(this.folder, "cert.pem")));
+				engine.SetProtocols(0x3000);
+				engine.m("ecdhe_x25519,ecdhe_secp256r1");
+				engine.OpenAsync(transport).GetAwaiter().GetResult();
+				Pump(engine, transport, () => transport.Finished);
+				Assert.Null(transport.Error);
+				Assert.Equal("TLS1.3", engine.GetConnectionInfo()["SSLNegotiatedVersion"]);
+				Assert.Equal(new[] { "CN=localhost | OK | True" }, transport.ServerAuthentication);
+				byte[] line = Encoding.ASCII.GetBytes("hello from the client\n");
+				engine.EncryptAndSendAsync(line, 0, line.Length, 0).GetAwaiter().GetResult();
+				this.server.StandardInput.Write("hello from the server\n");
+				this.server.StandardInput.Flush();
+				Pump(engine, transport, () => transport.Received.ToString().Contains("\n"));
+				Assert.Equal("hello from the server\n", transport.Received.ToString());
 				engine.ShutdownAsync().GetAwaiter().GetResult();
 			}
 		}

@@ -676,8 +676,8 @@ namespace BlobStorage
 		public bool T() { return AtLeastTls10(); }
 		// a HelloRetryRequest was received (TLS 1.3)
 		public bool ims;
-		// the client's side of a TLS 1.3 handshake
-		public bool M;
+		// the client's side (as IsServer is set)
+		public bool M { get { return IsServer; } }
 		// the TLS 1.3 CertificateRequest's context
 		public byte[] CertificateRequestContext;
 	}

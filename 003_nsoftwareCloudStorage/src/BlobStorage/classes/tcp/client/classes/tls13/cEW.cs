@@ -80,7 +80,7 @@ namespace BlobStorage {
 				await ApplyStateAsync(currentSession);
 
 				if (!isVersionSupported) {
-					if (clientAuthEnabled && !isVersionSupported) {
+					if (clientAuthEnabled && !currentSession.ReadState.N.IsAnonymous()) {
 						await WriteChangeCipherSpec();
 					}
 					await DrainPending();
@@ -88,8 +88,8 @@ namespace BlobStorage {
 				}
 
 				await SendCertificate(currentSession);
-				SetHandshakeComplete(true);
-				handshakeStage = (clientAuthEnabled && !isVersionSupported) ? 3 : 8;
+				Ti(true);
+				handshakeStage = (clientAuthEnabled && !currentSession.ReadState.N.IsAnonymous()) ? 3 : 8;
 				return;
 			}
 
@@ -109,11 +109,11 @@ namespace BlobStorage {
 
 			BA();
 			try {
-				if (ecCurveParams != null && !isVersionSupported) {
+				if (ecCurveParams != null && !currentSession.ReadState.N.IsAnonymous()) {
 					await DrainPending();
 				}
 				await ReadVerifyData();
-				if (clientAuthEnabled && !isVersionSupported) {
+				if (clientAuthEnabled && !currentSession.ReadState.N.IsAnonymous()) {
 					await ReadAlert();
 				}
 				await ReadHandshake();
