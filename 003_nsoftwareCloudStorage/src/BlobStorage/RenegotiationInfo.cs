@@ -25,5 +25,7 @@ namespace BlobStorage {
 		public bool t { get { return UseExtendedMasterSecret; } }
 		public bool O { get { return RequireSessionReuse; } }
 		public string M { get { return ExcludedCACerts; } }
+		public int q { get { return CheckCrl; } }
+		public int N { get { return CheckOcsp; } }
 	}
 }

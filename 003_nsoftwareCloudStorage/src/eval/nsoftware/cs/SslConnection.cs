@@ -583,12 +583,12 @@ namespace BlobStorage
                             this.events.FireSSLStatus(this.DescribeCipherSuites(this.inBuffer));
 
                             ServerHello hi = this.ParseServerHello(SSLSockFilter.GetBuffer(ocout));
-                            this.events.FireSSLStatus("Selected TLS Version: " + hi.Q());
-                            this.events.FireSSLStatus("Selected Cipher Suite: " + hi.n());
+                            this.events.FireSSLStatus("Selected TLS Version: " + hi.GetVersionName());
+                            this.events.FireSSLStatus("Selected Cipher Suite: " + hi.GetCipherSuiteName());
 
                             try
                             {
-                                string sslCipher = hi.n().Substring(0, hi.n().IndexOf("(") - 1);
+                                string sslCipher = hi.GetCipherSuiteName().Substring(0, hi.GetCipherSuiteName().IndexOf("(") - 1);
                                 ThreadUtil.i(this.connectionInfo, "SSLNegotiatedCipherSuite", sslCipher);
                             }
                             catch (Exception)
@@ -604,13 +604,13 @@ namespace BlobStorage
                         ServerHello hi = this.ParseServerHello(this.inBuffer);
                         if (hi != null)
                         {
-                            this.events.FireSSLStatus("Selected TLS Version: " + hi.Q());
-                            this.events.FireSSLStatus("Selected Cipher Suite: " + hi.n());
+                            this.events.FireSSLStatus("Selected TLS Version: " + hi.GetVersionName());
+                            this.events.FireSSLStatus("Selected Cipher Suite: " + hi.GetCipherSuiteName());
 
                             try
                             {
-                                this.selectedAlpn = hi.e(); // selected ALPN ext
-                                string sslCipher = hi.n().Substring(0, hi.n().IndexOf("(") - 1);
+                                this.selectedAlpn = hi.GetAlpnProtocol(); // selected ALPN ext
+                                string sslCipher = hi.GetCipherSuiteName().Substring(0, hi.GetCipherSuiteName().IndexOf("(") - 1);
                                 ThreadUtil.i(this.connectionInfo, "SSLNegotiatedCipherSuite", sslCipher);
                             }
                             catch (Exception)
@@ -1164,7 +1164,7 @@ namespace BlobStorage
             }
             catch (Exception ex)
             {
-                V(ex);
+                V(new MailException(ex));
             }
         }
 
@@ -1398,11 +1398,11 @@ namespace BlobStorage
         {
             if (!StringUtil.PU(this.alpnProtocols))
             {
-                ByteWriter opensslstyle = new ByteWriter();
+                MessageBuffer opensslstyle = new MessageBuffer();
                 string[] protolist = StringUtil.Xn(this.alpnProtocols, ",");
                 if (protolist.Length == 0)
                     return null;
-                ByteWriter nativestyle = new ByteWriter();
+                MessageBuffer nativestyle = new MessageBuffer();
 
                 for (int nsi = 0; nsi < protolist.Length; nsi++)
                 {
@@ -1448,7 +1448,7 @@ namespace BlobStorage
                 // server hello
                 byte[] sh = gn.ix(slen32);
                 ServerHello ser = new ServerHello();
-                ser.T(sh, new int[1]);
+                ser.Parse(sh, new int[1]);
                 return ser;
             }
             catch
