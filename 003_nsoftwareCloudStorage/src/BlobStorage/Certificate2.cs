@@ -45,5 +45,11 @@ namespace BlobStorage
 		{
 			return this.link.Encoded;
 		}
+
+		// ---- p8int (OcspRequestor.cs): the certificate's structure
+		public CertificateStructure Structure
+		{
+			get { return this.link.Certificate; }
+		}
 	}
 }

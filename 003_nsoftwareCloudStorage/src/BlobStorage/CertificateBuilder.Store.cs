@@ -9,8 +9,6 @@ namespace BlobStorage {
 /// code's CertificateCollection, chains are handed over as ObjectList2.
 /// </summary>
 internal sealed partial class CertificateBuilder {
-  internal static string GetFormatName(int format) { return CertificateHelper.FormatName(format); }
-
   internal static int DecodeKeyUsage(byte[] extension) { return CertificateHelper.DecodeKeyUsage(extension); }
 
   internal static string KeyUsageToString(int flags) { return CertificateHelper.FormatKeyUsage(flags); }
@@ -39,14 +37,6 @@ internal sealed partial class CertificateBuilder {
 
   internal static string ExportPublicKeyPem(AsymmetricKeyPair key) { return CertificateHelper.ExportPublicKey(key.Key); }
 
-  internal static bool CheckOcsp(CertificateHandle2 certificate, CertificateHandle2 chainHandle, ObjectList chain, string trustedCerts, bool required) {
-    return CertificateHelper.CheckOcspStatus(certificate, chainHandle, ToList2(chain), trustedCerts, required);
-  }
-
-  internal static bool CheckRevocationList(CertificateHandle2 certificate, int chainIndex, CertificateHandle2 chainHandle, ObjectList chain, string trustedCerts, bool required) {
-    return CertificateHelper.CheckCrl(certificate, chainIndex, chainHandle, ToList2(chain), trustedCerts, required);
-  }
-
   // the store's certificates and key in the format asked (X509, PEM keys, PFX, JWK...)
   internal static byte[] Export(KeyStore store, string format, bool includeKey, string password, Hashtable options) {
     CertificateCollection collection = new CertificateCollection();
@@ -68,6 +58,9 @@ internal sealed partial class CertificateBuilder {
     }
     return CertificateHelper.Export(collection, format, includeKey, password, options);
   }
+
+  // ---- p8int (OcspRequestor.cs): an OCSP response's extensions as CustomExtension (ExtensionItem)
+  internal static ObjectList ToExtensionList(ExtensionList extensions) { return CertificateHelper.ToExtensionList(extensions); }
 
   private static ObjectList2 ToList2(ObjectList list) {
     if (list == null || list is ObjectList2) return (ObjectList2)list;

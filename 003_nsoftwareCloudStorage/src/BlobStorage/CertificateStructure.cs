@@ -40,5 +40,8 @@ namespace BlobStorage
 		// ---- p8pki (OCSP client): the signed body and its TBSCertificate
 		public CertificateStructure Body { get { return this; } }
 		public TbsCertificate Tbs { get { return this.TBSCertificate; } }
+
+		// ---- p8int (OcspRequestor.cs): the signed body
+		public CertificateStructure Signed { get { return this; } }
 	}
 }

@@ -384,5 +384,8 @@ namespace BlobStorage
 				return dsa.CreateSignature(hash);
 			}
 		}
+
+		// ---- p8int (OcspRequestor.cs): the digest of data by hash name
+		public static byte[] Hash(string hashName, byte[] data) { return HashHelper.ComputeHash(hashName, data); }
 }
 }

@@ -195,5 +195,8 @@ namespace BlobStorage
 		protected internal MailException pendingError { get { return bck; } }
 		protected internal void ThrowPendingError() { i(); }
 		public Task<string> h(string setting) { return HandleOptionAsync(new ConfigEntry2(setting)); }
+
+		// ---- p8int (OcspRequestor.cs's ProxyCredential): the system's automatic proxy lookup exists on Windows only
+		public static bool IsAutoProxyAvailable() { return IsWindows(); }
 }
 }

@@ -259,5 +259,12 @@ namespace BlobStorage
 		{
 			return DateTime.UtcNow.Ticks / TimeSpan.TicksPerSecond;
 		}
+
+		// ---- p8int (OcspRequestor.cs: the OCSP client and proxy settings)
+		public static byte[] CopyBytes(byte[] data) { return data == null ? null : (byte[])data.Clone(); }
+		public static bool IsEmpty(string text) { return string.IsNullOrEmpty(text); }
+		public static string Substring(string text, int start, int end) { return text.Substring(start, end - start); }
+		public static bool BytesEqual(byte[] first, byte[] second) { return ByteSlicer.gv(first, second); }
+		public static string EmptyIfNull(string text) { return text ?? ""; }
 	}
 }

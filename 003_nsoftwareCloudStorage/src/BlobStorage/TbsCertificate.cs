@@ -85,6 +85,9 @@ namespace BlobStorage
 		public IntegerField Serial { get { return this.serialNumber; } }
 		public SubjectKeyInfo PublicKeyInfo { get { return new SubjectKeyInfo(this.subjectPublicKeyInfo); } }
 
+		// ---- p8int (OcspRequestor.cs)
+		public IntegerField SerialNumber { get { return this.serialNumber; } }
+
 		// the subjectPublicKey BIT STRING of a SubjectPublicKeyInfo: KeyData the element, KeyBits its bits
 		internal sealed class SubjectKeyInfo
 		{
@@ -98,6 +101,10 @@ namespace BlobStorage
 			}
 
 			public Asn1Element KeyData { get { return this.keyBits; } }
+
+			// ---- p8int (OcspRequestor.cs): BitString the element, Key its bits
+			public Asn1Element BitString { get { return this.keyBits; } }
+			public Asn1Element Key { get { return this.KeyBits; } }
 
 			public Asn1Element KeyBits
 			{

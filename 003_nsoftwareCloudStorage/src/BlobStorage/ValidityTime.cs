@@ -30,5 +30,18 @@ namespace BlobStorage
 			get { return this.TimeType; }
 			set { this.TimeType = value; }
 		}
+
+		// ---- p8int (OcspRequestor.cs): read from its encoding, and as text
+		public void Decode(byte[] data)
+		{
+			this.FromDer(DerValue.Decode(data));
+		}
+
+		public string ToText()
+		{
+			DateValue value = new DateValue();
+			value.Decode(this.Encode());
+			return value.Format();
+		}
 }
 }

@@ -1,6 +1,5 @@
 // Built once ProxyConnection, TcpClientConnection and TransferClient are in the build (async.items.props): they
 // wait for HandshakeState, HandshakeContext, ClientHandshake, SslConnection (p8tls) and ProxyCredential.
-#if P7A_ASYNC_CHAIN
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -311,4 +310,3 @@ namespace BackEnd.Tests.CloudStorage.Async
 		}
 	}
 }
-#endif

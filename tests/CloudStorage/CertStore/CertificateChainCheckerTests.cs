@@ -1,4 +1,3 @@
-#if P8STORE_TRIAL
 // Built once CertStoreManager.cs and CertificateChainChecker.cs are in the build (they wait for KeyStore, in
 // CloudStorage/EncDec.cs: see 003_nsoftwareCloudStorage/certstore.items.props); then take out this #if and its #endif.
 using System;
@@ -107,4 +106,3 @@ namespace BackEnd.Tests.CloudStorage.CertStore
 		}
 	}
 }
-#endif

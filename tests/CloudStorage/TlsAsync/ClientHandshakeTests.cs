@@ -1,4 +1,3 @@
-#if ASYNC_TLS_ENGINE
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -245,4 +244,3 @@ namespace BackEnd.Tests.CloudStorage.TlsAsync
 		}
 	}
 }
-#endif

@@ -909,6 +909,7 @@ namespace BlobStorage
 		private bool enabled = true;
 	}
 
+#if QUIC2_STACK
 	internal sealed class TransportParameters
 	{
 		public byte[] Encode()
@@ -1085,6 +1086,7 @@ namespace BlobStorage
 		public byte[] InitialSourceConnectionId = Defaults.EmptyBytes;
 		public byte[] RetrySourceConnectionId = Defaults.EmptyBytes;
 	}
+#endif
 
 	internal sealed class PathChallengeState
 	{
@@ -1398,6 +1400,7 @@ namespace BlobStorage
 		public RangeNode Next = null;
 	}
 
+#if QUIC2_STACK
 	internal sealed class PacketInfo
 	{
 		public PacketInfo(QuicPacket2 packet, long size)
@@ -1424,4 +1427,5 @@ namespace BlobStorage
 		internal bool IsRetransmittable;
 		internal bool HasSpinBit;
 	}
+#endif
 }
