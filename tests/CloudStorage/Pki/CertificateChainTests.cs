@@ -83,6 +83,19 @@ namespace BackEnd.Tests.CloudStorage.Pki
 			Assert.NotEqual(untrusted, wrongHost);
 		}
 
+		// ECDSA signatures in the chain (a P-384 root signs a P-256 intermediate, which signs the leaf)
+		[Fact]
+		public void EcdsaSignedChainToATrustedRootPasses()
+		{
+			Run("req -x509 -newkey ec -pkeyopt ec_paramgen_curve:P-384 -nodes -keyout root.key -out root.pem -subj /CN=Test_Root -days 2 -addext basicConstraints=critical,CA:TRUE -addext keyUsage=keyCertSign,cRLSign");
+			Run("req -newkey ec -pkeyopt ec_paramgen_curve:P-256 -nodes -keyout int.key -out int.csr -subj /CN=Test_Intermediate");
+			Run("x509 -req -in int.csr -CA root.pem -CAkey root.key -CAcreateserial -out int.pem -days 2 -extfile ca.ext");
+			Run("x509 -req -in leaf.csr -CA int.pem -CAkey int.key -CAcreateserial -out leaf.pem -days 2 -extfile leaf.ext");
+			string[] messages = new string[1];
+			Assert.Equal(HostNameMatcher.qgc, this.Verify(this.Pem("root.pem"), "localhost", messages));
+			Assert.Equal("OK", messages[0]);
+		}
+
 		// the CA bundle file the chain check looks for the root in (as /etc/ssl/certs/ca-certificates.crt)
 		[Fact]
 		public void RootIsFoundByNameInACaBundleFile()

@@ -5,12 +5,12 @@ namespace BlobStorage
 	/// </summary>
 	internal sealed class EdKeyParameters
 	{
-		public int pkw = 0;     // TLS group id of the curve
+		public int pkw = 0;     // curve id (0 secp256r1, 1 secp384r1, 2 secp521r1, 3 Ed25519, ...)
 		internal byte[] Point = ProviderBase.EmptyBytes;
 
 		internal int Group
 		{
-			get { return this.pkw; }
+			get { return TlsEcdhKeyExchange.vM(this.pkw); }
 		}
 
 		// --- p8ed (EdwardsDsa): the key of a curve id (0 secp256r1, 1 secp384r1, 2 secp521r1, 3 Ed25519,

@@ -27,7 +27,7 @@ namespace BlobStorage
 		// TLS group id of a certificate's curve
 		public static int vM(int curve)
 		{
-			return curve;
+			return curve == 0 ? 23 : (curve == 1 ? 24 : (curve == 2 ? 25 : curve));
 		}
 
 		// the local key of a certificate (fixed ECDH)
