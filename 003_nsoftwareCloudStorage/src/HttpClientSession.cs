@@ -102,32 +102,32 @@ namespace BlobStorage {
 					this.GetAllowedHosts();
 					try {
 						if (this.fuc != 4) {
-							await this.cp(true);
+							await this.BuildAuthorizationHeaderAsync(true);
 							this.GetTlsVersion();
 						}
 						if (this.fuc != 4 && this.fvm.Length > 0 && this.fuv.Length == 0) {
 							string authErrorMessage = "Server requires authentication but valid authorization credentials could not be found.";
 							this.V(new MailException(160, authErrorMessage));
-						} else if (this.fuc != 4 && this.fvn.Length > 0 && this.fwh.t.Length == 0) {
+						} else if (this.fuc != 4 && this.fvn.Length > 0 && this.fwh.GetFrameworkName().Length == 0) {
 							string proxyAuthErrorMessage = "Server requires proxy authentication but valid proxy authorization credentials could not be found.";
 							this.V(new MailException(160, proxyAuthErrorMessage));
 						} else {
 							int requestVerb = this.fuc;
 							switch (requestVerb) {
 								case 1:
-									await this.e("GET", false);
+									await this.SendAsync("GET", false);
 									break;
 								case 2:
-									await this.e("POST", true);
+									await this.SendAsync("POST", true);
 									break;
 								case 5:
-									await this.e("PUT", true);
+									await this.SendAsync("PUT", true);
 									break;
 								case 3:
-									await this.e("HEAD", false);
+									await this.SendAsync("HEAD", false);
 									break;
 								case 6:
-									await this.e("DELETE", false);
+									await this.SendAsync("DELETE", false);
 									break;
 								case 4:
 									this.GetSupportedGroups();
@@ -137,7 +137,7 @@ namespace BlobStorage {
 					} catch (MailException caughtHttpException) {
 						this.V(new MailException((Exception)caughtHttpException));
 					}
-					if (this.Kh.Length > 0 && this.Kh.Contains(this.BY(this.fvd)) && this.TT && this.IsSslEnabled() == 5) {
+					if (this.Kh.Length > 0 && this.Kh.Contains(this.BY(this.fvd)) && this.TT && this.GetRetryCount() == 5) {
 						if (this.fuv.ToLower(CultureInfo.InvariantCulture).StartsWith("negotiate", StringComparison.Ordinal)) this.fuv = "";
 						this.fvm = "NTLM";
 					}
@@ -155,7 +155,7 @@ namespace BlobStorage {
 							case 151:
 							case 157:
 							case 32000:
-								bool retryResult = await this.Bu(redirectBudget);
+								bool retryResult = await this.CheckRedirectAsync(redirectBudget);
 								if (retryResult) {
 									redirectBudget--;
 									this.fvl = 0;
@@ -177,7 +177,7 @@ namespace BlobStorage {
 						retryRequest = true;
 					}
 					if (retryRequest) {
-						while (this.IsConnected() || this.proxy != null && this.proxy.qM()) {
+						while (this.IsConnected() || this.proxy != null && this.proxy.IsConnected()) {
 							await this.WaitForTimeoutAsync();
 						}
 					}

@@ -98,6 +98,28 @@ namespace BlobStorage
 		// the length of the data left to read (as Java's available(): MimeReader, HttpClientSession), 0 where it is not known
 		public virtual int qN()
 		{
+			return Available();
+		}
+
+		// --- p7c: the names CompressingReadStream overrides: a whole-buffer read, its async form, the bytes
+		// left to read and the close of the stream it wraps
+		public virtual int ReadBytes(byte[] buffer)
+		{
+			return Read(buffer);
+		}
+
+		public virtual Task<int> ReadBytesAsync(byte[] buffer)
+		{
+			return ReadAsync(buffer);
+		}
+
+		public new virtual void Dispose()
+		{
+			base.Dispose();
+		}
+
+		public virtual int Available()
+		{
 			try
 			{
 				return (int)(Length - Position);

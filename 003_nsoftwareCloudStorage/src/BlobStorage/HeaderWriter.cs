@@ -20,8 +20,8 @@ namespace BlobStorage
 			text = new StringBuilder(value ?? "");
 		}
 
-		public void pq(string value) { text.Append(value); }
-		public void pq(char value) { text.Append(value); }
+		public HeaderWriter pq(string value) { text.Append(value); return this; }
+		public HeaderWriter pq(char value) { text.Append(value); return this; }
 		public void Append(string value) { text.Append(value); }
 		public void Append(char value) { text.Append(value); }
 		public string I() { return text.ToString(); }

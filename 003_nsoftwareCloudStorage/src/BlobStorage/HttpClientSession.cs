@@ -90,17 +90,17 @@ namespace BlobStorage
             }
 
             bool KeepAlive = false;
-            if (proxy.ql()){
+            if (proxy.GetAutoDetect()){
                 Request.Proxy = WebProxy.GetDefaultProxy();
                 KeepAlive = true;
             }
             else{
-                int Position = proxy.qv();
+                int Position = proxy.GetFirewallType();
                 if (Position == 1 || Position == 4 || Position == 5){
-                    Request.Proxy = new WebProxy(proxy.qK(), proxy.qN());
+                    Request.Proxy = new WebProxy(proxy.GetHost(), proxy.GetPort());
                     KeepAlive = true;
-                    if (proxy.qh() != null && proxy.qh().Length > 0)
-                        Request.Proxy.Credentials = new NetworkCredential(proxy.qh(), proxy.qF());
+                    if (proxy.GetUser() != null && proxy.GetUser().Length > 0)
+                        Request.Proxy.Credentials = new NetworkCredential(proxy.GetUser(), proxy.GetPassword());
                     else
                         Request.Proxy.Credentials = CredentialCache.DefaultCredentials;
                 }
@@ -109,13 +109,13 @@ namespace BlobStorage
             }
 
             if (!KeepAlive)
-                if (fwh.y())
+                if (fwh.IsProxyCredential())
                     Request.Proxy = WebProxy.GetDefaultProxy();
                 else
-                if (!StringUtil.PU(fwh.f())){
-                    Request.Proxy = new WebProxy(fwh.f(), fwh.V());
-                    if (!StringUtil.PU(fwh.c()))
-                        Request.Proxy.Credentials = new NetworkCredential(fwh.c(), fwh.J());
+                if (!StringUtil.PU(fwh.GetDomain())){
+                    Request.Proxy = new WebProxy(fwh.GetDomain(), fwh.GetPort());
+                    if (!StringUtil.PU(fwh.GetUserName()))
+                        Request.Proxy.Credentials = new NetworkCredential(fwh.GetUserName(), fwh.GetPassword());
                     else
                         Request.Proxy.Credentials = CredentialCache.DefaultCredentials;
                 }
@@ -324,7 +324,7 @@ namespace BlobStorage
                                     catch (MailException ExecuteError){
                                         b = 0;
                                         V(ExecuteError);
-                                        M(ExecuteError);
+                                        ((Defaults)this).M(ExecuteError);
                                     }
                             }
                             FireEndTransfer(1);
@@ -368,12 +368,12 @@ namespace BlobStorage
             if (!IsConnected())
                 ((ProxyConnection)this).SetTlsExtensions("");
             to("UsePlatformHTTPClient: " + fvh.ToString(), "Info");
-            to("UseInternalSecurityAPI: " + (fve.Equals("3.0") || j()).ToString(), "Info");
+            to("UseInternalSecurityAPI: " + (fve.Equals("3.0") || IsInternalSecurity()).ToString(), "Info");
             if (fve.Equals("2.0"))
-                await W(Method, IsAsync);
+                await SendHttp2RequestAsync(Method, IsAsync);
             else if (fve.Equals("3.0"))
-                await r(Method, IsAsync);
-            else await y(Method, IsAsync);
+                await SendRequestAsync(Method, IsAsync);
+            else await SendHttp1RequestAsync(Method, IsAsync);
         }        
     }
 

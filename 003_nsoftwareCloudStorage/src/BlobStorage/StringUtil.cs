@@ -226,6 +226,12 @@ namespace BlobStorage
 			return data == null ? "" : BitConverter.ToString(data).Replace("-", "").ToLowerInvariant();
 		}
 
+		// HttpClientSession: a text's bytes in base64 (the Basic credentials; mode 1: UTF-8), count bytes at
+		// offset, and their text (the request body logged)
+		public static string Q(int mode, string text) { return System.Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(text)); }
+		public static byte[] T(int mode, byte[] data, int offset, int count, bool copy) { return a(data, offset, count); }
+		public static string Xd(byte[] data, int offset, int count) { return XR(data, offset, count); }
+
 		// a big-endian number of length bytes at offset
 		public static int Q(byte[] data, int offset, int length)
 		{

@@ -26,5 +26,14 @@ namespace BlobStorage
     {
       return data.ToArray();
     }
+
+    // HttpClientSession: the bytes of a piece (OF, m) added, and the collector emptied (B, c)
+    public void OF(byte[] buffer, int offset, int count) { Write(buffer, offset, count); }
+    public void m(byte[] bytes) { Write(bytes, 0, bytes.Length); }
+    public void B() { data.SetLength(0); }
+    public void c() { B(); }
+
+    // CompressingReadStream: the number of bytes collected
+    public new int P() { return (int)data.Length; }
   }
 }

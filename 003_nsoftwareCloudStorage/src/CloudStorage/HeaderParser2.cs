@@ -29,5 +29,16 @@ namespace BlobStorage
       }
       return false;
     }
+
+    // the first header of this name in list, or null
+    public static NameValueEntry I(ObjectList list, string name)
+    {
+      for (int i = 0; i < list.Count; i++)
+      {
+        if (((NameValueEntry)list[i]).Matches(name))
+          return (NameValueEntry)list[i];
+      }
+      return null;
+    }
   }
 }

@@ -50,7 +50,7 @@ internal partial class HttpClientSession : TransferClient
 		if (fvh)
 		{
 			fvi = false;
-			await c(requestUri, isSecure);
+			await ExecuteAsync(requestUri, isSecure);
 			return;
 		}
 
@@ -91,7 +91,7 @@ internal partial class HttpClientSession : TransferClient
 					{
 						if (!n)
 						{
-							byteCount = await IsTlsExtended();
+							byteCount = await GetCountAsync();
 						}
 					}
 					else
@@ -112,9 +112,9 @@ internal partial class HttpClientSession : TransferClient
 
 					if (fwn.qu())
 					{
-						BodyStream body = await IsSessionResumable();
+						BodyStream body = await pp();
 						bool hasBody = sourceStream == null || allowResume;
-						await a(body, "DeflateStream", hasBody);
+						await UploadStreamAsync(body, "DeflateStream", hasBody);
 						if (hasBody)
 						{
 							sourceStream = null;
@@ -125,12 +125,12 @@ internal partial class HttpClientSession : TransferClient
 						if (fvz.Length > 0)
 						{
 							tv("Preparing PostData", "Info");
-							await a(new ByteArrayContent(fvz), "PostData", true);
+							await UploadStreamAsync(new ByteArrayContent(fvz), "PostData", true);
 						}
 
 						if (sourceStream != null)
 						{
-							await a(sourceStream, "UploadStream", allowResume);
+							await UploadStreamAsync(sourceStream, "UploadStream", allowResume);
 							if (allowResume)
 							{
 								sourceStream = null;
@@ -140,7 +140,7 @@ internal partial class HttpClientSession : TransferClient
 						{
 							try
 							{
-								await a(new StreamWrapper(new FileReadStream(sourcePath)), "AttachedFile", true);
+								await UploadStreamAsync(new StreamWrapper(new FileReadStream(sourcePath)), "AttachedFile", true);
 							}
 							catch (IOException ioError)
 							{
@@ -173,7 +173,7 @@ internal partial class HttpClientSession : TransferClient
 		}
 		finally
 		{
-			await Bk(pendingException);
+			await ReceiveResponseAsync(pendingException);
 			SetLoggingEnabled(false);
 		}
 
@@ -258,7 +258,7 @@ internal partial class HttpClientSession : TransferClient
 				throw new MailException(161, "Plaintext URLs are not supported over HTTP/2.");
 			}
 			fvg = "1.1";
-			await y(url, isHttps);
+			await SendHttp1RequestAsync(url, isHttps);
 			return;
 		}
 
@@ -281,7 +281,7 @@ internal partial class HttpClientSession : TransferClient
 			{
 				contentLength = ((TransferClient)this).GetUseMasterThread() + fvz.Length;
 			}
-			ObjectList response = await BA(url);
+			ObjectList response = await doSendRequestTrailer(url);
 			await fvu.T(response, contentLength == 0);
 
 			hasBody = contentLength > 0 || (n && sourceStream != null);
@@ -298,12 +298,12 @@ internal partial class HttpClientSession : TransferClient
 				if (fvz.Length > 0)
 				{
 					tv("Preparing PostData", "Info");
-					await W(new ByteArrayContent(fvz), "PostData", true);
+					await UploadBodyAsync(new ByteArrayContent(fvz), "PostData", true);
 				}
 
 				if (sourceStream != null)
 				{
-					await W(sourceStream, "UploadStream", allowResume);
+					await UploadBodyAsync(sourceStream, "UploadStream", allowResume);
 					if (allowResume)
 					{
 						sourceStream = null;
@@ -313,7 +313,7 @@ internal partial class HttpClientSession : TransferClient
 				{
 					try
 					{
-						await W(new StreamWrapper(new FileReadStream(sourcePath)), "AttachedFile", true);
+						await UploadBodyAsync(new StreamWrapper(new FileReadStream(sourcePath)), "AttachedFile", true);
 					}
 					catch (IOException ioError)
 					{

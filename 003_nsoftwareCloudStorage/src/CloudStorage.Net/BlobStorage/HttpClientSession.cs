@@ -169,7 +169,7 @@ namespace BlobStorage {
 						writer.pq("Transfer-Encoding: chunked\r\n");
 					} else if (fwn.qu()) {
 						writer.pq("Content-encoding: gzip\r\n");
-						int compressedLength = await pI();
+						int compressedLength = await GetCountAsync();
 						writer.pq("Content-Length: " + compressedLength.ToString() + "\r\n");
 					} else {
 						writer.pq("Content-Length: " + (fvz.Length + GetUseMasterThread()).ToString() + "\r\n");
