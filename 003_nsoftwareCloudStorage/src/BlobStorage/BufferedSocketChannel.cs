@@ -414,12 +414,16 @@ namespace BlobStorage
 		}
 
 		// deliver the buffered data to the owner: by line, by record or as it is
+		private bool flushAgain = false;
+
 		public async Task FlushAsync()
 		{
 			lock (waiter)
 			{
 				if (isBusy)
 				{
+					// the delivery running goes on once the call that asked for this one returns
+					flushAgain = true;
 					return;
 				}
 				isBusy = true;
@@ -427,6 +431,7 @@ namespace BlobStorage
 			while (true)
 			{
 				int seen = arrivals;
+				lock (waiter) flushAgain = false;
 				try
 				{
 					await DeliverAsync();
@@ -439,7 +444,7 @@ namespace BlobStorage
 				lock (waiter)
 				{
 					// data that came while the delivery ran is delivered too
-					if (seen == arrivals || isHalted)
+					if ((seen == arrivals && !flushAgain) || isHalted)
 					{
 						isBusy = false;
 						break;

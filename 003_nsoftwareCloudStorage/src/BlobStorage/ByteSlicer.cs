@@ -57,7 +57,7 @@ namespace BlobStorage
 		public static byte[] Ta(string text) { return c().GetBytes(text ?? ""); }
 		public static string TK(byte[] data) { return data == null ? "" : c().GetString(data); }
 		public static string QT(byte[] data, int offset, int length) { return c().GetString(data, offset, length); }
-		public static byte[] gs(string text, string charset) { return Encoding.GetEncoding(charset).GetBytes(text ?? ""); }
+		public static byte[] gs(string text, string charset) { return (string.IsNullOrEmpty(charset) ? Encoding.UTF8 : Encoding.GetEncoding(charset)).GetBytes(text ?? ""); }
 		public static string gR(byte[] data, string charset) { return data == null ? "" : Encoding.GetEncoding(charset).GetString(data); }
 		public static string r(byte[] data, int offset, int length, string charset) { return Encoding.GetEncoding(charset).GetString(data, offset, length); }
 		public static byte[] TO(string text) { return Encoding.UTF8.GetBytes(text ?? ""); }

@@ -26,7 +26,7 @@ namespace BlobStorage
 		// O: the response part being read (0 status line, 1 headers, 2 body, 3 done); b: where the body
 		// goes (1 events, 2 the target file); g: the body's framing (1 Content-Length, 2 chunk size, 3 chunk
 		// data, 4 trailer, 0 to the close); fus: redirects followed (0 none); fuc: the request kind running
-		internal int b, g, fus = 1, fuc, fvw = 80, bcp, fvl, fwp = 20, fwq, headerLimit = -1, entryLimit = -1;
+		internal int O, b, g, fus = 1, fuc, fvw = 80, bcp, fvl, fwp = 20, fwq, headerLimit = -1, entryLimit = -1;
 		internal long fud, fue, fuf, fwa;
 		internal ObjectList2 Headers = new ObjectList2();
 		internal ObjectList entries = new ObjectList();
@@ -44,13 +44,6 @@ namespace BlobStorage
 		internal HttpClientSession(object attributes, object sInst) : base(attributes, sInst)
 		{
 			listener = attributes as IHttpSessionEvents;
-		}
-
-		// the response part being read: the connection's input state
-		internal int O
-		{
-			get { return (int)LastInputTicks; }
-			set { LastInputTicks = value; }
 		}
 
 		// the log level (Defaults.M(error) stays reachable as ((Defaults)this).M)
@@ -351,6 +344,7 @@ namespace BlobStorage
 					O = 3;
 					return;
 				}
+				chunks[1].K = g == 1 ? fud : 0;
 				GetRecordFileName();
 				b = GetTimeout() && targetPath != null && targetPath.Length > 0 ? 2 : 1;
 				if (b == 2) OpenForWrite(GetUseCustomEventQueue());
@@ -425,6 +419,17 @@ namespace BlobStorage
 				await WriteSegmentAsync(data, 0, count, Defaults.bbw);
 				OnBlockReceived(1, fue, Defaults.bbw);
 			}
+		}
+
+		// a piece sent or received (direction 0 up, 1 down), with the share of the expected length done
+		public virtual void FireTransfer(int direction, long bytesTransferred, int percentDone, byte[] text)
+		{
+		}
+
+		public override void OnBlockReceived(int direction, long total, byte[] data)
+		{
+			long expected = chunks[direction].K;
+			FireTransfer(direction, total, expected > 0 ? (int)(total * 100 / expected) : 0, data);
 		}
 
 		// the body of the last response

@@ -1,0 +1,104 @@
+using System;
+using System.Collections.Generic;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
+using BlobStorage;
+using Xunit;
+
+namespace BackEnd.Tests.CloudStorage.Async
+{
+	// A request through HttpClientSession (over TransferClient, ProxyConnection and the socket channel) to a
+	// small HTTP/1.1 server on 127.0.0.1: the status line, headers and body come back through its events.
+	public class HttpClientSessionTests
+	{
+		// answers each request read with the response the test gives for it, on one kept-alive connection
+		private sealed class ScriptedHttpServer : IDisposable
+		{
+			private readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+			public readonly List<string> Requests = new List<string>();
+			public readonly Task Served;
+
+			public ScriptedHttpServer(params string[] responses)
+			{
+				listener.Start();
+				Served = Task.Run(() =>
+				{
+					using (TcpClient client = listener.AcceptTcpClient())
+					{
+						NetworkStream stream = client.GetStream();
+						foreach (string response in responses)
+						{
+							StringBuilder request = new StringBuilder();
+							byte[] one = new byte[1];
+							while (!request.ToString().EndsWith("\r\n\r\n") && stream.Read(one, 0, 1) > 0) request.Append((char)one[0]);
+							lock (Requests) Requests.Add(request.ToString());
+							byte[] bytes = Encoding.ASCII.GetBytes(response);
+							stream.Write(bytes, 0, bytes.Length);
+						}
+						stream.Flush();
+						System.Threading.Thread.Sleep(200);
+					}
+				});
+			}
+
+			public int Port { get { return ((IPEndPoint)listener.LocalEndpoint).Port; } }
+
+			public void Dispose()
+			{
+				listener.Stop();
+			}
+		}
+
+		private sealed class Session : HttpClientSession
+		{
+			public readonly List<string> Events;
+			public readonly StringBuilder Body = new StringBuilder();
+
+			public Session(SessionEvents events) : base(events, new object())
+			{
+				Events = events.Log;
+			}
+
+			public override void FireTransfer(int direction, long bytesTransferred, int percentDone, byte[] text)
+			{
+				if (direction == 1) Body.Append(Encoding.ASCII.GetString(text));
+			}
+		}
+
+		private sealed class SessionEvents : IHttpSessionEvents
+		{
+			public readonly List<string> Log = new List<string>();
+			public void S(string name, string value) { Log.Add("header " + name + ": " + value); }
+			public void c(string httpVersion, int statusCode, string description) { Log.Add("status " + statusCode + " " + description); }
+			public void B(int logLevel, string message, string logType) { }
+			public void a(string name, string value, string expires, string domain, string path, bool secure) { Log.Add("cookie " + name + "=" + value); }
+			public void i(string location, bool[] accept) { Log.Add("redirect " + location); }
+		}
+
+		private static Session Get(string url)
+		{
+			Session session = new Session(new SessionEvents());
+			session.tj(url, false);
+			session.SetTimeout(10);
+			Task.Run(() => session.SendRequestAsync(1)).GetAwaiter().GetResult();
+			return session;
+		}
+
+		[Fact]
+		public void GetReturnsStatusHeadersAndBodyThroughTheEvents()
+		{
+			string body = "hello from the server";
+			using (ScriptedHttpServer server = new ScriptedHttpServer("HTTP/1.1 200 OK\r\nContent-Type: text/plain\r\nContent-Length: " + body.Length + "\r\nSet-Cookie: id=42; Path=/\r\n\r\n" + body))
+			{
+				Session session = Get("http://127.0.0.1:" + server.Port + "/files/a.txt?x=1");
+				Assert.StartsWith("GET /files/a.txt?x=1 HTTP/1.1\r\nHost: 127.0.0.1:" + server.Port + "\r\n", server.Requests[0]);
+				Assert.Equal("status 200 OK", session.Events[0]);
+				Assert.Contains("header Content-Type: text/plain", session.Events);
+				Assert.Contains("cookie id=42", session.Events);
+				Assert.Equal(body, session.Body.ToString());
+			}
+		}
+	}
+}
