@@ -39,6 +39,19 @@ namespace BlobStorage
 		// run: 2 encode, 1 decode
 		public void XE(int action)
 		{
+			// p7te (TransferEngine's EncryptionKey/EncryptionIV): format 8, hexadecimal text, decoded
+			if (format == 8 && action == 1)
+			{
+				try
+				{
+					output = StringUtil.FromHex(Encoding.ASCII.GetString(input).Trim());
+				}
+				catch (FormatException e)
+				{
+					throw new MailException(202, "Invalid hex data: " + e.Message);
+				}
+				return;
+			}
 			if (format != 1) throw new MailException(202, "Unsupported encoding format: " + format);
 			if (action == 2)
 			{

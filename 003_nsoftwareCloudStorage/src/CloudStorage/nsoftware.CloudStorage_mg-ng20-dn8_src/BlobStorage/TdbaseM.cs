@@ -9,7 +9,7 @@ using System.Text;
 using System.Threading.Tasks;
 
 namespace BlobStorage {
-	internal abstract class TransferEngine :HttpClientSession {
+	internal abstract partial class TransferEngine :HttpClientSession {
 		protected internal bool AccumulatePages;
 		private bool allowTransferEventOnly;
 		protected internal long TransferredDataLimit;
@@ -95,10 +95,10 @@ namespace BlobStorage {
 			this.Range.L();
 			this.ScratchBuffer.L();
 			this.TempPath.L();
-			TaskHelper.H(base.HandleOptionAsync("AlwaysFireStartTransfer=True"));
+			TaskHelper.H(base.HandleOptionAsync(new ConfigEntry2("AlwaysFireStartTransfer=True")));
 			this.allowTransferEventOnly = false;
-			this.bcj.J("utf-8");
-			this.bcj.y("utf-8");
+			this.bcj.SetDecodingCharset("utf-8");
+			this.bcj.SetEncodingCharset("utf-8");
 		}
 
 		public int GetEncryptionAlgorithm() {
@@ -344,19 +344,19 @@ return await base.HandleOptionAsync(k);
 		}
 		
 		protected internal int ParseHttpAction(String k, int ac) {
-			if (((Defaults)this).B("GET", k) == 0) { return 1; }
+			if (Defaults.B("GET", k) == 0) { return 1; }
 			else
-if (((Defaults)this).B("POST", k) == 0) { return 2; }
+if (Defaults.B("POST", k) == 0) { return 2; }
 			else
-if (((Defaults)this).B("HEAD", k) == 0) { return 3; }
+if (Defaults.B("HEAD", k) == 0) { return 3; }
 			else
-if (((Defaults)this).B("PUT", k) == 0) { return 5; }
+if (Defaults.B("PUT", k) == 0) { return 5; }
 			else
-if (((Defaults)this).B("DELETE", k) == 0) { return 6; }
+if (Defaults.B("DELETE", k) == 0) { return 6; }
 			else
-if (((Defaults)this).B("PATCH", k) == 0) { return 7; }
+if (Defaults.B("PATCH", k) == 0) { return 7; }
 			else
-if (((Defaults)this).B("MOVE", k) == 0) { return 8; }
+if (Defaults.B("MOVE", k) == 0) { return 8; }
 			else
 return ac;
 		}
@@ -416,14 +416,14 @@ return ac;
 			try {
 				if (hashAlgorithm == null || !k.Equals(hashAlgorithmName)) {
 					if (Defaults.bce) {
-						hashAlgorithm = CipherFactory.r(k, 2);
+						hashAlgorithm = CipherFactory.D(k);
 					}
 					else
 if (this.UsePlatformHash) {
-						hashAlgorithm = CipherFactory.r(k, 3);
+						hashAlgorithm = CipherFactory.D(k);
 					}
 					else {
-						hashAlgorithm = CipherFactory.r(k, 1);
+						hashAlgorithm = CipherFactory.D(k);
 					}
 					hashAlgorithmName = k;
 				} else {
@@ -468,10 +468,10 @@ if (LocalFileState.GetLength() > 0) {
 				} catch (Exception) { }
 			}
 			if (k9) {
-				jG.m(StringUtil.PW(StringUtil.B(bytes, false)));
+				jG.m(StringUtil.PW(StringUtil.Base64Encode(bytes, false)));
 			} else {
 				jG.L();
-				jG.TU(bytes);
+				jG.Tb(bytes);
 				jG.J();
 			}
 
@@ -518,7 +518,7 @@ return k1 / 8;
 		}
 
 		async protected internal Task EncryptFileAsync(String k, bool k3, ByteBuffer3 k2, BodyStream k4) {
-			if (k2 == null && ((Defaults)this).o(GetLocalFileName()) == 0) { throw new MailException(508, "Must provide either a file or data to encrypt/decrypt."); }
+			if (k2 == null && Defaults.o(GetLocalFileName()) == 0) { throw new MailException(508, "Must provide either a file or data to encrypt/decrypt."); }
 			SymmetricAlgorithm SymmetricAlgorithm8 = CreateSymmetricAlgorithm(EncryptionAlgorithm);
 			CipherFactory.o(SymmetricAlgorithm8, CipherMode.CBC);
 			CipherFactory.U(SymmetricAlgorithm8, PaddingMode.PKCS7);
@@ -551,7 +551,7 @@ return k1 / 8;
 				} catch (FileNotFoundException e) {
 					throw new MailException(305, "An I/O exception has occurred: " + MailException.DescribeError(e));
 				}
-				if (((Defaults)this).o(GetLocalFileName()) > 0) {
+				if (Defaults.o(GetLocalFileName()) > 0) {
 					
 					try {
 						bpt1 = new FileSink(GetLocalFileName());
@@ -591,14 +591,14 @@ return k1 / 8;
 			}
 			try {
 				do {
-					count = await bpt.CA(lLocalBuffer);
+					count = await bpt.ReadAsync(lLocalBuffer);
 					if (count <= 0)
 						break;
 					int TransformResult = 0;
 					int blockSize = 0;
 					j1.Clear();
 	
-					int transformSize = CipherFactory.f(SymmetricAlgorithm8) / 8;
+					int transformSize = SymmetricAlgorithm8.BlockSize / 8;
 	
 					TransformResult1 = (k3) ? 2 : 3;
 					jZ.AppendBytes(lLocalBuffer, count);
@@ -638,7 +638,7 @@ return k1 / 8;
 						bpt = null;
 					}
 					if (bDestStream && bpt1 != null) {
-						if (bpt1 is ByteCollector && !k3 && ((Defaults)this).o(GetLocalFileName()) == 0) {
+						if (bpt1 is ByteCollector && !k3 && Defaults.o(GetLocalFileName()) == 0) {
 							k2.SetBytes(((ByteCollector)bpt1).o());
 						}
 						bpt1.qv();
@@ -652,7 +652,7 @@ return k1 / 8;
 		private void FinalizeDecryption(BodyStream k) {
 			if (k != null && k is DecryptionStream && !((ProxyConnection)this).IsAllowResume()) {
 				try {
-					k.qi();
+					((DecryptionStream)k).qi();
 				} catch (Exception e) {
 					throw new MailException(e, 2801, "Error during decryption.");
 				}
@@ -686,17 +686,17 @@ return k1 / 8;
 				}
 				try {
 					SymmetricAlgorithm algorithm = CreateSymmetricAlgorithm(EncryptionAlgorithm);
-					int keyLength = CipherFactory.r(algorithm) / 8;
-					int ivLength = GetKeySizeBytes(EncryptionAlgorithm, CipherFactory.f(algorithm));
+					int keyLength = algorithm.KeySize / 8;
+					int ivLength = GetKeySizeBytes(EncryptionAlgorithm, algorithm.BlockSize);
 					byte[] keyBytes = new byte[keyLength];
 					byte[] ivBytes = new byte[ivLength];
 					if (EncryptionPasswordKdf == 0) {
 						PbkdfDeriver deriver = new PbkdfDeriver();
-						deriver.H(EncryptionPassword.T());
-						deriver.I(10, keyBytes, ivBytes, false);
+						deriver.SetPassword(EncryptionPassword.T());
+						deriver.DeriveKey(10, keyBytes, ivBytes, false);
 					} else if (EncryptionPasswordKdf == 1) {
 						byte[] salt = CipherFactory.S("sha256", EncryptionPassword.n());
-						byte[] derived = CipherFactory.k(1000, "HMACSHA256", EncryptionPassword.n(), salt, keyLength + ivLength);
+						byte[] derived = CipherFactory.DerivePbkdf2(1000, "HMACSHA256", EncryptionPassword.n(), salt, keyLength + ivLength);
 						Array.Copy(derived, 0, keyBytes, 0, keyBytes.Length);
 						Array.Copy(derived, keyBytes.Length, ivBytes, 0, ivBytes.Length);
 					}
@@ -710,11 +710,11 @@ return k1 / 8;
 
 		protected internal void WrapKeyMaterial(byte[] data, TextBuffer3 target) {
 			CryptoStream decoder = new CryptoStream(null, ((Defaults)this).t);
-			decoder.B(false);
+			decoder.Xj(false);
 			decoder.U(data);
 			decoder.Q(8);
 			try {
-				decoder.J();
+				decoder.XE(1);
 			} catch (MailException) {
 				target.Q(Defaults.bbw);
 			}
@@ -724,7 +724,7 @@ return k1 / 8;
 		protected internal void CreateLocalFileIfMissing() {
 			if (chunks[1].K == 0L) {
 				try {
-					new FileInfoHelper(this.GetLocalFileName()).a();
+					new FileSink(this.GetLocalFileName()).qv();
 				} catch (IOException e) {
 					throw new MailException(611, MailException.DescribeError(e));
 				}
@@ -746,7 +746,7 @@ return k1 / 8;
 		}
 
 		protected internal long GetFileLength(String path) {
-			if (((Defaults)this).o(path) > 0) {
+			if (Defaults.o(path) > 0) {
 				return new FileInfoHelper(path).U();
 			}
 			return 0L;
@@ -845,7 +845,7 @@ return k1 / 8;
 			ApplyTransferLimit(true);
 			if (decrypt && HasPendingData2()) {
 				if (DecryptionSource != null) {
-					base.Z(new DecryptionStream(DecryptionSource, this.CreateDecryptor()));
+					base.SetLocalStream(new DecryptionStream(DecryptionSource, this.CreateDecryptor()));
 				} else {
 					if (DownloadTempFile.H() == 0) {
 						if (StartByte > 0L || !IgnoreRange && Range.H() > 0 && !Range.TT("0-")) {
@@ -857,7 +857,7 @@ return k1 / 8;
 				}
 			} else {
 				if (DecryptionSource != null) {
-					base.Z(DecryptionSource);
+					base.SetLocalStream(DecryptionSource);
 				} else if (LocalFileState.GetLength() > 0) {
 					base.SetTargetPath(FinishAsync());
 				}
@@ -892,11 +892,11 @@ return k1 / 8;
 		}
 
 		async protected internal Task<bool> TryPrepareSourceAsync(String k) {
-			if (((Defaults)this).o(k) > 0) {
+			if (Defaults.o(k) > 0) {
 				SetTlsExtensions(k);
 				return false;
 			} else if (UploadStream != null) {
-				await base.k(UploadStream);
+				await base.SetSourceStreamAsync(UploadStream);
 				return false;
 			}
 			else
@@ -941,11 +941,11 @@ if (LocalFileState.GetLength() > 0) SetTlsExtensions(GetLocalFileName());
 			}
 			bool igB = false;
 			FileReadStream igA = null;
-			if (((Defaults)this).o(igz) > 0 || (UploadStream == null) && LocalFileState.GetLength() > 0) {
-				String iz = (((Defaults)this).o(igz) > 0) ? igz : this.GetLocalFileName();
+			if (Defaults.o(igz) > 0 || (UploadStream == null) && LocalFileState.GetLength() > 0) {
+				String iz = (Defaults.o(igz) > 0) ? igz : this.GetLocalFileName();
 				try {
 					igA = new FileReadStream(iz);
-					if (StartByte > 0) igA.qN(StartByte);
+					if (StartByte > 0) igA.Skip(StartByte);
 				} catch(System.Exception) {
 					if (igA != null) { try { igA.qv(); } catch(System.IO.IOException) {} }
 					throw new MailException(611, "Cannot open file \"" + iz + "\" for reading.");
@@ -953,7 +953,7 @@ if (LocalFileState.GetLength() > 0) SetTlsExtensions(GetLocalFileName());
 				igB = true;
 			} else if (UploadStream != null && StartByte > 0) {
 				try {
-					UploadStream.qN(StartByte);
+					UploadStream.Skip(StartByte);
 				} catch(System.Exception) {
 					throw new MailException(612, "Could not seek upload stream to StartByte.");
 				}
@@ -1157,8 +1157,8 @@ if (LocalFileState.GetLength() > 0) SetTlsExtensions(GetLocalFileName());
 			base.SetTargetPath("");
 			SetTlsExtensions("");
 			BodyStream igG = ((TransferClient)this).GetEcdheCurves();
-			base.Z((BodyStream)null);
-			base.H((BodyStream)null);
+			base.SetLocalStream((BodyStream)null);
+			TaskHelper.a(base.SetSourceStreamAsync((BodyStream)null));
 			FinalizeDecryption(igG);
 		}
 
@@ -1190,7 +1190,7 @@ if (k0 == 8) {
 					cq("MOVE");
 					k0 = 5;
 				}
-				await  Bj(k0); 
+				await  SendRequestAsync(k0); 
 			} catch (MailException e) {
 				k5 = e;
 			} finally {
@@ -1218,7 +1218,7 @@ if (k0 == 8) {
 			if (!GetUserAgent()) {
 				throw new MailException(602, "You must set TransferredRequest to ON first.");
 			}
-			k.a( (fwb != null ? StringUtil.PL(fwb) : "") + StringUtil.PL(fwc.I()));
+			k.a( (fwb != null ? StringUtil.PL(fwb) : "") + StringUtil.PL(fwc.o()));
 		}
 
 		void WriteResponseLog(TextBuffer3 k) {
@@ -1229,7 +1229,7 @@ if (k0 == 8) {
 		}
 
 		protected internal string GetHeaderValue(String k) {
-			ObjectList igJ = GetProviderOrInternal();
+			ObjectList igJ = Headers;
 			for (int i = 0; (i < igJ.Count); i = (i + 1)) {
 				NameValueEntry igI = (NameValueEntry)igJ[(i)];
 				if (igI.Matches(k)) { return igI.GetValue(); }
@@ -1276,7 +1276,7 @@ if (k0 == 8) {
 		}
 
 		protected internal void SetRequestHeaderIfNotEmpty(String k, String k0) {
-			if (k0 != null && ((Defaults)this).o(k0) > 0) {
+			if (k0 != null && Defaults.o(k0) > 0) {
 				SetRequestHeader(k, k0);
 			}
 		}
@@ -1307,7 +1307,7 @@ if (k0 == 8) {
 		}
 
 		private void StoreHeader(ObjectList k, ErrorBase k0, bool k1) {
-			if (((Defaults)this).o(k0.P()) == 0) {
+			if (Defaults.o(k0.P()) == 0) {
 				return;
 			}
 			int k2 = k1 ? -1 : FindHeaderIndex(k, k0.P());
@@ -1328,7 +1328,7 @@ if (k0 == 8) {
 		}
 
 		protected internal void SetExtraHeaderIfNotEmpty(String k, String k0) {
-			SetExtraHeaderIf(k0 != null && ((Defaults)this).o(k0) > 0, k, k0);
+			SetExtraHeaderIf(k0 != null && Defaults.o(k0) > 0, k, k0);
 		}
 
 		protected internal bool ContainsHeader(ObjectList k, String k0) {
@@ -1355,7 +1355,7 @@ if (k0 == 8) {
 		}
 
 		protected internal void WriteLineEnding(TextBuffer3 k) {
-			k.m(StringUtil.P());
+			k.m(StringUtil.PL(Defaults.bbz));
 		}
 
 		protected internal void JoinValues(StringList k, String k0, TextBuffer3 k1) {
@@ -1374,7 +1374,7 @@ if (k0 == 8) {
 		}
 
 		protected internal void SplitValues(String k, String k0, StringList k1, bool k2, bool k3, bool k5) {
-			if (((Defaults)this).o(k) == 0) { return; }
+			if (Defaults.o(k) == 0) { return; }
 			ValueSplitter ob = new ValueSplitter(k, k0, false);
 			ob.a( (!k3) );
 			k1.Clear();
@@ -1395,7 +1395,7 @@ if (k0 == 8) {
 		}
 
 		protected internal void AppendSplitValues(String k, String k0, TextBuffer3 k1) {
-			if (((Defaults)this).o(k) == 0) { return; }
+			if (Defaults.o(k) == 0) { return; }
 			StringList ub_ = new StringList();
 			SplitInto(k, k0, ub_);
 			JoinValues(ub_, k0, k1);
@@ -1423,7 +1423,7 @@ if (k0 == 8) {
 		}
 
 		protected internal void ValidateNonEmpty(String k, String k0, bool k1) {
-			if (k == null || ((Defaults)this).o(k) == 0) {
+			if (k == null || Defaults.o(k) == 0) {
 				throw new MailException((k1 ? 604 : 202), k0);
 			}
 		}
@@ -1460,7 +1460,7 @@ if (k0 == 8) {
 		public override void FireTransfer(int k, long k0, int k1, byte[] kG) {
 			if (allowTransferEventOnly) { GetAllowedHosts(); }
 			if (events != null) { events.FireTransfer(k, k0, k1, kG); }
-			UpdateProgress(k, base.GetTimeout());
+			UpdateProgress(k, k0);
 		}
 
 	}

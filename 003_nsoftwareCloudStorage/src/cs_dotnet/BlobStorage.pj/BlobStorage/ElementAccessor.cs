@@ -133,7 +133,7 @@ namespace BlobStorage {
 
 		internal async Task AppendNodesAsync(string name, StringList segments, int depth) //AddChildTreeRelative
 		{                      
-			if (name != null && ((Defaults)this).o(name) > 0) { 
+			if (name != null && Defaults.o(name) > 0) { 
 				await Builder.WritePropertyAsync(name);
 			}
 			await Builder.WriteOpenBracketAsync();       
@@ -146,7 +146,7 @@ namespace BlobStorage {
 
 		internal async Task AppendSegmentsAsync(String name, StringList segments, int depth)
 		{
-			if(name != null && ((Defaults)this).o(name) > 0 && segments != null && segments.GetCount() != 0) {
+			if(name != null && Defaults.o(name) > 0 && segments != null && segments.GetCount() != 0) {
 				await AppendNodesAsync(name, segments, depth);
 			}
 		}
@@ -158,7 +158,7 @@ namespace BlobStorage {
 
 
 		internal async Task AddPairAsync(String name, String value, int kind) {
-			if (name != null && ((Defaults)this).o(name) > 0 && value != null && ((Defaults)this).o(value) > 0) {
+			if (name != null && Defaults.o(name) > 0 && value != null && Defaults.o(value) > 0) {
 				await Builder.WritePairAsync(name, value, kind);
 			}
 		}
