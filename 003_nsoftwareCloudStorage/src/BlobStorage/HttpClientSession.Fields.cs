@@ -348,8 +348,8 @@ namespace BlobStorage
 				GetRecordFileName();
 				b = GetTimeout() && targetPath != null && targetPath.Length > 0 ? 2 : 1;
 				if (b == 2) OpenForWrite(GetUseCustomEventQueue());
-				FireStartTransfer(1);
 				O = 2;
+				FireStartTransfer(1);
 				RT(Defaults.bbw);
 				await Rs(true);
 				return;
@@ -419,17 +419,6 @@ namespace BlobStorage
 				await WriteSegmentAsync(data, 0, count, Defaults.bbw);
 				OnBlockReceived(1, fue, Defaults.bbw);
 			}
-		}
-
-		// a piece sent or received (direction 0 up, 1 down), with the share of the expected length done
-		public virtual void FireTransfer(int direction, long bytesTransferred, int percentDone, byte[] text)
-		{
-		}
-
-		public override void OnBlockReceived(int direction, long total, byte[] data)
-		{
-			long expected = chunks[direction].K;
-			FireTransfer(direction, total, expected > 0 ? (int)(total * 100 / expected) : 0, data);
 		}
 
 		// the body of the last response
