@@ -316,8 +316,13 @@ namespace BlobStorage
 		}
 
 		// the data the connection received while a response is read: the header lines, then the body
+		// (the status line comes here too, after ReadFieldAsync took it: it is passed over)
 		public override async Task UploadDataAsync(byte[] data, bool complete)
 		{
+			if (O == 0)
+			{
+				return;
+			}
 			if (O == 1)
 			{
 				pendingBody.AppendOrAssign(data);
@@ -427,10 +432,16 @@ namespace BlobStorage
 			return fwf.o();
 		}
 
-		// the finish of a response read to its end: the connection closes if it is not kept alive
+		// the finish of a response read to its end: the connection closes if it is not kept alive, and a
+		// status of 300 or more is the request's error (redirects and challenges are answered from it)
 		internal void o()
 		{
 			if (!fug) closed = true;
+			int status = 0;
+			if (fvd.Length > 0 && int.TryParse(BY(fvd), out status) && status >= 300)
+			{
+				V(new MailException(151, "HTTP protocol error. " + fvd));
+			}
 		}
 
 		// the platform client (HttpWebRequest): the request's settings, its callbacks and the exchange's
@@ -464,6 +475,7 @@ namespace BlobStorage
 		internal Task dh(MailException error)
 		{
 			if (error != null) V(error);
+			else o();
 			return Task.FromResult(0);
 		}
 	}

@@ -77,10 +77,12 @@ namespace BackEnd.Tests.CloudStorage.Async
 			public void i(string location, bool[] accept) { Log.Add("redirect " + location); }
 		}
 
-		private static Session Get(string url)
+		private static Session Get(string url, string user = "", string password = "")
 		{
 			Session session = new Session(new SessionEvents());
 			session.tj(url, false);
+			session.X = user;
+			session.fuu = password;
 			session.SetTimeout(10);
 			Task.Run(() => session.SendRequestAsync(1)).GetAwaiter().GetResult();
 			return session;
@@ -98,6 +100,34 @@ namespace BackEnd.Tests.CloudStorage.Async
 				Assert.Contains("header Content-Type: text/plain", session.Events);
 				Assert.Contains("cookie id=42", session.Events);
 				Assert.Equal(body, session.Body.ToString());
+			}
+		}
+
+		private static string Md5(string text)
+		{
+			using (System.Security.Cryptography.MD5 md5 = System.Security.Cryptography.MD5.Create())
+			{
+				return BitConverter.ToString(md5.ComputeHash(Encoding.UTF8.GetBytes(text))).Replace("-", "").ToLowerInvariant();
+			}
+		}
+
+		// a 401 with a Digest challenge is answered on the same connection with the Digest response RFC 2617
+		// gives for the credentials, and the chunked body of the answer comes back whole
+		[Fact]
+		public void DigestChallengeIsAnsweredAndAChunkedBodyIsJoined()
+		{
+			using (ScriptedHttpServer server = new ScriptedHttpServer(
+				"HTTP/1.1 401 Unauthorized\r\nWWW-Authenticate: Digest realm=\"backup\", nonce=\"n0nce\", qop=\"auth\"\r\nContent-Length: 0\r\n\r\n",
+				"HTTP/1.1 200 OK\r\nTransfer-Encoding: chunked\r\n\r\n5\r\nhello\r\n6;x=y\r\n world\r\n0\r\n\r\n"))
+			{
+				Session session = Get("http://127.0.0.1:" + server.Port + "/secret", "user", "pa:ss");
+				Assert.Equal(2, server.Requests.Count);
+				System.Text.RegularExpressions.Match answer = System.Text.RegularExpressions.Regex.Match(server.Requests[1], "Authorization: Digest username=\"user\", realm=\"backup\", nonce=\"n0nce\", uri=\"/secret\", qop=auth, nc=(\\w+), cnonce=\"(\\w+)\", response=\"(\\w+)\"");
+				Assert.True(answer.Success, server.Requests[1]);
+				string expected = Md5(Md5("user:backup:pa:ss") + ":n0nce:" + answer.Groups[1].Value + ":" + answer.Groups[2].Value + ":auth:" + Md5("GET:/secret"));
+				Assert.Equal(expected, answer.Groups[3].Value);
+				Assert.Equal(new[] { "status 401 Unauthorized", "status 200 OK" }, session.Events.FindAll(e => e.StartsWith("status")));
+				Assert.Equal("hello world", session.Body.ToString());
 			}
 		}
 	}
