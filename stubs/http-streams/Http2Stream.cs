@@ -10,6 +10,9 @@ namespace BlobStorage
 	internal sealed class Http2Stream
 	{
 		private bool open = false;
+		// the settings the session's options set: chunk size, headers sent without indexing, local window size, keepalive interval
+		private int chunkSize = 0, localWindowSize = 65535, keepaliveInterval = 0;
+		private string headersWithoutIndexing = "";
 
 		public int T() { return 16384; }
 		public bool L() { return open; }
@@ -19,5 +22,12 @@ namespace BlobStorage
 		public Task Ko() { throw new MailException(161, "HTTP/2 is not available in this build."); }
 		public void KM() { open = false; }
 		public void KK() { open = false; }
+		public void y(int size) { chunkSize = size; }
+		public string r() { return headersWithoutIndexing; }
+		public void r(string names) { headersWithoutIndexing = names ?? ""; }
+		public int Q() { return localWindowSize; }
+		public void c(int size) { localWindowSize = size; }
+		public int D() { return keepaliveInterval; }
+		public void S(int seconds) { keepaliveInterval = seconds; }
 	}
 }

@@ -7,6 +7,8 @@ namespace BlobStorage
 {
 	internal sealed class Http3Stream
 	{
+		private bool quicLogs = false;
+
 		public Task Q(bool secure) { throw new MailException(166, "HTTP/3 (QUIC) is not available in this build."); }
 		public Task r() { throw new MailException(166, "HTTP/3 (QUIC) is not available in this build."); }
 		public string e() { return ""; }
@@ -17,5 +19,9 @@ namespace BlobStorage
 		public Task e(long streamId) { return Task.FromResult(0); }
 		public Task U() { return Task.FromResult(0); }
 		public void V() { }
+		public bool T() { return quicLogs; }
+		public void T(bool value) { quicLogs = value; }
+		// the negotiated TLS values of the QUIC connection: none, it never connects
+		public Task<string> n(ConfigEntry2 entry) { return Task.FromResult(""); }
 	}
 }

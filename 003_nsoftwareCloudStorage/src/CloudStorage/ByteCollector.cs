@@ -32,6 +32,8 @@ namespace BlobStorage
     public void m(byte[] bytes) { Write(bytes, 0, bytes.Length); }
     public void B() { data.SetLength(0); }
     public void c() { B(); }
+    // HttpClientSession's InBufferSize: the room kept for the bytes to come
+    public void H(int size) { data.Capacity = Math.Max(size, (int)data.Length); }
 
     // CompressingReadStream: the number of bytes collected
     public new int P() { return (int)data.Length; }

@@ -1,12 +1,11 @@
 using System;
 using System.Threading.Tasks;
-using cs220;
 
 namespace BlobStorage
 {
 	partial class HttpClientSession : TransferClient
 	{
-		public override async Task<string> TaU(CXV tokenContext)
+		protected internal override async Task<string> HandleOptionAsync(ConfigEntry2 tokenContext)
 		{
 			if (tokenContext.T("UsePlatformHTTPClient"))
 			{
@@ -51,7 +50,7 @@ namespace BlobStorage
 			{
 				if (tokenContext.y())
 				{
-					TaskHelper.a(cp(false));
+					TaskHelper.a(BuildAuthorizationHeaderAsync(false));
 					return Cp();
 				}
 				else
@@ -61,7 +60,7 @@ namespace BlobStorage
 			{
 				if (tokenContext.y())
 				{
-					TaskHelper.a(cp(false));
+					TaskHelper.a(BuildAuthorizationHeaderAsync(false));
 					return ClearOwner();
 				}
 				else
@@ -128,58 +127,58 @@ namespace BlobStorage
 			else if (tokenContext.T("ProxyAuthScheme"))
 			{
 				if (tokenContext.y())
-					return fwh.I().ToString();
+					return fwh.GetAuthType().ToString();
 				else
-					fwh.qM(tokenContext.D());
+					fwh.SetAuthType(tokenContext.D());
 			}
 			else if (tokenContext.T("ProxyAuthorization"))
 			{
 				if (tokenContext.y())
-					return fwh.L();
+					return fwh.GetFrameworkName();
 				else
-					fwh.ql(tokenContext.Q());
+					fwh.SetProprietaryHeader(tokenContext.Q());
 			}
 			else if (tokenContext.T("ProxyPassword"))
 			{
 				if (tokenContext.y())
-					return fwh.J();
+					return fwh.GetPassword();
 				else
-					fwh.qu(tokenContext.Q());
+					fwh.SetPassword(tokenContext.Q());
 			}
 			else if (tokenContext.T("ProxyUser"))
 			{
 				if (tokenContext.y())
-					return fwh.c();
+					return fwh.GetUserName();
 				else
-					fwh.qE(tokenContext.Q());
+					fwh.SetUserName(tokenContext.Q());
 			}
 			else if (tokenContext.T("ProxyServer"))
 			{
 				if (tokenContext.y())
-					return fwh.f();
+					return fwh.GetDomain();
 				else
-					fwh.qX(tokenContext.Q());
+					fwh.SetDomain(tokenContext.Q());
 			}
 			else if (tokenContext.T("ProxyPort"))
 			{
 				if (tokenContext.y())
-					return fwh.V().ToString();
+					return fwh.GetPort().ToString();
 				else
-					fwh.qY(tokenContext.D());
+					fwh.SetPort(tokenContext.D());
 			}
 			else if (tokenContext.T("ProxySSL"))
 			{
 				if (tokenContext.y())
-					return fwh.P().ToString();
+					return fwh.GetMode().ToString();
 				else
-					fwh.qw(tokenContext.D());
+					fwh.SetMode(tokenContext.D());
 			}
 			else if (tokenContext.T("ProxyKerberosSPN"))
 			{
 				if (tokenContext.y())
-					return fwh.o();
+					return fwh.GetServerNonce();
 				else
-					fwh.qR(tokenContext.Q());
+					fwh.SetServerNonce(tokenContext.Q());
 			}
 			else if (tokenContext.T("IfModifiedSince"))
 			{
@@ -555,7 +554,7 @@ namespace BlobStorage
 			{
 				if (!tokenContext.y())
 					fwf.H(tokenContext.D());
-				return await ReadResponseAsync(tokenContext);
+				return await base.HandleOptionAsync(tokenContext);
 			}
 			else if (tokenContext.T("HTTP2LocalWindowSize"))
 			{
@@ -609,7 +608,7 @@ namespace BlobStorage
 			}
 			else
 			{
-				return await ReadResponseAsync(tokenContext);
+				return await base.HandleOptionAsync(tokenContext);
 			}
 			return "";
 		}

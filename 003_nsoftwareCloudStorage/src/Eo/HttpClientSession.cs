@@ -61,7 +61,7 @@ namespace BlobStorage
 			{
 				url = Ks;
 			}
-			if (!IsVersionSet())
+			if (!((ProxyConnection)this).IsVersionSet())
 			{
 				throw new MailException(166, "Plaintext URLs are not supported over HTTP/3.");
 			}

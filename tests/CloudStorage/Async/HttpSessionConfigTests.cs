@@ -1,0 +1,23 @@
+using System.Threading.Tasks;
+using BlobStorage;
+using Xunit;
+
+namespace BackEnd.Tests.CloudStorage.Async
+{
+	// HttpClientSession's option handler (X76) as a component sets it: the value parsed, the setting reaching
+	// the request headers, and a name it does not know handed on to the base classes.
+	public class HttpSessionConfigTests
+	{
+		[Fact]
+		public async Task SettingsReachTheRequestAndUnknownNamesGoToTheBase()
+		{
+			HttpClientSession session = new HttpClientSession(null, new object());
+			await session.h("UserAgent=abc");
+			await session.h("UseChunkedEncoding=yes");
+			Assert.Equal("True", await session.h("UseChunkedEncoding"));
+			Assert.Contains("User-Agent: abc\r\n", await session.U("GET", false));
+			MailException error = await Assert.ThrowsAsync<MailException>(() => session.h("NoSuchSetting=1"));
+			Assert.Equal(202, error.GetCode());
+		}
+	}
+}
