@@ -52,6 +52,17 @@ namespace BlobStorage
       return GetName();
     }
 
+    // HTTP/2 (Tia.cs: HPACK table and HEADERS frame): a() is the name, T() the value
+    public string a()
+    {
+      return name;
+    }
+
+    public string T()
+    {
+      return value;
+    }
+
     // transport (MIME: MimeMessage): replaces the value
     public void Q(string newValue)
     {

@@ -219,5 +219,24 @@ namespace BlobStorage {
     public string H() {
       return GetValue();
     }
+
+    // HTTP/2 (Tia.cs: CookieEntry.Parse): the name, and a parameter's value or presence in a parsed list
+    public string a() {
+      return GetName();
+    }
+    public static string n(ObjectList2 list, string paramName) {
+      for (int i=0; i < list.Count; i++) {
+        if (((HeaderParameter)list[i]).NameMatches(paramName))
+          return ((HeaderParameter)list[i]).GetValue();
+      }
+      return "";
+    }
+    public static bool e(ObjectList2 list, string paramName) {
+      for (int i=0; i < list.Count; i++) {
+        if (((HeaderParameter)list[i]).NameMatches(paramName))
+          return true;
+      }
+      return false;
+    }
   }
 }

@@ -36,7 +36,7 @@ namespace BlobStorage
 		internal RequestCompression fwn = new RequestCompression();
 		internal DigestAuthenticator fvs = new DigestAuthenticator();
 		internal CredentialPair fws = new CredentialPair(null, new object());
-		internal Http2Stream fvu = new Http2Stream();
+		internal Http2Connection fvu;
 		internal Http3Stream fvv = new Http3Stream();
 		internal IHttpSessionEvents listener;
 		private readonly ByteBuffer2 pendingBody = new ByteBuffer2();
@@ -44,6 +44,7 @@ namespace BlobStorage
 		internal HttpClientSession(object attributes, object sInst) : base(attributes, sInst)
 		{
 			listener = attributes as IHttpSessionEvents;
+			fvu = new Http2Connection(this);
 		}
 
 		// the log level (Defaults.M(error) stays reachable as ((Defaults)this).M)
@@ -319,6 +320,12 @@ namespace BlobStorage
 		// (the status line comes here too, after ReadFieldAsync took it: it is passed over)
 		public override async Task UploadDataAsync(byte[] data, bool complete)
 		{
+			// an HTTP/2 exchange: the frames go to the connection's stream
+			if (fvg.Equals("2.0") && fvu.IsStarted())
+			{
+				fvu.SendData(data, data.Length, false);
+				return;
+			}
 			if (O == 0)
 			{
 				return;

@@ -176,7 +176,7 @@ namespace BlobStorage
 		// --- Amazonglacier (the XML reader ContentWriter reads a file's first bytes with it) ---
 
 		// read one byte; -1 at the end
-		public int Kz()
+		public virtual int Kz()
 		{
 			return ReadByte();
 		}

@@ -17,5 +17,16 @@ namespace BlobStorage
 		{
 			return memory.ToArray();
 		}
+
+		// HTTP/2 (Tia.cs: GzipEncodingStream): the count of bytes written, and emptying it
+		public long I()
+		{
+			return memory.Length;
+		}
+
+		public void r()
+		{
+			memory.SetLength(0);
+		}
 	}
 }

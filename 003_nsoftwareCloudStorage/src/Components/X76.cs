@@ -315,7 +315,7 @@ namespace BlobStorage
 				if (tokenContext.y())
 					return fwq.ToString();
 				fwq = tokenContext.D();
-				fvu.y(fwq);
+				fvu.SetMaxFrameSize(fwq);
 			}
 			else if (tokenContext.T("AllowIdenticalRedirectURL"))
 			{
@@ -380,9 +380,9 @@ namespace BlobStorage
 			else if (tokenContext.T("HTTP2HeadersWithoutIndexing"))
 			{
 				if (tokenContext.y())
-					return fvu.r();
+					return fvu.GetLabel();
 				else
-					fvu.r(tokenContext.Q());
+					fvu.SetLabel(tokenContext.Q());
 			}
 			else if (tokenContext.T("UseInternalKerberos"))
 			{
@@ -559,9 +559,9 @@ namespace BlobStorage
 			else if (tokenContext.T("HTTP2LocalWindowSize"))
 			{
 				if (tokenContext.y())
-					return fvu.Q().ToString();
+					return fvu.GetInitialWindowSize().ToString();
 				else
-					fvu.c(tokenContext.D());
+					fvu.SetInitialWindowSize(tokenContext.D());
 			}
 			else if (tokenContext.T("ReuseDigest"))
 			{
@@ -573,9 +573,9 @@ namespace BlobStorage
 			else if (tokenContext.T("HTTP2KeepaliveInterval"))
 			{
 				if (tokenContext.y())
-					return fvu.D().ToString();
+					return fvu.GetTimeoutSeconds().ToString();
 				else
-					fvu.S(tokenContext.D());
+					fvu.SetTimeoutSeconds(tokenContext.D());
 			}
 			else if (tokenContext.T("FallBackToHttpProxy"))
 			{

@@ -14,14 +14,14 @@ namespace BlobStorage
 				{
 					tv("Sending Body", "Info");
 					int count = 0;
-					byte[] buffer = new byte[fvu.T()];
+					byte[] buffer = new byte[fvu.GetMaxFrameSize()];
 					while ((count = await body.a(buffer, 0, buffer.Length)) > 0)
 					{
 						if (M >= 3)
 						{
 							to(StringUtil.Pe(StringUtil.T(8, buffer, 0, count, true)), "RequestBody");
 						}
-						await fvu.I(buffer, 0, count, false);
+						fvu.WriteData(buffer, 0, count, false);
 					}
 				}
 				catch (Exception ex)

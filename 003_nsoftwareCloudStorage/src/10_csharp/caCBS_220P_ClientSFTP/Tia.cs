@@ -81,7 +81,7 @@ internal sealed class Http2Connection {
     return started;
   }
 
-  private HttpComponent client = null;
+  private HttpClientSession client = null;
 
   private HpackTable inboundTable = new HpackTable();
 
@@ -117,7 +117,7 @@ internal sealed class Http2Connection {
 
   private long deadline = 0;
 
-  internal Http2Connection(HttpComponent owner) {
+  internal Http2Connection(HttpClientSession owner) {
     client = owner;
     Reset();
   }
@@ -202,7 +202,7 @@ internal sealed class Http2Connection {
   public void SendBytes(byte[] data, int offset, int count, int kind) {
     if (timeoutSeconds > 0)
       deadline = Clock2.J() + timeoutSeconds * 1000;
-    ((ISslCertificateSettings)client).T(data, offset, count, kind);
+    client.T(data, offset, count, kind);
   }
 
   public void LogEvent(int eventId, object eventData) {

@@ -215,7 +215,7 @@ internal partial class HttpClientSession : TransferClient
 				to("Remote Host IP: " + GetRemoteAddress(), "Info");
 				if (fug)
 				{
-					fvu.KM();
+					fvu.ResetState();
 				}
 			}
 			finally
@@ -268,9 +268,9 @@ internal partial class HttpClientSession : TransferClient
 		bool hasBody = false;
 		try
 		{
-			if (!fvu.L())
+			if (!fvu.IsStarted())
 			{
-				await fvu.KE();
+				fvu.SendPreface();
 			}
 			if (n)
 			{
@@ -282,7 +282,7 @@ internal partial class HttpClientSession : TransferClient
 				contentLength = ((TransferClient)this).GetUseMasterThread() + fvz.Length;
 			}
 			ObjectList response = await doSendRequestTrailer(url);
-			await fvu.T(response, contentLength == 0);
+			fvu.OpenStream(Http2Headers(response), contentLength == 0);
 
 			hasBody = contentLength > 0 || (n && sourceStream != null);
 			if (hasBody)
@@ -320,7 +320,7 @@ internal partial class HttpClientSession : TransferClient
 						throw new MailException(ioError, 151, "Cannot open AttachedFile: " + MailException.DescribeError(ioError));
 					}
 				}
-				await fvu.I(null, 0, 0, true);
+				fvu.WriteData(null, 0, 0, true);
 			}
 			else if (q)
 			{
@@ -328,23 +328,23 @@ internal partial class HttpClientSession : TransferClient
 			}
 			tv("Request Sent", "Info");
 			await Rs(true);
-			while (IsConnected() && LastInputTicks != 4)
+			while (IsConnected() && O != 4)
 			{
 				await WaitForTimeoutAsync();
 			}
 		}
 		catch (Exception failure)
 		{
-			fvu.KK();
+			fvu.Reset();
 			throw new MailException(failure);
 		}
 
 		try
 		{
-			await fvu.Ko();
+			fvu.FinishStream();
 			if (!fug)
 			{
-				fvu.KM();
+				fvu.ResetState();
 			}
 			GetEcdheCurves();
 		}
