@@ -97,7 +97,7 @@ namespace BlobStorage {
 					this.fvd = "";
 					this.fut = "";
 					this.Ke = "";
-					this.LastInputTicks = 0;
+					this.O = 0;
 					this.fwe.c();
 					this.GetAllowedHosts();
 					try {

@@ -59,6 +59,11 @@ namespace BackEnd.Tests.CloudStorage.Http2Async
 					Assert.Contains("header x-served-by: h2server", session.Events);
 					Assert.Contains("header content-type: text/plain", session.Events);
 					Assert.Equal("h2 GET /files/a.txt?x=1", session.Body.ToString());
+					// a second request goes on the same connection (the next stream, the header tables kept)
+					session.Body.Clear();
+					session.tj("http://127.0.0.1:" + port + "/files/b.txt", false);
+					Task.Run(() => session.SendRequestAsync(1)).GetAwaiter().GetResult();
+					Assert.Equal("h2 GET /files/b.txt", session.Body.ToString());
 				}
 				finally
 				{
