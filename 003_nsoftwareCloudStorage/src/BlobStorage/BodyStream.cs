@@ -19,6 +19,8 @@ namespace BlobStorage
 		public override long Seek(long offset, SeekOrigin origin) { throw new NotSupportedException(); }
 		public override void SetLength(long value) { throw new NotSupportedException(); }
 		public override void Write(byte[] buffer, int offset, int count) { throw new NotSupportedException(); }
+		// --- p7rest: a stream that is only written to (AsyncQueueWriter) has no Read of its own
+		public override int Read(byte[] buffer, int offset, int count) { throw new NotSupportedException(); }
 
 		public virtual void WriteByte(int value)
 		{

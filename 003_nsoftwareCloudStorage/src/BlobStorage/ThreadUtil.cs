@@ -90,5 +90,21 @@ namespace BlobStorage
 
 		// ---- p8store (CertStoreManager): the keys of a table
 		public static System.Collections.IEnumerator GetKeyEnumerator(System.Collections.Hashtable table) { return PlatformUtil.GetDictionaryKeyEnumerator(table); }
+
+		// ---- p7rest (ServerSocketBase): the listening socket's own port and address, this machine's host name
+		public static int R(System.Net.Sockets.Socket socket)
+		{
+			return ((System.Net.IPEndPoint)socket.LocalEndPoint).Port;
+		}
+
+		public static string A(System.Net.Sockets.Socket socket)
+		{
+			return ((System.Net.IPEndPoint)socket.LocalEndPoint).Address.ToString();
+		}
+
+		public static string h()
+		{
+			return System.Net.Dns.GetHostName();
+		}
 }
 }

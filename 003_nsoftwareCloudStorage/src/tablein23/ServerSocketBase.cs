@@ -75,7 +75,7 @@ namespace BlobStorage
 				throw new MailException(107, "Cannot change LocalHost when Listening is true.");
 			}
 			this.localHost = host;
-			this.connection.Ol(StringUtil.P(host));
+			this.connection.SetLocalHost(StringUtil.SafeTrim(host));
 		}
 
 		public override int GetLocalPort()
@@ -152,7 +152,7 @@ namespace BlobStorage
 					string message = "A valid certificate is required before the server can be activated.";
 					throw new MailException(282, message);
 				}
-				ProxyConnection.Q(this.j(), this.GetAllowedHosts());
+				ProxyConnection.Q(this.IsInternalSecurity(), this.GetAllowedHosts());
 			}
 			IPAddress address = null;
 			string host = this.GetLocalHost();
