@@ -13,7 +13,9 @@ namespace BlobStorage
 		private bool isCancelled;
 		private bool isBusy;
 		private bool includeAllDrives;
+#if ASYNC_OAUTH_ENGINE
 		private OAuthConnection oauthClient;
+#endif
 		private bool isAuthorized;
 		private bool isLoggedIn;
 		private TransferPosition settings = new TransferPosition();
@@ -48,8 +50,10 @@ namespace BlobStorage
 		public DriveFileService(object hostObj, object parentObj) : base(hostObj, parentObj)
 		{
 			if (hostObj is IResourceListEvents) host = (IResourceListEvents)hostObj;
+#if ASYNC_OAUTH_ENGINE
 			oauthClient = new OAuthConnection(null, parentObj, this);
 			oauthClient.SendTextAsync("https://accounts.google.com/o/oauth2/auth", "https://accounts.google.com/o/oauth2/token", "https://www.googleapis.com/auth/drive");
+#endif
 			ResetState();
 		}
 
@@ -96,7 +100,9 @@ namespace BlobStorage
 			sharingEmail.L();
 			downloadBuffer.L();
 			accessToken.L();
+#if ASYNC_OAUTH_ENGINE
 			oauthClient.SendTextAsync("https://accounts.google.com/o/oauth2/auth", "https://accounts.google.com/o/oauth2/token", "https://www.googleapis.com/auth/drive");
+#endif
 		}
 
 		public TransferPosition TryReceive()
@@ -122,7 +128,7 @@ namespace BlobStorage
 
 		public void SetFolderId(string value)
 		{
-			if (((Defaults)this).o(value) > 0 && ((Defaults)this).o(this.GetSharedDriveId()) > 0)
+			if (Defaults.o(value) > 0 && Defaults.o(this.GetSharedDriveId()) > 0)
 			{
 				this.SetPath("");
 			}
@@ -216,7 +222,7 @@ namespace BlobStorage
 
 		public void SetPath(string value)
 		{
-			if (((Defaults)this).o(value) > 0 && ((Defaults)this).o(GetFolderId()) > 0)
+			if (Defaults.o(value) > 0 && Defaults.o(GetFolderId()) > 0)
 			{
 				SetFolderId("");
 			}
@@ -303,10 +309,12 @@ namespace BlobStorage
 			return drives2;
 		}
 
+#if ASYNC_OAUTH_ENGINE
 		public ProfileRequest GetApiService()
 		{
 			return oauthClient.GetRecordFileName();
 		}
+#endif
 
 		private void WriteFieldSelection(string fields)
 		{
@@ -325,7 +333,7 @@ namespace BlobStorage
 			for (int i = 0; i < permissionEntries.Count; i++)
 			{
 				ShareInfo entry = (ShareInfo)permissionEntries[i];
-				if (((Defaults)this).B(permissionId, entry.GetLabel()) == 0) return entry;
+				if (Defaults.B(permissionId, entry.GetLabel()) == 0) return entry;
 			}
 			return null;
 		}
@@ -333,7 +341,7 @@ namespace BlobStorage
 		private int IsDriveScope(string ktype)
 		{
 			int intType;
-			if (((Defaults)this).B(ktype, "drive") != 0) intType = 0; else intType = 1;
+			if (Defaults.B(ktype, "drive") != 0) intType = 0; else intType = 1;
 			return intType;
 		}
 
@@ -385,11 +393,11 @@ namespace BlobStorage
 
 		private int ParseRole(string val)
 		{
-			if (((Defaults)this).B(val, "organizer") == 0) return 5;
-			if (((Defaults)this).B(val, "fileOrganizer") == 0) return 4;
-			if (((Defaults)this).B(val, "owner") == 0) return 3;
-			if (((Defaults)this).B(val, "writer") == 0) return 2;
-			if (((Defaults)this).B(val, "commenter") == 0) return 1;
+			if (Defaults.B(val, "organizer") == 0) return 5;
+			if (Defaults.B(val, "fileOrganizer") == 0) return 4;
+			if (Defaults.B(val, "owner") == 0) return 3;
+			if (Defaults.B(val, "writer") == 0) return 2;
+			if (Defaults.B(val, "commenter") == 0) return 1;
 			return 0;
 		}
 
@@ -420,9 +428,9 @@ namespace BlobStorage
 
 		private int ParseGranteeType(string val)
 		{
-			if (((Defaults)this).B(val, "anyone") == 0) return 3;
-			if (((Defaults)this).B(val, "domain") == 0) return 2;
-			if (((Defaults)this).B(val, "group") == 0) return 1;
+			if (Defaults.B(val, "anyone") == 0) return 3;
+			if (Defaults.B(val, "domain") == 0) return 2;
+			if (Defaults.B(val, "group") == 0) return 1;
 			return 0;
 		}
 

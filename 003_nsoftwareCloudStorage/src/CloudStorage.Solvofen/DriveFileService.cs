@@ -7,30 +7,30 @@ namespace BlobStorage {
       {
                 WriteFieldSelection("canCreateDrives,storageQuota(usageInDrive,limit,usage,usageInDriveTrash),user(emailAddress,displayName,permissionId)");
                 await SendHeaderAsync("/drive/v3/about", 1, "");
-                settings.B();
+                settings.Reset();
                 if (await ExtractHeader("/json/canCreateDrives")) {
-                    settings.bd(GetLocalFileName());
+                    settings.SetClosed(GetLocalFileName());
                 }
                 if (await ExtractHeader("/json/storageQuota/usageInDrive")) {
-                    settings.bz(GetEcdheCurves());
+                    settings.SetStartOffset(GetEcdheCurves());
                 }
                 if (await ExtractHeader("/json/user/emailAddress")) {
-                    settings.Ct(((ElementAccessor)(this)).FinishAsync());
+                    settings.SetSessionId(((ElementAccessor)(this)).FinishAsync());
                 }
                 if (await ExtractHeader("/json/user/displayName")) {
-                    settings.CO(((ElementAccessor)(this)).FinishAsync());
+                    settings.SetTransferId(((ElementAccessor)(this)).FinishAsync());
                 }
                 if (await ExtractHeader("/json/user/permissionId")) {
-                    settings.Cg(((ElementAccessor)(this)).FinishAsync());
+                    settings.SetLocation(((ElementAccessor)(this)).FinishAsync());
                 }
                 if (await ExtractHeader("/json/storageQuota/limit")) {
-                    settings.Cb(GetEcdheCurves());
+                    settings.SetEndOffset(GetEcdheCurves());
                 }
                 if (await ExtractHeader("/json/storageQuota/usage")) {
-                    settings.CC(GetEcdheCurves());
+                    settings.SetTotalSize(GetEcdheCurves());
                 }
                 if (await ExtractHeader("/json/storageQuota/usageInDriveTrash")) {
-                    settings.Cq(GetEcdheCurves());
+                    settings.SetChunkSize(GetEcdheCurves());
                 }
      }
       public async System.Threading.Tasks.Task StartPageTokenStateMachine()
@@ -113,7 +113,7 @@ namespace BlobStorage {
                 WriteFieldSelection("capabilities,createdTime,hidden,id,name,restrictions");
                 SetExtraHeaderIf(includeAllDrives, "useDomainAdminAccess", "true");
                 await SendHeaderAsync(url.T(), 1, "");
-                await pK("/json", sharedDrive);
+                await LoadSharedDriveAsync("/json", sharedDrive);
                 drives2.Clear();
                 SetFileName("");
                 drives2.Add((object) sharedDrive);
@@ -124,10 +124,10 @@ namespace BlobStorage {
                 int savedValue;
                 BlobStorage.MailException lastException;
                 RequireNonEmpty(fileId.T(), "ResumeURL must be set before calling this method.");
-                savedValue = IE();
+                savedValue = GetSslProvider();
                 TextBuffer3 resumeUrlBuilder = new TextBuffer3();
                 TextBuffer3 headerBuilder = new TextBuffer3();
-                resumeUrlBuilder.m(pZ());
+                resumeUrlBuilder.m(CloseAsync());
                 headerBuilder.a("Content-Length: 0\r\n");
                 headerBuilder.a("Content-Range: bytes */*\r\n");
                 cH(0);
@@ -138,7 +138,7 @@ namespace BlobStorage {
                         await SendHeaderAsync(fileId.T(), 5, "");
                     } catch (BlobStorage.MailException failure) {
                         lastException = failure;
-                        if (Ru() > 0) {
+                        if (CheckUploadRange() > 0) {
                             throw;
                         }
                     }
@@ -152,7 +152,7 @@ namespace BlobStorage {
       {
                 if (folderId.H() == 0) {
                     if (sharedDriveId.H() == 0) {
-                        await ConnectAsync3();
+                        await StartPageTokenStateMachine();
                     }
                 }
                 SetExtraHeader("pageToken", folderId.H() > 0 ? folderId.T() : sharedDriveId.T());
@@ -166,7 +166,7 @@ namespace BlobStorage {
                 if (!AccumulatePages || folderId.H() == 0) {
                     files2.Clear();
                 }
-                await InitializeAsync();
+                await ListChangesAsync();
                 if (await ExtractHeader("/json/nextPageToken")) {
                     SetFolderId(((ElementAccessor)(this)).FinishAsync());
                 } else if (await ExtractHeader("/json/newStartPageToken")) {
@@ -188,7 +188,7 @@ namespace BlobStorage {
                     queryBuilder.a("' in parents");
                 }
                 AddHeader(ExtraHeaders, "q", queryBuilder.T(), true);
-                await SetAutoRefreshAsync(true);
+                await ListResourcesPageAsync(true);
      }
       public async System.Threading.Tasks.Task ResourceParentsStateMachine(string resourceId)
       {
@@ -198,7 +198,7 @@ namespace BlobStorage {
                     DebugLogging = true;
                     ResetBuffers();
                     await ApplyPermissionAsync(resourceId, "parents", resource);
-                    await ShareFileAsync(resource.GetTarget());
+                    await FileListStateMachine(resource.GetTarget());
                 } finally {
                     DebugLogging = false;
                 }

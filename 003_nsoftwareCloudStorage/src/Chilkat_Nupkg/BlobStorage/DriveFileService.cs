@@ -66,7 +66,7 @@ internal partial class DriveFileService : ElementAccessor, IResourceListEvents, 
         if (hasMimeType)
         {
             target.SetKeyword(((ElementAccessor)this).FinishAsync());
-            target.SetPriority((((Defaults)this).CompareText(target.GetKeyword(), "application/vnd.google-apps.folder") != 0) ? 0 : 1);
+            target.SetPriority((Defaults.B(target.GetKeyword(), "application/vnd.google-apps.folder") != 0) ? 0 : 1);
         }
         bool hasModifiedTime = await this.ExistsPathAsync(fileId, "/modifiedTime");
         if (hasModifiedTime)

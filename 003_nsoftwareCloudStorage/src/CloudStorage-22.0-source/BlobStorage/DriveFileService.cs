@@ -19,13 +19,13 @@ namespace BlobStorage
             SetExtraHeader("requestId", requestId);
             ConfigureBuilder();
 
-            await Builder.Nv();
+            await Builder.WriteOpenBraceAsync();
 
             await SendHeadersAsync("kind", "drive#drive");
             await SendHeadersAsync("name", name);
 
-            await Builder.Nr();
-            await SendHeaderAsync("/drive/v3/drives", 2, Builder.o());
+            await Builder.WriteCloseBraceAsync();
+            await SendHeaderAsync("/drive/v3/drives", 2, Builder.GetOutput());
 
             ((ElementAccessor)this).SetPath("/json/id");
             return ((ElementAccessor)this).FinishAsync();
@@ -96,24 +96,24 @@ namespace BlobStorage
             }
 
             if (sb.H() > 0) {
-                if (LocalFileState.r() > 0 && lk.H() > 0) {
+                if (LocalFileState.GetLength() > 0 && lk.H() > 0) {
                     TextBuffer3 U = new TextBuffer3();
                     TextBuffer3 I = new TextBuffer3();
 
-                    U.m(LocalFileState.J());
+                    U.m(LocalFileState.GetText());
                     I.Ts(lk);
 
                     U.m();
                     I.m();
 
                     if (!U.Ta(I.T())) {
-                        LocalFileState.S(lk.T());
+                        LocalFileState.SetText(lk.T());
                         OnPrepared(LocalFileState);
                     }
                     U = null;
                     I = null;
                 }
-                await SetOwnerAsync(resourceId, sb.T());
+                await ExportFileAsync(resourceId, sb.T());
             }
             else {
                 await WriteChunkAsync(resourceId, ko.GetQuota());
@@ -140,7 +140,7 @@ namespace BlobStorage
             SetExtraHeader("supportsAllDrives", "true");
             ConfigureBuilder();
 
-            await Builder.Nv();
+            await Builder.WriteOpenBraceAsync();
 
             await SendHeadersAsync("name", newName);
 
@@ -148,8 +148,8 @@ namespace BlobStorage
 
             await AddPairAsync("modifiedTime", importBuffer.T(), 2);
 
-            await Builder.Nr();
-            await SendHeaderAsync(sb.T(), 2, Builder.o());
+            await Builder.WriteCloseBraceAsync();
+            await SendHeaderAsync(sb.T(), 2, Builder.GetOutput());
 
             ((ElementAccessor)this).SetPath("/json/id");
             return ((ElementAccessor)this).FinishAsync();
@@ -169,7 +169,7 @@ namespace BlobStorage
             SetExtraHeader("supportsAllDrives", "true");
             ConfigureBuilder();
 
-            await Builder.Nv();
+            await Builder.WriteOpenBraceAsync();
 
             await SendHeadersAsync("kind", "drive#file");
             await SendHeadersAsync("name", name);
@@ -190,9 +190,9 @@ namespace BlobStorage
                 rs = null;
             }
 
-            await Builder.Nr();
+            await Builder.WriteCloseBraceAsync();
 
-            await SendHeaderAsync("/drive/v3/files", 2, Builder.o());
+            await SendHeaderAsync("/drive/v3/files", 2, Builder.GetOutput());
 
             ((ElementAccessor)this).SetPath("/json/id");
             return ((ElementAccessor)this).FinishAsync();
@@ -215,9 +215,11 @@ namespace BlobStorage
 
         #endregion
 
+#if ASYNC_OAUTH_ENGINE
         internal async System.Threading.Tasks.Task RefreshAuthorization() {
             await oauthClient.a(true);
             XY(oauthClient.J());
         }
+#endif
     }
 }

@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 
 namespace BlobStorage
 {
+#if DROPBOX_ASYNC_ENGINE
 	internal partial class DropboxClient : ElementAccessor, ISharedLinkEvents, IBaseTransferEvents, ISslEvents
 	{
 		protected internal async System.Threading.Tasks.Task UploadFileAsync(long length, string id)
@@ -131,6 +132,7 @@ namespace BlobStorage
 			throw new MailException(600, message.GetText());
 		}
 	}
+#endif
 
 	internal sealed class FileUploadState : System.ICloneable
 	{

@@ -30,9 +30,9 @@ internal partial class DriveFileService : ElementAccessor, IResourceListEvents, 
 			ResetBuffers();
 			DebugLogging = true;
 			if (isRevision)
-			await UpdatePermissionEntryAsync(source.GetSubject(), (length > 0) ? source.GetKeyword() : "", source, true);
+			await UpdateMetadata(source.GetSubject(), (length > 0) ? source.GetKeyword() : "", source, true);
 			else
-			await UpdatePermissionEntryAsync(fileName, folderId, source, false);
+			await UpdateMetadata(fileName, folderId, source, false);
 			if (length ==  0) {
 				var url = new TextBuffer3();
 				url.m("/drive/v3/files");
@@ -46,17 +46,17 @@ internal partial class DriveFileService : ElementAccessor, IResourceListEvents, 
 				} else
 				BeginProgressOnce(0); // Starting from the begining of the file.
 				SetExtraHeader("supportsAllDrives", "true");
-				await SendHeaderAsync(url.T(), isRevision ? 7 : 2, Builder.o());
+				await SendHeaderAsync(url.T(), isRevision ? 7 : 2, Builder.GetOutput());
 			}
 			else if (TransferActive && StartByte > 0)
-			await d(length, folderId, (isRevision) ? source.GetLabel() : "");
+			await CreateUploadSessionAsync(length, folderId, (isRevision) ? source.GetLabel() : "");
 			cN(folderId);
 			if (TransferActive) {
 				cH(0);
 				await SendFileAsync(length, fileBytes, tempPath.T());
 			}
 			else
-			await pD(length, tempPath.T());
+			await ResumeUploadAsync(length, tempPath.T());
 		}
 		finally {
 			if (tempCreated)
@@ -80,16 +80,16 @@ internal partial class DriveFileService : ElementAccessor, IResourceListEvents, 
 		SetExtraHeader("fields", "id,trashed");
 			
 		ConfigureBuilder();
-		await Builder.Nv();
+		await Builder.WriteOpenBraceAsync();
 		await AddBoolAsync("trashed", trashed);
-		await Builder.Nr();
+		await Builder.WriteCloseBraceAsync();
 
-		await SendHeaderAsync(url.T(), 7, Builder.o());
+		await SendHeaderAsync(url.T(), 7, Builder.GetOutput());
 	}
 
 	public async Task ResumeUploadAsync(long position, string id)
 	{
-		r(position, 0, position - 1, position);
+		SetContentRangeHeaders(position, 0, position - 1, position);
 		var hasRemote = await TryPrepareSourceAsync(id);
 		if (hasRemote && fileBytes.GetLength() == 0)
 		return;
@@ -107,10 +107,10 @@ internal partial class DriveFileService : ElementAccessor, IResourceListEvents, 
 		}
 	}
 
-	public virtual async Task UploadChunkAsync(ByteBuffer3 chunk, long newOffset)
+	protected internal override async Task OnFragmentAsync(ByteBuffer3 chunk, long newOffset)
 	{
 		isAuthorized = true;
-		r(chunk.GetLength(), StartByte, StartByte + chunk.GetLength() - 1, newOffset);
+		SetContentRangeHeaders(chunk.GetLength(), StartByte, StartByte + chunk.GetLength() - 1, newOffset);
 		
 		try {
 			await SendRequest(fileId.T(), 5, chunk.GetBytes(), chunk.GetLength(), true);
@@ -118,26 +118,28 @@ internal partial class DriveFileService : ElementAccessor, IResourceListEvents, 
 		}
 		catch (MailException) {
 			isAuthorized = false;
-			if (Ru() > 0)
+			if (CheckUploadRange() > 0)
 			throw;
 		}
 	}
 				
-	public virtual async Task SendContentAsync(string path, int httpMethod, byte[] data, int count, Boolean isLast = false)
+	protected internal override async Task SendRequest(string path, int httpMethod, byte[] data, int count, Boolean isLast)
 	{
 		if (count < 0)
 		count = data.Length;
+#if ASYNC_OAUTH_ENGINE
 		if (oauthClient.P() && accessToken.H() == 0) {
 			if (oauthClient.f())
 			await oauthClient.a(false);
 			XY(oauthClient.J());
 		}
+#endif
 		var header = new TextBuffer3();
 		
 		try {
-			pH(path, header);
-			XZ(header.T());
-			U(data, 0, count);
+			BuildRequestUrl(path, header);
+			tj(header.T(), false);
+			SetPostData(data, 0, count);
 				
 			await ExecuteRequestAsync(httpMethod, isLast);
 		}
@@ -149,17 +151,17 @@ internal partial class DriveFileService : ElementAccessor, IResourceListEvents, 
 		}
 	}
 
-	public async Task ThrowResponseErrorAsync(TextBuffer3 payload)
+	protected internal override async Task HandleError(TextBuffer3 payload)
 	{
 		var message = new TextBuffer3();
 		
 		GetSupportedGroups();
 		
 		try {
-			Cursor.n(payload.T());
-			await Cursor.No();
-			Cursor.L("/json/error/message");
-			message.m(Cursor.L());
+			Cursor.SetSourceText(payload.T());
+			await Cursor.ReadInputAsync();
+			Cursor.SetPendingError("/json/error/message");
+			message.m(Cursor.GetErrorMessage());
 		}
 		catch (Exception) {
 			message.m("Unable to parse the response error from the received data.");

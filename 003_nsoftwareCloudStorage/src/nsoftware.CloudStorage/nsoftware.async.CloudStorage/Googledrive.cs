@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using System.Threading;
 using BlobStorage;
 using nsoftware.async.CloudStorage;
+using nsoftware.CloudStorage;
 
 namespace nsoftware.@async.CloudStorage {
 

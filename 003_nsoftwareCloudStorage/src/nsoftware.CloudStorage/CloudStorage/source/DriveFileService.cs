@@ -20,7 +20,7 @@ namespace BlobStorage
 			try
 			{
 				path.Set("/drive/v3/files");
-				path.Append('/');
+				path.AppendChar('/');
 				path.AppendEscaped(fileId);
 
 				SetExtraHeader("alt", "media");
@@ -36,8 +36,8 @@ namespace BlobStorage
 
 				if (StartByte > 0L)
 				{
-					headers.Set(GetOtherHeaders());
-					savedHeaders.Set(GetOtherHeaders());
+					headers.Set(CloseAsync());
+					savedHeaders.Set(CloseAsync());
 
 					if (headers.GetLength() > 0 && !headers.EndsWith("\r\n"))
 					{
@@ -45,10 +45,10 @@ namespace BlobStorage
 					}
 
 					headers.Append("Range: bytes=");
-					headers.Append(StartByte);
+					headers.n(StartByte);
 					headers.Append("-\r\n");
 
-					SetOtherHeaders(headers.GetText());
+					cD(headers.GetText());
 				}
 
 				StartTransferAt(true, offset);
@@ -57,7 +57,7 @@ namespace BlobStorage
 			}
 			finally
 			{
-				SetOtherHeaders(savedHeaders.GetText());
+				cD(savedHeaders.GetText());
 				ResetTransfer();
 			}
 
@@ -75,7 +75,7 @@ namespace BlobStorage
 			try
 			{
 				path.Set("/drive/v3/files");
-				path.Append('/');
+				path.AppendChar('/');
 				path.AppendEscaped(fileId);
 				path.Append("/export");
 
@@ -129,7 +129,7 @@ namespace BlobStorage
 
 			path = new TextBuffer3();
 			path.Set("/drive/v3/files");
-			path.Append('/');
+			path.AppendChar('/');
 			path.AppendEscaped(fileId);
 
 			SetExtraHeaderIfNotEmpty("fields", fields);
@@ -152,7 +152,7 @@ namespace BlobStorage
 			}
 			else
 			{
-				await ReadFileInfoAsync("/json", parameters);
+				await LoadFileFieldsAsync("/json", parameters);
 			}
 		}
 
@@ -234,7 +234,7 @@ namespace BlobStorage
 
 			path = new TextBuffer3();
 			path.Set("/drive/v3/files");
-			path.Append('/');
+			path.AppendChar('/');
 			path.AppendEscaped(fileId);
 
 			SetExtraHeader("supportsAllDrives", "true");
@@ -246,14 +246,14 @@ namespace BlobStorage
 
 			if (importBuffer.GetLength() > 0)
 			{
-				await Builder.StartObjectAsync();
+				await Builder.WriteOpenBraceAsync();
 
 				await AddPairAsync("modifiedTime", importBuffer.GetText(), 2);
 
-				await Builder.EndObjectAsync();
+				await Builder.WriteCloseBraceAsync();
 			}
 
-			await SendHeaderAsync(path.GetText(), 7, Builder.ToJson());
+			await SendHeaderAsync(path.GetText(), 7, Builder.GetOutput());
 		}
 
 		internal async Task ListChangesAsync()
@@ -275,8 +275,8 @@ namespace BlobStorage
 
 				path.Set("/json/changes");
 				path.Append("/[");
-				path.Append(i + 1);
-				path.Append(']');
+				path.AppendInt(i + 1);
+				path.AppendChar(']');
 
 				await ResolveAsync(path.GetText(), change);
 
@@ -335,8 +335,8 @@ namespace BlobStorage
 
 				path.Set("/json/permissions");
 				path.Append("/[");
-				path.Append(i + 1);
-				path.Append(']');
+				path.AppendInt(i + 1);
+				path.AppendChar(']');
 
 				await ReadAsync(path.GetText(), permission);
 

@@ -7,7 +7,7 @@ internal partial class DriveFileService : ElementAccessor, IResourceListEvents, 
 	public async Task SetRestrictions(string psharedDriveId, string pysName, int piSetRestrictions, int piUnsetRestrictions) {
 		ValidateNonEmpty(psharedDriveId, "Must specify a shared drive Id when calling this method.", true);
 		 
-		if (LengthOf(pysName) == 0 && piSetRestrictions == 0 && piUnsetRestrictions == 0) return;
+		if (Defaults.o(pysName) == 0 && piSetRestrictions == 0 && piUnsetRestrictions == 0) return;
 		 
 		if ((piSetRestrictions | 0x0f) != 0x0f) throw new MailException(202, "Invalid flag present in SetRestrictions value.");
 		if ((piUnsetRestrictions | 0x0f) != 0x0f) throw new MailException(202, "Invalid flag present in UnsetRestrictions value.");
@@ -19,23 +19,23 @@ internal partial class DriveFileService : ElementAccessor, IResourceListEvents, 
 		pysUrl.AppendEncoded(psharedDriveId);
 		SetExtraHeaderIf(includeAllDrives, "useDomainAdminAccess", "true");
 		ConfigureBuilder();
-		await Builder.BeginObjectAsync();
+		await Builder.WriteOpenBraceAsync();
 		 
 		await AddPairAsync("name", pysName, 2);
 		 
 		if (piSetRestrictions != 0 || piUnsetRestrictions != 0) {
-			await Builder.WriteNameAsync("restrictions");
-			await Builder.BeginObjectAsync();
+			await Builder.WritePropertyAsync("restrictions");
+			await Builder.WriteOpenBraceAsync();
 			int piChanged = piSetRestrictions | piUnsetRestrictions;
 			if (HasFlag(piChanged, 0x01)) await AddBoolAsync("adminManagedRestrictions", HasFlag(piSetRestrictions, 0x01));
 			if (HasFlag(piChanged, 0x02)) await AddBoolAsync("copyRequiresWriterPermission", HasFlag(piSetRestrictions, 0x02));
 			if (HasFlag(piChanged, 0x04)) await AddBoolAsync("domainUsersOnly", HasFlag(piSetRestrictions, 0x04));
 			if (HasFlag(piChanged, 0x08)) await AddBoolAsync("driveMembersOnly", HasFlag(piSetRestrictions, 0x08));
-			await Builder.EndObjectAsync();
+			await Builder.WriteCloseBraceAsync();
 		}
 		 
-		await Builder.EndObjectAsync();
-		await SendHeaderAsync(pysUrl.GetText(), 7, Builder.GetContent());
+		await Builder.WriteCloseBraceAsync();
+		await SendHeaderAsync(pysUrl.GetText(), 7, Builder.GetOutput());
 	}
 
 	public async Task UpdatePermission(string psharedDriveId, string ppermissionId, int pyrRole) {
@@ -69,7 +69,7 @@ internal partial class DriveFileService : ElementAccessor, IResourceListEvents, 
 		if (piAction == 1 || piAction == 2) {
 			SetExtraHeaderIf(isBusy, "transferOwnership", "true");
 			TextBuffer3 CR = new TextBuffer3();
-			await Builder.BeginObjectAsync();
+			await Builder.WriteOpenBraceAsync();
 			 
 			AppendRole(pysPermission.GetHeight(), CR);
 			await SendHeadersAsync("role", CR.GetText());
@@ -84,10 +84,10 @@ internal partial class DriveFileService : ElementAccessor, IResourceListEvents, 
 					await AddBoolAsync("allowFileDiscovery", pysPermission.IsComplete());
 				}
 			}
-			await Builder.EndObjectAsync();
+			await Builder.WriteCloseBraceAsync();
 		}
 		int piMethod = piAction == 1 ? 2 : piAction == 2 ? 7 : 6;
-		await SendHeaderAsync(pysUrl.GetText(), piMethod, Builder.GetContent());
+		await SendHeaderAsync(pysUrl.GetText(), piMethod, Builder.GetOutput());
 		 
 		pysPermission.SetWidth(0);
 		 
@@ -102,7 +102,7 @@ internal partial class DriveFileService : ElementAccessor, IResourceListEvents, 
 		ShareInfo pFileInfo;
 		 
 		pFileInfo = permissionEntries.Count > 0 ? (ShareInfo)permissionEntries[0] : null;
-		await UploadContentAsync(ppathName, ptext, pFileInfo, false);
+		await UploadFileAsync(ppathName, ptext, pFileInfo, false);
 		((ElementAccessor)this).SetPath("/json/id");
 		if (pFileInfo != null) {
 			pFileInfo.SetLabel(((ElementAccessor)this).FinishAsync());
@@ -113,7 +113,7 @@ internal partial class DriveFileService : ElementAccessor, IResourceListEvents, 
 	/// <summary>Writes the metadata of a file as a request body.</summary>
 	public async Task UpdateMetadata(string ppathName, string pMimeType, ShareInfo pFileInfo, bool pbRevisionMetadata) {
 		ConfigureBuilder();
-		await Builder.BeginObjectAsync();
+		await Builder.WriteOpenBraceAsync();
 		await SendHeadersAsync("kind", "drive#file");
 		await SendHeadersAsync("name", ppathName);
 		await AddPairAsync("mimeType", pMimeType, 2);
@@ -139,7 +139,7 @@ internal partial class DriveFileService : ElementAccessor, IResourceListEvents, 
 			await AddPairAsync("createdTime", exportBuffer.GetText(), 2);
 		}
 		await AddPairAsync("modifiedTime", importBuffer.GetText(), 2);
-		await Builder.EndObjectAsync();
+		await Builder.WriteCloseBraceAsync();
 	}
 }
 

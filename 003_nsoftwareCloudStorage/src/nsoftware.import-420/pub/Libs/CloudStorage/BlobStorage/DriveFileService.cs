@@ -61,7 +61,7 @@ namespace BlobStorage
 						}
 						else
 						{
-							closeAwaiter = this.Owner.CloseAsync3().GetAwaiter();
+							closeAwaiter = this.Owner.ListPermissionsAsync().GetAwaiter();
 							if (!closeAwaiter.IsCompleted)
 							{
 								this.State = (num = 1);
@@ -122,7 +122,7 @@ namespace BlobStorage
 					TaskAwaiter awaiter;
 					if (num != 0)
 					{
-						awaiter = this.Owner.SetAutoRefreshAsync(false).GetAwaiter();
+						awaiter = this.Owner.ListResourcesPageAsync(false).GetAwaiter();
 						if (!awaiter.IsCompleted)
 						{
 							this.State = (num = 0);
@@ -217,7 +217,7 @@ namespace BlobStorage
 						}
 						else
 						{
-							listAwaiter = this.Owner.Rg().GetAwaiter();
+							listAwaiter = this.Owner.ReadRevisionsAsync().GetAwaiter();
 							if (!listAwaiter.IsCompleted)
 							{
 								this.State = (num = 1);
@@ -333,7 +333,7 @@ namespace BlobStorage
 						}
 						else
 						{
-							listAwaiter = this.Owner.RS().GetAwaiter();
+							listAwaiter = this.Owner.ReadSharedDrivesAsync().GetAwaiter();
 							if (!listAwaiter.IsCompleted)
 							{
 								this.State = (num = 1);
@@ -442,7 +442,7 @@ namespace BlobStorage
 						}
 						else
 						{
-							createAwaiter = this.Owner.CreateFileAsync(this.ResourceId, this.parentBody.GetTarget(), this.ParentId).GetAwaiter();
+							createAwaiter = this.Owner.UpdateParentsAsync(this.ResourceId, this.parentBody.GetTarget(), this.ParentId).GetAwaiter();
 							if (!createAwaiter.IsCompleted)
 							{
 								this.State = (num = 1);
@@ -504,7 +504,7 @@ namespace BlobStorage
 					if (num != 0)
 					{
 						this.Owner.ValidateNonEmpty(this.ResourceId, "Must specify a resource Id when calling this method.", true);
-						awaiter = this.Owner.CreateFileAsync(this.ResourceId, this.PermissionId, "").GetAwaiter();
+						awaiter = this.Owner.UpdateParentsAsync(this.ResourceId, this.PermissionId, "").GetAwaiter();
 						if (!awaiter.IsCompleted)
 						{
 							this.State = (num = 0);
@@ -624,7 +624,7 @@ namespace BlobStorage
 					if (num != 0)
 					{
 						this.Owner.ValidateNonEmpty(this.ResourceId, "Must specify a resource Id when calling this method.", true);
-						awaiter = this.Owner.pr(this.ResourceId, false).GetAwaiter();
+						awaiter = this.Owner.SetTrashedAsync(this.ResourceId, false).GetAwaiter();
 						if (!awaiter.IsCompleted)
 						{
 							this.State = (num = 0);
@@ -690,7 +690,7 @@ namespace BlobStorage
 							{
 								throw new MailException(202, "HttpMethod must be GET, HEAD, POST, PUT, PATCH, or DELETE.");
 							}
-							if (((Defaults)this.Owner).o(this.RequestPath) == 0)
+							if (Defaults.o(this.RequestPath) == 0)
 							{
 								throw new MailException(202, "RequestPath must not be empty.");
 							}
@@ -877,7 +877,7 @@ namespace BlobStorage
 					if (num != 0)
 					{
 						this.Owner.ValidateNonEmpty(this.ResourceId, "Must specify a resource Id when calling this method.", true);
-						awaiter = this.Owner.pr(this.ResourceId, true).GetAwaiter();
+						awaiter = this.Owner.SetTrashedAsync(this.ResourceId, true).GetAwaiter();
 						if (!awaiter.IsCompleted)
 						{
 							this.State = (num = 0);
@@ -1032,7 +1032,7 @@ namespace BlobStorage
 							this.messageBuilder.a(" with the specified resource Id.");
 							throw new MailException(604, this.messageBuilder.T());
 						}
-						awaiter = this.Owner.a("", "", this.Collection, true).GetAwaiter();
+						awaiter = this.Owner.UploadFileAsync("", "", this.Collection, true).GetAwaiter();
 						if (!awaiter.IsCompleted)
 						{
 							this.State = (num = 0);
@@ -1081,6 +1081,7 @@ namespace BlobStorage
 			private TaskAwaiter pendingAwaiter;
 		}
 
+#if BATCH_REQUEST_MACHINE
 		private sealed partial class BatchRequestMachine : IAsyncStateMachine
 		{
 			public int State;
@@ -1103,5 +1104,6 @@ namespace BlobStorage
 
 			private TaskAwaiter pendingAwaiter;
 		}
+#endif
 	}
 }
