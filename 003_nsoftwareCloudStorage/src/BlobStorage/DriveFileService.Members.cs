@@ -8,6 +8,14 @@ namespace BlobStorage
 	// of Google documents and the resumable upload's session and range.
 	internal partial class DriveFileService
 	{
+		// the CancellationToken of the component's method running
+		internal System.Threading.CancellationToken cancellation = System.Threading.CancellationToken.None;
+
+		internal void I(System.Threading.CancellationToken token)
+		{
+			cancellation = token;
+		}
+
 		protected internal override async Task<string> HandleOptionAsync(ConfigEntry2 entry)
 		{
 			if (entry.MatchesKey("URL") || entry.MatchesKey("HostName"))

@@ -3,7 +3,7 @@ using System;
 namespace BlobStorage {
     internal partial class DriveFileService : BlobStorage.ElementAccessor, BlobStorage.IResourceListEvents, BlobStorage.IBaseTransferEvents, BlobStorage.ISslEvents {
 
-      private async System.Threading.Tasks.Task AboutFetchStateMachine()
+      internal async System.Threading.Tasks.Task AboutFetchStateMachine()
       {
                 WriteFieldSelection("canCreateDrives,storageQuota(usageInDrive,limit,usage,usageInDriveTrash),user(emailAddress,displayName,permissionId)");
                 await SendHeaderAsync("/drive/v3/about", 1, "");
@@ -119,7 +119,7 @@ namespace BlobStorage {
                 drives2.Add((object) sharedDrive);
                 FireSharedDriveList(sharedDrive.GetSuffix(), sharedDrive.GetNickname(), sharedDrive.GetPrefix(), sharedDrive.IsVerified(), sharedDrive.GetLimit(), sharedDrive.GetOffset());
      }
-      private async System.Threading.Tasks.Task ResumableUploadStateMachine()
+      internal async System.Threading.Tasks.Task ResumableUploadStateMachine()
       {
                 int savedValue;
                 BlobStorage.MailException lastException;

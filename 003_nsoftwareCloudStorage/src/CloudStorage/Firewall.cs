@@ -16,5 +16,18 @@ public class Firewall {
   {
     return obj;
   }
+
+  // the async components' firewall settings (ProxyConnection's)
+  private BlobStorage.FirewallSettings settings = null;
+
+  internal Firewall(BlobStorage.FirewallSettings settings)
+  {
+    this.settings = settings;
+  }
+
+  internal BlobStorage.FirewallSettings UnwrapSettings()
+  {
+    return settings;
+  }
 }
 }

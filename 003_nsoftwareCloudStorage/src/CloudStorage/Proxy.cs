@@ -16,5 +16,18 @@ public class Proxy {
   {
     return obj;
   }
+
+  // the async components' proxy (HttpClientSession's ProxyCredential)
+  private BlobStorage.ProxyCredential credential = null;
+
+  internal Proxy(BlobStorage.ProxyCredential credential)
+  {
+    this.credential = credential;
+  }
+
+  internal BlobStorage.ProxyCredential UnwrapCredential()
+  {
+    return credential;
+  }
 }
 }

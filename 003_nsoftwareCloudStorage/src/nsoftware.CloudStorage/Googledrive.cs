@@ -5,12 +5,13 @@ using System.Threading;
 using System.Threading.Tasks;
 
 using BlobStorage;
+using nsoftware.CloudStorage;
 
 namespace nsoftware.@async.CloudStorage {
 	public partial class Googledrive : Component, IResourceListEvents, IBaseTransferEvents, ISslEvents {
 		public async Task<string> ConfigAsync(string configurationString, CancellationToken cancellationToken = default(CancellationToken)) {
 			if (configurationString == "NodeID")
-				return MachineInfo.bs();
+				return NodeIdentity.GetNodeId();
 			else if (configurationString == "BuildInfo")
 				return "22.0.8669";
 			else if (configurationString == "MajorVersion")
@@ -55,7 +56,7 @@ namespace nsoftware.@async.CloudStorage {
 				if (!disposed) await CopyResourceGuard.WaitAsync(cancellationToken);
 				obj.I(cancellationToken);
 
-				var copyResourceId = await obj.T(resourceId, newName, parentIds);
+				var copyResourceId = await obj.CopyResource(resourceId, newName, parentIds);
 				var resultId = copyResourceId;
 
 				return resultId;
@@ -83,7 +84,7 @@ namespace nsoftware.@async.CloudStorage {
 				if (!disposed) await CreateFolderGuard.WaitAsync(cancellationToken);
 				obj.I(cancellationToken);
 
-				var resourceId = await obj.V(name, parentIds);
+				var resourceId = await obj.CreateFolder(name, parentIds);
 				var folderId = resourceId;
 
 				return folderId;
@@ -111,7 +112,7 @@ namespace nsoftware.@async.CloudStorage {
 				if (!disposed) await CreateSharedDriveGuard.WaitAsync(cancellationToken);
 				obj.I(cancellationToken);
 
-				var createSharedDriveId = await obj.r(name, requestId);
+				var createSharedDriveId = await obj.CreateSharedDrive(name, requestId);
 				var driveId = createSharedDriveId;
 
 				return driveId;
@@ -137,7 +138,7 @@ namespace nsoftware.@async.CloudStorage {
 				if (!disposed) await DeleteResourceGuard.WaitAsync(cancellationToken);
 				obj.I(cancellationToken);
 
-				await obj.Xt(resourceId);
+				await obj.DeleteResource(resourceId);
 
 			}
 			catch (MailException e) {
@@ -161,7 +162,7 @@ namespace nsoftware.@async.CloudStorage {
 				if (!disposed) await DeleteSharedDriveGuard.WaitAsync(cancellationToken);
 				obj.I(cancellationToken);
 
-				await obj.XE(sharedDriveId);
+				await obj.DeleteSharedDrive(sharedDriveId);
 
 			}
 			catch (MailException e) {
@@ -186,7 +187,7 @@ namespace nsoftware.@async.CloudStorage {
 				if (!disposed) await DownloadFileGuard.WaitAsync(cancellationToken);
 				obj.I(cancellationToken);
 
-				await obj.a(resourceId, mimeType);
+				await obj.DownloadResource(resourceId, mimeType);
 
 			}
 			catch (MailException e) {
@@ -209,7 +210,7 @@ namespace nsoftware.@async.CloudStorage {
 				if (!disposed) await EmptyTrashGuard.WaitAsync(cancellationToken);
 				obj.I(cancellationToken);
 
-				await obj.CV();
+				await obj.EmptyTrash();
 
 			}
 			catch (MailException e) {
@@ -232,7 +233,7 @@ namespace nsoftware.@async.CloudStorage {
 				if (!disposed) await GetAccountInfoGuard.WaitAsync(cancellationToken);
 				obj.I(cancellationToken);
 
-				await obj.Ch();
+				await obj.AboutFetchStateMachine();
 
 			}
 			catch (MailException e) {
@@ -255,7 +256,7 @@ namespace nsoftware.@async.CloudStorage {
 				if (!disposed) await GetCurrentChangeMarkerGuard.WaitAsync(cancellationToken);
 				obj.I(cancellationToken);
 
-				await obj.Cw();
+				await obj.StartPageTokenStateMachine();
 
 			}
 			catch (MailException e) {
@@ -280,7 +281,7 @@ namespace nsoftware.@async.CloudStorage {
 				if (!disposed) await RemovePermissionGuard.WaitAsync(cancellationToken);
 				obj.I(cancellationToken);
 
-				await obj.B(resourceId, permissionId);
+				await obj.RemoveSharedDriveMember(resourceId, permissionId);
 
 			}
 			catch (MailException e) {

@@ -7,7 +7,7 @@ using Xunit;
 namespace BackEnd.Tests.CloudStorage.GoogledriveAsync
 {
 	// The async Googledrive component's jobs, through its engine (DriveFileService on the async chain) set up as the
-	// component's constructor sets it up, against the Google Drive stand-in (stubs/cloud-apis GoogleDriveApi) on 127.0.0.1.
+	// component's constructor sets it up (the component itself stops at the licence check, as the sync one does), against the Google Drive stand-in (stubs/cloud-apis GoogleDriveApi) on 127.0.0.1.
 	public class GoogledriveAsyncJobsTests : IDisposable
 	{
 		private sealed class Owner : IResourceListEvents
@@ -43,8 +43,9 @@ namespace BackEnd.Tests.CloudStorage.GoogledriveAsync
 				obj.SetRetryCount(0);
 				obj.SetLocalFilePath("");
 				obj.SetOverwrite(false);
+				obj.SetSslProvider(0);
 				obj.SetTimeout(60);
-				obj.HandleOptionAsync(new ConfigEntry2("URL=" + server.BaseUrl)).GetAwaiter().GetResult();
+				obj.h("URL=" + server.BaseUrl).GetAwaiter().GetResult();
 				obj.SetAccessToken("Bearer " + server.Token);
 			}
 			catch (Exception)

@@ -29,7 +29,7 @@ namespace nsoftware.@async.CloudStorage {
     public void FireResourceList(string id, string name, string extension, string description, int resourceType, string sharedDriveId, string createdTime, string modifiedTime, long size, bool trashed) {
       if (resourceListHandler != null) {
         GoogledriveResourceListEventArgs e = new GoogledriveResourceListEventArgs();
-        e.Charset = obj.GetCharset();
+        e.Charset = obj.Og();
         e._Id = id;
         e._Name = name;
         e._Extension = extension;
@@ -49,7 +49,7 @@ namespace nsoftware.@async.CloudStorage {
         } catch(Exception ex) {
           BlobStorage.MailException cex = new BlobStorage.MailException(ex, -1, "An unhandled error occurred in the ResourceList event handler: " + ex.Message);
           ReportEventError(cex);
-          obj.SetPendingError(cex);
+          obj.V(cex);
         }
       }
     }
@@ -64,7 +64,7 @@ namespace nsoftware.@async.CloudStorage {
     public void FireSharedDriveList(string id, string name, string createdTime, bool hidden, int capabilities, int restrictions) {
       if (sharedDriveListHandler != null) {
         GoogledriveSharedDriveListEventArgs e = new GoogledriveSharedDriveListEventArgs();
-        e.Charset = obj.GetCharset();
+        e.Charset = obj.Og();
         e._Id = id;
         e._Name = name;
         e._CreatedTime = createdTime;
@@ -80,7 +80,7 @@ namespace nsoftware.@async.CloudStorage {
         } catch(Exception ex) {
           BlobStorage.MailException cex = new BlobStorage.MailException(ex, -1, "An unhandled error occurred in the SharedDriveList event handler: " + ex.Message);
           ReportEventError(cex);
-          obj.SetPendingError(cex);
+          obj.V(cex);
         }
       }
     }
@@ -95,7 +95,7 @@ namespace nsoftware.@async.CloudStorage {
     public void FireSSLServerAuthentication(byte[] certEncoded, string certSubject, string certIssuer, string status, bool[] accept) {
       if (sslServerAuthHandler != null) {
         GoogledriveSSLServerAuthenticationEventArgs e = new GoogledriveSSLServerAuthenticationEventArgs();
-        e.Charset = obj.GetCharset();
+        e.Charset = obj.Og();
         e._CertEncodedB = certEncoded;
         e._CertSubject = certSubject;
         e._CertIssuer = certIssuer;
@@ -110,7 +110,7 @@ namespace nsoftware.@async.CloudStorage {
         } catch(Exception ex) {
           BlobStorage.MailException cex = new BlobStorage.MailException(ex, -1, "An unhandled error occurred in the SSLServerAuthentication event handler: " + ex.Message);
           ReportEventError(cex);
-          obj.SetPendingError(cex);
+          obj.V(cex);
         }
         accept[0] = e._Accept;
       }
@@ -126,7 +126,7 @@ namespace nsoftware.@async.CloudStorage {
     public void FireSSLStatus(string message) {
       if (sslStatusHandler != null) {
         GoogledriveSSLStatusEventArgs e = new GoogledriveSSLStatusEventArgs();
-        e.Charset = obj.GetCharset();
+        e.Charset = obj.Og();
         e._Message = message;
         try {
           if ((invoker != null) && (invoker != SynchronizationContext.Current)) {
@@ -137,7 +137,7 @@ namespace nsoftware.@async.CloudStorage {
         } catch(Exception ex) {
           BlobStorage.MailException cex = new BlobStorage.MailException(ex, -1, "An unhandled error occurred in the SSLStatus event handler: " + ex.Message);
           ReportEventError(cex);
-          obj.SetPendingError(cex);
+          obj.V(cex);
         }
       }
     }
@@ -152,7 +152,7 @@ namespace nsoftware.@async.CloudStorage {
     public void FireStartTransfer(int direction) {
       if (startTransferHandler != null) {
         GoogledriveStartTransferEventArgs e = new GoogledriveStartTransferEventArgs();
-        e.Charset = obj.GetCharset();
+        e.Charset = obj.Og();
         e._Direction = direction;
         try {
           if ((invoker != null) && (invoker != SynchronizationContext.Current)) {
@@ -163,7 +163,7 @@ namespace nsoftware.@async.CloudStorage {
         } catch(Exception ex) {
           BlobStorage.MailException cex = new BlobStorage.MailException(ex, -1, "An unhandled error occurred in the StartTransfer event handler: " + ex.Message);
           ReportEventError(cex);
-          obj.SetPendingError(cex);
+          obj.V(cex);
         }
       }
     }
@@ -178,7 +178,7 @@ namespace nsoftware.@async.CloudStorage {
     public void FireTransfer(int direction, long bytesTransferred, int percentDone, byte[] text) {
       if (transferHandler != null) {
         GoogledriveTransferEventArgs e = new GoogledriveTransferEventArgs();
-        e.Charset = obj.GetCharset();
+        e.Charset = obj.Og();
         e._Direction = direction;
         e._BytesTransferred = bytesTransferred;
         e._PercentDone = percentDone;
@@ -192,7 +192,7 @@ namespace nsoftware.@async.CloudStorage {
         } catch(Exception ex) {
           BlobStorage.MailException cex = new BlobStorage.MailException(ex, -1, "An unhandled error occurred in the Transfer event handler: " + ex.Message);
           ReportEventError(cex);
-          obj.SetPendingError(cex);
+          obj.V(cex);
         }
       }
     }
@@ -225,7 +225,7 @@ namespace nsoftware.@async.CloudStorage {
           }
         }, null);
         while (!finished) {
-          ThreadUtil.Wait(syncObj, 10);
+          ThreadUtil.q(syncObj, 10);
         }
       }
     }
@@ -234,7 +234,7 @@ namespace nsoftware.@async.CloudStorage {
     [Browsable(false)]
     [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
     public object SyncRoot {
-      get { return obj.GetSyncRoot(); }
+      get { return obj.context; }
       set { obj.SetContext(value); }
     }
     
@@ -410,7 +410,7 @@ namespace nsoftware.@async.CloudStorage {
       }
       set {
         try {
-          obj.SetProxySettings(value != null ? value.Unwrap() : null);
+          obj.SetProxySettings(value != null ? value.UnwrapSettings() : null);
         } catch(BlobStorage.MailException e) {
           throw new CloudStorageGoogledriveException(e);
         }
@@ -429,7 +429,7 @@ namespace nsoftware.@async.CloudStorage {
     public bool Idle {
       get {
         try {
-          return obj.GetBufferCount();
+          return obj.IsIdle();
         } catch(BlobStorage.MailException e) {
           throw new CloudStorageGoogledriveException(e);
         }
@@ -524,6 +524,7 @@ namespace nsoftware.@async.CloudStorage {
       }
     }
 
+#if ASYNC_OAUTH_ENGINE
     [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
     [Browsable(false)]
     [ReadOnly(true)]
@@ -542,6 +543,7 @@ namespace nsoftware.@async.CloudStorage {
     
     [EditorBrowsable(EditorBrowsableState.Never)]
     private bool ShouldSerializeOAuth() { return false; }
+#endif
     
     [System.ComponentModel.Category("GoogleDrive")]
     [System.ComponentModel.Description("This property includes other headers as determined by the user (optional).")]
@@ -558,7 +560,7 @@ namespace nsoftware.@async.CloudStorage {
       }
       set {
         try {
-          obj.SetOtherHeaders(value);
+          obj.cD(value);
         } catch(BlobStorage.MailException e) {
           throw new CloudStorageGoogledriveException(e);
         }
@@ -594,7 +596,7 @@ namespace nsoftware.@async.CloudStorage {
     public HeaderList ParsedHeaders {
       get {
         try {
-          return new HeaderList(obj.GetProviderOrInternal(), true);
+          return new HeaderList(obj.GetParsedHeaders(), true);
         } catch(BlobStorage.MailException e) {
           throw new CloudStorageGoogledriveException(e);
         }
@@ -644,7 +646,7 @@ namespace nsoftware.@async.CloudStorage {
     public Proxy Proxy {
       get {
         try {
-          BlobStorage.ProxyCredential retVal = obj.NegotiateAsync();
+          BlobStorage.ProxyCredential retVal = obj.GetProxy();
           return retVal != null ? new Proxy(retVal) : null;
         } catch(BlobStorage.MailException e) {
           throw new CloudStorageGoogledriveException(e);
@@ -652,7 +654,7 @@ namespace nsoftware.@async.CloudStorage {
       }
       set {
         try {
-          obj.SetProxy(value != null ? value.Unwrap() : null);
+          obj.SetProxy(value != null ? value.UnwrapCredential() : null);
         } catch(BlobStorage.MailException e) {
           throw new CloudStorageGoogledriveException(e);
         }

@@ -40,8 +40,8 @@ namespace nsoftware.@async.CloudStorage {
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
 		[DefaultValue("")]
 		public string ResourceData {
-			get { try {return TextConverter.Decode(obj.GetFileBytes(), obj.GetCharset());} catch (MailException ex) {throw new CloudStorageGoogledriveException(ex);} }
-			set { try {obj.SetFileBytes(TextConverter.Encode(value, obj.GetCharset()));} catch (MailException ex) {throw new CloudStorageGoogledriveException(ex);} }
+			get { try {return TextConverter.Decode(obj.GetFileBytes(), obj.Og());} catch (MailException ex) {throw new CloudStorageGoogledriveException(ex);} }
+			set { try {obj.SetFileBytes(TextConverter.Encode(value, obj.Og()));} catch (MailException ex) {throw new CloudStorageGoogledriveException(ex);} }
 		}
 		public void SetResourceData(byte[] value, int offset, int length) { try { obj.SetFileBytes(StringUtil.CopyRange(value, offset, length)); } catch (MailException ex) { throw new CloudStorageGoogledriveException(ex); } }
 		/// <summary>
@@ -302,7 +302,7 @@ namespace nsoftware.@async.CloudStorage {
 		
 		public async Task AddParents(string resourceId, string parentIds, CancellationToken cancellationToken) {
 			try {
-				await (obj as IGoogledriveActions).AddParentsAsync(resourceId, parentIds, cancellationToken);
+				await (this as IGoogledriveActions).AddParentsAsync(resourceId, parentIds, cancellationToken);
 			} catch (MailException ex) {
 				throw new CloudStorageGoogledriveException(ex);
 			}
@@ -324,7 +324,7 @@ namespace nsoftware.@async.CloudStorage {
 		
 		public async Task AddQueryParam(string name, string value, CancellationToken cancellationToken) {
 			try {
-				await (obj as IGoogledriveActions).AddQueryParamAsync(name, value, cancellationToken);
+				await (this as IGoogledriveActions).AddQueryParamAsync(name, value, cancellationToken);
 			} catch (MailException ex) {
 				throw new CloudStorageGoogledriveException(ex);
 			}
@@ -350,7 +350,7 @@ namespace nsoftware.@async.CloudStorage {
 		
 		public async Task<string> AddSharedDriveMember(string sharedDriveId, int role, int permissionType, string email, CancellationToken cancellationToken) {
 			try {
-				return await (obj as IGoogledriveActions).AddSharedDriveMemberAsync(sharedDriveId, role, permissionType, email, cancellationToken);
+				return await (this as IGoogledriveActions).AddSharedDriveMemberAsync(sharedDriveId, role, permissionType, email, cancellationToken);
 			} catch (MailException ex) {
 				throw new CloudStorageGoogledriveException(ex);
 			}
@@ -365,7 +365,7 @@ namespace nsoftware.@async.CloudStorage {
 		
 		public async Task Authorize(CancellationToken cancellationToken) {
 			try {
-				await (obj as IGoogledriveActions).AuthorizeAsync(cancellationToken);
+				await (this as IGoogledriveActions).AuthorizeAsync(cancellationToken);
 			} catch (MailException ex) {
 				throw new CloudStorageGoogledriveException(ex);
 			}
@@ -380,7 +380,7 @@ namespace nsoftware.@async.CloudStorage {
 		
 		public async Task CalcAuthorization(CancellationToken cancellationToken) {
 			try {
-				await (obj as IGoogledriveActions).CalcAuthorizationAsync(cancellationToken);
+				await (this as IGoogledriveActions).CalcAuthorizationAsync(cancellationToken);
 			} catch (MailException ex) {
 				throw new CloudStorageGoogledriveException(ex);
 			}
@@ -399,7 +399,7 @@ namespace nsoftware.@async.CloudStorage {
 		
 		public async Task<string> Config(string configurationString, CancellationToken cancellationToken) {
 			try {
-				return await (obj as IGoogledriveActions).ConfigAsync(configurationString, cancellationToken);
+				return await (this as IGoogledriveActions).ConfigAsync(configurationString, cancellationToken);
 			} catch (MailException ex) {
 				throw new CloudStorageGoogledriveException(ex);
 			}
@@ -425,7 +425,7 @@ namespace nsoftware.@async.CloudStorage {
 		
 		public async Task<string> CopyResource(string resourceId, string newName, string parentIds, CancellationToken cancellationToken) {
 			try {
-				return await (obj as IGoogledriveActions).CopyResourceAsync(resourceId, newName, parentIds, cancellationToken);
+				return await (this as IGoogledriveActions).CopyResourceAsync(resourceId, newName, parentIds, cancellationToken);
 			} catch (MailException ex) {
 				throw new CloudStorageGoogledriveException(ex);
 			}
@@ -449,7 +449,7 @@ namespace nsoftware.@async.CloudStorage {
 		
 		public async Task<string> CreateFolder(string name, string parentIds, CancellationToken cancellationToken) {
 			try {
-				return await (obj as IGoogledriveActions).CreateFolderAsync(name, parentIds, cancellationToken);
+				return await (this as IGoogledriveActions).CreateFolderAsync(name, parentIds, cancellationToken);
 			} catch (MailException ex) {
 				throw new CloudStorageGoogledriveException(ex);
 			}
@@ -474,7 +474,7 @@ namespace nsoftware.@async.CloudStorage {
 		
 		public async Task<string> CreateSharedDrive(string name, string requestId, CancellationToken cancellationToken) {
 			try {
-				return await (obj as IGoogledriveActions).CreateSharedDriveAsync(name, requestId, cancellationToken);
+				return await (this as IGoogledriveActions).CreateSharedDriveAsync(name, requestId, cancellationToken);
 			} catch (MailException ex) {
 				throw new CloudStorageGoogledriveException(ex);
 			}
@@ -495,7 +495,7 @@ namespace nsoftware.@async.CloudStorage {
 		
 		public async Task DeleteResource(string resourceId, CancellationToken cancellationToken) {
 			try {
-				await (obj as IGoogledriveActions).DeleteResourceAsync(resourceId, cancellationToken);
+				await (this as IGoogledriveActions).DeleteResourceAsync(resourceId, cancellationToken);
 			} catch (MailException ex) {
 				throw new CloudStorageGoogledriveException(ex);
 			}
@@ -516,7 +516,7 @@ namespace nsoftware.@async.CloudStorage {
 		
 		public async Task DeleteSharedDrive(string sharedDriveId, CancellationToken cancellationToken) {
 			try {
-				await (obj as IGoogledriveActions).DeleteSharedDriveAsync(sharedDriveId, cancellationToken);
+				await (this as IGoogledriveActions).DeleteSharedDriveAsync(sharedDriveId, cancellationToken);
 			} catch (MailException ex) {
 				throw new CloudStorageGoogledriveException(ex);
 			}
@@ -539,7 +539,7 @@ namespace nsoftware.@async.CloudStorage {
 		
 		public async Task DownloadFile(string resourceId, string mimeType, CancellationToken cancellationToken) {
 			try {
-				await (obj as IGoogledriveActions).DownloadFileAsync(resourceId, mimeType, cancellationToken);
+				await (this as IGoogledriveActions).DownloadFileAsync(resourceId, mimeType, cancellationToken);
 			} catch (MailException ex) {
 				throw new CloudStorageGoogledriveException(ex);
 			}
@@ -558,7 +558,7 @@ namespace nsoftware.@async.CloudStorage {
 		
 		public async Task EmptyTrash(CancellationToken cancellationToken) {
 			try {
-				await (obj as IGoogledriveActions).EmptyTrashAsync(cancellationToken);
+				await (this as IGoogledriveActions).EmptyTrashAsync(cancellationToken);
 			} catch (MailException ex) {
 				throw new CloudStorageGoogledriveException(ex);
 			}
@@ -573,7 +573,7 @@ namespace nsoftware.@async.CloudStorage {
 		
 		public async Task GetAccountInfo(CancellationToken cancellationToken) {
 			try {
-				await (obj as IGoogledriveActions).GetAccountInfoAsync(cancellationToken);
+				await (this as IGoogledriveActions).GetAccountInfoAsync(cancellationToken);
 			} catch (MailException ex) {
 				throw new CloudStorageGoogledriveException(ex);
 			}
@@ -593,7 +593,7 @@ namespace nsoftware.@async.CloudStorage {
 		
 		public async Task GetCurrentChangeMarker(CancellationToken cancellationToken) {
 			try {
-				await (obj as IGoogledriveActions).GetCurrentChangeMarkerAsync(cancellationToken);
+				await (this as IGoogledriveActions).GetCurrentChangeMarkerAsync(cancellationToken);
 			} catch (MailException ex) {
 				throw new CloudStorageGoogledriveException(ex);
 			}
@@ -615,7 +615,7 @@ namespace nsoftware.@async.CloudStorage {
 		
 		public async Task GetPermissionInfo(string resourceId, string permissionId, CancellationToken cancellationToken) {
 			try {
-				await (obj as IGoogledriveActions).GetPermissionInfoAsync(resourceId, permissionId, cancellationToken);
+				await (this as IGoogledriveActions).GetPermissionInfoAsync(resourceId, permissionId, cancellationToken);
 			} catch (MailException ex) {
 				throw new CloudStorageGoogledriveException(ex);
 			}
@@ -638,7 +638,7 @@ namespace nsoftware.@async.CloudStorage {
 		
 		public async Task GetResourceInfo(string resourceIds, CancellationToken cancellationToken) {
 			try {
-				await (obj as IGoogledriveActions).GetResourceInfoAsync(resourceIds, cancellationToken);
+				await (this as IGoogledriveActions).GetResourceInfoAsync(resourceIds, cancellationToken);
 			} catch (MailException ex) {
 				throw new CloudStorageGoogledriveException(ex);
 			}
@@ -659,7 +659,7 @@ namespace nsoftware.@async.CloudStorage {
 		
 		public async Task GetSharedDriveInfo(string sharedDriveId, CancellationToken cancellationToken) {
 			try {
-				await (obj as IGoogledriveActions).GetSharedDriveInfoAsync(sharedDriveId, cancellationToken);
+				await (this as IGoogledriveActions).GetSharedDriveInfoAsync(sharedDriveId, cancellationToken);
 			} catch (MailException ex) {
 				throw new CloudStorageGoogledriveException(ex);
 			}
@@ -678,7 +678,7 @@ namespace nsoftware.@async.CloudStorage {
 		
 		public async Task GetUploadStatus(CancellationToken cancellationToken) {
 			try {
-				await (obj as IGoogledriveActions).GetUploadStatusAsync(cancellationToken);
+				await (this as IGoogledriveActions).GetUploadStatusAsync(cancellationToken);
 			} catch (MailException ex) {
 				throw new CloudStorageGoogledriveException(ex);
 			}
@@ -696,7 +696,7 @@ namespace nsoftware.@async.CloudStorage {
 		
 		public async Task Interrupt(CancellationToken cancellationToken) {
 			try {
-				await (obj as IGoogledriveActions).InterruptAsync(cancellationToken);
+				await (this as IGoogledriveActions).InterruptAsync(cancellationToken);
 			} catch (MailException ex) {
 				throw new CloudStorageGoogledriveException(ex);
 			}
@@ -715,7 +715,7 @@ namespace nsoftware.@async.CloudStorage {
 		
 		public async Task ListChanges(CancellationToken cancellationToken) {
 			try {
-				await (obj as IGoogledriveActions).ListChangesAsync(cancellationToken);
+				await (this as IGoogledriveActions).ListChangesAsync(cancellationToken);
 			} catch (MailException ex) {
 				throw new CloudStorageGoogledriveException(ex);
 			}
@@ -739,7 +739,7 @@ namespace nsoftware.@async.CloudStorage {
 		
 		public async Task ListChildren(string folderIds, CancellationToken cancellationToken) {
 			try {
-				await (obj as IGoogledriveActions).ListChildrenAsync(folderIds, cancellationToken);
+				await (this as IGoogledriveActions).ListChildrenAsync(folderIds, cancellationToken);
 			} catch (MailException ex) {
 				throw new CloudStorageGoogledriveException(ex);
 			}
@@ -761,7 +761,7 @@ namespace nsoftware.@async.CloudStorage {
 		
 		public async Task ListParents(string resourceId, CancellationToken cancellationToken) {
 			try {
-				await (obj as IGoogledriveActions).ListParentsAsync(resourceId, cancellationToken);
+				await (this as IGoogledriveActions).ListParentsAsync(resourceId, cancellationToken);
 			} catch (MailException ex) {
 				throw new CloudStorageGoogledriveException(ex);
 			}
@@ -782,7 +782,7 @@ namespace nsoftware.@async.CloudStorage {
 		
 		public async Task ListPermissions(string resourceId, CancellationToken cancellationToken) {
 			try {
-				await (obj as IGoogledriveActions).ListPermissionsAsync(resourceId, cancellationToken);
+				await (this as IGoogledriveActions).ListPermissionsAsync(resourceId, cancellationToken);
 			} catch (MailException ex) {
 				throw new CloudStorageGoogledriveException(ex);
 			}
@@ -808,7 +808,7 @@ namespace nsoftware.@async.CloudStorage {
 		
 		public async Task ListResources(CancellationToken cancellationToken) {
 			try {
-				await (obj as IGoogledriveActions).ListResourcesAsync(cancellationToken);
+				await (this as IGoogledriveActions).ListResourcesAsync(cancellationToken);
 			} catch (MailException ex) {
 				throw new CloudStorageGoogledriveException(ex);
 			}

@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using BlobStorage;
+using nsoftware.CloudStorage;
 
 namespace nsoftware.async.CloudStorage {
 	/// <summary>
@@ -17,7 +18,7 @@ namespace nsoftware.async.CloudStorage {
                 await ListRevisionsGuard.WaitAsync(cancellationToken);
             try {
                 obj.I(cancellationToken);
-                await obj.n(fileId);
+                await obj.ListRevisions(fileId);
             } catch (BlobStorage.MailException ex) {
                 CheckCancelException(ex);
                 throw new CloudStorageGoogledriveException(ex);
@@ -44,7 +45,7 @@ namespace nsoftware.async.CloudStorage {
                 await ListSharedDrivesGuard.WaitAsync(cancellationToken);
             try {
                 obj.I(cancellationToken);
-                await obj.ab();
+                await obj.ListSharedDrives();
             } catch (BlobStorage.MailException ex) {
                 CheckCancelException(ex);
                 throw new CloudStorageGoogledriveException(ex);
@@ -71,7 +72,7 @@ namespace nsoftware.async.CloudStorage {
                 await MoveResourceGuard.WaitAsync(cancellationToken);
             try {
                 obj.I(cancellationToken);
-                await obj.I(resourceId, newParentIds);
+                await obj.MoveResource(resourceId, newParentIds);
             } catch (BlobStorage.MailException ex) {
                 CheckCancelException(ex);
                 throw new CloudStorageGoogledriveException(ex);
@@ -98,7 +99,7 @@ namespace nsoftware.async.CloudStorage {
                 await RemoveParentsGuard.WaitAsync(cancellationToken);
             try {
                 obj.I(cancellationToken);
-                await obj.c(resourceId, parentIds);
+                await obj.RemoveParents(resourceId, parentIds);
             } catch (BlobStorage.MailException ex) {
                 CheckCancelException(ex);
                 throw new CloudStorageGoogledriveException(ex);
@@ -125,7 +126,7 @@ namespace nsoftware.async.CloudStorage {
                 await RemoveSharedDriveMemberGuard.WaitAsync(cancellationToken);
             try {
                 obj.I(cancellationToken);
-                await obj.u(sharedDriveId, permissionId);
+                await obj.RemoveSharedDriveMember(sharedDriveId, permissionId);
             } catch (BlobStorage.MailException ex) {
                 CheckCancelException(ex);
                 throw new CloudStorageGoogledriveException(ex);
@@ -152,7 +153,7 @@ namespace nsoftware.async.CloudStorage {
                 await ResetGuard.WaitAsync(cancellationToken);
             try {
                 obj.I(cancellationToken);
-                await obj.C();
+                await obj.RunSessionAsync();
             } catch (BlobStorage.MailException ex) {
                 CheckCancelException(ex);
                 throw new CloudStorageGoogledriveException(ex);
@@ -179,7 +180,7 @@ namespace nsoftware.async.CloudStorage {
                 await RestoreResourceGuard.WaitAsync(cancellationToken);
             try {
                 obj.I(cancellationToken);
-                await obj.ad(resourceId);
+                await obj.RestoreResource(resourceId);
             } catch (BlobStorage.MailException ex) {
                 CheckCancelException(ex);
                 throw new CloudStorageGoogledriveException(ex);
@@ -206,7 +207,7 @@ namespace nsoftware.async.CloudStorage {
                 await SendCustomRequestGuard.WaitAsync(cancellationToken);
             try {
                 obj.I(cancellationToken);
-                await obj.af(httpMethod, requestPath, requestBody);
+                await obj.SendCustomRequest(httpMethod, requestPath, requestBody);
             } catch (BlobStorage.MailException ex) {
                 CheckCancelException(ex);
                 throw new CloudStorageGoogledriveException(ex);
@@ -233,7 +234,7 @@ namespace nsoftware.async.CloudStorage {
                 await SetDownloadStreamGuard.WaitAsync(cancellationToken);
             try {
                 obj.I(cancellationToken);
-                await obj.set_TrV(downloadStream);
+                await obj.SetFileStreamAsync(downloadStream == null ? null : new StreamAdapter(downloadStream));
             } catch (BlobStorage.MailException ex) {
                 CheckCancelException(ex);
                 throw new CloudStorageGoogledriveException(ex);
@@ -260,7 +261,7 @@ namespace nsoftware.async.CloudStorage {
                 await SetUploadStreamGuard.WaitAsync(cancellationToken);
             try {
                 obj.I(cancellationToken);
-                await obj.set_TrE(uploadStream);
+                await obj.SetUploadStreamAsync(uploadStream == null ? null : new StreamAdapter(uploadStream));
             } catch (BlobStorage.MailException ex) {
                 CheckCancelException(ex);
                 throw new CloudStorageGoogledriveException(ex);
@@ -287,7 +288,7 @@ namespace nsoftware.async.CloudStorage {
                 await ToggleSharedDriveHiddenGuard.WaitAsync(cancellationToken);
             try {
                 obj.I(cancellationToken);
-                await obj.al(sharedDriveId, hidden);
+                await obj.ToggleSharedDriveHidden(sharedDriveId, hidden);
             } catch (BlobStorage.MailException ex) {
                 CheckCancelException(ex);
                 throw new CloudStorageGoogledriveException(ex);
@@ -314,7 +315,7 @@ namespace nsoftware.async.CloudStorage {
                 await TrashResourceGuard.WaitAsync(cancellationToken);
             try {
                 obj.I(cancellationToken);
-                await obj.o(resourceId);
+                await obj.TrashResource(resourceId);
             } catch (BlobStorage.MailException ex) {
                 CheckCancelException(ex);
                 throw new CloudStorageGoogledriveException(ex);
@@ -341,7 +342,7 @@ namespace nsoftware.async.CloudStorage {
                 await UpdatePermissionsGuard.WaitAsync(cancellationToken);
             try {
                 obj.I(cancellationToken);
-                await obj.g(resourceId);
+                await obj.UpdatePermissions(resourceId);
             } catch (BlobStorage.MailException ex) {
                 CheckCancelException(ex);
                 throw new CloudStorageGoogledriveException(ex);
@@ -368,7 +369,7 @@ namespace nsoftware.async.CloudStorage {
                 await UpdateResourceGuard.WaitAsync(cancellationToken);
             try {
                 obj.I(cancellationToken);
-                await obj.v(resourceId);
+                await obj.UpdateResource(resourceId);
             } catch (BlobStorage.MailException ex) {
                 CheckCancelException(ex);
                 throw new CloudStorageGoogledriveException(ex);
@@ -395,7 +396,7 @@ namespace nsoftware.async.CloudStorage {
                 await UpdateSharedDriveGuard.WaitAsync(cancellationToken);
             try {
                 obj.I(cancellationToken);
-                await obj.ac(sharedDriveId, newName, setRestrictions, unsetRestrictions);
+                await obj.SetRestrictions(sharedDriveId, newName, setRestrictions, unsetRestrictions);
             } catch (BlobStorage.MailException ex) {
                 CheckCancelException(ex);
                 throw new CloudStorageGoogledriveException(ex);
@@ -422,7 +423,7 @@ namespace nsoftware.async.CloudStorage {
                 await UpdateSharedDriveMemberGuard.WaitAsync(cancellationToken);
             try {
                 obj.I(cancellationToken);
-                await obj.z(sharedDriveId, permissionId, role);
+                await obj.UpdatePermission(sharedDriveId, permissionId, role);
             } catch (BlobStorage.MailException ex) {
                 CheckCancelException(ex);
                 throw new CloudStorageGoogledriveException(ex);
@@ -450,7 +451,7 @@ namespace nsoftware.async.CloudStorage {
             string retval;
             try {
                 obj.I(cancellationToken);
-                retval = await obj.m(fileName, mimeType);
+                retval = await obj.CopyFileAsync(fileName, mimeType);
             } catch (BlobStorage.MailException ex) {
                 CheckCancelException(ex);
                 throw new CloudStorageGoogledriveException(ex);
