@@ -57,6 +57,17 @@ namespace BlobStorage
 			return await base.HandleOptionAsync(entry);
 		}
 
+		// The end of a request: an upload session's absolute URL is used no longer; kept between the two requests
+		// of an export (isLoggedIn)
+		protected internal override void ResetSession2()
+		{
+			if (!isLoggedIn)
+			{
+				isAuthorized = false;
+				base.ResetSession2();
+			}
+		}
+
 		// The URL of a request: the API's base URL (not for an upload session's own URL) and path, the "q"
 		// parameters joined with "and", the QueryParams, the path's own query and the other parameters.
 		private void BuildRequestUrl(string path, TextBuffer3 url)

@@ -72,6 +72,18 @@ namespace BackEnd.Tests.CloudStorage.GoogledriveAsync
 		}
 
 		[Fact]
+		public void UploadsAndDownloadsFile()
+		{
+			obj.SetFileBytes(System.Text.Encoding.UTF8.GetBytes("hello drive"));              // ResourceData
+			string id = obj.CopyFileAsync("a.txt", "text/plain").GetAwaiter().GetResult();  // UploadFile
+			obj.SetFileBytes(new byte[0]);
+			obj.ListResources().GetAwaiter().GetResult();
+			Assert.Contains(id + "|a.txt|0", owner.Resources);
+			obj.DownloadResource(id, "").GetAwaiter().GetResult();                         // DownloadFile
+			Assert.Equal("hello drive", System.Text.Encoding.UTF8.GetString(obj.GetFileBytes()));
+		}
+
+		[Fact]
 		public void RequestWithAWrongToken_FailsWithTheServersMessage()
 		{
 			obj.SetAccessToken("Bearer wrong");

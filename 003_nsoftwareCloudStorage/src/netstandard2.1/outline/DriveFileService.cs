@@ -48,7 +48,8 @@ internal partial class DriveFileService : ElementAccessor, IResourceListEvents, 
 				SetExtraHeader("supportsAllDrives", "true");
 				await SendHeaderAsync(url.T(), isRevision ? 7 : 2, Builder.GetOutput());
 			}
-			else if (TransferActive && StartByte > 0)
+			else {
+			if (!(TransferActive && StartByte > 0))
 			await CreateUploadSessionAsync(length, folderId, (isRevision) ? source.GetLabel() : "");
 			cN(folderId);
 			if (TransferActive) {
@@ -57,6 +58,7 @@ internal partial class DriveFileService : ElementAccessor, IResourceListEvents, 
 			}
 			else
 			await ResumeUploadAsync(length, tempPath.T());
+			}
 		}
 		finally {
 			if (tempCreated)
