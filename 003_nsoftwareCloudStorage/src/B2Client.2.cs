@@ -20,7 +20,7 @@ namespace BlobStorage
       private TextBuffer3 fileInfoBuilder;
       private TextBuffer3 metadataBuilder;
       private TextBuffer3 requestBuilder;
-      private FileInfoEntry fileInfoItem;
+      private MetadataItem fileInfoItem;
       private int index;
 
       void IAsyncStateMachine.MoveNext() {
@@ -48,7 +48,7 @@ namespace BlobStorage
           Client.ValidateLocalFileReadable();
           partSize = Client.GetRemainingLength(Client.transport);
           if (partSize > Client.LargeFileThreshold) {
-            largeFileId = await Client.UploadLargeFileAsync(BucketId, FileName, partSize);
+            largeFileId = await Client.uploadLargeFile(BucketId, FileName, partSize);
             return largeFileId;
           }
         }
@@ -58,14 +58,14 @@ namespace BlobStorage
           fileInfoBuilder = new TextBuffer3();
           metadataBuilder = new TextBuffer3();
           requestBuilder = new TextBuffer3();
-          await Client.GetUploadUrlAsync(BucketId, false, fileInfoBuilder, metadataBuilder);
+          await Client.b2_get_upload_url(BucketId, false, fileInfoBuilder, metadataBuilder);
           requestBuilder.AppendUrlEncoded(FileName);
           Client.SetRequestHeader("X-Bz-File-Name", requestBuilder.GetString());
-          Client.SetBucketId((Client.ContentType.GetLength() > 0) ? Client.ContentType.GetString() : "b2/x-auto");
+          Client.SetBucketId((Client.contentType.GetLength() > 0) ? Client.contentType.GetString() : "b2/x-auto");
           Client.SetRequestHeaderIfNotEmpty("X-Bz-Info-src_last_modified_millis", Client.LastModified.GetString());
           fileInfoItem = null;
           for (index = 0; index < Client.FileInfoEntries.Count; index++) {
-            fileInfoItem = (FileInfoEntry)(Client.FileInfoEntries[index]);
+            fileInfoItem = (MetadataItem)(Client.FileInfoEntries[index]);
             Client.ScratchBuffer.Assign("X-Bz-Info-");
             Client.ScratchBuffer.Append(fileInfoItem.GetName());
             requestBuilder.Reset();
@@ -73,7 +73,7 @@ namespace BlobStorage
             Client.SetRequestHeader(Client.ScratchBuffer.GetString(), requestBuilder.GetString());
           }
           Client.authStage = 2;
-          await Client.UploadToUrlAsync(fileInfoBuilder.GetString(), metadataBuilder.GetString(), true);
+          await Client.UploadSmallFile(fileInfoBuilder.GetString(), metadataBuilder.GetString(), true);
           fileInfoBuilder = null;
           metadataBuilder = null;
           requestBuilder = null;
@@ -122,10 +122,10 @@ namespace BlobStorage
           Client.ResetBuffers();
           dataBuilder = new TextBuffer3();
           metadataBuilder = new TextBuffer3();
-          await Client.GetUploadUrlAsync(PartFileId, true, dataBuilder, metadataBuilder);
+          await Client.b2_get_upload_url(PartFileId, true, dataBuilder, metadataBuilder);
           Client.SetRequestHeaderInt("X-Bz-Part-Number", PartNumber);
           Client.authStage = 2;
-          await Client.UploadToUrlAsync(dataBuilder.GetString(), metadataBuilder.GetString(), false);
+          await Client.UploadSmallFile(dataBuilder.GetString(), metadataBuilder.GetString(), false);
           dataBuilder = null;
           metadataBuilder = null;
         } finally {
@@ -144,7 +144,7 @@ namespace BlobStorage
       public bool ForceSync;
       public B2Client Client;
       private bool hasModifiedTime;
-      private FileInfoEntry currentItem;
+      private MetadataItem currentItem;
       private int index;
 
       void IAsyncStateMachine.MoveNext() {
@@ -166,13 +166,13 @@ namespace BlobStorage
       }
 
       private async Task ExecuteAsync() {
-        hasModifiedTime = ((Defaults)Client).CompareStrings("fileInfo", FileName) == 0 && Client.LastModified.GetLength() > 0;
+        hasModifiedTime = Defaults.c("fileInfo", FileName) == 0 && Client.LastModified.GetLength() > 0;
 
         // if no info or parts to save, don't save stream
         if (!ForceSync && Client.FileInfoEntries.Count == 0 && !hasModifiedTime) return;
 
-        await Client.Builder.WritePropertyNameAsync(FileName);
-        await Client.Builder.StartObjectAsync();
+        await Client.Builder.WritePropertyAsync(FileName);
+        await Client.Builder.WriteOpenBraceAsync();
 
         if (hasModifiedTime) {
           await Client.SendHeadersAsync("src_last_modified_millis", Client.LastModified.GetString());
@@ -180,11 +180,11 @@ namespace BlobStorage
 
         currentItem = null;
         for (index = 0; index < Client.FileInfoEntries.Count; index++) {
-          currentItem = (FileInfoEntry)(Client.FileInfoEntries[index]);
+          currentItem = (MetadataItem)(Client.FileInfoEntries[index]);
           await Client.SendHeadersAsync(currentItem.GetName(), currentItem.GetValue());
         }
 
-        await Client.Builder.EndObjectAsync();
+        await Client.Builder.WriteCloseBraceAsync();
       }
 
       void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine stateMachine) { }
@@ -202,7 +202,7 @@ namespace BlobStorage
       private async void Run() {
         try {
           if (Client.requestBody.GetLength() == 0) {
-            await Client.AuthorizeAccountAsync();
+            await Client.AuthorizeAsync();
           }
         } catch (Exception ex) {
           State = -2;
@@ -246,7 +246,7 @@ namespace BlobStorage
           Client.ResumeOrCleanup(true);
           Client.StartTransferDefault(true);
           Client.SetAccountName(Source);
-          await Client.SendStringAsync(RemotePath, 1, nsoftware.CloudStorage.PU.er(412), false);
+          await Client.SendStringAsync(RemotePath, 1, "", false);
         } finally {
           Client.ResetTransfer();
         }
@@ -286,13 +286,13 @@ namespace BlobStorage
 
       private async Task<bool> ExecuteAsync() {
         pathBuilder = new TextBuffer3();
-        pathBuilder.Assign(Client.DownloadUrl.GetString());
+        pathBuilder.Assign(Client.downloadUrl.GetString());
         pathBuilder.Append("/file/");
         pathBuilder.AppendUrlEncoded(BucketId);
         pathBuilder.AppendChar('/');
         pathBuilder.AppendUrlEncoded(FileName);
         try {
-          await Client.SendHeaderAsync(pathBuilder.GetString(), 3, nsoftware.CloudStorage.PU.er(412));
+          await Client.SendHeaderAsync(pathBuilder.GetString(), 3, "");
           return true;
         } catch (MailException ex) {
           caughtError = ex;
@@ -307,7 +307,7 @@ namespace BlobStorage
       public int State;
       public AsyncTaskMethodBuilder Builder;
       public string FileId;
-      public JsonRequest Request;
+      public FileEntry Request;
       public B2Client Client;
       private TextBuffer3 requestBuilder;
 
@@ -333,8 +333,8 @@ namespace BlobStorage
         requestBuilder = new TextBuffer3();
         Client.BuildApiUrl("b2_get_file_info", requestBuilder);
         Client.SetExtraHeader("fileId", FileId);
-        await Client.SendHeaderAsync(requestBuilder.GetString(), 1, nsoftware.CloudStorage.PU.er(85));
-        await Client.ParseResponseAsync("/json", Request);
+        await Client.SendHeaderAsync(requestBuilder.GetString(), 1, "");
+        await Client.ReadFileInfo("/json", Request);
       }
 
       void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine stateMachine) { }
@@ -378,8 +378,8 @@ namespace BlobStorage
         requestBuilder = new TextBuffer3();
         hasStartName = Client.uploadCount == Mode && ((Mode == 2 && Client.NextVersionMarker.GetLength() > 0) || Client.NextMarker.GetLength() > 0);
 
-        if (((Defaults)Client).StringLength(Client.credentials.GetPath()) > 0 && Client.Prefix.GetLength() == 0)
-          Client.Prefix.Assign(Client.credentials.GetPath());
+        if (Defaults.o(Client.credentials.GetAllowedNamePrefix()) > 0 && Client.Prefix.GetLength() == 0)
+          Client.Prefix.Assign(Client.credentials.GetAllowedNamePrefix());
 
         Client.SetExtraHeader("bucketId", BucketId);
         Client.SetExtraHeaderIfNotEmpty(Mode == 1 ? "namePrefix" : "prefix", Client.Prefix.GetString());
@@ -412,12 +412,12 @@ namespace BlobStorage
             break;
         }
 
-        await Client.SendHeaderAsync(requestBuilder.GetString(), 1, nsoftware.CloudStorage.PU.er(85));
+        await Client.SendHeaderAsync(requestBuilder.GetString(), 1, "");
 
         if (!(Client.AccumulatePages && Client.uploadCount == Mode) || !hasStartName)
-          Client.FileList.Clear();
+          Client.files.Clear();
 
-        await Client.ParseFileListAsync();
+        await Client.ParseFilesAsync();
 
         nextKind = Mode;
         switch (nextKind) {

@@ -13,7 +13,7 @@ namespace BlobStorage {
           TaskAwaiter<bool> pendingBool = default(TaskAwaiter<bool>);
           ListKeysStateMachine machine;
           if (resumeAt < 0) {
-            pending = Owner.ag().GetAwaiter();
+            pending = Owner.AuthorizeIfNeededAsync().GetAwaiter();
             if (!pending.IsCompleted) {
               State = 0;
               awaiter = pending;
@@ -29,8 +29,8 @@ namespace BlobStorage {
           if (resumeAt <= 0) {
             pending.GetResult();
             this.request = new TextBuffer3();
-            Owner.y("b2_list_keys", this.request);
-            Owner.SetExtraHeader("accountId", Owner.credentials.T());
+            Owner.BuildApiUrl("b2_list_keys", this.request);
+            Owner.SetExtraHeader("accountId", Owner.credentials.GetAccountId());
             Owner.SetExtraHeaderIfInt((Owner.pendingCount != -1), "maxKeyCount", Owner.pendingCount);
             Owner.SetExtraHeaderIfNotEmpty("startApplicationKeyId", Owner.ddw.T());
             pending = Owner.SendHeaderAsync(this.request.T(), 1, "").GetAwaiter();
@@ -49,9 +49,9 @@ namespace BlobStorage {
           if (resumeAt <= 1) {
             pending.GetResult();
             if (!Owner.AccumulatePages || Owner.ddw.H() == 0) {
-              Owner.ddq.Clear();
+              Owner.appKeys.Clear();
             }
-            pending = Owner.aY().GetAwaiter();
+            pending = Owner.ParseKeysAsync().GetAwaiter();
             if (!pending.IsCompleted) {
               State = 2;
               awaiter = pending;
@@ -115,7 +115,7 @@ namespace BlobStorage {
           TaskAwaiter pending = default(TaskAwaiter);
           ListBucketsStateMachine machine;
           if (resumeAt < 0) {
-            pending = Owner.ag().GetAwaiter();
+            pending = Owner.AuthorizeIfNeededAsync().GetAwaiter();
             if (!pending.IsCompleted) {
               State = 0;
               awaiter = pending;
@@ -131,9 +131,9 @@ namespace BlobStorage {
           if (resumeAt <= 0) {
             pending.GetResult();
             request = new TextBuffer3();
-            Owner.y("b2_list_buckets", request);
-            Owner.SetExtraHeader("accountId", Owner.credentials.T());
-            Owner.SetExtraHeaderIfNotEmpty("bucketId", Owner.credentials.r());
+            Owner.BuildApiUrl("b2_list_buckets", request);
+            Owner.SetExtraHeader("accountId", Owner.credentials.GetAccountId());
+            Owner.SetExtraHeaderIfNotEmpty("bucketId", Owner.credentials.GetAllowedBucketId());
             pending = Owner.SendHeaderAsync(request.T(), 1, "").GetAwaiter();
             if (!pending.IsCompleted) {
               State = 1;
@@ -149,8 +149,8 @@ namespace BlobStorage {
           }
           if (resumeAt <= 1) {
             pending.GetResult();
-            Owner.ddr.Clear();
-            pending = Owner.tM(Owner.def, false).GetAwaiter();
+            Owner.buckets.Clear();
+            pending = Owner.ParseBucketsAsync(Owner.listFileInfo, false).GetAwaiter();
             if (!pending.IsCompleted) {
               State = 2;
               awaiter = pending;
@@ -196,7 +196,7 @@ namespace BlobStorage {
           TaskAwaiter pending = default(TaskAwaiter);
           BucketIdCheckStateMachine machine;
           if (resumeAt < 0) {
-            pending = Owner.ag().GetAwaiter();
+            pending = Owner.AuthorizeIfNeededAsync().GetAwaiter();
             if (!pending.IsCompleted) {
               State = 0;
               awaiter = pending;
@@ -212,7 +212,7 @@ namespace BlobStorage {
           if (resumeAt <= 0) {
             pending.GetResult();
             Owner.ValidateNonEmpty(bucketId, "BucketId must be specified when calling this method.", true);
-            pending = Owner.z(0, bucketId).GetAwaiter();
+            pending = Owner.ListFilesCoreAsync(0, bucketId).GetAwaiter();
             if (!pending.IsCompleted) {
               State = 1;
               awaiter = pending;
@@ -256,7 +256,7 @@ namespace BlobStorage {
           TaskAwaiter pending = default(TaskAwaiter);
           BucketIdCheckWithModeStateMachine machine;
           if (resumeAt < 0) {
-            pending = Owner.ag().GetAwaiter();
+            pending = Owner.AuthorizeIfNeededAsync().GetAwaiter();
             if (!pending.IsCompleted) {
               State = 0;
               awaiter = pending;
@@ -272,7 +272,7 @@ namespace BlobStorage {
           if (resumeAt <= 0) {
             pending.GetResult();
             Owner.ValidateNonEmpty(bucketId, "BucketId must be specified when calling this method.", true);
-            pending = Owner.z(2, bucketId).GetAwaiter();
+            pending = Owner.ListFilesCoreAsync(2, bucketId).GetAwaiter();
             if (!pending.IsCompleted) {
               State = 1;
               awaiter = pending;
@@ -316,7 +316,7 @@ namespace BlobStorage {
           TaskAwaiter pending = default(TaskAwaiter);
           BucketIdCheckWithTypeStateMachine machine;
           if (resumeAt < 0) {
-            pending = this.Owner.ag().GetAwaiter();
+            pending = this.Owner.AuthorizeIfNeededAsync().GetAwaiter();
             if (!pending.IsCompleted) {
               State = 0;
               this.awaiter = pending;
@@ -332,7 +332,7 @@ namespace BlobStorage {
           if (resumeAt <= 0) {
             pending.GetResult();
             this.Owner.ValidateNonEmpty(bucketId, "BucketId must be specified when calling this method.", true);
-            pending = this.Owner.z(1, bucketId).GetAwaiter();
+            pending = this.Owner.ListFilesCoreAsync(1, bucketId).GetAwaiter();
             if (!pending.IsCompleted) {
               State = 1;
               this.awaiter = pending;
@@ -376,7 +376,7 @@ namespace BlobStorage {
           TaskAwaiter pending = default(TaskAwaiter);
           GetUploadPartUrlStateMachine machine;
           if (resumeAt < 0) {
-            pending = Owner.ag().GetAwaiter();
+            pending = Owner.AuthorizeIfNeededAsync().GetAwaiter();
             if (!pending.IsCompleted) {
               State = 0;
               awaiter = pending;
@@ -392,7 +392,7 @@ namespace BlobStorage {
           if (resumeAt <= 0) {
             pending.GetResult();
             Owner.ValidateNonEmpty(this.fileId, "MultipartFileId must be specified when calling this method.", true);
-            pending = Owner.c(this.fileId, Owner.maxRetries, true, Owner.ddu, Owner.ProgressStep).GetAwaiter();
+            pending = Owner.ListPartsAsync(this.fileId, Owner.maxRetries, true, Owner.parts, Owner.partMarker).GetAwaiter();
             if (!pending.IsCompleted) {
               State = 1;
               awaiter = pending;
@@ -453,7 +453,7 @@ namespace BlobStorage {
             }
             Owner.RequireNonEmpty(operation, "Operation must be specified when calling this method.");
             request = new TextBuffer3();
-            Owner.y(operation, request);
+            Owner.BuildApiUrl(operation, request);
             Owner.StartTransfer(false, -1L, false);
             pending = Owner.SendStringAsync(request.T(), methodCode, path, false).GetAwaiter();
             if (!pending.IsCompleted) {
@@ -545,7 +545,7 @@ namespace BlobStorage {
           TaskAwaiter pending = default(TaskAwaiter);
           StartLargeFileStateMachine machine;
           if (resumeAt < 0) {
-            pending = Owner.ag().GetAwaiter();
+            pending = Owner.AuthorizeIfNeededAsync().GetAwaiter();
             if (!pending.IsCompleted) {
               this.State = 0;
               awaiter = pending;
@@ -563,9 +563,9 @@ namespace BlobStorage {
             Owner.ValidateNonEmpty(bucketId, "BucketId must be specified when calling this method.", true);
             Owner.ValidateNonEmpty(fileName, "FileName must be specified when calling this method.", true);
             this.request = new TextBuffer3();
-            Owner.y("b2_start_large_file", this.request);
+            Owner.BuildApiUrl("b2_start_large_file", this.request);
             Owner.ConfigureBuilder();
-            pending = Owner.Builder.Nv().GetAwaiter();
+            pending = Owner.Builder.WriteOpenBraceAsync().GetAwaiter();
             if (!pending.IsCompleted) {
               this.State = 1;
               awaiter = pending;
@@ -610,7 +610,7 @@ namespace BlobStorage {
           }
           if (resumeAt <= 3) {
             pending.GetResult();
-            pending = Owner.SendHeadersAsync("contentType", (Owner.ddz.H() > 0) ? Owner.ddz.T() : "b2/x-auto").GetAwaiter();
+            pending = Owner.SendHeadersAsync("contentType", (Owner.contentType.H() > 0) ? Owner.contentType.T() : "b2/x-auto").GetAwaiter();
             if (!pending.IsCompleted) {
               this.State = 4;
               awaiter = pending;
@@ -625,7 +625,7 @@ namespace BlobStorage {
           }
           if (resumeAt <= 4) {
             pending.GetResult();
-            pending = Owner.X("fileInfo", false).GetAwaiter();
+            pending = Owner.WriteInfoAsync("fileInfo", false).GetAwaiter();
             if (!pending.IsCompleted) {
               this.State = 5;
               awaiter = pending;
@@ -640,7 +640,7 @@ namespace BlobStorage {
           }
           if (resumeAt <= 5) {
             pending.GetResult();
-            pending = Owner.Builder.Nr().GetAwaiter();
+            pending = Owner.Builder.WriteCloseBraceAsync().GetAwaiter();
             if (!pending.IsCompleted) {
               this.State = 6;
               awaiter = pending;
@@ -655,7 +655,7 @@ namespace BlobStorage {
           }
           if (resumeAt <= 6) {
             pending.GetResult();
-            pending = Owner.SendHeaderAsync(this.request.T(), 2, Owner.Builder.o()).GetAwaiter();
+            pending = Owner.SendHeaderAsync(this.request.T(), 2, Owner.Builder.GetOutput()).GetAwaiter();
             if (!pending.IsCompleted) {
               this.State = 7;
               awaiter = pending;
@@ -709,13 +709,13 @@ namespace BlobStorage {
           TaskAwaiter pending = default(TaskAwaiter);
           UnusedStateMachine machine;
           if (resumeAt < 0) {
-            if (((Defaults) this.Owner).o(bucketType) == 0 && !fetchInfo) {
+            if (Defaults.o(bucketType) == 0 && !fetchInfo) {
               State = -2;
               request = null;
               Builder.SetResult();
               return;
             }
-            pending = this.Owner.ag().GetAwaiter();
+            pending = this.Owner.AuthorizeIfNeededAsync().GetAwaiter();
             if (!pending.IsCompleted) {
               State = 0;
               awaiter = pending;
@@ -732,9 +732,9 @@ namespace BlobStorage {
             pending.GetResult();
             this.Owner.ValidateNonEmpty(bucketId, "BucketId must be specified when calling this method.", true);
             request = new TextBuffer3();
-            this.Owner.y("b2_update_bucket", request);
+            this.Owner.BuildApiUrl("b2_update_bucket", request);
             this.Owner.ConfigureBuilder();
-            pending = this.Owner.Builder.Nv().GetAwaiter();
+            pending = this.Owner.Builder.WriteOpenBraceAsync().GetAwaiter();
             if (!pending.IsCompleted) {
               State = 1;
               awaiter = pending;
@@ -749,7 +749,7 @@ namespace BlobStorage {
           }
           if (resumeAt <= 1) {
             pending.GetResult();
-            pending = this.Owner.SendHeadersAsync("accountId", this.Owner.credentials.T()).GetAwaiter();
+            pending = this.Owner.SendHeadersAsync("accountId", this.Owner.credentials.GetAccountId()).GetAwaiter();
             if (!pending.IsCompleted) {
               State = 2;
               awaiter = pending;
@@ -796,7 +796,7 @@ namespace BlobStorage {
           if (resumeAt <= 4) {
             pending.GetResult();
             if (fetchInfo) {
-              pending = this.Owner.X("bucketInfo", true).GetAwaiter();
+              pending = this.Owner.WriteInfoAsync("bucketInfo", true).GetAwaiter();
               if (!pending.IsCompleted) {
                 State = 5;
                 awaiter = pending;
@@ -836,7 +836,7 @@ namespace BlobStorage {
             pending.GetResult();
           }
           if (resumeAt <= 6) {
-            pending = this.Owner.Builder.Nr().GetAwaiter();
+            pending = this.Owner.Builder.WriteCloseBraceAsync().GetAwaiter();
             if (!pending.IsCompleted) {
               State = 7;
               awaiter = pending;
@@ -851,7 +851,7 @@ namespace BlobStorage {
           }
           if (resumeAt <= 7) {
             pending.GetResult();
-            pending = this.Owner.SendHeaderAsync(request.T(), 2, this.Owner.Builder.o()).GetAwaiter();
+            pending = this.Owner.SendHeaderAsync(request.T(), 2, this.Owner.Builder.GetOutput()).GetAwaiter();
             if (!pending.IsCompleted) {
               State = 8;
               awaiter = pending;

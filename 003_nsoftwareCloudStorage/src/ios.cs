@@ -20,7 +20,7 @@ namespace BlobStorage {
 				int fileCount = GetTimeout();
 				for (int index = 1; index <= fileCount; ++index) {
 					AppendIndexedPath("/json/files", index, "/fileName");
-					if (CompareText(fileName, FinishAsync()) != 0) {
+					if (Defaults.c(fileName, FinishAsync()) != 0) {
 						continue;
 					}
 					
@@ -54,7 +54,7 @@ namespace BlobStorage {
 				parts.Clear();
 			}
 			
-			await ReadPartsAsync(restart, parts);
+			await ReadParts(parts, restart);
 			bool hasMore = await ReadNodeAsync("/json/nextPartNumber", true, nextPartNumber);
 			if (!hasMore) {
 				nextPartNumber.Clear();
@@ -62,7 +62,7 @@ namespace BlobStorage {
 		}
 		
 		public async Task ParseAuthorizationAsync() {
-			bool missing = !await ReadValueAsync("/json/apiUrl", RequestBuffer);
+			bool missing = !await ReadValueAsync("/json/apiUrl", apiUrl);
 			if (missing) {
 				throw new MailException(600, "The server's response did not include the required information.");
 			}
@@ -126,7 +126,7 @@ namespace BlobStorage {
 				credentials.SetRecommendedPartSize(size);
 				if (FragmentSize == -1 || isAuthorized) {
 					FragmentSize = size > 2147483647 ? int.MaxValue : (int)size;
-					bufferLimit = 2 * size;
+					LargeFileThreshold = 2 * size;
 					isAuthorized = false;
 				}
 				
@@ -142,7 +142,7 @@ namespace BlobStorage {
 			for (int index = 1; index <= count; ++index) {
 				AppendIndex("/json/keys", index);
 				keyJson.SetText(TryReceive());
-				AppKeyInfo appKey = new AppKeyInfo();
+				AppKeyEntry appKey = new AppKeyEntry();
 				bool hasBucketId = await ExistsPathAsync(keyJson.GetText(), "/bucketId");
 				if (hasBucketId) {
 					appKey.SetBucketId(FinishAsync());
@@ -162,7 +162,7 @@ namespace BlobStorage {
 				
 				bool hasExpiration = await ExistsPathAsync(keyJson.GetText(), "/expirationTimestamp");
 				if (hasExpiration) {
-					appKey.SetExpiration(GetEcdheCurves());
+					appKey.SetExpirationTimestamp(GetEcdheCurves());
 				}
 				
 				bool hasKeyId = await ExistsPathAsync(keyJson.GetText(), "/applicationKeyId");
@@ -176,7 +176,7 @@ namespace BlobStorage {
 				}
 				
 				appKeys.Add(appKey);
-				FireAppKeyList(appKey.GetKeyId(), appKey.GetKeyName(), appKey.GetCapabilities(), appKey.GetBucketId(), appKey.GetNamePrefix(), appKey.GetExpiration());
+				FireAppKeyList(appKey.GetKeyId(), appKey.GetKeyName(), appKey.GetCapabilities(), appKey.GetBucketId(), appKey.GetNamePrefix(), appKey.GetExpirationTimestamp());
 				appKey = null;
 			}
 			
@@ -189,7 +189,7 @@ namespace BlobStorage {
 			for (int index = 1; index <= count; ++index) {
 				AppendIndex("/json/buckets", index);
 				bucketJson.SetText(TryReceive());
-				BucketEntry bucket = new BucketEntry();
+				BucketInfo bucket = new BucketInfo();
 				bool hasBucketId = await ExistsPathAsync(bucketJson.GetText(), "/bucketId");
 				if (hasBucketId) {
 					bucket.SetBucketId(FinishAsync());
@@ -221,7 +221,7 @@ namespace BlobStorage {
 				
 				if (needsInfo && GetTimeout() > 0) {
 					bucketJson.SetText(TryReceive());
-					ApplyInfoEntries(bucketJson.GetText(), bucket.GetBucketId(), "", includeDetails ? bucketInfoEntries : null);
+					ApplyInfoEntries(bucketJson.GetText(), bucket.GetBucketId(), "", includeDetails ? metadataList : null);
 				}
 				
 				bucket = null;
@@ -236,10 +236,10 @@ namespace BlobStorage {
 			for (int index = 1; index <= count; ++index) {
 				AppendIndex("/json/files", index);
 				fileJson.SetText(TryReceive());
-				JsonRequest file = new JsonRequest();
-				await ReadFileInfoAsync(fileJson.GetText(), file);
+				FileEntry file = new FileEntry();
+				await ReadFileInfo(fileJson.GetText(), file);
 				files.Add(file);
-				FireFileList(file.GetFileName(), file.GetFileId(), file.GetBucketId(), file.GetContentType(), file.GetSize(), file.GetContentSha1(), file.GetAction(), file.GetUploadTimestamp(), file.GetContentMd5());
+				FireFileList(file.GetFileId(), file.GetFileName(), file.GetBucketId(), file.GetContentLength(), file.GetContentType(), file.GetUploadTimestamp(), file.GetLastModified(), file.GetContentSha1(), file.GetAction());
 				bool hasInfo = listFileInfo;
 				bool needsInfo = hasInfo;
 				if (needsInfo) {

@@ -49,14 +49,14 @@ internal partial class B2Client : ElementAccessor, IFileListEventsV2, IBaseTrans
         private TaskAwaiter BeginStep(int step) {
             switch (step) {
                 case 0:
-                    return Owner.CheckAuthentication().GetAwaiter();
+                    return Owner.AuthorizeIfNeededAsync().GetAwaiter();
                 case 1:
                     Owner.ValidateNonEmpty(SourceFileId, "SrcFileId must be specified when calling this method.", true);
                     Owner.ValidateNonEmpty(DestinationFileName, "DestFileName must be specified when calling this method.", true);
                     Request = new TextBuffer3();
-                    Owner.StartMultipartWrite("b2_copy_file", Request);
+                    Owner.BuildApiUrl("b2_copy_file", Request);
                     Owner.ConfigureBuilder();
-                    return Owner.Builder.PrepareRequest().GetAwaiter();
+                    return Owner.Builder.WriteOpenBraceAsync().GetAwaiter();
                 case 2:
                     return Owner.SendHeadersAsync("sourceFileId", SourceFileId).GetAwaiter();
                 case 3:
@@ -74,9 +74,9 @@ internal partial class B2Client : ElementAccessor, IFileListEventsV2, IBaseTrans
                 case 9:
                     return Owner.SendHeadersAsync("metadataDirective", "COPY").GetAwaiter();
                 case 10:
-                    return Owner.Builder.AppendDataSize().GetAwaiter();
+                    return Owner.Builder.WriteCloseBraceAsync().GetAwaiter();
                 default:
-                    return Owner.SendHeaderAsync(Request.GetText(), 2, Owner.Builder.GetContentType()).GetAwaiter();
+                    return Owner.SendHeaderAsync(Request.GetText(), 2, Owner.Builder.GetOutput()).GetAwaiter();
             }
         }
 
@@ -84,7 +84,7 @@ internal partial class B2Client : ElementAccessor, IFileListEventsV2, IBaseTrans
             switch (step) {
                 case 5:
                     bool replace = Owner.updateMetadata
-                        && (Owner.contentType.GetLength() > 0 || Owner.metadataText.GetLength() > 0 || Owner.metadataEntries.Count > 0);
+                        && (Owner.contentType.GetLength() > 0 || Owner.LastModified.GetLength() > 0 || Owner.FileInfoEntries.Count > 0);
                     return replace ? 6 : 9;
                 case 8:
                     return 10;
@@ -151,14 +151,14 @@ internal partial class B2Client : ElementAccessor, IFileListEventsV2, IBaseTrans
         private TaskAwaiter BeginStep(int step) {
             switch (step) {
                 case 0:
-                    return Owner.CheckAuthentication().GetAwaiter();
+                    return Owner.AuthorizeIfNeededAsync().GetAwaiter();
                 case 1:
                     Owner.ValidateNonEmpty(SourceFileId, "SrcFileId must be specified when calling this method.", true);
                     Owner.ValidateNonEmpty(LargeFileId, "MultipartFileId must be specified when calling this method.", true);
                     Request = new TextBuffer3();
-                    Owner.StartMultipartWrite("b2_copy_part", Request);
+                    Owner.BuildApiUrl("b2_copy_part", Request);
                     Owner.ConfigureBuilder();
-                    return Owner.Builder.PrepareRequest().GetAwaiter();
+                    return Owner.Builder.WriteOpenBraceAsync().GetAwaiter();
                 case 2:
                     return Owner.SendHeadersAsync("sourceFileId", SourceFileId).GetAwaiter();
                 case 3:
@@ -168,9 +168,9 @@ internal partial class B2Client : ElementAccessor, IFileListEventsV2, IBaseTrans
                 case 5:
                     return Owner.AddPairAsync("range", Owner.Range.GetText(), 2).GetAwaiter();
                 case 6:
-                    return Owner.Builder.AppendDataSize().GetAwaiter();
+                    return Owner.Builder.WriteCloseBraceAsync().GetAwaiter();
                 default:
-                    return Owner.SendHeaderAsync(Request.GetText(), 2, Owner.Builder.GetContentType()).GetAwaiter();
+                    return Owner.SendHeaderAsync(Request.GetText(), 2, Owner.Builder.GetOutput()).GetAwaiter();
             }
         }
 
@@ -242,19 +242,19 @@ internal partial class B2Client : ElementAccessor, IFileListEventsV2, IBaseTrans
         private TaskAwaiter BeginStep(int step) {
             switch (step) {
                 case 0:
-                    return Owner.CheckAuthentication().GetAwaiter();
+                    return Owner.AuthorizeIfNeededAsync().GetAwaiter();
                 case 1:
                     Owner.RequireNonEmpty(KeyName, "KeyName must be specified when calling this method.");
                     Owner.RequireNonEmpty(Capabilities, "Capabilities cannot be empty.");
-                    if (Owner.Count(BucketId) == 0 && Owner.Count(NamePrefix) > 0) throw new MailException(202, "A value must be specified for AllowedBucketId in order to specify a value for AllowedPrefix.");
+                    if (Defaults.o(BucketId) == 0 && Defaults.o(NamePrefix) > 0) throw new MailException(202, "A value must be specified for AllowedBucketId in order to specify a value for AllowedPrefix.");
                     Request = new TextBuffer3();
                     CapabilitiesWriter = new StringList();
-                    Owner.StartMultipartWrite("b2_create_key", Request);
+                    Owner.BuildApiUrl("b2_create_key", Request);
                     Owner.SplitInto(Capabilities, ",", CapabilitiesWriter);
                     Owner.ConfigureBuilder();
-                    return Owner.Builder.PrepareRequest().GetAwaiter();
+                    return Owner.Builder.WriteOpenBraceAsync().GetAwaiter();
                 case 2:
-                    return Owner.SendHeadersAsync("accountId", Owner.credentials.GetText()).GetAwaiter();
+                    return Owner.SendHeadersAsync("accountId", Owner.credentials.GetAccountId()).GetAwaiter();
                 case 3:
                     return Owner.AppendNodesAsync("capabilities", CapabilitiesWriter, 2).GetAwaiter();
                 case 4:
@@ -266,9 +266,9 @@ internal partial class B2Client : ElementAccessor, IFileListEventsV2, IBaseTrans
                 case 7:
                     return Owner.AddPairAsync("namePrefix", NamePrefix, 2).GetAwaiter();
                 case 8:
-                    return Owner.Builder.AppendDataSize().GetAwaiter();
+                    return Owner.Builder.WriteCloseBraceAsync().GetAwaiter();
                 default:
-                    return Owner.SendHeaderAsync(Request.GetText(), 2, Owner.Builder.GetContentType()).GetAwaiter();
+                    return Owner.SendHeaderAsync(Request.GetText(), 2, Owner.Builder.GetOutput()).GetAwaiter();
             }
         }
 
@@ -341,16 +341,16 @@ internal partial class B2Client : ElementAccessor, IFileListEventsV2, IBaseTrans
         private TaskAwaiter BeginStep(int step) {
             switch (step) {
                 case 0:
-                    return Owner.CheckAuthentication().GetAwaiter();
+                    return Owner.AuthorizeIfNeededAsync().GetAwaiter();
                 case 1:
                     Owner.ValidateNonEmpty(this.BucketName, "BucketName must be specified when calling this method.", true);
-                    if (Owner.Count(this.BucketType) == 0) this.BucketType = "allPrivate";
+                    if (Defaults.o(this.BucketType) == 0) this.BucketType = "allPrivate";
                     Request = new TextBuffer3();
-                    Owner.StartMultipartWrite("b2_create_bucket", Request);
+                    Owner.BuildApiUrl("b2_create_bucket", Request);
                     Owner.ConfigureBuilder();
-                    return Owner.Builder.PrepareRequest().GetAwaiter();
+                    return Owner.Builder.WriteOpenBraceAsync().GetAwaiter();
                 case 2:
-                    return Owner.SendHeadersAsync("accountId", Owner.credentials.GetText()).GetAwaiter();
+                    return Owner.SendHeadersAsync("accountId", Owner.credentials.GetAccountId()).GetAwaiter();
                 case 3:
                     return Owner.SendHeadersAsync("bucketName", this.BucketName).GetAwaiter();
                 case 4:
@@ -358,9 +358,9 @@ internal partial class B2Client : ElementAccessor, IFileListEventsV2, IBaseTrans
                 case 5:
                     return Owner.WriteInfoAsync("bucketInfo", false).GetAwaiter();
                 case 6:
-                    return Owner.Builder.AppendDataSize().GetAwaiter();
+                    return Owner.Builder.WriteCloseBraceAsync().GetAwaiter();
                 default:
-                    return Owner.SendHeaderAsync(Request.GetText(), 2, Owner.Builder.GetContentType()).GetAwaiter();
+                    return Owner.SendHeaderAsync(Request.GetText(), 2, Owner.Builder.GetOutput()).GetAwaiter();
             }
         }
 

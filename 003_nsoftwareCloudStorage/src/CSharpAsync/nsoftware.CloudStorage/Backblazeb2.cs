@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.IO;
 using nsoftware.@async.CloudStorage;
 using BlobStorage;
+using nsoftware.CloudStorage;
 using System.Threading.Tasks;
 using System.Threading;
 
@@ -61,7 +62,7 @@ namespace nsoftware.@async.CloudStorage {
 			}
 			try {
 				obj.SetCancellationToken(cancellationToken);
-				await obj.SetDownloadStream((BodyStream)downloadStream);
+				await obj.SetFileStreamAsync((BodyStream)downloadStream);
 			} catch (MailException e) {
 				CheckCancelException(e);
 				throw new CloudStorageBackblazeb2Exception(e);
@@ -144,7 +145,7 @@ namespace nsoftware.@async.CloudStorage {
 			}
 			try {
 				obj.SetCancellationToken(cancellationToken);
-				await obj.SetUploadStream((BodyStream)uploadStream);
+				await obj.SetUploadStreamAsync((BodyStream)uploadStream);
 			} catch (MailException e) {
 				CheckCancelException(e);
 				throw new CloudStorageBackblazeb2Exception(e);

@@ -27,7 +27,7 @@ namespace BlobStorage {
       TextBuffer3 reqData = new TextBuffer3();
       BuildApiUrl("b2_delete_bucket", reqData);
 
-      SetExtraHeader("accountId", this.credentials.GetText());
+      SetExtraHeader("accountId", this.credentials.GetAccountId());
       SetExtraHeader("bucketId", bucketId);
 
       await SendHeaderAsync(reqData.GetText(), 1, "");
@@ -48,7 +48,7 @@ namespace BlobStorage {
         StringList fileVersions = new StringList();
         TextBuffer3 reqData = new TextBuffer3();
 
-        await this.CollectFileVersionsAsync(bucketId, fileName, fileVersions);
+        await this.ListFileVersionIdsAsync(bucketId, fileName, fileVersions);
         BuildApiUrl("b2_delete_file_version", reqData);
 
         for (int i = fileVersions.GetCount() - 1; i >= 0; --i) {
@@ -74,7 +74,7 @@ namespace BlobStorage {
         DebugLogging = true;
         ResetBuffers();
 
-        JsonRequest fileInfo = new JsonRequest();
+        FileEntry fileInfo = new FileEntry();
         TextBuffer3 reqData = new TextBuffer3();
 
         await this.FetchFileInfoAsync(fileId, fileInfo);
@@ -145,7 +145,7 @@ namespace BlobStorage {
       
       BuildApiUrl("b2_list_buckets", reqData);
 
-      SetExtraHeader("accountId", this.credentials.GetText());
+      SetExtraHeader("accountId", this.credentials.GetAccountId());
       SetExtraHeader("bucketId", bucketId);
 
       await SendHeaderAsync(reqData.GetText(), 1, "");
@@ -155,7 +155,7 @@ namespace BlobStorage {
       if (this.GetTimeout() == 0) throw new MailException(600, "Server Error [not_found]: Bucket not found.");
 
       this.metadataList.Clear();
-      this.bucketList.Clear();
+      this.buckets.Clear();
 
       await this.ParseBucketsAsync(true, true);
     }
@@ -190,12 +190,12 @@ namespace BlobStorage {
 
       ValidateNonEmpty(fileId, "FileId must be specified when calling this method.", true);
 
-      JsonRequest fileInfo = new JsonRequest();
+      FileEntry fileInfo = new FileEntry();
 
       await this.FetchFileInfoAsync(fileId, fileInfo);
 
-      fileList.Clear();
-      fileList.Add(fileInfo);
+      files.Clear();
+      files.Add(fileInfo);
 
       metadataList.Clear();
 
@@ -203,14 +203,14 @@ namespace BlobStorage {
         fileInfo.GetFileId(),
         fileInfo.GetFileName(),
         fileInfo.GetBucketId(),
-        fileInfo.GetContentType(),
         fileInfo.GetContentLength(),
-        fileInfo.GetContentSha1(),
+        fileInfo.GetContentType(),
         fileInfo.GetUploadTimestamp(),
-        fileInfo.GetAction(),
-        fileInfo.GetAccountId());
+        fileInfo.GetLastModified(),
+        fileInfo.GetContentSha1(),
+        fileInfo.GetAction());
 
-      this.ParseFileInfoEntries("/json/fileInfo", fileInfo.GetBucketId(), fileInfo.GetFileId(), this.metadataList);
+      this.ApplyInfoEntries("/json/fileInfo", fileInfo.GetBucketId(), fileInfo.GetFileId(), this.metadataList);
     }
 
     /// <summary>Hides a file.</summary>

@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using BlobStorage;
+using nsoftware.CloudStorage;
 
 namespace nsoftware.@async.CloudStorage {
 	/// <summary>
@@ -423,7 +424,7 @@ namespace nsoftware.@async.CloudStorage {
 		public async System.Threading.Tasks.Task DeleteAppKey(string keyId, System.Threading.CancellationToken cancellationToken) { 
 			try { 
 				using (cancellationToken.Register(() => refAsyncOperation.Cancel(), useSynchronizationContext: false)) {
-					await obj.DeleteAppKeyAsync(keyId);
+					await obj.DeleteKeyAsync(keyId);
 				}
 			}
 			finally {
@@ -467,7 +468,7 @@ namespace nsoftware.@async.CloudStorage {
 		public async System.Threading.Tasks.Task DeleteFile(string bucketId, string fileName, System.Threading.CancellationToken cancellationToken) { 
 			try { 
 				using (cancellationToken.Register(() => refAsyncOperation.Cancel(), useSynchronizationContext: false)) {
-					await obj.DeleteFileAsync(bucketId, fileName);
+					await obj.DeleteAllFileVersionsAsync(bucketId, fileName);
 				}
 			}
 			finally {
@@ -511,7 +512,7 @@ namespace nsoftware.@async.CloudStorage {
 		public async System.Threading.Tasks.Task DownloadFile(string bucketName, string fileName, System.Threading.CancellationToken cancellationToken) { 
 			try { 
 				using (cancellationToken.Register(() => refAsyncOperation.Cancel(), useSynchronizationContext: false)) {
-					await obj.DownloadFileAsync(bucketName, fileName);
+					await obj.DownloadFileByNameAsync(bucketName, fileName);
 				}
 			}
 			finally {
@@ -555,7 +556,7 @@ namespace nsoftware.@async.CloudStorage {
 		public async System.Threading.Tasks.Task GetBucketInfo(string bucketId, System.Threading.CancellationToken cancellationToken) { 
 			try { 
 				using (cancellationToken.Register(() => refAsyncOperation.Cancel(), useSynchronizationContext: false)) {
-					await obj.GetBucketInfoAsync(bucketId);
+					await obj.GetBucketAsync(bucketId);
 				}
 			}
 			finally {
@@ -577,7 +578,7 @@ namespace nsoftware.@async.CloudStorage {
 		public async System.Threading.Tasks.Task<string> GetDownloadAuthToken(string allowedBucketId, string allowedPrefix, int validityDuration, System.Threading.CancellationToken cancellationToken) { 
 			try { 
 				using (cancellationToken.Register(() => refAsyncOperation.Cancel(), useSynchronizationContext: false)) {
-					return await obj.GetDownloadAuthTokenAsync(allowedBucketId, allowedPrefix, validityDuration);
+					return await obj.GetDownloadAuthorizationAsync(allowedBucketId, allowedPrefix, validityDuration);
 				}
 			}
 			finally {
@@ -640,7 +641,7 @@ namespace nsoftware.@async.CloudStorage {
 		public async System.Threading.Tasks.Task Interrupt(System.Threading.CancellationToken cancellationToken) { 
 			try { 
 				using (cancellationToken.Register(() => refAsyncOperation.Cancel(), useSynchronizationContext: false)) {
-					await obj.InterruptAsync();
+					await obj.InterruptSessionAsync();
 				}
 			}
 			finally {

@@ -6,37 +6,37 @@ namespace BlobStorage
 {
 	internal partial class B2Client : ElementAccessor, IFileListEventsV2, IBaseTransferEvents, ISslEvents
 	{
-		private async Task ReadFileInfo(string filePath, JsonRequest fileInfo)
+		private async Task ReadFileInfo(string filePath, FileEntry fileInfo)
 		{
 			if (await ExistsPathAsync(filePath, "/bucketId")) {
-				fileInfo.a(((ElementAccessor)this).FinishAsync());
+				fileInfo.SetBucketId(((ElementAccessor)this).FinishAsync());
 			}
 			if (await ExistsPathAsync(filePath, "/contentType") && !((ElementAccessor)this).GetUseCustomEventQueue()) {
-				fileInfo.T(((ElementAccessor)this).FinishAsync());
+				fileInfo.SetContentType(((ElementAccessor)this).FinishAsync());
 			}
 			if (await ExistsPathAsync(filePath, "/uploadTimestamp")) {
-				fileInfo.r(GetEcdheCurves());
+				fileInfo.SetUploadTimestamp(GetEcdheCurves());
 			}
 			if (await ExistsPathAsync(filePath, "/fileId") && !((ElementAccessor)this).GetUseCustomEventQueue()) {
-				fileInfo.P(((ElementAccessor)this).FinishAsync());
+				fileInfo.SetFileId(((ElementAccessor)this).FinishAsync());
 			}
 			if (await ExistsPathAsync(filePath, "/action")) {
-				fileInfo.y(((ElementAccessor)this).FinishAsync());
+				fileInfo.SetAction(((ElementAccessor)this).FinishAsync());
 			}
 			if (await ExistsPathAsync(filePath, "/contentMd5") && !((ElementAccessor)this).GetUseCustomEventQueue()) {
-				fileInfo.k(((ElementAccessor)this).FinishAsync());
+				fileInfo.SetContentMd5(((ElementAccessor)this).FinishAsync());
 			}
 			if (await ExistsPathAsync(filePath, "/fileInfo/src_last_modified_millis") && !((ElementAccessor)this).GetUseCustomEventQueue()) {
-				fileInfo.n(GetEcdheCurves());
+				fileInfo.SetLastModified(GetEcdheCurves());
 			}
 			if (await ExistsPathAsync(filePath, "/fileName")) {
-				fileInfo.m(((ElementAccessor)this).FinishAsync());
+				fileInfo.SetFileName(((ElementAccessor)this).FinishAsync());
 			}
-			if (await ExistsPathAsync(filePath, "/contentSha1") && !((ElementAccessor)this).GetUseCustomEventQueue() && ((Defaults)this).c("none", ((ElementAccessor)this).FinishAsync()) != 0) {
-				fileInfo.Q(((ElementAccessor)this).FinishAsync());
+			if (await ExistsPathAsync(filePath, "/contentSha1") && !((ElementAccessor)this).GetUseCustomEventQueue() && Defaults.c("none", ((ElementAccessor)this).FinishAsync()) != 0) {
+				fileInfo.SetContentSha1(((ElementAccessor)this).FinishAsync());
 			}
 			if (await ExistsPathAsync(filePath, "/contentLength")) {
-				fileInfo.G(GetEcdheCurves());
+				fileInfo.SetContentLength(GetEcdheCurves());
 			}
 		}
 
@@ -51,32 +51,32 @@ namespace BlobStorage
 				SetPath("/json/parts");
 				AppendIndex("/json/parts", partIndex);
 				json.m(TryReceive());
-				PartInfo currentPart = new PartInfo();
+				PartEntry currentPart = new PartEntry();
 				if (await ExistsPathAsync(json.T(), "/uploadTimestamp")) {
-					currentPart.B(GetEcdheCurves());
+					currentPart.SetUploadTimestamp(GetEcdheCurves());
 				}
 				if (await ExistsPathAsync(json.T(), "/contentMd5") && !((ElementAccessor)this).GetUseCustomEventQueue()) {
-					currentPart.c(((ElementAccessor)this).FinishAsync());
+					currentPart.SetContentMd5(((ElementAccessor)this).FinishAsync());
 				}
 				if (await ExistsPathAsync(json.T(), "/partNumber")) {
-					currentPart.I(((ElementAccessor)this).ConnectAsync());
+					currentPart.SetPartNumber(((ElementAccessor)this).ConnectAsync());
 				}
 				if (await ExistsPathAsync(json.T(), "/contentSha1")) {
-					currentPart.V(((ElementAccessor)this).FinishAsync());
+					currentPart.SetContentSha1(((ElementAccessor)this).FinishAsync());
 				}
 				if (await ExistsPathAsync(json.T(), "/contentLength")) {
-					currentPart.B(GetEcdheCurves());
+					currentPart.SetContentLength(GetEcdheCurves());
 				}
 				parts.Add(currentPart);
 				if (emitParts) {
-					FirePartList(currentPart.V(), currentPart.I(), currentPart.G(), currentPart.c(), currentPart.o());
+					FirePartList(currentPart.GetPartNumber(), currentPart.GetContentMd5(), currentPart.GetContentLength(), currentPart.GetUploadTimestamp(), currentPart.GetContentSha1());
 				}
 			}
 		}
 
 		private async Task b2_get_upload_url(string bucketId, bool isPart, TextBuffer3 uploadUrl, TextBuffer3 uploadAuthorizationToken)
 		{
-			y(isPart ? "b2_get_upload_part_url" : "b2_get_upload_url", uploadUrl);
+			BuildApiUrl(isPart ? "b2_get_upload_part_url" : "b2_get_upload_url", uploadUrl);
 			SetExtraHeader(isPart ? "fileId" : "bucketId", bucketId);
 			await SendHeaderAsync(uploadUrl.T(), 1, "");
 			SetPath("/json/uploadUrl");
@@ -94,7 +94,7 @@ namespace BlobStorage
 				DebugLogging = true;
 				ResetBuffers();
 				if (!(dem.H() > 0)) {
-					dem.m(await i(bucketId, fileName));
+					dem.m(await StartMultipartUpload(bucketId, fileName));
 					deo = 1;
 				}
 				if (StartByte < bytesSent) {
@@ -109,7 +109,7 @@ namespace BlobStorage
 					}
 					await SendFileAsync(bytesSent, transport, tempJson.T());
 				}
-				await tK(dem.T());
+				await CompleteMultipartUploadAsync(dem.T());
 				ScratchBuffer.m(dem.T());
 				StartByte = 0L;
 				deo = 0;
@@ -145,7 +145,7 @@ namespace BlobStorage
 
 			try {
 				BeginProgressOnce(size);
-				w(json.T(), null, ScratchBuffer);
+				ComputeHashInto("sha1", json.T(), null, transport, false, false, ScratchBuffer);
 				SetRequestHeader("X-Bz-Content-Sha1", ScratchBuffer.T());
 				SetAccountName(contentSha1);
 				if (await TryPrepareSourceAsync(json.T())) {
@@ -160,13 +160,13 @@ namespace BlobStorage
 			}
 		}
 
-		public async Task UploadStandard(ByteBuffer3 options, long totalSize)
+		protected internal override async Task OnFragmentAsync(ByteBuffer3 options, long totalSize)
 		{
 			TextBuffer3 json = new TextBuffer3();
 			try {
 				try {
-					w("", options, json);
-					await tj(options, json.T());
+					ComputeHashInto("sha1", "", options, transport, false, false, json);
+					await UploadPart(options, json.T());
 				}
 				catch (MailException apiError) {
 					if (apiError.GetCode() != 702)
@@ -174,7 +174,7 @@ namespace BlobStorage
 					clearOnReset = true;
 					ResetSession2();
 					await b2_get_upload_url(dem.T(), true, den, del);
-					await tj(options, json.T());
+					await UploadPart(options, json.T());
 				}
 			}
 			finally {

@@ -4,6 +4,7 @@ using System.Text;
 using System.Collections.Generic;
 using System.Threading;
 using BlobStorage;
+using nsoftware.CloudStorage;
 
 namespace nsoftware.@async.CloudStorage {
 
@@ -13,7 +14,7 @@ namespace nsoftware.@async.CloudStorage {
 		public void FireMetadataList(string bucketId, string fileId, string name, string value) {
 			if (metadataListHandler != null) {
 				Backblazeb2MetadataListEventArgs e = new Backblazeb2MetadataListEventArgs();
-				e.Charset = obj.GetCharset();
+				e.Charset = obj.Og();
 				e._BucketId = bucketId;
 				e._FileId = fileId;
 				e._Name = name;
@@ -27,7 +28,7 @@ namespace nsoftware.@async.CloudStorage {
 				} catch (Exception ex) {
 					MailException ce = new MailException(ex, -1, "An unhandled error occurred in the MetadataList event handler: " + ex.Message);
 					ReportEventError(ce);
-					obj.ReportError(ce);
+					obj.M(ce);
 				}
 			}
 		}
@@ -59,7 +60,7 @@ namespace nsoftware.@async.CloudStorage {
 		public void FirePartList(int partNumber, string multipartFileId, long size, long createdTime, string SHA1Hash) {
 			if (partListHandler != null) {
 				Backblazeb2PartListEventArgs e = new Backblazeb2PartListEventArgs();
-				e.Charset = obj.GetCharset();
+				e.Charset = obj.Og();
 				e._PartNumber = partNumber;
 				e._MultipartFileId = multipartFileId;
 				e._Size = size;
@@ -74,7 +75,7 @@ namespace nsoftware.@async.CloudStorage {
 				} catch (Exception ex) {
 					MailException ce = new MailException(ex, -1, "An unhandled error occurred in the PartList event handler: " + ex.Message);
 					ReportEventError(ce);
-					obj.ReportError(ce);
+					obj.M(ce);
 				}
 			}
 		}
@@ -106,7 +107,7 @@ namespace nsoftware.@async.CloudStorage {
 		public void FireProgress(int direction, long bytesTransferred, long totalBytes, int percentDone) {
 			if (progressHandler != null) {
 				Backblazeb2ProgressEventArgs e = new Backblazeb2ProgressEventArgs();
-				e.Charset = obj.GetCharset();
+				e.Charset = obj.Og();
 				e._Direction = direction;
 				e._BytesTransferred = bytesTransferred;
 				e._TotalBytes = totalBytes;
@@ -120,7 +121,7 @@ namespace nsoftware.@async.CloudStorage {
 				} catch (Exception ex) {
 					MailException ce = new MailException(ex, -1, "An unhandled error occurred in the Progress event handler: " + ex.Message);
 					ReportEventError(ce);
-					obj.ReportError(ce);
+					obj.M(ce);
 				}
 			}
 		}
@@ -152,7 +153,7 @@ namespace nsoftware.@async.CloudStorage {
 		public void FireSSLServerAuthentication(byte[] certEncoded, string certSubject, string certIssuer, string status, bool[] accept) {
 			if (sslServerAuthHandler != null) {
 				Backblazeb2SSLServerAuthenticationEventArgs e = new Backblazeb2SSLServerAuthenticationEventArgs();
-				e.Charset = obj.GetCharset();
+				e.Charset = obj.Og();
 				e._CertEncodedB = certEncoded;
 				e._CertSubject = certSubject;
 				e._CertIssuer = certIssuer;
@@ -167,7 +168,7 @@ namespace nsoftware.@async.CloudStorage {
 				} catch (Exception ex) {
 					MailException ce = new MailException(ex, -1, "An unhandled error occurred in the SSLServerAuthentication event handler: " + ex.Message);
 					ReportEventError(ce);
-					obj.ReportError(ce);
+					obj.M(ce);
 				}
 				accept[0] = e._Accept;
 			}
@@ -200,7 +201,7 @@ namespace nsoftware.@async.CloudStorage {
 		public void FireSSLStatus(string message) {
 			if (sslStatusHandler != null) {
 				Backblazeb2SSLStatusEventArgs e = new Backblazeb2SSLStatusEventArgs();
-				e.Charset = obj.GetCharset();
+				e.Charset = obj.Og();
 				e._Message = message;
 				try {
 					if (invoker != null && invoker != SynchronizationContext.Current) {
@@ -211,7 +212,7 @@ namespace nsoftware.@async.CloudStorage {
 				} catch (Exception ex) {
 					MailException ce = new MailException(ex, -1, "An unhandled error occurred in the SSLStatus event handler: " + ex.Message);
 					ReportEventError(ce);
-					obj.ReportError(ce);
+					obj.M(ce);
 				}
 			}
 		}
@@ -243,7 +244,7 @@ namespace nsoftware.@async.CloudStorage {
 		public void FireStartTransfer(int direction) {
 			if (startTransferHandler != null) {
 				Backblazeb2StartTransferEventArgs e = new Backblazeb2StartTransferEventArgs();
-				e.Charset = obj.GetCharset();
+				e.Charset = obj.Og();
 				e._Direction = direction;
 				try {
 					if (invoker != null && invoker != SynchronizationContext.Current) {
@@ -254,7 +255,7 @@ namespace nsoftware.@async.CloudStorage {
 				} catch (Exception ex) {
 					MailException ce = new MailException(ex, -1, "An unhandled error occurred in the StartTransfer event handler: " + ex.Message);
 					ReportEventError(ce);
-					obj.ReportError(ce);
+					obj.M(ce);
 				}
 			}
 		}
@@ -286,7 +287,7 @@ namespace nsoftware.@async.CloudStorage {
 		public void FireTransfer(int direction, long bytesTransferred, int percentDone, byte[] text) {
 			if (transferHandler != null) {
 				Backblazeb2TransferEventArgs e = new Backblazeb2TransferEventArgs();
-				e.Charset = obj.GetCharset();
+				e.Charset = obj.Og();
 				e._Direction = direction;
 				e._BytesTransferred = bytesTransferred;
 				e._PercentDone = percentDone;
@@ -300,7 +301,7 @@ namespace nsoftware.@async.CloudStorage {
 				} catch (Exception ex) {
 					MailException ce = new MailException(ex, -1, "An unhandled error occurred in the Transfer event handler: " + ex.Message);
 					ReportEventError(ce);
-					obj.ReportError(ce);
+					obj.M(ce);
 				}
 			}
 		}
@@ -336,7 +337,7 @@ namespace nsoftware.@async.CloudStorage {
 					}
 				}, null);
 				while (!finished) {
-					ThreadUtil.Wait(syncObj, 10);
+					PlatformUtil.WaitOnMonitor(syncObj, 10);
 				}
 			}
 		}
@@ -349,7 +350,7 @@ namespace nsoftware.@async.CloudStorage {
 		[Description("Gets or sets an object that can be used to synchronize access to this component.")]
 		public object SyncRoot {
 			set { obj.SetContext(value); }
-			get { return obj.GetContext(); }
+			get { return obj.context; }
 		}
 
 		/// <summary>
@@ -363,7 +364,7 @@ namespace nsoftware.@async.CloudStorage {
 		public B2Account Account {
 			get {
 				try {
-					AccountInfo ret = obj.GetThreadUiCulture();
+					AccountInfo3 ret = obj.GetAccount();
 					return ret == null ? null : new B2Account(ret);
 				} catch (MailException ex) {
 					throw new CloudStorageBackblazeb2Exception(ex);
@@ -435,7 +436,7 @@ namespace nsoftware.@async.CloudStorage {
 			}
 			set {
 				try {
-					obj.SetApplicationKey(value);
+					obj.SetApplicationKeyValue(value);
 				} catch (MailException ex) {
 					throw new CloudStorageBackblazeb2Exception(ex);
 				}
@@ -453,14 +454,14 @@ namespace nsoftware.@async.CloudStorage {
 		public string ApplicationKeyId {
 			get {
 				try {
-					return obj.HasPendingData();
+					return obj.GetApplicationKeyId();
 				} catch (MailException ex) {
 					throw new CloudStorageBackblazeb2Exception(ex);
 				}
 			}
 			set {
 				try {
-					obj.SetApplicationKeyId(value);
+					obj.SetApplicationKeyIdValue(value);
 				} catch (MailException ex) {
 					throw new CloudStorageBackblazeb2Exception(ex);
 				}
@@ -477,7 +478,7 @@ namespace nsoftware.@async.CloudStorage {
 		public B2BucketList Buckets {
 			get {
 				try {
-					return new B2BucketList(obj.GetSupportedGroups(), true);
+					return new B2BucketList(obj.GetBuckets(), true);
 				} catch (MailException ex) {
 					throw new CloudStorageBackblazeb2Exception(ex);
 				}
@@ -495,7 +496,7 @@ namespace nsoftware.@async.CloudStorage {
 		public string ContentType {
 			get {
 				try {
-					return obj.GetTargetPath();
+					return obj.GetContentType();
 				} catch (MailException ex) {
 					throw new CloudStorageBackblazeb2Exception(ex);
 				}
@@ -520,14 +521,14 @@ namespace nsoftware.@async.CloudStorage {
 		public string Delimiter {
 			get {
 				try {
-					return obj.ConnectAsync();
+					return obj.GetDelimiter();
 				} catch (MailException ex) {
 					throw new CloudStorageBackblazeb2Exception(ex);
 				}
 			}
 			set {
 				try {
-					obj.SetTlsExtensions(value);
+					obj.SetDelimiter(value);
 				} catch (MailException ex) {
 					throw new CloudStorageBackblazeb2Exception(ex);
 				}
@@ -594,7 +595,7 @@ namespace nsoftware.@async.CloudStorage {
 		public byte[] FileDataB {
 			get {
 				try {
-					return obj.GetLocalFileName();
+					return obj.GetFileData();
 				} catch (MailException ex) {
 					throw new CloudStorageBackblazeb2Exception(ex);
 				}
@@ -619,14 +620,14 @@ namespace nsoftware.@async.CloudStorage {
 		public string FileData {
 			get {
 				try {
-					return TextConverter.GetString(obj.GetLocalFileName(), obj.GetCharset());
+					return TextConverter.GetString(obj.GetFileData(), obj.Og());
 				} catch (MailException ex) {
 					throw new CloudStorageBackblazeb2Exception(ex);
 				}
 			}
 			set {
 				try {
-					obj.SetFileData(TextConverter.GetBytes(value, obj.GetCharset()));
+					obj.SetFileData(TextConverter.GetBytes(value, obj.Og()));
 				} catch (MailException ex) {
 					throw new CloudStorageBackblazeb2Exception(ex);
 				}
@@ -723,7 +724,7 @@ namespace nsoftware.@async.CloudStorage {
 		public bool Idle {
 			get {
 				try {
-					return obj.GetBufferCount();
+					return !((TransferEngine) obj).IsTransferActive();
 				} catch (MailException ex) {
 					throw new CloudStorageBackblazeb2Exception(ex);
 				}

@@ -6,7 +6,7 @@ namespace BlobStorage {
         /// <summary>
         /// Sends a request with the given body to the server.
         /// </summary>
-        internal override async Task SendRequest(string name, int partNumber, byte[] data, int length, bool flag) {
+        protected internal override async Task SendRequest(string name, int partNumber, byte[] data, int length, bool flag) {
             if (length < 0) length = data.Length;
             TextBuffer3 requestUrl = new TextBuffer3();
             try {
@@ -17,9 +17,9 @@ namespace BlobStorage {
 
                 ParseHeaders();
                 SerializeHeaders();
-                BF(requestUrl.T());
+                tj(requestUrl.T(), false);
 
-                U(data, 0, length);
+                fvz = StringUtil.CopyRange(data, 0, length);
                 await ExecuteRequestAsync(partNumber, flag);
             }
             finally {
@@ -32,14 +32,14 @@ namespace BlobStorage {
         /// <summary>
         /// Parses an error response from the server and throws the matching error.
         /// </summary>
-        async Task HandleErrorResponseAsync(TextBuffer3 response) {
+        protected internal override async Task HandleError(TextBuffer3 response) {
             TextBuffer3 q = new TextBuffer3();
             GetSupportedGroups();
             try {
-                Cursor.n(response.T());
-                await Cursor.No();
-                Cursor.L("/json/code");
-                q.U("Server Error [%s]", FinishAsync());
+                Cursor.SetSourceText(response.T());
+                await Cursor.ReadInputAsync();
+                Cursor.SetPendingError("/json/code");
+                q.U("Server Error [%s]", new object[] { FinishAsync() });
 
                 bool hasMessage = await ExtractHeader("/json/message");
                 if (hasMessage && !GetUseCustomEventQueue())

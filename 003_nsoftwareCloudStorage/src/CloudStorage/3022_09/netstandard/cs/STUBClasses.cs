@@ -53,7 +53,7 @@ url.TF(header.r());
         protected internal void ParseHeaders() {
 TextBuffer3 line = new TextBuffer3();
 ValueSplitter splitter = new ValueSplitter();
-ErrorDetail2 header = null;
+ErrorBase header = null;
 splitter.I(headerText.T(), "\r\n");
 splitter.a(true);
 
@@ -61,7 +61,7 @@ while (splitter.P()) {
 line.m(splitter.T());
 int colon = line.TE(':');
 if (!(colon < 0)) {
-header = new ErrorDetail2();
+header = new ErrorBase();
 header.T(line.T(), colon);
 line.TW(colon + 1);
 line.r();
@@ -102,12 +102,12 @@ else {
 base.ResetSession2();
 }
 
-base.cA("");
-base.co("");
+X = "";
+fuu = "";
 base.bE("");
-base.cN("");
+z = "";
 base.cD("");
-base.bX("");
+f = "";
 }
 
         public void FireAppKeyList(string keyId, string keyName, string capabilities, string bucketId, string namePrefix, long expirationTime) {
@@ -140,19 +140,19 @@ base.bX("");
 
 }
 
-private System.Threading.Tasks.Task EnsureAuthorizedAsync() { return base.RunSessionAsync();
+private System.Threading.Tasks.Task EnsureAuthorizedAsync() { return AuthorizeIfNeededAsync();
  }
 
 private System.Threading.Tasks.Task<string> GetSettingAsync(ConfigEntry2 option) { return base.HandleOptionAsync(option);
  }
 
-private void SetApplicationKeyId(string value) { base.cA(value);
+private void SetApplicationKeyId(string value) { X = value;
  }
 
-private void SetApplicationKey(string value) { base.co(value);
+private void SetApplicationKey(string value) { fuu = value;
  }
 
-private void SetBucketId(string value) { base.cN(value);
+private void SetBucketId(string value) { z = value;
  }
 
 private void SetAccountName(string value) { base.bE(value);
