@@ -125,6 +125,7 @@ namespace BlobStorage {
       updateMetadata = false;
       LargeFileThreshold = -1L;
       clearOnReset = false;
+      cG(2);  // AuthScheme Proprietary: the requests carry the token in Authorization as it is
     }
 
     void BuildApiUrl(string operation, TextBuffer3 url) {
@@ -139,12 +140,16 @@ namespace BlobStorage {
       RequireNonEmpty(applicationKeyId.GetText(), "The ApplicationKeyId property must be set before calling this method.");
       RequireNonEmpty(applicationKey.GetText(), "The ApplicationKey property must be set before calling this method.");
 
-      cG(0);
+      cG(0);  // AuthScheme Basic, for the key id and key
       SetApplicationKeyId(applicationKeyId.GetText());
       SetApplicationKey(applicationKey.GetText());
       authStage = -1;
 
-      await SendHeaderAsync("https://api.backblazeb2.com/b2api/v2/b2_authorize_account", 1, "");
+      try {
+        await SendHeaderAsync("https://api.backblazeb2.com/b2api/v2/b2_authorize_account", 1, "");
+      } finally {
+        cG(2);
+      }
       await ParseAuthorizationAsync();
     }
 

@@ -378,6 +378,11 @@ namespace BlobStorage
 					lastError = new MailException((int)args.SocketError, "Connection error: " + args.SocketError.ToString());
 				}
 				await FlushAsync();
+				while (isBusy)
+				{
+					// the data that came before the end is delivered first (its delivery may still run)
+					await Task.Delay(1);
+				}
 				if (isHalted && HasUnreadData())
 				{
 					pendingHalt = true;
@@ -394,7 +399,7 @@ namespace BlobStorage
 			}
 			owner.RecordData(0, args.Buffer, args.Offset, count);
 			owner.RefreshTimer(count);
-			if (args.Buffer == receiveBuffer)
+			if (args.Buffer == receiveBuffer && activeTransform == null)
 			{
 				writePosition = WrapIndex(writePosition, count);
 				Interlocked.Increment(ref arrivals);
@@ -404,13 +409,14 @@ namespace BlobStorage
 				// TLS records: the session takes them and hands the plaintext back (WriteAndFlushAsync)
 				await activeTransform.SendPlainAsync(args.Buffer, args.Offset, count);
 			}
-			await FlushAsync();
 			if (socket != null)
 			{
-				// the next receive may be posted now the data is delivered
+				// the next receive is posted before the data is delivered: the owner may wait, while it takes
+				// the data, for more (a TLS handshake begun once a proxy's CONNECT reply is read)
 				dataReceived = true;
 				await OnReadyAsync();
 			}
+			await FlushAsync();
 		}
 
 		// deliver the buffered data to the owner: by line, by record or as it is

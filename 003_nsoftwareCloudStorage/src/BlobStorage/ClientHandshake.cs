@@ -270,13 +270,10 @@ namespace BlobStorage
 			}
 		}
 
-		// an error of the connection the owner hears of
+		// an error of the connection the owner hears of (a certificate error the owner may still accept: the
+		// connection goes on, so it is not left pending on the connection)
 		private void a(int code, string message)
 		{
-			if (this.cdl != null)
-			{
-				this.cdl.HandleError(new MailException(code, message));
-			}
 			Defaults handler = this.events as Defaults;
 			if (handler != null)
 			{

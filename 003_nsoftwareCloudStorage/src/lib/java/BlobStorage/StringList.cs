@@ -44,7 +44,7 @@ internal sealed class StringList {
   
   // Remove all items in the list.
   public void Clear() {
-    items.T(0);
+    items.Clear();
   }
   
   // Return item at position as an int.

@@ -1,0 +1,107 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Text;
+using System.Threading.Tasks;
+using BlobStorage;
+using BackEnd.Tests.CloudStorage.Backblazeb2;
+using Xunit;
+
+namespace BackEnd.Tests.CloudStorage.Backblazeb2Async
+{
+	// The async Backblazeb2's jobs, behind the licence check: its engine B2Client, set up as the component's
+	// constructor and setters do, against the B2 stand-in (stubs/cloud-apis B2Api). The fixed authorization address
+	// is reached through the stand-in's proxy (an HTTP CONNECT tunnel, the Firewall setting), whose certificate the
+	// test accepts; the API address the stand-in answers with, plain HTTP on 127.0.0.1, is in ProxyExceptionsList.
+	public class Backblazeb2AsyncTests : IFileListEventsV2, IClassFixture<B2StandIn>
+	{
+		readonly B2StandIn standIn;
+		readonly List<string> buckets = new List<string>();
+		readonly List<string> files = new List<string>();
+
+		public Backblazeb2AsyncTests(B2StandIn standIn)
+		{
+			this.standIn = standIn;
+		}
+
+		B2Client NewEngine(string keyId, string key)
+		{
+			// as Backblazeb2's constructor sets it up
+			var engine = new B2Client(this, new object());
+			engine.SetApplicationKeyIdValue("");
+			engine.SetApplicationKeyValue("");
+			engine.SetRetryCount((int)nsoftware.CloudStorage.Backblazeb2EncryptionAlgorithms.eaAES);
+			((TransferEngine)engine).SetLocalFilePath("");
+			engine.SetOverwrite(false);
+			engine.SetSslProvider((int)nsoftware.CloudStorage.Backblazeb2SSLProviders.sslpAutomatic);
+			engine.SetTimeout(30);
+			// as its Firewall, ApplicationKeyId and ApplicationKey setters do
+			FirewallSettings firewall = new FirewallSettings();
+			firewall.SetFirewallType(1);
+			firewall.SetHost("127.0.0.1");
+			firewall.SetPort(standIn.ProxyPort);
+			engine.SetProxySettings(firewall);
+			engine.SetApplicationKeyIdValue(keyId);
+			engine.SetApplicationKeyValue(key);
+			return engine;
+		}
+
+		// the API address the stand-in answers with (127.0.0.1) is not reached through the tunnel
+		async Task<B2Client> Authorized(string keyId, string key)
+		{
+			B2Client b2 = NewEngine(keyId, key);
+			await b2.ConfigAsync("ProxyExceptionsList=127.0.0.1");
+			await b2.AuthorizeAsync();
+			return b2;
+		}
+
+		[Fact]
+		public async Task Authorize_CreateBucket_UploadAndListFiles()
+		{
+			B2Client b2 = await Authorized(standIn.KeyId, standIn.Key);
+			Assert.Equal(5 * 1024 * 1024, b2.GetFragmentSize2());
+
+			string bucketId = await b2.CreateBucketAsync("async-bucket", "");
+			await b2.ListBucketsAsync();
+			Assert.Contains("async-bucket/" + bucketId, buckets);
+
+			b2.SetFileData(Encoding.ASCII.GetBytes("hello from the async engine"));
+			string fileId = await b2.UploadFile(bucketId, "dir/hello.txt");
+			Assert.False(string.IsNullOrEmpty(fileId));
+
+			await b2.ListFilesAsync(bucketId);
+			Assert.Equal(new[] { "dir/hello.txt/" + fileId + "/27" }, files.ToArray());
+		}
+
+		// the server's error answer is read into the engine's error: an unknown key is "unauthorized" (603)
+		[Fact]
+		public async Task Authorize_WithAWrongKey_IsUnauthorized()
+		{
+			B2Client b2 = NewEngine(standIn.KeyId, "wrong");
+			MailException e = await Assert.ThrowsAsync<MailException>(() => b2.AuthorizeAsync());
+			Assert.Equal(603, e.GetCode());
+			Assert.Contains("Server Error [unauthorized]", e.GetMessage());
+		}
+
+		public void FireAppKeyList(string id, string name, string capabilities, string bucketId, string namePrefix, long expiration) { }
+		public void FireBucketList(string id, string name, string bucketType, long revision) { buckets.Add(name + "/" + id); }
+		public void FireFileList(string id, string name, string bucketId, long size, string contentType, long uploadTimestamp, long partCount, string checksum, string action) { files.Add(name + "/" + id + "/" + size); }
+		public void FireFragmentComplete(int fragmentNumber, int fragmentCount, bool[] interrupt) { }
+		public void FireMetadataList(string name, string value, string resourceId, string resourceName) { }
+		public void FirePartList(int partNumber, string fileId, long size, long uploadTimestamp, string checksum) { }
+		public void FireEndTransfer(int direction) { }
+		public void FireError(int errorCode, string description) { }
+		public void FireHeader(string field, string value) { }
+		public void FireLog(int logLevel, string message, string logType) { }
+		public void FireProgress(int direction, long bytesTransferred, long totalBytes, int percentDone) { }
+		public void FireStartTransfer(int direction) { }
+		public void FireTransfer(int direction, long bytesTransferred, int percentDone, byte[] text) { }
+		public void FireSSLStatus(string message) { }
+		public void FireSSLServerAuthentication(byte[] certEncoded, string certSubject, string certIssuer, string status, bool[] accept)
+		{
+			// the async engine hands the certificate over PEM-encoded
+			byte[] der = new System.Security.Cryptography.X509Certificates.X509Certificate2(certEncoded).RawData;
+			accept[0] = accept[0] || StructuralComparisons.StructuralEqualityComparer.Equals(der, standIn.Certificate);
+		}
+	}
+}
