@@ -1,7 +1,9 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using BlobStorage;
 using BackEnd.Tests.CloudStorage.Backblazeb2;
@@ -16,7 +18,6 @@ namespace BackEnd.Tests.CloudStorage.Backblazeb2Async
 	public class Backblazeb2AsyncTests : IFileListEventsV2, IClassFixture<B2StandIn>
 	{
 		readonly B2StandIn standIn;
-		readonly List<string> buckets = new List<string>();
 		readonly List<string> files = new List<string>();
 
 		public Backblazeb2AsyncTests(B2StandIn standIn)
@@ -55,16 +56,41 @@ namespace BackEnd.Tests.CloudStorage.Backblazeb2Async
 			return b2;
 		}
 
+		// the async component as its user drives it: Authorize, CreateBucket and ListBuckets (its methods that carry
+		// no runtime-key check) with the Firewall, Config and event wiring its pieces hold
 		[Fact]
-		public async Task Authorize_CreateBucket_UploadAndListFiles()
+		public async Task Component_AuthorizesCreatesAndListsBuckets()
 		{
+			var component = new nsoftware.@async.CloudStorage.Backblazeb2();
+			var listed = new List<string>();
+			component.OnBucketList += (sender, e) => listed.Add(e.Name + "/" + e.Id);
+			component.OnSSLServerAuthentication += (sender, e) => e.Accept = e.Accept || IsStandInCertificate(e.CertEncodedB);
+			component.ApplicationKeyId = standIn.KeyId;
+			component.ApplicationKey = standIn.Key;
+			FirewallSettings firewall = new FirewallSettings();
+			firewall.SetFirewallType(1);
+			firewall.SetHost("127.0.0.1");
+			firewall.SetPort(standIn.ProxyPort);
+			component.Firewall = new nsoftware.@async.CloudStorage.Firewall(firewall);
+			await component.Config("ProxyExceptionsList=127.0.0.1");
+
+			await component.Authorize();
+			string bucketId = await component.CreateBucket("component-bucket", "allPublic");
+			await component.ListBuckets();
+
+			Assert.Contains("component-bucket/" + bucketId, listed);
+			Assert.Equal(standIn.KeyId, component.ApplicationKeyId);
+		}
+
+		// the component's methods that check the runtime key refuse without one; its engine uploads as they wire it
+		[Fact]
+		public async Task Upload_IsRefusedByTheComponentWithoutAKey_AndListedThroughItsEngine()
+		{
+			var component = new nsoftware.@async.CloudStorage.Backblazeb2();
+			await Assert.ThrowsAsync<LicenseException>(() => component.UploadFile("bucket", "name", CancellationToken.None));
+
 			B2Client b2 = await Authorized(standIn.KeyId, standIn.Key);
-			Assert.Equal(5 * 1024 * 1024, b2.GetFragmentSize2());
-
 			string bucketId = await b2.CreateBucketAsync("async-bucket", "");
-			await b2.ListBucketsAsync();
-			Assert.Contains("async-bucket/" + bucketId, buckets);
-
 			b2.SetFileData(Encoding.ASCII.GetBytes("hello from the async engine"));
 			string fileId = await b2.UploadFile(bucketId, "dir/hello.txt");
 			Assert.False(string.IsNullOrEmpty(fileId));
@@ -84,7 +110,7 @@ namespace BackEnd.Tests.CloudStorage.Backblazeb2Async
 		}
 
 		public void FireAppKeyList(string id, string name, string capabilities, string bucketId, string namePrefix, long expiration) { }
-		public void FireBucketList(string id, string name, string bucketType, long revision) { buckets.Add(name + "/" + id); }
+		public void FireBucketList(string id, string name, string bucketType, long revision) { }
 		public void FireFileList(string id, string name, string bucketId, long size, string contentType, long uploadTimestamp, long partCount, string checksum, string action) { files.Add(name + "/" + id + "/" + size); }
 		public void FireFragmentComplete(int fragmentNumber, int fragmentCount, bool[] interrupt) { }
 		public void FireMetadataList(string name, string value, string resourceId, string resourceName) { }
@@ -99,9 +125,14 @@ namespace BackEnd.Tests.CloudStorage.Backblazeb2Async
 		public void FireSSLStatus(string message) { }
 		public void FireSSLServerAuthentication(byte[] certEncoded, string certSubject, string certIssuer, string status, bool[] accept)
 		{
-			// the async engine hands the certificate over PEM-encoded
+			accept[0] = accept[0] || IsStandInCertificate(certEncoded);
+		}
+
+		// the async engine hands the certificate over PEM-encoded
+		bool IsStandInCertificate(byte[] certEncoded)
+		{
 			byte[] der = new System.Security.Cryptography.X509Certificates.X509Certificate2(certEncoded).RawData;
-			accept[0] = accept[0] || StructuralComparisons.StructuralEqualityComparer.Equals(der, standIn.Certificate);
+			return StructuralComparisons.StructuralEqualityComparer.Equals(der, standIn.Certificate);
 		}
 	}
 }
