@@ -410,7 +410,7 @@ namespace nsoftware.@async.CloudStorage {
       }
       set {
         try {
-          obj.SetProxySettings(value != null ? value.UnwrapSettings() : null);
+          obj.SetProxySettings(value != null ? value.Unwrap() : null);
         } catch(BlobStorage.MailException e) {
           throw new CloudStorageGoogledriveException(e);
         }
@@ -654,7 +654,7 @@ namespace nsoftware.@async.CloudStorage {
       }
       set {
         try {
-          obj.SetProxy(value != null ? value.UnwrapCredential() : null);
+          obj.SetProxy(value != null ? value.Unwrap() : null);
         } catch(BlobStorage.MailException e) {
           throw new CloudStorageGoogledriveException(e);
         }
