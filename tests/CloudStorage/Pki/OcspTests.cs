@@ -6,8 +6,10 @@ using Xunit;
 
 namespace BackEnd.Tests.CloudStorage.Pki
 {
-	// The OCSP client of the chain check (CertificateHelper.CheckOcspStatus): its request as openssl reads
-	// it, and openssl's answers (good, revoked) read back, the responder being the issuing CA.
+	// The OCSP client of the chain check (CertificateHelper.CheckOcspStatus) and the async code's OCSP client
+	// (OcspRequestor, which the key store's and the certificate builder's revocation checks use): their
+	// requests as openssl reads them, and openssl's answers (good, revoked) read back, the responder being the
+	// issuing CA.
 	public class OcspTests : IDisposable
 	{
 		private readonly string folder;
@@ -50,12 +52,16 @@ namespace BackEnd.Tests.CloudStorage.Pki
 		}
 
 		// the responder's index: the leaf valid, or revoked
-		private SingleResponse2 Ask(bool revoked)
+		private void WriteIndex(bool revoked)
 		{
 			string expiry = DateTime.UtcNow.AddDays(2).ToString("yyMMddHHmmss") + "Z";
 			string revokedAt = revoked ? this.revokedTime.ToString("yyMMddHHmmss") + "Z" : "";
 			File.WriteAllText(Path.Combine(this.folder, "index.txt"), (revoked ? "R" : "V") + "\t" + expiry + "\t" + revokedAt + "\t1234\tunknown\t/CN=leaf\n");
+		}
 
+		private SingleResponse2 Ask(bool revoked)
+		{
+			this.WriteIndex(revoked);
 			OcspClient client = new OcspClient();
 			client.SetIssuerKeyHash(this.Der("ca.pem"));
 			client.AddRequestCertificate(this.Der("leaf.pem"));
@@ -76,6 +82,30 @@ namespace BackEnd.Tests.CloudStorage.Pki
 			Assert.Equal(TUb.t, this.Ask(false).CertStatus);
 			SingleResponse2 revoked = this.Ask(true);
 			Assert.Equal(TUb.M, revoked.CertStatus);
+			Assert.Equal(this.revokedTime.ToString("yyyy-MM-dd HH:mm:ss"), revoked.RevocationTime);
+		}
+
+		private SingleResponse AskRequestor(bool revoked)
+		{
+			this.WriteIndex(revoked);
+			OcspRequestor requestor = new OcspRequestor();
+			requestor.SetIssuerCertificate(this.Der("ca.pem"));
+			requestor.AddSerialNumber(this.Der("leaf.pem"));
+			File.WriteAllBytes(Path.Combine(this.folder, "req.der"), requestor.CreateRequest());
+			Assert.Contains("Serial Number: 1234", Run("ocsp -reqin req.der -req_text"));
+
+			Run("ocsp -index index.txt -rsigner ca.pem -rkey ca.key -CA ca.pem -reqin req.der -respout resp.der -ndays 1");
+			requestor.ParseResponse(File.ReadAllBytes(Path.Combine(this.folder, "resp.der")));
+			Assert.Equal(1, requestor.GetResponses().Count);
+			return (SingleResponse)requestor.GetResponses()[0];
+		}
+
+		[Fact]
+		public void OcspRequestorReadsGoodAndRevokedAnswersOfOpenssl()
+		{
+			Assert.Equal(0, this.AskRequestor(false).Status);
+			SingleResponse revoked = this.AskRequestor(true);
+			Assert.Equal(1, revoked.Status);
 			Assert.Equal(this.revokedTime.ToString("yyyy-MM-dd HH:mm:ss"), revoked.RevocationTime);
 		}
 
