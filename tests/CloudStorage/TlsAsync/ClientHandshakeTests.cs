@@ -14,77 +14,10 @@ namespace BackEnd.Tests.CloudStorage.TlsAsync
 {
 	// The async TLS engine (BlobStorage.ClientHandshake) set up as IPPortTransmitter.SetupSslAsync sets it up,
 	// against a local `openssl s_server` that the test starts on 127.0.0.1 with a certificate it makes, and stops.
-	public class ClientHandshakeTests : IDisposable
+	public class ClientHandshakeTests : OpensslServerTest
 	{
-		private readonly string folder;
-		private int port;
-		private Process server;
-		private readonly StringBuilder serverOutput = new StringBuilder();
-
-		public ClientHandshakeTests()
+		public ClientHandshakeTests() : base("tlsasync-test-")
 		{
-			this.folder = Path.Combine(Path.GetTempPath(), "tlsasync-test-" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(this.folder);
-			Run("openssl", "req -x509 -newkey rsa:2048 -nodes -sha256 -days 2 -subj /CN=localhost -addext subjectAltName=DNS:localhost -keyout key.pem -out cert.pem");
-		}
-
-		private void StartServer(string options)
-		{
-			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			this.port = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
-			ProcessStartInfo start = new ProcessStartInfo("openssl", "s_server -quiet " + (options.Contains("-tls1_3") ? "" : "-tls1_2 ") + "-accept 127.0.0.1:" + this.port + " -cert cert.pem -key key.pem" + options);
-			start.WorkingDirectory = this.folder;
-			start.UseShellExecute = false;
-			start.RedirectStandardInput = true;
-			start.RedirectStandardOutput = true;
-			start.RedirectStandardError = true;
-			this.server = Process.Start(start);
-			this.server.OutputDataReceived += (s, e) => { if (e.Data != null) lock (this.serverOutput) this.serverOutput.AppendLine(e.Data); };
-			this.server.ErrorDataReceived += (s, e) => { };
-			this.server.BeginOutputReadLine();
-			this.server.BeginErrorReadLine();
-			DateTime deadline = DateTime.Now.AddSeconds(10);
-			while (true)
-			{
-				try
-				{
-					using (TcpClient check = new TcpClient("127.0.0.1", this.port)) { }
-					break;
-				}
-				catch (SocketException)
-				{
-					if (DateTime.Now > deadline) throw;
-					Thread.Sleep(100);
-				}
-			}
-		}
-
-		public void Dispose()
-		{
-			if (this.server != null)
-			{
-				try { if (!this.server.HasExited) this.server.Kill(); } catch (InvalidOperationException) { }
-				this.server.WaitForExit(5000);
-				this.server.Dispose();
-			}
-			try { Directory.Delete(this.folder, true); } catch (IOException) { }
-		}
-
-		private void Run(string file, string arguments)
-		{
-			ProcessStartInfo start = new ProcessStartInfo(file, arguments);
-			start.WorkingDirectory = this.folder;
-			start.UseShellExecute = false;
-			start.RedirectStandardOutput = true;
-			start.RedirectStandardError = true;
-			using (Process process = Process.Start(start))
-			{
-				process.StandardError.ReadToEnd();
-				process.WaitForExit();
-				Assert.Equal(0, process.ExitCode);
-			}
 		}
 
 		// the socket below the engine, as the transport (BufferedSocketChannel) gives it, and the owner's SSL events
@@ -236,11 +169,6 @@ namespace BackEnd.Tests.CloudStorage.TlsAsync
 				Assert.NotNull(engine.cdk);
 				Assert.Contains("certificate", refused.Message);
 			}
-		}
-
-		private bool ServerSaw(string text)
-		{
-			lock (this.serverOutput) return this.serverOutput.ToString().Contains(text);
 		}
 	}
 }
