@@ -18,7 +18,7 @@ namespace BlobStorage
 		internal string ful = "http", fum = "", fun = "/", fuk = "", fut = "", fvd = "", fvm = "", fvn = "", fuv = "", X = "", fuu = "";
 		internal string fve = "1.1", fvg = "1.1", Ks = "", Ka = "GET", Kt = "", Ke = "", Kh = "", Kl = "", fvo = "NTLM", j = "", f = "", z = "";
 		internal string fuw = "", fux = "gzip, deflate", fuy = "", fvf = "", fuz = "", fva = "", fvb = "", fvc = "";
-		internal string user = "", password = "", RequestContentType = "", userName = "";
+		internal string userName = "";
 		internal byte[] fvz = new byte[0], fwb;
 		// q: fire the transfer events of an empty body too; n: send the body chunked; fug: keep the
 		// connection alive; fvh: send through the platform's HttpWebRequest; TT: fall back to HTTP/1.1
