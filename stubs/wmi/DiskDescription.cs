@@ -1,7 +1,8 @@
 // Stand-in for the Windows host's disks, as WMI (root\CIMV2) and the disk IOCTLs see them: reads the
 // disk description file named by the environment variable P2V_DISK_DESCRIPTION, which the stand-ins
 // ManagementObjectSearcher and NativeMethods answer from. The file is read anew at every call.
-// Format: blocks "[Name]" followed by "Key=Value" lines; a key given on several lines is an array;
+// Format: blocks "[Name]" followed by "Key=Value" lines; a key given on several lines is an array
+// (so is an array-typed WMI property, whatever its count: see ManagementObjectSearcher.cs);
 // lines starting with ';' are comments. Block names: a WMI class (Win32_DiskDrive, Win32_DiskPartition,
 // Win32_Volume, Win32_OperatingSystem) with its properties, DriveLayout, VolumeDiskExtents, LdmDatabase.
 using System;

@@ -127,7 +127,8 @@ Extent=0|32256|536870912
             Assert.Equal("1|32256|2147450880|LDM", ini.IniReadValue("DISK_0", "LDMPartition_0"));
         }
 
-        // Without the drive layout the WMI partitions are written, and a GPT partition type marks the disk GPT
+        // Without the drive layout the WMI partitions are written, and a GPT partition type marks the disk GPT;
+        // a single capability is still an array (CapabilityDescriptions is string[] in WMI)
         [Fact]
         public void Main_WithoutDriveLayout_WritesTheWmiPartitions()
         {
@@ -135,6 +136,7 @@ Extent=0|32256|536870912
             Assert.Equal(0, Run(Description(@"
 [Win32_DiskDrive]
 Index=3
+CapabilityDescriptions=Random Access
 PNPDeviceID=USBSTOR\DISK
 [Win32_DiskPartition]
 DiskIndex=3
@@ -149,6 +151,7 @@ Bootable=False
 BootPartition=False
 "), out ini));
             Assert.Equal("GPT", ini.IniReadValue("DISK_3", "Type"));
+            Assert.Equal("Random Access", ini.IniReadValue("DISK_3", "Capabilities"));
             Assert.Equal("GPT:BasicData|1048576|512|2048|17408|True|False|False|||||||||", ini.IniReadValue("DISK_3", "Partition_0"));
         }
     }
