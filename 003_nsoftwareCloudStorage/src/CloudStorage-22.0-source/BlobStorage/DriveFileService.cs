@@ -217,8 +217,8 @@ namespace BlobStorage
 
 #if ASYNC_OAUTH_ENGINE
         internal async System.Threading.Tasks.Task RefreshAuthorization() {
-            await oauthClient.a(true);
-            XY(oauthClient.J());
+            await oauthClient.SetSynchronizeEvents(true);
+            SetAccessToken(oauthClient.GetAccessToken());
         }
 #endif
     }

@@ -130,10 +130,10 @@ internal partial class DriveFileService : ElementAccessor, IResourceListEvents, 
 		if (count < 0)
 		count = data.Length;
 #if ASYNC_OAUTH_ENGINE
-		if (oauthClient.P() && accessToken.H() == 0) {
-			if (oauthClient.f())
-			await oauthClient.a(false);
-			XY(oauthClient.J());
+		if (oauthClient.GetThreadCulture() && accessToken.H() == 0) {
+			if (oauthClient.GetInputCount())
+			await oauthClient.SetSynchronizeEvents(false);
+			SetAccessToken(oauthClient.GetAccessToken());
 		}
 #endif
 		var header = new TextBuffer3();
