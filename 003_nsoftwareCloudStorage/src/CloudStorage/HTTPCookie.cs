@@ -7,6 +7,16 @@ namespace nsoftware.CloudStorage {
 public class HTTPCookie : System.ICloneable {
   private BlobStorage.TextPair obj = null;
 
+  public HTTPCookie()
+  {
+    obj = new BlobStorage.TextPair();
+  }
+
+  public HTTPCookie(string name, string value)
+  {
+    obj = new BlobStorage.TextPair(name, value);
+  }
+
   internal HTTPCookie(BlobStorage.TextPair obj)
   {
     this.obj = obj;
@@ -15,6 +25,38 @@ public class HTTPCookie : System.ICloneable {
   internal BlobStorage.TextPair Unwrap()
   {
     return obj;
+  }
+
+  public string Name
+  {
+    get {
+      try {
+        return obj.GetName();
+      }
+      catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageException(ex); }
+    }
+    set {
+      try {
+        obj.SetName(value);
+      }
+      catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageException(ex); }
+    }
+  }
+
+  public string Value
+  {
+    get {
+      try {
+        return obj.GetValue();
+      }
+      catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageException(ex); }
+    }
+    set {
+      try {
+        obj.SetValue(value);
+      }
+      catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageException(ex); }
+    }
   }
 
   public object Clone()

@@ -17,6 +17,26 @@ public class Header : System.ICloneable {
     return obj;
   }
 
+  public string Field
+  {
+    get {
+      try {
+        return obj.GetName();
+      }
+      catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageException(ex); }
+    }
+  }
+
+  public string Value
+  {
+    get {
+      try {
+        return obj.GetValue();
+      }
+      catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageException(ex); }
+    }
+  }
+
   public object Clone()
   {
     return new Header(new BlobStorage.HeaderEntry(this.obj.GetName(), this.obj.GetValue()));

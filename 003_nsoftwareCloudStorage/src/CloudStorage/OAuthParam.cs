@@ -7,6 +7,16 @@ namespace nsoftware.CloudStorage {
 public class OAuthParam : System.ICloneable {
   private BlobStorage.OAuthParameter obj = null;
 
+  public OAuthParam()
+  {
+    obj = new BlobStorage.OAuthParameter();
+  }
+
+  public OAuthParam(string name, string value)
+  {
+    obj = new BlobStorage.OAuthParameter(name, value);
+  }
+
   internal OAuthParam(BlobStorage.OAuthParameter obj)
   {
     this.obj = obj;
@@ -15,6 +25,38 @@ public class OAuthParam : System.ICloneable {
   internal BlobStorage.OAuthParameter Unwrap()
   {
     return obj;
+  }
+
+  public string Name
+  {
+    get {
+      try {
+        return obj.GetName();
+      }
+      catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageException(ex); }
+    }
+    set {
+      try {
+        obj.SetName(value);
+      }
+      catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageException(ex); }
+    }
+  }
+
+  public string Value
+  {
+    get {
+      try {
+        return obj.GetValue();
+      }
+      catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageException(ex); }
+    }
+    set {
+      try {
+        obj.SetValue(value);
+      }
+      catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageException(ex); }
+    }
   }
 
   public object Clone()

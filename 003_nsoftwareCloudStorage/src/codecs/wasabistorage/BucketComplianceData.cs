@@ -42,6 +42,10 @@ namespace BlobStorage {
 			isLocked = str;
 		}
 
+		public string GetIsLocked() {
+			return isLocked;
+		}
+
 		public int GetRetentionDays() {
 			return retentionDays;
 		}

@@ -45,5 +45,9 @@ namespace BlobStorage {
 		public void SetSha256(string str) {
 			sha256 = str;
 		}
+
+		public string GetSha256() {
+			return sha256;
+		}
 	}
 }
