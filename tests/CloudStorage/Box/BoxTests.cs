@@ -44,12 +44,24 @@ namespace BackEnd.Tests.CloudStorage.Box
 		}
 
 		readonly Sink sink = new Sink();
+		readonly BoxStandIn standIn;
 		readonly BoxApiClient2 engine;
 
 		public BoxTests(BoxStandIn standIn)
 		{
+			this.standIn = standIn;
 			sink.Certificate = standIn.Certificate;
-			engine = new BoxApiClient2(sink, new object());
+			engine = NewEngine();
+			var proxy = new ProxySettings();
+			proxy.SetServer("127.0.0.1");
+			proxy.SetPort(standIn.ProxyPort);
+			engine.SetProxySettings(proxy);
+		}
+
+		// As Box's constructor sets the engine up, then Authorization.
+		BoxApiClient2 NewEngine()
+		{
+			var engine = new BoxApiClient2(sink, new object());
 			engine.SetText("CloudStorage");
 			engine.SetTag("8669");
 			engine.SetAuthorization("");
@@ -58,11 +70,8 @@ namespace BackEnd.Tests.CloudStorage.Box
 			engine.SetOverwrite(false);
 			engine.SetSslProvider(0);
 			engine.SetTimeout(60);
-			var proxy = new ProxySettings();
-			proxy.SetServer("127.0.0.1");
-			proxy.SetPort(standIn.ProxyPort);
-			engine.SetProxySettings(proxy);
 			engine.SetAuthorization("Bearer " + standIn.Token);
+			return engine;
 		}
 
 		string Upload(string name, string parentId, string text)
@@ -81,6 +90,25 @@ namespace BackEnd.Tests.CloudStorage.Box
 			sink.Resources.Clear();
 			engine.ListFolderItems(folderId);
 			return sink.Resources.Select(r => r[1]).ToList();
+		}
+
+		// The component's Proxy (Server, Port) and Firewall (Type, Host, Port) as a caller sets them: Box's API has
+		// fixed addresses, so its answers come only through the stand-in's proxy that they name.
+		[Fact]
+		public void RequestsGoThroughTheProxyAndTheFirewallSetInTheComponentsProperties()
+		{
+			BoxApiClient2 viaProxy = NewEngine();
+			nsoftware.CloudStorage.Proxy proxy = new nsoftware.CloudStorage.Proxy(viaProxy.GetProxy());     // Proxy
+			proxy.Server = "127.0.0.1";
+			proxy.Port = standIn.ProxyPort;
+			Assert.StartsWith("d:", viaProxy.CreateFolder("proxied-" + Guid.NewGuid().ToString("N"), "d:0"));
+
+			BoxApiClient2 viaFirewall = NewEngine();
+			nsoftware.CloudStorage.Firewall firewall = new nsoftware.CloudStorage.Firewall(viaFirewall.GetFirewall());   // Firewall
+			firewall.Type = nsoftware.CloudStorage.FirewallTypes.fwTunnel;
+			firewall.Host = "127.0.0.1";
+			firewall.Port = standIn.ProxyPort;
+			Assert.StartsWith("d:", viaFirewall.CreateFolder("tunneled-" + Guid.NewGuid().ToString("N"), "d:0"));
 		}
 
 		[Fact]

@@ -116,6 +116,32 @@ namespace BackEnd.Tests.CloudStorage.Oauth
 			}
 		}
 
+		// A storage component's OAuth property (Googledrive's, over its engine DriveClient set up as its constructor
+		// sets it up): the client id, secret, grant type and token URL set through it reach the OAuth engine on
+		// Authorize, and the token it gets is read back as OAuth.AccessToken.
+		[Fact]
+		public void ComponentsOAuthSettings_ReachTheOAuthEngine()
+		{
+			using (CloudApisServer server = StartServer())
+			{
+				DriveClient obj = new DriveClient(new object(), new object());
+				((ProviderBase) obj).SetText("CloudStorage");
+				obj.SetTag("8669");
+				obj.SetAuthorization("");
+				((ISslCertificateSettings) obj).SetSSLProvider(0);
+				obj.SetTimeout(60);
+				nsoftware.CloudStorage.OAuthSettings oauth = new nsoftware.CloudStorage.OAuthSettings(obj.GetOAuthClient());   // OAuth
+				oauth.ClientId = "backup-app";
+				oauth.ClientSecret = "s3cret-value";
+				oauth.GrantType = nsoftware.CloudStorage.OAuthGrantTypes.cogtClientCredentials;
+				oauth.ServerTokenURL = server.BaseUrl + "token";
+
+				obj.RefreshAccessToken();                                          // Authorize
+
+				Assert.Contains("\"sub\":\"backup-app\"", UserInfo(server, "Bearer " + oauth.AccessToken));
+			}
+		}
+
 		[Fact]
 		public void ClientCredentials_GetsAToken_AndAWrongSecretEndsInTheEnginesError()
 		{

@@ -47,32 +47,40 @@ namespace BackEnd.Tests.CloudStorage.S3Compat
       return m_obj;
     }
 
+    // UpdateCompliance and GetCompliance with the compliance settings set and read through the component's
+    // BucketCompliance and ObjectCompliance properties (IsLocked and Hash are filled from the server's answer).
     [Fact]
     public void UpdatesAndGetsBucketAndObjectCompliance()
     {
       using (CloudApisServer wasabi = new CloudApisServer("WasabiApi"))
       {
         S3ComplianceBase m_obj = NewWasabiEngine(wasabi, "compliance");
-        m_obj.GetBucketCompliance().SetStatus("enabled");
-        m_obj.GetBucketCompliance().SetRetentionDays(30);
-        m_obj.GetBucketCompliance().SetConditionalHold("false");
-        m_obj.GetBucketCompliance().SetDeleteAfterRetention("true");
+        nsoftware.CloudStorage.WasabiBucketCompliance bucket = new nsoftware.CloudStorage.WasabiBucketCompliance(m_obj.GetBucketCompliance());   // BucketCompliance
+        bucket.Status = "enabled";
+        bucket.RetentionDays = 30;
+        bucket.ConditionalHold = "false";
+        bucket.DeleteAfterRetention = "true";
         m_obj.WriteCompliance("");
         m_obj.SetObjectData(Encoding.UTF8.GetBytes("kept"));
         m_obj.CreateObject("held.txt");
-        m_obj.GetObjectCompliance().SetLegalHold("true");
-        m_obj.GetObjectCompliance().SetRetentionTime("2030-01-01T00:00:00Z");
+        nsoftware.CloudStorage.WasabiObjectCompliance item = new nsoftware.CloudStorage.WasabiObjectCompliance(m_obj.GetObjectCompliance());   // ObjectCompliance
+        item.LegalHold = "true";
+        item.RetentionTime = "2030-01-01T00:00:00Z";
         m_obj.WriteCompliance("held.txt");
 
         S3ComplianceBase other = (S3ComplianceBase)NewEngine("compliance");
         other.ApplyConfig("URL=" + wasabi.BaseUrl);
         other.ParseCompliance("");
-        Assert.Equal("enabled", other.GetBucketCompliance().GetStatus());
-        Assert.Equal(30, other.GetBucketCompliance().GetRetentionDays());
-        Assert.Equal("true", other.GetBucketCompliance().GetDeleteAfterRetention());
+        bucket = new nsoftware.CloudStorage.WasabiBucketCompliance(other.GetBucketCompliance());
+        Assert.Equal("enabled", bucket.Status);
+        Assert.Equal(30, bucket.RetentionDays);
+        Assert.Equal("true", bucket.DeleteAfterRetention);
+        Assert.Equal("false", bucket.IsLocked);
         other.ParseCompliance("held.txt");
-        Assert.Equal("true", other.GetObjectCompliance().GetLegalHold());
-        Assert.Equal("2030-01-01T00:00:00Z", other.GetObjectCompliance().GetRetentionTime());
+        item = new nsoftware.CloudStorage.WasabiObjectCompliance(other.GetObjectCompliance());
+        Assert.Equal("true", item.LegalHold);
+        Assert.Equal("2030-01-01T00:00:00Z", item.RetentionTime);
+        Assert.Equal("79f076abdd19a752db7267bfff2f9022161d120dea919fdaca2ffdfc24ca8c96", item.Hash);   // SHA-256 of "kept"
       }
     }
 
