@@ -17,6 +17,36 @@ public class GlacierMultipartUpload : System.ICloneable {
     return obj;
   }
 
+  public string ArchiveDescription {
+    get {
+      return obj.J();
+    }
+  }
+
+  public string CreationDate {
+    get {
+      return obj.G();
+    }
+  }
+
+  public string UploadId {
+    get {
+      return obj.e();
+    }
+  }
+
+  public string VaultArn {
+    get {
+      return obj.x();
+    }
+  }
+
+  public int PartSize {
+    get {
+      return obj.U();
+    }
+  }
+
   public object Clone()
   {
     return new GlacierMultipartUpload((BlobStorage.rya)(this.obj.Clone()));

@@ -7,6 +7,11 @@ namespace nsoftware.CloudStorage {
 public class GlacierNotification {
   private BlobStorage.VaultNotificationSettings obj = null;
 
+  public GlacierNotification()
+  {
+    this.obj = new BlobStorage.VaultNotificationSettings();
+  }
+
   internal GlacierNotification(BlobStorage.VaultNotificationSettings obj)
   {
     this.obj = obj;
@@ -15,6 +20,24 @@ public class GlacierNotification {
   internal BlobStorage.VaultNotificationSettings Unwrap()
   {
     return obj;
+  }
+
+  public string SNSTopic {
+    get {
+      return obj.c();
+    }
+    set {
+      obj.W(value);
+    }
+  }
+
+  public int Events {
+    get {
+      return obj.I();
+    }
+    set {
+      obj.G(value);
+    }
   }
 }
 }

@@ -17,6 +17,48 @@ public class GlacierPart : System.ICloneable {
     return obj;
   }
 
+  public string ArchiveDescription {
+    get {
+      return obj.J();
+    }
+  }
+
+  public string CreationDate {
+    get {
+      return obj.G();
+    }
+  }
+
+  public string UploadId {
+    get {
+      return obj.e();
+    }
+  }
+
+  public long StartPosition {
+    get {
+      return obj.m();
+    }
+  }
+
+  public long Size {
+    get {
+      return obj.a();
+    }
+  }
+
+  public string SHA256TreeHash {
+    get {
+      return obj.x();
+    }
+  }
+
+  public string VaultArn {
+    get {
+      return obj.U();
+    }
+  }
+
   public object Clone()
   {
     return new GlacierPart((BlobStorage.ryr)(this.obj.Clone()));

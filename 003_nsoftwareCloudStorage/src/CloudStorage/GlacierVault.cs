@@ -17,6 +17,42 @@ public class GlacierVault : System.ICloneable {
     return obj;
   }
 
+  public string CreationDate {
+    get {
+      return obj.f();
+    }
+  }
+
+  public string LastInventoryDate {
+    get {
+      return obj.m();
+    }
+  }
+
+  public string VaultArn {
+    get {
+      return obj.H();
+    }
+  }
+
+  public string VaultName {
+    get {
+      return obj.S();
+    }
+  }
+
+  public int ArchiveCount {
+    get {
+      return obj.Q();
+    }
+  }
+
+  public long Size {
+    get {
+      return obj.W();
+    }
+  }
+
   public object Clone()
   {
     return new GlacierVault((BlobStorage.ryE)(this.obj.Clone()));

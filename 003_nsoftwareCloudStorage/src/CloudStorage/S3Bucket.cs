@@ -17,6 +17,30 @@ public class S3Bucket : System.ICloneable {
     return obj;
   }
 
+  public string BucketName {
+    get {
+      return obj.GetBucketName();
+    }
+  }
+
+  public string CreationDate {
+    get {
+      return obj.GetCreationDate();
+    }
+  }
+
+  public string OwnerId {
+    get {
+      return obj.GetOwnerId();
+    }
+  }
+
+  public string OwnerName {
+    get {
+      return obj.GetOwnerName();
+    }
+  }
+
   public object Clone()
   {
     return new S3Bucket((BlobStorage.CredentialArgs)this.obj.Clone());

@@ -7,6 +7,16 @@ namespace nsoftware.CloudStorage {
 public class S3Metadata : System.ICloneable {
   private BlobStorage.TextPair obj = null;
 
+  public S3Metadata()
+  {
+    this.obj = new BlobStorage.TextPair();
+  }
+
+  public S3Metadata(string name, string value)
+  {
+    this.obj = new BlobStorage.TextPair(name, value);
+  }
+
   internal S3Metadata(BlobStorage.TextPair obj)
   {
     this.obj = obj;
@@ -15,6 +25,24 @@ public class S3Metadata : System.ICloneable {
   internal BlobStorage.TextPair Unwrap()
   {
     return obj;
+  }
+
+  public string Name {
+    get {
+      return obj.GetName();
+    }
+    set {
+      obj.SetName(value);
+    }
+  }
+
+  public string Value {
+    get {
+      return obj.GetValue();
+    }
+    set {
+      obj.SetValue(value);
+    }
   }
 
   public object Clone()

@@ -17,6 +17,72 @@ public class S3Object : System.ICloneable {
     return obj;
   }
 
+  public string BucketName {
+    get {
+      return obj.GetBucketName();
+    }
+  }
+
+  public string ObjectName {
+    get {
+      return obj.GetObjectName();
+    }
+  }
+
+  public string LastModified {
+    get {
+      return obj.GetLastModified();
+    }
+  }
+
+  public long Size {
+    get {
+      return obj.GetSize();
+    }
+  }
+
+  public string ETag {
+    get {
+      return obj.GetETag();
+    }
+  }
+
+  public string OwnerId {
+    get {
+      return obj.GetOwnerId();
+    }
+  }
+
+  public string OwnerName {
+    get {
+      return obj.GetOwnerName();
+    }
+  }
+
+  public string UploadId {
+    get {
+      return obj.GetUploadId();
+    }
+  }
+
+  public string VersionId {
+    get {
+      return obj.GetVersionId();
+    }
+  }
+
+  public bool LatestVersion {
+    get {
+      return obj.GetLatestVersion();
+    }
+  }
+
+  public bool Deleted {
+    get {
+      return obj.GetDeleted();
+    }
+  }
+
   public object Clone()
   {
     return new S3Object((BlobStorage.TransferArgs)this.obj.Clone());

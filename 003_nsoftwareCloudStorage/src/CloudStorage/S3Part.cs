@@ -17,6 +17,48 @@ public class S3Part : System.ICloneable {
     return obj;
   }
 
+  public int PartNumber {
+    get {
+      return obj.GetPartNumber();
+    }
+  }
+
+  public string ObjectName {
+    get {
+      return obj.GetObjectName();
+    }
+  }
+
+  public string LastModified {
+    get {
+      return obj.GetLastModified();
+    }
+  }
+
+  public long Size {
+    get {
+      return obj.GetSize();
+    }
+  }
+
+  public string ETag {
+    get {
+      return obj.GetETag();
+    }
+  }
+
+  public string OwnerId {
+    get {
+      return obj.GetOwnerId();
+    }
+  }
+
+  public string OwnerName {
+    get {
+      return obj.GetOwnerName();
+    }
+  }
+
   public object Clone()
   {
     return new S3Part((BlobStorage.ObjectArgs)this.obj.Clone());

@@ -13,6 +13,24 @@ public sealed class AzureRange : System.ICloneable {
     return obj;
   }
 
+  public long Start {
+    get {
+      return obj.GetStart();
+    }
+  }
+
+  public long End {
+    get {
+      return obj.GetEnd();
+    }
+  }
+
+  public bool IsEmpty {
+    get {
+      return obj.IsEmpty();
+    }
+  }
+
   public object Clone() {
     return new AzureRange((BlobStorage.ByteRange)obj.Clone());
   }
