@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using System.Text;
 using BlobStorage;
 using Xunit;
@@ -304,6 +305,47 @@ namespace BackEnd.Tests.CloudStorage.Azureblob
 
 			obj.CommitBlockListFromString("list.bin", "U:one");
 			Assert.Equal("abc", Download(obj, "list.bin"));
+		}
+
+		// Azureblob's own engine (its field obj): the methods its RTKCheck refuses without a runtime key run on it,
+		// while the items are written and read through the component's list properties.
+		private static BlobStorageClient EngineOf(nsoftware.CloudStorage.Azureblob azure)
+		{
+			return (BlobStorageClient)typeof(nsoftware.CloudStorage.Azureblob).GetField("obj", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(azure);
+		}
+
+		[Fact]
+		public void Component_WritesAndReadsAccessPoliciesPageRangesAndBlobPropertiesThroughItsItems()
+		{
+			nsoftware.CloudStorage.Azureblob azure = new nsoftware.CloudStorage.Azureblob();
+			azure.Account = AzuriteServer.Account;
+			azure.AccessKey = AzuriteServer.Key;
+			azure.UseSSL = false;
+			azure.Container = "c" + Guid.NewGuid().ToString("N").Substring(0, 12);
+			BlobStorageClient obj = EngineOf(azure);
+			obj.ApplyConfig("Endpoint=" + server.Endpoint);                    // Config("Endpoint=...")
+			obj.CreateContainer();                                              // CreateContainer
+			azure.AccessPolicies.Add(new nsoftware.CloudStorage.AzureAccessPolicy("readers", "2026-01-01T00:00:00Z", "2030-01-01T00:00:00Z", "rl"));
+			obj.SetContainerAcl(0);                                             // SetContainerACL
+			azure.AccessPolicies.Clear();
+			obj.GetContainerAcl();                                              // GetContainerACL
+			nsoftware.CloudStorage.AzureAccessPolicy policy = Assert.Single(azure.AccessPolicies);
+			Assert.Equal("readers|rl", policy.Id + "|" + policy.Permission);
+			Assert.StartsWith("2030-01-01T00:00:00", policy.Expiry);
+
+			obj.CreateBlob("disk.vhd", 1, 4096);                                // CreateBlob: a page blob
+			azure.BlobDataB = new byte[1024];
+			obj.WritePageRange("disk.vhd", 512);                                // PutPages
+			obj.ListPageRanges("disk.vhd");                                     // ListPageRanges
+			nsoftware.CloudStorage.AzureRange range = Assert.Single(azure.PageRanges);
+			Assert.Equal("512-1535", range.Start + "-" + range.End);
+
+			obj.GetBlobProperties("disk.vhd");                                  // GetBlobInfo
+			azure.Blobs[0].ContentType = "text/plain";
+			azure.Blobs[0].ContentDisposition = "attachment";
+			obj.SetBlobProperties("disk.vhd");                                  // UpdateBlobInfo
+			obj.GetBlobProperties("disk.vhd");
+			Assert.Equal("text/plain|attachment|1", azure.Blobs[0].ContentType + "|" + azure.Blobs[0].ContentDisposition + "|" + azure.Blobs[0].BlobType);
 		}
 	}
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
+using System.Reflection;
 using System.Text;
 using BlobStorage;
 using Xunit;
@@ -303,6 +304,38 @@ namespace BackEnd.Tests.CloudStorage.S3
       obj.Jq(255);
       Assert.Throws<MailProtocolException>(() => obj.BuildRequestUrl("bkt", "k", url));
       Assert.Throws<MailProtocolException>(() => obj.Jq(13));
+    }
+
+    // Amazons3's own engine (its field obj): the methods its RTKCheck refuses without a runtime key run on it,
+    // while the items are written and read through the component's list properties.
+    private static ForwardingClient EngineOf(nsoftware.CloudStorage.Amazons3 s3)
+    {
+      return (ForwardingClient)typeof(nsoftware.CloudStorage.Amazons3).GetField("obj", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(s3);
+    }
+
+    [Fact]
+    public void Component_SendsMetadataAddedToItsList_AndReadsTheListingThroughItsItems()
+    {
+      nsoftware.CloudStorage.Amazons3 s3 = new nsoftware.CloudStorage.Amazons3();
+      s3.AccessKey = S3Server.AccessKey;
+      s3.SecretKey = S3Server.SecretKey;
+      s3.UseVirtualHosting = false;
+      s3.Bucket = "component-bucket";
+      ForwardingClient obj = EngineOf(s3);
+      obj.ApplyConfig("URL=" + server.Url);                       // Config("URL=...")
+      obj.PI();                                                     // CreateBucket
+      s3.Metadata.Add(new nsoftware.CloudStorage.S3Metadata("owner", "backup"));
+      s3.ObjectData = "with metadata";
+      obj.fO("meta.txt");                                           // CreateObject
+      s3.Metadata.Clear();
+
+      obj.fZ("meta.txt");                                           // GetObjectInfo
+      Assert.Equal("owner=backup", s3.Metadata[0].Name + "=" + s3.Metadata[0].Value);
+      obj.go();                                                     // ListObjects
+      Assert.Equal("meta.txt", s3.Objects[0].ObjectName);
+      Assert.Equal(13L, s3.Objects[0].Size);
+      obj.gP();                                                     // ListBuckets
+      Assert.Contains(s3.Buckets, b => b.BucketName == "component-bucket");
     }
   }
 }
