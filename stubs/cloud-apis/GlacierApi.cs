@@ -1,6 +1,6 @@
 // Stand-in for the parts of Amazon S3 Glacier's REST API (x-amz-glacier-version 2012-06-01) that moto's
 // Glacier lacks: multipart uploads (initiate, upload part, list parts, list uploads, complete, abort), with
-// the vaults they go into (create, list). It checks each request's AWS Signature Version 4 against the
+// the vaults they go into (create, list), and vault notification configurations (set, get, delete). It checks each request's AWS Signature Version 4 against the
 // keys in DATAFOLDER/credentials.txt ("access_key secret_key" a line) and each part's and archive's SHA-256
 // tree hash, as Glacier does. Vaults, uploads and archives are kept in memory.
 using System;
@@ -27,6 +27,7 @@ namespace CloudApis
             public string Name, Created;
             public readonly Dictionary<string, byte[]> Archives = new Dictionary<string, byte[]>();
             public readonly Dictionary<string, Upload> Uploads = new Dictionary<string, Upload>();
+            public Dictionary<string, object> Notification;
         }
 
         private sealed class Upload
@@ -93,6 +94,16 @@ namespace CloudApis
                 return;
             }
             Vault vault = FindVault(seg.Length > 2 ? seg[2] : "");
+            if (seg.Length == 4 && seg[3] == "notification-configuration")
+            {
+                if (method == "PUT") vault.Notification = new JavaScriptSerializer().Deserialize<Dictionary<string, object>>(Encoding.UTF8.GetString(body));
+                else if (method == "DELETE") vault.Notification = null;
+                else if (vault.Notification == null) throw new GlacierError(404, "ResourceNotFoundException", "No notification configuration is set for vault: " + vault.Name);
+                else { WriteJson(res, 200, vault.Notification); return; }
+                res.StatusCode = 204;
+                res.Close();
+                return;
+            }
             if (seg.Length == 4 && seg[3] == "multipart-uploads" && method == "POST")
             {
                 long partSize;

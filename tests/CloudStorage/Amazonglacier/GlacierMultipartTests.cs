@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using BlobStorage;
 using BackEnd.Tests.CloudStorage.Hadoopdfs;
@@ -73,6 +74,46 @@ namespace BackEnd.Tests.CloudStorage.Amazonglacier
 
 				Assert.Equal(600, error.GetErrorCode());
 				Assert.Equal("InvalidSignatureException:The request signature we calculated does not match the signature you provided.", error.Message);
+			}
+		}
+
+		// Amazonglacier's own engine (its field obj): the methods its RTKCheck refuses without a runtime key run on it,
+		// while the items are read and the notification written through the component's properties.
+		private static GlacierRequest EngineOf(nsoftware.CloudStorage.Amazonglacier glacier)
+		{
+			return (GlacierRequest)typeof(nsoftware.CloudStorage.Amazonglacier).GetField("obj", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(glacier);
+		}
+
+		[Fact]
+		public void Component_ReadsVaultsUploadsAndParts_AndSetsAndReadsItsNotificationInfo()
+		{
+			using (CloudApisServer server = StartServer())
+			{
+				nsoftware.CloudStorage.Amazonglacier glacier = new nsoftware.CloudStorage.Amazonglacier();
+				glacier.AccessKey = "AKIAIOSFODNN7EXAMPLE";
+				glacier.SecretKey = "wJalrXUtnFEMI/K7MDENG/bPxRfiCYEXAMPLEKEY";
+				GlacierRequest obj = EngineOf(glacier);
+				obj.ApplyConfig("URL=" + server.BaseUrl);                              // Config("URL=...")
+				obj.InitiateDeleteVault("archive");                                    // CreateVault
+				obj.ListVaults();                                                      // ListVaults
+				Assert.Equal("archive", glacier.Vaults[0].VaultName);
+				Assert.EndsWith(":vaults/archive", glacier.Vaults[0].VaultArn);
+				string uploadId = obj.StartMultipartUpload("archive", "big backup");    // StartMultipartUpload (1 MB parts)
+				obj.SetArchiveData(Encoding.ASCII.GetBytes("a small part"));
+				obj.UploadPart("archive", uploadId, 0);                               // UploadPart
+				obj.ListParts("archive", uploadId);                                    // ListParts
+				Assert.Equal(uploadId + "|0|12", glacier.Parts[0].UploadId + "|" + glacier.Parts[0].StartPosition + "|" + glacier.Parts[0].Size);
+				obj.GetMultipartUploadStatus("archive");                               // ListMultipartUploads
+				Assert.Equal("big backup|1", glacier.MultipartUploads[0].ArchiveDescription + "|" + glacier.MultipartUploads[0].PartSize);
+
+				nsoftware.CloudStorage.GlacierNotification notification = new nsoftware.CloudStorage.GlacierNotification();
+				notification.SNSTopic = "arn:aws:sns:us-east-1:123456789012:backups";
+				notification.Events = 2;
+				glacier.NotificationInfo = notification;
+				obj.SetVaultNotifications("archive");                                  // SetVaultNotifications
+				glacier.NotificationInfo = new nsoftware.CloudStorage.GlacierNotification();
+				obj.GetNotificationConfig("archive");                                  // GetVaultNotifications
+				Assert.Equal("arn:aws:sns:us-east-1:123456789012:backups|2", glacier.NotificationInfo.SNSTopic + "|" + glacier.NotificationInfo.Events);
 			}
 		}
 	}
