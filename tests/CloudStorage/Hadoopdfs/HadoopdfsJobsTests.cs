@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using BlobStorage;
 using Xunit;
@@ -93,6 +94,34 @@ namespace BackEnd.Tests.CloudStorage.Hadoopdfs
 
 				Assert.Equal(600, error.GetErrorCode());
 				Assert.Equal("Server Error [FileNotFoundException]: File does not exist: /nowhere/x.txt", error.Message);
+			}
+		}
+
+		// Hadoopdfs's own engine (its field obj): the methods its RTKCheck refuses without a runtime key run on it,
+		// while the results are read through the component's Resources and DirSummary.
+		private static WebHdfsClient EngineOf(nsoftware.CloudStorage.Hadoopdfs hdfs)
+		{
+			return (WebHdfsClient)typeof(nsoftware.CloudStorage.Hadoopdfs).GetField("obj", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(hdfs);
+		}
+
+		[Fact]
+		public void Component_ReadsItsListingAndDirSummaryThroughItsItems()
+		{
+			using (CloudApisServer server = new CloudApisServer("WebHdfsApi"))
+			{
+				nsoftware.CloudStorage.Hadoopdfs hdfs = new nsoftware.CloudStorage.Hadoopdfs();
+				hdfs.URL = server.BaseUrl + "webhdfs/v1";
+				WebHdfsClient obj = EngineOf(hdfs);
+				obj.MakeDirectories("backup/logs");                              // MakeDirectory
+				hdfs.ResourceData = "hello world";
+				obj.CreateFile("backup/a.txt");                                  // UploadFile from ResourceData
+
+				obj.ListStatus("/backup");                                       // ListResources
+				Assert.Equal(2, hdfs.Resources.Count);
+				Assert.Equal("a.txt|/backup/a.txt|0|11|644", hdfs.Resources[0].Name + "|" + hdfs.Resources[0].Path + "|" + hdfs.Resources[0].ResourceType + "|" + hdfs.Resources[0].Size + "|" + hdfs.Resources[0].Permission);
+				Assert.Equal("logs|1", hdfs.Resources[1].Name + "|" + hdfs.Resources[1].ResourceType);
+				obj.GetContentSummary("/backup");                                // GetDirSummary
+				Assert.Equal("2|1|11", hdfs.DirSummary.DirectoryCount + "|" + hdfs.DirSummary.FileCount + "|" + hdfs.DirSummary.Length);
 			}
 		}
 	}
