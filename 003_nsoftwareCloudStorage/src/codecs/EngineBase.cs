@@ -34,6 +34,12 @@ namespace BlobStorage {
 		private bool versioningEnabled = false;
 		private bool useSsl = true;
 		private bool useVirtualHosting = true;
+		private string sessionToken = "";
+		private string storageClass = "";
+		private bool useServerSideEncryption = false;
+		private long simpleUploadLimit = 268435456L;
+		private string fragmentObjectName = "";
+		private string fragmentUploadId = "";
 		private ObjectList2 metadata = new ObjectList2();
 		private ObjectList2 queryParams = new ObjectList2();
 		private IBucketListEvents listEvents = null;
@@ -61,7 +67,7 @@ namespace BlobStorage {
 			if(listEvents != null) listEvents.FireBucketList(bucketName, creationDate, ownerId, ownerName);
 		}
 
-		public virtual void FireFragmentComplete(int fragmentNumber, int fragmentCount, bool[] interrupt) {
+		public override void FireFragmentComplete(int fragmentNumber, int fragmentCount, bool[] interrupt) {
 		}
 
 		public virtual void FireMetadataEntry(string name, string value) {
@@ -115,6 +121,23 @@ namespace BlobStorage {
 				if(name.IsFlag()) return customUrl;
 				customUrl = name.GetValue().TrimEnd('/');
 			}
+			else if(name.NameEquals("SessionToken")) {
+				if(name.IsFlag()) return sessionToken;
+				sessionToken = name.GetValue();
+			}
+			else if(name.NameEquals("StorageClass")) {
+				if(name.IsFlag()) return storageClass;
+				storageClass = name.GetValue();
+			}
+			else if(name.NameEquals("UseServerSideEncryption")) {
+				if(name.IsFlag()) return useServerSideEncryption ? "True" : "False";
+				useServerSideEncryption = name.AsBool();
+			}
+			else if(name.NameEquals("SimpleUploadLimit")) {
+				if(name.IsFlag()) return simpleUploadLimit.ToString();
+				if(name.AsLong() < -1L || name.AsLong() > 5368709120L) throw new MailProtocolException(202, "Invalid SimpleUploadLimit value.");
+				simpleUploadLimit = name.AsLong();
+			}
 			else {
 				return base.HandleProperty(name);
 			}
@@ -129,6 +152,7 @@ namespace BlobStorage {
 			objectDelimiter = ""; objectMarker = ""; objectPrefix = ""; otherHeaders = ""; partMarker = "";
 			versionId = ""; versionMarker = ""; versioningEnabled = false; useSsl = true; useVirtualHosting = true;
 			metadata.Clear(); queryParams.Clear();
+			sessionToken = ""; storageClass = ""; useServerSideEncryption = false; simpleUploadLimit = 268435456L;
 			GetFolderList().Clear(); GetObjectList().Clear(); GetPartList().Clear();
 		}
 
@@ -269,6 +293,7 @@ namespace BlobStorage {
 			ObjectList headers = new ObjectList();
 			string payloadHash = Encoding.ASCII.GetString(CryptoStream.OF(CipherFactory.S("sha-256", data), false));
 			AddPair(headers, "x-amz-content-sha256", payloadHash);
+			if(sessionToken.Length > 0) AddPair(headers, "x-amz-security-token", sessionToken);
 			for(int i = 0; i < RequestHeaders.Count; i++) {
 				TextPair header = (TextPair)RequestHeaders[i];
 				AddPair(headers, header.GetName().ToLowerInvariant(), header.GetValue());
@@ -372,6 +397,8 @@ namespace BlobStorage {
 			if(contentDisposition.Length > 0) SetCookie("Content-Disposition", contentDisposition);
 			AddAclHeader();
 			AddMetadataHeaders();
+			if(storageClass.Length > 0) SetCookie("x-amz-storage-class", storageClass);
+			if(useServerSideEncryption) SetCookie("x-amz-server-side-encryption", "AES256");
 		}
 
 		private void CheckBucket() {
@@ -397,9 +424,27 @@ namespace BlobStorage {
 			return objectData;
 		}
 
-		// The downloaded body goes to the download stream, else the local file, else ObjectData.
-		private void StoreDownloadData() {
+		// The downloaded body (decrypted with decrypt and an encryption password, key or IV) goes to the download
+		// stream, else the local file, else ObjectData.
+		private void StoreDownloadData(bool decrypt) {
 			byte[] body = GetResponseBody();
+			if(decrypt && body.Length > 0 && IsEncryptionRequired()) {
+				TextBuffer tempFile = new TextBuffer();
+				ByteBuffer4 data = new ByteBuffer4();
+				WriteLocalFileName(tempFile);
+				try {
+					File.WriteAllBytes(tempFile.n(), body);
+					TransformData(tempFile.n(), false, data, null);
+				}
+				finally {
+					DeleteFileQuietly(tempFile.n());
+				}
+				if(DownloadStream == null && LocalFile.Length() > 0) {
+					objectData = new byte[0];
+					return;
+				}
+				body = data.Q();
+			}
 			if(DownloadStream != null) {
 				DownloadStream.Write(body, 0, body.Length);
 				if(aQ()) DownloadStream.Close();
@@ -528,12 +573,48 @@ namespace BlobStorage {
 			return versioningEnabled;
 		}
 
+		// Uploads the object (encrypted first with an encryption password, key or IV) by one PUT, or over
+		// SimpleUploadLimit (-1: never) as a multipart upload of FragmentSize parts (OnFragmentData).
 		public void CreateObject(string objectName) {
 			CheckBucket();
-			PrepareRequest();
-			AddObjectHeaders();
-			byte[] body = ReadUploadData();
-			Send((int)HTTPActions.atPut, Bucket.n(), objectName, body);
+			ByteBuffer4 data = new ByteBuffer4();
+			data.k(objectData);
+			TextBuffer tempFile = new TextBuffer();
+			long size = GetContentLength(data);
+			bool encrypted = (size > 0 || UploadStream != null) && IsEncryptionRequired();
+			try {
+				if(encrypted) {
+					WriteLocalFileName(tempFile);
+					TransformData(tempFile.n(), true, data, UploadStream);
+					size = GetFileLength(tempFile.n());
+				}
+				if(simpleUploadLimit != -1L && size > simpleUploadLimit) {
+					fragmentUploadId = StartMultipartUpload(objectName);
+					fragmentObjectName = objectName;
+					RunFragmentedTransfer(size, data, tempFile.n());
+					CompleteMultipartUpload(objectName, fragmentUploadId);
+					return;
+				}
+				PrepareRequest();
+				AddObjectHeaders();
+				byte[] body = encrypted ? File.ReadAllBytes(tempFile.n()) : ReadUploadData();
+				BeginFragmentProgress(body.Length);
+				try {
+					Send((int)HTTPActions.atPut, Bucket.n(), objectName, body);
+				}
+				finally {
+					EndProgress();
+				}
+			}
+			finally {
+				if(encrypted) DeleteFileQuietly(tempFile.n());
+			}
+		}
+
+		// A fragment of CreateObject's multipart upload: the part numbered by its position.
+		protected internal override void OnFragmentData(ByteBuffer4 fragment, long totalLength) {
+			SendPart(fragmentObjectName, (int)(StartByte / FragmentSize) + 1, fragmentUploadId, fragment.Q());
+			StartByte += fragment.J();
 		}
 
 		// Appends the upload data at the end of the object (providers with appendable objects).
@@ -565,9 +646,15 @@ namespace BlobStorage {
 			TextBuffer range = new TextBuffer();
 			BuildRangeHeader(range);
 			if(range.e() > 0) SetCookie("Range", range.n());
-			Send((int)HTTPActions.atGet, Bucket.n(), objectName, null);
+			StartResponseProgress(-1);
+			try {
+				Send((int)HTTPActions.atGet, Bucket.n(), objectName, null);
+			}
+			finally {
+				EndProgress();
+			}
 			ReadMetadataHeaders();
-			StoreDownloadData();
+			StoreDownloadData(true);
 		}
 
 		public void GetTorrent(string objectName) {
@@ -575,7 +662,7 @@ namespace BlobStorage {
 			PrepareRequest();
 			AddExtraHeader("torrent", "");
 			Send((int)HTTPActions.atGet, Bucket.n(), objectName, null);
-			StoreDownloadData();
+			StoreDownloadData(false);
 		}
 
 		public void GetObjectInfo(string objectName) {
@@ -633,11 +720,20 @@ namespace BlobStorage {
 
 		public void UploadPart(string objectName, int partNumber, string uploadId) {
 			CheckBucket();
+			SendPart(objectName, partNumber, uploadId, ReadUploadData());
+		}
+
+		private void SendPart(string objectName, int partNumber, string uploadId, byte[] body) {
 			PrepareRequest();
 			AddExtraHeader("partNumber", partNumber.ToString());
 			AddExtraHeader("uploadId", uploadId);
-			byte[] body = ReadUploadData();
-			Send((int)HTTPActions.atPut, Bucket.n(), objectName, body);
+			BeginFragmentProgress(body.Length);
+			try {
+				Send((int)HTTPActions.atPut, Bucket.n(), objectName, body);
+			}
+			finally {
+				EndProgress();
+			}
 			AddPart(partNumber, objectName, "", body.Length, GetHeaderValue("ETag"));
 		}
 
@@ -839,6 +935,7 @@ namespace BlobStorage {
 			TextBuffer url = new TextBuffer();
 			BuildRequestUrl(Bucket.n(), objectName, url);
 			ObjectList query = BuildQuery();
+			if(sessionToken.Length > 0) AddPair(query, "X-Amz-Security-Token", sessionToken);
 			SignRequest(true, "GET", url.n(), query, new ObjectList(), "UNSIGNED-PAYLOAD", expires, DateTime.UtcNow);
 			return url.n() + JoinQuery(query);
 		}

@@ -25,7 +25,11 @@ namespace BackEnd.Tests.CloudStorage.S3
       public List<string> Objects = new List<string>();
       public List<string> Prefixes = new List<string>();
       public Dictionary<string, string> Metadata = new Dictionary<string, string>();
-      public void FireFragmentComplete(int fragmentNumber, int fragmentCount, bool[] interrupt) { }
+      public List<string> Fragments = new List<string>();
+      public List<string> Progress = new List<string>();
+      public List<string> Requests = new List<string>();
+      public Dictionary<string, string> Headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+      public void FireFragmentComplete(int fragmentNumber, int fragmentCount, bool[] interrupt) { Fragments.Add(fragmentNumber + "/" + fragmentCount); }
       public void FirePartList(int partNumber, string objectName, string lastModified, long size, string eTag, string ownerId, string ownerName) { }
       public void FireBucketList(string bucketName, string creationDate, string ownerId, string ownerName) { Buckets.Add(bucketName); }
       public void FireMetadataList(string name, string value) { Metadata[name] = value; }
@@ -33,9 +37,9 @@ namespace BackEnd.Tests.CloudStorage.S3
       public void FirePrefixList(string bucketName, string prefix) { Prefixes.Add(prefix); }
       public void FireEndTransfer(int direction) { }
       public void FireError(int errorCode, string description) { }
-      public void FireHeader(string field, string value) { }
-      public void FireLog(int logLevel, string message, string logType) { }
-      public void FireProgress(int direction, long bytesTransferred, long totalBytes, int percentDone) { }
+      public void FireHeader(string field, string value) { Headers[field] = value; }
+      public void FireLog(int logLevel, string message, string logType) { if (logType == "Request") Requests.Add(message); }
+      public void FireProgress(int direction, long bytesTransferred, long totalBytes, int percentDone) { Progress.Add(direction + ":" + bytesTransferred + "/" + totalBytes + ":" + percentDone); }
       public void FireStartTransfer(int direction) { }
       public void FireTransfer(int direction, long bytesTransferred, int percentDone, byte[] text) { }
       public void FireSSLStatus(string message) { }
@@ -303,6 +307,128 @@ namespace BackEnd.Tests.CloudStorage.S3
       obj.Jq(255);
       Assert.Throws<MailProtocolException>(() => obj.BuildRequestUrl("bkt", "k", url));
       Assert.Throws<MailProtocolException>(() => obj.Jq(13));
+    }
+
+    // Upload and download progress: the Progress events of a PUT and of a GET run from 0 to 100 over the object's bytes.
+    [Fact]
+    public void ProgressEventsFollowAnUploadAndADownload()
+    {
+      Sink sink = new Sink();
+      ForwardingClient obj = NewBucket(sink, "progress-bucket");
+      byte[] data = new byte[3 * 1024 * 1024 + 5];
+      new Random(7).NextBytes(data);
+      obj.x(data);
+      obj.fO("progress.bin");
+      Assert.Equal("0:0/" + data.Length + ":0", sink.Progress[0]);
+      Assert.Equal("0:" + data.Length + "/" + data.Length + ":100", sink.Progress[sink.Progress.Count - 1]);
+      sink.Progress.Clear();
+      obj.x(null);
+      obj.fN("progress.bin");
+      Assert.Equal("1:0/" + data.Length + ":0", sink.Progress[0]);
+      Assert.Equal("1:" + data.Length + "/" + data.Length + ":100", sink.Progress[sink.Progress.Count - 1]);
+      Assert.Equal(data, obj.B());
+    }
+
+    // The base settings SessionToken, StorageClass and UseServerSideEncryption are kept and sent: the token signed in
+    // x-amz-security-token, the class and AES256 encryption stored with the object (moto answers them on HEAD).
+    [Fact]
+    public void SessionTokenStorageClassAndServerSideEncryptionAreSent()
+    {
+      Sink sink = new Sink();
+      ForwardingClient obj = NewBucket(sink, "settings-bucket");
+      obj.ApplyConfig("SessionToken=FQoGZXIvYXdzEXAMPLETOKEN");
+      obj.ApplyConfig("StorageClass=STANDARD_IA");
+      obj.ApplyConfig("UseServerSideEncryption=true");
+      Assert.Equal("FQoGZXIvYXdzEXAMPLETOKEN", obj.ApplyConfig("SessionToken"));
+      Assert.Equal("STANDARD_IA", obj.ApplyConfig("StorageClass"));
+      Assert.Equal("True", obj.ApplyConfig("UseServerSideEncryption"));
+      Put(obj, "kept.txt", "stored in a class");
+      Assert.Contains("x-amz-security-token: FQoGZXIvYXdzEXAMPLETOKEN", sink.Requests[sink.Requests.Count - 1]);
+      Assert.Matches("SignedHeaders=[^,]*x-amz-security-token", sink.Requests[sink.Requests.Count - 1]);
+      obj.fZ("kept.txt");
+      Assert.Equal("STANDARD_IA", sink.Headers["x-amz-storage-class"]);
+      Assert.Equal("AES256", sink.Headers["x-amz-server-side-encryption"]);
+    }
+
+    // Over SimpleUploadLimit CreateObject uploads FragmentSize parts (FragmentComplete after each) and completes the
+    // multipart upload; at or under it, one PUT.
+    [Fact]
+    public void AnUploadOverTheSimpleUploadLimitGoesInParts()
+    {
+      Sink sink = new Sink();
+      ForwardingClient obj = NewBucket(sink, "limit-bucket");
+      Assert.Equal("268435456", obj.ApplyConfig("SimpleUploadLimit"));
+      obj.ApplyConfig("SimpleUploadLimit=" + (5 * 1024 * 1024));
+      obj.ApplyConfig("FragmentSize=" + (5 * 1024 * 1024));
+      byte[] data = new byte[10 * 1024 * 1024 + 1000];
+      new Random(3).NextBytes(data);
+      string file = Path.Combine(Path.GetTempPath(), "s3-parts-" + Guid.NewGuid().ToString("N"));
+      File.WriteAllBytes(file, data);
+      try
+      {
+        obj.hz(file);
+        obj.fO("parts.bin");
+      }
+      finally
+      {
+        File.Delete(file);
+      }
+      Assert.Equal(new[] { "1/3", "2/3", "3/3" }, sink.Fragments.ToArray());
+      Assert.Equal(3, sink.Requests.FindAll(r => r.StartsWith("PUT ") && r.Contains("partNumber=")).Count);
+      obj.hz("");
+      obj.fN("parts.bin");
+      Assert.Equal(data, obj.B());
+      Assert.EndsWith("-3\"", sink.Headers["ETag"]);
+
+      sink.Requests.Clear();
+      obj.x(new byte[5 * 1024 * 1024]);
+      obj.fO("one.bin");
+      Assert.Single(sink.Requests);
+      Assert.Equal(new[] { "1/3", "2/3", "3/3" }, sink.Fragments.ToArray());
+    }
+
+    // With EncryptionPassword the object is stored encrypted (the server never holds the plain text) and comes back
+    // decrypted into ObjectData and into LocalFile; over SimpleUploadLimit the encrypted data goes in parts.
+    [Fact]
+    public void EncryptionPasswordEncryptsUploadsAndDecryptsDownloads()
+    {
+      Sink sink = new Sink();
+      ForwardingClient obj = NewBucket(sink, "crypt-bucket");
+      obj.hj("a secret password");
+      byte[] plain = Encoding.UTF8.GetBytes("the plain text of a backup, which the server must not hold");
+      obj.x(plain);
+      obj.fO("secret.txt");
+      obj.ApplyConfig("SimpleUploadLimit=" + (5 * 1024 * 1024));
+      obj.ApplyConfig("FragmentSize=" + (5 * 1024 * 1024));
+      byte[] big = new byte[6 * 1024 * 1024];
+      new Random(5).NextBytes(big);
+      obj.x(big);
+      obj.fO("big-secret.bin");
+      Assert.Equal(new[] { "1/2", "2/2" }, sink.Fragments.ToArray());
+
+      ForwardingClient plainEngine = NewEngine(new Sink(), "crypt-bucket");
+      plainEngine.fN("secret.txt");
+      byte[] stored = plainEngine.B();
+      Assert.Equal(0, stored.Length % 16);
+      Assert.True(stored.Length > plain.Length);
+      Assert.DoesNotContain("plain text", Encoding.UTF8.GetString(stored));
+
+      obj.x(null);
+      obj.fN("secret.txt");
+      Assert.Equal(plain, obj.B());
+      obj.fN("big-secret.bin");
+      Assert.Equal(big, obj.B());
+      string file = Path.Combine(Path.GetTempPath(), "s3-decrypted-" + Guid.NewGuid().ToString("N"));
+      try
+      {
+        obj.hz(file);
+        obj.fN("secret.txt");
+        Assert.Equal(plain, File.ReadAllBytes(file));
+      }
+      finally
+      {
+        File.Delete(file);
+      }
     }
   }
 }
