@@ -33,5 +33,19 @@ namespace BackEnd.Tests.CloudStorage
 			// the refusal is not remembered as a pass: the next call is refused again
 			Assert.Throws<LicenseException>(() => s3.CreateBucket());
 		}
+
+		// Digitalocean's and Googlestorage's licence providers are LicenseProviders: the components are created,
+		// and their methods are then refused by RTKCheck.
+		[Fact]
+		public void DigitaloceanAndGooglestorage_AreCreated_AndTheirMethodsRefusedByRTKCheck()
+		{
+			var spaces = new nsoftware.CloudStorage.Digitalocean();
+			var gcs = new nsoftware.CloudStorage.Googlestorage();
+			spaces.Bucket = "backups";
+			gcs.Bucket = "backups";
+
+			Assert.Throws<LicenseException>(() => spaces.ListBuckets());
+			Assert.Throws<LicenseException>(() => gcs.ListBuckets());
+		}
 	}
 }

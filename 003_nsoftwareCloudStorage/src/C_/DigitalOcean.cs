@@ -480,10 +480,11 @@ namespace nsoftware.CloudStorage
 
 
     /// <include file="DigitaloceanDocs.xml" path="docs/dtsType[@name='DigitaloceanExtraValues']/*" />
-    internal sealed class DigitaloceanExtraValues
+    internal sealed class DigitaloceanExtraValues : System.ComponentModel.LicenseProvider
     {
-        private DigitaloceanExtraValues()
+        public override System.ComponentModel.License GetLicense(System.ComponentModel.LicenseContext context, Type type, Object instance, bool allowExceptions)
         {
+            return LicenseKeyHelper.GetComponentLicense(context, type, instance, 21);
         }
     }
 

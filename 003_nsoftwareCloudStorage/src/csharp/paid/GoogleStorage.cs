@@ -2104,7 +2104,7 @@ namespace nsoftware.CloudStorage {
       public void ResetHeaders() {
           RTKCheck();
           try {
-              obj.Connect();
+              obj.ResetHeaders();
           } catch (BlobStorage.MailProtocolException ex) {
               throw new CloudStorageGooglestorageException(ex);
           }
@@ -2157,7 +2157,10 @@ namespace nsoftware.CloudStorage {
       #endregion
 	}
   #region Googlestorage class GooglestorageExtraValues
-  public class GooglestorageExtraValues {
+  public class GooglestorageExtraValues : System.ComponentModel.LicenseProvider {
+    public override System.ComponentModel.License GetLicense(System.ComponentModel.LicenseContext context, Type type, Object instance, bool allowExceptions) {
+      return BlobStorage.LicenseKeyHelper.GetComponentLicense(context, type, instance, 48);
+    }
   }
   #endregion
 }
