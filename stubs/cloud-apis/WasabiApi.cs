@@ -1,5 +1,6 @@
 // Stand-in for Wasabi's S3 extensions that moto_server does not serve: bucket and object compliance settings
-// (GET/PUT ?compliance), rename (MOVE with Destination, Overwrite (default false) and X-Wasabi-Prefix headers) and compose
+// (GET/PUT ?compliance), rename (MOVE with Destination, Overwrite (default false) and X-Wasabi-Prefix headers; a bucket's
+// MOVE, which takes no query, renames the bucket to Destination) and compose
 // (PUT ?compose with a ComposeRequest body), over a small path-style bucket store (PUT/GET of buckets and
 // objects). Data is kept in memory; requests are not checked for signatures.
 using System;
@@ -58,7 +59,8 @@ namespace CloudApis
                     Error(context, 404, "NoSuchBucket", "The specified bucket does not exist");
                     return;
                 }
-                if (compliance && req.HttpMethod == "GET") GetCompliance(context, bucket, key);
+                if (req.HttpMethod == "MOVE" && key.Length == 0) RenameBucket(context, bucketName, bucket, req.Url.Query ?? "", req.Headers["Destination"] ?? "");
+                else if (compliance && req.HttpMethod == "GET") GetCompliance(context, bucket, key);
                 else if (compliance && req.HttpMethod == "PUT") PutCompliance(context, bucket, key, body);
                 else if (compose && req.HttpMethod == "PUT") Compose(context, bucket, key, body);
                 else if (req.HttpMethod == "PUT")
@@ -187,6 +189,20 @@ namespace CloudApis
             }
             bucket.Objects[key] = composed.ToArray();
             Reply(context, 200, "");
+        }
+
+        // Renames the bucket to Destination.
+        private void RenameBucket(HttpListenerContext context, string bucketName, Bucket bucket, string query, string destination)
+        {
+            if (query.Length > 0) Error(context, 400, "InvalidRequest", "A bucket rename takes no query: " + query);
+            else if (destination.Length == 0) Error(context, 400, "InvalidArgument", "Destination must be given.");
+            else if (buckets.ContainsKey(destination)) Error(context, 409, "BucketAlreadyExists", "The requested bucket name is not available: " + destination);
+            else
+            {
+                buckets.Remove(bucketName);
+                buckets[destination] = bucket;
+                Reply(context, 200, "");
+            }
         }
 
         // Renames the object (or, with X-Wasabi-Prefix, every object under the prefix) to Destination.

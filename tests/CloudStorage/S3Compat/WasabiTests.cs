@@ -97,6 +97,25 @@ namespace BackEnd.Tests.CloudStorage.S3Compat
       }
     }
 
+    // RenameBucket after another request (here GetBucketCompliance's GET ?compliance) sends its own MOVE of the
+    // bucket, without the earlier request's query.
+    [Fact]
+    public void RenamesABucketAfterAnotherRequest()
+    {
+      using (CloudApisServer wasabi = new CloudApisServer("WasabiApi"))
+      {
+        S3ComplianceBase m_obj = NewWasabiEngine(wasabi, "before-rename");
+        Put(m_obj, "inside.txt", "moved with its bucket");
+        m_obj.ParseCompliance("");
+        m_obj.CopyObject("before-rename", "after-rename");
+        m_obj.SetBucket("after-rename");
+        m_obj.GetObject("inside.txt");
+        Assert.Equal("moved with its bucket", Encoding.UTF8.GetString(m_obj.GetObjectData()));
+        m_obj.SetBucket("before-rename");
+        Assert.StartsWith("NoSuchBucket:", Assert.Throws<MailProtocolException>(() => m_obj.GetObject("inside.txt")).Message);
+      }
+    }
+
     [Fact]
     public void ComposesAnObjectFromTheObjectsInParts()
     {

@@ -131,6 +131,7 @@ namespace BlobStorage {
 		}
 
 		public void CopyObject(string str, string str2) {
+			PrepareRequest();
 			TextBuffer Char = new TextBuffer();
 			BuildRequestUrl(str, "", Char);
 			SetCookie("Destination", str2);
