@@ -1,6 +1,7 @@
 // Stand-in for the parts of Amazon S3 Glacier's REST API (x-amz-glacier-version 2012-06-01) that moto's
 // Glacier lacks: multipart uploads (initiate, upload part, list parts, list uploads, complete, abort), with
-// the vaults they go into (create, list). It checks each request's AWS Signature Version 4 against the
+// the vaults they go into (create, list), single archive uploads and the vaults' notification configuration
+// (set, get, delete). It checks each request's AWS Signature Version 4 against the
 // keys in DATAFOLDER/credentials.txt ("access_key secret_key" a line) and each part's and archive's SHA-256
 // tree hash, as Glacier does. Vaults, uploads and archives are kept in memory.
 using System;
@@ -27,6 +28,7 @@ namespace CloudApis
             public string Name, Created;
             public readonly Dictionary<string, byte[]> Archives = new Dictionary<string, byte[]>();
             public readonly Dictionary<string, Upload> Uploads = new Dictionary<string, Upload>();
+            public Dictionary<string, object> Notification;
         }
 
         private sealed class Upload
@@ -93,6 +95,34 @@ namespace CloudApis
                 return;
             }
             Vault vault = FindVault(seg.Length > 2 ? seg[2] : "");
+            if (seg.Length == 4 && seg[3] == "archives" && method == "POST")
+            {
+                string hash = TreeHash(body);
+                if (!string.Equals(req.Headers["x-amz-sha256-tree-hash"], hash, StringComparison.Ordinal))
+                    throw new GlacierError(400, "InvalidParameterValueException", "Checksum mismatch: expected " + hash + ", got " + req.Headers["x-amz-sha256-tree-hash"]);
+                string id = NewId() + NewId();
+                vault.Archives[id] = body;
+                res.StatusCode = 201;
+                res.Headers["Location"] = "/-/vaults/" + vault.Name + "/archives/" + id;
+                res.Headers["x-amz-archive-id"] = id;
+                res.Headers["x-amz-sha256-tree-hash"] = hash;
+                res.Close();
+                return;
+            }
+            if (seg.Length == 4 && seg[3] == "notification-configuration")
+            {
+                if (method == "PUT") vault.Notification = new JavaScriptSerializer().Deserialize<Dictionary<string, object>>(Encoding.UTF8.GetString(body));
+                else if (method == "DELETE") vault.Notification = null;
+                else if (method == "GET")
+                {
+                    if (vault.Notification == null) throw new GlacierError(404, "ResourceNotFoundException", "No notification configuration is set for vault: " + vault.Name);
+                    WriteJson(res, 200, vault.Notification);
+                    return;
+                }
+                res.StatusCode = 204;
+                res.Close();
+                return;
+            }
             if (seg.Length == 4 && seg[3] == "multipart-uploads" && method == "POST")
             {
                 long partSize;

@@ -1050,7 +1050,7 @@ namespace nsoftware.CloudStorage {
 				try
 				{
 					
-					obj.SetOtherHeaders(value);
+					obj.SetCustomHeaders(value);
 
 				}
 				catch(global::BlobStorage.MailProtocolException e)

@@ -290,6 +290,9 @@ namespace BlobStorage
 					else if (!int.TryParse(inner, out index)) return null;
 					else if (!zeroBased) index--;
 					if (index < 0 && !last) return null;
+					// name[n]: the n-th element of the array of that name
+					for (int i = 0; i < node.Children.Count && name.Length > 0; i++)
+						if (((JsonItem)node.Children[i]).Name == name && ((JsonItem)node.Children[i]).Kind == JsonItem.KindArray) { node = (JsonItem)node.Children[i]; name = ""; }
 				}
 				JsonItem found = null;
 				int seen = 0;

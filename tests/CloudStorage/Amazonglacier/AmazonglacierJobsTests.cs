@@ -18,6 +18,8 @@ namespace BackEnd.Tests.CloudStorage.Amazonglacier
 			public readonly List<string> Jobs = new List<string>();
 			public readonly List<string> Parts = new List<string>();
 			public readonly List<string> Uploads = new List<string>();
+			public readonly List<string> Requests = new List<string>();
+			public readonly Dictionary<string, string> Headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 			public void FireJobList(int jobType, string archiveId, long archiveSize, string archiveSHA256TreeHash, bool completed, string completionDate, string creationDate, string description, string jobId, string SNSTopic, string SHA256TreeHash, int statusCode, string statusMessage, string vaultArn, long inventorySize)
 			{
 				Jobs.Add(jobType + "|" + archiveId + "|" + description + "|" + jobId + "|" + vaultArn);
@@ -36,8 +38,8 @@ namespace BackEnd.Tests.CloudStorage.Amazonglacier
 			}
 			public void FireEndTransfer(int direction) { }
 			public void FireError(int errorCode, string description) { }
-			public void FireHeader(string field, string value) { }
-			public void FireLog(int logLevel, string message, string logType) { }
+			public void FireHeader(string field, string value) { Headers[field] = value; }
+			public void FireLog(int logLevel, string message, string logType) { if (logType == "Request") Requests.Add(message); }
 			public void FireProgress(int direction, long bytesTransferred, long totalBytes, int percentDone) { }
 			public void FireStartTransfer(int direction) { }
 			public void FireTransfer(int direction, long bytesTransferred, int percentDone, byte[] text) { }

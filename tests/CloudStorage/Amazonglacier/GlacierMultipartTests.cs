@@ -75,5 +75,85 @@ namespace BackEnd.Tests.CloudStorage.Amazonglacier
 				Assert.Equal("InvalidSignatureException:The request signature we calculated does not match the signature you provided.", error.Message);
 			}
 		}
+
+		private static string TreeHash(byte[] data)
+		{
+			using (System.Security.Cryptography.SHA256 sha = System.Security.Cryptography.SHA256.Create())
+			{
+				var level = new System.Collections.Generic.List<byte[]>();
+				for (int i = 0; i < data.Length; i += 1024 * 1024) level.Add(sha.ComputeHash(data, i, Math.Min(1024 * 1024, data.Length - i)));
+				while (level.Count > 1)
+				{
+					var next = new System.Collections.Generic.List<byte[]>();
+					for (int i = 0; i < level.Count; i += 2) next.Add(i + 1 < level.Count ? sha.ComputeHash(level[i].Concat(level[i + 1]).ToArray()) : level[i]);
+					level = next;
+				}
+				return string.Concat(level[0].Select(b => b.ToString("x2")));
+			}
+		}
+
+		// Random bytes from ArchiveData go exactly, with their tree hash, both as a single archive and as a part.
+		[Fact]
+		public void ArchiveDataOfRandomBytesIsUploadedExactly()
+		{
+			using (CloudApisServer server = StartServer())
+			{
+				AmazonglacierJobsTests.Owner owner = new AmazonglacierJobsTests.Owner();
+				GlacierRequest obj = AmazonglacierJobsTests.NewEngine(owner, server.BaseUrl);
+				obj.InitiateDeleteVault("random");
+				byte[] data = new byte[100000];
+				new Random(11).NextBytes(data);
+
+				obj.SetArchiveData(data);
+				Assert.NotEqual("", obj.UploadArchive("random", "single"));          // UploadArchive from ArchiveData
+				Assert.Equal(TreeHash(data), owner.Headers["x-amz-sha256-tree-hash"]);
+
+				string uploadId = obj.StartMultipartUpload("random", "in parts");
+				obj.SetArchiveData(data);
+				obj.UploadPart("random", uploadId, 0);                                  // UploadPart from ArchiveData
+				obj.ListParts("random", uploadId);
+				Assert.Equal(new[] { "0|100000|" + TreeHash(data) }, owner.Parts.Select(p => string.Join("|", p.Split('|').Skip(2))));
+			}
+		}
+
+		// The vault's notification events are read back as set (1 archive retrieval, 2 inventory retrieval, 0 both).
+		[Fact]
+		public void NotificationEventsAreReadBackAsSet()
+		{
+			using (CloudApisServer server = StartServer())
+			{
+				GlacierRequest obj = AmazonglacierJobsTests.NewEngine(new AmazonglacierJobsTests.Owner(), server.BaseUrl);
+				obj.InitiateDeleteVault("notified");
+				foreach (int events in new[] { 2, 1, 0 })
+				{
+					obj.ClientId().W("arn:aws:sns:us-east-1:123456789012:backups");   // NotificationInfo
+					obj.ClientId().G(events);
+					obj.SetVaultNotifications("notified");                             // SetNotificationInfo
+					obj.ClientId().B();
+					obj.GetNotificationConfig("notified");                             // GetNotificationInfo
+					Assert.Equal(events, obj.ClientId().I());
+					Assert.Equal("arn:aws:sns:us-east-1:123456789012:backups", obj.ClientId().c());
+				}
+			}
+		}
+
+		// OtherHeaders is kept (the component's property reads it back) and sent, signed, with each request.
+		[Fact]
+		public void OtherHeadersAreKeptAndSent()
+		{
+			nsoftware.CloudStorage.Amazonglacier glacier = new nsoftware.CloudStorage.Amazonglacier();
+			glacier.OtherHeaders = "x-amz-meta-origin: nightly backup";
+			Assert.Equal("x-amz-meta-origin: nightly backup", glacier.OtherHeaders);
+			using (CloudApisServer server = StartServer())
+			{
+				AmazonglacierJobsTests.Owner owner = new AmazonglacierJobsTests.Owner();
+				GlacierRequest obj = AmazonglacierJobsTests.NewEngine(owner, server.BaseUrl);
+				obj.SetCustomHeaders("x-amz-meta-origin: nightly backup");         // OtherHeaders
+				obj.InitiateDeleteVault("headers");
+				obj.ListVaults();
+				Assert.All(owner.Requests, r => Assert.Contains("x-amz-meta-origin: nightly backup", r));
+				Assert.Equal(2, owner.Requests.Count);
+			}
+		}
 	}
 }

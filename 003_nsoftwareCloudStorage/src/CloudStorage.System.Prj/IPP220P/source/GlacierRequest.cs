@@ -1183,7 +1183,7 @@ namespace BlobStorage {
 					ReadSourceData(z, "");
 				}
 				else {
-					z.T(archiveData.Q());
+					z.n(archiveData.Q(), archiveData.J());
 				}
 			}
 			this.BeginFragmentProgress((long)z.e());
