@@ -1,6 +1,6 @@
 // Stand-in for the Box Content API 2.0 (api.box.com/2.0 and upload.box.com/api/2.0): folders and files with their
 // versions, multipart and session (chunked) uploads, downloads, copies, moves, the trash and restoring from it,
-// search, shared links, metadata instances (JSON patch updates), locks and the user's account, kept in memory.
+// search, shared links, expiring embed links, metadata instances (JSON patch updates), locks and the user's account, kept in memory.
 // The engine sends to the fixed Box hosts, so it reaches this stand-in through its Proxy setting: the stand-in also
 // listens on 127.0.0.1 as a forward HTTP proxy (its port in DATAFOLDER/proxy-port.txt) that hands every request to
 // this API as /<host><path> (e.g. /api.box.com/2.0/folders/0/items); https ones (CONNECT) it ends with TLS under a
@@ -158,6 +158,12 @@ namespace CloudApis
                     return;
                 }
                 Item item = Live(id, type);
+                if (method == "GET" && type == "file" && (query["fields"] ?? "").Split(',').Contains("expiring_embed_link"))
+                {
+                    Reply(context, 200, new Dictionary<string, object> { { "type", "file" }, { "id", item.Id }, { "etag", item.Etag.ToString() },
+                        { "expiring_embed_link", new Dictionary<string, object> { { "url", "https://app.box.com/preview/expiring_embed/" + NewToken(24) + "?file=" + item.Id } } } });
+                    return;
+                }
                 if (method == "GET") { Reply(context, 200, Json(item)); return; }
                 CheckEtag(context, item);
                 if (method == "DELETE")

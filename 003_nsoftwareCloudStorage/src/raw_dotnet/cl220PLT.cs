@@ -504,7 +504,7 @@ namespace BlobStorage {
             SendRequestText(url.n(), 1, "");
             this.SetAuthorizationValue("/json/expiring_embed_link/url");
 
-            return GetXPath();
+            return base.GetText();
         }
 
         public void DeleteMetadata(string resourceId, string scope, string template)

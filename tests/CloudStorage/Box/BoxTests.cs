@@ -128,6 +128,16 @@ namespace BackEnd.Tests.CloudStorage.Box
 			}
 		}
 
+		// CreateEmbedLink gives the file's expiring embed link (its URL, not the path read).
+		[Fact]
+		public void CreatesAnExpiringEmbedLink()
+		{
+			string file = Upload("embed.txt", Folder("embed"), "embed me");
+			string link = engine.CreateEmbedLink(file);
+			Assert.StartsWith("https://app.box.com/preview/expiring_embed/", link);
+			Assert.EndsWith("?file=" + file.Substring(2), link);
+		}
+
 		[Fact]
 		public void CopiesMovesDeletesAndRestores()
 		{
