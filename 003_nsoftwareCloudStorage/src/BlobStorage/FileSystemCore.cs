@@ -803,7 +803,7 @@ namespace BlobStorage
 			this.ConfigurePrimary();
 			base.primaryWriter.StartObject();
 			WriteString("path", path.GetString());
-			this.WriteStringWithType("parent_rev", ifRevision.GetString(), 2);
+			this.WriteStringWithType("parent_rev", ifRevision.Substring(4), 2);
 			base.primaryWriter.EndObject();
 			this.SendRequestText((permanentlyDelete) ? "https://api.dropboxapi.com/2/files/permanently_delete" : "https://api.dropboxapi.com/2/files/delete_v2", 2, base.primaryWriter.ToJson());
 		}
@@ -1236,7 +1236,7 @@ namespace BlobStorage
 				base.primaryWriter.StartProperty("mode");
 				base.primaryWriter.StartObject();
 				this.WriteString(".tag", mode);
-				this.WriteString("update", ifRevision.GetString());
+				this.WriteString("update", ifRevision.Substring(4));
 				base.primaryWriter.EndObject();
 			}
 			else

@@ -45,6 +45,7 @@ namespace BackEnd.Tests.CloudStorage.Dropbox
 		}
 
 		readonly Sink sink = new Sink();
+		readonly DropboxStandIn standIn;
 		readonly FileSystemCore engine;
 		readonly string work = Path.Combine(Path.GetTempPath(), "dropboxtests-" + Guid.NewGuid().ToString("N"));
 
@@ -52,7 +53,13 @@ namespace BackEnd.Tests.CloudStorage.Dropbox
 		{
 			Directory.CreateDirectory(work);
 			sink.Certificate = standIn.Certificate;
-			engine = new FileSystemCore(sink, new object());
+			this.standIn = standIn;
+			engine = NewEngine(sink);
+		}
+
+		FileSystemCore NewEngine(object owner)
+		{
+			var engine = new FileSystemCore(owner, new object());
 			engine.SetText("CloudStorage");
 			engine.SetTag("8669");
 			engine.SetAuthorization("");
@@ -66,6 +73,7 @@ namespace BackEnd.Tests.CloudStorage.Dropbox
 			proxy.SetPort(standIn.ProxyPort);
 			engine.SetProxySettings(proxy);
 			engine.SetAuthorization("Bearer " + standIn.Token);
+			return engine;
 		}
 
 		public void Dispose()
@@ -214,6 +222,45 @@ namespace BackEnd.Tests.CloudStorage.Dropbox
 			sink.Links.Clear();
 			engine.ListSharedLinks("/shared.txt");
 			Assert.Empty(sink.Links);
+		}
+
+		// The Dropbox component as its engine's event sink: OnSharedLinkList gives each value in its own field.
+		[Fact]
+		public void TheComponentsSharedLinkListEventGivesTheLinksUrlNameAndId()
+		{
+			var dropbox = new nsoftware.CloudStorage.Dropbox();
+			dropbox.OnSSLServerAuthentication += (o, e) => { if (e.CertEncodedB.SequenceEqual(standIn.Certificate)) e.Accept = true; };
+			var links = new List<string[]>();
+			dropbox.OnSharedLinkList += (o, e) => links.Add(new[] { e.URL, e.Name, e.Id, e.Path });
+			FileSystemCore obj = NewEngine(dropbox);
+			string id = Upload("/linked.txt", "share me");
+
+			string url = obj.CreateLink("/linked.txt");
+			obj.ListSharedLinks("/linked.txt");
+
+			Assert.Equal(new[] { url, "linked.txt", id, "/linked.txt" }, links.Single());
+		}
+
+		// IfRevision (a revision as the engine lists it, "rev:..."): an upload updates and a delete deletes the file
+		// at that revision only.
+		[Fact]
+		public void UpdatesAndDeletesOnlyAtTheIfRevision()
+		{
+			Upload("/ifrev.txt", "one");
+			engine.ListResource("/ifrev.txt");
+			string first = sink.Resources.Single()[5];
+			engine.ApplyConfig("IfRevision=" + first);
+			Upload("/ifrev.txt", "two");
+			Assert.Equal("two", Download("/ifrev.txt"));
+			Assert.Throws<MailProtocolException>(() => Upload("/ifrev.txt", "three"));
+			Assert.Throws<MailProtocolException>(() => engine.DeleteResource("/ifrev.txt"));
+
+			sink.Resources.Clear();
+			engine.ListResource("/ifrev.txt");
+			engine.ApplyConfig("IfRevision=" + sink.Resources.Single()[5]);
+			engine.DeleteResource("/ifrev.txt");
+			engine.ApplyConfig("IfRevision=");
+			Assert.Throws<MailProtocolException>(() => engine.ListResource("/ifrev.txt"));
 		}
 
 		[Fact]

@@ -465,7 +465,7 @@ namespace nsoftware.CloudStorage {
       }
     }
     [EditorBrowsable(EditorBrowsableState.Never)]
-    public void FireSharedLinkList(string URL, string name, string id, string path, int resourceType, int visibility, string expires) {
+    public void FireSharedLinkList(string id, string URL, string name, string path, int resourceType, int visibility, string expires) {
       if (onSharedLinkList != null) {
         DropboxSharedLinkListEventArgs e = new DropboxSharedLinkListEventArgs();
         e.Charset = obj.GetCharset();
