@@ -1518,7 +1518,7 @@ namespace BlobStorage
 				target.Add(part);
 				if (fireEvents)
 				{
-					FirePartList(part.GetPartNumber(), part.GetContentMd5(), part.GetContentLength(), part.GetUploadTimestamp(), part.GetContentSha1());
+					FirePartList(part.GetPartNumber(), HasPathWithSuffix(path.GetString(), "/fileId") ? GetText() : "", part.GetContentLength(), part.GetUploadTimestamp(), part.GetContentSha1());
 				}
 			}
 		}
@@ -1906,11 +1906,11 @@ namespace BlobStorage
 			}
 		}
 
-		public void FirePartList(int partNumber, string contentMd5, long size, long uploadTimestamp, string contentSha1)
+		public void FirePartList(int partNumber, string fileId, long size, long uploadTimestamp, string contentSha1)
 		{
 			if (listEvents != null)
 			{
-				listEvents.FirePartList(partNumber, contentMd5, size, uploadTimestamp, contentSha1);
+				listEvents.FirePartList(partNumber, fileId, size, uploadTimestamp, contentSha1);
 			}
 		}
 	}

@@ -269,7 +269,7 @@ namespace nsoftware.CloudStorage {
 	}
 
 	[EditorBrowsable(EditorBrowsableState.Never)]
-	public void FireFileList(string id, string name, string bucketId, long size, string contentType, long createdTime, long modifiedTime, string kind, string SHA1Hash) {
+	public void FireFileList(string id, string name, string bucketId, long size, string contentType, long createdTime, long modifiedTime, string SHA1Hash, string kind) {
 		if (this.OnFileList != null) {
 			Backblazeb2FileListEventArgs e = new Backblazeb2FileListEventArgs();
 			e.Charset = this.obj.GetCharset();

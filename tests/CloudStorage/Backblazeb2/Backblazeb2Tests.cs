@@ -27,10 +27,10 @@ namespace BackEnd.Tests.CloudStorage.Backblazeb2
 			Directory.CreateDirectory(work);
 		}
 
-		StorageClient NewEngine(string keyId, string key)
+		StorageClient NewEngine(string keyId, string key, object owner = null)
 		{
 			// as Backblazeb2's constructor sets it up
-			var engine = new StorageClient(this, new object());
+			var engine = new StorageClient(owner ?? this, new object());
 			engine.SetText("CloudStorage");
 			((ProviderBase)engine).SetTag("8669");
 			engine.WriteEmpty("");
@@ -235,6 +235,35 @@ namespace BackEnd.Tests.CloudStorage.Backblazeb2
 			Assert.Equal("1 1000", partList.Single());
 			Assert.Equal(1000L, ((PartEntry)b2.GetParts()[0]).GetContentLength());
 			Assert.True(((PartEntry)b2.GetParts()[0]).GetUploadTimestamp() > 1000L);
+		}
+
+		// The Backblazeb2 component as its engine's event sink: OnFileList and OnPartList give each value in its own
+		// field (the file's kind and SHA1; the part's large file id).
+		[Fact]
+		public void TheComponentsFileAndPartListEventsGiveEachValueInItsField()
+		{
+			var component = new nsoftware.CloudStorage.Backblazeb2();
+			component.OnSSLServerAuthentication += (o, e) => { if (e.CertEncodedB.SequenceEqual(standIn.Certificate)) e.Accept = true; };
+			var files = new List<string[]>();
+			var parts = new List<string[]>();
+			component.OnFileList += (o, e) => files.Add(new[] { e.Id, e.Kind, e.SHA1Hash });
+			component.OnPartList += (o, e) => parts.Add(new[] { e.PartNumber.ToString(), e.MultipartFileId, e.Size.ToString(), e.SHA1Hash });
+			StorageClient obj = NewEngine(standIn.KeyId, standIn.Key, component);
+			string bucketId = obj.CreateBucket("backup-events", "allPrivate");
+			string local = MakeFile("events.bin", 2000);
+			string sha1;
+			using (var hash = System.Security.Cryptography.SHA1.Create()) sha1 = BitConverter.ToString(hash.ComputeHash(File.ReadAllBytes(local))).Replace("-", "").ToLowerInvariant();
+
+			obj.SetLocalFile(local);
+			string fileId = obj.UploadFile(bucketId, "events.bin");
+			string largeId = obj.StartLargeFile(bucketId, "events-large.bin");
+			obj.UploadPart(largeId, 1);
+			obj.SetLocalFile("");
+			obj.ListFileNames(bucketId);
+			obj.ListParts(largeId);
+
+			Assert.Equal(new[] { fileId, "upload", sha1 }, files.Single(f => f[0] == fileId));
+			Assert.Equal(new[] { "1", largeId, "2000", sha1 }, parts.Single());
 		}
 
 		// IFileListEvents: what the component would turn into its events.
