@@ -118,10 +118,10 @@ namespace BlobStorage
 			return Encoding.ASCII.GetBytes(Convert.ToBase64String(data, lineBreaks ? Base64FormattingOptions.InsertLineBreaks : Base64FormattingOptions.None));
 		}
 
-		// the current time as an HTTP date (RFC 1123)
+		// a value of its own for each call, of one length (Azureblob's block ids, each fragment's own)
 		public static string I()
 		{
-			return DateTime.UtcNow.ToString("r", System.Globalization.CultureInfo.InvariantCulture);
+			return Guid.NewGuid().ToString("N");
 		}
 	
 		// base64 (a) and base64url without padding (x) of data

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 using BlobStorage;
 using Xunit;
@@ -138,6 +139,26 @@ namespace BackEnd.Tests.CloudStorage.Azureblob
 			obj.CommitBlockList("big.bin", 0);
 			Assert.Equal(new[] { "block-1:0:6", "block-2:0:6" }, events.Blocks.ToArray());
 			Assert.Equal("first second", Download(obj, "big.bin"));
+		}
+
+		// An upload over SimpleUploadLimit goes in blocks of FragmentSize, each block with an id of its own, and the
+		// blob holds the whole data.
+		[Fact]
+		public void UploadsOverTheSimpleUploadLimitInBlocksOfItsOwnIds()
+		{
+			Events events = new Events();
+			BlobStorageClient obj = NewContainer(events);
+			byte[] data = new byte[250000];
+			new Random(15).NextBytes(data);
+			obj.ApplyConfig("SimpleUploadLimit=100000");
+			obj.ApplyConfig("FragmentSize=30000");
+			obj.SetContentBytes(data);
+			obj.CreateBlob("blocks.bin", 0, 0);
+
+			obj.DownloadBlob("blocks.bin");
+			Assert.Equal(data, obj.GetContentBytes());
+			obj.CommitBlockList("blocks.bin", 0);
+			Assert.Equal(9, events.Blocks.Select(b => b.Split(':')[0]).Distinct().Count());
 		}
 
 		[Fact]
