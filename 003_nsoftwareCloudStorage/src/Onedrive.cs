@@ -1526,7 +1526,7 @@ using BlobStorage;
   public void CalcAuthorization() {
     RTKCheck();
     try {
-      obj.ResetAuthentication();
+      obj.RefreshAccessToken();
     }
     catch(MailProtocolException ex) {
       throw new CloudStorageOnedriveException(ex);

@@ -1,7 +1,9 @@
 // Stand-in for a Hadoop WebHDFS namenode/datanode (REST API /webhdfs/v1/PATH?op=...), the server the
 // Hadoopdfs component's engine (WebHdfsClient) talks to. Files live under DATAFOLDER/root; owner, group,
 // permission and replication are kept in memory. CREATE and APPEND answer a redirect to the "data node"
-// (here the same server with data=true), as a namenode does; OPEN redirects likewise.
+// (here the same server with data=true), as a namenode does; OPEN redirects likewise. When DATAFOLDER/users.txt
+// exists (a "user:password" a line), every request must carry one of them as HTTP Basic authorization (else 401),
+// as a gateway in front of WebHDFS with Basic authentication asks.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -19,12 +21,15 @@ namespace CloudApis
         private string root;
         private readonly object sync = new object();
         private readonly Dictionary<string, Dictionary<string, object>> meta = new Dictionary<string, Dictionary<string, object>>();
+        private string[] users;
 
         public void Start(string baseUrl, string dataFolder)
         {
             this.baseUrl = baseUrl.TrimEnd('/');
             root = Path.Combine(dataFolder, "root");
             Directory.CreateDirectory(root);
+            string usersFile = Path.Combine(dataFolder, "users.txt");
+            if (File.Exists(usersFile)) users = File.ReadAllLines(usersFile).Where(l => l.Length > 0).Select(l => "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(l))).ToArray();
         }
 
         private sealed class HdfsError : Exception
@@ -40,6 +45,7 @@ namespace CloudApis
             string rawPath = req.Url.AbsolutePath;
             try
             {
+                if (users != null && !users.Contains(req.Headers["Authorization"])) throw new HdfsError(401, "AuthenticationException", "Authentication required");
                 if (!rawPath.StartsWith(Prefix)) throw new HdfsError(404, "IllegalArgumentException", "Invalid path " + rawPath);
                 string path = Uri.UnescapeDataString(rawPath.Substring(Prefix.Length));
                 if (path.Length == 0) path = "/";

@@ -475,7 +475,7 @@ namespace BlobStorage
       if (entry.NameEquals("TransferredRequest"))
       {
         if (entry.IsFlag()) return logTransfers ? "On" : "Off";
-        logTransfers = entry.AsBool() || string.Compare(entry.GetValue(), "On", StringComparison.OrdinalIgnoreCase) == 0;
+        logTransfers = string.Compare(entry.GetValue(), "On", StringComparison.OrdinalIgnoreCase) == 0 || (string.Compare(entry.GetValue(), "Off", StringComparison.OrdinalIgnoreCase) != 0 && entry.AsBool());
       }
       else if (entry.NameEquals("EncodeURL"))
       {

@@ -1494,7 +1494,7 @@ private static readonly object licenseManagerLock = new object();
   public void CalcAuthorization() {
     RTKCheck();
     try {
-      obj.ResetAuthentication();
+      obj.RefreshAccessToken();
     } catch (BlobStorage.MailProtocolException ex) {
       throw new CloudStorageGoogledriveException(ex);
     }

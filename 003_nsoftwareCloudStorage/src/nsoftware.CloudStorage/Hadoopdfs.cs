@@ -1533,7 +1533,7 @@ namespace nsoftware.CloudStorage {
   
       RTKCheck();
       try {
-        obj.ResetAuthentication();
+        obj.ApplyAuthMechanism();
       }
       catch(MailProtocolException ex) {
         throw new CloudStorageHadoopdfsException(ex);

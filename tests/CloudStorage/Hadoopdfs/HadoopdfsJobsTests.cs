@@ -82,6 +82,43 @@ namespace BackEnd.Tests.CloudStorage.Hadoopdfs
 			}
 		}
 
+		// CalcAuthorization with AuthMechanism amBasic: the requests carry the User and Password as Basic
+		// authorization, which a server asking for it accepts (and refuses without).
+		[Fact]
+		public void CalcAuthorization_WithBasic_SendsTheUsersBasicAuthorization()
+		{
+			using (CloudApisServer server = new CloudApisServer("WebHdfsApi", folder => File.WriteAllText(Path.Combine(folder, "users.txt"), "backup:s3cret\n")))
+			{
+				WebHdfsClient obj = NewEngine(new Owner(), server);
+				Assert.Throws<MailProtocolException>(() => obj.MakeDirectories("/refused"));
+
+				obj.SetAuthMechanism(2);                                        // AuthMechanism = amBasic
+				obj.Delete("backup");                                           // User
+				obj.SetPassword2("s3cret");                                     // Password
+				obj.ApplyAuthMechanism();                                       // CalcAuthorization
+				Assert.Equal("/basic", obj.MakeDirectories("/basic"));
+				Assert.True(Directory.Exists(Path.Combine(server.DataFolder, "root", "basic")));
+			}
+		}
+
+		// Config("TransferredRequest=On") (or Off) is taken; with On the request sent is kept (RawRequest).
+		[Fact]
+		public void TransferredRequest_OnKeepsTheRequestSent()
+		{
+			using (CloudApisServer server = new CloudApisServer("WebHdfsApi"))
+			{
+				WebHdfsClient obj = NewEngine(new Owner(), server);
+				obj.ApplyConfig("TransferredRequest=On");
+				Assert.Equal("On", obj.ApplyConfig("TransferredRequest"));
+				obj.MakeDirectories("/logged");
+				Assert.StartsWith("PUT /webhdfs/v1/logged?op=MKDIRS", obj.ApplyConfig("RawRequest"));
+
+				obj.ApplyConfig("TransferredRequest=Off");
+				Assert.Equal("Off", obj.ApplyConfig("TransferredRequest"));
+				Assert.Equal(602, Assert.Throws<MailProtocolException>(() => obj.ApplyConfig("RawRequest")).GetErrorCode());
+			}
+		}
+
 		[Fact]
 		public void AMissingPath_EndsInTheEnginesError()
 		{

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using BackEnd.Tests.CloudStorage.Googledrive;
+using BackEnd.Tests.CloudStorage.Hadoopdfs;
 using BlobStorage;
 using Xunit;
 
@@ -104,6 +105,37 @@ namespace BackEnd.Tests.CloudStorage.Sharepoint
 			obj.SetSiteId("root");
 			obj.ClientId();
 			Assert.Equal(new[] { "Team|https://example.sharepoint.test/sites/team" }, owner.Sites);
+		}
+
+		// Reset leaves no listed sites.
+		[Fact]
+		public void ResetClearsTheListedSites()
+		{
+			obj.ClientId();                                                         // ListSites
+			Assert.Equal(2, obj.GetSites().Count);
+			obj.Reset();                                                            // Reset
+			Assert.Empty(obj.GetSites());
+		}
+
+		// CalcAuthorization gets the OAuth token (here by client credentials from the OAuth stand-in), which the
+		// requests then carry (the Graph stand-in knows only its own token, so it refuses this one).
+		[Fact]
+		public void CalcAuthorizationGetsTheOAuthTokenTheRequestsCarry()
+		{
+			using (CloudApisServer oauth = new CloudApisServer("OAuthApi", folder => System.IO.File.WriteAllText(System.IO.Path.Combine(folder, "clients.txt"), "sp-app sp-secret\n")))
+			{
+				obj.GetAuthState().SetDeviceName("sp-app");                         // OAuth.ClientId
+				obj.GetAuthState().SetSessionKey("sp-secret");                      // OAuth.ClientSecret
+				obj.GetAuthState().SetReadTimeout(3);                               // OAuth.GrantType = client credentials
+				obj.GetAuthState().SetLocale(oauth.BaseUrl + "token");              // OAuth.ServerTokenURL
+				obj.ApplyConfig("TransferredRequest=On");
+				obj.RefreshAccessToken();                                           // CalcAuthorization
+				string token = obj.GetAuthState().GetServerAddress();
+				Assert.NotEqual("", token);
+
+				Assert.Throws<MailProtocolException>(() => obj.ClientId());        // ListSites
+				Assert.Contains("\r\nAuthorization: Bearer " + token + "\r\n", obj.ApplyConfig("RawRequest"));
+			}
 		}
 
 		[Fact]

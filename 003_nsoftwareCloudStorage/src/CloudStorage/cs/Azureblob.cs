@@ -1952,7 +1952,7 @@ namespace nsoftware.CloudStorage {
 
       RTKCheck();
       try {
-        ((BlobStorage.HttpComponent)obj).ResetAuthentication();
+        obj.RefreshResponseProcessor();
       }
       catch (BlobStorage.MailProtocolException ex) {
         throw new CloudStorageAzureblobException(ex);

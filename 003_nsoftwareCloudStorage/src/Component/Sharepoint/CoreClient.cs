@@ -13,6 +13,11 @@ namespace BlobStorage {
 			return sites;
 		}
 
+		public override void Reset() {
+			base.Reset();
+			sites.Clear();
+		}
+
 		// The query parameters added to every request (AddQueryParam).
 		public ObjectList2 GetQueryParams() {
 			return CustomHeaders();

@@ -1420,7 +1420,7 @@ public void Authorize() {
 public void CalcAuthorization() {
 	RTKCheck();
 	try {
-		this.obj.ResetAuthentication();
+		this.obj.RefreshAccessToken();
 	}
 	catch(BlobStorage.MailProtocolException e) { throw new CloudStorageSharepointException(e); }
 }

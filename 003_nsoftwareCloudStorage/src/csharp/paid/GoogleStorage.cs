@@ -1917,7 +1917,7 @@ namespace nsoftware.CloudStorage {
       public void CalcAuthorization() {
           RTKCheck();
           try {
-              ((BlobStorage.HttpComponent)obj).ResetAuthentication();
+              obj.RefreshAccessToken();
           } catch (BlobStorage.MailProtocolException ex) {
               throw new CloudStorageGooglestorageException(ex);
           }

@@ -627,7 +627,7 @@ class WebHdfsClient: JsonNodeBase, IResourceCountEventsV2, IBaseTransferEvents, 
       if (!IsTrueLiteral()) throw new MailProtocolException(600, "The operation failed for an unspecified reason (the server returned 'false')"); 
     } 
 
-    private void ApplyAuthMechanism() {
+    internal void ApplyAuthMechanism() {
       if (authMechanism == 0 || authMechanism == 1) {
         SetAuthScheme(3);
       }
