@@ -1594,7 +1594,7 @@ namespace nsoftware.CloudStorage {
     public void CalcAuthorization() {
       RTKCheck();
       try {
-        obj.ResetAuthentication();
+        obj.RefreshAccessToken();
       }
       catch(BlobStorage.MailProtocolException e) {
         throw new CloudStorageBoxException(e);

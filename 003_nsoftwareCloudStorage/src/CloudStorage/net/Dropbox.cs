@@ -1077,7 +1077,7 @@ namespace nsoftware.CloudStorage {
 
     public void CalcAuthorization() {
       RTKCheck();
-      try { obj.ResetAuthentication(); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); }
+      try { obj.Authorize(); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); }
     }
 
     private static readonly object licenseManagerLock = new object();
