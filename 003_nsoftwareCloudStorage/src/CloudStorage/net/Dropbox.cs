@@ -465,7 +465,7 @@ namespace nsoftware.CloudStorage {
       }
     }
     [EditorBrowsable(EditorBrowsableState.Never)]
-    public void FireSharedLinkList(string URL, string name, string id, string path, int resourceType, int visibility, string expires) {
+    public void FireSharedLinkList(string id, string URL, string name, string path, int resourceType, int visibility, string expires) {
       if (onSharedLinkList != null) {
         DropboxSharedLinkListEventArgs e = new DropboxSharedLinkListEventArgs();
         e.Charset = obj.GetCharset();
@@ -1077,7 +1077,7 @@ namespace nsoftware.CloudStorage {
 
     public void CalcAuthorization() {
       RTKCheck();
-      try { obj.ResetAuthentication(); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); }
+      try { obj.Authorize(); } catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageDropboxException(ex); }
     }
 
     private static readonly object licenseManagerLock = new object();
