@@ -22,5 +22,7 @@ namespace BlobStorage
         public void T(bool value) { removed = value; }
         public void e(string value) { time = value; }
         public void J(int value) { changeType = value; }
+
+        public object Clone() { return MemberwiseClone(); }
     }
 }

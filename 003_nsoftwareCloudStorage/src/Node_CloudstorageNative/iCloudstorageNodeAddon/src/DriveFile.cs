@@ -75,5 +75,7 @@ namespace BlobStorage
         public void SetId(string value) { H(value); }
         public string GetName() { return Q(); }
         public void SetName(string value) { L(value); }
+
+        public object Clone() { return MemberwiseClone(); }
     }
 }

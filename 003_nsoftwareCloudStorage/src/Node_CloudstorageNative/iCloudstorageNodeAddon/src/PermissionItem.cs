@@ -28,5 +28,7 @@ namespace BlobStorage
         public void hA(string value) { email = value; }
         public void hR(string value) { domain = value; }
         public void hi(bool value) { allowFileDiscovery = value; }
+
+        public object Clone() { return MemberwiseClone(); }
     }
 }

@@ -25,5 +25,7 @@ namespace BlobStorage
         public void L(bool value) { hidden = value; }
         public void T(int value) { capabilities = value; }
         public void y(int value) { restrictions = value; }
+
+        public object Clone() { return MemberwiseClone(); }
     }
 }
