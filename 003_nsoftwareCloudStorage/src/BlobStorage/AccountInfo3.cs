@@ -48,6 +48,11 @@ namespace BlobStorage
 			allowedBucketId = value ?? "";
 		}
 
+		public string GetAllowedBucketName()
+		{
+			return allowedBucketName;
+		}
+
 		public void SetAllowedBucketName(string value)
 		{
 			allowedBucketName = value ?? "";
@@ -63,9 +68,19 @@ namespace BlobStorage
 			allowedNamePrefix = value ?? "";
 		}
 
+		public string GetAuthorizationToken()
+		{
+			return authorizationToken;
+		}
+
 		public void SetAuthorizationToken(string value)
 		{
 			authorizationToken = value ?? "";
+		}
+
+		public string GetCapabilities()
+		{
+			return capabilities;
 		}
 
 		public void SetCapabilities(string value)
@@ -73,9 +88,19 @@ namespace BlobStorage
 			capabilities = value ?? "";
 		}
 
+		public long GetAbsoluteMinimumPartSize()
+		{
+			return absoluteMinimumPartSize;
+		}
+
 		public void SetAbsoluteMinimumPartSize(long value)
 		{
 			absoluteMinimumPartSize = value;
+		}
+
+		public long GetRecommendedPartSize()
+		{
+			return recommendedPartSize;
 		}
 
 		public void SetRecommendedPartSize(long value)

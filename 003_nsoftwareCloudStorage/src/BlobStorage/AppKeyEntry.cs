@@ -73,5 +73,10 @@ namespace BlobStorage
 		{
 			expirationTimestamp = value;
 		}
+
+		public object Clone()
+		{
+			return MemberwiseClone();
+		}
 	}
 }

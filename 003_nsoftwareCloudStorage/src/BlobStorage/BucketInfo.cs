@@ -62,5 +62,10 @@ namespace BlobStorage
 		{
 			return bucketId;
 		}
+
+		public object Clone()
+		{
+			return MemberwiseClone();
+		}
 	}
 }

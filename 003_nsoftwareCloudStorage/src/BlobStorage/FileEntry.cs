@@ -289,5 +289,10 @@ namespace BlobStorage
 			revision = other.revision;
 			size = other.size;
 		}
+
+		public object Clone()
+		{
+			return MemberwiseClone();
+		}
 	}
 }

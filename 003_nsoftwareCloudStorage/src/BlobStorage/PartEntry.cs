@@ -62,5 +62,10 @@ namespace BlobStorage
 		{
 			uploadTimestamp = value;
 		}
+
+		public object Clone()
+		{
+			return MemberwiseClone();
+		}
 	}
 }
