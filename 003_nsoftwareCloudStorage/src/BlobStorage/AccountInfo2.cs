@@ -23,9 +23,19 @@ namespace BlobStorage
 		private long teamSpaceAllocated;
 		private long teamSpaceUsed;
 
+		public string GetAccountId()
+		{
+			return accountId;
+		}
+
 		public void SetAccountId(string value)
 		{
 			accountId = value ?? "";
+		}
+
+		public int GetAccountType()
+		{
+			return accountType;
 		}
 
 		public void SetAccountType(int value)
@@ -33,9 +43,19 @@ namespace BlobStorage
 			accountType = value;
 		}
 
+		public string GetCountry()
+		{
+			return country;
+		}
+
 		public void SetCountry(string value)
 		{
 			country = value ?? "";
+		}
+
+		public string GetDisplayName()
+		{
+			return displayName;
 		}
 
 		public void SetDisplayName(string value)
@@ -43,14 +63,29 @@ namespace BlobStorage
 			displayName = value ?? "";
 		}
 
+		public string GetEmail()
+		{
+			return email;
+		}
+
 		public void SetEmail(string value)
 		{
 			email = value ?? "";
 		}
 
+		public string GetGivenName()
+		{
+			return givenName;
+		}
+
 		public void SetGivenName(string value)
 		{
 			givenName = value ?? "";
+		}
+
+		public string GetSurname()
+		{
+			return surname;
 		}
 
 		public void SetSurname(string value)
@@ -88,14 +123,29 @@ namespace BlobStorage
 			rootNamespace = value ?? "";
 		}
 
+		public string GetTeamId()
+		{
+			return teamId;
+		}
+
 		public void SetTeamId(string value)
 		{
 			teamId = value ?? "";
 		}
 
+		public string GetTeamMemberId()
+		{
+			return teamMemberId;
+		}
+
 		public void SetTeamMemberId(string value)
 		{
 			teamMemberId = value ?? "";
+		}
+
+		public string GetTeamName()
+		{
+			return teamName;
 		}
 
 		public void SetTeamName(string value)
@@ -113,6 +163,11 @@ namespace BlobStorage
 			spaceAllocated = value;
 		}
 
+		public long GetSpaceUsed()
+		{
+			return spaceUsed;
+		}
+
 		public void SetSpaceUsed(long value)
 		{
 			spaceUsed = value;
@@ -126,6 +181,11 @@ namespace BlobStorage
 		public void SetTeamSpaceAllocated(long value)
 		{
 			teamSpaceAllocated = value;
+		}
+
+		public long GetTeamSpaceUsed()
+		{
+			return teamSpaceUsed;
 		}
 
 		public void SetTeamSpaceUsed(long value)

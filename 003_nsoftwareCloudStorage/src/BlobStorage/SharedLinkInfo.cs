@@ -88,5 +88,10 @@ namespace BlobStorage
 		{
 			canRevoke = value;
 		}
+
+		public object Clone()
+		{
+			return MemberwiseClone();
+		}
 	}
 }
