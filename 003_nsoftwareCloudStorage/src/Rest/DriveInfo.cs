@@ -81,5 +81,29 @@ namespace BlobStorage {
 		public void Z(long z) {
 			quotaUsed = z;
 		}
+
+		public int GetQuotaState() {
+			return quotaState;
+		}
+
+		public long GetQuotaDeleted() {
+			return quotaDeleted;
+		}
+
+		public long GetQuotaRemaining() {
+			return quotaRemaining;
+		}
+
+		public long GetQuotaTotal() {
+			return quotaTotal;
+		}
+
+		public long GetQuotaUsed() {
+			return quotaUsed;
+		}
+
+		public object Clone() {
+			return MemberwiseClone();
+		}
 	}
 }

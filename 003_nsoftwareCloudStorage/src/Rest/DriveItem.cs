@@ -182,5 +182,9 @@ namespace BlobStorage {
 		public void SetName(string z) {
 			KW(z);
 		}
+
+		public object Clone() {
+			return MemberwiseClone();
+		}
 	}
 }
