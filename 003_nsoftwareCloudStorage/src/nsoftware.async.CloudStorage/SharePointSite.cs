@@ -17,6 +17,24 @@ public class SharePointSite : System.ICloneable {
     return obj;
   }
 
+  public string Id {
+    get {
+      return obj.GetId();
+    }
+  }
+
+  public string Name {
+    get {
+      return obj.GetName();
+    }
+  }
+
+  public string URL {
+    get {
+      return obj.GetWebUrl();
+    }
+  }
+
   public object Clone()
   {
     return new SharePointSite((BlobStorage.NativeSharePointSite)(this.obj.Clone()));

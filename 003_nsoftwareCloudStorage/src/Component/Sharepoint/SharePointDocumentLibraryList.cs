@@ -1,15 +1,211 @@
 using System;
+using System.ComponentModel;
 
 namespace nsoftware.CloudStorage {
 /// <summary>
 /// The Sharepoint document libraries as the engine lists them.
 /// </summary>
-public sealed class SharePointDocumentLibraryList {
+public sealed class SharePointDocumentLibraryList : System.ICloneable, System.Collections.Generic.IList<SharePointDocumentLibrary>, System.Collections.IList {
   private System.Collections.IList m_List = null;
   private bool readOnly = false;
   internal SharePointDocumentLibraryList(System.Collections.IList list, bool readOnly) {
     m_List = list;
     this.readOnly = readOnly;
+  }
+
+  public void Add(SharePointDocumentLibrary value)
+  {
+    if (readOnly)
+      throw new System.NotSupportedException("Operation prohibited: list is read-only.");
+    m_List.Add(UnwrapHelper(value));
+  }
+
+  public bool Contains(SharePointDocumentLibrary value)
+  {
+    return m_List.Contains(UnwrapHelper(value));
+  }
+
+  public int IndexOf(SharePointDocumentLibrary value)
+  {
+    return m_List.IndexOf(UnwrapHelper(value));
+  }
+
+  public void Insert(int index, SharePointDocumentLibrary value)
+  {
+    if (readOnly)
+      throw new System.NotSupportedException("Operation prohibited: list is read-only.");
+    m_List.Insert(index, UnwrapHelper(value));
+  }
+
+  public bool Remove(SharePointDocumentLibrary value)
+  {
+    if (readOnly)
+      throw new System.NotSupportedException("Operation prohibited: list is read-only.");
+    bool wasFound = m_List.Contains(UnwrapHelper(value));
+    m_List.Remove(UnwrapHelper(value));
+    return wasFound;
+  }
+
+  public void CopyTo(SharePointDocumentLibrary[] array, int index)
+  {
+    System.Collections.IEnumerator ie = GetEnumerator();
+    while(ie.MoveNext() && index < array.Length)
+      array.SetValue(WrapHelper(ie.Current), index++);
+  }
+
+  public System.Collections.Generic.IEnumerator<SharePointDocumentLibrary> GetEnumerator()
+  {
+    return new SharePointDocumentLibraryEnumerator(m_List.GetEnumerator(), Wrap);
+  }
+
+  public int Add(object value)
+  {
+    if (readOnly)
+      throw new System.NotSupportedException("Operation prohibited: list is read-only.");
+    return m_List.Add(UnwrapHelper(value));
+  }
+
+  public bool Contains(object value)
+  {
+    return m_List.Contains(UnwrapHelper(value));
+  }
+
+  public int IndexOf(object value)
+  {
+    return m_List.IndexOf(UnwrapHelper(value));
+  }
+
+  public void Insert(int index, object value)
+  {
+    if (readOnly)
+      throw new System.NotSupportedException("Operation prohibited: list is read-only.");
+    m_List.Insert(index, UnwrapHelper(value));
+  }
+
+  object System.Collections.IList.this[int index] {
+    get {
+      return WrapHelper(m_List[index]);
+    }
+    set {
+      if (readOnly)
+        throw new System.NotSupportedException("Operation prohibited: list is read-only.");
+      m_List[index] = UnwrapHelper(value);
+    }
+  }
+
+  public void Remove(object value)
+  {
+    if (readOnly)
+      throw new System.NotSupportedException("Operation prohibited: list is read-only.");
+    m_List.Remove(UnwrapHelper(value));
+  }
+
+  public void CopyTo(System.Array array, int index)
+  {
+    System.Collections.IEnumerator ie = m_List.GetEnumerator();
+    while(ie.MoveNext() && index < array.Length)
+      array.SetValue(WrapHelper(ie.Current), index++);
+  }
+
+  private static object Wrap(object o)
+  {
+    if (o is SharePointDocumentLibrary)
+      return o;
+    return new SharePointDocumentLibrary((BlobStorage.DriveInfo)o);
+  }
+
+  private static object Unwrap(object o)
+  {
+    if (o is BlobStorage.DriveInfo)
+      return o;
+    return ((SharePointDocumentLibrary)o).Unwrap();
+  }
+
+  private object WrapHelper(object o)
+  {
+    return o == null ? null : Wrap(o);
+  }
+
+  private object UnwrapHelper(object o)
+  {
+    return o == null ? null : Unwrap(o);
+  }
+
+  public int Count  {
+    get {
+      return m_List.Count;
+    }
+  }
+
+  public bool IsSynchronized  {
+    get {
+      return m_List.IsSynchronized;
+    }
+  }
+
+  public object SyncRoot  {
+    get {
+      return m_List.SyncRoot;
+    }
+  }
+
+  public void AddRange(SharePointDocumentLibraryList coll)
+  {
+    foreach (SharePointDocumentLibrary v in coll)
+    {
+      Add((SharePointDocumentLibrary)v.Clone());
+    }
+  }
+
+  public void Clear()
+  {
+    if (readOnly)
+      throw new System.NotSupportedException("Operation prohibited: list is read-only.");
+    m_List.Clear();
+  }
+
+  public bool IsFixedSize {
+    get {
+      return m_List.IsFixedSize;
+    }
+  }
+
+  public bool IsReadOnly {
+    get {
+      return readOnly;
+    }
+  }
+
+  public void RemoveAt(int index)
+  {
+    if (readOnly)
+      throw new System.NotSupportedException("Operation prohibited: list is read-only.");
+    m_List.RemoveAt(index);
+  }
+
+  public SharePointDocumentLibrary this[int index]  {
+    get {
+      return (SharePointDocumentLibrary)WrapHelper(m_List[index]);
+    }
+    set {
+      if (readOnly)
+        throw new System.NotSupportedException("Operation prohibited: list is read-only.");
+      m_List[index] = UnwrapHelper(value);
+    }
+  }
+
+  System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
+  {
+    return new BlobStorage.WrappingEnumerator(m_List.GetEnumerator(), Wrap);
+  }
+
+  public object Clone()
+  {
+    BlobStorage.ObjectList list = new BlobStorage.ObjectList();
+    for (int i = 0; i < Count; i++) {
+      list.Add(this[i].Clone());
+    }
+    return new SharePointDocumentLibraryList(list, readOnly);
   }
 }
 }
