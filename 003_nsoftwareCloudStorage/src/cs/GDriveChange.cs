@@ -6,50 +6,56 @@ namespace nsoftware.CloudStorage {
 /// </summary>
 public class GDriveChange : System.ICloneable {
   private BlobStorage.ChangeItem obj = null;
+  private BlobStorage.RetryState retryState = null;
 
   internal GDriveChange(BlobStorage.ChangeItem obj)
   {
     this.obj = obj;
   }
 
-  internal BlobStorage.ChangeItem Unwrap()
+  internal GDriveChange(BlobStorage.RetryState retryState)
   {
-    return obj;
+    this.retryState = retryState;
+  }
+
+  internal object Unwrap()
+  {
+    return obj != null ? (object)obj : retryState;
   }
 
   public string ResourceId {
     get {
-      return obj.MM();
+      return obj != null ? obj.MM() : retryState.GetErrorTag();
     }
   }
 
   public string SharedDriveId {
     get {
-      return obj.Ml();
+      return obj != null ? obj.Ml() : retryState.GetErrorSummary();
     }
   }
 
   public bool Removed {
     get {
-      return obj.Mh();
+      return obj != null ? obj.Mh() : retryState.IsRetryable();
     }
   }
 
   public string Time {
     get {
-      return obj.Mu();
+      return obj != null ? obj.Mu() : retryState.GetUserMessage();
     }
   }
 
   public GDriveChangeTypes ChangeType {
     get {
-      return (GDriveChangeTypes)obj.MY();
+      return (GDriveChangeTypes)(obj != null ? obj.MY() : retryState.GetAttempts());
     }
   }
 
   public object Clone()
   {
-    return new GDriveChange((BlobStorage.ChangeItem)this.obj.Clone());
+    return obj != null ? new GDriveChange((BlobStorage.ChangeItem)this.obj.Clone()) : new GDriveChange((BlobStorage.RetryState)this.retryState.Clone());
   }
 }
 }

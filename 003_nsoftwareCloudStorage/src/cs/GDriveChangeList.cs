@@ -111,12 +111,14 @@ public sealed class GDriveChangeList : System.ICloneable, System.Collections.Gen
   {
     if (o is GDriveChange)
       return o;
+    if (o is BlobStorage.RetryState)
+      return new GDriveChange((BlobStorage.RetryState)o);
     return new GDriveChange((BlobStorage.ChangeItem)o);
   }
 
   private static object Unwrap(object o)
   {
-    if (o is BlobStorage.ChangeItem)
+    if (o is BlobStorage.ChangeItem || o is BlobStorage.RetryState)
       return o;
     return ((GDriveChange)o).Unwrap();
   }

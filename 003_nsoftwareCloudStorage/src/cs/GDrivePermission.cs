@@ -6,6 +6,7 @@ namespace nsoftware.CloudStorage {
 /// </summary>
 public class GDrivePermission : System.ICloneable {
   private BlobStorage.PermissionItem obj = null;
+  private BlobStorage.MediaInfo mediaInfo = null;
 
   public GDrivePermission()
   {
@@ -17,77 +18,82 @@ public class GDrivePermission : System.ICloneable {
     this.obj = obj;
   }
 
-  internal BlobStorage.PermissionItem Unwrap()
+  internal GDrivePermission(BlobStorage.MediaInfo mediaInfo)
   {
-    return obj;
+    this.mediaInfo = mediaInfo;
+  }
+
+  internal object Unwrap()
+  {
+    return obj != null ? (object)obj : mediaInfo;
   }
 
   public GDrivePermissionModOps ModOp {
     get {
-      return (GDrivePermissionModOps)obj.y();
+      return (GDrivePermissionModOps)(obj != null ? obj.y() : mediaInfo.GetWidth());
     }
     set {
-      obj.hj((int)value);
+      if (obj != null) obj.hj((int)value); else mediaInfo.SetWidth((int)value);
     }
   }
 
   public string Id {
     get {
-      return obj.e();
+      return obj != null ? obj.e() : mediaInfo.GetCaption();
     }
     set {
-      obj.hs(value);
+      if (obj != null) obj.hs(value); else mediaInfo.SetCaption(value);
     }
   }
 
   public GDrivePermissionRoles Role {
     get {
-      return (GDrivePermissionRoles)obj.W();
+      return (GDrivePermissionRoles)(obj != null ? obj.W() : mediaInfo.GetHeight());
     }
     set {
-      obj.hd((int)value);
+      if (obj != null) obj.hd((int)value); else mediaInfo.SetHeight((int)value);
     }
   }
 
   public GDrivePermissionTypes PermissionType {
     get {
-      return (GDrivePermissionTypes)obj.r();
+      return (GDrivePermissionTypes)(obj != null ? obj.r() : mediaInfo.GetDepth());
     }
     set {
-      obj.hz((int)value);
+      if (obj != null) obj.hz((int)value); else mediaInfo.SetDepth((int)value);
     }
   }
 
   public string Email {
     get {
-      return obj.c();
+      return obj != null ? obj.c() : mediaInfo.GetSubtitle();
     }
     set {
-      obj.hA(value);
+      if (obj != null) obj.hA(value); else mediaInfo.SetSubtitle(value);
     }
   }
 
   public string Domain {
     get {
-      return obj.P();
+      return obj != null ? obj.P() : mediaInfo.GetTitle();
     }
     set {
-      obj.hR(value);
+      if (obj != null) obj.hR(value); else mediaInfo.SetTitle(value);
     }
   }
 
   public bool AllowFileDiscovery {
     get {
-      return obj.U();
+      return obj != null ? obj.U() : mediaInfo.IsComplete();
     }
     set {
-      obj.hi(value);
+      if (obj != null) obj.hi(value); else mediaInfo.SetComplete(value);
     }
   }
 
   public object Clone()
   {
-    return new GDrivePermission((BlobStorage.PermissionItem)this.obj.Clone());
+    return obj != null ? new GDrivePermission((BlobStorage.PermissionItem)this.obj.Clone()) : new GDrivePermission((BlobStorage.MediaInfo)this.mediaInfo.Clone());
   }
 }
 }

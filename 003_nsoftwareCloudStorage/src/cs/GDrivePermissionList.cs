@@ -111,12 +111,14 @@ public sealed class GDrivePermissionList : System.ICloneable, System.Collections
   {
     if (o is GDrivePermission)
       return o;
+    if (o is BlobStorage.MediaInfo)
+      return new GDrivePermission((BlobStorage.MediaInfo)o);
     return new GDrivePermission((BlobStorage.PermissionItem)o);
   }
 
   private static object Unwrap(object o)
   {
-    if (o is BlobStorage.PermissionItem)
+    if (o is BlobStorage.PermissionItem || o is BlobStorage.MediaInfo)
       return o;
     return ((GDrivePermission)o).Unwrap();
   }

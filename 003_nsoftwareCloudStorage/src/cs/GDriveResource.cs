@@ -6,6 +6,7 @@ namespace nsoftware.CloudStorage {
 /// </summary>
 public class GDriveResource : System.ICloneable {
   private BlobStorage.DriveFile obj = null;
+  private BlobStorage.ShareInfo shareInfo = null;
 
   public GDriveResource()
   {
@@ -17,143 +18,148 @@ public class GDriveResource : System.ICloneable {
     this.obj = obj;
   }
 
-  internal BlobStorage.DriveFile Unwrap()
+  internal GDriveResource(BlobStorage.ShareInfo shareInfo)
   {
-    return obj;
+    this.shareInfo = shareInfo;
+  }
+
+  internal object Unwrap()
+  {
+    return obj != null ? (object)obj : shareInfo;
   }
 
   public string Id {
     get {
-      return obj.W();
+      return obj != null ? obj.W() : shareInfo.GetLabel();
     }
     set {
-      obj.H(value);
+      if (obj != null) obj.H(value); else shareInfo.SetLabel(value);
     }
   }
 
   public string Name {
     get {
-      return obj.Q();
+      return obj != null ? obj.Q() : shareInfo.GetSubject();
     }
     set {
-      obj.L(value);
+      if (obj != null) obj.L(value); else shareInfo.SetSubject(value);
     }
   }
 
   public string Extension {
     get {
-      return obj.T();
+      return obj != null ? obj.T() : shareInfo.GetCategory();
     }
   }
 
   public string Description {
     get {
-      return obj.o();
+      return obj != null ? obj.o() : shareInfo.GetNote();
     }
     set {
-      obj.r(value);
+      if (obj != null) obj.r(value); else shareInfo.SetNote(value);
     }
   }
 
   public GDriveResourceTypes ResourceType {
     get {
-      return (GDriveResourceTypes)obj.PR();
+      return (GDriveResourceTypes)(obj != null ? obj.PR() : shareInfo.GetPriority());
     }
     set {
-      obj.pU((int)value);
+      if (obj != null) obj.pU((int)value); else shareInfo.SetPriority((int)value);
     }
   }
 
   public string SharedDriveId {
     get {
-      return obj.Pg();
+      return obj != null ? obj.Pg() : shareInfo.GetLocale();
     }
   }
 
   public string CreatedTime {
     get {
-      return obj.c();
+      return obj != null ? obj.c() : shareInfo.GetDescription();
     }
     set {
-      obj.V(value);
+      if (obj != null) obj.V(value); else shareInfo.SetDescription(value);
     }
   }
 
   public string ModifiedTime {
     get {
-      return obj.k();
+      return obj != null ? obj.k() : shareInfo.GetTitleText();
     }
     set {
-      obj.o(value);
+      if (obj != null) obj.o(value); else shareInfo.SetTitleText(value);
     }
   }
 
   public long Size {
     get {
-      return obj.Pn();
+      return obj != null ? obj.Pn() : shareInfo.GetQuota();
     }
   }
 
   public bool Trashed {
     get {
-      return obj.Ps();
+      return obj != null ? obj.Ps() : shareInfo.IsHidden();
     }
     set {
-      obj.pQ(value);
+      if (obj != null) obj.pQ(value); else shareInfo.SetHidden(value);
     }
   }
 
   public bool Starred {
     get {
-      return obj.PP();
+      return obj != null ? obj.PP() : shareInfo.IsLocked();
     }
     set {
-      obj.pD(value);
+      if (obj != null) obj.pD(value); else shareInfo.SetLocked(value);
     }
   }
 
   public bool CopyRequiresWriterPermission {
     get {
-      return obj.P();
+      return obj != null ? obj.P() : shareInfo.IsPublic();
     }
     set {
-      obj.I(!value);
+      if (obj != null) obj.I(!value); else shareInfo.SetPublic(value);
     }
   }
 
   public string MimeType {
     get {
-      return obj.y();
+      return obj != null ? obj.y() : shareInfo.GetKeyword();
     }
     set {
-      obj.U(value);
+      if (obj != null) obj.U(value); else shareInfo.SetKeyword(value);
     }
   }
 
   public string IconLink {
     get {
-      return obj.L();
+      return obj != null ? obj.L() : shareInfo.GetTag();
     }
   }
 
   public string ResourceKey {
     get {
-      return obj.Z();
+      return obj != null ? obj.Z() : shareInfo.GetOwnerName();
     }
   }
 
   public string ParentIds {
     get {
-      return obj.I();
+      return obj != null ? obj.I() : shareInfo.GetTarget();
     }
     set {
-      obj.pV(value);
+      if (obj != null) obj.pV(value); else shareInfo.SetTarget(value);
     }
   }
 
   public object Clone()
   {
-    return new GDriveResource((BlobStorage.DriveFile)this.obj.Clone());
+    return obj != null ? new GDriveResource((BlobStorage.DriveFile)this.obj.Clone()) : new GDriveResource((BlobStorage.ShareInfo)this.shareInfo.Clone());
   }
 }
 }

@@ -111,12 +111,14 @@ public sealed class GDriveResourceList : System.ICloneable, System.Collections.G
   {
     if (o is GDriveResource)
       return o;
+    if (o is BlobStorage.ShareInfo)
+      return new GDriveResource((BlobStorage.ShareInfo)o);
     return new GDriveResource((BlobStorage.DriveFile)o);
   }
 
   private static object Unwrap(object o)
   {
-    if (o is BlobStorage.DriveFile)
+    if (o is BlobStorage.DriveFile || o is BlobStorage.ShareInfo)
       return o;
     return ((GDriveResource)o).Unwrap();
   }

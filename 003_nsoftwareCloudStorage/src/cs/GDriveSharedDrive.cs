@@ -6,56 +6,62 @@ namespace nsoftware.CloudStorage {
 /// </summary>
 public class GDriveSharedDrive : System.ICloneable {
   private BlobStorage.SharedDriveItem obj = null;
+  private BlobStorage.LinkInfo linkInfo = null;
 
   internal GDriveSharedDrive(BlobStorage.SharedDriveItem obj)
   {
     this.obj = obj;
   }
 
-  internal BlobStorage.SharedDriveItem Unwrap()
+  internal GDriveSharedDrive(BlobStorage.LinkInfo linkInfo)
   {
-    return obj;
+    this.linkInfo = linkInfo;
+  }
+
+  internal object Unwrap()
+  {
+    return obj != null ? (object)obj : linkInfo;
   }
 
   public string Id {
     get {
-      return obj.x();
+      return obj != null ? obj.x() : linkInfo.GetSuffix();
     }
   }
 
   public string Name {
     get {
-      return obj.U();
+      return obj != null ? obj.U() : linkInfo.GetNickname();
     }
   }
 
   public string CreatedTime {
     get {
-      return obj.G();
+      return obj != null ? obj.G() : linkInfo.GetPrefix();
     }
   }
 
   public bool Hidden {
     get {
-      return obj.e();
+      return obj != null ? obj.e() : linkInfo.IsVerified();
     }
   }
 
   public int Capabilities {
     get {
-      return obj.J();
+      return obj != null ? obj.J() : linkInfo.GetLimit();
     }
   }
 
   public int Restrictions {
     get {
-      return obj.m();
+      return obj != null ? obj.m() : linkInfo.GetOffset();
     }
   }
 
   public object Clone()
   {
-    return new GDriveSharedDrive((BlobStorage.SharedDriveItem)this.obj.Clone());
+    return obj != null ? new GDriveSharedDrive((BlobStorage.SharedDriveItem)this.obj.Clone()) : new GDriveSharedDrive((BlobStorage.LinkInfo)this.linkInfo.Clone());
   }
 }
 }

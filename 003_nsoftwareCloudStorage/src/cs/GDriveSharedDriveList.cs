@@ -111,12 +111,14 @@ public sealed class GDriveSharedDriveList : System.ICloneable, System.Collection
   {
     if (o is GDriveSharedDrive)
       return o;
+    if (o is BlobStorage.LinkInfo)
+      return new GDriveSharedDrive((BlobStorage.LinkInfo)o);
     return new GDriveSharedDrive((BlobStorage.SharedDriveItem)o);
   }
 
   private static object Unwrap(object o)
   {
-    if (o is BlobStorage.SharedDriveItem)
+    if (o is BlobStorage.SharedDriveItem || o is BlobStorage.LinkInfo)
       return o;
     return ((GDriveSharedDrive)o).Unwrap();
   }

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Reflection;
 using System.Text;
 using BlobStorage;
@@ -59,6 +60,14 @@ namespace BackEnd.Tests.CloudStorage.Googledrive
 			Assert.Equal(1, drive.Permissions.Count);
 			Assert.Equal("friend@example.test", drive.Permissions[0].Email);
 			Assert.Equal(GDrivePermissionRoles.prWriter, drive.Permissions[0].Role);
+
+			// the async Googledrive hands out the same list types over its own engine's records
+			var asyncDrive = new nsoftware.@async.CloudStorage.Googledrive();
+			var asyncEngine = (DriveFileService)typeof(nsoftware.@async.CloudStorage.Googledrive).GetField("obj", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(asyncDrive);
+			asyncEngine.h("URL=" + server.BaseUrl).GetAwaiter().GetResult();
+			asyncEngine.SetAccessToken("Bearer " + server.Token);
+			asyncEngine.ListResources().GetAwaiter().GetResult();                 // ListResources
+			Assert.Equal(new[] { id + "|renamed.txt|11|True" }, asyncDrive.Resources.Select(r => r.Id + "|" + r.Name + "|" + r.Size + "|" + r.Starred).ToArray());
 		}
 	}
 }
