@@ -357,9 +357,9 @@ namespace BlobStorage
 					return;
 				}
 				chunks[1].K = g == 1 ? fud : 0;
-				GetRecordFileName();
-				b = GetTimeout() && targetPath != null && targetPath.Length > 0 ? 2 : 1;
-				if (b == 2) OpenForWrite(GetUseCustomEventQueue());
+				if (localStream == null) GetRecordFileName();
+				b = GetTimeout() ? 2 : 1;
+				if (b == 2 && localStream == null) OpenForWrite(GetUseCustomEventQueue());
 				O = 2;
 				FireStartTransfer(1);
 				RT(Defaults.bbw);

@@ -14,6 +14,7 @@ namespace BlobStorage {
 
   public override bool CanRead { get { return inner.CanRead; } }
   public override bool CanWrite { get { return inner.CanWrite; } }
+  public override Stream t { get { return inner; } }
 
   public override int Read(byte[] buffer, int offset, int count) {
    return inner.Read(buffer, offset, count);
