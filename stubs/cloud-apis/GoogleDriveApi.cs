@@ -1,8 +1,9 @@
 // Stand-in for the Google Drive API v3 (www.googleapis.com/drive/v3 and /upload/drive/v3): files and folders with
 // their contents and revisions, copies, moves (parents), updates, trash and restore, deletes, permissions, shared drives,
-// the account (about), the change log and resumable upload sessions, kept in memory. Its access token is its own
-// random value, written to DATAFOLDER/access-token.txt when it starts; every request but the upload-session PUTs must
-// carry it as "Authorization: Bearer <token>". Written from what BlobStorage.DriveClient sends.
+// the account (about), the change log, resumable upload sessions and the export of Google documents (their content as
+// it is, in any format asked), kept in memory. Its access token is its own random value, written to
+// DATAFOLDER/access-token.txt when it starts; every request but the upload-session PUTs must carry it as
+// "Authorization: Bearer <token>". Written from what BlobStorage.DriveClient sends.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -92,7 +93,7 @@ namespace CloudApis
             byte[] data = raw ?? (body == null ? new byte[0] : Encoding.UTF8.GetBytes(json.Serialize(body)));
             resp.ContentType = raw != null ? "application/octet-stream" : "application/json; charset=UTF-8";
             resp.ContentLength64 = data.Length;
-            resp.OutputStream.Write(data, 0, data.Length);
+            if (req.HttpMethod != "HEAD") resp.OutputStream.Write(data, 0, data.Length);
             resp.Close();
         }
 
@@ -141,6 +142,13 @@ namespace CloudApis
                 if (m == "DELETE") { item.Revisions.Remove(rev); status = 204; return null; }
                 if (q["alt"] == "media") { raw = Range(req, rev.Data, headers, ref status); return null; }
                 return RevisionJson(rev);
+            }
+            if (p.Length == 3 && p[2] == "export" && (m == "GET" || m == "HEAD"))
+            {
+                if (!item.MimeType.StartsWith("application/vnd.google-apps.") || item.Folder) throw new ApiError(403, "fileNotExportable", "Export only supports Docs Editors files.");
+                if (string.IsNullOrEmpty(q["mimeType"])) throw new ApiError(400, "required", "Required parameter: mimeType");
+                raw = item.Data;
+                return null;
             }
             if (p.Length == 3 && p[2] == "copy" && m == "POST")
             {

@@ -1,11 +1,16 @@
 namespace BlobStorage
 {
-	// DriveFileService's list events, handed on to the component that owns it (host).
+	// DriveFileService's list events and FragmentComplete, handed on to the component that owns it (host).
 	internal partial class DriveFileService
 	{
 		public void FireChangeList(string changeId, string resourceId, bool removed, string time, int changeType)
 		{
 			if (host != null) host.FireChangeList(changeId, resourceId, removed, time, changeType);
+		}
+
+		public override void FireFragmentComplete(int fragmentNumber, int fragmentCount, bool[] interrupt)
+		{
+			if (host != null) host.FireFragmentComplete(fragmentNumber, fragmentCount, interrupt);
 		}
 
 		public void FirePermissionList(string id, int role, int permissionType, string email, string domain, bool allowDiscovery)

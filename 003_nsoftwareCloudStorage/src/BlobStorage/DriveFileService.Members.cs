@@ -36,6 +36,13 @@ namespace BlobStorage
 				SetMaxResults(entry.AsInt());
 				return "";
 			}
+			TextBuffer3 exportFormat = entry.MatchesKey("DocsExportFormat") ? documentType : entry.MatchesKey("DrawingsExportFormat") ? imageType : entry.MatchesKey("SheetsExportFormat") ? spreadsheetType : entry.MatchesKey("SlidesExportFormat") ? presentationType : null;
+			if (exportFormat != null)
+			{
+				if (entry.IsKeyOnly()) return exportFormat.T();
+				exportFormat.m(entry.RawValue());
+				return "";
+			}
 			if (entry.MatchesKey("IncludeItemsFromAllDrives"))
 			{
 				if (entry.IsKeyOnly()) return useDefaults ? "True" : "False";

@@ -105,6 +105,13 @@ namespace BlobStorage
 #endif
 		}
 
+		// the component's Reset: the engine's settings and lists back to those of a new component
+		public override async System.Threading.Tasks.Task RunSessionAsync()
+		{
+			await base.RunSessionAsync();
+			ResetState();
+		}
+
 		public TransferPosition TryReceive()
 		{
 			return settings;

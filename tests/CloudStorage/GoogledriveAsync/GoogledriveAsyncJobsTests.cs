@@ -1,5 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Text;
 using BlobStorage;
 using BackEnd.Tests.CloudStorage.Googledrive;
 using Xunit;
@@ -13,8 +16,10 @@ namespace BackEnd.Tests.CloudStorage.GoogledriveAsync
 		private sealed class Owner : IResourceListEvents
 		{
 			public readonly List<string> Resources = new List<string>();
+			public readonly List<string> Fragments = new List<string>();
+			public int InterruptAt;
 			public void FireChangeList(string changeId, string resourceId, bool removed, string time, int changeType) { }
-			public void FireFragmentComplete(int fragmentNumber, int fragmentCount, bool[] interrupt) { }
+			public void FireFragmentComplete(int fragmentNumber, int fragmentCount, bool[] interrupt) { Fragments.Add(fragmentNumber + "/" + fragmentCount); interrupt[0] = fragmentNumber == InterruptAt; }
 			public void FirePermissionList(string id, int role, int permissionType, string email, string domain, bool allowDiscovery) { }
 			public void FireResourceList(string id, string name, string parentIds, string mimeType, int resourceType, string createdTime, string modifiedTime, string checksum, long size, bool starred) { Resources.Add(id + "|" + name + "|" + resourceType); }
 			public void FireSharedDriveList(string id, string name, string createdTime, bool hidden, int restrictions, int capabilities) { }
@@ -90,6 +95,105 @@ namespace BackEnd.Tests.CloudStorage.GoogledriveAsync
 			MailException e = Assert.Throws<MailException>(() => obj.ListResources().GetAwaiter().GetResult());
 			Assert.Equal(603, e.GetCode());
 			Assert.Contains("Invalid Credentials", e.GetMessage());
+		}
+		// the server's copy of a file: its metadata (JSON) or its content
+		private string ServerFile(string id, bool content)
+		{
+			using (WebClient web = new WebClient())
+			{
+				web.Headers["Authorization"] = "Bearer " + server.Token;
+				return Encoding.UTF8.GetString(web.DownloadData(server.BaseUrl + "drive/v3/files/" + id + (content ? "?alt=media" : "")));
+			}
+		}
+
+		// SetUploadStream / SetDownloadStream: the component hands the caller's streams on wrapped in a StreamAdapter
+		[Fact]
+		public void UploadsFromAndDownloadsToCallersStreams()
+		{
+			obj.SetUploadStreamAsync(new StreamAdapter(new MemoryStream(Encoding.UTF8.GetBytes("from a stream")))).GetAwaiter().GetResult();
+			string id = obj.CopyFileAsync("s.txt", "text/plain").GetAwaiter().GetResult();
+			obj.SetUploadStreamAsync(null).GetAwaiter().GetResult();
+			Assert.Equal("from a stream", ServerFile(id, true));
+
+			MemoryStream target = new MemoryStream();
+			obj.SetFileStreamAsync(new StreamAdapter(target)).GetAwaiter().GetResult();
+			obj.DownloadResource(id, "").GetAwaiter().GetResult();
+			Assert.Equal("from a stream", Encoding.UTF8.GetString(target.ToArray()));
+		}
+
+		// UseResumableUpload: FragmentComplete after each fragment; an interrupt there stops the upload (606)
+		[Fact]
+		public void ResumableUpload_FiresFragmentComplete_AndCanBeInterrupted()
+		{
+			obj.SetTransferActive(true);
+			obj.h("FragmentSize=4").GetAwaiter().GetResult();
+			obj.SetFileBytes(Encoding.UTF8.GetBytes("0123456789"));
+			obj.CopyFileAsync("f.txt", "text/plain").GetAwaiter().GetResult();
+			Assert.Equal(new[] { "1/3", "2/3", "3/3" }, owner.Fragments.ToArray());
+
+			owner.Fragments.Clear();
+			owner.InterruptAt = 2;
+			MailException e = Assert.Throws<MailException>(() => obj.CopyFileAsync("g.txt", "text/plain").GetAwaiter().GetResult());
+			Assert.Equal(606, e.GetCode());
+			Assert.Equal(new[] { "1/3", "2/3" }, owner.Fragments.ToArray());
+		}
+
+		// DocsExportFormat, and a Google document exported to LocalFile with the format's extension appended
+		[Fact]
+		public void ExportsADocumentToLocalFileInTheConfiguredFormat()
+		{
+			obj.SetFileBytes(Encoding.UTF8.GetBytes("the report"));
+			string id = obj.CopyFileAsync("areport", "application/vnd.google-apps.document").GetAwaiter().GetResult();
+			obj.SetFileBytes(new byte[0]);
+			string folder = Path.Combine(server.DataFolder, "out");
+			Directory.CreateDirectory(folder);
+
+			obj.h("DocsExportFormat=txt").GetAwaiter().GetResult();
+			Assert.Equal("txt", obj.h("DocsExportFormat").GetAwaiter().GetResult());
+			obj.SetLocalFilePath(Path.Combine(folder, "areport"));
+			obj.DownloadResource(id, "").GetAwaiter().GetResult();
+			Assert.Equal(new[] { "areport.txt" }, Array.ConvertAll(Directory.GetFiles(folder), Path.GetFileName));
+			Assert.Equal("the report", File.ReadAllText(Path.Combine(folder, "areport.txt")));
+		}
+
+		// UpdateResource sends the resource's copyRequiresWriterPermission as the server has it
+		[Fact]
+		public void UpdateResource_KeepsCopyRequiresWriterPermission()
+		{
+			obj.SetFileBytes(Encoding.UTF8.GetBytes("x"));
+			string id = obj.CopyFileAsync("c.txt", "text/plain").GetAwaiter().GetResult();
+			obj.SetFileBytes(new byte[0]);
+			obj.ListResources().GetAwaiter().GetResult();
+			Assert.False(((ShareInfo)obj.GetPermissionEntries()[0]).IsPublic());
+			obj.UpdateResource(id).GetAwaiter().GetResult();
+			Assert.Contains("\"copyRequiresWriterPermission\":false", ServerFile(id, false));
+		}
+
+		// EncryptionPassword: ResourceData is sent encrypted and comes back decrypted
+		[Fact]
+		public void EncryptedUpload_IsStoredEncryptedAndDownloadsDecrypted()
+		{
+			obj.SetThreadUiCulture("secret");
+			obj.SetFileBytes(Encoding.UTF8.GetBytes("plain text"));
+			string id = obj.CopyFileAsync("e.txt", "text/plain").GetAwaiter().GetResult();
+			obj.SetFileBytes(new byte[0]);
+			Assert.NotEqual("plain text", ServerFile(id, true));
+			obj.DownloadResource(id, "").GetAwaiter().GetResult();
+			Assert.Equal("plain text", Encoding.UTF8.GetString(obj.GetFileBytes()));
+		}
+
+		// Reset: the settings, the listed resources and the URL back to those of a new component
+		[Fact]
+		public void Reset_RestoresTheDefaults()
+		{
+			obj.h("MaxResults=5").GetAwaiter().GetResult();
+			obj.CreateFolder("r", "").GetAwaiter().GetResult();
+			obj.ListResources().GetAwaiter().GetResult();
+			Assert.NotEmpty(obj.GetPermissionEntries());
+			obj.RunSessionAsync().GetAwaiter().GetResult();
+			Assert.Equal("-1", obj.h("MaxResults").GetAwaiter().GetResult());
+			Assert.Empty(obj.GetPermissionEntries());
+			Assert.Equal("https://www.googleapis.com", obj.h("URL").GetAwaiter().GetResult());
 		}
 	}
 }

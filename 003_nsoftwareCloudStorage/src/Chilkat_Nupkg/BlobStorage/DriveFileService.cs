@@ -30,7 +30,7 @@ internal partial class DriveFileService : ElementAccessor, IResourceListEvents, 
         bool hasCopyRequiresWriterPermission = await this.ExistsPathAsync(fileId, "/copyRequiresWriterPermission");
         if (hasCopyRequiresWriterPermission)
         {
-            target.SetPublic(!this.GetLocalFileName());
+            target.SetPublic(this.GetLocalFileName());
         }
         bool hasCreatedTime = await this.ExistsPathAsync(fileId, "/createdTime");
         if (hasCreatedTime)

@@ -107,7 +107,7 @@ namespace BlobStorage
                     I.m();
 
                     if (!U.Ta(I.T())) {
-                        LocalFileState.SetText(lk.T());
+                        LocalFileState.Append(lk.T());
                         OnPrepared(LocalFileState);
                     }
                     U = null;

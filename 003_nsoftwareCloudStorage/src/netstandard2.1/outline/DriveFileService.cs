@@ -14,7 +14,7 @@ internal partial class DriveFileService : ElementAccessor, IResourceListEvents, 
 		var tempCreated = false;
 		var length = GetRemainingLength(fileBytes);
 		
-		if (length ==  0 && UploadStream != null && HasPendingData2()) {
+		if ((length > 0 || UploadStream != null) && HasPendingData2()) {
 			ReadTempPath(tempPath);
 			await EncryptFileAsync(tempPath.T(), true, fileBytes, UploadStream);
 			tempCreated = true;
