@@ -109,6 +109,52 @@ namespace BackEnd.Tests.CloudStorage.Backblazeb2Async
 			Assert.Contains("Server Error [unauthorized]", e.GetMessage());
 		}
 
+		// B2's own settings through Config: MaxResults limits a listing; DownloadURL and DownloadAuthToken let an engine
+		// without keys download by name
+		[Fact]
+		public async Task Config_HandlesB2Settings()
+		{
+			B2Client b2 = await Authorized(standIn.KeyId, standIn.Key);
+			string bucketId = await b2.CreateBucketAsync("settings-bucket", "allPrivate");
+			foreach (string name in new[] { "a.txt", "b.txt" })
+			{
+				b2.SetFileData(Encoding.ASCII.GetBytes("content of " + name));
+				await b2.UploadFile(bucketId, name);
+			}
+			Assert.Equal("-1", await b2.ConfigAsync("MaxResults"));
+			await b2.ConfigAsync("MaxResults=1");
+			await b2.ListFilesAsync(bucketId);
+			Assert.Single(files);
+			Assert.Equal("b.txt", b2.GetFileMarker());
+			string downloadUrl = await b2.ConfigAsync("DownloadURL");
+			Assert.StartsWith("http://127.0.0.1:", downloadUrl);
+			string token = await b2.GetDownloadAuthorizationAsync(bucketId, "b", 60);
+
+			B2Client reader = NewEngine("", "");
+			await reader.ConfigAsync("ProxyExceptionsList=127.0.0.1");
+			await reader.ConfigAsync("DownloadURL=" + downloadUrl);
+			await reader.ConfigAsync("DownloadAuthToken=" + token);
+			Assert.Equal(token, await reader.ConfigAsync("DownloadAuthToken"));
+			await reader.DownloadFileByNameAsync("settings-bucket", "b.txt");
+			Assert.Equal("content of b.txt", Encoding.ASCII.GetString(reader.GetFileData()));
+		}
+
+		// SetUploadStream / SetDownloadStream: a caller's streams, wrapped by the component in a StreamAdapter
+		[Fact]
+		public async Task UploadsFromAndDownloadsToCallersStreams()
+		{
+			B2Client b2 = await Authorized(standIn.KeyId, standIn.Key);
+			string bucketId = await b2.CreateBucketAsync("stream-bucket", "allPrivate");
+			await b2.SetUploadStreamAsync(new StreamAdapter(new System.IO.MemoryStream(Encoding.ASCII.GetBytes("from a caller's stream"))));
+			string fileId = await b2.UploadFile(bucketId, "s.txt");
+			await b2.SetUploadStreamAsync(null);
+
+			var target = new System.IO.MemoryStream();
+			await b2.SetFileStreamAsync(new StreamAdapter(target));
+			await b2.DownloadFileByIdAsync(fileId);
+			Assert.Equal("from a caller's stream", Encoding.ASCII.GetString(target.ToArray()));
+		}
+
 		public void FireAppKeyList(string id, string name, string capabilities, string bucketId, string namePrefix, long expiration) { }
 		public void FireBucketList(string id, string name, string bucketType, long revision) { }
 		public void FireFileList(string id, string name, string bucketId, long size, string contentType, long uploadTimestamp, long partCount, string checksum, string action) { files.Add(name + "/" + id + "/" + size); }

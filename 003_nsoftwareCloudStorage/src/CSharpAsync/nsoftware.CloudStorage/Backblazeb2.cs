@@ -62,7 +62,7 @@ namespace nsoftware.@async.CloudStorage {
 			}
 			try {
 				obj.SetCancellationToken(cancellationToken);
-				await obj.SetFileStreamAsync((BodyStream)downloadStream);
+				await obj.SetFileStreamAsync(downloadStream == null ? null : new StreamAdapter(downloadStream));
 			} catch (MailException e) {
 				CheckCancelException(e);
 				throw new CloudStorageBackblazeb2Exception(e);
@@ -145,7 +145,7 @@ namespace nsoftware.@async.CloudStorage {
 			}
 			try {
 				obj.SetCancellationToken(cancellationToken);
-				await obj.SetUploadStreamAsync((BodyStream)uploadStream);
+				await obj.SetUploadStreamAsync(uploadStream == null ? null : new StreamAdapter(uploadStream));
 			} catch (MailException e) {
 				CheckCancelException(e);
 				throw new CloudStorageBackblazeb2Exception(e);

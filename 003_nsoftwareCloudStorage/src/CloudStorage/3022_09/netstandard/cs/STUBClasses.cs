@@ -143,7 +143,46 @@ f = "";
 private System.Threading.Tasks.Task EnsureAuthorizedAsync() { return AuthorizeIfNeededAsync();
  }
 
-private System.Threading.Tasks.Task<string> GetSettingAsync(ConfigEntry2 option) { return base.HandleOptionAsync(option);
+// B2's own settings (as the sync engine StorageClient handles them), the others to the base
+private async System.Threading.Tasks.Task<string> GetSettingAsync(ConfigEntry2 option) {
+TextBuffer3 text = option.MatchesKey("APIURL") || option.MatchesKey("URL") ? apiUrl : option.MatchesKey("ClientModifiedTime") ? LastModified : option.MatchesKey("DownloadAuthToken") ? downloadAuthToken : option.MatchesKey("DownloadURL") ? downloadUrl : option.MatchesKey("IfRevision") ? dee : null;
+if (text != null) {
+if (option.IsKeyOnly()) return text.GetText();
+text.Assign(option.Value());
+return "";
+}
+if (option.MatchesKey("APIVersion") && option.IsKeyOnly()) return "v2";
+if (option.MatchesKey("ListWithMetadata") || option.MatchesKey("SendMetadataOnCopy")) {
+bool listing = option.MatchesKey("ListWithMetadata");
+if (option.IsKeyOnly()) return (listing ? listFileInfo : updateMetadata) ? "True" : "False";
+if (listing) listFileInfo = option.AsBool(); else updateMetadata = option.AsBool();
+return "";
+}
+if (option.MatchesKey("MaxAppKeyResults") || option.MatchesKey("MaxPartResults") || option.MatchesKey("MaxResults")) {
+int most = option.MatchesKey("MaxPartResults") ? 1000 : 10000;
+if (option.IsKeyOnly()) return (option.MatchesKey("MaxAppKeyResults") ? pendingCount : most == 1000 ? maxRetries : timeoutMs).ToString();
+int value = option.AsInt();
+if ((value != -1 && value < 1) || value > most) throw new MailException(202, "Valid values for " + option.Key() + " are -1 or 1-" + most + " (inclusive).");
+if (option.MatchesKey("MaxAppKeyResults")) pendingCount = value; else if (most == 1000) maxRetries = value; else timeoutMs = value;
+return "";
+}
+if (option.MatchesKey("ResumableUploadState")) {
+if (option.IsKeyOnly()) return deo <= 0 || dem.GetLength() == 0 ? "" : dem.GetText() + "<#[|]#>" + deo + (den.GetLength() > 0 && del.GetLength() > 0 ? "<#[|]#>" + den.GetText() + "<#[|]#>" + del.GetText() : "");
+StringList values = new StringList();
+SplitInto(option.Value(), "<#[|]#>", values);
+if ((values.GetCount() != 2 && values.GetCount() != 4) || values.GetInt(1) <= 0) throw new MailException(202, "Invalid ResumableUploadState value.");
+dem.Assign(values.GetString(0));
+deo = values.GetInt(1);
+if (values.GetCount() == 4) { den.Assign(values.GetString(2)); del.Assign(values.GetString(3)); }
+return "";
+}
+if (option.MatchesKey("SimpleUploadLimit")) {
+if (option.IsKeyOnly()) return LargeFileThreshold.ToString();
+if (option.AsLong() < -1L) throw new MailException(202, "Invalid SimpleUploadLimit value.");
+LargeFileThreshold = option.AsLong();
+return "";
+}
+return await base.HandleOptionAsync(option);
  }
 
 private void SetApplicationKeyId(string value) { X = value;

@@ -13,6 +13,7 @@ namespace BlobStorage {
   }
 
   public override bool CanRead { get { return inner.CanRead; } }
+  public override bool CanSeek { get { return inner.CanSeek; } }
   public override bool CanWrite { get { return inner.CanWrite; } }
   public override Stream t { get { return inner; } }
 
