@@ -30,8 +30,27 @@ namespace BlobStorage {
       return new FileInfo(path).Length;
     }
 
-    public void x() {
+    public bool x() {
       File.Delete(path);
+      return !File.Exists(path);
+    }
+
+    // ---- AuthClient's token cache file: create the lock file when it does not exist, its age, a file (not a folder)
+    public bool a() {
+      try {
+        using (new FileStream(path, FileMode.CreateNew)) { }
+        return true;
+      } catch (IOException) {
+        return false;
+      }
+    }
+
+    public long m() {
+      return (File.GetLastWriteTimeUtc(path) - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).Ticks / 10000;
+    }
+
+    public bool iN() {
+      return File.Exists(path) && !Directory.Exists(path);
     }
 
     // a new empty temporary file, in folder when one is given

@@ -13,9 +13,7 @@ namespace BlobStorage
 		private bool isCancelled;
 		private bool isBusy;
 		private bool includeAllDrives;
-#if ASYNC_OAUTH_ENGINE
 		private OAuthConnection oauthClient;
-#endif
 		private bool isAuthorized;
 		private bool isLoggedIn;
 		private TransferPosition settings = new TransferPosition();
@@ -50,10 +48,8 @@ namespace BlobStorage
 		public DriveFileService(object hostObj, object parentObj) : base(hostObj, parentObj)
 		{
 			if (hostObj is IResourceListEvents) host = (IResourceListEvents)hostObj;
-#if ASYNC_OAUTH_ENGINE
 			oauthClient = new OAuthConnection(null, parentObj, this);
 			oauthClient.SendTextAsync("https://accounts.google.com/o/oauth2/auth", "https://accounts.google.com/o/oauth2/token", "https://www.googleapis.com/auth/drive");
-#endif
 			ResetState();
 		}
 
@@ -100,9 +96,7 @@ namespace BlobStorage
 			sharingEmail.L();
 			downloadBuffer.L();
 			accessToken.L();
-#if ASYNC_OAUTH_ENGINE
 			oauthClient.SendTextAsync("https://accounts.google.com/o/oauth2/auth", "https://accounts.google.com/o/oauth2/token", "https://www.googleapis.com/auth/drive");
-#endif
 		}
 
 		public TransferPosition TryReceive()
@@ -309,12 +303,10 @@ namespace BlobStorage
 			return drives2;
 		}
 
-#if ASYNC_OAUTH_ENGINE
 		public ProfileRequest GetApiService()
 		{
 			return oauthClient.GetRecordFileName();
 		}
-#endif
 
 		private void WriteFieldSelection(string fields)
 		{

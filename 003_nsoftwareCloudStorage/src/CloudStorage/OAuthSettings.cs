@@ -11,5 +11,13 @@ public class OAuthSettings {
   {
     this.obj = obj;
   }
+
+  private BlobStorage.ProfileRequest request = null;
+
+  // the async components' OAuth property, over OAuthConnection's settings
+  internal OAuthSettings(BlobStorage.ProfileRequest request)
+  {
+    this.request = request;
+  }
 }
 }

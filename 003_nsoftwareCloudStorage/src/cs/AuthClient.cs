@@ -14,12 +14,11 @@ internal partial class AuthClient : HttpClientSession {
   public override void Reinitialize() {
     IE();
     BZ(Defaults.bbw);
-    TaskHelper.a(base.Bj(4));
+    TaskHelper.a(base.SendRequestAsync(4));
   }
 
   internal override async Task PollAsync(int timeout) {
-    string value = await Kg(TF);
-    ThreadUtil.w(((Defaults)this).t, ((Tlj)ThreadUtil.b(((Defaults)this).t, 22)).PH(value, new ConfigEntry2(timeout)));
+    await base.PollAsync(timeout);
   }
 
   private void WaitForCompletion() {
@@ -33,8 +32,8 @@ internal partial class AuthClient : HttpClientSession {
   }
 
   private void ClearTokens() {
-    accessToken = "";
-    refreshToken = "";
+    SuccessPage = "";
+    FailurePage = "";
   }
 
   public virtual void RaiseReturnUrl(string url, string state, string[] names, string[] values) {
@@ -45,20 +44,12 @@ internal partial class AuthClient : HttpClientSession {
     if (this.listener != null) this.listener.FireLaunchBrowser(names, values);
   }
 
-  public override void OnConnectionStatus(string connectionEvent, int statusCode, string description, string extra) {
+  public virtual void OnConnectionStatus(string connectionEvent, int statusCode, string description, string extra) {
     if (this.listener != null) this.listener.FireConnectionStatus(connectionEvent, statusCode, description);
   }
 
   public override void FireBits(string location, bool[] accept) {
     if (this.listener != null) this.listener.FireRedirect(location, accept);
-  }
-
-  public override async Task HandleMessageAsync(int code, string message) {
-    string value = await Kg(TZ);
-    int result = ((Tlj)ThreadUtil.b(((Defaults)this).t, 22)).PH(value, new ConfigEntry2(code), message);
-    if (result != -1) {
-      ThreadUtil.w(((Defaults)this).t, result);
-    }
   }
 
   public override void FireHeader(string field, string value) {
@@ -96,11 +87,11 @@ internal partial class AuthClient : HttpClientSession {
   }
 
   private async Task<string> FetchStringAsync() {
-    return await Kg(TJ);
+    return await EmbedImageAsync(TJ);
   }
 
   private async Task<string> FetchTokenAsync() {
-    return await Kg(TF);
+    return await EmbedImageAsync(TF);
   }
 
   private async Task<string> EmbedImageAsync(string path) {
@@ -118,11 +109,11 @@ internal partial class AuthClient : HttpClientSession {
     chunk = new byte[65536];
     try {
       //Read all of the data from the file stream.
-      reader = new FileReadStream(file);
+      reader = new FileReadStream(path);
       while ((count = await reader.CA(chunk)) > 0) { data.AppendRange(chunk, 0, count); }
       reader.qv();
     } catch (Exception) {
-      throw new MailException(305, "Could not read file (" + file.G() + ").");
+      throw new MailException(305, "Could not read file (" + path + ").");
     } finally {
       if (reader != null) {
         try {
@@ -135,13 +126,13 @@ internal partial class AuthClient : HttpClientSession {
       return StringUtil.Pe(data.ToArray());
     }
     string encoded;
-    encoded = StringUtil.y(data.ToArray());
+    encoded = ByteSlicer.a(data.ToArray());
     return "<img src=\"data:image/png;base64," + encoded + "\" />";
   }
 
   private async Task PollLoopAsync(int timeout) {
-    StringTransform timer = new StringTransform().J(timeout);
-    while (!this.hhm && timer.a(StringTransform.o()) > 0) {
+    long deadline = Clock.a() + timeout;
+    while (!this.hhm && deadline - Clock.a() > 0) {
       await WaitForTimeoutAsync();
     }
   }
@@ -158,11 +149,11 @@ internal partial class AuthClient : HttpClientSession {
       form.a("&scope=");
       form.TF(hgv);
     }
-    await H(m, form.T(), true);
+    await SendTokenRequestAsync(m, form.T(), true);
     hgu = Kz("device_code");
     KE(Kz("expires_in"));
     interval = Kz("interval");
-    if (!KY(interval)) { pollInterval = ((Defaults)this).L(interval); }
+    if (!KY(interval)) { pollInterval = StringUtil.ParseInt(interval); }
   }
 
   private async Task PollDeviceTokenAsync() {
@@ -186,7 +177,7 @@ internal partial class AuthClient : HttpClientSession {
     while (!this.hhm && hhk > 0 && KY(hgt) && OC(status, "authorization_pending")) {
       await EP(pollInterval);
       hhk = hhk - pollInterval;
-      await H(hgz, form.T(), false);
+      await SendTokenRequestAsync(hgz, form.T(), false);
       status = Kz("error");
     }
     if (!KY(status)) { throw new MailException(811, "Error: " + status); }
@@ -266,15 +257,15 @@ internal partial class AuthClient : HttpClientSession {
       form.a("&grant_type=" + (refresh ? "refresh_token" : "authorization_code"));
     }
     if (!(KY(TT) || KY(Tr)) && KY(Io())) { EB("https://api.office.com/discovery/"); }
-    for (index = 0; index < hic.a(); index++) {
+    for (index = 0; index < hic.GetCount(); index++) {
       form.a("&");
-      form.a(hic.I(index));
+      form.a(hic.GetString(index));
       form.a("=");
-      form.TF(hid.I(index));
+      form.TF(hid.GetString(index));
     }
-    await H(hgz, form.T(), true);
+    await SendTokenRequestAsync(hgz, form.T(), true);
     if (!refresh && !KY(hgt) && !KY(TT) && !KY(Tr)) {
-      await IK();
+      await DiscoverServiceAsync();
     }
   }
 }

@@ -22,14 +22,14 @@ namespace BlobStorage {
             int i;
             for (i = 0; i < this.extraParamNames.GetCount(); i++) {
                 form.Append("&");
-                form.Append(this.extraParamNames.Get(i));
+                form.Append(this.extraParamNames.GetString(i));
                 form.Append("=");
-                form.AppendUrlEncoded(this.extraParamValues.Get(i));
+                form.AppendUrlEncoded(this.extraParamValues.GetString(i));
             }
             try {
                 this.SetAuthUser((this.username.Length > 0 ? this.username : this.clientId));
                 this.SetAuthPassword(this.clientSecret);
-                await this.PostTokenRequestAsync(this.tokenUrl, form.GetText(), true);
+                await this.SendTokenRequestAsync(this.tokenUrl, form.GetText(), true);
             }
             finally {
                 this.SetAuthUser("");
@@ -47,9 +47,9 @@ namespace BlobStorage {
             int i;
             for (i = 0; i < this.extraParamNames.GetCount(); i++) {
                 form.Append("&");
-                form.Append(this.extraParamNames.Get(i));
+                form.Append(this.extraParamNames.GetString(i));
                 form.Append("=");
-                form.AppendUrlEncoded(this.extraParamValues.Get(i));
+                form.AppendUrlEncoded(this.extraParamValues.GetString(i));
             }
             try {
                 if (this.credentialsInBody) {
@@ -62,7 +62,7 @@ namespace BlobStorage {
                     this.SetAuthUser(this.clientId);
                     this.SetAuthPassword(this.clientSecret);
                 }
-                await this.PostTokenRequestAsync(this.tokenUrl, form.GetText(), true);
+                await this.SendTokenRequestAsync(this.tokenUrl, form.GetText(), true);
             }
             finally {
                 this.SetAuthUser("");
@@ -75,7 +75,7 @@ namespace BlobStorage {
             savedRetryFlag = this.retryEnabled;
             try {
                 this.retryEnabled = false;
-                await this.RequestTokenAsync(false, true);
+                await this.RequestTokenAsync(false);
             }
             finally {
                 this.retryEnabled = savedRetryFlag;
@@ -112,26 +112,26 @@ namespace BlobStorage {
                 case 3:
                     switch (this.ResponseMode) {
                     case 1:
-                        await this.AuthorizeWithBrowserAsync();
+                        await this.AcquireAccessTokenAsync();
                         break;
                     case 2:
-                        await this.AuthorizeWithFormPostAsync();
+                        await this.RequestDeviceTokenAsync();
                         break;
                     case 3:
-                        await this.AuthorizeWithFragmentAsync();
+                        await this.AuthorizeBrowserAsync();
                         break;
                     case 4:
-                        await this.RequestAdminConsentAsync();
+                        await this.LoadTenantAsync();
                         return "";
                     default:
-                        await this.AuthorizeWithCodeAsync();
+                        await this.RefreshIfNeededAsync();
                         break;
                     }
                     break;
                 }
             }
             else {
-                await this.RefreshTokenAsync(true);
+                await this.RequestTokenAsync(true);
             }
             if (this.ExpectsAccessToken() && global::BlobStorage.AuthClient.IsEmpty(this.accessToken)) {
                 throw new global::BlobStorage.MailException(801, "The server did not return an access token.");
@@ -231,7 +231,7 @@ namespace BlobStorage {
             issuedAt = new long[1];
             long[] expiresIn;
             expiresIn = new long[1];
-            await this.TransferFilesAsync(accessTokens, refreshTokens, issuedAt, expiresIn);
+            await this.GetTokenFieldsAsync(accessTokens, refreshTokens, issuedAt, expiresIn);
             this.OnTokenReceived(this.GetProfile(), this.GetServerUrl(), this.GetClientName(), this.GetClientCredential(), this.GetRequestedScope(), this.GetStoreKey(), accessTokens, refreshTokens, issuedAt, expiresIn);
             if ((accessTokens[0].Length > 0) && ((global::BlobStorage.Clock.GetMilliseconds() < (issuedAt[0] + ((expiresIn[0] * 1000L) * 0.9))))) {
                 return accessTokens[0];
@@ -240,31 +240,31 @@ namespace BlobStorage {
                 if (this.IsServerUnset()) {
                     this.SetServerUrl("https://oauth.nsoftware.com/oauth");
                     await this.InitializeAsync();
-                    this.SetReturnUrl(global::BlobStorage.StringUtil.NormalizeUri(global::BlobStorage.StringUtil.PrepareUri("http://localhost:" + this.GetListenerPort().ToString())));
+                    this.SetReturnUrl(global::BlobStorage.ByteSlicer.a(global::BlobStorage.ByteSlicer.TO("http://localhost:" + this.GetListenerPort().ToString())));
                 }
                 else {
                     if (!this.GetListenerHost().Equals("")) {
                         await this.InitializeAsync();
-                        this.SetReturnUrl(global::BlobStorage.StringUtil.NormalizeUri(global::BlobStorage.StringUtil.PrepareUri("http://localhost:" + this.GetListenerPort().ToString())));
+                        this.SetReturnUrl(global::BlobStorage.ByteSlicer.a(global::BlobStorage.ByteSlicer.TO("http://localhost:" + this.GetListenerPort().ToString())));
                     }
                 }
             }
             if (refreshTokens[0].Length > 0 && (accessTokens[0].Length == 0 || (global::BlobStorage.Clock.GetMilliseconds() >= (issuedAt[0] + ((expiresIn[0] * 1000L) * 0.9))))) {
-                this.Log("Refreshing OAuth token.");
+                this.cm("Refreshing OAuth token.");
                 this.SetRefreshToken(refreshTokens[0]);
             }
             else {
-                this.Log("Getting OAuth token.");
+                this.cm("Getting OAuth token.");
             }
             string accessToken;
             accessToken = await this.GetAuthorizationAsync();
-            if (accessToken.StartsWith("Bearer ", System.StringComparison.Ordinal)) accessToken = global::BlobStorage.StringUtil.Substring(accessToken, "Bearer ".Length);
+            if (accessToken.StartsWith("Bearer ", System.StringComparison.Ordinal)) accessToken = global::BlobStorage.StringUtil.XU(accessToken, "Bearer ".Length);
             issuedAt[0] = global::BlobStorage.Clock.GetMilliseconds();
             expiresIn[0] = this.GetExpiresIn();
             string logMessage;
             logMessage = global::BlobStorage.TextBuffer3.Format("OAuth token obtained. (timestamp=%lld, expire=%lld)", issuedAt[0], expiresIn[0]);
-            this.Log(logMessage);
-            await this.SaveTokenAsync(this.GetCacheId(), accessToken, this.GetRefreshToken(), issuedAt[0], expiresIn[0], true);
+            this.cm(logMessage);
+            await this.StoreTokenAsync(this.GetCacheId(), accessToken, this.GetRefreshToken(), issuedAt[0], expiresIn[0], true);
             this.OnAuthorizationComplete(this.GetProfile(), this.GetServerUrl(), this.GetClientName(), this.GetClientCredential(), this.GetRequestedScope(), this.GetStoreKey(), accessToken, this.GetRefreshToken(), issuedAt[0], expiresIn[0]);
             if (useInteractive && ((global::BlobStorage.ServerSocketBase)this.Server).GetTimeout()) {
                 await this.BeginLoginAsync();

@@ -18,19 +18,19 @@ namespace BlobStorage {
 			catch (MailException e) {
 				ex = e;
 			}
-			string xml = this.bcj.V(((HttpClientSession)this).IC());
+			string xml = this.bcj.V(this.IsAutomatic());
 			if (ex != null && KY(xml)) {
 				throw ex;
 			}
 			string err_msg = "";
 			xml = xml.Trim();
 			if (xml.StartsWith("{", StringComparison.Ordinal)) {
-				this.hhf.V();
-				this.hhf.a(true);
-				this.hhf.H(true);
-				await this.hhf.pC(xml);
-				this.hhf.pg("/");
-				XmlTreeNode elem = this.hhf.M.U();
+				this.hhf.Reset();
+				this.hhf.SetStreamingEnabled(true);
+				this.hhf.SetUseMasterThread(true);
+				this.hhf.SetSourceText(xml); await this.hhf.ReadInputAsync();
+				this.hhf.SetPendingError("/json");
+				XmlTreeNode elem = this.hhf.GetUseMasterThread().U();
 				while (elem != null) {
 					string name = elem.r().ToLower(CultureInfo.InvariantCulture);
 					string content = elem.pp();
@@ -102,7 +102,7 @@ namespace BlobStorage {
 				return "";
 			}
 			else if (t.MatchesKey("ValidateToken")) {
-				await this.RefreshAsync();
+				await this.ValidateTokenAsync();
 				return "";
 			}
 			else if (t.MatchesKey("TokenInfoFieldCount")) {
@@ -173,40 +173,40 @@ namespace BlobStorage {
 				if (t.IsKeyOnly())  { return this.hht; }
 			}
 			else if (t.MatchesKey("JWTXPath")) {
-				if (t.IsKeyOnly())  { return this.hhg.pH(); }
-				this.hhg.pg(t.RawValue());
+				if (t.IsKeyOnly())  { return this.hhg.GetLastToken(); }
+				this.hhg.SetPendingError(t.RawValue());
 				return "";
 			}
 			else if (t.MatchesKey("JWTXText")) {
-				if (t.IsKeyOnly())  { return this.hhg.pM(); }
+				if (t.IsKeyOnly())  { return this.hhg.GetErrorMessage(); }
 			}
 			else if (t.MatchesKey("JWTXChildCount")) {
-				if (t.IsKeyOnly())  { return "" + this.hhg.pD(); }
+				if (t.IsKeyOnly())  { return "" + this.hhg.GetIndentLevel(); }
 			}
 			else if (t.MatchesKey("JWTXChildName")) {
 				if (t.IsKeyOnly()) {
 					int index = t.ParsedIndex();
-					if (index >= 0 && index < this.hhg.pD()) {
-						return ((XmlTreeNode)this.hhg.pK()[index]).r();
+					if (index >= 0 && index < this.hhg.GetIndentLevel()) {
+						return ((XmlTreeNode)this.hhg.GetEvents()[index]).r();
 					}
 				}
 			}
 			else if (t.MatchesKey("JWTXChildXText")) {
 				if (t.IsKeyOnly()) {
 					int index = t.ParsedIndex();
-					if (index >= 0 && index < this.hhg.pD()) {
-						return ((XmlTreeNode)this.hhg.pK()[index]).pp();
+					if (index >= 0 && index < this.hhg.GetIndentLevel()) {
+						return ((XmlTreeNode)this.hhg.GetEvents()[index]).pp();
 					}
 				}
 			}
 			else if (t.MatchesKey("JWTXElement")) {
-				if (t.IsKeyOnly())  { return this.hhg.pr(); }
+				if (t.IsKeyOnly())  { return this.hhg.GetTimeout(); }
 			}
 			else if (t.MatchesKey("JWTXParent")) {
-				if (t.IsKeyOnly())  { return this.hhg.pa(); }
+				if (t.IsKeyOnly())  { return this.hhg.GetRecordFileName(); }
 			}
 			else if (t.MatchesKey("JWTXSubTree")) {
-				if (t.IsKeyOnly())  { return this.hhg.pQ(); }
+				if (t.IsKeyOnly())  { return this.hhg.ResetState3(); }
 			}
 			else if (t.MatchesKey("FormVarCount")) {
 				if (t.IsKeyOnly())  { return "" + this.hic.GetCount(); }
@@ -284,25 +284,25 @@ namespace BlobStorage {
 			else if (t.MatchesKey("ResponseSuccessHeading")) {
 				if (t.IsKeyOnly())  { return this.SuccessTitle; }
 				this.SuccessTitle = t.Value();
-				this.accessToken = "";
+				this.SuccessPage = "";
 				return "";
 			}
 			else if (t.MatchesKey("ResponseSuccessMessage")) {
 				if (t.IsKeyOnly())  { return this.SuccessBody; }
 				this.SuccessBody = t.Value();
-				this.accessToken = "";
+				this.SuccessPage = "";
 				return "";
 			}
 			else if (t.MatchesKey("ResponseFailureHeading")) {
 				if (t.IsKeyOnly())  { return this.ErrorTitle; }
 				this.ErrorTitle = t.Value();
-				this.refreshToken = "";
+				this.FailurePage = "";
 				return "";
 			}
 			else if (t.MatchesKey("ResponseFailureMessage")) {
 				if (t.IsKeyOnly())  { return this.ErrorBody; }
 				this.ErrorBody = t.Value();
-				this.refreshToken = "";
+				this.FailurePage = "";
 				return "";
 			}
 			else if (t.MatchesKey("ResponseHelpURL")) {
@@ -366,7 +366,7 @@ namespace BlobStorage {
 				return "";
 			}
 			else {
-				String result = await this.ResolveAsync(t);
+				String result = await base.HandleOptionAsync(t);
 				return result;
 			}
 			return "";
@@ -392,12 +392,12 @@ namespace BlobStorage {
 			string licenseLinkHtml = (this.pendingState.Length > 0) ? "            <a href=\"" + this.pendingState + "\" target=\"_blank\">License</a>\n" : "";
 			if (this.TJ.Length > 0) {
 				string productUrl = this.TG;
-				string productIcon = await this.pF();
+				string productIcon = await this.FetchStringAsync();
 				productIconHtml = "            <div class=\"product-icon\">\n              <a href=\"" + productUrl + "\">\n                " + productIcon + "\n              </a>\n            </div>\n";
 			}
 			if (this.TF.Length > 0) {
 				string companyUrl = this.TW;
-				string companyLogo = await this.pQ();
+				string companyLogo = await this.FetchTokenAsync();
 				logoHtml = "            <div class=\"logo\">\n              <a href=\"" + companyUrl + "\">\n                " + companyLogo + "\n              </a>\n            </div>\n";
 			}
 			return "<!DOCTYPE html>\n" + "<html xmlns=\"http://www.w3.org/1999/xhtml\">" + "\n" + "<head>\n  <title>" + title + "</title>\n  <style>\n      body {\n        font: 16px \"Segoe UI\", \"Helvetica Neue\", Tahoma, Arial, Verdana, sans-serif;\n        color: #373f43;\n        margin: 0;\n        padding: 0;\n        width: 100%;\n        height: 100%;\n      }\n      img {\n        width: 100%;\n      }\n      #header_container {\n        height: 70px;\n        position: fixed;\n        top: 0;\n        border-bottom: solid 1px gainsboro;\n        background-color: #fff;\n        z-index: 900;\n      }\n      #main .container {\n        width: 100vw;\n        height: 100vh;\n        text-align: center;\n      }\n      .menu-row {\n        display: flex;\n        align-items: center;\n        justify-content: space-between;\n        flex-flow: wrap;\n        min-height: 70px;\n        padding: 0 15px;\n        position: relative;\n      }\n      .row *,\n      .row ::after,\n      .row ::before {\n        -webkit-box-sizing: border-box;\n        -moz-box-sizing: border-box;\n        box-sizing: border-box;\n      }\n      .section-menu {\n        width: 100%;\n      }\n      .section-menu .row,\n      #submenu_container .row {\n        margin: 0;\n      }\n      .menu-logo-column {\n        width: 20% \\9;\n      }\n      a {\n        color: #177cb8;\n        text-decoration: none;\n      }\n      #footer {\n        position: absolute;\n        bottom: 0;\n        width: 100%;\n        height: 2.5rem;\n      }\n      .fixed-footer {\n        width: 100%;\n        position: fixed;\n        bottom: 0;\n        border-top: solid 1px #f1f1f1;\n        padding: 1em 0;\n      }\n      .result {\n        width: calc(100% - 40px);\n        max-width: 500px;\n        left: 0;\n        right: 0;\n        margin-left: auto;\n        margin-right: auto;\n        position: absolute;\n        top: calc(50% - 50px);\n        -ms-transform: translateY(-50%);\n        transform: translateY(-50%);\n        padding: 20px;\n      }\n      @media screen and (max-width: 901px) {\n        .result {\n          top: 50%;\n        }\n      }\n      .result-container {\n        width: 100%;\n        height: 100%;\n        border-radius: 5px;\n        border: 1px #cecece solid;\n      }\n      .result-header {\n        padding: 15px 30px;\n        border-bottom: 1px #cecece solid;\n        text-align: center;\n        font-weight: bolder;\n      }\n      .result-body {\n        padding: 50px 30px 30px;\n      }\n      .product-icon {\n        width: 150px;\n        height: auto;\n        margin: 30px auto 60px;\n      }\n      .result-body p {\n        font-size: 15px;\n        text-align: center;\n        margin: 0 0 5px 0;\n      }\n      .result-legal {\n        padding: 10px;\n        font-size: 13px;\n      }\n      .result-legal .left {\n        float: left;\n      }\n      .result-legal .left .logo {\n        width: 120px;\n        display: block;\n      }\n      .result-legal .left .logo > svg {\n        width: 100%;\n      }\n      .result-legal .right {\n        text-align: right;\n      }\n      .result-legal .right a {\n        color: #aeaeae;\n        margin: 0 5px;\n      }\n    </style>\n</head>\n" + "<body>\n" + "  <div id=\"main\">\n" + "    <div class=\"container\">\n" + "      <div class=\"result\">\n" + "        <div class=\"result-container\">\n" + "          <div class=\"result-header\">" + title + "</div>\n" + "          <div class=\"result-body\">\n" + productIconHtml + "            <div class=\"result-text\">\n" + "              <p>" + message + "</p>\n" + "            </div>\n" + "          </div>\n" + "        </div>\n" + "        <div class=\"result-legal\">\n" + "          <div class=\"left\">\n" + logoHtml + "          </div>\n" + "          <div class=\"right\">\n" + helpLinkHtml + licenseLinkHtml + "          </div>\n" + "        </div>\n" + "      </div>\n" + "    </div>\n" + "  </div>\n" + "</body>\n" + "</html>";

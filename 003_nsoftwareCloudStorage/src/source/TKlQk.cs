@@ -14,7 +14,7 @@ namespace BlobStorage
 			try
 			{
 				await qp();
-				bE("Bearer " + StringUtil.f(3, this.hgt));
+				bE("Bearer " + StringUtil.Encode(3, this.hgt));
 
 				BF("https://api.office.com/discovery/v2.0/me/services");
 				await Bj(1);
@@ -28,25 +28,25 @@ namespace BlobStorage
 				bE(savedToken);
 			}
 
-			string response = bcj.V(((HttpClientSession)this).IC());
+			string response = bcj.V(this.IsAutomatic());
 			if (pendingError != null && KY(response)) throw pendingError;
 			response = response.Trim();
 			if (response.StartsWith("{", StringComparison.Ordinal))
 			{
-				hhf.V();
-				hhf.a(true);
-				hhf.H(true);
-				await hhf.pC(response);
+				hhf.Reset();
+				hhf.SetStreamingEnabled(true);
+				hhf.SetUseMasterThread(true);
+				hhf.SetSourceText(response); await hhf.ReadInputAsync();
 				string path = "/json/value";
-				if (hhf.pE(path))
+				if (await hhf.CheckErrorAsync(path))
 				{
-					hhf.pg(path);
-					int entryCount = hhf.pD();
+					hhf.SetPendingError(path);
+					int entryCount = hhf.GetIndentLevel();
 					for (int entryIndex = 1; entryIndex <= entryCount; entryIndex++)
 					{
 						string entryPath = path + "/[" + entryIndex.ToString() + "]";
 
-						hhf.pg(entryPath);
+						hhf.SetPendingError(entryPath);
 						string capability = EE("capability");
 						string apiVersion = EE("serviceApiVersion");
 						if (StringUtil.Xd(capability, TT) && StringUtil.Xd(apiVersion, Tr))
@@ -69,7 +69,7 @@ namespace BlobStorage
 				throw new MailException(812, "An Office 365 service matching the specified capability and API version could not be found.");
 			}
 			EB(resourceId);
-			await EK(true);
+			await RequestTokenAsync(true);
 		}
 
 		private async Task SendTokenRequestAsync(string requestUrl, string requestBody, bool throwOnError)
@@ -87,7 +87,7 @@ namespace BlobStorage
 				pendingError = e;
 			}
 
-			string responseText = this.bcj.V(((HttpClientSession)this).IC());
+			string responseText = this.bcj.V(this.IsAutomatic());
 			if (pendingError != null && KY(responseText))
 			{
 				throw pendingError;
@@ -98,12 +98,12 @@ namespace BlobStorage
 			{
 				throw new MailException(811, "Unexpected response: " + responseText);
 			}
-			hhf.V();
-			hhf.a(true);
-			hhf.H(true);
-			await hhf.pC(responseText);
-			hhf.pg("/");
-			for (XmlTreeNode cursor = hhf.M.U(); cursor != null; cursor = cursor.o())
+			hhf.Reset();
+			hhf.SetStreamingEnabled(true);
+			hhf.SetUseMasterThread(true);
+			hhf.SetSourceText(responseText); await hhf.ReadInputAsync();
+			hhf.SetPendingError("/json");
+			for (XmlTreeNode cursor = hhf.GetUseMasterThread().U(); cursor != null; cursor = cursor.o())
 			{
 				Pairs.Add(new NameValuePair(cursor.r(), cursor.pp(), false));
 			}
@@ -120,7 +120,7 @@ namespace BlobStorage
 				{
 					P(field.Value());
 					string[] tokenParts = StringUtil.Xn(hgt, ".");
-					if (tokenParts.Length == 3 && StringUtil.Ps(StringUtil.Pd(tokenParts[1])))
+					if (tokenParts.Length == 3 && ByteSlicer.Tg(StringUtil.Pd(tokenParts[1])))
 					{
 						if (tokenParts[1].Length % 4 == 2)
 						{
@@ -138,10 +138,10 @@ namespace BlobStorage
 						{
 							continue;
 						}
-						hhg.V();
-						hhg.a(true);
-						hhg.H(true);
-						await hhg.pC(hht);
+						hhg.Reset();
+						hhg.SetStreamingEnabled(true);
+						hhg.SetUseMasterThread(true);
+						hhg.SetSourceText(hht); await hhg.ReadInputAsync();
 					}
 				}
 				else if (fieldName.Equals("refresh_token"))
@@ -196,7 +196,7 @@ namespace BlobStorage
 			}
 			if (hgw)
 			{
-				string text = await Is();
+				string text = await GetAuthorizationUrlAsync();
 				E = text;
 			}
 			hgw = true;
@@ -218,22 +218,22 @@ namespace BlobStorage
 			}
 			if (((ServerSocketBase)Server).GetTimeout())
 			{
-				Server.T(true);
+				Server.SetEnabled(true);
 				if (d > 0)
 				{
 					hhl = Clock.a() + d * TimeoutMultiplier;
 				}
-				while (Server.r() && !hhm)
+				while (Server.IsEnabled() && !hhm)
 				{
 					await WaitForTimeoutAsync();
 					await Server.WaitForTimeoutAsync();
 					if (hhm)
 					{
-						Server.T(false);
+						Server.SetEnabled(false);
 					}
 					if (d > 0 && Clock.a() > hhl)
 					{
-						Server.T(false);
+						Server.SetEnabled(false);
 						await BeginLoginAsync();
 						throw new MailException(201, "Timeout.");
 					}
@@ -257,7 +257,7 @@ namespace BlobStorage
 				{
 					await AuthorizeInteractiveAsync(false, false);
 				}
-				await EK(false);
+				await RequestTokenAsync(false);
 			}
 		}
 
@@ -269,13 +269,13 @@ namespace BlobStorage
 				{
 					if (hgw)
 					{
-						string text = await Is();
+						string text = await GetAuthorizationUrlAsync();
 						E = text;
 					}
 					hgw = true;
 					throw new MailException(809, "The AuthorizationCode property must be set before calling this method.");
 				}
-				await EK(false);
+				await RequestTokenAsync(false);
 			}
 		}
 
@@ -284,7 +284,7 @@ namespace BlobStorage
 			if (KY(this.hgt))
 			{
 				hhs = IH();
-				await EK(false);
+				await RequestTokenAsync(false);
 			}
 		}
 
@@ -308,7 +308,7 @@ namespace BlobStorage
 			}
 			if (hgw)
 			{
-				string text = await Is();
+				string text = await GetAuthorizationUrlAsync();
 				E = text;
 			}
 			hgw = true;
@@ -330,22 +330,22 @@ namespace BlobStorage
 			}
 			if (((ServerSocketBase)Server).GetTimeout())
 			{
-				Server.T(true);
+				Server.SetEnabled(true);
 				if (d > 0)
 				{
 					hhl = Clock.a() + d * TimeoutMultiplier;
 				}
-				while (Server.r() && !hhm)
+				while (Server.IsEnabled() && !hhm)
 				{
 					await WaitForTimeoutAsync();
 					await Server.WaitForTimeoutAsync();
 					if (hhm)
 					{
-						Server.T(false);
+						Server.SetEnabled(false);
 					}
 					if (d > 0 && Clock.a() > hhl)
 					{
-						Server.T(false);
+						Server.SetEnabled(false);
 						await BeginLoginAsync();
 						throw new MailException(201, "Timeout.");
 					}

@@ -29,7 +29,7 @@ namespace BlobStorage
         pair.Clear();
         this.a(firstTree.GetString(matchCount), "=", pair);
         if (pair.GetCount() == 2) {
-          pair.InsertAt(1, StringUtil.H(pair.GetString(1)));
+          pair.InsertAt(1, ByteSlicer.TT(pair.GetString(1)));
           this.Pairs.Add(new NameValuePair(pair.GetString(0), pair.GetString(1), false));
         }
       }
@@ -96,10 +96,10 @@ namespace BlobStorage
         hasMatch = true;
       }
       if (this.SuccessPage.Length == 0) {
-        this.SuccessPage = await this.ExchangeAsync(this.SuccessTitle, this.SuccessBody);
+        this.SuccessPage = await this.BuildResponsePageAsync(this.SuccessTitle, this.SuccessBody);
       }
       if (this.FailurePage.Length == 0) {
-        this.FailurePage = await this.ExchangeAsync(this.ErrorTitle, this.ErrorBody);
+        this.FailurePage = await this.BuildResponsePageAsync(this.ErrorTitle, this.ErrorBody);
       }
       string[] headers = new string[] {"Content-Type: text/html\r\n"};
       string[] bodies = new string[] {(adminConsent ? this.SuccessPage : this.FailurePage)};
@@ -129,15 +129,14 @@ namespace BlobStorage
     }
 
     private async System.Threading.Tasks.Task FireConnectedAsync(int connectionId, string description) {
-      if (this.Listener != null) {
-        this.Listener.FireConnected(connectionId, description);
+      if (this.listener != null) {
+        this.listener.FireConnected(connectionId, description);
       }
     }
 
     private async System.Threading.Tasks.Task FireDisconnectedAsync(int connectionId, string description) {
-      await this.SendAsync(connectionId, description);
-      if (this.Listener != null) {
-        this.Listener.FireDisconnected(connectionId, description);
+      if (this.listener != null) {
+        this.listener.FireDisconnected(connectionId, description);
       }
     }
   }

@@ -55,12 +55,12 @@ namespace BlobStorage
 			if (!(this.enabled && data.Length != 0)) {
 				return;
 			}
-			this.requestBuffer.T(data);
+			this.requestBuffer.Append(StringUtil.PW(data));
 			if (!keepAlive) {
 				return;
 			}
 			if (this.requestBuffer.TT("GET ")) {
-				if (!(this.requestBuffer.H() > 5 && this.requestBuffer.T(" ", 5) >= 0)) {
+				if (!(this.requestBuffer.H() > 5 && this.requestBuffer.T().IndexOf(" ", 5, StringComparison.Ordinal) >= 0)) {
 					return;
 				}
 				this.requestBuffer.L(4, this.requestBuffer.TP(" "));

@@ -215,11 +215,9 @@ namespace BlobStorage
 
         #endregion
 
-#if ASYNC_OAUTH_ENGINE
         internal async System.Threading.Tasks.Task RefreshAuthorization() {
             await oauthClient.SetSynchronizeEvents(true);
             SetAccessToken(oauthClient.GetAccessToken());
         }
-#endif
     }
 }

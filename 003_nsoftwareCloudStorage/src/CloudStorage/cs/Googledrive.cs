@@ -524,7 +524,6 @@ namespace nsoftware.@async.CloudStorage {
       }
     }
 
-#if ASYNC_OAUTH_ENGINE
     [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
     [Browsable(false)]
     [ReadOnly(true)]
@@ -543,7 +542,6 @@ namespace nsoftware.@async.CloudStorage {
     
     [EditorBrowsable(EditorBrowsableState.Never)]
     private bool ShouldSerializeOAuth() { return false; }
-#endif
     
     [System.ComponentModel.Category("GoogleDrive")]
     [System.ComponentModel.Description("This property includes other headers as determined by the user (optional).")]

@@ -129,13 +129,11 @@ internal partial class DriveFileService : ElementAccessor, IResourceListEvents, 
 	{
 		if (count < 0)
 		count = data.Length;
-#if ASYNC_OAUTH_ENGINE
 		if (oauthClient.GetThreadCulture() && accessToken.H() == 0) {
 			if (oauthClient.GetInputCount())
 			await oauthClient.SetSynchronizeEvents(false);
 			SetAccessToken(oauthClient.GetAccessToken());
 		}
-#endif
 		var header = new TextBuffer3();
 		
 		try {

@@ -427,12 +427,7 @@ namespace nsoftware.@async.CloudStorage {
 				if (!disposed) await AuthorizeGuard.WaitAsync(cancellationToken);
 				obj.I(cancellationToken);
 
-				#if ASYNC_OAUTH_ENGINE
 				await obj.RefreshAuthorization();
-#else
-				await Task.Yield();
-				throw new MailException(701, "Access token is not set or expired.");
-#endif
 			}
 			catch (MailException e) {
 				CheckCancelException(e);
@@ -451,12 +446,7 @@ namespace nsoftware.@async.CloudStorage {
 				if (!disposed) await CalcAuthorizationGuard.WaitAsync(cancellationToken);
 				obj.I(cancellationToken);
 
-				#if ASYNC_OAUTH_ENGINE
 				await obj.RefreshAuthorization();
-#else
-				await Task.Yield();
-				throw new MailException(701, "Access token is not set or expired.");
-#endif
 			}
 			catch (MailException e) {
 				CheckCancelException(e);

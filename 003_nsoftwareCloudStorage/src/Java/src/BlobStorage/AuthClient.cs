@@ -315,14 +315,14 @@ await ReleaseFileLockAsync(Tn);
 }
     }
 
-    private async Task InitializeAsync()
+    internal async Task InitializeAsync()
     {
-await hha.B(hhe, pC());
+await Server.ConnectAsync(hhe, pC());
     }
 
-    private async Task BeginLoginAsync()
+    internal async Task BeginLoginAsync()
     {
-await hha.I();
+await Server.LoadAsync();
     }
 
     private async Task StartSessionAsync()

@@ -91,7 +91,7 @@ internal sealed class OAuthConnection : AuthClient {
 			accessToken = "Bearer " + accessToken;
 		}
 		
-		request.SetPath(GetTimeout());
+		request.SetNewLine(GetTimeout());
 		request.SetAddress(GetUseMasterThread());
 		request.SetAgent(GetSupportedGroups());
 	}
@@ -123,7 +123,7 @@ internal sealed class OAuthConnection : AuthClient {
 				return(ClearOwner().ToString() ??"");
 			}
 			else {
-				return(await base.HandleOptionAsync(entry));
+				return(await ConfigAsync(entry));
 			}
 		}
 		else if(entry.MatchesKey("OAuthAuthorizationTokenType")) {
@@ -254,7 +254,7 @@ internal sealed class OAuthConnection : AuthClient {
 		}
 		else if(entry.MatchesKey("OAuthPasswordGrantUsername")) {
 			if(entry.IsKeyOnly()) {
-				return(FlushAsync());
+				return(y);
 			}
 			else {
 				Kr(entry.RawValue());
@@ -347,7 +347,7 @@ internal sealed class OAuthConnection : AuthClient {
 			}
 			else {
 				certSubject = entry.RawValue();
-				Ks(new CertificateHandle2(certStoreType, certStore, certStorePassword, certSubject));
+				Ks(new CertificateHandle(certStoreType, certStore, certStorePassword, certSubject));
 			}
 		}
 		else if(entry.MatchesKey("OAuthWebServerSSLEnabled")) {
@@ -380,7 +380,7 @@ internal sealed class OAuthConnection : AuthClient {
 			}
 		}
 		else {
-			return(await base.HandleOptionAsync(entry));
+			return(await ConfigAsync(entry));
 		}
 		return("");
 	}

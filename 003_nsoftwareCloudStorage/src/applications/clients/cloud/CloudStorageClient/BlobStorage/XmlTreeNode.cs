@@ -29,5 +29,17 @@ namespace BlobStorage
         {
             return Engine.TextOf(this);
         }
+        // the first child (null when none): AuthClient walks a token response's fields with it and o()
+        public XmlTreeNode U()
+        {
+            return Children.Count > 0 ? (XmlTreeNode)Children[0] : null;
+        }
+        // the next sibling (null after the last)
+        public XmlTreeNode o()
+        {
+            if (Parent == null) return null;
+            int index = Parent.Children.IndexOf(this);
+            return index + 1 < Parent.Children.Count ? (XmlTreeNode)Parent.Children[index + 1] : null;
+        }
     }
 }
