@@ -234,7 +234,7 @@ internal partial class AuthClient : HttpClientSession {
 	internal string GetRequestedScope() { return hgz; }
 	internal string GetStoreKey() { return hgv; }
 	internal bool IsServerUnset() { return false; }
-	internal string GetListenerHost() { return Tn; }
+	internal string GetListenerHost() { return redirectUri; }
 	internal int GetListenerPort() { return pC(); }
 
 	// expires_in
@@ -381,7 +381,7 @@ internal partial class AuthClient : HttpClientSession {
 	internal bool Kj(int type) { return type == hhn && (hgy == 0 || hgy == 3); }
 	internal bool CheckOption(int type) { return Kj(type); }
 	internal bool ExpectsAccessToken() { return true; }
-	internal string TransformValue(string input) { return StringUtil.Encode(3, input); }
+	internal string TransformValue(string input) { return ByteSlicer.gg(3, input); }
 
 	// wait the polling interval (seconds), or a moment between tries of the cache file's lock
 	internal async Task EP(int seconds) { await Task.Delay(seconds * 1000); }
@@ -457,9 +457,9 @@ internal partial class AuthClient : HttpClientSession {
 		await SendRequestAsync(connectionId, label);
 	}
 
-	// OAuthConnection's token: GetAccessTokenAsync (the browser only when launching it is allowed)
+	// OAuthConnection's token (OAuthAuthorizer.GetAccessToken, handed the same flag)
 	internal async Task<string> EU(bool forceNew) {
-		return await GetAccessTokenAsync(IL());
+		return await GetAccessTokenAsync(forceNew);
 	}
 }
 }

@@ -139,7 +139,7 @@ namespace BlobStorage {
             if (this.tokenType != 0) {
                 throw new global::BlobStorage.MailException(806, "Unsupported token type. Only the Bearer token type is allowed.");
             }
-            return "Bearer " + (this.encodeToken ? global::BlobStorage.StringUtil.Encode(3, this.accessToken) : this.accessToken);
+            return "Bearer " + (this.encodeToken ? global::BlobStorage.ByteSlicer.gg(3, this.accessToken) : this.accessToken);
         }
         public async global::System.Threading.Tasks.Task<string> TransformValueAsync(string input) {
             return this.TransformValue(input);

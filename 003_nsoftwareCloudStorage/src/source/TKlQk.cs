@@ -14,7 +14,7 @@ namespace BlobStorage
 			try
 			{
 				await qp();
-				bE("Bearer " + StringUtil.Encode(3, this.hgt));
+				bE("Bearer " + ByteSlicer.gg(3, this.hgt));
 
 				BF("https://api.office.com/discovery/v2.0/me/services");
 				await Bj(1);

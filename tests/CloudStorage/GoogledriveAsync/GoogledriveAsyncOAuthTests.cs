@@ -1,0 +1,104 @@
+using System;
+using System.IO;
+using System.Net;
+using BlobStorage;
+using BackEnd.Tests.CloudStorage.Hadoopdfs;
+using Xunit;
+
+namespace BackEnd.Tests.CloudStorage.GoogledriveAsync
+{
+	// The async Googledrive component's sign-in (Authorize / CalcAuthorization: its engine's RefreshAuthorization,
+	// through the async OAuth engine OAuthConnection), set up as the component sets it up, with its OAuth settings
+	// pointed at the OAuth 2.0 stand-in (stubs/cloud-apis OAuthApi) on 127.0.0.1.
+	public class GoogledriveAsyncOAuthTests
+	{
+		private static CloudApisServer StartServer()
+		{
+			return new CloudApisServer("OAuthApi", folder => File.WriteAllText(Path.Combine(folder, "clients.txt"), "backup-app s3cret-value http://localhost:\n"));
+		}
+
+		// new Googledrive(): the engine calls of its constructor; then its OAuth settings (ClientId, ClientSecret, GrantType,
+		// ServerAuthURL, ServerTokenURL)
+		private static DriveFileService NewEngine(CloudApisServer server, int grantType)
+		{
+			DriveFileService obj = new DriveFileService(null, new object());
+			obj.SetAccessToken("");
+			obj.SetRetryCount(0);
+			obj.SetLocalFilePath("");
+			obj.SetOverwrite(false);
+			obj.SetSslProvider(0);
+			obj.SetTimeout(60);
+			ProfileRequest oauth = obj.GetApiService();
+			oauth.SetAccount("backup-app");
+			oauth.SetRegion("s3cret-value");
+			oauth.SetRuntimeName(grantType);
+			oauth.SetChannel(server.BaseUrl + "authorize");
+			oauth.SetSignature(server.BaseUrl + "token");
+			return obj;
+		}
+
+		private static string UserInfo(CloudApisServer server, string token)
+		{
+			HttpWebRequest request = (HttpWebRequest)WebRequest.Create(server.BaseUrl + "userinfo");
+			request.Headers["Authorization"] = "Bearer " + token;
+			try
+			{
+				using (WebResponse response = request.GetResponse())
+				using (StreamReader reader = new StreamReader(response.GetResponseStream())) return reader.ReadToEnd();
+			}
+			catch (WebException e) { return ((HttpWebResponse)e.Response).StatusCode.ToString(); }
+		}
+
+		[Fact]
+		public void SignsIn_ByClientCredentials_AuthorizationCode_AndRefresh()
+		{
+			using (CloudApisServer server = StartServer())
+			{
+				// client credentials (the engine's grant type 1)
+				DriveFileService credentials = NewEngine(server, 1);
+				credentials.RefreshAuthorization().GetAwaiter().GetResult();
+				string token = credentials.GetApiService().GetAddress();
+				Assert.Contains("\"sub\":\"backup-app\"", UserInfo(server, token));
+
+				// authorization code: the engine's redirect web server gets the code from the "browser" it launches;
+				// the browser is a stand-in command on PATH (xdg-open: it returns at once and follows the authorization URL)
+				string browserFolder = Path.Combine(Path.GetTempPath(), "oauth-browser-" + Guid.NewGuid().ToString("N"));
+				Directory.CreateDirectory(browserFolder);
+				string landed = Path.Combine(browserFolder, "landed.txt");
+				string browser = Path.Combine(browserFolder, "xdg-open");
+				File.WriteAllText(browser, "#!/bin/sh\n(sleep 0.5; python3 -c 'import sys, urllib.request; open(sys.argv[2], \"w\").write(urllib.request.urlopen(sys.argv[1]).read().decode())' \"$1\" \"" + landed + "\") >/dev/null 2>&1 &\n");
+				System.Diagnostics.Process.Start("chmod", "+x \"" + browser + "\"").WaitForExit();
+				string path = Environment.GetEnvironmentVariable("PATH");
+				Environment.SetEnvironmentVariable("PATH", browserFolder + ":" + path);
+				try
+				{
+					DriveFileService code = NewEngine(server, 0);
+					code.GetApiService().SetToken("files");
+					code.RefreshAuthorization().GetAwaiter().GetResult();
+					ProfileRequest oauth = code.GetApiService();
+					string first = oauth.GetAddress();
+					Assert.Contains("\"sub\":\"user-backup-app\"", UserInfo(server, first));
+					Assert.NotEqual("", oauth.GetAgent());                       // RefreshToken
+					Assert.Contains("Authorization Successful", File.ReadAllText(landed));
+
+					code.RefreshAuthorization().GetAwaiter().GetResult();         // while it is valid, the token kept is used
+					Assert.Equal(first, oauth.GetAddress());
+
+					// refresh: a component given the RefreshToken (no token cached) asks for a new access token; the old one ends
+					DriveFileService refresh = NewEngine(server, 0);
+					refresh.GetApiService().SetAgent(oauth.GetAgent());
+					refresh.RefreshAuthorization().GetAwaiter().GetResult();
+					string second = refresh.GetApiService().GetAddress();
+					Assert.NotEqual(first, second);
+					Assert.Equal("Unauthorized", UserInfo(server, first));
+					Assert.Contains("\"scope\":\"files\"", UserInfo(server, second));
+				}
+				finally
+				{
+					Environment.SetEnvironmentVariable("PATH", path);
+					try { Directory.Delete(browserFolder, true); } catch (Exception) { }
+				}
+			}
+		}
+	}
+}
