@@ -233,7 +233,7 @@ internal partial class AuthClient : HttpClientSession {
 	internal string GetClientCredential() { return m; }
 	internal string GetRequestedScope() { return hgz; }
 	internal string GetStoreKey() { return hgv; }
-	internal bool IsServerUnset() { return false; }
+	internal bool IsServerUnset() { return false; }     // the hosted redirect (OAuthAuthorizer.UsesHostedRedirect), off as there
 	internal string GetListenerHost() { return redirectUri; }
 	internal int GetListenerPort() { return pC(); }
 
