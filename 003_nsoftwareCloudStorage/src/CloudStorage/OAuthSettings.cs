@@ -12,17 +12,25 @@ public class OAuthSettings {
     this.obj = obj;
   }
 
+  private BlobStorage.ProfileRequest request = null;
+
+  // the async components' OAuth property, over OAuthConnection's settings (the same fields as ClientConfig's)
+  internal OAuthSettings(BlobStorage.ProfileRequest request)
+  {
+    this.request = request;
+  }
+
   public string AccessToken
   {
     get {
       try {
-        return obj.GetServerAddress();
+        return request != null ? request.GetAddress() : obj.GetServerAddress();
       }
       catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageException(ex); }
     }
     set {
       try {
-        obj.SetServerAddress(value);
+        if (request != null) request.SetAddress(value); else obj.SetServerAddress(value);
       }
       catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageException(ex); }
     }
@@ -32,13 +40,13 @@ public class OAuthSettings {
   {
     get {
       try {
-        return obj.GetUserAgent();
+        return request != null ? request.GetNewLine() : obj.GetUserAgent();
       }
       catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageException(ex); }
     }
     set {
       try {
-        obj.SetUserAgent(value);
+        if (request != null) request.SetNewLine(value); else obj.SetUserAgent(value);
       }
       catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageException(ex); }
     }
@@ -48,13 +56,13 @@ public class OAuthSettings {
   {
     get {
       try {
-        return obj.GetClientId();
+        return request != null ? request.GetToken() : obj.GetClientId();
       }
       catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageException(ex); }
     }
     set {
       try {
-        obj.SetClientId(value);
+        if (request != null) request.SetToken(value); else obj.SetClientId(value);
       }
       catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageException(ex); }
     }
@@ -64,13 +72,13 @@ public class OAuthSettings {
   {
     get {
       try {
-        return obj.GetDeviceName();
+        return request != null ? request.GetAccount() : obj.GetDeviceName();
       }
       catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageException(ex); }
     }
     set {
       try {
-        obj.SetDeviceName(value);
+        if (request != null) request.SetAccount(value); else obj.SetDeviceName(value);
       }
       catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageException(ex); }
     }
@@ -80,13 +88,13 @@ public class OAuthSettings {
   {
     get {
       try {
-        return (OAuthClientProfiles)obj.GetProfile();
+        return (OAuthClientProfiles)(request != null ? request.GetMode() : obj.GetProfile());
       }
       catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageException(ex); }
     }
     set {
       try {
-        obj.SetProfile((int)value);
+        if (request != null) request.SetMode((int)value); else obj.SetProfile((int)value);
       }
       catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageException(ex); }
     }
@@ -96,13 +104,13 @@ public class OAuthSettings {
   {
     get {
       try {
-        return obj.GetSessionKey();
+        return request != null ? request.GetRegion() : obj.GetSessionKey();
       }
       catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageException(ex); }
     }
     set {
       try {
-        obj.SetSessionKey(value);
+        if (request != null) request.SetRegion(value); else obj.SetSessionKey(value);
       }
       catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageException(ex); }
     }
@@ -112,13 +120,13 @@ public class OAuthSettings {
   {
     get {
       try {
-        return (OAuthGrantTypes)obj.GetReadTimeout();
+        return (OAuthGrantTypes)(request != null ? request.GetRuntimeName() : obj.GetReadTimeout());
       }
       catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageException(ex); }
     }
     set {
       try {
-        obj.SetReadTimeout((int)value);
+        if (request != null) request.SetRuntimeName((int)value); else obj.SetReadTimeout((int)value);
       }
       catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageException(ex); }
     }
@@ -128,13 +136,13 @@ public class OAuthSettings {
   {
     get {
       try {
-        return obj.GetRegion();
+        return request != null ? request.GetAgent() : obj.GetRegion();
       }
       catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageException(ex); }
     }
     set {
       try {
-        obj.SetRegion(value);
+        if (request != null) request.SetAgent(value); else obj.SetRegion(value);
       }
       catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageException(ex); }
     }
@@ -144,13 +152,13 @@ public class OAuthSettings {
   {
     get {
       try {
-        return obj.GetEndpoint();
+        return request != null ? request.GetLocale() : obj.GetEndpoint();
       }
       catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageException(ex); }
     }
     set {
       try {
-        obj.SetEndpoint(value);
+        if (request != null) request.SetLocale(value); else obj.SetEndpoint(value);
       }
       catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageException(ex); }
     }
@@ -160,13 +168,13 @@ public class OAuthSettings {
   {
     get {
       try {
-        return obj.GetTenant();
+        return request != null ? request.GetChannel() : obj.GetTenant();
       }
       catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageException(ex); }
     }
     set {
       try {
-        obj.SetTenant(value);
+        if (request != null) request.SetChannel(value); else obj.SetTenant(value);
       }
       catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageException(ex); }
     }
@@ -176,13 +184,13 @@ public class OAuthSettings {
   {
     get {
       try {
-        return obj.GetLocale();
+        return request != null ? request.GetSignature() : obj.GetLocale();
       }
       catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageException(ex); }
     }
     set {
       try {
-        obj.SetLocale(value);
+        if (request != null) request.SetSignature(value); else obj.SetLocale(value);
       }
       catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageException(ex); }
     }
