@@ -358,6 +358,17 @@ namespace BlobStorage
 			return writePosition > readPosition;
 		}
 
+		// whether a whole line (or record, or any data without either) waits to be delivered
+		protected bool HasWholeLine()
+		{
+			if (eol.Length > 0)
+			{
+				int maxLine = owner.GetMaxLineLength();
+				return IndexOf(receiveBuffer, readPosition, writePosition, eol) >= 0 || (maxLine > 0 && writePosition - readPosition >= maxLine);
+			}
+			return writePosition - readPosition >= Math.Max(recordLength, 1);
+		}
+
 		// the socket has delivered data (or ended)
 		protected void OnSocketCompleted(object sender, SocketAsyncEventArgs args)
 		{
@@ -378,14 +389,23 @@ namespace BlobStorage
 					lastError = new MailException((int)args.SocketError, "Connection error: " + args.SocketError.ToString());
 				}
 				await FlushAsync();
-				while (isBusy)
+				bool deferred;
+				while (true)
 				{
-					// the data that came before the end is delivered first (its delivery may still run)
+					lock (waiter)
+					{
+						// the data that came before the end is delivered first: its delivery may still run, or the
+						// owner has just asked for its next line and its delivery is about to start
+						if (!isBusy && (isHalted || !HasWholeLine()))
+						{
+							deferred = pendingHalt = isHalted && HasUnreadData();
+							break;
+						}
+					}
 					await Task.Delay(1);
 				}
-				if (isHalted && HasUnreadData())
+				if (deferred)
 				{
-					pendingHalt = true;
 					return;
 				}
 				try

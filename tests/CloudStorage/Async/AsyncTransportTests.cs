@@ -125,6 +125,64 @@ namespace BackEnd.Tests.CloudStorage.Async
 			}
 		}
 
+		// a server that answers with its lines and closes at once: every line that came is read before the
+		// close is reported (a hundred connections of a thousand lines, so the close comes at different points
+		// of the reading, also while the client has just asked for its next line)
+		[Fact]
+		public void LinesThatCameBeforeTheRemoteCloseAreReadBeforeTheClose()
+		{
+			for (int round = 0; round < 100; round++)
+			{
+				TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+				listener.Start();
+				Task served = Task.Run(() =>
+				{
+					using (TcpClient peer = listener.AcceptTcpClient())
+					{
+						NetworkStream stream = peer.GetStream();
+						while (stream.ReadByte() != '\n') { }
+						StringBuilder text = new StringBuilder();
+						for (int i = 0; i < 1000; i++) text.Append("line " + i + "\r\n");
+						byte[] lines = Encoding.ASCII.GetBytes(text.ToString());
+						stream.Write(lines, 0, lines.Length);
+					}
+				});
+				try
+				{
+					TransferEvents events = new TransferEvents();
+					TransferClient client = new TransferClient(events, new object());
+					List<string> read = new List<string>();
+					MailException end = Task.Run(async () =>
+					{
+						await client.ConnectAsync("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port);
+						client.RT(Defaults.bbz);
+						await client.Rs(false);
+						try
+						{
+							await client.SendHeadersAsync("GO", "\r\n");
+							while (true)
+							{
+								read.Add(client.receivedLine);
+								await client.ResetState3();
+							}
+						}
+						catch (MailException error)
+						{
+							return error;
+						}
+					}).GetAwaiter().GetResult();
+					Assert.Equal(1000, read.Count);
+					Assert.Equal("line 999", read[999]);
+					Assert.Equal(32000, end.GetCode());
+					Assert.True(served.Wait(5000));
+				}
+				finally
+				{
+					listener.Stop();
+				}
+			}
+		}
+
 		// the connection reaches the server through an HTTP proxy (Firewall type 1): the CONNECT request
 		// names the remote host, and the reply lines come through the tunnel
 		[Fact]
