@@ -118,10 +118,11 @@ namespace BackEnd.Tests.CloudStorage.Async
 					Assert.Equal("", client.receivedLine);
 					await client.ResetState3();
 					Assert.Equal("you asked: GET /chain HTTP/1.0", client.receivedLine);
-				}).ContinueWith(t => { if (t.Exception != null) throw new Exception(string.Join(";", events.Log) + " :: " + t.Exception.InnerException.Message); }).GetAwaiter().GetResult();
+				}).ContinueWith(t => { if (t.Exception != null) lock (events.Log) throw new Exception(string.Join(";", events.Log) + " :: " + t.Exception.InnerException.Message); }).GetAwaiter().GetResult();
 				Assert.True(server.Served.Wait(5000));
 				Assert.StartsWith("GET /chain HTTP/1.0\r\n\r\n", server.RequestText);
-				Assert.Contains("connected 0", events.Log);
+				// the close is reported on the channel's thread, after the lines: the log is read under its lock
+				lock (events.Log) Assert.Contains("connected 0", events.Log);
 			}
 		}
 
@@ -212,7 +213,7 @@ namespace BackEnd.Tests.CloudStorage.Async
 				Assert.Contains("Proxy-Authorization: Basic " + Convert.ToBase64String(Encoding.ASCII.GetBytes("user:secret")) + "\r\n", proxy.TunnelRequest);
 				Assert.Contains("Host: backend.test:8080\r\n", proxy.TunnelRequest);
 				Assert.StartsWith("GET /tunnel HTTP/1.0", proxy.RequestText);
-				Assert.Contains("status Firewall connection complete.", events.Log);
+				lock (events.Log) Assert.Contains("status Firewall connection complete.", events.Log);
 			}
 		}
 
