@@ -478,6 +478,11 @@ namespace BlobStorage
 				}
 			}
 			TriggerWaiter();
+			if (dataReceived && !isHalted && socket != null)
+			{
+				// the next receive found no free space while the delivery ran: post it now that the buffer can be compacted
+				await OnReadyAsync();
+			}
 		}
 
 		private async Task DeliverAsync()

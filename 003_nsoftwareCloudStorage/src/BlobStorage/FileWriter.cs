@@ -4,7 +4,7 @@ using System.IO;
 namespace BlobStorage
 {
 	/// <summary>
-	/// A file opened for writing: mode "w" creates or truncates it, "a" appends to it.
+	/// A file opened for writing: mode "w" creates or opens it (its callers delete it or set its length first), "a" appends to it.
 	/// </summary>
 	internal sealed class FileWriter
 	{
@@ -12,7 +12,7 @@ namespace BlobStorage
 
 		public FileWriter(string path, string mode)
 		{
-			file = new FileStream(path, mode == "a" ? FileMode.Append : FileMode.Create, FileAccess.Write, FileShare.Read);
+			file = new FileStream(path, mode == "a" ? FileMode.Append : FileMode.OpenOrCreate, FileAccess.Write, FileShare.Read);
 		}
 
 		// write count bytes of data from offset

@@ -245,6 +245,15 @@ namespace BlobStorage
 				}
 				o();
 			}
+			catch (Exception)
+			{
+				// a response left unread (an interrupt, a pending error) must not be read as the next one's
+				if (IsConnected() && O != 3)
+				{
+					await ConnectInternalAsync(false, false);
+				}
+				throw;
+			}
 			finally
 			{
 				await Rs(false);

@@ -18,6 +18,8 @@ namespace BackEnd.Tests.CloudStorage.GoogledriveAsync
 			public readonly List<string> Resources = new List<string>();
 			public readonly List<string> Fragments = new List<string>();
 			public int InterruptAt;
+			public Action OnTransfer;
+			public Action OnHeader;
 			public void FireChangeList(string changeId, string resourceId, bool removed, string time, int changeType) { }
 			public void FireFragmentComplete(int fragmentNumber, int fragmentCount, bool[] interrupt) { Fragments.Add(fragmentNumber + "/" + fragmentCount); interrupt[0] = fragmentNumber == InterruptAt; }
 			public void FirePermissionList(string id, int role, int permissionType, string email, string domain, bool allowDiscovery) { }
@@ -25,11 +27,11 @@ namespace BackEnd.Tests.CloudStorage.GoogledriveAsync
 			public void FireSharedDriveList(string id, string name, string createdTime, bool hidden, int restrictions, int capabilities) { }
 			public void FireEndTransfer(int direction) { }
 			public void FireError(int errorCode, string description) { }
-			public void FireHeader(string field, string value) { }
+			public void FireHeader(string field, string value) { if (OnHeader != null) OnHeader(); }
 			public void FireLog(int logLevel, string message, string logType) { }
 			public void FireProgress(int direction, long bytesTransferred, long totalBytes, int percentDone) { }
 			public void FireStartTransfer(int direction) { }
-			public void FireTransfer(int direction, long bytesTransferred, int percentDone, byte[] text) { }
+			public void FireTransfer(int direction, long bytesTransferred, int percentDone, byte[] text) { if (OnTransfer != null) OnTransfer(); }
 			public void FireSSLStatus(string message) { }
 			public void FireSSLServerAuthentication(byte[] certEncoded, string certSubject, string certIssuer, string status, bool[] accept) { }
 		}
@@ -194,6 +196,72 @@ namespace BackEnd.Tests.CloudStorage.GoogledriveAsync
 			Assert.Equal("-1", obj.h("MaxResults").GetAwaiter().GetResult());
 			Assert.Empty(obj.GetPermissionEntries());
 			Assert.Equal("https://www.googleapis.com", obj.h("URL").GetAwaiter().GetResult());
+		}
+
+		private static byte[] Pattern(int length)
+		{
+			byte[] data = new byte[length];
+			for (int i = 0; i < length; i++) data[i] = (byte)(i % 251 + 1);
+			return data;
+		}
+
+		// a 1 MB file downloads whole, into ResourceData and into LocalFile
+		[Fact]
+		public void DownloadsALargeFileWhole()
+		{
+			byte[] data = Pattern(1000000);
+			obj.SetFileBytes(data);
+			string id = obj.CopyFileAsync("big.bin", "application/octet-stream").GetAwaiter().GetResult();
+			obj.SetFileBytes(new byte[0]);
+			obj.DownloadResource(id, "").GetAwaiter().GetResult();
+			Assert.Equal(data, obj.GetFileBytes());
+
+			string path = Path.Combine(server.DataFolder, "big.out");
+			obj.SetLocalFilePath(path);
+			obj.DownloadResource(id, "").GetAwaiter().GetResult();
+			Assert.Equal(data, File.ReadAllBytes(path));
+		}
+
+		// StartByte: a download resumed from the end of the part already in LocalFile appends the rest to it
+		[Fact]
+		public void ResumedDownload_KeepsThePartAlreadyInLocalFile()
+		{
+			byte[] data = Pattern(3000);
+			obj.SetFileBytes(data);
+			string id = obj.CopyFileAsync("r.bin", "application/octet-stream").GetAwaiter().GetResult();
+			obj.SetFileBytes(new byte[0]);
+			string path = Path.Combine(server.DataFolder, "r.part");
+			byte[] part = new byte[1000];
+			Array.Copy(data, part, 1000);
+			File.WriteAllBytes(path, part);
+
+			obj.SetLocalFilePath(path);
+			obj.SetStartByte(1000);
+			obj.DownloadResource(id, "").GetAwaiter().GetResult();
+			Assert.Equal(data, File.ReadAllBytes(path));
+		}
+
+		// Interrupt during a download: 301, and the next request is answered on a clean connection
+		[Fact]
+		public void InterruptedDownload_LeavesTheNextRequestWorking()
+		{
+			obj.SetFileBytes(Pattern(1000000));
+			string id = obj.CopyFileAsync("i.bin", "application/octet-stream").GetAwaiter().GetResult();
+			obj.SetFileBytes(new byte[0]);
+			owner.OnTransfer = () => obj.InterruptSessionAsync().GetAwaiter().GetResult();
+			MailException e = Assert.Throws<MailException>(() => obj.DownloadResource(id, "").GetAwaiter().GetResult());
+			Assert.Equal(301, e.GetCode());
+			owner.OnTransfer = null;
+
+			obj.ListResources().GetAwaiter().GetResult();
+			Assert.Contains(id + "|i.bin|0", owner.Resources);
+			owner.OnHeader = () => obj.InterruptSessionAsync().GetAwaiter().GetResult();
+			e = Assert.Throws<MailException>(() => obj.DownloadResource(id, "").GetAwaiter().GetResult());
+			Assert.Equal(301, e.GetCode());
+			owner.OnHeader = null;
+			owner.Resources.Clear();
+			obj.ListResources().GetAwaiter().GetResult();
+			Assert.Contains(id + "|i.bin|0", owner.Resources);
 		}
 	}
 }
