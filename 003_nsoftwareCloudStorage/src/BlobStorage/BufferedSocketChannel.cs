@@ -331,12 +331,16 @@ namespace BlobStorage
 
 		protected int GetFreeSpace()
 		{
-			if (readPosition > 0 && !isBusy)
+			lock (waiter)
 			{
-				Array.Copy(receiveBuffer, readPosition, receiveBuffer, 0, writePosition - readPosition);
-				writePosition -= readPosition;
-				scanPosition = Math.Max(0, scanPosition - readPosition);
-				readPosition = 0;
+				// no delivery may start while the data moves
+				if (readPosition > 0 && !isBusy)
+				{
+					Array.Copy(receiveBuffer, readPosition, receiveBuffer, 0, writePosition - readPosition);
+					writePosition -= readPosition;
+					scanPosition = Math.Max(0, scanPosition - readPosition);
+					readPosition = 0;
+				}
 			}
 			if (writePosition == receiveBuffer.Length && eol.Length > 0)
 			{
@@ -527,7 +531,8 @@ namespace BlobStorage
 				else
 				{
 					data = StringUtil.a(receiveBuffer, readPosition, writePosition - readPosition);
-					readPosition = writePosition;
+					// data may come in meanwhile: only what was taken is read
+					readPosition += data.Length;
 					scanPosition = readPosition;
 				}
 				await owner.ReceiveDataAsync(data, endOfLine);
