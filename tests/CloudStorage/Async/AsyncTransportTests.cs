@@ -141,7 +141,8 @@ namespace BackEnd.Tests.CloudStorage.Async
 					using (TcpClient peer = listener.AcceptTcpClient())
 					{
 						NetworkStream stream = peer.GetStream();
-						while (stream.ReadByte() != '\n') { }
+						int got;
+						while ((got = stream.ReadByte()) >= 0 && got != '\n') { }
 						StringBuilder text = new StringBuilder();
 						for (int i = 0; i < 1000; i++) text.Append("line " + i + "\r\n");
 						byte[] lines = Encoding.ASCII.GetBytes(text.ToString());
@@ -153,7 +154,7 @@ namespace BackEnd.Tests.CloudStorage.Async
 					TransferEvents events = new TransferEvents();
 					TransferClient client = new TransferClient(events, new object());
 					List<string> read = new List<string>();
-					MailException end = Task.Run(async () =>
+					Task<MailException> reading = Task.Run(async () =>
 					{
 						await client.ConnectAsync("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port);
 						client.RT(Defaults.bbz);
@@ -171,7 +172,9 @@ namespace BackEnd.Tests.CloudStorage.Async
 						{
 							return error;
 						}
-					}).GetAwaiter().GetResult();
+					});
+					Assert.True(reading.Wait(20000));
+					MailException end = reading.Result;
 					Assert.Equal(1000, read.Count);
 					Assert.Equal("line 999", read[999]);
 					Assert.Equal(32000, end.GetCode());

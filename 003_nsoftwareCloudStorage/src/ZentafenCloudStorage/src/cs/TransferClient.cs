@@ -550,8 +550,10 @@ internal class TransferClient : ProxyConnection
 
   public override async Task UploadDataAsync(byte[] data, bool complete)
   {
+    // reading stops before the line is given: the caller may ask for its next line as soon as it has this one
     if (this.buffer.GetLength() == 0 & complete)
     {
+      await this.Rs(false);
       this.receivedLine = this.DecodeText(data, 0, data.Length);
     }
     else
@@ -562,13 +564,14 @@ internal class TransferClient : ProxyConnection
         this.buffer.AppendText(StringUtil.PL(this.EI()));
       }
 
-      if (!this.TryReceive())
+      if (!this.TryReceiveLine(false))
       {
         return;
       }
-    }
 
-    await this.Rs(false);
+      await this.Rs(false);
+      this.TryReceive();
+    }
   }
 
   public override async Task ReportChunkAsync(int count, byte[] data)
