@@ -118,10 +118,72 @@ namespace BackEnd.Tests.CloudStorage.Async
 					Assert.Equal("", client.receivedLine);
 					await client.ResetState3();
 					Assert.Equal("you asked: GET /chain HTTP/1.0", client.receivedLine);
-				}).ContinueWith(t => { if (t.Exception != null) throw new Exception(string.Join(";", events.Log) + " :: " + t.Exception.InnerException.Message); }).GetAwaiter().GetResult();
+				}).ContinueWith(t => { if (t.Exception != null) lock (events.Log) throw new Exception(string.Join(";", events.Log) + " :: " + t.Exception.InnerException.Message); }).GetAwaiter().GetResult();
 				Assert.True(server.Served.Wait(5000));
 				Assert.StartsWith("GET /chain HTTP/1.0\r\n\r\n", server.RequestText);
-				Assert.Contains("connected 0", events.Log);
+				// the close is reported on the channel's thread, after the lines: the log is read under its lock
+				lock (events.Log) Assert.Contains("connected 0", events.Log);
+			}
+		}
+
+		// a server that answers with its lines and closes at once: every line that came is read before the
+		// close is reported (a hundred connections of a thousand lines, so the close comes at different points
+		// of the reading, also while the client has just asked for its next line)
+		[Fact]
+		public void LinesThatCameBeforeTheRemoteCloseAreReadBeforeTheClose()
+		{
+			for (int round = 0; round < 100; round++)
+			{
+				TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+				listener.Start();
+				Task served = Task.Run(() =>
+				{
+					using (TcpClient peer = listener.AcceptTcpClient())
+					{
+						NetworkStream stream = peer.GetStream();
+						int got;
+						while ((got = stream.ReadByte()) >= 0 && got != '\n') { }
+						StringBuilder text = new StringBuilder();
+						for (int i = 0; i < 1000; i++) text.Append("line " + i + "\r\n");
+						byte[] lines = Encoding.ASCII.GetBytes(text.ToString());
+						stream.Write(lines, 0, lines.Length);
+					}
+				});
+				try
+				{
+					TransferEvents events = new TransferEvents();
+					TransferClient client = new TransferClient(events, new object());
+					List<string> read = new List<string>();
+					Task<MailException> reading = Task.Run(async () =>
+					{
+						await client.ConnectAsync("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port);
+						client.RT(Defaults.bbz);
+						await client.Rs(false);
+						try
+						{
+							await client.SendHeadersAsync("GO", "\r\n");
+							while (true)
+							{
+								read.Add(client.receivedLine);
+								await client.ResetState3();
+							}
+						}
+						catch (MailException error)
+						{
+							return error;
+						}
+					});
+					Assert.True(reading.Wait(20000));
+					MailException end = reading.Result;
+					Assert.Equal(1000, read.Count);
+					Assert.Equal("line 999", read[999]);
+					Assert.Equal(32000, end.GetCode());
+					Assert.True(served.Wait(5000));
+				}
+				finally
+				{
+					listener.Stop();
+				}
 			}
 		}
 
@@ -154,7 +216,7 @@ namespace BackEnd.Tests.CloudStorage.Async
 				Assert.Contains("Proxy-Authorization: Basic " + Convert.ToBase64String(Encoding.ASCII.GetBytes("user:secret")) + "\r\n", proxy.TunnelRequest);
 				Assert.Contains("Host: backend.test:8080\r\n", proxy.TunnelRequest);
 				Assert.StartsWith("GET /tunnel HTTP/1.0", proxy.RequestText);
-				Assert.Contains("status Firewall connection complete.", events.Log);
+				lock (events.Log) Assert.Contains("status Firewall connection complete.", events.Log);
 			}
 		}
 
