@@ -75,6 +75,9 @@ namespace BlobStorage
 		// counts the data that came in (FlushAsync goes on while it changes)
 		private int arrivals;
 
+		// counts the closes: what a connection received is not delivered once it is closed
+		private int closes;
+
 		protected BufferedSocketChannel(ProxyConnection owner, Socket socket, object syncRoot) : base(syncRoot)
 		{
 			this.owner = owner;
@@ -266,6 +269,7 @@ namespace BlobStorage
 			{
 				return;
 			}
+			lock (waiter) closes++;
 			closeState = 2;
 			if (activeTransform != null && preserveState)
 			{
@@ -381,9 +385,14 @@ namespace BlobStorage
 
 		private async Task ReceiveCompletedAsync(SocketAsyncEventArgs args)
 		{
-			if (args.UserToken != socket)
+			int seen;
+			lock (waiter)
 			{
-				return;
+				if (args.UserToken != socket)
+				{
+					return;
+				}
+				seen = closes;
 			}
 			int count = args.BytesTransferred;
 			if (args.SocketError != SocketError.Success || count == 0)
@@ -408,7 +417,7 @@ namespace BlobStorage
 					}
 					await Task.Delay(1);
 				}
-				if (deferred)
+				if (deferred || seen != closes)
 				{
 					return;
 				}
@@ -425,13 +434,24 @@ namespace BlobStorage
 			owner.RefreshTimer(count);
 			if (args.Buffer == receiveBuffer && activeTransform == null)
 			{
-				writePosition = WrapIndex(writePosition, count);
-				Interlocked.Increment(ref arrivals);
+				lock (waiter)
+				{
+					if (seen != closes)
+					{
+						return;
+					}
+					writePosition = WrapIndex(writePosition, count);
+					Interlocked.Increment(ref arrivals);
+				}
 			}
 			else if (activeTransform != null)
 			{
 				// TLS records: the session takes them and hands the plaintext back (WriteAndFlushAsync)
 				await activeTransform.SendPlainAsync(args.Buffer, args.Offset, count);
+			}
+			if (seen != closes)
+			{
+				return;
 			}
 			if (socket != null)
 			{
@@ -491,7 +511,8 @@ namespace BlobStorage
 
 		private async Task DeliverAsync()
 		{
-			while (!isHalted && writePosition > readPosition)
+			int seen = closes;
+			while (!isHalted && writePosition > readPosition && seen == closes)
 			{
 				byte[] data;
 				bool endOfLine = false;
@@ -582,10 +603,8 @@ namespace BlobStorage
 
 		protected async Task ReportErrorAsync(MailException error)
 		{
-			if (error != null)
-			{
-				owner.V(error);
-			}
+			// the owner makes the error pending itself once it has read its state: set before, the connect
+			// waiting on it could end (and reset that state) first, and the Connected event would be lost
 			await owner.ConnectionEndedAsync(error);
 		}
 

@@ -159,6 +159,11 @@ namespace BlobStorage
 			await this.receiveLock.WaitAsync();
 			try
 			{
+				if (this.cdl == null)
+				{
+					// the channel has let this session go: what comes late is not for the connection it has now
+					return;
+				}
 				int pendingLength = this.pendingInput == null ? 0 : this.pendingInput.Length;
 				MessageBuffer input = new MessageBuffer(pendingLength + count);
 				if (pendingLength > 0)
@@ -246,6 +251,7 @@ namespace BlobStorage
 		public async Task ShutdownAsync()
 		{
 			await ClearSessionAsync();
+			this.cdl = null;
 		}
 
 		// ---- protocol versions of the protocol mask (SSL3 0x30, TLS1.0 0xC0, TLS1.1 0x300, TLS1.2 0xC00, TLS1.3 0x3000)

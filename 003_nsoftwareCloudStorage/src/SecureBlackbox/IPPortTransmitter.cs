@@ -117,7 +117,7 @@ namespace BlobStorage
                 case 0:
                     break;
                 case 1:
-                    await this.dF(this.bck != null ? this.bck : new MailException(32000, "Could not establish connection."));
+                    await this.dF(error ?? (this.bck != null ? this.bck : new MailException(32000, "Could not establish connection.")));
                     break;
                 default:
                     await this.dh(this.bck);

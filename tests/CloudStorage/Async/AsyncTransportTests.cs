@@ -367,7 +367,8 @@ namespace BackEnd.Tests.CloudStorage.Async
 			TransferClient client = new TransferClient(events, new object());
 			MailException error = Assert.ThrowsAny<MailException>(() => client.ConnectAsync("127.0.0.1", port).GetAwaiter().GetResult());
 			Assert.Equal(700, error.GetCode());
-			Assert.Contains("connected 700", events.Log);
+			// the error is pending (and thrown) before the channel's thread raises the Connected event
+			Assert.True(SpinWait.SpinUntil(() => { lock (events.Log) return events.Log.Contains("connected 700"); }, 10000));
 			Assert.False(client.IsConnected());
 		}
 	}

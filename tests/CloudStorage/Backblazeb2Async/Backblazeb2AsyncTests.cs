@@ -19,6 +19,7 @@ namespace BackEnd.Tests.CloudStorage.Backblazeb2Async
 	{
 		readonly B2StandIn standIn;
 		readonly List<string> files = new List<string>();
+		Action onHeader, onTransfer;
 
 		public Backblazeb2AsyncTests(B2StandIn standIn)
 		{
@@ -181,6 +182,29 @@ namespace BackEnd.Tests.CloudStorage.Backblazeb2Async
 			Assert.Equal(data, System.IO.File.ReadAllBytes(path));
 		}
 
+		// an Interrupt in the response's headers or in its body ends that download with 301, and the next call works
+		[Fact]
+		public async Task InterruptedDownload_LeavesTheNextCallWorking()
+		{
+			B2Client b2 = await Authorized(standIn.KeyId, standIn.Key);
+			string bucketId = await b2.CreateBucketAsync("interrupt-bucket", "allPrivate");
+			b2.SetFileData(Pattern(1000000));
+			string fileId = await b2.UploadFile(bucketId, "i.bin");
+			b2.SetFileData(new byte[0]);
+			Action interrupt = () => b2.InterruptSessionAsync().GetAwaiter().GetResult();
+			for (int phase = 0; phase < 2; phase++)
+			{
+				onHeader = phase == 0 ? interrupt : null;
+				onTransfer = phase == 1 ? interrupt : null;
+				MailException e = await Assert.ThrowsAsync<MailException>(() => b2.DownloadFileByIdAsync(fileId));
+				Assert.Equal(301, e.GetCode());
+				onHeader = onTransfer = null;
+				files.Clear();
+				await b2.ListFilesAsync(bucketId);
+				Assert.Equal(new[] { "i.bin/" + fileId + "/1000000" }, files.ToArray());
+			}
+		}
+
 		public void FireAppKeyList(string id, string name, string capabilities, string bucketId, string namePrefix, long expiration) { }
 		public void FireBucketList(string id, string name, string bucketType, long revision) { }
 		public void FireFileList(string id, string name, string bucketId, long size, string contentType, long uploadTimestamp, long partCount, string checksum, string action) { files.Add(name + "/" + id + "/" + size); }
@@ -189,11 +213,11 @@ namespace BackEnd.Tests.CloudStorage.Backblazeb2Async
 		public void FirePartList(int partNumber, string fileId, long size, long uploadTimestamp, string checksum) { }
 		public void FireEndTransfer(int direction) { }
 		public void FireError(int errorCode, string description) { }
-		public void FireHeader(string field, string value) { }
+		public void FireHeader(string field, string value) { onHeader?.Invoke(); }
 		public void FireLog(int logLevel, string message, string logType) { }
 		public void FireProgress(int direction, long bytesTransferred, long totalBytes, int percentDone) { }
 		public void FireStartTransfer(int direction) { }
-		public void FireTransfer(int direction, long bytesTransferred, int percentDone, byte[] text) { }
+		public void FireTransfer(int direction, long bytesTransferred, int percentDone, byte[] text) { onTransfer?.Invoke(); }
 		public void FireSSLStatus(string message) { }
 		public void FireSSLServerAuthentication(byte[] certEncoded, string certSubject, string certIssuer, string status, bool[] accept)
 		{
