@@ -269,8 +269,11 @@ namespace BlobStorage
 			{
 				return;
 			}
-			lock (waiter) closes++;
-			closeState = 2;
+			lock (waiter)
+			{
+				closes++;
+				closeState = 2;
+			}
 			if (activeTransform != null && preserveState)
 			{
 				try
@@ -388,7 +391,8 @@ namespace BlobStorage
 			int seen;
 			lock (waiter)
 			{
-				if (args.UserToken != socket)
+				// a receive of a socket that is closed, or closing, is not the connection's any more
+				if (args.UserToken != socket || closeState == 2)
 				{
 					return;
 				}

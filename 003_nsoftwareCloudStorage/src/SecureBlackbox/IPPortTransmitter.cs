@@ -259,6 +259,8 @@ namespace BlobStorage
         {
             try {
                 try {
+                    // the connect's caller waits until reading is set as the owner asks (at the end), as for TLS
+                    this.isLocked = true;
                     await this.connection.gw(false);
                     bool retry = true;
                     int timeout = this.StartTicks != 0L ? this.Timeout : 20;
