@@ -472,6 +472,7 @@ namespace BlobStorage {
 
 		public void ListBuckets() {
 			PrepareRequest();
+			if(serviceProvider == 2 && projectId.Length > 0) SetCookie("x-goog-project-id", projectId);
 			Send((int)HTTPActions.atGet, "", "", null);
 			GetFolderList().Clear();
 			XmlElement root = ReadXml();
@@ -493,6 +494,7 @@ namespace BlobStorage {
 		public void CreateBucket() {
 			CheckBucket();
 			PrepareRequest();
+			if(serviceProvider == 2 && projectId.Length > 0) SetCookie("x-goog-project-id", projectId);
 			AddAclHeader();
 			string body = "";
 			if(serviceProvider == 0 && region.Length > 0 && region != "us-east-1") {
@@ -577,6 +579,7 @@ namespace BlobStorage {
 		// SimpleUploadLimit (-1: never) as a multipart upload of FragmentSize parts (OnFragmentData).
 		public void CreateObject(string objectName) {
 			CheckBucket();
+			ValidateLocalFileReadable();
 			ByteBuffer4 data = new ByteBuffer4();
 			data.k(objectData);
 			TextBuffer tempFile = new TextBuffer();

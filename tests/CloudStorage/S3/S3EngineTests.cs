@@ -420,6 +420,21 @@ namespace BackEnd.Tests.CloudStorage.S3
       Assert.Equal(new[] { "1/3", "2/3", "3/3" }, sink.Fragments.ToArray());
     }
 
+    // CreateObject with a LocalFile that does not exist ends in 611 before any request.
+    [Fact]
+    public void CreateObjectOfAMissingLocalFileEndsIn611()
+    {
+      Sink sink = new Sink();
+      ForwardingClient obj = NewBucket(sink, "missing-file-bucket");
+      string file = Path.Combine(Path.GetTempPath(), "s3-missing-" + Guid.NewGuid().ToString("N"));
+      obj.hz(file);
+      sink.Requests.Clear();
+      MailProtocolException e = Assert.Throws<MailProtocolException>(() => obj.fO("missing.txt"));
+      Assert.Equal(611, e.GetErrorCode());
+      Assert.Equal("Cannot open file \"" + file + "\" for reading.", e.Message);
+      Assert.Empty(sink.Requests);
+    }
+
     // With EncryptionPassword the object is stored encrypted (the server never holds the plain text) and comes back
     // decrypted into ObjectData and into LocalFile; over SimpleUploadLimit the encrypted data goes in parts.
     [Fact]

@@ -1,4 +1,9 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 using BackEnd.Tests.CloudStorage.Hadoopdfs;
 using BackEnd.Tests.CloudStorage.S3;
 using BlobStorage;
@@ -68,6 +73,50 @@ namespace BackEnd.Tests.CloudStorage.S3Compat
         wrong.GetAuthClient().SetReadTimeout(3);
         wrong.GetAuthClient().SetLocale(oauth.BaseUrl + "token");
         Assert.Throws<MailProtocolException>(() => wrong.CreateBucket());
+      }
+    }
+
+    // With ProjectId and an OAuth token (Authorization), ListBuckets and CreateBucket reach the server with
+    // x-goog-project-id beside the Bearer authorization (a listener on 127.0.0.1 records what arrived).
+    [Fact]
+    public void SendsTheProjectIdOnListBucketsAndCreateBucket()
+    {
+      TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+      probe.Start();
+      string url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
+      probe.Stop();
+      List<string> seen = new List<string>();
+      using (HttpListener listener = new HttpListener())
+      {
+        listener.Prefixes.Add(url + "/");
+        listener.Start();
+        Thread serve = new Thread(() =>
+        {
+          try
+          {
+            while (true)
+            {
+              HttpListenerContext context = listener.GetContext();
+              lock (seen) seen.Add(context.Request.HttpMethod + " " + context.Request.Url.AbsolutePath + " " + context.Request.Headers["x-goog-project-id"] + " " + context.Request.Headers["Authorization"]);
+              context.Response.ContentLength64 = 0;
+              context.Response.Close();
+            }
+          }
+          catch (Exception)
+          {
+          }
+        });
+        serve.IsBackground = true;
+        serve.Start();
+        S3ClientBase obj = (S3ClientBase)NewDefaultEngine();
+        obj.SetProjectId("backup-project");   // ProjectId
+        obj.SetAccessToken("ya29.token");      // Authorization
+        obj.ApplyConfig("URL=" + url);
+        obj.SetUseVirtualHosting(false);
+        obj.SetBucket(Prefix + "project");
+        ListBuckets(obj);
+        CreateBucket(obj);
+        lock (seen) Assert.Equal(new[] { "GET / backup-project Bearer ya29.token", "PUT /google-project/ backup-project Bearer ya29.token" }, seen.ToArray());
       }
     }
   }
