@@ -24,7 +24,7 @@ namespace BackEnd.Tests.CloudStorage
 		}
 
 		[Fact]
-		public void ComponentMethod_WithNoRuntimeKey_IsRefusedByItsRTKCheck()
+		public void ComponentMethod_WithNoOrAMadeUpRuntimeKey_IsRefusedByItsRTKCheck()
 		{
 			var s3 = new nsoftware.CloudStorage.Amazons3();
 			s3.Bucket = "backups";
@@ -32,6 +32,14 @@ namespace BackEnd.Tests.CloudStorage
 			Assert.Throws<LicenseException>(() => s3.ListBuckets());
 			// the refusal is not remembered as a pass: the next call is refused again
 			Assert.Throws<LicenseException>(() => s3.CreateBucket());
+
+			// a made-up key is refused as well, by the async components' methods too (Config once past its build answers)
+			var b2 = new nsoftware.@async.CloudStorage.Backblazeb2();
+			b2.RuntimeLicense = "made-up-runtime-key";
+			Assert.Equal("22", b2.Config("MajorVersion").GetAwaiter().GetResult());
+			Assert.Throws<LicenseException>(() => b2.ListAppKeys().GetAwaiter().GetResult());
+			Assert.Throws<LicenseException>(() => b2.Config("MaxResults=1").GetAwaiter().GetResult());
+			Assert.Throws<LicenseException>(() => b2.Authorize().GetAwaiter().GetResult());
 		}
 
 		// Digitalocean's and Googlestorage's licence providers are LicenseProviders: the components are created,

@@ -57,8 +57,8 @@ namespace BackEnd.Tests.CloudStorage.Backblazeb2Async
 			return b2;
 		}
 
-		// the async component as its user drives it: Authorize, CreateBucket and ListBuckets (its methods that carry
-		// no runtime-key check) with the Firewall, Config and event wiring its pieces hold
+		// the async component as its user wires it (its key, Firewall and event wiring); Config, Authorize, CreateBucket and
+		// ListBuckets, behind its licence check, run on its engine (its obj field)
 		[Fact]
 		public async Task Component_AuthorizesCreatesAndListsBuckets()
 		{
@@ -73,11 +73,12 @@ namespace BackEnd.Tests.CloudStorage.Backblazeb2Async
 			firewall.SetHost("127.0.0.1");
 			firewall.SetPort(standIn.ProxyPort);
 			component.Firewall = new nsoftware.@async.CloudStorage.Firewall(firewall);
-			await component.Config("ProxyExceptionsList=127.0.0.1");
+			var obj = (B2Client)typeof(nsoftware.@async.CloudStorage.Backblazeb2).GetField("obj", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(component);
+			await obj.ConfigAsync("ProxyExceptionsList=127.0.0.1");
 
-			await component.Authorize();
-			string bucketId = await component.CreateBucket("component-bucket", "allPublic");
-			await component.ListBuckets();
+			await obj.AuthorizeAsync();
+			string bucketId = await obj.CreateBucketAsync("component-bucket", "allPublic");
+			await obj.ListBucketsAsync();
 
 			Assert.Contains("component-bucket/" + bucketId, listed);
 			Assert.Equal(standIn.KeyId, component.ApplicationKeyId);

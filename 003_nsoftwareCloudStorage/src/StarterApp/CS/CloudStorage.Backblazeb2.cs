@@ -204,6 +204,7 @@ namespace nsoftware.@async.CloudStorage {
 
 
 		public async System.Threading.Tasks.Task AbortMultipartUpload(string multipartFileId, System.Threading.CancellationToken cancellationToken) { 
+			RTKCheck();
 			try { 
 				using (cancellationToken.Register(() => refAsyncOperation.Cancel(), useSynchronizationContext: false)) {
 					await obj.AbortMultipartUploadAsync(multipartFileId);
@@ -226,6 +227,7 @@ namespace nsoftware.@async.CloudStorage {
 
 
 		public async System.Threading.Tasks.Task AddMetadata(string name, string value, System.Threading.CancellationToken cancellationToken) { 
+			RTKCheck();
 			try { 
 				using (cancellationToken.Register(() => refAsyncOperation.Cancel(), useSynchronizationContext: false)) {
 					await obj.AddMetadataAsync(name, value);
@@ -249,6 +251,7 @@ namespace nsoftware.@async.CloudStorage {
 
 
 		public async System.Threading.Tasks.Task AddQueryParam(string name, string value, System.Threading.CancellationToken cancellationToken) { 
+			RTKCheck();
 			try { 
 				using (cancellationToken.Register(() => refAsyncOperation.Cancel(), useSynchronizationContext: false)) {
 					await obj.AddQueryParamAsync(name, value);
@@ -268,6 +271,7 @@ namespace nsoftware.@async.CloudStorage {
 
 
 		public async System.Threading.Tasks.Task Authorize(System.Threading.CancellationToken cancellationToken) { 
+			RTKCheck();
 			try { 
 				using (cancellationToken.Register(() => refAsyncOperation.Cancel(), useSynchronizationContext: false)) {
 					await obj.AuthorizeAsync();
@@ -290,6 +294,7 @@ namespace nsoftware.@async.CloudStorage {
 
 
 		public async System.Threading.Tasks.Task CompleteMultipartUpload(string multipartFileId, System.Threading.CancellationToken cancellationToken) { 
+			RTKCheck();
 			try { 
 				using (cancellationToken.Register(() => refAsyncOperation.Cancel(), useSynchronizationContext: false)) {
 					await obj.CompleteMultipartUploadAsync(multipartFileId);
@@ -312,6 +317,12 @@ namespace nsoftware.@async.CloudStorage {
 
 
 		public async System.Threading.Tasks.Task<string> Config(string configurationString, System.Threading.CancellationToken cancellationToken) { 
+			if (configurationString == "NodeID") return NodeIdentity.GetNodeId();
+			else if (configurationString == "BuildInfo") return "22.0.8669";
+			else if (configurationString == "MajorVersion") return "22";
+			else if (configurationString == "LicenseInfo") return LicenseKeyHelper.GetLicenseInfo(71, typeof(Backblazeb2), rtk, "");
+			else if (configurationString != null && configurationString.TrimStart(new char[0]).StartsWith("UseFIPSCompliantAPI", StringComparison.CurrentCultureIgnoreCase) && configurationString.IndexOf('=') > 0) LicenseKeyHelper.ApplyFipsSetting(rtk);
+			RTKCheck();
 			try { 
 				using (cancellationToken.Register(() => refAsyncOperation.Cancel(), useSynchronizationContext: false)) {
 					return await obj.ConfigAsync(configurationString);
@@ -334,6 +345,7 @@ namespace nsoftware.@async.CloudStorage {
 
 
 		public async System.Threading.Tasks.Task<string> CopyFile(string srcFileId, string destBucketId, string destFileName, System.Threading.CancellationToken cancellationToken) { 
+			RTKCheck();
 			try { 
 				using (cancellationToken.Register(() => refAsyncOperation.Cancel(), useSynchronizationContext: false)) {
 					return await obj.CopyFileAsync(srcFileId, destBucketId, destFileName);
@@ -356,6 +368,7 @@ namespace nsoftware.@async.CloudStorage {
 
 
 		public async System.Threading.Tasks.Task CopyPart(string srcFileId, string multipartFileId, int partNumber, System.Threading.CancellationToken cancellationToken) { 
+			RTKCheck();
 			try { 
 				using (cancellationToken.Register(() => refAsyncOperation.Cancel(), useSynchronizationContext: false)) {
 					await obj.CopyPartAsync(srcFileId, multipartFileId, partNumber);
@@ -378,6 +391,7 @@ namespace nsoftware.@async.CloudStorage {
 
 
 		public async System.Threading.Tasks.Task<string> CreateAppKey(string keyName, string capabilities, string allowedBucketId, string allowedPrefix, long validityDuration, System.Threading.CancellationToken cancellationToken) { 
+			RTKCheck();
 			try { 
 				using (cancellationToken.Register(() => refAsyncOperation.Cancel(), useSynchronizationContext: false)) {
 					return await obj.CreateAppKeyAsync(keyName, capabilities, allowedBucketId, allowedPrefix, validityDuration);
@@ -400,6 +414,7 @@ namespace nsoftware.@async.CloudStorage {
 
 
 		public async System.Threading.Tasks.Task<string> CreateBucket(string bucketName, string kind, System.Threading.CancellationToken cancellationToken) { 
+			RTKCheck();
 			try { 
 				using (cancellationToken.Register(() => refAsyncOperation.Cancel(), useSynchronizationContext: false)) {
 					return await obj.CreateBucketAsync(bucketName, kind);
@@ -422,6 +437,7 @@ namespace nsoftware.@async.CloudStorage {
 
 
 		public async System.Threading.Tasks.Task DeleteAppKey(string keyId, System.Threading.CancellationToken cancellationToken) { 
+			RTKCheck();
 			try { 
 				using (cancellationToken.Register(() => refAsyncOperation.Cancel(), useSynchronizationContext: false)) {
 					await obj.DeleteKeyAsync(keyId);
@@ -444,6 +460,7 @@ namespace nsoftware.@async.CloudStorage {
 
 
 		public async System.Threading.Tasks.Task DeleteBucket(string bucketId, System.Threading.CancellationToken cancellationToken) { 
+			RTKCheck();
 			try { 
 				using (cancellationToken.Register(() => refAsyncOperation.Cancel(), useSynchronizationContext: false)) {
 					await obj.DeleteBucketAsync(bucketId);
@@ -466,6 +483,7 @@ namespace nsoftware.@async.CloudStorage {
 
 
 		public async System.Threading.Tasks.Task DeleteFile(string bucketId, string fileName, System.Threading.CancellationToken cancellationToken) { 
+			RTKCheck();
 			try { 
 				using (cancellationToken.Register(() => refAsyncOperation.Cancel(), useSynchronizationContext: false)) {
 					await obj.DeleteAllFileVersionsAsync(bucketId, fileName);
@@ -488,6 +506,7 @@ namespace nsoftware.@async.CloudStorage {
 
 
 		public async System.Threading.Tasks.Task DeleteFileVersion(string fileId, System.Threading.CancellationToken cancellationToken) { 
+			RTKCheck();
 			try { 
 				using (cancellationToken.Register(() => refAsyncOperation.Cancel(), useSynchronizationContext: false)) {
 					await obj.DeleteFileVersionAsync(fileId);
@@ -510,6 +529,7 @@ namespace nsoftware.@async.CloudStorage {
 
 
 		public async System.Threading.Tasks.Task DownloadFile(string bucketName, string fileName, System.Threading.CancellationToken cancellationToken) { 
+			RTKCheck();
 			try { 
 				using (cancellationToken.Register(() => refAsyncOperation.Cancel(), useSynchronizationContext: false)) {
 					await obj.DownloadFileByNameAsync(bucketName, fileName);
@@ -532,6 +552,7 @@ namespace nsoftware.@async.CloudStorage {
 
 
 		public async System.Threading.Tasks.Task DownloadFileById(string fileId, System.Threading.CancellationToken cancellationToken) { 
+			RTKCheck();
 			try { 
 				using (cancellationToken.Register(() => refAsyncOperation.Cancel(), useSynchronizationContext: false)) {
 					await obj.DownloadFileByIdAsync(fileId);
@@ -554,6 +575,7 @@ namespace nsoftware.@async.CloudStorage {
 
 
 		public async System.Threading.Tasks.Task GetBucketInfo(string bucketId, System.Threading.CancellationToken cancellationToken) { 
+			RTKCheck();
 			try { 
 				using (cancellationToken.Register(() => refAsyncOperation.Cancel(), useSynchronizationContext: false)) {
 					await obj.GetBucketAsync(bucketId);
@@ -576,6 +598,7 @@ namespace nsoftware.@async.CloudStorage {
 
 
 		public async System.Threading.Tasks.Task<string> GetDownloadAuthToken(string allowedBucketId, string allowedPrefix, int validityDuration, System.Threading.CancellationToken cancellationToken) { 
+			RTKCheck();
 			try { 
 				using (cancellationToken.Register(() => refAsyncOperation.Cancel(), useSynchronizationContext: false)) {
 					return await obj.GetDownloadAuthorizationAsync(allowedBucketId, allowedPrefix, validityDuration);
@@ -598,6 +621,7 @@ namespace nsoftware.@async.CloudStorage {
 
 
 		public async System.Threading.Tasks.Task GetFileInfo(string fileId, System.Threading.CancellationToken cancellationToken) { 
+			RTKCheck();
 			try { 
 				using (cancellationToken.Register(() => refAsyncOperation.Cancel(), useSynchronizationContext: false)) {
 					await obj.GetFileInfoAsync(fileId);
@@ -620,6 +644,7 @@ namespace nsoftware.@async.CloudStorage {
 
 
 		public async System.Threading.Tasks.Task<string> HideFile(string bucketId, string fileName, System.Threading.CancellationToken cancellationToken) { 
+			RTKCheck();
 			try { 
 				using (cancellationToken.Register(() => refAsyncOperation.Cancel(), useSynchronizationContext: false)) {
 					return await obj.HideFileAsync(bucketId, fileName);
@@ -639,6 +664,7 @@ namespace nsoftware.@async.CloudStorage {
 
 
 		public async System.Threading.Tasks.Task Interrupt(System.Threading.CancellationToken cancellationToken) { 
+			RTKCheck();
 			try { 
 				using (cancellationToken.Register(() => refAsyncOperation.Cancel(), useSynchronizationContext: false)) {
 					await obj.InterruptSessionAsync();
@@ -661,6 +687,7 @@ namespace nsoftware.@async.CloudStorage {
 
 
 		public async System.Threading.Tasks.Task ListAppKeys(System.Threading.CancellationToken cancellationToken) { 
+			RTKCheck();
 			try { 
 				using (cancellationToken.Register(() => refAsyncOperation.Cancel(), useSynchronizationContext: false)) {
 					await obj.ListAppKeysAsync();
@@ -683,6 +710,7 @@ namespace nsoftware.@async.CloudStorage {
 
 
 		public async System.Threading.Tasks.Task ListBuckets(System.Threading.CancellationToken cancellationToken) { 
+			RTKCheck();
 			try { 
 				using (cancellationToken.Register(() => refAsyncOperation.Cancel(), useSynchronizationContext: false)) {
 					await obj.ListBucketsAsync();
@@ -705,6 +733,7 @@ namespace nsoftware.@async.CloudStorage {
 
 
 		public async System.Threading.Tasks.Task ListFiles(string bucketId, System.Threading.CancellationToken cancellationToken) { 
+			RTKCheck();
 			try { 
 				using (cancellationToken.Register(() => refAsyncOperation.Cancel(), useSynchronizationContext: false)) {
 					await obj.ListFilesAsync(bucketId);
