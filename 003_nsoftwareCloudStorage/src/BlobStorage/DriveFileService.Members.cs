@@ -61,6 +61,8 @@ namespace BlobStorage
 				fieldSelection.m(entry.RawValue());
 				return "";
 			}
+			if (oauthClient != null && oauthClient.IsOAuthSslOnly(entry)) return await oauthClient.GetOptionAsync(entry);
+			if (entry.MatchesKey("LogLevel") && !entry.IsKeyOnly()) await oauthClient.GetOptionAsync(entry);
 			return await base.HandleOptionAsync(entry);
 		}
 

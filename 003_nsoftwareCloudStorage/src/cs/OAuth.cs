@@ -99,17 +99,14 @@ namespace BlobStorage {
             this.completed = false;
             if (global::BlobStorage.AuthClient.IsEmpty(this.refreshToken)) {
                 switch (this.grantType) {
-                case 1:
+                case 3:
                     await this.RequestClientCredentialsTokenAsync();
                     break;
                 case 2:
-                    await this.RequestDeviceTokenAsync();
-                    break;
-                case 4:
                     await this.RequestPasswordTokenAsync();
                     break;
                 case 0:
-                case 3:
+                case 1:
                     switch (this.ResponseMode) {
                     case 1:
                         await this.AcquireAccessTokenAsync();

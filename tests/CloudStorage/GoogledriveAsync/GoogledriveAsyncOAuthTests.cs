@@ -15,18 +15,18 @@ namespace BackEnd.Tests.CloudStorage.GoogledriveAsync
 	{
 		private static CloudApisServer StartServer()
 		{
-			return new CloudApisServer("OAuthApi", folder => File.WriteAllText(Path.Combine(folder, "clients.txt"), "backup-app s3cret-value http://localhost:\n"));
+			return new CloudApisServer("OAuthApi", folder => File.WriteAllText(Path.Combine(folder, "clients.txt"), "backup-app s3cret-value http://localhost:\npw-app pw-app-password\n"));
 		}
 
 		// new Googledrive(), its engine (field obj: the methods behind RTKCheck run on it), and its OAuth property set
 		// (ClientId, ClientSecret, GrantType, ServerAuthURL, ServerTokenURL)
-		private static DriveFileService NewEngine(CloudApisServer server, int grantType)
+		private static DriveFileService NewEngine(CloudApisServer server, nsoftware.CloudStorage.OAuthGrantTypes grantType, string clientId = "backup-app", string clientSecret = "s3cret-value")
 		{
 			nsoftware.async.CloudStorage.Googledrive drive = new nsoftware.async.CloudStorage.Googledrive();
 			DriveFileService obj = (DriveFileService)typeof(nsoftware.async.CloudStorage.Googledrive).GetField("obj", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(drive);
-			drive.OAuth.ClientId = "backup-app";
-			drive.OAuth.ClientSecret = "s3cret-value";
-			drive.OAuth.GrantType = (nsoftware.CloudStorage.OAuthGrantTypes)grantType;
+			drive.OAuth.ClientId = clientId;
+			drive.OAuth.ClientSecret = clientSecret;
+			drive.OAuth.GrantType = grantType;
 			drive.OAuth.ServerAuthURL = server.BaseUrl + "authorize";
 			drive.OAuth.ServerTokenURL = server.BaseUrl + "token";
 			return obj;
@@ -44,17 +44,27 @@ namespace BackEnd.Tests.CloudStorage.GoogledriveAsync
 			catch (WebException e) { return ((HttpWebResponse)e.Response).StatusCode.ToString(); }
 		}
 
+		// the OAuth settings through the engine's Config reach its OAuth engine
 		[Fact]
-		public void SignsIn_ByClientCredentials_AuthorizationCode_AndRefresh()
+		public void Config_HandsTheOAuthSettingsToTheOAuthEngine()
 		{
 			using (CloudApisServer server = StartServer())
 			{
-				// client credentials (the engine's grant type 1)
-				DriveFileService credentials = NewEngine(server, 1);
-				credentials.RefreshAuthorization().GetAwaiter().GetResult();
-				string token = credentials.GetApiService().GetAddress();
-				Assert.Contains("\"sub\":\"backup-app\"", UserInfo(server, token));
+				DriveFileService obj = NewEngine(server, nsoftware.CloudStorage.OAuthGrantTypes.cogtClientCredentials);
+				obj.h("OAuthWebServerPort=54321").GetAwaiter().GetResult();
+				obj.h("OAuthUsePKCE=false").GetAwaiter().GetResult();
+				obj.RefreshAuthorization().GetAwaiter().GetResult();
+				Assert.Equal("3600", obj.h("OAuthAccessTokenExpiration").GetAwaiter().GetResult());
+				Assert.Equal("54321", obj.h("OAuthWebServerPort").GetAwaiter().GetResult());
+				Assert.Equal("False", obj.h("OAuthUsePKCE").GetAwaiter().GetResult());
+			}
+		}
 
+		[Fact]
+		public void SignsIn_ByClientCredentials_Password_AuthorizationCode_AndRefresh()
+		{
+			using (CloudApisServer server = StartServer())
+			{
 				// authorization code: the engine's redirect web server gets the code from the "browser" it launches;
 				// the browser is a stand-in command on PATH (xdg-open: it returns at once and follows the authorization URL)
 				string browserFolder = Path.Combine(Path.GetTempPath(), "oauth-browser-" + Guid.NewGuid().ToString("N"));
@@ -67,7 +77,18 @@ namespace BackEnd.Tests.CloudStorage.GoogledriveAsync
 				Environment.SetEnvironmentVariable("PATH", browserFolder + ":" + path);
 				try
 				{
-					DriveFileService code = NewEngine(server, 0);
+					// client credentials, and the password grant (the client's id and secret as the user's)
+					DriveFileService credentials = NewEngine(server, nsoftware.CloudStorage.OAuthGrantTypes.cogtClientCredentials);
+					credentials.RefreshAuthorization().GetAwaiter().GetResult();
+					Assert.Contains("\"sub\":\"backup-app\"", UserInfo(server, credentials.GetApiService().GetAddress()));
+					DriveFileService password = NewEngine(server, nsoftware.CloudStorage.OAuthGrantTypes.cogtPassword, "pw-app", "pw-app-password");
+					password.RefreshAuthorization().GetAwaiter().GetResult();
+					Assert.Contains("\"sub\":\"pw-app\"", UserInfo(server, password.GetApiService().GetAddress()));
+
+					// authorization code with PKCE (S256): the stand-in checks the verifier against the challenge
+					DriveFileService code = NewEngine(server, nsoftware.CloudStorage.OAuthGrantTypes.cogtAuthorizationCode);
+					code.h("OAuthUsePKCE=true").GetAwaiter().GetResult();
+					code.h("OAuthPKCEChallengeEncoding=2").GetAwaiter().GetResult();
 					code.GetApiService().SetToken("files");
 					code.RefreshAuthorization().GetAwaiter().GetResult();
 					ProfileRequest oauth = code.GetApiService();
@@ -80,7 +101,7 @@ namespace BackEnd.Tests.CloudStorage.GoogledriveAsync
 					Assert.Equal(first, oauth.GetAddress());
 
 					// refresh: a component given the RefreshToken (no token cached) asks for a new access token; the old one ends
-					DriveFileService refresh = NewEngine(server, 0);
+					DriveFileService refresh = NewEngine(server, nsoftware.CloudStorage.OAuthGrantTypes.cogtAuthorizationCode);
 					refresh.GetApiService().SetAgent(oauth.GetAgent());
 					refresh.RefreshAuthorization().GetAwaiter().GetResult();
 					string second = refresh.GetApiService().GetAddress();
