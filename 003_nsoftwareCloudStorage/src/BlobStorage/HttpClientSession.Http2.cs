@@ -80,7 +80,7 @@ namespace BlobStorage
 				{
 					chunks[1].K = g == 1 ? fud : 0;
 					if (localStream == null) GetRecordFileName();
-					b = GetTimeout() ? 2 : 1;
+					b = GetTimeout() && status.StartsWith("2", StringComparison.Ordinal) ? 2 : 1;
 					if (b == 2 && localStream == null) OpenForWrite(GetUseCustomEventQueue());
 					O = 2;
 					FireStartTransfer(1);

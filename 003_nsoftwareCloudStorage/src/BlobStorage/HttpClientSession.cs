@@ -291,9 +291,10 @@ namespace BlobStorage
                     try{
                         Stream PendingStream = Response.GetResponseStream();
                         try{
-                            GetRecordFileName();
+                            if (localStream == null) GetRecordFileName();
+                            chunks[1].K = Math.Max(Response.ContentLength, 0L);
                             fwf.B();
-                            if (((TransferClient)this).GetTimeout()){
+                            if (((TransferClient)this).GetTimeout() && StatusCode / 100 == 2){
                                 b = 2;
                                 if (targetPath != null && targetPath.Length > 0)
                                     OpenForWrite(GetUseCustomEventQueue());

@@ -157,6 +157,90 @@ namespace BackEnd.Tests.CloudStorage.Backblazeb2Async
 			Assert.Equal("from a caller's stream", Encoding.ASCII.GetString(target.ToArray()));
 		}
 
+		// a download's error answer goes to the engine's error, not to LocalFile or the caller's stream: a name that the
+		// download authorization does not cover is "unauthorized" (603), a missing name is the server's error (600)
+		[Fact]
+		public async Task FailedDownload_GivesTheServersError_AndLeavesTheTargetAlone()
+		{
+			B2Client b2 = await Authorized(standIn.KeyId, standIn.Key);
+			string bucketId = await b2.CreateBucketAsync("error-bucket", "allPrivate");
+			b2.SetFileData(Encoding.ASCII.GetBytes("private content"));
+			await b2.UploadFile(bucketId, "private/p.txt");
+			B2Client reader = NewEngine("", "");
+			await reader.ConfigAsync("ProxyExceptionsList=127.0.0.1");
+			await reader.ConfigAsync("DownloadURL=" + await b2.ConfigAsync("DownloadURL"));
+			await reader.ConfigAsync("DownloadAuthToken=" + await b2.GetDownloadAuthorizationAsync(bucketId, "public/", 60));
+			string path = System.IO.Path.Combine(standIn.Folder, "p.out");
+			System.IO.File.WriteAllText(path, "kept");
+			((TransferEngine)reader).SetLocalFilePath(path);
+			reader.SetOverwrite(true);
+			MailException e = await Assert.ThrowsAsync<MailException>(() => reader.DownloadFileByNameAsync("error-bucket", "private/p.txt"));
+			Assert.Equal("603 Server Error [unauthorized]: The download authorization does not cover private/p.txt.", e.GetCode() + " " + e.GetMessage());
+			Assert.Equal("kept", System.IO.File.ReadAllText(path));
+
+			var target = new System.IO.MemoryStream();
+			await b2.SetFileStreamAsync(new StreamAdapter(target));
+			e = await Assert.ThrowsAsync<MailException>(() => b2.DownloadFileByNameAsync("error-bucket", "private/missing.txt"));
+			Assert.Equal(600, e.GetCode());
+			Assert.Contains("File not present", e.GetMessage());
+			Assert.Empty(target.ToArray());
+		}
+
+		// UsePlatformHTTPClient: the requests go through the platform's HttpWebRequest; both async components upload, list
+		// and download to LocalFile and to a caller's stream through it, and an error answer is kept from the stream (B2 once
+		// authorized: the platform client does not ask SSLServerAuthentication about the stand-in's certificate; the
+		// Googledrive's engine against its stand-in)
+		[Fact]
+		public async Task PlatformHttpClient_UploadsListsAndDownloads()
+		{
+			string path = System.IO.Path.Combine(standIn.Folder, "platform.out");
+			B2Client b2 = await Authorized(standIn.KeyId, standIn.Key);
+			await b2.ConfigAsync("UsePlatformHTTPClient=true");
+			string bucketId = await b2.CreateBucketAsync("platform-bucket", "allPrivate");
+			b2.SetFileData(Encoding.ASCII.GetBytes("through the platform client"));
+			string fileId = await b2.UploadFile(bucketId, "p.txt");
+			await b2.ListFilesAsync(bucketId);
+			Assert.Equal(new[] { "p.txt/" + fileId + "/27" }, files.ToArray());
+			((TransferEngine)b2).SetLocalFilePath(path);
+			await b2.DownloadFileByIdAsync(fileId);
+			Assert.Equal("through the platform client", System.IO.File.ReadAllText(path));
+			((TransferEngine)b2).SetLocalFilePath("");
+			var target = new System.IO.MemoryStream();
+			await b2.SetFileStreamAsync(new StreamAdapter(target));
+			await b2.DownloadFileByIdAsync(fileId);
+			Assert.Equal("through the platform client", Encoding.ASCII.GetString(target.ToArray()));
+			target = new System.IO.MemoryStream();
+			await b2.SetFileStreamAsync(new StreamAdapter(target));
+			MailException missing = await Assert.ThrowsAsync<MailException>(() => b2.DownloadFileByNameAsync("platform-bucket", "missing.txt"));
+			Assert.Equal("600 Server Error [not_found]: File not present: missing.txt", missing.GetCode() + " " + missing.GetMessage());
+			Assert.Empty(target.ToArray());
+
+			using (var server = new BackEnd.Tests.CloudStorage.Googledrive.DriveApisServer("GoogleDriveApi"))
+			{
+				var drive = new nsoftware.@async.CloudStorage.Googledrive();
+				var listed = new List<string>();
+				drive.OnResourceList += (sender, e) => listed.Add(e.Id + "/" + e.Name);
+				var obj = (DriveFileService)typeof(nsoftware.@async.CloudStorage.Googledrive).GetField("obj", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(drive);
+				await obj.h("URL=" + server.BaseUrl);
+				await obj.h("UsePlatformHTTPClient=true");
+				drive.Authorization = "Bearer " + server.Token;
+				obj.SetFileBytes(Encoding.ASCII.GetBytes("through the platform client"));
+				string id = await obj.CopyFileAsync("d.txt", "text/plain");
+				obj.SetFileBytes(new byte[0]);
+				await obj.ListResources();
+				Assert.Contains(id + "/d.txt", listed);
+				path = System.IO.Path.Combine(server.DataFolder, "platform.out");
+				obj.SetLocalFilePath(path);
+				await obj.DownloadResource(id, "");
+				Assert.Equal("through the platform client", System.IO.File.ReadAllText(path));
+				obj.SetLocalFilePath("");
+				target = new System.IO.MemoryStream();
+				await obj.SetFileStreamAsync(new StreamAdapter(target));
+				await obj.DownloadResource(id, "");
+				Assert.Equal("through the platform client", Encoding.ASCII.GetString(target.ToArray()));
+			}
+		}
+
 		static byte[] Pattern(int length)
 		{
 			byte[] data = new byte[length];

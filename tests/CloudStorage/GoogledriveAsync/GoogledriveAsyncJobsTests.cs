@@ -108,6 +108,30 @@ namespace BackEnd.Tests.CloudStorage.GoogledriveAsync
 			}
 		}
 
+		// a download that the server refuses gives its error and leaves LocalFile and the caller's stream alone: a resumed
+		// download past the file's end (416), a missing file
+		[Fact]
+		public void RefusedDownload_GivesTheServersError_AndLeavesTheTargetAlone()
+		{
+			obj.SetFileBytes(Encoding.UTF8.GetBytes("x"));
+			string id = obj.CopyFileAsync("x.txt", "text/plain").GetAwaiter().GetResult();
+			obj.SetFileBytes(new byte[0]);
+			string path = Path.Combine(server.DataFolder, "x.part");
+			File.WriteAllText(path, "kept");
+			obj.SetLocalFilePath(path);
+			obj.SetStartByte(4);
+			MailException e = Assert.Throws<MailException>(() => obj.DownloadResource(id, "").GetAwaiter().GetResult());
+			Assert.Equal("600 Requested range not satisfiable", e.GetCode() + " " + e.GetMessage());
+			Assert.Equal("kept", File.ReadAllText(path));
+
+			obj.SetStartByte(0);
+			MemoryStream target = new MemoryStream();
+			obj.SetFileStreamAsync(new StreamAdapter(target)).GetAwaiter().GetResult();
+			e = Assert.Throws<MailException>(() => obj.DownloadResource("missing-id", "").GetAwaiter().GetResult());
+			Assert.Equal("600 File not found: missing-id.", e.GetCode() + " " + e.GetMessage());
+			Assert.Empty(target.ToArray());
+		}
+
 		// SetUploadStream / SetDownloadStream: the component hands the caller's streams on wrapped in a StreamAdapter
 		[Fact]
 		public void UploadsFromAndDownloadsToCallersStreams()
