@@ -68,7 +68,7 @@ namespace ExchangeAuthentication.Managers
             {
                 oldApp.KeyCredentials = new List<KeyCredential>();
             }
-            if ( !oldApp.KeyCredentials.Any() || oldApp.KeyCredentials.All(k => k.Key != newApp.KeyCredentials[0].Key))
+            if ( newApp.KeyCredentials != null && newApp.KeyCredentials.Any() && ( !oldApp.KeyCredentials.Any() || oldApp.KeyCredentials.All(k => k.Key != newApp.KeyCredentials[0].Key)))
             {
                 oldApp.KeyCredentials.Add(newApp.KeyCredentials[0]);
             }
