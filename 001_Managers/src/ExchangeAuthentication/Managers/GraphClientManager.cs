@@ -51,9 +51,12 @@ namespace ExchangeAuthentication.Managers
                 for (int i =0; i < 60; i++)
                 {
                     System.Threading.Thread.Sleep(1000);
-                    application = await GetApplicationWithName(CommandLine.Parameters.Name);
-                    if (application != null)
+                    var found = await GetApplicationWithName(CommandLine.Parameters.Name);
+                    if (found != null)
+                    {
+                        application = found;
                         break;
+                    }
                 }
                 Utility.log("INFO\tApplicazione " + application.DisplayName + " creata correttamente");
                 IniFileBuilder.Application_Create = true;
@@ -89,7 +92,10 @@ namespace ExchangeAuthentication.Managers
 
         public async Task<Microsoft.Graph.Models.Application> GetApplicationWithAppID(string appID)
         {
-            var application = (await graphService.Applications.GetAsync()).Value.FirstOrDefault(a => a.AppId.Equals(appID));
+            var application = (await graphService.Applications.GetAsync(requestConfiguration =>
+            {
+                requestConfiguration.QueryParameters.Filter = "appId eq '" + appID + "'";
+            })).Value.FirstOrDefault(a => appID.Equals(a.AppId));
             if (application == null)
             {
                 throw new Exception("Non esiste un'applicazione con l'id passato");
@@ -107,7 +113,7 @@ namespace ExchangeAuthentication.Managers
                 })).Value;
                 if (!result.Any())
                     return null;
-                return result.First();
+                return result.FirstOrDefault(a => name.Equals(a.DisplayName));
 
             }catch (Exception e)
             {
