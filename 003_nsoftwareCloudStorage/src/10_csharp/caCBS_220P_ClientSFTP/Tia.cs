@@ -517,12 +517,14 @@ internal sealed class GzipEncodingStream : IStreamAdapter {
           pendingPosition = 0;
           pendingLength = pending.Length;
           output.r();
-          gzip = new System.IO.Compression.GZipStream((System.IO.Stream)(IStreamAdapter)output, System.IO.Compression.CompressionMode.Compress);
         }
       }
       else {
         gzip.Close();
         finished = true;
+        pending = output.V();
+        pendingPosition = 0;
+        pendingLength = pending.Length;
         return;
       }
     }
@@ -1042,7 +1044,7 @@ internal sealed class Http2HeadersFrame : Http2Frame {
         table.a(name, value);
         table.H(owner.G().GetHeaderTableSize());
       }
-      else if ((first & 16) == 16) {
+      else if ((first & 240) == 16) {
         if (!(first == 16)) {
           tableIndex = DecodeInteger(reader, 4);
           name = table.a(tableIndex).a();
