@@ -66,8 +66,8 @@ namespace BlobStorage {
                 state = "Congestion Avoidance";
                 bytesAcked += pkt.Version; // Number of bytes ackd since CWND grown MSS last
                 if (bytesAcked >= congestionWindow) {
+                    bytesAcked -= congestionWindow;
                     congestionWindow += maxDatagramSize;
-                    bytesAcked -= maxDatagramSize;
                 }
             }
 
