@@ -31,7 +31,7 @@ namespace BlobStorage {
         }
 
         public override void Encode(VarIntBuffer2 buff) {
-            if (FrameType3 == 0) {
+            if (FrameType == APPLICATION_CLOSE) {
                 buff.iN(APPLICATION_CLOSE);
                 buff.WriteVarInt(ErrorCode);
                 buff.WriteLengthPrefixedBytes(ReasonPhrase);
