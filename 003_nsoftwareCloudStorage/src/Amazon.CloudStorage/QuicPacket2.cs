@@ -206,7 +206,7 @@ namespace BlobStorage {
         /// <param name="crypto">Reference to the keys used to encrypt the payload.</param>
         protected internal void WriteWithLength(VarIntBuffer2 buff, int pndOffset, PacketKeys2 crypto) {
             byte[] pld = SerializeFrames();
-            int pktLength = pld.Length + GetEncodedPacketNumberLength() + 16;
+            int pktLength = pld.Length + GetPacketNumberLength(PacketNumber, crypto) + 16;
             buff.WriteVarInt(pktLength);
             try {
                 ProtectPayload(buff, pndOffset, pld, crypto);
