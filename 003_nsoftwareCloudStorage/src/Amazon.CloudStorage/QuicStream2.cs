@@ -62,7 +62,7 @@ namespace BlobStorage {
         
         public byte[] ProcessStreamFrame(StreamFrame2 bif) {
             written = true;
-            finReceived = bif.IsFinished();
+            finReceived = finReceived || bif.IsFinished();
 			
             long off = bif.HasOffset() ? bif.Offset : 0;
             int result = receiveBuffer.Write(off, bif.Data);
@@ -123,7 +123,7 @@ namespace BlobStorage {
                 htn.AddBytesSent(ret.Data.Length);
                 ThreadUtil.i(inFlight, ret.Offset, ret);
             }
-            if (ret != null && finPending && sendBuffer.GetBufferedLength() == 0) ret.SetFinished(true); // Sets FIN bit for last stream frame
+            if (ret != null && finPending && sendBuffer.GetBufferedLength() == 0 && ret.Offset + ret.Data.Length == sendOffset) ret.SetFinished(true); // Sets FIN bit for last stream frame
             return ret;
         }
 
