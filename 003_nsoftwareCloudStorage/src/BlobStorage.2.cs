@@ -107,6 +107,7 @@ namespace BlobStorage {
         ExtractHeader(hasDeltaLink ? ((ElementAccessor)this).FinishAsync() : "");
         break;
       case 1:
+      case 3:
         bool hasChildrenLink = await ((ElementAccessor)this).ExtractHeader("/json/@odata.nextLink");
         SetContentTypeName(hasChildrenLink ? ((ElementAccessor)this).FinishAsync() : "");
         break;
