@@ -137,18 +137,32 @@ namespace BlobStorage {
                     officialCert = c;
                 }
             }
+            if (officialCert == null) {
+                return null;
+            }
             return FileCertStore.GetCertificateText(officialCert.Certificate);
         }
 
         private byte[] DecryptData(byte[] data, string encryptAlg, Asn1Element param) {
             //empty password can be null byte or empty string. Try both
-            byte[] result = DecryptWithPassword(data, encryptAlg, param);
-            if ((Password.Equals("") || Password.Equals("\0")) && !SignatureWriter.IsAsn1(result)) {
+            byte[] result = null;
+            MailException firstError = null;
+            try {
+                result = DecryptWithPassword(data, encryptAlg, param);
+            }
+            catch (MailException e) {
+                if (e.GetCode() == 4001 || !(Password.Equals("") || Password.Equals("\0"))) throw;
+                firstError = e;
+            }
+            if ((Password.Equals("") || Password.Equals("\0")) && (firstError != null || !SignatureWriter.IsAsn1(result))) {
                 string initpass = Password;
                 try {
                     Password = Password.Equals("") ? "\0" : "";
                     byte[] testResult = DecryptWithPassword(data, encryptAlg, param);
-                    if (SignatureWriter.IsAsn1(testResult)) result = testResult;
+                    if (SignatureWriter.IsAsn1(testResult)) {
+                        result = testResult;
+                        firstError = null;
+                    }
                 }
                 catch (Exception) {
                     //ignore exception
@@ -157,6 +171,7 @@ namespace BlobStorage {
                     Password = initpass;
                 }
             }
+            if (firstError != null) throw firstError;
             return result;
         }
 
@@ -371,12 +386,15 @@ namespace BlobStorage {
             if(keyEntries.Count > 0) {
                 StoreEntry pkco = (StoreEntry)keyEntries[0];
                 byte[] data = null;
-                string encryptAlg = pkco.KeyBag.Algorithm.Oid.Value;
-                Asn1Element param = pkco.KeyBag.Algorithm.Parameters;
+                PrivateKeyInfo pk8 = pkco.CertBag;
+                if (pkco.KeyBag != null) {
+                    string encryptAlg = pkco.KeyBag.Algorithm.Oid.Value;
+                    Asn1Element param = pkco.KeyBag.Algorithm.Parameters;
 
-                data = DecryptData(pkco.KeyBag.EncryptedData.Data, encryptAlg, param);
-                PrivateKeyInfo pk8 = new PrivateKeyInfo();
-                pk8.Decode(data);
+                    data = DecryptData(pkco.KeyBag.EncryptedData.Data, encryptAlg, param);
+                    pk8 = new PrivateKeyInfo();
+                    pk8.Decode(data);
+                }
                 keyAlgorithm = pk8.Algorithm.Oid.Value;
                 if (keyAlgorithm.Equals("1.2.840.113549.1.1.1")) {
                     return 1;
@@ -411,6 +429,7 @@ namespace BlobStorage {
                 }
                 else if (privateKey.CertBag != null) {
                     pk8 = privateKey.CertBag;
+                    data = pk8.Encode();
                 }
                 if(pk8 == null) {
                     pk8 = new PrivateKeyInfo();
