@@ -124,6 +124,7 @@ namespace BlobStorage {
                 t.Reset();
                 t.SetCertificateData(ByteSlicer.ToBytes("Root"));
                 t.SetStoreType(0);
+                t.ListStoreCertificates();
             }
             ObjectList2 r = new ObjectList2();
             IEnumerator m = PlatformUtil.GetDictionaryKeyEnumerator(rootCertificates);
@@ -390,6 +391,7 @@ namespace BlobStorage {
                 writer.BeginSequence();
                 writer.AddEncoded(signer.GetEncoded());
                 writer.EndSequence();
+                writer.EndContext();
                 writer.EndSequence();
             } catch (MailProtocolException ex) {
                 throw ex;
