@@ -268,7 +268,7 @@ namespace BlobStorage {
 
       do {
         await ListFileNames(srcDir.ToString());
-      } while(((Defaults) this).GetStringLength(GetNextMarker()) > 0);
+      } while(((Defaults) this).GetStringLength(GetNextFileName()) > 0);
 
       for(int idx = GetFileEntries().Count - 1; idx >= 0; idx--) {
         JsonRequest entry = (JsonRequest) GetFileEntries()[idx];
