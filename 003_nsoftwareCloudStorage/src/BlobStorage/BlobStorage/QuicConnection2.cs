@@ -589,7 +589,7 @@ internal class QuicConnection2 : ChannelTransport
            if (stream == null)
            { if (this.streams.IsFree(streamFrame.StreamId))
              { this.LogVerbose("Recv STREAM frame for an old stream: " + streamFrame.StreamId + ", ignore it");
-               return;
+               break;
              }
              else
              { this.LogVerbose("Open stream: " + streamFrame.StreamId);
@@ -622,7 +622,7 @@ internal class QuicConnection2 : ChannelTransport
          case 17: // MAX_STREAM_DATA
            MaxStreamDataFrame maxStreamDataFrame = (MaxStreamDataFrame) frame;
            QuicStream limitedStream = this.streams.U(maxStreamDataFrame.StreamId);
-           limitedStream.GetFlowController().RaiseSendWindow(maxStreamDataFrame.MaxStreamData);
+           if (limitedStream != null) limitedStream.GetFlowController().RaiseSendWindow(maxStreamDataFrame.MaxStreamData);
            break;
          case 18: // MAX_STREAMS (bi-di)
            MaxStreamsFrame maxBidiFrame = (MaxStreamsFrame) frame;
@@ -803,7 +803,7 @@ internal class QuicConnection2 : ChannelTransport
    { if (!this.oneRttAvailable) return 0;
      long deadline = this.receiveManager.GetNextAckDeadline();
      if (deadline == 0L) return 20;
-     return System.Math.Min(20, (int) (Clock2.J() - deadline));
+     return System.Math.Min(20, (int) (deadline - Clock2.J()));
    }
    /*
     * Returns true if sent packet
@@ -1251,8 +1251,10 @@ internal class QuicConnection2 : ChannelTransport
            if (frame is StreamFrame) // Lost stream data
            { StreamFrame streamFrame = (StreamFrame) frame;
              QuicStream stream = this.streams.U(streamFrame.StreamId);
-             stream.OnLost(streamFrame);
-             this.ScheduleStream(stream);
+             if (stream != null)
+             { stream.OnLost(streamFrame);
+               this.ScheduleStream(stream);
+             }
            }
            else
            { this.pendingFrames.Add(frame);
