@@ -282,9 +282,9 @@ internal partial class HttpClientSession : TransferClient
 				contentLength = ((TransferClient)this).GetUseMasterThread() + fvz.Length;
 			}
 			ObjectList response = await doSendRequestTrailer(url);
-			fvu.OpenStream(Http2Headers(response), contentLength == 0);
-
 			hasBody = contentLength > 0 || (n && sourceStream != null);
+			fvu.OpenStream(Http2Headers(response), !hasBody);
+
 			if (hasBody)
 			{
 				tv("Upload Size: " + contentLength.ToString(), "Info");
