@@ -36,7 +36,7 @@ namespace BlobStorage {
 				new Thread(new ThreadStart(PumpLoop)).Start();
 			}
 			lock (syncRoot) {
-				while (closed == false && read < count) {
+				while (read < count && (closed == false || chunks.a() > 0)) {
 					if (chunks.a() > 0) {
 						byte[] data = (byte[])chunks.r(0);
 						int length = count - read;
@@ -56,8 +56,8 @@ namespace BlobStorage {
 						transport.bK();
 					}
 				}
+				bufferedBytes -= read;
 			}
-			bufferedBytes -= read;
 			return read;
 		}
 
