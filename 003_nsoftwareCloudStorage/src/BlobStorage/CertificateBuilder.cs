@@ -551,7 +551,7 @@ deriver = new PbkdfDeriver();
 if (hashAlgorithm != null) deriver.SetHashAlgorithm(hashAlgorithm);
 deriver.SetPassword(password);
 deriver.SetSalt(kdfSalt);
-deriver.DeriveKey(iterations, key, null, deriveIv);
+deriver.DeriveKey(iterations, key, derivedIv, deriveIv);
 }
 iv = deriveIv ? derivedIv : salt;
 if (explicitIv != null && explicitIv.Length != 0) iv = explicitIv;
@@ -616,7 +616,7 @@ deriver.SetSalt(StringUtil.SubArray(salt, 0, 8));
 } else {
 deriver.SetSalt(salt);
 }
-deriver.DeriveKey(iterations, key, null, deriveIv);
+deriver.DeriveKey(iterations, key, derivedIv, deriveIv);
 byte[] iv = deriveIv ? derivedIv : salt;
 if (explicitIv != null && explicitIv.Length != 0) iv = explicitIv;
 ICryptoTransform transform = cipher.CreateEncryptor(key, iv);
