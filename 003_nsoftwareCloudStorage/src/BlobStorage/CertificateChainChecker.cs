@@ -18,6 +18,8 @@ namespace BlobStorage {
       return CheckChain(cert, caCertPaths);
     }
     public int CheckChain(CertificateHandle2 cert, string caCertPaths) {
+      resolved = false;
+      trustStatus = 0;
       CertStoreManager store = new CertStoreManager(this, this, true);
       store.SetCaCertFilePaths(caCertPaths);
       TaskHelper.H<string>(store.h("SearchMachineStore=" + searchMachineStore.ToString()));
@@ -40,6 +42,7 @@ namespace BlobStorage {
         TaskHelper.a(store.InitializeAsync());
         store.SetCertData(StringUtil.Pd("Root"));
         store.SetStoreLocation(0);
+        TaskHelper.H<string>(store.ListStoreCerts());
       }
 
       ObjectList ret = new ObjectList();
