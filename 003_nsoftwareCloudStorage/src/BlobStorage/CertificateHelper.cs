@@ -247,7 +247,8 @@ namespace BlobStorage
             if (certificate.aZ() == 1)
             {
                 System.Security.Cryptography.RSAParameters rsaParameters = (System.Security.Cryptography.RSAParameters)U(certificate);
-                return HashHelper.J((object)rsaParameters, signature, data, GetHashAlgorithmName(algorithm));
+                ByteBuffer buffer = new ByteBuffer(signature, 1, signature.Length - 1);
+                return HashHelper.J((object)rsaParameters, buffer.ToArray(), data, GetHashAlgorithmName(algorithm));
             }
             else if (certificate.aZ() == 2)
             {
@@ -469,7 +470,7 @@ namespace BlobStorage
                     System.Security.Cryptography.SymmetricAlgorithm cipher = HashHelper.a("tripledes");
                     HashHelper.G(cipher, System.Security.Cryptography.CipherMode.CBC);
                     HashHelper.e(cipher, System.Security.Cryptography.PaddingMode.PKCS7);
-                    System.Security.Cryptography.ICryptoTransform transform = cipher.CreateEncryptor(key, iv);
+                    System.Security.Cryptography.ICryptoTransform transform = cipher.CreateDecryptor(key, iv);
                     return transform.TransformFinalBlock(data, 0, data.Length);
                 }
                 else if (algorithmOid.Equals("1.2.840.113549.1.12.1.5") || algorithmOid.Equals("1.2.840.113549.1.12.1.6"))
