@@ -1038,7 +1038,7 @@ namespace BlobStorage {
 
         internal string LoadPfxCertificate(string rawKey) {
             string[] result = new string[1];
-            certificate = CertificateHelper.ParseCertificate(rawKey, result);
+            SetCertificate(CertificateHelper.ParseCertificate(rawKey, result));
             return result[0];
         }
 
@@ -1076,6 +1076,7 @@ namespace BlobStorage {
                     ThrowPendingErrors();
                     enumFlags = 0;
                     containerName = ReadNullTerminated(nameBuffer);
+                    nameSize = nameBuffer.Length - 1;
                     var keyProvider = new CryptoProvider();
                     try {
                         keyProvider.Acquire(cspName, containerName, 0);
