@@ -61,11 +61,11 @@ namespace BlobStorage {
                 byte[] value = System.Text.Encoding.Unicode.GetBytes(chaining + "\0");
                 Check(BCryptSetProperty(algorithm, "ChainingMode", value, value.Length, 0), "BCryptSetProperty");
             }
+            Check(BCryptGenerateSymmetricKey(algorithm, out key, IntPtr.Zero, 0, keyValue, keyValue.Length, 0), "BCryptGenerateSymmetricKey");
             if (mode == CipherMode.CFB) {
                 byte[] blockLength = BitConverter.GetBytes(feedbackSize == 8 ? 1 : 16);
-                Check(BCryptSetProperty(algorithm, "MessageBlockLength", blockLength, blockLength.Length, 0), "BCryptSetProperty");
+                Check(BCryptSetProperty(key, "MessageBlockLength", blockLength, blockLength.Length, 0), "BCryptSetProperty");
             }
-            Check(BCryptGenerateSymmetricKey(algorithm, out key, IntPtr.Zero, 0, keyValue, keyValue.Length, 0), "BCryptGenerateSymmetricKey");
             keystreamUsed = 16;
         }
 
