@@ -160,10 +160,10 @@ namespace BlobStorage
 
 		public static byte[] Sign(DSAParameters key, byte[] data, string hashName)
 		{
-			using (DSACryptoServiceProvider dsa = new DSACryptoServiceProvider())
+			using (DSA dsa = DSA.Create())
 			{
 				dsa.ImportParameters(key);
-				return dsa.SignData(data);
+				return dsa.SignData(data, ToHashName(hashName));
 			}
 		}
 
