@@ -1204,7 +1204,7 @@ namespace BlobStorage
 		        if (!bMatchAnyCipher && !cipher.Matches(cipherNameMatch)) continue;
 				if (cipher.IsAnonymous() && !bServer) {
 			        v2.Add(cipher);
-				} else if (myKeyPair != null) {
+				} else if (myKeyPair != null && !cipher.IsAnonymous()) {
 			        if (preferTls13 && cipher.minVersion == 0x0304) {
 				        v2.Add(cipher);
 				    } else if (myKeyPair.cN() == 1 && cipher.IsRsaSigned()) { // rsa
