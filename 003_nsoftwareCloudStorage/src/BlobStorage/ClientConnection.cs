@@ -78,7 +78,7 @@ namespace BlobStorage
 
 		public override void NotifyData(byte[] data, bool isEndOfLine)
 		{
-			if (handshakeState > 0 && data[0] == 20 && data[1]==0 && data[2]==0 && data[3] == 12)
+			if (handshakeState > 0 && data.Length >= 4 && data[0] == 20 && data[1]==0 && data[2]==0 && data[3] == 12)
 			{
 				handshakeState = 0;
 			}
