@@ -365,7 +365,7 @@ namespace BlobStorage {
                 CngNative.OaepPaddingInfo u = default(CngNative.OaepPaddingInfo);
                 u.t = this.NormalizeHashName(f);
                 u.a = e;
-                u.baj = e.Length;
+                u.baj = e == null ? 0 : e.Length;
                 m = BCryptNative.p(this.keyHandle, c, c.Length, ref u, null, 0, out k, BCryptNative.bao);
                 if (m != 0U) {
                     this.CheckStatus(m);
