@@ -104,7 +104,7 @@ namespace BlobStorage
         if (this.cwndIncrement >= this.cwnd)
         {
           cwnd += this.mss;
-          this.cwndIncrement -= this.mss;
+          this.cwndIncrement -= this.cwnd - this.mss;
         }
       }
 
