@@ -118,7 +118,7 @@ namespace BlobStorage
             this.NativeHandle = IntPtr.Zero;
             this.ExtraFlags = 0;
             this.hostChangeCount = 0;
-            this.NetSocket = null;
+            this.CloseSocket();
             this.LocalAddress = null;
             this.LocalEndPoint = null;
             this.RemoteAddress = null;
@@ -609,7 +609,7 @@ namespace BlobStorage
             }
             try
             {
-                this.SetTimeToLive(this.TimeToLive);
+                if (this.TimeToLive != 0) this.NetSocket.SetSocketOption(this.NetSocket.AddressFamily == AddressFamily.InterNetworkV6 ? SocketOptionLevel.IPv6 : SocketOptionLevel.IP, SocketOptionName.IpTimeToLive, this.TimeToLive);
             }
             catch
             {
@@ -1369,6 +1369,7 @@ namespace BlobStorage
                 {
                     MailException error = new MailException(ex);
                     FireError(error.GetCode(), error.GetMessage());
+                    done = true;
                 }
         }
 
@@ -1422,6 +1423,8 @@ namespace BlobStorage
                     this.OnError(code, "Winsock error in recv()");
                     break;
                 }
+                this.StartReceive();
+                return;
             }
 
             try
