@@ -27,6 +27,7 @@ namespace BlobStorage
         private int millisecond = 0;
         private bool isAm = true;
         private int utcOffset = 0;
+        private int utcOffsetMinutes = 0;
 
         // ---------------------- Private Static Fields
         private static String[] ZoneNames = new String[] { "IDLW", "NT ", "AHST", "YST", "PST", "MST", "CST", "EST", "EDT", "", "AT ", "WAT", "GMT", "CET", "EET", "BT ", "", "", "", "", "CCT", "JST", "GST", "", "IDLE" };
@@ -68,6 +69,7 @@ namespace BlobStorage
 		public DateFormatter2(DateTime date)
 		{
             this.utcOffset = this.GetOffsetHours(date);
+            this.utcOffsetMinutes = TimeZone.CurrentTimeZone.GetUtcOffset(IsEmpty(date) ? DateTime.Now : date).Minutes;
 			if (!IsEmpty(date))
 			{
 				this.SetFrom(date);
@@ -90,6 +92,7 @@ namespace BlobStorage
 		public void SetFromUnixMillis(long milliseconds)
 		{
 			this.utcOffset = 0;
+			this.utcOffsetMinutes = 0;
 			//convert milliseconds to DateTime
 			this.SetFrom((new System.DateTime(1970, 1, 1, 0, 0, 0, System.DateTimeKind.Utc)).AddMilliseconds(milliseconds));
 		}
@@ -102,9 +105,9 @@ namespace BlobStorage
 
 		public String GetZoneName()
 		{
-			if (this.utcOffset == 13)
+			if (this.utcOffset > 12)
 			{
-				return DateFormatter2.ZoneNames[this.utcOffset + 1];
+				return "";
 			}
 			else
 			{
@@ -274,7 +277,7 @@ namespace BlobStorage
 					case 'G':
 					{
 						offset = (this.utcOffset);
-						if (offset < 0)
+						if (offset < 0 || this.utcOffsetMinutes < 0)
 						{
 							output.J('-');
 							offset = -offset;
@@ -284,7 +287,7 @@ namespace BlobStorage
 							output.J('+');
 						}
 						AppendNumber(output, offset, Min(count, 2), '0', false);
-						if (count > 2) output.x("00");
+						if (count > 2) AppendNumber(output, Math.Abs(this.utcOffsetMinutes), 2, '0', false);
 						break;
 					}
 					case 'Z':
