@@ -241,7 +241,11 @@ namespace BlobStorage
 					case PaddingMode.PKCS7:
 					case PaddingMode.ANSIX923:
 					case PaddingMode.ISO10126:
-						paddingBytes = outputBuffer[outputBuffer.Length - 1];
+						paddingBytes = outputBuffer.Length > 0 ? outputBuffer[outputBuffer.Length - 1] : -1;
+						if (paddingBytes < 1 || paddingBytes > blockSize || paddingBytes > outputBuffer.Length)
+							paddingBytes = -1;
+						else if (paddingMode == PaddingMode.PKCS7 && !PadBytesMatch(outputBuffer, paddingBytes))
+							paddingBytes = -1;
 						break;
 					case PaddingMode.Zeros:
 						while (outputBuffer.Length > paddingBytes && outputBuffer[outputBuffer.Length - (1 + paddingBytes)] == 0) {
@@ -262,6 +266,14 @@ namespace BlobStorage
 			}
 			
 			return outputBuffer;
+		}
+
+		private static bool PadBytesMatch(byte[] buffer, int count)
+		{
+			for (int i = 1; i <= count; i++)
+				if (buffer[buffer.Length - i] != count)
+					return false;
+			return true;
 		}
 	}
 }
