@@ -62,7 +62,7 @@ namespace BlobStorage
 				return "";
 			}
 			if (oauthClient != null && oauthClient.IsOAuthSslOnly(entry)) return await oauthClient.GetOptionAsync(entry);
-			if (entry.MatchesKey("LogLevel") && !entry.IsKeyOnly()) await oauthClient.GetOptionAsync(entry);
+			if (oauthClient != null && entry.MatchesKey("LogLevel") && !entry.IsKeyOnly()) await oauthClient.GetOptionAsync(entry);
 			return await base.HandleOptionAsync(entry);
 		}
 
