@@ -312,7 +312,7 @@ namespace BlobStorage
                                 fue += BytesRead;
                                 if (b == 1){
                                     if (fwa > 0L)
-                                        BytesRead = Math.Min(BytesRead, (int)(fwa - fue));
+                                        BytesRead = (int)Math.Max(0L, Math.Min((long)BytesRead, fwa - (fue - BytesRead)));
                                     if (BytesRead > 0)
                                         fwf.OF(ChunkBuffer, 0, BytesRead);
                                     OnBlockReceived(1, fue, StringUtil.a(ChunkBuffer, 0, BytesRead));
