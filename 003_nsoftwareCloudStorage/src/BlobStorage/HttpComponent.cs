@@ -1283,6 +1283,7 @@ namespace BlobStorage
                 break;
               }
               CopyBody(net, sink, size, -1);
+              if (transferLimit > 0 && totalBytes >= transferLimit) break;
               ReadLine(net);
             }
           }
