@@ -106,6 +106,7 @@ namespace BlobStorage
 			lock (this.syncRoot)
 			{
 				string[] parts = (store ?? "").Split(';');
+				this.Close();
 				this.dllPath = parts[0].Trim();
 				ISlot chosen = null;
 				foreach (ISlot slot in this.Library().GetSlotList(SlotsType.WithTokenPresent))
