@@ -945,6 +945,10 @@ namespace BlobStorage {
 					ac = StringUtil.SubstringRange(am, an + 1, ao);
 					ae = int.Parse(StringUtil.SubstringFrom(am, ao + 1).Trim());
 				}
+				else if (an == -1 && ao > -1) {
+					ac = StringUtil.SubstringRange(am, 0, ao);
+					ae = int.Parse(StringUtil.SubstringFrom(am, ao + 1).Trim());
+				}
 			}
 
 			if (ac.Length > 0 && ae > -1) {
