@@ -9,7 +9,7 @@ namespace BlobStorage {
 			rsa = new RSACryptoServiceProvider();
 			rsa.ImportParameters(parameters);
 			keyParameters = parameters;
-			keySize = ((keyParameters.Modulus.Length + 4) / 8) * 8;
+			keySize = keyParameters.Modulus.Length * 8;
 		}
 
 		public RSAParameters GetParameters() {
