@@ -17,7 +17,7 @@ namespace BlobStorage
 		public override void WritePayload(VarIntBuffer m)
 		{
 			m.WriteByteValue(22);
-
+			m.WriteVarInt(this.MaxStreams);
 		}
 
 		public override string ToString()
