@@ -1076,7 +1076,10 @@ namespace BlobStorage
 
                 TriggerWaiter();
             }
-            catch { }
+            catch (Exception ex)
+            {
+                await ReportErrorAsync(ex as MailException ?? new MailException(ex));
+            }
         }
 
         private IPHostEntry ResolveRemoteHostEntry()
