@@ -91,7 +91,12 @@ namespace BlobStorage
 
 		public virtual Object Clone()
 		{
-			return MemberwiseClone();
+			TextPair copy = (TextPair)MemberwiseClone();
+			copy.name = new TextBuffer();
+			copy.name.k(this.name.n());
+			copy.value = new TextBuffer();
+			copy.value.k(this.value.n());
+			return copy;
 		}
 
 		internal void AppendValue(String text)
