@@ -123,9 +123,9 @@ namespace BlobStorage
 			this.entries.Add(new HeaderEntry("accept", "application/dns-message"));
 			this.entries.Add(new HeaderEntry("accept-encoding", "gzip, deflate, br"));
 			this.entries.Add(new HeaderEntry("accept-ranges", "bytes"));
-			this.entries.Add(new HeaderEntry("accept-control-allow-headers", "cache-control"));
-			this.entries.Add(new HeaderEntry("accept-control-allow-headers", "content-type"));
-			this.entries.Add(new HeaderEntry("accept-control-allow-origin", "*"));
+			this.entries.Add(new HeaderEntry("access-control-allow-headers", "cache-control"));
+			this.entries.Add(new HeaderEntry("access-control-allow-headers", "content-type"));
+			this.entries.Add(new HeaderEntry("access-control-allow-origin", "*"));
 			this.entries.Add(new HeaderEntry("cache-control", "max-age=0"));
 			this.entries.Add(new HeaderEntry("cache-control", "max-age=2592000"));
 			this.entries.Add(new HeaderEntry("cache-control", "max-age=604800"));
@@ -165,12 +165,12 @@ namespace BlobStorage
 			this.entries.Add(new HeaderEntry("accept-language", ""));
 			this.entries.Add(new HeaderEntry("access-control-allow-credentials", "FALSE"));
 			this.entries.Add(new HeaderEntry("access-control-allow-credentials", "TRUE"));
-			this.entries.Add(new HeaderEntry("accept-control-allow-headers", "*"));
-			this.entries.Add(new HeaderEntry("accept-control-allow-methods", "get"));
-			this.entries.Add(new HeaderEntry("accept-control-allow-methods", "get, post, options"));
-			this.entries.Add(new HeaderEntry("accept-control-allow-methods", "options"));
-			this.entries.Add(new HeaderEntry("accept-control-expose-headers", "content-length"));
-			this.entries.Add(new HeaderEntry("accept-control-request-headers", "content-type"));
+			this.entries.Add(new HeaderEntry("access-control-allow-headers", "*"));
+			this.entries.Add(new HeaderEntry("access-control-allow-methods", "get"));
+			this.entries.Add(new HeaderEntry("access-control-allow-methods", "get, post, options"));
+			this.entries.Add(new HeaderEntry("access-control-allow-methods", "options"));
+			this.entries.Add(new HeaderEntry("access-control-expose-headers", "content-length"));
+			this.entries.Add(new HeaderEntry("access-control-request-headers", "content-type"));
 			this.entries.Add(new HeaderEntry("access-control-request-method", "get"));
 			this.entries.Add(new HeaderEntry("access-control-request-method", "post"));
 			this.entries.Add(new HeaderEntry("alt-svc", "clear"));
@@ -370,7 +370,8 @@ namespace BlobStorage
 
 		private static int ReadParameterValue(VarIntBuffer reader)
 		{
-			long value= reader.GetPosition();
+			ReadParameterLength(reader);
+			long value= reader.GetLength();
 			if (value < 0L)
 			{
 				throw new MailProtocolException(-1, "invalid transport parameter value");
