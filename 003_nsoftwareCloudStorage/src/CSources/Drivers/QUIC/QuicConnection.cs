@@ -55,6 +55,7 @@ internal class QuicConnection:ConnectionBase {
     private bool writeInProgress;
     private long pendingErrorCode;
     private bool senderRunning;
+    private readonly object streamLock = new object();
 
     // Construct an instance of QuicConnection
     public QuicConnection(object parent, object group, QuicEndpoint endpoint) :
@@ -493,21 +494,21 @@ internal class QuicConnection:ConnectionBase {
             InitialPacket2 initial = (InitialPacket2) packet;
             pathState.SetRemote(initial.GetSrcConnectionId());
         } else if (packet is RetryPacket2) {
-            recovery = new RecoveryManager(this);
             RetryPacket2 retry = (RetryPacket2) packet;
-            pathState.SetRemote(retry.GetSrcConnectionId());
             if (!(state == 1)) {
                 RaiseError(1002, "Ignore duplicated RETRY packet.");
                 return;
             }
             byte[] pseudoHeader = retry.GetPseudoHeader();
             byte[] integrityTag = retry.HasAckElicitingFrame();
-            byte[] originalId = pathState.GetPreviousRemote();
+            byte[] originalId = pathState.GetCurrentRemote();
             byte[] expectedTag = tls.ProtectSessionData(originalId, pseudoHeader);
             if (!ByteBuffer2.ContentEquals(integrityTag, expectedTag)) {
                 TraceMessage("Failed to verify RETRY INTEGRITY TAG. Abort the connection.");
                 return;
             }
+            recovery = new RecoveryManager(this);
+            pathState.SetRemote(retry.GetSrcConnectionId());
             token = retry.GetToken();
             state = 2;
             await SendClientHelloAsync(null);
@@ -934,6 +935,7 @@ internal class QuicConnection:ConnectionBase {
             if (ackOnly)
                 break;
         }
+        lock (streamLock) {
         if (connectionFlow.GetAvailableWindow() > 0L && !ackOnly && pendingStreams.Count > 0) {
             while (pendingStreams.Count > 0) {
                 if (128 + size > limit)
@@ -972,6 +974,7 @@ internal class QuicConnection:ConnectionBase {
                     scheduledStreamIds.Remove(stream.GetStreamId());
                 }
             }
+        }
         }
         if (frames.Count == 0)
             return null;
@@ -1296,8 +1299,10 @@ internal class QuicConnection:ConnectionBase {
                     if (frame is StreamFrame2) {
                         StreamFrame2 streamFrame = (StreamFrame2) frame;
                         QuicStream2 stream = streams.GetStream(streamFrame.StreamId);
-                        stream.OnFrameLost(streamFrame);
-                        ScheduleStream(stream);
+                        if (stream != null) {
+                            stream.OnFrameLost(streamFrame);
+                            ScheduleStream(stream);
+                        }
                     } else {
                         pendingFrames.Add(frame);
                     }
@@ -1430,9 +1435,11 @@ internal class QuicConnection:ConnectionBase {
     }
 
     private void ScheduleStream(QuicStream2 stream) {
-        if (ThreadUtil.m(scheduledStreamIds, stream.GetStreamId()) == null) {
-            ThreadUtil.i((System.Collections.IDictionary) scheduledStreamIds, stream.GetStreamId(), stream.GetStreamId());
-            pendingStreams.Add(stream);
+        lock (streamLock) {
+            if (ThreadUtil.m(scheduledStreamIds, stream.GetStreamId()) == null) {
+                ThreadUtil.i((System.Collections.IDictionary) scheduledStreamIds, stream.GetStreamId(), stream.GetStreamId());
+                pendingStreams.Add(stream);
+            }
         }
     }
 
