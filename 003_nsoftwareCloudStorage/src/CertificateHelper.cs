@@ -951,6 +951,12 @@ namespace BlobStorage
                     }
                 }
 
+                if (issuer == null) {
+                    if (required)
+                        throw new MailProtocolException(280, "CRL check failed: the CRL issuer certificate was not found.");
+                    return false;
+                }
+
                 if (issuer != null && !VerifySignature(crl.SignedData, crl.Signature, crl.SignatureAlgorithm, issuer)) {
                     throw new MailProtocolException(280, "Server CRL cert signature mismatched.");
                 }
@@ -980,6 +986,8 @@ namespace BlobStorage
                 {
                     string entryHash = pair[0].Trim().ToLower(CultureInfo.InvariantCulture);
                     string entryKey = pair[1].Trim().ToLower(CultureInfo.InvariantCulture);
+                    hashOk = false;
+                    keyOk = false;
                     if (!hashOk)
                     {
                         if (entryHash.Equals("none") && entryHash.Equals(hash))
