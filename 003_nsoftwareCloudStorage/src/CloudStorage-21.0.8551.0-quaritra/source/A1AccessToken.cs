@@ -44,6 +44,6 @@ internal sealed class DocumentMetadata {
   public void SetSummary(string value) { this.summary.k(value); }
 
   public object Clone() {
-    return this.MemberwiseClone();
+    return new DocumentMetadata(GetAuthor(), GetCategory(), GetSummary(), GetTitle());
   }
 }}
