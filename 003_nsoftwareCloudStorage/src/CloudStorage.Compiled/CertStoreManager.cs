@@ -797,7 +797,7 @@ SystemCertStore systemStore = new SystemCertStore();
 systemStore.Open(storeLocation, certData, storePassword);
 try {
 if (store.HasPkcs12()) {
-systemStore.Import(store.GetKeyBytes(), certPassword, subject);
+systemStore.Import(store.GetPkcs12Data(), certPassword, subject);
 }
 else if (store.HasKeyEntry() || store.HasCertificateOnly()) {
 systemStore.Import(store.GetCertificateData(), certPassword, subject);
