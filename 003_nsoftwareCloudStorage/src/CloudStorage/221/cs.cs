@@ -83,10 +83,14 @@ namespace BlobStorage
 			}
 			else d1 = (ByteBuffer)PlatformUtil.GetDictionaryValue(pendingBuffers,no);
 			d1.AppendBytes(uu);
-			int dn = ByteSlicer.x(d1.ToArray(),0,4);
-			if (!(d1.GetLength()<dn))
+			while (d1.GetLength() >= 4)
 			{
-				host.gO(d1.CopyFrom(4), e5, bb);
+				byte[] all = d1.ToArray();
+				int dn = ByteSlicer.x(all,0,4);
+				if (d1.GetLength() < dn + 4) break;
+				byte[] msg = new byte[dn];
+				System.Array.Copy(all,4,msg,0,dn);
+				host.gO(msg, e5, bb);
 				d1.RemoveRange(0,dn + 4);
 			}
 		}
