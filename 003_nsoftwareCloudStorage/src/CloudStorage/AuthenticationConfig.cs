@@ -133,7 +133,24 @@ namespace BlobStorage
 
 		public object Clone()
 		{
-			return MemberwiseClone();
+			var copy = (AuthenticationConfig)MemberwiseClone();
+			copy.authUrl = CopyBuffer(authUrl);
+			copy.tokenUrl = CopyBuffer(tokenUrl);
+			copy.clientId = CopyBuffer(clientId);
+			copy.clientSecret = CopyBuffer(clientSecret);
+			copy.redirectUri = CopyBuffer(redirectUri);
+			copy.scope = CopyBuffer(scope);
+			copy.username = CopyBuffer(username);
+			copy.password = CopyBuffer(password);
+			copy.loginHint = CopyBuffer(loginHint);
+			return copy;
+		}
+
+		private static TextBuffer CopyBuffer(TextBuffer source)
+		{
+			var buffer = new TextBuffer();
+			buffer.SetText(source.GetText());
+			return buffer;
 		}
 
 		private TextBuffer authUrl = new TextBuffer();
