@@ -1501,7 +1501,7 @@ namespace BlobStorage {
       ResolveBucketId(sourceBucket.n(), sourceBucket);
       do {
         ListFileNames(sourceBucket.n());
-      } while (GetLength(GetFileVersionCursor()) > 0);
+      } while (GetLength(GetFileNameCursor()) > 0);
       FileEntry version = null;
       for (int i = ConfigureSecondary().Count - 1; i >= 0; i--) {
         version = (FileEntry)ConfigureSecondary()[i];
