@@ -787,16 +787,26 @@ namespace BlobStorage
     /**************************************************/
     private byte[] DecryptWithFallback(byte[] data,string algorithmOid,Asn1Element parameters)
     {
-      byte[] result = this.DecryptData(data,algorithmOid,parameters);
+      byte[] result = null;
+      System.Exception firstError = null;
+      try
+      {
+        result = this.DecryptData(data,algorithmOid,parameters);
+      }
+      catch (System.Exception ex)
+      {
+        if (!(this.password.Equals("") || this.password.Equals("\0"))) throw;
+        firstError = ex;
+      }
       if ((this.password.Equals("") || this.password.Equals("\0"))
-          && !SignatureWriter.Ty(result)) {
+          && (firstError != null || !SignatureWriter.Ty(result))) {
         string savedPassword = this.password;
         try
         {
           this.password = this.password.Equals("")
             ? "\0" : "";
           byte[] retry = this.DecryptData(data,algorithmOid,parameters);
-          if (SignatureWriter.Ty(retry)) result = retry;
+          if (SignatureWriter.Ty(retry)) {result = retry; firstError = null;}
         }
         catch (System.Exception)
         {
@@ -807,6 +817,7 @@ namespace BlobStorage
         }
       }
 
+      if (firstError != null) throw firstError;
       return result;
     }
 
