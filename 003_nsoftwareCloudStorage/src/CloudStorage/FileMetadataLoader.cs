@@ -208,7 +208,7 @@ namespace BlobStorage
     {
       PrepareOperation();
       RequireNonEmpty(itemId, "Item id must be set before calling this method.");
-      userIdValue.Set(itemId);
+      idValue.Set(itemId);
 
       await RunOperationAsync(17);
     }
