@@ -67,8 +67,9 @@ namespace BlobStorage
           else if (!header.Matches("MIME-Version") || !ignoreMimeVersionHeader)
             extraHeaders.Add(header);
         }
-        headers.Add(header);
       }
+      for (int i = 0; i < list.Count; i++)
+        headers.Add(list[i]);
     }
 
     // the headers: those read, or those built from the part's fields
