@@ -887,7 +887,7 @@ namespace cs220U {
 				headers.Add(name); headers.Add(value);
 			}
 
-			if (!usesDynamicEntry && (requiredInsertCount > 0)) {
+			if (usesDynamicEntry && (requiredInsertCount > 0)) {
 				EncodeInteger(decoderStream, 0x80, streamId, 7);
 				connection.OT(3, "[Decoder Instruction]: Section Acknowledgement", "Info");
 			}
