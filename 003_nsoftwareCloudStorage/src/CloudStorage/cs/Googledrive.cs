@@ -217,15 +217,21 @@ namespace nsoftware.@async.CloudStorage {
     private void InvokeEvent(Delegate onEventDelegate, object onEventArgs) {
       lock (syncObj) {
         bool finished = false;
+        Exception error = null;
         invoker.Post(delegate (object obj) {
           try {
             onEventDelegate.DynamicInvoke(new object[]{this, onEventArgs});
+          } catch (Exception ex) {
+            error = (ex is System.Reflection.TargetInvocationException && ex.InnerException != null) ? ex.InnerException : ex;
           } finally {
             finished = true;
           }
         }, null);
         while (!finished) {
           ThreadUtil.q(syncObj, 10);
+        }
+        if (error != null) {
+          throw error;
         }
       }
     }
