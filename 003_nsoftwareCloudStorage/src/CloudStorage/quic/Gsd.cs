@@ -551,7 +551,6 @@ namespace cs220U
 			}
 			else if (packet is GLi)
 			{
-				this.spaces = new Gso(this);
 				GLi rt = (GLi)packet;
 				this.connectionIds.E(rt.N());
 				if (state != 1)
@@ -568,6 +567,7 @@ namespace cs220U
 					Trace("Failed to verify RETRY INTEGRITY TAG. Abort the connection.");
 					return;
 				}
+				this.spaces = new Gso(this);
 				token = rt.t();
 				state = 2;
 				this.f(null);
@@ -703,7 +703,7 @@ namespace cs220U
 						if (streams.I(stream.E))
 						{
 							this.C("Recv STREAM frame for an old stream: " + stream.E.ToString() + ", ignore it");
-							return;
+							break;
 						}
 						else
 						{
@@ -1536,8 +1536,11 @@ namespace cs220U
 						{
 							Goq pd = (Goq)f;
 							GLR mt = this.streams.K(pd.E);
-							mt.u(pd);
-							this.ScheduleStream(mt);
+							if (mt != null)
+							{
+								mt.u(pd);
+								this.ScheduleStream(mt);
+							}
 						}
 						else
 						{
