@@ -211,7 +211,28 @@ namespace BlobStorage
 		public void SetAttempt(int value) { attempt = value; }
 		public long GetTimestamp() { return timestamp; }
 		public void SetTimestamp(long value) { timestamp = value; }
-		public object Clone() { return this.MemberwiseClone(); }
+		public object Clone()
+		{
+			FileUploadState copy = new FileUploadState();
+			copy.SetPosition(position);
+			copy.SetLength(length);
+			copy.SetChecksum(checksum);
+			copy.SetAttempt(attempt);
+			copy.SetTimestamp(timestamp);
+			copy.SetItemId(GetItemId());
+			copy.SetItemTag(GetItemTag());
+			copy.SetCursor(GetCursor());
+			copy.SetAccessKey(GetAccessKey());
+			copy.SetContentHash(GetContentHash());
+			copy.SetToken(GetToken());
+			copy.SetRevision(GetRevision());
+			copy.SetResourceUrl(GetResourceUrl());
+			copy.SetDisplayLabel(GetDisplayLabel());
+			copy.SetRootPath(GetRootPath());
+			copy.SetFolderPath(GetFolderPath());
+			copy.SetDisplayTitle(GetDisplayTitle());
+			return copy;
+		}
 	}
 	internal sealed class FileMetadata : System.ICloneable
 	{
@@ -278,7 +299,12 @@ namespace BlobStorage
 		public void SetSize(long value) { size = value; }
 		public int GetRevisionCount() { return revisionCount; }
 		public void SetRevisionCount(int value) { revisionCount = value; }
-		public object Clone() { return this.MemberwiseClone(); }
+		public object Clone()
+		{
+			FileMetadata copy = new FileMetadata();
+			copy.CopyFrom(this);
+			return copy;
+		}
 		public void CopyFrom(FileMetadata other)
 		{
 			SetStatusCode(other.GetStatusCode());
