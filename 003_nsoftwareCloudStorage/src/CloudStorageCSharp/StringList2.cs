@@ -79,10 +79,10 @@ internal sealed class StringList2 {
   public override string ToString() {
     System.Text.StringBuilder text = new System.Text.StringBuilder("[");
     if (this.items.Count > 0) {
-      text.Append(this.items[0].ToString());
+      text.Append(this.GetItem(0));
       for (int i = 1; i < this.items.Count; i++) {
         text.Append(",");
-        text.Append(this.items[i].ToString());
+        text.Append(this.GetItem(i));
       }
     }
     text.Append("]");
