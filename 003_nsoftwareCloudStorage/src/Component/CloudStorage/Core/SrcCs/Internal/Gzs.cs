@@ -378,7 +378,7 @@ internal abstract class Gzs : Gya {
 					hashAlgorithm = Gej.r(algorithm, 2);
 				}
 				
-				if (this.V) {
+				else if (this.V) {
 					hashAlgorithm = Gej.r(algorithm, 3);
 				} else {
 					hashAlgorithm = Gej.r(algorithm, 1);
@@ -703,6 +703,7 @@ internal abstract class Gzs : Gya {
 			decoder.Y();
 		}catch (GFF) {
 			result.E(GFe.X);
+			return;
 		}
 		result.E(decoder.v());
 	}
