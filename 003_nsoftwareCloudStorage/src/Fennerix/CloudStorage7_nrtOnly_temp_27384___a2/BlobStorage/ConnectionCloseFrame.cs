@@ -30,7 +30,7 @@ namespace BlobStorage
 		}
 		public override void WritePayload(VarIntBuffer m)
 		{
-			if (this.FrameType2 == 0)
+			if (this.FrameType != 28)
 			{
 				m.WriteByteValue(29);
 				m.WriteVarInt(this.ErrorCode);
