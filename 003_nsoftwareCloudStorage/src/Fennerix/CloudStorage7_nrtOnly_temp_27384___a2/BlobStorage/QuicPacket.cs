@@ -213,7 +213,7 @@ namespace BlobStorage
 		protected internal void WriteEncryptedPayload(VarIntBuffer q, int ip, PacketKeys qK)
 		{
 			byte[] payload = SerializeFrames();
-			int length = payload.Length + GetEncodedPacketNumberLength() + 16;
+			int length = payload.Length + GetPacketNumberLength(PacketNumber, qK) + 16;
 			q.WriteVarInt(length);
 			try
 			{
