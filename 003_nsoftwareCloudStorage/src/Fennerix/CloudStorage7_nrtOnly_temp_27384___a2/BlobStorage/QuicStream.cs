@@ -114,7 +114,7 @@ namespace BlobStorage
 		public byte[] ReceiveStreamFrame(StreamFrame qF)
 		{
 			hasWritten = true;
-			finReceived = qF.IsFinished();
+			finReceived = finReceived || qF.IsFinished();
 			long off = qF.HasOffset() ? qF.Offset : 0L;
 			int check = reassembler.Insert(off, qF.Data);
 			switch (check)
@@ -196,7 +196,7 @@ namespace BlobStorage
 			}
 
 			// C) Finally, set the FIN flag in the frame if we have all of the data.
-			if (q != null && finishRequested && sendBuffer.hR() == 0)
+			if (q != null && finishRequested && sendBuffer.hR() == 0 && q.Offset + q.Data.Length == sendOffset)
 				q.SetFinished(true);
 
 			return q;
