@@ -67,7 +67,7 @@ namespace BlobStorage
 			}
 			else
 				this.Length = -1;
-			if (this.Length > 0)
+			if (this.Length >= 0)
 				this.Data = r.ReadBytes(this.Length);
 			else
 				this.Data = r.ReadRemainingBytes();
