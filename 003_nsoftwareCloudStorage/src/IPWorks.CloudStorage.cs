@@ -593,7 +593,7 @@ namespace cs220U {
                 }
 
                 if (snapshot.I() > 0) {
-                    url.M("?snapshot=");
+                    url.M(url.wY('?') == -1 ? "?snapshot=" : "&snapshot=");
                     url.wA(snapshot.M());
                 }
 
