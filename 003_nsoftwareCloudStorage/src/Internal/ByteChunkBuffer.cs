@@ -35,7 +35,7 @@ namespace BlobStorage
 
 			readableLength -= readBuffer.GetLength();
 
-			if (readBuffer.GetBuffer().Length == numBytes)
+			if (readBuffer.GetLength() == numBytes && readBuffer.GetBuffer().Length == numBytes)
 				return readBuffer.GetBuffer();
 			else
 				return readBuffer.ToArray();
