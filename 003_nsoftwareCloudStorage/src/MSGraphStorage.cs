@@ -87,6 +87,8 @@ namespace BlobStorage
       auxValue1.L();
       auxValue2.L();
       expirationDateTime.L();
+      userId.L();
+      specialFolder.L();
 
       contentKey.L();
 
