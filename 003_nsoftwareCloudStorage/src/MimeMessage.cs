@@ -711,7 +711,7 @@ internal sealed class MimeMessage : ITimeoutSettings
 			header.Q( State.Ku(header.V()) );
 		}
 		int partIndex;
-		partIndex = parts.Count - 1;
+		partIndex = parts.Count;
 		if ( part == mainPart )
 		{
 			partIndex = -1;
