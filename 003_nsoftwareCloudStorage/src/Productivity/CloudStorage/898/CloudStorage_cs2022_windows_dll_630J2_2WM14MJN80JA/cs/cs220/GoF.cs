@@ -60,7 +60,7 @@ namespace cs220U {
                 throw new GFF("Invalid stream frame length: " + length.ToString());
             }
             this.U = (int)length;
-            if (this.U > 0) {
+            if (this.U >= 0) {
                 this.T = reader.dC((int)this.U);
                 return;
             }
@@ -234,6 +234,7 @@ namespace cs220U {
 
         public override void AT(Got writer) {
             writer.a((int)22);
+            writer.p(this.T);
         }
         public override string ToString() {
             return "STREAMS_BLOCKED: (MaxStreams: " + this.T.ToString() + ", Bidirectional: " + (base.T == 22 ? true : false).ToString() + ")";
@@ -373,7 +374,7 @@ namespace cs220U {
         }
 
         public override void AT(Got writer) {
-            if (this.h == 0) {
+            if (base.T != 28) {
                 writer.a(29);
                 writer.p(this.T);
                 writer.M(this.E);
