@@ -97,7 +97,7 @@ namespace BlobStorage
                     
                     ThreadPool.QueueUserWorkItem(this.resolveRemoteCallback, this.remoteResolveToken);
                 
-                    while(this.remoteAddress == null) {
+                    while(this.remoteAddress == null && this.Handler.PendingError == null) {
                         this.Handler.DoEvents();
                     }
                 } finally {
@@ -998,7 +998,12 @@ namespace BlobStorage
                                 return;
                             }
 
-                            throw ex;
+                            try {
+                                this.ResetSink();
+                            } catch { }
+
+                            this.HandleError(ex);
+                            return;
                         }
                         
                         if ((object) state != (object) ActiveSocket) {
