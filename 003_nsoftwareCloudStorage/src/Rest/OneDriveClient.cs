@@ -705,7 +705,7 @@ namespace BlobStorage {
 				this.AppendRelativePath(path, url);
 			} else if (specialFolder.e() > 0) {
 				url.L("/special/%s", new object[] { specialFolder.n() });
-				this.AppendRelativePath(path, url);
+				this.AppendRelativePath(relative, url);
 			} else {
 				url.x("/root");
 			}
@@ -792,6 +792,7 @@ namespace BlobStorage {
 			TextBuffer headers = new TextBuffer();
 			TextBuffer savedHeaders = new TextBuffer();
 			TextBuffer rangeHeader = new TextBuffer();
+			savedHeaders.k(GetOtherHeaders());
 			try {
 				this.BuildItemUrl("content", "", url);
 				ResumeDownloadIfNeeded(true);
@@ -875,6 +876,7 @@ namespace BlobStorage {
 				if (TryReadString("/json/@odata.nextLink", url)) {
 					absoluteUrl = skipQueryParams = true;
 					SendRequestText(url.n(), 1, "");
+					base.SetAuthorizationValue("/json/value");
 					count = GetTotalBytes();
 				} else count = 0;
 			}
@@ -910,6 +912,7 @@ namespace BlobStorage {
 				if (TryReadString("/json/@odata.nextLink", url)) {
 					absoluteUrl = skipQueryParams = true;
 					SendRequestText(url.n(), 1, "");
+					base.SetAuthorizationValue("/json/value");
 					count = GetTotalBytes();
 				} else count = 0;
 			}
@@ -991,6 +994,7 @@ namespace BlobStorage {
 					Head(base.HasPath("/json/@odata.deltaLink") ? GetText() : "");
 					break;
 				case 1:
+				case 3:
 					this.SetChildrenUrl(base.HasPath("/json/@odata.nextLink") ? GetText() : "");
 					break;
 				case 2:
