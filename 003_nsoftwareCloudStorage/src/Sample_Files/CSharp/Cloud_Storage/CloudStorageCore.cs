@@ -87,7 +87,8 @@ namespace BlobStorage {
 								break;
 							}
 						}
-					} while (GetLength(GetListMarker()) > 0);
+					} while (!found && GetLength(GetListMarker()) > 0);
+					if (found) base.SetListMarker("");
 					if (!found) {
 						id.Clear();
 						TextBuffer message = new TextBuffer();
