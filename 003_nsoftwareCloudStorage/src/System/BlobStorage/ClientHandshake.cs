@@ -443,6 +443,10 @@ namespace BlobStorage
                     {
                         hashName = "SHA256";
                     }
+                    else if (scheme == 1281)
+                    {
+                        hashName = "SHA384";
+                    }
                     else if (scheme == 1537)
                     {
                         hashName = "SHA512";
