@@ -62,8 +62,8 @@ isAm = hour < 12;
 return hour - (isAm ? 0 : 12);
 } // To12Hour
 public string ZoneName() {
-if (utcOffset == 13) {
-return zoneNames[utcOffset + 1];
+if (utcOffset > 12) {
+return "";
 }
 return zoneNames[utcOffset + 12];
 } // ZoneName
