@@ -862,6 +862,7 @@ namespace cs220U {
       int count = GetElementCount(path);
       for (int index = 1; index <= count; index++) {
         itemPath.f(path);
+        itemPath.N('/');
         itemPath.N('[');
         itemPath.Y(index);
         itemPath.N(']');
