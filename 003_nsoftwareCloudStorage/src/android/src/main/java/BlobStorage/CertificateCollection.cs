@@ -106,7 +106,7 @@ internal sealed class CertificateCollection {
   }
 
   public byte[] GetPrivateKeyData() {
-    return (this.CurrentEntry().Pkcs12 == null) ? ProviderBase.EmptyBytes : this.CurrentEntry().Pkcs12.DecryptedData;
+    return (!HasBag()) ? ProviderBase.EmptyBytes : this.CurrentEntry().Pkcs12.DecryptedData;
   }
 
   public byte[] GetCertificateData() {
