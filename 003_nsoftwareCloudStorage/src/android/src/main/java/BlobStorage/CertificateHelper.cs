@@ -67,7 +67,10 @@ internal sealed partial class CertificateHelper {
       issuer = new CertificateHandle(7, issuerBytes, "", "*");
     }
     if (issuer == null) {
-      throw new MailProtocolException(280, "Failed to find the Issuer of the certificate: " + certificate.ag());
+      if (throwOnError) {
+        throw new MailProtocolException(280, "Failed to find the Issuer of the certificate: " + certificate.ag());
+      }
+      return false;
     }
     //Step2: create the request
     OcspClient ocsp = new OcspClient();
