@@ -37,6 +37,7 @@ internal sealed class Pkcs12Archive {
     }
     for (int i = 0; i < localKeyIds.Count; i++) {
       if (!ByteSlicer.pH(GetKeyBlob((string) localKeyIds[i]))) {
+        Certificate = new X509CertificateData((CertificateReader) certs[i]);
         PrivateKey = new SigningKey();
         CertificateHelper.aX(PrivateKey, GetKeyBlob((string) localKeyIds[i]));
         return;
@@ -94,19 +95,32 @@ internal sealed class Pkcs12Archive {
   }
 
   private byte[] DecryptWithFallback(byte[] data, string algorithm, Asn1StringDecoder parameters) {
-    byte[] result = DecryptData(data, algorithm, parameters);
-    if ((password.Equals("") || password.Equals("\0")) && !Asn1Detector.Qw(result)) {
+    byte[] result = null;
+    Exception firstError = null;
+    try {
+      result = DecryptData(data, algorithm, parameters);
+    } catch (Exception ex) {
+      if (!(password.Equals("") || password.Equals("\0"))) {
+        throw;
+      }
+      firstError = ex;
+    }
+    if ((password.Equals("") || password.Equals("\0")) && (result == null || !Asn1Detector.Qw(result))) {
       string savedPassword = password;
       try {
         password = password.Equals("") ? "\0" : "";
         byte[] retry = DecryptData(data, algorithm, parameters);
         if (Asn1Detector.Qw(retry)) {
           result = retry;
+          firstError = null;
         }
       } catch (Exception) {
       } finally {
         password = savedPassword;
       }
+    }
+    if (firstError != null) {
+      throw firstError;
     }
     return result;
   }
