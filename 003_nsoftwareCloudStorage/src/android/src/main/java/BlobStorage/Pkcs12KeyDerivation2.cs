@@ -56,7 +56,7 @@ internal sealed class Pkcs12KeyDerivation2 {
   private byte[] Derive(byte id, int iterations, int length) {
     using (HashAlgorithm hash = HashHelper.k(hashName)) {
       int u = hash.HashSize / 8;
-      int v = 64;
+      int v = u > 32 ? 128 : 64;
       byte[] d = new byte[v];
       for (int i = 0; i < v; i++) {
         d[i] = id;
