@@ -745,15 +745,18 @@ namespace BlobStorage
                     try {
                         await outputStream.FlushAsync();
                     }
-                    catch (System.IO.IOException) {
+                    catch (System.IO.IOException ex) {
+                        throw new MailException(304, MailException.DescribeError(ex));
                     }
-                    if (closeOutput && outputStream != null) {
-                        try {
-                            outputStream.Close();
+                    finally {
+                        if (closeOutput && outputStream != null) {
+                            try {
+                                outputStream.Close();
+                            }
+                            catch (System.IO.IOException) {
+                            }
+                            outputStream = null;
                         }
-                        catch (System.IO.IOException) {
-                        }
-                        outputStream = null;
                     }
                 }
             }
