@@ -359,15 +359,21 @@ namespace nsoftware.async.CloudStorage {
 		private void InvokeEvent(System.Delegate onEventDelegate, object onEventArgs) {
 			lock (syncObj) {
 				bool finished = false;
+				System.Exception error = null;
 				this.invoker.Post(delegate (object foo) {
 					try {
 						onEventDelegate.DynamicInvoke(new object[] {this, onEventArgs});
+					} catch (System.Exception ex) {
+						error = ex.InnerException ?? ex;
 					} finally {
 						finished = true;
 					}
 				}, null);
 				while (!finished) {
 					ThreadUtil.q(syncObj, 10);
+				}
+				if (error != null) {
+					throw error;
 				}
 			}
 		}
