@@ -746,7 +746,11 @@ public static bool ValidatePuttyKey(string text, System.Collections.Hashtable he
 						}
 					}
 				}
-				if (issuer != null && !VerifySignatureData(crl.ftd, crl.M, crl.K, issuer)) {
+				if (issuer == null) {
+					if (required) throw new MailException(280, "CRL check failed: the CRL issuer certificate was not found: " + url);
+					return false;
+				}
+				if (!VerifySignatureData(crl.ftd, crl.M, crl.K, issuer)) {
 					throw new MailException(280, "Server CRL cert signature mismatched.");
 				}
 				if (crl.t.Count == 0) {
