@@ -193,6 +193,10 @@ namespace BlobStorage {
 							if (!CertificateBuilder.VerifySignatureData (crlInfo.ftd, crlInfo.M, crlInfo.K, matchedIssuer)) {
 								throw new MailException (280, "Server CRL cert signature mismatched.");
 							}
+						} else {
+							if (requireCrl)
+								throw new MailException (280, "Failed to find the Issuer of the CRL: " + url);
+							return false;
 						}
 						if (crlInfo.t.Count > 0) {
 							byte[] serialBytes = StringUtil.Po (Certificate.cE ());
