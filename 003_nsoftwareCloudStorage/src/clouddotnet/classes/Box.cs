@@ -45,11 +45,9 @@ namespace BlobStorage {
 
 						if (index != fcf.a() - 1) {
 							writer.a(",");
-
-						} else {
-							writer.a("]");
 						}
 					}
+					writer.a("]");
 					BZ(bcj.e(writer.T()));
 					break;
 
