@@ -86,10 +86,7 @@ namespace BlobStorage {
 			TransferEngine2.SplitPath(str, Char, Char2, true);
 			SelectBucket(Char);
 			if(Char2.GetLength() == 0) {
-				ListObjects();
-				for(int j = 0; j < GetObjectList().Count; j++) {
-					DeleteObject(((TransferArgs)GetObjectList()[j]).GetObjectName());
-				}
+				DeleteFolderObjects("");
 				DeleteBucket();
 			} else {
 				if(!Char2.EndsWith("/")) Char2.Append("/");
