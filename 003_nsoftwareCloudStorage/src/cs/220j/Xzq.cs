@@ -516,7 +516,7 @@ namespace cs220J
                     {
                         hashAlgorithm=Xtn.XX(algorithm, 2);
                     }
-                    if (n)
+                    else if (n)
                     {
                         hashAlgorithm=Xtn.XX(algorithm, 3);
                     }
