@@ -168,7 +168,7 @@ namespace BlobStorage {
             if (global::BlobStorage.AuthClient.IsEmpty(this.serverAuthUrl)) {
                 throw new global::BlobStorage.MailException(802, "The ServerAuthURL property must be set before calling this method.");
             }
-            if (this.grantType == 2) {
+            if (this.ResponseMode == 2) {
                 await this.RequestDeviceCodeAsync();
                 if (global::BlobStorage.StringUtil.IsNullOrEmpty(this.GetResponseValue("verification_url"))) {
                     return this.GetResponseValue("verification_uri");
