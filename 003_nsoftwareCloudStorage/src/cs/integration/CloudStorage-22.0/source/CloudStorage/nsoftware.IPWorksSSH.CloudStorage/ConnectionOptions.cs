@@ -101,7 +101,23 @@ namespace BlobStorage {
     }
 
     public object Clone() {
-      return MemberwiseClone();
+      ConnectionOptions copy = (ConnectionOptions)MemberwiseClone();
+      copy.host = CopyBuffer(host);
+      copy.userName = CopyBuffer(userName);
+      copy.password = CopyBuffer(password);
+      copy.domain = CopyBuffer(domain);
+      copy.realm = CopyBuffer(realm);
+      copy.workstation = CopyBuffer(workstation);
+      copy.clientName = CopyBuffer(clientName);
+      copy.proxyServer = CopyBuffer(proxyServer);
+      copy.applicationName = CopyBuffer(applicationName);
+      return copy;
+    }
+
+    private static TextBuffer3 CopyBuffer(TextBuffer3 source) {
+      TextBuffer3 result = new TextBuffer3();
+      result.m(source.T());
+      return result;
     }
   }
 }
