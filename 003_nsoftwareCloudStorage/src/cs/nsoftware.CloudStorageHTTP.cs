@@ -125,7 +125,7 @@ using System.IO;
         private byte[] intBuffer = new byte [4];
         private ObjectList namespaces = new ObjectList();
         private async System.Threading.Tasks.Task<int> ReadIntAsync(BodyStream stream) {
-            await stream.a(this.intBuffer, 0, 4);
+            if (await stream.a(this.intBuffer, 0, 4) != 4) throw new System.IO.EndOfStreamException();
             return (StringUtil.y(this.intBuffer, 0, 4));
         }
         private void RegisterNamespace(string prefix, string namespaceUri) {
