@@ -269,7 +269,7 @@ namespace BlobStorage
 						m = mm;
 						o.SetAllBytes(EnvironmentInfo.SpaceByte);
 					}
-					catch(Exception) {}
+					catch(Exception) { break; }
 				}
 			}
 		}
@@ -1219,7 +1219,7 @@ internal sealed class ByteBuffer
     /// <param name="length">Number of bytes to use.</param>
     public ByteBuffer SetOrAppendRange(byte[] b, int offset, int length)
     {
-        return (ppf == 0) ? SetBytes(b, offset, length) : AppendRange(b, offset, length);
+        return (ppf == 0) ? SetBytes(b, offset, length) : AppendRange(b, offset, offset + length);
     }
 
 	/// <summary>
