@@ -730,7 +730,7 @@ namespace cs220J
 								if (streams.b(dataFrame.Q))
 								{
 									n("Recv STREAM frame for an old stream: " + dataFrame.Q.ToString() + ", ignore it");
-									return;
+									break;
 								}
 								n("Open stream: " + dataFrame.Q.ToString());
 								stream = streams.p(dataFrame.Q);
@@ -1604,8 +1604,11 @@ namespace cs220J
 						{
 							am streamFrame = (am)frame;
 							rq stream = streams.i(streamFrame.Q);
-							stream.U(streamFrame);
-							ScheduleStream(stream);
+							if (stream != null)
+							{
+								stream.U(streamFrame);
+								ScheduleStream(stream);
+							}
 						}
 						else
 						{
