@@ -266,7 +266,7 @@ namespace BlobStorage
 				return result;
 			}
 			int diff = (this.tag == null || this.tag.Length != 16) ? 1 : 0;
-			for (int i = 0; diff == 0 && i < 16; i++) diff |= s[i] ^ this.tag[i];
+			if (diff == 0) for (int i = 0; i < 16; i++) diff |= s[i] ^ this.tag[i];
 			if (diff != 0)
 			{
 				throw new CryptographicException("AEAD tag mismatch.");
