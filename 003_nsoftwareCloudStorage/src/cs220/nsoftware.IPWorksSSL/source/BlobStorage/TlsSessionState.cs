@@ -214,7 +214,7 @@ namespace BlobStorage
 			for (int i = 0; i < 64; i++) pad[i] = 0x20;
 			byte[] context = ByteSlicer.Tx(server ? "TLS 1.3, server CertificateVerify" : "TLS 1.3, client CertificateVerify");
 			byte[] content = HostNameMatcher.S(pad, HostNameMatcher.T(context, new byte[1]), transcript);
-			return Hash(HostNameMatcher.D(this.qgs), content);
+			return Hash(HostNameMatcher.D(sending ? this.qgt : this.qgs), content);
 		}
 
 		// PRF(secret, label, seed) of the negotiated version
@@ -329,7 +329,7 @@ namespace BlobStorage
 		// verify a peer signature over a hash
 		public bool n(byte[] hash, byte[] signature, string hashName)
 		{
-			return this.n(hash, signature, hashName, this.D() && this.qgs >= 0x0804 && this.qgs <= 0x080B);
+			return this.n(hash, signature, hashName, (this.D() || this.a()) && this.qgs >= 0x0804 && this.qgs <= 0x080B);
 		}
 
 		public bool n(byte[] hash, byte[] signature, string hashName, bool isPss)
