@@ -2940,6 +2940,9 @@ namespace BlobStorage
 							}
 						}
 					}
+				}
+				else
+				{
 					if (!this.GetAllowEmptyCertificate())
 					{
 						break;
@@ -4754,7 +4757,7 @@ namespace BlobStorage
 			}
 			PacketBuffer random = new PacketBuffer();
 			random.WriteUInt32(Clock2.J() / 1000L);
-			random.WriteZeros(28);
+			random.WriteBytes(HashHelper.XB(28));
 			if (this.isClientSide)
 			{
 				session.g = random.ToArray();
