@@ -121,10 +121,17 @@ namespace cs220U
             buffer.u(data);
 
             /* continue to reconstruct message if there are enough bytes */
-            int messageLength = GFh.f(buffer.S(), 0, 4);
-            if (!(buffer.a() < messageLength))
+            while (buffer.a() >= 4)
             {
-                this.owner.ch(buffer.PE(4), remoteHost, remotePort);
+                int messageLength = GFh.f(buffer.S(), 0, 4);
+                if (buffer.a() < messageLength + 4)
+                {
+                    break;
+                }
+
+                byte[] message = new byte[messageLength];
+                Array.Copy(buffer.S(), 4, message, 0, messageLength);
+                this.owner.ch(message, remoteHost, remotePort);
                 buffer.cL(0, messageLength + 4);
             }
         }
