@@ -330,7 +330,7 @@ namespace BlobStorage
 				{
 					if (activeState.T())
 					{
-						for (int padIndex = dataLength - 2; padIndex > dataLength - 1 - paddingLength; padIndex--)
+						for (int padIndex = dataLength - 2; padIndex >= dataLength - 1 - paddingLength; padIndex--)
 						{
 							paddingDiff |= decrypted[padIndex] ^ (byte)paddingLength;
 						}
