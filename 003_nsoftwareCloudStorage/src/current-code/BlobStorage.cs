@@ -650,7 +650,9 @@ namespace BlobStorage {
         y("/EnumerationResults/Entries", index);
         resourceType = ((Defaults)this).B("File", U()) == 0 ? 0 : 1;
         path.m(folder);
-        path.W('/');
+        if (!path.Ta("/")) {
+          path.W('/');
+        }
         S("/EnumerationResults/Entries", index, "/Name");
         path.a(base.Q());
         FileProperties entry = new FileProperties();
