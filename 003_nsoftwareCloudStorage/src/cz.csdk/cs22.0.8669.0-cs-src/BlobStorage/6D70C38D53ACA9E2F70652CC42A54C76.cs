@@ -137,7 +137,14 @@ namespace BlobStorage {
         public void SetBufferSize(int size) {
             lock (SyncRoot) {
                 if (size >= ReceiveBuffer.Length) {
-                    ReceiveBuffer = new byte[size+1];
+                    byte[] grown = new byte[size+1];
+                    int count = WrapIndex(WritePosition, -BufferStart);
+                    int read = WrapIndex(ReadPosition, -BufferStart);
+                    CopyOut(grown, count);
+                    ReceiveBuffer = grown;
+                    BufferStart = 0;
+                    ReadPosition = read;
+                    WritePosition = count;
                 }
                 bufferSize = size;
                 if (AutoFlush)
