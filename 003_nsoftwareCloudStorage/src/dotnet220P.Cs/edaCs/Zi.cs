@@ -532,7 +532,7 @@ namespace BlobStorage
 						{
 							Xb original = new Xb();
 							Xb.Ob(ref original, scalar);
-							for (int i = 2; i < curve.flu; ++i)
+							for (int i = 1; i < curve.flu; ++i)
 							{
 								Xb.i(scalar, original, scalar);
 							}
