@@ -644,6 +644,7 @@ namespace BlobStorage
                 this.inHandshake = false;
                 this.Complete(new MailException(276, err));
                 this.Abort();
+                return false;
             }
 
             this.bufferLength = this.decryptedLength;
@@ -739,7 +740,7 @@ namespace BlobStorage
                                     this.ReportError(new MailException(280, "OCSP/CRL check failed"));
                                 }
                             }
-                            if ((certResult != 0) && (!StringUtil.PU(this.caCertificatePath)))
+                            if ((certResult == unchecked((int)0x800B0109) || certResult == unchecked((int)0x800B010A)) && (!StringUtil.PU(this.caCertificatePath)))
                             {
                                 // verify the chain against the trusted CA certificates
                                 string[] tmpnames = CertificateBuilder.SplitCertificates(chain);
