@@ -202,7 +202,7 @@ sealed class MimeHeaderCodec2 : StringUtil {
 					position = AppendWrapped(buffer, encoded.ToArray(), position, wrap);
 					index = end;
 					encoded.SetAll(RuntimeInfo.SpaceBytes);
-				} catch (System.Exception) {}
+				} catch (System.Exception) { break; }
 			}
 		}
 	}
