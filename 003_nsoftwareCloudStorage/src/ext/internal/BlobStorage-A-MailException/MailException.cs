@@ -324,7 +324,7 @@ abstract class CloneableBase : RuntimeInfo,System.ICloneable {
 
 		/** Appends bytes from passed array with offset and length to this byte array */
 		public ByteBuffer2 AppendOrAssignRange(byte[] source, int offset, int count) {
-			return length == 0 ? Assign(source, offset, count) : AppendRange(source, offset, count);
+			return length == 0 ? Assign(source, offset, count) : AppendRange(source, offset, offset + count);
 		}
 
 		/** Appends bytes from passed string to this byte array */
