@@ -74,7 +74,7 @@ namespace cs220J
 
     public object Clone()
     {
-      return base.MemberwiseClone();
+      return new StringQuadruple(GetFirst(), GetSecond(), GetThird(), GetFourth());
     }
    
  }
