@@ -169,18 +169,19 @@ namespace BlobStorage
 
 		private long NextStreamId(bool c, bool d)
 		{
-			long e = (nextStreamIndex << 2) & 9223372036854775807;
+			int t = (d ? 0 : 1) + (c ? 0 : 2);
+			long e = (nextStreamIndexByType[t] << 2) & 9223372036854775807;
 			
 			if(!d) e++;
 			if(!c) e+=2;
-			nextStreamIndex++;
+			nextStreamIndexByType[t]++;
 
 			return unchecked(e);
 		}
 
 		private QuicConnection connection = null;
 		private Hashtable streams = new Hashtable();
-		private long nextStreamIndex = 0;
+		private long[] nextStreamIndexByType = new long[4];
 		private ObjectList retiredStreams = new ObjectList();
 		private long bidiLocalLimit = 0, bidiRemoteLimit = 0, uniLocalLimit = 0, uniRemoteLimit = 0;
 	}
