@@ -213,8 +213,9 @@ namespace BlobStorage
                     }
                     DataFrame wed = new DataFrame();
                         wed.S((bytesRead == buffer.Length) ? buffer : StringUtil.a(buffer, 0, bytesRead));
-                    await SendFrameAsync(streamId, wed, -1, bytesRead < buffer.Length);
+                    await SendFrameAsync(streamId, wed, -1, false);
                 }
+                await SendFrameAsync(streamId, new DataFrame(), -1, true);
                 buffer = null;
             }
             catch (Exception ex)
@@ -675,6 +676,7 @@ namespace BlobStorage
 
         private void ReadContentLength(ObjectList headers)
         {
+            contentLength = -1L;
             for (int i = 0; i < headers.Count; i += 2)
             {
                 string headerName = (string)headers[i];
