@@ -73,7 +73,7 @@ namespace BlobStorage
 
         public Object Clone()
         {
-            return this.MemberwiseClone();
+            return new EndpointInfo(GetSource(), GetTarget(), GetDescription(), GetLabel());
         }
     }
 }
