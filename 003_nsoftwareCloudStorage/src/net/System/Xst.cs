@@ -104,7 +104,7 @@ internal sealed class Xst : Xsd, Xsp {
 				try {
 					m.Fy(); /* tell XCQ that we're about to use ts() */
 					ThreadPool.QueueUserWorkItem(remoteLookupCallback, this.remoteLookupToken);
-					while (this.remoteAddress == null) {
+					while ((this.remoteAddress == null)&&(m.oms == null)) {
 						m.ts();
 					}
 				} finally {
@@ -296,7 +296,7 @@ internal sealed class Xst : Xsd, Xsp {
 	public bool LA() {
 		lock(omw) {
 			if(j()) {
-				return ((int)ouc.GetSocketOption(SocketOptionLevel.Tcp,
+				return ((int)ouc.GetSocketOption(SocketOptionLevel.Socket,
 					SocketOptionName.OutOfBandInline) != 0);
 			} else {
 				return false;
