@@ -403,7 +403,7 @@ namespace BlobStorage
 						}
 						catch (CryptographicException)
 						{
-							// eat error
+							throw;
 						}
 					}
 				}
