@@ -217,7 +217,7 @@ namespace BlobStorage
 			do {
 				generator = new BigNumber(KeySizeValue / 2, random);
 				
-				BigNumber squareCheck = generator.p(new BigNumber(2, random), prime);
+				BigNumber squareCheck = generator.p(new BigNumber(1, new byte[] { 2 }), prime);
 				BigNumber orderCheck = generator.p(order, prime);
 				weak = squareCheck.r() == 1 || orderCheck.r() == 1;
 			} while (weak);
