@@ -32,6 +32,13 @@ namespace BlobStorage
 		
 		public override void GetNonZeroBytes(byte[] data) {
 			GetBytes(data);
+			byte[] single = new byte[1];
+			for (int i = 0; i < data.Length; i++) {
+				while (data[i] == 0) {
+					GetBytes(single);
+					data[i] = single[0];
+				}
+			}
 		}
 		
 		public override void GetBytes(byte[] data) {
