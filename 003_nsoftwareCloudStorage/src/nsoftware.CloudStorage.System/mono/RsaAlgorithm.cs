@@ -16,7 +16,7 @@ namespace BlobStorage
 			rsa = new RSACryptoServiceProvider();
 			rsa.ImportParameters(rsaParameters);
 			this.parameters = rsaParameters;
-			keySize = (this.parameters.Modulus.Length + 4) / 8 * 8;
+			keySize = rsa.KeySize;
 		}
 		
 		public RSAParameters GetParameters()
