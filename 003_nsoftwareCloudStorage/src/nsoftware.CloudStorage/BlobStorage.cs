@@ -323,7 +323,7 @@ namespace BlobStorage {
             if (applyCofactor && curve.t > 1) {
                 FieldNumber original = new FieldNumber();
                 FieldNumber.G(ref original, scalarNum);
-                for (int i = 2; i < curve.t; i++) {
+                for (int i = 1; i < curve.t; i++) {
                     FieldNumber.f(scalarNum, original, scalarNum);
                 }
             }
