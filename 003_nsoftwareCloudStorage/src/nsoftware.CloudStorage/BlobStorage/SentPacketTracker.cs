@@ -695,7 +695,7 @@ namespace BlobStorage {
             if (!AckElicitingReceived) return null;
             long d = Clock.Now();
             if (c) {
-                if (!AckQueued && (AckAlarmTime == 0 || AckAlarmTime < d)) {
+                if (!AckQueued && (AckAlarmTime == 0 || AckAlarmTime > d)) {
                     return null;
                 }
 
@@ -1203,6 +1203,12 @@ namespace BlobStorage {
                 AckRanges[k * 2 + 1] = f;
             }
 
+            if (FrameType == 0x03) {
+                // ECN counts: ECT0, ECT1, ECN-CE
+                d.ReadVarInt();
+                d.ReadVarInt();
+                d.ReadVarInt();
+            }
         }
 
         public override void Encode(VarIntBuffer2 d) {
@@ -1490,7 +1496,7 @@ namespace BlobStorage {
             StreamId = c.ReadVarInt();
             Offset = HasOffset() ? c.ReadVarInt() : 0;
             DataLength = HasLength() ? (int)c.ReadVarInt() : -1;
-            if (DataLength > 0) this.Data = c.ReadBytes(DataLength);
+            if (DataLength >= 0) this.Data = c.ReadBytes(DataLength);
             else this.Data = c.ReadRemainingBytes();
         }
 
@@ -1691,7 +1697,8 @@ namespace BlobStorage {
         }
 
         public override void Encode(VarIntBuffer2 c) {
-            c.WriteByte(0x16);
+            c.WriteByte(base.FrameType);
+            c.WriteVarInt(this.MaxStreams);
         }
 
         public override string ToString() {
