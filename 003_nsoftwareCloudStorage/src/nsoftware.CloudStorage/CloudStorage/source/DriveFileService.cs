@@ -197,7 +197,7 @@ namespace BlobStorage
 			{
 				folders.Clear();
 			}
-			else if (!AccumulatePages || fileTitle.GetLength() == 0)
+			else if (!isSubsequentPage && (!AccumulatePages || fileTitle.GetLength() == 0))
 			{
 				permissionEntries.Clear();
 			}
