@@ -1056,6 +1056,16 @@ namespace BlobStorage
 						this.ActiveConnectionIdLimit = (int)reader.ReadSizedVarInt();
 						break;
 					}
+					case 15:
+					{
+						this.InitialSourceConnectionId = reader.ReadBytes((int)reader.ReadVarInt());
+						break;
+					}
+					case 16:
+					{
+						this.RetrySourceConnectionId = reader.ReadBytes((int)reader.ReadVarInt());
+						break;
+					}
 					default:
 					{
 						reader.ReadBytes((int)reader.ReadVarInt());
@@ -1242,7 +1252,7 @@ namespace BlobStorage
 				added.Next = following;
 				following.Previous = added;
 				this.head = added;
-				return false;
+				return true;
 			}
 		}
 		public ObjectList SubtractRanges(long[] ranges)
