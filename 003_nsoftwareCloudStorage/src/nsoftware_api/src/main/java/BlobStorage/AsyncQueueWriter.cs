@@ -42,7 +42,7 @@ namespace BlobStorage {
 		}
 
 		private void SendLoop() {
-			while (closed == false) {
+			while (closed == false || queue.a() > 0) {
 				lock (syncRoot) {
 					if (queue.a() <= 0) {
 						ThreadUtil.q(syncRoot, 20);
@@ -56,6 +56,11 @@ namespace BlobStorage {
 					transport.q(data, 0, data.Length, 2);
 					transport.q(Defaults.bbz, 0, 2, 1);
 				}
+			}
+			lock (syncRoot) {
+				byte[] lastLine = StringUtil.Pd(StringUtil.Pk(0) + "\r\n");
+				transport.q(lastLine, 0, lastLine.Length, 1);
+				transport.q(Defaults.bbz, 0, 2, 1);
 			}
 		}
 	}
