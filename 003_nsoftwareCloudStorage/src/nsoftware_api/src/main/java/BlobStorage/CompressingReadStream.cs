@@ -104,10 +104,13 @@ namespace BlobStorage {
 						position = 0;
 						bufferLength = buffer.Length;
 						collector.B();
-						gzip = new System.IO.Compression.GZipStream((System.IO.Stream)(BodyStream)collector, System.IO.Compression.CompressionMode.Compress);
 					}
 				} else {
 					gzip.Close();
+					buffer = collector.o();
+					position = 0;
+					bufferLength = buffer.Length;
+					collector.B();
 					finished = true;
 					return;
 				}
@@ -128,10 +131,13 @@ namespace BlobStorage {
 						position = 0;
 						bufferLength = buffer.Length;
 						collector.B();
-						gzip = new System.IO.Compression.GZipStream((System.IO.Stream)(BodyStream)collector, System.IO.Compression.CompressionMode.Compress);
 					}
 				} else {
 					gzip.Close();
+					buffer = collector.o();
+					position = 0;
+					bufferLength = buffer.Length;
+					collector.B();
 					finished = true;
 					return;
 				}
