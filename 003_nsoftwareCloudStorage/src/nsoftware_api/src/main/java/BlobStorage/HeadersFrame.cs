@@ -236,7 +236,7 @@ namespace BlobStorage {
 					value = ReadString(buffer);
 					table.a(name, value);
 					table.n(connection.H().c());
-				} else if ((prefix & 16) == 16) {
+				} else if ((prefix & 240) == 16) {
 					if (!(prefix == 16)) {
 						index = DecodeInteger(buffer, 4);
 						name = table.T(index).I();
