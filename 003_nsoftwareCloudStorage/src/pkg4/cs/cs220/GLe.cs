@@ -146,7 +146,7 @@ using System.Text;
 
         protected internal void E(Got writer, int start, Goi keys) {
             byte[] payload = this.SerializeFrames();
-            int length = payload.Length + this.PacketNumberSize() + 16;
+            int length = payload.Length + this.PacketNumberLength(this.qdl, keys) + 16;
             writer.p(length);
             try {
                 this.EncryptPayload(writer, start, payload, keys);
@@ -263,7 +263,7 @@ using System.Text;
         }
 
         private int PacketNumberLength(long packetNumber, Goi keys) {
-            long range = (keys.qdk < 0) ? (packetNumber + 1) : (packetNumber - keys.qdk);
+            long range = 2L * ((keys.qdk < 0) ? (packetNumber + 1) : (packetNumber - keys.qdk));
             int bits = 1;
             while (range > 1L) {
                 range >>= 1;
