@@ -199,7 +199,7 @@ namespace BlobStorage {
 				if (ab.IsKeyOnly()) {
 					return await base.HandleOptionAsync(ab);
 				}
-				await M.r(ab);
+				if (M != null) await M.r(ab);
 				return await base.HandleOptionAsync(ab);
 			}
 			return await base.HandleOptionAsync(ab);
