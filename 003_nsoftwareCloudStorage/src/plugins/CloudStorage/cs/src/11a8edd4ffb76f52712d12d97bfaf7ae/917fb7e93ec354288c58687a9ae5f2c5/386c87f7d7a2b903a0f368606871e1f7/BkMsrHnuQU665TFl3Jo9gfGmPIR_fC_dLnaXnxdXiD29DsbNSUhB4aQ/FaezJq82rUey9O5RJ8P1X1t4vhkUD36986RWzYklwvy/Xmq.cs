@@ -138,8 +138,8 @@ namespace cs220J {
                     Remove(dropped);
                     continue;
                 } else {
-                    removed.Add(range.a);
                     removed.Add(low);
+                    removed.Add(range.ppu);
                     range.ppu = low - 1;
                     range = range.R;
                 }
