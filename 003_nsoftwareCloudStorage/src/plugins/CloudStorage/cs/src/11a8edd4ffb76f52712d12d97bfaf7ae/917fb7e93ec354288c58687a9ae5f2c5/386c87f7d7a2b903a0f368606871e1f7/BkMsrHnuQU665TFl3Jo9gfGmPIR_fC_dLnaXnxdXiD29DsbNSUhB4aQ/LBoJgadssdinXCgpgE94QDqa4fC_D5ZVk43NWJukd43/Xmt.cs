@@ -90,7 +90,7 @@ namespace cs220J {
             if (!u) return null;
             var now = Ytd.U();
             if (checkTimer) {
-                if (!pqa && (pqb == 0 || pqb < now)) {
+                if (!pqa && (pqb == 0 || pqb > now)) {
                     return null;
                 }
                 if (!pqa && pqb != 0) {
