@@ -102,6 +102,10 @@ namespace cs220J {
                     case 0x0e:
                         p = (int)data.W();
                         break;
+                    case 0x0f:
+                        var sourceIdLength = (int)data.i();
+                        t = data.MJ(sourceIdLength);
+                        break;
                     default:
                         // ignore
                         var unknownLength = (int)data.i();
