@@ -134,6 +134,7 @@ internal partial class GraphDriveClient : ElementAccessor, IDriveListEvents, IBa
 		TextBuffer3 headerBuilder = new TextBuffer3();
 		TextBuffer3 rangeHeaderBuilder = new TextBuffer3();
 		TextBuffer3 rangeInfo = new TextBuffer3();
+		rangeHeaderBuilder.m(CloseAsync());
 		try {
 			BuildItemUrl("content", "", contentBuilder);
 			ResumeOrCleanup(true);
