@@ -125,7 +125,22 @@ namespace BlobStorage
 
         public object Clone()
         {
-            return MemberwiseClone();
+            FileResourceInfo copy = (FileResourceInfo)MemberwiseClone();
+            copy.eTag = CopyBuffer(eTag);
+            copy.contentType = CopyBuffer(contentType);
+            copy.contentMd5 = CopyBuffer(contentMd5);
+            copy.lastModified = CopyBuffer(lastModified);
+            copy.name = CopyBuffer(name);
+            copy.path = CopyBuffer(path);
+            copy.copySource = CopyBuffer(copySource);
+            return copy;
+        }
+
+        private static TextBuffer CopyBuffer(TextBuffer source)
+        {
+            TextBuffer copy = new TextBuffer();
+            copy.k(source.n());
+            return copy;
         }
     }
 }
