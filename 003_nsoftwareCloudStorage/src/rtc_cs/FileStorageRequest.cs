@@ -881,7 +881,7 @@ namespace BlobStorage
                 T("/EnumerationResults/Entries", index);
                 resourceType = CompareOrdinal("File", base.a()) == 0 ? 0 : 1;
                 path.k(parentPath);
-                path.J('/');
+                if (!path.Nm("/")) path.J('/');
                 J("/EnumerationResults/Entries", index, "/Name");
                 path.x(U());
                 FileResourceInfo info = new FileResourceInfo();
