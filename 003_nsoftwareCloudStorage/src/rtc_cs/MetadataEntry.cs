@@ -39,7 +39,7 @@ namespace BlobStorage
 
         public object Clone()
         {
-            return MemberwiseClone();
+            return new MetadataEntry(GetName(), GetValue());
         }
 
     }
