@@ -77,7 +77,14 @@ namespace BlobStorage
 
         public object Clone()
         {
-            return MemberwiseClone();
+            ShareInfo2 copy = (ShareInfo2)MemberwiseClone();
+            copy.etag = new TextBuffer();
+            copy.etag.k(etag.n());
+            copy.lastModified = new TextBuffer();
+            copy.lastModified.k(lastModified.n());
+            copy.name = new TextBuffer();
+            copy.name.k(name.n());
+            return copy;
         }
     }
 }
