@@ -68,8 +68,8 @@ namespace cs220U
 				this.K += (long)packet.F;
 				if (this.K >= this.A)
 				{
+					this.K -= this.A;
 					this.A += (long)this.h;
-					this.K -= (long)this.h;
 				}
 			}
 			this.Ai("On packet acked");
