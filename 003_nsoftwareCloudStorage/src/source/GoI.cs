@@ -8,7 +8,7 @@ namespace cs220U
 
 		public byte[] N(byte[] sample)
 		{
-			if (GFe.paa)
+			if (GFe.paa && this.cipher.Po() == 4867)
 			{
 				throw new GFF("ChaCha is not supported in FIPS compliance mode.");
 			}
