@@ -216,5 +216,20 @@ namespace BackEnd.Tests.CloudStorage.Cloudfiles
 			proxy.SetPort(standIn.ProxyPort);
 			files.SetProxy(proxy);
 		}
+
+		// The copy looks for its source's file id through every page of the bucket's listing.
+		[Fact]
+		public void CopyFile_FindsASourceBeyondTheFirstListingPage()
+		{
+			files.ApplyConfig("MaxResults=1");
+			string bucket = NewBucket();
+			Upload(bucket, "a.txt", "1");
+			Upload(bucket, "b.txt", "22");
+			files.SetRemoteDirectory("/" + bucket);
+			files.SetRemoteFile("b.txt");
+			files.ExecuteCopy("/" + bucket + "/c.txt"); // Cloudfiles.CopyFile
+
+			Assert.Equal(new[] { "a.txt False 1", "b.txt False 2", "c.txt False 2" }, List("/" + bucket));
+		}
 	}
 }
