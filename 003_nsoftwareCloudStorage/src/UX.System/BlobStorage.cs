@@ -89,7 +89,7 @@ copySourceUrl.GetLength()==0){RequireContainer();CheckValue(sourceBlob,
 "SrcBlob must be specified when calling this method.",true);}else if(containerName.GetLength()==0&&((ProviderBase)this).GetLength(destContainer)==0)throw new MailProtocolException(202,
 "The destination container must be specified using the Container property or DestContainer when CopySourceURL is set.");CheckValue(destBlob,
 "DestBlob must be specified when calling this method.",true);TextBuffer url=new TextBuffer();if(copySourceUrl.GetLength()>0){base.SetCookie("x-ms-copy-source",copySourceUrl.GetText());
-}else {bool savedUseHttps=useHttps;useHttps=true;try {this.BuildUrl(containerName.GetText(),sourceBlob,url);}finally {useHttps=savedUseHttps;}if(snapshot.GetLength()>0){url.Append("?snapshot=");url.AppendEncoded(snapshot.GetText());}
+}else {bool savedUseHttps=useHttps;useHttps=true;try {this.BuildUrl(containerName.GetText(),sourceBlob,url);}finally {useHttps=savedUseHttps;}if(snapshot.GetLength()>0){url.Append(url.IndexOf('?')==-1?"?snapshot=":"&snapshot=");url.AppendEncoded(snapshot.GetText());}
 base.SetCookie("x-ms-copy-source",url.GetText());}ScratchBuffer.SetText(((ProviderBase)this).GetLength(destContainer)>0?destContainer:containerName.GetText());ScratchBuffer.Trim();this.BuildUrl(ScratchBuffer.GetText(),destBlob,url);this.AddHeaderIfNotEmpty("x-ms-lease-id",
 leaseId.GetText());if(sendMetadataOnCopy){this.AddMetadataHeaders(metadata);}if(!Overwrite){base.SetCookie("If-None-Match","*");}else {this.AddHeaderIfNotEmpty("If-Match",ifMatch.GetText());}SendRequestText(url.GetText(),5,"");ReadCopyHeaders();return
 copyStatus.EqualsIgnoreCase("pending")?this.copyId.GetText():"";}
