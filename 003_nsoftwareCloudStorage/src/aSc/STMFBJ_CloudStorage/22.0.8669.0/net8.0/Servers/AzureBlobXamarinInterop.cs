@@ -540,7 +540,7 @@ internal partial class BlobListing : RequestBase, IBlobEvents, IBaseTransferEven
             }
             if (Owner.copyId2.H() > 0)
             {
-              Request.a("?snapshot=");
+              Request.a(Request.TE('?') == -1 ? "?snapshot=" : "&snapshot=");
               Request.TF(Owner.copyId2.T());
             }
             Owner.SetRequestHeader("x-ms-copy-source", Request.T());
