@@ -789,7 +789,7 @@ namespace cs220J
                     this.useSSL = savedUseSSL;
                 }
                 if ((this.snapshot.V() > 0)) {
-                    url.b("?snapshot=");
+                    url.b(((url.bi('?') == -1) ? "?snapshot=" : "&snapshot="));
                     url.bL(this.snapshot.f());
                 }
                 this.b("x-ms-copy-source", url.f());
