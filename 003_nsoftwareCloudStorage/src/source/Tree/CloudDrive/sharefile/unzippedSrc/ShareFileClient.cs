@@ -1403,13 +1403,11 @@ namespace BlobStorage {
             body.Append("\"");
             body.Append(this.itemIds.GetItem(i));
             body.Append("\"");
-            if (i == this.itemIds.GetCount() - 1) {
-              body.Append("]");
-            }
-            else {
+            if (i != this.itemIds.GetCount() - 1) {
               body.Append(",");
             }
           }
+          body.Append("]");
           this.SetPostData(Base64Util.GetBytes(body.GetString()));
           break;
         case 8:
