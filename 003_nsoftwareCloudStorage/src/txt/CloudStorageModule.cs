@@ -1486,12 +1486,9 @@ namespace cs220U
 					{
 						body.M(",");
 					}
-					else
-					{
-						body.M("]");
-					}
 
 				}
+				body.M("]");
 
 				UC(pae.ig(body.M()));
 			}
