@@ -2001,6 +2001,7 @@ namespace BlobStorage
 					if (separator < 0 || !(separator < name.GetLength() - 1))
 					{
 						value.Clear();
+						if (separator > 0) name.SubstringInPlace(0, separator);
 					}
 					else if (separator > 0)
 					{
