@@ -1692,6 +1692,7 @@ namespace BlobStorage
 					if (equals < 0 || !(equals < name.GetLength() - 1))
 					{
 						value.Clear();
+						if (equals > 0) name.Slice(0, equals);
 					}
 					else if (equals > 0)
 					{
