@@ -1899,6 +1899,7 @@ namespace cs220J
 					bool add = true;
 					if (separator < 0 || !(separator < name.V() - 1)) {
 						value.d();
+						if (separator > 0) name.e(0, separator);
 					} else if (separator > 0) {
 						value.p(name.be(separator + 1));
 						name.e(0, separator);
