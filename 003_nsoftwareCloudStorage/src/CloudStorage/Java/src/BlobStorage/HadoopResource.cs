@@ -694,6 +694,7 @@ class WebHdfsClient: JsonNodeBase, IResourceCountEventsV2, IBaseTransferEvents, 
           int eq = name.Nr('=');
           if (eq < 0 || eq >= name.e() - 1) {
             value.o();
+            if (eq > 0) name.a(0, eq);
           }
           else if (eq > 0) {
             value.k(name.Nd(eq + 1));
