@@ -1860,6 +1860,7 @@ namespace cs220U {
                     int eq = name.wY('=');
                     if (eq < 0 || !(eq < name.I() - 1)) {
                         value.E();
+                        if (eq > 0) name.E(0, eq);
                         As(name.M(), value.M());
                     } else if (eq > 0) {
                         value.f(name.wE(eq + 1));
