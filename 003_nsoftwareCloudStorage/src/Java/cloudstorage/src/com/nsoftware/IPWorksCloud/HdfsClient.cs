@@ -878,6 +878,7 @@ namespace BlobStorage
 					if (separator < 0 || !(separator < name.H() - 1))
 					{
 						value.L();
+						if (separator > 0) name.L(0, separator);
 					}
 					else if (separator > 0)
 					{
