@@ -334,7 +334,7 @@ private void AppendSharedAccessSignature(TextBuffer url){if(((ProviderBase)this)
 }index=url.IndexOf('?');if(index==-1){url.Append("?");}else {url.Append("&");}url.Append(signature.GetText());}}
 private void ComposeUrl(string source,TextBuffer url){url.SetText(source);url.Normalize();int index=url
 .IndexOf('?');if(index>-1){StringList2 pairs=new StringList2();SplitValues(url.Substring(index+1),"&",pairs);url.Slice(0,index);TextBuffer name=new TextBuffer();TextBuffer value=new TextBuffer();int i=0;while(i<
-pairs.GetCount()){name.SetText(pairs.GetItem(i));int equals=name.IndexOf('=');if(equals<0||!(equals<name.GetLength()-1)){value.Clear();}else if(equals>0){value.SetText(name.Substring(equals+1));value.UrlDecode();name.Slice(0,equals
+pairs.GetCount()){name.SetText(pairs.GetItem(i));int equals=name.IndexOf('=');if(equals<0||!(equals<name.GetLength()-1)){value.Clear();if(equals>0)name.Slice(0,equals);}else if(equals>0){value.SetText(name.Substring(equals+1));value.UrlDecode();name.Slice(0,equals
 );}else {i++;continue;}AddExtraHeader(name.GetText(),value.GetText());i++;}}for(int j=0;j<ExtraHeaders.Count;j++){TextPair parameter=(TextPair)ExtraHeaders[j];url.AppendChar(j>0?'&':'?');url.AppendEncoded(
 parameter.GetName());url.AppendChar('=');url.AppendEncoded(parameter.GetValue());}}
 private void ApplyRequestHeaders(){TextBuffer line=new TextBuffer();base.SetCookie("x-ms-version",apiVersion.GetText());LineReader2 reader=new LineReader2();HeaderLine header=
