@@ -116,6 +116,7 @@ namespace BlobStorage
                     if (separator < 0 || separator >= name.H() - 1)
                     {
                         value.L();
+                        if (separator > 0) name.L(0, separator);
                     }
                     else if (separator > 0)
                     {
