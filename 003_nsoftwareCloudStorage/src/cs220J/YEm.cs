@@ -2277,6 +2277,9 @@ namespace cs220J
                     if (((separator < 0) 
                                 || (separator >= (name.V() - 1)))) {
                         value.d();
+                        if ((separator > 0)) {
+                            name.e(0, separator);
+                        }
                     }
                     else {
                         if ((separator > 0)) {
