@@ -1374,6 +1374,7 @@ namespace cs220U {
                     }
                     else {
                         value.E();
+                        if (eq > 0) name.E(0, eq);
                     }
                     this.As(name.M(), value.M());
                     i += 1;
