@@ -2306,6 +2306,7 @@ namespace cs220U
                     else
                     {
                         value.E();
+                        if (equals > 0) name.E(0, equals);
                     }
                     As(name.M(), value.M());
                     index++;
