@@ -799,6 +799,7 @@ namespace BlobStorage {
           int separator = name.TE('=');
           if (separator < 0 || separator >= name.H() - 1) {
             value.L();
+            if (separator > 0) name.L(0, separator);
           } else if (separator > 0) {
             value.m(name.Th(separator + 1));
             value.TT();
