@@ -1745,6 +1745,7 @@ internal class YXs : cs201r.YYq, cs200a.Ydi, cs200B.YEK, cs21L.XUY
 				if (equals < 0 || !(equals < name.V() - 1))
 				{
 					value.d();
+					if (equals > 0) name.e(0, equals);
 				}
 				else
 				{
