@@ -1080,6 +1080,7 @@ namespace BlobStorage
                     if (separator < 0 || !(separator < name.e() - 1))
                     {
                         value.o();
+                        if (separator > 0) name.a(0, separator);
                     }
                     else if (separator > 0)
                     {
