@@ -688,11 +688,14 @@ namespace nsoftware.CloudStorage {
     void InvokeEvent(System.Delegate onEventDelegate, object onEventArgs) {
       lock (syncObj) {
         bool finished = false;
+        System.Exception error = null;
         this.invoker.Post(delegate(object state) {
             try { onEventDelegate.DynamicInvoke(new object[] { this, onEventArgs }); }
+            catch (System.Exception ex) { error = ex.InnerException ?? ex; }
             finally { finished = true; }
         }, null);
         while (!finished) PlatformUtil.WaitOnMonitor(syncObj, 10);
+        if (error != null) throw error;
       }
     }
 
