@@ -1934,11 +1934,7 @@ namespace BlobStorage {
           TransferEngine2.SplitPath(path.n(), bucket, key, true);
           rpn.r(bucket.n());
           if (key.e() == 0) {
-            rpn.go();
-            for (int i = 0; i <= (rpn.U().Count - 1); i++) {
-              rpn.fx(((TransferArgs)rpn.U()[i]).Mu());
-            }
-
+            rpn.DeleteFolderObjects("");
             rpn.PZ();
           }
           else {
@@ -1983,11 +1979,7 @@ namespace BlobStorage {
           TransferEngine2.SplitPath(path.n(), bucket, key, true);
           rpr.r(bucket.n());
           if (key.e() == 0) {
-            rpr.go();
-            for (int i = 0; i <= (rpr.U().Count - 1); i++) {
-              rpr.fx(((TransferArgs)rpr.U()[i]).Mu());
-            }
-
+            rpr.DeleteFolderObjects("");
             rpr.PZ();
           }
           else {
@@ -2050,11 +2042,7 @@ namespace BlobStorage {
           TransferEngine2.SplitPath(path.n(), bucket, key, true);
           rpz.r(bucket.n());
           if (key.e() == 0) {
-            rpz.go();
-            for (int i = 0; i <= (rpz.U().Count - 1); i++) {
-              rpz.fx(((TransferArgs)rpz.U()[i]).Mu());
-            }
-
+            rpz.DeleteFolderObjects("");
             rpz.PZ();
           }
           else {
