@@ -88,10 +88,10 @@ internal sealed class StringList {
   public override string ToString() {
     StringBuilder builder = new StringBuilder("[");
     if (items.Count > 0) {
-      builder.Append(items[0].ToString());
+      builder.Append(GetString(0));
       for (int i = 1; i < items.Count; i++) {
         builder.Append(",");
-        builder.Append(items[i].ToString());
+        builder.Append(GetString(i));
       }
     }
     builder.Append("]");
