@@ -200,7 +200,7 @@ public sealed class GlacierVaultList : System.ICloneable, System.Collections.Gen
   {
     BlobStorage.ObjectList list = new BlobStorage.ObjectList();
     for (int i = 0; i < Count; i++) {
-      list.Add(this[i].Clone());
+      list.Add(UnwrapHelper(this[i].Clone()));
     }
     return new GlacierVaultList(list, readOnly);
   }
