@@ -200,7 +200,7 @@ public sealed class AzureBlobContainerList : System.ICloneable, System.Collectio
   {
     BlobStorage.ObjectList list = new BlobStorage.ObjectList();
     for (int i = 0; i < Count; i++) {
-      list.Add(this[i].Clone());
+      list.Add(UnwrapHelper(this[i].Clone()));
     }
     return new AzureBlobContainerList(list, readOnly);
   }
