@@ -200,7 +200,7 @@ public sealed class AzureRangeList : System.ICloneable, System.Collections.Gener
   {
     BlobStorage.ObjectList list = new BlobStorage.ObjectList();
     for (int i = 0; i < Count; i++) {
-      list.Add(this[i].Clone());
+      list.Add(UnwrapHelper(this[i].Clone()));
     }
     return new AzureRangeList(list, readOnly);
   }
