@@ -203,7 +203,7 @@ public sealed class SharePointDocumentLibraryList : System.ICloneable, System.Co
   {
     BlobStorage.ObjectList list = new BlobStorage.ObjectList();
     for (int i = 0; i < Count; i++) {
-      list.Add(this[i].Clone());
+      list.Add(UnwrapHelper(this[i].Clone()));
     }
     return new SharePointDocumentLibraryList(list, readOnly);
   }
