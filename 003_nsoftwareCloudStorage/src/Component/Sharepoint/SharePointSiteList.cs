@@ -203,7 +203,7 @@ public sealed class SharePointSiteList : System.ICloneable, System.Collections.G
   {
     BlobStorage.ObjectList list = new BlobStorage.ObjectList();
     for (int i = 0; i < Count; i++) {
-      list.Add(this[i].Clone());
+      list.Add(UnwrapHelper(this[i].Clone()));
     }
     return new SharePointSiteList(list, readOnly);
   }
