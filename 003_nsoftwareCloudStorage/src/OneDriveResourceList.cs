@@ -203,7 +203,7 @@ public sealed class OneDriveResourceList : System.ICloneable, System.Collections
   {
     BlobStorage.ObjectList list = new BlobStorage.ObjectList();
     for (int i = 0; i < Count; i++) {
-      list.Add(this[i].Clone());
+      list.Add(UnwrapHelper(this[i].Clone()));
     }
     return new OneDriveResourceList(list, readOnly);
   }
