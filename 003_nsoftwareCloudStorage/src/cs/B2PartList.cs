@@ -201,7 +201,7 @@ public sealed class B2PartList : System.ICloneable, System.Collections.Generic.I
   {
     BlobStorage.ObjectList list = new BlobStorage.ObjectList();
     for (int i = 0; i < Count; i++) {
-      list.Add(this[i].Clone());
+      list.Add(UnwrapHelper(this[i].Clone()));
     }
     return new B2PartList(list, readOnly);
   }
