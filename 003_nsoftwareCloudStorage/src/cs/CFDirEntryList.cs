@@ -201,7 +201,7 @@ public sealed class CFDirEntryList : System.ICloneable, System.Collections.Gener
   {
     BlobStorage.ObjectList list = new BlobStorage.ObjectList();
     for (int i = 0; i < Count; i++) {
-      list.Add(this[i].Clone());
+      list.Add(UnwrapHelper(this[i].Clone()));
     }
     return new CFDirEntryList(list, readOnly);
   }
