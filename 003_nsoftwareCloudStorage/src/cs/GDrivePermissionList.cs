@@ -205,7 +205,7 @@ public sealed class GDrivePermissionList : System.ICloneable, System.Collections
   {
     BlobStorage.ObjectList list = new BlobStorage.ObjectList();
     for (int i = 0; i < Count; i++) {
-      list.Add(this[i].Clone());
+      list.Add(UnwrapHelper(this[i].Clone()));
     }
     return new GDrivePermissionList(list, readOnly);
   }
