@@ -205,7 +205,7 @@ public sealed class GDriveResourceList : System.ICloneable, System.Collections.G
   {
     BlobStorage.ObjectList list = new BlobStorage.ObjectList();
     for (int i = 0; i < Count; i++) {
-      list.Add(this[i].Clone());
+      list.Add(UnwrapHelper(this[i].Clone()));
     }
     return new GDriveResourceList(list, readOnly);
   }
