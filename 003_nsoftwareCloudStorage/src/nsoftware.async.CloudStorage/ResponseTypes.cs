@@ -202,7 +202,7 @@ public sealed class SharePointSiteList : System.ICloneable, System.Collections.G
   {
     BlobStorage.ObjectList list = new BlobStorage.ObjectList();
     for (int i = 0; i < Count; i++) {
-      list.Add(this[i].Clone());
+      list.Add(UnwrapHelper(this[i].Clone()));
     }
     return new SharePointSiteList(list, readOnly);
   }
@@ -598,7 +598,7 @@ public sealed class WasabiBucketComplianceList : System.ICloneable, System.Colle
   {
     BlobStorage.ObjectList list = new BlobStorage.ObjectList();
     for (int i = 0; i < Count; i++) {
-      list.Add(this[i].Clone());
+      list.Add(UnwrapHelper(this[i].Clone()));
     }
     return new WasabiBucketComplianceList(list, readOnly);
   }
@@ -960,7 +960,7 @@ public sealed class WasabiObjectComplianceList : System.ICloneable, System.Colle
   {
     BlobStorage.ObjectList list = new BlobStorage.ObjectList();
     for (int i = 0; i < Count; i++) {
-      list.Add(this[i].Clone());
+      list.Add(UnwrapHelper(this[i].Clone()));
     }
     return new WasabiObjectComplianceList(list, readOnly);
   }
