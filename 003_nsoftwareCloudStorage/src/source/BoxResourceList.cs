@@ -201,7 +201,7 @@ public sealed class BoxResourceList : System.ICloneable, System.Collections.Gene
   {
     BlobStorage.ObjectList list = new BlobStorage.ObjectList();
     for (int i = 0; i < Count; i++) {
-      list.Add(this[i].Clone());
+      list.Add(UnwrapHelper(this[i].Clone()));
     }
     return new BoxResourceList(list, readOnly);
   }
