@@ -22,6 +22,7 @@ private int second = 0;
 private int millisecond = 0;
 private bool isAm = true;
 private int utcOffset = 0;
+private int utcOffsetMinutes = 0;
 
 public DateFormatter() : this(false) {
 } // ctor
@@ -38,6 +39,7 @@ public DateFormatter(bool useNow) : this(useNow ? DateTime.Now : Unset) {
 
 public DateFormatter(DateTime date) {
 	utcOffset = this.GetUtcOffsetHours(date);
+	utcOffsetMinutes = TimeZone.CurrentTimeZone.GetUtcOffset(IsUnset(date) ? DateTime.Now : date).Minutes;
 	if (!this.IsUnset(date)) {
 	this.SetFrom(date);
 	}
@@ -55,6 +57,7 @@ private void SetFrom(DateTime date) {
 } // SetFrom
 public void SetFromUnixMilliseconds(long milliseconds) {
 utcOffset = 0;
+utcOffsetMinutes = 0;
 this.SetFrom(new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddMilliseconds((double)(milliseconds)));
 } // SetFromUnixMilliseconds
 public int To12Hour() {
@@ -155,14 +158,14 @@ this.AppendNumber(output, this.millisecond, 3, '0', false);
 break;
 case 'G':
 offset = utcOffset;
-if (offset < 0) {
+if (offset < 0 || utcOffsetMinutes < 0) {
 output.W('-');
 offset = -offset;
 } else {
 output.W('+');
 }
 this.AppendNumber(output, offset, Min(repeat, 2), '0', false);
-if (repeat > 2) output.a("00");
+if (repeat > 2) this.AppendNumber(output, Math.Abs(utcOffsetMinutes), 2, '0', false);
 break;
 case 'Z':
 output.a(this.ZoneName());
