@@ -956,7 +956,7 @@ namespace BlobStorage
         head.SetValue(bcj.a(head.GetValue()));
       }
 
-      int cntH = parts.Count - 1;
+      int cntH = parts.Count;
       if ((thisMimePart == rootPart))
         cntH = -1;
       for (int x = 0; x < tbsHeaders.Count; x++)
