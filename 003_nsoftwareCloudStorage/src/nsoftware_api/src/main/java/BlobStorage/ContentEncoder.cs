@@ -52,7 +52,7 @@ namespace BlobStorage {
 		public bool Decode(byte[] data, int offset, int count) {
 			int read;
 			if (gzipHeader != null) {
-				gzipHeader.AppendRange(data, offset, count);
+				gzipHeader.AppendRange(data, offset, offset + count);
 				int pos = 0;
 				byte[] header = gzipHeader.ToArray();
 				if (pos + 3 > header.Length) {
@@ -115,7 +115,7 @@ namespace BlobStorage {
 				zlibHeader = null;
 			}
 			if (zlibHeader != null) {
-				zlibHeader.AppendRange(data, offset, count);
+				zlibHeader.AppendRange(data, offset, offset + count);
 				if (zlibHeader.GetLength() < 2) {
 					return false;
 				}
