@@ -269,7 +269,7 @@ internal sealed class ContentDecoder {
   public bool DecodeChunk(byte[] data, int offset, int count) {
     int read;
     if (gzipHeader != null) {
-      gzipHeader.AppendRange(data, offset, count);
+      gzipHeader.AppendRange(data, offset, offset + count);
       int pos = 0;
       byte[] header = gzipHeader.ToArray();
       if (pos + 3 > header.Length) {
@@ -332,7 +332,7 @@ internal sealed class ContentDecoder {
       zlibHeader = null;
     }
     if (zlibHeader != null) {
-      zlibHeader.AppendRange(data, offset, count);
+      zlibHeader.AppendRange(data, offset, offset + count);
       if (zlibHeader.GetLength() < 2)
         return false;
       int cmf = zlibHeader.GetByteAt(0) & 255;
