@@ -68,6 +68,18 @@ namespace BackEnd.Tests.CloudStorage.Xml
 		}
 
 		[Fact]
+		public async Task KeepsThePartHeadersBeforeTheContentType()
+		{
+			string body = "Content-Type: multipart/mixed; boundary=b-2\r\n\r\n--b-2\r\nContent-ID: <a>\r\nContent-Type: text/plain\r\n\r\nhi\r\n--b-2--\r\n";
+			Handler handler = new Handler();
+			MimeReader reader = new MimeReader(handler, new object());
+			await reader.SetInputStreamAsync(new ByteArrayContent(Encoding.ASCII.GetBytes(body)));
+
+			Assert.Equal("Content-ID: <a>\r\nContent-Type: text/plain\r\n", reader.GetPart(0).tq());
+			Assert.Contains("0:Content-ID=<a>", handler.Headers);
+		}
+
+		[Fact]
 		public async Task BuildsAMessageThatReadsBack()
 		{
 			MimeReader writer = new MimeReader(null, new object());
