@@ -15,6 +15,8 @@ namespace BlobStorage {
 				if (parts.Length == 2) {
 					string signer = parts[0].Trim().ToLower(CultureInfo.InvariantCulture);
 					string keyAlgo = parts[1].Trim().ToLower(CultureInfo.InvariantCulture);
+					okSigner = false;
+					okKeyAlgo = false;
 					if (!okSigner) {
 						if (signer.Equals("none") & signer.Equals(hashName))
 							okSigner = true;
