@@ -113,8 +113,11 @@ namespace BlobStorage {
 				}
 				issuerCertificate = new CertificateHandle2(7, issuerData, "", "*");
 			}
-			if (issuerCertificate == null)
-				throw new MailException(280, "Failed to find the Issuer of the certificate: " + certificate.Bk());
+			if (issuerCertificate == null) {
+				if (throwOnError)
+					throw new MailException(280, "Failed to find the Issuer of the certificate: " + certificate.Bk());
+				return false;
+			}
 			OcspRequestor requestor = new OcspRequestor();
 			requestor.SetIssuerCertificate(issuerCertificate.Bp());
 			requestor.AddSerialNumber(certificate.Bp());
