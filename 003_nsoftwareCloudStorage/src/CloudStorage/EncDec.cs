@@ -117,9 +117,13 @@ namespace BlobStorage
       }
 
       if (issuerCertificate == null)
-        throw new MailException(280,
-          "Failed to find the Issuer of the certificate: " +
-          certificate.Bk());
+      {
+        if (checkOnly)
+          throw new MailException(280,
+            "Failed to find the Issuer of the certificate: " +
+            certificate.Bk());
+        return false;
+      }
       OcspRequestor requestBuilder = new OcspRequestor();
       requestBuilder.SetIssuerCertificate(issuerCertificate.Bp());
       requestBuilder.AddSerialNumber(certificate.Bp());
