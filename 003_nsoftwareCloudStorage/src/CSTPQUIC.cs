@@ -351,6 +351,12 @@ namespace BlobStorage
 				case 14:
 					this.ActiveConnectionIdLimit= ReadParameterValue(reader);
 					break;
+				case 15:
+					this.InitialSourceConnectionId= reader.ReadBytes(ReadParameterLength(reader));
+					break;
+				case 16:
+					this.RetrySourceConnectionId= reader.ReadBytes(ReadParameterLength(reader));
+					break;
 				default:
 					reader.ReadBytes(ReadParameterLength(reader));
 					break;
