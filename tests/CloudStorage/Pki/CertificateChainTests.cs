@@ -169,5 +169,21 @@ namespace BackEnd.Tests.CloudStorage.Pki
 			Assert.Equal("1.3.6.1.5.5.7.3.2", leaf.GetEnhancedKeyUsage());
 			Assert.Contains(leaf.GetExtensions().ToArray(), e => ((ExtensionItem)e).GetOid() == "2.5.29.15");
 		}
+
+		// the allowed signature algorithms are hash-key pairs: sha1 with RSA is not allowed by sha1-dsa and sha256-rsa
+		[Fact]
+		public void AllowedSignatureAlgorithmsAreMatchedAsPairs()
+		{
+			string[] messages = new string[1];
+			CertificateHandle leaf = new CertificateHandle(7, this.Pem("leaf.pem"), "", "*");
+			ObjectList2 chain = new ObjectList2();
+			chain.Add(this.Pem("leaf.pem"));
+			chain.Add(this.Pem("int.pem"));
+			Assert.Equal(HostNameMatcher.qgc, CertificateHelper.VerifyCertificateChain(leaf, chain, this.Pem("root.pem"), "", "", 0, "localhost", "sha1-dsa,sha256-rsa", new string[1], messages, 0, false));
+			Run("x509 -req -in leaf.csr -CA int.pem -CAkey int.key -CAcreateserial -out leaf.pem -days 2 -sha1 -extfile leaf.ext");
+			leaf = new CertificateHandle(7, this.Pem("leaf.pem"), "", "*");
+			chain[0] = this.Pem("leaf.pem");
+			Assert.Equal(280u, CertificateHelper.VerifyCertificateChain(leaf, chain, this.Pem("root.pem"), "", "", 0, "localhost", "sha1-dsa,sha256-rsa", new string[1], messages, 0, false));
+		}
 	}
 }
