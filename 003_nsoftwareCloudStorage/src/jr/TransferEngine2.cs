@@ -958,6 +958,7 @@ namespace BlobStorage
       catch (MailProtocolException)
       {
         result.T(ProviderBase.EmptyBytes);
+        return;
       }
       result.T(deriver.P());
     }
