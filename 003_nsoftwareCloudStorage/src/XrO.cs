@@ -1409,8 +1409,8 @@ namespace cs220J {
           uploadSize = base.d() + postData.Length;
         }
         YtB headers = this.BuildHttp2Headers(verb);
-        http2.oA(headers, uploadSize == 0);
         uploading = uploadSize > 0 || (useChunkedEncoding && base.g != null);
+        http2.oA(headers, !uploading);
         if (uploading) {
           JE("Upload Size: " + uploadSize.ToString(), "Info");
           pnr[DirUpload].u = uploadSize;
