@@ -1776,8 +1776,8 @@ namespace cs220U
 						uploadSize = u() + postData.Length;
 					}
 					aet headers = BuildHttp2Headers(method);
-					http2Client.W(headers, 0L == uploadSize);
 					uploading = uploadSize > 0L || (useChunkedEncoding && pzz != null);
+					http2Client.W(headers, !uploading);
 					if (uploading)
 					{
 						SX("Upload Size: " + uploadSize, "Info");
