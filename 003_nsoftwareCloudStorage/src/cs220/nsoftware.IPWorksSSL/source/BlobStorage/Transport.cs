@@ -3322,6 +3322,10 @@ namespace BlobStorage
 						{
 							hashName = "SHA256";
 						}
+						else if (scheme == 1281)
+						{
+							hashName = "SHA384";
+						}
 						else
 						{
 							if (scheme == 1537)
@@ -3395,6 +3399,10 @@ namespace BlobStorage
 					if (scheme == 1025)
 					{
 						hashName = "SHA256";
+					}
+					else if (scheme == 1281)
+					{
+						hashName = "SHA384";
 					}
 					else
 					{
