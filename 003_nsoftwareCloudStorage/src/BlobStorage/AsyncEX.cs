@@ -24,6 +24,8 @@ namespace BlobStorage {
 					hashAlgorithm = "SHA1";
 				} else if (index == 1025) {
 					hashAlgorithm = "SHA256";
+				} else if (index == 1281) {
+					hashAlgorithm = "SHA384";
 				} else if (index == 1537) {
 					hashAlgorithm = "SHA512";
 				} else if (index == 2052 || index == 2057) {
