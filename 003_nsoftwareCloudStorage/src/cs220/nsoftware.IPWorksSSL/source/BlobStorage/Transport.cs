@@ -2989,6 +2989,7 @@ namespace BlobStorage
 				}
 				else
 				{
+					this.pendingSession.qgs = scheme;
 					hashName = TlsConnection.GetHashNameFromSignature(scheme);
 				}
 				if (this.debugEnabled)
