@@ -1281,7 +1281,7 @@ namespace BlobStorage
 				byte[] mac = this.ComputeMac(this.activeSession.qgo, decrypted, start, end - start, sequence, contentType);
 				if (!this.activeSession.qgo.t.pa() && this.activeSession.V())
 				{
-					for (int j = decryptedLength - 2; j > decryptedLength - 1 - padding; j--)
+					for (int j = decryptedLength - 2; j >= decryptedLength - 1 - padding; j--)
 					{
 						if (decrypted[j] != (byte)padding)
 						{
