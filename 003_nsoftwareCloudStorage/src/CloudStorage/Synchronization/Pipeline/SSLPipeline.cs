@@ -639,6 +639,7 @@ namespace BlobStorage
         handshakeInProgress = false;
         HandleError(new MailProtocolException(276, sfe));
         callCustomizationHandler();
+        return false;
       }
 
       dataQueueAvail = decryptedAvail;
@@ -711,7 +712,7 @@ namespace BlobStorage
                 }
               }
 
-              if (result != 0 && !ByteSlicer.IsNullOrEmpty(trustedCa))
+              if ((result == unchecked((int)0x800B0109) || result == unchecked((int)0x800B010A)) && !ByteSlicer.IsNullOrEmpty(trustedCa))
               {
                 string[] usages = CertificateHelper.SplitPemCertificates(entireIssuer);
                 CertificateHandle credentialAttrs = new CertificateHandle(7, usages[0], "", "*");
