@@ -163,7 +163,7 @@ namespace BlobStorage {
 			bool retry;
 			do {
 				generator = new BigNumber(KeySizeValue / 2, random);
-				BigNumber square = generator.gO(new BigNumber(2, random), prime);
+				BigNumber square = generator.gO(new BigNumber(1, new byte[] { 2 }), prime);
 				BigNumber power = generator.gO(exponent, prime);
 				retry = square.T() == 1 || power.T() == 1;
 			} while (retry);
