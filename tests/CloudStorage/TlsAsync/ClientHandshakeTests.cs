@@ -96,6 +96,7 @@ namespace BackEnd.Tests.CloudStorage.TlsAsync
 		[Theory]
 		[InlineData("", "TLS_ECDHE_RSA_WITH_AES_128_GCM_SHA256")]
 		[InlineData(" -cipher AES128-SHA256", "TLS_RSA_WITH_AES_128_CBC_SHA256")]
+		[InlineData(" -cipher DHE-RSA-AES128-GCM-SHA256 -sigalgs RSA+SHA384", "TLS_DHE_RSA_WITH_AES_128_GCM_SHA256")]
 		public void Tls12HandshakeAndALineEachWay(string serverOptions, string suite)
 		{
 			this.StartServer(serverOptions);
