@@ -73,6 +73,39 @@ namespace BackEnd.Tests.CloudStorage.Http2Async
 			}
 		}
 
+		// a chunked PUT from an upload stream: the headers leave the stream open for the body that follows
+		[Fact]
+		public void ChunkedPutFromAStreamOverH2cSendsTheBody()
+		{
+			string script = Path.Combine(Path.GetDirectoryName(typeof(Http2AsyncTests).Assembly.Location), "..", "..", "CloudStorage", "Http2Async", "h2server.js");
+			string file = Path.GetTempFileName();
+			File.WriteAllText(file, "upload body");
+			ProcessStartInfo start = new ProcessStartInfo("node", "\"" + Path.GetFullPath(script) + "\"") { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true };
+			using (Process server = Process.Start(start))
+			{
+				try
+				{
+					int port = int.Parse(server.StandardOutput.ReadLine().Trim());
+					Session session = new Session(new SessionEvents());
+					session.tj("http://127.0.0.1:" + port + "/files/up.txt", false);
+					session.ck("2.0");
+					session.Tp = true;
+					session.SetTimeout(10);
+					session.cE(true);
+					session.SetSourceStreamAsync(new StreamWrapper(new FileReadStream(file))).GetAwaiter().GetResult();
+					Task.Run(() => session.SendRequestAsync(5)).GetAwaiter().GetResult();
+					Assert.Equal("status 2.0 200", session.Events[0]);
+					Assert.Equal("h2 PUT /files/up.txt upload body", session.Body.ToString());
+				}
+				finally
+				{
+					server.StandardInput.Close();
+					if (!server.WaitForExit(5000)) server.Kill();
+					File.Delete(file);
+				}
+			}
+		}
+
 		private static byte[] Hex(string text)
 		{
 			text = text.Replace(" ", "");
