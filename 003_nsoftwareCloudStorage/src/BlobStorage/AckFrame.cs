@@ -41,6 +41,13 @@ namespace BlobStorage
         AckRanges[i * 2] = smallestPacketInAckRange;
         AckRanges[i * 2 + 1] = largest_ack;
       }
+      if (FrameType == 0x03)
+      {
+        // ECN counts: ECT0, ECT1, ECN-CE
+        payload.GetLength();
+        payload.GetLength();
+        payload.GetLength();
+      }
     }
 
     public override void WritePayload(VarIntBuffer payload) 
