@@ -36,6 +36,13 @@ namespace cs220U
 				this.T[i * 2] = low;
 				this.T[i * 2 + 1] = high;
 			}
+			if (base.T == 3)
+			{
+				// ECN counts: ECT0, ECT1, ECN-CE
+				reader.N();
+				reader.N();
+				reader.N();
+			}
 		}
 
 		public override void AT(Got writer)
