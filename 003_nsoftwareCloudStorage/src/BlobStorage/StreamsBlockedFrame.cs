@@ -16,7 +16,7 @@ namespace BlobStorage
 		}
 		public override void WritePayload(VarIntBuffer m)
 		{
-			m.WriteByteValue(22);
+			m.WriteByteValue(this.FrameType);
 			m.WriteVarInt(this.MaxStreams);
 		}
 
