@@ -233,7 +233,7 @@ namespace cs220U {
         }
 
         public override void AT(Got writer) {
-            writer.a((int)22);
+            writer.a(base.T);
             writer.p(this.T);
         }
         public override string ToString() {
