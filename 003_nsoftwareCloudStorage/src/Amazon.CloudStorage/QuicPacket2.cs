@@ -361,7 +361,7 @@ namespace BlobStorage {
 
         // Protected Packet Number
         private int GetPacketNumberLength(long pn, PacketKeys2 crypto) {
-            long id = crypto.packetNumber >= 0 ? pn - crypto.packetNumber : pn+1;
+            long id = 2 * (crypto.packetNumber >= 0 ? pn - crypto.packetNumber : pn+1);
             int bc = 1;
             while (id > 1) {
                 id >>= 1;
