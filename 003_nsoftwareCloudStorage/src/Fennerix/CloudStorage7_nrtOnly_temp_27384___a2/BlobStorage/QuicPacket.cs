@@ -362,7 +362,7 @@ namespace BlobStorage
 
 		private int GetPacketNumberLength(long pn, PacketKeys qK)
 		{
-			long minPn = qK.PacketNumber >= 0L ? pn - qK.PacketNumber : pn + 1L;
+			long minPn = 2L * (qK.PacketNumber >= 0L ? pn - qK.PacketNumber : pn + 1L);
 			int bitsRequired = 1;
 			while (minPn > 1L)
 			{
