@@ -32,7 +32,7 @@ using System.Collections;
 
         public byte[] E(Goq frame) {
             this.active = true;
-            this.finReceived = frame.Y();
+            this.finReceived = this.finReceived || frame.Y();
             long offset = frame.M() ? frame.P : 0L;
             int result = this.receiveBuffer.N(offset, frame.T);
             switch (result) {
@@ -109,7 +109,7 @@ using System.Collections;
                 flowControl.wh(frame.T.Length);
                 GFC.M(this.inFlight, frame.P, frame);
             }
-            if (frame != null && this.finPending && this.sendBuffer.N() == 0) frame.N(true);
+            if (frame != null && this.finPending && this.sendBuffer.N() == 0 && frame.P + frame.T.Length == this.sendOffset) frame.N(true);
             return frame;
         }
 
