@@ -837,7 +837,7 @@ internal class QuicConnection:ConnectionBase {
         long nextAck = ackManager.GetNextAckTime();
         if (nextAck == 0L)
             return 20;
-        return System.Math.Min(20, (int) (Clock.a() - nextAck));
+        return System.Math.Min(20, (int) (nextAck - Clock.a()));
     }
 
     private async System.Threading.Tasks.Task<bool> TrySendPacketAsync(int space, bool probe) {
