@@ -552,7 +552,6 @@ namespace cs220U
 			else if (packet is GLi)
 			{
 				GLi rt = (GLi)packet;
-				this.connectionIds.E(rt.N());
 				if (state != 1)
 				{
 					v(1002, "Ignore duplicated RETRY packet.");
@@ -560,7 +559,7 @@ namespace cs220U
 				}
 				byte[] ct = rt.E();
 				byte[] tag = rt.W();
-				byte[] hk = this.connectionIds.H();
+				byte[] hk = this.connectionIds.Q();
 				byte[] sv = tls.b(hk, ct);
 				if (!GFd.OT(tag, sv))
 				{
@@ -568,6 +567,7 @@ namespace cs220U
 					return;
 				}
 				this.spaces = new Gso(this);
+				this.connectionIds.E(rt.N());
 				token = rt.t();
 				state = 2;
 				this.f(null);
@@ -987,7 +987,7 @@ namespace cs220U
 			{
 				return 20;
 			}
-			return Math.Min(20, (int)(aps.C() - ia));
+			return Math.Min(20, (int)(ia - aps.C()));
 		}
 		private bool SendSpace(int m, bool z)
 		{
