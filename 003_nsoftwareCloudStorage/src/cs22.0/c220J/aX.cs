@@ -27,6 +27,7 @@ namespace cs220J
 		private bool handshakeAcked;
 		private Hashtable scheduledStreamIds;
 		private XYn scheduledStreams;
+		private readonly object streamLock = new object();
 		private XYn pendingFrames;
 		private XYn pendingPackets;
 		private bool initialKeyDiscarded;
@@ -1008,7 +1009,7 @@ namespace cs220J
 			{
 				return 20;
 			}
-			return Math.Min(20, (int)(XYK.b() - ackTime));
+			return Math.Min(20, (int)(ackTime - XYK.b()));
 		}
 
 		private async Task<bool> SendForLevelAsync(int level, bool probe)
@@ -1139,6 +1140,7 @@ namespace cs220J
 					break;
 				}
 			}
+			lock (streamLock)
 			if (connectionFlowControl.Eu() > 0L && !ackOnly && scheduledStreams.Count > 0)
 			{
 				while (scheduledStreams.Count > 0)
@@ -1788,6 +1790,7 @@ namespace cs220J
 
 		private void ScheduleStream(rq stream)
 		{
+			lock (streamLock)
 			if (cs220J.Xi.R(scheduledStreamIds, stream.e()) == null)
 			{
 				cs220J.Xi.e(scheduledStreamIds, stream.e(), stream.e());
