@@ -482,9 +482,7 @@ internal class QuicConnection2 : ChannelTransport
        this.keySchedule.RotateSecret(initial.GetSourceConnectionId());
      }
      else if (packet is RetryPacket)
-     { this.lossDetector = new LossDetector(this);
-       RetryPacket retry = (RetryPacket) packet;
-       this.keySchedule.RotateSecret(retry.GetSourceConnectionId());
+     { RetryPacket retry = (RetryPacket) packet;
        if (this.state != 1)
        { // Note: according to rfc-9000, we should ignore the Retry packet if already got one
          this.ReportError(1002, "Ignore duplicated RETRY packet.");
@@ -493,12 +491,14 @@ internal class QuicConnection2 : ChannelTransport
        // Validate the RETRY packet integrity
        byte[] retryHeader = retry.GetRetryHeader();
        byte[] receivedTag = retry.GetRetryIntegrityTag();
-       byte[] originalId = this.keySchedule.GetPreviousSecret();
+       byte[] originalId = this.keySchedule.GetNextSecret();
        byte[] expectedTag = this.tls.ComputeRetryIntegrityTag(originalId, retryHeader);
        if (!ByteBuffer.BytesEqual(receivedTag, expectedTag))
        { this.OnFatalError("Failed to verify RETRY INTEGRITY TAG. Abort the connection.");
          return;
        }
+       this.lossDetector = new LossDetector(this);
+       this.keySchedule.RotateSecret(retry.GetSourceConnectionId());
        this.retryToken = retry.GetRetryToken();
        this.state = 2; // 2, Initial Key Available
        this.BuildPacketsForState(null);
