@@ -6,7 +6,7 @@ namespace BlobStorage
 	internal sealed class StreamRegistry
 	{
 		private Hashtable streams;  // all open streams, keyed by stream id
-		private long seqCounter;    // used to issue new stream sequence numbers
+		private long[] seqCounter;  // used to issue new stream sequence numbers, one per stream type
 
 		private QuicConnection2 client;        // owning connection
 
@@ -22,7 +22,7 @@ namespace BlobStorage
 		public StreamRegistry(QuicConnection2 client)
 		{
 			this.streams = new Hashtable();
-			this.seqCounter = 0;
+			this.seqCounter = new long[4];
 			this.client = null;
 			this.releasedStreams = new ObjectList2();
 			this.peerBidiLimit = 0;
@@ -192,7 +192,8 @@ namespace BlobStorage
 		private long NextStreamId(bool bidirectional, bool clientInitiated)
 		{
 			// Move out two bits to allow for the type flags
-			long id = (seqCounter << 2) & long.MaxValue;
+			int type = (clientInitiated ? 0 : 1) + (bidirectional ? 0 : 2);
+			long id = (seqCounter[type] << 2) & long.MaxValue;
 
 			if (!clientInitiated)
 				id += 1;
@@ -201,7 +202,7 @@ namespace BlobStorage
 				id += 2;
 
 			// next time the counter should be one higher
-			seqCounter++;
+			seqCounter[type]++;
 
 			return id;
 		}
