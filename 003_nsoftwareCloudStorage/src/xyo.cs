@@ -9,7 +9,7 @@ namespace cs220J
     internal sealed partial class XFm
     {
         private Hashtable streams;
-        private long nextSequence;
+        private long[] nextSequence;
         private YtB closedIds;
         private long localBidiLimit;
         private long localUniLimit;
@@ -19,7 +19,7 @@ namespace cs220J
         public XFm(Xjm owner)
         {
             this.streams = new Hashtable();
-            this.nextSequence = 0L;
+            this.nextSequence = new long[4];
             this.prx = null;
             this.closedIds = new YtB();
             this.localBidiLimit = 0L;
@@ -154,7 +154,8 @@ namespace cs220J
         }
         private long NextId(bool bidirectional, bool clientInitiated)
         {
-            long id = this.nextSequence << 2 & long.MaxValue;
+            int type = (clientInitiated ? 0 : 1) + (bidirectional ? 0 : 2);
+            long id = this.nextSequence[type] << 2 & long.MaxValue;
             if (!clientInitiated)
             {
                 id += 1L;
@@ -163,7 +164,7 @@ namespace cs220J
             {
                 id += 2L;
             }
-            this.nextSequence += 1L;
+            this.nextSequence[type] += 1L;
             return id;
         }
     }
