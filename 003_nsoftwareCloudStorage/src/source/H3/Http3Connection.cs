@@ -201,8 +201,9 @@ namespace BlobStorage
                     DataFrame body_frm = new DataFrame();
                     body_frm.SetData(bytes_read == buffer.Length ? buffer : ByteSlicer.SubArray(buffer, 0, bytes_read));
 
-                    SendFrame(argStreamId, body_frm, -1, bytes_read < buffer.Length);
+                    SendFrame(argStreamId, body_frm, -1, false);
                 }
+                SendFrame(argStreamId, new DataFrame(), -1, true);
             }
             catch (Exception ex)
             {
@@ -442,6 +443,7 @@ namespace BlobStorage
 
         private void ReadContentLength(ObjectList2 argFieldSec)
         {
+            ContentLength = -1;
             for (int i = 0; i < argFieldSec.Count; i += 2)
             {
                 string name = (string)argFieldSec[i];
