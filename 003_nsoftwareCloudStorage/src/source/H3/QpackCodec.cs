@@ -223,7 +223,7 @@ namespace BlobStorage
                 fields.Add(value);
             }
 
-            if (!one_line_suppress && field_seq_pos > 0)
+            if (one_line_suppress && field_seq_pos > 0)
             {
                 EncodeInt(decoder_instr, 0x80, stream_id, 7);
                 FConnection.Log(3, "[Decoder Instruction]: Section Acknowledgement", "Info");
