@@ -21,7 +21,7 @@ namespace BlobStorage
 
 		public byte[] EncryptPayload(byte[] c)
 		{
-			if(Defaults.bce)
+			if(Defaults.bce && cipherSuite.Kt() == CipherChaCha20)
 				throw new MailException("ChaCha is not supported in FIPS compliance mode.");
 
 			if(cipherSuite.Kt() == CipherChaCha20)
