@@ -50,6 +50,42 @@ namespace BackEnd.Tests.CloudStorage.Quic
 		}
 
 		[Fact]
+		public void BareFinStreamFrameLeavesTheNextFrame()
+		{
+			// STREAM with length and FIN bits: stream 4, length 0; then PING
+			ObjectList2 frames = Frame.ParseFrames(new byte[] { 0x0b, 0x04, 0x00, 0x01 });
+			Assert.Equal(2, frames.Count);
+			StreamFrame s = Assert.IsType<StreamFrame>(frames[0]);
+			Assert.True(s.IsFinished());
+			Assert.Empty(s.Data);
+			Assert.IsType<PingFrame>(frames[1]);
+		}
+
+		[Fact]
+		public void EcnAckLeavesTheNextFrame()
+		{
+			// ACK_ECN: largest 5, delay 0, no more ranges, first range 0, ECT0 1, ECT1 2, ECN-CE 3; then PING
+			ObjectList2 frames = Frame.ParseFrames(new byte[] { 0x03, 0x05, 0x00, 0x00, 0x00, 0x01, 0x02, 0x03, 0x01 });
+			Assert.Equal(2, frames.Count);
+			Assert.Equal(new long[] { 5, 5 }, Assert.IsType<AckFrame>(frames[0]).AckRanges);
+			Assert.IsType<PingFrame>(frames[1]);
+		}
+
+		[Fact]
+		public void StreamsBlockedFrameRoundTrips()
+		{
+			StreamsBlockedFrame f = new StreamsBlockedFrame();
+			f.FrameType = 0x17;
+			f.MaxStreams = 100;
+			VarIntBuffer w = new VarIntBuffer();
+			f.WritePayload(w);
+			Assert.Equal("174064", Hex(w.ToArray()));
+			ObjectList2 frames = Frame.ParseFrames(w.ToArray());
+			Assert.Equal(1, frames.Count);
+			Assert.Equal(100L, Assert.IsType<StreamsBlockedFrame>(frames[0]).MaxStreams);
+		}
+
+		[Fact]
 		public void StreamFrameLongerThanThePacketIsRefused()
 		{
 			// STREAM with offset and length bits: stream 0, offset 0, length 10, but only 2 bytes follow
