@@ -1429,7 +1429,7 @@ namespace cs220U
 								{
 									if (transferredDataLimit > 0L)
 									{
-										read = System.Math.Min(read, (int) (transferredDataLimit - bytesTransferred));
+										read = (int) System.Math.Max(0L, System.Math.Min((long) read, transferredDataLimit - (bytesTransferred - read)));
 									}
 									if (read > 0)
 									{
