@@ -294,7 +294,7 @@ namespace BlobStorage
 		public bool GetOutOfBandInline()
 		{
             if (IsClosed())
-                return (int)socket.GetSocketOption(SocketOptionLevel.Tcp, SocketOptionName.OutOfBandInline) != 0;
+                return (int)socket.GetSocketOption(SocketOptionLevel.Socket, SocketOptionName.OutOfBandInline) != 0;
 
             return false;
         }
