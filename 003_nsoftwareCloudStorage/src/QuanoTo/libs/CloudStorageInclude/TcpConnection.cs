@@ -310,7 +310,7 @@ namespace BlobStorage
         public bool GetOutOfBandInline() {
             lock(SyncRoot) {
                 if(IsReadyState()) {
-                    return (int) ActiveSocket.GetSocketOption(SocketOptionLevel.Tcp, SocketOptionName.OutOfBandInline) != 0;
+                    return (int) ActiveSocket.GetSocketOption(SocketOptionLevel.Socket, SocketOptionName.OutOfBandInline) != 0;
                 }
                 
                 return false;
