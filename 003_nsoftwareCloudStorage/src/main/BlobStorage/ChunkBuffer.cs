@@ -37,7 +37,7 @@ namespace BlobStorage
 
 			this.length -= readBuffer.GetLength();
 		
-			if(readBuffer.GetBuffer().Length == c)
+			if(readBuffer.GetLength() == c && readBuffer.GetBuffer().Length == c)
 				return readBuffer.GetBuffer();
 		
 			return readBuffer.ToArray();
