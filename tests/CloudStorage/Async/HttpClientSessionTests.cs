@@ -130,5 +130,38 @@ namespace BackEnd.Tests.CloudStorage.Async
 				Assert.Equal("hello world", session.Body.ToString());
 			}
 		}
+
+		// through the platform's HttpWebRequest, a TransferredDataLimit inside the body keeps its first bytes
+		[Fact]
+		public void PlatformClientKeepsTheBodyUpToTheTransferredDataLimit()
+		{
+			using (ScriptedHttpServer server = new ScriptedHttpServer("HTTP/1.1 200 OK\r\nContent-Length: 10\r\nConnection: close\r\n\r\n0123456789"))
+			{
+				Session session = new Session(new SessionEvents());
+				session.tj("http://127.0.0.1:" + server.Port + "/limited", false);
+				session.cY(true);
+				session.cu(4);
+				session.SetTimeout(10);
+				Task.Run(() => session.SendRequestAsync(1)).GetAwaiter().GetResult();
+				Assert.Equal("0123", session.Body.ToString());
+			}
+		}
+
+		// a request body sent gzip-compressed (RequestCompression) reads as one whole gzip stream of the source
+		[Fact]
+		public void CompressedRequestBodyIsOneWholeGzipStream()
+		{
+			byte[] source = new byte[300000];
+			new Random(7).NextBytes(source);
+			System.IO.MemoryStream sent = new System.IO.MemoryStream();
+			using (CompressingReadStream body = new CompressingReadStream(null, new ByteArrayContent(source)))
+			{
+				byte[] piece = new byte[1000];
+				for (int read; (read = body.Read(piece, 0, piece.Length)) > 0; ) sent.Write(piece, 0, read);
+			}
+			System.IO.MemoryStream unpacked = new System.IO.MemoryStream();
+			using (System.IO.Compression.GZipStream gzip = new System.IO.Compression.GZipStream(new System.IO.MemoryStream(sent.ToArray()), System.IO.Compression.CompressionMode.Decompress)) gzip.CopyTo(unpacked);
+			Assert.Equal(source, unpacked.ToArray());
+		}
 	}
 }

@@ -139,5 +139,14 @@ namespace BackEnd.Tests.CloudStorage.Http2Async
 			Assert.Equal("www.example.com", table.a(64).T());
 			Assert.Throws<MailProtocolException>(() => table.a(65));
 		}
+
+		// a dynamic table size update (here to 4096, RFC 7541 6.3) ahead of an indexed field is taken as such
+		[Fact]
+		public void HpackDecoderTakesADynamicTableSizeUpdate()
+		{
+			Http2Stream stream = new Http2Stream(new Http2Connection(new Session(new SessionEvents())));
+			Assert.Equal(":method: GET\n", Decode("3fe1 1f82", stream));
+			Assert.Equal(4096, stream.G().GetHeaderTableSize());
+		}
 	}
 }
