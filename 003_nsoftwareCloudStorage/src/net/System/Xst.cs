@@ -982,7 +982,11 @@ internal sealed class Xst : Xsd, Xsp {
 							b(xea);
 							return;
 						} else {
-							throw xea;
+							try {
+								S();
+							} catch {}
+							b(xea);
+							return;
 						}
 					}
 
