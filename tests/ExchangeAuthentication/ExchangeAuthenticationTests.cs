@@ -82,6 +82,22 @@ namespace BackEnd.Tests.ExchangeAuthentication
         }
 
         [Fact]
+        public void NameWhoseWordsAnotherApplicationHasIsCreatedThenUpdatedWithoutCertificate()
+        {
+            using (var standIn = new EntraGraphStandIn())
+            {
+                Assert.Equal(0, standIn.Run("-Name", "Backup Words Old"));
+                Assert.Equal(0, standIn.Run("-Name", "Backup Words"));
+                string appId = standIn.Ini("APPLICATION", "AppID");
+
+                Assert.Equal(0, standIn.Run("-Name", "Backup Words"));
+
+                Assert.Single(standIn.ApplicationsNamed("Backup Words Old"));
+                Assert.Equal(appId, Assert.Single(standIn.ApplicationsNamed("Backup Words")).GetProperty("appId").GetString());
+            }
+        }
+
+        [Fact]
         public void RefusedSignInLogsErrorsWritesResultFalseAndExitsOne()
         {
             using (var standIn = new EntraGraphStandIn(deny: true))
