@@ -105,6 +105,15 @@ namespace BackEnd.Tests.CloudStorage.Onedrive
 		}
 
 		[Fact]
+		public void DownloadKeepsTheOtherHeaders()
+		{
+			string id = Upload("", "a.txt", "kept");
+			obj.SetOtherHeaders("X-Backup: 1\r\n");
+			Assert.Equal("kept", Download(id));
+			Assert.Equal("X-Backup: 1\r\n", obj.GetOtherHeaders());
+		}
+
+		[Fact]
 		public void CopiesAndMovesResource()
 		{
 			string folder = obj.CreateFolder("dest");
