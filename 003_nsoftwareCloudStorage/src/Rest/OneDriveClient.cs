@@ -1447,6 +1447,7 @@ namespace BlobStorage {
 						}
 					} else {
 						value.o();
+						if (separator > 0) name.a(0, separator);
 					}
 
 					if (reencodeQuery) {
