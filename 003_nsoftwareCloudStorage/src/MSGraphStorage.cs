@@ -602,6 +602,7 @@ namespace BlobStorage
           if (equals < 0 || equals >= name.H() - 1)
           {
             value.L();
+            if (equals > 0) name.L(0, equals);
           }
           else if (equals > 0)
           {
