@@ -88,6 +88,8 @@ namespace BlobStorage {
 			clientCreatedTime.o();
 			this.clientModifiedTime.o();
 			uploadExpDate.o();
+			userId.o();
+			specialFolder.o();
 			authorization.o();
 			this.oauth.ConfigureRequest("https://login.microsoftonline.com/common/oauth2/v2.0/authorize", "https://login.microsoftonline.com/common/oauth2/v2.0/token", "");
 		}
