@@ -468,7 +468,7 @@ namespace BlobStorage
       else if (specialFolder.H() > 0)
       {
         url.G("/special/%s", specialFolder.T());
-        AppendPathSegment(itemRemotePath, url);
+        AppendPathSegment(relativePath, url);
       }
       else
       {
