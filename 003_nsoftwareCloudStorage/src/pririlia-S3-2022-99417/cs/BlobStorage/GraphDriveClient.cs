@@ -187,6 +187,7 @@ internal partial class GraphDriveClient : ElementAccessor, IDriveListEvents, IBa
 			if (hasNextPage) {
 				isCancelled = isClosed = true;
 				await SendHeaderAsync(pathBuilder.T(), 1, "");
+				((ElementAccessor)this).SetPath("/json/value");
 				itemCount = ((ElementAccessor)this).GetTimeout();
 			}
 			else itemCount = 0;
