@@ -29,6 +29,7 @@ namespace BlobStorage {
       if (hasNextPage) {
         isCancelled = isClosed = true;
         await SendHeaderAsync(path.T(), 1, "");
+        ((ElementAccessor)this).SetPath("/json/value");
         count = ((ElementAccessor)this).GetTimeout();
       }
       else {
