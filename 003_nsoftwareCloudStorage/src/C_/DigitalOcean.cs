@@ -1298,12 +1298,14 @@ namespace nsoftware.CloudStorage
             lock (syncObj)
             {
                 bool finished = false;
+                System.Exception error = null;
                 invoker.Post(delegate(object obj)
                 {
                     try
                     {
                         onEventDelegate.DynamicInvoke(new object[] { this, onEventArgs });
                     }
+                    catch (System.Exception ex) { error = ex.InnerException ?? ex; }
                     finally
                     {
                         finished = true;
@@ -1314,6 +1316,7 @@ namespace nsoftware.CloudStorage
                     PlatformUtil.WaitOnMonitor(syncObj, 10);
 
                 }
+                if (error != null) throw error;
             }
         }
         #endregion
