@@ -510,12 +510,14 @@ namespace nsoftware.CloudStorage {
 		private void InvokeEvent(Delegate onEventDelegate, object onEventArgs) {
 		    lock (syncObj) {
 				bool finished = false;
+				System.Exception error = null;
 				invoker.Post((obj) => {
                     try {
                         onEventDelegate.DynamicInvoke(new object[] { this, onEventArgs });
-                    } finally { finished = true; }
+                    } catch (System.Exception ex) { error = ex.InnerException ?? ex; } finally { finished = true; }
 				}, null);
 				while(!finished) global::BlobStorage.PlatformUtil.WaitOnMonitor(syncObj, 10);
+				if (error != null) throw error;
 			}
 		}
 
