@@ -939,11 +939,13 @@ namespace nsoftware.CloudStorage {
       {
         // Invoke onEventDelegate with invoker
         bool finished = false;
+        System.Exception error = null;
         this.invoker.Post(delegate(object obj) {
           try
           {
             onEventDelegate.DynamicInvoke(new object[]{this, onEventArgs});
           } 
+          catch (System.Exception ex) { error = ex.InnerException ?? ex; }
           finally
           {   
             finished = true;
@@ -954,6 +956,7 @@ namespace nsoftware.CloudStorage {
         {
           BlobStorage.PlatformUtil.WaitOnMonitor(syncObj, 10);
         }
+        if (error != null) throw error;
       }
     }
 
