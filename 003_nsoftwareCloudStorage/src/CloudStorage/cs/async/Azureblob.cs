@@ -291,16 +291,18 @@ namespace nsoftware.async.CloudStorage {
     private void InvokeEvent(System.Delegate onEventDelegate, object onEventArgs)  {
       lock( syncObj ) {
         bool finished = false;
+        System.Exception error = null;
         invoker.Post(new SendOrPostCallback(delegate(object obj) {
           try {
             onEventDelegate.DynamicInvoke(new object[] { this, onEventArgs });
-          } finally {
+          } catch (System.Exception ex) { error = ex.InnerException ?? ex; } finally {
             finished = true;
           }
         }),null);
         while (!finished) {
           ThreadUtil.q(syncObj, 10);
         }
+        if (error != null) throw error;
       }
     }
 
