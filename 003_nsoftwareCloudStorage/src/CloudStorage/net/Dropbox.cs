@@ -680,11 +680,13 @@ namespace nsoftware.CloudStorage {
     private void InvokeEvent(System.Delegate onEventDelegate, object onEventArgs) {
       lock (syncObj) {
         bool finished = false;
+        System.Exception error = null;
         this.invoker.Post(
           delegate(object _) {
             try {
               onEventDelegate.DynamicInvoke(new object[]{this, onEventArgs});
             }
+            catch (System.Exception ex) { error = ex.InnerException ?? ex; }
             finally {
               finished = true;
             }
@@ -692,6 +694,7 @@ namespace nsoftware.CloudStorage {
         while (!finished) {
           BlobStorage.PlatformUtil.WaitOnMonitor(syncObj, 10);
         }
+        if (error != null) throw error;
       }
     }
     [Description("Gets or sets an object that can be used to synchronize access to this component.")]
