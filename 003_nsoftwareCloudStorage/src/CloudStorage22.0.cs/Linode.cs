@@ -710,18 +710,20 @@ namespace nsoftware.CloudStorage {
     private void InvokeEvent(Delegate onEventDelegate, Object onEventArgs) {
 			lock(syncObj) {
         bool finished = false;
+        System.Exception error = null;
         invoker.Post(delegate(object state) {
           try {
             onEventDelegate.DynamicInvoke(
                 new object[] {(object)this, onEventArgs }
             );
-          } finally {
+          } catch (System.Exception ex) { error = ex.InnerException ?? ex; } finally {
             finished = true;
           }
         }, null);
         while (!finished) {
           PlatformUtil.WaitOnMonitor(syncObj, 10);
         }
+        if (error != null) throw error;
       }                     
     }
 
