@@ -575,15 +575,17 @@ public System.Threading.SynchronizationContext InvokeThrough {
 private void InvokeEvent(Delegate onEventDelegate, object onEventArgs) {
     lock(this.syncObj) {
         bool finished = false;
+        System.Exception error = null;
         this.invoker.Post(delegate(object obj) { 
             try {
                 onEventDelegate.DynamicInvoke(this, onEventArgs);
-            } finally {
+            } catch (System.Exception ex) { error = ex.InnerException ?? ex; } finally {
                 finished = true;
             }
         }, null);
 
         while(!finished) { BlobStorage.PlatformUtil.WaitOnMonitor(syncObj, 10); }
+        if (error != null) throw error;
     }
 }
 
