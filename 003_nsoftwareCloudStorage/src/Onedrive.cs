@@ -600,15 +600,18 @@ using BlobStorage;
     private void InvokeEvent(System.Delegate onEventDelegate, object onEventArgs) {
       lock (syncObj) {
         bool finished = false;
+        System.Exception error = null;
         invoker.Post((a) => {
         try {
           onEventDelegate.DynamicInvoke(new object[] { this, onEventArgs });
         }
+        catch (System.Exception ex) { error = ex.InnerException ?? ex; }
         finally {
           finished = true; 
         }}, null);
         while (!finished)
           PlatformUtil.WaitOnMonitor(syncObj, 10);
+        if (error != null) throw error;
       }
     }
 
