@@ -507,16 +507,18 @@ namespace nsoftware.CloudStorage {
 	private void InvokeEvent(Delegate onEventDelegate, object onEventArgs) {
 		lock(this.syncObj) {
 			bool finished = false;
+			System.Exception error = null;
 			this.invoker.Post(new SendOrPostCallback((obj) => { 
 				try {
 					onEventDelegate.DynamicInvoke(new object[]{this, onEventArgs});
-				} finally {
+				} catch (System.Exception ex) { error = ex.InnerException ?? ex; } finally {
 					finished = true;
 				}
 			}), null);
 			while (!finished) { 
 				BlobStorage.PlatformUtil.WaitOnMonitor(this.syncObj, 10);
 			}
+			if (error != null) throw error;
 		}
 	}
 
