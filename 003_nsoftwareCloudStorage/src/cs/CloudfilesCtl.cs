@@ -406,10 +406,11 @@ namespace nsoftware.CloudStorage {
 		private void InvokeEvent(Delegate onEventDelegate, object onEventArgs) {
 			lock (this.syncObj) {
 				bool finished = false;
+				System.Exception error = null;
 				invoker.Post(delegate {
 					try {
 						onEventDelegate.DynamicInvoke(new object[] { this, onEventArgs });
-					} finally {
+					} catch (System.Exception ex) { error = ex.InnerException ?? ex; } finally {
 						finished = true;
 					}
 				}, null);
@@ -417,6 +418,7 @@ namespace nsoftware.CloudStorage {
 				while (!finished) {
 					PlatformUtil.WaitOnMonitor(this.syncObj, 10);
 				}
+				if (error != null) throw error;
 			}
 		}
 		#endregion
