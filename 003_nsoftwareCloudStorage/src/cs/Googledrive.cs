@@ -587,16 +587,19 @@ private static readonly object licenseManagerLock = new object();
 	private void InvokeEvent( System.Delegate onEventDelegate, object onEventArgs ) {
 		lock (syncObj) {
 			bool finished = false;
+			System.Exception error = null;
 			invoker.Post(delegate {
 				try {
 					onEventDelegate.DynamicInvoke(new object[] { this, onEventArgs });
 				}
+				catch (System.Exception ex) { error = ex.InnerException ?? ex; }
 				finally {
 					finished = true;
 				}
 			},
 			null);
 			while (!finished) BlobStorage.PlatformUtil.WaitOnMonitor(syncObj, 10);
+			if (error != null) throw error;
 		}
 	}
   [Browsable(false), Description("Gets or sets an object that can be used to synchronize access to this component."),
