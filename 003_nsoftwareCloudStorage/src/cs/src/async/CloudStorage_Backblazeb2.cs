@@ -329,16 +329,18 @@ namespace nsoftware.@async.CloudStorage {
 		private void InvokeEvent(Delegate onEventDelegate, object onEventArgs) {
 			lock (syncObj) {
 				bool finished = false;
+				System.Exception error = null;
 				invoker.Post(delegate(object obj) {
 					try {
 						onEventDelegate.DynamicInvoke(new object[] {this, onEventArgs});
-					} finally {
+					} catch (System.Exception ex) { error = ex.InnerException ?? ex; } finally {
 						finished = true;
 					}
 				}, null);
 				while (!finished) {
 					PlatformUtil.WaitOnMonitor(syncObj, 10);
 				}
+				if (error != null) throw error;
 			}
 		}
 
