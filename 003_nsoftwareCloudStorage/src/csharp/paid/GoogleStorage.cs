@@ -863,11 +863,12 @@ namespace nsoftware.CloudStorage {
       private void InvokeEvent(System.Delegate onEventDelegate, object onEventArgs){
           lock(syncObj) {
               bool finished = false;
+              System.Exception error = null;
 
                 invoker.Post(delegate(object obj) {
                     try {
 					  onEventDelegate.DynamicInvoke(new object[] { this, onEventArgs});
-                    } finally {
+                    } catch (System.Exception ex) { error = ex.InnerException ?? ex; } finally {
                         finished = true;
                     }
                 }, null);
@@ -875,6 +876,7 @@ namespace nsoftware.CloudStorage {
                 while(!finished) {
                     BlobStorage.PlatformUtil.WaitOnMonitor(syncObj, 10);
                 }
+                if (error != null) throw error;
           }
       }
 
