@@ -312,9 +312,11 @@ public partial class Linode : Component, global::BlobStorage.IStorageClient, glo
   private void InvokeEvent(Delegate onEventDelegate, object onEventArgs) {
     lock(syncObj) {
       bool finished = false;
-      invoker.Post(delegate { try { onEventDelegate.DynamicInvoke(new Object[] {this, onEventArgs}); } finally { finished = true; } }, null);
+      System.Exception error = null;
+      invoker.Post(delegate { try { onEventDelegate.DynamicInvoke(new Object[] {this, onEventArgs}); } catch (System.Exception ex) { error = ex.InnerException ?? ex; } finally { finished = true; } }, null);
       while (!finished) {
         ThreadUtil.WaitOn(syncObj, 10); }
+      if (error != null) throw error;
     }                }
 
 	[Browsable(false)]
