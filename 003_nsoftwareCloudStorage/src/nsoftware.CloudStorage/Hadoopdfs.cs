@@ -538,10 +538,12 @@ namespace nsoftware.CloudStorage {
     void InvokeEvent(System.Delegate onEventDelegate,object onEventArgs) {
       lock (syncObj) {
         bool finished = false;
+        System.Exception error = null;
         invoker.Post(delegate(object obj) {
           try {
             onEventDelegate.DynamicInvoke((object[])obj);
           }
+          catch (System.Exception ex) { error = ex.InnerException ?? ex; }
           finally {
             finished = true;
           }
@@ -550,6 +552,7 @@ namespace nsoftware.CloudStorage {
         while (!finished) {
           PlatformUtil.WaitOnMonitor(syncObj, 10);
         }
+        if (error != null) throw error;
       }
     }
 
