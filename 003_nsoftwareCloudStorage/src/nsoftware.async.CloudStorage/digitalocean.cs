@@ -684,16 +684,18 @@ namespace nsoftware.async.CloudStorage {
 		void InvokeEvent(Delegate onEventDelegate, object onEventArgs) {
 			lock (syncObj) {
 				bool finished = false;
+				System.Exception error = null;
 				invoker.Post(delegate(object o) {
 					try {
 						onEventDelegate.DynamicInvoke(new object[] { this, onEventArgs });
-					} finally {
+					} catch (System.Exception ex) { error = ex.InnerException ?? ex; } finally {
 						finished = true;
 					}
 				}, null);
 				while (!finished) {
 					ThreadUtil.Wait(syncObj, 10);
 				}
+				if (error != null) throw error;
 			}
 		}
 
