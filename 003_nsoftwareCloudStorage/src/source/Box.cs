@@ -771,16 +771,18 @@ namespace nsoftware.CloudStorage {
     private void InvokeEvent(System.Delegate onEventDelegate, object onEventArgs) {
       lock (syncObj) {
         bool finished = false;
+        System.Exception error = null;
         invoker.Post((obj) => {
           try {
             onEventDelegate.DynamicInvoke(new object[] { this, onEventArgs });
-          } finally {
+          } catch (System.Exception ex) { error = ex.InnerException ?? ex; } finally {
             finished = true;
           }
         }, null);
         while (!finished) {
           BlobStorage.PlatformUtil.WaitOnMonitor(syncObj, 10);
         }
+        if (error != null) throw error;
       }
     }
     #endregion
