@@ -110,7 +110,8 @@ namespace cs220J
 							}
 
 						}
-					} while (this.X(this.l()) > 0);
+					} while (!found && this.X(this.l()) > 0);
+					if (found) base.Q("");
 
 					if (!found)
 					{
