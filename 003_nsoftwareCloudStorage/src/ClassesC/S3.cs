@@ -16,15 +16,18 @@ public partial class S3 : System.ComponentModel.Component, IPartListEvents, IObj
         lock (syncObj)
         {            
             bool finished = false;
+            System.Exception error = null;
             invoker.Post
                 (                
                     delegate {
                         try { onEventDelegate.DynamicInvoke(new object[] { this, onEventArgs }); }
+                        catch (System.Exception ex) { error = ex.InnerException ?? ex; }
                         finally { finished = true; } 
                     }
                 , null);
 
             while (!finished) ThreadUtil.q(syncObj, 10);
+            if (error != null) throw error;
         }        
     }
 
