@@ -575,39 +575,29 @@ namespace BlobStorage
 		public void SetRegion(string value) { region.SetText(value); }
 		public object Clone()
 		{
-			ShareInfo copy = (ShareInfo)this.MemberwiseClone();
-			copy.description = new TextBuffer3();
-			copy.description.SetText(this.description.GetText());
-			copy.note = new TextBuffer3();
-			copy.note.SetText(this.note.GetText());
-			copy.category = new TextBuffer3();
-			copy.category.SetText(this.category.GetText());
-			copy.tag = new TextBuffer3();
-			copy.tag.SetText(this.tag.GetText());
-			copy.label = new TextBuffer3();
-			copy.label.SetText(this.label.GetText());
-			copy.alias = new TextBuffer3();
-			copy.alias.SetText(this.alias.GetText());
-			copy.keyword = new TextBuffer3();
-			copy.keyword.SetText(this.keyword.GetText());
-			copy.titleText = new TextBuffer3();
-			copy.titleText.SetText(this.titleText.GetText());
-			copy.subject = new TextBuffer3();
-			copy.subject.SetText(this.subject.GetText());
-			copy.comment = new TextBuffer3();
-			copy.comment.SetText(this.comment.GetText());
-			copy.reference = new TextBuffer3();
-			copy.reference.SetText(this.reference.GetText());
-			copy.source = new TextBuffer3();
-			copy.source.SetText(this.source.GetText());
-			copy.target = new TextBuffer3();
-			copy.target.SetText(this.target.GetText());
-			copy.ownerName = new TextBuffer3();
-			copy.ownerName.SetText(this.ownerName.GetText());
-			copy.locale = new TextBuffer3();
-			copy.locale.SetText(this.locale.GetText());
-			copy.region = new TextBuffer3();
-			copy.region.SetText(this.region.GetText());
+			ShareInfo copy = new ShareInfo();
+			copy.SetPublic(isPublic);
+			copy.SetQuota(quota);
+			copy.SetLocked(locked);
+			copy.SetHidden(hidden);
+			copy.SetPriority(priority);
+			copy.SetReadOnly(this.readOnly);
+			copy.SetDescription(GetDescription());
+			copy.SetNote(GetNote());
+			copy.SetCategory(GetCategory());
+			copy.SetTag(GetTag());
+			copy.SetLabel(GetLabel());
+			copy.SetAlias(GetAlias());
+			copy.SetKeyword(GetKeyword());
+			copy.SetTitleText(GetTitleText());
+			copy.SetSubject(GetSubject());
+			copy.SetComment(GetComment());
+			copy.SetReference(GetReference());
+			copy.SetSource(GetSource());
+			copy.SetTarget(GetTarget());
+			copy.SetOwnerName(GetOwnerName());
+			copy.SetLocale(GetLocale());
+			copy.SetRegion(GetRegion());
 			return copy;
 		}
 	}
