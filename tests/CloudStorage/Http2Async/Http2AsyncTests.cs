@@ -42,50 +42,36 @@ namespace BackEnd.Tests.CloudStorage.Http2Async
 		[Fact]
 		public void GetOverH2cReturnsStatusHeadersAndBodyThroughTheEvents()
 		{
-			string script = Path.Combine(Path.GetDirectoryName(typeof(Http2AsyncTests).Assembly.Location), "..", "..", "CloudStorage", "Http2Async", "h2server.js");
-			ProcessStartInfo start = new ProcessStartInfo("node", "\"" + Path.GetFullPath(script) + "\"") { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true };
-			using (Process server = Process.Start(start))
+			WithH2Server(port =>
 			{
-				try
-				{
-					int port = int.Parse(server.StandardOutput.ReadLine().Trim());
-					Session session = new Session(new SessionEvents());
-					session.tj("http://127.0.0.1:" + port + "/files/a.txt?x=1", false);
-					session.ck("2.0");
-					session.Tp = true;
-					session.SetTimeout(10);
-					Task.Run(() => session.SendRequestAsync(1)).GetAwaiter().GetResult();
-					Assert.Equal("status 2.0 200", session.Events[0]);
-					Assert.Contains("header x-served-by: h2server", session.Events);
-					Assert.Contains("header content-type: text/plain", session.Events);
-					Assert.Equal("h2 GET /files/a.txt?x=1", session.Body.ToString());
-					// a second request goes on the same connection (the next stream, the header tables kept)
-					session.Body.Clear();
-					session.tj("http://127.0.0.1:" + port + "/files/b.txt", false);
-					Task.Run(() => session.SendRequestAsync(1)).GetAwaiter().GetResult();
-					Assert.Equal("h2 GET /files/b.txt", session.Body.ToString());
-				}
-				finally
-				{
-					server.StandardInput.Close();
-					if (!server.WaitForExit(5000)) server.Kill();
-				}
-			}
+				Session session = new Session(new SessionEvents());
+				session.tj("http://127.0.0.1:" + port + "/files/a.txt?x=1", false);
+				session.ck("2.0");
+				session.Tp = true;
+				session.SetTimeout(10);
+				Task.Run(() => session.SendRequestAsync(1)).GetAwaiter().GetResult();
+				Assert.Equal("status 2.0 200", session.Events[0]);
+				Assert.Contains("header x-served-by: h2server", session.Events);
+				Assert.Contains("header content-type: text/plain", session.Events);
+				Assert.Equal("h2 GET /files/a.txt?x=1", session.Body.ToString());
+				// a second request goes on the same connection (the next stream, the header tables kept)
+				session.Body.Clear();
+				session.tj("http://127.0.0.1:" + port + "/files/b.txt", false);
+				Task.Run(() => session.SendRequestAsync(1)).GetAwaiter().GetResult();
+				Assert.Equal("h2 GET /files/b.txt", session.Body.ToString());
+			});
 		}
 
 		// a chunked PUT from an upload stream: the headers leave the stream open for the body that follows
 		[Fact]
 		public void ChunkedPutFromAStreamOverH2cSendsTheBody()
 		{
-			string script = Path.Combine(Path.GetDirectoryName(typeof(Http2AsyncTests).Assembly.Location), "..", "..", "CloudStorage", "Http2Async", "h2server.js");
 			string file = Path.GetTempFileName();
 			File.WriteAllText(file, "upload body");
-			ProcessStartInfo start = new ProcessStartInfo("node", "\"" + Path.GetFullPath(script) + "\"") { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true };
-			using (Process server = Process.Start(start))
+			try
 			{
-				try
+				WithH2Server(port =>
 				{
-					int port = int.Parse(server.StandardOutput.ReadLine().Trim());
 					Session session = new Session(new SessionEvents());
 					session.tj("http://127.0.0.1:" + port + "/files/up.txt", false);
 					session.ck("2.0");
@@ -96,12 +82,29 @@ namespace BackEnd.Tests.CloudStorage.Http2Async
 					Task.Run(() => session.SendRequestAsync(5)).GetAwaiter().GetResult();
 					Assert.Equal("status 2.0 200", session.Events[0]);
 					Assert.Equal("h2 PUT /files/up.txt upload body", session.Body.ToString());
+				});
+			}
+			finally
+			{
+				File.Delete(file);
+			}
+		}
+
+		// starts h2server.js on a free port (printed on its first line), runs the test against it and stops it
+		private static void WithH2Server(Action<int> test)
+		{
+			string script = Path.Combine(Path.GetDirectoryName(typeof(Http2AsyncTests).Assembly.Location), "..", "..", "CloudStorage", "Http2Async", "h2server.js");
+			ProcessStartInfo start = new ProcessStartInfo("node", "\"" + Path.GetFullPath(script) + "\"") { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true };
+			using (Process server = Process.Start(start))
+			{
+				try
+				{
+					test(int.Parse(server.StandardOutput.ReadLine().Trim()));
 				}
 				finally
 				{
 					server.StandardInput.Close();
 					if (!server.WaitForExit(5000)) server.Kill();
-					File.Delete(file);
 				}
 			}
 		}

@@ -329,6 +329,7 @@ namespace BackEnd.Tests.CloudStorage.S3
       obj.ApplyConfig("URL=" + server.Url);                       // Config("URL=...")
       obj.PI();                                                     // CreateBucket
       s3.Metadata.Add(new nsoftware.CloudStorage.S3Metadata("owner", "backup"));
+      ((nsoftware.CloudStorage.S3Metadata)s3.Metadata[0].Clone()).Value = "other";  // a clone is a copy: the listed item is sent
       s3.ObjectData = "with metadata";
       obj.fO("meta.txt");                                           // CreateObject
       s3.Metadata.Clear();
@@ -340,28 +341,6 @@ namespace BackEnd.Tests.CloudStorage.S3
       Assert.Equal(13L, s3.Objects[0].Size);
       obj.gP();                                                     // ListBuckets
       Assert.Contains(s3.Buckets, b => b.BucketName == "component-bucket");
-    }
-
-    // A clone of a metadata item is a copy: editing the clone leaves the listed item, which is what is sent.
-    [Fact]
-    public void Component_SendsItsOwnMetadataItem_AfterACloneOfItIsEdited()
-    {
-      nsoftware.CloudStorage.Amazons3 s3 = new nsoftware.CloudStorage.Amazons3();
-      s3.AccessKey = S3Server.AccessKey;
-      s3.SecretKey = S3Server.SecretKey;
-      s3.UseVirtualHosting = false;
-      s3.Bucket = "clone-bucket";
-      ForwardingClient obj = EngineOf(s3);
-      obj.ApplyConfig("URL=" + server.Url);
-      obj.PI();
-      s3.Metadata.Add(new nsoftware.CloudStorage.S3Metadata("owner", "backup"));
-      ((nsoftware.CloudStorage.S3Metadata)s3.Metadata[0].Clone()).Value = "other";
-      s3.ObjectData = "x";
-      obj.fO("clone.txt");
-      s3.Metadata.Clear();
-
-      obj.fZ("clone.txt");
-      Assert.Equal("owner=backup", s3.Metadata[0].Name + "=" + s3.Metadata[0].Value);
     }
 
     // Upload and download progress: the Progress events of a PUT and of a GET run from 0 to 100 over the object's bytes.
