@@ -259,6 +259,8 @@ namespace BlobStorage
         protected internal override void ParsePayload()
         {
             VarIntBuffer buffer = new VarIntBuffer(payload);
+            while (buffer.GetRemaining() > 0)
+            {
             long id = buffer.GetLength();
             if (id == 0x06)
             {
@@ -275,6 +277,8 @@ namespace BlobStorage
             else
             {
                 // ignore unknown setting
+                buffer.GetLength();
+            }
             }
         }
 
