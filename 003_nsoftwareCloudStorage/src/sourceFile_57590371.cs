@@ -109,8 +109,8 @@ public static CertificateStructure BuildCertificate(AsymmetricKeyPair f, String 
             Byte[] by = CipherFactory.Sign(bx, ai.TBSCertificate.Encode(), "SHA1");
             DsaSignatureSequence bz;
             bz = new DsaSignatureSequence();
-            bz.r.Content = StringUtil.SubArray(by, 0, 20);
-            bz.s.Content = StringUtil.SubArray(by, 20, 20);
+            bz.r.Content = StringUtil.SubArray(by, 0, (by.Length / 2));
+            bz.s.Content = StringUtil.SubArray(by, (by.Length / 2), (by.Length / 2));
             ak = bz.Encode();
         }
         else
@@ -282,9 +282,10 @@ public static bool VerifySignatureData(byte[] f, byte[] j, String q, Certificate
         DsaSignatureSequence af;
         af = new DsaSignatureSequence();
         af.DecodeAt(f, 1);
-        Byte[] ag = new Byte[(af.r.Content.Length + af.s.Content.Length)];
-        System.Array.Copy(af.r.Content, 0, ag, 0, af.r.Content.Length);
-        System.Array.Copy(af.s.Content, 0, ag, af.r.Content.Length, af.s.Content.Length);
+        int ah = ae.Q.Length - ((ae.Q[0] == 0) ? 1 : 0);
+        Byte[] ag = new Byte[(ah * 2)];
+        if (!CopyFixedWidth(af.r.Content, ag, 0, ah) || !CopyFixedWidth(af.s.Content, ag, ah, ah))
+            return false;
         return CipherFactory.Verify(ae, ag, j, "SHA1");
     } else if (aa.GetKeyType() == 3)
     {
@@ -501,6 +502,17 @@ static byte[] EnsurePositiveInteger(byte[] f)
         return q;
     }
     return f;
+}
+private static bool CopyFixedWidth(byte[] src, byte[] dst, int off, int n)
+{
+    int i = 0;
+    while (i < src.Length - n && src[i] == 0)
+        i++;
+    int len = src.Length - i;
+    if (len > n)
+        return false;
+    System.Array.Copy(src, i, dst, off + n - len, len);
+    return true;
 }
 static void AddCertificateBag(SafeBagList2 f, Attribute3 j, CertificateData2 q)
 {
