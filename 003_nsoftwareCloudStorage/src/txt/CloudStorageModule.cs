@@ -528,6 +528,7 @@ namespace cs220U
 		{
 			CheckSubdomain();
 			if(idOrEmail == null) throw new GFF(202, "user id or email address can not be null when calling this method.");
+			userEmail.E();
 			if(idOrEmail.IndexOf('@') == -1) {
 				userId.f(idOrEmail);
 			} else {
