@@ -17,13 +17,14 @@ namespace ZenneTo
             if (args.Length > 0)
                 Parameters.Command = args[0].ToLowerInvariant();
 
+            List<string> vmValues = new List<string>();
             for (int i = 1; i + 1 < args.Length; i += 2)
             {
                 string name = args[i].TrimStart('-', '/');
                 string value = args[i + 1];
                 if (name.Equals("VM", StringComparison.OrdinalIgnoreCase))
                 {
-                    Parameters.VirtualMachinParametereInfoList.Add(ParseVirtualMachine(value));
+                    vmValues.Add(value);
                     continue;
                 }
                 FieldInfo field = typeof(Parameters).GetField(name, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
@@ -31,6 +32,8 @@ namespace ZenneTo
                     throw new ArgumentException("Unknown parameter: " + args[i]);
                 field.SetValue(Parameters, field.FieldType == typeof(int) ? (object)Int32.Parse(value) : value);
             }
+            foreach (string vm in vmValues)
+                Parameters.VirtualMachinParametereInfoList.Add(ParseVirtualMachine(vm));
         }
 
         private GlobalVar.VirtualMachineParameterInfo ParseVirtualMachine(string value)
