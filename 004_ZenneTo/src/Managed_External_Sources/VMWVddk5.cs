@@ -325,7 +325,7 @@ namespace ZenneTo
                     myIni.IniWriteValue(DiskCount.ToString("000"), "Path", "[" + target.name + "] " + vmName + "/" + diskFileName);
                    
 
-                    if (datastoreName_ != target.name || vmName != vmName_)
+                    if (datastoreName_ != target.name || vmName != vmName_ || tempfile != "[" + target.name + "] " + vmName + "/" + diskFileName)
                     {
 
                     GlobalVar.LogController.WriteLog("Change fileName :" + (vDisk.device.backing as VirtualDeviceFileBackingInfo).fileName + " to ["+target.name+"] " + diskFileName);
