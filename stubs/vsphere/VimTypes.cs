@@ -381,6 +381,7 @@ namespace ZenneTo
         public TaskInfoState state;
         public LocalizedMethodFault error;
         public int progress;
+        public bool cancelable;
         public bool cancelled;
         public string key;
         public ManagedObjectReference task;

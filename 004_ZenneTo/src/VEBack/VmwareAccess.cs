@@ -54,6 +54,7 @@ namespace ZenneTo
                 pathSet.Add("layoutEx");
                 pathSet.Add("summary");
                 pathSet.Add("capability");
+                pathSet.Add("guest");
                 Dictionary<ManagedObjectReference, Dictionary<String, Object>> virtualMachineObjectContent = VmwareAccess.getEntitiesByType(service, "VirtualMachine", pathSet.ToArray());
 
                 foreach (KeyValuePair<ManagedObjectReference, Dictionary<String, Object>> mor_datacenter in dataCenterObjectContent)
@@ -90,7 +91,7 @@ namespace ZenneTo
                                                 ManagedObjectReference[] virtualMachineMorefs = (ManagedObjectReference[])mor_datastore.Value["vm"];
                                                 MyDataStoreInfo newDataStore = new MyDataStoreInfo(datastoreName, datastoreSummary, datastorInfo);
 
-                                                foreach(ManagedObjectReference vm in virtualMachineMorefs)
+                                                foreach(ManagedObjectReference vm in virtualMachineMorefs ?? new ManagedObjectReference[0])
                                                 {
                                                     foreach (KeyValuePair<ManagedObjectReference, Dictionary<String, Object>> mor_vm in virtualMachineObjectContent)
                                                     {
@@ -208,6 +209,7 @@ namespace ZenneTo
                 pathSet.Add("summary");
                 pathSet.Add("capability");
                 pathSet.Add("snapshot");
+                pathSet.Add("guest");
                 Dictionary<ManagedObjectReference, Dictionary<String, Object>> virtualMachineObjectContent = VmwareAccess.getEntitiesByType( service, "VirtualMachine", pathSet.ToArray());
 
                 foreach (KeyValuePair<ManagedObjectReference, Dictionary<String, Object>> dataCenterObject in dataCenterObjectContent)
@@ -373,7 +375,7 @@ namespace ZenneTo
                                             MyDataStoreInfo dataStoreInfo_newest = new MyDataStoreInfo(dataStoreSummary.name,dataStoreSummary, dataStoreInfo);
                                             myHostInfo.addDataStore(dataStoreInfo_newest);
                                             ManagedObjectReference[] virtuaMachineMoffRef = (ManagedObjectReference[])VmwareAccess.GetDynamicProperty(service,serviceContent, dataStoreMoRef, "vm");
-                                            foreach (ManagedObjectReference virtuaMachineMoRef in virtuaMachineMoffRef)
+                                            foreach (ManagedObjectReference virtuaMachineMoRef in virtuaMachineMoffRef ?? new ManagedObjectReference[0])
                                             {
                                                 bool isSnapshot = false;
                                                 VirtualMachineConfigInfo vm_Config = (VirtualMachineConfigInfo)VmwareAccess.GetDynamicProperty(service,serviceContent, virtuaMachineMoRef, "config");
@@ -472,7 +474,7 @@ namespace ZenneTo
                                     break;
                                 }
                                 GlobalVar.LogController.WriteLog("Find DataStore : " + datastoreSummary.name);
-                                foreach (ManagedObjectReference virtuaMachineMoRef in (ManagedObjectReference[])VmwareAccess.GetDynamicProperty(service, serviceContent, dataStoreMo, "vm"))
+                                foreach (ManagedObjectReference virtuaMachineMoRef in (ManagedObjectReference[])VmwareAccess.GetDynamicProperty(service, serviceContent, dataStoreMo, "vm") ?? new ManagedObjectReference[0])
                                 {
                                     VirtualMachineConfigInfo virtualMachineConfigInfo = (VirtualMachineConfigInfo)VmwareAccess.GetDynamicProperty(service, serviceContent, virtuaMachineMoRef, "config");
                                     if (virtualMachineConfigInfo.name == virutalmachinename)
@@ -704,8 +706,8 @@ namespace ZenneTo
                         }
                         break;
                 }
-                if (AbortManager.ShouldAbortNow)
-                    tinfo.cancelled = true;
+                if (AbortManager.ShouldAbortNow && !exists && tinfo.cancelable && !tinfo.cancelled)
+                    service.CancelTask(taskmor);
             }
             return retVal;
         }
