@@ -43,6 +43,7 @@ namespace ZenneTo
                     if (VmwareAccess.RegisterVM(service, _mac, out err, CommandLine.Parameters.VmxPath))
                     {
                         GlobalVar.LogController.WriteLog("VM was successfully registered in to inventory");
+                        bUploadCompleted = true;
                         //Starting VM
                         if (_mac.getStartAfter)
                         {
@@ -444,6 +445,7 @@ namespace ZenneTo
                                                     if (VmwareAccess.RegisterVM(service, _mac, out err, vmxPath))
                                                     {
                                                         GlobalVar.LogController.WriteLog("VM was successfully registered in to inventory");
+                                                        bUploadCompleted = true;
                                                         //Starting VM
                                                         if (_mac.getStartAfter)
                                                         {
