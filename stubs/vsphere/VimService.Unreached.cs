@@ -18,8 +18,7 @@ namespace ZenneTo
         public dynamic SearchDatastoreSubFolders_Task(params object[] a) { throw new NotImplementedException(); }
         public dynamic AnswerVM(params object[] a) { throw new NotImplementedException(); }
         public dynamic CancelTask(params object[] a) { throw new NotImplementedException(); }
-        public dynamic BeginDestroy_Task(params object[] a) { throw new NotImplementedException(); }
-        public dynamic EndDestroy_Task(params object[] a) { throw new NotImplementedException(); }
+        public dynamic UnregisterVM(params object[] a) { throw new NotImplementedException(); }
         public dynamic BeginPowerOnMultiVM_Task(params object[] a) { throw new NotImplementedException(); }
         public dynamic EndPowerOnMultiVM_Task(params object[] a) { throw new NotImplementedException(); }
         public dynamic BeginPowerOnVM_Task(params object[] a) { throw new NotImplementedException(); }

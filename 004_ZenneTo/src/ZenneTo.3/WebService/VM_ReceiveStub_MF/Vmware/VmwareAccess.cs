@@ -391,8 +391,7 @@ namespace ZenneTo
             ServiceContent sic = vimService.RetrieveServiceContent(mor);
             try
             {
-                IAsyncResult taskResult = vimService.BeginDestroy_Task(vm, null, null);
-                vimService.EndDestroy_Task(taskResult);
+                vimService.UnregisterVM(vm);
                 GlobalVar.LogController.WriteLog("Virtual Machine unregistered successfully");
                 return true;
             }
