@@ -154,6 +154,7 @@ namespace ZenneTo
                                     contaBackup++;
                                     IxlebexVDDKBackup = false;
                                     bool ErrorInConnection = false;
+                                    network_error = "";
 
                                     string pathOldBackup = "";
                                     int backup_number = 1;
@@ -328,7 +329,7 @@ namespace ZenneTo
                                                     Int64 diskChaSize = 0;
                                                     if (Int64.TryParse(iniHelpFBC.IniReadValue("Change", "TotalByte"), out diskChaSize))
                                                     {
-                                                        long fileibdSize = new System.IO.FileInfo(FirstBackupPath + "\\" + diskKey + ".ibd").Length;
+                                                        long fileibdSize = File.Exists(FirstBackupPath + "\\" + diskKey + ".ibd") ? new System.IO.FileInfo(FirstBackupPath + "\\" + diskKey + ".ibd").Length : -1;
                                                         if (fileibdSize != diskChaSize)
                                                         {
                                                             GlobalVar.LogController.WriteLog("The size of disk " + diskKey + " does not match! " + fileibdSize + "<>" + diskChaSize);
@@ -497,6 +498,7 @@ namespace ZenneTo
                                                                                     if (snapshotTree.description.IndexOf(snapshotname, StringComparison.OrdinalIgnoreCase) != -1)
                                                                                     {
                                                                                         GlobalVar.LogController.WriteLog("Found Ixlebex Backup snapshot info ");
+                                                                                        snapShot.currentSnapshot = snapshotTree.snapshot;
                                                                                         snapshotConfigInfo = (VirtualMachineConfigInfo)VmwareAccess.GetDynamicProperty(service, servContent,
                                                                                       snapshotTree.snapshot, "config"); break;
 
