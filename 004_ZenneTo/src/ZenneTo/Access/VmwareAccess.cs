@@ -406,6 +406,11 @@ namespace ZenneTo
                                 sErr = "Err PUT " + preScriptUrl + " " + preScritpLocation + " : " + new StreamReader(exc.Response.GetResponseStream()).ReadToEnd().ToString();
                                 GlobalVar.LogController.WriteLog(sErr);
                             }
+                            else
+                            {
+                                sErr = "Err PUT " + preScriptUrl + " " + preScritpLocation + " : " + exc.Message;
+                                GlobalVar.LogController.WriteLog(sErr);
+                            }
 	                    }
                         catch (Exception exc)
 	                    {
@@ -460,6 +465,11 @@ namespace ZenneTo
                                 sErr = "Err PUT " + psUrl + " " + postScriptLocation + " : " + new StreamReader(exc.Response.GetResponseStream()).ReadToEnd().ToString();
                                 GlobalVar.LogController.WriteLog(sErr);
 
+                            }
+                            else
+                            {
+                                sErr = "Err PUT " + psUrl + " " + postScriptLocation + " : " + exc.Message;
+                                GlobalVar.LogController.WriteLog(sErr);
                             }
                         }
                         catch (Exception exc)
@@ -730,7 +740,12 @@ namespace ZenneTo
             {
                 if (subSnapshot.childSnapshotList != null)
                 {
-                    RemoveSnapshotTree(vimService, VirtualMachine, partialdescription, subSnapshot.childSnapshotList, out sErroRef);
+                    string sSubErr;
+                    RemoveSnapshotTree(vimService, VirtualMachine, partialdescription, subSnapshot.childSnapshotList, out sSubErr);
+                    if (sSubErr != "")
+                    {
+                        sErroRef = sSubErr;
+                    }
                 }
                 string sDescription = subSnapshot.description;
                 string snapshotId = "";
