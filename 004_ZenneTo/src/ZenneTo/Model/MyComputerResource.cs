@@ -43,7 +43,7 @@ namespace ZenneTo
 
         public MyDataStoreInfo addDataStore(MyDataStoreInfo datastore)
         {
-            MyDataStoreInfo founDataStore = _Datastores.Find(x => x.Equals(datastore));
+            MyDataStoreInfo founDataStore = _Datastores.Find(x => x._name.Equals(datastore._name));
             if (founDataStore == null)
             {
                 _Datastores.Add(datastore);
