@@ -19,7 +19,7 @@ namespace ZenneTo
         {
             path = INIPath;
             string dir = Path.GetDirectoryName(path);
-            if (!Directory.Exists(dir))
+            if (!string.IsNullOrEmpty(dir) && !Directory.Exists(dir))
             {
                 Directory.CreateDirectory(dir);
             }
