@@ -123,7 +123,10 @@ namespace ZenneTo
 
         public void WriteWarning(string msgWarning)
         {
-            _Result = ProgramResult.WithWarnings;
+            if (_Result != ProgramResult.Failure)
+            {
+                _Result = ProgramResult.WithWarnings;
+            }
             SetResult(_Result);
             _NumWarning++;
             WriteStatusInfo("Warnings", _NumWarning.ToString());
