@@ -713,6 +713,8 @@ namespace ZenneTo
                         {
                             for (int c = 0; c < fileLines.Count(); c++)
                             {
+                                if (fileLines[c].IndexOf('=') < 0 || fileLines[c].Substring(fileLines[c].IndexOf('=') + 1).Split('"').Length < 3)
+                                    continue;
                                 string refscsi = fileLines[c].Substring(0, fileLines[c].IndexOf('=')).Trim();
                                 string path = fileLines[c].Substring(fileLines[c].IndexOf('=') + 1).Trim();
                                 path = path.Substring(path.IndexOf('"') + 1);
@@ -748,12 +750,12 @@ namespace ZenneTo
             Random r = new Random();
             var buffer = new[]
             {
-                r.Next(1, 256).ToString("X"),
-                r.Next(1, 256).ToString("X"),
-                r.Next(1, 256).ToString("X"),
-                r.Next(1, 256).ToString("X"),
-                r.Next(1, 256).ToString("X"),
-                r.Next(1, 256).ToString("X"),
+                (r.Next(1, 256) & 0xFE).ToString("X2"),
+                r.Next(1, 256).ToString("X2"),
+                r.Next(1, 256).ToString("X2"),
+                r.Next(1, 256).ToString("X2"),
+                r.Next(1, 256).ToString("X2"),
+                r.Next(1, 256).ToString("X2"),
             };
 
             return string.Join(":", buffer);
