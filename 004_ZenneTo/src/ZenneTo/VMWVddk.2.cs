@@ -247,7 +247,7 @@ namespace ZenneTo
                     iniFileDisks.IniWriteValue(i.ToString("000"), "Name", (sdiskFileName).ToString());
                     iniFileDisks.IniWriteValue(i.ToString("000"), "Path", "[" + dsSummary.name + "] " + vmName + "/" + (sdiskFileName).ToString());
 
-                    if (sdiskDatastore != dsSummary.name || vmName != currentVMName)
+                    if (sdiskDatastore != dsSummary.name || vmName != currentVMName || (vmDevice.device.backing as VirtualDeviceFileBackingInfo).fileName != "[" + dsSummary.name + "] " + vmName + "/" + sdiskFileName)
                     {
                         GlobalVar.LogController.WriteLog("Change fileName :" + (vmDevice.device.backing as VirtualDeviceFileBackingInfo).fileName + " to [" + dsSummary.name + "] " + sdiskFileName);
                         (vmDevice.device.backing as VirtualDeviceFileBackingInfo).fileName = "[" + dsSummary.name + "] " + vmName + "/" + sdiskFileName;
