@@ -279,10 +279,13 @@ namespace ZenneTo {
                 {
                     ini.IniWriteValue("virtualMachineConfigInfo.memoryAffinity", "present", "True");
                     VirtualMachineAffinityInfo spec = virtualMachineConfigInfo.memoryAffinity;
-                    ini.IniWriteValue("virtualMachineConfigInfo.memoryAffinity", "affinitySet.count", spec.affinitySet.Count().ToString());
-                    for (int i = 0; i < spec.affinitySet.Count(); i++)
+                    if (spec.affinitySet != null)
                     {
-                        ini.IniWriteValue("virtualMachineConfigInfo.memoryAffinity", "affinitySet." + i, spec.affinitySet[i].ToString());
+                        ini.IniWriteValue("virtualMachineConfigInfo.memoryAffinity", "affinitySet.count", spec.affinitySet.Count().ToString());
+                        for (int i = 0; i < spec.affinitySet.Count(); i++)
+                        {
+                            ini.IniWriteValue("virtualMachineConfigInfo.memoryAffinity", "affinitySet." + i, spec.affinitySet[i].ToString());
+                        }
                     }
                 }
                 if (virtualMachineConfigInfo.memoryAllocation != null)
@@ -298,7 +301,7 @@ namespace ZenneTo {
                         ini.IniWriteValue("virtualMachineConfigInfo.memoryAllocation", "shares.shares", virtualMachineConfigInfo.memoryAllocation.shares.shares.ToString());
                         ini.IniWriteValue("virtualMachineConfigInfo.memoryAllocation", "shares.level", virtualMachineConfigInfo.memoryAllocation.shares.level.ToString());
                     }
-                    ini.IniWriteValue("virtualMachineConfigInfo.memoryAllocation", "reservation", virtualMachineConfigInfo.memoryAllocation.overheadLimit.ToString());
+                    ini.IniWriteValue("virtualMachineConfigInfo.memoryAllocation", "reservation", virtualMachineConfigInfo.memoryAllocation.reservation.ToString());
                 }
                 //not valid at 5.5+
                 if (ESXIVersion < 550 && virtualMachineConfigInfo.networkShaper != null) {
