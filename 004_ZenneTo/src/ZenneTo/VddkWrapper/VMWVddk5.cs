@@ -1272,7 +1272,7 @@ namespace ZenneTo
                                         }
 
                                         prod = 0;
-                                        if (Int32.TryParse(iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "VirtualUSB.product"), out prod))
+                                        if (Int32.TryParse(iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "VirtualUSB.vendor"), out prod))
                                         {
                                             ((VirtualUSB)device).vendor = prod;
                                             ((VirtualUSB)device).vendorSpecified = true;
