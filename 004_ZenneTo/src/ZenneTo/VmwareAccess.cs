@@ -77,7 +77,10 @@ namespace ZenneTo
                             {
                                 counter_folders++;
                                 GlobalVar.DsFolder Temp = dsFolder.getFolders[i];
-                                GetDatastoreSubFolders(service, dataStoreName, dataCenter, ref Temp, out refError);                                    
+                                string childError;
+                                GetDatastoreSubFolders(service, dataStoreName, dataCenter, ref Temp, out childError);
+                                if (childError != "")
+                                    refError = childError;
                                 dsFolder.setFolder(i, Temp);
 
                             }
