@@ -174,7 +174,8 @@ namespace ZenneTo
                     ///////////////////////////////////////////////////////////////                              
                     var attr = _CFtp.GetAttributes(remotefile);
                     _TotalByteToTransfer = attr.Size;
-                    var stream = new FileStream(destinationFile, FileMode.Create);
+                    using (var stream = new FileStream(destinationFile, FileMode.Create))
+                    {
                     //Download started
                     GlobalVar.LogController.WriteLog("Download started.");
                     //Store starting time of the download session
@@ -188,6 +189,7 @@ namespace ZenneTo
                     GlobalVar.LogController.WriteLog("Download finished.");                    
                     stream.Flush();
                     stream.Close();                                     
+                    }
                     retValue = attr.Size;
                 }
                 else
