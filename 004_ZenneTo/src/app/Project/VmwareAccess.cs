@@ -92,7 +92,13 @@ namespace ZenneTo
                         {
                             IAsyncResult ia = vimService.BeginCreateVM_Task(vmFolderMoRef, spec, resourcePoolMoRef, hostMoRef, null, null);
 
-                            vimService.EndCreateVM_Task(ia);
+                            string result = WaitForTask(vimService, serviceContent, vimService.EndCreateVM_Task(ia), null, "CRMV");
+                            if (result != "success")
+                            {
+                                refErr = result;
+                                GlobalVar.LogController.WriteLog("CreateVM - Error details creating the Virtual Machine: " + result);
+                                return false;
+                            }
                             GlobalVar.LogController.WriteLog("CreateVM - Creating Virtual Machine done successfully");
                             return true;
                         }
@@ -209,7 +215,13 @@ namespace ZenneTo
                             GlobalVar.LogController.WriteLog("Reconfiguring Virtual Machine V.4 ");
                             IAsyncResult ia = vimService.BeginReconfigVM_Task (VirtualMachineMoRef, spec, null, null);
 
-                            vimService.EndReconfigVM_Task(ia);
+                            string result = WaitForTask(vimService, serviceContent, vimService.EndReconfigVM_Task(ia), null, "CFMV");
+                            if (result != "success")
+                            {
+                                refErr = result;
+                                GlobalVar.LogController.WriteLog("Error details reconfiguring the Virtual Machine: " + result);
+                                return false;
+                            }
                             GlobalVar.LogController.WriteLog("Reconfiguring Virtual Machine done successfully");
                             return true;
                         }
@@ -372,7 +384,13 @@ namespace ZenneTo
                     {
                         IAsyncResult ia = vimService.BeginRegisterVM_Task(vmFolder, vmxPath, vmpi.getName, false, rpMoRef, hmor, null, null);
 
-                        vimService.EndRegisterVM_Task(ia);
+                        result = WaitForTask(vimService, serviceContent, vimService.EndRegisterVM_Task(ia), null, "REMV");
+                        if (result != "success")
+                        {
+                            refErr = result;
+                            GlobalVar.LogController.WriteLog("Error details Register the Virtual Machine: " + result);
+                            return false;
+                        }
                         GlobalVar.LogController.WriteLog("Register Virtual Machine done successfully");
                         return true;
                     }
@@ -495,6 +513,11 @@ namespace ZenneTo
                         IAsyncResult ia = service.BeginSearchDatastore_Task(mr, DataStorePath, hdsbss, null, null);
 
                         myResult = service.EndSearchDatastore_Task(ia);
+                        string result = WaitForTask(service, sic, myResult as ManagedObjectReference, null, "DSLSFO");
+                        if (result != "success")
+                        {
+                            refErr = result;
+                        }
                         GlobalVar.LogController.WriteLog("Operation to find datastore path done successfully");
                     }
                     catch (System.Exception se)
