@@ -944,6 +944,7 @@ namespace ZenneTo
                 catch (Exception e)
                 {
                     GlobalVar.LogController.WriteLog("Exception waiting for status update (1): " + e.Message);
+                    break;
                 }
                 try
                 {
