@@ -57,6 +57,9 @@ namespace ZenneTo
         public dynamic BeginDeleteDatastoreFile_Task(params object[] a) { throw new NotImplementedException(); }
         public dynamic EndDeleteDatastoreFile_Task(params object[] a) { throw new NotImplementedException(); }
         public dynamic DeleteDatastoreFile_Task(params object[] a) { throw new NotImplementedException(); }
+        public dynamic BeginShrinkVirtualDisk_Task(params object[] a) { throw new NotImplementedException(); }
+        public dynamic EndShrinkVirtualDisk_Task(params object[] a) { throw new NotImplementedException(); }
+        public dynamic ShrinkVirtualDisk_Task(params object[] a) { throw new NotImplementedException(); }
         public dynamic MoveDatastoreFile_Task(params object[] a) { throw new NotImplementedException(); }
     }
 }

@@ -355,6 +355,7 @@ namespace ZenneTo
     public class ServiceContent
     {
         public ManagedObjectReference fileManager;
+        public ManagedObjectReference virtualDiskManager;
         public ManagedObjectReference propertyCollector;
         public ManagedObjectReference viewManager;
         public ManagedObjectReference rootFolder;

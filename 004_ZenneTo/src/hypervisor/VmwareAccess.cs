@@ -273,7 +273,7 @@ namespace ZenneTo
                 SvcRef.Value = "ServiceInstance";
                 ServiceContent serviceContent = service.RetrieveServiceContent(SvcRef);
 
-                ManagedObjectReference fileManager = serviceContent.fileManager;
+                ManagedObjectReference fileManager = serviceContent.virtualDiskManager;
                 dynamic result = null;
                 string resultStr = "";
 
@@ -281,8 +281,8 @@ namespace ZenneTo
                 {
                     try
                     {
-                        result = service.BeginDeleteDatastoreFile_Task(fileManager, sourceFileFolder, DatacenterMoRef, null, null);
-                        service.EndDeleteDatastoreFile_Task(result);
+                        result = service.BeginShrinkVirtualDisk_Task(fileManager, sourceFileFolder, DatacenterMoRef, false, false, null, null);
+                        service.EndShrinkVirtualDisk_Task(result);
                         GlobalVar.LogController.WriteLog("Delete file/folder to datastore done successfully ");
                         ddFileFolder = true;
                     }
@@ -295,10 +295,10 @@ namespace ZenneTo
                 }
                 else
                 {
-                    //  Try to do the delete with the progress percentage
+                    //  Try to do the shrink with the progress percentage
                     try
                     {
-                        result = service.DeleteDatastoreFile_Task(fileManager, sourceFileFolder, DatacenterMoRef);
+                        result = service.ShrinkVirtualDisk_Task(fileManager, sourceFileFolder, DatacenterMoRef, false, false);
 
                         resultStr = VmwareAccess.WaitForTask(service, serviceContent, result, null, "DELDSF");
                         if (resultStr == "success")
@@ -336,8 +336,8 @@ namespace ZenneTo
                         GlobalVar.LogController.WriteLog("Exception Delete file/folder to datastore with progress (" + e.Message + "). Now trying to Copy file to datastore in a different way ...");
                         try
                         {
-                            IAsyncResult asyncResult = service.BeginDeleteDatastoreFile_Task(fileManager, sourceFileFolder, DatacenterMoRef, null, null);
-                            service.EndDeleteDatastoreFile_Task(asyncResult);
+                            IAsyncResult asyncResult = service.BeginShrinkVirtualDisk_Task(fileManager, sourceFileFolder, DatacenterMoRef, false, false, null, null);
+                            service.EndShrinkVirtualDisk_Task(asyncResult);
                             GlobalVar.LogController.WriteLog(" Delete file/folder file to datastore done successfully");
                             ddFileFolder = true;
                         }
