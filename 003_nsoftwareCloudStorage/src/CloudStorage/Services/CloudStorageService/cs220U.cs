@@ -165,8 +165,9 @@ namespace cs220U {
 					if (owner.XU() >= 3) owner.SS(GFh.Cd(GFh.v(8, buffer, 0, count, true)), "RequestBody");
 					Http3DataFrame frame = new Http3DataFrame();
 					frame.N(count == buffer.Length ? buffer : GFh.C(buffer, 0, count));
-					SendFrame(streamId, frame, -1, count < buffer.Length);
+					SendFrame(streamId, frame, -1, false);
 				}
+				SendFrame(streamId, new Http3DataFrame(), -1, true);
 			}
 			catch (Exception ex) {
 				string message = "Failed to send body: " + GFF.j(ex);
@@ -647,13 +648,17 @@ namespace cs220U {
 
 		protected internal override void DecodePayload() {
 			Got buffer = new Got(payload);
-			long identifier = buffer.N();
-			if (identifier == 0x06) {
-				maxFieldSectionSize = buffer.N();
-			} else if (identifier == 0x01) {
-				qpackMaxTableCapacity = buffer.N();
-			} else if (identifier == 0x07) {
-				qpackBlockedStreams = buffer.N();
+			while (buffer.I() > 0) {
+				long identifier = buffer.N();
+				if (identifier == 0x06) {
+					maxFieldSectionSize = buffer.N();
+				} else if (identifier == 0x01) {
+					qpackMaxTableCapacity = buffer.N();
+				} else if (identifier == 0x07) {
+					qpackBlockedStreams = buffer.N();
+				} else {
+					buffer.N();	// ignore unknown setting
+				}
 			}
 		}
 
