@@ -86,6 +86,15 @@ namespace BackEnd.Tests.CloudStorage.Quic
 		}
 
 		[Fact]
+		public void Http3SettingsFrameReadsEverySetting()
+		{
+			// HTTP/3 SETTINGS (RFC 9114 7.2.4), 5 bytes: QPACK_MAX_TABLE_CAPACITY (1) = 4096, QPACK_BLOCKED_STREAMS (7) = 16
+			SettingsFrame s = Assert.IsType<SettingsFrame>(Http3Frame.TryReadFrame(new VarIntBuffer(new byte[] { 0x04, 0x05, 0x01, 0x50, 0x00, 0x07, 0x10 })));
+			Assert.Equal(4096L, s.GetQpackMaxTableCapacity());
+			Assert.Equal(16L, s.GetQpackMaxBlockedStreams());
+		}
+
+		[Fact]
 		public void StreamFrameLongerThanThePacketIsRefused()
 		{
 			// STREAM with offset and length bits: stream 0, offset 0, length 10, but only 2 bytes follow
