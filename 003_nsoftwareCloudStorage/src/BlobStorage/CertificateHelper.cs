@@ -87,8 +87,8 @@ namespace BlobStorage
                     System.Security.Cryptography.DSAParameters dsaParameters = (System.Security.Cryptography.DSAParameters)o(issuer);
                     byte[] dsaSignature = HashHelper.I((object)dsaParameters, toBeSigned, "SHA1");
                     DsaSignatureEncoder dsaEncoder = new DsaSignatureEncoder();
-                    dsaEncoder.K.Y = ByteSlicer.T(dsaSignature, 0, 20);
-                    dsaEncoder.Y.Y = ByteSlicer.T(dsaSignature, 20, 20);
+                    dsaEncoder.K.Y = ByteSlicer.T(dsaSignature, 0, dsaSignature.Length / 2);
+                    dsaEncoder.Y.Y = ByteSlicer.T(dsaSignature, dsaSignature.Length / 2, dsaSignature.Length / 2);
                     signature = dsaEncoder.c();
                 }
                 else if (issuer.aZ() == 3)
@@ -255,9 +255,10 @@ namespace BlobStorage
                 System.Security.Cryptography.DSAParameters dsaParameters = (System.Security.Cryptography.DSAParameters)o(certificate);
                 DsaSignatureEncoder asn1 = new DsaSignatureEncoder();
                 asn1.gp(signature, 1);
-                byte[] rawSignature = new byte[asn1.K.Y.Length + asn1.Y.Y.Length];
-                Clock2.T((Array)asn1.K.Y, 0, (Array)rawSignature, 0, asn1.K.Y.Length);
-                Clock2.T((Array)asn1.Y.Y, 0, (Array)rawSignature, asn1.K.Y.Length, asn1.Y.Y.Length);
+                int width = dsaParameters.Q.Length - ((dsaParameters.Q[0] == 0) ? 1 : 0);
+                byte[] rawSignature = new byte[width * 2];
+                Clock2.T((Array)asn1.K.Y, 0, (Array)rawSignature, width - asn1.K.Y.Length, asn1.K.Y.Length);
+                Clock2.T((Array)asn1.Y.Y, 0, (Array)rawSignature, width * 2 - asn1.Y.Y.Length, asn1.Y.Y.Length);
                 return HashHelper.J((object)dsaParameters, rawSignature, data, "SHA1");
             }
             else if (certificate.aZ() == 3)
