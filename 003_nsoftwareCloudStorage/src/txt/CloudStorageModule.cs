@@ -1903,9 +1903,9 @@ namespace cs220U
 				}
 
 				requestBody.K("\"Subject\":\"");
-				requestBody.K(shareSubject.M());
+				requestBody.K(JsonText(shareSubject.M()));
 				requestBody.K("\",\r\n\"Body\":\"");
-				requestBody.K(shareBody.M());
+				requestBody.K(JsonText(shareBody.M()));
 				requestBody.K("\",\r\n");
 			}
 
@@ -1948,6 +1948,10 @@ namespace cs220U
 			requestBody.K("\"MaxDownloads\":\"");
 			requestBody.C(entry.u());
 			requestBody.K("\"\r\n}");
+		}
+		static string JsonText(string value)
+		{
+			return value == null ? "" : value.Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("\r", "\\r").Replace("\n", "\\n").Replace("\t", "\\t");
 		}
 		void BuildPermissionBody(GFk body,aNy access,bool useCurrentIds)
 		{
