@@ -517,6 +517,7 @@ namespace BlobStorage {
       if (idOrEmail == null)
         throw new MailProtocolException(202, "user id or email address can not be null when calling this method.");
 
+      this.userEmail.Clear();
       if (idOrEmail.IndexOf('@') == -1) {
         this.userId.Assign(idOrEmail);
       }
