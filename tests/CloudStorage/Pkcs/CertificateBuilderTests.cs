@@ -157,6 +157,15 @@ namespace BackEnd.Tests.CloudStorage.Pkcs
 			Assert.False(CertificateBuilder.VerifyCertificateSignature(leaf, self));
 		}
 
+		// a DSA signature whose r is shorter than q (the chain tests' DSA leaf)
+		[Fact]
+		public void DsaSignedCertificateCheckedAgainstItsIssuer()
+		{
+			CertificateStructure leaf = new CertificateStructure();
+			leaf.Decode(CertificateHelperPem(Pki.CertificateChainTests.DsaLeaf));
+			Assert.True(CertificateBuilder.VerifyCertificateSignature(leaf, new CertificateHandle(CertificateHelperPem(Pki.CertificateChainTests.DsaRoot))));
+		}
+
 		private static byte[] CertificateHelperPem(string pem)
 		{
 			string body = pem.Substring(pem.IndexOf("-----BEGIN CERTIFICATE-----") + 27);

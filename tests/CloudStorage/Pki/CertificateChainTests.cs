@@ -96,6 +96,48 @@ namespace BackEnd.Tests.CloudStorage.Pki
 			Assert.Equal("OK", messages[0]);
 		}
 
+		// a DSA root (1024-bit p, 160-bit q) and a leaf it signed with SHA-1 whose r is 19 bytes long, shorter
+		// than q (about one signature in 128); made once with openssl, valid 2020-2120
+		internal const string DsaRoot =
+			"-----BEGIN CERTIFICATE-----\n" +
+			"MIICmzCCAlugAwIBAgIBATAJBgcqhkjOOAQDMBMxETAPBgNVBAMMCERzYV9Sb290\n" +
+			"MCAXDTIwMDEwMTAwMDAwMFoYDzIxMjAwMTAxMDAwMDAwWjATMREwDwYDVQQDDAhE\n" +
+			"c2FfUm9vdDCCAbcwggErBgcqhkjOOAQBMIIBHgKBgQC1or/pnvWM0Alj3LP9JfGQ\n" +
+			"RM1kkOy3ySVGhw8sKmg5VzEx/UdzOyZtpR50SJpUgwwIRNqD3iqriVqYKG5dDIRS\n" +
+			"XWXtSgdbDL62vuP7ukS5XvyTRKcG6rpOruNnqBD2xz8NpHhMbaK9qmzdkJK2tl79\n" +
+			"kcqJ63ay5pzoeSjIwkrBzQIVAIPr5wfaHkrsvGYJHvkT+tI8QYwNAoGADTZysDeL\n" +
+			"k4Xb/GMOMTXr6yo2TfwWbLkEs8Hnn9oobFQdKbRDHdIwElehCRfF2GOm98jDy4GO\n" +
+			"IISJ8GuJ5CN9+tkZfLwOV1HKMPokzkptGKg6/kRpTVFaBYkNtirBas8YKjxNbvll\n" +
+			"B4VjPo7KqaVevc5JYZs3NddH0fA4bl4YxiwDgYUAAoGBAI5E67qIZvxNm09uw1sw\n" +
+			"j64wjz4OdEgg+BcHsZ8MCE1AhDAPF07GE6/8tyTe7gJrmZH2fYIPdsPjAj0YC360\n" +
+			"tk1tYPEHRfnpWHl7904jyIYImKhu5GbeRMWAovA3/YrOgHX0jDQui0EYLbqaBTXa\n" +
+			"NMoBzFB/A1jHvdMEYE+lHDPgoz8wPTAPBgNVHRMBAf8EBTADAQH/MAsGA1UdDwQE\n" +
+			"AwICBDAdBgNVHQ4EFgQU82TQdXYURKP+XwB7z+IIfHLrCZ0wCQYHKoZIzjgEAwMv\n" +
+			"ADAsAhRFX2IYK8HIQWmvGOydvUru0it1qgIUPRjmMeMKCQ/G0XfbjksSuROw1MA=\n" +
+			"-----END CERTIFICATE-----\n";
+		internal const string DsaLeaf =
+			"-----BEGIN CERTIFICATE-----\n" +
+			"MIIBVDCCARWgAwIBAgIBSDAJBgcqhkjOOAQDMBMxETAPBgNVBAMMCERzYV9Sb290\n" +
+			"MCAXDTIwMDEwMTAwMDAwMFoYDzIxMjAwMTAxMDAwMDAwWjAUMRIwEAYDVQQDDAls\n" +
+			"b2NhbGhvc3QwWTATBgcqhkjOPQIBBggqhkjOPQMBBwNCAAR43t2PF6syBiNSUxkF\n" +
+			"rCle7tJNFI3KQm0pYwgiqQT/ZKXwB5i/dJFTufC7h8mIWeYF0kuYwKbJmE2d1vqN\n" +
+			"BZFLo1gwVjAUBgNVHREEDTALgglsb2NhbGhvc3QwHQYDVR0OBBYEFGIREZhceJjL\n" +
+			"TfkiDJUpUADx6G9GMB8GA1UdIwQYMBaAFPNk0HV2FESj/l8Ae8/iCHxy6wmdMAkG\n" +
+			"ByqGSM44BAMDLgAwKwITDMUaerS7G58Rj/BzQSWD4++LzwIUGGvypLfc8eEfNzYB\n" +
+			"Fh44sTdIUEw=\n" +
+			"-----END CERTIFICATE-----\n";
+
+		[Fact]
+		public void DsaSignatureWithAShortIntegerPasses()
+		{
+			CertificateHandle leaf = new CertificateHandle(7, DsaLeaf, "", "*");
+			ObjectList2 chain = new ObjectList2();
+			chain.Add(DsaLeaf);
+			string[] messages = new string[1];
+			Assert.Equal(HostNameMatcher.qgc, CertificateHelper.VerifyCertificateChain(leaf, chain, DsaRoot, "", "", 0, "localhost", "", new string[1], messages, 0, false));
+			Assert.Equal("OK", messages[0]);
+		}
+
 		// the CA bundle file the chain check looks for the root in (as /etc/ssl/certs/ca-certificates.crt)
 		[Fact]
 		public void RootIsFoundByNameInACaBundleFile()
