@@ -441,10 +441,13 @@ namespace ZenneTo
                 {
                     ini.IniWriteValue("virtualMachineConfigInfo.memoryAffinity", "present", "True");
                     VirtualMachineAffinityInfo memoryAffinity_ = virtualMachineConfigInfo.memoryAffinity;
-                    ini.IniWriteValue("virtualMachineConfigInfo.memoryAffinity", "affinitySet.count", memoryAffinity_.affinitySet.Count().ToString());
-                    for (int count = 0; count < memoryAffinity_.affinitySet.Count(); count++)
+                    if (memoryAffinity_.affinitySet != null)
                     {
-                        ini.IniWriteValue("virtualMachineConfigInfo.memoryAffinity", "affinitySet." + count.ToString(), memoryAffinity_.affinitySet[count].ToString());
+                        ini.IniWriteValue("virtualMachineConfigInfo.memoryAffinity", "affinitySet.count", memoryAffinity_.affinitySet.Count().ToString());
+                        for (int count = 0; count < memoryAffinity_.affinitySet.Count(); count++)
+                        {
+                            ini.IniWriteValue("virtualMachineConfigInfo.memoryAffinity", "affinitySet." + count.ToString(), memoryAffinity_.affinitySet[count].ToString());
+                        }
                     }
                 }
                 if (virtualMachineConfigInfo.memoryAllocation != null)
