@@ -478,10 +478,13 @@ namespace ZenneTo
                     {
                         VMConfigurationIniFile.IniWriteValue("virtualMachineConfigInfo.memoryAffinity", "present", "True");
                         VirtualMachineAffinityInfo memoryAffinity = virtualMachineConfigInfo.memoryAffinity;
-                        VMConfigurationIniFile.IniWriteValue("virtualMachineConfigInfo.memoryAffinity", "affinitySet.count", memoryAffinity.affinitySet.Count().ToString());
-                        for (int x = 0; x < memoryAffinity.affinitySet.Count(); x++)
+                        if (memoryAffinity.affinitySet != null)
                         {
-                            VMConfigurationIniFile.IniWriteValue("virtualMachineConfigInfo.memoryAffinity", "affinitySet." + x.ToString(), memoryAffinity.affinitySet[x].ToString());
+                            VMConfigurationIniFile.IniWriteValue("virtualMachineConfigInfo.memoryAffinity", "affinitySet.count", memoryAffinity.affinitySet.Count().ToString());
+                            for (int x = 0; x < memoryAffinity.affinitySet.Count(); x++)
+                            {
+                                VMConfigurationIniFile.IniWriteValue("virtualMachineConfigInfo.memoryAffinity", "affinitySet." + x.ToString(), memoryAffinity.affinitySet[x].ToString());
+                            }
                         }
                     }
                 }
