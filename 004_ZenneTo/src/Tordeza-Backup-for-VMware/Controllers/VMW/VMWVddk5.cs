@@ -330,10 +330,13 @@ namespace ZenneTo
                 {
                     Ini.IniWriteValue("virtualMachineConfigInfo.memoryAffinity", "present", "True");
                     VirtualMachineAffinityInfo memoryAffinity = virtualMachineConfigInfo.memoryAffinity;
-                    Ini.IniWriteValue("virtualMachineConfigInfo.memoryAffinity", "affinitySet.count", memoryAffinity.affinitySet.Count().ToString());
-                    for (int Counter = 0; Counter < memoryAffinity.affinitySet.Count(); Counter++)
+                    if (memoryAffinity.affinitySet != null)
                     {
-                        Ini.IniWriteValue("virtualMachineConfigInfo.memoryAffinity", "affinitySet." + Counter.ToString(), memoryAffinity.affinitySet[Counter].ToString());
+                        Ini.IniWriteValue("virtualMachineConfigInfo.memoryAffinity", "affinitySet.count", memoryAffinity.affinitySet.Count().ToString());
+                        for (int Counter = 0; Counter < memoryAffinity.affinitySet.Count(); Counter++)
+                        {
+                            Ini.IniWriteValue("virtualMachineConfigInfo.memoryAffinity", "affinitySet." + Counter.ToString(), memoryAffinity.affinitySet[Counter].ToString());
+                        }
                     }
                 }
                 if (virtualMachineConfigInfo.memoryAllocation != null)
