@@ -5,6 +5,7 @@
 //   datastore NAME FOLDER          (the datastore is a local folder, served over HTTP by DatastoreServer)
 //   vm NAME DATASTORE VMXPATH      (VMXPATH relative to the datastore folder)
 //   disk VMNAME KEY VMDKPATH       (a flat disk file, relative to the datastore folder)
+//   memory VMNAME RESERVATION      (the VM's memory reservation in MB, its memoryAllocation)
 // Registering a VM appends its "vm" and "disk" lines to the file. Snapshots, tasks and the changed areas
 // (block hashes kept in the folder FILE.cbt beside the inventory) are the host's own state.
 using System;
@@ -149,6 +150,9 @@ namespace ZenneTo
                 case "disk":
                     ((List<string[]>)objects["vm-" + w[1]].Props["disks"]).Add(new string[] { w[2], w[3] });
                     break;
+                case "memory":
+                    objects["vm-" + w[1]].Props["memoryAllocation"] = new ResourceAllocationInfo { reservation = Int64.Parse(w[2]), reservationSpecified = true, limit = -1, limitSpecified = true };
+                    break;
             }
         }
 
@@ -215,7 +219,8 @@ namespace ZenneTo
                         uuid = "564d" + vm.Ref.Value.GetHashCode().ToString("x8"), instanceUuid = "5200" + vm.Ref.Value.GetHashCode().ToString("x8"),
                         changeTrackingEnabled = true, annotation = "", firmware = "bios", template = false, vmxConfigChecksum = new byte[0],
                         files = new VirtualMachineFileInfo { vmPathName = "[" + ds + "] " + vm.Props["vmx"] },
-                        hardware = new VirtualHardware { numCPU = 1, numCoresPerSocket = 1, memoryMB = 512, device = devices.ToArray() }
+                        hardware = new VirtualHardware { numCPU = 1, numCoresPerSocket = 1, memoryMB = 512, device = devices.ToArray() },
+                        memoryAllocation = vm.Props.ContainsKey("memoryAllocation") ? (ResourceAllocationInfo)vm.Props["memoryAllocation"] : null
                     };
                 case "datastore": return new ManagedObjectReference[] { Ref("Datastore", "datastore-" + ds) };
                 case "layoutEx":

@@ -26,7 +26,7 @@ namespace BackEnd.Tests.ZenneTo
             File.WriteAllLines(inventory, new[] {
                 "user root", "password secret", "version 6.7.0", "datacenter ha-datacenter", "host esx1 127.0.0.1",
                 "datastore datastore1 " + Path.Combine(dir, "ds1"),
-                "vm vm1 datastore1 vm1/vm1.vmx", "disk vm1 2000 vm1/vm1-flat.vmdk", "disk vm1 2001 vm1/vm1_1-flat.vmdk",
+                "vm vm1 datastore1 vm1/vm1.vmx", "disk vm1 2000 vm1/vm1-flat.vmdk", "disk vm1 2001 vm1/vm1_1-flat.vmdk", "memory vm1 256",
                 "vm vm2 datastore1 vm2/vm2.vmx", "disk vm2 2000 vm2/vm2-flat.vmdk" });
         }
 
@@ -83,6 +83,7 @@ namespace BackEnd.Tests.ZenneTo
             Assert.Equal(3 << 20, new System.IO.FileInfo(vm1 + "001\\2000.ibd").Length);
             Assert.Equal(1 << 20, new System.IO.FileInfo(vm1 + "001\\2001.ibd").Length);
             Assert.True(File.Exists(vm1 + "001\\configuration.ibi"));
+            Assert.Contains("reservation=256", File.ReadAllText(vm1 + "001\\configuration.ibi"));
 
             using (FileStream disk = File.OpenWrite(Ds("vm1/vm1-flat.vmdk")))
             {
@@ -95,6 +96,12 @@ namespace BackEnd.Tests.ZenneTo
             Assert.Equal(65536, new System.IO.FileInfo(vm1 + "002\\2000.ibd").Length);
             Assert.Equal(0, new System.IO.FileInfo(vm1 + "002\\2001.ibd").Length);
             Assert.Contains("Start=327680", File.ReadAllText(vm1 + "002\\2000.cha"));
+
+            File.Delete(vm1 + "001\\2001.ibd");
+            (code, status) = Run("backup", "-Username root -Password secret -BackupType I " + vm);
+            Assert.Equal(0, code);
+            Assert.Contains("NUMBER=001", File.ReadAllText(vm1 + "bklist.ibi"));
+            Assert.Equal(1 << 20, new System.IO.FileInfo(vm1 + "001\\2001.ibd").Length);
         }
 
         [Fact]
