@@ -22,6 +22,8 @@ namespace BackEnd.Tests.ZenneTo
                 log.WriteError("E1", "first", "vm1");
                 log.WriteError("E2", "second");
                 Assert.Equal(Log.ProgramResult.Failure, log._getResult);
+                log.WriteWarning("Cannot start the Virtual Machine vm1");
+                Assert.Equal(Log.ProgramResult.Failure, log._getResult);
                 Assert.Equal("2", log.ReadInfo("Status", "Errors", ""));
                 Assert.Equal("E1|first|vm1", log.ReadInfo("Errors", "1", ""));
                 Assert.Equal("E2|second", log.ReadInfo("Errors", "2", ""));

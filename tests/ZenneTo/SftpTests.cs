@@ -84,6 +84,24 @@ namespace BackEnd.Tests.ZenneTo
         }
 
         [Fact]
+        public void Download_AfterFailedDownload_SameDestinationDownloadsAgain()
+        {
+            Directory.CreateDirectory(dir + "/folder");
+            byte[] data = new byte[5000];
+            new Random(3).NextBytes(data);
+            File.WriteAllBytes(dir + "/data.bin", data);
+
+            sFTP client = new sFTP("127.0.0.1", User, Password, port);
+            Assert.True(client.Connect());
+            string err = "";
+            Assert.Equal(0, client.DowbloadFile(dir + "/folder", dir + "/data.copy", ref err));
+            Assert.NotEqual("", err);
+            Assert.Equal(data.Length, client.DowbloadFile(dir + "/data.bin", dir + "/data.copy", ref err));
+            Assert.Equal(data, File.ReadAllBytes(dir + "/data.copy"));
+            client.Disconnect();
+        }
+
+        [Fact]
         public void FileTransferStatistics_ReportsSizeSpeedAndTime()
         {
             sFTP client = new sFTP("127.0.0.1", User, Password, port);

@@ -236,6 +236,23 @@ namespace BackEnd.Tests.ZenneTo
         }
 
         [Fact]
+        public void Inventory_WithBareLogFileName_WritesStatusIniInWorkingFolder()
+        {
+            ProcessStartInfo psi = new ProcessStartInfo("mono", "\"" + Path.Combine(bin, "ZenneTo.exe") + "\" inventory -LogFile status.ini -Host " + host + " -Username root -Password secret")
+            {
+                UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true, WorkingDirectory = dir
+            };
+            psi.EnvironmentVariables["ZENNETO_VSPHERE_INVENTORY"] = inventory;
+            using (Process p = Process.Start(psi))
+            {
+                p.StandardOutput.ReadToEnd();
+                p.WaitForExit();
+                Assert.Equal(0, p.ExitCode);
+            }
+            Assert.Contains("Result=Success", File.ReadAllText(Path.Combine(dir, "status.ini")));
+        }
+
+        [Fact]
         public void WrongPassword_EndsInConnectionFailure()
         {
             var (code, status) = Run("inventory", "-Username root -Password wrong");
