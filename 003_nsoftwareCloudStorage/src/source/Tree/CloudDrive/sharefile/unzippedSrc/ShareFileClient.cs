@@ -1,5 +1,4 @@
 using System;
-using System.Text;
 
 // ShareFile rest service client implementation
 
@@ -1760,9 +1759,9 @@ namespace BlobStorage {
         }
 
         this.requestBody.Append("\"Subject\":\"");
-        this.requestBody.Append(EscapeJsonText(this.emailSubject.GetString()));
+        this.requestBody.Append(ProcessingEngine.EscapeString(this.emailSubject.GetString(), false, false));
         this.requestBody.Append("\",\r\n\"Body\":\"");
-        this.requestBody.Append(EscapeJsonText(this.emailBody.GetString()));
+        this.requestBody.Append(ProcessingEngine.EscapeString(this.emailBody.GetString(), false, false));
         this.requestBody.Append("\",\r\n");
       }
       if (this.GetLength(share.GetTitle()) != 0) {
@@ -1799,25 +1798,6 @@ namespace BlobStorage {
       this.requestBody.Append("\"MaxDownloads\":\"");
       this.requestBody.AppendInt(share.GetMaxDownloads());
       this.requestBody.Append("\"\r\n}");
-    }
-
-    private static string EscapeJsonText(string value) {
-      if (value == null) return "";
-      StringBuilder sb = new StringBuilder(value.Length);
-      foreach (char c in value) {
-        switch (c) {
-          case '"': sb.Append("\\\""); break;
-          case '\\': sb.Append("\\\\"); break;
-          case '\n': sb.Append("\\n"); break;
-          case '\r': sb.Append("\\r"); break;
-          case '\t': sb.Append("\\t"); break;
-          default:
-            if (c < ' ') sb.Append("\\u").Append(((int)c).ToString("x4"));
-            else sb.Append(c);
-            break;
-        }
-      }
-      return sb.ToString();
     }
 
     private void BuildPermissionBody(TextBuffer body, PermissionOptions info, bool isNew) {
