@@ -129,13 +129,11 @@ namespace ValviTia
 
             foreach (var partition in extPartitions)
             {
-                var mbr = partition;
-
                 value = string.Join("|", new string[] {
-                    mbr.PartitionNumber.ToString(),
-                    mbr.StartingOffset.ToString(),
-                    mbr.PartitionLength.ToString(),
-                    ConvertMbrPartitionType(mbr.PartitionType)
+                    partition.PartitionNumber.ToString(),
+                    partition.StartingOffset.ToString(),
+                    partition.PartitionLength.ToString(),
+                    ConvertMbrPartitionType(partition.PartitionType)
                     });
 
 
@@ -211,7 +209,7 @@ namespace ValviTia
                  });
                 string value_volume = string.Join("|", new string[9]);
 
-                // il volume è sempre di tipo spanned segnalato da Windows, come per il GPT ora leggiamo dalla struttura privatehwaccesstypeandprivate.ldmdatabase
+                // il volume è sempre di tipo spanned segnalato da Windows, come per il GPT ora leggiamo dal database LDM del disco (biosDynamicDisk.dynamicVolumes)
                 string vType = logicalVol.IsSpanned ? "Spanned" : "Simple";
                 if (dynVol != null)
                     vType = dynVol.volumeType;
@@ -243,10 +241,8 @@ namespace ValviTia
             value = "";
             int j = 0;
 
-            foreach (var partition in ldmPartitions)
+            foreach (var mbr in ldmPartitions)
             {
-                var mbr = partition;
-
                 value = string.Join("|", new string[] {
                     mbr.PartitionNumber.ToString(),
                     mbr.StartingOffset.ToString(),
@@ -269,10 +265,8 @@ namespace ValviTia
             int i = 1;
 
             // print standard partitions of the dynamic disks
-            foreach (var partition in standardPartitions.OrderBy(p => p.StartingOffset))
+            foreach (var gpt in standardPartitions.OrderBy(p => p.StartingOffset))
             {
-                var gpt = partition;
-
                 value = string.Join("|", new string[] {
                     gpt.PartitionNumber.ToString(),
                     gpt.StartingOffset.ToString(),
@@ -331,7 +325,7 @@ namespace ValviTia
                 string value_volume = string.Join("|", new string[9]);
 
                 // il volume è sempre di tipo spanned segnalato da Windows anche per mirror o striped set nel caso di dinamici GPT
-                // ora cerchiamo il volume corretto dalla struttura privatehwaccesstypeandprivate.ldmdatabase.volumes
+                // ora cerchiamo il volume corretto dal database LDM del disco (gptDynamicDisk.dynamicVolumes)
                 string vType = logicalVol.IsSpanned ? "Spanned" : "Simple";
                 if (dynVol != null)
                     vType = dynVol.volumeType;
@@ -364,10 +358,8 @@ namespace ValviTia
             value = "";
             int j = 0;
 
-            foreach (var partition in ldmPartitions)
+            foreach (var gpt in ldmPartitions)
             {
-                var gpt = partition;
-
                 value = string.Join("|", new string[] {
                     gpt.PartitionNumber.ToString(),
                     gpt.StartingOffset.ToString(),
