@@ -51,10 +51,10 @@ using System.Management;
 
         internal static string HashSHA256(string input)
         {
-            using (System.Security.Cryptography.SHA256 SHA256 = System.Security.Cryptography.SHA256.Create())
+            using (System.Security.Cryptography.SHA256 sha256 = System.Security.Cryptography.SHA256.Create())
             {
                 byte[] inputBytes = System.Text.Encoding.UTF8.GetBytes(input);
-                byte[] hash = SHA256.ComputeHash(inputBytes);
+                byte[] hash = sha256.ComputeHash(inputBytes);
 
                 // Convert the byte array to hexadecimal string
                 StringBuilder sb = new StringBuilder();
@@ -107,7 +107,7 @@ using System.Management;
                 if (bytes > TeraByte)
                 {
                     double ret = bytes;
-                    ret = ret / (double)TeraByte;
+                    ret = ret / TeraByte;
                     ret = Math.Round(ret, 2);
                     return ret;
                 }
@@ -115,7 +115,7 @@ using System.Management;
                 else if (bytes > GigaByte)
                 {
                     double ret = bytes;
-                    ret = ret / (double)GigaByte;
+                    ret = ret / GigaByte;
                     ret = Math.Round(ret, 2);
                     return ret;
                 }
@@ -123,14 +123,14 @@ using System.Management;
                 else if (bytes > MegaByte)
                 {
                     double ret = bytes;
-                    ret = ret / (double)MegaByte;
+                    ret = ret / MegaByte;
                     ret = Math.Round(ret, 2);
                     return ret;
                 }
                 else if (bytes > KiloByte)
                 {
                     double ret = bytes;
-                    ret = ret / (double)KiloByte;
+                    ret = ret / KiloByte;
                     ret = Math.Round(ret, 2);
                     return ret;
                 }
@@ -147,7 +147,7 @@ using System.Management;
                 if (bytes > TeraByte)
                 {
                     double ret = bytes;
-                    ret = ret / (double)TeraByte;
+                    ret = ret / TeraByte;
                     ret = Math.Round(ret, 2);
                     return ret.ToString() + " TB";
                 }
@@ -155,7 +155,7 @@ using System.Management;
                 if (bytes > GigaByte)
                 {
                     double ret = bytes;
-                    ret = ret / (double)GigaByte;
+                    ret = ret / GigaByte;
                     ret = Math.Round(ret, 2);
                     return ret.ToString() + " GB";
                 }
@@ -163,7 +163,7 @@ using System.Management;
                 else if (bytes > MegaByte)
                 {
                     double ret = bytes;
-                    ret = ret / (double)MegaByte;
+                    ret = ret / MegaByte;
                     ret = Math.Round(ret, 2);
                     return ret.ToString() + " MB";
                 }
@@ -171,13 +171,13 @@ using System.Management;
                 else if (bytes > KiloByte)
                 {
                     double ret = bytes;
-                    ret = ret / (double)KiloByte;
+                    ret = ret / KiloByte;
                     ret = Math.Round(ret, 2);
                     return ret.ToString() + " KB";
                 }
                 else
                 {
-                    return ((Double)bytes).ToString() + " Bytes";
+                    return bytes.ToString() + " Bytes";
                 }
             }
 
@@ -261,22 +261,22 @@ using System.Management;
 
     internal class Win32Share
     {
-        internal ManagementClass sh;
+        internal ManagementClass shareClass;
 
-        public Win32Share(ManagementScope managScope)
+        public Win32Share(ManagementScope scope)
         {
             
-            var shareclassPath = new ManagementPath(managScope.Path?.ToString() + ":Win32_Share");
-            sh = new ManagementClass(managScope, shareclassPath, new ObjectGetOptions());
+            var shareclassPath = new ManagementPath(scope.Path?.ToString() + ":Win32_Share");
+            shareClass = new ManagementClass(scope, shareclassPath, new ObjectGetOptions());
         }
 
         internal bool Create(string path, string name, Type type, uint maximumAllowed, string description, string password)
         {
-            ManagementBaseObject inParams = sh.GetMethodParameters("Create");
+            ManagementBaseObject inParams = shareClass.GetMethodParameters("Create");
             inParams["Path"] = path;
             inParams["Name"] = name;
             inParams["Type"] = type;
-            ManagementBaseObject outParams = sh.InvokeMethod("Create", inParams, null);
+            ManagementBaseObject outParams = shareClass.InvokeMethod("Create", inParams, null);
             uint ret = (uint)outParams["ReturnValue"];
             if (ret == (uint)ReturnValue.Success)
             {
@@ -285,9 +285,8 @@ using System.Management;
             else
             {
                 Utilities.log("Error while creating share: " + ((ReturnValue)ret).ToString());
-                string ex = ((ReturnValue)ret).ToString();
                 varglobal.result = "E";
-                throw new Exception(ex);
+                throw new Exception(((ReturnValue)ret).ToString());
             }
         }
 
