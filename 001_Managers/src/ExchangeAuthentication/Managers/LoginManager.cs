@@ -30,11 +30,11 @@ namespace ExchangeAuthentication.Managers
                 Utility.log("3");
                 Utility.log("INFO\t" + IniFileBuilder.Status_Step);
                 Utility.log("4");
-                System.Timers.Timer aTimer = new System.Timers.Timer(5000);
-                aTimer.AutoReset = true;
-                aTimer.Enabled = false;
+                System.Timers.Timer lastWriteTimer = new System.Timers.Timer(5000);
+                lastWriteTimer.AutoReset = true;
+                lastWriteTimer.Enabled = false;
 
-                aTimer.Elapsed += (s, e)=> {
+                lastWriteTimer.Elapsed += (s, e)=> {
                     Utility.ini.IniWriteValue("STATUS", "LastWrite", DateTime.UtcNow.ToString("yyyyMMddHHmmss") );
                 };
                 Utility.log("5");
@@ -53,13 +53,13 @@ namespace ExchangeAuthentication.Managers
 
                     Utility.log("10");
                     IniFileBuilder.Write();
-                    aTimer.Start();
+                    lastWriteTimer.Start();
                     Utility.log("11");
                     return Task.FromResult(0);
                 }).ExecuteAsync();
                 Utility.log("INFO\tAutenticazione riuscita.");
 
-                aTimer.Stop();
+                lastWriteTimer.Stop();
                 IniFileBuilder.Authentication_Result = true;
                 IniFileBuilder.Write();
                 return result.AccessToken;
@@ -76,12 +76,11 @@ namespace ExchangeAuthentication.Managers
 
         private static IPublicClientApplication _CreatePubliClientApplication()
         {
-            var publicClientApp = PublicClientApplicationBuilder
+            return PublicClientApplicationBuilder
                 .Create(generalClientID)
                 .WithAuthority(CommandLine.Parameters.Authority).WithInstanceDiscovery(false)
                 .WithDefaultRedirectUri()
                 .Build();
-            return publicClientApp;
         }
 
         public static string GetAccessToken(string tenantId, string appId)
@@ -96,12 +95,11 @@ namespace ExchangeAuthentication.Managers
 
         protected static IPublicClientApplication _CreatePublicClientApplication(string tenantId, string appId)
         {
-            var publicClientApp = PublicClientApplicationBuilder
+            return PublicClientApplicationBuilder
                                 .Create(appId)
                                 .WithRedirectUri("http://localhost")
                                 .WithTenantId(tenantId)
                                 .Build();
-            return publicClientApp;
         }
     }
 }
