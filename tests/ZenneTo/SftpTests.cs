@@ -8,7 +8,7 @@ using ZenneTo;
 
 namespace BackEnd.Tests.ZenneTo
 {
-    // sFTP (issue 16) against Debian's OpenSSH server, started here on 127.0.0.1 on a port of its own,
+    // sFTP against Debian's OpenSSH server, started here on 127.0.0.1 on a port of its own,
     // with a user and password this run makes.
     public class SftpTests : IDisposable
     {
@@ -69,14 +69,14 @@ namespace BackEnd.Tests.ZenneTo
             sFTP client = new sFTP("127.0.0.1", User, Password, port);
             Assert.True(client.Connect());
             string err = "";
-            Assert.Equal(big.Length, client.DowbloadFile(dir + "/big.bin", dir + "/big.copy", ref err));
-            Assert.Equal(small.Length, client.DowbloadFile(dir + "/small.bin", dir + "/small.copy", ref err));
+            Assert.Equal(big.Length, client.DownloadFile(dir + "/big.bin", dir + "/big.copy", ref err));
+            Assert.Equal(small.Length, client.DownloadFile(dir + "/small.bin", dir + "/small.copy", ref err));
             Assert.Equal("", err);
             Assert.Equal(big, File.ReadAllBytes(dir + "/big.copy"));
             Assert.Equal(small, File.ReadAllBytes(dir + "/small.copy"));
             Assert.Equal("777", GlobalVar.LogController.ReadInfo("Status", "TotalByteToTransfer", ""));
 
-            Assert.Equal(0, client.DowbloadFile(dir + "/missing.bin", dir + "/missing.copy", ref err));
+            Assert.Equal(0, client.DownloadFile(dir + "/missing.bin", dir + "/missing.copy", ref err));
             Assert.NotEqual("", err);
             client.Disconnect();
 
@@ -94,9 +94,9 @@ namespace BackEnd.Tests.ZenneTo
             sFTP client = new sFTP("127.0.0.1", User, Password, port);
             Assert.True(client.Connect());
             string err = "";
-            Assert.Equal(0, client.DowbloadFile(dir + "/folder", dir + "/data.copy", ref err));
+            Assert.Equal(0, client.DownloadFile(dir + "/folder", dir + "/data.copy", ref err));
             Assert.NotEqual("", err);
-            Assert.Equal(data.Length, client.DowbloadFile(dir + "/data.bin", dir + "/data.copy", ref err));
+            Assert.Equal(data.Length, client.DownloadFile(dir + "/data.bin", dir + "/data.copy", ref err));
             Assert.Equal(data, File.ReadAllBytes(dir + "/data.copy"));
             client.Disconnect();
         }

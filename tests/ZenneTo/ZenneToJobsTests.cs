@@ -150,9 +150,9 @@ namespace BackEnd.Tests.ZenneTo
             return server;
         }
 
-        // WebDowloader2 (issue 16): a datastore file over the host's /folder URL with the session's cookie.
+        // WebDownloader: a datastore file over the host's /folder URL with the session's cookie.
         [Fact]
-        public void WebDowloader2_DownloadsDatastoreFile_AndMissingFileGivesError()
+        public void WebDownloader_DownloadsDatastoreFile_AndMissingFileGivesError()
         {
             byte[] data = new byte[200000];
             new Random(2).NextBytes(data);
@@ -169,7 +169,7 @@ namespace BackEnd.Tests.ZenneTo
                     VimService service = new VimService { Url = "https://" + host + "/sdk", CookieContainer = new System.Net.CookieContainer() };
                     ServiceContent sc = service.RetrieveServiceContent(new ManagedObjectReference { type = "ServiceInstance", Value = "ServiceInstance" });
                     service.Login(sc.sessionManager, "root", "secret", null);
-                    WebDowloader2 downloader = new WebDowloader2(service, "root", "secret");
+                    WebDownloader downloader = new WebDownloader(service, "root", "secret");
 
                     string err = "";
                     string target = Path.Combine(dir, "notes.bin");

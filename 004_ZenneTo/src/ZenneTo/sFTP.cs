@@ -158,7 +158,7 @@ namespace ZenneTo
             }
         }
 
-        public long DowbloadFile(string remotefile, string destinationFile, ref string downloadError)
+        public long DownloadFile(string remotefile, string destinationFile, ref string downloadError)
         {
             downloadError = "";
             long retValue = 0;

@@ -11,7 +11,7 @@ using System.Web.Services.Protocols;
 
 namespace ZenneTo
 {
-    public class WebDowloader2
+    public class WebDownloader
     {
         public MyWebClient _client;
         VimService _service;
@@ -27,7 +27,7 @@ namespace ZenneTo
         internal static Int64 _ByteTransfered = 0;
         internal static DateTime _inizio;
 
-        public WebDowloader2(VimService service, string username, string password)
+        public WebDownloader(VimService service, string username, string password)
         {
             this._service = service;
 
@@ -75,14 +75,14 @@ namespace ZenneTo
             {
                 GlobalVar.LogController.SetProgress(100, "");
 
-                if (fileName == WebDowloader2._lastDownloadedFileTo100Percent)
+                if (fileName == WebDownloader._lastDownloadedFileTo100Percent)
                 {
                     // don't repeat the answer
                     return;
                 }
             }
             
-            WebDowloader2._lastDownloadedFileTo100Percent = fileName;
+            WebDownloader._lastDownloadedFileTo100Percent = fileName;
             return;
              
         }
@@ -91,8 +91,8 @@ namespace ZenneTo
         {
             GlobalVar.LogController.WriteLog("Download file completed.");
 
-            WebDowloader2._CurrentlyDownloading = false;
-            WebDowloader2._LastDownloadException = e.Error;
+            WebDownloader._CurrentlyDownloading = false;
+            WebDownloader._LastDownloadException = e.Error;
 
              
             if (e.Cancelled)
@@ -123,7 +123,7 @@ namespace ZenneTo
 
 
           
-               WebDowloader2._CurrentlyDownloading = true;
+               WebDownloader._CurrentlyDownloading = true;
 
                 String finalName = fileName.Split(new String[] { "?" }, StringSplitOptions.None)[0];
                 finalName= HttpUtility.UrlDecode(finalName);
@@ -132,7 +132,7 @@ namespace ZenneTo
 
                  _inizio = DateTime.Now;
                 GlobalVar.LogController.WriteInfo("Status", "TotalByteToTransfer", numByteToDownload.ToString("0") );
-                WebDowloader2._WriteLogControl = 0;
+                WebDownloader._WriteLogControl = 0;
                  
                 _client.DownloadFileAsync(new Uri(url), destinationFile, fileName);
 
@@ -140,7 +140,7 @@ namespace ZenneTo
                 int numIter = 0;
                 int keepAliveIter = 0;
                 bool downloadAbortedFromUser = false;
-                while (WebDowloader2._CurrentlyDownloading)
+                while (WebDownloader._CurrentlyDownloading)
                 {
                     if (keepAliveIter > 60)
                     {
@@ -155,12 +155,12 @@ namespace ZenneTo
                     if (numIter % 6 == 0)
                     {
 
-                        if (WebDowloader2._WriteLogControl >= (4 * 1024 * 1024))
+                        if (WebDownloader._WriteLogControl >= (4 * 1024 * 1024))
                         {
-                            WebDowloader2._WriteLogControl = 0;
+                            WebDownloader._WriteLogControl = 0;
 
-                            GlobalVar.LogController.WriteInfo("Status", "ByteTransfered", WebDowloader2._ByteTransfered.ToString("0"));
-                            GlobalVar.LogController.SetProgress(WebDowloader2._progress, "");
+                            GlobalVar.LogController.WriteInfo("Status", "ByteTransfered", WebDownloader._ByteTransfered.ToString("0"));
+                            GlobalVar.LogController.SetProgress(WebDownloader._progress, "");
 
                         }
                         //controllo di uscire dal trasferimento
@@ -173,7 +173,7 @@ namespace ZenneTo
                 }
             
                 //Guardo se finito con successo
-                if (WebDowloader2._LastDownloadException == null && !downloadAbortedFromUser)
+                if (WebDownloader._LastDownloadException == null && !downloadAbortedFromUser)
                 {
                     Int64 destinationFileLength = 0;
                     GlobalVar.LogController.WriteLog("Reading destination file size.. ");
@@ -185,7 +185,7 @@ namespace ZenneTo
                     //scrivo lo stato correttamente
                     if (destinationFileLength > 0)
                     {
-                        WebDowloader2._nfile++;
+                        WebDownloader._nfile++;
  
                         TimeSpan ts = DateTime.Now - _inizio;
                         double ts_total_ms = ts.TotalMilliseconds;
@@ -201,16 +201,16 @@ namespace ZenneTo
                 else
                 {
                     //There is something wrong   
-                    if (WebDowloader2._LastDownloadException != null)
+                    if (WebDownloader._LastDownloadException != null)
                     {
-                        String errExc = Utilities.GetExceptionMessage(WebDowloader2._LastDownloadException);
+                        String errExc = Utilities.GetExceptionMessage(WebDownloader._LastDownloadException);
                         GlobalVar.LogController.WriteLog("Failed to download file " + destinationFile + ": " + errExc);
 
                         refError = errExc;
-                        if (WebDowloader2._LastDownloadException.InnerException != null)
+                        if (WebDownloader._LastDownloadException.InnerException != null)
                         {
-                            if (WebDowloader2._LastDownloadException.InnerException.HResult == -2147024857
-                                || WebDowloader2._LastDownloadException.InnerException.HResult == -2147024784
+                            if (WebDownloader._LastDownloadException.InnerException.HResult == -2147024857
+                                || WebDownloader._LastDownloadException.InnerException.HResult == -2147024784
                                 )
                             {
                                 return -999;
