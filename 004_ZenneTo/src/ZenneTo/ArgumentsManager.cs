@@ -33,7 +33,7 @@ namespace ZenneTo
                 field.SetValue(Parameters, field.FieldType == typeof(int) ? (object)Int32.Parse(value) : value);
             }
             foreach (string vm in vmValues)
-                Parameters.VirtualMachinParametereInfoList.Add(ParseVirtualMachine(vm));
+                Parameters.VirtualMachineParameterInfoList.Add(ParseVirtualMachine(vm));
         }
 
         private GlobalVar.VirtualMachineParameterInfo ParseVirtualMachine(string value)

@@ -44,7 +44,7 @@ namespace ZenneTo
             private string _host;
             private string _vmUsername;
             private string _vmPassword;
-            private List<VirtualMachineParameterInfoDiskExcluded> _exludedDisks = new List<VirtualMachineParameterInfoDiskExcluded>();
+            private List<VirtualMachineParameterInfoDiskExcluded> _excludedDisks = new List<VirtualMachineParameterInfoDiskExcluded>();
             public string quiesce;
 
             public VirtualMachineParameterInfo(string _name, bool _startAfter, bool _registerVM, string _dataCenter, string _dataStore)
@@ -56,14 +56,14 @@ namespace ZenneTo
                 this._dataStore = _dataStore;
             }
 
-            public VirtualMachineParameterInfo(string _name, bool _startAfter, bool _registerVM, string _dataCenter, string _dataStore, string _host, string _vmUsername, string _vmPassword, string quiesce, List<VirtualMachineParameterInfoDiskExcluded> _exludedDisks)
+            public VirtualMachineParameterInfo(string _name, bool _startAfter, bool _registerVM, string _dataCenter, string _dataStore, string _host, string _vmUsername, string _vmPassword, string quiesce, List<VirtualMachineParameterInfoDiskExcluded> _excludedDisks)
                 : this(_name, _startAfter, _registerVM, _dataCenter, _dataStore)
             {
                 this._host = _host;
                 this._vmUsername = _vmUsername;
                 this._vmPassword = _vmPassword;
                 this.quiesce = quiesce;
-                this._exludedDisks = _exludedDisks;
+                this._excludedDisks = _excludedDisks;
             }
 
             public string getName
@@ -98,9 +98,9 @@ namespace ZenneTo
             {
                 get { return _vmPassword; }
             }
-            public List<VirtualMachineParameterInfoDiskExcluded> getExludedDisks
+            public List<VirtualMachineParameterInfoDiskExcluded> getExcludedDisks
             {
-                get { return _exludedDisks; }
+                get { return _excludedDisks; }
             }
         }
 

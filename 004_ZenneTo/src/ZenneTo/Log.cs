@@ -55,7 +55,7 @@ namespace ZenneTo
         private int _NumWarning;
         private IniFile _logfile;
 
-        #region CostructorLog
+        #region ConstructorLog
 
         public Log(string path)
         {
@@ -84,7 +84,7 @@ namespace ZenneTo
         }
 
 
-        #endregion CostructorLog
+        #endregion ConstructorLog
 
         #region OperationLog
 

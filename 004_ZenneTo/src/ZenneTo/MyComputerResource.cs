@@ -43,13 +43,13 @@ namespace ZenneTo
 
         public MyDataStoreInfo addDataStore(MyDataStoreInfo datastore)
         {
-            MyDataStoreInfo founDataStore = _Datastores.Find(x => x._name.Equals(datastore._name));
-            if (founDataStore == null)
+            MyDataStoreInfo foundDataStore = _Datastores.Find(x => x._name.Equals(datastore._name));
+            if (foundDataStore == null)
             {
                 _Datastores.Add(datastore);
-                founDataStore = datastore;
+                foundDataStore = datastore;
             }
-            return founDataStore;
+            return foundDataStore;
 
         }
 

@@ -23,6 +23,6 @@ namespace ZenneTo
         public string VDDKDllPath = "";
         public string VDDKDllConfigFile = "";
         public int VDDKPort = 902;
-        public List<GlobalVar.VirtualMachineParameterInfo> VirtualMachinParametereInfoList = new List<GlobalVar.VirtualMachineParameterInfo>();
+        public List<GlobalVar.VirtualMachineParameterInfo> VirtualMachineParameterInfoList = new List<GlobalVar.VirtualMachineParameterInfo>();
     }
 }

@@ -161,7 +161,7 @@ namespace ZenneTo
             return !ContainsAny(sName, sBanned);
         }
 
-        internal static string ReplaceFileSystemInvalidChards(string sStr)
+        internal static string ReplaceFileSystemInvalidChars(string sStr)
         {
             sStr = sStr.Replace("\\", "-");
             sStr = sStr.Replace("/", "-");
@@ -194,7 +194,7 @@ namespace ZenneTo
             Directory.Delete(target_dir, false);
         }
 
-        internal static string RenamePathOldBakup(string pathDir, out string error, string VMName)
+        internal static string RenamePathOldBackup(string pathDir, out string error, string VMName)
         {
             string retPath = "";
             error = "";
@@ -395,7 +395,7 @@ namespace ZenneTo
             return pathNoDs;
         }
 
-        internal static bool ControlIfFoderExistinTreeFolder(GlobalVar.DsFolder DsFolder, string path)
+        internal static bool ControlIfFolderExistsInTreeFolder(GlobalVar.DsFolder DsFolder, string path)
         {
             bool exist = false;
             string pnds = "";
@@ -411,7 +411,7 @@ namespace ZenneTo
 
                     foreach (GlobalVar.DsFolder df in DsFolder.getFolders)
                     {
-                        exist = ControlIfFoderExistinTreeFolder(df, path);
+                        exist = ControlIfFolderExistsInTreeFolder(df, path);
                         if (exist)
                             break;
                     }
@@ -559,7 +559,7 @@ namespace ZenneTo
             return FileLinks;
         }
 
-        internal static void writeDonwloadCopyFileStat(double Sca_totMsec, string sFileName, long fileSize, int nFile)
+        internal static void writeDownloadCopyFileStat(double Sca_totMsec, string sFileName, long fileSize, int nFile)
         {
             int totSec = Convert.ToInt32(Sca_totMsec / 1000);
             if (totSec > 0)

@@ -85,7 +85,7 @@ namespace ZenneTo
 
                         byte[] block = new byte[size];
                         dw = readStart;
-                        long writed = 0;
+                        long written = 0;
 
                         for (int m = 0; m < numWrite; m++)
                         {
@@ -93,11 +93,11 @@ namespace ZenneTo
                             {
                                 if (i == changeTotalRow)
                                 {
-                                    size = Convert.ToInt32(readStop - writed) - 116;
+                                    size = Convert.ToInt32(readStop - written) - 116;
                                 }
                                 else
                                 {
-                                    size = Convert.ToInt32(readStop - writed);
+                                    size = Convert.ToInt32(readStop - written);
                                 }
                             }
                             else if (m == 0 && (i == changeTotalRow))
@@ -109,7 +109,7 @@ namespace ZenneTo
                             block = binReader.ReadBytes(size);
                             binWriter.BaseStream.Seek(dw, SeekOrigin.Begin);
                             binWriter.Write(block);
-                            writed += size;
+                            written += size;
                             br += size;
                             dw += size;
                             byteSent += size;

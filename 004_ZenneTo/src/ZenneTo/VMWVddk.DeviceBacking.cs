@@ -4,7 +4,7 @@ namespace ZenneTo
 {
     partial class VMWVddk
     {
-        internal static Object getBakingInfo(string backingType)
+        internal static Object getBackingInfo(string backingType)
         {
             Object t = null;
             switch (backingType)
@@ -171,7 +171,7 @@ namespace ZenneTo
             return t;
         }
 
-        internal static void ControllDatastoreAffinity(string vmName, string pathBackup, ref VirtualMachineConfigSpec configSpec, VimService service, ServiceContent serviceContent,ManagedObjectReference dataCenterMoRef, ManagedObjectReference dataStoreMoRef, bool useunicode)
+        internal static void ControlDatastoreAffinity(string vmName, string pathBackup, ref VirtualMachineConfigSpec configSpec, VimService service, ServiceContent serviceContent,ManagedObjectReference dataCenterMoRef, ManagedObjectReference dataStoreMoRef, bool useunicode)
         {
 
             VirtualMachineFileInfo vmFilesConfig = configSpec.files;

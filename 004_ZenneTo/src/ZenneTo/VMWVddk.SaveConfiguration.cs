@@ -12,7 +12,7 @@ namespace ZenneTo
     partial class VMWVddk
     {
         #region SaveVMConfiguration
-        internal static bool SaveVMConfiguration(ServiceContent serviceContent, VirtualMachineConfigInfo virtualMachineConfigInfo, string ConfigFile, List<VirtualMachineParameterInfoDiskExcluded> Exluded_disks, bool use_unicode)
+        internal static bool SaveVMConfiguration(ServiceContent serviceContent, VirtualMachineConfigInfo virtualMachineConfigInfo, string ConfigFile, List<VirtualMachineParameterInfoDiskExcluded> excludedDisks, bool use_unicode)
         {
             bool result = true;
             // Delete old config file if exist
@@ -743,7 +743,7 @@ namespace ZenneTo
 
                         VMConfigurationIniFile.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + device_counter.ToString(), "key", device.key.ToString());
 
-                        if (Exluded_disks.Find(x => x.getId.Equals(device.key.ToString())) != null)
+                        if (excludedDisks.Find(x => x.getId.Equals(device.key.ToString())) != null)
                         {
                             VMConfigurationIniFile.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + device_counter.ToString(), "excluded", "True");
                         }

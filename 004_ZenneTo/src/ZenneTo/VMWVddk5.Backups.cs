@@ -113,15 +113,15 @@ namespace ZenneTo
                         }
                         else
                         {
-                            List<GlobalVar.VirtualMachineParameterInfo> getVirtualMachinParametereInfoList = CommandLine.Parameters.VirtualMachinParametereInfoList;
-                            int numberVmw = getVirtualMachinParametereInfoList.Count;
+                            List<GlobalVar.VirtualMachineParameterInfo> virtualMachineList = CommandLine.Parameters.VirtualMachineParameterInfoList;
+                            int numberVmw = virtualMachineList.Count;
 
                             GlobalVar.LogController.WriteLog("There are " + numberVmw.ToString() + " virtual machines to back up.");
 
                             int conta2 = 1;
-                            foreach (var machieinfo1 in getVirtualMachinParametereInfoList)
+                            foreach (var listedMachine in virtualMachineList)
                             {
-                                GlobalVar.LogController.WriteLog(conta2.ToString() + " : " + machieinfo1.getName);
+                                GlobalVar.LogController.WriteLog(conta2.ToString() + " : " + listedMachine.getName);
                                 conta2++;
                             }
 
@@ -147,10 +147,10 @@ namespace ZenneTo
                                 Utilities.getESXIVersion(servContent.about.version);
 
                                 int contaBackup = 1;
-                                foreach (var machieinfo in getVirtualMachinParametereInfoList)
+                                foreach (var machineInfo in virtualMachineList)
                                 {
 
-                                    GlobalVar.LogController.WriteLog("Backing up virtual machine " + contaBackup.ToString() + "/" + numberVmw.ToString() + ": " + machieinfo.getName);
+                                    GlobalVar.LogController.WriteLog("Backing up virtual machine " + contaBackup.ToString() + "/" + numberVmw.ToString() + ": " + machineInfo.getName);
                                     contaBackup++;
                                     IxlebexVDDKBackup = false;
                                     bool ErrorInConnection = false;
@@ -162,8 +162,8 @@ namespace ZenneTo
                                     bool setSet = CommandLine.Parameters.BackupSets > 1;
 
 
-                                    GlobalVar.LogController.WriteStatusInfo("VMName", machieinfo.getName);
-                                    if (Utilities.QuiescingRequire(machieinfo.quiesce))
+                                    GlobalVar.LogController.WriteStatusInfo("VMName", machineInfo.getName);
+                                    if (Utilities.QuiescingRequire(machineInfo.quiesce))
                                     {
                                         GlobalVar.LogController.WriteStatusInfo("Quiescing", "Yes");
                                     }
@@ -182,7 +182,7 @@ namespace ZenneTo
                                     backupPath = CommandLine.Parameters.DestinationPath;
                                     if (!backupPath.EndsWith(Path.DirectorySeparatorChar.ToString()))
                                         backupPath += Path.DirectorySeparatorChar;
-                                    backupPath = backupPath + machieinfo.getName + Path.DirectorySeparatorChar;
+                                    backupPath = backupPath + machineInfo.getName + Path.DirectorySeparatorChar;
                                     IniFile iniHelp;
                                     string vmbackupPath = backupPath;
                                     int set_number = 1;
@@ -246,7 +246,7 @@ namespace ZenneTo
                                         if (backup_number == 1)
                                         {
                                             GlobalVar.LogController.WriteLog("Checking if the previous set is to be backed up");
-                                            pathOldBackup = Utilities.RenamePathOldBakup(vmbackupPath + "SET" + set_number.ToString("000"), out network_error, machieinfo.getName);
+                                            pathOldBackup = Utilities.RenamePathOldBackup(vmbackupPath + "SET" + set_number.ToString("000"), out network_error, machineInfo.getName);
                                             if (pathOldBackup != "")
                                             {
                                                 GlobalVar.LogController.WriteLog("Renamed previous backup set folder " + pathOldBackup);
@@ -312,7 +312,7 @@ namespace ZenneTo
 
                                     if (backup_number > 1)
                                     {
-                                        GlobalVar.LogController.WriteLog("Checking first full backup data consistency of " + machieinfo.getName);
+                                        GlobalVar.LogController.WriteLog("Checking first full backup data consistency of " + machineInfo.getName);
                                         bool IncompleteFirstBackup = false;
                                         string FirstBackupPath = backupPath + "001";
 
@@ -357,7 +357,7 @@ namespace ZenneTo
                                         }
                                         else
                                         {
-                                            GlobalVar.LogController.WriteLog("Virtual Machine " + machieinfo.getName + " backup configuration file is corrupt!");
+                                            GlobalVar.LogController.WriteLog("Virtual Machine " + machineInfo.getName + " backup configuration file is corrupt!");
 
                                             IncompleteFirstBackup = true;
                                         }
@@ -375,12 +375,12 @@ namespace ZenneTo
 
                                     snapshotname = "";
                                     backupPath = backupPath + backup_number.ToString("000");
-                                    GlobalVar.LogController.WriteLog("Backing up virtual machine " + machieinfo.getName + " to " + backupPath);
+                                    GlobalVar.LogController.WriteLog("Backing up virtual machine " + machineInfo.getName + " to " + backupPath);
 
                                     if (!setSet)
                                     {
                                         GlobalVar.LogController.WriteLog("Checking if the previous backup number is to be backed up");
-                                        pathOldBackup = Utilities.RenamePathOldBakup(backupPath, out network_error, machieinfo.getName);
+                                        pathOldBackup = Utilities.RenamePathOldBackup(backupPath, out network_error, machineInfo.getName);
                                         if (pathOldBackup != "")
                                         {
                                             GlobalVar.LogController.WriteLog("Renamed previous backup folder " + pathOldBackup);
@@ -402,8 +402,8 @@ namespace ZenneTo
                                         else
                                         {
                                             GlobalVar.LogController.WriteLog("Finding virtual machine");
-                                            iniHelp.IniWriteValue("VMINFO", "Name", machieinfo.getName);
-                                            ManagedObjectReference vmRef = VmwareAccess.getVirtualMachineFormDataStore(service, machieinfo.getDataCenter, machieinfo.getDataStore, machieinfo.getName);
+                                            iniHelp.IniWriteValue("VMINFO", "Name", machineInfo.getName);
+                                            ManagedObjectReference vmRef = VmwareAccess.getVirtualMachineFormDataStore(service, machineInfo.getDataCenter, machineInfo.getDataStore, machineInfo.getName);
 
                                             if (vmRef != null)
                                             {
@@ -413,7 +413,7 @@ namespace ZenneTo
 
                                                 if (snapShot != null)
                                                 {
-                                                    snapShot = VmwareAccess.RemoveIxlebexBakcupSnapshots(service, servContent, vmRef, out network_error);
+                                                    snapShot = VmwareAccess.RemoveIxlebexBackupSnapshots(service, servContent, vmRef, out network_error);
                                                 }
 
                                                 if (snapShot == null)
@@ -425,8 +425,8 @@ namespace ZenneTo
                                                         var VConfigInfo = (VirtualMachineConfigInfo)VmwareAccess.GetDynamicProperty(service, servContent, vmRef, "config");
                                                         if (VConfigInfo.changeTrackingEnabled)
                                                         {
-                                                            GlobalVar.LogController.WriteLog("Saving configuration of  Virtual Machine " + machieinfo.getName);
-                                                            if (SaveVMConfiguration(servContent, VConfigInfo, backupPath + "\\configuration.ibi", machieinfo.getExludedDisks, false))
+                                                            GlobalVar.LogController.WriteLog("Saving configuration of  Virtual Machine " + machineInfo.getName);
+                                                            if (SaveVMConfiguration(servContent, VConfigInfo, backupPath + "\\configuration.ibi", machineInfo.getExcludedDisks, false))
                                                             {
 
                                                                 var VmSum = (VirtualMachineSummary)VmwareAccess.GetDynamicProperty(service, servContent, vmRef, "summary");
@@ -435,20 +435,20 @@ namespace ZenneTo
                                                                 GlobalVar.LogController.WriteLog("Taking a SNAPSHOT now (configuration files)...");
 
 
-                                                                if (Utilities.QuiescingRequire(machieinfo.quiesce) && machieinfo.getVmUsername != "")
+                                                                if (Utilities.QuiescingRequire(machineInfo.quiesce) && machineInfo.getVmUsername != "")
                                                                 {
-                                                                    VmwareAccess.RemoveScriptQuiesce(service, vmRef, machieinfo.getVmUsername, machieinfo.getVmPassword);
-                                                                    network_error = VmwareAccess.SendScirptQuiesce(service, vmRef, machieinfo.getVmUsername, machieinfo.getVmPassword);
+                                                                    VmwareAccess.RemoveScriptQuiesce(service, vmRef, machineInfo.getVmUsername, machineInfo.getVmPassword);
+                                                                    network_error = VmwareAccess.SendScriptQuiesce(service, vmRef, machineInfo.getVmUsername, machineInfo.getVmPassword);
                                                                     if (network_error == "")
                                                                     {
-                                                                        snapshotname = VmwareAccess.TakeSnapshot(service, machieinfo.getName, vmRef, false, machieinfo.quiesce, out network_error);
-                                                                        VmwareAccess.RemoveScriptQuiesce(service, vmRef, machieinfo.getVmUsername, machieinfo.getVmPassword);
+                                                                        snapshotname = VmwareAccess.TakeSnapshot(service, machineInfo.getName, vmRef, false, machineInfo.quiesce, out network_error);
+                                                                        VmwareAccess.RemoveScriptQuiesce(service, vmRef, machineInfo.getVmUsername, machineInfo.getVmPassword);
                                                                     }
 
                                                                 }
                                                                 else
                                                                 {
-                                                                    snapshotname = VmwareAccess.TakeSnapshot(service, machieinfo.getName, vmRef, false, machieinfo.quiesce, out network_error);
+                                                                    snapshotname = VmwareAccess.TakeSnapshot(service, machineInfo.getName, vmRef, false, machineInfo.quiesce, out network_error);
                                                                 }
 
 
@@ -458,7 +458,7 @@ namespace ZenneTo
                                                                 if (network_error != "")
                                                                 {
                                                                     GlobalVar.LogController.WriteLog("Snapshot error");
-                                                                    GlobalVar.LogController.WriteError("CMDFTSN", network_error, machieinfo.getName);
+                                                                    GlobalVar.LogController.WriteError("CMDFTSN", network_error, machineInfo.getName);
                                                                 }
                                                                 else
                                                                 {
@@ -471,7 +471,7 @@ namespace ZenneTo
                                                                     {
                                                                         GlobalVar.LogController.WriteLog("Finding datacenter ");
                                                                         ManagedObjectReference dcRef =
-                                                                           VmwareAccess.GetDecendentMoRef(service, servContent, null, "Datacenter", machieinfo.getDataCenter);
+                                                                           VmwareAccess.GetDescendantMoRef(service, servContent, null, "Datacenter", machineInfo.getDataCenter);
 
                                                                         snapShot = null;
                                                                         VirtualMachineConfigInfo snapshotConfigInfo = null;
@@ -513,8 +513,8 @@ namespace ZenneTo
                                                                             string datastorename = "";
                                                                             string capacity = "";
                                                                             IniFile ini_help2 = new IniFile(backupPath + "\\disks.ibi", false);
-                                                                            ini_help2.IniWriteValue("Disks", "VMName", machieinfo.getName);
-                                                                            if (Utilities.QuiescingRequire(machieinfo.quiesce))
+                                                                            ini_help2.IniWriteValue("Disks", "VMName", machineInfo.getName);
+                                                                            if (Utilities.QuiescingRequire(machineInfo.quiesce))
                                                                             {
                                                                                 ini_help2.IniWriteValue("Disks", "Quiescing", "Yes");
                                                                             }
@@ -538,8 +538,8 @@ namespace ZenneTo
                                                                                     VirtualDisk virtualDisk = (VirtualDisk)device;
                                                                                     GlobalVar.LogController.WriteLog("Found " + virtualDisk.key.ToString() + " Disk (ID)");
 
-                                                                                    var disk_exluded = machieinfo.getExludedDisks.Find(x => x.getId.Equals(virtualDisk.key.ToString()));
-                                                                                    if (disk_exluded == null)
+                                                                                    var disk_excluded = machineInfo.getExcludedDisks.Find(x => x.getId.Equals(virtualDisk.key.ToString()));
+                                                                                    if (disk_excluded == null)
                                                                                     {
                                                                                         datastorename = "*";
                                                                                         ChangeID = "";
@@ -688,7 +688,7 @@ namespace ZenneTo
                                                                                                         }
                                                                                                         catch (Exception ex)
                                                                                                         {
-                                                                                                            GlobalVar.LogController.WriteError("QRYCBT", "Error during querying CBT: " + ex.Message, machieinfo.getName + ":" + DiskName);
+                                                                                                            GlobalVar.LogController.WriteError("QRYCBT", "Error during querying CBT: " + ex.Message, machineInfo.getName + ":" + DiskName);
                                                                                                             GlobalVar.LogController.WriteLog("Error during querying CBT: " + ex.Message);
                                                                                                             diskInfo = null;
                                                                                                             ErrorInConnection = true;
@@ -713,7 +713,7 @@ namespace ZenneTo
                                                                                             {
                                                                                                 ErrorInConnection = true;
                                                                                                 GlobalVar.LogController.WriteLog("ERROR: The selected disk (" + virtualDisk.key + ")  does not have enabled Change block tracking! ");
-                                                                                                GlobalVar.LogController.WriteError("CBTNE", "The selected disk does not have the \"Changed Block Tracking\" (CBT) enabled", machieinfo.getName + ":" + DiskName);
+                                                                                                GlobalVar.LogController.WriteError("CBTNE", "The selected disk does not have the \"Changed Block Tracking\" (CBT) enabled", machineInfo.getName + ":" + DiskName);
                                                                                             }
 
                                                                                         }
@@ -735,7 +735,7 @@ namespace ZenneTo
                                                                         {
                                                                             ErrorInConnection = true;
                                                                             GlobalVar.LogController.WriteLog("ERROR: virtualMachineSnapshotConfigInfo is null ");
-                                                                            GlobalVar.LogController.WriteError("CBTNE", "VirtualMachineSnapshotConfigInfo is null ", machieinfo.getName);
+                                                                            GlobalVar.LogController.WriteError("CBTNE", "VirtualMachineSnapshotConfigInfo is null ", machineInfo.getName);
                                                                         }
 
                                                                         if (!ErrorInConnection)
@@ -791,7 +791,7 @@ namespace ZenneTo
                                                                 if (snapshotname != "")
                                                                 {
                                                                     VmwareAccess.ControlResumeConnection(ref service);
-                                                                    vmRef = VmwareAccess.getVirtualMachineFormDataStore(service, machieinfo.getDataCenter, machieinfo.getDataStore, machieinfo.getName);
+                                                                    vmRef = VmwareAccess.getVirtualMachineFormDataStore(service, machineInfo.getDataCenter, machineInfo.getDataStore, machineInfo.getName);
                                                                     if (vmRef != null) { VmwareAccess.RemoveSnapshotsByDescription(service, vmRef, snapshotname, out network_error); }
                                                                 }
 
@@ -804,7 +804,7 @@ namespace ZenneTo
                                                         }
                                                         else
                                                         {
-                                                            GlobalVar.LogController.WriteError("CBTNE", "Change Block tracking not enabled ", machieinfo.getName);
+                                                            GlobalVar.LogController.WriteError("CBTNE", "Change Block tracking not enabled ", machineInfo.getName);
                                                             GlobalVar.LogController.WriteLog("Change Block tracking not enabled ");
                                                         }
 
@@ -813,22 +813,22 @@ namespace ZenneTo
                                                     }
                                                     else
                                                     {
-                                                        GlobalVar.LogController.WriteError("CBTNS", "Change Block tracking not supported", machieinfo.getName);
+                                                        GlobalVar.LogController.WriteError("CBTNS", "Change Block tracking not supported", machineInfo.getName);
                                                         GlobalVar.LogController.WriteLog("Change Block tracking not supported ");
                                                     }
 
                                                 }
                                                 else
                                                 {
-                                                    GlobalVar.LogController.WriteError("VMHASN", "The Virtual machine has snapshot(s)", machieinfo.getName);
+                                                    GlobalVar.LogController.WriteError("VMHASN", "The Virtual machine has snapshot(s)", machineInfo.getName);
                                                     GlobalVar.LogController.WriteLog("The Virtual machine has snapshot(s) ");
                                                 }
 
                                             }
                                             else
                                             {
-                                                GlobalVar.LogController.WriteError("VMNTF", "Virtual machine \"" + machieinfo.getName + "\" was not found, please check its name.", machieinfo.getName);
-                                                GlobalVar.LogController.WriteLog("Virtual machine \"" + machieinfo.getName + "\" was not found, please check its name.");
+                                                GlobalVar.LogController.WriteError("VMNTF", "Virtual machine \"" + machineInfo.getName + "\" was not found, please check its name.", machineInfo.getName);
+                                                GlobalVar.LogController.WriteLog("Virtual machine \"" + machineInfo.getName + "\" was not found, please check its name.");
                                             }
                                         }
                                     }
@@ -846,7 +846,7 @@ namespace ZenneTo
                                         iniHelp.IniWriteValue("BACKUP", "TYPE", CommandLine.Parameters.BackupType);
                                         iniHelp.IniWriteValue("BACKUP", "VERSION", Constants.ApplicationVersion);
 
-                                        GlobalVar.LogController.WriteInfo("VM", machieinfo.getName, "OK");
+                                        GlobalVar.LogController.WriteInfo("VM", machineInfo.getName, "OK");
 
                                         if (setSet)
                                         {
@@ -872,7 +872,7 @@ namespace ZenneTo
                                             Utilities.RestorePathOldBackup(pathOldBackup);
                                         }
 
-                                        GlobalVar.LogController.WriteInfo("VM", machieinfo.getName, "ER");
+                                        GlobalVar.LogController.WriteInfo("VM", machineInfo.getName, "ER");
                                     }
 
 

@@ -9,7 +9,7 @@ namespace ZenneTo
     partial class VMWVddk5
     {
 
-        internal static dynamic getBakingInfo(string backingType)
+        internal static dynamic getBackingInfo(string backingType)
         {
             dynamic data = null;
 
@@ -235,7 +235,7 @@ namespace ZenneTo
             }
             return data;
         }
-        internal static void ControllDatastoreAffinity(string vmName, string pathBackup, ref VirtualMachineConfigSpec configSpec, VimService service, ServiceContent serviceContent, ManagedObjectReference dataCenterMoRef, ManagedObjectReference dataStoreMoRef)
+        internal static void ControlDatastoreAffinity(string vmName, string pathBackup, ref VirtualMachineConfigSpec configSpec, VimService service, ServiceContent serviceContent, ManagedObjectReference dataCenterMoRef, ManagedObjectReference dataStoreMoRef)
         {
 
            

@@ -1700,11 +1700,11 @@ namespace ZenneTo
                                     }
                                 }
 
-                                string BakingInfo = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "specificbacking");
+                                string specificBacking = iniConf.IniReadValue("virtualMachineConfigInfo.hardware.Device." + i.ToString(), "specificbacking");
 
-                                if (BakingInfo != "")
+                                if (specificBacking != "")
                                 {
-                                    object backInfo = getBakingInfo(BakingInfo);
+                                    object backInfo = getBackingInfo(specificBacking);
                                     
                                     if (backInfo != null)
                                     {
@@ -2082,8 +2082,8 @@ namespace ZenneTo
                                     }
                                     else
                                     {
-                                        GlobalVar.LogController.WriteLog("Error reading Virtual Machine configuration: Device " + SpecificType + " unknow BakingInfo (" + BakingInfo + ")");
-                                        GlobalVar.LogController.WriteError("RVMCONF", "Error reading Virtual Machine configuration: Device " + SpecificType + " unknow BakingInfo (" + BakingInfo + ")", "");
+                                        GlobalVar.LogController.WriteLog("Error reading Virtual Machine configuration: Device " + SpecificType + " unknow BakingInfo (" + specificBacking + ")");
+                                        GlobalVar.LogController.WriteError("RVMCONF", "Error reading Virtual Machine configuration: Device " + SpecificType + " unknow BakingInfo (" + specificBacking + ")", "");
 
                                         return null;
                                     }

@@ -12,7 +12,7 @@ namespace ZenneTo
 {
     partial class VMWVddk5
     {
-        static internal  bool SaveVMConfiguration(ServiceContent serviceContent, VirtualMachineConfigInfo virtualMachineConfigInfo, string ConfigFile, List<GlobalVar.VirtualMachineParameterInfoDiskExcluded> Exluded_disks, bool use_unicode)
+        static internal  bool SaveVMConfiguration(ServiceContent serviceContent, VirtualMachineConfigInfo virtualMachineConfigInfo, string ConfigFile, List<GlobalVar.VirtualMachineParameterInfoDiskExcluded> excludedDisks, bool use_unicode)
 
         {
             bool bRet = true;
@@ -678,7 +678,7 @@ namespace ZenneTo
                         ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "deviceInfo.summary", vd.deviceInfo.summary);
                         ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "key", vd.key.ToString());
 
-                        if (Exluded_disks.Find(x => x.getId.Equals(vd.key.ToString())) != null)
+                        if (excludedDisks.Find(x => x.getId.Equals(vd.key.ToString())) != null)
                         {
                             ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "excluded", "True");
                         }

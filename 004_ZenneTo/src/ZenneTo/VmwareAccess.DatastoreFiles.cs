@@ -259,7 +259,7 @@ namespace ZenneTo
             }
             return ddFileFolder;
         }
-        internal static bool ShirinkDisk(VimService service, ManagedObjectReference DatacenterMoRef, string sourceFileFolder, out string refError)
+        internal static bool ShrinkDisk(VimService service, ManagedObjectReference DatacenterMoRef, string sourceFileFolder, out string refError)
         {
             refError = "";
             GlobalVar.LogController.SetStatus("DELDSF", "");

@@ -9,7 +9,7 @@ namespace ZenneTo
     {
         // A utility method to find and return all the objects of a given type
         internal static ObjectContent[] queryContainerView(VimService service,
-            string morefType, string[] morefProperies)
+            string morefType, string[] morefProperties)
         {
             ManagedObjectReference ServicesInstancesMoRef = new ManagedObjectReference();
             ServicesInstancesMoRef.type = "ServiceInstance";
@@ -22,10 +22,10 @@ namespace ZenneTo
 
             #region Create Property Spec
             PropertySpec ps = new PropertySpec();
-            ps.all = (morefProperies == null || morefProperies.Length ==0);
+            ps.all = (morefProperties == null || morefProperties.Length ==0);
             ps.allSpecified = ps.all;
             ps.type = morefType;
-            ps.pathSet = morefProperies;
+            ps.pathSet = morefProperties;
 
             // Now create Object Spec
             ObjectSpec objectSpec = new ObjectSpec();
@@ -52,19 +52,19 @@ namespace ZenneTo
                    propertyFilterSpec, null);
         }
 
-        // A utility method that takes object type(s) and moref properies as parameter
+        // A utility method that takes object type(s) and moref properties as parameter
         // and returns dictionary of properties
             /// <param name="morefType">host, virtualproductInfo, datastore etc., Can be any managed object types in VI model</param>
             /// <param name="morefProperies">Any VI managed object properties like RuntimeInfo, Hardware, Network etc., Null would return all managed object properties</param>
             /// <returns>Dictionary of properties by managed object reference</returns>
         internal static Dictionary<ManagedObjectReference, Dictionary<string,object>>
-            getEntitiesInContainerByType(VimService service, string morefType, string[] morefProperies)
+            getEntitiesInContainerByType(VimService service, string morefType, string[] morefProperties)
         {
             Dictionary<ManagedObjectReference, Dictionary<string, object>> propertiesByEntity = new
                 Dictionary<ManagedObjectReference, Dictionary<string,object>>();
 
             foreach (ObjectContent oc in queryContainerView(service,
-                morefType, morefProperies))
+                morefType, morefProperties))
             {
                 Dictionary<string, object> properties = new Dictionary<string,object>();
                 foreach (DynamicProperty dp in oc.propSet)
@@ -131,15 +131,15 @@ namespace ZenneTo
             ManagedObjectReference[] stores = (ManagedObjectReference[])GetDynamicProperty(service, sic, dcMoRef, "datastore");
             if(stores != null)
             {
-                ManagedObjectReference StoreFounded = null;
+                ManagedObjectReference foundStore = null;
                 foreach (ManagedObjectReference store in stores)
                 {
                         DatastoreSummary sum = (DatastoreSummary)GetDynamicProperty(service, sic, store, "summary");
                         DatastoreInfo info = (DatastoreInfo)GetDynamicProperty(service, sic, store, "info");
                         if (info != null && info.freeSpace > 0)
                         {
-                            StoreFounded = store;
-                            DatastoreHostMount[] hosts = (DatastoreHostMount[])GetDynamicProperty(service, sic, StoreFounded, "host");
+                            foundStore = store;
+                            DatastoreHostMount[] hosts = (DatastoreHostMount[])GetDynamicProperty(service, sic, foundStore, "host");
                             ManagedObjectReference targetHostSystemMoref = null;
                             foreach (DatastoreHostMount host in hosts)
                             {
@@ -159,14 +159,14 @@ namespace ZenneTo
 
         public static ManagedObjectReference GetDCHostMoRefFromName(VimService service, ServiceContent sic, ManagedObjectReference dcMoRef, string name)
         {
-            ManagedObjectReference refFounded = null;
+            ManagedObjectReference foundRef = null;
             ManagedObjectReference[] hosts = getHostsFromDC(service, sic, dcMoRef);
             foreach (ManagedObjectReference item in hosts)
             {
                 string HostName = GetDynamicProperty(service, sic, item, "name").ToString();
                 if (HostName == name)
                 {
-                    refFounded = item;
+                    foundRef = item;
                     GlobalVar.LogController.WriteLog("GetDCHostMoRefFromName Find Host : " + HostName);
                     break;
                 }
@@ -175,7 +175,7 @@ namespace ZenneTo
                     GlobalVar.LogController.WriteLog("GetDCHostMoRefFromName Find different Host : " + HostName);
                 }
             }
-            return refFounded;
+            return foundRef;
         }
 
         // Arguments:
@@ -430,7 +430,7 @@ namespace ZenneTo
             return success;
         }
 
-        internal static bool getFullInventoryFromService2(VimService service, bool get_datastore_foders = false)
+        internal static bool getFullInventoryFromService2(VimService service, bool get_datastore_folders = false)
         {
             bool success = true;
             String path = "";
@@ -554,7 +554,7 @@ namespace ZenneTo
 
                                         GlobalVar.LogController.WriteLog("Search datastore folders");
                                         GlobalVar.DsFolder folder = null;
-                                        if (get_datastore_foders == true && DS_sum.accessible == true)
+                                        if (get_datastore_folders == true && DS_sum.accessible == true)
                                             GetDatastoreFolderTree(service, DatastoreName, "", dataCenterValues["name"].ToString(), ref folder, out path);
                                         DatastoreI._dataStoreFolders = folder;
 
@@ -569,8 +569,8 @@ namespace ZenneTo
                                                 var virtualmachine = container_VMListToProp.FirstOrDefault(t => t.Key.Value.Equals(vm.Value));
                                                 if (virtualmachine.Key != null)
                                                 {
-                                                    var founded = Virtualmachines.FirstOrDefault(x => x == vm.Value);
-                                                    if (founded == null)
+                                                    var foundVm = Virtualmachines.FirstOrDefault(x => x == vm.Value);
+                                                    if (foundVm == null)
                                                     {
                                                         try
                                                         {

@@ -89,7 +89,7 @@ namespace ZenneTo
             return retrievePropertiesEx(vimService, usecoll, new PropertyFilterSpec[] { spec });
         }
 
-        internal static ManagedObjectReference GetDecendentMoRef(VimService vimService, ServiceContent sic, ManagedObjectReference root, String type, String name)
+        internal static ManagedObjectReference GetDescendantMoRef(VimService vimService, ServiceContent sic, ManagedObjectReference root, String type, String name)
         {
             if (name == null || name.Length == 0)
             {
@@ -139,7 +139,7 @@ namespace ZenneTo
             mor.type = "ServiceInstance";
             mor.Value = "ServiceInstance";
             ServiceContent sic = service.RetrieveServiceContent(mor);
-            ManagedObjectReference root = VmwareAccess.GetDecendentMoRef(service, sic, null, "Datacenter", datacenter);
+            ManagedObjectReference root = VmwareAccess.GetDescendantMoRef(service, sic, null, "Datacenter", datacenter);
 
             ManagedObjectReference[] hostms = getHostsFromDC(service, sic, root);
 
@@ -241,20 +241,20 @@ namespace ZenneTo
         }
         internal static Boolean VMHasIndependentDisks(List<MyDiskInfo> Disks)
         {
-            bool HasIndipendentDisk = false;
+            bool hasIndependentDisk = false;
 
             foreach (MyDiskInfo _diskInfo in Disks)
             {
                 if (_diskInfo._diskMode.IndexOf("independent", StringComparison.Ordinal) != -1 )
                 {
                     GlobalVar.LogController.WriteLog("!!Virtual machine contains independent disk: <" + _diskInfo._key + "> " + _diskInfo._paths[0]);
-                    HasIndipendentDisk = true;
+                    hasIndependentDisk = true;
                 }                
             }
-            return HasIndipendentDisk;
+            return hasIndependentDisk;
         }
 
-        internal static Boolean VMHasIndependentDisks(VirtualMachineConfigInfo configinfo, ref List < String >   indipendent_disk, List<string> esclusioni) 
+        internal static Boolean VMHasIndependentDisks(VirtualMachineConfigInfo configinfo, ref List < String >   independentDisks, List<string> esclusioni) 
         {
             bool HasSharedDisk = false;
 
@@ -300,7 +300,7 @@ namespace ZenneTo
                         {
                             GlobalVar.LogController.WriteLog("Virtual machine contains independent disk: " + fileName);
                             HasSharedDisk = true;
-                            indipendent_disk.Add(fileName);
+                            independentDisks.Add(fileName);
                         }
 
                 }

@@ -197,7 +197,7 @@ namespace ZenneTo
             }
         }
 
-        internal static bool ShutownGuest(VimService vimService, ServiceContent serviceContent, ManagedObjectReference VirtualMachine, out string errRef)
+        internal static bool ShutdownGuest(VimService vimService, ServiceContent serviceContent, ManagedObjectReference VirtualMachine, out string errRef)
         {
             //Shutdown with tools 
             errRef = "";
@@ -316,14 +316,14 @@ namespace ZenneTo
                 var serviceContent = vimService.RetrieveServiceContent(serviceInstance);
 
                 NamePasswordAuthentication auth = new NamePasswordAuthentication() { username = vmUsername, password = vmPassword, interactiveSession = false };
-                string preScritpLocation = "/usr/sbin/pre-freeze-script";
+                string preScriptLocation = "/usr/sbin/pre-freeze-script";
                 string postScriptLocation = "/usr/sbin/post-thaw-script";
                 ManagedObjectReference GOM = serviceContent.guestOperationsManager;
                 ManagedObjectReference processManager = (ManagedObjectReference)GetDynamicProperty(vimService, serviceContent, GOM, "processManager");
                 ManagedObjectReference fileManager = (ManagedObjectReference)GetDynamicProperty(vimService, serviceContent, GOM, "fileManager");
                 try
                 {
-                    vimService.DeleteFileInGuest(fileManager, virtualMachine, auth, preScritpLocation);
+                    vimService.DeleteFileInGuest(fileManager, virtualMachine, auth, preScriptLocation);
                 }
                 catch
                 {
@@ -345,7 +345,7 @@ namespace ZenneTo
             return sError;
         }
 
-        internal static string SendScirptQuiesce(VimService vimService, ManagedObjectReference virtualMachine, string vmUsername, string vmPassword)
+        internal static string SendScriptQuiesce(VimService vimService, ManagedObjectReference virtualMachine, string vmUsername, string vmPassword)
         {
             GlobalVar.LogController.WriteLog("Sending scritp to vm for quiesce snapshot ");
 
@@ -369,16 +369,16 @@ namespace ZenneTo
             {
                 // PRE Freeze
                 string preScriptSource = Constants.directoryExe + "\\UnixScript\\pre-freeze-script";
-                string preScritpLocation = "/usr/sbin/pre-freeze-script";
+                string preScriptLocation = "/usr/sbin/pre-freeze-script";
 
                 System.IO.FileInfo preScriptInfo = new System.IO.FileInfo(preScriptSource);
                 GuestFileAttributes preScriptAttribs = new GuestPosixFileAttributes() { accessTime = preScriptInfo.LastAccessTimeUtc, modificationTime = preScriptInfo.LastWriteTimeUtc };
 
-                GlobalVar.LogController.WriteLog("try to send  " + preScritpLocation);
+                GlobalVar.LogController.WriteLog("try to send  " + preScriptLocation);
                 string preScriptUrl = "";
                 try
                 {
-                    preScriptUrl = vimService.InitiateFileTransferToGuest(fileManager, virtualMachine, auth, preScritpLocation, preScriptAttribs, preScriptInfo.Length, true);
+                    preScriptUrl = vimService.InitiateFileTransferToGuest(fileManager, virtualMachine, auth, preScriptLocation, preScriptAttribs, preScriptInfo.Length, true);
                     preScriptUrl = preScriptUrl.Replace("*", CommandLine.Parameters.Host);
                 }
                 catch (Exception exc)
@@ -403,18 +403,18 @@ namespace ZenneTo
 	                    {
                             if (exc.Response != null)
                             {
-                                sErr = "Err PUT " + preScriptUrl + " " + preScritpLocation + " : " + new StreamReader(exc.Response.GetResponseStream()).ReadToEnd().ToString();
+                                sErr = "Err PUT " + preScriptUrl + " " + preScriptLocation + " : " + new StreamReader(exc.Response.GetResponseStream()).ReadToEnd().ToString();
                                 GlobalVar.LogController.WriteLog(sErr);
                             }
                             else
                             {
-                                sErr = "Err PUT " + preScriptUrl + " " + preScritpLocation + " : " + exc.Message;
+                                sErr = "Err PUT " + preScriptUrl + " " + preScriptLocation + " : " + exc.Message;
                                 GlobalVar.LogController.WriteLog(sErr);
                             }
 	                    }
                         catch (Exception exc)
 	                    {
-                            sErr = "GenErr  PUT " + preScriptUrl + " " + preScritpLocation + " : " + exc.Message;
+                            sErr = "GenErr  PUT " + preScriptUrl + " " + preScriptLocation + " : " + exc.Message;
                             GlobalVar.LogController.WriteLog(sErr);
 	                    }
                         Client.Dispose();
@@ -423,14 +423,14 @@ namespace ZenneTo
                 if (sErr == "") // Set chmod 
                 {
                     newProc.programPath = "/usr/bin/chmod";
-                    newProc.arguments = "755 " + preScritpLocation;
+                    newProc.arguments = "755 " + preScriptLocation;
                     try
                     {
                         vimService.StartProgramInGuest(processManager, virtualMachine, auth, newProc);
                     }
                     catch
                     {
-                        sErr = "Err set chmod to " + preScritpLocation;
+                        sErr = "Err set chmod to " + preScriptLocation;
                     }
                 }
 
@@ -729,14 +729,14 @@ namespace ZenneTo
             return snapshotRef;
         }
 
-        internal static void RemoveSnapshotTree(VimService vimService, ManagedObjectReference VirtualMachine, string partialdescription, VirtualMachineSnapshotTree[] subSnaphotsTree, out string sErroRef)
+        internal static void RemoveSnapshotTree(VimService vimService, ManagedObjectReference VirtualMachine, string partialdescription, VirtualMachineSnapshotTree[] subSnapshotsTree, out string sErroRef)
         {
             sErroRef = "";
 
             var serviceInstance = new ManagedObjectReference() { type = "ServiceInstance", Value = "ServiceInstance" };
             var serviceContent = vimService.RetrieveServiceContent(serviceInstance);
 
-            foreach (VirtualMachineSnapshotTree subSnapshot in subSnaphotsTree)
+            foreach (VirtualMachineSnapshotTree subSnapshot in subSnapshotsTree)
             {
                 if (subSnapshot.childSnapshotList != null)
                 {
@@ -845,15 +845,15 @@ namespace ZenneTo
             var serviceInstance = new ManagedObjectReference() { type = "ServiceInstance", Value = "ServiceInstance" };
             var serviceContent = vimService.RetrieveServiceContent(serviceInstance);
 
-            VirtualMachineSnapshotTree[] subSnaphotsTree = (VirtualMachineSnapshotTree[])VmwareAccess.GetDynamicProperty(vimService, serviceContent, VirtualMachine, "snapshot.rootSnapshotList");
-            if (subSnaphotsTree != null)
+            VirtualMachineSnapshotTree[] subSnapshotsTree = (VirtualMachineSnapshotTree[])VmwareAccess.GetDynamicProperty(vimService, serviceContent, VirtualMachine, "snapshot.rootSnapshotList");
+            if (subSnapshotsTree != null)
             {
-                RemoveSnapshotTree(vimService, VirtualMachine, partialdescription, subSnaphotsTree, out sErroRef);
+                RemoveSnapshotTree(vimService, VirtualMachine, partialdescription, subSnapshotsTree, out sErroRef);
             }
             vimService.Timeout = 60000;
         }
 
-        internal static VirtualMachineSnapshotInfo RemoveIxlebexBakcupSnapshots(VimService vimService, ServiceContent serviceContent, ManagedObjectReference VirtualMachine, out string sErroRef)
+        internal static VirtualMachineSnapshotInfo RemoveIxlebexBackupSnapshots(VimService vimService, ServiceContent serviceContent, ManagedObjectReference VirtualMachine, out string sErroRef)
         {
             sErroRef = "";
             GlobalVar.LogController.WriteLog("Remove Ixlebex Backup Snapshot");

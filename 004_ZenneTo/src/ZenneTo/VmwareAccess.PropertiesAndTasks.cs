@@ -105,10 +105,10 @@ namespace ZenneTo
                                                             bool isSnapshot = (virtualMachineFileLayoutEx.snapshot != null);
                                                             if (virtualMachineConfigInfo == null)
                                                                 break;
-                                                            MyVirtualMachineInfo newVirtualMAchine = new MyVirtualMachineInfo(vm.Value, 
+                                                            MyVirtualMachineInfo newVirtualMachine = new MyVirtualMachineInfo(vm.Value, 
                                                                                                       virtualMachineConfigInfo, virtualMachineFileLayoutEx.file, 
                                                                                                       virtualMachineSummary, virtualMachineCapability, guestInfo, isSnapshot);
-                                                            newDataStore.addVirtualMachineInfo(newVirtualMAchine);
+                                                            newDataStore.addVirtualMachineInfo(newVirtualMachine);
                                                             break;
                                                         }
                                                     }
@@ -348,7 +348,7 @@ namespace ZenneTo
                                     myDataCenter = new MyDataCenterInfo(y.val.ToString());
                                     GlobalVar._DataCenters.Add(myDataCenter);
                                 }
-                                myDataCenterMoRef = GetDecendentMoRef(service,serviceContent, null, "Datacenter", y.val.ToString());
+                                myDataCenterMoRef = GetDescendantMoRef(service,serviceContent, null, "Datacenter", y.val.ToString());
                                 if (myDataCenterMoRef != null)
                                 {
                                     GlobalVar.LogController.WriteLog("Find DataCenter : " + y.val.ToString());
@@ -374,22 +374,22 @@ namespace ZenneTo
                                             GlobalVar.LogController.WriteLog("Find Datastore : " + dataStoreSummary.name);
                                             MyDataStoreInfo dataStoreInfo_newest = new MyDataStoreInfo(dataStoreSummary.name,dataStoreSummary, dataStoreInfo);
                                             myHostInfo.addDataStore(dataStoreInfo_newest);
-                                            ManagedObjectReference[] virtuaMachineMoffRef = (ManagedObjectReference[])VmwareAccess.GetDynamicProperty(service,serviceContent, dataStoreMoRef, "vm");
-                                            foreach (ManagedObjectReference virtuaMachineMoRef in virtuaMachineMoffRef ?? new ManagedObjectReference[0])
+                                            ManagedObjectReference[] virtualMachineMoRefs = (ManagedObjectReference[])VmwareAccess.GetDynamicProperty(service,serviceContent, dataStoreMoRef, "vm");
+                                            foreach (ManagedObjectReference virtualMachineMoRef in virtualMachineMoRefs ?? new ManagedObjectReference[0])
                                             {
                                                 bool isSnapshot = false;
-                                                VirtualMachineConfigInfo vm_Config = (VirtualMachineConfigInfo)VmwareAccess.GetDynamicProperty(service,serviceContent, virtuaMachineMoRef, "config");
-                                                VirtualMachineFileLayoutExFileInfo[] vm_File = (VirtualMachineFileLayoutExFileInfo[])VmwareAccess.GetDynamicProperty(service,serviceContent, virtuaMachineMoRef, "layoutEx.file");
-                                                VirtualMachineSummary vm_Summary = (VirtualMachineSummary)VmwareAccess.GetDynamicProperty(service,serviceContent, virtuaMachineMoRef, "summary");
-                                                VirtualMachineCapability vm_Capability = (VirtualMachineCapability)VmwareAccess.GetDynamicProperty(service,serviceContent, virtuaMachineMoRef, "capability");
-                                                GuestInfo guestInfo = (GuestInfo)VmwareAccess.GetDynamicProperty(service,serviceContent, virtuaMachineMoRef, "guest");
-                                                GlobalVar.LogController.WriteLog("Find VM : " + vm_Config.name + "[" + virtuaMachineMoRef.Value + "]");
-                                                VirtualMachineSnapshotInfo vm_Snapshot = (VirtualMachineSnapshotInfo)VmwareAccess.GetDynamicProperty(service,serviceContent, virtuaMachineMoRef, "snapshot");
+                                                VirtualMachineConfigInfo vm_Config = (VirtualMachineConfigInfo)VmwareAccess.GetDynamicProperty(service,serviceContent, virtualMachineMoRef, "config");
+                                                VirtualMachineFileLayoutExFileInfo[] vm_File = (VirtualMachineFileLayoutExFileInfo[])VmwareAccess.GetDynamicProperty(service,serviceContent, virtualMachineMoRef, "layoutEx.file");
+                                                VirtualMachineSummary vm_Summary = (VirtualMachineSummary)VmwareAccess.GetDynamicProperty(service,serviceContent, virtualMachineMoRef, "summary");
+                                                VirtualMachineCapability vm_Capability = (VirtualMachineCapability)VmwareAccess.GetDynamicProperty(service,serviceContent, virtualMachineMoRef, "capability");
+                                                GuestInfo guestInfo = (GuestInfo)VmwareAccess.GetDynamicProperty(service,serviceContent, virtualMachineMoRef, "guest");
+                                                GlobalVar.LogController.WriteLog("Find VM : " + vm_Config.name + "[" + virtualMachineMoRef.Value + "]");
+                                                VirtualMachineSnapshotInfo vm_Snapshot = (VirtualMachineSnapshotInfo)VmwareAccess.GetDynamicProperty(service,serviceContent, virtualMachineMoRef, "snapshot");
                                                 if (vm_Snapshot != null)
                                                     GlobalVar.LogController.WriteLog("Find Snapshot : " + vm_Snapshot.currentSnapshot.Value);
                                                 isSnapshot = vm_Snapshot != null;
-                                                MyVirtualMachineInfo virtualMAchineInfo = new MyVirtualMachineInfo(virtuaMachineMoRef.Value, vm_Config, vm_File, vm_Summary, vm_Capability, guestInfo, isSnapshot);
-                                                dataStoreInfo_newest.addVirtualMachineInfo(virtualMAchineInfo);
+                                                MyVirtualMachineInfo virtualMachineInfo = new MyVirtualMachineInfo(virtualMachineMoRef.Value, vm_Config, vm_File, vm_Summary, vm_Capability, guestInfo, isSnapshot);
+                                                dataStoreInfo_newest.addVirtualMachineInfo(virtualMachineInfo);
                                             }
                                         }
                                     }
@@ -409,7 +409,7 @@ namespace ZenneTo
             }
             return result;
         }
-        internal static ManagedObjectReference getVirtualMachineFormDataStore(VimService service, string datacenter, string datastore, string virutalmachinename)
+        internal static ManagedObjectReference getVirtualMachineFormDataStore(VimService service, string datacenter, string datastore, string virtualMachineName)
         {
             ManagedObjectReference result = null;
             string lastStatus = "";
@@ -432,7 +432,7 @@ namespace ZenneTo
                             DynamicProperty y = dy[i];
                             if (y.name != "name" || y.val.ToString() != datacenter)
                                 continue;
-                            myDataCenterMoRef = VmwareAccess.GetDecendentMoRef(service, serviceContent, null, "Datacenter", y.val.ToString());
+                            myDataCenterMoRef = VmwareAccess.GetDescendantMoRef(service, serviceContent, null, "Datacenter", y.val.ToString());
                             if (myDataCenterMoRef == null)
                                 break;
                             GlobalVar.LogController.WriteLog("Find DataCenter : " + y.val.ToString());
@@ -456,7 +456,7 @@ namespace ZenneTo
                                             VirtualMachineConfigInfo virtualMachineConfigInfo = (VirtualMachineConfigInfo)VmwareAccess.GetDynamicProperty(service, serviceContent, virtualMachineMore, "config");
                                             if (virtualMachineConfigInfo != null)
                                             {
-                                                if (virtualMachineConfigInfo.name == virutalmachinename)
+                                                if (virtualMachineConfigInfo.name == virtualMachineName)
                                                 {
                                                     result = virtualMachineMore;
                                                     GlobalVar.LogController.WriteLog("Find VM : " + virtualMachineConfigInfo.name);
@@ -474,12 +474,12 @@ namespace ZenneTo
                                     break;
                                 }
                                 GlobalVar.LogController.WriteLog("Find DataStore : " + datastoreSummary.name);
-                                foreach (ManagedObjectReference virtuaMachineMoRef in (ManagedObjectReference[])VmwareAccess.GetDynamicProperty(service, serviceContent, dataStoreMo, "vm") ?? new ManagedObjectReference[0])
+                                foreach (ManagedObjectReference virtualMachineMoRef in (ManagedObjectReference[])VmwareAccess.GetDynamicProperty(service, serviceContent, dataStoreMo, "vm") ?? new ManagedObjectReference[0])
                                 {
-                                    VirtualMachineConfigInfo virtualMachineConfigInfo = (VirtualMachineConfigInfo)VmwareAccess.GetDynamicProperty(service, serviceContent, virtuaMachineMoRef, "config");
-                                    if (virtualMachineConfigInfo.name == virutalmachinename)
+                                    VirtualMachineConfigInfo virtualMachineConfigInfo = (VirtualMachineConfigInfo)VmwareAccess.GetDynamicProperty(service, serviceContent, virtualMachineMoRef, "config");
+                                    if (virtualMachineConfigInfo.name == virtualMachineName)
                                     {
-                                        result = virtuaMachineMoRef;
+                                        result = virtualMachineMoRef;
                                         GlobalVar.LogController.WriteLog("Find VM : " + virtualMachineConfigInfo.name);
                                         break;
                                     }
@@ -621,23 +621,23 @@ namespace ZenneTo
             }
             return res;
         }
-        internal static void AswerQestion( VimService service, ServiceContent sic, ManagedObjectReference VirtalMachine)
+        internal static void AnswerQuestion( VimService service, ServiceContent sic, ManagedObjectReference virtualMachine)
         {
             var exit = false;
-            if (VirtalMachine != null)
+            if (virtualMachine != null)
             {
                 try
                 {
                     while (!exit)
                     {
-                        VirtualMachineRuntimeInfo vr = (VirtualMachineRuntimeInfo)VmwareAccess.GetDynamicProperty(service,sic, VirtalMachine, "runtime");
+                        VirtualMachineRuntimeInfo vr = (VirtualMachineRuntimeInfo)VmwareAccess.GetDynamicProperty(service,sic, virtualMachine, "runtime");
                         if (vr != null)
                         {
                             VirtualMachineQuestionInfo quest = vr.question;
                             if (quest != null)
                             {
                                 GlobalVar.LogController.WriteLog("Try Answer question ");
-                                service.AnswerVM(VirtalMachine, quest.id, "2");
+                                service.AnswerVM(virtualMachine, quest.id, "2");
                                 GlobalVar.LogController.WriteLog("Answer question completed");
                             }
                             else
@@ -657,7 +657,7 @@ namespace ZenneTo
                 }
             }
         }
-        internal static String WaitForTask( VimService service, ServiceContent sic, ManagedObjectReference taskmor, ManagedObjectReference VirtalMachine, String OP = "")
+        internal static String WaitForTask( VimService service, ServiceContent sic, ManagedObjectReference taskmor, ManagedObjectReference virtualMachine, String OP = "")
         {
             bool exists = false;
             int old_progress = 0;
@@ -700,9 +700,9 @@ namespace ZenneTo
                         catch
                         {
                         }
-                        if (VirtalMachine != null)
+                        if (virtualMachine != null)
                         {
-                            AswerQestion(service, sic, VirtalMachine);
+                            AnswerQuestion(service, sic, virtualMachine);
                         }
                         break;
                 }

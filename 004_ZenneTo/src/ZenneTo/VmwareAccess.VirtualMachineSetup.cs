@@ -332,7 +332,7 @@ namespace ZenneTo
                 string result = "";
                 ServiceContent serviceContent = vimService.RetrieveServiceContent(rootRef);
 
-                ManagedObjectReference dcmor0 = GetDecendentMoRef(vimService, serviceContent, null, "Datacenter", vmpi.getDataCenter);
+                ManagedObjectReference dcmor0 = GetDescendantMoRef(vimService, serviceContent, null, "Datacenter", vmpi.getDataCenter);
 
                 ManagedObjectReference dsmor = GetDatastoreFromDataCenter(vimService, serviceContent, dcmor0, vmpi.getDataStore, out result); ;
                 ManagedObjectReference vmFolder = (ManagedObjectReference)GetDynamicProperty(vimService, serviceContent, dcmor0, "vmFolder");
@@ -340,11 +340,11 @@ namespace ZenneTo
 
 
                 //Find Compute for resource pool***
-                List<string> properies = new List<string>();
-                properies.Add("name");
-                properies.Add("host");
+                List<string> properties = new List<string>();
+                properties.Add("name");
+                properties.Add("host");
 
-                Dictionary<ManagedObjectReference, Dictionary<string, object>> ciList = getEntitiesByType(vimService, "ComputeResource", properies.ToArray());
+                Dictionary<ManagedObjectReference, Dictionary<string, object>> ciList = getEntitiesByType(vimService, "ComputeResource", properties.ToArray());
                 ManagedObjectReference host = null;
                 if (ciList.Count == 1)
                 {
@@ -472,10 +472,10 @@ namespace ZenneTo
         #endregion
 
         #region Gets entities method
-        internal static Dictionary<ManagedObjectReference, Dictionary<string, object>> getEntitiesByType(VimService service, string morefType, string[] morefProperies)
+        internal static Dictionary<ManagedObjectReference, Dictionary<string, object>> getEntitiesByType(VimService service, string morefType, string[] morefProperties)
         {
 
-            return getEntitiesInContainerByType(service, morefType, morefProperies);
+            return getEntitiesInContainerByType(service, morefType, morefProperties);
         }
         #endregion
 

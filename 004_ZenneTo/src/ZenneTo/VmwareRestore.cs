@@ -18,7 +18,7 @@ namespace ZenneTo
         internal static Boolean RegisterVM()
         {
             Boolean bUploadCompleted = false;
-            GlobalVar.VirtualMachineParameterInfo _mac = CommandLine.Parameters.VirtualMachinParametereInfoList[0];
+            GlobalVar.VirtualMachineParameterInfo _mac = CommandLine.Parameters.VirtualMachineParameterInfoList[0];
             try
             {
                 InitializeRun();
@@ -55,7 +55,7 @@ namespace ZenneTo
                             rootRef.type = "ServiceInstance";
                             rootRef.Value = "ServiceInstance";
                             ServiceContent si = service.RetrieveServiceContent(rootRef);
-                            ManagedObjectReference datacenterRef = (ManagedObjectReference)VmwareAccess.GetDecendentMoRef(service, si, null, "Datacenter", _mac.getDataCenter);
+                            ManagedObjectReference datacenterRef = (ManagedObjectReference)VmwareAccess.GetDescendantMoRef(service, si, null, "Datacenter", _mac.getDataCenter);
                             _virtualMachineRef = VmwareAccess.getVirtualMachineFormDataStore(service, _mac.getDataCenter, _mac.getDataStore, _mac.getName);
                             _hostRef = VmwareAccess.GetHostFromDataStore(service, _mac.getDataCenter, _mac.getDataStore);
                             VmwareAccess.StartVirtualMachine(service, _hostRef, _virtualMachineRef, out err);
@@ -93,7 +93,7 @@ namespace ZenneTo
         {
             Boolean bUploadCompleted = false;
             GlobalVar.VirtualMachineParameterInfo _mac;
-            List<GlobalVar.VirtualMachineParameterInfo> _macList = CommandLine.Parameters.VirtualMachinParametereInfoList;
+            List<GlobalVar.VirtualMachineParameterInfo> _macList = CommandLine.Parameters.VirtualMachineParameterInfoList;
 
             Impersonation impersonationRights = null;
 
@@ -156,7 +156,7 @@ namespace ZenneTo
                         //    check if datacenter exist
 
                         GlobalVar.LogController.WriteLog("Control if datacenter exist : " + _mac.getDataCenter);
-                        ManagedObjectReference datacenterRef = (ManagedObjectReference)VmwareAccess.GetDecendentMoRef(service, si, null, "Datacenter", _mac.getDataCenter);
+                        ManagedObjectReference datacenterRef = (ManagedObjectReference)VmwareAccess.GetDescendantMoRef(service, si, null, "Datacenter", _mac.getDataCenter);
                         if (datacenterRef != null)
                         {
 
@@ -362,7 +362,7 @@ namespace ZenneTo
 
                                                     int iCount = 1;
                                                     Boolean bUploaded;
-                                                    Int64 fileLenth = 0;
+                                                    Int64 fileLength = 0;
                                                     foreach (FileToUpload _file in lFilesToSend)
                                                     {
                                                         iCount = 1;
@@ -370,9 +370,9 @@ namespace ZenneTo
                                                         while (!bUploaded)
                                                         {
                                                             GlobalVar.LogController.WriteLog("Try to upload file " + _file._source + " to " + _file._destinationURL + " : attempt " + iCount.ToString());
-                                                            fileLenth = GlobalVar.webUploader.UploadFile(_file._destinationURL, _file._source, username, password, ref err);
+                                                            fileLength = GlobalVar.webUploader.UploadFile(_file._destinationURL, _file._source, username, password, ref err);
 
-                                                            if (_file._size == fileLenth && err == "")
+                                                            if (_file._size == fileLength && err == "")
                                                             {
                                                                 bUploaded = true;
                                                                 break;
@@ -383,7 +383,7 @@ namespace ZenneTo
                                                             }
                                                             else
                                                             {
-                                                                GlobalVar.LogController.WriteLog("There was an error uploading " + _file._source + " to " + _mac.getName + ": " + _file._size.ToString() + "<>" + fileLenth.ToString());
+                                                                GlobalVar.LogController.WriteLog("There was an error uploading " + _file._source + " to " + _mac.getName + ": " + _file._size.ToString() + "<>" + fileLength.ToString());
                                                             }
                                                             iCount++;
                                                             if (iCount > 3)
@@ -414,8 +414,8 @@ namespace ZenneTo
                                                             }
                                                             else
                                                             {
-                                                                GlobalVar.LogController.WriteError("UPLERR", "There was an error uploading " + _file._source + " to " + _mac.getName + ": " + _file._size.ToString() + "<>" + fileLenth.ToString(), "");
-                                                                GlobalVar.LogController.WriteLog("There was an error uploading " + _file._source + " to " + _mac.getName + ": " + _file._size.ToString() + "<>" + fileLenth.ToString());
+                                                                GlobalVar.LogController.WriteError("UPLERR", "There was an error uploading " + _file._source + " to " + _mac.getName + ": " + _file._size.ToString() + "<>" + fileLength.ToString(), "");
+                                                                GlobalVar.LogController.WriteLog("There was an error uploading " + _file._source + " to " + _mac.getName + ": " + _file._size.ToString() + "<>" + fileLength.ToString());
                                                             }
                                                             bRedoCopy = true;
                                                         }
@@ -450,7 +450,7 @@ namespace ZenneTo
                                                         if (_mac.getStartAfter)
                                                         {
                                                             VmwareAccess.ControlResumeConnection(ref service);
-                                                            VmwareAccess.GetDecendentMoRef(service, si, null, "Datacenter", _mac.getDataCenter);
+                                                            VmwareAccess.GetDescendantMoRef(service, si, null, "Datacenter", _mac.getDataCenter);
                                                             ManagedObjectReference _hostRef = VmwareAccess.GetHostFromDataStore(service, _mac.getDataCenter, _mac.getDataStore);
                                                             ManagedObjectReference _virtualMachineRef = VmwareAccess.getVirtualMachineFormDataStore(service, _mac.getDataCenter, _mac.getDataStore, _mac.getName);
                                                             VmwareAccess.StartVirtualMachine(service, _hostRef, _virtualMachineRef, out err);

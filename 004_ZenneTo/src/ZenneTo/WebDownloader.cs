@@ -192,7 +192,7 @@ namespace ZenneTo
 
                         if (ts_total_ms > 0)
                         {
-                            Utilities.writeDonwloadCopyFileStat(ts_total_ms, finalName, destinationFileLength, _nfile);
+                            Utilities.writeDownloadCopyFileStat(ts_total_ms, finalName, destinationFileLength, _nfile);
                         }
                     }
 

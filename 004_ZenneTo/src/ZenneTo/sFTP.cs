@@ -226,7 +226,7 @@ namespace ZenneTo
             return retValue;
         }
 
-        private void SessionProgresBar(ulong uploaded)
+        private void SessionProgressBar(ulong uploaded)
         {
         }
     }
