@@ -403,7 +403,7 @@ namespace ZenneTo
 	                    {
                             if (exc.Response != null)
                             {
-                                sErr = "Err PUT " + preScriptUrl + " " + preScriptLocation + " : " + new StreamReader(exc.Response.GetResponseStream()).ReadToEnd().ToString();
+                                sErr = "Err PUT " + preScriptUrl + " " + preScriptLocation + " : " + new StreamReader(exc.Response.GetResponseStream()).ReadToEnd();
                                 GlobalVar.LogController.WriteLog(sErr);
                             }
                             else
@@ -462,7 +462,7 @@ namespace ZenneTo
                         {
                             if (exc.Response != null)
                             {
-                                sErr = "Err PUT " + psUrl + " " + postScriptLocation + " : " + new StreamReader(exc.Response.GetResponseStream()).ReadToEnd().ToString();
+                                sErr = "Err PUT " + psUrl + " " + postScriptLocation + " : " + new StreamReader(exc.Response.GetResponseStream()).ReadToEnd();
                                 GlobalVar.LogController.WriteLog(sErr);
 
                             }

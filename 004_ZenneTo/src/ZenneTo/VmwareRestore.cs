@@ -55,7 +55,7 @@ namespace ZenneTo
                             rootRef.type = "ServiceInstance";
                             rootRef.Value = "ServiceInstance";
                             ServiceContent si = service.RetrieveServiceContent(rootRef);
-                            ManagedObjectReference datacenterRef = (ManagedObjectReference)VmwareAccess.GetDescendantMoRef(service, si, null, "Datacenter", _mac.getDataCenter);
+                            ManagedObjectReference datacenterRef = VmwareAccess.GetDescendantMoRef(service, si, null, "Datacenter", _mac.getDataCenter);
                             _virtualMachineRef = VmwareAccess.getVirtualMachineFormDataStore(service, _mac.getDataCenter, _mac.getDataStore, _mac.getName);
                             _hostRef = VmwareAccess.GetHostFromDataStore(service, _mac.getDataCenter, _mac.getDataStore);
                             VmwareAccess.StartVirtualMachine(service, _hostRef, _virtualMachineRef, out err);
@@ -156,14 +156,14 @@ namespace ZenneTo
                         //    check if datacenter exist
 
                         GlobalVar.LogController.WriteLog("Control if datacenter exist : " + _mac.getDataCenter);
-                        ManagedObjectReference datacenterRef = (ManagedObjectReference)VmwareAccess.GetDescendantMoRef(service, si, null, "Datacenter", _mac.getDataCenter);
+                        ManagedObjectReference datacenterRef = VmwareAccess.GetDescendantMoRef(service, si, null, "Datacenter", _mac.getDataCenter);
                         if (datacenterRef != null)
                         {
 
                             //    check if datastore exist
 
                             GlobalVar.LogController.WriteLog("Control if datastore exist : " + _mac.getDataStore);
-                            ManagedObjectReference datastoreRef = (ManagedObjectReference)VmwareAccess.GetDatastoreFromDataCenter(service, si, (ManagedObjectReference)datacenterRef, _mac.getDataStore, out err);
+                            ManagedObjectReference datastoreRef = VmwareAccess.GetDatastoreFromDataCenter(service, si, datacenterRef, _mac.getDataStore, out err);
                             if (datastoreRef != null)
                             {
                                 DatastoreInfo dsInfo = (DatastoreInfo)VmwareAccess.GetDynamicProperty(service, si, datastoreRef, "info");

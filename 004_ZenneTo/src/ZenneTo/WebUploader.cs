@@ -59,7 +59,7 @@ namespace ZenneTo
                
                 ServiceContent serviceContent = this._service.RetrieveServiceContent(serviceInstance);
                 ManagedObjectReference fileManager = serviceContent.fileManager;
-                ManagedObjectReference datacenter = VmwareAccess.GetDescendantMoRef(_service,serviceContent, null, "Datacenter", Datacenter);;
+                ManagedObjectReference datacenter = VmwareAccess.GetDescendantMoRef(_service,serviceContent, null, "Datacenter", Datacenter);
                 if (fileManager == null)
                 {
                     refError = "Failed to create fileManager";
