@@ -1026,7 +1026,7 @@ namespace ZenneTo
                                 {
                                     try
                                     {
-                                        if (((VirtualVmxnet3Vrdma)(device as VirtualVmxnet3Vrdma)).uptv2Enabled)
+                                        if ((device as VirtualVmxnet3Vrdma).uptv2Enabled)
                                         {
                                             VMConfigurationIniFile.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + device_counter.ToString(), "VirtualVmxnet3Vrdma.uptv2Enabled", "TRUE");
                                         }

@@ -549,7 +549,7 @@ namespace ZenneTo
 
 
 
-                                                                                        ((WebClientProtocol)service).Timeout = 480000;
+                                                                                        service.Timeout = 480000;
 
                                                                                         string DiskName = fileName.Substring(fileName.LastIndexOf('/') + 1);
                                                                                         DiskName = DiskName.Substring(0, DiskName.LastIndexOf('.'));

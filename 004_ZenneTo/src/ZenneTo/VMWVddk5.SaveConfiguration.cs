@@ -859,31 +859,31 @@ namespace ZenneTo
                             if (vd is VirtualSriovEthernetCard)
                             {
                                 ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "virtualEthernetCard.type", "VirtualSriovEthernetCard");
-                                ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "VirtualSriovEthernetCard.allowGuestOSMtuChange", ((VirtualSriovEthernetCard)(object)vd as VirtualSriovEthernetCard).allowGuestOSMtuChange.ToString());
-                                if (((VirtualSriovEthernetCard)(object)vd as VirtualSriovEthernetCard).sriovBacking != null)
+                                ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "VirtualSriovEthernetCard.allowGuestOSMtuChange", ((VirtualSriovEthernetCard)vd).allowGuestOSMtuChange.ToString());
+                                if (((VirtualSriovEthernetCard)vd).sriovBacking != null)
                                 {
                                     ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "VirtualSriovEthernetCard.sriovBacking.present", "TRUE");
-                                    if (((VirtualSriovEthernetCard)(object)vd as VirtualSriovEthernetCard).sriovBacking.physicalFunctionBacking != null)
+                                    if (((VirtualSriovEthernetCard)vd).sriovBacking.physicalFunctionBacking != null)
                                     {
                                         ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "VirtualSriovEthernetCard.sriovBacking.physicalFunctionBacking.present", "TRUE");
-                                        ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "VirtualSriovEthernetCard.sriovBacking.physicalFunctionBacking.deviceId", ((VirtualSriovEthernetCard)(object)vd as VirtualSriovEthernetCard).sriovBacking.physicalFunctionBacking.deviceId);
-                                        ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "VirtualSriovEthernetCard.sriovBacking.physicalFunctionBacking.deviceName", ((VirtualSriovEthernetCard)(object)vd as VirtualSriovEthernetCard).sriovBacking.physicalFunctionBacking.deviceName);
-                                        ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "VirtualSriovEthernetCard.sriovBacking.physicalFunctionBacking.id", ((VirtualSriovEthernetCard)(object)vd as VirtualSriovEthernetCard).sriovBacking.physicalFunctionBacking.id);
-                                        ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "VirtualSriovEthernetCard.sriovBacking.physicalFunctionBacking.systemId", ((VirtualSriovEthernetCard)(object)vd as VirtualSriovEthernetCard).sriovBacking.physicalFunctionBacking.systemId);
-                                        ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "VirtualSriovEthernetCard.sriovBacking.physicalFunctionBacking.useAutoDetect", ((VirtualSriovEthernetCard)(object)vd as VirtualSriovEthernetCard).sriovBacking.physicalFunctionBacking.useAutoDetect.ToString());
-                                        ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "VirtualSriovEthernetCard.sriovBacking.physicalFunctionBacking.vendorId", ((VirtualSriovEthernetCard)(object)vd as VirtualSriovEthernetCard).sriovBacking.physicalFunctionBacking.vendorId.ToString());
+                                        ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "VirtualSriovEthernetCard.sriovBacking.physicalFunctionBacking.deviceId", ((VirtualSriovEthernetCard)vd).sriovBacking.physicalFunctionBacking.deviceId);
+                                        ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "VirtualSriovEthernetCard.sriovBacking.physicalFunctionBacking.deviceName", ((VirtualSriovEthernetCard)vd).sriovBacking.physicalFunctionBacking.deviceName);
+                                        ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "VirtualSriovEthernetCard.sriovBacking.physicalFunctionBacking.id", ((VirtualSriovEthernetCard)vd).sriovBacking.physicalFunctionBacking.id);
+                                        ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "VirtualSriovEthernetCard.sriovBacking.physicalFunctionBacking.systemId", ((VirtualSriovEthernetCard)vd).sriovBacking.physicalFunctionBacking.systemId);
+                                        ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "VirtualSriovEthernetCard.sriovBacking.physicalFunctionBacking.useAutoDetect", ((VirtualSriovEthernetCard)vd).sriovBacking.physicalFunctionBacking.useAutoDetect.ToString());
+                                        ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "VirtualSriovEthernetCard.sriovBacking.physicalFunctionBacking.vendorId", ((VirtualSriovEthernetCard)vd).sriovBacking.physicalFunctionBacking.vendorId.ToString());
                                     }
-                                    if (((VirtualSriovEthernetCard)(object)vd as VirtualSriovEthernetCard).sriovBacking.virtualFunctionBacking != null)
+                                    if (((VirtualSriovEthernetCard)vd).sriovBacking.virtualFunctionBacking != null)
                                     {
                                         ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "VirtualSriovEthernetCard.sriovBacking.virtualFunctionBacking.present", "TRUE");
-                                        ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "VirtualSriovEthernetCard.sriovBacking.virtualFunctionBacking.deviceId", ((VirtualSriovEthernetCard)(object)vd as VirtualSriovEthernetCard).sriovBacking.virtualFunctionBacking.deviceId);
-                                        ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "VirtualSriovEthernetCard.sriovBacking.virtualFunctionBacking.deviceName", ((VirtualSriovEthernetCard)(object)vd as VirtualSriovEthernetCard).sriovBacking.virtualFunctionBacking.deviceName);
-                                        ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "VirtualSriovEthernetCard.sriovBacking.virtualFunctionBacking.id", ((VirtualSriovEthernetCard)(object)vd as VirtualSriovEthernetCard).sriovBacking.virtualFunctionBacking.id);
-                                        ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "VirtualSriovEthernetCard.sriovBacking.virtualFunctionBacking.systemId", ((VirtualSriovEthernetCard)(object)vd as VirtualSriovEthernetCard).sriovBacking.virtualFunctionBacking.systemId);
-                                        ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "VirtualSriovEthernetCard.sriovBacking.virtualFunctionBacking.useAutoDetect", ((VirtualSriovEthernetCard)(object)vd as VirtualSriovEthernetCard).sriovBacking.virtualFunctionBacking.useAutoDetect.ToString());
-                                        ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "VirtualSriovEthernetCard.sriovBacking.virtualFunctionBacking.vendorId", ((VirtualSriovEthernetCard)(object)vd as VirtualSriovEthernetCard).sriovBacking.virtualFunctionBacking.vendorId.ToString());
+                                        ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "VirtualSriovEthernetCard.sriovBacking.virtualFunctionBacking.deviceId", ((VirtualSriovEthernetCard)vd).sriovBacking.virtualFunctionBacking.deviceId);
+                                        ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "VirtualSriovEthernetCard.sriovBacking.virtualFunctionBacking.deviceName", ((VirtualSriovEthernetCard)vd).sriovBacking.virtualFunctionBacking.deviceName);
+                                        ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "VirtualSriovEthernetCard.sriovBacking.virtualFunctionBacking.id", ((VirtualSriovEthernetCard)vd).sriovBacking.virtualFunctionBacking.id);
+                                        ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "VirtualSriovEthernetCard.sriovBacking.virtualFunctionBacking.systemId", ((VirtualSriovEthernetCard)vd).sriovBacking.virtualFunctionBacking.systemId);
+                                        ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "VirtualSriovEthernetCard.sriovBacking.virtualFunctionBacking.useAutoDetect", ((VirtualSriovEthernetCard)vd).sriovBacking.virtualFunctionBacking.useAutoDetect.ToString());
+                                        ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "VirtualSriovEthernetCard.sriovBacking.virtualFunctionBacking.vendorId", ((VirtualSriovEthernetCard)vd).sriovBacking.virtualFunctionBacking.vendorId.ToString());
                                     }
-                                    ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "VirtualSriovEthernetCard.sriovBacking.virtualFunctionIndex", ((VirtualSriovEthernetCard)(object)vd as VirtualSriovEthernetCard).sriovBacking.virtualFunctionIndex.ToString());
+                                    ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "VirtualSriovEthernetCard.sriovBacking.virtualFunctionIndex", ((VirtualSriovEthernetCard)vd).sriovBacking.virtualFunctionIndex.ToString());
                                 }
                             }
                             if (vd is VirtualPCNet32)
@@ -930,14 +930,14 @@ namespace ZenneTo
                         if (vd is VirtualController)
                         { //DISPOSITIVOS CONTROLADORES
                             ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "type", "VirtualController");
-                            ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "busNumber", ((VirtualController)vd as VirtualController).busNumber.ToString());
+                            ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "busNumber", ((VirtualController)vd).busNumber.ToString());
 
-                            if (((VirtualController)vd as VirtualController).device != null)
+                            if (((VirtualController)vd).device != null)
                             {
                                 ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "device.present", "True");
-                                ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "device.Count", ((VirtualController)vd as VirtualController).device.Count().ToString());
+                                ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "device.Count", ((VirtualController)vd).device.Count().ToString());
                                 int count = 0;
-                                foreach (int dr in ((VirtualController)vd as VirtualController).device)
+                                foreach (int dr in ((VirtualController)vd).device)
                                 {
                                     ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "device." + count.ToString(), dr.ToString());
                                     count++;
@@ -1305,12 +1305,12 @@ namespace ZenneTo
                                 }
                                 if (vdbackinginfo is VirtualDeviceURIBackingInfo)
                                 {
-                                    var VirtualDeviceURIBackingInfovdbackinginfo = (VirtualDeviceURIBackingInfo)vdbackinginfo;
+                                    var uriBackingInfo = (VirtualDeviceURIBackingInfo)vdbackinginfo;
 
                                     ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "bakingType", "VirtualDeviceURIBackingInfo");
-                                    ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "backing.direction", VirtualDeviceURIBackingInfovdbackinginfo.direction);
-                                    ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "backing.proxyURI", VirtualDeviceURIBackingInfovdbackinginfo.proxyURI);
-                                    ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "backing.serviceURI", VirtualDeviceURIBackingInfovdbackinginfo.serviceURI);
+                                    ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "backing.direction", uriBackingInfo.direction);
+                                    ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "backing.proxyURI", uriBackingInfo.proxyURI);
+                                    ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "backing.serviceURI", uriBackingInfo.serviceURI);
                                     if (vdbackinginfo is VirtualSerialPortURIBackingInfo)
                                     {
                                         ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "VirtualDeviceURIBackingInfo.bakingType", "VirtualSerialPortURIBackingInfo");
@@ -1318,25 +1318,25 @@ namespace ZenneTo
                                 }
                                 if (vdbackinginfo is VirtualEthernetCardDistributedVirtualPortBackingInfo)
                                 {
-                                    var VirtualEthernetCardDistributedVirtualPortBackingInfovdbackinginfo = (VirtualEthernetCardDistributedVirtualPortBackingInfo)vdbackinginfo;
+                                    var portBackingInfo = (VirtualEthernetCardDistributedVirtualPortBackingInfo)vdbackinginfo;
 
                                     ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "bakingType", "VirtualEthernetCardDistributedVirtualPortBackingInfo");
-                                    if (((VirtualEthernetCardDistributedVirtualPortBackingInfo)VirtualEthernetCardDistributedVirtualPortBackingInfovdbackinginfo).port != null)
+                                    if (portBackingInfo.port != null)
                                     {
                                         ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "backing.port.present", "True");
-                                        ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "backing.port.connectionCookie", ((VirtualEthernetCardDistributedVirtualPortBackingInfo)VirtualEthernetCardDistributedVirtualPortBackingInfovdbackinginfo).port.connectionCookie.ToString());
-                                        ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "backing.port.portgroupKey", ((VirtualEthernetCardDistributedVirtualPortBackingInfo)VirtualEthernetCardDistributedVirtualPortBackingInfovdbackinginfo).port.portgroupKey);
-                                        ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "backing.port.portKey", ((VirtualEthernetCardDistributedVirtualPortBackingInfo)VirtualEthernetCardDistributedVirtualPortBackingInfovdbackinginfo).port.portKey);
-                                        ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "backing.port.switchUuid", ((VirtualEthernetCardDistributedVirtualPortBackingInfo)VirtualEthernetCardDistributedVirtualPortBackingInfovdbackinginfo).port.switchUuid);
+                                        ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "backing.port.connectionCookie", portBackingInfo.port.connectionCookie.ToString());
+                                        ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "backing.port.portgroupKey", portBackingInfo.port.portgroupKey);
+                                        ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "backing.port.portKey", portBackingInfo.port.portKey);
+                                        ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "backing.port.switchUuid", portBackingInfo.port.switchUuid);
                                     }
                                 }
                                 if (vdbackinginfo is VirtualEthernetCardOpaqueNetworkBackingInfo)
                                 {
-                                    var VirtualEthernetCardOpaqueNetworkBackingInfovdbackinginfo = (VirtualEthernetCardOpaqueNetworkBackingInfo)vdbackinginfo;
+                                    var opaqueNetworkBackingInfo = (VirtualEthernetCardOpaqueNetworkBackingInfo)vdbackinginfo;
 
                                     ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "bakingType", "VirtualEthernetCardOpaqueNetworkBackingInfo");
-                                    ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "backing.opaqueNetworkId", VirtualEthernetCardOpaqueNetworkBackingInfovdbackinginfo.opaqueNetworkId);
-                                    ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "backing.opaqueNetworkType", VirtualEthernetCardOpaqueNetworkBackingInfovdbackinginfo.opaqueNetworkType);
+                                    ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "backing.opaqueNetworkId", opaqueNetworkBackingInfo.opaqueNetworkId);
+                                    ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "backing.opaqueNetworkType", opaqueNetworkBackingInfo.opaqueNetworkType);
                                 }
                                 if (vdbackinginfo is VirtualPCIPassthroughPluginBackingInfo)
                                 {
@@ -1353,33 +1353,33 @@ namespace ZenneTo
                                 }
                                 if (vdbackinginfo is VirtualSriovEthernetCardSriovBackingInfo)
                                 {
-                                    var VirtualSriovEthernetCardSriovBackingInfovdbackinginfo = (VirtualSriovEthernetCardSriovBackingInfo)vdbackinginfo;
+                                    var sriovBackingInfo = (VirtualSriovEthernetCardSriovBackingInfo)vdbackinginfo;
 
                                     ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "bakingType", "VirtualSriovEthernetCardSriovBackingInfo");
 
-                                    if (VirtualSriovEthernetCardSriovBackingInfovdbackinginfo.physicalFunctionBacking != null)
+                                    if (sriovBackingInfo.physicalFunctionBacking != null)
                                     {
                                         ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "backing.physicalFunctionBacking.present", "True");
 
-                                        ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "backing.physicalFunctionBacking.deviceName", ((VirtualDeviceDeviceBackingInfo)VirtualSriovEthernetCardSriovBackingInfovdbackinginfo.physicalFunctionBacking).deviceName);
-                                        ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "backing.physicalFunctionBacking.deviceId", VirtualSriovEthernetCardSriovBackingInfovdbackinginfo.physicalFunctionBacking.deviceId);
-                                        ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "backing.physicalFunctionBacking.id", VirtualSriovEthernetCardSriovBackingInfovdbackinginfo.physicalFunctionBacking.id);
-                                        ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "backing.physicalFunctionBacking.systemId", VirtualSriovEthernetCardSriovBackingInfovdbackinginfo.physicalFunctionBacking.systemId);
-                                        ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "backing.physicalFunctionBacking.useAutoDetect", (((VirtualDeviceDeviceBackingInfo)VirtualSriovEthernetCardSriovBackingInfovdbackinginfo.physicalFunctionBacking).useAutoDetect).ToString());
-                                        ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "backing.physicalFunctionBacking.vendorId", (VirtualSriovEthernetCardSriovBackingInfovdbackinginfo.physicalFunctionBacking.vendorId).ToString());
+                                        ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "backing.physicalFunctionBacking.deviceName", ((VirtualDeviceDeviceBackingInfo)sriovBackingInfo.physicalFunctionBacking).deviceName);
+                                        ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "backing.physicalFunctionBacking.deviceId", sriovBackingInfo.physicalFunctionBacking.deviceId);
+                                        ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "backing.physicalFunctionBacking.id", sriovBackingInfo.physicalFunctionBacking.id);
+                                        ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "backing.physicalFunctionBacking.systemId", sriovBackingInfo.physicalFunctionBacking.systemId);
+                                        ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "backing.physicalFunctionBacking.useAutoDetect", (((VirtualDeviceDeviceBackingInfo)sriovBackingInfo.physicalFunctionBacking).useAutoDetect).ToString());
+                                        ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "backing.physicalFunctionBacking.vendorId", (sriovBackingInfo.physicalFunctionBacking.vendorId).ToString());
                                     }
-                                    if (VirtualSriovEthernetCardSriovBackingInfovdbackinginfo.virtualFunctionBacking != null)
+                                    if (sriovBackingInfo.virtualFunctionBacking != null)
                                     {
                                         ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "backing.virtualFunctionBacking.present", "True");
 
-                                        ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "backing.virtualFunctionBacking.deviceName", ((VirtualDeviceDeviceBackingInfo)VirtualSriovEthernetCardSriovBackingInfovdbackinginfo.virtualFunctionBacking).deviceName);
-                                        ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "backing.virtualFunctionBacking.deviceId", VirtualSriovEthernetCardSriovBackingInfovdbackinginfo.virtualFunctionBacking.deviceId);
-                                        ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "backing.virtualFunctionBacking.id", VirtualSriovEthernetCardSriovBackingInfovdbackinginfo.virtualFunctionBacking.id);
-                                        ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "backing.virtualFunctionBacking.systemId", VirtualSriovEthernetCardSriovBackingInfovdbackinginfo.virtualFunctionBacking.systemId);
-                                        ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "backing.virtualFunctionBacking.useAutoDetect", (((VirtualDeviceDeviceBackingInfo)VirtualSriovEthernetCardSriovBackingInfovdbackinginfo.virtualFunctionBacking).useAutoDetect).ToString());
-                                        ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "backing.virtualFunctionBacking.vendorId", (VirtualSriovEthernetCardSriovBackingInfovdbackinginfo.virtualFunctionBacking.vendorId).ToString());
+                                        ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "backing.virtualFunctionBacking.deviceName", ((VirtualDeviceDeviceBackingInfo)sriovBackingInfo.virtualFunctionBacking).deviceName);
+                                        ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "backing.virtualFunctionBacking.deviceId", sriovBackingInfo.virtualFunctionBacking.deviceId);
+                                        ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "backing.virtualFunctionBacking.id", sriovBackingInfo.virtualFunctionBacking.id);
+                                        ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "backing.virtualFunctionBacking.systemId", sriovBackingInfo.virtualFunctionBacking.systemId);
+                                        ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "backing.virtualFunctionBacking.useAutoDetect", (((VirtualDeviceDeviceBackingInfo)sriovBackingInfo.virtualFunctionBacking).useAutoDetect).ToString());
+                                        ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "backing.virtualFunctionBacking.vendorId", (sriovBackingInfo.virtualFunctionBacking.vendorId).ToString());
                                     }
-                                    ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "backing.virtualFunctionIndex", (VirtualSriovEthernetCardSriovBackingInfovdbackinginfo.virtualFunctionIndex).ToString());
+                                    ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + numberDevices.ToString(), "backing.virtualFunctionIndex", (sriovBackingInfo.virtualFunctionIndex).ToString());
                                 }
                             }
                             else

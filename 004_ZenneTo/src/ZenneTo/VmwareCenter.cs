@@ -93,8 +93,8 @@ namespace ZenneTo {
                                     if (devd is VirtualDisk) {
                                         string mode = "";
                                         string file = "";
-                                        string unitn = ((VirtualDevice)(((VirtualDisk)devd) as VirtualDisk)).key.ToString();
-                                        long capKB = ((VirtualDisk)devd as VirtualDisk).capacityInKB;
+                                        string unitn = ((VirtualDisk)devd).key.ToString();
+                                        long capKB = ((VirtualDisk)devd).capacityInKB;
                                         long spkb = 0;
 
                                         if (devd.backing is VirtualDeviceFileBackingInfo) {
@@ -188,8 +188,8 @@ namespace ZenneTo {
                                     if (dd[i] is VirtualDisk) {
                                         string mode = "";
                                         string file = "";
-                                        string unitn = ((VirtualDevice)(((VirtualDisk)dd[i]) as VirtualDisk)).key.ToString();
-                                        long capKB = ((VirtualDisk)dd[i] as VirtualDisk).capacityInKB;
+                                        string unitn = ((VirtualDisk)dd[i]).key.ToString();
+                                        long capKB = ((VirtualDisk)dd[i]).capacityInKB;
                                         long spkb = 0;
 
                                         if (dd[i].backing is VirtualDeviceFileBackingInfo) {

@@ -177,7 +177,7 @@ namespace ZenneTo
                                 if (vmRef == null)
                                 {
                                     // Gets directories in the datastore
-                                    HostDatastoreBrowserSearchResults folders = VmwareAccess.getDatastoreFolders(service, si, _mac.getDataStore, (ManagedObjectReference)datastoreRef, out err);
+                                    HostDatastoreBrowserSearchResults folders = VmwareAccess.getDatastoreFolders(service, si, _mac.getDataStore, datastoreRef, out err);
                                     if (folders != null && folders.file != null)
                                     {
                                         foreach (var folder in folders.file)

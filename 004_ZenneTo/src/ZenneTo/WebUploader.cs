@@ -34,7 +34,7 @@ namespace ZenneTo
             _nfile = 0;
             this._client = new MyWebClient();
 
-            string customDownloadCookie = ((HttpWebClientProtocol)service).CookieContainer.GetCookies(new Uri(this._service.Url))[0].ToString();
+            string customDownloadCookie = service.CookieContainer.GetCookies(new Uri(this._service.Url))[0].ToString();
             this._client.Headers.Add(HttpRequestHeader.Cookie, customDownloadCookie);
             this._client.Credentials = new NetworkCredential(username, password);
             this._client.UploadProgressChanged += new UploadProgressChangedEventHandler(client_UploadProgressChanged);
