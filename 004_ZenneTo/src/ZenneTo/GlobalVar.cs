@@ -18,7 +18,7 @@ namespace ZenneTo
         public static ArgumentsManager CommandLine;
         public static Log LogController;
         public static WebUploader webUploader;
-        public static List<MyDataCenterInfo> _DataCenters = new List<MyDataCenterInfo>();
+        public static List<MyDataCenterInfo> _DataCenterInfos = new List<MyDataCenterInfo>();
         public static List<MyDatacenter> _Datacenters = new List<MyDatacenter>();
         public static bool isVersion4;
         public static bool isVCenter;

@@ -114,15 +114,15 @@ namespace ZenneTo
                         else
                         {
                             List<GlobalVar.VirtualMachineParameterInfo> virtualMachineList = CommandLine.Parameters.VirtualMachineParameterInfoList;
-                            int numberVmw = virtualMachineList.Count;
+                            int vmCount = virtualMachineList.Count;
 
-                            GlobalVar.LogController.WriteLog("There are " + numberVmw.ToString() + " virtual machines to back up.");
+                            GlobalVar.LogController.WriteLog("There are " + vmCount.ToString() + " virtual machines to back up.");
 
-                            int conta2 = 1;
+                            int vmNumber = 1;
                             foreach (var listedMachine in virtualMachineList)
                             {
-                                GlobalVar.LogController.WriteLog(conta2.ToString() + " : " + listedMachine.getName);
-                                conta2++;
+                                GlobalVar.LogController.WriteLog(vmNumber.ToString() + " : " + listedMachine.getName);
+                                vmNumber++;
                             }
 
 
@@ -150,7 +150,7 @@ namespace ZenneTo
                                 foreach (var machineInfo in virtualMachineList)
                                 {
 
-                                    GlobalVar.LogController.WriteLog("Backing up virtual machine " + contaBackup.ToString() + "/" + numberVmw.ToString() + ": " + machineInfo.getName);
+                                    GlobalVar.LogController.WriteLog("Backing up virtual machine " + contaBackup.ToString() + "/" + vmCount.ToString() + ": " + machineInfo.getName);
                                     contaBackup++;
                                     IxlebexVDDKBackup = false;
                                     bool ErrorInConnection = false;

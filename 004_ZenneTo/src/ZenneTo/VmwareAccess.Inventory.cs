@@ -331,14 +331,14 @@ namespace ZenneTo
                 foreach (KeyValuePair<ManagedObjectReference, Dictionary<string, object>> item in container_DataCenterListToProp)
                 {
                     Dictionary<string, object> dataCenterValues = item.Value;
-                    MyDataCenterInfo DcI = GlobalVar._DataCenters.Find(x => x._name.Equals(dataCenterValues["name"]));
+                    MyDataCenterInfo DcI = GlobalVar._DataCenterInfos.Find(x => x._name.Equals(dataCenterValues["name"]));
                     if (DcI == null)
                     {
                         var Managed_refs = dataCenterValues.ContainsKey("datastore") ? (ManagedObjectReference[])dataCenterValues["datastore"] : null;
                         DcI = new MyDataCenterInfo(dataCenterValues["name"].ToString());
 
                         GlobalVar.LogController.WriteLog("Find DataCenter: " + dataCenterValues["name"]);
-                        GlobalVar._DataCenters.Add(DcI);
+                        GlobalVar._DataCenterInfos.Add(DcI);
 
                         if (Managed_refs != null)
                         {

@@ -216,12 +216,12 @@ namespace ZenneTo
                 {
                     var dataCenterMoref = dataCenterObject.Key;
                     var dataCenterValues = dataCenterObject.Value;
-                    MyDataCenterInfo myDataCenter = GlobalVar._DataCenters.Find(x => x._name.Equals(dataCenterValues["name"]));
+                    MyDataCenterInfo myDataCenter = GlobalVar._DataCenterInfos.Find(x => x._name.Equals(dataCenterValues["name"]));
                     if (myDataCenter != null)
                         continue;
                     ManagedObjectReference[] dataCenterDatastoreMorefs = (ManagedObjectReference[])(dataCenterValues.ContainsKey("datastore") ? dataCenterValues["datastore"] : null);
                     myDataCenter = new MyDataCenterInfo(dataCenterValues["name"].ToString());
-                    GlobalVar._DataCenters.Add(myDataCenter);
+                    GlobalVar._DataCenterInfos.Add(myDataCenter);
                     GlobalVar.LogController.WriteLog("Find DataCenter <" + dataCenterValues["name"] + ">");
                     if (dataCenterDatastoreMorefs == null)
                         continue;
@@ -342,11 +342,11 @@ namespace ZenneTo
                             
                             if (y.name == "name")
                             {
-                                MyDataCenterInfo myDataCenter = GlobalVar._DataCenters.Find(x => x._name.Equals(y.val));
+                                MyDataCenterInfo myDataCenter = GlobalVar._DataCenterInfos.Find(x => x._name.Equals(y.val));
                                 if (myDataCenter == null)
                                 {
                                     myDataCenter = new MyDataCenterInfo(y.val.ToString());
-                                    GlobalVar._DataCenters.Add(myDataCenter);
+                                    GlobalVar._DataCenterInfos.Add(myDataCenter);
                                 }
                                 myDataCenterMoRef = GetDescendantMoRef(service,serviceContent, null, "Datacenter", y.val.ToString());
                                 if (myDataCenterMoRef != null)

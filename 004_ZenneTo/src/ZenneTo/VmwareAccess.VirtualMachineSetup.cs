@@ -332,10 +332,10 @@ namespace ZenneTo
                 string result = "";
                 ServiceContent serviceContent = vimService.RetrieveServiceContent(rootRef);
 
-                ManagedObjectReference dcmor0 = GetDescendantMoRef(vimService, serviceContent, null, "Datacenter", vmpi.getDataCenter);
+                ManagedObjectReference dcmor = GetDescendantMoRef(vimService, serviceContent, null, "Datacenter", vmpi.getDataCenter);
 
-                ManagedObjectReference dsmor = GetDatastoreFromDataCenter(vimService, serviceContent, dcmor0, vmpi.getDataStore, out result); ;
-                ManagedObjectReference vmFolder = (ManagedObjectReference)GetDynamicProperty(vimService, serviceContent, dcmor0, "vmFolder");
+                ManagedObjectReference dsmor = GetDatastoreFromDataCenter(vimService, serviceContent, dcmor, vmpi.getDataStore, out result);
+                ManagedObjectReference vmFolder = (ManagedObjectReference)GetDynamicProperty(vimService, serviceContent, dcmor, "vmFolder");
                 ManagedObjectReference hmor = GetHostFromDataStore(vimService, vmpi.getDataCenter, vmpi.getDataStore);
 
 

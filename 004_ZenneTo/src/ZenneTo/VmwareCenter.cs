@@ -8,7 +8,7 @@ namespace ZenneTo {
             AbortManager.ResetAbortFile();
         }
 
-        internal static void WriteInventoryTree2() {
+        internal static void WriteComputeResourceInventoryTree() {
             if (GlobalVar._Datacenters != null) {
                 GlobalVar.LogController.WriteInfo("DATACENTERS", "Count", GlobalVar._Datacenters.Count.ToString());
                 int dc = 1;
@@ -138,52 +138,52 @@ namespace ZenneTo {
             }
         }
 
-        internal static void writeInventoryTree() {
-            if (GlobalVar._DataCenters != null) {
-                GlobalVar.LogController.WriteInfo("DATACENTERS", "Count", GlobalVar._DataCenters.Count.ToString());
-                for (int dc = 0; dc < GlobalVar._DataCenters.Count; dc++) {
-                    GlobalVar.LogController.WriteInfo("DATACENTERS", "DC" + (dc + 1).ToString(), GlobalVar._DataCenters[dc]._name);
-                    GlobalVar.LogController.WriteInfo(GlobalVar._DataCenters[dc]._name, "HostsCount", GlobalVar._DataCenters[dc]._hosts.Count.ToString());
-                    for (int ho = 0; ho < GlobalVar._DataCenters[dc]._hosts.Count; ho++) {
-                        GlobalVar.LogController.WriteInfo(GlobalVar._DataCenters[dc]._name, "HO" + (ho + 1).ToString(), GlobalVar._DataCenters[dc]._hosts[ho]._name);
-                        for (int i = 0; i < GlobalVar._DataCenters[dc]._hosts[ho]._ip.Length; i++) {
-                            GlobalVar.LogController.WriteInfo(GlobalVar._DataCenters[dc]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._name, "IP" + (i + 1).ToString(), GlobalVar._DataCenters[dc]._hosts[ho]._ip[i].ipAddress);
+        internal static void writeHostInventoryTree() {
+            if (GlobalVar._DataCenterInfos != null) {
+                GlobalVar.LogController.WriteInfo("DATACENTERS", "Count", GlobalVar._DataCenterInfos.Count.ToString());
+                for (int dc = 0; dc < GlobalVar._DataCenterInfos.Count; dc++) {
+                    GlobalVar.LogController.WriteInfo("DATACENTERS", "DC" + (dc + 1).ToString(), GlobalVar._DataCenterInfos[dc]._name);
+                    GlobalVar.LogController.WriteInfo(GlobalVar._DataCenterInfos[dc]._name, "HostsCount", GlobalVar._DataCenterInfos[dc]._hosts.Count.ToString());
+                    for (int ho = 0; ho < GlobalVar._DataCenterInfos[dc]._hosts.Count; ho++) {
+                        GlobalVar.LogController.WriteInfo(GlobalVar._DataCenterInfos[dc]._name, "HO" + (ho + 1).ToString(), GlobalVar._DataCenterInfos[dc]._hosts[ho]._name);
+                        for (int i = 0; i < GlobalVar._DataCenterInfos[dc]._hosts[ho]._ip.Length; i++) {
+                            GlobalVar.LogController.WriteInfo(GlobalVar._DataCenterInfos[dc]._name + "|" + GlobalVar._DataCenterInfos[dc]._hosts[ho]._name, "IP" + (i + 1).ToString(), GlobalVar._DataCenterInfos[dc]._hosts[ho]._ip[i].ipAddress);
                         }
-                        GlobalVar.LogController.WriteInfo(GlobalVar._DataCenters[dc]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._name, "PowerState", GlobalVar._DataCenters[dc]._hosts[ho]._runtimeInfo.powerState.ToString());
-                        GlobalVar.LogController.WriteInfo(GlobalVar._DataCenters[dc]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._name, "ConnectionState", GlobalVar._DataCenters[dc]._hosts[ho]._runtimeInfo.connectionState.ToString());
-                        GlobalVar.LogController.WriteInfo(GlobalVar._DataCenters[dc]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._name, "OveralStatus", GlobalVar._DataCenters[dc]._hosts[ho]._status.ToString());
-                        GlobalVar.LogController.WriteInfo(GlobalVar._DataCenters[dc]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._name, "CPUModel", GlobalVar._DataCenters[dc]._hosts[ho]._hardwareInfo.cpuModel.ToString());
-                        GlobalVar.LogController.WriteInfo(GlobalVar._DataCenters[dc]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._name, "CPUMhz", GlobalVar._DataCenters[dc]._hosts[ho]._hardwareInfo.cpuMhz.ToString());
-                        GlobalVar.LogController.WriteInfo(GlobalVar._DataCenters[dc]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._name, "MemorySize", GlobalVar._DataCenters[dc]._hosts[ho]._hardwareInfo.memorySize.ToString());
-                        GlobalVar.LogController.WriteInfo(GlobalVar._DataCenters[dc]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._name, "HWVendor", GlobalVar._DataCenters[dc]._hosts[ho]._hardwareInfo.vendor.ToString());
-                        GlobalVar.LogController.WriteInfo(GlobalVar._DataCenters[dc]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._name, "OSType", GlobalVar._DataCenters[dc]._hosts[ho]._configSummary.product.osType);
-                        GlobalVar.LogController.WriteInfo(GlobalVar._DataCenters[dc]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._name, "APIType", GlobalVar._DataCenters[dc]._hosts[ho]._configSummary.product.apiType.ToString());
-                        GlobalVar.LogController.WriteInfo(GlobalVar._DataCenters[dc]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._name, "APIVersion", GlobalVar._DataCenters[dc]._hosts[ho]._configSummary.product.apiVersion.ToString());
-                        GlobalVar.LogController.WriteInfo(GlobalVar._DataCenters[dc]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._name, "ProductFullName", GlobalVar._DataCenters[dc]._hosts[ho]._configSummary.product.fullName.ToString());
-                        GlobalVar.LogController.WriteInfo(GlobalVar._DataCenters[dc]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._name, "ProductVendor", GlobalVar._DataCenters[dc]._hosts[ho]._configSummary.product.vendor.ToString());
-                        GlobalVar.LogController.WriteInfo(GlobalVar._DataCenters[dc]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._name, "ProductLineId", GlobalVar._DataCenters[dc]._hosts[ho]._configSummary.product.productLineId.ToString());
-                        GlobalVar.LogController.WriteInfo(GlobalVar._DataCenters[dc]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._name, "ProductVersion", GlobalVar._DataCenters[dc]._hosts[ho]._configSummary.product.version.ToString());
+                        GlobalVar.LogController.WriteInfo(GlobalVar._DataCenterInfos[dc]._name + "|" + GlobalVar._DataCenterInfos[dc]._hosts[ho]._name, "PowerState", GlobalVar._DataCenterInfos[dc]._hosts[ho]._runtimeInfo.powerState.ToString());
+                        GlobalVar.LogController.WriteInfo(GlobalVar._DataCenterInfos[dc]._name + "|" + GlobalVar._DataCenterInfos[dc]._hosts[ho]._name, "ConnectionState", GlobalVar._DataCenterInfos[dc]._hosts[ho]._runtimeInfo.connectionState.ToString());
+                        GlobalVar.LogController.WriteInfo(GlobalVar._DataCenterInfos[dc]._name + "|" + GlobalVar._DataCenterInfos[dc]._hosts[ho]._name, "OveralStatus", GlobalVar._DataCenterInfos[dc]._hosts[ho]._status.ToString());
+                        GlobalVar.LogController.WriteInfo(GlobalVar._DataCenterInfos[dc]._name + "|" + GlobalVar._DataCenterInfos[dc]._hosts[ho]._name, "CPUModel", GlobalVar._DataCenterInfos[dc]._hosts[ho]._hardwareInfo.cpuModel.ToString());
+                        GlobalVar.LogController.WriteInfo(GlobalVar._DataCenterInfos[dc]._name + "|" + GlobalVar._DataCenterInfos[dc]._hosts[ho]._name, "CPUMhz", GlobalVar._DataCenterInfos[dc]._hosts[ho]._hardwareInfo.cpuMhz.ToString());
+                        GlobalVar.LogController.WriteInfo(GlobalVar._DataCenterInfos[dc]._name + "|" + GlobalVar._DataCenterInfos[dc]._hosts[ho]._name, "MemorySize", GlobalVar._DataCenterInfos[dc]._hosts[ho]._hardwareInfo.memorySize.ToString());
+                        GlobalVar.LogController.WriteInfo(GlobalVar._DataCenterInfos[dc]._name + "|" + GlobalVar._DataCenterInfos[dc]._hosts[ho]._name, "HWVendor", GlobalVar._DataCenterInfos[dc]._hosts[ho]._hardwareInfo.vendor.ToString());
+                        GlobalVar.LogController.WriteInfo(GlobalVar._DataCenterInfos[dc]._name + "|" + GlobalVar._DataCenterInfos[dc]._hosts[ho]._name, "OSType", GlobalVar._DataCenterInfos[dc]._hosts[ho]._configSummary.product.osType);
+                        GlobalVar.LogController.WriteInfo(GlobalVar._DataCenterInfos[dc]._name + "|" + GlobalVar._DataCenterInfos[dc]._hosts[ho]._name, "APIType", GlobalVar._DataCenterInfos[dc]._hosts[ho]._configSummary.product.apiType.ToString());
+                        GlobalVar.LogController.WriteInfo(GlobalVar._DataCenterInfos[dc]._name + "|" + GlobalVar._DataCenterInfos[dc]._hosts[ho]._name, "APIVersion", GlobalVar._DataCenterInfos[dc]._hosts[ho]._configSummary.product.apiVersion.ToString());
+                        GlobalVar.LogController.WriteInfo(GlobalVar._DataCenterInfos[dc]._name + "|" + GlobalVar._DataCenterInfos[dc]._hosts[ho]._name, "ProductFullName", GlobalVar._DataCenterInfos[dc]._hosts[ho]._configSummary.product.fullName.ToString());
+                        GlobalVar.LogController.WriteInfo(GlobalVar._DataCenterInfos[dc]._name + "|" + GlobalVar._DataCenterInfos[dc]._hosts[ho]._name, "ProductVendor", GlobalVar._DataCenterInfos[dc]._hosts[ho]._configSummary.product.vendor.ToString());
+                        GlobalVar.LogController.WriteInfo(GlobalVar._DataCenterInfos[dc]._name + "|" + GlobalVar._DataCenterInfos[dc]._hosts[ho]._name, "ProductLineId", GlobalVar._DataCenterInfos[dc]._hosts[ho]._configSummary.product.productLineId.ToString());
+                        GlobalVar.LogController.WriteInfo(GlobalVar._DataCenterInfos[dc]._name + "|" + GlobalVar._DataCenterInfos[dc]._hosts[ho]._name, "ProductVersion", GlobalVar._DataCenterInfos[dc]._hosts[ho]._configSummary.product.version.ToString());
 
-                        GlobalVar.LogController.WriteInfo(GlobalVar._DataCenters[dc]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._name, "DataStoresCount", GlobalVar._DataCenters[dc]._hosts[ho]._Datastores.Count.ToString());
-                        for (int ds = 0; ds < GlobalVar._DataCenters[dc]._hosts[ho]._Datastores.Count; ds++) {
-                            GlobalVar.LogController.WriteInfo(GlobalVar._DataCenters[dc]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._name, "DS" + (ds + 1).ToString(), GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._name);
-                            GlobalVar.LogController.WriteInfo(GlobalVar._DataCenters[dc]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._name, "Capacity", GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._dataStoreSummary.capacity.ToString());
-                            GlobalVar.LogController.WriteInfo(GlobalVar._DataCenters[dc]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._name, "FreeSpace", GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._dataStoreSummary.freeSpace.ToString());
-                            GlobalVar.LogController.WriteInfo(GlobalVar._DataCenters[dc]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._name, "VMCount", GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._virtualMachineInfo.Count.ToString());
-                            for (int vm = 0; vm < GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._virtualMachineInfo.Count; vm++) {
-                                GlobalVar.LogController.WriteInfo(GlobalVar._DataCenters[dc]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._name, "VM" + (vm + 1).ToString(), GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._virtualMachineInfo[vm]._virtualMachineConfigInfo.name.ToString());
-                                GlobalVar.LogController.WriteInfo(GlobalVar._DataCenters[dc]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._virtualMachineInfo[vm]._virtualMachineConfigInfo.name, "PowerState", GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._virtualMachineInfo[vm]._summary.runtime.powerState.ToString());
-                                GlobalVar.LogController.WriteInfo(GlobalVar._DataCenters[dc]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._virtualMachineInfo[vm]._virtualMachineConfigInfo.name, "DiskCount", GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._virtualMachineInfo[vm]._summary.config.numVirtualDisks.ToString());
-                                GlobalVar.LogController.WriteInfo(GlobalVar._DataCenters[dc]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._virtualMachineInfo[vm]._virtualMachineConfigInfo.name, "Memory", GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._virtualMachineInfo[vm]._virtualMachineConfigInfo.hardware.memoryMB.ToString());
-                                GlobalVar.LogController.WriteInfo(GlobalVar._DataCenters[dc]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._virtualMachineInfo[vm]._virtualMachineConfigInfo.name, "CPU", GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._virtualMachineInfo[vm]._virtualMachineConfigInfo.hardware.numCPU.ToString());
-                                GlobalVar.LogController.WriteInfo(GlobalVar._DataCenters[dc]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._virtualMachineInfo[vm]._virtualMachineConfigInfo.name, "OS", GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._virtualMachineInfo[vm]._summary.config.guestFullName);
-                                GlobalVar.LogController.WriteInfo(GlobalVar._DataCenters[dc]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._virtualMachineInfo[vm]._virtualMachineConfigInfo.name, "MoRef", GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._virtualMachineInfo[vm]._virtualMachineMoRef);
-                                GlobalVar.LogController.WriteInfo(GlobalVar._DataCenters[dc]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._virtualMachineInfo[vm]._virtualMachineConfigInfo.name, "ChangeTrackingSupported", GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._virtualMachineInfo[vm]._capability.changeTrackingSupported.ToString());
-                                GlobalVar.LogController.WriteInfo(GlobalVar._DataCenters[dc]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._virtualMachineInfo[vm]._virtualMachineConfigInfo.name, "ChangeTrackingEnabled", GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._virtualMachineInfo[vm]._virtualMachineConfigInfo.changeTrackingEnabled.ToString());
-                                GlobalVar.LogController.WriteInfo(GlobalVar._DataCenters[dc]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._virtualMachineInfo[vm]._virtualMachineConfigInfo.name, "HasSnapshot", GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._virtualMachineInfo[vm]._hasSnapshot.ToString());
+                        GlobalVar.LogController.WriteInfo(GlobalVar._DataCenterInfos[dc]._name + "|" + GlobalVar._DataCenterInfos[dc]._hosts[ho]._name, "DataStoresCount", GlobalVar._DataCenterInfos[dc]._hosts[ho]._Datastores.Count.ToString());
+                        for (int ds = 0; ds < GlobalVar._DataCenterInfos[dc]._hosts[ho]._Datastores.Count; ds++) {
+                            GlobalVar.LogController.WriteInfo(GlobalVar._DataCenterInfos[dc]._name + "|" + GlobalVar._DataCenterInfos[dc]._hosts[ho]._name, "DS" + (ds + 1).ToString(), GlobalVar._DataCenterInfos[dc]._hosts[ho]._Datastores[ds]._name);
+                            GlobalVar.LogController.WriteInfo(GlobalVar._DataCenterInfos[dc]._name + "|" + GlobalVar._DataCenterInfos[dc]._hosts[ho]._name + "|" + GlobalVar._DataCenterInfos[dc]._hosts[ho]._Datastores[ds]._name, "Capacity", GlobalVar._DataCenterInfos[dc]._hosts[ho]._Datastores[ds]._dataStoreSummary.capacity.ToString());
+                            GlobalVar.LogController.WriteInfo(GlobalVar._DataCenterInfos[dc]._name + "|" + GlobalVar._DataCenterInfos[dc]._hosts[ho]._name + "|" + GlobalVar._DataCenterInfos[dc]._hosts[ho]._Datastores[ds]._name, "FreeSpace", GlobalVar._DataCenterInfos[dc]._hosts[ho]._Datastores[ds]._dataStoreSummary.freeSpace.ToString());
+                            GlobalVar.LogController.WriteInfo(GlobalVar._DataCenterInfos[dc]._name + "|" + GlobalVar._DataCenterInfos[dc]._hosts[ho]._name + "|" + GlobalVar._DataCenterInfos[dc]._hosts[ho]._Datastores[ds]._name, "VMCount", GlobalVar._DataCenterInfos[dc]._hosts[ho]._Datastores[ds]._virtualMachineInfo.Count.ToString());
+                            for (int vm = 0; vm < GlobalVar._DataCenterInfos[dc]._hosts[ho]._Datastores[ds]._virtualMachineInfo.Count; vm++) {
+                                GlobalVar.LogController.WriteInfo(GlobalVar._DataCenterInfos[dc]._name + "|" + GlobalVar._DataCenterInfos[dc]._hosts[ho]._name + "|" + GlobalVar._DataCenterInfos[dc]._hosts[ho]._Datastores[ds]._name, "VM" + (vm + 1).ToString(), GlobalVar._DataCenterInfos[dc]._hosts[ho]._Datastores[ds]._virtualMachineInfo[vm]._virtualMachineConfigInfo.name.ToString());
+                                GlobalVar.LogController.WriteInfo(GlobalVar._DataCenterInfos[dc]._name + "|" + GlobalVar._DataCenterInfos[dc]._hosts[ho]._name + "|" + GlobalVar._DataCenterInfos[dc]._hosts[ho]._Datastores[ds]._name + "|" + GlobalVar._DataCenterInfos[dc]._hosts[ho]._Datastores[ds]._virtualMachineInfo[vm]._virtualMachineConfigInfo.name, "PowerState", GlobalVar._DataCenterInfos[dc]._hosts[ho]._Datastores[ds]._virtualMachineInfo[vm]._summary.runtime.powerState.ToString());
+                                GlobalVar.LogController.WriteInfo(GlobalVar._DataCenterInfos[dc]._name + "|" + GlobalVar._DataCenterInfos[dc]._hosts[ho]._name + "|" + GlobalVar._DataCenterInfos[dc]._hosts[ho]._Datastores[ds]._name + "|" + GlobalVar._DataCenterInfos[dc]._hosts[ho]._Datastores[ds]._virtualMachineInfo[vm]._virtualMachineConfigInfo.name, "DiskCount", GlobalVar._DataCenterInfos[dc]._hosts[ho]._Datastores[ds]._virtualMachineInfo[vm]._summary.config.numVirtualDisks.ToString());
+                                GlobalVar.LogController.WriteInfo(GlobalVar._DataCenterInfos[dc]._name + "|" + GlobalVar._DataCenterInfos[dc]._hosts[ho]._name + "|" + GlobalVar._DataCenterInfos[dc]._hosts[ho]._Datastores[ds]._name + "|" + GlobalVar._DataCenterInfos[dc]._hosts[ho]._Datastores[ds]._virtualMachineInfo[vm]._virtualMachineConfigInfo.name, "Memory", GlobalVar._DataCenterInfos[dc]._hosts[ho]._Datastores[ds]._virtualMachineInfo[vm]._virtualMachineConfigInfo.hardware.memoryMB.ToString());
+                                GlobalVar.LogController.WriteInfo(GlobalVar._DataCenterInfos[dc]._name + "|" + GlobalVar._DataCenterInfos[dc]._hosts[ho]._name + "|" + GlobalVar._DataCenterInfos[dc]._hosts[ho]._Datastores[ds]._name + "|" + GlobalVar._DataCenterInfos[dc]._hosts[ho]._Datastores[ds]._virtualMachineInfo[vm]._virtualMachineConfigInfo.name, "CPU", GlobalVar._DataCenterInfos[dc]._hosts[ho]._Datastores[ds]._virtualMachineInfo[vm]._virtualMachineConfigInfo.hardware.numCPU.ToString());
+                                GlobalVar.LogController.WriteInfo(GlobalVar._DataCenterInfos[dc]._name + "|" + GlobalVar._DataCenterInfos[dc]._hosts[ho]._name + "|" + GlobalVar._DataCenterInfos[dc]._hosts[ho]._Datastores[ds]._name + "|" + GlobalVar._DataCenterInfos[dc]._hosts[ho]._Datastores[ds]._virtualMachineInfo[vm]._virtualMachineConfigInfo.name, "OS", GlobalVar._DataCenterInfos[dc]._hosts[ho]._Datastores[ds]._virtualMachineInfo[vm]._summary.config.guestFullName);
+                                GlobalVar.LogController.WriteInfo(GlobalVar._DataCenterInfos[dc]._name + "|" + GlobalVar._DataCenterInfos[dc]._hosts[ho]._name + "|" + GlobalVar._DataCenterInfos[dc]._hosts[ho]._Datastores[ds]._name + "|" + GlobalVar._DataCenterInfos[dc]._hosts[ho]._Datastores[ds]._virtualMachineInfo[vm]._virtualMachineConfigInfo.name, "MoRef", GlobalVar._DataCenterInfos[dc]._hosts[ho]._Datastores[ds]._virtualMachineInfo[vm]._virtualMachineMoRef);
+                                GlobalVar.LogController.WriteInfo(GlobalVar._DataCenterInfos[dc]._name + "|" + GlobalVar._DataCenterInfos[dc]._hosts[ho]._name + "|" + GlobalVar._DataCenterInfos[dc]._hosts[ho]._Datastores[ds]._name + "|" + GlobalVar._DataCenterInfos[dc]._hosts[ho]._Datastores[ds]._virtualMachineInfo[vm]._virtualMachineConfigInfo.name, "ChangeTrackingSupported", GlobalVar._DataCenterInfos[dc]._hosts[ho]._Datastores[ds]._virtualMachineInfo[vm]._capability.changeTrackingSupported.ToString());
+                                GlobalVar.LogController.WriteInfo(GlobalVar._DataCenterInfos[dc]._name + "|" + GlobalVar._DataCenterInfos[dc]._hosts[ho]._name + "|" + GlobalVar._DataCenterInfos[dc]._hosts[ho]._Datastores[ds]._name + "|" + GlobalVar._DataCenterInfos[dc]._hosts[ho]._Datastores[ds]._virtualMachineInfo[vm]._virtualMachineConfigInfo.name, "ChangeTrackingEnabled", GlobalVar._DataCenterInfos[dc]._hosts[ho]._Datastores[ds]._virtualMachineInfo[vm]._virtualMachineConfigInfo.changeTrackingEnabled.ToString());
+                                GlobalVar.LogController.WriteInfo(GlobalVar._DataCenterInfos[dc]._name + "|" + GlobalVar._DataCenterInfos[dc]._hosts[ho]._name + "|" + GlobalVar._DataCenterInfos[dc]._hosts[ho]._Datastores[ds]._name + "|" + GlobalVar._DataCenterInfos[dc]._hosts[ho]._Datastores[ds]._virtualMachineInfo[vm]._virtualMachineConfigInfo.name, "HasSnapshot", GlobalVar._DataCenterInfos[dc]._hosts[ho]._Datastores[ds]._virtualMachineInfo[vm]._hasSnapshot.ToString());
 
                                 int d = 0;
-                                VirtualDevice[] dd = GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._virtualMachineInfo[vm]._virtualMachineConfigInfo.hardware.device;
+                                VirtualDevice[] dd = GlobalVar._DataCenterInfos[dc]._hosts[ho]._Datastores[ds]._virtualMachineInfo[vm]._virtualMachineConfigInfo.hardware.device;
                                 for (int i = 0; i < dd.Length; i++) {
                                     if (dd[i] is VirtualDisk) {
                                         string mode = "";
@@ -217,7 +217,7 @@ namespace ZenneTo {
                                         }
                                         if (unitn != "") {
                                             d++;
-                                            GlobalVar.LogController.WriteInfo(GlobalVar._DataCenters[dc]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._name + "|" + GlobalVar._DataCenters[dc]._hosts[ho]._Datastores[ds]._virtualMachineInfo[vm]._virtualMachineConfigInfo.name, "DISK" + d.ToString()
+                                            GlobalVar.LogController.WriteInfo(GlobalVar._DataCenterInfos[dc]._name + "|" + GlobalVar._DataCenterInfos[dc]._hosts[ho]._name + "|" + GlobalVar._DataCenterInfos[dc]._hosts[ho]._Datastores[ds]._name + "|" + GlobalVar._DataCenterInfos[dc]._hosts[ho]._Datastores[ds]._virtualMachineInfo[vm]._virtualMachineConfigInfo.name, "DISK" + d.ToString()
                                                     , unitn + "|" + file + "|" + mode + "|" + capKB.ToString() + "|" + spkb.ToString());
                                         }
                                     }
@@ -261,7 +261,7 @@ namespace ZenneTo {
                     GlobalVar.LogController.SetStatus("L");
 
                     if (VmwareAccess.getDataStoresFromService(VimService)) {
-                        writeInventoryTree();
+                        writeHostInventoryTree();
                     } else {
                         GlobalVar.LogController.WriteError("CMDFLIS", "Error listing datastores ");
                     }
@@ -308,7 +308,7 @@ namespace ZenneTo {
                     GlobalVar.LogController.SetStatus("L");
 
                     if (VmwareAccess.getFullInventoryFromService2(VimService, false)) {
-                        WriteInventoryTree2();
+                        WriteComputeResourceInventoryTree();
                     } else {
                         GlobalVar.LogController.WriteError("CMDFLIS", "Error listing inventory");
                     }
