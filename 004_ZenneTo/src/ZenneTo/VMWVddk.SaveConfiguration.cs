@@ -1118,22 +1118,22 @@ namespace ZenneTo
 
                                 if (device is ParaVirtualSCSIController)
                                 {
-                                    VMConfigurationIniFile.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + device_counter.ToString(), "virtualSCSIController.type", "ParaVirtualSCSIController"); ;
+                                    VMConfigurationIniFile.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + device_counter.ToString(), "virtualSCSIController.type", "ParaVirtualSCSIController");
                                 }
 
                                 if (device is VirtualBusLogicController)
                                 {
-                                    VMConfigurationIniFile.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + device_counter.ToString(), "virtualSCSIController.type", "VirtualBusLogicController"); ;
+                                    VMConfigurationIniFile.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + device_counter.ToString(), "virtualSCSIController.type", "VirtualBusLogicController");
                                 }
 
                                 if (device is VirtualLsiLogicController)
                                 {
-                                    VMConfigurationIniFile.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + device_counter.ToString(), "virtualSCSIController.type", "VirtualLsiLogicController"); ;
+                                    VMConfigurationIniFile.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + device_counter.ToString(), "virtualSCSIController.type", "VirtualLsiLogicController");
                                 }
 
                                 if (device is VirtualLsiLogicSASController)
                                 {
-                                    VMConfigurationIniFile.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + device_counter.ToString(), "virtualSCSIController.type", "VirtualLsiLogicSASController"); ;
+                                    VMConfigurationIniFile.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + device_counter.ToString(), "virtualSCSIController.type", "VirtualLsiLogicSASController");
                                 }
                             }
 

@@ -524,7 +524,7 @@ namespace ZenneTo
             //
             // One of 8 selection objects that we need (seen below)
             //
-            TraversalSpec SelectionSpecCrToH = new TraversalSpec(); ;
+            TraversalSpec SelectionSpecCrToH = new TraversalSpec();
             SelectionSpecCrToH.name = "crToH";
             SelectionSpecCrToH.type = "ComputeResource";
             SelectionSpecCrToH.path = "host";
