@@ -559,9 +559,9 @@ namespace ZenneTo
             return FileLinks;
         }
 
-        internal static void writeDownloadCopyFileStat(double Sca_totMsec, string sFileName, long fileSize, int nFile)
+        internal static void writeDownloadCopyFileStat(double totalMilliseconds, string sFileName, long fileSize, int nFile)
         {
-            int totSec = Convert.ToInt32(Sca_totMsec / 1000);
+            int totSec = Convert.ToInt32(totalMilliseconds / 1000);
             if (totSec > 0)
                 try
                 {

@@ -126,8 +126,8 @@ namespace ZenneTo
                             }
 
 
-                            ManagedObjectReference propCollectorRef = new ManagedObjectReference { type = "ServiceInstance", Value = "ServiceInstance" };
-                            ServiceContent servContent = service.RetrieveServiceContent(propCollectorRef);
+                            ManagedObjectReference serviceInstanceRef = new ManagedObjectReference { type = "ServiceInstance", Value = "ServiceInstance" };
+                            ServiceContent servContent = service.RetrieveServiceContent(serviceInstanceRef);
 
                             //******************************************************************************
                             //Start backups

@@ -89,12 +89,12 @@ namespace ZenneTo
             }            
         }
 
-        public void FileTransferStatistics(System.TimeSpan TTrasf, long filesize, string sFileName)
+        public void FileTransferStatistics(System.TimeSpan transferTime, long filesize, string sFileName)
         {
             int Count = GlobalVar.LogController.ReadInfo("DownloadedFiles", "Count", 0);
             Count++;
 
-            double ts = TTrasf.TotalMilliseconds;
+            double ts = transferTime.TotalMilliseconds;
             if (ts> 0)
             {
                 int secondsElapsed = Convert.ToInt32(ts / 1000);
