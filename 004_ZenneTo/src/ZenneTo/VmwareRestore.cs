@@ -18,7 +18,7 @@ namespace ZenneTo
         internal static Boolean RegisterVM()
         {
             Boolean bUploadCompleted = false;
-            GlobalVar.VirtualMachineParameterInfo _mac = CommandLine.Parameters.VirtualMachineParameterInfoList[0];
+            GlobalVar.VirtualMachineParameterInfo _machine = CommandLine.Parameters.VirtualMachineParameterInfoList[0];
             try
             {
                 InitializeRun();
@@ -40,12 +40,12 @@ namespace ZenneTo
                 else
                 {
 
-                    if (VmwareAccess.RegisterVM(service, _mac, out err, CommandLine.Parameters.VmxPath))
+                    if (VmwareAccess.RegisterVM(service, _machine, out err, CommandLine.Parameters.VmxPath))
                     {
                         GlobalVar.LogController.WriteLog("VM was successfully registered in to inventory");
                         bUploadCompleted = true;
                         //Starting VM
-                        if (_mac.getStartAfter)
+                        if (_machine.getStartAfter)
                         {
                             ManagedObjectReference _virtualMachineRef;
                             ManagedObjectReference _hostRef;
@@ -55,14 +55,14 @@ namespace ZenneTo
                             rootRef.type = "ServiceInstance";
                             rootRef.Value = "ServiceInstance";
                             ServiceContent si = service.RetrieveServiceContent(rootRef);
-                            ManagedObjectReference datacenterRef = VmwareAccess.GetDescendantMoRef(service, si, null, "Datacenter", _mac.getDataCenter);
-                            _virtualMachineRef = VmwareAccess.getVirtualMachineFormDataStore(service, _mac.getDataCenter, _mac.getDataStore, _mac.getName);
-                            _hostRef = VmwareAccess.GetHostFromDataStore(service, _mac.getDataCenter, _mac.getDataStore);
+                            ManagedObjectReference datacenterRef = VmwareAccess.GetDescendantMoRef(service, si, null, "Datacenter", _machine.getDataCenter);
+                            _virtualMachineRef = VmwareAccess.getVirtualMachineFormDataStore(service, _machine.getDataCenter, _machine.getDataStore, _machine.getName);
+                            _hostRef = VmwareAccess.GetHostFromDataStore(service, _machine.getDataCenter, _machine.getDataStore);
                             VmwareAccess.StartVirtualMachine(service, _hostRef, _virtualMachineRef, out err);
                             if (err != "")
                             {
                                 GlobalVar.LogController.WriteLog("Virtual Machine didn't be power on");
-                                GlobalVar.LogController.WriteWarning("Cannot start the Virtual Machine " + _mac.getName + " :" + err);
+                                GlobalVar.LogController.WriteWarning("Cannot start the Virtual Machine " + _machine.getName + " :" + err);
                             }
                             bUploadCompleted = true;
 
@@ -92,19 +92,19 @@ namespace ZenneTo
         internal static Boolean RestoreVirtualMachine()
         {
             Boolean bUploadCompleted = false;
-            GlobalVar.VirtualMachineParameterInfo _mac;
-            List<GlobalVar.VirtualMachineParameterInfo> _macList = CommandLine.Parameters.VirtualMachineParameterInfoList;
+            GlobalVar.VirtualMachineParameterInfo _machine;
+            List<GlobalVar.VirtualMachineParameterInfo> _machineList = CommandLine.Parameters.VirtualMachineParameterInfoList;
 
             Impersonation impersonationRights = null;
 
-            if (_macList.Count != 1)
+            if (_machineList.Count != 1)
             {
                 GlobalVar.LogController.WriteLog("ERROR: Parameters not valid");
                 GlobalVar.LogController.WriteError("PARNTVAL", "Parameters not valid", "");
             }
             else
             {
-                _mac = _macList[0];
+                _machine = _machineList[0];
 
                 try
                 {
@@ -155,15 +155,15 @@ namespace ZenneTo
                         // Parameters control
                         //    check if datacenter exist
 
-                        GlobalVar.LogController.WriteLog("Control if datacenter exist : " + _mac.getDataCenter);
-                        ManagedObjectReference datacenterRef = VmwareAccess.GetDescendantMoRef(service, si, null, "Datacenter", _mac.getDataCenter);
+                        GlobalVar.LogController.WriteLog("Control if datacenter exist : " + _machine.getDataCenter);
+                        ManagedObjectReference datacenterRef = VmwareAccess.GetDescendantMoRef(service, si, null, "Datacenter", _machine.getDataCenter);
                         if (datacenterRef != null)
                         {
 
                             //    check if datastore exist
 
-                            GlobalVar.LogController.WriteLog("Control if datastore exist : " + _mac.getDataStore);
-                            ManagedObjectReference datastoreRef = VmwareAccess.GetDatastoreFromDataCenter(service, si, datacenterRef, _mac.getDataStore, out err);
+                            GlobalVar.LogController.WriteLog("Control if datastore exist : " + _machine.getDataStore);
+                            ManagedObjectReference datastoreRef = VmwareAccess.GetDatastoreFromDataCenter(service, si, datacenterRef, _machine.getDataStore, out err);
                             if (datastoreRef != null)
                             {
                                 DatastoreInfo dsInfo = (DatastoreInfo)VmwareAccess.GetDynamicProperty(service, si, datastoreRef, "info");
@@ -171,31 +171,31 @@ namespace ZenneTo
 
                                 //    check if VM name already exist
 
-                                GlobalVar.LogController.WriteLog("Control if the VirtualMachine " + _mac.getName + " is in the DataCenter " + _mac.getDataCenter);
-                                ManagedObjectReference vmRef = VmwareAccess.getVirtualMachineFormDataStore(service, _mac.getDataCenter, "", _mac.getName);
+                                GlobalVar.LogController.WriteLog("Control if the VirtualMachine " + _machine.getName + " is in the DataCenter " + _machine.getDataCenter);
+                                ManagedObjectReference vmRef = VmwareAccess.getVirtualMachineFormDataStore(service, _machine.getDataCenter, "", _machine.getName);
                                 GlobalVar.webUploader = new WebUploader(service, username, password);
                                 if (vmRef == null)
                                 {
                                     // Gets directories in the datastore
-                                    HostDatastoreBrowserSearchResults folders = VmwareAccess.getDatastoreFolders(service, si, _mac.getDataStore, datastoreRef, out err);
+                                    HostDatastoreBrowserSearchResults folders = VmwareAccess.getDatastoreFolders(service, si, _machine.getDataStore, datastoreRef, out err);
                                     if (folders != null && folders.file != null)
                                     {
                                         foreach (var folder in folders.file)
                                         {
-                                            if (folder.path == _mac.getName)
+                                            if (folder.path == _machine.getName)
                                             {
-                                                err = "Directory " + _mac.getName + " is already exists!";
+                                                err = "Directory " + _machine.getName + " is already exists!";
                                                 break;
                                             }
                                         }
                                     }
                                     if (err == "")
                                     {
-                                        GlobalVar.LogController.WriteStatusInfo("VMName", _mac.getName);
+                                        GlobalVar.LogController.WriteStatusInfo("VMName", _machine.getName);
 
-                                        GlobalVar.LogController.WriteLog("Try tro create directory into datastore " + _mac.getDataStore);
+                                        GlobalVar.LogController.WriteLog("Try tro create directory into datastore " + _machine.getDataStore);
 
-                                        if (GlobalVar.webUploader.CreateDirectory(_mac.getDataCenter, _mac.getDataStore, _mac.getName, ref err))
+                                        if (GlobalVar.webUploader.CreateDirectory(_machine.getDataCenter, _machine.getDataStore, _machine.getName, ref err))
                                         {
                                             GlobalVar.LogController.WriteLog("Control access to the source path files");
                                             impersonationRights = MyNetworkUtility.getNetworkImpersonationRights(localpath, CommandLine.Parameters.IMPUsername, CommandLine.Parameters.IMPPassword, CommandLine.Parameters.NETUsername, CommandLine.Parameters.NETPassword, out err);
@@ -235,7 +235,7 @@ namespace ZenneTo
                                                                     String strValue = linea.Substring(linea.IndexOf('=') + 1).Trim();
                                                                     if (strKey == "displayName")
                                                                     {
-                                                                        sw.WriteLine("displayName = \"" + _mac.getName + "\"");
+                                                                        sw.WriteLine("displayName = \"" + _machine.getName + "\"");
                                                                     }
                                                                     else
                                                                     {
@@ -263,8 +263,8 @@ namespace ZenneTo
 
                                                         }
 
-                                                        fileTargetPath = "/" + _mac.getName + "/" + fileName;
-                                                        completeTargetFileURL = completeURL + "/folder" + Utilities.UrlEncode(fileTargetPath, false) + "?dcPath=" + Utilities.UrlEncode(_mac.getDataCenter, false) + "&dsName=" + Utilities.UrlEncode(_mac.getDataStore, true);
+                                                        fileTargetPath = "/" + _machine.getName + "/" + fileName;
+                                                        completeTargetFileURL = completeURL + "/folder" + Utilities.UrlEncode(fileTargetPath, false) + "?dcPath=" + Utilities.UrlEncode(_machine.getDataCenter, false) + "&dsName=" + Utilities.UrlEncode(_machine.getDataStore, true);
 
                                                         System.IO.FileInfo FileInf = new System.IO.FileInfo(fullpath);
 
@@ -283,11 +283,11 @@ namespace ZenneTo
                                                             break;
                                                         }
 
-                                                        String folderpath = _mac.getName + "/" + Path.GetFileName(strEle);
+                                                        String folderpath = _machine.getName + "/" + Path.GetFileName(strEle);
 
-                                                        if (!GlobalVar.webUploader.CreateDirectory(_mac.getDataCenter, _mac.getDataStore, folderpath, ref err))
+                                                        if (!GlobalVar.webUploader.CreateDirectory(_machine.getDataCenter, _machine.getDataStore, folderpath, ref err))
                                                         {
-                                                            err = "Cannot create folder " + folderpath + " in datastore " + _mac.getDataStore;
+                                                            err = "Cannot create folder " + folderpath + " in datastore " + _machine.getDataStore;
                                                             bRedoCopy = true;
                                                             GlobalVar.LogController.WriteError("CRDSFD", err, "");
                                                             GlobalVar.LogController.WriteLog(err);
@@ -306,7 +306,7 @@ namespace ZenneTo
                                                                     curTipo = FileToUpload.tipofile.disco;
                                                                 }
                                                                 fileTargetPath = folderpath + "/" + fileName;
-                                                                completeTargetFileURL = completeURL + "/folder/" + Utilities.UrlEncode(fileTargetPath, false) + "?dcPath=" + Utilities.UrlEncode(_mac.getDataCenter, false) + "&dsName=" + Utilities.UrlEncode(_mac.getDataStore, true);
+                                                                completeTargetFileURL = completeURL + "/folder/" + Utilities.UrlEncode(fileTargetPath, false) + "?dcPath=" + Utilities.UrlEncode(_machine.getDataCenter, false) + "&dsName=" + Utilities.UrlEncode(_machine.getDataStore, true);
                                                                 String split_filename = Path.GetFileName(strEle) + "/" + fileName;
                                                                 System.IO.FileInfo FileInf = new System.IO.FileInfo(fullpath);
                                                                 FileToUpload _ftu = new FileToUpload(fileName, fullpath, completeTargetFileURL, split_filename, curTipo, FileInf.Length);
@@ -321,7 +321,7 @@ namespace ZenneTo
                                                     FileToUpload FileConfig = lFilesToSend.Find(x => x._tipo == FileToUpload.tipofile.config);
                                                     if (FileConfig != null)
                                                     {
-                                                        vmxPath = "[" + _mac.getDataStore + "] " + _mac.getName + "/" + FileConfig._name;
+                                                        vmxPath = "[" + _machine.getDataStore + "] " + _machine.getName + "/" + FileConfig._name;
                                                         // sostituisci i path dei vmdk con i nomi nuovi
                                                         String[] lineVmxReg = File.ReadAllLines(FileConfig._source);
                                                         foreach (FileToUpload _file in lFilesToSend)
@@ -379,11 +379,11 @@ namespace ZenneTo
                                                             }
                                                             if (err != "")
                                                             {
-                                                                GlobalVar.LogController.WriteLog("There was an error uploading " + _file._source + " to " + _mac.getName + ": " + err);
+                                                                GlobalVar.LogController.WriteLog("There was an error uploading " + _file._source + " to " + _machine.getName + ": " + err);
                                                             }
                                                             else
                                                             {
-                                                                GlobalVar.LogController.WriteLog("There was an error uploading " + _file._source + " to " + _mac.getName + ": " + _file._size.ToString() + "<>" + fileLength.ToString());
+                                                                GlobalVar.LogController.WriteLog("There was an error uploading " + _file._source + " to " + _machine.getName + ": " + _file._size.ToString() + "<>" + fileLength.ToString());
                                                             }
                                                             iCount++;
                                                             if (iCount > 3)
@@ -409,13 +409,13 @@ namespace ZenneTo
                                                         {
                                                             if (err != "")
                                                             {
-                                                                GlobalVar.LogController.WriteError("UPLERR", "There was an error uploading " + _file._source + " to " + _mac.getName + ": " + err, "");
-                                                                GlobalVar.LogController.WriteLog("There was an error uploading " + _file._source + " to " + _mac.getName + ": " + err);
+                                                                GlobalVar.LogController.WriteError("UPLERR", "There was an error uploading " + _file._source + " to " + _machine.getName + ": " + err, "");
+                                                                GlobalVar.LogController.WriteLog("There was an error uploading " + _file._source + " to " + _machine.getName + ": " + err);
                                                             }
                                                             else
                                                             {
-                                                                GlobalVar.LogController.WriteError("UPLERR", "There was an error uploading " + _file._source + " to " + _mac.getName + ": " + _file._size.ToString() + "<>" + fileLength.ToString(), "");
-                                                                GlobalVar.LogController.WriteLog("There was an error uploading " + _file._source + " to " + _mac.getName + ": " + _file._size.ToString() + "<>" + fileLength.ToString());
+                                                                GlobalVar.LogController.WriteError("UPLERR", "There was an error uploading " + _file._source + " to " + _machine.getName + ": " + _file._size.ToString() + "<>" + fileLength.ToString(), "");
+                                                                GlobalVar.LogController.WriteLog("There was an error uploading " + _file._source + " to " + _machine.getName + ": " + _file._size.ToString() + "<>" + fileLength.ToString());
                                                             }
                                                             bRedoCopy = true;
                                                         }
@@ -442,22 +442,22 @@ namespace ZenneTo
                                                 {
                                                     VmwareAccess.ControlResumeConnection(ref service);
                                                     GlobalVar.LogController.WriteLog("Try to register VM to inventory ");
-                                                    if (VmwareAccess.RegisterVM(service, _mac, out err, vmxPath))
+                                                    if (VmwareAccess.RegisterVM(service, _machine, out err, vmxPath))
                                                     {
                                                         GlobalVar.LogController.WriteLog("VM was successfully registered in to inventory");
                                                         bUploadCompleted = true;
                                                         //Starting VM
-                                                        if (_mac.getStartAfter)
+                                                        if (_machine.getStartAfter)
                                                         {
                                                             VmwareAccess.ControlResumeConnection(ref service);
-                                                            VmwareAccess.GetDescendantMoRef(service, si, null, "Datacenter", _mac.getDataCenter);
-                                                            ManagedObjectReference _hostRef = VmwareAccess.GetHostFromDataStore(service, _mac.getDataCenter, _mac.getDataStore);
-                                                            ManagedObjectReference _virtualMachineRef = VmwareAccess.getVirtualMachineFormDataStore(service, _mac.getDataCenter, _mac.getDataStore, _mac.getName);
+                                                            VmwareAccess.GetDescendantMoRef(service, si, null, "Datacenter", _machine.getDataCenter);
+                                                            ManagedObjectReference _hostRef = VmwareAccess.GetHostFromDataStore(service, _machine.getDataCenter, _machine.getDataStore);
+                                                            ManagedObjectReference _virtualMachineRef = VmwareAccess.getVirtualMachineFormDataStore(service, _machine.getDataCenter, _machine.getDataStore, _machine.getName);
                                                             VmwareAccess.StartVirtualMachine(service, _hostRef, _virtualMachineRef, out err);
                                                             if (err != "")
                                                             {
                                                                 GlobalVar.LogController.WriteLog("Virtual Machine didn't be power on");
-                                                                GlobalVar.LogController.WriteWarning("Cannot start the Virtual Machine " + _mac.getName + " :" + err);
+                                                                GlobalVar.LogController.WriteWarning("Cannot start the Virtual Machine " + _machine.getName + " :" + err);
                                                             }
 
                                                         }
