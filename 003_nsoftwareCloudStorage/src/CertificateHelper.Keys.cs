@@ -209,7 +209,7 @@ namespace BlobStorage
 		// a certificate and its key as PKCS#12
 		private static byte[] BuildPkcs12(byte[] certificate, string password, SigningKey key, string friendlyName)
 		{
-			// p8pkcs: the store is written by the certificate builder (X509Certificate2 takes no private key
+			// the store is written by the certificate builder (X509Certificate2 takes no private key
 			// under Mono: PlatformNotSupportedException)
 			CertificateStructure structure = new CertificateStructure();
 			structure.Decode(certificate);

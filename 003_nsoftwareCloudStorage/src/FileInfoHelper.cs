@@ -25,7 +25,7 @@ namespace BlobStorage {
       return path;
     }
 
-    // --- p7a: TransferClient's upload and download files: the length, the delete
+    // --- TransferClient's upload and download files: the length, the delete
     public long U() {
       return new FileInfo(path).Length;
     }
@@ -61,12 +61,12 @@ namespace BlobStorage {
       return new FileInfoHelper(file);
     }
 
-  // ---- p8pkcs (CertificateBuilder): the file's length
+  // ---- CertificateBuilder: the file's length
   public long GetLength() {
     return new FileInfo(path).Length;
   }
 
-  // ---- p8store (CertStoreManager: the CA bundle files and their cache)
+  // ---- CertStoreManager: the CA bundle files and their cache
   public bool Exists() {
     return File.Exists(path);
   }

@@ -101,7 +101,7 @@ namespace BlobStorage
 			return this.Encode();
 		}
 
-		// ---- p8pkcs (CertificateBuilder): the whole element
+		// ---- CertificateBuilder: the whole element
 		public OctetString GetEncoded()
 		{
 			return new OctetString(this.Encode());

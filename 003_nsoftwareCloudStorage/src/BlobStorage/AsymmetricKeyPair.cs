@@ -91,7 +91,7 @@ internal sealed class AsymmetricKeyPair {
     get { return key; }
   }
 
-  // ---- p8store (CertStoreManager's keys made by the sync certificate code): a pair holding a SigningKey
+  // ---- CertStoreManager's keys made by the sync certificate code: a pair holding a SigningKey
   internal static AsymmetricKeyPair FromKey(SigningKey key) {
     AsymmetricKeyPair pair = new AsymmetricKeyPair();
     pair.key = key;

@@ -30,7 +30,7 @@ namespace BlobStorage
 			return element;
 		}
 
-		// ---- p8pki (certificate manager: a request attribute's value)
+		// ---- certificate manager: a request attribute's value
 		public void AddValue(object value)
 		{
 			this.Add(value);

@@ -163,7 +163,7 @@ namespace BlobStorage
 			return result;
 		}
 
-		// ---- p8pkcs (CertificateBuilder): the two's-complement big-endian bytes, shortest form
+		// ---- CertificateBuilder: the two's-complement big-endian bytes, shortest form
 		public byte[] ToByteArray()
 		{
 			byte[] little = this.value.ToByteArray();
@@ -175,7 +175,7 @@ namespace BlobStorage
 			return result;
 		}
 
-		// ---- p8pki (CertificateHelper): the INTEGER content of the number (two's complement, shortest)
+		// ---- CertificateHelper: the INTEGER content of the number (two's complement, shortest)
 		public byte[] J()
 		{
 			return this.ToByteArray();

@@ -19,7 +19,7 @@ namespace BlobStorage
 		public override long Seek(long offset, SeekOrigin origin) { throw new NotSupportedException(); }
 		public override void SetLength(long value) { throw new NotSupportedException(); }
 		public override void Write(byte[] buffer, int offset, int count) { throw new NotSupportedException(); }
-		// --- p7rest: a stream that is only written to (AsyncQueueWriter) has no Read of its own
+		// --- a stream that is only written to (AsyncQueueWriter) has no Read of its own
 		public override int Read(byte[] buffer, int offset, int count) { throw new NotSupportedException(); }
 
 		public virtual void WriteByte(int value)
@@ -52,7 +52,7 @@ namespace BlobStorage
 			return skipped;
 		}
 
-		// --- p7b: the reads, writes, flush and close the XML readers/writers call ---
+		// --- the reads, writes, flush and close the XML readers/writers call ---
 		public Task<int> a(byte[] buffer, int offset, int count)
 		{
 			return ReadAsync(buffer, offset, count);
@@ -73,7 +73,7 @@ namespace BlobStorage
 			Close();
 		}
 
-		// --- p7b: MimeReader: can the stream seek, the bytes left to read, a write ---
+		// --- MimeReader: can the stream seek, the bytes left to read, a write ---
 		public bool qR()
 		{
 			return CanSeek;
@@ -84,7 +84,7 @@ namespace BlobStorage
 			Write(buffer, offset, count);
 		}
 
-		// --- p7a: the names the async transport (ProxyConnection, TransferClient, HttpClientSession) writes a
+		// --- the names the async transport (ProxyConnection, TransferClient, HttpClientSession) writes a
 		// whole array by, the stream that holds the data and the length of the data
 		public void Cs(byte[] data)
 		{
@@ -103,7 +103,7 @@ namespace BlobStorage
 			return Available();
 		}
 
-		// --- p7c: the names CompressingReadStream overrides: a whole-buffer read, its async form, the bytes
+		// --- the names CompressingReadStream overrides: a whole-buffer read, its async form, the bytes
 		// left to read and the close of the stream it wraps
 		public virtual int ReadBytes(byte[] buffer)
 		{

@@ -207,7 +207,7 @@ namespace BlobStorage
 		public static byte[] pL(int value) { return new byte[] { (byte)(value >> 24), (byte)(value >> 16), (byte)(value >> 8), (byte)value }; }
 		// the text of the bytes in the default charset
 		public static string T(byte[] data) { return data == null ? "" : QT(data, 0, data.Length); }
-		// ---- p8pkcs (Pkcs12Archive)
+		// ---- Pkcs12Archive
 		// true when the data is binary DER (a SEQUENCE), not base64 text
 		public static bool Tu(byte[] data) { return data != null && data.Length > 0 && data[0] == 0x30; }
 		// the data decoded: 1 from base64 text
@@ -215,7 +215,7 @@ namespace BlobStorage
 		// the bytes as hexadecimal text
 		public static string x(byte[] data, int offset, int length) { return BitConverter.ToString(data, offset, length).Replace("-", ""); }
 
-		// ---- p8pki (certificate helper, certificate manager, OCSP)
+		// ---- certificate helper, certificate manager, OCSP
 		public static bool IsEmpty(string text) { return pH(text); }
 		public static bool EqualsIgnoreCase(string first, string second) { return gw(first, second); }
 		public static bool AreEqual(byte[] first, byte[] second) { return gv(first, second); }
@@ -279,10 +279,10 @@ namespace BlobStorage
 			if (length > 1 && (flags & 0xFF00) != 0) return new byte[] { (byte)(flags & 0xFF), (byte)((flags >> 8) & 0xFF) };
 			return new byte[] { (byte)(flags & 0xFF) };
 		}
-		// --- p7b: XmlWriterCore takes the text after a position ---
+		// --- XmlWriterCore takes the text after a position ---
 		public static string Substring(string text, int start) { return gX(text, start); }
 
-		// ---- p8tls (SchannelSession, SSLPipeline.cs): PEM text of base64 text (lines of 64 characters)
+		// ---- SchannelSession, SSLPipeline.cs: PEM text of base64 text (lines of 64 characters)
 		public static byte[] WrapPem(byte[] base64, string label)
 		{
 			string text = Encoding.ASCII.GetString(base64);

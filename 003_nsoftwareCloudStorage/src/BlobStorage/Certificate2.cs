@@ -46,7 +46,7 @@ namespace BlobStorage
 			return this.link.Encoded;
 		}
 
-		// ---- p8int (OcspRequestor.cs): the certificate's structure
+		// ---- OcspRequestor.cs: the certificate's structure
 		public CertificateStructure Structure
 		{
 			get { return this.link.Certificate; }

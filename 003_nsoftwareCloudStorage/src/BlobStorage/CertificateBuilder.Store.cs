@@ -59,7 +59,7 @@ internal sealed partial class CertificateBuilder {
     return CertificateHelper.Export(collection, format, includeKey, password, options);
   }
 
-  // ---- p8int (OcspRequestor.cs): an OCSP response's extensions as CustomExtension (ExtensionItem)
+  // ---- OcspRequestor.cs: an OCSP response's extensions as CustomExtension (ExtensionItem)
   internal static ObjectList ToExtensionList(ExtensionList extensions) { return CertificateHelper.ToExtensionList(extensions); }
 
   private static ObjectList2 ToList2(ObjectList list) {

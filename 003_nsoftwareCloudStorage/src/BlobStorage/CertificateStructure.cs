@@ -37,11 +37,11 @@ namespace BlobStorage
 		// the TBSCertificate as the key-store code names it
 		public TbsCertificate N { get { return this.TBSCertificate; } }
 
-		// ---- p8pki (OCSP client): the signed body and its TBSCertificate
+		// ---- OCSP client: the signed body and its TBSCertificate
 		public CertificateStructure Body { get { return this; } }
 		public TbsCertificate Tbs { get { return this.TBSCertificate; } }
 
-		// ---- p8int (OcspRequestor.cs): the signed body
+		// ---- OcspRequestor.cs: the signed body
 		public CertificateStructure Signed { get { return this; } }
 	}
 }

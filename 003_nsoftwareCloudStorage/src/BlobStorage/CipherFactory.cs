@@ -133,7 +133,7 @@ namespace BlobStorage
 			}
 		}
 
-		// --- p8ed (EdDsaAlgorithm, Zi.cs): ECDSA signatures as DER SEQUENCE { INTEGER r, INTEGER s } ---
+		// --- EdDsaAlgorithm, Zi.cs: ECDSA signatures as DER SEQUENCE { INTEGER r, INTEGER s } ---
 		public static byte[] to(byte[] r, byte[] s)
 		{
 			return HashHelper.ip(r, s);
@@ -144,7 +144,7 @@ namespace BlobStorage
 			return HashHelper.iJ(signature, parts);
 		}
 
-		// ---- p8pkcs (CertificateBuilder: certificates, requests and key stores)
+		// ---- CertificateBuilder: certificates, requests and key stores
 
 		// the signature of data: RSA PKCS#1 v1.5, DSA (r and s, each as long as q) or ECDSA (r and s, each
 		// as long as the field) over the named hash, EdDSA over the data itself
@@ -263,7 +263,7 @@ namespace BlobStorage
 		public static void o(SymmetricAlgorithm algorithm, CipherMode mode) { algorithm.Mode = mode; }
 		public static void i(SymmetricAlgorithm algorithm, int keySize) { algorithm.KeySize = keySize; }
 
-		// ---- p8hs (async TLS engine: CipherSuite, TlsContext)
+		// ---- async TLS engine: CipherSuite, TlsContext
 		// the HMAC of a name from the platform provider
 		public static KeyedHashAlgorithm z(string hmacName, bool platform)
 		{
@@ -385,7 +385,7 @@ namespace BlobStorage
 			}
 		}
 
-		// ---- p8int (OcspRequestor.cs): the digest of data by hash name
+		// ---- OcspRequestor.cs: the digest of data by hash name
 		public static byte[] Hash(string hashName, byte[] data) { return HashHelper.ComputeHash(hashName, data); }
 }
 }

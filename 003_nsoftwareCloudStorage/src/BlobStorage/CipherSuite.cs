@@ -1389,7 +1389,7 @@ namespace BlobStorage
             return false;
         }
 
-		// ---- p8hs: the names the async TLS engine (ClientHandshake) calls these members by
+		// ---- the names the async TLS engine (ClientHandshake) calls these members by
 		public static byte[] ill { get { return Md5Pad1; } }
 		public static byte[] ilm { get { return ShaPad1; } }
 		public static byte[] w { get { return Md5Pad2; } }

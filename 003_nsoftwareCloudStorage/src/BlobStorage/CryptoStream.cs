@@ -39,7 +39,7 @@ namespace BlobStorage
 		// run: 2 encode, 1 decode
 		public void XE(int action)
 		{
-			// p7te (TransferEngine's EncryptionKey/EncryptionIV): format 8, hexadecimal text, decoded
+			// TransferEngine's EncryptionKey/EncryptionIV: format 8, hexadecimal text, decoded
 			if (format == 8 && action == 1)
 			{
 				try
@@ -121,7 +121,7 @@ namespace BlobStorage
 			return r();
 		}
 
-		// --- p7b: MimeReader's part coder: what is read from N is decoded or encoded into gzl ---
+		// --- MimeReader's part coder: what is read from N is decoded or encoded into gzl ---
 		public BodyStream N;
 		public BodyStream gzl;
 

@@ -103,13 +103,13 @@ namespace BlobStorage
 			return string.CompareOrdinal(first, second);
 		}
 
-		// --- p7b: TextProcessor passes the disposed state on to its XML parser and writer ---
+		// --- TextProcessor passes the disposed state on to its XML parser and writer ---
 		public virtual void F(bool value)
 		{
 			bco = value;
 		}
 
-		// --- p7b: the charset of the async XML/JSON engines (AsyncXmlWriter, TextProcessor: bcj and Y;
+		// --- the charset of the async XML/JSON engines (AsyncXmlWriter, TextProcessor: bcj and Y;
 		// StreamProcessor: Codec), the settings object they hand their parser, and the length of a text ---
 		protected internal MimeHeaderCodec2 bcj = new MimeHeaderCodec2(false);
 
@@ -133,10 +133,10 @@ namespace BlobStorage
 			return o(text);
 		}
 
-		// --- p7b: MimeReader: the end of a header block (CRLF as bbz below) ---
+		// --- MimeReader: the end of a header block (CRLF as bbz below) ---
 		public static byte[] bca { get { return new byte[] { 13, 10, 13, 10 }; } }
 
-		// --- p7a: the object the component's SyncRoot property sets (the async components' context) and gets
+		// --- the object the component's SyncRoot property sets (the async components' context) and gets
 		protected internal object context = null;
 
 		public virtual void SetContext(object value)
@@ -145,7 +145,7 @@ namespace BlobStorage
 			if (value != null) t = value;
 		}
 
-		// --- p7a: CRLF and the blank line that ends an HTTP header block; the TLS provider chosen for all
+		// --- CRLF and the blank line that ends an HTTP header block; the TLS provider chosen for all
 		// connections (false: the project's own TLS); the platforms the transport tells apart
 		public static byte[] bbz = new byte[] { 13, 10 };
 		public static byte[] bby = new byte[] { 13, 10, 13, 10 };
@@ -167,7 +167,7 @@ namespace BlobStorage
 			return bck;
 		}
 
-		// --- p7b: DatagramSocket: the charset text is sent in; an error met outside a call (a receive):
+		// --- DatagramSocket: the charset text is sent in; an error met outside a call (a receive):
 		// the error event, and the error left pending for the next call ---
 		protected internal string Og()
 		{
@@ -181,11 +181,11 @@ namespace BlobStorage
 		}
 
 
-		// ---- p8pkcs (CertificateBuilder)
+		// ---- CertificateBuilder
 		public static byte[] EmptyBytes { get { return ProviderBase.EmptyBytes; } }
 		public static bool FipsMode { get { return ProviderBase.UseFipsCompliantApi; } }
 	
-		// ---- p8store (CertStoreManager, CertificateChainChecker): the platform and whether its security API
+		// ---- CertStoreManager, CertificateChainChecker: the platform and whether its security API
 		// may be used (Windows before Vista has no "CA" store to search), the component's lock under the
 		// constructor's name, the pending error thrown or read, and a setting given as "name=value"
 		public static bool IsWindows() { return ProviderBase.IsWindowsOs(); }
@@ -196,7 +196,7 @@ namespace BlobStorage
 		protected internal void ThrowPendingError() { i(); }
 		public Task<string> h(string setting) { return HandleOptionAsync(new ConfigEntry2(setting)); }
 
-		// ---- p8int (OcspRequestor.cs's ProxyCredential): the system's automatic proxy lookup exists on Windows only
+		// ---- OcspRequestor.cs's ProxyCredential: the system's automatic proxy lookup exists on Windows only
 		public static bool IsAutoProxyAvailable() { return IsWindows(); }
 }
 }

@@ -43,7 +43,7 @@ namespace BlobStorage
 			}
 		}
 
-		// ---- p8pki (OCSP client: a responder's name, formatted by CertificateHelper.FormatName)
+		// ---- OCSP client: a responder's name, formatted by CertificateHelper.FormatName
 		public DistinguishedName Name { get { return this; } }
 	}
 }

@@ -22,7 +22,7 @@ namespace BlobStorage
 			private byte[] data = new byte[0];
 			public byte[] Data { get { return this.data; } set { this.data = value ?? new byte[0]; } }
 			public byte[] Y { get { return this.data; } set { this.data = value ?? new byte[0]; } }
-			// p8pkcs (CertificateBuilder)
+			// the names CertificateBuilder uses
 			public byte[] Content { get { return this.data; } set { this.data = value ?? new byte[0]; } }
 		}
 
@@ -32,7 +32,7 @@ namespace BlobStorage
 			public bool p;
 			public byte[] Y = new byte[0];
 			public bool Value { get { return this.p; } set { this.p = value; this.Y = value ? new byte[] { 255 } : new byte[0]; } }
-			// p8pkcs (CertificateBuilder)
+			// the names CertificateBuilder uses
 			public bool IsPresent { get { return this.p; } set { this.p = value; } }
 			public byte[] Content { get { return this.Y; } set { this.Y = value ?? new byte[0]; } }
 		}
@@ -45,7 +45,7 @@ namespace BlobStorage
 		public OctetsField qay { get { return this.ExtnValue; } }
 		public CriticalField q { get { return this.Critical; } }
 		public OidField ExtensionId { get { return this.ExtnId; } }
-		// p8pkcs (CertificateBuilder)
+		// the names CertificateBuilder uses
 		public OidField extnId { get { return this.ExtnId; } }
 		public OctetsField extnValue { get { return this.ExtnValue; } }
 		public CriticalField critical { get { return this.Critical; } }
@@ -83,7 +83,7 @@ namespace BlobStorage
 			this.ExtnValue.Data = reader.QT();
 		}
 
-		// ---- p8pkcs: the certificate of an entry CertificateBuilder.SortByChainOrder orders
+		// ---- the certificate of an entry CertificateBuilder.SortByChainOrder orders
 		public ChainLink N = null;
 }
 }

@@ -17,7 +17,7 @@ namespace BlobStorage
 		{
 		}
 
-		// ---- p8pki (certificate manager: the exported certificate written to its file)
+		// ---- certificate manager: the exported certificate written to its file
 		public void WriteBytes(byte[] data)
 		{
 			this.Write(data, 0, data.Length);

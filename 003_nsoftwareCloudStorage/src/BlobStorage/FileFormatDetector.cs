@@ -99,7 +99,7 @@ namespace BlobStorage
 			return path;
 		}
 
-		// ---- p8pki (certificate manager, store reader)
+		// ---- certificate manager, store reader
 		public bool Exists()
 		{
 			return this.a();

@@ -28,7 +28,7 @@ namespace BlobStorage
 			file.Close();
 		}
 
-		// --- p7b: a new file written as the body stream the XML/JSON writers and TransferEngine take ---
+		// --- a new file written as the body stream the XML/JSON writers and TransferEngine take ---
 		public FileSink(string path) : this(path, false, FileShare.Read)
 		{
 		}
@@ -66,7 +66,7 @@ namespace BlobStorage
 		{
 		}
 	
-		// ---- p8store (CertStoreManager: a created certificate written to its file)
+		// ---- CertStoreManager: a created certificate written to its file
 		public void Write(byte[] data)
 		{
 			this.Write(data, 0, data.Length);

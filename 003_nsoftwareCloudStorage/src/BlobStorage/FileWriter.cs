@@ -27,7 +27,7 @@ namespace BlobStorage
 			file.Close();
 		}
 
-		// --- p7a: TransferClient's download file: its length, the write position, async writes, the close
+		// --- TransferClient's download file: its length, the write position, async writes, the close
 		public void T(long length)
 		{
 			file.SetLength(length);

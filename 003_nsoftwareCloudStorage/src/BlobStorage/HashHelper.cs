@@ -160,7 +160,7 @@ namespace BlobStorage
 			return XB(length);
 		}
 
-		// ---- p8pki (OCSP, certificate helper)
+		// ---- OCSP, certificate helper
 		// the hash of data with the named algorithm
 		public static byte[] ComputeHash(string hashName, byte[] data)
 		{
@@ -170,7 +170,7 @@ namespace BlobStorage
 			}
 		}
 
-		// --- p8ed (EdwardsDsa): ECDSA signatures as DER SEQUENCE { INTEGER r, INTEGER s } ---
+		// --- EdwardsDsa: ECDSA signatures as DER SEQUENCE { INTEGER r, INTEGER s } ---
 		// the DER encoding of r and s (unsigned big-endian bytes)
 		public static byte[] ip(byte[] r, byte[] s)
 		{
@@ -241,7 +241,7 @@ namespace BlobStorage
 			return content;
 		}
 
-		// --- p8ed: verify a signature of data with a public key: RSAParameters (PKCS#1 v1.5 with the named
+		// --- verify a signature of data with a public key: RSAParameters (PKCS#1 v1.5 with the named
 		// hash), DSAParameters (r || s over SHA-1), EdKeyParameters (EdDSA over the data where hashName is
 		// null, else ECDSA over the named hash of the data, DER or r || s) ---
 		public static bool J(object key, byte[] signature, byte[] data, string hashName)
@@ -279,9 +279,9 @@ namespace BlobStorage
 			return name == "SHA1" ? HashAlgorithmName.SHA1 : name == "SHA384" ? HashAlgorithmName.SHA384 : name == "SHA512" ? HashAlgorithmName.SHA512 : name == "MD5" ? HashAlgorithmName.MD5 : HashAlgorithmName.SHA256;
 		}
 
-		// ---- p8pki (CertificateHelper): signatures with the key parameters the certificate gives
+		// ---- CertificateHelper: signatures with the key parameters the certificate gives
 		// (RSAParameters, DSAParameters, EdKeyParameters of an ECDSA or EdDSA key; EdDSA without a hash);
-		// J (p8ed, above) verifies them
+		// J (above) verifies them
 		public static byte[] I(object key, byte[] data, string hashName)
 		{
 			if (key is RSAParameters)

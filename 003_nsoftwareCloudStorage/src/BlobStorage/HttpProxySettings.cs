@@ -15,7 +15,7 @@ namespace BlobStorage {
 			return masterSecret;
 		}
 
-		// ---- p8hs (ClientHandshake): the host it belongs to, its ticket (TLS 1.2 session ticket or TLS 1.3 PSK)
+		// ---- ClientHandshake: the host it belongs to, its ticket (TLS 1.2 session ticket or TLS 1.3 PSK)
 		private byte[] ticket = Defaults.bbw;
 		private byte[] nonce = Defaults.bbw;
 		private string host = "";

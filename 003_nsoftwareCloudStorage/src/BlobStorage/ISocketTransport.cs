@@ -8,7 +8,7 @@ namespace BlobStorage
 		// read what the socket has into the connection's buffers
 		void bK();
 
-		// --- p7a: what ProxyConnection asks of its connection (TcpClientConnection over BufferedSocketChannel)
+		// --- what ProxyConnection asks of its connection (TcpClientConnection over BufferedSocketChannel)
 		System.Threading.Tasks.Task SetRemoteHostAsync(string host);
 		void SetRemotePort(int port);
 		string GetRemoteAddress();

@@ -37,7 +37,7 @@ namespace BlobStorage
 			set { this.Content = value; }
 		}
 
-		// ---- p8pki (OCSP client: a CertID's serial number, the INTEGER's content)
+		// ---- OCSP client: a CertID's serial number, the INTEGER's content
 		public byte[] Data { get { return this.Content; } }
 	}
 }

@@ -26,7 +26,7 @@ namespace BlobStorage
 
 		public DistinguishedName ixc { get { return this.RdnSequence; } }
 
-		// ---- p8pki (OCSP client: the issuer's name and its DER, hashed in a CertID)
+		// ---- OCSP client: the issuer's name and its DER, hashed in a CertID
 		public DistinguishedName Name { get { return this.RdnSequence; } }
 		public byte[] Encoded { get { return this.Encode(); } }
 	}

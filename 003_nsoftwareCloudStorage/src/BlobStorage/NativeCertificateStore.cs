@@ -49,7 +49,7 @@ namespace BlobStorage
 			}
 		}
 	
-		// ---- p8store (CertStoreManager): a key's chain and one certificate imported, by the async code's names
+		// ---- CertStoreManager: a key's chain and one certificate imported, by the async code's names
 		public void ImportKey(byte[] chain, string alias, int importAction)
 		{
 			this.ImportChain(chain, alias, importAction);

@@ -30,7 +30,7 @@ namespace BlobStorage
 			set { this.Value = value; }
 		}
 
-		// ---- p8pki (certificate manager: a request attribute's type)
+		// ---- certificate manager: a request attribute's type
 		public string Oid
 		{
 			get { return this.Value; }

@@ -16,7 +16,7 @@ namespace BlobStorage
 			return signingKey;
 		}
 
-		// ---- p8int (OcspRequestor.cs's request signing): the key as a key pair
+		// ---- OcspRequestor.cs's request signing: the key as a key pair
 		public static AsymmetricKeyPair ToKeyPair(this PrivateKeyResult key)
 		{
 			return AsymmetricKeyPair.FromKey(key.ToSigningKey());

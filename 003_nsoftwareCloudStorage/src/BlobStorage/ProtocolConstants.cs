@@ -23,7 +23,7 @@ namespace BlobStorage
 			return HostNameMatcher.MatchesAltNames(altNames, hostName);
 		}
 	
-		// ---- p8hs (async TLS engine: TlsContext, CipherSuite)
+		// ---- async TLS engine: TlsContext, CipherSuite
 		// the Finished labels of SSL 3.0 (sender CLNT / SRVR) and TLS, and the TLS 1.3 CertificateVerify contexts
 		// (RFC 8446 section 4.4.3), as TlsContext picks them (its IsServer is set for the client's side)
 		public static readonly byte[] T = new byte[] { 0x43, 0x4C, 0x4E, 0x54 };

@@ -977,7 +977,7 @@ namespace BlobStorage {
 			return connectionState == 3;
 		}
 
-		// --- p7a: the members the other pieces of ProxyConnection, TransferClient and the connection call
+		// --- the members the other pieces of ProxyConnection, TransferClient and the connection call
 		public virtual void FireSSLStatus(string message)
 		{
 			if (eventSink != null) eventSink.FireSSLStatus(message);

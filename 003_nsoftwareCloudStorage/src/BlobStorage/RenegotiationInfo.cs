@@ -21,7 +21,7 @@ namespace BlobStorage {
 			return flags;
 		}
 
-		// ---- p8hs: the names ClientHandshake reads them by
+		// ---- the names ClientHandshake reads them by
 		public bool t { get { return UseExtendedMasterSecret; } }
 		public bool O { get { return RequireSessionReuse; } }
 		public string M { get { return ExcludedCACerts; } }

@@ -181,7 +181,7 @@ namespace BlobStorage
 		public byte[] ToArray() { return this.node.GetEncoded(); }
 		public byte[] Tm() { return this.node.GetEncoded(); }
 	
-		// ---- p8store (CertStoreManager: the extensions of a certificate request): the elements written, each as
+		// ---- CertStoreManager: the extensions of a certificate request: the elements written, each as
 		// its DER encoding
 		public ObjectList GetChildren()
 		{

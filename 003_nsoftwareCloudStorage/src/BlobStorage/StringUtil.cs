@@ -74,7 +74,7 @@ namespace BlobStorage
 			return enc.GetString(data);
 		}
 
-		// --- p7b: XmlDocumentLoader reads the lengths of the saved document tree (big endian, as Xp writes them) ---
+		// --- XmlDocumentLoader reads the lengths of the saved document tree (big endian, as Xp writes them) ---
 		public static int y(byte[] data, int offset, int length) { return (int)Xj(data, offset, length); }
 		// text of bytes in the default charset (TextProcessor's written XML); text as bytes of a charset (StreamProcessor's JSON)
 		public static string Pe(byte[] data) { return ByteSlicer.T(data); }
@@ -93,7 +93,7 @@ namespace BlobStorage
 			if (trim) for (int i = 0; i < pieces.Length; i++) pieces[i] = pieces[i].Trim();
 			return pieces;
 		}
-		// --- p7a: the text helpers of the async transport (ProxyConnection)
+		// --- the text helpers of the async transport (ProxyConnection)
 		public static string SafeTrim(string text) { return text == null ? "" : text.Trim(); }
 		public static string SubstringRange(string text, int start, int end) { return text.Substring(start, end - start); }
 		public static bool EqualsIgnoreCase(string first, string second) { return string.Equals(first, second, StringComparison.OrdinalIgnoreCase); }
@@ -113,7 +113,7 @@ namespace BlobStorage
 		// a text that may be null, as a text (TransferClient's paths)
 		public static string P(string text) { return text ?? ""; }
 
-		// ---- p8pkcs (CertificateBuilder)
+		// ---- CertificateBuilder
 		public static string Slice(string text, int start, int end) { return text.Substring(start, end - start); }
 		public static string SubstringFrom(string text, int start) { return start >= text.Length ? "" : text.Substring(start); }
 		public static bool IsNullOrEmpty(string text) { return string.IsNullOrEmpty(text); }
@@ -162,7 +162,7 @@ namespace BlobStorage
 			return Encoding.ASCII.GetBytes(text.ToString());
 		}
 
-		// ---- p8pkcs (the key store: EncDec, clsUtils)
+		// ---- the key store: EncDec, clsUtils
 		public static byte[] o(byte[] data) { return ByteSlicer.H(data); }
 		public static byte[] k(byte[] der, string label) { return ByteSlicer.gK(der, label); }
 		// the parts of text between separators, trimmed, empty parts left out when asked
@@ -188,7 +188,7 @@ namespace BlobStorage
 		// a serial number in hexadecimal text as bytes
 		public static byte[] Po(string hex) { hex = (hex ?? "").Replace(" ", ""); return FromHex(hex.Length % 2 == 1 ? "0" + hex : hex); }
 	
-		// ---- p8store (CertStoreManager): store data, paths and texts as the certificate manager converts them
+		// ---- CertStoreManager: store data, paths and texts as the certificate manager converts them
 		public static byte[] CopyRange(byte[] data, int offset, int length) { return ByteSlicer.Slice(data, offset, length); }
 		public static string Encode(int kind, string text) { return ByteSlicer.ConvertText(kind, text); }
 		public static byte[] EncodeBytes(int kind, byte[] data) { return ByteSlicer.ConvertBytes(kind, data); }
@@ -207,7 +207,7 @@ namespace BlobStorage
 		public static string[] Split(string text, string separator) { return ByteSlicer.Split(text, separator); }
 		public static string NormalizeName(string name) { return ByteSlicer.DecodeStoreName(name); }
 
-		// ---- p8hs (async TLS engine)
+		// ---- async TLS engine
 		// a number as hexadecimal text of (at least) the given number of bytes
 		public static string XX(long value, int bytes, bool lowerCase)
 		{
@@ -266,7 +266,7 @@ namespace BlobStorage
 			return DateTime.UtcNow.Ticks / TimeSpan.TicksPerSecond;
 		}
 
-		// ---- p8int (OcspRequestor.cs: the OCSP client and proxy settings)
+		// ---- OcspRequestor.cs: the OCSP client and proxy settings
 		public static byte[] CopyBytes(byte[] data) { return data == null ? null : (byte[])data.Clone(); }
 		public static bool IsEmpty(string text) { return string.IsNullOrEmpty(text); }
 		public static string Substring(string text, int start, int end) { return text.Substring(start, end - start); }

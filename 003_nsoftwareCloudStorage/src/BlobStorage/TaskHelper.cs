@@ -14,7 +14,7 @@ namespace BlobStorage
 			task.ContinueWith(done => { Exception ignored = done.Exception; }, TaskContinuationOptions.OnlyOnFaulted);
 		}
 
-		// ---- p8pkcs (the key store's synchronous calls of async members): the task's result
+		// ---- the key store's synchronous calls of async members: the task's result
 		public static T H<T>(Task<T> task)
 		{
 			return task.GetAwaiter().GetResult();

@@ -80,12 +80,12 @@ namespace BlobStorage
 
 		public NameField ixf { get { return this.issuer; } }
 
-		// ---- p8pki (OCSP client: a CertID's issuer name, key and serial number)
+		// ---- OCSP client: a CertID's issuer name, key and serial number
 		public NameField Subject { get { return this.subject; } }
 		public IntegerField Serial { get { return this.serialNumber; } }
 		public SubjectKeyInfo PublicKeyInfo { get { return new SubjectKeyInfo(this.subjectPublicKeyInfo); } }
 
-		// ---- p8int (OcspRequestor.cs)
+		// ---- OcspRequestor.cs
 		public IntegerField SerialNumber { get { return this.serialNumber; } }
 
 		// the subjectPublicKey BIT STRING of a SubjectPublicKeyInfo: KeyData the element, KeyBits its bits
@@ -102,7 +102,7 @@ namespace BlobStorage
 
 			public Asn1Element KeyData { get { return this.keyBits; } }
 
-			// ---- p8int (OcspRequestor.cs): BitString the element, Key its bits
+			// ---- OcspRequestor.cs: BitString the element, Key its bits
 			public Asn1Element BitString { get { return this.keyBits; } }
 			public Asn1Element Key { get { return this.KeyBits; } }
 

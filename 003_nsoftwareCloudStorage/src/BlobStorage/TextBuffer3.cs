@@ -129,7 +129,7 @@ namespace BlobStorage
 			text = sb.ToString();
 		}
 
-		// ---- p8pkcs (CertificateBuilder's name reader)
+		// ---- CertificateBuilder's name reader
 		public void Assign(TextBuffer3 other) { Ts(other); }
 }
 }

@@ -35,7 +35,7 @@ namespace BlobStorage
 			PlatformUtil.CopyBytes(source, sourceIndex, destination, destinationIndex, length);
 		}
 
-		// --- p7b: the XML and JSON readers (TextProcessor, StreamProcessor) read a body as text of a charset
+		// --- the XML and JSON readers (TextProcessor, StreamProcessor) read a body as text of a charset
 		// (UTF-8 when the name is empty) ---
 		public static System.IO.TextReader CreateReader(System.IO.Stream stream, string charset)
 		{
@@ -49,7 +49,7 @@ namespace BlobStorage
 
 		}
 
-		// --- p7a: the calls of the async socket connection (TcpClientConnection, ProxyConnection)
+		// --- the calls of the async socket connection (TcpClientConnection, ProxyConnection)
 		// the address of a host name or literal; preferIPv6 picks an IPv6 address where there is one
 		public static System.Net.IPAddress x(string host, bool preferIPv6)
 		{
@@ -79,7 +79,7 @@ namespace BlobStorage
 			return ((System.Net.IPEndPoint)socket.RemoteEndPoint).Port;
 		}
 
-		// ---- p8pkcs (CertificateBuilder's name table)
+		// ---- CertificateBuilder's name table
 		public static void SetValue(System.Collections.Hashtable table, object key, object value) { lock (table.SyncRoot) table[key] = value; }
 		public static object GetValue(System.Collections.Hashtable table, object key) { lock (table.SyncRoot) return table[key]; }
 		public static System.Collections.IEnumerator GetKeys(System.Collections.Hashtable table) { lock (table.SyncRoot) return new System.Collections.ArrayList(table.Keys).GetEnumerator(); }
@@ -88,10 +88,10 @@ namespace BlobStorage
 		public static object m(System.Collections.Hashtable table, object key) { return GetValue(table, key); }
 		public static void i(System.Collections.Hashtable table, object key, object value) { SetValue(table, key, value); }
 
-		// ---- p8store (CertStoreManager): the keys of a table
+		// ---- CertStoreManager: the keys of a table
 		public static System.Collections.IEnumerator GetKeyEnumerator(System.Collections.Hashtable table) { return PlatformUtil.GetDictionaryKeyEnumerator(table); }
 
-		// ---- p7rest (ServerSocketBase): the listening socket's own port and address, this machine's host name
+		// ---- ServerSocketBase: the listening socket's own port and address, this machine's host name
 		public static int R(System.Net.Sockets.Socket socket)
 		{
 			return ((System.Net.IPEndPoint)socket.LocalEndPoint).Port;

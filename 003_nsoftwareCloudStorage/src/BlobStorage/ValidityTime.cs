@@ -31,7 +31,7 @@ namespace BlobStorage
 			set { this.TimeType = value; }
 		}
 
-		// ---- p8int (OcspRequestor.cs): read from its encoding, and as text
+		// ---- OcspRequestor.cs: read from its encoding, and as text
 		public void Decode(byte[] data)
 		{
 			this.FromDer(DerValue.Decode(data));

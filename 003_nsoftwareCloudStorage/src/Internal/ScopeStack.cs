@@ -75,7 +75,7 @@ namespace BlobStorage
 				defaultState = context;
 		}
 
-		// --- p7b: StreamProcessor's names for the same operations ---
+		// --- StreamProcessor's names for the same operations ---
 		public void Clear()
 		{
 			ClearScopes();

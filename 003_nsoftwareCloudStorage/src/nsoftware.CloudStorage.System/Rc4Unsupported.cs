@@ -14,7 +14,7 @@ namespace BlobStorage
 			throw new System.Exception("RC4 is not supported unless UseCryptoAPI is true.");
 		}
 
-		// ---- p8pki (CertificateHelper: PKCS#12 RC4 bags; called as Rc4Stub)
+		// ---- CertificateHelper: PKCS#12 RC4 bags; called as Rc4Stub
 		public static byte[] EncryptRc4(byte[] data, byte[] key)
 		{
 			return Encrypt(key, data);

@@ -1,5 +1,5 @@
 // Built once ProxyConnection, TcpClientConnection and TransferClient are in the build (async.items.props): they
-// wait for HandshakeState, HandshakeContext, ClientHandshake, SslConnection (p8tls) and ProxyCredential.
+// wait for HandshakeState, HandshakeContext, ClientHandshake, SslConnection and ProxyCredential.
 using System;
 using System.Collections.Generic;
 using System.Net;

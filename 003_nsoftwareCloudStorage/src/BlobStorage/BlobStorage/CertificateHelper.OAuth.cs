@@ -23,7 +23,7 @@ namespace BlobStorage
 			return File.ReadAllBytes(path);
 		}
 
-		// ---- p8pkcs: the certificate store's PKCS#12 pieces (Pkcs12Archive, CertificateCollection)
+		// ---- the certificate store's PKCS#12 pieces (Pkcs12Archive, CertificateCollection)
 
 		// the index of the first certificate of the list whose subject matches, or -1
 		public static int aj(ObjectList2 certificates, string subject)

@@ -27,7 +27,7 @@ namespace BlobStorage
 			stream.Dispose();
 		}
 
-		// --- p7b: read as the body stream the XML/JSON readers and TransferEngine take ---
+		// --- read as the body stream the XML/JSON readers and TransferEngine take ---
 		public override int Read(byte[] buffer, int offset, int count)
 		{
 			return stream.Read(buffer, offset, count);

@@ -5,7 +5,7 @@ namespace BlobStorage
 	/// </summary>
 	internal sealed class EcPublicParams
 	{
-		// --- p8ed (EdDsaAlgorithm, Zi.cs): the key of a curve id (0 secp256r1, 1 secp384r1, 2 secp521r1,
+		// --- EdDsaAlgorithm, Zi.cs: the key of a curve id (0 secp256r1, 1 secp384r1, 2 secp521r1,
 		// 3 Ed25519, 4 Ed448, 5 X25519, 6 X448), the members EdKeyParameters has under other names:
 		// fkz the public key and fla the private key of the Edwards / Montgomery curves, E and fky the public
 		// point and fkx the private value of the ECDSA curves (big-endian bytes) ---
@@ -91,7 +91,7 @@ namespace BlobStorage
 			this.FromKey(key);
 		}
 
-		// ---- p8pkcs (CertificateBuilder): the key under the certificate builder's names
+		// ---- CertificateBuilder: the key under the certificate builder's names
 		public int Curve { get { return this.M; } set { this.M = value; } }
 		public byte[] D { get { return this.fkx; } set { this.fkx = value; } }
 		public byte[] X { get { return this.E; } set { this.E = value; } }
@@ -160,7 +160,7 @@ namespace BlobStorage
 			return result;
 		}
 
-		// ---- p8hs (async TLS engine: TlsContext signs with it only when it holds its private part)
+		// ---- async TLS engine: TlsContext signs with it only when it holds its private part
 		public bool HasPrivateKey()
 		{
 			return (this.fkx != null && this.fkx.Length > 0) || (this.fla != null && this.fla.Length > 0);

@@ -8,7 +8,7 @@ namespace BlobStorage
 		BigNumber GetExponent2();
 		BigNumber GetCoefficient();
 		BigNumber GetPublicExponent();
-		// p8pkcs: as CertificateBuilder calls them
+		// as CertificateBuilder calls them
 		BigNumber GetP();
 		BigNumber GetQ();
 		BigNumber GetDP();

@@ -3,7 +3,7 @@ namespace BlobStorage
 	internal interface IItemProvider : PrivateKeyResult, IKeyMaterial, IHandleProvider
 	{
 		BigNumber GetPrivateExponent();
-		// p8hs: the modulus (TlsContext's RSA parameters)
+		// the modulus (TlsContext's RSA parameters)
 		BigNumber GetModulus();
 	}
 }

@@ -11,7 +11,7 @@ namespace BlobStorage
 		void Flush();
 		void Close();
 
-		// --- p7b: the events StreamProcessor (the JSON reader/writer) fires ---
+		// --- the events StreamProcessor (the JSON reader/writer) fires ---
 		void OnError(int code, string description);
 		void OnText(string text);
 		void OnName(string name);

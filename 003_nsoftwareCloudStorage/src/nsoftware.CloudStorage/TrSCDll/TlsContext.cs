@@ -663,7 +663,7 @@ namespace BlobStorage
 			return IsTls13() ? ((p == 2052 || p == 2053 || p == 2054)) : false;
 		}
 
-		// ---- p8hs: the names the ClientHandshake pieces call these members by
+		// ---- the names the ClientHandshake pieces call these members by
 		public byte[] img { get { return ClientRandom; } set { ClientRandom = value; } }
 		public byte[] X { get { return MasterSecret; } }
 		public byte[] w { get { return SeedBytes; } }

@@ -353,7 +353,7 @@ sealed class MimeHeaderCodec2 : StringUtil {
 		return (object)encodingCharset != null && encodingCharset.Length > 0 ? StringUtil.Xf(text, encodingCharset) : StringUtil.Py(text);
 	}
 
-	// --- p7b: the names the async XML/JSON/MIME engines (AsyncXmlWriter, TextProcessor, StreamProcessor,
+	// --- the names the async XML/JSON/MIME engines (AsyncXmlWriter, TextProcessor, StreamProcessor,
 	// MimeReader) call: the charset, text to bytes and back, header encoding and decoding ---
 	internal void SetCharset(string value) { ParseCharset(value); }
 	internal string GetReadEncoding() { return GetDecodingCharset(); }
@@ -366,7 +366,7 @@ sealed class MimeHeaderCodec2 : StringUtil {
 	internal string V(string name, string value, int wrap) { return EncodeHeader(name, value, wrap); }
 	internal string a(string encodedHeader) { return DecodeHeader(encodedHeader); }
 
-	// --- p7a: a range of bytes as text of the charset (TransferEngine's response body)
+	// --- a range of bytes as text of the charset (TransferEngine's response body)
 	internal string k(byte[] data, int offset, int length) {
 		return DecodeRange(data, offset, length);
 	}

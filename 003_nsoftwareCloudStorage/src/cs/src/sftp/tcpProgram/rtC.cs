@@ -537,7 +537,7 @@ namespace BlobStorage
             return DecodeHeader(c);
         }
 
-        // --- p7b: XmlWriterCore reads the charset and encodes text under these names ---
+        // --- XmlWriterCore reads the charset and encodes text under these names ---
         internal string GetCharsetName() { return GetEncodeCharset(); }
         internal byte[] Encode(string s) { return EncodeString(s); }
 	}

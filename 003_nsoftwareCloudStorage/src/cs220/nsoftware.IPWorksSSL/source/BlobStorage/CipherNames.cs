@@ -475,7 +475,7 @@ namespace BlobStorage
 			return null;
 		}
 
-		// ---- p8pki (ServerHello of BlobStorage.5.cs)
+		// ---- ServerHello of BlobStorage.5.cs
 		public static string GetName(int suite)
 		{
 			return vq(suite);

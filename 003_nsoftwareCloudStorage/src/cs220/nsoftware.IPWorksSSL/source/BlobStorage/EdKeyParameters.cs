@@ -13,7 +13,7 @@ namespace BlobStorage
 			get { return TlsEcdhKeyExchange.vM(this.pkw); }
 		}
 
-		// --- p8ed (EdwardsDsa): the key of a curve id (0 secp256r1, 1 secp384r1, 2 secp521r1, 3 Ed25519,
+		// --- EdwardsDsa: the key of a curve id (0 secp256r1, 1 secp384r1, 2 secp521r1, 3 Ed25519,
 		// 4 Ed448, 5 X25519, 6 X448): N the public key (Edwards / Montgomery curves), s the private key;
 		// O, A the public point and pkv the private value of the ECDSA curves (big-endian bytes) ---
 		public byte[] N;
@@ -200,7 +200,7 @@ namespace BlobStorage
 			return FieldNumber.FromBytes(derivedPoint.O, 0, derivedPoint.O.Length) == x && FieldNumber.FromBytes(derivedPoint.A, 0, derivedPoint.A.Length) == y;
 		}
 
-		// ---- p8pki (CertificateHelper): the signature algorithm OID of an EdDSA key
+		// ---- CertificateHelper: the signature algorithm OID of an EdDSA key
 		public string Q()
 		{
 			return this.U() ? "1.3.101.113" : "1.3.101.112";

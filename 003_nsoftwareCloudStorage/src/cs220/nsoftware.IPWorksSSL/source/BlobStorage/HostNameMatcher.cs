@@ -178,7 +178,7 @@ namespace BlobStorage
 			return (tls13 ? "TLS 1.3 alert " : "alert ") + alert.ToString();
 		}
 
-		// ---- p8pki (the certificate chain check)
+		// ---- the certificate chain check
 		// chain status: accepted, outside the validity period (CERT_E_EXPIRED), not trusted (CERT_E_UNTRUSTEDROOT)
 		public static readonly uint Ok = 0;
 		public static readonly uint NotTimeValid = 0x800B0101;
@@ -222,7 +222,7 @@ namespace BlobStorage
 			return string.Equals(pattern, hostName, StringComparison.OrdinalIgnoreCase);
 		}
 
-		// ---- p8tls (SchannelSession, SSLPipeline.cs): whether a name (a common name) names the host
+		// ---- SchannelSession, SSLPipeline.cs: whether a name (a common name) names the host
 		public static bool MatchesName(string name, string hostName)
 		{
 			return MatchesHostName((name ?? "").Trim(), hostName);

@@ -172,7 +172,7 @@ namespace BlobStorage
 			SetSslProvider(provider);
 		}
 
-		// ---- p8tls (SchannelSession, SSLPipeline.cs): the handshake was abandoned before it ended
+		// ---- SchannelSession, SSLPipeline.cs: the handshake was abandoned before it ended
 		public virtual void OnHandshakeAborted()
 		{
 		}

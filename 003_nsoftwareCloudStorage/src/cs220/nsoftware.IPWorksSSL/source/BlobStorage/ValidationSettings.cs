@@ -20,7 +20,7 @@ namespace BlobStorage
 			return this.revocationChecks;
 		}
 
-		// ---- p8tls (SchannelSession, SSLPipeline.cs): the CRL and OCSP parts of the revocation check mode
+		// ---- SchannelSession, SSLPipeline.cs: the CRL and OCSP parts of the revocation check mode
 		// (flags 1 CRL, 2 CRL required, 4 OCSP, 8 OCSP required): 0 none, 1 checked, 2 required
 		public int CrlCheck
 		{

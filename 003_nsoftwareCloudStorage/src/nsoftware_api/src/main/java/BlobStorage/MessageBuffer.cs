@@ -196,7 +196,7 @@ namespace BlobStorage {
 			return ToArray();
 		}
 
-		// ---- p8hs (ClientHandshake): a buffer of a capacity; count random bytes written
+		// ---- ClientHandshake: a buffer of a capacity; count random bytes written
 		public MessageBuffer(int size) : base(size) {
 		}
 
