@@ -257,7 +257,7 @@ namespace BlobStorage
 			parameters.X = TrimLeadingZeros(parameters.X);
 		}
 
-		// the key store's names (EncDec)
+		// the key store's names (KeyStore.cs)
 		public static SymmetricAlgorithm G(string name) { return HashHelper.a(name); }
 		public static void U(SymmetricAlgorithm algorithm, PaddingMode padding) { algorithm.Padding = padding; }
 		public static void o(SymmetricAlgorithm algorithm, CipherMode mode) { algorithm.Mode = mode; }

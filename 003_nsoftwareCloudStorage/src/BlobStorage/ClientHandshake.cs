@@ -11,7 +11,7 @@ namespace BlobStorage
 	// record layer's output and the events, as TlsConnection (Transport.cs) has them for the sync transport.
 	internal sealed partial class ClientHandshake : IAsyncStreamReader
 	{
-		// ---- settings (IPPortTransmitter.SetupSslAsync and the IAsyncStreamReader setters)
+		// ---- settings (ProxyConnection.SetupSslAsync and the IAsyncStreamReader setters)
 		private bool isClient;
 		private int protocolMask = 0;
 		private bool verifyPeers = false;
@@ -101,7 +101,7 @@ namespace BlobStorage
 			this.ccd = flags;
 		}
 
-		// ---- the settings IPPortTransmitter.SetupSslAsync gives the engine
+		// ---- the settings ProxyConnection.SetupSslAsync gives the engine
 		internal void T(bool value) { this.verifyPeers = value; }
 		internal void y(string value) { this.signatureHashList = value ?? ""; }
 		internal void P(string value) { this.cipherSuiteList = value ?? ""; }

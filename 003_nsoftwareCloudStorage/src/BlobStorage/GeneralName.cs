@@ -1,3 +1,3 @@
-// GeneralName is the OCSP client's (BlobStorage.5.cs) name of the general name class UriEntry (UriEntry.cs):
+// GeneralName is the OCSP client's (OcspClient.cs) name of the general name class UriEntry (UriEntry.cs):
 // one class, known by both names.
 global using GeneralName = BlobStorage.UriEntry;

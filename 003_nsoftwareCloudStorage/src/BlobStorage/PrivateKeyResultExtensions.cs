@@ -2,7 +2,7 @@ namespace BlobStorage
 {
 	/// <summary>
 	/// A certificate's private key (PrivateKeyResult, as CertificateHandle.GetPrivateKey gives it) as the
-	/// signing code takes it: the SigningKey (OCSP request signing, BlobStorage.5.cs).
+	/// signing code takes it: the SigningKey (OCSP request signing, OcspClient.cs).
 	/// </summary>
 	internal static class PrivateKeyResultExtensions
 	{

@@ -162,7 +162,7 @@ namespace BlobStorage
 			return Encoding.ASCII.GetBytes(text.ToString());
 		}
 
-		// ---- the key store: EncDec, clsUtils
+		// ---- the key store: KeyStore.cs, CertificateBuilder.ParseAndVerify.cs
 		public static byte[] o(byte[] data) { return ByteSlicer.H(data); }
 		public static byte[] k(byte[] der, string label) { return ByteSlicer.gK(der, label); }
 		// the parts of text between separators, trimmed, empty parts left out when asked

@@ -1,5 +1,5 @@
 // Built once CertStoreManager.cs and CertificateChainChecker.cs are in the build (they wait for KeyStore, in
-// CloudStorage/EncDec.cs: see 003_nsoftwareCloudStorage/certstore.items.props); then take out this #if and its #endif.
+// CloudStorage/KeyStore.cs: see 003_nsoftwareCloudStorage/certstore.items.props); then take out this #if and its #endif.
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -8,7 +8,7 @@ using Xunit;
 
 namespace BackEnd.Tests.CloudStorage.CertStore
 {
-	// The async chain check as the certificate code calls it (clsUtils.cs's chain verification): a
+	// The async chain check as the certificate code calls it (CertificateBuilder.ParseAndVerify.cs's chain verification): a
 	// CertificateChainChecker runs a CertStoreManager's EvaluateChain over the chain (the peer's PEM
 	// certificates, leaf first) and the CA bundle files given, on a root -> intermediate -> leaf chain
 	// made with openssl and a second, unrelated root.

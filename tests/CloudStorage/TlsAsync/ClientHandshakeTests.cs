@@ -12,7 +12,7 @@ using Xunit;
 
 namespace BackEnd.Tests.CloudStorage.TlsAsync
 {
-	// The async TLS engine (BlobStorage.ClientHandshake) set up as IPPortTransmitter.SetupSslAsync sets it up,
+	// The async TLS engine (BlobStorage.ClientHandshake) set up as ProxyConnection.SetupSslAsync sets it up,
 	// against a local `openssl s_server` that the test starts on 127.0.0.1 with a certificate it makes, and stops.
 	public class ClientHandshakeTests : OpensslServerTest
 	{
@@ -46,7 +46,7 @@ namespace BackEnd.Tests.CloudStorage.TlsAsync
 			}
 		}
 
-		// the engine as IPPortTransmitter.SetupSslAsync makes it for TLS 1.2 (the component's defaults), trusting the given CA certificates
+		// the engine as ProxyConnection.SetupSslAsync makes it for TLS 1.2 (the component's defaults), trusting the given CA certificates
 		private static ClientHandshake Create(Transport transport, string trustedCertificates)
 		{
 			ClientHandshake engine = new ClientHandshake(true, 0);

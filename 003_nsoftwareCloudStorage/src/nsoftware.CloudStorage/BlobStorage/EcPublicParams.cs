@@ -75,7 +75,7 @@ namespace BlobStorage
 			return key;
 		}
 
-		// the curve of a key algorithm or curve OID (EncDec)
+		// the curve of a key algorithm or curve OID (KeyStore.cs)
 		public void n(string oid)
 		{
 			EdKeyParameters key = this.ToKey();
@@ -83,7 +83,7 @@ namespace BlobStorage
 			this.M = key.pkw;
 		}
 
-		// the public key of the private one (EncDec)
+		// the public key of the private one (KeyStore.cs)
 		public void L()
 		{
 			EdKeyParameters key = this.ToKey();

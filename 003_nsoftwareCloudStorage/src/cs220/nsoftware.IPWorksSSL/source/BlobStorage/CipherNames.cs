@@ -475,7 +475,7 @@ namespace BlobStorage
 			return null;
 		}
 
-		// ---- ServerHello of BlobStorage.5.cs
+		// ---- ServerHello of OcspClient.cs
 		public static string GetName(int suite)
 		{
 			return vq(suite);
