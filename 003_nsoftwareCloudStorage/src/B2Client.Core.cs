@@ -70,7 +70,7 @@ namespace BlobStorage {
     }
 
     IFileListEventsV2 eventSink = null;
-    AccountInfo3 credentials = new AccountInfo3();
+    B2AccountInfo credentials = new B2AccountInfo();
     ObjectList appKeys = new ObjectList();
     ObjectList buckets = new ObjectList();
     ObjectList files = new ObjectList();
@@ -229,7 +229,7 @@ namespace BlobStorage {
       return cancellationToken;
     }
 
-    public AccountInfo3 GetAccount() { return credentials; }
+    public B2AccountInfo GetAccount() { return credentials; }
     public string GetAppKeyMarker() { return ddw.GetText(); }
     public void SetAppKeyMarker(string value) { ddw.Assign(value); }
     public ObjectList GetAppKeys() { return appKeys; }

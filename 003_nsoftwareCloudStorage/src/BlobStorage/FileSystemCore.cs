@@ -38,7 +38,7 @@ namespace BlobStorage
 		private bool noContentType;
 		private bool skipQueryParams;
 		private int lastListMode;
-		private AccountInfo2 account = new AccountInfo2();
+		private DropboxAccountInfo account = new DropboxAccountInfo();
 		private ObjectList2 queryParams = new ObjectList2();
 		private ObjectList2 resources = new ObjectList2();
 		private ObjectList2 sharedLinks = new ObjectList2();
@@ -122,7 +122,7 @@ namespace BlobStorage
 			this.authorization.Clear();
 			oauth.ConfigureRequest("https://www.dropbox.com/oauth2/authorize", "https://api.dropboxapi.com/oauth2/token", "");
 		}
-		public AccountInfo2 GetAccount()
+		public DropboxAccountInfo GetAccount()
 		{
 			return account;
 		}
@@ -1625,7 +1625,7 @@ namespace BlobStorage
 			}
 			lastListMode = mode;
 		}
-		private void ParseAccount(AccountInfo2 info)
+		private void ParseAccount(DropboxAccountInfo info)
 		{
 			if (HasPath("/json/country"))
 			{
@@ -1680,7 +1680,7 @@ namespace BlobStorage
 				info.SetAccountType(ParseAccountType(GetText()));
 			}
 		}
-		private void ParseSpaceUsage(AccountInfo2 info)
+		private void ParseSpaceUsage(DropboxAccountInfo info)
 		{
 			if (HasPath("/json/used"))
 			{

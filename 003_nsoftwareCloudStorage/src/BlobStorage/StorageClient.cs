@@ -4,7 +4,7 @@ namespace BlobStorage
 {
     class StorageClient : JsonNodeBase, IFileListEvents, IBaseTransferEvents, ISslEvents
 	{
-		AccountInfo3 account = new AccountInfo3();
+		B2AccountInfo account = new B2AccountInfo();
 		ObjectList2 appKeys = new ObjectList2();
 		ObjectList2 buckets = new ObjectList2();
 		ObjectList2 files = new ObjectList2();
@@ -96,7 +96,7 @@ namespace BlobStorage
 			fileVersionCursor.Clear();
 		}
 
-		public AccountInfo3 ResetAuthentication()
+		public B2AccountInfo ResetAuthentication()
 		{
 			return account;
 		}

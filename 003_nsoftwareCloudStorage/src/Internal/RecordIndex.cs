@@ -5,7 +5,7 @@ namespace BlobStorage
 {
 	internal sealed class RecordIndex
 	{
-		public ObjectList2 records = new ObjectList2(); // list of IndexRecord2
+		public ObjectList2 records = new ObjectList2(); // list of IndexRecord
 		public int version;
 		public int recordType;
 		public TextBuffer source = new TextBuffer();
@@ -22,7 +22,7 @@ namespace BlobStorage
 
 			while (s.GetRemaining() > 0)
 			{
-				IndexRecord2 map = new IndexRecord2();
+				IndexRecord map = new IndexRecord();
 				map.Read(recordType, s);
 				records.Add((System.Object)map); // add to list
 			}
@@ -36,7 +36,7 @@ namespace BlobStorage
 				ObjectList2 validIndex = new ObjectList2();
 				for (int i = 0; i < records.Count; i++)
 				{
-					IndexRecord2 cm = (IndexRecord2)records[i];
+					IndexRecord cm = (IndexRecord)records[i];
 					if (triple == cm.index)
 					{
 						validIndex.Add((System.Object)i);
@@ -47,14 +47,14 @@ namespace BlobStorage
 				{
 					for (int i = validIndex.Count - 1; 0 <= i && 1 < validIndex.Count; i--)
 					{
-						IndexRecord2 cm = (IndexRecord2)records.W((int)(validIndex[i]));
+						IndexRecord cm = (IndexRecord)records.W((int)(validIndex[i]));
 						if (!cm.keyText.No(extra)) validIndex.RemoveAt(i);
 					}
 				}
 				// copy the first remaining record into the selected fields
 				if (validIndex.Count > 0)
 				{
-					IndexRecord2 cm = (IndexRecord2)records.W((int)(validIndex[0]));
+					IndexRecord cm = (IndexRecord)records.W((int)(validIndex[0]));
 					selectedData.r(cm.payload.Q(), cm.payload.J());
 					selectedKeys.NA(cm.keyText);
 					this.selectedPath.o();

@@ -557,7 +557,7 @@ namespace nsoftware.CloudStorage {
 	public B2Account Account {
 		get { 
 			try {
-				BlobStorage.AccountInfo3 retVal = this.obj.ResetAuthentication();
+				BlobStorage.B2AccountInfo retVal = this.obj.ResetAuthentication();
 				return (retVal != null) ? new B2Account(retVal) : null;
 			} catch(BlobStorage.MailProtocolException e) { throw new CloudStorageBackblazeb2Exception(e); }
 		}

@@ -280,7 +280,7 @@ namespace BackEnd.Tests.CloudStorage.Dropbox
 		{
 			Upload("/space.txt", "12345");
 			engine.GetAccountInfo();
-			AccountInfo2 account = engine.GetAccount();
+			DropboxAccountInfo account = engine.GetAccount();
 			Assert.Equal("1", account.GetHomeNamespace());
 			Assert.Equal(2L * 1024 * 1024 * 1024, account.GetSpaceAllocated());
 		}

@@ -711,7 +711,7 @@ namespace nsoftware.CloudStorage {
     [Description("Details about the current user's account and space usage.")]
     [ReadOnly(true)]
     public DropboxAccount Account {
-      get {try{BlobStorage.AccountInfo2 ret=(BlobStorage.AccountInfo2)obj.GetAccount();return ret!=null?new DropboxAccount(ret):null;}catch(BlobStorage.MailProtocolException ex){throw new CloudStorageDropboxException(ex);}}
+      get {try{BlobStorage.DropboxAccountInfo ret=(BlobStorage.DropboxAccountInfo)obj.GetAccount();return ret!=null?new DropboxAccount(ret):null;}catch(BlobStorage.MailProtocolException ex){throw new CloudStorageDropboxException(ex);}}
     }
     [EditorBrowsable(EditorBrowsableState.Never)]
     private bool ShouldSerializeAccount() { return false; }

@@ -366,7 +366,7 @@ namespace nsoftware.@async.CloudStorage {
 		public B2Account Account {
 			get {
 				try {
-					AccountInfo3 ret = obj.GetAccount();
+					B2AccountInfo ret = obj.GetAccount();
 					return ret == null ? null : new B2Account(ret);
 				} catch (MailException ex) {
 					throw new CloudStorageBackblazeb2Exception(ex);

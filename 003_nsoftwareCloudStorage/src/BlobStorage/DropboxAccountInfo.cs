@@ -3,7 +3,7 @@ using System;
 namespace BlobStorage
 {
 	// The account of the authenticated Dropbox user (users/get_current_account and users/get_space_usage).
-	internal class AccountInfo2
+	internal class DropboxAccountInfo
 	{
 		private string accountId = "";
 		private int accountType;

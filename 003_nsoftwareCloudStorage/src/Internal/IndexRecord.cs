@@ -2,7 +2,7 @@ using BlobStorage;
 
 namespace BlobStorage
 {
-	internal sealed class IndexRecord2
+	internal sealed class IndexRecord
 	{
 		public int recordLength;
 		public int fieldCount;
@@ -15,7 +15,7 @@ namespace BlobStorage
 		public StringList2 fieldNames = new StringList2();
 		public ByteBuffer4 payload = new ByteBuffer4();
 
-		public IndexRecord2()
+		public IndexRecord()
 		{
 			recordLength = 0;
 			fieldCount = 0;

@@ -5,7 +5,7 @@ namespace BlobStorage
 	/// <summary>
 	/// The account a B2 authorization answered with: its id, token, what the key is allowed and the part sizes.
 	/// </summary>
-	class AccountInfo3
+	class B2AccountInfo
 	{
 		string accountId = "";
 		string allowedBucketId = "";
