@@ -514,7 +514,7 @@ private static bool CopyFixedWidth(byte[] src, byte[] dst, int off, int n)
     System.Array.Copy(src, i, dst, off + n - len, len);
     return true;
 }
-static void AddCertificateBag(SafeBagList2 f, Attribute3 j, CertificateData2 q)
+static void AddCertificateBag(SafeBagList2 f, Attribute3 j, CertificateData q)
 {
     AttributeTypeValue aa;
     aa = new AttributeTypeValue();

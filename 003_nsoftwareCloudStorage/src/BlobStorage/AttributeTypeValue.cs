@@ -27,7 +27,7 @@ namespace BlobStorage
 		internal override void FromDer(DerValue value)
 		{
 			this.certId.FromDer(value[0]);
-			CertificateData2 certificate = new CertificateData2();
+			CertificateData certificate = new CertificateData();
 			certificate.FromDer(value[1][0]);
 			this.certValue.Inner = certificate;
 		}

@@ -822,14 +822,14 @@ keyBagsData.Content = keyBags.Encode();
 SafeBagEntry keyContent = new SafeBagEntry();
 keyContent.ContentType.Value = "1.2.840.113549.1.7.1";
 keyContent.ContentValue.Inner = keyBagsData;
-CertificateData2 certificateData = new CertificateData2();
+CertificateData certificateData = new CertificateData();
 certificateData.Content = certificate.Encode();
 SafeBagList2 certificateBags = new SafeBagList2();
 AddCertificateBag(certificateBags, localKeyId, certificateData);
 if (issuer != null) {
 CertificateHandle2[] chain = issuer.GetChain();
 for (int index = 0; index < chain.Length; index++) {
-CertificateData2 chainData = new CertificateData2();
+CertificateData chainData = new CertificateData();
 chainData.Content = chain[index].GetEncoded();
 AddCertificateBag(certificateBags, null, chainData);
 }

@@ -737,7 +737,7 @@ namespace BlobStorage
           if (certBag.b.M.Equals("1.2.840.113549.1.9.22.1"))
           {
             ChainLink certificate = new ChainLink();
-            certificate.P(((CertificateData2)certBag.t.W).fpj);
+            certificate.P(((CertificateData)certBag.t.W).fpj);
             this.certLocalIds.Add((object)this.GetAttributeValue(bag.ixb.fpp,
               "1.2.840.113549.1.9.21"));
             this.certFriendlyNames.Add((object)this.GetAttributeValue(bag.ixb.fpp,

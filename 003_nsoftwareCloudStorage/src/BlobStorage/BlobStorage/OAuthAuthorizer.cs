@@ -701,8 +701,8 @@ namespace BlobStorage {
       }
     }
     private void WaitSeconds(int seconds) {
-      global::Clock2 deadline = new global::Clock2().S(seconds);
-      while (!cancelled && deadline.V(global::Clock2.T()) > 0) {
+      global::TimePoint deadline = new global::TimePoint().S(seconds);
+      while (!cancelled && deadline.V(global::TimePoint.T()) > 0) {
         Poll();
       }
     }
@@ -1142,7 +1142,7 @@ namespace BlobStorage {
       EndJson(json);
       jwt = ByteSlicer.gg(14, json.r());
 
-      long now = global::Clock2.T().L() / 1000;
+      long now = global::TimePoint.T().L() / 1000;
       json = new CharBuilder();
       BeginJson(json);
       AppendJsonField("iss", issuer, json); //client ID or the Google service account

@@ -3,7 +3,7 @@ namespace BlobStorage
 	/// <summary>
 	/// The x509Certificate OCTET STRING of a PKCS#12 CertBag (the DER certificate).
 	/// </summary>
-	internal sealed class CertificateData2 : Asn1Value
+	internal sealed class CertificateData : Asn1Value
 	{
 		public byte[] Content = new byte[0];
 

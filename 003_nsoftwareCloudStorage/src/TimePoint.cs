@@ -3,35 +3,35 @@ using System;
 /// <summary>
 /// A point in time (UTC, in milliseconds), as the OAuth engine measures deadlines with it.
 /// </summary>
-internal sealed class Clock2
+internal sealed class TimePoint
 {
 	private static readonly DateTime Epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 	private long milliseconds;
 
-	public Clock2()
+	public TimePoint()
 	{
 		milliseconds = (long)(DateTime.UtcNow - Epoch).TotalMilliseconds;
 	}
 
-	private Clock2(long milliseconds)
+	private TimePoint(long milliseconds)
 	{
 		this.milliseconds = milliseconds;
 	}
 
 	// now
-	public static Clock2 T()
+	public static TimePoint T()
 	{
-		return new Clock2();
+		return new TimePoint();
 	}
 
 	// this time plus seconds
-	public Clock2 S(int seconds)
+	public TimePoint S(int seconds)
 	{
-		return new Clock2(milliseconds + seconds * 1000L);
+		return new TimePoint(milliseconds + seconds * 1000L);
 	}
 
 	// milliseconds from other to this time (positive while other is earlier)
-	public long V(Clock2 other)
+	public long V(TimePoint other)
 	{
 		return milliseconds - other.milliseconds;
 	}
