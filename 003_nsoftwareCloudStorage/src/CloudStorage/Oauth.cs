@@ -47,19 +47,19 @@ namespace nsoftware.CloudStorage {
          obj.AccessToken("");
          obj.Scope("");
          obj.ClientId("");
-         obj.AuthMode((int)0);
+         obj.AuthMode(0);
          obj.ClientSecret("");
-         obj.SetFollowRedirects((int)0);
-         obj.GrantType((int)0);
+         obj.SetFollowRedirects(0);
+         obj.GrantType(0);
          obj.RefreshToken("");
          obj.RedirectUri("");
          obj.Head("");
          obj.ServerTokenUrl("");
          obj.SetSslProvider(0);
          obj.SetTimeout(60);
-         obj.UsesPkce((bool)false);
-         obj.ServerPort((int)0);
-         obj.UseHttps((bool)false);
+         obj.UsesPkce(false);
+         obj.ServerPort(0);
+         obj.UseHttps(false);
       } catch (BlobStorage.MailProtocolException ce) {
       }
 

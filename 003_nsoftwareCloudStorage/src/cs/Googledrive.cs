@@ -69,12 +69,12 @@ private static readonly object licenseManagerLock = new object();
       obj = new BlobStorage.DriveClient(this, syncObj);
       ((BlobStorage.ProviderBase)obj).SetText("CloudStorage");
       obj.SetTag("8669");
-      obj.SetAuthorization((string) "");
-      obj.SetEncryptionAlgorithm((int) (0));
-      obj.SetLocalFile((string) "");
-      obj.SetOverwrite((bool) (false));
-      ((BlobStorage.ISslCertificateSettings)obj).SetSSLProvider((int) (0));
-      obj.SetTimeout((int) (60));
+      obj.SetAuthorization("");
+      obj.SetEncryptionAlgorithm(0);
+      obj.SetLocalFile("");
+      obj.SetOverwrite(false);
+      ((BlobStorage.ISslCertificateSettings)obj).SetSSLProvider(0);
+      obj.SetTimeout(60);
     }
     catch (BlobStorage.MailProtocolException) {
     }

@@ -213,7 +213,7 @@ namespace BlobStorage {
 		}
 
 		public void SetStartByte(long k) {
-			this.StartByte = (( k < (long)0 ) ? 0 : k);
+			this.StartByte = (( k < 0 ) ? 0 : k);
 		}
 
 		public bool IsTransferActive() {
