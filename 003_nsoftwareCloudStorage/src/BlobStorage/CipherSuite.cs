@@ -1300,8 +1300,7 @@ namespace BlobStorage
         public static byte[] Hmac(int hashType, byte[] key, byte[] data) {
             System.Security.Cryptography.KeyedHashAlgorithm hmac = CreateHmac(hashType);
             CipherFactory.y(hmac, key);
-            byte[] digest = hmac.ComputeHash(data);
-            return digest;
+            return hmac.ComputeHash(data);
         }
 
 		/**

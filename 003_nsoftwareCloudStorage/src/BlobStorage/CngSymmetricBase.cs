@@ -332,8 +332,7 @@ namespace BlobStorage {
                 }
 
                 this.state.e &= ~CngSymmetricBase.FlagPendingBlock;
-                byte[] z = this.Process(d, e, i);
-                return z;
+                return this.Process(d, e, i);
             }
 
             private byte[] Process(byte[] d, int e, int i) {

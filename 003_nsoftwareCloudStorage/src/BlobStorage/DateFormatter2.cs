@@ -58,8 +58,7 @@ namespace BlobStorage
         public int GetOffsetHours(DateTime date)
         {
             TimeZone zone = TimeZone.CurrentTimeZone;
-            int hours = zone.GetUtcOffset(IsEmpty(date) ? DateTime.Now : date).Hours;
-            return hours;
+            return zone.GetUtcOffset(IsEmpty(date) ? DateTime.Now : date).Hours;
         }
 
         /// <summary>

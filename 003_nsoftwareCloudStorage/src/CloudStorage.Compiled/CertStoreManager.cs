@@ -576,8 +576,7 @@ certs = null;
 CertificateBuilder.CheckRevocationList(currentCert, 0, currentCert, chain, "", true);
 chain = null;
 } else {
-string result = await base.HandleOptionAsync(entry);
-return result;
+return await base.HandleOptionAsync(entry);
 }
 return "";
 }

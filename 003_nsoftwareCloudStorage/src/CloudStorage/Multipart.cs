@@ -256,14 +256,12 @@ namespace BlobStorage
 
     public async Task<byte[]> GetPartBytesAsync(int index)
     {
-      byte[] retVal = await GetPart(index).tv();
-      return retVal;
+      return await GetPart(index).tv();
     }
 
     public async Task<string> GetPartTextAsync(int index)
     {
-      string val = await GetPartBodyAsync(index);
-      return val;
+      return await GetPartBodyAsync(index);
     }
 
     public async Task WritePartDataAsync(int index, BodyStream output)

@@ -31,8 +31,7 @@ private bool IsUnset(DateTime date) {
 } // IsUnset
 public int GetUtcOffsetHours(DateTime date) {
 	TimeZone zone = TimeZone.CurrentTimeZone;
-	int hours = zone.GetUtcOffset(IsUnset(date) ? DateTime.Now : date).Hours;
-	return hours;
+	return zone.GetUtcOffset(IsUnset(date) ? DateTime.Now : date).Hours;
 } // GetUtcOffsetHours
 public DateFormatter(bool useNow) : this(useNow ? DateTime.Now : Unset) {
 } // ctor

@@ -366,8 +366,7 @@ namespace BlobStorage {
 				return "";
 			}
 			else {
-				String result = await base.HandleOptionAsync(t);
-				return result;
+				return await base.HandleOptionAsync(t);
 			}
 			return "";
 		}

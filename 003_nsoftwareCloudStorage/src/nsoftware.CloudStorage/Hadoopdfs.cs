@@ -2151,8 +2151,7 @@ namespace nsoftware.CloudStorage {
     [Obsolete("Please use TextB instead.")]
     public String Text {
       get {
-        String val = TextEncoding.BytesToString(this.TextB, this.Charset);
-        return val;
+        return TextEncoding.BytesToString(this.TextB, this.Charset);
       }
       set {
         this.TextB = TextEncoding.StringToBytes(value, this.Charset);

@@ -234,8 +234,7 @@ namespace BlobStorage
 			else
 			{
 				string hash = ProtocolConstants.r(algorithmToUse);
-				byte[] finalData = CipherFactory.D(hash).ComputeHash(buffer.ToArray());
-				return finalData;
+				return CipherFactory.D(hash).ComputeHash(buffer.ToArray());
 			}
 		}
 
@@ -473,8 +472,7 @@ namespace BlobStorage
 				}
 				else signer.ImportRsaParameters(rsaParameters);
 
-				byte[] signature = signer.SignRsaData(p, hashName, IsPssAlgorithm(VerifyAlgorithm), hashName, -1);
-				return signature;
+				return signer.SignRsaData(p, hashName, IsPssAlgorithm(VerifyAlgorithm), hashName, -1);
 			}
 			else if (certificate.cN() == 3)
 			{

@@ -807,8 +807,7 @@ namespace BlobStorage {
             if (ByteSlicer.pH(this.Charset) && this.GetKeepFormat()) {
                 byte[] buffer = this.GetContent();
                 if ((buffer != null) && (buffer.Length > 0)) {
-                    string encoding = ByteSlicer.T(buffer);
-                    return encoding;
+                    return ByteSlicer.T(buffer);
                 }
             }
             return this.Charset;

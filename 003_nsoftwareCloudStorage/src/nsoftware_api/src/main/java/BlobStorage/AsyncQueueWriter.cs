@@ -16,8 +16,7 @@ namespace BlobStorage {
 		}
 
 		public override int ReadByte() {
-			int value = queue.a() <= 0 ? -1 : ((byte[])queue.r(0))[0];
-			return value;
+			return queue.a() <= 0 ? -1 : ((byte[])queue.r(0))[0];
 		}
 
 		public long PendingBytes() {
