@@ -491,7 +491,7 @@ namespace nsoftware.CloudStorage
     /// <include file="DigitaloceanDocs.xml" path="docs/dtsType[@name='Digitalocean']/*" />
     [System.ComponentModel.LicenseProviderAttribute(typeof(DigitaloceanExtraValues))]
     [DefaultEvent("OnTransfer")]
-    public partial class Digitalocean : Component, IStorageClient2, IPartTransferEvents, IBucketListEvents, IBaseTransferEvents, ISslEvents
+    public partial class Digitalocean : Component, IDigitaloceanEvents, IPartTransferEvents, IBucketListEvents, IBaseTransferEvents, ISslEvents
     {
         private static readonly object licenseManagerLock = new object();
 

@@ -4,6 +4,6 @@ namespace BlobStorage {
 		private ObjectList2 folderList;
 		private ObjectList2 objectList;
 		private ObjectList2 partList;
-		private IStorageComponent2 events;
+		private IAmazons3Events events;
 	}
 }

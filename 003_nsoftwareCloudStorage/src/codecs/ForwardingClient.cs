@@ -5,7 +5,7 @@ namespace BlobStorage {
 			objectList = new ObjectList2();
 			partList = new ObjectList2();
 			events = null;
-			if(o is IStorageComponent2) events = (IStorageComponent2)o;
+			if(o is IAmazons3Events) events = (IAmazons3Events)o;
 		}
 
 		protected internal override CredentialArgs CreateBucketInfo() {

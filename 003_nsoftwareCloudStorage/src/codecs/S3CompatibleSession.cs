@@ -1,10 +1,10 @@
 namespace BlobStorage {
-	internal sealed class S3CompatibleSession : StorageSessionBase<CredentialArgs, TransferArgs, ObjectArgs>, IStorageComponent2, IPartTransferEvents, IBucketListEvents, IBaseTransferEvents, ISslEvents {
+	internal sealed class S3CompatibleSession : StorageSessionBase<CredentialArgs, TransferArgs, ObjectArgs>, IAmazons3Events, IPartTransferEvents, IBucketListEvents, IBaseTransferEvents, ISslEvents {
 		public S3CompatibleSession(CloudFileClient c) : base(c) {
 		}
 	}
 
-	internal sealed class AzureStorageSession : StorageSessionBase<CredentialArgs, TransferArgs, ObjectArgs>, IStorageClient2, IPartTransferEvents, IBucketListEvents, IBaseTransferEvents, ISslEvents {
+	internal sealed class AzureStorageSession : StorageSessionBase<CredentialArgs, TransferArgs, ObjectArgs>, IDigitaloceanEvents, IPartTransferEvents, IBucketListEvents, IBaseTransferEvents, ISslEvents {
 		public AzureStorageSession(CloudFileClient c) : base(c) {
 		}
 	}
@@ -14,7 +14,7 @@ namespace BlobStorage {
 		}
 	}
 
-	internal sealed class BackblazeSession : StorageSessionBase<CredentialArgs, TransferArgs, ObjectArgs>, ICloudComponent3, IPartTransferEvents, IBucketListEvents, IBaseTransferEvents, ISslEvents {
+	internal sealed class BackblazeSession : StorageSessionBase<CredentialArgs, TransferArgs, ObjectArgs>, IIbmstorageEvents, IPartTransferEvents, IBucketListEvents, IBaseTransferEvents, ISslEvents {
 		public BackblazeSession(CloudFileClient c) : base(c) {
 		}
 	}
@@ -24,7 +24,7 @@ namespace BlobStorage {
 		}
 	}
 
-	internal sealed class DreamObjectsSession : StorageSessionBase<CredentialArgs, TransferArgs, ObjectArgs>, ICloudComponent2, IPartTransferEvents, IBucketListEvents, IBaseTransferEvents, ISslEvents {
+	internal sealed class DreamObjectsSession : StorageSessionBase<CredentialArgs, TransferArgs, ObjectArgs>, IWasabiEvents, IPartTransferEvents, IBucketListEvents, IBaseTransferEvents, ISslEvents {
 		public DreamObjectsSession(CloudFileClient c) : base(c) {
 		}
 	}

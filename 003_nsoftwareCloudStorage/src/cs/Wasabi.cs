@@ -10,7 +10,7 @@ using nsoftware.CloudStorage;
 namespace nsoftware.CloudStorage {
   [DefaultEvent("OnTransfer")]
   [LicenseProvider(typeof(WasabiExtraValues))]
-  public class Wasabi : Component, BlobStorage.ICloudComponent2, BlobStorage.IPartTransferEvents, BlobStorage.IBucketListEvents, BlobStorage.IBaseTransferEvents, BlobStorage.ISslEvents {
+  public class Wasabi : Component, BlobStorage.IWasabiEvents, BlobStorage.IPartTransferEvents, BlobStorage.IBucketListEvents, BlobStorage.IBaseTransferEvents, BlobStorage.ISslEvents {
     private object syncObj;
     private BlobStorage.S3ComplianceBase m_obj;
     private License licenseObject;

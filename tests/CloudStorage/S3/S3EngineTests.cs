@@ -20,7 +20,7 @@ namespace BackEnd.Tests.CloudStorage.S3
       this.server = server;
     }
 
-    internal sealed class Sink : IStorageComponent2
+    internal sealed class Sink : IAmazons3Events
     {
       public List<string> Buckets = new List<string>();
       public List<string> Objects = new List<string>();

@@ -218,7 +218,7 @@ namespace BackEnd.Tests.CloudStorage.S3Compat
   }
 
   // The component the engine reports to: every S3-compatible component's event interface.
-  internal sealed class Sink : ICloudComponent2, IStorageComponent, IStorageClient2, ICloudComponent3, IGooglestorageEvents
+  internal sealed class Sink : IWasabiEvents, IStorageComponent, IDigitaloceanEvents, IIbmstorageEvents, IGooglestorageEvents
   {
     public List<string> Buckets = new List<string>();
     public List<string> Objects = new List<string>();

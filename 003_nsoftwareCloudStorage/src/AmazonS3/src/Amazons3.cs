@@ -8,7 +8,7 @@ using BlobStorage;
 namespace nsoftware.CloudStorage{
 	[DefaultEvent("OnTransfer")]
 	[LicenseProvider(typeof(Amazons3ExtraValues))]
-	public partial class Amazons3: Component, BlobStorage.IStorageComponent2, BlobStorage.IPartTransferEvents, BlobStorage.IBucketListEvents, BlobStorage.IBaseTransferEvents, BlobStorage.ISslEvents {
+	public partial class Amazons3: Component, BlobStorage.IAmazons3Events, BlobStorage.IPartTransferEvents, BlobStorage.IBucketListEvents, BlobStorage.IBaseTransferEvents, BlobStorage.ISslEvents {
 		private object syncObj;
 		private string rtk;
 		private bool rtk_pass;

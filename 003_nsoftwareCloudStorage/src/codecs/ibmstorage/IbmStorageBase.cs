@@ -5,7 +5,7 @@ namespace BlobStorage {
 			objectList = new ObjectList2();
 			partList = new ObjectList2();
 			events = null;
-			if(o is ICloudComponent3) events = (ICloudComponent3)o;
+			if(o is IIbmstorageEvents) events = (IIbmstorageEvents)o;
 		}
 
 		protected internal override CredentialArgs CreateBucketInfo() {

@@ -4,6 +4,6 @@ namespace BlobStorage {
 		private ObjectList2 folderList;
 		private ObjectList2 objectList;
 		private ObjectList2 partList;
-		private IStorageClient2 events;
+		private IDigitaloceanEvents events;
 	}
 }

@@ -5,7 +5,7 @@ namespace BlobStorage {
 			objectList = new ObjectList2();
 			partList = new ObjectList2();
 			events = null;
-			if(o is IStorageClient2) events = (IStorageClient2)o;
+			if(o is IDigitaloceanEvents) events = (IDigitaloceanEvents)o;
 		}
 
 		protected internal override CredentialArgs CreateBucketInfo() {

@@ -4,7 +4,7 @@ namespace BlobStorage {
 		private ObjectList2 folderList;
 		private ObjectList2 objectList;
 		private ObjectList2 partList;
-		private ICloudComponent2 events;
+		private IWasabiEvents events;
 		private BucketComplianceData bucketCompliance;
 		private ObjectComplianceData objectCompliance;
 		private bool overwriteOnRename;

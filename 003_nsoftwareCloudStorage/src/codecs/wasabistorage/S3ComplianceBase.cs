@@ -10,7 +10,7 @@ namespace BlobStorage {
 			bucketCompliance = new BucketComplianceData();
 			objectCompliance = new ObjectComplianceData();
 			events = null;
-			if(o is ICloudComponent2) events = (ICloudComponent2)o;
+			if(o is IWasabiEvents) events = (IWasabiEvents)o;
 			ResetSettings();
 		}
 

@@ -36,7 +36,7 @@ namespace nsoftware.CloudStorage {
   /// </remarks>
   [DefaultEvent("OnTransfer")]
   [LicenseProvider(typeof(IbmstorageExtraValues))]
-  public partial class Ibmstorage : System.ComponentModel.Component,  ICloudComponent3, IPartTransferEvents, IBucketListEvents, IBaseTransferEvents, ISslEvents {
+  public partial class Ibmstorage : System.ComponentModel.Component,  IIbmstorageEvents, IPartTransferEvents, IBucketListEvents, IBaseTransferEvents, ISslEvents {
     private object syncObj;
     static readonly object licenseManagerLock = new object();
 

@@ -1,7 +1,7 @@
 namespace BlobStorage
 {
 	// The events the Wasabi component takes from its engine.
-	internal interface ICloudComponent2 : IPartTransferEvents
+	internal interface IWasabiEvents : IPartTransferEvents
 	{
 	}
 }

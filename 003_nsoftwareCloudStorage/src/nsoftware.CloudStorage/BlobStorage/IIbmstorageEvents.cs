@@ -1,7 +1,7 @@
 namespace BlobStorage
 {
 	// The events the Ibmstorage component takes from its engine.
-	internal interface ICloudComponent3 : IPartTransferEvents
+	internal interface IIbmstorageEvents : IPartTransferEvents
 	{
 	}
 }

@@ -1,0 +1,6 @@
+namespace BlobStorage
+{
+	internal interface IAmazons3Events : IPartTransferEvents
+	{
+	}
+}

@@ -1,6 +1,0 @@
-namespace BlobStorage
-{
-	internal interface IStorageComponent2 : IPartTransferEvents
-	{
-	}
-}
