@@ -6,7 +6,7 @@ internal sealed class EncryptedContentInfo {
 
   public AlgorithmSpec v = new AlgorithmSpec();
 
-  public TGG M = new TGG();
+  public OctetStringValue M = new OctetStringValue();
 
   internal void Read(DerValue value) {
     n.K = value[0].OidValue();
@@ -19,9 +19,9 @@ internal sealed class EncryptedContentInfo {
         foreach (DerValue piece in content.Items) {
           joined.Write(piece.Content, 0, piece.Content.Length);
         }
-        M.Y = joined.ToArray();
+        M.Value = joined.ToArray();
       } else {
-        M.Y = content.Content;
+        M.Value = content.Content;
       }
     }
   }

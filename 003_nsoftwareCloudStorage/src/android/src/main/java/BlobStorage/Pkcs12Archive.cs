@@ -12,21 +12,21 @@ internal sealed class Pkcs12Archive {
       data = ByteSlicer.gt(1, data);
     }
     this.password = password;
-    TJd pfx = new TJd();
-    pfx.f(data);
-    TJG contents = new TJG();
-    if (pfx.q.r.l is TGG) {
-      contents.f(((TGG) pfx.q.r.l).Y);
+    Pkcs12Pfx pfx = new Pkcs12Pfx();
+    pfx.Decode(data);
+    Pkcs12AuthenticatedSafe contents = new Pkcs12AuthenticatedSafe();
+    if (pfx.AuthSafe.Content.l is OctetStringValue) {
+      contents.Decode(((OctetStringValue) pfx.AuthSafe.Content.l).Value);
     }
-    for (int i = 0; i < contents.B(); i++) {
-      TGW info = (TGW) contents.NM(i);
-      if (info.r.l is TGG) {
-        ParseSafeContents(((TGG) info.r.l).Y);
-      } else if (info.r.l is TWW) {
-        TWW encrypted = (TWW) info.r.l;
-        string algorithm = encrypted.t.v.g.K;
-        Asn1StringDecoder parameters = encrypted.t.v.N;
-        byte[] decrypted = DecryptWithFallback(encrypted.t.M.Y, algorithm, parameters);
+    for (int i = 0; i < contents.Count(); i++) {
+      Pkcs7ContentInfo info = contents.Get(i);
+      if (info.Content.l is OctetStringValue) {
+        ParseSafeContents(((OctetStringValue) info.Content.l).Value);
+      } else if (info.Content.l is Pkcs7EncryptedData) {
+        Pkcs7EncryptedData encrypted = (Pkcs7EncryptedData) info.Content.l;
+        string algorithm = encrypted.EncryptedContentInfo.v.g.K;
+        Asn1StringDecoder parameters = encrypted.EncryptedContentInfo.v.N;
+        byte[] decrypted = DecryptWithFallback(encrypted.EncryptedContentInfo.M.Value, algorithm, parameters);
         ParseSafeContents(decrypted);
       }
     }
@@ -66,10 +66,10 @@ internal sealed class Pkcs12Archive {
           friendlyNames.Add((object) this.GetAttribute(bag.t.n, "1.2.840.113549.1.9.20"));
           certs.Add((object) reader);
         }
-      } else if (bag.M.l is TJC) {
+      } else if (bag.M.l is EncryptedPrivateKeyInfo) {
         keyLocalKeyIds.Add((object) this.GetAttribute(bag.t.n, "1.2.840.113549.1.9.21"));
         keyFriendlyNames.Add((object) this.GetAttribute(bag.t.n, "1.2.840.113549.1.9.20"));
-        keyBlobs.Add((object) ByteSlicer.Tm(ByteSlicer.gK(ExtractPrivateKey((TJC) bag.M.l), "PRIVATE KEY")));
+        keyBlobs.Add((object) ByteSlicer.Tm(ByteSlicer.gK(ExtractPrivateKey((EncryptedPrivateKeyInfo) bag.M.l), "PRIVATE KEY")));
       }
     }
   }
@@ -171,15 +171,15 @@ internal sealed class Pkcs12Archive {
       keyBits = 40;
     }
     byte[] encoded = parameters.c();
-    TJo pbeParams = new TJo();
-    pbeParams.f(encoded);
+    Pkcs12PbeParameters pbeParams = new Pkcs12PbeParameters();
+    pbeParams.Decode(encoded);
     Pkcs12KeyDerivation2 kdf = new Pkcs12KeyDerivation2();
-    kdf.f(pbeParams.t.Y);
+    kdf.f(pbeParams.Salt.Value);
     kdf.P("SHA1");
     kdf.r(password);
     try {
-      byte[] key = kdf.o(pbeParams.n.M, keyBits / 8);
-      byte[] iv = kdf.U(pbeParams.n.M, 8);
+      byte[] key = kdf.o(pbeParams.Iterations.M, keyBits / 8);
+      byte[] iv = kdf.U(pbeParams.Iterations.M, 8);
       ICryptoTransform decryptor = null;
       if (algorithm.Equals("1.2.840.113549.1.12.1.1") || algorithm.Equals("1.2.840.113549.1.12.1.2")) {
         if (ProviderBase.UseFipsCompliantApi) {
@@ -222,60 +222,60 @@ internal sealed class Pkcs12Archive {
     return "";
   }
 
-  private byte[] ExtractPrivateKey(TJC bag) {
+  private byte[] ExtractPrivateKey(EncryptedPrivateKeyInfo bag) {
     byte[] decrypted = null;
-    TJa keyInfo;
+    Pkcs8PrivateKeyInfo keyInfo;
     if (bag != null) {
-      string algorithm = bag.K.g.K;
-      Asn1StringDecoder parameters = bag.K.N;
-      decrypted = DecryptWithFallback(bag.T.Y, algorithm, parameters);
+      string algorithm = bag.EncryptionAlgorithm.g.K;
+      Asn1StringDecoder parameters = bag.EncryptionAlgorithm.N;
+      decrypted = DecryptWithFallback(bag.EncryptedData.Value, algorithm, parameters);
     }
-    keyInfo = new TJa();
+    keyInfo = new Pkcs8PrivateKeyInfo();
     try {
-      keyInfo.f(decrypted);
+      keyInfo.Decode(decrypted);
     } catch (Exception) {
       throw new MailProtocolException(500, "Private key could not be parsed.");
     }
-    keyAlgorithm = keyInfo.v.g.K;
+    keyAlgorithm = keyInfo.Algorithm.g.K;
     if (keyAlgorithm.Equals("1.2.840.113549.1.1.1")) {
-      byte[] rsaKey = ByteSlicer.H(keyInfo.t.Y);
-      keyInfo = new TJa();
-      keyInfo.q.M = 0;
-      keyInfo.v.g.K = keyAlgorithm;
-      keyInfo.t.Y = rsaKey;
-      return ByteSlicer.H(keyInfo.c());
+      byte[] rsaKey = ByteSlicer.H(keyInfo.PrivateKey.Value);
+      keyInfo = new Pkcs8PrivateKeyInfo();
+      keyInfo.Version.M = 0;
+      keyInfo.Algorithm.g.K = keyAlgorithm;
+      keyInfo.PrivateKey.Value = rsaKey;
+      return ByteSlicer.H(keyInfo.Encode());
     } else if (keyAlgorithm.Equals("1.2.840.10040.4.1")) {
-      byte[] dsaKey = ByteSlicer.H(keyInfo.t.Y);
-      TJa dsaInfo = new TJa();
-      dsaInfo.q.M = 0;
-      dsaInfo.v = keyInfo.v;
-      dsaInfo.t.Y = dsaKey;
-      return ByteSlicer.H(dsaInfo.c());
+      byte[] dsaKey = ByteSlicer.H(keyInfo.PrivateKey.Value);
+      Pkcs8PrivateKeyInfo dsaInfo = new Pkcs8PrivateKeyInfo();
+      dsaInfo.Version.M = 0;
+      dsaInfo.Algorithm = keyInfo.Algorithm;
+      dsaInfo.PrivateKey.Value = dsaKey;
+      return ByteSlicer.H(dsaInfo.Encode());
     } else if (keyAlgorithm.Equals("1.2.840.10045.2.1")) {
-      byte[] ecKey = ByteSlicer.H(keyInfo.t.Y);
-      TJa ecInfo = new TJa();
-      ecInfo.q.M = 0;
-      ecInfo.v = keyInfo.v;
-      ecInfo.t.Y = ecKey;
-      return ByteSlicer.H(ecInfo.c());
+      byte[] ecKey = ByteSlicer.H(keyInfo.PrivateKey.Value);
+      Pkcs8PrivateKeyInfo ecInfo = new Pkcs8PrivateKeyInfo();
+      ecInfo.Version.M = 0;
+      ecInfo.Algorithm = keyInfo.Algorithm;
+      ecInfo.PrivateKey.Value = ecKey;
+      return ByteSlicer.H(ecInfo.Encode());
     } else if (keyAlgorithm.Equals("1.3.101.112") || keyAlgorithm.Equals("1.3.101.113")) {
-      byte[] edKey = ByteSlicer.H(keyInfo.t.Y);
-      TJa edInfo = new TJa();
-      edInfo.q.M = 1;
-      edInfo.v = keyInfo.v;
-      edInfo.t.Y = edKey;
-      if (keyInfo.M == null || keyInfo.M.Length == 0) {
+      byte[] edKey = ByteSlicer.H(keyInfo.PrivateKey.Value);
+      Pkcs8PrivateKeyInfo edInfo = new Pkcs8PrivateKeyInfo();
+      edInfo.Version.M = 1;
+      edInfo.Algorithm = keyInfo.Algorithm;
+      edInfo.PrivateKey.Value = edKey;
+      if (keyInfo.PublicKey == null || keyInfo.PublicKey.Length == 0) {
         EdKeyParameters edParams = new EdKeyParameters();
-        edParams.I(keyInfo.v.g.K);
+        edParams.I(keyInfo.Algorithm.g.K);
         Asn1Detector privateKeyReader = new Asn1Detector(edKey);
         edParams.s = privateKeyReader.QT();
         edParams.G();
         Asn1Detector publicKeyWriter = new Asn1Detector();
         publicKeyWriter.H(edParams.N, 129);
-        keyInfo.M = publicKeyWriter.Qx();
+        keyInfo.PublicKey = publicKeyWriter.Qx();
       }
-      edInfo.M = keyInfo.M;
-      return ByteSlicer.H(edInfo.c());
+      edInfo.PublicKey = keyInfo.PublicKey;
+      return ByteSlicer.H(edInfo.Encode());
     } else {
       return null;
     }

@@ -16,7 +16,7 @@ internal sealed class SafeBag {
       certBag.Read(bagValue);
       M.l = certBag;
     } else if (n.K.Equals("1.2.840.113549.1.12.10.1.2")) {
-      TJC keyBag = new TJC();
+      EncryptedPrivateKeyInfo keyBag = new EncryptedPrivateKeyInfo();
       keyBag.Read(bagValue);
       M.l = keyBag;
     } else {

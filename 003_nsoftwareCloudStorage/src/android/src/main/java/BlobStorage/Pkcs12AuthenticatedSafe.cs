@@ -1,24 +1,24 @@
 namespace BlobStorage {
 // PKCS#12 AuthenticatedSafe ::= SEQUENCE OF ContentInfo
-internal sealed class TJG {
+internal sealed class Pkcs12AuthenticatedSafe {
   private readonly ObjectList2 items = new ObjectList2();
 
-  public void f(byte[] data) {
+  public void Decode(byte[] data) {
     items.Clear();
     DerValue sequence = DerValue.Decode(data);
     for (int i = 0; i < sequence.Count; i++) {
-      TGW info = new TGW();
+      Pkcs7ContentInfo info = new Pkcs7ContentInfo();
       info.Read(sequence[i]);
       items.Add((object) info);
     }
   }
 
-  public int B() {
+  public int Count() {
     return items.Count;
   }
 
-  public TGW NM(int index) {
-    return (TGW) items[index];
+  public Pkcs7ContentInfo Get(int index) {
+    return (Pkcs7ContentInfo) items[index];
   }
 }
 }
