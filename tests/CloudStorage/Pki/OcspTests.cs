@@ -79,9 +79,9 @@ namespace BackEnd.Tests.CloudStorage.Pki
 		[Fact]
 		public void GoodAndRevokedAnswersOfOpensslAreRead()
 		{
-			Assert.Equal(TUb.t, this.Ask(false).CertStatus);
+			Assert.Equal(OcspCertStatus.Good, this.Ask(false).CertStatus);
 			SingleResponse2 revoked = this.Ask(true);
-			Assert.Equal(TUb.M, revoked.CertStatus);
+			Assert.Equal(OcspCertStatus.Revoked, revoked.CertStatus);
 			Assert.Equal(this.revokedTime.ToString("yyyy-MM-dd HH:mm:ss"), revoked.RevocationTime);
 		}
 

@@ -16,7 +16,7 @@ internal sealed partial class CertificateHelper {
     string issuerUrl = "";
     for (int i = 0; i < accessInfo.Count; i += 2) {
       string method = (string) accessInfo[i];
-      TWC location = (TWC) accessInfo[i + 1];
+      UriEntry location = (UriEntry) accessInfo[i + 1];
       if (method.Equals("1.3.6.1.5.5.7.48.1") && (location.t.StartsWith("http://", StringComparison.Ordinal) || location.t.StartsWith("https://", StringComparison.Ordinal))) {
         ocspUrl = location.t;
       } else if (method.Equals("1.3.6.1.5.5.7.48.2") && (location.t.StartsWith("http://", StringComparison.Ordinal) || location.t.StartsWith("https://", StringComparison.Ordinal))) {
@@ -97,12 +97,12 @@ internal sealed partial class CertificateHelper {
       throw new MailProtocolException(280, "OCSP response doesn't match request");
     }
     SingleResponse2 single = (SingleResponse2) responses[0];
-    if (single.CertStatus != TUb.t) {
-      if (single.CertStatus == TUb.M) {
+    if (single.CertStatus != OcspCertStatus.Good) {
+      if (single.CertStatus == OcspCertStatus.Revoked) {
         throw new MailProtocolException(280, "The certificate was revoked. The revocation date is: " + single.RevocationTime +
           ". Reason: " + single.RevocationReason.ToString());
       }
-      if (single.CertStatus == TUb.K) {
+      if (single.CertStatus == OcspCertStatus.Unknown) {
         throw new MailProtocolException(280, "Unknown certificate");
       }
     }
