@@ -2607,7 +2607,7 @@ namespace BlobStorage {
         }
 
     private bool MatchesMask(TextBuffer name, TextBuffer mask, bool ignoreCase) {
-      return TUC.a(name.n(), mask.n(), ignoreCase);
+      return FileMaskMatcher.Matches(name.n(), mask.n(), ignoreCase);
 
     }
 

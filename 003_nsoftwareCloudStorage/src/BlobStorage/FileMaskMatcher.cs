@@ -5,9 +5,9 @@ namespace BlobStorage
 	/// <summary>
 	/// File mask matching of CloudFileClient's directory listing: '*' stands for any run of characters, '?' for one.
 	/// </summary>
-	internal static class TUC
+	internal static class FileMaskMatcher
 	{
-		public static bool a(string name, string mask, bool ignoreCase)
+		public static bool Matches(string name, string mask, bool ignoreCase)
 		{
 			if (ignoreCase)
 			{
