@@ -5,7 +5,7 @@ namespace BlobStorage {
 
 	internal sealed class ContentEncoder {
 		public void Reset() {
-			fallbackDecoder = null;
+			deflateEncoder = null;
 			deflateDecoder = null;
 			gzipHeader = null;
 			if (output != null) {
@@ -43,7 +43,7 @@ namespace BlobStorage {
 				if (decompressing) {
 					deflateDecoder = new DeflateDecoder();
 				} else {
-					fallbackDecoder = new Trs();
+					deflateEncoder = new StoredDeflateEncoder();
 				}
 				encoding = name;
 			}
@@ -139,11 +139,11 @@ namespace BlobStorage {
 					output.AppendRange(chunk, 0, read);
 				} while (deflateDecoder.Available() > 0);
 			} else {
-				fallbackDecoder.V(data, offset, count);
+				deflateEncoder.Write(data, offset, count);
 				do {
-					read = fallbackDecoder.k(chunk, 0, chunk.Length);
+					read = deflateEncoder.Read(chunk, 0, chunk.Length);
 					output.AppendRange(chunk, 0, read);
-				} while (fallbackDecoder.G() > 0);
+				} while (deflateEncoder.Available() > 0);
 			}
 			return true;
 		}
@@ -196,7 +196,7 @@ namespace BlobStorage {
 		}
 
 		private bool decompressing = true;
-		private Trs fallbackDecoder = null;
+		private StoredDeflateEncoder deflateEncoder = null;
 		private DeflateDecoder deflateDecoder = null;
 		private ByteBuffer2 gzipHeader = null;
 		private ByteBuffer2 output = null;

@@ -2,8 +2,8 @@ namespace BlobStorage {
 	// the deflate encoder of ContentEncoder (DeflateDecoder's other direction): each write comes out at once
 	// as deflate data (stored blocks, flushed to the byte, as a sync flush leaves them; the platform's
 	// DeflateStream gives nothing out before it is closed), to be read out
-	sealed class Trs {
-		public void V(byte[] data, int offset, int count) {
+	sealed class StoredDeflateEncoder {
+		public void Write(byte[] data, int offset, int count) {
 			do {
 				int length = System.Math.Min(count, 65535);
 				output.WriteByte(0);
@@ -17,7 +17,7 @@ namespace BlobStorage {
 			} while (count > 0);
 		}
 
-		public int k(byte[] buffer, int offset, int count) {
+		public int Read(byte[] buffer, int offset, int count) {
 			int read = (int)System.Math.Min(count, output.Length - readPosition);
 			System.Array.Copy(output.GetBuffer(), (int)readPosition, buffer, offset, read);
 			readPosition += read;
@@ -28,7 +28,7 @@ namespace BlobStorage {
 			return read;
 		}
 
-		public int G() {
+		public int Available() {
 			return (int)(output.Length - readPosition);
 		}
 
