@@ -2,8 +2,8 @@ using System;
 using Microsoft.Win32;
 
 namespace cs220J {
-internal sealed class Xsg {
-	public static string c(string keyName, string valueName) {
+internal sealed class RegistryValues {
+	public static string ReadCurrentUserValue(string keyName, string valueName) {
 		return ReadValue(Registry.CurrentUser, keyName, valueName);
 	}
 	private static string ReadValue(RegistryKey root, string keyName, string valueName) {
@@ -18,7 +18,7 @@ internal sealed class Xsg {
 			}
 		}
 	}
-	public static bool p() {
+	public static bool IsDynamicDaylightTimeDisabled() {
 		RegistryKey rk = Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\Control\\TimeZoneInformation");
 		bool returnBool = false;
 		if (rk != null) {
