@@ -52,7 +52,7 @@ namespace BlobStorage
       return GetName();
     }
 
-    // HTTP/2 (Tia.cs: HPACK table and HEADERS frame): a() is the name, T() the value
+    // HTTP/2 (Http2Connection.cs: HPACK table and HEADERS frame): a() is the name, T() the value
     public string a()
     {
       return name;

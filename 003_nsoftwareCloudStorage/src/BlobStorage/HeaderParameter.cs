@@ -220,7 +220,7 @@ namespace BlobStorage {
       return GetValue();
     }
 
-    // HTTP/2 (Tia.cs: CookieEntry.Parse): the name, and a parameter's value or presence in a parsed list
+    // HTTP/2 (Http2Connection.cs: CookieEntry.Parse): the name, and a parameter's value or presence in a parsed list
     public string a() {
       return GetName();
     }

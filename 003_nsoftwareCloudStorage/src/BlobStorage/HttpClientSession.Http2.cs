@@ -1,4 +1,4 @@
-// HttpClientSession as the owner of its HTTP/2 connection (fvu, Tia.cs's Http2Connection): the bytes the
+// HttpClientSession as the owner of its HTTP/2 connection (fvu, its Http2Connection): the bytes the
 // connection sends (y, T), the wait for more input (Poll), its log lines, and the response events of its
 // stream (1 headers, 2 a body piece, 3 the end), read like the HTTP/1.1 response's status, headers and body.
 using System;

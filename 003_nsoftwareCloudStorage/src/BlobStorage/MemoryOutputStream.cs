@@ -18,7 +18,7 @@ namespace BlobStorage
 			return memory.ToArray();
 		}
 
-		// HTTP/2 (Tia.cs: GzipEncodingStream): the count of bytes written, and emptying it
+		// HTTP/2 (Http2Connection.cs: GzipEncodingStream): the count of bytes written, and emptying it
 		public long I()
 		{
 			return memory.Length;

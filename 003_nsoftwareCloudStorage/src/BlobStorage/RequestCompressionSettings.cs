@@ -1,4 +1,4 @@
-// The settings HttpClientSession's option handler (X76) sets on its RequestCompression (fwn; the class is in
+// The settings HttpClientSession's option handler (HttpClientSession.Options.cs) sets on its RequestCompression (fwn; the class is in
 // HttpClientSession.Fields.cs): CompressHTTPRequest (G, read by qu) and UsePlatformDeflate (qN, B: this build
 // compresses with the platform's GZipStream; the choice is kept per RequestCompression).
 using System.Runtime.CompilerServices;

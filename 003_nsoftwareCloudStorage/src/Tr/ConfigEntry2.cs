@@ -148,7 +148,7 @@ return long.Parse(text);
 throw new MailException(202, "Error parsing long value \"" + key + "\": [" + value + "]");
 }
 } // AsLong
-// the short names HttpClientSession's option handler (X76) calls: the key matched, a get, the value as bool, text, int, long
+// the short names HttpClientSession's option handler (HttpClientSession.Options.cs) calls: the key matched, a get, the value as bool, text, int, long
 public bool T(string name) { return MatchesKey(name); }
 public bool y() { return IsKeyOnly(); }
 public bool n() { return AsBool(); }

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace BackEnd.Tests.CloudStorage.Async
 {
-	// HttpClientSession's option handler (X76) as a component sets it: the value parsed, the setting reaching
+	// HttpClientSession's option handler (HttpClientSession.Options.cs) as a component sets it: the value parsed, the setting reaching
 	// the request headers, and a name it does not know handed on to the base classes.
 	public class HttpSessionConfigTests
 	{

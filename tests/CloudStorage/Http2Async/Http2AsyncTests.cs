@@ -9,7 +9,7 @@ using Xunit;
 
 namespace BackEnd.Tests.CloudStorage.Http2Async
 {
-	// HttpClientSession's HTTP/2 path (Http2Connection of Tia.cs with its HPACK table and stream) against
+	// HttpClientSession's HTTP/2 path (Http2Connection with its HPACK table and stream) against
 	// Node.js's http2 server (h2c, prior knowledge) on 127.0.0.1, and the HPACK decoder on RFC 7541's examples.
 	public class Http2AsyncTests
 	{
