@@ -234,51 +234,51 @@ namespace BlobStorage
 
 				this.ValidateKey();
 
-				Xb hashValue = new Xb();
-				Xb gx = new Xb();
-				Xb gy = new Xb();
-				Xb a = new Xb();
-				Xb b = new Xb();
-				Xb order = new Xb();
-				Xb prime = new Xb();
-				Xb privateValue = new Xb();
-				Xb nonceInverse = new Xb();
-				Xb sValue = new Xb();
-				Xb rValue = new Xb();
-				Xb nonce = new Xb();
-				Xb pointX = new Xb();
-				Xb temp = new Xb();
-				Xb remainder = new Xb();
+				EcdsaNumber hashValue = new EcdsaNumber();
+				EcdsaNumber gx = new EcdsaNumber();
+				EcdsaNumber gy = new EcdsaNumber();
+				EcdsaNumber a = new EcdsaNumber();
+				EcdsaNumber b = new EcdsaNumber();
+				EcdsaNumber order = new EcdsaNumber();
+				EcdsaNumber prime = new EcdsaNumber();
+				EcdsaNumber privateValue = new EcdsaNumber();
+				EcdsaNumber nonceInverse = new EcdsaNumber();
+				EcdsaNumber sValue = new EcdsaNumber();
+				EcdsaNumber rValue = new EcdsaNumber();
+				EcdsaNumber nonce = new EcdsaNumber();
+				EcdsaNumber pointX = new EcdsaNumber();
+				EcdsaNumber temp = new EcdsaNumber();
+				EcdsaNumber remainder = new EcdsaNumber();
 
-				Xb.x(primeBytes, 0, primeBytes.Length, prime);
-				Xb.x(orderBytes, 0, orderBytes.Length, order);
+				EcdsaNumber.FromBigEndian(primeBytes, 0, primeBytes.Length, prime);
+				EcdsaNumber.FromBigEndian(orderBytes, 0, orderBytes.Length, order);
 
 				vJ.a(gxBytes, prime, ref gx);
 				vJ.a(gyBytes, prime, ref gy);
 				vJ.a(aBytes, prime, ref a);
 				vJ.a(bBytes, prime, ref b);
 
-				int orderLength = (Xb.r(order) + 7) >> 3;
+				int orderLength = (EcdsaNumber.BitCount(order) + 7) >> 3;
 
-				Xb.x(rgbHash, 0, rgbHash.Length, hashValue);
-				Xb.x(privateKeyBytes, 0, privateKeyBytes.Length, privateValue);
+				EcdsaNumber.FromBigEndian(rgbHash, 0, rgbHash.Length, hashValue);
+				EcdsaNumber.FromBigEndian(privateKeyBytes, 0, privateKeyBytes.Length, privateValue);
 
 				if (signatureFormat == SignatureFormatEncoded && reduceHashModOrder)
 				{
-					if (Xb.OO(hashValue, order))
+					if (EcdsaNumber.GreaterOrEqual(hashValue, order))
 					{
-						Xb.d(hashValue, order, ref remainder);
-						Xb.Ob(ref hashValue, remainder);
+						EcdsaNumber.Mod(hashValue, order, ref remainder);
+						EcdsaNumber.Copy(ref hashValue, remainder);
 					}
 				}
 				else
 				{
 					int hashBits = rgbHash.Length << 3;
-					int shift = hashBits - Xb.r(order);
+					int shift = hashBits - EcdsaNumber.BitCount(order);
 
 					if (shift > 0)
 					{
-						Xb.d(hashValue, shift);
+						EcdsaNumber.ShiftRight(hashValue, shift);
 					}
 				}
 
@@ -286,13 +286,13 @@ namespace BlobStorage
 				byte[] signature;
 				do
 				{
-					Xb.R(nonce, (orderLength + 3) >> 2);
-					Xb.d(nonce, order, ref remainder);
+					EcdsaNumber.Random(nonce, (orderLength + 3) >> 2);
+					EcdsaNumber.Mod(nonce, order, ref remainder);
 
-					if (Xb.J(remainder))
-						Xb.E(remainder, 1u, nonce);
+					if (EcdsaNumber.IsZero(remainder))
+						EcdsaNumber.Add(remainder, 1u, nonce);
 					else
-						Xb.Ob(ref nonce, remainder);
+						EcdsaNumber.Copy(ref nonce, remainder);
 
 					if (fieldType == 24577)
 					{
@@ -307,18 +307,18 @@ namespace BlobStorage
 						throw new CryptographicException("Unsupported field");
 					}
 
-					Xb.d(pointX, order, ref rValue);
+					EcdsaNumber.Mod(pointX, order, ref rValue);
 				}
-				while (Xb.J(rValue));
+				while (EcdsaNumber.IsZero(rValue));
 
 				// r * d + h
-				Xb.m(nonce, order, ref remainder, ref nonceInverse);
-				Xb.j(privateValue, rValue, ref temp);
-				Xb.i(temp, hashValue, pointX);
+				EcdsaNumber.InverseMod(nonce, order, ref remainder, ref nonceInverse);
+				EcdsaNumber.Multiply(privateValue, rValue, ref temp);
+				EcdsaNumber.Add(temp, hashValue, pointX);
 
 				// s = (r * d + h) / k
-				Xb.j(pointX, nonceInverse, ref temp);
-				Xb.d(temp, order, ref sValue);
+				EcdsaNumber.Multiply(pointX, nonceInverse, ref temp);
+				EcdsaNumber.Mod(temp, order, ref sValue);
 
 				rBytes = vF.D(rValue, orderLength);
 				sBytes = vF.D(sValue, orderLength);
@@ -382,77 +382,77 @@ namespace BlobStorage
 					throw new CryptographicException("Bad key material.");
 				}
 
-				Xb hashValue = new Xb();
-				Xb gx = new Xb();
-				Xb gy = new Xb();
-				Xb a = new Xb();
-				Xb b = new Xb();
-				Xb order = new Xb();
-				Xb prime = new Xb();
-				Xb qx = new Xb();
-				Xb qy = new Xb();
-				Xb rValue = new Xb();
-				Xb sValue = new Xb();
-				Xb sInverse = new Xb();
-				Xb p2x = new Xb();
-				Xb p2y = new Xb();
-				Xb p1x = new Xb();
-				Xb p1y = new Xb();
-				Xb u2 = new Xb();
-				Xb u1 = new Xb();
-				Xb temp = new Xb();
+				EcdsaNumber hashValue = new EcdsaNumber();
+				EcdsaNumber gx = new EcdsaNumber();
+				EcdsaNumber gy = new EcdsaNumber();
+				EcdsaNumber a = new EcdsaNumber();
+				EcdsaNumber b = new EcdsaNumber();
+				EcdsaNumber order = new EcdsaNumber();
+				EcdsaNumber prime = new EcdsaNumber();
+				EcdsaNumber qx = new EcdsaNumber();
+				EcdsaNumber qy = new EcdsaNumber();
+				EcdsaNumber rValue = new EcdsaNumber();
+				EcdsaNumber sValue = new EcdsaNumber();
+				EcdsaNumber sInverse = new EcdsaNumber();
+				EcdsaNumber p2x = new EcdsaNumber();
+				EcdsaNumber p2y = new EcdsaNumber();
+				EcdsaNumber p1x = new EcdsaNumber();
+				EcdsaNumber p1y = new EcdsaNumber();
+				EcdsaNumber u2 = new EcdsaNumber();
+				EcdsaNumber u1 = new EcdsaNumber();
+				EcdsaNumber temp = new EcdsaNumber();
 
-				Xb.x(primeBytes, 0, primeBytes.Length, prime);
-				Xb.x(orderBytes, 0, orderBytes.Length, order);
+				EcdsaNumber.FromBigEndian(primeBytes, 0, primeBytes.Length, prime);
+				EcdsaNumber.FromBigEndian(orderBytes, 0, orderBytes.Length, order);
 
 				vJ.a(gxBytes, prime, ref gx);
 				vJ.a(gyBytes, prime, ref gy);
 				vJ.a(aBytes, prime, ref a);
 				vJ.a(bBytes, prime, ref b);
 
-				int primeLength = (Xb.r(prime) + 7) >> 3;
+				int primeLength = (EcdsaNumber.BitCount(prime) + 7) >> 3;
 				if ((qxBytes.Length > primeLength) || (qyBytes.Length > primeLength))
 					return false;
 
 				vJ.a(qxBytes, prime, ref qx);
 				vJ.a(qyBytes, prime, ref qy);
 
-				Xb.x(rgbHash, 0, rgbHash.Length, hashValue);
-				Xb.x(parts.q, 0, parts.q.Length, rValue);
-				Xb.x(parts.N, 0, parts.N.Length, sValue);
+				EcdsaNumber.FromBigEndian(rgbHash, 0, rgbHash.Length, hashValue);
+				EcdsaNumber.FromBigEndian(parts.q, 0, parts.q.Length, rValue);
+				EcdsaNumber.FromBigEndian(parts.N, 0, parts.N.Length, sValue);
 
 				if (!encoded && reduceHashModOrder)
 				{
-					if (Xb.OO(hashValue, order))
+					if (EcdsaNumber.GreaterOrEqual(hashValue, order))
 					{
-						Xb.d(hashValue, order, ref temp);
-						Xb.Ob(ref hashValue, temp);
+						EcdsaNumber.Mod(hashValue, order, ref temp);
+						EcdsaNumber.Copy(ref hashValue, temp);
 					}
 				}
 				else
 				{
 					int hashBits = rgbHash.Length << 3;
-					int shift = hashBits - Xb.r(order);
+					int shift = hashBits - EcdsaNumber.BitCount(order);
 
 					if (shift > 0)
 					{
-						Xb.d(hashValue, shift);
+						EcdsaNumber.ShiftRight(hashValue, shift);
 					}
 				}
 
-				if (Xb.OO(rValue, order) || Xb.OO(sValue, order) || Xb.J(rValue) || Xb.J(sValue))
+				if (EcdsaNumber.GreaterOrEqual(rValue, order) || EcdsaNumber.GreaterOrEqual(sValue, order) || EcdsaNumber.IsZero(rValue) || EcdsaNumber.IsZero(sValue))
 					return false;
 
 				// w = inverse(s)
-				Xb.m(sValue, order, ref temp, ref sInverse);
+				EcdsaNumber.InverseMod(sValue, order, ref temp, ref sInverse);
 
 				// u1 = h * w
-				Xb.j(sInverse, hashValue, ref temp);
-				Xb.d(temp, order, ref u1);
+				EcdsaNumber.Multiply(sInverse, hashValue, ref temp);
+				EcdsaNumber.Mod(temp, order, ref u1);
 
 				// u2 = r * w
-				Xb.j(sInverse, rValue, ref temp);
-				Xb.d(temp, order, ref u2);
+				EcdsaNumber.Multiply(sInverse, rValue, ref temp);
+				EcdsaNumber.Mod(temp, order, ref u2);
 
 				if (fieldType == 24577)
 				{
@@ -473,11 +473,11 @@ namespace BlobStorage
 					throw new CryptographicException("Unsupported field");
 				}
 
-				if (gx.M == 0)
+				if (gx.WordCount == 0)
 					return false;
 
-				Xb.d(gx, order, ref temp);
-				return Xb.Og(temp, rValue);
+				EcdsaNumber.Mod(gx, order, ref temp);
+				return EcdsaNumber.AreEqual(temp, rValue);
 			}
 
 			public static byte[] EncodePublicKey(byte[] privateKey, EcPublicParams peerParameters, bool useCofactor)
@@ -510,31 +510,31 @@ namespace BlobStorage
 						int fieldDegree = curve.flz;
 						int fieldType = curve.fma;
 
-						Xb peerX = new Xb();
-						Xb peerY = new Xb();
-						Xb scalar = new Xb();
-						Xb a = new Xb();
-						Xb order = new Xb();
-						Xb prime = new Xb();
-						Xb b = new Xb();
-						Xb sharedX = new Xb();
-						Xb sharedY = new Xb();
+						EcdsaNumber peerX = new EcdsaNumber();
+						EcdsaNumber peerY = new EcdsaNumber();
+						EcdsaNumber scalar = new EcdsaNumber();
+						EcdsaNumber a = new EcdsaNumber();
+						EcdsaNumber order = new EcdsaNumber();
+						EcdsaNumber prime = new EcdsaNumber();
+						EcdsaNumber b = new EcdsaNumber();
+						EcdsaNumber sharedX = new EcdsaNumber();
+						EcdsaNumber sharedY = new EcdsaNumber();
 
-						Xb.x(peerXBytes, 0, peerXBytes.Length, peerX);
-						Xb.x(peerYBytes, 0, peerYBytes.Length, peerY);
-						Xb.x(orderBytes, 0, orderBytes.Length, order);
-						Xb.x(scalarBytes, 0, scalarBytes.Length, scalar);
-						Xb.x(primeBytes, 0, primeBytes.Length, prime);
-						Xb.x(aBytes, 0, aBytes.Length, a);
-						Xb.x(bBytes, 0, bBytes.Length, b);
+						EcdsaNumber.FromBigEndian(peerXBytes, 0, peerXBytes.Length, peerX);
+						EcdsaNumber.FromBigEndian(peerYBytes, 0, peerYBytes.Length, peerY);
+						EcdsaNumber.FromBigEndian(orderBytes, 0, orderBytes.Length, order);
+						EcdsaNumber.FromBigEndian(scalarBytes, 0, scalarBytes.Length, scalar);
+						EcdsaNumber.FromBigEndian(primeBytes, 0, primeBytes.Length, prime);
+						EcdsaNumber.FromBigEndian(aBytes, 0, aBytes.Length, a);
+						EcdsaNumber.FromBigEndian(bBytes, 0, bBytes.Length, b);
 
 						if (useCofactor && curve.flu > 1)
 						{
-							Xb original = new Xb();
-							Xb.Ob(ref original, scalar);
+							EcdsaNumber original = new EcdsaNumber();
+							EcdsaNumber.Copy(ref original, scalar);
 							for (int i = 1; i < curve.flu; ++i)
 							{
-								Xb.i(scalar, original, scalar);
+								EcdsaNumber.Add(scalar, original, scalar);
 							}
 						}
 
@@ -551,7 +551,7 @@ namespace BlobStorage
 							throw new CryptographicException("Unsupported field");
 						}
 
-						int length = sharedX.M * 4;
+						int length = sharedX.WordCount * 4;
 						byte[] encoded = vF.D(sharedX, length);
 
 						int coordLength = curve.H();

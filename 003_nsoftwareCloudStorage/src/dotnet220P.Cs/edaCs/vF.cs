@@ -6,35 +6,35 @@ namespace BlobStorage
 	internal static class vF
 	{
 		// (resultX, resultY) = k * (x, y) over the prime field
-		public static void t(Xb x, Xb y, Xb prime, Xb a, Xb k, int degree, ref Xb resultX, ref Xb resultY)
+		public static void t(EcdsaNumber x, EcdsaNumber y, EcdsaNumber prime, EcdsaNumber a, EcdsaNumber k, int degree, ref EcdsaNumber resultX, ref EcdsaNumber resultY)
 		{
 			FieldNumber rx = resultX, ry = resultY;
 			EdPointOps.K(x, y, prime, a, k, degree, ref rx, ref ry);
 		}
 
 		// (resultX, resultY) = k * (x, y) over the binary field
-		public static void v(Xb x, Xb y, Xb a, Xb b, Xb polynomial, Xb k, int degree, ref Xb resultX, ref Xb resultY)
+		public static void v(EcdsaNumber x, EcdsaNumber y, EcdsaNumber a, EcdsaNumber b, EcdsaNumber polynomial, EcdsaNumber k, int degree, ref EcdsaNumber resultX, ref EcdsaNumber resultY)
 		{
 			FieldNumber rx = resultX, ry = resultY;
 			EdPointOps.E(x, y, a, b, polynomial, k, degree, ref rx, ref ry);
 		}
 
 		// (resultX, resultY) = (x1, y1) + (x2, y2) over the prime field
-		public static void a(Xb x1, Xb y1, Xb x2, Xb y2, Xb prime, Xb a, int degree, ref Xb resultX, ref Xb resultY)
+		public static void a(EcdsaNumber x1, EcdsaNumber y1, EcdsaNumber x2, EcdsaNumber y2, EcdsaNumber prime, EcdsaNumber a, int degree, ref EcdsaNumber resultX, ref EcdsaNumber resultY)
 		{
 			FieldNumber rx = resultX, ry = resultY;
 			EdPointOps.T(x1, y1, x2, y2, prime, a, degree, ref rx, ref ry);
 		}
 
 		// (resultX, resultY) = (x1, y1) + (x2, y2) over the binary field
-		public static void H(Xb x1, Xb y1, Xb x2, Xb y2, Xb a, Xb polynomial, int degree, ref Xb resultX, ref Xb resultY)
+		public static void H(EcdsaNumber x1, EcdsaNumber y1, EcdsaNumber x2, EcdsaNumber y2, EcdsaNumber a, EcdsaNumber polynomial, int degree, ref EcdsaNumber resultX, ref EcdsaNumber resultY)
 		{
 			FieldNumber rx = resultX, ry = resultY;
 			EdPointOps.r(x1, y1, x2, y2, a, polynomial, degree, ref rx, ref ry);
 		}
 
 		// big-endian bytes of a number, length bytes long
-		public static byte[] D(Xb number, int length)
+		public static byte[] D(EcdsaNumber number, int length)
 		{
 			return EdPointOps.y(number, length);
 		}

@@ -52,7 +52,7 @@ namespace BlobStorage
 		}
 
 		// result = the field element of big-endian bytes (reduced by the prime)
-		public static void a(byte[] data, Xb prime, ref Xb result)
+		public static void a(byte[] data, EcdsaNumber prime, ref EcdsaNumber result)
 		{
 			FieldNumber value = result;
 			EdCurveParameters.B(data, prime, ref value);
