@@ -199,7 +199,7 @@ namespace BlobStorage
 			private void ValidateKey()
 			{
 				if (key.x() == null ||
-					!key.x().f())
+					!key.x().IsComplete())
 					throw new CryptographicException("Invalid curve parameters");
 
 				if (!key.x(strictKeyCheck))
@@ -210,16 +210,16 @@ namespace BlobStorage
 
 			private byte[] SignEcdsa(byte[] rgbHash)
 			{
-				vJ curve = key.x();
-				byte[] orderBytes = curve.q;
-				byte[] primeBytes = curve.T;
+				EcdsaCurveParameters curve = key.x();
+				byte[] orderBytes = curve.Order;
+				byte[] primeBytes = curve.Prime;
 				byte[] privateKeyBytes = key.fkx;
-				byte[] aBytes = curve.p;
-				byte[] bBytes = curve.n;
-				byte[] gxBytes = curve.w;
-				byte[] gyBytes = curve.L;
-				int fieldDegree = curve.flz;
-				int fieldType = curve.fma;
+				byte[] aBytes = curve.A;
+				byte[] bBytes = curve.B;
+				byte[] gxBytes = curve.Gx;
+				byte[] gyBytes = curve.Gy;
+				int fieldDegree = curve.FieldDegree;
+				int fieldType = curve.FieldType;
 
 				if (orderBytes == null || orderBytes.Length == 0 ||
 					primeBytes == null || primeBytes.Length == 0 ||
@@ -253,10 +253,10 @@ namespace BlobStorage
 				EcdsaNumber.FromBigEndian(primeBytes, 0, primeBytes.Length, prime);
 				EcdsaNumber.FromBigEndian(orderBytes, 0, orderBytes.Length, order);
 
-				vJ.a(gxBytes, prime, ref gx);
-				vJ.a(gyBytes, prime, ref gy);
-				vJ.a(aBytes, prime, ref a);
-				vJ.a(bBytes, prime, ref b);
+				EcdsaCurveParameters.ReadFieldElement(gxBytes, prime, ref gx);
+				EcdsaCurveParameters.ReadFieldElement(gyBytes, prime, ref gy);
+				EcdsaCurveParameters.ReadFieldElement(aBytes, prime, ref a);
+				EcdsaCurveParameters.ReadFieldElement(bBytes, prime, ref b);
 
 				int orderLength = (EcdsaNumber.BitCount(order) + 7) >> 3;
 
@@ -339,7 +339,7 @@ namespace BlobStorage
 
 			private bool VerifyEcdsa(byte[] rgbHash, byte[] signature)
 			{
-				vJ curve = key.x();
+				EcdsaCurveParameters curve = key.x();
 				this.ValidateKey();
 
 				nb parts = new nb();
@@ -359,16 +359,16 @@ namespace BlobStorage
 					System.Array.Copy(signature, rLength, parts.N, 0, sLength);
 				}
 
-				byte[] orderBytes = curve.q;
-				byte[] primeBytes = curve.T;
-				byte[] aBytes = curve.p;
-				byte[] bBytes = curve.n;
-				byte[] gxBytes = curve.w;
-				byte[] gyBytes = curve.L;
+				byte[] orderBytes = curve.Order;
+				byte[] primeBytes = curve.Prime;
+				byte[] aBytes = curve.A;
+				byte[] bBytes = curve.B;
+				byte[] gxBytes = curve.Gx;
+				byte[] gyBytes = curve.Gy;
 				byte[] qxBytes = key.E;
 				byte[] qyBytes = key.fky;
-				int fieldDegree = curve.flz;
-				int fieldType = curve.fma;
+				int fieldDegree = curve.FieldDegree;
+				int fieldType = curve.FieldType;
 
 				if (orderBytes == null || orderBytes.Length == 0 ||
 					primeBytes == null || primeBytes.Length == 0 ||
@@ -405,17 +405,17 @@ namespace BlobStorage
 				EcdsaNumber.FromBigEndian(primeBytes, 0, primeBytes.Length, prime);
 				EcdsaNumber.FromBigEndian(orderBytes, 0, orderBytes.Length, order);
 
-				vJ.a(gxBytes, prime, ref gx);
-				vJ.a(gyBytes, prime, ref gy);
-				vJ.a(aBytes, prime, ref a);
-				vJ.a(bBytes, prime, ref b);
+				EcdsaCurveParameters.ReadFieldElement(gxBytes, prime, ref gx);
+				EcdsaCurveParameters.ReadFieldElement(gyBytes, prime, ref gy);
+				EcdsaCurveParameters.ReadFieldElement(aBytes, prime, ref a);
+				EcdsaCurveParameters.ReadFieldElement(bBytes, prime, ref b);
 
 				int primeLength = (EcdsaNumber.BitCount(prime) + 7) >> 3;
 				if ((qxBytes.Length > primeLength) || (qyBytes.Length > primeLength))
 					return false;
 
-				vJ.a(qxBytes, prime, ref qx);
-				vJ.a(qyBytes, prime, ref qy);
+				EcdsaCurveParameters.ReadFieldElement(qxBytes, prime, ref qx);
+				EcdsaCurveParameters.ReadFieldElement(qyBytes, prime, ref qy);
 
 				EcdsaNumber.FromBigEndian(rgbHash, 0, rgbHash.Length, hashValue);
 				EcdsaNumber.FromBigEndian(parts.q, 0, parts.q.Length, rValue);
@@ -498,17 +498,17 @@ namespace BlobStorage
 					}
 					else
 					{
-						vJ curve = peerParameters.x();
+						EcdsaCurveParameters curve = peerParameters.x();
 
 						byte[] peerXBytes = peerParameters.E;
 						byte[] peerYBytes = peerParameters.fky;
 						byte[] scalarBytes = privateKey;
-						byte[] orderBytes = curve.q;
-						byte[] primeBytes = curve.T;
-						byte[] aBytes = curve.p;
-						byte[] bBytes = curve.n;
-						int fieldDegree = curve.flz;
-						int fieldType = curve.fma;
+						byte[] orderBytes = curve.Order;
+						byte[] primeBytes = curve.Prime;
+						byte[] aBytes = curve.A;
+						byte[] bBytes = curve.B;
+						int fieldDegree = curve.FieldDegree;
+						int fieldType = curve.FieldType;
 
 						EcdsaNumber peerX = new EcdsaNumber();
 						EcdsaNumber peerY = new EcdsaNumber();
@@ -528,11 +528,11 @@ namespace BlobStorage
 						EcdsaNumber.FromBigEndian(aBytes, 0, aBytes.Length, a);
 						EcdsaNumber.FromBigEndian(bBytes, 0, bBytes.Length, b);
 
-						if (useCofactor && curve.flu > 1)
+						if (useCofactor && curve.Cofactor > 1)
 						{
 							EcdsaNumber original = new EcdsaNumber();
 							EcdsaNumber.Copy(ref original, scalar);
-							for (int i = 1; i < curve.flu; ++i)
+							for (int i = 1; i < curve.Cofactor; ++i)
 							{
 								EcdsaNumber.Add(scalar, original, scalar);
 							}
@@ -554,7 +554,7 @@ namespace BlobStorage
 						int length = sharedX.WordCount * 4;
 						byte[] encoded = vF.D(sharedX, length);
 
-						int coordLength = curve.H();
+						int coordLength = curve.FieldBits();
 						coordLength = (coordLength + 7) >> 3;
 						if (encoded.Length > coordLength)
 						{

@@ -51,7 +51,7 @@ namespace BlobStorage
 		public int P() { return this.ToKey().n(); }
 
 		// the parameters of an ECDSA curve, null for the others
-		public vJ x() { return vJ.ForCurve(this.M); }
+		public EcdsaCurveParameters x() { return EcdsaCurveParameters.ForCurve(this.M); }
 
 		// whether the key has its public part
 		public bool e() { return this.ToKey().P(); }
