@@ -139,7 +139,7 @@ namespace BlobStorage
 			return HashHelper.ip(r, s);
 		}
 
-		public static bool td(byte[] signature, nb parts)
+		public static bool td(byte[] signature, EcdsaSignatureParts parts)
 		{
 			return HashHelper.iJ(signature, parts);
 		}

@@ -107,7 +107,7 @@ namespace BlobStorage
 				}
 				else
 				{
-					HashAlgorithm hashAlgorithm = new hm();
+					HashAlgorithm hashAlgorithm = new EcdsaDataHash();
 					return SignHash(hashAlgorithm.ComputeHash(data));
 				}
 			}
@@ -120,7 +120,7 @@ namespace BlobStorage
 				}
 				else
 				{
-					HashAlgorithm hashAlgorithm = new hm();
+					HashAlgorithm hashAlgorithm = new EcdsaDataHash();
 					return VerifyHash(hashAlgorithm.ComputeHash(data), signature);
 				}
 			}
@@ -296,11 +296,11 @@ namespace BlobStorage
 
 					if (fieldType == 24577)
 					{
-						vF.t(gx, gy, prime, a, nonce, fieldDegree, ref pointX, ref temp);
+						EcdsaPointMath.MultiplyPrime(gx, gy, prime, a, nonce, fieldDegree, ref pointX, ref temp);
 					}
 					else if (fieldType == 24578)
 					{
-						vF.v(gx, gy, a, b, prime, nonce, fieldDegree, ref pointX, ref temp);
+						EcdsaPointMath.MultiplyBinary(gx, gy, a, b, prime, nonce, fieldDegree, ref pointX, ref temp);
 					}
 					else
 					{
@@ -320,8 +320,8 @@ namespace BlobStorage
 				EcdsaNumber.Multiply(pointX, nonceInverse, ref temp);
 				EcdsaNumber.Mod(temp, order, ref sValue);
 
-				rBytes = vF.D(rValue, orderLength);
-				sBytes = vF.D(sValue, orderLength);
+				rBytes = EcdsaPointMath.ToBytes(rValue, orderLength);
+				sBytes = EcdsaPointMath.ToBytes(sValue, orderLength);
 
 				if (signatureFormat == SignatureFormatRaw)
 				{
@@ -342,7 +342,7 @@ namespace BlobStorage
 				EcdsaCurveParameters curve = key.x();
 				this.ValidateKey();
 
-				nb parts = new nb();
+				EcdsaSignatureParts parts = new EcdsaSignatureParts();
 				bool encoded = CipherFactory.td(signature, parts);
 
 				if (!encoded)
@@ -353,10 +353,10 @@ namespace BlobStorage
 					if (!(sLength > 0))
 						return false;
 
-					parts.q = new byte[rLength];
-					parts.N = new byte[sLength];
-					System.Array.Copy(signature, 0, parts.q, 0, rLength);
-					System.Array.Copy(signature, rLength, parts.N, 0, sLength);
+					parts.R = new byte[rLength];
+					parts.S = new byte[sLength];
+					System.Array.Copy(signature, 0, parts.R, 0, rLength);
+					System.Array.Copy(signature, rLength, parts.S, 0, sLength);
 				}
 
 				byte[] orderBytes = curve.Order;
@@ -418,8 +418,8 @@ namespace BlobStorage
 				EcdsaCurveParameters.ReadFieldElement(qyBytes, prime, ref qy);
 
 				EcdsaNumber.FromBigEndian(rgbHash, 0, rgbHash.Length, hashValue);
-				EcdsaNumber.FromBigEndian(parts.q, 0, parts.q.Length, rValue);
-				EcdsaNumber.FromBigEndian(parts.N, 0, parts.N.Length, sValue);
+				EcdsaNumber.FromBigEndian(parts.R, 0, parts.R.Length, rValue);
+				EcdsaNumber.FromBigEndian(parts.S, 0, parts.S.Length, sValue);
 
 				if (!encoded && reduceHashModOrder)
 				{
@@ -456,17 +456,17 @@ namespace BlobStorage
 
 				if (fieldType == 24577)
 				{
-					vF.t(gx, gy, prime, a, u1, fieldDegree, ref p1x, ref p1y);
-					vF.t(qx, qy, prime, a, u2, fieldDegree, ref p2x, ref p2y);
+					EcdsaPointMath.MultiplyPrime(gx, gy, prime, a, u1, fieldDegree, ref p1x, ref p1y);
+					EcdsaPointMath.MultiplyPrime(qx, qy, prime, a, u2, fieldDegree, ref p2x, ref p2y);
 
-					vF.a(p1x, p1y, p2x, p2y, prime, a, fieldDegree, ref gx, ref gy);
+					EcdsaPointMath.AddPrime(p1x, p1y, p2x, p2y, prime, a, fieldDegree, ref gx, ref gy);
 				}
 				else if (fieldType == 24578)
 				{
-					vF.v(gx, gy, a, b, prime, u1, fieldDegree, ref p1x, ref p1y);
-					vF.v(qx, qy, a, b, prime, u2, fieldDegree, ref p2x, ref p2y);
+					EcdsaPointMath.MultiplyBinary(gx, gy, a, b, prime, u1, fieldDegree, ref p1x, ref p1y);
+					EcdsaPointMath.MultiplyBinary(qx, qy, a, b, prime, u2, fieldDegree, ref p2x, ref p2y);
 
-					vF.H(p1x, p1y, p2x, p2y, a, prime, fieldDegree, ref gx, ref gy);
+					EcdsaPointMath.AddBinary(p1x, p1y, p2x, p2y, a, prime, fieldDegree, ref gx, ref gy);
 				}
 				else
 				{
@@ -540,11 +540,11 @@ namespace BlobStorage
 
 						if (fieldType == 24577)
 						{
-							vF.t(peerX, peerY, prime, a, scalar, fieldDegree, ref sharedX, ref sharedY);
+							EcdsaPointMath.MultiplyPrime(peerX, peerY, prime, a, scalar, fieldDegree, ref sharedX, ref sharedY);
 						}
 						else if (fieldType == 24578)
 						{
-							vF.v(peerX, peerY, a, b, prime, scalar, fieldDegree, ref sharedX, ref sharedY);
+							EcdsaPointMath.MultiplyBinary(peerX, peerY, a, b, prime, scalar, fieldDegree, ref sharedX, ref sharedY);
 						}
 						else
 						{
@@ -552,7 +552,7 @@ namespace BlobStorage
 						}
 
 						int length = sharedX.WordCount * 4;
-						byte[] encoded = vF.D(sharedX, length);
+						byte[] encoded = EcdsaPointMath.ToBytes(sharedX, length);
 
 						int coordLength = curve.FieldBits();
 						coordLength = (coordLength + 7) >> 3;

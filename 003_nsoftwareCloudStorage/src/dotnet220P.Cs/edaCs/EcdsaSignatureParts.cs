@@ -4,17 +4,17 @@ namespace BlobStorage
 	/// The two halves of an ECDSA signature of EdDsaAlgorithm: SignatureBlob (EdwardsDsa's) under the names
 	/// Zi.cs uses.
 	/// </summary>
-	internal sealed class nb : SignatureBlob
+	internal sealed class EcdsaSignatureParts : SignatureBlob
 	{
 		// r
-		public byte[] q
+		public byte[] R
 		{
 			get { return t; }
 			set { t = value; }
 		}
 
 		// s
-		public byte[] N
+		public byte[] S
 		{
 			get { return p; }
 			set { p = value; }

@@ -3,7 +3,7 @@ namespace BlobStorage
 	/// <summary>
 	/// The hash EdDsaAlgorithm's ECDSA SignData / VerifyData take of the data: HashDigest (EdwardsDsa's) under the name Zi.cs uses.
 	/// </summary>
-	internal sealed class hm : HashDigest
+	internal sealed class EcdsaDataHash : HashDigest
 	{
 	}
 }
