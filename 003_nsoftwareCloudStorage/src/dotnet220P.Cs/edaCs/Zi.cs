@@ -658,7 +658,7 @@ namespace BlobStorage
 				if (signature.Length < Ed25519SignatureLength)
 					throw new CryptographicException("Bad signature parameter length");
 
-				vk noncePoint = new vk();
+				Ed25519Point noncePoint = new Ed25519Point();
 
 				byte[] expandedKey, nonce, challenge;
 
@@ -699,7 +699,7 @@ namespace BlobStorage
 				if (signature.Length < Ed25519SignatureLength)
 					throw new CryptographicException("Bad signature parameter length");
 
-				vk noncePoint = new vk();
+				Ed25519Point noncePoint = new Ed25519Point();
 
 				byte[] expandedKey, nonce, challenge, contextLength;
 
@@ -747,7 +747,7 @@ namespace BlobStorage
 				if (signature.Length < Ed25519SignatureLength)
 					throw new CryptographicException("Bad signature parameter length");
 
-				vk noncePoint = new vk();
+				Ed25519Point noncePoint = new Ed25519Point();
 
 				byte[] expandedKey, nonce, challenge, contextLength, messageHash;
 
@@ -806,8 +806,8 @@ namespace BlobStorage
 				if (signature.Length != Ed25519SignatureLength)
 					throw new CryptographicException("Bad signature parameter length");
 
-				vk publicPoint = new vk();
-				vy checkPoint = new vy();
+				Ed25519Point publicPoint = new Ed25519Point();
+				Ed25519VerifyPoint checkPoint = new Ed25519VerifyPoint();
 
 				byte[] sBytes, encodedR, challenge;
 
@@ -852,8 +852,8 @@ namespace BlobStorage
 				if (context.Length == 0 || context.Length > MaxContextLength)
 					throw new CryptographicException("Bad context parameter length");
 
-				vk publicPoint = new vk();
-				vy checkPoint = new vy();
+				Ed25519Point publicPoint = new Ed25519Point();
+				Ed25519VerifyPoint checkPoint = new Ed25519VerifyPoint();
 
 				byte[] sBytes, contextLength, challenge, encodedR;
 
@@ -902,8 +902,8 @@ namespace BlobStorage
 				if (context.Length > MaxContextLength)
 					throw new CryptographicException("Bad context parameter length");
 
-				vk publicPoint = new vk();
-				vy checkPoint = new vy();
+				Ed25519Point publicPoint = new Ed25519Point();
+				Ed25519VerifyPoint checkPoint = new Ed25519VerifyPoint();
 
 				if ((signature[63] & 224) != 0 || !vb.Oh(ref publicPoint, publicKey))
 					return false;
@@ -962,12 +962,12 @@ namespace BlobStorage
 					throw new CryptographicException("Bad signature parameter length");
 
 				uint[] scalar, challengeValue, nonceValue;
-				vQ noncePoint = new vQ();
+				Ed448Point noncePoint = new Ed448Point();
 
 				byte[] expandedKey, nonce, challenge, sBytes, contextLength;
 
-				hi shake = new hi();
-				shake.x(912);
+				Shake256Digest shake = new Shake256Digest();
+				shake.SetOutputBits(912);
 
 				expandedKey = shake.ComputeHash(privateKey, 0, Ed448KeyLength);
 				expandedKey[0] &= 252;
@@ -977,7 +977,7 @@ namespace BlobStorage
 				vb.gX(ref scalar, expandedKey);
 
 				shake.Initialize();
-				shake.x(912);
+				shake.SetOutputBits(912);
 				shake.TransformBlock(Ed448Domain, 0, Ed448Domain.Length, Ed448Domain, 0);
 				contextLength = StringUtil.I(context.Length);
 				shake.TransformBlock(contextLength, 0, contextLength.Length, contextLength, 0);
@@ -994,7 +994,7 @@ namespace BlobStorage
 				vb.gC(signature, noncePoint);
 
 				shake.Initialize();
-				shake.x(912);
+				shake.SetOutputBits(912);
 				shake.TransformBlock(Ed448Domain, 0, Ed448Domain.Length, Ed448Domain, 0);
 				shake.TransformBlock(contextLength, 0, contextLength.Length, contextLength, 0);
 				shake.TransformBlock(context, 0, context.Length, context, 0);
@@ -1024,10 +1024,10 @@ namespace BlobStorage
 					throw new CryptographicException("Bad signature parameter length");
 
 				uint[] scalar, challengeValue, nonceValue;
-				vQ noncePoint = new vQ();
+				Ed448Point noncePoint = new Ed448Point();
 
 				byte[] expandedKey, nonce, challenge, sBytes, contextLength, messageHash;
-				hi shake = new hi();
+				Shake256Digest shake = new Shake256Digest();
 
 				if (preHashed)
 				{
@@ -1038,11 +1038,11 @@ namespace BlobStorage
 				}
 				else
 				{
-					shake.x(512);
+					shake.SetOutputBits(512);
 					messageHash = shake.ComputeHash(data, offset, count);
 				}
 				shake.Initialize();
-				shake.x(912);
+				shake.SetOutputBits(912);
 
 				expandedKey = shake.ComputeHash(privateKey, 0, Ed448KeyLength);
 				expandedKey[0] &= 252;
@@ -1052,7 +1052,7 @@ namespace BlobStorage
 				vb.gX(ref scalar, expandedKey);
 
 				shake.Initialize();
-				shake.x(912);
+				shake.SetOutputBits(912);
 				shake.TransformBlock(Ed448PhDomain, 0, Ed448PhDomain.Length, Ed448PhDomain, 0);
 				contextLength = StringUtil.I(context.Length);
 				shake.TransformBlock(contextLength, 0, contextLength.Length, contextLength, 0);
@@ -1069,7 +1069,7 @@ namespace BlobStorage
 				vb.gC(signature, noncePoint);
 
 				shake.Initialize();
-				shake.x(912);
+				shake.SetOutputBits(912);
 				shake.TransformBlock(Ed448PhDomain, 0, Ed448PhDomain.Length, Ed448PhDomain, 0);
 				shake.TransformBlock(contextLength, 0, contextLength.Length, contextLength, 0);
 				shake.TransformBlock(context, 0, context.Length, context, 0);
@@ -1099,14 +1099,14 @@ namespace BlobStorage
 					throw new CryptographicException("Bad context parameter length");
 
 				uint[] challengeValue, sValue;
-				vh rightSide = new vh(), rPoint = new vh(), leftSide = new vh();
+				Ed448VerifyPoint rightSide = new Ed448VerifyPoint(), rPoint = new Ed448VerifyPoint(), leftSide = new Ed448VerifyPoint();
 
-				vl rAddend = new vl();
+				Ed448AddendPoint rAddend = new Ed448AddendPoint();
 
-				vQ publicPoint = new vQ(), signaturePoint = new vQ();
+				Ed448Point publicPoint = new Ed448Point(), signaturePoint = new Ed448Point();
 				byte[] sBytes, challenge, contextLength;
 
-				hi shake = new hi();
+				Shake256Digest shake = new Shake256Digest();
 
 				if (((signature[Ed448SignatureLength - 1] != 0) || !vb.gq(ref publicPoint, publicKey)) || !vb.gq(ref signaturePoint, signature))
 				{
@@ -1123,7 +1123,7 @@ namespace BlobStorage
 					}
 					else
 					{
-						shake.x(912);
+						shake.SetOutputBits(912);
 						shake.TransformBlock(Ed448Domain, 0, Ed448Domain.Length, Ed448Domain, 0);
 						contextLength = StringUtil.I(context.Length);
 						shake.TransformBlock(contextLength, 0, contextLength.Length, contextLength, 0);
@@ -1164,11 +1164,11 @@ namespace BlobStorage
 					throw new CryptographicException("Bad context parameter length");
 
 				uint[] challengeValue, sValue;
-				vh rightSide = new vh(), rPoint = new vh(), leftSide = new vh();
+				Ed448VerifyPoint rightSide = new Ed448VerifyPoint(), rPoint = new Ed448VerifyPoint(), leftSide = new Ed448VerifyPoint();
 
-				vl rAddend = new vl();
+				Ed448AddendPoint rAddend = new Ed448AddendPoint();
 
-				vQ publicPoint = new vQ(), signaturePoint = new vQ();
+				Ed448Point publicPoint = new Ed448Point(), signaturePoint = new Ed448Point();
 
 				if ((signature[Ed448SignatureLength - 1] != 0) || !vb.gq(ref publicPoint, publicKey) || !vb.gq(ref signaturePoint, signature)) return false;
 
@@ -1178,7 +1178,7 @@ namespace BlobStorage
 				sValue = new uint[14];
 				if (vb.gX(ref sValue, sBytes) == 0) return false;
 
-				hi shake = new hi();
+				Shake256Digest shake = new Shake256Digest();
 				if (preHashed)
 				{
 					if (count != PrehashLength)
@@ -1188,11 +1188,11 @@ namespace BlobStorage
 				}
 				else
 				{
-					shake.x(512);
+					shake.SetOutputBits(512);
 					messageHash = shake.ComputeHash(data, offset, count);
 				}
 				shake.Initialize();
-				shake.x(912);
+				shake.SetOutputBits(912);
 				shake.TransformBlock(Ed448PhDomain, 0, Ed448PhDomain.Length, Ed448PhDomain, 0);
 				contextLength = StringUtil.I(context.Length);
 				shake.TransformBlock(contextLength, 0, contextLength.Length, contextLength, 0);

@@ -18,34 +18,34 @@ namespace BlobStorage
 		public static void D(byte[] hash) { EncodingOps.m(hash); }
 
 		// point = [scalar]B
-		public static void OM(ref vk point, byte[] scalar)
+		public static void OM(ref Ed25519Point point, byte[] scalar)
 		{
 			ScalarValue value = point;
 			EncodingOps.Ty(ref value, scalar);
 		}
 
 		// the encoding of point into the first 32 bytes of output
-		public static void OC(byte[] output, vk point) { EncodingOps.U(output, point); }
+		public static void OC(byte[] output, Ed25519Point point) { EncodingOps.U(output, point); }
 
 		// S = (r + k * a) mod L into signature at offset
 		public static void a(byte[] signature, int offset, byte[] challenge, byte[] expandedKey, byte[] nonce) { EncodingOps.B(signature, offset, challenge, expandedKey, nonce); }
 
 		// point = the decoded public key; false where it is no point of the curve
-		public static bool Oh(ref vk point, byte[] publicKey)
+		public static bool Oh(ref Ed25519Point point, byte[] publicKey)
 		{
 			ScalarValue value = point;
 			return EncodingOps.TP(ref value, publicKey);
 		}
 
 		// result = [s]B - [k]A
-		public static void T(ref vy result, byte[] challenge, vk publicPoint, byte[] s)
+		public static void T(ref Ed25519VerifyPoint result, byte[] challenge, Ed25519Point publicPoint, byte[] s)
 		{
 			CurvePoint value = result;
 			EncodingOps.B(ref value, challenge, publicPoint, s);
 		}
 
 		// the encoding of point into the first 32 bytes of output
-		public static void Ob(byte[] output, vy point) { EncodingOps.J(output, point); }
+		public static void Ob(byte[] output, Ed25519VerifyPoint point) { EncodingOps.J(output, point); }
 
 		// ---- Ed448
 
@@ -56,10 +56,10 @@ namespace BlobStorage
 		public static void aQ(ref uint[] scalar, byte[] hash, int length) { EncodingOps.BY(ref scalar, hash, length); }
 
 		// point = [scalar]B
-		public static void gi(vQ point, uint[] scalar) { EncodingOps.rQ(point, scalar); }
+		public static void gi(Ed448Point point, uint[] scalar) { EncodingOps.rQ(point, scalar); }
 
 		// the encoding of point into the first 57 bytes of output
-		public static void gC(byte[] output, vQ point) { EncodingOps.TC(output, point); }
+		public static void gC(byte[] output, Ed448Point point) { EncodingOps.TC(output, point); }
 
 		// r = (r + k * a) mod L
 		public static void E(ref uint[] r, int rWords, uint[] k, int kWords, uint[] a, int aWords, int resultWords) { EncodingOps.i(ref r, rWords, k, kWords, a, aWords, resultWords); }
@@ -68,51 +68,51 @@ namespace BlobStorage
 		public static void aW(ref byte[] output, uint[] scalar, int length) { EncodingOps.Bl(ref output, scalar, length); }
 
 		// point = the decoded first 57 bytes of data; false where they are no point of the curve
-		public static bool gq(ref vQ point, byte[] data)
+		public static bool gq(ref Ed448Point point, byte[] data)
 		{
 			EdwardsPoint value = point;
 			return EncodingOps.To(ref value, data);
 		}
 
 		// point = [scalar]B
-		public static void at(ref vh point, uint[] scalar, int bits)
+		public static void at(ref Ed448VerifyPoint point, uint[] scalar, int bits)
 		{
 			ProjectivePoint value = point;
 			EncodingOps.BH(ref value, scalar, bits);
 		}
 
 		// point = source
-		public static void gu(ref vh point, vQ source)
+		public static void gu(ref Ed448VerifyPoint point, Ed448Point source)
 		{
 			ProjectivePoint value = point;
 			EncodingOps.rs(ref value, source);
 		}
 
 		// point = [scalar]point
-		public static void gR(ref vh point, uint[] scalar)
+		public static void gR(ref Ed448VerifyPoint point, uint[] scalar)
 		{
 			ProjectivePoint value = point;
 			EncodingOps.rh(ref value, scalar);
 		}
 
 		// addend = point
-		public static void gh(ref vl addend, vh point)
+		public static void gh(ref Ed448AddendPoint addend, Ed448VerifyPoint point)
 		{
 			RadixPoint value = addend;
 			EncodingOps.rP(ref value, point);
 		}
 
 		// point = point + addend
-		public static void gF(ref vh point, vl addend)
+		public static void gF(ref Ed448VerifyPoint point, Ed448AddendPoint addend)
 		{
 			ProjectivePoint value = point;
 			EncodingOps.rT(ref value, addend);
 		}
 
 		// scale point to Z = 1
-		public static void Bp(vh point) { EncodingOps.Tr(point); }
+		public static void Bp(Ed448VerifyPoint point) { EncodingOps.Tr(point); }
 
 		// whether both are the same point
-		public static bool gY(vh first, vh second) { return EncodingOps.rn(first, second); }
+		public static bool gY(Ed448VerifyPoint first, Ed448VerifyPoint second) { return EncodingOps.rn(first, second); }
 	}
 }

@@ -3,7 +3,7 @@ namespace BlobStorage
 	/// <summary>
 	/// An Ed448 point of EdDsaAlgorithm's verification in the form it is added in: RadixPoint (EdwardsDsa's) under the name Zi.cs uses.
 	/// </summary>
-	internal sealed class vl : RadixPoint
+	internal sealed class Ed448AddendPoint : RadixPoint
 	{
 	}
 }

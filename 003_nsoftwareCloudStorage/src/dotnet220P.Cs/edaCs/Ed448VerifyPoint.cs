@@ -3,7 +3,7 @@ namespace BlobStorage
 	/// <summary>
 	/// An Ed448 point of EdDsaAlgorithm's verification: ProjectivePoint (EdwardsDsa's) under the name Zi.cs uses.
 	/// </summary>
-	internal sealed class vh : ProjectivePoint
+	internal sealed class Ed448VerifyPoint : ProjectivePoint
 	{
 	}
 }

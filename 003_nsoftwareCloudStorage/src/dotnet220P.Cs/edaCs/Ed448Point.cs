@@ -3,7 +3,7 @@ namespace BlobStorage
 	/// <summary>
 	/// An Ed448 point of EdDsaAlgorithm: EdwardsPoint (EdwardsDsa's) under the name Zi.cs uses.
 	/// </summary>
-	internal sealed class vQ : EdwardsPoint
+	internal sealed class Ed448Point : EdwardsPoint
 	{
 	}
 }

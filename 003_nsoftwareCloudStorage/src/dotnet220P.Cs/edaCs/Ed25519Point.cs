@@ -3,7 +3,7 @@ namespace BlobStorage
 	/// <summary>
 	/// An Ed25519 point of EdDsaAlgorithm: ScalarValue (EdwardsDsa's) under the name Zi.cs uses.
 	/// </summary>
-	internal sealed class vk : ScalarValue
+	internal sealed class Ed25519Point : ScalarValue
 	{
 	}
 }

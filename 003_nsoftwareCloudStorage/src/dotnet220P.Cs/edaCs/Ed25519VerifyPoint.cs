@@ -3,7 +3,7 @@ namespace BlobStorage
 	/// <summary>
 	/// An Ed25519 point of EdDsaAlgorithm's verification: CurvePoint (EdwardsDsa's) under the name Zi.cs uses.
 	/// </summary>
-	internal sealed class vy : CurvePoint
+	internal sealed class Ed25519VerifyPoint : CurvePoint
 	{
 	}
 }
