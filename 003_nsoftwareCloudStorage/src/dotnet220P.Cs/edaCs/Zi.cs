@@ -485,7 +485,7 @@ namespace BlobStorage
 				if (peerParameters.k())
 				{
 					byte[] secret = new byte[32];
-					vb.m(privateKey, peerParameters.fkz, secret);
+					EdwardsCurveMath.X25519(privateKey, peerParameters.fkz, secret);
 					return secret;
 				}
 				else
@@ -493,7 +493,7 @@ namespace BlobStorage
 					if (peerParameters.y())
 					{
 						byte[] secret = new byte[56];
-						vb.af(privateKey, peerParameters.fkz, secret);
+						EdwardsCurveMath.X448(privateKey, peerParameters.fkz, secret);
 						return secret;
 					}
 					else
@@ -673,20 +673,20 @@ namespace BlobStorage
 				sha512.TransformBlock(expandedKey, Ed25519KeyLength, Ed25519KeyLength, expandedKey, Ed25519KeyLength);
 				sha512.TransformFinalBlock(data, offset, count);
 				nonce = CipherFactory.Q(sha512);
-				vb.D(nonce);
+				EdwardsCurveMath.Ed25519ReduceScalar(nonce);
 
-				vb.OM(ref noncePoint, nonce);
+				EdwardsCurveMath.Ed25519MultiplyBase(ref noncePoint, nonce);
 
-				vb.OC(signature, noncePoint);
+				EdwardsCurveMath.Ed25519Encode(signature, noncePoint);
 
 				sha512.Initialize();
 				sha512.TransformBlock(signature, 0, Ed25519KeyLength, signature, 0);
 				sha512.TransformBlock(publicKey, 0, Ed25519KeyLength, publicKey, 0);
 				sha512.TransformFinalBlock(data, offset, count);
 				challenge = CipherFactory.Q(sha512);
-				vb.D(challenge);
+				EdwardsCurveMath.Ed25519ReduceScalar(challenge);
 
-				vb.a(signature, Ed25519KeyLength, challenge, expandedKey, nonce);
+				EdwardsCurveMath.Ed25519ComputeS(signature, Ed25519KeyLength, challenge, expandedKey, nonce);
 			}
 
 			// RFC 8032 5.1.6, Ed25519ctx
@@ -718,11 +718,11 @@ namespace BlobStorage
 				sha512.TransformBlock(expandedKey, Ed25519KeyLength, Ed25519KeyLength, expandedKey, Ed25519KeyLength);
 				sha512.TransformFinalBlock(data, offset, count);
 				nonce = CipherFactory.Q(sha512);
-				vb.D(nonce);
+				EdwardsCurveMath.Ed25519ReduceScalar(nonce);
 
-				vb.OM(ref noncePoint, nonce);
+				EdwardsCurveMath.Ed25519MultiplyBase(ref noncePoint, nonce);
 
-				vb.OC(signature, noncePoint);
+				EdwardsCurveMath.Ed25519Encode(signature, noncePoint);
 
 				sha512.Initialize();
 				sha512.TransformBlock(Ed25519CtxDomain, 0, Ed25519CtxDomain.Length, Ed25519CtxDomain, 0);
@@ -732,9 +732,9 @@ namespace BlobStorage
 				sha512.TransformBlock(publicKey, 0, Ed25519KeyLength, publicKey, 0);
 				sha512.TransformFinalBlock(data, offset, count);
 				challenge = CipherFactory.Q(sha512);
-				vb.D(challenge);
+				EdwardsCurveMath.Ed25519ReduceScalar(challenge);
 
-				vb.a(signature, Ed25519KeyLength, challenge, expandedKey, nonce);
+				EdwardsCurveMath.Ed25519ComputeS(signature, Ed25519KeyLength, challenge, expandedKey, nonce);
 			}
 
 			// RFC 8032 5.1.6, Ed25519ph
@@ -779,11 +779,11 @@ namespace BlobStorage
 				sha512.TransformBlock(expandedKey, Ed25519KeyLength, Ed25519KeyLength, expandedKey, Ed25519KeyLength);
 				sha512.TransformFinalBlock(messageHash, 0, messageHash.Length);
 				nonce = CipherFactory.Q(sha512);
-				vb.D(nonce);
+				EdwardsCurveMath.Ed25519ReduceScalar(nonce);
 
-				vb.OM(ref noncePoint, nonce);
+				EdwardsCurveMath.Ed25519MultiplyBase(ref noncePoint, nonce);
 
-				vb.OC(signature, noncePoint);
+				EdwardsCurveMath.Ed25519Encode(signature, noncePoint);
 
 				sha512.Initialize();
 				sha512.TransformBlock(Ed25519PhDomain, 0, Ed25519PhDomain.Length, Ed25519PhDomain, 0);
@@ -793,9 +793,9 @@ namespace BlobStorage
 				sha512.TransformBlock(publicKey, 0, Ed25519KeyLength, publicKey, 0);
 				sha512.TransformFinalBlock(messageHash, 0, messageHash.Length);
 				challenge = CipherFactory.Q(sha512);
-				vb.D(challenge);
+				EdwardsCurveMath.Ed25519ReduceScalar(challenge);
 
-				vb.a(signature, Ed25519KeyLength, challenge, expandedKey, nonce);
+				EdwardsCurveMath.Ed25519ComputeS(signature, Ed25519KeyLength, challenge, expandedKey, nonce);
 			}
 
 			// RFC 8032 5.1.7
@@ -813,7 +813,7 @@ namespace BlobStorage
 
 				HashAlgorithm sha512 = CipherFactory.D("SHA512");
 
-				if (((signature[63] & 224) != 0) || !vb.Oh(ref publicPoint, publicKey))
+				if (((signature[63] & 224) != 0) || !EdwardsCurveMath.Ed25519Decode(ref publicPoint, publicKey))
 				{
 					return false;
 				}
@@ -826,12 +826,12 @@ namespace BlobStorage
 					sha512.TransformBlock(publicKey, 0, Ed25519KeyLength, publicKey, 0);
 					sha512.TransformFinalBlock(data, offset, count);
 					challenge = CipherFactory.Q(sha512);
-					vb.D(challenge);
+					EdwardsCurveMath.Ed25519ReduceScalar(challenge);
 
-					vb.T(ref checkPoint, challenge, publicPoint, sBytes);
+					EdwardsCurveMath.Ed25519ComputeCheck(ref checkPoint, challenge, publicPoint, sBytes);
 
 					encodedR = new byte[Ed25519KeyLength];
-					vb.Ob(encodedR, checkPoint);
+					EdwardsCurveMath.Ed25519Encode(encodedR, checkPoint);
 					for (int i = 0; i < Ed25519KeyLength; ++i)
 					{
 						if (encodedR[i] != signature[i])
@@ -859,7 +859,7 @@ namespace BlobStorage
 
 				HashAlgorithm sha512 = CipherFactory.D("SHA512");
 
-				if (((signature[63] & 224) != 0) || !vb.Oh(ref publicPoint, publicKey))
+				if (((signature[63] & 224) != 0) || !EdwardsCurveMath.Ed25519Decode(ref publicPoint, publicKey))
 				{
 					return false;
 				}
@@ -876,12 +876,12 @@ namespace BlobStorage
 					sha512.TransformBlock(publicKey, 0, Ed25519KeyLength, publicKey, 0);
 					sha512.TransformFinalBlock(data, offset, count);
 					challenge = CipherFactory.Q(sha512);
-					vb.D(challenge);
+					EdwardsCurveMath.Ed25519ReduceScalar(challenge);
 
-					vb.T(ref checkPoint, challenge, publicPoint, sBytes);
+					EdwardsCurveMath.Ed25519ComputeCheck(ref checkPoint, challenge, publicPoint, sBytes);
 
 					encodedR = new byte[Ed25519KeyLength];
-					vb.Ob(encodedR, checkPoint);
+					EdwardsCurveMath.Ed25519Encode(encodedR, checkPoint);
 					for (int i = 0; i < Ed25519KeyLength; ++i)
 					{
 						if (encodedR[i] != signature[i])
@@ -905,7 +905,7 @@ namespace BlobStorage
 				Ed25519Point publicPoint = new Ed25519Point();
 				Ed25519VerifyPoint checkPoint = new Ed25519VerifyPoint();
 
-				if ((signature[63] & 224) != 0 || !vb.Oh(ref publicPoint, publicKey))
+				if ((signature[63] & 224) != 0 || !EdwardsCurveMath.Ed25519Decode(ref publicPoint, publicKey))
 					return false;
 
 				byte[] sBytes, messageHash, challenge, encodedR;
@@ -936,12 +936,12 @@ namespace BlobStorage
 				sha512.TransformBlock(publicKey, 0, Ed25519KeyLength, publicKey, 0);
 				sha512.TransformFinalBlock(messageHash, 0, messageHash.Length);
 				challenge = CipherFactory.Q(sha512);
-				vb.D(challenge);
+				EdwardsCurveMath.Ed25519ReduceScalar(challenge);
 
-				vb.T(ref checkPoint, challenge, publicPoint, sBytes);
+				EdwardsCurveMath.Ed25519ComputeCheck(ref checkPoint, challenge, publicPoint, sBytes);
 
 				encodedR = new byte[Ed25519KeyLength];
-				vb.Ob(encodedR, checkPoint);
+				EdwardsCurveMath.Ed25519Encode(encodedR, checkPoint);
 				for (int i = 0; i < Ed25519KeyLength; ++i)
 				{
 					if (encodedR[i] != signature[i])
@@ -974,7 +974,7 @@ namespace BlobStorage
 				expandedKey[55] |= 128;
 
 				scalar = new uint[14];
-				vb.gX(ref scalar, expandedKey);
+				EdwardsCurveMath.Ed448DecodeScalar(ref scalar, expandedKey);
 
 				shake.Initialize();
 				shake.SetOutputBits(912);
@@ -987,11 +987,11 @@ namespace BlobStorage
 				nonce = CipherFactory.Q(shake);
 
 				nonceValue = new uint[14];
-				vb.aQ(ref nonceValue, nonce, nonce.Length);
+				EdwardsCurveMath.Ed448ReduceScalar(ref nonceValue, nonce, nonce.Length);
 
-				vb.gi(noncePoint, nonceValue);
+				EdwardsCurveMath.Ed448MultiplyBase(noncePoint, nonceValue);
 
-				vb.gC(signature, noncePoint);
+				EdwardsCurveMath.Ed448Encode(signature, noncePoint);
 
 				shake.Initialize();
 				shake.SetOutputBits(912);
@@ -1004,11 +1004,11 @@ namespace BlobStorage
 				challenge = CipherFactory.Q(shake);
 
 				challengeValue = new uint[14];
-				vb.aQ(ref challengeValue, challenge, challenge.Length);
+				EdwardsCurveMath.Ed448ReduceScalar(ref challengeValue, challenge, challenge.Length);
 
-				vb.E(ref nonceValue, 14, challengeValue, 14, scalar, 14, -1);
+				EdwardsCurveMath.Ed448MultiplyAdd(ref nonceValue, 14, challengeValue, 14, scalar, 14, -1);
 				sBytes = new byte[Ed448ScalarLength];
-				vb.aW(ref sBytes, nonceValue, Ed448ScalarLength);
+				EdwardsCurveMath.Ed448ScalarToBytes(ref sBytes, nonceValue, Ed448ScalarLength);
 				System.Array.Copy(sBytes, 0, signature, Ed448KeyLength, Ed448ScalarLength);
 				signature[Ed448SignatureLength - 1] = 0;
 			}
@@ -1049,7 +1049,7 @@ namespace BlobStorage
 				expandedKey[55] |= 128;
 
 				scalar = new uint[14];
-				vb.gX(ref scalar, expandedKey);
+				EdwardsCurveMath.Ed448DecodeScalar(ref scalar, expandedKey);
 
 				shake.Initialize();
 				shake.SetOutputBits(912);
@@ -1062,11 +1062,11 @@ namespace BlobStorage
 				nonce = CipherFactory.Q(shake);
 
 				nonceValue = new uint[14];
-				vb.aQ(ref nonceValue, nonce, nonce.Length);
+				EdwardsCurveMath.Ed448ReduceScalar(ref nonceValue, nonce, nonce.Length);
 
-				vb.gi(noncePoint, nonceValue);
+				EdwardsCurveMath.Ed448MultiplyBase(noncePoint, nonceValue);
 
-				vb.gC(signature, noncePoint);
+				EdwardsCurveMath.Ed448Encode(signature, noncePoint);
 
 				shake.Initialize();
 				shake.SetOutputBits(912);
@@ -1079,11 +1079,11 @@ namespace BlobStorage
 				challenge = CipherFactory.Q(shake);
 
 				challengeValue = new uint[14];
-				vb.aQ(ref challengeValue, challenge, challenge.Length);
+				EdwardsCurveMath.Ed448ReduceScalar(ref challengeValue, challenge, challenge.Length);
 
-				vb.E(ref nonceValue, 14, challengeValue, 14, scalar, 14, -1);
+				EdwardsCurveMath.Ed448MultiplyAdd(ref nonceValue, 14, challengeValue, 14, scalar, 14, -1);
 				sBytes = new byte[Ed448ScalarLength];
-				vb.aW(ref sBytes, nonceValue, Ed448ScalarLength);
+				EdwardsCurveMath.Ed448ScalarToBytes(ref sBytes, nonceValue, Ed448ScalarLength);
 				System.Array.Copy(sBytes, 0, signature, Ed448KeyLength, Ed448ScalarLength);
 				signature[Ed448SignatureLength - 1] = 0;
 			}
@@ -1108,7 +1108,7 @@ namespace BlobStorage
 
 				Shake256Digest shake = new Shake256Digest();
 
-				if (((signature[Ed448SignatureLength - 1] != 0) || !vb.gq(ref publicPoint, publicKey)) || !vb.gq(ref signaturePoint, signature))
+				if (((signature[Ed448SignatureLength - 1] != 0) || !EdwardsCurveMath.Ed448Decode(ref publicPoint, publicKey)) || !EdwardsCurveMath.Ed448Decode(ref signaturePoint, signature))
 				{
 					return false;
 				}
@@ -1117,7 +1117,7 @@ namespace BlobStorage
 					sBytes = new byte[Ed448KeyLength];
 					System.Array.Copy(signature, Ed448KeyLength, sBytes, 0, Ed448KeyLength);
 					sValue = new uint[14];
-					if (vb.gX(ref sValue, sBytes) == 0)
+					if (EdwardsCurveMath.Ed448DecodeScalar(ref sValue, sBytes) == 0)
 					{
 						return false;
 					}
@@ -1134,21 +1134,21 @@ namespace BlobStorage
 						challenge = CipherFactory.Q(shake);
 
 						challengeValue = new uint[14];
-						vb.aQ(ref challengeValue, challenge, challenge.Length);
+						EdwardsCurveMath.Ed448ReduceScalar(ref challengeValue, challenge, challenge.Length);
 
-						vb.at(ref leftSide, sValue, 448);
+						EdwardsCurveMath.Ed448MultiplyBase(ref leftSide, sValue, 448);
 
-						vb.gu(ref rightSide, publicPoint);
-						vb.gR(ref rightSide, challengeValue);
+						EdwardsCurveMath.Ed448Load(ref rightSide, publicPoint);
+						EdwardsCurveMath.Ed448Multiply(ref rightSide, challengeValue);
 
-						vb.gu(ref rPoint, signaturePoint);
-						vb.gh(ref rAddend, rPoint);
-						vb.gF(ref rightSide, rAddend);
+						EdwardsCurveMath.Ed448Load(ref rPoint, signaturePoint);
+						EdwardsCurveMath.Ed448ToAddend(ref rAddend, rPoint);
+						EdwardsCurveMath.Ed448Add(ref rightSide, rAddend);
 
-						vb.Bp(leftSide);
-						vb.Bp(rightSide);
+						EdwardsCurveMath.Ed448Normalize(leftSide);
+						EdwardsCurveMath.Ed448Normalize(rightSide);
 
-						return vb.gY(rightSide, leftSide);
+						return EdwardsCurveMath.Ed448SamePoint(rightSide, leftSide);
 					}
 				}
 			}
@@ -1170,13 +1170,13 @@ namespace BlobStorage
 
 				Ed448Point publicPoint = new Ed448Point(), signaturePoint = new Ed448Point();
 
-				if ((signature[Ed448SignatureLength - 1] != 0) || !vb.gq(ref publicPoint, publicKey) || !vb.gq(ref signaturePoint, signature)) return false;
+				if ((signature[Ed448SignatureLength - 1] != 0) || !EdwardsCurveMath.Ed448Decode(ref publicPoint, publicKey) || !EdwardsCurveMath.Ed448Decode(ref signaturePoint, signature)) return false;
 
 				byte[] sBytes, challenge, contextLength, messageHash;
 				sBytes = new byte[Ed448KeyLength];
 				System.Array.Copy(signature, Ed448KeyLength, sBytes, 0, Ed448KeyLength);
 				sValue = new uint[14];
-				if (vb.gX(ref sValue, sBytes) == 0) return false;
+				if (EdwardsCurveMath.Ed448DecodeScalar(ref sValue, sBytes) == 0) return false;
 
 				Shake256Digest shake = new Shake256Digest();
 				if (preHashed)
@@ -1203,21 +1203,21 @@ namespace BlobStorage
 				challenge = CipherFactory.Q(shake);
 
 				challengeValue = new uint[14];
-				vb.aQ(ref challengeValue, challenge, challenge.Length);
+				EdwardsCurveMath.Ed448ReduceScalar(ref challengeValue, challenge, challenge.Length);
 
-				vb.at(ref leftSide, sValue, 448);
+				EdwardsCurveMath.Ed448MultiplyBase(ref leftSide, sValue, 448);
 
-				vb.gu(ref rightSide, publicPoint);
-				vb.gR(ref rightSide, challengeValue);
+				EdwardsCurveMath.Ed448Load(ref rightSide, publicPoint);
+				EdwardsCurveMath.Ed448Multiply(ref rightSide, challengeValue);
 
-				vb.gu(ref rPoint, signaturePoint);
-				vb.gh(ref rAddend, rPoint);
-				vb.gF(ref rightSide, rAddend);
+				EdwardsCurveMath.Ed448Load(ref rPoint, signaturePoint);
+				EdwardsCurveMath.Ed448ToAddend(ref rAddend, rPoint);
+				EdwardsCurveMath.Ed448Add(ref rightSide, rAddend);
 
-				vb.Bp(leftSide);
-				vb.Bp(rightSide);
+				EdwardsCurveMath.Ed448Normalize(leftSide);
+				EdwardsCurveMath.Ed448Normalize(rightSide);
 
-				return vb.gY(rightSide, leftSide);
+				return EdwardsCurveMath.Ed448SamePoint(rightSide, leftSide);
 			}
 		}
 }
