@@ -294,11 +294,11 @@ namespace BlobStorage
 					else
 						EcdsaNumber.Copy(ref nonce, remainder);
 
-					if (fieldType == 24577)
+					if (fieldType == EdCurveParameters.PrimeField)
 					{
 						EcdsaPointMath.MultiplyPrime(gx, gy, prime, a, nonce, fieldDegree, ref pointX, ref temp);
 					}
-					else if (fieldType == 24578)
+					else if (fieldType == EdCurveParameters.BinaryField)
 					{
 						EcdsaPointMath.MultiplyBinary(gx, gy, a, b, prime, nonce, fieldDegree, ref pointX, ref temp);
 					}
@@ -454,14 +454,14 @@ namespace BlobStorage
 				EcdsaNumber.Multiply(sInverse, rValue, ref temp);
 				EcdsaNumber.Mod(temp, order, ref u2);
 
-				if (fieldType == 24577)
+				if (fieldType == EdCurveParameters.PrimeField)
 				{
 					EcdsaPointMath.MultiplyPrime(gx, gy, prime, a, u1, fieldDegree, ref p1x, ref p1y);
 					EcdsaPointMath.MultiplyPrime(qx, qy, prime, a, u2, fieldDegree, ref p2x, ref p2y);
 
 					EcdsaPointMath.AddPrime(p1x, p1y, p2x, p2y, prime, a, fieldDegree, ref gx, ref gy);
 				}
-				else if (fieldType == 24578)
+				else if (fieldType == EdCurveParameters.BinaryField)
 				{
 					EcdsaPointMath.MultiplyBinary(gx, gy, a, b, prime, u1, fieldDegree, ref p1x, ref p1y);
 					EcdsaPointMath.MultiplyBinary(qx, qy, a, b, prime, u2, fieldDegree, ref p2x, ref p2y);
@@ -538,11 +538,11 @@ namespace BlobStorage
 							}
 						}
 
-						if (fieldType == 24577)
+						if (fieldType == EdCurveParameters.PrimeField)
 						{
 							EcdsaPointMath.MultiplyPrime(peerX, peerY, prime, a, scalar, fieldDegree, ref sharedX, ref sharedY);
 						}
-						else if (fieldType == 24578)
+						else if (fieldType == EdCurveParameters.BinaryField)
 						{
 							EcdsaPointMath.MultiplyBinary(peerX, peerY, a, b, prime, scalar, fieldDegree, ref sharedX, ref sharedY);
 						}
