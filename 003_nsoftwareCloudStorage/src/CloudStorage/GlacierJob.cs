@@ -5,14 +5,14 @@ namespace nsoftware.CloudStorage {
 /// A Glacier job, an item of GlacierJobList.
 /// </summary>
 public class GlacierJob : System.ICloneable {
-  private BlobStorage.rPZ obj = null;
+  private BlobStorage.GlacierJobInfo obj = null;
 
-  internal GlacierJob(BlobStorage.rPZ obj)
+  internal GlacierJob(BlobStorage.GlacierJobInfo obj)
   {
     this.obj = obj;
   }
 
-  internal BlobStorage.rPZ Unwrap()
+  internal BlobStorage.GlacierJobInfo Unwrap()
   {
     return obj;
   }
@@ -109,7 +109,7 @@ public class GlacierJob : System.ICloneable {
 
   public object Clone()
   {
-    return new GlacierJob((BlobStorage.rPZ)(this.obj.Clone()));
+    return new GlacierJob((BlobStorage.GlacierJobInfo)(this.obj.Clone()));
   }
 }
 }

@@ -108,12 +108,12 @@ public sealed class GlacierJobList : System.ICloneable, System.Collections.Gener
   {
     if (o is GlacierJob)
       return o;
-    return new GlacierJob((BlobStorage.rPZ)o);
+    return new GlacierJob((BlobStorage.GlacierJobInfo)o);
   }
 
   private static object Unwrap(object o)
   {
-    if (o is BlobStorage.rPZ)
+    if (o is BlobStorage.GlacierJobInfo)
       return o;
     return ((GlacierJob)o).Unwrap();
   }

@@ -731,7 +731,7 @@ namespace BlobStorage {
 		}
 		private void ParseJob(string z, bool ab, bool ac) {
 			if(ab) jobs.Clear();
-			rPZ ae = new rPZ();
+			GlacierJobInfo ae = new GlacierJobInfo();
 			TextBuffer ah = new TextBuffer();
 			TextBuffer aj = new TextBuffer();
 			TextBuffer ak = new TextBuffer();

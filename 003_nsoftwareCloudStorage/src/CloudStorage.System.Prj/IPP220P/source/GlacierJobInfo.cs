@@ -1,6 +1,6 @@
 namespace BlobStorage {
 	// A Glacier job as the engine lists it (ListJobs, GetJobInfo).
-	internal sealed class rPZ : System.ICloneable {
+	internal sealed class GlacierJobInfo : System.ICloneable {
 		private int jobType = 0;
 		private string archiveId = "";
 		private long archiveSize = 0L;
