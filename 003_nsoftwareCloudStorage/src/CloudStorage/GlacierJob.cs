@@ -19,91 +19,91 @@ public class GlacierJob : System.ICloneable {
 
   public int JobType {
     get {
-      return obj.Ms();
+      return obj.GetJobType();
     }
   }
 
   public string ArchiveId {
     get {
-      return obj.Mh();
+      return obj.GetArchiveId();
     }
   }
 
   public long ArchiveSize {
     get {
-      return obj.Mz();
+      return obj.GetArchiveSize();
     }
   }
 
   public string ArchiveSHA256TreeHash {
     get {
-      return obj.MM();
+      return obj.GetArchiveTreeHash();
     }
   }
 
   public bool Completed {
     get {
-      return obj.Mj();
+      return obj.IsCompleted();
     }
   }
 
   public string CompletionDate {
     get {
-      return obj.Ml();
+      return obj.GetCompletionDate();
     }
   }
 
   public string CreationDate {
     get {
-      return obj.Mu();
+      return obj.GetCreationDate();
     }
   }
 
   public string Description {
     get {
-      return obj.MY();
+      return obj.GetDescription();
     }
   }
 
   public string JobId {
     get {
-      return obj.MX();
+      return obj.GetJobId();
     }
   }
 
   public string SNSTopic {
     get {
-      return obj.Mw();
+      return obj.GetSnsTopic();
     }
   }
 
   public string SHA256TreeHash {
     get {
-      return obj.ME();
+      return obj.GetTreeHash();
     }
   }
 
   public int StatusCode {
     get {
-      return obj.MA();
+      return obj.GetStatusCode();
     }
   }
 
   public string StatusMessage {
     get {
-      return obj.Mi();
+      return obj.GetStatusMessage();
     }
   }
 
   public string VaultArn {
     get {
-      return obj.MR();
+      return obj.GetVaultArn();
     }
   }
 
   public long InventorySize {
     get {
-      return obj.Md();
+      return obj.GetInventorySize();
     }
   }
 

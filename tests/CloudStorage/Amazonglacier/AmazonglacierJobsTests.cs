@@ -102,8 +102,8 @@ namespace BackEnd.Tests.CloudStorage.Amazonglacier
 					System.Threading.Thread.Sleep(500);
 					obj.GetJobOutput("backups");                                // ListJobs again (moto answers GetJobInfo as text/html)
 				}
-				while (!((GlacierJobInfo)obj.GetJobs()[0]).Mj() && DateTime.UtcNow < until);
-				Assert.True(((GlacierJobInfo)obj.GetJobs()[0]).Mj());
+				while (!((GlacierJobInfo)obj.GetJobs()[0]).IsCompleted() && DateTime.UtcNow < until);
+				Assert.True(((GlacierJobInfo)obj.GetJobs()[0]).IsCompleted());
 				obj.RetrieveJobOutput("backups", jobId);                        // GetJobOutput to ArchiveData
 				Assert.Equal(backup, obj.GetArchiveData());
 			}

@@ -16,36 +16,36 @@ namespace BlobStorage {
 		private int statusCode = 0;
 		private string statusMessage = "";
 		private string vaultArn = "";
-		public void TT(int z) { jobType = z; }
-		public int Ms() { return jobType; }
-		public void T(string z) { archiveId = z ?? ""; }
-		public string Mh() { return archiveId; }
-		public void Tw(long z) { archiveSize = z; }
-		public long Mz() { return archiveSize; }
-		public void n(string z) { archiveTreeHash = z ?? ""; }
-		public string MM() { return archiveTreeHash; }
-		public void Tp(bool z) { completed = z; }
-		public bool Mj() { return completed; }
-		public void L(string z) { completionDate = z ?? ""; }
-		public string Ml() { return completionDate; }
-		public void H(string z) { creationDate = z ?? ""; }
-		public string Mu() { return creationDate; }
-		public void r(string z) { description = z ?? ""; }
-		public string MY() { return description; }
-		public void y(string z) { jobId = z ?? ""; }
-		public string MX() { return jobId; }
-		public void m(string z) { snsTopic = z ?? ""; }
-		public string Mw() { return snsTopic; }
-		public void J(string z) { treeHash = z ?? ""; }
-		public string ME() { return treeHash; }
-		public void Tb(int z) { statusCode = z; }
-		public int MA() { return statusCode; }
-		public void a(string z) { statusMessage = z ?? ""; }
-		public string Mi() { return statusMessage; }
-		public void x(string z) { vaultArn = z ?? ""; }
-		public string MR() { return vaultArn; }
-		public void Tn(long z) { inventorySize = z; }
-		public long Md() { return inventorySize; }
+		public void SetJobType(int value) { jobType = value; }
+		public int GetJobType() { return jobType; }
+		public void SetArchiveId(string value) { archiveId = value ?? ""; }
+		public string GetArchiveId() { return archiveId; }
+		public void SetArchiveSize(long value) { archiveSize = value; }
+		public long GetArchiveSize() { return archiveSize; }
+		public void SetArchiveTreeHash(string value) { archiveTreeHash = value ?? ""; }
+		public string GetArchiveTreeHash() { return archiveTreeHash; }
+		public void SetCompleted(bool value) { completed = value; }
+		public bool IsCompleted() { return completed; }
+		public void SetCompletionDate(string value) { completionDate = value ?? ""; }
+		public string GetCompletionDate() { return completionDate; }
+		public void SetCreationDate(string value) { creationDate = value ?? ""; }
+		public string GetCreationDate() { return creationDate; }
+		public void SetDescription(string value) { description = value ?? ""; }
+		public string GetDescription() { return description; }
+		public void SetJobId(string value) { jobId = value ?? ""; }
+		public string GetJobId() { return jobId; }
+		public void SetSnsTopic(string value) { snsTopic = value ?? ""; }
+		public string GetSnsTopic() { return snsTopic; }
+		public void SetTreeHash(string value) { treeHash = value ?? ""; }
+		public string GetTreeHash() { return treeHash; }
+		public void SetStatusCode(int value) { statusCode = value; }
+		public int GetStatusCode() { return statusCode; }
+		public void SetStatusMessage(string value) { statusMessage = value ?? ""; }
+		public string GetStatusMessage() { return statusMessage; }
+		public void SetVaultArn(string value) { vaultArn = value ?? ""; }
+		public string GetVaultArn() { return vaultArn; }
+		public void SetInventorySize(long value) { inventorySize = value; }
+		public long GetInventorySize() { return inventorySize; }
 		public object Clone() { return MemberwiseClone(); }
 	}
 }
