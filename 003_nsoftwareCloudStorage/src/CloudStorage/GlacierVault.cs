@@ -5,14 +5,14 @@ namespace nsoftware.CloudStorage {
 /// A Glacier vault, an item of GlacierVaultList.
 /// </summary>
 public class GlacierVault : System.ICloneable {
-  private BlobStorage.ryE obj = null;
+  private BlobStorage.GlacierVaultInfo obj = null;
 
-  internal GlacierVault(BlobStorage.ryE obj)
+  internal GlacierVault(BlobStorage.GlacierVaultInfo obj)
   {
     this.obj = obj;
   }
 
-  internal BlobStorage.ryE Unwrap()
+  internal BlobStorage.GlacierVaultInfo Unwrap()
   {
     return obj;
   }
@@ -55,7 +55,7 @@ public class GlacierVault : System.ICloneable {
 
   public object Clone()
   {
-    return new GlacierVault((BlobStorage.ryE)(this.obj.Clone()));
+    return new GlacierVault((BlobStorage.GlacierVaultInfo)(this.obj.Clone()));
   }
 }
 }

@@ -108,12 +108,12 @@ public sealed class GlacierVaultList : System.ICloneable, System.Collections.Gen
   {
     if (o is GlacierVault)
       return o;
-    return new GlacierVault((BlobStorage.ryE)o);
+    return new GlacierVault((BlobStorage.GlacierVaultInfo)o);
   }
 
   private static object Unwrap(object o)
   {
-    if (o is BlobStorage.ryE)
+    if (o is BlobStorage.GlacierVaultInfo)
       return o;
     return ((GlacierVault)o).Unwrap();
   }

@@ -885,7 +885,7 @@ namespace BlobStorage {
 		}
 		private void ParseVault(string z, bool ab, bool ac) {
 			if(ab) this.vaults.Clear();
-			ryE ae = new ryE();
+			GlacierVaultInfo ae = new GlacierVaultInfo();
 			TextBuffer ah = new TextBuffer();
 			TextBuffer aj = new TextBuffer();
 			TextBuffer ak = new TextBuffer();

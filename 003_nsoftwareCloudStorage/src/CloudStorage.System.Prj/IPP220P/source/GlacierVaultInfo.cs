@@ -1,6 +1,6 @@
 namespace BlobStorage {
 	// A Glacier vault as the engine lists it (ListVaults, GetVaultInfo).
-	internal sealed class ryE : System.ICloneable {
+	internal sealed class GlacierVaultInfo : System.ICloneable {
 		private string creationDate = "";
 		private string lastInventoryDate = "";
 		private string vaultArn = "";
