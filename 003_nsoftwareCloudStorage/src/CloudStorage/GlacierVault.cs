@@ -19,37 +19,37 @@ public class GlacierVault : System.ICloneable {
 
   public string CreationDate {
     get {
-      return obj.f();
+      return obj.GetCreationDate();
     }
   }
 
   public string LastInventoryDate {
     get {
-      return obj.m();
+      return obj.GetLastInventoryDate();
     }
   }
 
   public string VaultArn {
     get {
-      return obj.H();
+      return obj.GetVaultArn();
     }
   }
 
   public string VaultName {
     get {
-      return obj.S();
+      return obj.GetVaultName();
     }
   }
 
   public int ArchiveCount {
     get {
-      return obj.Q();
+      return obj.GetArchiveCount();
     }
   }
 
   public long Size {
     get {
-      return obj.W();
+      return obj.GetSize();
     }
   }
 

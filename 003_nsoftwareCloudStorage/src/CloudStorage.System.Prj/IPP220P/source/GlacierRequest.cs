@@ -898,14 +898,14 @@ namespace BlobStorage {
 			ReadField(z, "SizeInBytes", an);
 			ReadField(z, "VaultARN", ao);
 			ReadField(z, "VaultName", aq);
-			ae.r(ah.n());
-			ae.P(aj.n());
-			ae.y(ak.P());
-			ae.k(an.U());
-			ae.a(ao.n());
-			ae.T(aq.n());
+			ae.SetCreationDate(ah.n());
+			ae.SetLastInventoryDate(aj.n());
+			ae.SetArchiveCount(ak.P());
+			ae.SetSize(an.U());
+			ae.SetVaultArn(ao.n());
+			ae.SetVaultName(aq.n());
 			this.vaults.Add(ae);
-			if(ac) FireVaultList(ae.f(), ae.m(), ae.H(), ae.S(), ae.Q(), ae.W());
+			if(ac) FireVaultList(ae.GetCreationDate(), ae.GetLastInventoryDate(), ae.GetVaultArn(), ae.GetVaultName(), ae.GetArchiveCount(), ae.GetSize());
 		}
 		private int ReadSourceData(TextBuffer z, string ab) {
 			IStreamAdapter ac = UploadStream;

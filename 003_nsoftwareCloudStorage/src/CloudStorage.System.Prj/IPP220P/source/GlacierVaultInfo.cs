@@ -7,18 +7,18 @@ namespace BlobStorage {
 		private string vaultName = "";
 		private int archiveCount = 0;
 		private long size = 0L;
-		public void r(string z) { creationDate = z ?? ""; }
-		public string f() { return creationDate; }
-		public void P(string z) { lastInventoryDate = z ?? ""; }
-		public string m() { return lastInventoryDate; }
-		public void a(string z) { vaultArn = z ?? ""; }
-		public string H() { return vaultArn; }
-		public void T(string z) { vaultName = z ?? ""; }
-		public string S() { return vaultName; }
-		public void y(int z) { archiveCount = z; }
-		public int Q() { return archiveCount; }
-		public void k(long z) { size = z; }
-		public long W() { return size; }
+		public void SetCreationDate(string value) { creationDate = value ?? ""; }
+		public string GetCreationDate() { return creationDate; }
+		public void SetLastInventoryDate(string value) { lastInventoryDate = value ?? ""; }
+		public string GetLastInventoryDate() { return lastInventoryDate; }
+		public void SetVaultArn(string value) { vaultArn = value ?? ""; }
+		public string GetVaultArn() { return vaultArn; }
+		public void SetVaultName(string value) { vaultName = value ?? ""; }
+		public string GetVaultName() { return vaultName; }
+		public void SetArchiveCount(int value) { archiveCount = value; }
+		public int GetArchiveCount() { return archiveCount; }
+		public void SetSize(long value) { size = value; }
+		public long GetSize() { return size; }
 		public object Clone() { return MemberwiseClone(); }
 	}
 }
