@@ -5,14 +5,14 @@ namespace nsoftware.CloudStorage {
 /// A multipart upload in progress, an item of GlacierMultipartUploadList.
 /// </summary>
 public class GlacierMultipartUpload : System.ICloneable {
-  private BlobStorage.rya obj = null;
+  private BlobStorage.GlacierUploadInfo obj = null;
 
-  internal GlacierMultipartUpload(BlobStorage.rya obj)
+  internal GlacierMultipartUpload(BlobStorage.GlacierUploadInfo obj)
   {
     this.obj = obj;
   }
 
-  internal BlobStorage.rya Unwrap()
+  internal BlobStorage.GlacierUploadInfo Unwrap()
   {
     return obj;
   }
@@ -49,7 +49,7 @@ public class GlacierMultipartUpload : System.ICloneable {
 
   public object Clone()
   {
-    return new GlacierMultipartUpload((BlobStorage.rya)(this.obj.Clone()));
+    return new GlacierMultipartUpload((BlobStorage.GlacierUploadInfo)(this.obj.Clone()));
   }
 }
 }

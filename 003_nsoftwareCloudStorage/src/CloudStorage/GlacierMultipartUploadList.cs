@@ -108,12 +108,12 @@ public sealed class GlacierMultipartUploadList : System.ICloneable, System.Colle
   {
     if (o is GlacierMultipartUpload)
       return o;
-    return new GlacierMultipartUpload((BlobStorage.rya)o);
+    return new GlacierMultipartUpload((BlobStorage.GlacierUploadInfo)o);
   }
 
   private static object Unwrap(object o)
   {
-    if (o is BlobStorage.rya)
+    if (o is BlobStorage.GlacierUploadInfo)
       return o;
     return ((GlacierMultipartUpload)o).Unwrap();
   }

@@ -808,7 +808,7 @@ namespace BlobStorage {
 			this.ReadValue("/json/Marker", uploadMarker);
 			int ak = GetArrayCount("/json/UploadsList");
 			for(int an = 0; an < ak; an++) {
-				rya ao = new rya();
+				GlacierUploadInfo ao = new GlacierUploadInfo();
 				aj.k("/json/UploadsList/");
 				aj.x("[");
 				aj.m(an + 1);

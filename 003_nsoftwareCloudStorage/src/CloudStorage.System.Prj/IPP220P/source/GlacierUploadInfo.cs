@@ -1,6 +1,6 @@
 namespace BlobStorage {
 	// A Glacier multipart upload in progress as the engine lists it (ListMultipartUploads).
-	internal sealed class rya : System.ICloneable {
+	internal sealed class GlacierUploadInfo : System.ICloneable {
 		private string archiveDescription = "";
 		private string creationDate = "";
 		private string uploadId = "";
