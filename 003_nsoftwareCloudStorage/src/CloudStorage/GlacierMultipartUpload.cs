@@ -19,31 +19,31 @@ public class GlacierMultipartUpload : System.ICloneable {
 
   public string ArchiveDescription {
     get {
-      return obj.J();
+      return obj.GetArchiveDescription();
     }
   }
 
   public string CreationDate {
     get {
-      return obj.G();
+      return obj.GetCreationDate();
     }
   }
 
   public string UploadId {
     get {
-      return obj.e();
+      return obj.GetUploadId();
     }
   }
 
   public string VaultArn {
     get {
-      return obj.x();
+      return obj.GetVaultArn();
     }
   }
 
   public int PartSize {
     get {
-      return obj.U();
+      return obj.GetPartSize();
     }
   }
 

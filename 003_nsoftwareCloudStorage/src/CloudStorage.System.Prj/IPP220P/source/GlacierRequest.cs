@@ -818,13 +818,13 @@ namespace BlobStorage {
 				ReadField(aj.n(), "MultipartUploadId", ac);
 				ReadField(aj.n(), "PartSizeInBytes", ae);
 				ReadField(aj.n(), "VaultARN", ah);
-				ao.n(z.n());
-				ao.P(ab.n());
-				ao.c(ac.n());
-				ao.o(ah.n());
-				ao.T((int)(ae.U()/1024L/1024L));
+				ao.SetArchiveDescription(z.n());
+				ao.SetCreationDate(ab.n());
+				ao.SetUploadId(ac.n());
+				ao.SetVaultArn(ah.n());
+				ao.SetPartSize((int)(ae.U()/1024L/1024L));
 				uploads.Add(ao);
-				FireMultipartUploadList(ao.J(), ao.G(), ao.e(), ao.x(), ao.U());
+				FireMultipartUploadList(ao.GetArchiveDescription(), ao.GetCreationDate(), ao.GetUploadId(), ao.GetVaultArn(), ao.GetPartSize());
 			}
 		}
 		private void ParseNotificationConfig() {

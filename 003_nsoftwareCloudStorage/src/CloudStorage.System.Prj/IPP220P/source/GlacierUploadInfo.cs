@@ -6,17 +6,17 @@ namespace BlobStorage {
 		private string uploadId = "";
 		private string vaultArn = "";
 		private int partSize = 0;
-		public void n(string z) { archiveDescription = z ?? ""; }
-		public string J() { return archiveDescription; }
-		public void P(string z) { creationDate = z ?? ""; }
-		public string G() { return creationDate; }
-		public void c(string z) { uploadId = z ?? ""; }
-		public string e() { return uploadId; }
-		public void o(string z) { vaultArn = z ?? ""; }
-		public string x() { return vaultArn; }
+		public void SetArchiveDescription(string value) { archiveDescription = value ?? ""; }
+		public string GetArchiveDescription() { return archiveDescription; }
+		public void SetCreationDate(string value) { creationDate = value ?? ""; }
+		public string GetCreationDate() { return creationDate; }
+		public void SetUploadId(string value) { uploadId = value ?? ""; }
+		public string GetUploadId() { return uploadId; }
+		public void SetVaultArn(string value) { vaultArn = value ?? ""; }
+		public string GetVaultArn() { return vaultArn; }
 		// part size in MB
-		public void T(int z) { partSize = z; }
-		public int U() { return partSize; }
+		public void SetPartSize(int value) { partSize = value; }
+		public int GetPartSize() { return partSize; }
 		public object Clone() { return MemberwiseClone(); }
 	}
 }
