@@ -5,14 +5,14 @@ namespace nsoftware.CloudStorage {
 /// A part of a multipart upload, an item of GlacierPartList.
 /// </summary>
 public class GlacierPart : System.ICloneable {
-  private BlobStorage.ryr obj = null;
+  private BlobStorage.GlacierPartInfo obj = null;
 
-  internal GlacierPart(BlobStorage.ryr obj)
+  internal GlacierPart(BlobStorage.GlacierPartInfo obj)
   {
     this.obj = obj;
   }
 
-  internal BlobStorage.ryr Unwrap()
+  internal BlobStorage.GlacierPartInfo Unwrap()
   {
     return obj;
   }
@@ -61,7 +61,7 @@ public class GlacierPart : System.ICloneable {
 
   public object Clone()
   {
-    return new GlacierPart((BlobStorage.ryr)(this.obj.Clone()));
+    return new GlacierPart((BlobStorage.GlacierPartInfo)(this.obj.Clone()));
   }
 }
 }

@@ -108,12 +108,12 @@ public sealed class GlacierPartList : System.ICloneable, System.Collections.Gene
   {
     if (o is GlacierPart)
       return o;
-    return new GlacierPart((BlobStorage.ryr)o);
+    return new GlacierPart((BlobStorage.GlacierPartInfo)o);
   }
 
   private static object Unwrap(object o)
   {
-    if (o is BlobStorage.ryr)
+    if (o is BlobStorage.GlacierPartInfo)
       return o;
     return ((GlacierPart)o).Unwrap();
   }

@@ -570,7 +570,7 @@ namespace BlobStorage {
 				archiveSize = 0L;
 				partHashes.Clear();
 				for(int ab = 0; ab < parts.Count; ab++) {
-					ryr ac = (ryr)parts[ab];
+					GlacierPartInfo ac = (GlacierPartInfo)parts[ab];
 					TextBuffer ae = new TextBuffer();
 					TextBuffer ah = new TextBuffer();
 					archiveSize += ac.a();
@@ -853,7 +853,7 @@ namespace BlobStorage {
 			partSize = ae.P()/1024/1024;
 			int ao = GetArrayCount("/json/Parts");
 			for(int aq = 0; aq < ao; aq++) {
-				ryr @as = new ryr();
+				GlacierPartInfo @as = new GlacierPartInfo();
 				an.k("/json/Parts/");
 				an.x("[");
 				an.m(aq + 1);

@@ -1,6 +1,6 @@
 namespace BlobStorage {
 	// A part of a Glacier multipart upload as the engine lists it (ListParts) and completes the upload with.
-	internal sealed class ryr : System.ICloneable {
+	internal sealed class GlacierPartInfo : System.ICloneable {
 		private string archiveDescription = "";
 		private string creationDate = "";
 		private string uploadId = "";
