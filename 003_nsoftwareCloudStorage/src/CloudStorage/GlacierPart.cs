@@ -19,43 +19,43 @@ public class GlacierPart : System.ICloneable {
 
   public string ArchiveDescription {
     get {
-      return obj.J();
+      return obj.GetArchiveDescription();
     }
   }
 
   public string CreationDate {
     get {
-      return obj.G();
+      return obj.GetCreationDate();
     }
   }
 
   public string UploadId {
     get {
-      return obj.e();
+      return obj.GetUploadId();
     }
   }
 
   public long StartPosition {
     get {
-      return obj.m();
+      return obj.GetStartPosition();
     }
   }
 
   public long Size {
     get {
-      return obj.a();
+      return obj.GetSize();
     }
   }
 
   public string SHA256TreeHash {
     get {
-      return obj.x();
+      return obj.GetTreeHash();
     }
   }
 
   public string VaultArn {
     get {
-      return obj.U();
+      return obj.GetVaultArn();
     }
   }
 

@@ -8,21 +8,21 @@ namespace BlobStorage {
 		private long size = 0L;
 		private string treeHash = "";
 		private string vaultArn = "";
-		public void a(string z) { archiveDescription = z ?? ""; }
-		public string J() { return archiveDescription; }
-		public void T(string z) { creationDate = z ?? ""; }
-		public string G() { return creationDate; }
-		public void r(string z) { uploadId = z ?? ""; }
-		public string e() { return uploadId; }
-		public void k(long z) { startPosition = z; }
-		public long m() { return startPosition; }
-		public void n(long z) { size = z; }
-		public long a() { return size; }
+		public void SetArchiveDescription(string value) { archiveDescription = value ?? ""; }
+		public string GetArchiveDescription() { return archiveDescription; }
+		public void SetCreationDate(string value) { creationDate = value ?? ""; }
+		public string GetCreationDate() { return creationDate; }
+		public void SetUploadId(string value) { uploadId = value ?? ""; }
+		public string GetUploadId() { return uploadId; }
+		public void SetStartPosition(long value) { startPosition = value; }
+		public long GetStartPosition() { return startPosition; }
+		public void SetSize(long value) { size = value; }
+		public long GetSize() { return size; }
 		// SHA-256 tree hash (hex)
-		public void P(string z) { treeHash = z ?? ""; }
-		public string x() { return treeHash; }
-		public void y(string z) { vaultArn = z ?? ""; }
-		public string U() { return vaultArn; }
+		public void SetTreeHash(string value) { treeHash = value ?? ""; }
+		public string GetTreeHash() { return treeHash; }
+		public void SetVaultArn(string value) { vaultArn = value ?? ""; }
+		public string GetVaultArn() { return vaultArn; }
 		public object Clone() { return MemberwiseClone(); }
 	}
 }

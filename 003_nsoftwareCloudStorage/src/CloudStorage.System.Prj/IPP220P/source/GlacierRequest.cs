@@ -573,8 +573,8 @@ namespace BlobStorage {
 					GlacierPartInfo ac = (GlacierPartInfo)parts[ab];
 					TextBuffer ae = new TextBuffer();
 					TextBuffer ah = new TextBuffer();
-					archiveSize += ac.a();
-					ah.k(ac.x());
+					archiveSize += ac.GetSize();
+					ah.k(ac.GetTreeHash());
 					rTC.r(ah, ae);
 					partHashes.AddPrefix(ae.n(), ae.e());
 				}
@@ -860,15 +860,15 @@ namespace BlobStorage {
 				an.x("]/");
 				ReadField(an.n(), "RangeInBytes", ah);
 				ReadField(an.n(), "SHA256TreeHash", aj);
-				@as.a(z.n());
-				@as.T(ab.n());
-				@as.r(ac.n());
-				@as.n(this.GetRangeLength(ah.n()));
-				@as.k(this.GetRangeStart(ah.n()));
-				@as.y(ak.n());
-				@as.P(aj.n());
+				@as.SetArchiveDescription(z.n());
+				@as.SetCreationDate(ab.n());
+				@as.SetUploadId(ac.n());
+				@as.SetSize(this.GetRangeLength(ah.n()));
+				@as.SetStartPosition(this.GetRangeStart(ah.n()));
+				@as.SetVaultArn(ak.n());
+				@as.SetTreeHash(aj.n());
 				parts.Add(@as);
-				FirePartList(@as.J(), @as.G(), @as.e(), @as.m(), @as.a(), @as.x(), @as.U());
+				FirePartList(@as.GetArchiveDescription(), @as.GetCreationDate(), @as.GetUploadId(), @as.GetStartPosition(), @as.GetSize(), @as.GetTreeHash(), @as.GetVaultArn());
 			}
 		}
 		private void ParseVaultList() {
