@@ -40,7 +40,7 @@ namespace BlobStorage {
 		private TextBuffer locationUri = new TextBuffer();
 		private StringList2 partHashes = new StringList2();
 		private TextBuffer url = new TextBuffer();
-		private rTC signer;
+		private GlacierRequestSigner signer;
 		private TextBuffer otherHeaders = new TextBuffer();
 		private TextBuffer region = new TextBuffer();
 		private TextBuffer accessKey = new TextBuffer();
@@ -51,7 +51,7 @@ namespace BlobStorage {
 		private IJobListEvents events = null;
 		public GlacierRequest(object z, object ab) : base(z, ab) {
 			if(z is IJobListEvents) events = (IJobListEvents)z;
-			signer = new rTC(ab);
+			signer = new GlacierRequestSigner(ab);
 			xml = new ContentWriter(null, this);
 			json = new JsonDocument(null, this);
 			this.ResetFields();
@@ -504,7 +504,7 @@ namespace BlobStorage {
 		}
 		private string EncodePathSegment(string z) {
 			ScratchBuffer.o();
-			rTC.P(z, ScratchBuffer);
+			GlacierRequestSigner.P(z, ScratchBuffer);
 			return ScratchBuffer.n();
 		}
 		private void ComputeUploadTreeHash(TextBuffer z) {
@@ -523,7 +523,7 @@ namespace BlobStorage {
 			while(ae.e() > 0) {
 				int an = ae.e() > ak ? ak : ae.e();
 				aj.H(ae.n(), an);
-				rTC.y(aj, ab);
+				GlacierRequestSigner.y(aj, ab);
 				ah.T(ab.n(), ab.e());
 				if(an == ae.e()) {
 					ae.o();
@@ -545,7 +545,7 @@ namespace BlobStorage {
 				ah.o();
 				while(!(ae.e() < 64)) {
 					aj.H(ae.n(), 64);
-					rTC.y(aj, ab);
+					GlacierRequestSigner.y(aj, ab);
 					ah.T(ab.n(), ab.e());
 					if(64 == ae.e()) {
 						ae.o();
@@ -557,7 +557,7 @@ namespace BlobStorage {
 				ah.T(ae.n(), ae.e());
 			}
 			if(ac) {
-				rTC.U(ah, ab);
+				GlacierRequestSigner.U(ah, ab);
 			}
 			else {
 				ab.H(ah.n(), ah.e());
@@ -575,7 +575,7 @@ namespace BlobStorage {
 					TextBuffer ah = new TextBuffer();
 					archiveSize += ac.GetSize();
 					ah.k(ac.GetTreeHash());
-					rTC.r(ah, ae);
+					GlacierRequestSigner.r(ah, ae);
 					partHashes.AddPrefix(ae.n(), ae.e());
 				}
 			}
@@ -1071,7 +1071,7 @@ namespace BlobStorage {
 					archiveSize += z.e();
 					this.ComputeTreeHash(z, ac, false);
 					partHashes.AddPrefix(ac.n(), ac.e());
-					rTC.U(ac, ab);
+					GlacierRequestSigner.U(ac, ab);
 					base.SetCookie("x-amz-sha256-tree-hash", ab.n());
 					ac.k("bytes ");
 					ac.y(ah); ac.x("-"); ac.y(aj); ac.x("/*");
@@ -1081,7 +1081,7 @@ namespace BlobStorage {
 					break;
 			}
 			SetPostData(ByteSlicer.Tx(z.n()));
-			rTC.L(z, payloadHash);
+			GlacierRequestSigner.L(z, payloadHash);
 			if(action == 8 || action == 19) {
 				base.SetCookie("x-amz-content-sha256", payloadHash.n());
 			}

@@ -6,7 +6,7 @@ namespace BlobStorage {
 	// parameters, headers, payload hash) with the access key, secret key, region and service, and
 	// the hash helpers the engine computes its SHA-256 tree hashes with. A TextBuffer holding raw bytes
 	// holds them one byte a char (Latin-1), as ByteSlicer.Tx/Tm convert them.
-	internal sealed class rTC {
+	internal sealed class GlacierRequestSigner {
 		private static readonly Encoding Latin1 = Encoding.GetEncoding(28591);
 		private object owner;
 		private string accessKey = "";
@@ -14,7 +14,7 @@ namespace BlobStorage {
 		private string service = "";
 		private string lastCanonicalRequest = "";
 		private string lastStringToSign = "";
-		public rTC(object z) {
+		public GlacierRequestSigner(object z) {
 			owner = z;
 		}
 		// reset
