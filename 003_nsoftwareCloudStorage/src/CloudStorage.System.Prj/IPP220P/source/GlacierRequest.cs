@@ -321,10 +321,10 @@ namespace BlobStorage {
 				else return "";
 			}
 			else if(z.NameEquals("LastCanonicalRequest") && z.IsFlag()) {
-				return signer.L();
+				return signer.GetLastCanonicalRequest();
 			}
 			else if(z.NameEquals("LastStringToSign") && z.IsFlag()) {
-				return signer.H();
+				return signer.GetLastStringToSign();
 			}
 			else return base.HandleProperty(z);
 		}
@@ -504,7 +504,7 @@ namespace BlobStorage {
 		}
 		private string EncodePathSegment(string z) {
 			ScratchBuffer.o();
-			GlacierRequestSigner.P(z, ScratchBuffer);
+			GlacierRequestSigner.EncodePathSegment(z, ScratchBuffer);
 			return ScratchBuffer.n();
 		}
 		private void ComputeUploadTreeHash(TextBuffer z) {
@@ -523,7 +523,7 @@ namespace BlobStorage {
 			while(ae.e() > 0) {
 				int an = ae.e() > ak ? ak : ae.e();
 				aj.H(ae.n(), an);
-				GlacierRequestSigner.y(aj, ab);
+				GlacierRequestSigner.Sha256Bytes(aj, ab);
 				ah.T(ab.n(), ab.e());
 				if(an == ae.e()) {
 					ae.o();
@@ -545,7 +545,7 @@ namespace BlobStorage {
 				ah.o();
 				while(!(ae.e() < 64)) {
 					aj.H(ae.n(), 64);
-					GlacierRequestSigner.y(aj, ab);
+					GlacierRequestSigner.Sha256Bytes(aj, ab);
 					ah.T(ab.n(), ab.e());
 					if(64 == ae.e()) {
 						ae.o();
@@ -557,7 +557,7 @@ namespace BlobStorage {
 				ah.T(ae.n(), ae.e());
 			}
 			if(ac) {
-				GlacierRequestSigner.U(ah, ab);
+				GlacierRequestSigner.ToHex(ah, ab);
 			}
 			else {
 				ab.H(ah.n(), ah.e());
@@ -575,7 +575,7 @@ namespace BlobStorage {
 					TextBuffer ah = new TextBuffer();
 					archiveSize += ac.GetSize();
 					ah.k(ac.GetTreeHash());
-					GlacierRequestSigner.r(ah, ae);
+					GlacierRequestSigner.FromHex(ah, ae);
 					partHashes.AddPrefix(ae.n(), ae.e());
 				}
 			}
@@ -702,8 +702,8 @@ namespace BlobStorage {
 			return ab.U();
 		}
 		private void InitSigner() {
-			signer.T();
-			signer.gp(this.GetAccessKey(), this.GetSecretKey(), "glacier");
+			signer.Reset();
+			signer.SetCredentials(this.GetAccessKey(), this.GetSecretKey(), "glacier");
 		}
 		public bool HasJobs() {
 			return jobMarker.e() > 0;
@@ -1071,7 +1071,7 @@ namespace BlobStorage {
 					archiveSize += z.e();
 					this.ComputeTreeHash(z, ac, false);
 					partHashes.AddPrefix(ac.n(), ac.e());
-					GlacierRequestSigner.U(ac, ab);
+					GlacierRequestSigner.ToHex(ac, ab);
 					base.SetCookie("x-amz-sha256-tree-hash", ab.n());
 					ac.k("bytes ");
 					ac.y(ah); ac.x("-"); ac.y(aj); ac.x("/*");
@@ -1081,7 +1081,7 @@ namespace BlobStorage {
 					break;
 			}
 			SetPostData(ByteSlicer.Tx(z.n()));
-			GlacierRequestSigner.L(z, payloadHash);
+			GlacierRequestSigner.Sha256Hex(z, payloadHash);
 			if(action == 8 || action == 19) {
 				base.SetCookie("x-amz-content-sha256", payloadHash.n());
 			}
@@ -1242,7 +1242,7 @@ namespace BlobStorage {
 			TextBuffer ae = new TextBuffer();
 			ExtractRegion(ab, ac);
 			InitSigner();
-			signer.q(false, z, ac.n(), ab, ExtraHeaders, base.RequestHeaders, payloadHash.n(), ae);
+			signer.Sign(false, z, ac.n(), ab, ExtraHeaders, base.RequestHeaders, payloadHash.n(), ae);
 			SetAuthorization(ae.n());
 		}
 		private void SendGlacierRequest() {

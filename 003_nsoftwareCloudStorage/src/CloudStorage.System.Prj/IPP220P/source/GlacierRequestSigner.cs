@@ -14,11 +14,11 @@ namespace BlobStorage {
 		private string service = "";
 		private string lastCanonicalRequest = "";
 		private string lastStringToSign = "";
-		public GlacierRequestSigner(object z) {
-			owner = z;
+		public GlacierRequestSigner(object owner) {
+			this.owner = owner;
 		}
 		// reset
-		public void T() {
+		public void Reset() {
 			accessKey = "";
 			secretKey = "";
 			service = "";
@@ -26,27 +26,27 @@ namespace BlobStorage {
 			lastStringToSign = "";
 		}
 		// credentials and service name
-		public void gp(string z, string ab, string ac) {
-			accessKey = z ?? "";
-			secretKey = ab ?? "";
-			service = ac ?? "";
+		public void SetCredentials(string accessKey, string secretKey, string service) {
+			this.accessKey = accessKey ?? "";
+			this.secretKey = secretKey ?? "";
+			this.service = service ?? "";
 		}
 		// the string to sign of the last request
-		public string H() {
+		public string GetLastStringToSign() {
 			return lastStringToSign;
 		}
 		// the canonical request of the last request
-		public string L() {
+		public string GetLastCanonicalRequest() {
 			return lastCanonicalRequest;
 		}
-		// signs: adds the x-amz-date (and, while signing, host) headers and writes the Authorization value to ah
-		public void q(bool z, string ab, string ac, string ae, ObjectList2 queryParams, ObjectList2 headers, string payloadHash, TextBuffer ah) {
+		// signs: adds the x-amz-date (and, while signing, host) headers and writes the Authorization value to authorization
+		public void Sign(bool z, string method, string region, string url, ObjectList2 queryParams, ObjectList2 headers, string payloadHash, TextBuffer authorization) {
 			if(accessKey.Length == 0) throw new MailProtocolException(603, "AccessKey must be specified.");
 			if(secretKey.Length == 0) throw new MailProtocolException(603, "SecretKey must be specified.");
 			string host, path;
-			ParseUrl(ae, out host, out path);
+			ParseUrl(url, out host, out path);
 			string amzDate = DateTime.UtcNow.ToString("yyyyMMddTHHmmssZ", System.Globalization.CultureInfo.InvariantCulture);
-			string scope = amzDate.Substring(0, 8) + "/" + ac + "/" + service + "/aws4_request";
+			string scope = amzDate.Substring(0, 8) + "/" + region + "/" + service + "/aws4_request";
 			SetHeader(headers, "x-amz-date", amzDate);
 			TextPair hostHeader = new TextPair("host", host);
 			headers.Add(hostHeader);
@@ -71,37 +71,37 @@ namespace BlobStorage {
 				query.Add(Uri.EscapeDataString(param.GetName()) + "=" + Uri.EscapeDataString(param.GetValue()));
 			}
 			query.Sort(StringComparer.Ordinal);
-			lastCanonicalRequest = ab + "\n" + path + "\n" + string.Join("&", query.ToArray()) + "\n" + canonicalHeaders + "\n" + signedHeaders + "\n" + payloadHash;
+			lastCanonicalRequest = method + "\n" + path + "\n" + string.Join("&", query.ToArray()) + "\n" + canonicalHeaders + "\n" + signedHeaders + "\n" + payloadHash;
 			lastStringToSign = "AWS4-HMAC-SHA256\n" + amzDate + "\n" + scope + "\n" + Hex(Sha256(Encoding.UTF8.GetBytes(lastCanonicalRequest)));
 			byte[] key = Hmac(Encoding.UTF8.GetBytes("AWS4" + secretKey), amzDate.Substring(0, 8));
-			key = Hmac(key, ac);
+			key = Hmac(key, region);
 			key = Hmac(key, service);
 			key = Hmac(key, "aws4_request");
 			string signature = Hex(Hmac(key, lastStringToSign));
-			ah.k("AWS4-HMAC-SHA256 Credential=" + accessKey + "/" + scope + ",SignedHeaders=" + signedHeaders + ",Signature=" + signature);
+			authorization.k("AWS4-HMAC-SHA256 Credential=" + accessKey + "/" + scope + ",SignedHeaders=" + signedHeaders + ",Signature=" + signature);
 		}
-		// URL-encodes a path segment into ab
-		public static void P(string z, TextBuffer ab) {
-			ab.k(Uri.EscapeDataString(z ?? ""));
+		// URL-encodes a path segment into result
+		public static void EncodePathSegment(string segment, TextBuffer result) {
+			result.k(Uri.EscapeDataString(segment ?? ""));
 		}
-		// SHA-256 of the bytes in z, as bytes, into ab
-		public static void y(TextBuffer z, TextBuffer ab) {
-			ab.k(Latin1.GetString(Sha256(Latin1.GetBytes(z.n()))));
+		// SHA-256 of the bytes in data, as bytes, into result
+		public static void Sha256Bytes(TextBuffer data, TextBuffer result) {
+			result.k(Latin1.GetString(Sha256(Latin1.GetBytes(data.n()))));
 		}
-		// the bytes in z as lower-case hex into ab
-		public static void U(TextBuffer z, TextBuffer ab) {
-			ab.k(Hex(Latin1.GetBytes(z.n())));
+		// the bytes in data as lower-case hex into result
+		public static void ToHex(TextBuffer data, TextBuffer result) {
+			result.k(Hex(Latin1.GetBytes(data.n())));
 		}
-		// hex in z back to bytes into ab
-		public static void r(TextBuffer z, TextBuffer ab) {
-			string hex = z.n();
+		// hex in source back to bytes into result
+		public static void FromHex(TextBuffer source, TextBuffer result) {
+			string hex = source.n();
 			byte[] data = new byte[hex.Length / 2];
 			for(int i = 0; i < data.Length; i++) data[i] = Convert.ToByte(hex.Substring(i * 2, 2), 16);
-			ab.k(Latin1.GetString(data));
+			result.k(Latin1.GetString(data));
 		}
-		// SHA-256 of the bytes in z as hex into ab
-		public static void L(TextBuffer z, TextBuffer ab) {
-			ab.k(Hex(Sha256(Latin1.GetBytes(z.n()))));
+		// SHA-256 of the bytes in data as hex into result
+		public static void Sha256Hex(TextBuffer data, TextBuffer result) {
+			result.k(Hex(Sha256(Latin1.GetBytes(data.n()))));
 		}
 		private static void SetHeader(ObjectList2 headers, string name, string value) {
 			for(int i = 0; i < headers.Count; i++) {
