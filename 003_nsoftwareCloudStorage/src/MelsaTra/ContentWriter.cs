@@ -46,7 +46,7 @@ namespace BlobStorage
     private static RegexMatcher AttributePattern;
     public static byte[] CharClasses;
 
-    private TFn namespaceScope;
+    private XmlNamespaceScopes namespaceScope;
     private string extraNameChars;
     private string extraWhitespaceChars;
     private XPathNode2 cachedNode;
@@ -188,7 +188,7 @@ namespace BlobStorage
 
     private byte[] charClasses = CharClasses;
     private int state = 0;
-    private TFm nameTable = null;
+    private XmlNameCache nameTable = null;
     private string elementName = null;
     private string attributeName = null;
     protected internal System.Text.StringBuilder buffer = null;
@@ -607,7 +607,7 @@ namespace BlobStorage
     private void Initialize()
     {
       this.openElements = new ObjectList2();
-      this.namespaceScope = new TFn();
+      this.namespaceScope = new XmlNamespaceScopes();
       this.attributes = new ObjectList2();
       this.namespaceDeclarations = new ObjectList2();
       this.ResetState();
@@ -636,7 +636,7 @@ namespace BlobStorage
       this.currentNode = null;
       this.attributes.Clear();
       this.namespaceDeclarations.Clear();
-      this.nameTable = new TFm();
+      this.nameTable = new XmlNameCache();
       this.buffer = new System.Text.StringBuilder();
       ((ProviderBase)this).SetCharset("utf-8");
     }

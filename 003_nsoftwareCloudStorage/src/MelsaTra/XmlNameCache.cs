@@ -6,7 +6,7 @@ namespace BlobStorage
   /// <summary>
   /// The XML reader's name table: each element or attribute name read is kept once and handed out again.
   /// </summary>
-  internal sealed class TFm
+  internal sealed class XmlNameCache
   {
     private Dictionary<string, string> names = new Dictionary<string, string>();
 

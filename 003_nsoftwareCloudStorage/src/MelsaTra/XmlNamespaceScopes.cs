@@ -5,7 +5,7 @@ namespace BlobStorage
   /// <summary>
   /// The XML reader's namespace scopes: one level for each open element, holding the declarations made on it.
   /// </summary>
-  internal sealed class TFn
+  internal sealed class XmlNamespaceScopes
   {
     private List<List<NamespaceDeclaration2>> scopes = new List<List<NamespaceDeclaration2>>();
 
