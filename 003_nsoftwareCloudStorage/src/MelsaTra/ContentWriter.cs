@@ -533,7 +533,7 @@ namespace BlobStorage
         }
         else
         {
-          this.namespaceScope.o(ob);
+          this.namespaceScope.Declare(ob);
         }
       }
     }
@@ -631,7 +631,7 @@ namespace BlobStorage
       this.entityStart = 0;
       this.entityEnd = 0;
       this.openElements.Clear();
-      this.namespaceScope.o();
+      this.namespaceScope.Clear();
       this.rootNode = null;
       this.currentNode = null;
       this.attributes.Clear();
@@ -1405,19 +1405,19 @@ namespace BlobStorage
 
     private void ReadElementName()
     {
-      this.elementName = this.nameTable.OR(this.buffer, this.tokenStart, this.tokenEnd);
+      this.elementName = this.nameTable.Intern(this.buffer, this.tokenStart, this.tokenEnd);
       this.tokenStart = this.position;
       this.attributeName = "";
       if (this.validate)
       {
-        this.namespaceScope.B();
+        this.namespaceScope.PushScope();
         this.openElements.Add(this.elementName);
       }
     }
 
     private void ReadAttributeName()
     {
-      this.attributeName = this.nameTable.OR(this.buffer, this.tokenStart, this.tokenEnd);
+      this.attributeName = this.nameTable.Intern(this.buffer, this.tokenStart, this.tokenEnd);
       this.tokenStart = this.position;
     }
 
@@ -1437,7 +1437,7 @@ namespace BlobStorage
         {
           this.namespaceDeclarations.Add(declaration);
         }
-        this.namespaceScope.o(declaration);
+        this.namespaceScope.Declare(declaration);
         for (int i = 0; i < this.attributes.Count; i++)
         {
           Attribute attribute = (Attribute)this.attributes[i];
@@ -1524,7 +1524,7 @@ namespace BlobStorage
     private void HandleEndElement(bool isEmpty)
     {
       this.FlushText(FlushContent);
-      string name = isEmpty ? this.elementName : this.nameTable.OR(this.buffer, this.tokenStart, this.tokenEnd);
+      string name = isEmpty ? this.elementName : this.nameTable.Intern(this.buffer, this.tokenStart, this.tokenEnd);
       if (this.inScript && StringUtil.gw(name, "SCRIPT"))
       {
         this.inScript = false;
@@ -1588,7 +1588,7 @@ namespace BlobStorage
           }
           this.openElements.RemoveAt(this.openElements.Count - 1);
           System.Collections.Generic.IList<NamespaceDeclaration2> z;
-          z = this.namespaceScope.P();
+          z = this.namespaceScope.CurrentDeclarations();
           if (z != null)
           {
             NamespaceDeclaration2 xz = null;
@@ -1598,7 +1598,7 @@ namespace BlobStorage
               this.FireEndPrefixMapping(xz.GetValue());
             }
           }
-          this.namespaceScope.c();
+          this.namespaceScope.PopScope();
         }
       }
       else
@@ -1753,7 +1753,7 @@ namespace BlobStorage
     {
       NamespaceDeclaration2 ns;
       string vu;
-      ns = this.namespaceScope.U(name);
+      ns = this.namespaceScope.Find(name);
       if (ns == null)
       {
         vu = "Unknown element prefix (can't find namespace).";
@@ -1780,7 +1780,7 @@ namespace BlobStorage
       {
         NamespaceDeclaration2 ns;
         string vu;
-        ns = this.namespaceScope.U(prefix);
+        ns = this.namespaceScope.Find(prefix);
         if (ns == null)
         {
           vu = "Unknown attribute prefix (can't find namespace).";

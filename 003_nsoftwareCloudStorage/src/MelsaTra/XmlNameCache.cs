@@ -11,7 +11,7 @@ namespace BlobStorage
     private Dictionary<string, string> names = new Dictionary<string, string>();
 
     // the name between from and to in the buffer
-    public string OR(StringBuilder buffer, int from, int to)
+    public string Intern(StringBuilder buffer, int from, int to)
     {
       string name = buffer.ToString(from, to - from);
       string known;

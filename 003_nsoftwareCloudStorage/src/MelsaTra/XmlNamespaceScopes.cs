@@ -10,19 +10,19 @@ namespace BlobStorage
     private List<List<NamespaceDeclaration2>> scopes = new List<List<NamespaceDeclaration2>>();
 
     // forget every scope
-    public void o()
+    public void Clear()
     {
       this.scopes.Clear();
     }
 
     // open the scope of an element
-    public void B()
+    public void PushScope()
     {
       this.scopes.Add(null);
     }
 
     // declare in the current scope
-    public void o(NamespaceDeclaration2 declaration)
+    public void Declare(NamespaceDeclaration2 declaration)
     {
       if (this.scopes.Count == 0)
       {
@@ -37,13 +37,13 @@ namespace BlobStorage
     }
 
     // the declarations of the current scope (null when none)
-    public IList<NamespaceDeclaration2> P()
+    public IList<NamespaceDeclaration2> CurrentDeclarations()
     {
       return this.scopes.Count == 0 ? null : this.scopes[this.scopes.Count - 1];
     }
 
     // close the scope of an element
-    public void c()
+    public void PopScope()
     {
       if (this.scopes.Count > 0)
       {
@@ -52,7 +52,7 @@ namespace BlobStorage
     }
 
     // the innermost declaration of prefix (the default namespace for ""), null when none
-    public NamespaceDeclaration2 U(string prefix)
+    public NamespaceDeclaration2 Find(string prefix)
     {
       for (int i = this.scopes.Count - 1; i >= 0; i--)
       {
