@@ -2806,14 +2806,5 @@ namespace BlobStorage
         this.handler.FireError(errnm, message);
       }
     }
-
-    // --- Amazonglacier (the names GlacierRequest calls) ---
-    public void PT() { this.Reset(); }
-    public void IU(bool b) { this.SetBuildDom(b); }
-    public void Z(string rawText) { this.Parse(rawText); }
-    public bool Io(string vl) { return this.HasXPath(vl); }
-    public void Ib(string vl) { this.SetXPath(vl); }
-    public string PA() { return this.GetNodeText(); }
-    public int Pd() { return this.GetChildCount(); }
   }
 }

@@ -1298,8 +1298,8 @@ namespace BlobStorage {
 			isJson = false;
 			json.k();
 			json.vC(true);
-			xml.PT();
-			xml.IU(true);
+			xml.Reset();
+			xml.SetBuildDom(true);
 			try {
 				if(z.Nx("GET")) Get(ab);
 				else if(z.Nx("POST")) Post(ab);
@@ -1326,15 +1326,15 @@ namespace BlobStorage {
 						aq.x(az.n());
 					}	
 					else if(this.IsXmlResponse()) {
-						xml.Z(ao.n());
-						if(xml.Io("/Code")) {
-							xml.Ib("/Code");
-							aq.k(xml.PA());
+						xml.Parse(ao.n());
+						if(xml.HasXPath("/Code")) {
+							xml.SetXPath("/Code");
+							aq.k(xml.GetNodeText());
 							aq.J(':');
 						}
-						if(xml.Io("/Message")) {
-							xml.Ib("/Message");
-							aq.x(xml.PA());
+						if(xml.HasXPath("/Message")) {
+							xml.SetXPath("/Message");
+							aq.x(xml.GetNodeText());
 						}
 					}
 				}	
@@ -1348,7 +1348,7 @@ namespace BlobStorage {
 				json.vi(ByteSlicer.TJ(GetResponseBody()));
 			}
 			else if(this.IsXmlResponse()) {
-				xml.Z(ByteSlicer.TJ(GetResponseBody()));
+				xml.Parse(ByteSlicer.TJ(GetResponseBody()));
 			}
 		}
 		private bool IsJsonResponse() {
@@ -1379,9 +1379,9 @@ namespace BlobStorage {
 					ab.Np('"');
 				}
 			}
-			else if(xml.Io(z)) {
-				xml.Ib(z);
-				ab.k(xml.PA());
+			else if(xml.HasXPath(z)) {
+				xml.SetXPath(z);
+				ab.k(xml.GetNodeText());
 			}
 		}
 		private int GetArrayCount(string z) {
@@ -1390,8 +1390,8 @@ namespace BlobStorage {
 				return json.Au();
 			}
 			else {
-				xml.Ib(z);
-				return xml.Pd();
+				xml.SetXPath(z);
+				return xml.GetChildCount();
 			}
 		}
 		protected internal override void SendRequestRaw(string z, int ab, byte[] ac, int ae, bool ah) {
