@@ -215,7 +215,7 @@ namespace BlobStorage
     private int position = 0;
     private TextBuilder2 valueBuilder = new TextBuilder2();
     private bool useValueBuilder = false;
-    private IOptionHost handler = null;
+    private IXmlReaderHandler handler = null;
     private bool checkPendingErrors = true;
     private bool allowLeadingDigit = false;
     private bool treatEntityAsText = false;
@@ -228,9 +228,9 @@ namespace BlobStorage
 
     public ContentWriter(object handler, object owner) : base(owner)
     {
-      if (handler is IOptionHost)
+      if (handler is IXmlReaderHandler)
       {
-        this.handler = (IOptionHost)handler;
+        this.handler = (IXmlReaderHandler)handler;
       }
 
       this.Initialize();
@@ -2705,7 +2705,7 @@ namespace BlobStorage
     {
       if (this.handler != null)
       {
-        this.handler.NA(text);
+        this.handler.OnCharacters(text);
       }
     }
 
@@ -2713,7 +2713,7 @@ namespace BlobStorage
     {
       if (this.handler != null)
       {
-        this.handler.gu(prefix, uri);
+        this.handler.OnStartPrefixMapping(prefix, uri);
       }
     }
 
@@ -2721,7 +2721,7 @@ namespace BlobStorage
     {
       if (this.handler != null)
       {
-        this.handler.Nj(prefix);
+        this.handler.OnEndPrefixMapping(prefix);
       }
     }
 
@@ -2729,7 +2729,7 @@ namespace BlobStorage
     {
       if (this.handler != null)
       {
-        this.handler.Nd(text);
+        this.handler.OnIgnorableWhitespace(text);
       }
     }
 
@@ -2738,7 +2738,7 @@ namespace BlobStorage
       if (this.handler != null)
       {
         string[] result = new string[] { value.r() };
-        this.handler.gM(entity, result);
+        this.handler.OnEvalEntity(entity, result);
         value.S(0);
         value.hs(result[0]);
       }
@@ -2748,7 +2748,7 @@ namespace BlobStorage
     {
       if (this.handler != null)
       {
-        this.handler.Ow(uri, localname, qname, isEmpty);
+        this.handler.OnStartElement(uri, localname, qname, isEmpty);
       }
     }
 
@@ -2756,7 +2756,7 @@ namespace BlobStorage
     {
       if (this.handler != null)
       {
-        this.handler.OX(uri, localname, qname, isEmpty);
+        this.handler.OnEndElement(uri, localname, qname, isEmpty);
       }
     }
 
@@ -2771,7 +2771,7 @@ namespace BlobStorage
     {
       if (this.handler != null)
       {
-        this.handler.vt(text);
+        this.handler.OnProcessingInstruction(text);
       }
     }
 
@@ -2779,7 +2779,7 @@ namespace BlobStorage
     {
       if (this.handler != null)
       {
-        this.handler.Ns(text);
+        this.handler.OnComment(text);
       }
     }
 
@@ -2787,7 +2787,7 @@ namespace BlobStorage
     {
       if (this.handler != null)
       {
-        this.handler.gl(sectionId, text);
+        this.handler.OnSection(sectionId, text);
       }
     }
 
@@ -2795,7 +2795,7 @@ namespace BlobStorage
     {
       if (this.handler != null)
       {
-        this.handler.Nz(text);
+        this.handler.OnDeclaration(text);
       }
     }
 
