@@ -5,7 +5,7 @@ namespace BlobStorage
   /// </summary>
   internal static class ArrayCopier
   {
-    public static void T(System.Array source, int sourceIndex, System.Array target, int targetIndex, int length)
+    public static void Copy(System.Array source, int sourceIndex, System.Array target, int targetIndex, int length)
     {
       System.Array.Copy(source, sourceIndex, target, targetIndex, length);
     }

@@ -19,25 +19,25 @@ namespace BlobStorage
     }
 
     // name
-    public string B()
+    public string GetName()
     {
       return this.name;
     }
 
     // value
-    public string G()
+    public string GetValue()
     {
       return this.value;
     }
 
     // prefix
-    public string J()
+    public string GetPrefix()
     {
       return this.prefix;
     }
 
     // set the namespace URI (once its prefix is declared)
-    public void I(string uri)
+    public void SetUri(string uri)
     {
       this.uri = uri ?? "";
     }

@@ -589,9 +589,9 @@ namespace BlobStorage
       {
         if (this.tokenStart < this.tokenEnd)
         {
-          this.valueBuilder.hs(this.buffer.ToString(this.tokenStart, this.tokenEnd - this.tokenStart));
+          this.valueBuilder.Append(this.buffer.ToString(this.tokenStart, this.tokenEnd - this.tokenStart));
         }
-        return this.valueBuilder.r();
+        return this.valueBuilder.GetText();
       }
       else
       {
@@ -646,9 +646,9 @@ namespace BlobStorage
       for (int i = 0; i < this.attributes.Count; i++)
       {
         Attribute x = (Attribute)this.attributes[i];
-        if (x.B().Equals(attributeName))
+        if (x.GetName().Equals(attributeName))
         {
-          return x.G();
+          return x.GetValue();
         }
       }
       if (this.errorOnEmptyAttr)
@@ -1334,23 +1334,23 @@ namespace BlobStorage
       parsedLen = parsedCharsTo - parsedCharsFrom;
       if (parsedLen == 2 && d[parsedCharsFrom] == 'l' && d[parsedCharsFrom + 1] == 't')
       {
-        xmlText.hs('<');
+        xmlText.Append('<');
       }
       else if (parsedLen == 2 && d[parsedCharsFrom] == 'g' && d[parsedCharsFrom + 1] == 't')
       {
-        xmlText.hs('>');
+        xmlText.Append('>');
       }
       else if (parsedLen == 3 && d[parsedCharsFrom] == 'a' && d[parsedCharsFrom + 1] == 'm' && d[parsedCharsFrom + 2] == 'p')
       {
-        xmlText.hs('&');
+        xmlText.Append('&');
       }
       else if (parsedLen == 4 && d[parsedCharsFrom] == 'a' && d[parsedCharsFrom + 1] == 'p' && d[parsedCharsFrom + 2] == 'o' && d[parsedCharsFrom + 3] == 's')
       {
-        xmlText.hs('\'');
+        xmlText.Append('\'');
       }
       else if (parsedLen == 4 && d[parsedCharsFrom] == 'q' && d[parsedCharsFrom + 1] == 'u' && d[parsedCharsFrom + 2] == 'o' && d[parsedCharsFrom + 3] == 't')
       {
-        xmlText.hs('\"');
+        xmlText.Append('\"');
       }
       else if (parsedLen > 0 && d[parsedCharsFrom] == '#')
       {
@@ -1358,11 +1358,11 @@ namespace BlobStorage
         {
           if (d[parsedCharsFrom + 1] == 'x')
           {
-            xmlText.hs((char)StringUtil.TE(d.ToString(parsedCharsFrom + 2, parsedCharsTo - (parsedCharsFrom + 2))));
+            xmlText.Append((char)StringUtil.TE(d.ToString(parsedCharsFrom + 2, parsedCharsTo - (parsedCharsFrom + 2))));
           }
           else
           {
-            xmlText.hs((char)int.Parse(d.ToString(parsedCharsFrom + 1, parsedCharsTo - (parsedCharsFrom + 1))));
+            xmlText.Append((char)int.Parse(d.ToString(parsedCharsFrom + 1, parsedCharsTo - (parsedCharsFrom + 1))));
           }
         }
         catch (global::System.Exception)
@@ -1379,7 +1379,7 @@ namespace BlobStorage
       {
         this.DecodeEntity(this.buffer, this.entityStart, this.entityEnd, xmlText);
       }
-      if (xmlText.a() == 0)
+      if (xmlText.GetLength() == 0)
       {
         string entityName;
         entityName = this.Slice(this.entityStart, this.entityEnd);
@@ -1387,11 +1387,11 @@ namespace BlobStorage
         {
           throw new MailProtocolException(204, "Unescaped character " + this.buffer[this.entityStart - 1] + " in the XML");
         }
-        xmlText.hs('&');
-        xmlText.hs(entityName);
+        xmlText.Append('&');
+        xmlText.Append(entityName);
         if (c == ';')
         {
-          xmlText.hs(c);
+          xmlText.Append(c);
         }
       }
       if (!(this.disableEvalEntityEvent))
@@ -1400,7 +1400,7 @@ namespace BlobStorage
         rawEntity = this.Slice(this.entityStart, this.entityEnd);
         this.FireEvalEntity(rawEntity, xmlText);
       }
-      return xmlText.r();
+      return xmlText.GetText();
     }
 
     private void ReadElementName()
@@ -1441,9 +1441,9 @@ namespace BlobStorage
         for (int i = 0; i < this.attributes.Count; i++)
         {
           Attribute attribute = (Attribute)this.attributes[i];
-          if (attribute != null && prefix.Equals(attribute.J()))
+          if (attribute != null && prefix.Equals(attribute.GetPrefix()))
           {
-            attribute.I(uri);
+            attribute.SetUri(uri);
           }
         }
         this.FireStartPrefixMapping(prefix, uri);
@@ -1986,9 +1986,9 @@ namespace BlobStorage
                 string entityText = this.ResolveEntity(ch);
                 if (this.tokenEnd > this.tokenStart)
                 {
-                  this.valueBuilder.hs(this.Slice(this.tokenStart, this.tokenEnd));
+                  this.valueBuilder.Append(this.Slice(this.tokenStart, this.tokenEnd));
                 }
-                this.valueBuilder.hs(entityText);
+                this.valueBuilder.Append(entityText);
                 this.state = yagAttrValue;
                 if (ch != ';')
                 {
@@ -2015,8 +2015,8 @@ namespace BlobStorage
                 this.rawEnd = this.position;
                 this.entityEnd = this.position - 1;
                 string entityText = this.ResolveEntity(ch);
-                this.valueBuilder.hs(this.Slice(this.tokenStart, this.tokenEnd));
-                this.valueBuilder.hs(entityText);
+                this.valueBuilder.Append(this.Slice(this.tokenStart, this.tokenEnd));
+                this.valueBuilder.Append(entityText);
                 this.tokenEnd = this.entityEnd;
                 this.tokenStart = this.entityEnd;
                 this.state = yagAttrValueApos;
@@ -2045,8 +2045,8 @@ namespace BlobStorage
                 this.rawEnd = this.position;
                 this.entityEnd = this.position - 1;
                 string entityText = this.ResolveEntity(ch);
-                this.valueBuilder.hs(this.Slice(this.tokenStart, this.tokenEnd));
-                this.valueBuilder.hs(entityText);
+                this.valueBuilder.Append(this.Slice(this.tokenStart, this.tokenEnd));
+                this.valueBuilder.Append(entityText);
                 this.tokenEnd = this.entityEnd;
                 this.tokenStart = this.entityEnd;
                 this.state = yagAttrValueQ;
@@ -2530,7 +2530,7 @@ namespace BlobStorage
                 this.state = yagAttrValueEntity;
                 this.entityStart = this.position;
                 this.useValueBuilder = true;
-                this.valueBuilder.S(0);
+                this.valueBuilder.SetLength(0);
                 break;
               default:
                 this.tokenStart = this.position - 1;
@@ -2547,7 +2547,7 @@ namespace BlobStorage
                 if (!this.useValueBuilder)
                 {
                   this.useValueBuilder = true;
-                  this.valueBuilder.S(0);
+                  this.valueBuilder.SetLength(0);
                 }
                 this.tokenEnd = this.position - 1;
                 this.state = yagAttrValueEntity;
@@ -2598,7 +2598,7 @@ namespace BlobStorage
                 if (!this.useValueBuilder)
                 {
                   this.useValueBuilder = true;
-                  this.valueBuilder.S(0);
+                  this.valueBuilder.SetLength(0);
                 }
                 this.tokenEnd = this.position - 1;
                 this.entityStart = this.position;
@@ -2627,7 +2627,7 @@ namespace BlobStorage
                 if (!this.useValueBuilder)
                 {
                   this.useValueBuilder = true;
-                  this.valueBuilder.S(0);
+                  this.valueBuilder.SetLength(0);
                 }
                 this.tokenEnd = this.position - 1;
                 this.entityStart = this.position;
@@ -2697,7 +2697,7 @@ namespace BlobStorage
       if (this.charClasses == CharClasses)
       {
         this.charClasses = new byte[CharClasses.Length];
-        ArrayCopier.T(CharClasses, 0, this.charClasses, 0, CharClasses.Length);
+        ArrayCopier.Copy(CharClasses, 0, this.charClasses, 0, CharClasses.Length);
       }
     }
 
@@ -2737,10 +2737,10 @@ namespace BlobStorage
     {
       if (this.handler != null)
       {
-        string[] result = new string[] { value.r() };
+        string[] result = new string[] { value.GetText() };
         this.handler.OnEvalEntity(entity, result);
-        value.S(0);
-        value.hs(result[0]);
+        value.SetLength(0);
+        value.Append(result[0]);
       }
     }
 

@@ -19,28 +19,28 @@ namespace BlobStorage
       this.text = new StringBuilder(capacity);
     }
 
-    public void hs(char c)
+    public void Append(char c)
     {
       this.text.Append(c);
     }
 
-    public void hs(string s)
+    public void Append(string s)
     {
       this.text.Append(s);
     }
 
     // set the length (0 empties it)
-    public void S(int length)
+    public void SetLength(int length)
     {
       this.text.Length = length;
     }
 
-    public string r()
+    public string GetText()
     {
       return this.text.ToString();
     }
 
-    public int a()
+    public int GetLength()
     {
       return this.text.Length;
     }

@@ -271,10 +271,10 @@ namespace BlobStorage
             {
                 Attribute p = (Attribute)Attributes[ii];
 
-                if (e.Length > 0 && !p.J().Equals(e))
+                if (e.Length > 0 && !p.GetPrefix().Equals(e))
                     continue;
 
-                if (p.B().Equals(name) && p.G().Equals(val))
+                if (p.GetName().Equals(name) && p.GetValue().Equals(val))
                     return true;
             }
             return false;
