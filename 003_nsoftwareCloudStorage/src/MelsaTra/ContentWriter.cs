@@ -1582,7 +1582,7 @@ namespace BlobStorage
         }
         if (this.validate)
         {
-          if (this.openElements.G() || !(name.Equals(ListUtil.B(this.openElements))))
+          if (this.openElements.G() || !(name.Equals(ListUtil.Last(this.openElements))))
           {
             throw new MailProtocolException(201, "Unbalanced element tag: " + name);
           }

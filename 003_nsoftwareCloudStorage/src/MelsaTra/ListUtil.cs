@@ -6,15 +6,9 @@ namespace BlobStorage
   internal static class ListUtil
   {
     // the last item of the list (null when empty)
-    public static object B(ObjectList2 list)
-    {
-      return list.Count == 0 ? null : list[list.Count - 1];
-    }
-
-    // Box (HeaderParser): the last item of the list
     public static object Last(ObjectList2 list)
     {
-      return B(list);
+      return list.Count == 0 ? null : list[list.Count - 1];
     }
   }
 }

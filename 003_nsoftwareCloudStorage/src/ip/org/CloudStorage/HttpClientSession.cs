@@ -8,7 +8,7 @@ namespace BlobStorage
 		{
 			if (aa.Length == 0 && (headerLimit == -1 || !(Headers.Count > headerLimit)))
 			{
-				((NameValueEntry)ListUtil.B(Headers)).AppendValue(ab);
+				((NameValueEntry)ListUtil.Last(Headers)).AppendValue(ab);
 			}
 			else if (headerLimit == -1 || Headers.Count < headerLimit)
 			{
