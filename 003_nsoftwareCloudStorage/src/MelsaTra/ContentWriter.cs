@@ -511,11 +511,11 @@ namespace BlobStorage
       {
         string nsUriPre = StringUtil.Z(nsUri, 0, index);
         string nsUriName = StringUtil.gX(nsUri, index + 1);
-        NamespaceDeclaration2 ob;
-        ob = new NamespaceDeclaration2(nsUriName, nsUriPre);
+        NamespaceDeclaration2 declaration;
+        declaration = new NamespaceDeclaration2(nsUriName, nsUriPre);
         if (this.collectNamespaces)
         {
-          this.namespaceDeclarations.Add(ob);
+          this.namespaceDeclarations.Add(declaration);
         }
         int stackSize;
         stackSize = this.nameStack.Count;
@@ -524,16 +524,16 @@ namespace BlobStorage
           global::System.Collections.IEnumerator e = (global::System.Collections.IEnumerator)this.nameStack.GetEnumerator();
           while (e.MoveNext())
           {
-            NameTest x0 = (NameTest)e.Current;
-            if (x0.X.Equals(nsUriPre) && x0.qct.Equals(""))
+            NameTest name = (NameTest)e.Current;
+            if (name.X.Equals(nsUriPre) && name.qct.Equals(""))
             {
-              x0.qct = nsUriName;
+              name.qct = nsUriName;
             }
           }
         }
         else
         {
-          this.namespaceScope.Declare(ob);
+          this.namespaceScope.Declare(declaration);
         }
       }
     }
@@ -658,9 +658,9 @@ namespace BlobStorage
       return "";
     }
 
-    public string GetAttribute(string nm)
+    public string GetAttribute(string attributeName)
     {
-      return this.FindAttribute(nm);
+      return this.FindAttribute(attributeName);
     }
 
     public void Flush()
@@ -827,14 +827,14 @@ namespace BlobStorage
       this.Reset();
     }
 
-    public bool XPathExists(string vl)
+    public bool XPathExists(string xpath)
     {
-      return this.HasXPath(vl);
+      return this.HasXPath(xpath);
     }
 
-    public bool SetXPathIfAvailable(string vl)
+    public bool SetXPathIfAvailable(string xpath)
     {
-      if (((vl == null) || (vl.Equals(""))) || (vl.Equals(".")))
+      if (((xpath == null) || (xpath.Equals(""))) || (xpath.Equals(".")))
       {
         return false;
       }
@@ -842,7 +842,7 @@ namespace BlobStorage
       {
         return false;
       }
-      return this.SelectXPath(vl);
+      return this.SelectXPath(xpath);
     }
 
     public void SetCacheContent(bool b)
@@ -860,9 +860,9 @@ namespace BlobStorage
       return this.attributes;
     }
 
-    internal void AddAttribute(string f, string g, string h, string i)
+    internal void AddAttribute(string name, string uri, string prefix, string value)
     {
-      this.attributes.Add(new Attribute(f, g, h, i));
+      this.attributes.Add(new Attribute(name, uri, prefix, value));
     }
 
     public ObjectList2 GetChildren()
@@ -1147,9 +1147,9 @@ namespace BlobStorage
       return this.currentXPath;
     }
 
-    public bool HasXPath(string vl)
+    public bool HasXPath(string xpath)
     {
-      if (((vl == null) || (vl.Equals(""))) || (vl.Equals(".")))
+      if (((xpath == null) || (xpath.Equals(""))) || (xpath.Equals(".")))
       {
         return false;
       }
@@ -1157,7 +1157,7 @@ namespace BlobStorage
       {
         return false;
       }
-      return this.FindNode(vl) != null;
+      return this.FindNode(xpath) != null;
     }
 
     public XPathNode2 FindNode(string tag)
@@ -1197,21 +1197,21 @@ namespace BlobStorage
       }
     }
 
-    public void SetXPath(string vl)
+    public void SetXPath(string xpath)
     {
-      if (((vl == null) || (vl.Equals(""))) || (vl.Equals(".")))
+      if (((xpath == null) || (xpath.Equals(""))) || (xpath.Equals(".")))
       {
         return;
       }
-      if (!this.SelectXPath(vl))
+      if (!this.SelectXPath(xpath))
       {
         throw new MailProtocolException(207, "Invalid XPath.");
       }
     }
 
-    public bool SelectXPath(string vl)
+    public bool SelectXPath(string xpath)
     {
-      if (((vl == null) || (vl.Equals(""))) || (vl.Equals(".")))
+      if (((xpath == null) || (xpath.Equals(""))) || (xpath.Equals(".")))
       {
         return false;
       }
@@ -1219,20 +1219,20 @@ namespace BlobStorage
       {
         throw new MailProtocolException(210, "DOM tree unavailable (set BuildDOM to true and reparse).");
       }
-      XPathNode2 y;
-      y = this.FindNode(vl);
-      if (y != null)
+      XPathNode2 node;
+      node = this.FindNode(xpath);
+      if (node != null)
       {
-        this.currentNode = y;
+        this.currentNode = node;
         this.attributes = this.currentNode.Attributes;
         this.namespaceDeclarations = this.currentNode.Namespaces;
         if (this.resolveXPathOnSet)
         {
-          vl = y.FullPath();
+          xpath = node.FullPath();
         }
-        this.currentXPath = vl;
+        this.currentXPath = xpath;
       }
-      return y != null;
+      return node != null;
     }
 
     private bool IsLenient()
@@ -1328,41 +1328,41 @@ namespace BlobStorage
       }
     }
 
-    private void DecodeEntity(System.Text.StringBuilder d, int parsedCharsFrom, int parsedCharsTo, TextBuilder2 xmlText)
+    private void DecodeEntity(System.Text.StringBuilder buffer, int parsedCharsFrom, int parsedCharsTo, TextBuilder2 xmlText)
     {
       int parsedLen;
       parsedLen = parsedCharsTo - parsedCharsFrom;
-      if (parsedLen == 2 && d[parsedCharsFrom] == 'l' && d[parsedCharsFrom + 1] == 't')
+      if (parsedLen == 2 && buffer[parsedCharsFrom] == 'l' && buffer[parsedCharsFrom + 1] == 't')
       {
         xmlText.Append('<');
       }
-      else if (parsedLen == 2 && d[parsedCharsFrom] == 'g' && d[parsedCharsFrom + 1] == 't')
+      else if (parsedLen == 2 && buffer[parsedCharsFrom] == 'g' && buffer[parsedCharsFrom + 1] == 't')
       {
         xmlText.Append('>');
       }
-      else if (parsedLen == 3 && d[parsedCharsFrom] == 'a' && d[parsedCharsFrom + 1] == 'm' && d[parsedCharsFrom + 2] == 'p')
+      else if (parsedLen == 3 && buffer[parsedCharsFrom] == 'a' && buffer[parsedCharsFrom + 1] == 'm' && buffer[parsedCharsFrom + 2] == 'p')
       {
         xmlText.Append('&');
       }
-      else if (parsedLen == 4 && d[parsedCharsFrom] == 'a' && d[parsedCharsFrom + 1] == 'p' && d[parsedCharsFrom + 2] == 'o' && d[parsedCharsFrom + 3] == 's')
+      else if (parsedLen == 4 && buffer[parsedCharsFrom] == 'a' && buffer[parsedCharsFrom + 1] == 'p' && buffer[parsedCharsFrom + 2] == 'o' && buffer[parsedCharsFrom + 3] == 's')
       {
         xmlText.Append('\'');
       }
-      else if (parsedLen == 4 && d[parsedCharsFrom] == 'q' && d[parsedCharsFrom + 1] == 'u' && d[parsedCharsFrom + 2] == 'o' && d[parsedCharsFrom + 3] == 't')
+      else if (parsedLen == 4 && buffer[parsedCharsFrom] == 'q' && buffer[parsedCharsFrom + 1] == 'u' && buffer[parsedCharsFrom + 2] == 'o' && buffer[parsedCharsFrom + 3] == 't')
       {
         xmlText.Append('\"');
       }
-      else if (parsedLen > 0 && d[parsedCharsFrom] == '#')
+      else if (parsedLen > 0 && buffer[parsedCharsFrom] == '#')
       {
         try
         {
-          if (d[parsedCharsFrom + 1] == 'x')
+          if (buffer[parsedCharsFrom + 1] == 'x')
           {
-            xmlText.Append((char)StringUtil.TE(d.ToString(parsedCharsFrom + 2, parsedCharsTo - (parsedCharsFrom + 2))));
+            xmlText.Append((char)StringUtil.TE(buffer.ToString(parsedCharsFrom + 2, parsedCharsTo - (parsedCharsFrom + 2))));
           }
           else
           {
-            xmlText.Append((char)int.Parse(d.ToString(parsedCharsFrom + 1, parsedCharsTo - (parsedCharsFrom + 1))));
+            xmlText.Append((char)int.Parse(buffer.ToString(parsedCharsFrom + 1, parsedCharsTo - (parsedCharsFrom + 1))));
           }
         }
         catch (global::System.Exception)
@@ -1752,16 +1752,16 @@ namespace BlobStorage
     private string LookupElementNamespace(string name)
     {
       NamespaceDeclaration2 ns;
-      string vu;
+      string message;
       ns = this.namespaceScope.Find(name);
       if (ns == null)
       {
-        vu = "Unknown element prefix (can't find namespace).";
+        message = "Unknown element prefix (can't find namespace).";
         if (!this.GetIgnoreBadElementPrefixes())
         {
-          throw new MailProtocolException(202, vu);
+          throw new MailProtocolException(202, message);
         }
-        this.FireError(202, vu);
+        this.FireError(202, message);
         return "";
       }
       else
@@ -1779,16 +1779,16 @@ namespace BlobStorage
       else
       {
         NamespaceDeclaration2 ns;
-        string vu;
+        string message;
         ns = this.namespaceScope.Find(prefix);
         if (ns == null)
         {
-          vu = "Unknown attribute prefix (can't find namespace).";
+          message = "Unknown attribute prefix (can't find namespace).";
           if (!this.GetIgnoreBadAttributePrefixes())
           {
-            throw new MailProtocolException(203, vu);
+            throw new MailProtocolException(203, message);
           }
-          this.FireError(203, vu);
+          this.FireError(203, message);
           return "";
         }
         else
