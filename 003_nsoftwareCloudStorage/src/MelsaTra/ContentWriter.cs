@@ -1587,15 +1587,15 @@ namespace BlobStorage
             throw new MailProtocolException(201, "Unbalanced element tag: " + name);
           }
           this.openElements.RemoveAt(this.openElements.Count - 1);
-          System.Collections.Generic.IList<NamespaceDeclaration2> z;
-          z = this.namespaceScope.CurrentDeclarations();
-          if (z != null)
+          System.Collections.Generic.IList<NamespaceDeclaration2> declarations;
+          declarations = this.namespaceScope.CurrentDeclarations();
+          if (declarations != null)
           {
-            NamespaceDeclaration2 xz = null;
-            for (int i = 0; i < z.Count; i++)
+            NamespaceDeclaration2 declaration = null;
+            for (int i = 0; i < declarations.Count; i++)
             {
-              xz = z[i];
-              this.FireEndPrefixMapping(xz.GetValue());
+              declaration = declarations[i];
+              this.FireEndPrefixMapping(declaration.GetValue());
             }
           }
           this.namespaceScope.PopScope();
