@@ -133,7 +133,7 @@ namespace BlobStorage
 			}
 		}
 
-		// --- EdDsaAlgorithm, Zi.cs: ECDSA signatures as DER SEQUENCE { INTEGER r, INTEGER s } ---
+		// --- EdDsaAlgorithm: ECDSA signatures as DER SEQUENCE { INTEGER r, INTEGER s } ---
 		public static byte[] to(byte[] r, byte[] s)
 		{
 			return HashHelper.ip(r, s);

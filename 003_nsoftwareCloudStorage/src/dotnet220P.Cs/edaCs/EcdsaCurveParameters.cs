@@ -2,7 +2,7 @@ namespace BlobStorage
 {
 	/// <summary>
 	/// The domain parameters of an ECDSA curve of EdDsaAlgorithm: EdCurveParameters' values under the names
-	/// Zi.cs reads.
+	/// EdDsaAlgorithm.cs reads.
 	/// </summary>
 	internal sealed class EcdsaCurveParameters
 	{

@@ -1,7 +1,7 @@
 namespace BlobStorage
 {
 	/// <summary>
-	/// The hash EdDsaAlgorithm's ECDSA SignData / VerifyData take of the data: HashDigest (EdwardsDsa's) under the name Zi.cs uses.
+	/// The hash EdDsaAlgorithm's ECDSA SignData / VerifyData take of the data: HashDigest (EdwardsDsa's) under the name EdDsaAlgorithm.cs uses.
 	/// </summary>
 	internal sealed class EcdsaDataHash : HashDigest
 	{

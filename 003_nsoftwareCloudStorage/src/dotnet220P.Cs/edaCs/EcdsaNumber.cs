@@ -1,7 +1,7 @@
 namespace BlobStorage
 {
 	/// <summary>
-	/// EdDsaAlgorithm's big integer: FieldNumber (EdwardsDsa's) under the member names Zi.cs calls.
+	/// EdDsaAlgorithm's big integer: FieldNumber (EdwardsDsa's) under the member names EdDsaAlgorithm.cs calls.
 	/// </summary>
 	internal sealed class EcdsaNumber : FieldNumber
 	{

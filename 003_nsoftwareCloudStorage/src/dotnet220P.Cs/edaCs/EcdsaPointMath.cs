@@ -1,7 +1,7 @@
 namespace BlobStorage
 {
 	/// <summary>
-	/// EdDsaAlgorithm's ECDSA point arithmetic: EdPointOps (prime and binary fields) under the names Zi.cs calls.
+	/// EdDsaAlgorithm's ECDSA point arithmetic: EdPointOps (prime and binary fields) under the names EdDsaAlgorithm.cs calls.
 	/// </summary>
 	internal static class EcdsaPointMath
 	{

@@ -2,7 +2,7 @@ namespace BlobStorage
 {
 	/// <summary>
 	/// The two halves of an ECDSA signature of EdDsaAlgorithm: SignatureBlob (EdwardsDsa's) under the names
-	/// Zi.cs uses.
+	/// EdDsaAlgorithm.cs uses.
 	/// </summary>
 	internal sealed class EcdsaSignatureParts : SignatureBlob
 	{

@@ -2,7 +2,7 @@ namespace BlobStorage
 {
 	/// <summary>
 	/// EdDsaAlgorithm's Edwards-curve arithmetic: EncodingOps (Ed25519, Ed448, X25519, X448; EdwardsDsa's)
-	/// under the names Zi.cs calls.
+	/// under the names EdDsaAlgorithm.cs calls.
 	/// </summary>
 	internal static class EdwardsCurveMath
 	{

@@ -1,11 +1,11 @@
 namespace BlobStorage
 {
 	/// <summary>
-	/// An elliptic-curve key of IVaultStore's signatures and of EdDsaAlgorithm (Zi.cs).
+	/// An elliptic-curve key of IVaultStore's signatures and of EdDsaAlgorithm.
 	/// </summary>
 	internal sealed class EcPublicParams
 	{
-		// --- EdDsaAlgorithm, Zi.cs: the key of a curve id (0 secp256r1, 1 secp384r1, 2 secp521r1,
+		// --- EdDsaAlgorithm: the key of a curve id (0 secp256r1, 1 secp384r1, 2 secp521r1,
 		// 3 Ed25519, 4 Ed448, 5 X25519, 6 X448), the members EdKeyParameters has under other names:
 		// fkz the public key and fla the private key of the Edwards / Montgomery curves, E and fky the public
 		// point and fkx the private value of the ECDSA curves (big-endian bytes) ---
