@@ -7,7 +7,7 @@
 // certificate of its own (DATAFOLDER/proxy-cert.pem, made with openssl), which the client accepts in
 // SSLServerAuthentication. Its access token is its own random value, written to DATAFOLDER/access-token.txt when it
 // starts; every request must carry it as "Authorization: Bearer <token>". Written from what BlobStorage.BoxApiClient2
-// (raw_dotnet/BoxApiClient2.cs) sends.
+// (BlobStorage/BoxApiClient2.cs) sends.
 using System;
 using System.Collections.Generic;
 using System.IO;

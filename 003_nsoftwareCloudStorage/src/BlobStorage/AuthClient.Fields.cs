@@ -96,7 +96,7 @@ internal partial class AuthClient : HttpClientSession {
 	private System.Collections.Specialized.NameValueCollection RequestLog = new System.Collections.Specialized.NameValueCollection();
 	private Waiter completionWaiter = new Waiter();
 
-	// the names cs/AuthClient.Tokens.cs gives the same settings
+	// the names BlobStorage/AuthClient.Tokens.cs gives the same settings
 	private string accessToken { get { return hgt; } set { hgt = value; } }
 	private string refreshToken { get { return s; } set { s = value; } }
 	private string clientId { get { return hgx; } set { hgx = value; } }

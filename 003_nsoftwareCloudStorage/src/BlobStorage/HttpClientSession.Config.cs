@@ -1,4 +1,4 @@
-// HttpClientSession's settings as its option handler (src/Components/HttpClientSession.Options.cs) reads and writes them: each
+// HttpClientSession's settings as its option handler (src/BlobStorage/HttpClientSession.Options.cs) reads and writes them: each
 // get/set pair over the session field the request and response code uses. Names that the base classes
 // also hold (with their own meaning there) are hidden with `new`; the session's pieces reach the base
 // ones through ((ProxyConnection)this).

@@ -1,5 +1,5 @@
 // Built once CertStoreManager.cs and CertificateChainChecker.cs are in the build (they wait for KeyStore, in
-// CloudStorage/KeyStore.cs: see 003_nsoftwareCloudStorage/certstore.items.props); then take out this #if and its #endif.
+// BlobStorage/KeyStore.cs: see 003_nsoftwareCloudStorage/certstore.items.props); then take out this #if and its #endif.
 using System;
 using System.Diagnostics;
 using System.IO;

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace BackEnd.Tests.CloudStorage.EdDsa
 {
-	// EdDsaAlgorithm (dotnet220P.Cs/edaCs/EdDsaAlgorithm.cs) with EcPublicParams keys as KeyStore.cs makes them (n(oid),
+	// EdDsaAlgorithm (BlobStorage/EdDsaAlgorithm.cs) with EcPublicParams keys as KeyStore.cs makes them (n(oid),
 	// fla = private key, L() derives the public key).
 	public class EdDsaAlgorithmTests
 	{

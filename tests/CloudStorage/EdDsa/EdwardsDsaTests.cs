@@ -6,7 +6,7 @@ using Xunit;
 
 namespace BackEnd.Tests.CloudStorage.EdDsa
 {
-	// EdwardsDsa (nsoftware.CloudStorage/EdwardsDsa.cs) with keys made as Pkcs12Archive makes them
+	// EdwardsDsa (BlobStorage/EdwardsDsa.cs) with keys made as Pkcs12Archive makes them
 	// (EdKeyParameters.I(oid), s = private key, G() derives the public key), against RFC 8032's vectors.
 	public class EdwardsDsaTests
 	{

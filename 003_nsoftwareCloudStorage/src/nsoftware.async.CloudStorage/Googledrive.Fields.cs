@@ -7,7 +7,7 @@ using nsoftware.CloudStorage;
 
 namespace nsoftware.@async.CloudStorage {
 	// The async Googledrive component's state, constructors, licence check and the events its other pieces do not
-	// hold, modelled on the sync component (src/cs/Googledrive.cs).
+	// hold, modelled on the sync component (src/nsoftware.CloudStorage/Googledrive.cs).
 	[LicenseProvider(typeof(GoogledriveExtraValues))]
 	[DefaultEvent("OnTransfer")]
 	public partial class Googledrive : IGoogledriveActions {

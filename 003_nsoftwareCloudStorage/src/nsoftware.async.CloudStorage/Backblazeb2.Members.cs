@@ -6,7 +6,7 @@ using BlobStorage;
 
 namespace nsoftware.@async.CloudStorage {
 	// Backblazeb2's (async) constructors, state, licence check, the events its pieces do not hold and Dispose,
-	// as the sync Backblazeb2 (src/cs/Backblazeb2.cs) has them.
+	// as the sync Backblazeb2 (src/nsoftware.CloudStorage/Backblazeb2.cs) has them.
 	public partial class Backblazeb2 : System.ComponentModel.Component, IFileListEventsV2, IBaseTransferEvents, ISslEvents {
 		private static readonly object licenseManagerLock = new object();
 		private B2Client obj;
