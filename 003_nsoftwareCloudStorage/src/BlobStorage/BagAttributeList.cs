@@ -3,7 +3,7 @@ namespace BlobStorage {
 internal sealed class BagAttributeList {
   public ObjectList2 n = new ObjectList2();
 
-  // ---- p8pki (CertificateHelper: a bag's attributes added)
+  // ---- CertificateHelper: a bag's attributes added
   public void Nh(BagAttributeSet attributes) {
     n.Add((object) attributes);
   }

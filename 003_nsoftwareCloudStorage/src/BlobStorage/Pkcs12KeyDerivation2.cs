@@ -110,7 +110,7 @@ internal sealed class Pkcs12KeyDerivation2 {
     return result;
   }
 
-  // ---- p8pki (CertificateHelper: the MAC key of a PKCS#12 store, ID 3)
+  // ---- CertificateHelper: the MAC key of a PKCS#12 store, ID 3
   public byte[] P(int iterations, int length) { return DeriveMacKey(iterations, length); }
 }
 }

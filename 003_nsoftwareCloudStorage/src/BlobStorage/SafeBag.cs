@@ -33,7 +33,7 @@ internal sealed class SafeBag {
     }
   }
 
-  // ---- p8pki (CertificateHelper: a certificate bag's id)
+  // ---- CertificateHelper: a certificate bag's id
   public Asn1Oid N { get { return n; } }
 }
 }

@@ -21,7 +21,7 @@ internal sealed class SafeBagList {
     return (SafeBag) bags[index];
   }
 
-  // ---- p8pki (CertificateHelper: a bag added)
+  // ---- CertificateHelper: a bag added
   public void Nh(SafeBag bag) {
     bags.Add((object) bag);
   }

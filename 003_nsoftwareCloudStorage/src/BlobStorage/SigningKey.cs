@@ -741,12 +741,12 @@ internal class SigningKey : IItemAccessor, IEntryProvider, IContainerProvider, I
     return result;
   }
 
-  // ---- p8pki (certificate manager): the key's kind
+  // ---- certificate manager: the key's kind
   public bool IsRsa() { return T(); }
   public bool IsDsa() { return e(); }
   public bool IsEllipticCurve() { return a() || r(); }
 
-  // ---- p8pki (CertificateHelper): an EdDSA key's parameters (pzt, Q)
+  // ---- CertificateHelper: an EdDSA key's parameters (pzt, Q)
   public EdKeyParameters pzt { get { return K; } }
   public EdKeyParameters Q() { return K; }
 }

@@ -39,7 +39,7 @@ internal sealed class X509CertificateData {
 
   private SigningKey publicKey = null;
 
-  // ---- p8pki (CertificateHelper.ParseInputData): the certificate's encoding, as Raw.Data
+  // ---- CertificateHelper.ParseInputData: the certificate's encoding, as Raw.Data
   internal sealed class RawData {
     public byte[] Data;
   }
@@ -52,7 +52,7 @@ internal sealed class X509CertificateData {
     }
   }
 
-  // ---- p8pki (OCSP client): the certificate's structure
+  // ---- OCSP client: the certificate's structure
   public CertificateStructure Certificate {
     get {
       CertificateStructure structure = new CertificateStructure();

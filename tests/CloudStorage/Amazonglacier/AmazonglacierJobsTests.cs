@@ -82,7 +82,7 @@ namespace BackEnd.Tests.CloudStorage.Amazonglacier
 				Assert.Equal(2, obj.GetVaults().Count);
 
 				byte[] backup = Enumerable.Range(0, 200000).Select(i => (byte)(i * 7 % 256)).ToArray();
-				string local = Path.Combine(Path.GetTempPath(), "p011-glacier-" + Guid.NewGuid().ToString("N"));
+				string local = Path.Combine(Path.GetTempPath(), "cloudstorage-glacier-" + Guid.NewGuid().ToString("N"));
 				File.WriteAllBytes(local, backup);
 				obj.SetLocalFile(local);
 				string archiveId = obj.UploadArchive("backups", "first");      // UploadArchive from LocalFile

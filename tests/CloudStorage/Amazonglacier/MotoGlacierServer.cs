@@ -26,7 +26,7 @@ namespace BackEnd.Tests.CloudStorage.Amazonglacier
 			string flaskCors = Environment.GetEnvironmentVariable("FLASK_CORS_DIR");
 			if (string.IsNullOrEmpty(flaskCors)) flaskCors = "/usr/lib/python3/dist-packages/flask_cors";
 			if (!Directory.Exists(flaskCors)) throw new InvalidOperationException("flask_cors not found at " + flaskCors + ": install python3-flask-cors or set FLASK_CORS_DIR.");
-			folder = Path.Combine(Path.GetTempPath(), "p011-moto-" + Guid.NewGuid().ToString("N"));
+			folder = Path.Combine(Path.GetTempPath(), "cloudstorage-moto-" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(folder);
 			using (Process link = Process.Start(new ProcessStartInfo("ln", "-s \"" + flaskCors + "\" \"" + Path.Combine(folder, "flask_cors") + "\"") { UseShellExecute = false }))
 			{

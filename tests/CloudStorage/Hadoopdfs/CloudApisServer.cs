@@ -16,7 +16,7 @@ namespace BackEnd.Tests.CloudStorage.Hadoopdfs
 			string root = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(CloudApisServer).Assembly.Location), "..", "..", ".."));
 			string exe = Path.Combine(root, "stubs", "cloud-apis", "bin", "Release", "CloudApis.exe");
 			if (!File.Exists(exe)) throw new FileNotFoundException("the cloud-apis stand-in is not built", exe);
-			DataFolder = Path.Combine(Path.GetTempPath(), "p011-" + service + "-" + Guid.NewGuid().ToString("N"));
+			DataFolder = Path.Combine(Path.GetTempPath(), "cloudstorage-" + service + "-" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(DataFolder);
 			if (prepareDataFolder != null) prepareDataFolder(DataFolder);
 			ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + exe + "\" " + service + " 0 \"" + DataFolder + "\" --until-stdin-closes");
