@@ -1085,13 +1085,13 @@ namespace BlobStorage
 			byte[] transcriptHash = this.activeState.ComputeDigest(messages);
 			LogHexDump("h4", transcriptHash);
 			CipherSuite cipher = this.activeState.SelectReadState(sending);
-			byte[] clientSecret = CipherSuite.H(cipher.pd(), this.activeState.MasterSecret, HostNameMatcher.R, transcriptHash, ProtocolConstants.Pg);
+			byte[] clientSecret = CipherSuite.H(cipher.pd(), this.activeState.MasterSecret, HostNameMatcher.ClientApplicationTrafficLabel, transcriptHash, ProtocolConstants.Pg);
 			if (keyLogFile.Length > 0) AppendLogLine("CLIENT_TRAFFIC_SECRET_0", this.activeState.img, clientSecret);
 			LogHexDump("context.Tls13_ClientTrafficSecret", clientSecret);
-			byte[] serverSecret = CipherSuite.H(cipher.pd(), this.activeState.MasterSecret, HostNameMatcher.P, transcriptHash, ProtocolConstants.Pg);
+			byte[] serverSecret = CipherSuite.H(cipher.pd(), this.activeState.MasterSecret, HostNameMatcher.ServerApplicationTrafficLabel, transcriptHash, ProtocolConstants.Pg);
 			if (keyLogFile.Length > 0) AppendLogLine("SERVER_TRAFFIC_SECRET_0", this.activeState.img, serverSecret);
 			LogHexDump("context.Tls13_ServerTrafficSecret", serverSecret);
-			this.activeState.DigestBytes = CipherSuite.H(cipher.pd(), this.activeState.MasterSecret, HostNameMatcher.g, transcriptHash, ProtocolConstants.Pg);
+			this.activeState.DigestBytes = CipherSuite.H(cipher.pd(), this.activeState.MasterSecret, HostNameMatcher.ExporterMasterLabel, transcriptHash, ProtocolConstants.Pg);
 			if (keyLogFile.Length > 0) AppendLogLine("EXPORTER_SECRET", this.activeState.img, this.activeState.DigestBytes);
 			this.activeState.ClientWriteKey = CipherSuite.a(cipher.pd(), clientSecret, StringUtil.Pd("key"), Defaults.bbw, cipher.pK(), ProtocolConstants.Pg);
 			this.activeState.ServerWriteKey = CipherSuite.a(cipher.pd(), clientSecret, StringUtil.Pd("iv"), Defaults.bbw, cipher.pN(), ProtocolConstants.Pg);

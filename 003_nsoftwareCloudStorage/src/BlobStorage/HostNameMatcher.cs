@@ -8,37 +8,34 @@ namespace BlobStorage
 	/// </summary>
 	internal sealed class HostNameMatcher
 	{
-		// certificate status: accepted
-		public static readonly uint qgc = 0;
-
 		// TLS 1.3 key schedule labels (RFC 8446, 7.1) and the HKDF label prefix
-		public static readonly byte[] aH = Ascii("tls13 ");
-		public static readonly byte[] B = Ascii("derived");
-		public static readonly byte[] E = Ascii("c hs traffic");
-		public static readonly byte[] l = Ascii("s hs traffic");
-		public static readonly byte[] R = Ascii("c ap traffic");
-		public static readonly byte[] P = Ascii("s ap traffic");
-		public static readonly byte[] g = Ascii("exp master");
-		public static readonly byte[] aa = Ascii("res master");
-		public static readonly byte[] aK = Ascii("res binder");
-		public static readonly byte[] Y = Ascii("finished");
-		public static readonly byte[] Z = Ascii("resumption");
+		public static readonly byte[] Tls13LabelPrefix = Ascii("tls13 ");
+		public static readonly byte[] DerivedLabel = Ascii("derived");
+		public static readonly byte[] ClientHandshakeTrafficLabel = Ascii("c hs traffic");
+		public static readonly byte[] ServerHandshakeTrafficLabel = Ascii("s hs traffic");
+		public static readonly byte[] ClientApplicationTrafficLabel = Ascii("c ap traffic");
+		public static readonly byte[] ServerApplicationTrafficLabel = Ascii("s ap traffic");
+		public static readonly byte[] ExporterMasterLabel = Ascii("exp master");
+		public static readonly byte[] ResumptionMasterLabel = Ascii("res master");
+		public static readonly byte[] ResumptionBinderLabel = Ascii("res binder");
+		public static readonly byte[] FinishedLabel = Ascii("finished");
+		public static readonly byte[] ResumptionLabel = Ascii("resumption");
 
 		// TLS 1.0-1.2 PRF labels (RFC 5246, RFC 7627, RFC 2246 export)
-		public static readonly byte[] a = Ascii("master secret");
-		public static readonly byte[] qfz = Ascii("extended master secret");
-		public static readonly byte[] i = Ascii("key expansion");
-		public static readonly byte[] f = Ascii("client write key");
-		public static readonly byte[] d = Ascii("server write key");
-		public static readonly byte[] m = Ascii("IV block");
+		public static readonly byte[] MasterSecretLabel = Ascii("master secret");
+		public static readonly byte[] ExtendedMasterSecretLabel = Ascii("extended master secret");
+		public static readonly byte[] KeyExpansionLabel = Ascii("key expansion");
+		public static readonly byte[] ClientWriteKeyLabel = Ascii("client write key");
+		public static readonly byte[] ServerWriteKeyLabel = Ascii("server write key");
+		public static readonly byte[] IvBlockLabel = Ascii("IV block");
 
 		// ServerHello.random of a HelloRetryRequest (RFC 8446, 4.1.3)
-		public static readonly byte[] ai = new byte[] {
+		public static readonly byte[] HelloRetryRandom = new byte[] {
 			0xCF, 0x21, 0xAD, 0x74, 0xE5, 0x9A, 0x61, 0x11, 0xBE, 0x1D, 0x8C, 0x02, 0x1E, 0x65, 0xB8, 0x91,
 			0xC2, 0xA2, 0x11, 0x16, 0x7A, 0xBB, 0x8C, 0x5E, 0x07, 0x9E, 0x09, 0xE2, 0xC8, 0xA8, 0x33, 0x9C };
 		// downgrade sentinels: TLS 1.2 and TLS 1.1 or below
-		public static readonly byte[] av = new byte[] { 0x44, 0x4F, 0x57, 0x4E, 0x47, 0x52, 0x44, 0x01 };
-		public static readonly byte[] aS = new byte[] { 0x44, 0x4F, 0x57, 0x4E, 0x47, 0x52, 0x44, 0x00 };
+		public static readonly byte[] Tls12DowngradeSentinel = new byte[] { 0x44, 0x4F, 0x57, 0x4E, 0x47, 0x52, 0x44, 0x01 };
+		public static readonly byte[] Tls11DowngradeSentinel = new byte[] { 0x44, 0x4F, 0x57, 0x4E, 0x47, 0x52, 0x44, 0x00 };
 
 		private static readonly string[] GroupNames = { "ecdhe_secp256r1", "ecdhe_secp384r1", "ecdhe_secp521r1", "ecdhe_x25519", "ecdhe_x448", "ffdhe_2048", "ffdhe_3072", "ffdhe_4096", "ffdhe_6144", "ffdhe_8192" };
 		private static readonly int[] GroupIds = { 23, 24, 25, 29, 30, 256, 257, 258, 259, 260 };

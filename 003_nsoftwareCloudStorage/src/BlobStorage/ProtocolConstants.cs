@@ -49,23 +49,23 @@ namespace BlobStorage
 		}
 
 		// the labels of the TLS 1.2 PRF and the TLS 1.3 key schedule (as HostNameMatcher holds them for TlsConnection)
-		public static readonly byte[] P = HostNameMatcher.a;
-		public static readonly byte[] g = HostNameMatcher.qfz;
-		public static readonly byte[] j = HostNameMatcher.i;
-		public static readonly byte[] ilz = HostNameMatcher.f;
-		public static readonly byte[] M = HostNameMatcher.d;
-		public static readonly byte[] ima = HostNameMatcher.m;
-		public static readonly byte[] Pg = HostNameMatcher.aH;
-		public static readonly byte[] imf = HostNameMatcher.B;
-		public static readonly byte[] imd = HostNameMatcher.E;
-		public static readonly byte[] X = HostNameMatcher.l;
-		public static readonly byte[] PP = HostNameMatcher.aa;
-		public static readonly byte[] Pn = HostNameMatcher.aK;
-		public static readonly byte[] v = HostNameMatcher.Y;
-		public static readonly byte[] Z = HostNameMatcher.Z;
-		public static readonly byte[] HelloRetryRandom = HostNameMatcher.ai;
-		public static readonly byte[] Tls12DowngradeSentinel = HostNameMatcher.av;
-		public static readonly byte[] Tls11DowngradeSentinel = HostNameMatcher.aS;
+		public static readonly byte[] P = HostNameMatcher.MasterSecretLabel;
+		public static readonly byte[] g = HostNameMatcher.ExtendedMasterSecretLabel;
+		public static readonly byte[] j = HostNameMatcher.KeyExpansionLabel;
+		public static readonly byte[] ilz = HostNameMatcher.ClientWriteKeyLabel;
+		public static readonly byte[] M = HostNameMatcher.ServerWriteKeyLabel;
+		public static readonly byte[] ima = HostNameMatcher.IvBlockLabel;
+		public static readonly byte[] Pg = HostNameMatcher.Tls13LabelPrefix;
+		public static readonly byte[] imf = HostNameMatcher.DerivedLabel;
+		public static readonly byte[] imd = HostNameMatcher.ClientHandshakeTrafficLabel;
+		public static readonly byte[] X = HostNameMatcher.ServerHandshakeTrafficLabel;
+		public static readonly byte[] PP = HostNameMatcher.ResumptionMasterLabel;
+		public static readonly byte[] Pn = HostNameMatcher.ResumptionBinderLabel;
+		public static readonly byte[] v = HostNameMatcher.FinishedLabel;
+		public static readonly byte[] Z = HostNameMatcher.ResumptionLabel;
+		public static readonly byte[] HelloRetryRandom = HostNameMatcher.HelloRetryRandom;
+		public static readonly byte[] Tls12DowngradeSentinel = HostNameMatcher.Tls12DowngradeSentinel;
+		public static readonly byte[] Tls11DowngradeSentinel = HostNameMatcher.Tls11DowngradeSentinel;
 
 		// group name -> id, id -> name
 		public static int D(string groupName)

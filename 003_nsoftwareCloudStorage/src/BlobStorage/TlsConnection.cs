@@ -495,9 +495,9 @@ namespace BlobStorage
 				PlatformUtil.SetDictionaryValue(this.connectionInfo, "SSLNegotiatedKeyExchange", keyExchange);
 				bool[] accept = new bool[]
 				{
-					status == HostNameMatcher.qgc
+					status == HostNameMatcher.Ok
 				};
-				if (status != HostNameMatcher.qgc)
+				if (status != HostNameMatcher.Ok)
 				{
 					message = "[" + ByteSlicer.Tv((int)status) + "] " + message;
 				}
@@ -535,9 +535,9 @@ namespace BlobStorage
 			{
 				bool[] accept = new bool[]
 				{
-					status == HostNameMatcher.qgc
+					status == HostNameMatcher.Ok
 				};
-				if (status != HostNameMatcher.qgc)
+				if (status != HostNameMatcher.Ok)
 				{
 					message = "[" + ByteSlicer.Tv((int)status) + "] " + message;
 				}
@@ -1693,31 +1693,31 @@ namespace BlobStorage
 			byte[] transcriptHash = this.activeSession.a(messages);
 			this.LogHexDump("h4", transcriptHash);
 			CipherNames cipher = this.activeSession.L(sending);
-			this.clientAppSecret = CipherNames.Ow(cipher.pZ(), this.activeSession.O, HostNameMatcher.R, transcriptHash, HostNameMatcher.aH);
+			this.clientAppSecret = CipherNames.Ow(cipher.pZ(), this.activeSession.O, HostNameMatcher.ClientApplicationTrafficLabel, transcriptHash, HostNameMatcher.Tls13LabelPrefix);
 			if (this.keyLogFile.Length > 0)
 			{
 				this.WriteKeyLog("CLIENT_TRAFFIC_SECRET_0", this.activeSession.g, this.clientAppSecret);
 			}
 			this.LogHexDump("context.Tls13_ClientTrafficSecret", this.clientAppSecret);
-			this.serverAppSecret = CipherNames.Ow(cipher.pZ(), this.activeSession.O, HostNameMatcher.P, transcriptHash, HostNameMatcher.aH);
+			this.serverAppSecret = CipherNames.Ow(cipher.pZ(), this.activeSession.O, HostNameMatcher.ServerApplicationTrafficLabel, transcriptHash, HostNameMatcher.Tls13LabelPrefix);
 			if (this.keyLogFile.Length > 0)
 			{
 				this.WriteKeyLog("SERVER_TRAFFIC_SECRET_0", this.activeSession.g, this.serverAppSecret);
 			}
 			this.LogHexDump("context.Tls13_ServerTrafficSecret", this.serverAppSecret);
-			this.activeSession.p = CipherNames.Ow(cipher.pZ(), this.activeSession.O, HostNameMatcher.g, transcriptHash, HostNameMatcher.aH);
+			this.activeSession.p = CipherNames.Ow(cipher.pZ(), this.activeSession.O, HostNameMatcher.ExporterMasterLabel, transcriptHash, HostNameMatcher.Tls13LabelPrefix);
 			if (this.keyLogFile.Length > 0)
 			{
 				this.WriteKeyLog("EXPORTER_SECRET", this.activeSession.g, this.activeSession.p);
 			}
 			this.LogHexDump("context.Tls13_ExportSecret", this.activeSession.p);
-			this.activeSession.qgq = CipherNames.x(cipher.pZ(), this.clientAppSecret, ByteSlicer.Tx("key"), ProviderBase.EmptyBytes, cipher.Q(), HostNameMatcher.aH);
+			this.activeSession.qgq = CipherNames.x(cipher.pZ(), this.clientAppSecret, ByteSlicer.Tx("key"), ProviderBase.EmptyBytes, cipher.Q(), HostNameMatcher.Tls13LabelPrefix);
 			this.LogHexDump("context.Tls13_ClientTrafficKey", this.activeSession.qgq);
-			this.activeSession.F = CipherNames.x(cipher.pZ(), this.clientAppSecret, ByteSlicer.Tx("iv"), ProviderBase.EmptyBytes, cipher.o(), HostNameMatcher.aH);
+			this.activeSession.F = CipherNames.x(cipher.pZ(), this.clientAppSecret, ByteSlicer.Tx("iv"), ProviderBase.EmptyBytes, cipher.o(), HostNameMatcher.Tls13LabelPrefix);
 			this.LogHexDump("context.Tls13_ClientTrafficIV", this.activeSession.F);
-			this.activeSession.N = CipherNames.x(cipher.pZ(), this.serverAppSecret, ByteSlicer.Tx("key"), ProviderBase.EmptyBytes, cipher.Q(), HostNameMatcher.aH);
+			this.activeSession.N = CipherNames.x(cipher.pZ(), this.serverAppSecret, ByteSlicer.Tx("key"), ProviderBase.EmptyBytes, cipher.Q(), HostNameMatcher.Tls13LabelPrefix);
 			this.LogHexDump("context.Tls13_ServerTrafficKey", this.activeSession.N);
-			this.activeSession.qgr = CipherNames.x(cipher.pZ(), this.serverAppSecret, ByteSlicer.Tx("iv"), ProviderBase.EmptyBytes, cipher.o(), HostNameMatcher.aH);
+			this.activeSession.qgr = CipherNames.x(cipher.pZ(), this.serverAppSecret, ByteSlicer.Tx("iv"), ProviderBase.EmptyBytes, cipher.o(), HostNameMatcher.Tls13LabelPrefix);
 			this.LogHexDump("context.Tls13_ServerTrafficIV", this.activeSession.qgr);
 		}
 
@@ -2117,13 +2117,13 @@ namespace BlobStorage
 				byte[] sentinel = null;
 				if (version == 771)
 				{
-					sentinel = HostNameMatcher.av;
+					sentinel = HostNameMatcher.Tls12DowngradeSentinel;
 				}
 				else
 				{
 					if (version == 770)
 					{
-						sentinel = HostNameMatcher.aS;
+						sentinel = HostNameMatcher.Tls11DowngradeSentinel;
 					}
 				}
 				if (sentinel != null)
@@ -2319,7 +2319,7 @@ namespace BlobStorage
 			PacketBuffer message = null;
 			message = this.CreateHandshakeHeader(2);
 			message.WriteUInt16(771);
-			message.WriteBytes(HostNameMatcher.ai);
+			message.WriteBytes(HostNameMatcher.HelloRetryRandom);
 			message.WriteByteValue(session.t.Length);
 			message.WriteBytes(session.t);
 			message.WriteUInt16(cipherSuite);
@@ -2476,7 +2476,7 @@ namespace BlobStorage
 			byte[] zeros = new byte[cipher.D()];
 			if (this.sessionResumed)
 			{
-				this.pendingSession.C = CipherNames.x(cipher.pZ(), this.resumptionSecret, ByteSlicer.Tx("resumption"), this.pskNonce, cipher.D(), HostNameMatcher.aH);
+				this.pendingSession.C = CipherNames.x(cipher.pZ(), this.resumptionSecret, ByteSlicer.Tx("resumption"), this.pskNonce, cipher.D(), HostNameMatcher.Tls13LabelPrefix);
 			}
 			else
 			{
@@ -2495,7 +2495,7 @@ namespace BlobStorage
 			byte[] emptyHash = HashHelper.k(cipher.pL()).ComputeHash(ProviderBase.EmptyBytes);
 			this.LogHexDump("h0", emptyHash);
 			byte[] preHandshakeSecret = earlySecret;
-			preHandshakeSecret = CipherNames.Ow(cipher.pZ(), earlySecret, HostNameMatcher.B, emptyHash, HostNameMatcher.aH);
+			preHandshakeSecret = CipherNames.Ow(cipher.pZ(), earlySecret, HostNameMatcher.DerivedLabel, emptyHash, HostNameMatcher.Tls13LabelPrefix);
 			this.LogHexDump("preHandshakeSecret", preHandshakeSecret);
 			byte[] handshakeSecret = CipherNames.V(cipher.pZ(), preHandshakeSecret, sharedSecret);
 			this.LogHexDump("Tls13_HandshakeSecret", handshakeSecret);
@@ -2505,34 +2505,34 @@ namespace BlobStorage
 			}
 			byte[] transcriptHash = this.pendingSession.a(this.handshakeMessages.ToArray());
 			this.LogHexDump("h2", transcriptHash);
-			this.clientHandshakeSecret = CipherNames.Ow(cipher.pZ(), handshakeSecret, HostNameMatcher.E, transcriptHash, HostNameMatcher.aH);
+			this.clientHandshakeSecret = CipherNames.Ow(cipher.pZ(), handshakeSecret, HostNameMatcher.ClientHandshakeTrafficLabel, transcriptHash, HostNameMatcher.Tls13LabelPrefix);
 			if (this.keyLogFile.Length > 0)
 			{
 				this.WriteKeyLog("CLIENT_HANDSHAKE_TRAFFIC_SECRET", this.pendingSession.g, this.clientHandshakeSecret);
 			}
 			this.LogHexDump("Tls13_ClientHandshakeTrafficSecret", this.clientHandshakeSecret);
-			this.serverHandshakeSecret = CipherNames.Ow(cipher.pZ(), handshakeSecret, HostNameMatcher.l, transcriptHash, HostNameMatcher.aH);
+			this.serverHandshakeSecret = CipherNames.Ow(cipher.pZ(), handshakeSecret, HostNameMatcher.ServerHandshakeTrafficLabel, transcriptHash, HostNameMatcher.Tls13LabelPrefix);
 			if (this.keyLogFile.Length > 0)
 			{
 				this.WriteKeyLog("SERVER_HANDSHAKE_TRAFFIC_SECRET", this.pendingSession.g, this.serverHandshakeSecret);
 			}
 			this.LogHexDump("Tls13_ServerHandshakeTrafficSecret", this.serverHandshakeSecret);
-			byte[] clientKey = CipherNames.x(cipher.pZ(), this.clientHandshakeSecret, ByteSlicer.Tx("key"), ProviderBase.EmptyBytes, cipher.Q(), HostNameMatcher.aH);
+			byte[] clientKey = CipherNames.x(cipher.pZ(), this.clientHandshakeSecret, ByteSlicer.Tx("key"), ProviderBase.EmptyBytes, cipher.Q(), HostNameMatcher.Tls13LabelPrefix);
 			this.LogHexDump("Tls13_ClientHandshakeKey", clientKey);
-			byte[] clientIv = CipherNames.x(cipher.pZ(), this.clientHandshakeSecret, ByteSlicer.Tx("iv"), ProviderBase.EmptyBytes, cipher.o(), HostNameMatcher.aH);
+			byte[] clientIv = CipherNames.x(cipher.pZ(), this.clientHandshakeSecret, ByteSlicer.Tx("iv"), ProviderBase.EmptyBytes, cipher.o(), HostNameMatcher.Tls13LabelPrefix);
 			this.LogHexDump("Tls13_ClientHandshakeIV", clientIv);
-			byte[] serverKey = CipherNames.x(cipher.pZ(), this.serverHandshakeSecret, ByteSlicer.Tx("key"), ProviderBase.EmptyBytes, cipher.Q(), HostNameMatcher.aH);
+			byte[] serverKey = CipherNames.x(cipher.pZ(), this.serverHandshakeSecret, ByteSlicer.Tx("key"), ProviderBase.EmptyBytes, cipher.Q(), HostNameMatcher.Tls13LabelPrefix);
 			this.LogHexDump("Tls13_ServerHandshakeKey", serverKey);
-			byte[] serverIv = CipherNames.x(cipher.pZ(), this.serverHandshakeSecret, ByteSlicer.Tx("iv"), ProviderBase.EmptyBytes, cipher.o(), HostNameMatcher.aH);
+			byte[] serverIv = CipherNames.x(cipher.pZ(), this.serverHandshakeSecret, ByteSlicer.Tx("iv"), ProviderBase.EmptyBytes, cipher.o(), HostNameMatcher.Tls13LabelPrefix);
 			this.LogHexDump("Tls13_ServerHandshakeIV", serverIv);
-			byte[] derivedSecret = CipherNames.Ow(cipher.pZ(), handshakeSecret, HostNameMatcher.B, emptyHash, HostNameMatcher.aH);
+			byte[] derivedSecret = CipherNames.Ow(cipher.pZ(), handshakeSecret, HostNameMatcher.DerivedLabel, emptyHash, HostNameMatcher.Tls13LabelPrefix);
 			this.pendingSession.O = CipherNames.V(cipher.pZ(), derivedSecret, zeros);
 			this.LogHexDump("MasterSecret", this.pendingSession.O);
 			this.pendingSession.o(clientKey, clientIv);
 			this.pendingSession.D(serverKey, serverIv);
-			byte[] clientFinishedKey = CipherNames.x(cipher.pZ(), this.clientHandshakeSecret, HostNameMatcher.Y, ProviderBase.EmptyBytes, cipher.D(), HostNameMatcher.aH);
+			byte[] clientFinishedKey = CipherNames.x(cipher.pZ(), this.clientHandshakeSecret, HostNameMatcher.FinishedLabel, ProviderBase.EmptyBytes, cipher.D(), HostNameMatcher.Tls13LabelPrefix);
 			this.LogHexDump("client_finished_key", clientFinishedKey);
-			byte[] serverFinishedKey = CipherNames.x(cipher.pZ(), this.serverHandshakeSecret, HostNameMatcher.Y, ProviderBase.EmptyBytes, cipher.D(), HostNameMatcher.aH);
+			byte[] serverFinishedKey = CipherNames.x(cipher.pZ(), this.serverHandshakeSecret, HostNameMatcher.FinishedLabel, ProviderBase.EmptyBytes, cipher.D(), HostNameMatcher.Tls13LabelPrefix);
 			this.LogHexDump("server_finished_key", serverFinishedKey);
 			this.pendingSession.a(clientFinishedKey, serverFinishedKey);
 			this.pendingSession.U(clientIv, serverIv);
@@ -2562,7 +2562,7 @@ namespace BlobStorage
 			length -= 2;
 			this.pendingSession.b = message.ReadBytes(32);
 			this.LogHexDump("ServerRandom", this.pendingSession.b);
-			if (ByteSlicer.gv(this.pendingSession.b, HostNameMatcher.ai))
+			if (ByteSlicer.gv(this.pendingSession.b, HostNameMatcher.HelloRetryRandom))
 			{
 				if (this.pendingSession.E)
 				{
@@ -2741,12 +2741,12 @@ namespace BlobStorage
 					string error = "";
 					if (version == 771)
 					{
-						sentinel = HostNameMatcher.av;
+						sentinel = HostNameMatcher.Tls12DowngradeSentinel;
 						error = "tls 1.2 downgrade attack detected.";
 					}
 					else
 					{
-						sentinel = HostNameMatcher.aS;
+						sentinel = HostNameMatcher.Tls11DowngradeSentinel;
 						error = "tls 1.1 downgrade attack detected.";
 					}
 					if (sentinel != null)
@@ -3664,7 +3664,7 @@ namespace BlobStorage
 				try
 				{
 					byte[] transcriptHash = this.activeSession.a(this.handshakeMessages.ToArray());
-					this.activeSession.qgp = CipherNames.Ow(this.activeSession.qgo.t.pZ(), this.activeSession.O, HostNameMatcher.aa, transcriptHash, HostNameMatcher.aH);
+					this.activeSession.qgp = CipherNames.Ow(this.activeSession.qgo.t.pZ(), this.activeSession.O, HostNameMatcher.ResumptionMasterLabel, transcriptHash, HostNameMatcher.Tls13LabelPrefix);
 				}
 				catch (System.Exception ex)
 				{
@@ -4696,7 +4696,7 @@ namespace BlobStorage
 		{
 			if (!this.extendedMasterSecret)
 			{
-				byte[] label = HostNameMatcher.a;
+				byte[] label = HostNameMatcher.MasterSecretLabel;
 				byte[] clientRandom = this.pendingSession.g;
 				this.LogHexDump("client-random", clientRandom);
 				byte[] serverRandom = this.pendingSession.b;
@@ -4708,7 +4708,7 @@ namespace BlobStorage
 			this.FireStatus("Use extended master secret");
 			byte[] messages = this.GetHandshakeMessages();
 			sessionHash = this.pendingSession.a(messages);
-			byte[] extendedSeed = HostNameMatcher.S(HostNameMatcher.qfz, sessionHash, ProviderBase.EmptyBytes);
+			byte[] extendedSeed = HostNameMatcher.S(HostNameMatcher.ExtendedMasterSecretLabel, sessionHash, ProviderBase.EmptyBytes);
 			this.LogHexDump("calc Session hash, hsMessages", messages);
 			this.LogHexDump("seed", extendedSeed);
 			return this.pendingSession.T(preMasterKey, extendedSeed, 48);
@@ -4782,7 +4782,7 @@ namespace BlobStorage
 		{
 			byte[] masterSecret = session.O;
 			CipherNames cipher = session.qgo.t;
-			byte[] label = session.I() ? ProviderBase.EmptyBytes : HostNameMatcher.i;
+			byte[] label = session.I() ? ProviderBase.EmptyBytes : HostNameMatcher.KeyExpansionLabel;
 			byte[] seed = HostNameMatcher.T(session.b, session.g);
 			if (cipher.pD())
 			{
@@ -4810,9 +4810,9 @@ namespace BlobStorage
 			if (cipher.IV())
 			{
 				seed = HostNameMatcher.T(session.g, session.b);
-				clientEncryptionKey = session.T(clientEncryptionKey, HostNameMatcher.f, seed, (int)cipher.U());
-				serverEncryptionKey = session.T(serverEncryptionKey, HostNameMatcher.d, seed, (int)cipher.U());
-				blockReader = new PacketBuffer(session.T(ProviderBase.EmptyBytes, HostNameMatcher.m, seed, 2 * (int)cipher.o()));
+				clientEncryptionKey = session.T(clientEncryptionKey, HostNameMatcher.ClientWriteKeyLabel, seed, (int)cipher.U());
+				serverEncryptionKey = session.T(serverEncryptionKey, HostNameMatcher.ServerWriteKeyLabel, seed, (int)cipher.U());
+				blockReader = new PacketBuffer(session.T(ProviderBase.EmptyBytes, HostNameMatcher.IvBlockLabel, seed, 2 * (int)cipher.o()));
 			}
 			byte[] clientIvBytes = blockReader.ReadBytes(cipher.o());
 			byte[] serverIvBytes = blockReader.ReadBytes(cipher.o());
@@ -4867,7 +4867,7 @@ namespace BlobStorage
 			}
 			int checkMode = this.clientOptions.I();
 			uint status = CertificateHelper.VerifyCertificateChain(certificate, pemChain, this.revocationUrl, this.clientOptions.r, this.crlPath, this.validationFlags, (this.isClientSide && (this.validationFlags & 2147483648L) == 0L) ? this.serverName : "", (this.isClientSide && this.pendingSession.a()) ? this.hashSignatureList : "", warnings, messages, checkMode, this.checkRevocation);
-			if (checkMode != 0 && status == HostNameMatcher.qgc)
+			if (checkMode != 0 && status == HostNameMatcher.Ok)
 			{
 				this.FireStatus("OCSP/CRL check OK.");
 			}
@@ -4881,7 +4881,7 @@ namespace BlobStorage
 				throw new MailProtocolException(280, messages[0]);
 			}
 			string side = this.isClientSide ? "Server" : "Client";
-			if (status != HostNameMatcher.qgc)
+			if (status != HostNameMatcher.Ok)
 			{
 				string error = string.Concat(new string[]
 				{
@@ -5136,11 +5136,11 @@ namespace BlobStorage
 			this.LogHexDump("CalcPSKBinder ResumptionSecret", resumptionMasterSecret);
 			this.LogHexDump("CalcPSKBinder Nonce", nonce);
 			PacketBuffer truncatedHello = new PacketBuffer(clientHello, 0, clientHello.Length - (3 + cipher.D()));
-			byte[] psk = CipherNames.x(cipher.pZ(), resumptionMasterSecret, HostNameMatcher.Z, nonce, cipher.D(), HostNameMatcher.aH);
+			byte[] psk = CipherNames.x(cipher.pZ(), resumptionMasterSecret, HostNameMatcher.ResumptionLabel, nonce, cipher.D(), HostNameMatcher.Tls13LabelPrefix);
 			byte[] earlySecret = CipherNames.V(cipher.pZ(), new byte[cipher.D()], psk);
-			byte[] binderSecret = CipherNames.Ow(cipher.pZ(), earlySecret, HostNameMatcher.aK, TlsConnection.HashBytes(cipher.pL(), ProviderBase.EmptyBytes), HostNameMatcher.aH);
+			byte[] binderSecret = CipherNames.Ow(cipher.pZ(), earlySecret, HostNameMatcher.ResumptionBinderLabel, TlsConnection.HashBytes(cipher.pL(), ProviderBase.EmptyBytes), HostNameMatcher.Tls13LabelPrefix);
 			byte[] helloHash = TlsConnection.HashBytes(cipher.pL(), truncatedHello.ToArray());
-			byte[] bindingKey = CipherNames.x(cipher.pZ(), binderSecret, HostNameMatcher.Y, ProviderBase.EmptyBytes, cipher.D(), HostNameMatcher.aH);
+			byte[] bindingKey = CipherNames.x(cipher.pZ(), binderSecret, HostNameMatcher.FinishedLabel, ProviderBase.EmptyBytes, cipher.D(), HostNameMatcher.Tls13LabelPrefix);
 			FipsCryptoFacade hmac = new FipsCryptoFacade();
 			hmac.InitializeHmac(CipherNames.vN(cipher.pZ()), bindingKey);
 			hmac.UpdateHmac(helloHash, true);

@@ -71,15 +71,15 @@ namespace BackEnd.Tests.CloudStorage.Pki
 		public void ChainToATrustedRootPassesAndIsRefusedForAnotherRootOrAnotherHost()
 		{
 			string[] messages = new string[1];
-			Assert.Equal(HostNameMatcher.qgc, this.Verify(this.Pem("root.pem"), "localhost", messages));
+			Assert.Equal(HostNameMatcher.Ok, this.Verify(this.Pem("root.pem"), "localhost", messages));
 			Assert.Equal("OK", messages[0]);
 
 			uint untrusted = this.Verify(this.Pem("other.pem"), "localhost", messages);
-			Assert.NotEqual(HostNameMatcher.qgc, untrusted);
+			Assert.NotEqual(HostNameMatcher.Ok, untrusted);
 			Assert.Contains("not trusted", messages[0]);
 
 			uint wrongHost = this.Verify(this.Pem("root.pem"), "www.example.com", messages);
-			Assert.NotEqual(HostNameMatcher.qgc, wrongHost);
+			Assert.NotEqual(HostNameMatcher.Ok, wrongHost);
 			Assert.NotEqual(untrusted, wrongHost);
 		}
 
@@ -92,7 +92,7 @@ namespace BackEnd.Tests.CloudStorage.Pki
 			Run("x509 -req -in int.csr -CA root.pem -CAkey root.key -CAcreateserial -out int.pem -days 2 -extfile ca.ext");
 			Run("x509 -req -in leaf.csr -CA int.pem -CAkey int.key -CAcreateserial -out leaf.pem -days 2 -extfile leaf.ext");
 			string[] messages = new string[1];
-			Assert.Equal(HostNameMatcher.qgc, this.Verify(this.Pem("root.pem"), "localhost", messages));
+			Assert.Equal(HostNameMatcher.Ok, this.Verify(this.Pem("root.pem"), "localhost", messages));
 			Assert.Equal("OK", messages[0]);
 		}
 
@@ -134,7 +134,7 @@ namespace BackEnd.Tests.CloudStorage.Pki
 			ObjectList2 chain = new ObjectList2();
 			chain.Add(DsaLeaf);
 			string[] messages = new string[1];
-			Assert.Equal(HostNameMatcher.qgc, CertificateHelper.VerifyCertificateChain(leaf, chain, DsaRoot, "", "", 0, "localhost", "", new string[1], messages, 0, false));
+			Assert.Equal(HostNameMatcher.Ok, CertificateHelper.VerifyCertificateChain(leaf, chain, DsaRoot, "", "", 0, "localhost", "", new string[1], messages, 0, false));
 			Assert.Equal("OK", messages[0]);
 		}
 
@@ -221,7 +221,7 @@ namespace BackEnd.Tests.CloudStorage.Pki
 			ObjectList2 chain = new ObjectList2();
 			chain.Add(this.Pem("leaf.pem"));
 			chain.Add(this.Pem("int.pem"));
-			Assert.Equal(HostNameMatcher.qgc, CertificateHelper.VerifyCertificateChain(leaf, chain, this.Pem("root.pem"), "", "", 0, "localhost", "sha1-dsa,sha256-rsa", new string[1], messages, 0, false));
+			Assert.Equal(HostNameMatcher.Ok, CertificateHelper.VerifyCertificateChain(leaf, chain, this.Pem("root.pem"), "", "", 0, "localhost", "sha1-dsa,sha256-rsa", new string[1], messages, 0, false));
 			Run("x509 -req -in leaf.csr -CA int.pem -CAkey int.key -CAcreateserial -out leaf.pem -days 2 -sha1 -extfile leaf.ext");
 			leaf = new CertificateHandle(7, this.Pem("leaf.pem"), "", "*");
 			chain[0] = this.Pem("leaf.pem");
