@@ -386,7 +386,7 @@ namespace BlobStorage
 				int offset = 0;
 				for (byte counter = 1; offset < length; counter++)
 				{
-					byte[] input = HostNameMatcher.S(previous, infoBytes, new byte[] { counter });
+					byte[] input = HostNameMatcher.Concat(previous, infoBytes, new byte[] { counter });
 					previous = hmac.ComputeHash(input);
 					int count = Math.Min(previous.Length, length - offset);
 					Array.Copy(previous, 0, result, offset, count);

@@ -56,7 +56,7 @@ namespace BlobStorage
 				return "No error description";
 			else if (this.ErrorCode >= 256L && this.ErrorCode <= 511L)
 			{
-				return HostNameMatcher.n((int)(this.ErrorCode - 256L), true);
+				return HostNameMatcher.AlertName((int)(this.ErrorCode - 256L), true);
 			}
 			else if (this.ErrorCode == 0L)
 				return "No error";

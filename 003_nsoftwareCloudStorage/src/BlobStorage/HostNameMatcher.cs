@@ -49,7 +49,7 @@ namespace BlobStorage
 		}
 
 		// group name -> id
-		public static int J(string name)
+		public static int GroupId(string name)
 		{
 			string key = (name ?? "").Trim().ToLowerInvariant();
 			for (int k = 0; k < GroupNames.Length; k++)
@@ -60,7 +60,7 @@ namespace BlobStorage
 		}
 
 		// group id -> name
-		public static string T(int group)
+		public static string GroupName(int group)
 		{
 			for (int k = 0; k < GroupIds.Length; k++)
 			{
@@ -70,7 +70,7 @@ namespace BlobStorage
 		}
 
 		// signature scheme name -> id
-		public static int r(string name)
+		public static int SchemeId(string name)
 		{
 			string key = (name ?? "").Trim().ToLowerInvariant();
 			for (int k = 0; k < SchemeNames.Length; k++)
@@ -81,7 +81,7 @@ namespace BlobStorage
 		}
 
 		// signature scheme id -> name
-		public static string W(int scheme)
+		public static string SchemeName(int scheme)
 		{
 			for (int k = 0; k < SchemeIds.Length; k++)
 			{
@@ -91,7 +91,7 @@ namespace BlobStorage
 		}
 
 		// signature scheme id -> hash name
-		public static string D(int scheme)
+		public static string SchemeHashName(int scheme)
 		{
 			switch (scheme & 0xFF00)
 			{
@@ -110,17 +110,17 @@ namespace BlobStorage
 		}
 
 		// whether a byte is a TLS record content type
-		public static bool S(byte contentType)
+		public static bool IsRecordContentType(byte contentType)
 		{
 			return contentType >= 20 && contentType <= 24;
 		}
 
-		public static byte[] T(byte[] first, byte[] second)
+		public static byte[] Concat(byte[] first, byte[] second)
 		{
-			return S(first, second, null);
+			return Concat(first, second, null);
 		}
 
-		public static byte[] S(byte[] first, byte[] second, byte[] third)
+		public static byte[] Concat(byte[] first, byte[] second, byte[] third)
 		{
 			int length = (first == null ? 0 : first.Length) + (second == null ? 0 : second.Length) + (third == null ? 0 : third.Length);
 			byte[] result = new byte[length];
@@ -135,7 +135,7 @@ namespace BlobStorage
 		}
 
 		// alert description (RFC 8446, 6)
-		public static string n(int alert, bool tls13)
+		public static string AlertName(int alert, bool tls13)
 		{
 			switch (alert)
 			{

@@ -36,7 +36,7 @@ namespace BlobStorage
 		// the hash of a signature scheme
 		public static string r(int scheme)
 		{
-			return HostNameMatcher.D(scheme);
+			return HostNameMatcher.SchemeHashName(scheme);
 		}
 
 		// first followed by second
@@ -70,35 +70,35 @@ namespace BlobStorage
 		// group name -> id, id -> name
 		public static int D(string groupName)
 		{
-			return HostNameMatcher.J(groupName);
+			return HostNameMatcher.GroupId(groupName);
 		}
 
 		public static string k(int groupId)
 		{
-			return HostNameMatcher.T(groupId);
+			return HostNameMatcher.GroupName(groupId);
 		}
 
 		// signature scheme name -> id, id -> name
 		public static int o(string schemeName)
 		{
-			return HostNameMatcher.r(schemeName);
+			return HostNameMatcher.SchemeId(schemeName);
 		}
 
 		public static string G(int scheme)
 		{
-			return HostNameMatcher.W(scheme);
+			return HostNameMatcher.SchemeName(scheme);
 		}
 
 		// an alert's description
 		public static string H(int alert, bool tls13)
 		{
-			return HostNameMatcher.n(alert, tls13);
+			return HostNameMatcher.AlertName(alert, tls13);
 		}
 
 		// first, second and third one after the other
 		public static byte[] OC(byte[] first, byte[] second, byte[] third)
 		{
-			return HostNameMatcher.S(first, second, third);
+			return HostNameMatcher.Concat(first, second, third);
 		}
 	}
 }

@@ -491,7 +491,7 @@ namespace BlobStorage
 		{
 			if (this.component != null)
 			{
-				string keyExchange = this.isTls13 ? HostNameMatcher.T(this.activeSession.v.T()) : this.pendingSession.qgo.t.W();
+				string keyExchange = this.isTls13 ? HostNameMatcher.GroupName(this.activeSession.v.T()) : this.pendingSession.qgo.t.W();
 				PlatformUtil.SetDictionaryValue(this.connectionInfo, "SSLNegotiatedKeyExchange", keyExchange);
 				bool[] accept = new bool[]
 				{
@@ -1076,7 +1076,7 @@ namespace BlobStorage
 			int length = 0;
 			if (this.partialHandshake != null)
 			{
-				byte[] combined = HostNameMatcher.T(this.partialHandshake, record.CopyFromOffset(5));
+				byte[] combined = HostNameMatcher.Concat(this.partialHandshake, record.CopyFromOffset(5));
 				record = new PacketBuffer(combined);
 				contentType = 22;
 				length = combined.Length;
@@ -1325,7 +1325,7 @@ namespace BlobStorage
 				return null;
 			}
 			byte contentType = input.GetByteAt(offset);
-			if (HostNameMatcher.S(contentType))
+			if (HostNameMatcher.IsRecordContentType(contentType))
 			{
 				int payloadLength = input.ReadShortAt(offset + 3);
 				if (available < payloadLength + 5)
@@ -1431,7 +1431,7 @@ namespace BlobStorage
 		{
 			byte level = record.ReadByte();
 			byte alertId = record.ReadByte();
-			string description = HostNameMatcher.n((int)alertId, this.isTls13);
+			string description = HostNameMatcher.AlertName((int)alertId, this.isTls13);
 			if (this.isTls13 && alertId == 1)
 			{
 				this.AppendAlert(record);
@@ -1773,7 +1773,7 @@ namespace BlobStorage
 			string[] groups = ByteSlicer.P("ecdhe_x25519,ecdhe_x448,ecdhe_secp256r1,ecdhe_secp384r1,ecdhe_secp521r1,ffdhe_2048,ffdhe_3072,ffdhe_4096,ffdhe_6144,ffdhe_8192", ",", true, false);
 			for (int k = 0; k < groups.Length; k++)
 			{
-				if (HostNameMatcher.J(groups[k]) == groupId)
+				if (HostNameMatcher.GroupId(groups[k]) == groupId)
 				{
 					found = true;
 					break;
@@ -1900,7 +1900,7 @@ namespace BlobStorage
 							{
 								continue;
 							}
-							if (HostNameMatcher.J(groups13[k]) == group)
+							if (HostNameMatcher.GroupId(groups13[k]) == group)
 							{
 								commonGroups13.Add(group);
 								break;
@@ -1908,7 +1908,7 @@ namespace BlobStorage
 						}
 						for (int k = 0; k < ecGroupNames.Length; k++)
 						{
-							if (HostNameMatcher.J(ecGroupNames[k]) == group)
+							if (HostNameMatcher.GroupId(ecGroupNames[k]) == group)
 							{
 								commonEcGroups.Add(group);
 								break;
@@ -2027,7 +2027,7 @@ namespace BlobStorage
 			}
 			for (int i = 0; i < peerSignatureSchemes.Count; i++)
 			{
-				string schemeName = HostNameMatcher.W((int)peerSignatureSchemes[i]);
+				string schemeName = HostNameMatcher.SchemeName((int)peerSignatureSchemes[i]);
 				if (!schemeName.Equals(((int)peerSignatureSchemes[i]).ToString()))
 				{
 					if (schemeNames.Length > 0)
@@ -2085,8 +2085,8 @@ namespace BlobStorage
 				}
 				if (this.debugEnabled)
 				{
-					this.LogDebug("Selected Tls13_PeerSignatureScheme:" + HostNameMatcher.W(this.pendingSession.qgs));
-					this.LogDebug("Selected Tls13_OurSignatureScheme:" + HostNameMatcher.W(this.pendingSession.qgt));
+					this.LogDebug("Selected Tls13_PeerSignatureScheme:" + HostNameMatcher.SchemeName(this.pendingSession.qgs));
+					this.LogDebug("Selected Tls13_OurSignatureScheme:" + HostNameMatcher.SchemeName(this.pendingSession.qgt));
 				}
 			}
 			if (this.protocolMask == 12288 && !this.isTls13)
@@ -2157,7 +2157,7 @@ namespace BlobStorage
 						break;
 					}
 				}
-				this.FireStatus("Selected Group: " + HostNameMatcher.T(groupId));
+				this.FireStatus("Selected Group: " + HostNameMatcher.GroupName(groupId));
 				if (peerKey == null)
 				{
 					if (commonGroups13.Count > 0 && !this.pendingSession.E)
@@ -2212,7 +2212,7 @@ namespace BlobStorage
 						}
 						curve = (int)commonEcGroups[0];
 					}
-					this.FireStatus("Selected Group: " + HostNameMatcher.T(curve));
+					this.FireStatus("Selected Group: " + HostNameMatcher.GroupName(curve));
 					TlsKeyExchange ecdhe = TlsKeyExchange.J();
 					((TlsEcdhKeyExchange)ecdhe).a(curve, false);
 					this.pendingSession.v = ecdhe;
@@ -2237,7 +2237,7 @@ namespace BlobStorage
 			int[] schemes = new int[names.Length];
 			for (int i = 0; i < names.Length; i++)
 			{
-				schemes[i] = HostNameMatcher.r(names[i]);
+				schemes[i] = HostNameMatcher.SchemeId(names[i]);
 			}
 			ObjectList2 usable = new ObjectList2();
 			int keyType = 0;
@@ -2664,7 +2664,7 @@ namespace BlobStorage
 								string[] groups = ByteSlicer.P("ecdhe_x25519,ecdhe_x448,ecdhe_secp256r1,ecdhe_secp384r1,ecdhe_secp521r1,ffdhe_2048,ffdhe_3072,ffdhe_4096,ffdhe_6144,ffdhe_8192", ",", true, false);
 								for (int k = 0; k < groups.Length; k++)
 								{
-									if (selectedGroup == HostNameMatcher.J(groups[k]))
+									if (selectedGroup == HostNameMatcher.GroupId(groups[k]))
 									{
 										groupFound = true;
 										break;
@@ -2682,7 +2682,7 @@ namespace BlobStorage
 								this.Fail(47, "The server sent more than one server_share entry.");
 							}
 							groupId = message.ReadInt16();
-							this.FireStatus("Selected Group: " + HostNameMatcher.T((int)groupId));
+							this.FireStatus("Selected Group: " + HostNameMatcher.GroupName((int)groupId));
 							keyLength = message.ReadInt16();
 							groupKey = message.ReadBytes(keyLength);
 							this.LogHexDump("group_key", groupKey);
@@ -2994,7 +2994,7 @@ namespace BlobStorage
 				}
 				if (this.debugEnabled)
 				{
-					this.LogDebug("CertificateVerify SignatureScheme:" + HostNameMatcher.W(scheme));
+					this.LogDebug("CertificateVerify SignatureScheme:" + HostNameMatcher.SchemeName(scheme));
 				}
 			}
 			byte[] signature = message.ReadBytes((int)message.ReadInt16());
@@ -3023,7 +3023,7 @@ namespace BlobStorage
 			{
 				if (this.pendingSession.D())
 				{
-					hashName = HostNameMatcher.D(this.pendingSession.qgs);
+					hashName = HostNameMatcher.SchemeHashName(this.pendingSession.qgs);
 					toVerify = this.pendingSession.B(messages, false);
 				}
 				else
@@ -3138,7 +3138,7 @@ namespace BlobStorage
 					{
 						if (this.debugEnabled)
 						{
-							this.LogDebug("Selected Tls13_OurSignatureScheme(EXT_SIG_ALG_CERT):" + HostNameMatcher.W(selected));
+							this.LogDebug("Selected Tls13_OurSignatureScheme(EXT_SIG_ALG_CERT):" + HostNameMatcher.SchemeName(selected));
 						}
 						certificateSchemeSet = true;
 						this.pendingSession.qgt = selected;
@@ -3149,7 +3149,7 @@ namespace BlobStorage
 						{
 							if (this.debugEnabled)
 							{
-								this.LogDebug("Selected Tls13_OurSignatureScheme(EXT_SIG_ALG):" + HostNameMatcher.W(selected));
+								this.LogDebug("Selected Tls13_OurSignatureScheme(EXT_SIG_ALG):" + HostNameMatcher.SchemeName(selected));
 							}
 							this.pendingSession.qgt = selected;
 						}
@@ -3194,7 +3194,7 @@ namespace BlobStorage
 				throw new MailProtocolException("Unsupported curve type: " + curveType.ToString());
 			}
 			int curve = (int)message.ReadInt16() & 65535;
-			this.FireStatus("Selected Group: " + HostNameMatcher.T(curve));
+			this.FireStatus("Selected Group: " + HostNameMatcher.GroupName(curve));
 			byte[] publicKey = message.ReadBytes((int)message.ReadByte() & 255);
 			TlsEcdhKeyExchange ecdh = (TlsEcdhKeyExchange)keyExchange;
 			ecdh.a(curve, false);
@@ -3641,7 +3641,7 @@ namespace BlobStorage
 			string keyExchange = "";
 			if (this.isTls13)
 			{
-				keyExchange = HostNameMatcher.T(this.activeSession.v.T());
+				keyExchange = HostNameMatcher.GroupName(this.activeSession.v.T());
 			}
 			else
 			{
@@ -3650,8 +3650,8 @@ namespace BlobStorage
 			text = text + " Key exchange: " + keyExchange + " Key exchange strength: " + this.activeSession.U().ToString();
 			if (this.isTls13)
 			{
-				text = text + " Local Signature scheme: " + ((this.activeSession.qgt == 0) ? "None" : HostNameMatcher.W(this.activeSession.qgt));
-				text = text + " Remote Signature scheme: " + ((this.activeSession.qgs == 0) ? "None" : HostNameMatcher.W(this.activeSession.qgs));
+				text = text + " Local Signature scheme: " + ((this.activeSession.qgt == 0) ? "None" : HostNameMatcher.SchemeName(this.activeSession.qgt));
+				text = text + " Remote Signature scheme: " + ((this.activeSession.qgs == 0) ? "None" : HostNameMatcher.SchemeName(this.activeSession.qgs));
 			}
 			PlatformUtil.SetDictionaryValue(this.connectionInfo, "SSLNegotiatedVersion", versionName);
 			PlatformUtil.SetDictionaryValue(this.connectionInfo, "SSLNegotiatedCipher", cipher.r());
@@ -3875,7 +3875,7 @@ namespace BlobStorage
 						string groupName = groupNames[i];
 						if (!ProviderBase.UseFipsCompliantApi || "ecdhe_secp256r1,ecdhe_secp384r1,ecdhe_secp521r1,ffdhe_2048,ffdhe_3072,ffdhe_4096,ffdhe_6144,ffdhe_8192".Contains(groupName))
 						{
-							int groupId = HostNameMatcher.J(groupName);
+							int groupId = HostNameMatcher.GroupId(groupName);
 							this.groupIds.Add(groupId);
 							bool sendShare = this.keyShareGroups.Contains(groupName);
 							if (this.pendingSession.E)
@@ -3947,7 +3947,7 @@ namespace BlobStorage
 				string[] schemeNames = ByteSlicer.P(this.signatureAlgorithms, ",", true, false);
 				for (int l = 0; l < schemeNames.Length; l++)
 				{
-					schemes.WriteUInt16(HostNameMatcher.r(schemeNames[l]));
+					schemes.WriteUInt16(HostNameMatcher.SchemeId(schemeNames[l]));
 				}
 				this.WriteExtension(extensions, 13, schemes.ToArray(), 2);
 			}
@@ -3959,7 +3959,7 @@ namespace BlobStorage
 					string[] curveNames = ByteSlicer.P(this.ecGroups, ",", true, false);
 					for (int m = 0; m < curveNames.Length; m++)
 					{
-						int curveId = HostNameMatcher.J(curveNames[m]);
+						int curveId = HostNameMatcher.GroupId(curveNames[m]);
 						curves.WriteUInt16(curveId);
 					}
 					this.WriteExtension(extensions, 10, curves.ToArray(), 2);
@@ -4213,7 +4213,7 @@ namespace BlobStorage
 			extensions.WriteUInt16(schemeNames.Length * 2);
 			for (int i = 0; i < schemeNames.Length; i++)
 			{
-				extensions.WriteUInt16(HostNameMatcher.r(schemeNames[i]));
+				extensions.WriteUInt16(HostNameMatcher.SchemeId(schemeNames[i]));
 			}
 			message.WriteUInt16(extensions.GetLength());
 			message.WriteBytes(extensions.ToArray());
@@ -4677,7 +4677,7 @@ namespace BlobStorage
 			data.WriteBytes(masterSecret);
 			byte[] md5Hash = this.HashOuter(md5, masterSecret, CipherNames.P, this.HashInner(md5, data.ToArray(), CipherNames.qeg));
 			byte[] sha1Hash = this.HashOuter(sha1, masterSecret, CipherNames.y, this.HashInner(sha1, data.ToArray(), CipherNames.E));
-			return HostNameMatcher.T(md5Hash, sha1Hash);
+			return HostNameMatcher.Concat(md5Hash, sha1Hash);
 		}
 
 		private void GenerateMasterSecret(byte[] preMasterKey)
@@ -4701,14 +4701,14 @@ namespace BlobStorage
 				this.LogHexDump("client-random", clientRandom);
 				byte[] serverRandom = this.pendingSession.b;
 				this.LogHexDump("server-random", serverRandom);
-				byte[] seed = HostNameMatcher.S(label, clientRandom, serverRandom);
+				byte[] seed = HostNameMatcher.Concat(label, clientRandom, serverRandom);
 				return this.pendingSession.T(preMasterKey, seed, 48);
 			}
 			byte[] sessionHash = ProviderBase.EmptyBytes;
 			this.FireStatus("Use extended master secret");
 			byte[] messages = this.GetHandshakeMessages();
 			sessionHash = this.pendingSession.a(messages);
-			byte[] extendedSeed = HostNameMatcher.S(HostNameMatcher.ExtendedMasterSecretLabel, sessionHash, ProviderBase.EmptyBytes);
+			byte[] extendedSeed = HostNameMatcher.Concat(HostNameMatcher.ExtendedMasterSecretLabel, sessionHash, ProviderBase.EmptyBytes);
 			this.LogHexDump("calc Session hash, hsMessages", messages);
 			this.LogHexDump("seed", extendedSeed);
 			return this.pendingSession.T(preMasterKey, extendedSeed, 48);
@@ -4720,7 +4720,7 @@ namespace BlobStorage
 			this.LogHexDump("client-random", clientRandom);
 			byte[] serverRandom = this.pendingSession.b;
 			this.LogHexDump("server-random", serverRandom);
-			byte[] seed = HostNameMatcher.T(clientRandom, serverRandom);
+			byte[] seed = HostNameMatcher.Concat(clientRandom, serverRandom);
 			return this.pendingSession.T(preMasterKey, seed, 48);
 		}
 
@@ -4783,7 +4783,7 @@ namespace BlobStorage
 			byte[] masterSecret = session.O;
 			CipherNames cipher = session.qgo.t;
 			byte[] label = session.I() ? ProviderBase.EmptyBytes : HostNameMatcher.KeyExpansionLabel;
-			byte[] seed = HostNameMatcher.T(session.b, session.g);
+			byte[] seed = HostNameMatcher.Concat(session.b, session.g);
 			if (cipher.pD())
 			{
 				byte[] keyBlock = session.T(masterSecret, label, seed, 2 * (cipher.Q() + 4));
@@ -4809,7 +4809,7 @@ namespace BlobStorage
 			byte[] serverEncryptionKey = blockReader.ReadBytes(cipher.Q());
 			if (cipher.IV())
 			{
-				seed = HostNameMatcher.T(session.g, session.b);
+				seed = HostNameMatcher.Concat(session.g, session.b);
 				clientEncryptionKey = session.T(clientEncryptionKey, HostNameMatcher.ClientWriteKeyLabel, seed, (int)cipher.U());
 				serverEncryptionKey = session.T(serverEncryptionKey, HostNameMatcher.ServerWriteKeyLabel, seed, (int)cipher.U());
 				blockReader = new PacketBuffer(session.T(ProviderBase.EmptyBytes, HostNameMatcher.IvBlockLabel, seed, 2 * (int)cipher.o()));
@@ -4953,7 +4953,7 @@ namespace BlobStorage
 			input.WriteRange(data, offset, count);
 			string hashName = cipher.pL();
 			byte[] innerHash = TlsConnection.HashBytes(hashName, input.ToArray());
-			byte[] outer = HostNameMatcher.S(macKey, cipher.po(), innerHash);
+			byte[] outer = HostNameMatcher.Concat(macKey, cipher.po(), innerHash);
 			return TlsConnection.HashBytes(hashName, outer);
 		}
 
@@ -4965,7 +4965,7 @@ namespace BlobStorage
 
 		private void VerifyKeyExchangeSignature(byte[] parameters, PacketBuffer message, string hashName, bool isPss)
 		{
-			byte[] signed = HostNameMatcher.S(this.pendingSession.g, this.pendingSession.b, parameters);
+			byte[] signed = HostNameMatcher.Concat(this.pendingSession.g, this.pendingSession.b, parameters);
 			HashAlgorithm hash = this.CreateSignatureHash(hashName);
 			signed = hash.ComputeHash(signed);
 			byte[] signature = message.ReadBytes((int)message.ReadInt16());
@@ -4978,7 +4978,7 @@ namespace BlobStorage
 
 		private byte[] SignKeyExchange(byte[] parameters, string hashName)
 		{
-			byte[] data = HostNameMatcher.S(this.pendingSession.g, this.pendingSession.b, parameters);
+			byte[] data = HostNameMatcher.Concat(this.pendingSession.g, this.pendingSession.b, parameters);
 			HashAlgorithm hashAlgorithm = this.CreateSignatureHash(hashName);
 			data = hashAlgorithm.ComputeHash(data);
 			return this.pendingSession.D(data);

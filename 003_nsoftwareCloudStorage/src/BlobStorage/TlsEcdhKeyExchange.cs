@@ -15,7 +15,7 @@ namespace BlobStorage
 		{
 			if (EcCurve.ForGroup(curve) == null && curve != 29)
 			{
-				throw new MailProtocolException(276, "Unsupported curve: " + HostNameMatcher.T(curve));
+				throw new MailProtocolException(276, "Unsupported curve: " + HostNameMatcher.GroupName(curve));
 			}
 			this.group = curve;
 			if (generate)

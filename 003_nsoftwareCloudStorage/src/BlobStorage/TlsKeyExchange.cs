@@ -102,7 +102,7 @@ namespace BlobStorage
 		{
 			if (isGroup && value != 256)
 			{
-				throw new MailProtocolException(276, "Unsupported finite field group: " + HostNameMatcher.T(value));
+				throw new MailProtocolException(276, "Unsupported finite field group: " + HostNameMatcher.GroupName(value));
 			}
 			this.group = 256;
 			this.prime = ToBytes(BigInteger.Parse("0" + Ffdhe2048, System.Globalization.NumberStyles.HexNumber), Ffdhe2048.Length / 2);

@@ -190,7 +190,7 @@ namespace BlobStorage
 				using (MD5 md5 = MD5.Create())
 				using (SHA1 sha1 = SHA1.Create())
 				{
-					return HostNameMatcher.T(md5.ComputeHash(data), sha1.ComputeHash(data));
+					return HostNameMatcher.Concat(md5.ComputeHash(data), sha1.ComputeHash(data));
 				}
 			}
 			using (HashAlgorithm hash = HashHelper.Z(name))
@@ -213,14 +213,14 @@ namespace BlobStorage
 			byte[] pad = new byte[64];
 			for (int i = 0; i < 64; i++) pad[i] = 0x20;
 			byte[] context = ByteSlicer.Tx(server ? "TLS 1.3, server CertificateVerify" : "TLS 1.3, client CertificateVerify");
-			byte[] content = HostNameMatcher.S(pad, HostNameMatcher.T(context, new byte[1]), transcript);
-			return Hash(HostNameMatcher.D(sending ? this.qgt : this.qgs), content);
+			byte[] content = HostNameMatcher.Concat(pad, HostNameMatcher.Concat(context, new byte[1]), transcript);
+			return Hash(HostNameMatcher.SchemeHashName(sending ? this.qgt : this.qgs), content);
 		}
 
 		// PRF(secret, label, seed) of the negotiated version
 		public byte[] T(byte[] secret, byte[] label, byte[] seed, int length)
 		{
-			return this.T(secret, HostNameMatcher.T(label, seed), length);
+			return this.T(secret, HostNameMatcher.Concat(label, seed), length);
 		}
 
 		public byte[] T(byte[] secret, byte[] seed, int length)
@@ -251,7 +251,7 @@ namespace BlobStorage
 				while (offset < length)
 				{
 					a = hmac.ComputeHash(a);
-					byte[] block = hmac.ComputeHash(HostNameMatcher.T(a, seed));
+					byte[] block = hmac.ComputeHash(HostNameMatcher.Concat(a, seed));
 					int count = Math.Min(block.Length, length - offset);
 					Array.Copy(block, 0, result, offset, count);
 					offset += count;
@@ -271,8 +271,8 @@ namespace BlobStorage
 				{
 					byte[] salt = new byte[i + 1];
 					for (int j = 0; j <= i; j++) salt[j] = (byte)('A' + i);
-					byte[] inner = sha1.ComputeHash(HostNameMatcher.S(salt, secret, seed));
-					byte[] block = md5.ComputeHash(HostNameMatcher.T(secret, inner));
+					byte[] inner = sha1.ComputeHash(HostNameMatcher.Concat(salt, secret, seed));
+					byte[] block = md5.ComputeHash(HostNameMatcher.Concat(secret, inner));
 					int count = Math.Min(block.Length, length - offset);
 					Array.Copy(block, 0, result, offset, count);
 					offset += count;
@@ -356,10 +356,10 @@ namespace BlobStorage
 		{
 			switch (hash.Length)
 			{
-			case 20: return HostNameMatcher.T(Sha1Prefix, hash);
-			case 32: return HostNameMatcher.T(Sha256Prefix, hash);
-			case 48: return HostNameMatcher.T(Sha384Prefix, hash);
-			case 64: return HostNameMatcher.T(Sha512Prefix, hash);
+			case 20: return HostNameMatcher.Concat(Sha1Prefix, hash);
+			case 32: return HostNameMatcher.Concat(Sha256Prefix, hash);
+			case 48: return HostNameMatcher.Concat(Sha384Prefix, hash);
+			case 64: return HostNameMatcher.Concat(Sha512Prefix, hash);
 			}
 			return hash;   // MD5SHA1: no DigestInfo
 		}
@@ -424,7 +424,7 @@ namespace BlobStorage
 			for (int counter = 0; offset < mask.Length; counter++)
 			{
 				byte[] c = { (byte)(counter >> 24), (byte)(counter >> 16), (byte)(counter >> 8), (byte)counter };
-				byte[] block = Hash(hashName, HostNameMatcher.T(h, c));
+				byte[] block = Hash(hashName, HostNameMatcher.Concat(h, c));
 				int count = Math.Min(block.Length, mask.Length - offset);
 				Array.Copy(block, 0, mask, offset, count);
 				offset += count;
@@ -441,7 +441,7 @@ namespace BlobStorage
 				return false;
 			}
 			byte[] salt = ByteSlicer.T(maskedDb, separator + 1, hLen);
-			byte[] check = Hash(hashName, HostNameMatcher.S(new byte[8], hash, salt));
+			byte[] check = Hash(hashName, HostNameMatcher.Concat(new byte[8], hash, salt));
 			return ByteSlicer.gv(check, h);
 		}
 	}
