@@ -225,13 +225,13 @@ namespace BlobStorage {
 		internal static async System.Threading.Tasks.Task<uint> VerifyChainCoreAsync (CertificateHandle2 Certificate, ObjectList Chain, string ServerName,
 				string Policy, string Purpose, int Options, string Hostname, string SignatureAlgorithm, string[] Errors, string[] Messages, int Flags,
 				bool checkRevocation) {
-			uint status = ProtocolConstants.t;
+			uint status = HostNameMatcher.Ok;
 			Messages[0] = "OK";
 			if ((Options & 1) == 0) {
 				int validityStatus = Certificate.Bl ();
 				if (validityStatus != 0) {
 					Messages[0] = "A required certificate is not within its validity period.";
-					status = ProtocolConstants.p;
+					status = HostNameMatcher.NotTimeValid;
 				}
 			}
 			string message = "";
@@ -261,7 +261,7 @@ namespace BlobStorage {
 				if (Chain.Count > 1 && message.Length > 0) {
 					chainCertificate = new CertificateHandle2 (9, message, "", Certificate.Bk ());
 				}
-				if (status == ProtocolConstants.t) {
+				if (status == HostNameMatcher.Ok) {
 					if (!StringUtil.PU (ServerName)) {
 						string[] rootCertificates = CertificateBuilder.SplitCertificates (ServerName);
 						ObjectList rootList = new ObjectList ();
@@ -272,7 +272,7 @@ namespace BlobStorage {
 						chainBuilder.SetCertList (rootList);
 					}
 					if (chainBuilder.CheckChainWithFlags (chainCertificate, Purpose, Options) != 0) {
-						status = ProtocolConstants.imb;
+						status = HostNameMatcher.Untrusted;
 						Messages[0] = "A certification chain processed correctly but terminated in a root certificate not trusted by the trust provider.";
 					}
 
@@ -307,8 +307,8 @@ namespace BlobStorage {
 				status = 275;
 			}
 
-			if (status == ProtocolConstants.t) {
-				if (!StringUtil.PU (Hostname) && !ProtocolConstants.S (Certificate.Bk (), Hostname) && !ProtocolConstants.f (Certificate.BA (), Hostname)) {
+			if (status == HostNameMatcher.Ok) {
+				if (!StringUtil.PU (Hostname) && !HostNameMatcher.MatchesSubject (Certificate.Bk (), Hostname) && !HostNameMatcher.MatchesAltNames (Certificate.BA (), Hostname)) {
 					status = 275;
 					Messages[0] = "Server name does not match server certificate";
 				}

@@ -555,13 +555,13 @@ public static bool ValidatePuttyKey(string text, System.Collections.Hashtable he
 #endif
 
 		public static uint VerifyChainCore(CertificateHandle2 certificate, ObjectList chain, string trustedCerts, string excludedRoots, string purpose, int options, string serverName, string allowedSignatures, string[] errors, string[] messages, int revocationFlags, bool searchMachineStore) {
-			uint result = ProtocolConstants.t;
+			uint result = HostNameMatcher.Ok;
 			messages[0] = "OK";
 			if ((options & 1) == 0) {
 				int validity = certificate.Bl();
 				if (validity != 0) {
 					messages[0] = "A required certificate is not within its validity period.";
-					result = ProtocolConstants.p;
+					result = HostNameMatcher.NotTimeValid;
 				}
 			}
 			string chainText = "";
@@ -592,7 +592,7 @@ public static bool ValidatePuttyKey(string text, System.Collections.Hashtable he
 				if (chain.Count > 1 && chainText.Length > 0) {
 					chainCert = new CertificateHandle2(9, chainText, "", certificate.Bk());
 				}
-				if (result == ProtocolConstants.t) {
+				if (result == HostNameMatcher.Ok) {
 					if (!StringUtil.PU(trustedCerts)) {
 						string[] trusted = SplitCertificates(trustedCerts);
 						ObjectList trustedList = new ObjectList();
@@ -603,7 +603,7 @@ public static bool ValidatePuttyKey(string text, System.Collections.Hashtable he
 						checker.SetCertList(trustedList);
 					}
 					if (checker.CheckChainWithFlags(chainCert, purpose, options) != 0) {
-						result = ProtocolConstants.imb;
+						result = HostNameMatcher.Untrusted;
 						messages[0] = "A certification chain processed correctly but terminated in a root certificate not trusted by the trust provider.";
 					}
 					try {
@@ -635,7 +635,7 @@ public static bool ValidatePuttyKey(string text, System.Collections.Hashtable he
 				errors[0] = "Error verifying certificate chain: " + MailException.DescribeError(ex);
 				result = 275;
 			}
-			if ((result == ProtocolConstants.t) && (!StringUtil.PU(serverName) && (!ProtocolConstants.S(certificate.Bk(), serverName) && !ProtocolConstants.f(certificate.BA(), serverName)))) {
+			if ((result == HostNameMatcher.Ok) && (!StringUtil.PU(serverName) && (!HostNameMatcher.MatchesSubject(certificate.Bk(), serverName) && !HostNameMatcher.MatchesAltNames(certificate.BA(), serverName)))) {
 				result = 275;
 				messages[0] = "Server name does not match server certificate";
 			}

@@ -969,7 +969,7 @@ namespace BlobStorage
             byte[] result = data;
             if (IsAead()) {
                 byte[] encrypted = transform.TransformFinalBlock(data, 0, data.Length);
-                result = ProtocolConstants.a(encrypted, ((IFinalTransform) transform).ReadOutput());
+                result = ProtocolConstants.Concat(encrypted, ((IFinalTransform) transform).ReadOutput());
             }
             else {
 				transform.TransformBlock(data, 0, data.Length, result, 0);

@@ -116,7 +116,7 @@ namespace BlobStorage
 
                 if (isLogging)
                 {
-                    LogMessage("CertificateVerify SignatureScheme:" + ProtocolConstants.G(scheme));
+                    LogMessage("CertificateVerify SignatureScheme:" + HostNameMatcher.SchemeName(scheme));
                 }
             }
 
@@ -148,7 +148,7 @@ namespace BlobStorage
             {
                 if (currentSession.IsTls13())
                 {
-                    hashName = ProtocolConstants.r(currentSession.SignatureAlgorithm);
+                    hashName = HostNameMatcher.SchemeHashName(currentSession.SignatureAlgorithm);
                     toVerify = currentSession.ComputeVerifyData(handshakeData, false);
                 }
                 else
@@ -272,7 +272,7 @@ namespace BlobStorage
                                 {
                                     if (isLogging)
                                     {
-                                        LogMessage("Selected Tls13_OurSignatureScheme(EXT_SIG_ALG_CERT):" + ProtocolConstants.G(chosenScheme));
+                                        LogMessage("Selected Tls13_OurSignatureScheme(EXT_SIG_ALG_CERT):" + HostNameMatcher.SchemeName(chosenScheme));
                                     }
 
                                     hasSignatureAlgorithmsCert = true;
@@ -282,7 +282,7 @@ namespace BlobStorage
                                 {
                                     if (isLogging)
                                     {
-                                        LogMessage("Selected Tls13_OurSignatureScheme(EXT_SIG_ALG):" + ProtocolConstants.G(chosenScheme));
+                                        LogMessage("Selected Tls13_OurSignatureScheme(EXT_SIG_ALG):" + HostNameMatcher.SchemeName(chosenScheme));
                                     }
 
                                     currentSession.VerifyAlgorithm = chosenScheme;
@@ -330,7 +330,7 @@ namespace BlobStorage
             if (curveType == 3)
             {
                 int groupId = reader.ReadUInt16() & 65535;
-                Ty("Selected Group: " + ProtocolConstants.k(groupId));
+                Ty("Selected Group: " + HostNameMatcher.GroupName(groupId));
                 byte[] serverPoint = reader.ReadBytes(reader.ReadByte() & 255);
                 IDhKeyExchange exchange = context;
                 exchange.B(groupId, false);

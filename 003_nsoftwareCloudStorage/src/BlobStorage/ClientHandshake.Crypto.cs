@@ -127,8 +127,8 @@ namespace BlobStorage
         {
             byte[] b1 = t0.MasterSecret;
             CipherSuite t2 = t0.ReadState.N;
-            byte[] b3 = t0.IsSsl3() ? Defaults.bbw : ProtocolConstants.j;
-            byte[] b4 = ProtocolConstants.a(t0.ServerRandom, t0.img);
+            byte[] b3 = t0.IsSsl3() ? Defaults.bbw : HostNameMatcher.KeyExpansionLabel;
+            byte[] b4 = ProtocolConstants.Concat(t0.ServerRandom, t0.img);
             if (t2.pw())
             {
                 byte[] b5 = t0.DecryptWithSeed(b1, b3, b4, 2 * (t2.pK() + 4));
@@ -156,10 +156,10 @@ namespace BlobStorage
 
                 if (t2.KC())
                 {
-                    b4 = ProtocolConstants.a(t0.img, t0.ServerRandom);
-                    bE = t0.DecryptWithSeed(bE, ProtocolConstants.ilz, b4, t2.pF());
-                    bF = t0.DecryptWithSeed(bF, ProtocolConstants.M, b4, t2.pF());
-                    tB = new MessageBuffer(t0.DecryptWithSeed(Defaults.bbw, ProtocolConstants.ima, b4, 2 * t2.pN()));
+                    b4 = ProtocolConstants.Concat(t0.img, t0.ServerRandom);
+                    bE = t0.DecryptWithSeed(bE, HostNameMatcher.ClientWriteKeyLabel, b4, t2.pF());
+                    bF = t0.DecryptWithSeed(bF, HostNameMatcher.ServerWriteKeyLabel, b4, t2.pF());
+                    tB = new MessageBuffer(t0.DecryptWithSeed(Defaults.bbw, HostNameMatcher.IvBlockLabel, b4, 2 * t2.pN()));
                 }
 
                 byte[] bG = tB.ix(t2.pN());
@@ -242,7 +242,7 @@ namespace BlobStorage
             t9.T(b1, i2, c3);
             string t10 = t6.ps();
             byte[] b11 = HashBytes(t10, t9.e());
-            byte[] b12 = ProtocolConstants.OC(b7, t6.pA(), b11);
+            byte[] b12 = HostNameMatcher.Concat(b7, t6.pA(), b11);
             return HashBytes(t10, b12);
         }
 
@@ -522,11 +522,11 @@ namespace BlobStorage
             LogHexDump("CalcPSKBinder ResumptionSecret", secret);
             LogHexDump("CalcPSKBinder Nonce", nonce);
             MessageBuffer truncated = new MessageBuffer(hello, 0, hello.Length - (3 + suite.pq()));
-            byte[] psk = CipherSuite.a(suite.pd(), secret, ProtocolConstants.Z, nonce, suite.pq(), ProtocolConstants.Pg);
+            byte[] psk = CipherSuite.a(suite.pd(), secret, HostNameMatcher.ResumptionLabel, nonce, suite.pq(), HostNameMatcher.Tls13LabelPrefix);
             byte[] earlySecret = CipherSuite.c(suite.pd(), new byte[suite.pq()], psk);
-            byte[] binderKey = CipherSuite.H(suite.pd(), earlySecret, ProtocolConstants.Pn, HashBytes(suite.ps(), Defaults.bbw), ProtocolConstants.Pg);
+            byte[] binderKey = CipherSuite.H(suite.pd(), earlySecret, HostNameMatcher.ResumptionBinderLabel, HashBytes(suite.ps(), Defaults.bbw), HostNameMatcher.Tls13LabelPrefix);
             byte[] helloHash = HashBytes(suite.ps(), truncated.e());
-            byte[] finishedKey = CipherSuite.a(suite.pd(), binderKey, ProtocolConstants.v, Defaults.bbw, suite.pq(), ProtocolConstants.Pg);
+            byte[] finishedKey = CipherSuite.a(suite.pd(), binderKey, HostNameMatcher.FinishedLabel, Defaults.bbw, suite.pq(), HostNameMatcher.Tls13LabelPrefix);
             FipsCryptoFacade hmac = new FipsCryptoFacade();
             hmac.InitializeHmac(CipherSuite.o(suite.pd()), finishedKey);
             hmac.UpdateHmac(helloHash, true);

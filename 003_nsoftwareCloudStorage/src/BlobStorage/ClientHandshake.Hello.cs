@@ -215,7 +215,7 @@ namespace BlobStorage {
 									string[] groupNames = StringUtil.m("ecdhe_x25519,ecdhe_x448,ecdhe_secp256r1,ecdhe_secp384r1,ecdhe_secp521r1,ffdhe_2048,ffdhe_3072,ffdhe_4096,ffdhe_6144,ffdhe_8192", ",", true, false);
 
 									for (int groupIndex = 0; groupIndex < groupNames.Length; groupIndex++) {
-										if (requestedGroup == ProtocolConstants.D(groupNames[groupIndex])) {
+										if (requestedGroup == HostNameMatcher.GroupId(groupNames[groupIndex])) {
 											groupMatched = true;
 											break;
 										}
@@ -233,7 +233,7 @@ namespace BlobStorage {
 									}
 
 									int groupId = message.ReadInt16();
-									Ty("Selected Group: " + ProtocolConstants.k(groupId));
+									Ty("Selected Group: " + HostNameMatcher.GroupName(groupId));
 									int keyShareLength = message.ReadInt16();
 									groupKey = message.ReadBytes(keyShareLength);
 									LogHexDump("group_key", groupKey);

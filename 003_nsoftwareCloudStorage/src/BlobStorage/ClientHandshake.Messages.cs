@@ -143,14 +143,14 @@ namespace BlobStorage {
 				}
 				string keyExchangeName = "";
 				if (this.ccr) {
-					keyExchangeName = ProtocolConstants.k(this.activeState.PrivateKey.I());
+					keyExchangeName = HostNameMatcher.GroupName(this.activeState.PrivateKey.I());
 				} else {
 					keyExchangeName = cipherSuite.ph();
 				}
 				report = report + " Key exchange: " + keyExchangeName + " Key exchange strength: " + this.activeState.GetKeySize().ToString();
 				if (this.ccr) {
-					report = report + " Local Signature scheme: " + ((this.activeState.VerifyAlgorithm == 0) ? "None" : ProtocolConstants.G(this.activeState.VerifyAlgorithm));
-					report = report + " Remote Signature scheme: " + ((this.activeState.SignatureAlgorithm == 0) ? "None" : ProtocolConstants.G(this.activeState.SignatureAlgorithm));
+					report = report + " Local Signature scheme: " + ((this.activeState.VerifyAlgorithm == 0) ? "None" : HostNameMatcher.SchemeName(this.activeState.VerifyAlgorithm));
+					report = report + " Remote Signature scheme: " + ((this.activeState.SignatureAlgorithm == 0) ? "None" : HostNameMatcher.SchemeName(this.activeState.SignatureAlgorithm));
 				}
 				ThreadUtil.i(this.cdg, "SSLNegotiatedVersion", versionName);
 				ThreadUtil.i(this.cdg, "SSLNegotiatedCipher", cipherSuite.pb());
@@ -161,7 +161,7 @@ namespace BlobStorage {
 				if (this.ccr) {
 					try {
 						var resumeSecret = this.activeState.ComputeDigest(this.handshakeMessages.e());
-						this.activeState.SeedBytes = CipherSuite.H(this.activeState.ReadState.N.pd(), this.activeState.MasterSecret, ProtocolConstants.PP, resumeSecret, ProtocolConstants.Pg);
+						this.activeState.SeedBytes = CipherSuite.H(this.activeState.ReadState.N.pd(), this.activeState.MasterSecret, HostNameMatcher.ResumptionMasterLabel, resumeSecret, HostNameMatcher.Tls13LabelPrefix);
 						resumeSecret = null;
 					} catch (Exception cs) {
 						throw new MailException(cs);

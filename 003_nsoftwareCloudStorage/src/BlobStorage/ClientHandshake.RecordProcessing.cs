@@ -67,7 +67,7 @@ namespace BlobStorage
             byte[] zeroKey = new byte[cipher.pq()];
             if (isVersionSupported)
             {
-                currentSession.Ticket = CipherSuite.a(cipher.pd(), resumptionNonce, StringUtil.Pd("resumption"), resumptionContext, cipher.pq(), ProtocolConstants.Pg);
+                currentSession.Ticket = CipherSuite.a(cipher.pd(), resumptionNonce, StringUtil.Pd("resumption"), resumptionContext, cipher.pq(), HostNameMatcher.Tls13LabelPrefix);
             }
             else if (currentSession.Ticket == null)
             {
@@ -80,35 +80,35 @@ namespace BlobStorage
             byte[] emptyHash = CipherFactory.D(cipher.ps()).ComputeHash(Defaults.bbw);
             LogHexDump("h0", emptyHash);
             byte[] derivedSecret = earlySecret;
-            derivedSecret = CipherSuite.H(cipher.pd(), earlySecret, ProtocolConstants.imf, emptyHash, ProtocolConstants.Pg);
+            derivedSecret = CipherSuite.H(cipher.pd(), earlySecret, HostNameMatcher.DerivedLabel, emptyHash, HostNameMatcher.Tls13LabelPrefix);
             LogHexDump("preHandshakeSecret", derivedSecret);
             byte[] handshakeSecret = CipherSuite.c(cipher.pd(), derivedSecret, sharedSecret);
             LogHexDump("Tls13_HandshakeSecret", handshakeSecret);
             if (isLogging) LogHexDump("h2 bytes:", handshakeMessages.e());
             byte[] transcriptHash = currentSession.ComputeDigest(handshakeMessages.e());
             LogHexDump("h2", transcriptHash);
-            clientHandshakeTrafficSecret = CipherSuite.H(cipher.pd(), handshakeSecret, ProtocolConstants.imd, transcriptHash, ProtocolConstants.Pg);
+            clientHandshakeTrafficSecret = CipherSuite.H(cipher.pd(), handshakeSecret, HostNameMatcher.ClientHandshakeTrafficLabel, transcriptHash, HostNameMatcher.Tls13LabelPrefix);
             if (keyLogFile.Length > 0) AppendLogLine("CLIENT_HANDSHAKE_TRAFFIC_SECRET", currentSession.img, clientHandshakeTrafficSecret);
             LogHexDump("Tls13_ClientHandshakeTrafficSecret", clientHandshakeTrafficSecret);
-            serverHandshakeTrafficSecret = CipherSuite.H(cipher.pd(), handshakeSecret, ProtocolConstants.X, transcriptHash, ProtocolConstants.Pg);
+            serverHandshakeTrafficSecret = CipherSuite.H(cipher.pd(), handshakeSecret, HostNameMatcher.ServerHandshakeTrafficLabel, transcriptHash, HostNameMatcher.Tls13LabelPrefix);
             if (keyLogFile.Length > 0) AppendLogLine("SERVER_HANDSHAKE_TRAFFIC_SECRET", currentSession.img, serverHandshakeTrafficSecret);
             LogHexDump("Tls13_ServerHandshakeTrafficSecret", serverHandshakeTrafficSecret);
-            byte[] clientKey = CipherSuite.a(cipher.pd(), clientHandshakeTrafficSecret, StringUtil.Pd("key"), Defaults.bbw, cipher.pK(), ProtocolConstants.Pg);
+            byte[] clientKey = CipherSuite.a(cipher.pd(), clientHandshakeTrafficSecret, StringUtil.Pd("key"), Defaults.bbw, cipher.pK(), HostNameMatcher.Tls13LabelPrefix);
             LogHexDump("Tls13_ClientHandshakeKey", clientKey);
-            byte[] clientIv = CipherSuite.a(cipher.pd(), clientHandshakeTrafficSecret, StringUtil.Pd("iv"), Defaults.bbw, cipher.pN(), ProtocolConstants.Pg);
+            byte[] clientIv = CipherSuite.a(cipher.pd(), clientHandshakeTrafficSecret, StringUtil.Pd("iv"), Defaults.bbw, cipher.pN(), HostNameMatcher.Tls13LabelPrefix);
             LogHexDump("Tls13_ClientHandshakeIV", clientIv);
-            byte[] serverKey = CipherSuite.a(cipher.pd(), serverHandshakeTrafficSecret, StringUtil.Pd("key"), Defaults.bbw, cipher.pK(), ProtocolConstants.Pg);
+            byte[] serverKey = CipherSuite.a(cipher.pd(), serverHandshakeTrafficSecret, StringUtil.Pd("key"), Defaults.bbw, cipher.pK(), HostNameMatcher.Tls13LabelPrefix);
             LogHexDump("Tls13_ServerHandshakeKey", serverKey);
-            byte[] serverIv = CipherSuite.a(cipher.pd(), serverHandshakeTrafficSecret, StringUtil.Pd("iv"), Defaults.bbw, cipher.pN(), ProtocolConstants.Pg);
+            byte[] serverIv = CipherSuite.a(cipher.pd(), serverHandshakeTrafficSecret, StringUtil.Pd("iv"), Defaults.bbw, cipher.pN(), HostNameMatcher.Tls13LabelPrefix);
             LogHexDump("Tls13_ServerHandshakeIV", serverIv);
-            byte[] masterDerived = CipherSuite.H(cipher.pd(), handshakeSecret, ProtocolConstants.imf, emptyHash, ProtocolConstants.Pg);
+            byte[] masterDerived = CipherSuite.H(cipher.pd(), handshakeSecret, HostNameMatcher.DerivedLabel, emptyHash, HostNameMatcher.Tls13LabelPrefix);
             currentSession.MasterSecret = CipherSuite.c(cipher.pd(), masterDerived, zeroKey);
             LogHexDump("MasterSecret", currentSession.MasterSecret);
             currentSession.WriteOverride(clientKey, clientIv);
             currentSession.WriteSwapped(serverKey, serverIv);
-            byte[] clientFinishedKey = CipherSuite.a(cipher.pd(), clientHandshakeTrafficSecret, ProtocolConstants.v, Defaults.bbw, cipher.pq(), ProtocolConstants.Pg);
+            byte[] clientFinishedKey = CipherSuite.a(cipher.pd(), clientHandshakeTrafficSecret, HostNameMatcher.FinishedLabel, Defaults.bbw, cipher.pq(), HostNameMatcher.Tls13LabelPrefix);
             LogHexDump("client_finished_key", clientFinishedKey);
-            byte[] serverFinishedKey = CipherSuite.a(cipher.pd(), serverHandshakeTrafficSecret, ProtocolConstants.v, Defaults.bbw, cipher.pq(), ProtocolConstants.Pg);
+            byte[] serverFinishedKey = CipherSuite.a(cipher.pd(), serverHandshakeTrafficSecret, HostNameMatcher.FinishedLabel, Defaults.bbw, cipher.pq(), HostNameMatcher.Tls13LabelPrefix);
             LogHexDump("server_finished_key", serverFinishedKey);
             currentSession.ExchangeRecords(clientFinishedKey, serverFinishedKey);
             currentSession.ExchangeIvs(clientIv, serverIv);
@@ -535,7 +535,7 @@ namespace BlobStorage
                         {
                             continue;
                         }
-                        int groupId = ProtocolConstants.D(groupName);
+                        int groupId = HostNameMatcher.GroupId(groupName);
                         namedGroupIds.Add(groupId);
                         bool offered = offeredGroupNames.Contains(groupName);
                         if (currentSession.IsClient)
@@ -609,7 +609,7 @@ namespace BlobStorage
                 string[] schemeNames = StringUtil.m(signatureAlgorithmsText, ",", true, false);
                 for (int i = 0; i < schemeNames.Length; i++)
                 {
-                    schemes.iR(ProtocolConstants.o(schemeNames[i]));
+                    schemes.iR(HostNameMatcher.SchemeId(schemeNames[i]));
                 }
                 WriteExtension(extensions, 13, schemes.e(), 2);
             }
@@ -623,7 +623,7 @@ namespace BlobStorage
                     int i = 0;
                     for (; i < curveNames.Length; i++)
                     {
-                        int curveId = ProtocolConstants.D(curveNames[i]);
+                        int curveId = HostNameMatcher.GroupId(curveNames[i]);
                         curves.iR(curveId);
                     }
                     WriteExtension(extensions, 10, curves.e(), 2);
@@ -947,7 +947,7 @@ namespace BlobStorage
             buffer.T(masterSecret);
             byte[] md5Hash = HashTriple(md5, masterSecret, CipherSuite.w, HashPair(md5, buffer.e(), CipherSuite.ill));
             byte[] sha1Hash = HashTriple(sha1, masterSecret, CipherSuite.L, HashPair(sha1, buffer.e(), CipherSuite.ilm));
-            return ProtocolConstants.a(md5Hash, sha1Hash);
+            return ProtocolConstants.Concat(md5Hash, sha1Hash);
         }
         private void SetMasterSecret(byte[] preMasterSecret)
         {
@@ -965,19 +965,19 @@ namespace BlobStorage
                 Ty("Use extended master secret");
                 byte[] messages = GetHandshakeMessages();
                 sessionHash = currentSession.ComputeDigest(messages);
-                byte[] seed = ProtocolConstants.OC(ProtocolConstants.g, sessionHash, Defaults.bbw);
+                byte[] seed = HostNameMatcher.Concat(HostNameMatcher.ExtendedMasterSecretLabel, sessionHash, Defaults.bbw);
                 LogHexDump("calc Session hash, hsMessages", messages);
                 LogHexDump("seed", seed);
                 return currentSession.PrfDispatch(preMasterSecret, seed, 48);
             }
             else
             {
-                byte[] label = ProtocolConstants.P;
+                byte[] label = HostNameMatcher.MasterSecretLabel;
                 byte[] clientRandom = currentSession.img;
                 LogHexDump("client-random", clientRandom);
                 byte[] serverRandom = currentSession.ServerRandom;
                 LogHexDump("server-random", serverRandom);
-                byte[] seed = ProtocolConstants.OC(label, clientRandom, serverRandom);
+                byte[] seed = HostNameMatcher.Concat(label, clientRandom, serverRandom);
                 return currentSession.PrfDispatch(preMasterSecret, seed, 48);
             }
         }
@@ -987,7 +987,7 @@ namespace BlobStorage
             LogHexDump("client-random", clientRandom);
             byte[] serverRandom = currentSession.ServerRandom;
             LogHexDump("server-random", serverRandom);
-            byte[] seed = ProtocolConstants.a(clientRandom, serverRandom);
+            byte[] seed = ProtocolConstants.Concat(clientRandom, serverRandom);
             return currentSession.PrfDispatch(preMasterSecret, seed, 48);
         }
     }

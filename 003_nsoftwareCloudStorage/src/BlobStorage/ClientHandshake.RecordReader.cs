@@ -123,7 +123,7 @@ namespace BlobStorage
 				int payloadLength = 0;
 				if (serverRandomBuffer != null)
 				{
-					byte[] keyMaterial = ProtocolConstants.a(serverRandomBuffer, record.a(5));
+					byte[] keyMaterial = ProtocolConstants.Concat(serverRandomBuffer, record.a(5));
 					record = new MessageBuffer(keyMaterial);
 					contentType = (byte)22;
 					payloadLength = keyMaterial.Length;

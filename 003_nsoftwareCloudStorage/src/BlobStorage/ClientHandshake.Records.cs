@@ -129,7 +129,7 @@ namespace BlobStorage
 		{
 			byte b = input.S();
 			byte b2 = input.S();
-			string alertText = ProtocolConstants.H(b2, this.ccr);
+			string alertText = HostNameMatcher.AlertName(b2, this.ccr);
 			bool flag = this.ccr && b2 == 1;
 			if (flag)
 			{

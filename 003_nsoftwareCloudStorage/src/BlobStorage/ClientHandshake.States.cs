@@ -450,7 +450,7 @@ namespace BlobStorage{
             }
             Status=statusAwaiter.GetResult();
             StatusCode=Status;
-            if (CheckRequested!=0&&StatusCode==ProtocolConstants.t)
+            if (CheckRequested!=0&&StatusCode==HostNameMatcher.Ok)
             {
               Owner.Ty("OCSP/CRL check OK.");
             }
@@ -464,7 +464,7 @@ namespace BlobStorage{
               throw new MailException(280,Messages[0]);
             }
             Side=(Owner.isClient?"Server":"Client");
-            if (StatusCode!=ProtocolConstants.t)
+            if (StatusCode!=HostNameMatcher.Ok)
             {
               ErrorMessage="Error verifying "+Side+" certificate: "+StringUtil.XX(StatusCode,4,true)+" "+Messages[0];
               Owner.Ty(ErrorMessage);
@@ -555,7 +555,7 @@ namespace BlobStorage{
             }
             else
             {
-              Digest=ProtocolConstants.OC(Owner.currentSession.img,Owner.currentSession.ServerRandom,ServerParams);
+              Digest=HostNameMatcher.Concat(Owner.currentSession.img,Owner.currentSession.ServerRandom,ServerParams);
               Hasher=Owner.TE(SignatureAlgorithm);
               Digest=Hasher.ComputeHash(Digest);
               SignatureSeed=Writer.ix(Writer.tM());
@@ -625,7 +625,7 @@ namespace BlobStorage{
           TaskAwaiter<byte[]> awaiter;
           if (num!=0)
           {
-            Buffer=ProtocolConstants.OC(Owner.currentSession.img,Owner.currentSession.ServerRandom,Input);
+            Buffer=HostNameMatcher.Concat(Owner.currentSession.img,Owner.currentSession.ServerRandom,Input);
             Buffer=Owner.TE(HashName).ComputeHash(Buffer);
             awaiter=Owner.currentSession.SignDataAsync(Buffer).GetAwaiter();
             if (!awaiter.IsCompleted)

@@ -327,8 +327,8 @@ namespace BlobStorage
 			{
 				return true;
 			}
-			bool[] accept = new bool[] { status == ProtocolConstants.t };
-			if (status != ProtocolConstants.t)
+			bool[] accept = new bool[] { status == HostNameMatcher.Ok };
+			if (status != HostNameMatcher.Ok)
 			{
 				message = "[" + StringUtil.XX((int)status, 4, true) + "] " + message;
 			}
@@ -701,7 +701,7 @@ namespace BlobStorage
 			int keyType = certificate == null ? 0 : certificate.cN();
 			for (int i = 0; i < names.Length; i++)
 			{
-				int scheme = ProtocolConstants.o(names[i]);
+				int scheme = HostNameMatcher.SchemeId(names[i]);
 				if (keyType == 1 && (scheme == 2052 || scheme == 2053 || scheme == 2054))
 				{
 					usable.Add(scheme);
@@ -911,7 +911,7 @@ namespace BlobStorage
 			extensions.iR(schemeNames.Length * 2);
 			for (int i = 0; i < schemeNames.Length; i++)
 			{
-				extensions.iR(ProtocolConstants.o(schemeNames[i]));
+				extensions.iR(HostNameMatcher.SchemeId(schemeNames[i]));
 			}
 			message.iR(extensions.o());
 			message.T(extensions.e());
@@ -1085,18 +1085,18 @@ namespace BlobStorage
 			byte[] transcriptHash = this.activeState.ComputeDigest(messages);
 			LogHexDump("h4", transcriptHash);
 			CipherSuite cipher = this.activeState.SelectReadState(sending);
-			byte[] clientSecret = CipherSuite.H(cipher.pd(), this.activeState.MasterSecret, HostNameMatcher.ClientApplicationTrafficLabel, transcriptHash, ProtocolConstants.Pg);
+			byte[] clientSecret = CipherSuite.H(cipher.pd(), this.activeState.MasterSecret, HostNameMatcher.ClientApplicationTrafficLabel, transcriptHash, HostNameMatcher.Tls13LabelPrefix);
 			if (keyLogFile.Length > 0) AppendLogLine("CLIENT_TRAFFIC_SECRET_0", this.activeState.img, clientSecret);
 			LogHexDump("context.Tls13_ClientTrafficSecret", clientSecret);
-			byte[] serverSecret = CipherSuite.H(cipher.pd(), this.activeState.MasterSecret, HostNameMatcher.ServerApplicationTrafficLabel, transcriptHash, ProtocolConstants.Pg);
+			byte[] serverSecret = CipherSuite.H(cipher.pd(), this.activeState.MasterSecret, HostNameMatcher.ServerApplicationTrafficLabel, transcriptHash, HostNameMatcher.Tls13LabelPrefix);
 			if (keyLogFile.Length > 0) AppendLogLine("SERVER_TRAFFIC_SECRET_0", this.activeState.img, serverSecret);
 			LogHexDump("context.Tls13_ServerTrafficSecret", serverSecret);
-			this.activeState.DigestBytes = CipherSuite.H(cipher.pd(), this.activeState.MasterSecret, HostNameMatcher.ExporterMasterLabel, transcriptHash, ProtocolConstants.Pg);
+			this.activeState.DigestBytes = CipherSuite.H(cipher.pd(), this.activeState.MasterSecret, HostNameMatcher.ExporterMasterLabel, transcriptHash, HostNameMatcher.Tls13LabelPrefix);
 			if (keyLogFile.Length > 0) AppendLogLine("EXPORTER_SECRET", this.activeState.img, this.activeState.DigestBytes);
-			this.activeState.ClientWriteKey = CipherSuite.a(cipher.pd(), clientSecret, StringUtil.Pd("key"), Defaults.bbw, cipher.pK(), ProtocolConstants.Pg);
-			this.activeState.ServerWriteKey = CipherSuite.a(cipher.pd(), clientSecret, StringUtil.Pd("iv"), Defaults.bbw, cipher.pN(), ProtocolConstants.Pg);
-			this.activeState.ClientIv = CipherSuite.a(cipher.pd(), serverSecret, StringUtil.Pd("key"), Defaults.bbw, cipher.pK(), ProtocolConstants.Pg);
-			this.activeState.ServerIv = CipherSuite.a(cipher.pd(), serverSecret, StringUtil.Pd("iv"), Defaults.bbw, cipher.pN(), ProtocolConstants.Pg);
+			this.activeState.ClientWriteKey = CipherSuite.a(cipher.pd(), clientSecret, StringUtil.Pd("key"), Defaults.bbw, cipher.pK(), HostNameMatcher.Tls13LabelPrefix);
+			this.activeState.ServerWriteKey = CipherSuite.a(cipher.pd(), clientSecret, StringUtil.Pd("iv"), Defaults.bbw, cipher.pN(), HostNameMatcher.Tls13LabelPrefix);
+			this.activeState.ClientIv = CipherSuite.a(cipher.pd(), serverSecret, StringUtil.Pd("key"), Defaults.bbw, cipher.pK(), HostNameMatcher.Tls13LabelPrefix);
+			this.activeState.ServerIv = CipherSuite.a(cipher.pd(), serverSecret, StringUtil.Pd("iv"), Defaults.bbw, cipher.pN(), HostNameMatcher.Tls13LabelPrefix);
 		}
 	}
 }

@@ -691,13 +691,13 @@ namespace BlobStorage
                                     bool shouldAccept = false;
 
                                     // partial match the beginning of the hostname
-                                    if (ProtocolConstants.S(cs.Bk(), this.targetHost))
+                                    if (HostNameMatcher.MatchesSubject(cs.Bk(), this.targetHost))
                                     {
                                         shouldAccept = true;
                                     }
 
                                     // partial match the end of the hostname
-                                    if (!shouldAccept && ProtocolConstants.f(cs.BA(), this.targetHost))
+                                    if (!shouldAccept && HostNameMatcher.MatchesAltNames(cs.BA(), this.targetHost))
                                     {
                                         shouldAccept = true;
                                     }

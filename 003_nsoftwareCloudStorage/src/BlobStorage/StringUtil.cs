@@ -247,7 +247,7 @@ namespace BlobStorage
 		// first followed by second
 		public static byte[] Xs(byte[] first, byte[] second)
 		{
-			return ProtocolConstants.a(first, second);
+			return ProtocolConstants.Concat(first, second);
 		}
 
 		// the same bytes

@@ -205,12 +205,12 @@ namespace BlobStorage
 
 			if (IsServer != s)
 			{
-				buffer.Append(ProtocolConstants.Q);
+				buffer.Append(ProtocolConstants.ServerCertificateVerifyContext);
 
 			}
 			else
 			{
-				buffer.Append(ProtocolConstants.F);
+				buffer.Append(ProtocolConstants.ClientCertificateVerifyContext);
 
 			}
 
@@ -233,7 +233,7 @@ namespace BlobStorage
 			}
 			else
 			{
-				string hash = ProtocolConstants.r(algorithmToUse);
+				string hash = HostNameMatcher.SchemeHashName(algorithmToUse);
 				return CipherFactory.D(hash).ComputeHash(buffer.ToArray());
 			}
 		}
@@ -244,22 +244,22 @@ namespace BlobStorage
 			{
 				if (IsSsl3())
 				{
-					return IsServer ? ProtocolConstants.T : ProtocolConstants.L;
+					return IsServer ? ProtocolConstants.Ssl3ClientSender : ProtocolConstants.Ssl3ServerSender;
 				}
 				else
 				{
-					return IsServer ? ProtocolConstants.s : ProtocolConstants.R;
+					return IsServer ? ProtocolConstants.ClientFinishedLabel : ProtocolConstants.ServerFinishedLabel;
 				}
 			}
 			else
 			{
 				if (IsSsl3())
 				{
-					return IsServer ? ProtocolConstants.L : ProtocolConstants.T;
+					return IsServer ? ProtocolConstants.Ssl3ServerSender : ProtocolConstants.Ssl3ClientSender;
 				}
 				else
 				{
-					return IsServer ? ProtocolConstants.R : ProtocolConstants.s;
+					return IsServer ? ProtocolConstants.ServerFinishedLabel : ProtocolConstants.ClientFinishedLabel;
 				}
 			}
 		}
@@ -332,7 +332,7 @@ namespace BlobStorage
 			byte[] seed = u;
 			if (s.Length != 0)
 			{
-				seed = ProtocolConstants.a(s, u);
+				seed = ProtocolConstants.Concat(s, u);
 			}
 			return PrfDispatch(p, seed, v);
 		}
@@ -435,7 +435,7 @@ namespace BlobStorage
 				if (HashIndex == 2) hashName = "SHA384";
 				if (IsTls13())
 				{
-					hashName = ProtocolConstants.r(VerifyAlgorithm);
+					hashName = HostNameMatcher.SchemeHashName(VerifyAlgorithm);
 				}
 				FipsCryptoFacade signer = new FipsCryptoFacade();
 				System.Security.Cryptography.RSAParameters rsaParameters;
@@ -481,7 +481,7 @@ namespace BlobStorage
 				if (HashIndex == 2) hashName = "SHA384";
 				if (IsTls13())
 				{
-					hashName = ProtocolConstants.r(VerifyAlgorithm);
+					hashName = HostNameMatcher.SchemeHashName(VerifyAlgorithm);
 				}
 				EcPublicParams key = null;
 
