@@ -17,7 +17,7 @@ namespace BlobStorage
 		{
 			lock (this.sessions)
 			{
-				this.sessions[ByteSlicer.TH(session.B())] = session;
+				this.sessions[ByteSlicer.TH(session.GetSessionId())] = session;
 			}
 		}
 

@@ -1023,14 +1023,14 @@ namespace BlobStorage
 				ObjectList2 types = new ObjectList2();
 				ObjectList2 values = new ObjectList2();
 				TlsConnection.ReadItemList(message, 2, 2, 2, types, values);
-				this.resumableSession.N(this.activeSession.t, this.activeSession.qgp, ticket, lifetime, ageAdd, nonce, this.serverName, this.activeSession.qgo.t.Ip());
+				this.resumableSession.SetTls13Ticket(this.activeSession.t, this.activeSession.qgp, ticket, lifetime, ageAdd, nonce, this.serverName, this.activeSession.qgo.t.Ip());
 			}
 			else
 			{
 				long lifetime = message.ReadIntegerBytes(4);
 				byte[] ticket = message.ReadBytes((int)message.ReadInt16());
 				byte[] sessionId = (this.pendingSession.t != null && this.pendingSession.t.Length != 0) ? this.pendingSession.t : this.NewSessionId();
-				this.resumableSession.OX(sessionId, this.pendingSession.O, ticket, lifetime, this.serverName);
+				this.resumableSession.SetSessionTicket(sessionId, this.pendingSession.O, ticket, lifetime, this.serverName);
 			}
 			return message.GetPosition() - start;
 		}
@@ -2438,7 +2438,7 @@ namespace BlobStorage
 			}
 			if (cachedSession != null)
 			{
-				this.pendingSession.O = cachedSession.c();
+				this.pendingSession.O = cachedSession.GetSecret();
 				this.sessionResumed = true;
 				this.DeriveKeyBlock(this.pendingSession);
 				this.SendChangeCipherSpec();
@@ -2788,7 +2788,7 @@ namespace BlobStorage
 				this.sessionResumed = false;
 				if (this.resumableSession != null && sessionId.Length != 0)
 				{
-					if (this.resumableSession.y(sessionId))
+					if (this.resumableSession.HasSessionId(sessionId))
 					{
 						this.state = 8;
 						this.DeriveKeyBlock(this.pendingSession);
@@ -3774,9 +3774,9 @@ namespace BlobStorage
 				if (this.CanResume())
 				{
 					TlsResumableSession session = this.resumableSession;
-					if (session.V().Length != 0)
+					if (session.GetTicket().Length != 0)
 					{
-						if (session.I())
+						if (session.IsTls13())
 						{
 							this.PreparePskResumption();
 						}
@@ -4029,11 +4029,11 @@ namespace BlobStorage
 			{
 				extensions.WriteBytes(this.extraExtensions);
 			}
-			if (this.CanResume() && this.resumableSession.V().Length != 0)
+			if (this.CanResume() && this.resumableSession.GetTicket().Length != 0)
 			{
-				if (this.resumableSession.I())
+				if (this.resumableSession.IsTls13())
 				{
-					byte[] ticket = this.resumableSession.V();
+					byte[] ticket = this.resumableSession.GetTicket();
 					PacketBuffer psk = new PacketBuffer();
 					psk.WriteUInt16(2 + ticket.Length + 4);
 					psk.WriteUInt16(ticket.Length);
@@ -4049,8 +4049,8 @@ namespace BlobStorage
 				else
 				{
 					extensions.WriteUInt16(35);
-					extensions.WriteUInt16(this.resumableSession.V().Length);
-					extensions.WriteBytes(this.resumableSession.V());
+					extensions.WriteUInt16(this.resumableSession.GetTicket().Length);
+					extensions.WriteBytes(this.resumableSession.GetTicket());
 				}
 			}
 			else
@@ -4229,7 +4229,7 @@ namespace BlobStorage
 			if (this.isClientSide)
 			{
 				this.resumableSession = new TlsResumableSession(this.pendingSession.t, this.pendingSession.O);
-				this.resumableSession.a(this.serverName);
+				this.resumableSession.SetHost(this.serverName);
 			}
 			else
 			{
@@ -4755,12 +4755,12 @@ namespace BlobStorage
 				session.qgk = this.activeSession.qgk;
 				session.O = this.activeSession.O;
 			}
-			if (this.resumableSession != null && this.resumableSession.k())
+			if (this.resumableSession != null && this.resumableSession.CanResume())
 			{
-				if (this.allowResumption && this.resumableSession.T(this.serverName))
+				if (this.allowResumption && this.resumableSession.IsForHost(this.serverName))
 				{
-					session.t = this.resumableSession.B();
-					session.O = this.resumableSession.c();
+					session.t = this.resumableSession.GetSessionId();
+					session.O = this.resumableSession.GetSecret();
 					this.FireStatus("Resuming previous SSL session.");
 				}
 			}
@@ -5103,7 +5103,7 @@ namespace BlobStorage
 
 		private bool CanResume()
 		{
-			return this.allowResumption && this.resumableSession != null && this.resumableSession.k();
+			return this.allowResumption && this.resumableSession != null && this.resumableSession.CanResume();
 		}
 
 		private void PreparePskResumption()
@@ -5112,16 +5112,16 @@ namespace BlobStorage
 			{
 				TlsSessionState session = new TlsSessionState();
 				session.K = 772;
-				session.qgo.H(this.resumableSession.r());
+				session.qgo.H(this.resumableSession.GetCipherSuite());
 				session.o();
 				CipherNames cipher = session.qgo.t;
 				this.pskBinder = new byte[cipher.D()];
-				this.obfuscatedTicketAge = this.resumableSession.G();
+				this.obfuscatedTicketAge = this.resumableSession.ObfuscatedTicketAge();
 				PacketBuffer hello = this.BuildClientHello();
 				this.SetHandshakeLength(hello);
-				this.pskBinder = this.ComputePskBinder(hello.ToArray(), cipher, this.resumableSession.c(), this.resumableSession.o());
-				this.pskNonce = this.resumableSession.o();
-				this.resumptionSecret = this.resumableSession.c();
+				this.pskBinder = this.ComputePskBinder(hello.ToArray(), cipher, this.resumableSession.GetSecret(), this.resumableSession.GetNonce());
+				this.pskNonce = this.resumableSession.GetNonce();
+				this.resumptionSecret = this.resumableSession.GetSecret();
 			}
 			catch (System.Exception ex)
 			{

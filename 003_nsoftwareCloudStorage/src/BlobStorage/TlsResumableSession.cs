@@ -22,19 +22,19 @@ namespace BlobStorage
 			this.secret = secret ?? ProviderBase.EmptyBytes;
 		}
 
-		public void a(string host)
+		public void SetHost(string host)
 		{
 			this.host = host ?? "";
 		}
 
 		// whether the session belongs to the host
-		public bool T(string host)
+		public bool IsForHost(string host)
 		{
 			return this.host.Equals(host ?? "", System.StringComparison.OrdinalIgnoreCase);
 		}
 
 		// whether there is something to resume with
-		public bool k()
+		public bool CanResume()
 		{
 			if (this.lifetime > 0 && ByteSlicer.B() - this.received > this.lifetime)
 			{
@@ -43,26 +43,26 @@ namespace BlobStorage
 			return this.secret.Length != 0 && (this.sessionId.Length != 0 || this.ticket.Length != 0);
 		}
 
-		public byte[] B() { return this.sessionId; }
-		public byte[] c() { return this.secret; }
-		public byte[] V() { return this.ticket; }
-		public byte[] o() { return this.nonce; }
-		public bool I() { return this.tls13; }
-		public int r() { return this.cipherSuite; }
+		public byte[] GetSessionId() { return this.sessionId; }
+		public byte[] GetSecret() { return this.secret; }
+		public byte[] GetTicket() { return this.ticket; }
+		public byte[] GetNonce() { return this.nonce; }
+		public bool IsTls13() { return this.tls13; }
+		public int GetCipherSuite() { return this.cipherSuite; }
 
-		public bool y(byte[] sessionId)
+		public bool HasSessionId(byte[] sessionId)
 		{
 			return ByteSlicer.gv(this.sessionId, sessionId);
 		}
 
 		// obfuscated ticket age in milliseconds (RFC 8446, 4.2.11.1)
-		public long G()
+		public long ObfuscatedTicketAge()
 		{
 			return ((ByteSlicer.B() - this.received) * 1000L + this.ageAdd) & 0xFFFFFFFFL;
 		}
 
 		// a TLS 1.3 ticket
-		public void N(byte[] sessionId, byte[] resumptionSecret, byte[] ticket, long lifetime, long ageAdd, byte[] nonce, string host, int cipherSuite)
+		public void SetTls13Ticket(byte[] sessionId, byte[] resumptionSecret, byte[] ticket, long lifetime, long ageAdd, byte[] nonce, string host, int cipherSuite)
 		{
 			this.sessionId = sessionId ?? ProviderBase.EmptyBytes;
 			this.secret = resumptionSecret ?? ProviderBase.EmptyBytes;
@@ -77,7 +77,7 @@ namespace BlobStorage
 		}
 
 		// a TLS 1.2 session ticket (RFC 5077)
-		public void OX(byte[] sessionId, byte[] masterSecret, byte[] ticket, long lifetime, string host)
+		public void SetSessionTicket(byte[] sessionId, byte[] masterSecret, byte[] ticket, long lifetime, string host)
 		{
 			this.sessionId = sessionId;
 			this.secret = masterSecret ?? this.secret;
