@@ -6,7 +6,7 @@ namespace BlobStorage
 	/// </summary>
 	internal sealed class CipherState
 	{
-		public CipherSuite N = null;
+		public CipherSuite Suite = null;
 
 		private byte[] fixedIv = Defaults.bbw;
 		private long sequence = 0;
@@ -15,29 +15,24 @@ namespace BlobStorage
 		internal bool active = false;
 
 		// whether the cipher comes from the platform's provider (CipherSuite.Create's server flag)
-		public void qj(bool platform)
+		public void SetPlatformProvider(bool platform)
 		{
 			platformProvider = platform;
 		}
 
 		// select the cipher suite by number
-		public void qd(int suite)
+		public void SetCipherSuiteId(int suite)
 		{
-			N = CipherSuite.Create(suite, platformProvider);
-			if (N == null)
+			Suite = CipherSuite.Create(suite, platformProvider);
+			if (Suite == null)
 			{
 				throw new MailException(276, "Unsupported cipher suite: 0x" + suite.ToString("X4"));
 			}
 		}
 
-		public void SetCipherSuiteId(int suite)
-		{
-			qd(suite);
-		}
-
 		public void SetCipherSuite(CipherSuite suite)
 		{
-			N = suite.Instantiate(platformProvider);
+			Suite = suite.Instantiate(platformProvider);
 		}
 
 		// compression method
@@ -46,13 +41,13 @@ namespace BlobStorage
 			compression = method;
 		}
 
-		public int x()
+		public int GetCompression()
 		{
 			return compression;
 		}
 
 		// switch to the negotiated keys: the sequence restarts at zero
-		public void o()
+		public void Activate()
 		{
 			active = true;
 			sequence = 0;
@@ -71,38 +66,28 @@ namespace BlobStorage
 		}
 
 		// whether the negotiated keys are in use
-		public bool m()
+		public bool IsActive()
 		{
 			return active;
 		}
 
 		// the cipher key and IV of this direction
-		public void Ov(byte[] key, byte[] iv)
+		public void SetKey(byte[] key, byte[] iv)
 		{
-			N.SetKey(key, iv);
+			Suite.SetKey(key, iv);
 		}
 
 		// the MAC key of this direction (the TLS 1.3 finished key)
-		public void pO(byte[] key)
+		public void SetMacKey(byte[] key)
 		{
-			N.SetMacKey(key);
+			Suite.SetMacKey(key);
 		}
 
 		// the fixed (implicit) IV of this direction
-		public void pg(byte[] iv)
+		public void SetFixedIv(byte[] iv)
 		{
 			fixedIv = iv ?? Defaults.bbw;
-			N.SetLocalKey(fixedIv);
-		}
-
-		public byte[] r()
-		{
-			return fixedIv;
-		}
-
-		public long U()
-		{
-			return NextSequence();
+			Suite.SetLocalKey(fixedIv);
 		}
 	}
 }

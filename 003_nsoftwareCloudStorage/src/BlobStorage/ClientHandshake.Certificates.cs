@@ -79,7 +79,7 @@ namespace BlobStorage
             }
 
             await HandleRecordAsync(currentSession.LocalCertificate, certificates);
-            if (currentSession.ReadState.N.pv() == 13 || currentSession.ReadState.N.pv() == 14)
+            if (currentSession.ReadState.Suite.pv() == 13 || currentSession.ReadState.Suite.pv() == 14)
             {
                 KeyExchangeContext context = KeyExchangeContext.U();
                 IDhKeyExchange exchange = context;
@@ -176,7 +176,7 @@ namespace BlobStorage
                 await SendError("ServerKeyExchange");
             }
 
-            switch (currentSession.ReadState.N.pv())
+            switch (currentSession.ReadState.Suite.pv())
             {
                 case 1:
                 case 2:
@@ -344,10 +344,10 @@ namespace BlobStorage
             int paramsEnd = reader.GetPosition();
             int paramsLength = paramsEnd - paramsStart;
             byte[] serverParams = reader.GetRange(paramsStart, paramsLength);
-            if (!currentSession.ReadState.N.IsAnonymous())
+            if (!currentSession.ReadState.Suite.IsAnonymous())
             {
                 bool usePss = false;
-                string hashName = currentSession.ReadState.N.Kg() ? "MD5SHA1" : "SHA1";
+                string hashName = currentSession.ReadState.Suite.Kg() ? "MD5SHA1" : "SHA1";
                 if (currentSession.IsTls12())
                 {
                     int hashType = reader.ReadByte();
@@ -419,14 +419,14 @@ namespace BlobStorage
             int paramsEnd = reader.GetPosition();
             int paramsLength = paramsEnd - paramsStart;
             byte[] serverParams = reader.GetRange(paramsStart, paramsLength);
-            if (!currentSession.ReadState.N.IsAnonymous())
+            if (!currentSession.ReadState.Suite.IsAnonymous())
             {
                 bool usePss = false;
-                string hashName = currentSession.ReadState.N.Kg() ? "MD5SHA1" : "SHA1";
+                string hashName = currentSession.ReadState.Suite.Kg() ? "MD5SHA1" : "SHA1";
                 if (currentSession.IsTls12())
                 {
                     int scheme = reader.ReadUInt16();
-                    if (currentSession.ReadState.N.Kg())
+                    if (currentSession.ReadState.Suite.Kg())
                     {
                         hashName = "SHA256";
                         if (currentSession.HashIndex == 2)

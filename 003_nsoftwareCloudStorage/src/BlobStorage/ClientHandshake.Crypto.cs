@@ -89,8 +89,8 @@ namespace BlobStorage
         private TlsContext BuildSessionState()
         {
             TlsContext t1 = new TlsContext();
-            t1.ReadState.qj(verifyPeers);
-            t1.WriteState.qj(verifyPeers);
+            t1.ReadState.SetPlatformProvider(verifyPeers);
+            t1.WriteState.SetPlatformProvider(verifyPeers);
             t1.IsServer = isClient;
             t1.Version = 0x0301;
             t1.Certificate = ecCurveParams;
@@ -126,7 +126,7 @@ namespace BlobStorage
         private void DeriveKeyBlock(TlsContext t0)
         {
             byte[] b1 = t0.MasterSecret;
-            CipherSuite t2 = t0.ReadState.N;
+            CipherSuite t2 = t0.ReadState.Suite;
             byte[] b3 = t0.IsSsl3() ? Defaults.bbw : HostNameMatcher.KeyExpansionLabel;
             byte[] b4 = ProtocolConstants.Concat(t0.ServerRandom, t0.img);
             if (t2.pw())
@@ -225,12 +225,12 @@ namespace BlobStorage
             t6.id(activeState.Version);
             t6.iR(c3);
             t6.T(b1, i2, c3);
-            return t0.N.G(t6.e());
+            return t0.Suite.G(t6.e());
         }
 
         private byte[] EncryptTls12Record(CipherState t0, byte[] b1, int i2, int c3, long l4, byte t5)
         {
-            CipherSuite t6 = t0.N;
+            CipherSuite t6 = t0.Suite;
             byte[] b7 = t6.pY();
             byte[] b8 = t6.pR();
             MessageBuffer t9 = new MessageBuffer(b7.Length + 8 + 1 + 2 + c3 + b8.Length);
@@ -498,9 +498,9 @@ namespace BlobStorage
             {
                 TlsContext context = new TlsContext();
                 context.Version = 0x0304;
-                context.ReadState.qd(serverNameIndication.o());
+                context.ReadState.SetCipherSuiteId(serverNameIndication.o());
                 context.SelectHashAlgorithm();
-                CipherSuite suite = context.ReadState.N;
+                CipherSuite suite = context.ReadState.Suite;
                 pskBinder = new byte[suite.pq()];
                 ticketAgeMillis = serverNameIndication.U();
                 MessageBuffer hello = BuildServerHello();
@@ -579,9 +579,9 @@ namespace BlobStorage
                     }
                     TlsContext context = new TlsContext();
                     context.Version = 0x0304;
-                    context.ReadState.qd(cipher[0]);
+                    context.ReadState.SetCipherSuiteId(cipher[0]);
                     context.SelectHashAlgorithm();
-                    CipherSuite suite = context.ReadState.N;
+                    CipherSuite suite = context.ReadState.Suite;
                     byte[] binder = ComputeBinderValue(hello, suite, secret, new byte[0]);
                     if (StringUtil.XX(binder, (byte[])binders[index]))
                     {

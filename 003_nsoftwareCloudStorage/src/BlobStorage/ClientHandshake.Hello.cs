@@ -80,7 +80,7 @@ namespace BlobStorage {
 				await ApplyStateAsync(currentSession);
 
 				if (!isVersionSupported) {
-					if (clientAuthEnabled && !currentSession.ReadState.N.IsAnonymous()) {
+					if (clientAuthEnabled && !currentSession.ReadState.Suite.IsAnonymous()) {
 						await WriteChangeCipherSpec();
 					}
 					await DrainPending();
@@ -89,7 +89,7 @@ namespace BlobStorage {
 
 				await SendCertificate(currentSession);
 				Ti(true);
-				handshakeStage = (clientAuthEnabled && !currentSession.ReadState.N.IsAnonymous()) ? 3 : 8;
+				handshakeStage = (clientAuthEnabled && !currentSession.ReadState.Suite.IsAnonymous()) ? 3 : 8;
 				return;
 			}
 
@@ -109,11 +109,11 @@ namespace BlobStorage {
 
 			BA();
 			try {
-				if (ecCurveParams != null && !currentSession.ReadState.N.IsAnonymous()) {
+				if (ecCurveParams != null && !currentSession.ReadState.Suite.IsAnonymous()) {
 					await DrainPending();
 				}
 				await ReadVerifyData();
-				if (clientAuthEnabled && !currentSession.ReadState.N.IsAnonymous()) {
+				if (clientAuthEnabled && !currentSession.ReadState.Suite.IsAnonymous()) {
 					await ReadAlert();
 				}
 				await ReadHandshake();
@@ -348,7 +348,7 @@ namespace BlobStorage {
 			}
 
 			Ty(FormatSelectedVersion(currentSession.Version));
-			Ty("Selected " + currentSession.ReadState.N?.ToString() + " cipher suite");
+			Ty("Selected " + currentSession.ReadState.Suite?.ToString() + " cipher suite");
 			handshakeStage = 1;
 			isVersionSupported = false;
 

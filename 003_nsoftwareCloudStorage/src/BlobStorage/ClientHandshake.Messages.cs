@@ -13,10 +13,10 @@ namespace BlobStorage {
 			int length = reader.U();
 			byte[] data = reader.U(modulusStart, length - modulusStart);
 			bool flag = false;
-			string hashAlgorithm = this.currentSession.ReadState.N.Kg() ? "MD5SHA1" : "SHA1";
+			string hashAlgorithm = this.currentSession.ReadState.Suite.Kg() ? "MD5SHA1" : "SHA1";
 			if (this.currentSession.IsTls12()) {
 				int index = reader.tM();
-				if (this.currentSession.ReadState.N.Kg()) {
+				if (this.currentSession.ReadState.Suite.Kg()) {
 					hashAlgorithm = "SHA256";
 					if (this.currentSession.HashIndex == 2) hashAlgorithm = "SHA384";
 				}
@@ -98,7 +98,7 @@ namespace BlobStorage {
 			if (this.handshakeStage != 8 && this.handshakeStage != 4) {
 				await this.SendError("ClientKeyExchange");
 			}
-			int keyExchangeKind = this.currentSession.ReadState.N.pv();
+			int keyExchangeKind = this.currentSession.ReadState.Suite.pv();
 			if (keyExchangeKind == 1 || keyExchangeKind == 2) {
 				this.LogHandshakeEvent(message, exchangeMode);
 			} else if (keyExchangeKind >= 11 && keyExchangeKind <= 15) {
@@ -135,7 +135,7 @@ namespace BlobStorage {
 					break;
 				}
 				report += versionName;
-				CipherSuite cipherSuite = this.activeState.ReadState.N;
+				CipherSuite cipherSuite = this.activeState.ReadState.Suite;
 				report = report + " Cipher: " + cipherSuite.pb() + " Cipher strength: " + (cipherSuite.pK() * 8).ToString();
 				if (cipherSuite.pw() == false) {
 					report = report + " Hash: " + cipherSuite.ps();
@@ -161,7 +161,7 @@ namespace BlobStorage {
 				if (this.ccr) {
 					try {
 						var resumeSecret = this.activeState.ComputeDigest(this.handshakeMessages.e());
-						this.activeState.SeedBytes = CipherSuite.H(this.activeState.ReadState.N.pd(), this.activeState.MasterSecret, HostNameMatcher.ResumptionMasterLabel, resumeSecret, HostNameMatcher.Tls13LabelPrefix);
+						this.activeState.SeedBytes = CipherSuite.H(this.activeState.ReadState.Suite.pd(), this.activeState.MasterSecret, HostNameMatcher.ResumptionMasterLabel, resumeSecret, HostNameMatcher.Tls13LabelPrefix);
 						resumeSecret = null;
 					} catch (Exception cs) {
 						throw new MailException(cs);
@@ -271,11 +271,11 @@ namespace BlobStorage {
 			body.T(serverHello.ServerRandom);
 			body.iN(serverHello.SessionId.Length);
 			body.T(serverHello.SessionId);
-			int cipherSuite = serverHello.ReadState.N.Kt();
+			int cipherSuite = serverHello.ReadState.Suite.Kt();
 			body.iR(cipherSuite);
 			MessageBuffer extensions = new MessageBuffer();
 			if (this.ccr) {
-				body.iN(serverHello.ReadState.x());
+				body.iN(serverHello.ReadState.GetCompression());
 				extensions.iR(51);
 				MessageBuffer signatureBlock = new MessageBuffer();
 				signatureBlock.iR(serverHello.PrivateKey.I());
@@ -297,7 +297,7 @@ namespace BlobStorage {
 				signatureBlock = null;
 				signatureBytes = null;
 			} else {
-				body.iN(serverHello.ReadState.x());
+				body.iN(serverHello.ReadState.GetCompression());
 				if (CipherSuite.Bc(cipherSuite)) {
 					MessageBuffer cipherList = new MessageBuffer();
 					for (int index = 0; index < EcPointFormats.Length; index++) {

@@ -63,7 +63,7 @@ namespace BlobStorage
             byte[] sharedSecret = currentSession.PrivateKey.pg();
             LogHexDump("dhSecret", sharedSecret);
             currentSession.SelectHashAlgorithm();
-            CipherSuite cipher = currentSession.ReadState.N;
+            CipherSuite cipher = currentSession.ReadState.Suite;
             byte[] zeroKey = new byte[cipher.pq()];
             if (isVersionSupported)
             {
@@ -112,8 +112,8 @@ namespace BlobStorage
             LogHexDump("server_finished_key", serverFinishedKey);
             currentSession.ExchangeRecords(clientFinishedKey, serverFinishedKey);
             currentSession.ExchangeIvs(clientIv, serverIv);
-            currentSession.ReadState.o();
-            currentSession.WriteState.o();
+            currentSession.ReadState.Activate();
+            currentSession.WriteState.Activate();
             if (activeState == null) activeState = currentSession;
             else activeState.CopyFrom(currentSession);
         }
@@ -387,7 +387,7 @@ namespace BlobStorage
                 if (currentSession.LocalCertificate == null) throw new MailException(276, "Client has no certificate and didn't provide ECDH keys");
                 throw new MailException(278, "Certificates with Fixed Elliptic Curve Diffie-Hellman keys not supported at this time");
             }
-            if (currentSession.ReadState.N.pv() == 14 || currentSession.ReadState.N.pv() == 13)
+            if (currentSession.ReadState.Suite.pv() == 14 || currentSession.ReadState.Suite.pv() == 13)
             {
                 var curve = (EcPublicParams)CertificateBuilder.GetEcParameters(ecCurveParams);
                 ((IDhKeyExchange)(object)currentSession.PrivateKey).o(curve);
@@ -784,13 +784,13 @@ namespace BlobStorage
         }
         private void RestoreCipherState(TlsContext state)
         {
-            state.ReadState.qd(state.ReadState.N.Kt());
-            state.WriteState.qd(state.WriteState.N.Kt());
+            state.ReadState.SetCipherSuiteId(state.ReadState.Suite.Kt());
+            state.WriteState.SetCipherSuiteId(state.WriteState.Suite.Kt());
             state.WriteOverride(state.ClientWriteKey, state.ServerWriteKey);
             state.WriteSwapped(state.ClientIv, state.ServerIv);
             state.ExchangeIvs(state.ServerWriteKey, state.ServerIv);
-            state.ReadState.o();
-            state.WriteState.o();
+            state.ReadState.Activate();
+            state.WriteState.Activate();
         }
         [System.Runtime.CompilerServices.AsyncStateMachine(typeof(SendRecordAsync))]
         private Task SendRecords(int firstValue, int secondValue)
@@ -929,8 +929,8 @@ namespace BlobStorage
             else
             {
                 byte[] digest = state.ComputeDigest(messages);
-                CipherSuite suite = state.WriteState.N;
-                if (suite == null) suite = state.ReadState.N;
+                CipherSuite suite = state.WriteState.Suite;
+                if (suite == null) suite = state.ReadState.Suite;
                 return activeState.DecryptWithSeed(masterSecret, label, digest, suite.KF());
             }
         }

@@ -86,7 +86,7 @@ namespace BlobStorage
 			if (sendTicket == true)
 			{
 				MessageBuffer buffer = TX((byte)4);
-				byte[] ticketBytes = EncryptTicket(activeState.e.N.Kt(), activeState.w, StringUtil.o());
+				byte[] ticketBytes = EncryptTicket(activeState.e.Suite.Kt(), activeState.w, StringUtil.o());
 				buffer.iY(604800); // Lifetime
 				buffer.T(FipsCryptoFacade.GenerateRandomBytes(4)); // Age Add
 				buffer.iN(0); //No Nonce
@@ -192,22 +192,22 @@ namespace BlobStorage
 			MessageBuffer additionalData = null;
 			byte[] ciphertext = Defaults.bbw;
 			byte[] authTag = Defaults.bbw;
-			if (activeState.e.N.pw())
+			if (activeState.e.Suite.pw())
 			{
 				nonce = new MessageBuffer(); // nonce
 				additionalData = new MessageBuffer(); // additional_data
 				if (ccr)
 				{
-					if (recordLength <= activeState.e.N.pu())
+					if (recordLength <= activeState.e.Suite.pu())
 					{
 						await SendRecords(2, 50);
 						throw new MailException(286, "AEAD encrypted packet is too short.");
 					}
-					byte[] iv = activeState.e.r(); // per_connection_iv or client_write_iv
-					long sequenceNumber = activeState.e.U();
+					byte[] iv = activeState.e.FixedIv(); // per_connection_iv or client_write_iv
+					long sequenceNumber = activeState.e.NextSequence();
 					nonce.T(P(iv, sequenceNumber)); // Using the per_connection_iv, sequence number network byte order
-					ciphertext = input.ix(input.c() - activeState.e.N.pu()); // encrypted_record
-					authTag = input.ix(activeState.e.N.pu());
+					ciphertext = input.ix(input.c() - activeState.e.Suite.pu()); // encrypted_record
+					authTag = input.ix(activeState.e.Suite.pu());
 					/*
 					 struct {
 						opaque content[TLSPlaintext.length];
@@ -222,35 +222,35 @@ namespace BlobStorage
 				}
 				else
 				{
-					if (recordLength < 8 + activeState.e.N.pu())
+					if (recordLength < 8 + activeState.e.Suite.pu())
 					{
 						await SendRecords(2, 50);
 						throw new MailException(286, "AEAD encrypted packet is too short.");
 					}
-					long explicitSequence = activeState.e.U(); // 64 bit sequence number
+					long explicitSequence = activeState.e.NextSequence(); // 64 bit sequence number
 					byte[] explicitNonce = input.ix(8); //Explicit Nonce on wire used
-					int innerLength = recordLength - 8 - activeState.e.N.pu(); // Length without Explicit Nonce and tag
-					nonce.T(activeState.e.N.pl()); // server_write_iv
+					int innerLength = recordLength - 8 - activeState.e.Suite.pu(); // Length without Explicit Nonce and tag
+					nonce.T(activeState.e.Suite.pl()); // server_write_iv
 					nonce.T(explicitNonce); // explicit_nonce
 					additionalData.iJ(explicitSequence); // Provide sequence number
 					additionalData.ii(contentType); // 5 bytes of addtional data; we don't currently have the plaintext
 					additionalData.id(version);
 					additionalData.iR(innerLength);
 					ciphertext = input.ix(innerLength); // encrypted_record
-					authTag = input.ix(activeState.e.N.pu());
+					authTag = input.ix(activeState.e.Suite.pu());
 				}
 				try
 				{
-					activeState.e.N.B(nonce.e(), additionalData.e(), authTag);
+					activeState.e.Suite.B(nonce.e(), additionalData.e(), authTag);
 					if (isLogging)
 					{
 						LogHexDump("AEAD decrypt Nonce", nonce.e());
 						LogHexDump("AEAD decrypt additional_data", additionalData.e());
 						LogHexDump("AEAD decrypt tag", authTag);
-						LogHexDump("AEAD encrypt Key", activeState.e.N.pM());
+						LogHexDump("AEAD encrypt Key", activeState.e.Suite.pM());
 						LogHexDump("AEAD encrypted data", ciphertext);
 					}
-					byte[] plaintext = activeState.e.N.D(ciphertext);
+					byte[] plaintext = activeState.e.Suite.D(ciphertext);
 					LogHexDump("PlainText from Decrypted", plaintext);
 					if (ccr)
 					{
@@ -298,12 +298,12 @@ namespace BlobStorage
 				record.id(version); // store the version
 				byte[] encrypted = input.ix(recordLength);
 				LogHexDump("Encrypted data", encrypted);
-				byte[] decrypted = activeState.e.N.D(encrypted);
+				byte[] decrypted = activeState.e.Suite.D(encrypted);
 				LogHexDump("Decrypted data", decrypted);
 				int dataLength = decrypted.Length;
 				int paddingLength = 0;
 				int explicitOffset = 0;
-				if (!activeState.e.N.pX())
+				if (!activeState.e.Suite.pX())
 				{
 					paddingLength = (dataLength > 0) ? (decrypted[dataLength - 1] & 0xFF) : 0;
 					if (paddingLength >= dataLength)
@@ -313,20 +313,20 @@ namespace BlobStorage
 					}
 					if (activeState.r())
 					{
-						explicitOffset += activeState.e.N.pN();
+						explicitOffset += activeState.e.Suite.pN();
 					}
 				}
-				int macSize = activeState.e.N.pq();
-				int plaintextLength = dataLength - macSize - (activeState.e.N.pX() ? 0 : paddingLength + 1);
+				int macSize = activeState.e.Suite.pq();
+				int plaintextLength = dataLength - macSize - (activeState.e.Suite.pX() ? 0 : paddingLength + 1);
 				if (plaintextLength < explicitOffset)
 				{
 					await SendRecords(2, 20);
 					throw new MailException(286, "Invalid MAC found in encrypted packet");
 				}
-				long macSequence = activeState.e.U();
+				long macSequence = activeState.e.NextSequence();
 				byte[] mac = EncryptRecord(activeState.e, decrypted, explicitOffset, plaintextLength - explicitOffset, macSequence, contentType);
 				int paddingDiff = 0;
-				if (!activeState.e.N.pX())
+				if (!activeState.e.Suite.pX())
 				{
 					if (activeState.T())
 					{

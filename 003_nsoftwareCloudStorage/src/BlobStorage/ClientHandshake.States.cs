@@ -25,7 +25,7 @@ namespace BlobStorage{
             State=num=-1;
             break;
           default:
-            Flight=Owner.currentSession.WriteState.N.pv();
+            Flight=Owner.currentSession.WriteState.Suite.pv();
             int flight=Flight;
             int nextState;
             if ((uint)(flight-1)<=1u)

@@ -406,7 +406,7 @@ namespace BlobStorage
 			record.id(version);
 			record.iR(payload.o());
 			record.T(payload.y(), 0, payload.o());
-			if (this.activeState != null && this.activeState.WriteState.m())
+			if (this.activeState != null && this.activeState.WriteState.IsActive())
 			{
 				await Output(EncryptRecordOut(record, contentType, version, payload));
 			}
@@ -430,7 +430,7 @@ namespace BlobStorage
 		private MessageBuffer EncryptRecordOut(MessageBuffer record, byte contentType, short version, MessageBuffer payload)
 		{
 			CipherState state = this.activeState.WriteState;
-			CipherSuite suite = state.N;
+			CipherSuite suite = state.Suite;
 			byte[] data = StringUtil.a(payload.y(), 0, payload.o());
 			byte outerType = contentType;
 			if (this.ccr)
@@ -607,7 +607,7 @@ namespace BlobStorage
 				this.activeState = this.currentSession;
 			}
 			this.activeState.ReadState = this.currentSession.ReadState;
-			this.activeState.ReadState.o();
+			this.activeState.ReadState.Activate();
 			Ty("ChangeCipherSpec message received. Switching read context");
 			this.activeState.CopyFrom(this.currentSession);
 		}
@@ -626,7 +626,7 @@ namespace BlobStorage
 				ObjectList values = new ObjectList();
 				ClientHandshake.T(message, 2, 2, 2, types, values);
 				this.serverNameIndication = new HttpProxySettings(this.activeState.SessionId, this.activeState.SeedBytes);
-				this.serverNameIndication.SetTicket(ticket, lifetime, ageAdd, nonce, this.pskIdentity, this.activeState.ReadState.N.Kt(), true);
+				this.serverNameIndication.SetTicket(ticket, lifetime, ageAdd, nonce, this.pskIdentity, this.activeState.ReadState.Suite.Kt(), true);
 			}
 			else
 			{
@@ -634,7 +634,7 @@ namespace BlobStorage
 				byte[] ticket = message.ix(message.tM());
 				byte[] sessionId = (this.currentSession.SessionId != null && this.currentSession.SessionId.Length != 0) ? this.currentSession.SessionId : GenerateRandomKey();
 				this.serverNameIndication = new HttpProxySettings(sessionId, this.currentSession.MasterSecret);
-				this.serverNameIndication.SetTicket(ticket, lifetime, 0, Defaults.bbw, this.pskIdentity, this.currentSession.ReadState.N.Kt(), false);
+				this.serverNameIndication.SetTicket(ticket, lifetime, 0, Defaults.bbw, this.pskIdentity, this.currentSession.ReadState.Suite.Kt(), false);
 			}
 			return message.U() - start;
 		}
@@ -812,7 +812,7 @@ namespace BlobStorage
 				this.activeState = this.currentSession;
 			}
 			this.activeState.WriteState = this.currentSession.WriteState;
-			this.activeState.WriteState.o();
+			this.activeState.WriteState.Activate();
 			Ty("ChangeCipherSpec message sent. Switching write context");
 		}
 
@@ -921,7 +921,7 @@ namespace BlobStorage
 
 		private async Task SendServerKeyExchangeAsync()
 		{
-			switch (this.currentSession.ReadState.N.pv())
+			switch (this.currentSession.ReadState.Suite.pv())
 			{
 				case 2:
 					if (this.currentSession.NeedsBigKeyPath())
@@ -985,7 +985,7 @@ namespace BlobStorage
 			byte[] parameterBytes = parameters.e();
 			MessageBuffer message = TX((byte)12);
 			message.T(parameterBytes);
-			string hashName = KeyExchangeHash(message, this.currentSession.ReadState.N.Kg(), true);
+			string hashName = KeyExchangeHash(message, this.currentSession.ReadState.Suite.Kg(), true);
 			byte[] signature = await SignKeyExchangeAsync(parameterBytes, hashName);
 			message.iR(signature.Length);
 			message.T(signature);
@@ -996,7 +996,7 @@ namespace BlobStorage
 		private async Task SendDhServerKeyExchangeAsync()
 		{
 			KeyExchangeContext exchange = KeyExchangeContext.H();
-			exchange.B(this.currentSession.ReadState.N.IsExport(), this.dhKeySize, false);
+			exchange.B(this.currentSession.ReadState.Suite.IsExport(), this.dhKeySize, false);
 			byte[] prime = TlsContext.StripLeadingZero(exchange.GetPrime());
 			byte[] generator = exchange.GetGenerator();
 			byte[] publicKey = TlsContext.StripLeadingZero(exchange.pb());
@@ -1010,9 +1010,9 @@ namespace BlobStorage
 			byte[] parameterBytes = parameters.e();
 			MessageBuffer message = TX((byte)12);
 			message.T(parameterBytes);
-			if (!this.currentSession.ReadState.N.IsAnonymous())
+			if (!this.currentSession.ReadState.Suite.IsAnonymous())
 			{
-				string hashName = KeyExchangeHash(message, this.currentSession.ReadState.N.Kg(), true);
+				string hashName = KeyExchangeHash(message, this.currentSession.ReadState.Suite.Kg(), true);
 				byte[] signature = await SignKeyExchangeAsync(parameterBytes, hashName);
 				message.iR(signature.Length);
 				message.T(signature);
@@ -1035,7 +1035,7 @@ namespace BlobStorage
 			byte[] parameterBytes = parameters.e();
 			MessageBuffer message = TX((byte)12);
 			message.T(parameterBytes);
-			if (!this.currentSession.ReadState.N.IsAnonymous())
+			if (!this.currentSession.ReadState.Suite.IsAnonymous())
 			{
 				string hashName = "MD5SHA1";
 				if (this.currentSession.IsTls12())
@@ -1043,7 +1043,7 @@ namespace BlobStorage
 					int hashId = this.currentSession.HashIndex == 1 ? 4 : (this.currentSession.HashIndex == 2 ? 5 : 2);
 					hashName = hashId == 4 ? "SHA256" : (hashId == 5 ? "SHA384" : "SHA1");
 					message.iN(hashId);
-					message.iN(this.currentSession.ReadState.N.pv() == 11 ? 3 : 1);
+					message.iN(this.currentSession.ReadState.Suite.pv() == 11 ? 3 : 1);
 				}
 				byte[] signature = await SignKeyExchangeAsync(parameterBytes, hashName);
 				message.iR(signature.Length);
@@ -1061,7 +1061,7 @@ namespace BlobStorage
 			message.iN(session.SessionId.Length);
 			message.T(session.SessionId);
 			message.iR(cipherSuite);
-			message.iN(session.ReadState.x());
+			message.iN(session.ReadState.GetCompression());
 			MessageBuffer extensions = new MessageBuffer();
 			extensions.iR(51);
 			extensions.iR(2);

@@ -61,17 +61,17 @@ namespace BlobStorage
 
 		public CipherSuite SelectReadState(bool p)
 		{
-			return p ? WriteState.N : ReadState.N;
+			return p ? WriteState.Suite : ReadState.Suite;
 		}
 
 		public bool WriteKeyIsLarge()
 		{
-			return WriteState.m();
+			return WriteState.IsActive();
 		}
 
 		public bool ReadKeyIsLarge()
 		{
-			return ReadState.m();
+			return ReadState.IsActive();
 		}
 
 		public void SetPeerRsaKey(System.Security.Cryptography.RSAParameters p)
@@ -118,11 +118,11 @@ namespace BlobStorage
 		{
 			if (IsServer)
 			{
-				WriteState.Ov(p, s);
+				WriteState.SetKey(p, s);
 			}
 			else
 			{
-				ReadState.Ov(p, s);
+				ReadState.SetKey(p, s);
 			}
 		}
 
@@ -130,11 +130,11 @@ namespace BlobStorage
 		{
 			if (IsServer)
 			{
-				ReadState.Ov(p, s);
+				ReadState.SetKey(p, s);
 			}
 			else
 			{
-				WriteState.Ov(p, s);
+				WriteState.SetKey(p, s);
 			}
 		}
 
@@ -142,13 +142,13 @@ namespace BlobStorage
 		{
 			if (IsServer)
 			{
-				ReadState.pO(s);
-				WriteState.pO(p);
+				ReadState.SetMacKey(s);
+				WriteState.SetMacKey(p);
 			}
 			else
 			{
-				ReadState.pO(p);
-				WriteState.pO(s);
+				ReadState.SetMacKey(p);
+				WriteState.SetMacKey(s);
 			}
 		}
 
@@ -156,13 +156,13 @@ namespace BlobStorage
 		{
 			if (IsServer)
 			{
-				ReadState.pg(s);
-				WriteState.pg(p);
+				ReadState.SetFixedIv(s);
+				WriteState.SetFixedIv(p);
 			}
 			else
 			{
-				ReadState.pg(p);
-				WriteState.pg(s);
+				ReadState.SetFixedIv(p);
+				WriteState.SetFixedIv(s);
 			}
 		}
 
@@ -173,7 +173,7 @@ namespace BlobStorage
 
 		public void SelectHashAlgorithm()
 		{
-			HashIndex = ReadState.N.GetPrfHash((int)Version);
+			HashIndex = ReadState.Suite.GetPrfHash((int)Version);
 		}
 
 		public byte[] ComputeDigest(byte[] p)
@@ -282,7 +282,7 @@ namespace BlobStorage
 
 		public bool NeedsBigKeyPath()
 		{
-			if (ReadState.N.IsExport())
+			if (ReadState.Suite.IsExport())
 			{
 				if (Certificate != null)
 				{
@@ -669,7 +669,7 @@ namespace BlobStorage
 		public int imt { get { return HashAlgorithm; } set { HashAlgorithm = value; } }
 		public bool t { get { return Resumed; } set { Resumed = value; } }
 		public CipherState e { get { return ReadState; } }
-		public bool n() { return ReadState.m(); }
+		public bool n() { return ReadState.IsActive(); }
 		public bool r() { return AtLeastTls11(); }
 		public bool T() { return AtLeastTls10(); }
 		// a HelloRetryRequest was received (TLS 1.3)
