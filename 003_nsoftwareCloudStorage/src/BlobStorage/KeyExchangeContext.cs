@@ -16,13 +16,13 @@ namespace BlobStorage
 		// an elliptic-curve exchange
 		public static KeyExchangeContext U()
 		{
-			return new KeyExchangeContext(TlsKeyExchange.J());
+			return new KeyExchangeContext(TlsKeyExchange.CreateEllipticCurve());
 		}
 
 		// a finite-field exchange
 		public static KeyExchangeContext H()
 		{
-			return new KeyExchangeContext(TlsKeyExchange.y());
+			return new KeyExchangeContext(TlsKeyExchange.CreateFiniteField());
 		}
 
 		private TlsEcdhKeyExchange Ec()
@@ -52,78 +52,78 @@ namespace BlobStorage
 			point[0] = 4;
 			System.Array.Copy(key.E, 0, point, 1, key.E.Length);
 			System.Array.Copy(key.fky, 0, point, 1 + key.E.Length, key.fky.Length);
-			exchange.vp(point);
+			exchange.SetPeerKey(point);
 		}
 
 		public override void qR(byte[] peerKey)
 		{
-			exchange.vp(peerKey);
+			exchange.SetPeerKey(peerKey);
 		}
 
 		// a finite-field group (named, or for a server the default one), export or not
 		public void B(bool export, int group, bool isGroup)
 		{
-			exchange.S(export, group, isGroup);
+			exchange.SetGroup(export, group, isGroup);
 		}
 
 		// the server's finite-field parameters
 		public void SetPrime(byte[] prime)
 		{
-			exchange.J(prime);
+			exchange.SetPrime(prime);
 		}
 
 		public void SetGenerator(byte[] generator)
 		{
-			exchange.B(generator);
+			exchange.SetGenerator(generator);
 		}
 
 		public byte[] GetPrime()
 		{
-			return exchange.L();
+			return exchange.GetPrime();
 		}
 
 		public byte[] GetGenerator()
 		{
-			return exchange.n();
+			return exchange.GetGenerator();
 		}
 
 		// make the key pair where there is none
 		public void a()
 		{
-			exchange.H();
+			exchange.GenerateKeyPair();
 		}
 
 		// the local public value
 		public byte[] pC()
 		{
-			return exchange.vv();
+			return exchange.GetPublicKey();
 		}
 
 		public byte[] pb()
 		{
-			return exchange.vN();
+			return exchange.GetPublicKey();
 		}
 
 		// the shared secret: computed now (pO), computed and kept (pq), the kept one (pg)
 		public byte[] pO()
 		{
-			return exchange.vK();
+			return exchange.ComputeSharedSecret();
 		}
 
 		public void pq()
 		{
-			exchange.vh();
+			exchange.StoreSharedSecret();
 		}
 
 		public byte[] pg()
 		{
-			return exchange.vF();
+			return exchange.GetSharedSecret();
 		}
 
 		// the group id (TLS 1.3 key share)
 		public int I()
 		{
-			return exchange.T();
+			return exchange.GetGroup();
 		}
 
 		// strength in bits

@@ -491,7 +491,7 @@ namespace BlobStorage
 		{
 			if (this.component != null)
 			{
-				string keyExchange = this.isTls13 ? HostNameMatcher.GroupName(this.activeSession.v.T()) : this.pendingSession.qgo.t.W();
+				string keyExchange = this.isTls13 ? HostNameMatcher.GroupName(this.activeSession.v.GetGroup()) : this.pendingSession.qgo.t.W();
 				PlatformUtil.SetDictionaryValue(this.connectionInfo, "SSLNegotiatedKeyExchange", keyExchange);
 				bool[] accept = new bool[]
 				{
@@ -2180,19 +2180,19 @@ namespace BlobStorage
 				TlsKeyExchange keyExchange;
 				if (TlsConnection.IsEcGroup(groupId))
 				{
-					keyExchange = TlsKeyExchange.J();
+					keyExchange = TlsKeyExchange.CreateEllipticCurve();
 					TlsEcdhKeyExchange ecdh = (TlsEcdhKeyExchange)keyExchange;
 					ecdh.a(groupId, true);
 					ecdh.T();
 				}
 				else
 				{
-					keyExchange = TlsKeyExchange.m();
-					keyExchange.S(false, groupId, true);
+					keyExchange = TlsKeyExchange.CreateFiniteFieldServer();
+					keyExchange.SetGroup(false, groupId, true);
 				}
 				this.pendingSession.v = keyExchange;
 				this.LogHexDump("selectedKeyShare", peerKey);
-				this.pendingSession.v.vp(peerKey);
+				this.pendingSession.v.SetPeerKey(peerKey);
 			}
 			else
 			{
@@ -2213,7 +2213,7 @@ namespace BlobStorage
 						curve = (int)commonEcGroups[0];
 					}
 					this.FireStatus("Selected Group: " + HostNameMatcher.GroupName(curve));
-					TlsKeyExchange ecdhe = TlsKeyExchange.J();
+					TlsKeyExchange ecdhe = TlsKeyExchange.CreateEllipticCurve();
 					((TlsEcdhKeyExchange)ecdhe).a(curve, false);
 					this.pendingSession.v = ecdhe;
 				}
@@ -2468,8 +2468,8 @@ namespace BlobStorage
 		private void DeriveHandshakeSecrets()
 		{
 			this.pendingSession.C = null;
-			this.pendingSession.v.vh();
-			byte[] sharedSecret = this.pendingSession.v.vF();
+			this.pendingSession.v.StoreSharedSecret();
+			byte[] sharedSecret = this.pendingSession.v.GetSharedSecret();
 			this.LogHexDump("dhSecret", sharedSecret);
 			this.pendingSession.o();
 			CipherNames cipher = this.pendingSession.qgo.t;
@@ -2689,7 +2689,7 @@ namespace BlobStorage
 							for (int l = 0; l < this.keyShares.Count; l++)
 							{
 								TlsKeyExchange share = (TlsKeyExchange)this.keyShares[l];
-								if (share.T() == groupId)
+								if (share.GetGroup() == groupId)
 								{
 									this.pendingSession.v = share;
 									break;
@@ -2710,7 +2710,7 @@ namespace BlobStorage
 					if (!isRetryRequest)
 					{
 						this.LogHexDump("group_key", groupKey);
-						this.pendingSession.v.vp(groupKey);
+						this.pendingSession.v.SetPeerKey(groupKey);
 						this.DeriveHandshakeSecrets();
 					}
 				}
@@ -2960,7 +2960,7 @@ namespace BlobStorage
 			this.VerifyPeerCertificate(this.pendingSession.qgk, chain);
 			if (this.pendingSession.qgo.t.L() == 13 || this.pendingSession.qgo.t.L() == 14)
 			{
-				TlsKeyExchange keyExchange = TlsKeyExchange.J();
+				TlsKeyExchange keyExchange = TlsKeyExchange.CreateEllipticCurve();
 				TlsEcdhKeyExchange ecdh = (TlsEcdhKeyExchange)keyExchange;
 				EdKeyParameters peerKey = (EdKeyParameters)CertificateHelper.S(this.pendingSession.qgk);
 				ecdh.vv(peerKey);
@@ -3186,7 +3186,7 @@ namespace BlobStorage
 
 		private void ProcessServerEcdhKeyExchange(PacketBuffer message, int length)
 		{
-			TlsKeyExchange keyExchange = TlsKeyExchange.J();
+			TlsKeyExchange keyExchange = TlsKeyExchange.CreateEllipticCurve();
 			int start = message.GetPosition();
 			byte curveType = message.ReadByte();
 			if (curveType != 3)
@@ -3198,7 +3198,7 @@ namespace BlobStorage
 			byte[] publicKey = message.ReadBytes((int)message.ReadByte() & 255);
 			TlsEcdhKeyExchange ecdh = (TlsEcdhKeyExchange)keyExchange;
 			ecdh.a(curve, false);
-			ecdh.vp(publicKey);
+			ecdh.SetPeerKey(publicKey);
 			int end = message.GetPosition();
 			int paramsLength = end - start;
 			byte[] parameters = message.CopyRange(start, paramsLength);
@@ -3285,12 +3285,12 @@ namespace BlobStorage
 
 		private void ProcessServerDhKeyExchange(PacketBuffer message, int length)
 		{
-			TlsKeyExchange keyExchange = TlsKeyExchange.y();
+			TlsKeyExchange keyExchange = TlsKeyExchange.CreateFiniteField();
 			int start = message.GetPosition();
-			keyExchange.J(message.ReadBytes((int)message.ReadInt16()));
-			keyExchange.B(message.ReadBytes((int)message.ReadInt16()));
-			keyExchange.vp(message.ReadBytes((int)message.ReadInt16()));
-			if (!this.allowWeakDh && keyExchange.L().Length * 8 < 1024)
+			keyExchange.SetPrime(message.ReadBytes((int)message.ReadInt16()));
+			keyExchange.SetGenerator(message.ReadBytes((int)message.ReadInt16()));
+			keyExchange.SetPeerKey(message.ReadBytes((int)message.ReadInt16()));
+			if (!this.allowWeakDh && keyExchange.GetPrime().Length * 8 < 1024)
 			{
 				this.SendAlert(2, 47);
 				throw new MailProtocolException(286, "Received a weak ephemeral Diffie-Hellman key (less than 1024 bits) in Server Key Exchange handshake message.");
@@ -3562,7 +3562,7 @@ namespace BlobStorage
 			byte[] publicKey = message.ReadBytes((int)message.ReadInt16());
 			if (publicKey.Length != 0)
 			{
-				this.pendingSession.v.vp(publicKey);
+				this.pendingSession.v.SetPeerKey(publicKey);
 			}
 			else
 			{
@@ -3572,7 +3572,7 @@ namespace BlobStorage
 				}
 				throw new MailProtocolException(278, "Certificates with Fixed Diffie-Hellman keys not supported at this time");
 			}
-			byte[] sharedSecret = this.pendingSession.v.vK();
+			byte[] sharedSecret = this.pendingSession.v.ComputeSharedSecret();
 			this.GenerateMasterSecret(TlsSessionState.I(sharedSecret));
 			this.ClearBytes(sharedSecret);
 		}
@@ -3584,7 +3584,7 @@ namespace BlobStorage
 			byte[] publicKey = message.ReadBytes(keyLength);
 			if (publicKey.Length != 0)
 			{
-				this.pendingSession.v.vp(publicKey);
+				this.pendingSession.v.SetPeerKey(publicKey);
 			}
 			else
 			{
@@ -3599,7 +3599,7 @@ namespace BlobStorage
 				EdKeyParameters localKey = (EdKeyParameters)CertificateHelper.S(this.localCertificate);
 				((TlsEcdhKeyExchange)this.pendingSession.v).vN(localKey);
 			}
-			byte[] sharedSecret = this.pendingSession.v.vK();
+			byte[] sharedSecret = this.pendingSession.v.ComputeSharedSecret();
 			this.GenerateMasterSecret(sharedSecret);
 			this.ClearBytes(sharedSecret);
 		}
@@ -3641,7 +3641,7 @@ namespace BlobStorage
 			string keyExchange = "";
 			if (this.isTls13)
 			{
-				keyExchange = HostNameMatcher.GroupName(this.activeSession.v.T());
+				keyExchange = HostNameMatcher.GroupName(this.activeSession.v.GetGroup());
 			}
 			else
 			{
@@ -3887,15 +3887,15 @@ namespace BlobStorage
 								TlsKeyExchange share;
 								if (TlsConnection.IsEcGroup(groupId))
 								{
-									share = TlsKeyExchange.J();
+									share = TlsKeyExchange.CreateEllipticCurve();
 									TlsEcdhKeyExchange ecdh = (TlsEcdhKeyExchange)share;
 									ecdh.a(groupId, true);
 									ecdh.T();
 								}
 								else
 								{
-									share = TlsKeyExchange.y();
-									share.S(false, groupId, true);
+									share = TlsKeyExchange.CreateFiniteField();
+									share.SetGroup(false, groupId, true);
 								}
 								this.keyShares.Add(share);
 								if (this.pendingSession.E)
@@ -3915,8 +3915,8 @@ namespace BlobStorage
 				for (int k = 0; k < this.keyShares.Count; k++)
 				{
 					TlsKeyExchange share = (TlsKeyExchange)this.keyShares[k];
-					shareList.WriteUInt16(share.T());
-					byte[] publicKey = share.vv();
+					shareList.WriteUInt16(share.GetGroup());
+					byte[] publicKey = share.GetPublicKey();
 					shareList.WriteUInt16(publicKey.Length);
 					shareList.WriteBytes(publicKey);
 					this.LogHexDump("send keyshare pbk", publicKey);
@@ -4089,8 +4089,8 @@ namespace BlobStorage
 				message.WriteByteValue(session.qgo.a());
 				extensions.WriteUInt16(51);
 				PacketBuffer entry = new PacketBuffer();
-				entry.WriteUInt16(session.v.T());
-				byte[] publicKey = session.v.vv();
+				entry.WriteUInt16(session.v.GetGroup());
+				byte[] publicKey = session.v.GetPublicKey();
 				entry.WriteUInt16(publicKey.Length);
 				entry.WriteBytes(publicKey);
 				extensions.WriteUInt16(entry.GetLength());
@@ -4419,11 +4419,11 @@ namespace BlobStorage
 
 		private void SendDhServerKeyExchange()
 		{
-			TlsKeyExchange keyExchange = TlsKeyExchange.m();
-			keyExchange.S(this.pendingSession.qgo.t.IV(), this.dhKeySize, false);
-			byte[] prime = TlsSessionState.I(keyExchange.L());
-			byte[] generator = keyExchange.n();
-			byte[] publicKey = TlsSessionState.I(keyExchange.vN());
+			TlsKeyExchange keyExchange = TlsKeyExchange.CreateFiniteFieldServer();
+			keyExchange.SetGroup(this.pendingSession.qgo.t.IV(), this.dhKeySize, false);
+			byte[] prime = TlsSessionState.I(keyExchange.GetPrime());
+			byte[] generator = keyExchange.GetGenerator();
+			byte[] publicKey = TlsSessionState.I(keyExchange.GetPublicKey());
 			PacketBuffer parameters = new PacketBuffer(prime.Length + generator.Length + publicKey.Length + 6);
 			parameters.WriteUInt16(prime.Length);
 			parameters.WriteBytes(prime);
@@ -4466,7 +4466,7 @@ namespace BlobStorage
 		{
 			TlsEcdhKeyExchange ecdh = (TlsEcdhKeyExchange)this.pendingSession.v;
 			ecdh.T();
-			byte[] publicKey = ecdh.vN();
+			byte[] publicKey = ecdh.GetPublicKey();
 			PacketBuffer parameters = new PacketBuffer();
 			parameters.WriteByteValue(3);
 			parameters.WriteUInt16((int)ecdh.n());
@@ -4548,23 +4548,23 @@ namespace BlobStorage
 
 		private void SendEcdhClientKeyExchange()
 		{
-			this.pendingSession.v.H();
-			byte[] publicKey = this.pendingSession.v.vN();
+			this.pendingSession.v.GenerateKeyPair();
+			byte[] publicKey = this.pendingSession.v.GetPublicKey();
 			int keyLength = publicKey.Length;
 			PacketBuffer message = this.CreateHandshakeHeader(16);
 			message.WriteByteValue(keyLength);
 			message.WriteBytes(publicKey);
 			this.SendHandshake(message);
 			this.FireStatus("ClientKeyExchange message with Elliptic Curve Diffie-Hellman public key sent");
-			byte[] sharedSecret = this.pendingSession.v.vK();
+			byte[] sharedSecret = this.pendingSession.v.ComputeSharedSecret();
 			this.GenerateMasterSecret(sharedSecret);
 			this.ClearBytes(sharedSecret);
 		}
 
 		private void SendDhClientKeyExchange()
 		{
-			this.pendingSession.v.H();
-			byte[] publicKey = this.pendingSession.v.vv();
+			this.pendingSession.v.GenerateKeyPair();
+			byte[] publicKey = this.pendingSession.v.GetPublicKey();
 			PacketBuffer message = this.CreateHandshakeHeader(16);
 			if ((publicKey.Length & 1) != 0)
 			{
@@ -4578,7 +4578,7 @@ namespace BlobStorage
 			}
 			this.SendHandshake(message);
 			this.FireStatus("ClientKeyExchange message with Diffie-Hellman public key sent");
-			byte[] sharedSecret = this.pendingSession.v.vK();
+			byte[] sharedSecret = this.pendingSession.v.ComputeSharedSecret();
 			this.GenerateMasterSecret(TlsSessionState.I(sharedSecret));
 			this.ClearBytes(sharedSecret);
 		}

@@ -46,10 +46,10 @@ namespace BlobStorage
 		public new void T()
 		{
 			this.publicKey = null;
-			this.H();
+			this.GenerateKeyPair();
 		}
 
-		public override void H()
+		public override void GenerateKeyPair()
 		{
 			if (this.publicKey != null)
 			{
@@ -77,12 +77,12 @@ namespace BlobStorage
 		public void vv(EdKeyParameters key)
 		{
 			this.group = key.Group;
-			this.vp(key.Point);
+			this.SetPeerKey(key.Point);
 		}
 
 		protected override byte[] Agree()
 		{
-			this.H();
+			this.GenerateKeyPair();
 			if (this.group == 29)
 			{
 				byte[] secret = X25519(this.scalar, this.peerKey);

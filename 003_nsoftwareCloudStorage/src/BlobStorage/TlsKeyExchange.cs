@@ -28,19 +28,19 @@ namespace BlobStorage
 		protected byte[] sharedSecret = null;
 
 		// the elliptic-curve exchange
-		public static TlsKeyExchange J()
+		public static TlsKeyExchange CreateEllipticCurve()
 		{
 			return new TlsEcdhKeyExchange();
 		}
 
 		// the finite-field exchange (client)
-		public static TlsKeyExchange y()
+		public static TlsKeyExchange CreateFiniteField()
 		{
 			return new TlsKeyExchange();
 		}
 
 		// the finite-field exchange (server)
-		public static TlsKeyExchange m()
+		public static TlsKeyExchange CreateFiniteFieldServer()
 		{
 			return new TlsKeyExchange();
 		}
@@ -72,33 +72,33 @@ namespace BlobStorage
 		}
 
 		// group id (TLS 1.3 key share)
-		public int T()
+		public int GetGroup()
 		{
 			return this.group;
 		}
 
-		public void J(byte[] p)
+		public void SetPrime(byte[] p)
 		{
 			this.prime = TlsSessionState.I(p);
 		}
 
-		public void B(byte[] g)
+		public void SetGenerator(byte[] g)
 		{
 			this.generator = TlsSessionState.I(g);
 		}
 
-		public byte[] L()
+		public byte[] GetPrime()
 		{
 			return this.prime;
 		}
 
-		public byte[] n()
+		public byte[] GetGenerator()
 		{
 			return this.generator;
 		}
 
 		// a named group (isGroup) or, for a server, the default group of the given size
-		public void S(bool export, int value, bool isGroup)
+		public void SetGroup(bool export, int value, bool isGroup)
 		{
 			if (isGroup && value != 256)
 			{
@@ -109,12 +109,12 @@ namespace BlobStorage
 			this.generator = new byte[] { 2 };
 			if (isGroup)
 			{
-				this.H();
+				this.GenerateKeyPair();
 			}
 		}
 
 		// make the key pair where there is none
-		public virtual void H()
+		public virtual void GenerateKeyPair()
 		{
 			if (this.publicKey != null)
 			{
@@ -125,34 +125,29 @@ namespace BlobStorage
 			this.publicKey = ToBytes(BigInteger.ModPow(ToInteger(this.generator), this.privateKey, p), this.prime.Length);
 		}
 
-		public virtual byte[] vv()
+		public virtual byte[] GetPublicKey()
 		{
-			this.H();
+			this.GenerateKeyPair();
 			return this.publicKey;
 		}
 
-		public virtual byte[] vN()
-		{
-			return this.vv();
-		}
-
-		public void vp(byte[] peer)
+		public void SetPeerKey(byte[] peer)
 		{
 			this.peerKey = peer;
 		}
 
 		// compute the shared secret
-		public void vh()
+		public void StoreSharedSecret()
 		{
 			this.sharedSecret = this.Agree();
 		}
 
-		public byte[] vF()
+		public byte[] GetSharedSecret()
 		{
 			return this.sharedSecret ?? this.Agree();
 		}
 
-		public byte[] vK()
+		public byte[] ComputeSharedSecret()
 		{
 			return this.Agree();
 		}
