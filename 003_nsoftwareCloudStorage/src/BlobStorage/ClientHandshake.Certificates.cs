@@ -81,7 +81,7 @@ namespace BlobStorage
             await HandleRecordAsync(currentSession.LocalCertificate, certificates);
             if (currentSession.ReadState.Suite.pv() == 13 || currentSession.ReadState.Suite.pv() == 14)
             {
-                KeyExchangeContext context = KeyExchangeContext.U();
+                KeyExchangeContext context = KeyExchangeContext.CreateEllipticCurve();
                 IDhKeyExchange exchange = context;
                 exchange.o((EcPublicParams)CertificateBuilder.GetEcParameters(currentSession.LocalCertificate));
                 currentSession.PrivateKey = context;
@@ -324,7 +324,7 @@ namespace BlobStorage
 
         private async Task ReadCertificateVerify(MessageBuffer reader, int messageLength)
         {
-            KeyExchangeContext context = KeyExchangeContext.U();
+            KeyExchangeContext context = KeyExchangeContext.CreateEllipticCurve();
             int paramsStart = reader.GetPosition();
             byte curveType = reader.ReadByte();
             if (curveType == 3)
@@ -405,7 +405,7 @@ namespace BlobStorage
 
         private async Task ReadCertificateRequest(MessageBuffer reader, int messageLength)
         {
-            KeyExchangeContext context = KeyExchangeContext.H();
+            KeyExchangeContext context = KeyExchangeContext.CreateFiniteField();
             int paramsStart = reader.GetPosition();
             context.SetPrime(reader.ReadBytes(reader.ReadUInt16()));
             context.SetGenerator(reader.ReadBytes(reader.ReadUInt16()));

@@ -240,7 +240,7 @@ namespace BlobStorage {
 
 									for (int shareIndex = 0; shareIndex < keyExchanges.Count; shareIndex++) {
 										KeyExchangeContext shareGroup = (KeyExchangeContext)keyExchanges[shareIndex];
-										if (shareGroup.I() == groupId) {
+										if (shareGroup.GetGroup() == groupId) {
 											currentSession.PrivateKey = shareGroup;
 											break;
 										}

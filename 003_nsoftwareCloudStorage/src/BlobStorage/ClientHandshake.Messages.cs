@@ -143,7 +143,7 @@ namespace BlobStorage {
 				}
 				string keyExchangeName = "";
 				if (this.ccr) {
-					keyExchangeName = HostNameMatcher.GroupName(this.activeState.PrivateKey.I());
+					keyExchangeName = HostNameMatcher.GroupName(this.activeState.PrivateKey.GetGroup());
 				} else {
 					keyExchangeName = cipherSuite.ph();
 				}
@@ -278,8 +278,8 @@ namespace BlobStorage {
 				body.iN(serverHello.ReadState.GetCompression());
 				extensions.iR(51);
 				MessageBuffer signatureBlock = new MessageBuffer();
-				signatureBlock.iR(serverHello.PrivateKey.I());
-				byte[] signatureBytes = serverHello.PrivateKey.pC();
+				signatureBlock.iR(serverHello.PrivateKey.GetGroup());
+				byte[] signatureBytes = serverHello.PrivateKey.GetPublicKey();
 				signatureBlock.iR(signatureBytes.Length);
 				signatureBlock.T(signatureBytes);
 				extensions.iR(signatureBlock.o());

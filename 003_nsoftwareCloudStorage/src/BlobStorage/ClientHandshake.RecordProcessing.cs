@@ -59,8 +59,8 @@ namespace BlobStorage
         private void ComputeHandshakeKeys()
         {
             currentSession.Ticket = null;
-            currentSession.PrivateKey.pq();
-            byte[] sharedSecret = currentSession.PrivateKey.pg();
+            currentSession.PrivateKey.StoreSharedSecret();
+            byte[] sharedSecret = currentSession.PrivateKey.GetSharedSecret();
             LogHexDump("dhSecret", sharedSecret);
             currentSession.SelectHashAlgorithm();
             CipherSuite cipher = currentSession.ReadState.Suite;
@@ -369,7 +369,7 @@ namespace BlobStorage
                 if (currentSession.LocalCertificate == null) throw new MailException(276, "Client has no certificate and didn't provide DH keys");
                 throw new MailException(278, "Certificates with Fixed Diffie-Hellman keys not supported at this time");
             }
-            byte[] secret = currentSession.PrivateKey.pO();
+            byte[] secret = currentSession.PrivateKey.ComputeSharedSecret();
             SetMasterSecret(TlsContext.StripLeadingZero(secret));
             ClearBytes(secret);
         }
@@ -392,7 +392,7 @@ namespace BlobStorage
                 var curve = (EcPublicParams)CertificateBuilder.GetEcParameters(ecCurveParams);
                 ((IDhKeyExchange)(object)currentSession.PrivateKey).o(curve);
             }
-            byte[] secret = currentSession.PrivateKey.pO();
+            byte[] secret = currentSession.PrivateKey.ComputeSharedSecret();
             SetMasterSecret(secret);
             ClearBytes(secret);
         }
@@ -547,15 +547,15 @@ namespace BlobStorage
                             KeyExchangeContext context;
                             if (IsEcdheGroup(groupId))
                             {
-                                context = KeyExchangeContext.U();
+                                context = KeyExchangeContext.CreateEllipticCurve();
                                 IDhKeyExchange exchange = (IDhKeyExchange)(object)context;
                                 exchange.B(groupId, true);
                                 exchange.B();
                             }
                             else
                             {
-                                context = KeyExchangeContext.H();
-                                context.B(false, groupId, true);
+                                context = KeyExchangeContext.CreateFiniteField();
+                                context.SetGroup(false, groupId, true);
                             }
                             keyExchanges.Add(context);
                             if (currentSession.IsClient)
@@ -574,8 +574,8 @@ namespace BlobStorage
                 for (int i = 0; i < keyExchanges.Count; i++)
                 {
                     KeyExchangeContext share = (KeyExchangeContext)keyExchanges[i];
-                    keyShares.iR(share.I());
-                    byte[] publicKey = share.pC();
+                    keyShares.iR(share.GetGroup());
+                    byte[] publicKey = share.GetPublicKey();
                     keyShares.iR(publicKey.Length);
                     keyShares.T(publicKey);
                     LogHexDump("send keyshare pbk", publicKey);

@@ -140,8 +140,8 @@ namespace BlobStorage{
           TaskAwaiter awaiter;
           if (num!=0)
           {
-            Owner.currentSession.PrivateKey.a();
-            PublicKey=Owner.currentSession.PrivateKey.pb();
+            Owner.currentSession.PrivateKey.GenerateKeyPair();
+            PublicKey=Owner.currentSession.PrivateKey.GetPublicKey();
             PublicKeyLength=PublicKey.Length;
             Writer=Owner.TX((byte)16);
             Writer.iN(PublicKeyLength);
@@ -164,7 +164,7 @@ namespace BlobStorage{
           }
           awaiter.GetResult();
           Owner.Ty("ClientKeyExchange message with Elliptic Curve Diffie-Hellman public key sent");
-          ExchangeMessage=Owner.currentSession.PrivateKey.pO();
+          ExchangeMessage=Owner.currentSession.PrivateKey.ComputeSharedSecret();
           Owner.SetMasterSecret(ExchangeMessage);
           Owner.ClearBytes(ExchangeMessage);
         }
@@ -201,8 +201,8 @@ namespace BlobStorage{
           TaskAwaiter awaiter;
           if (num!=0)
           {
-            Owner.currentSession.PrivateKey.a();
-            PublicKey=Owner.currentSession.PrivateKey.pC();
+            Owner.currentSession.PrivateKey.GenerateKeyPair();
+            PublicKey=Owner.currentSession.PrivateKey.GetPublicKey();
             Writer=Owner.TX((byte)16);
             if ((PublicKey.Length&1)!=0)
             {
@@ -232,7 +232,7 @@ namespace BlobStorage{
           }
           awaiter.GetResult();
           Owner.Ty("ClientKeyExchange message with Diffie-Hellman public key sent");
-          ExchangeMessage=Owner.currentSession.PrivateKey.pO();
+          ExchangeMessage=Owner.currentSession.PrivateKey.ComputeSharedSecret();
           Owner.SetMasterSecret(TlsContext.StripLeadingZero(ExchangeMessage));
           Owner.ClearBytes(ExchangeMessage);
         }

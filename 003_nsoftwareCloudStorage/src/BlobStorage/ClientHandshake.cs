@@ -995,11 +995,11 @@ namespace BlobStorage
 
 		private async Task SendDhServerKeyExchangeAsync()
 		{
-			KeyExchangeContext exchange = KeyExchangeContext.H();
-			exchange.B(this.currentSession.ReadState.Suite.IsExport(), this.dhKeySize, false);
+			KeyExchangeContext exchange = KeyExchangeContext.CreateFiniteField();
+			exchange.SetGroup(this.currentSession.ReadState.Suite.IsExport(), this.dhKeySize, false);
 			byte[] prime = TlsContext.StripLeadingZero(exchange.GetPrime());
 			byte[] generator = exchange.GetGenerator();
-			byte[] publicKey = TlsContext.StripLeadingZero(exchange.pb());
+			byte[] publicKey = TlsContext.StripLeadingZero(exchange.GetPublicKey());
 			MessageBuffer parameters = new MessageBuffer();
 			parameters.iR(prime.Length);
 			parameters.T(prime);
@@ -1026,10 +1026,10 @@ namespace BlobStorage
 		{
 			KeyExchangeContext exchange = this.currentSession.PrivateKey;
 			exchange.B();
-			byte[] publicKey = exchange.pb();
+			byte[] publicKey = exchange.GetPublicKey();
 			MessageBuffer parameters = new MessageBuffer();
 			parameters.iN(3);
-			parameters.iR(exchange.I());
+			parameters.iR(exchange.GetGroup());
 			parameters.iN(publicKey.Length);
 			parameters.T(publicKey);
 			byte[] parameterBytes = parameters.e();

@@ -14,13 +14,13 @@ namespace BlobStorage
 		}
 
 		// an elliptic-curve exchange
-		public static KeyExchangeContext U()
+		public static KeyExchangeContext CreateEllipticCurve()
 		{
 			return new KeyExchangeContext(TlsKeyExchange.CreateEllipticCurve());
 		}
 
 		// a finite-field exchange
-		public static KeyExchangeContext H()
+		public static KeyExchangeContext CreateFiniteField()
 		{
 			return new KeyExchangeContext(TlsKeyExchange.CreateFiniteField());
 		}
@@ -61,7 +61,7 @@ namespace BlobStorage
 		}
 
 		// a finite-field group (named, or for a server the default one), export or not
-		public void B(bool export, int group, bool isGroup)
+		public void SetGroup(bool export, int group, bool isGroup)
 		{
 			exchange.SetGroup(export, group, isGroup);
 		}
@@ -88,46 +88,41 @@ namespace BlobStorage
 		}
 
 		// make the key pair where there is none
-		public void a()
+		public void GenerateKeyPair()
 		{
 			exchange.GenerateKeyPair();
 		}
 
 		// the local public value
-		public byte[] pC()
+		public byte[] GetPublicKey()
 		{
 			return exchange.GetPublicKey();
 		}
 
-		public byte[] pb()
-		{
-			return exchange.GetPublicKey();
-		}
-
-		// the shared secret: computed now (pO), computed and kept (pq), the kept one (pg)
-		public byte[] pO()
+		// the shared secret: computed now, computed and kept, the kept one
+		public byte[] ComputeSharedSecret()
 		{
 			return exchange.ComputeSharedSecret();
 		}
 
-		public void pq()
+		public void StoreSharedSecret()
 		{
 			exchange.StoreSharedSecret();
 		}
 
-		public byte[] pg()
+		public byte[] GetSharedSecret()
 		{
 			return exchange.GetSharedSecret();
 		}
 
 		// the group id (TLS 1.3 key share)
-		public int I()
+		public int GetGroup()
 		{
 			return exchange.GetGroup();
 		}
 
 		// strength in bits
-		public int D()
+		public int Bits()
 		{
 			return exchange.Bits();
 		}

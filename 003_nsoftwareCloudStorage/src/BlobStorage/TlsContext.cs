@@ -84,7 +84,7 @@ namespace BlobStorage
 		{
 			if (PrivateKey != null)
 			{
-				return PrivateKey.D();
+				return PrivateKey.Bits();
 			}
 			else if (NeedsBigKeyPath())
 			{
