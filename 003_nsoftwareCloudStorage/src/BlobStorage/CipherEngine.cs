@@ -46,8 +46,8 @@ namespace BlobStorage {
         private static extern int BCryptDecrypt(IntPtr key, byte[] input, int length, IntPtr padding, byte[] iv, int ivLength, byte[] output, int outputLength, out int result, int flags);
 
         // start: key, IV, direction, mode, padding, feedback size (bits)
-        public void K(byte[] keyValue, byte[] ivValue, bool encrypt, CipherMode cipherMode, PaddingMode paddingMode, int feedbackSize) {
-            d();
+        public void Start(byte[] keyValue, byte[] ivValue, bool encrypt, CipherMode cipherMode, PaddingMode paddingMode, int feedbackSize) {
+            Release();
             mode = cipherMode;
             padding = paddingMode;
             iv = ivValue == null ? new byte[16] : (byte[])ivValue.Clone();
@@ -69,21 +69,21 @@ namespace BlobStorage {
             keystreamUsed = 16;
         }
 
-        public CipherMode N() {
+        public CipherMode GetMode() {
             return mode;
         }
 
-        public PaddingMode i() {
+        public PaddingMode GetPadding() {
             return padding;
         }
 
         // block size in bytes
-        public int R() {
+        public int BlockSize() {
             return 16;
         }
 
         // XTS data unit length
-        public void B(int length) {
+        public void SetDataUnitLength(int length) {
             dataUnitLength = length;
             if (key != IntPtr.Zero && mode == XtsMode) {
                 byte[] value = BitConverter.GetBytes(length);
@@ -92,17 +92,17 @@ namespace BlobStorage {
         }
 
         // XTS initial tweak
-        public void N(long initialTweak) {
+        public void SetInitialTweak(long initialTweak) {
             tweak = initialTweak;
         }
 
         // encrypt count bytes of input into output; returns the bytes written
-        public int a(byte[] input, int offset, int count, byte[] output, int outputOffset, bool final) {
+        public int Encrypt(byte[] input, int offset, int count, byte[] output, int outputOffset, bool final) {
             return Transform(input, offset, count, output, outputOffset, final, true);
         }
 
         // decrypt
-        public int H(byte[] input, int offset, int count, byte[] output, int outputOffset, bool final) {
+        public int Decrypt(byte[] input, int offset, int count, byte[] output, int outputOffset, bool final) {
             return Transform(input, offset, count, output, outputOffset, final, false);
         }
 
@@ -144,7 +144,7 @@ namespace BlobStorage {
         }
 
         // release the key and the provider
-        public void d() {
+        public void Release() {
             if (key != IntPtr.Zero) {
                 BCryptDestroyKey(key);
                 key = IntPtr.Zero;

@@ -55,30 +55,30 @@ namespace BlobStorage {
         public CngCryptoTransform(byte[] c, byte[] d, bool e, System.Security.Cryptography.CipherMode f,
             System.Security.Cryptography.PaddingMode g, int i) {
             this.encrypting = e;
-            engine.K(c, d, e, f, g, i);
+            engine.Start(c, d, e, f, g, i);
         }
 
         public int TransformBlock(byte[] c, int d, int e, byte[] f, int g) {
-            if (this.encrypting) return this.engine.a(c, d, e, f, g, false);
+            if (this.encrypting) return this.engine.Encrypt(c, d, e, f, g, false);
             else {
-                return this.engine.H(c, d, e, f, g, false);
+                return this.engine.Decrypt(c, d, e, f, g, false);
             }
         }
 
         public byte[] TransformFinalBlock(byte[] c, int d, int e) {
             int f = 0;
             byte[] g, i;
-            if (this.engine.N() == System.Security.Cryptography.CipherMode.CFB &&
-                this.engine.i() == System.Security.Cryptography.PaddingMode.None) {
-                int k = this.engine.R();
+            if (this.engine.GetMode() == System.Security.Cryptography.CipherMode.CFB &&
+                this.engine.GetPadding() == System.Security.Cryptography.PaddingMode.None) {
+                int k = this.engine.BlockSize();
                 if (e % k != 0) {
                     byte[] p = new byte[((e / k) + 1) * k];
                     System.Array.Copy(c, d, p, 0, e);
                     g = new byte[p.Length];
                     if (this.encrypting) {
-                        f = this.engine.a(p, 0, p.Length, g, 0, true);
+                        f = this.engine.Encrypt(p, 0, p.Length, g, 0, true);
                     } else {
-                        f = this.engine.H(p, 0, p.Length, g, 0, true);
+                        f = this.engine.Decrypt(p, 0, p.Length, g, 0, true);
                     }
 
                     i = new byte[e];
@@ -89,10 +89,10 @@ namespace BlobStorage {
 
             if (this.encrypting) {
                 g = new byte[e + 16];
-                f = this.engine.a(c, d, e, g, 0, true);
+                f = this.engine.Encrypt(c, d, e, g, 0, true);
             } else {
                 g = new byte[e];
-                f = this.engine.H(c, d, e, g, 0, true);
+                f = this.engine.Decrypt(c, d, e, g, 0, true);
             }
 
             i = new byte[f];
@@ -104,18 +104,18 @@ namespace BlobStorage {
         /// Set the data unit length for AES-XTS mode
         /// </summary>
         public void SetDataUnitLength(int c) {
-            engine.B(c);
+            engine.SetDataUnitLength(c);
         }
 
         /// <summary>
         /// Set the init tweak for AES-XTS mode
         /// </summary>
         public void SetInitialTweak(long c) {
-            engine.N(c);
+            engine.SetInitialTweak(c);
         }
 
         public void Dispose() {
-            engine.d();
+            engine.Release();
             System.GC.SuppressFinalize(this);
         }
     }
