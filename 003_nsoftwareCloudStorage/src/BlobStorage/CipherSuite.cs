@@ -1351,12 +1351,12 @@ namespace BlobStorage
         */
         public static byte[] BuildHkdfLabel(byte[] label, int length, byte[] context, byte[] prefix) {
             MessageBuffer buffer = new MessageBuffer();
-            buffer.iR(length);
-            buffer.iN(prefix.Length + label.Length);
-            buffer.T(prefix);
-            buffer.T(label);
-            buffer.iN(context.Length);
-            buffer.T(context);
+            buffer.WriteUInt16(length);
+            buffer.WriteByteValue(prefix.Length + label.Length);
+            buffer.WriteBytes(prefix);
+            buffer.WriteBytes(label);
+            buffer.WriteByteValue(context.Length);
+            buffer.WriteBytes(context);
             return buffer.e();
         }
 

@@ -113,7 +113,7 @@ namespace BlobStorage
             }
 
             MessageBuffer t2 = new MessageBuffer();
-            t2.iC(Clock.a() / 1000L);
+            t2.WriteUInt32(Clock.a() / 1000L);
             t2.iw(28);
             if (isClient)
                 t1.img = t2.e();
@@ -134,10 +134,10 @@ namespace BlobStorage
                 byte[] b5 = t0.DecryptWithSeed(b1, b3, b4, 2 * (t2.pK() + 4));
                 LogHexDump("Key Block", b5);
                 MessageBuffer t6 = new MessageBuffer(b5);
-                byte[] b7 = t6.ix(t2.pK());
-                byte[] b8 = t6.ix(t2.pK());
-                byte[] b9 = t6.ix(4);
-                byte[] b10 = t6.ix(4);
+                byte[] b7 = t6.ReadBytes(t2.pK());
+                byte[] b8 = t6.ReadBytes(t2.pK());
+                byte[] b9 = t6.ReadBytes(4);
+                byte[] b10 = t6.ReadBytes(4);
                 t0.WriteOverride(b7, Defaults.bbw);
                 t0.WriteSwapped(b8, Defaults.bbw);
                 t0.ExchangeIvs(b9, b10);
@@ -147,12 +147,12 @@ namespace BlobStorage
                 byte[] bA = t0.DecryptWithSeed(b1, b3, b4, 256);
                 LogHexDump("Key Block", bA);
                 MessageBuffer tB = new MessageBuffer(bA);
-                byte[] bC = tB.ix(t2.pq());
+                byte[] bC = tB.ReadBytes(t2.pq());
                 LogHexDump("Client MAC Key", bC);
-                byte[] bD = tB.ix(t2.pq());
+                byte[] bD = tB.ReadBytes(t2.pq());
                 LogHexDump("Server MAC Key", bD);
-                byte[] bE = tB.ix(t2.pK());
-                byte[] bF = tB.ix(t2.pK());
+                byte[] bE = tB.ReadBytes(t2.pK());
+                byte[] bF = tB.ReadBytes(t2.pK());
 
                 if (t2.KC())
                 {
@@ -162,8 +162,8 @@ namespace BlobStorage
                     tB = new MessageBuffer(t0.DecryptWithSeed(Defaults.bbw, HostNameMatcher.IvBlockLabel, b4, 2 * t2.pN()));
                 }
 
-                byte[] bG = tB.ix(t2.pN());
-                byte[] bH = tB.ix(t2.pN());
+                byte[] bG = tB.ReadBytes(t2.pN());
+                byte[] bH = tB.ReadBytes(t2.pN());
                 LogHexDump("Client Encryption Key", bE);
                 LogHexDump("Server Encryption Key", bF);
                 LogHexDump("Client IV", bG);
@@ -202,7 +202,7 @@ namespace BlobStorage
         private void AppendEncryptedRecord(byte[] b, MessageBuffer stm2, long l, byte ct)
         {
             byte[] b4 = EncryptRecord(activeState.WriteState, b, 0, b.Length, l, ct);
-            stm2.T(b4);
+            stm2.WriteBytes(b4);
         }
 
         private byte[] EncryptRecord(CipherState cipher, byte[] b, int i, int c, long l, byte ct)
@@ -220,10 +220,10 @@ namespace BlobStorage
         private byte[] EncryptTls13Record(CipherState t0, byte[] b1, int i2, int c3, long l4, byte t5)
         {
             MessageBuffer t6 = new MessageBuffer(13 + c3);
-            t6.iJ(l4);
+            t6.WriteInt64(l4);
             t6.ii(t5);
             t6.id(activeState.Version);
-            t6.iR(c3);
+            t6.WriteUInt16(c3);
             t6.T(b1, i2, c3);
             return t0.Suite.G(t6.e());
         }
@@ -234,11 +234,11 @@ namespace BlobStorage
             byte[] b7 = t6.pY();
             byte[] b8 = t6.pR();
             MessageBuffer t9 = new MessageBuffer(b7.Length + 8 + 1 + 2 + c3 + b8.Length);
-            t9.T(b7);
-            t9.T(b8);
-            t9.iJ(l4);
+            t9.WriteBytes(b7);
+            t9.WriteBytes(b8);
+            t9.WriteInt64(l4);
             t9.ii(t5);
-            t9.iR(c3);
+            t9.WriteUInt16(c3);
             t9.T(b1, i2, c3);
             string t10 = t6.ps();
             byte[] b11 = HashBytes(t10, t9.e());
@@ -541,19 +541,19 @@ namespace BlobStorage
                 ObjectList ages = new ObjectList();
                 ObjectList binders = new ObjectList();
                 MessageBuffer reader = new MessageBuffer(extension);
-                int remaining = reader.tM();
+                int remaining = reader.ReadUInt16();
                 while (remaining > 0)
                 {
-                    int length = reader.tM();
-                    identities.Add(reader.ix(length));
-                    ages.Add(reader.tj());
+                    int length = reader.ReadUInt16();
+                    identities.Add(reader.ReadBytes(length));
+                    ages.Add(reader.ReadInt32());
                     remaining -= 2 + length + 4;
                 }
-                remaining = reader.tM();
+                remaining = reader.ReadUInt16();
                 while (remaining > 0)
                 {
-                    int length = reader.S();
-                    binders.Add(reader.ix(length));
+                    int length = reader.ReadByte();
+                    binders.Add(reader.ReadBytes(length));
                     remaining -= 1 + length;
                 }
                 if (identities.Count != binders.Count)
@@ -604,23 +604,23 @@ namespace BlobStorage
             byte[] macKey = StringUtil.a(ticketKey, 16, 16);
             byte[] iv = FipsCryptoFacade.GenerateRandomBytes(16);
             MessageBuffer plain = new MessageBuffer();
-            plain.iR(0x0304);
-            plain.iR(cipherSuite);
-            plain.iR(secret.Length);
-            plain.T(secret);
-            plain.iC(issued);
+            plain.WriteUInt16(0x0304);
+            plain.WriteUInt16(cipherSuite);
+            plain.WriteUInt16(secret.Length);
+            plain.WriteBytes(secret);
+            plain.WriteUInt32(issued);
             FipsCryptoFacade aes = new FipsCryptoFacade();
             aes.InitializeSymmetric("AES", encryptionKey, iv, false, TicketCipherMode, System.Security.Cryptography.PaddingMode.None, 0, "");
-            byte[] encrypted = aes.TransformSymmetric(plain.e(), 0, plain.o(), true);
+            byte[] encrypted = aes.TransformSymmetric(plain.e(), 0, plain.GetLength(), true);
             MessageBuffer ticket = new MessageBuffer();
-            ticket.T(StringUtil.Pd("TLS13 Ticket Key"));
-            ticket.T(iv);
-            ticket.iR(encrypted.Length);
-            ticket.T(encrypted);
+            ticket.WriteBytes(StringUtil.Pd("TLS13 Ticket Key"));
+            ticket.WriteBytes(iv);
+            ticket.WriteUInt16(encrypted.Length);
+            ticket.WriteBytes(encrypted);
             FipsCryptoFacade hmac = new FipsCryptoFacade();
             hmac.InitializeHmac("HMACSHA256", macKey);
             hmac.UpdateHmac(ticket.e(), true);
-            ticket.T(hmac.GetMacOutput());
+            ticket.WriteBytes(hmac.GetMacOutput());
             return ticket.e();
         }
 
@@ -629,10 +629,10 @@ namespace BlobStorage
             byte[] encryptionKey = StringUtil.a(ticketKey, 0, 16);
             byte[] macKey = StringUtil.a(ticketKey, 16, 16);
             MessageBuffer reader = new MessageBuffer(ticket, 0, ticket.Length);
-            byte[] keyName = reader.ix(16);
-            byte[] iv = reader.ix(16);
-            byte[] encrypted = reader.ix(reader.tM());
-            byte[] mac = reader.ix(32);
+            byte[] keyName = reader.ReadBytes(16);
+            byte[] iv = reader.ReadBytes(16);
+            byte[] encrypted = reader.ReadBytes(reader.ReadUInt16());
+            byte[] mac = reader.ReadBytes(32);
             byte[] signedPart = StringUtil.a(ticket, 0, 34 + encrypted.Length);
             FipsCryptoFacade hmac = new FipsCryptoFacade();
             hmac.InitializeHmac("HMACSHA256", macKey);
@@ -645,10 +645,10 @@ namespace BlobStorage
             aes.InitializeSymmetric("AES", encryptionKey, iv, false, TicketCipherMode, System.Security.Cryptography.PaddingMode.None, 0, "");
             byte[] plain = aes.TransformSymmetric(encrypted, 0, encrypted.Length, true);
             reader = new MessageBuffer(plain);
-            reader.tM();
-            cipherSuite[0] = reader.tM();
-            byte[] secret = reader.ix(reader.tM());
-            issued[0] = reader.tj();
+            reader.ReadUInt16();
+            cipherSuite[0] = reader.ReadUInt16();
+            byte[] secret = reader.ReadBytes(reader.ReadUInt16());
+            issued[0] = reader.ReadInt32();
             return secret;
         }
 

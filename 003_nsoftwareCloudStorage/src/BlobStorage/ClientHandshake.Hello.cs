@@ -288,7 +288,7 @@ namespace BlobStorage {
 					byte[] paddedRecord = handshakeMessages.ToArray();
 					int splitOffset = paddedRecord.Length - (message.GetLength() - 4 - 1);
 					byte[] encryptedRecord = currentSession.ComputeDigest(handshakeMessages.U(0, splitOffset));
-					handshakeMessages.qq();
+					handshakeMessages.Reset();
 					handshakeMessages.WriteByte(254);
 					handshakeMessages.Write(new byte[2]);
 					handshakeMessages.WriteByte(encryptedRecord.Length);

@@ -5,9 +5,9 @@ namespace BlobStorage {
     internal sealed partial class ClientHandshake : IAsyncStreamReader {
 
         private async Task ProcessHandshakeMessage(MessageBuffer buffer) {
-            int headerOffset = buffer.U();
-            byte contentType = buffer.S();
-            int bodyLength = buffer.tq();
+            int headerOffset = buffer.GetPosition();
+            byte contentType = buffer.ReadByte();
+            int bodyLength = buffer.ReadUInt24();
             int bodyEnd = bodyLength + 4;
             byte handshakeType = contentType;
             switch (handshakeType) {
@@ -146,7 +146,7 @@ namespace BlobStorage {
             }
             currentSession.ims = true;
 
-            int extensionsLength = input.tM();
+            int extensionsLength = input.ReadUInt16();
             int offset = 2;
             ObjectList extensionTypes = new ObjectList();
             ObjectList extensionData = new ObjectList();

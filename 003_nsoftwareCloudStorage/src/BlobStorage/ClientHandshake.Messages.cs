@@ -7,15 +7,15 @@ namespace BlobStorage {
 		#region Async Version
 		internal async Task ProcessRsaKeyExchange(MessageBuffer reader) {
 			RSAParameters rsaParameters = default(RSAParameters);
-			int modulusStart = reader.U();
-			rsaParameters.Modulus = reader.ix(reader.tM());
-			rsaParameters.Exponent = reader.ix(reader.tM());
-			int length = reader.U();
+			int modulusStart = reader.GetPosition();
+			rsaParameters.Modulus = reader.ReadBytes(reader.ReadUInt16());
+			rsaParameters.Exponent = reader.ReadBytes(reader.ReadUInt16());
+			int length = reader.GetPosition();
 			byte[] data = reader.U(modulusStart, length - modulusStart);
 			bool flag = false;
 			string hashAlgorithm = this.currentSession.ReadState.Suite.Kg() ? "MD5SHA1" : "SHA1";
 			if (this.currentSession.IsTls12()) {
-				int index = reader.tM();
+				int index = reader.ReadUInt16();
 				if (this.currentSession.ReadState.Suite.Kg()) {
 					hashAlgorithm = "SHA256";
 					if (this.currentSession.HashIndex == 2) hashAlgorithm = "SHA384";
@@ -71,7 +71,7 @@ namespace BlobStorage {
 				await this.SendError("Finished");
 			}
 
-			byte[] theirVerify = message.ix(verifyDataLength);
+			byte[] theirVerify = message.ReadBytes(verifyDataLength);
 			this.LogHexDump("theirVerify", theirVerify);
 
 			byte[] label = this.activeState.SelectLabel(false);
@@ -207,7 +207,7 @@ namespace BlobStorage {
 			this.handshakeMessages = new MessageBuffer();
 			this.currentSession = this.BuildSessionState();
 			MessageBuffer message = new MessageBuffer();
-			message.iR(0);
+			message.WriteUInt16(0);
 			message.ii(1);
 			this.currentSession.CipherSuiteId = this.GetMaxVersion();
 			message.id(this.currentSession.CipherSuiteId);
@@ -215,22 +215,22 @@ namespace BlobStorage {
 			int[] cipherSuites = CipherSuite.a(this.ccb, this.currentSession.CipherSuiteId, this.cci, this.cby, Defaults.bce);
 			byte[] sessionId = this.currentSession.SessionId;
 			if (sessionId == null) sessionId = Defaults.bbw;
-			message.iR(cipherSuites.Length * 3);
-			message.iR(sessionId.Length);
-			message.iR(16);
+			message.WriteUInt16(cipherSuites.Length * 3);
+			message.WriteUInt16(sessionId.Length);
+			message.WriteUInt16(16);
 			for (int loopIndex = 0; loopIndex < cipherSuites.Length; loopIndex++) {
-				message.iB(cipherSuites[loopIndex]);
+				message.WriteInt24(cipherSuites[loopIndex]);
 			}
 			this.Ty(ClientHandshake.FormatCipherSuites(cipherSuites));
-			message.T(sessionId);
+			message.WriteBytes(sessionId);
 			for (int zeroIndex = 0; zeroIndex < 16; zeroIndex++) {
 				this.currentSession.img[zeroIndex] = 0;
 			}
 			message.T(this.currentSession.img, 16, 16);
-			int recordLength = message.o() - 2;
+			int recordLength = message.GetLength() - 2;
 			recordLength = (recordLength & 32767) | 32768;
-			message.d(0, recordLength);
-			this.handshakeMessages.T(message.y(), 2, message.o() - 2);
+			message.WriteShortAt(0, recordLength);
+			this.handshakeMessages.T(message.GetRawBuffer(), 2, message.GetLength() - 2);
 			await this.Tv(message);
 			this.Ty("ClientHello (SSL2) message sent");
 		}
@@ -264,44 +264,44 @@ namespace BlobStorage {
 			bool isLegacyVersion = TlsContext.IsTls13Version(serverHello.Version);
 			MessageBuffer body = this.TX((byte)2);
 			if (isLegacyVersion) {
-				body.iR(771);
+				body.WriteUInt16(771);
 			} else {
 				body.id(serverHello.Version);
 			}
-			body.T(serverHello.ServerRandom);
-			body.iN(serverHello.SessionId.Length);
-			body.T(serverHello.SessionId);
+			body.WriteBytes(serverHello.ServerRandom);
+			body.WriteByteValue(serverHello.SessionId.Length);
+			body.WriteBytes(serverHello.SessionId);
 			int cipherSuite = serverHello.ReadState.Suite.Kt();
-			body.iR(cipherSuite);
+			body.WriteUInt16(cipherSuite);
 			MessageBuffer extensions = new MessageBuffer();
 			if (this.ccr) {
-				body.iN(serverHello.ReadState.GetCompression());
-				extensions.iR(51);
+				body.WriteByteValue(serverHello.ReadState.GetCompression());
+				extensions.WriteUInt16(51);
 				MessageBuffer signatureBlock = new MessageBuffer();
-				signatureBlock.iR(serverHello.PrivateKey.GetGroup());
+				signatureBlock.WriteUInt16(serverHello.PrivateKey.GetGroup());
 				byte[] signatureBytes = serverHello.PrivateKey.GetPublicKey();
-				signatureBlock.iR(signatureBytes.Length);
-				signatureBlock.T(signatureBytes);
-				extensions.iR(signatureBlock.o());
-				extensions.T(signatureBlock.e());
-				signatureBlock.qq();
+				signatureBlock.WriteUInt16(signatureBytes.Length);
+				signatureBlock.WriteBytes(signatureBytes);
+				extensions.WriteUInt16(signatureBlock.GetLength());
+				extensions.WriteBytes(signatureBlock.e());
+				signatureBlock.Reset();
 				signatureBlock.id(serverHello.Version);
-				extensions.iR(43);
-				extensions.iR(signatureBlock.o());
-				extensions.T(signatureBlock.e());
+				extensions.WriteUInt16(43);
+				extensions.WriteUInt16(signatureBlock.GetLength());
+				extensions.WriteBytes(signatureBlock.e());
 				if (!(this.cdb < 0)) {
-					extensions.iR(41);
-					extensions.iR(2);
-					extensions.iR(this.cdb);
+					extensions.WriteUInt16(41);
+					extensions.WriteUInt16(2);
+					extensions.WriteUInt16(this.cdb);
 				}
 				signatureBlock = null;
 				signatureBytes = null;
 			} else {
-				body.iN(serverHello.ReadState.GetCompression());
+				body.WriteByteValue(serverHello.ReadState.GetCompression());
 				if (CipherSuite.Bc(cipherSuite)) {
 					MessageBuffer cipherList = new MessageBuffer();
 					for (int index = 0; index < EcPointFormats.Length; index++) {
-						cipherList.iN(EcPointFormats[index]);
+						cipherList.WriteByteValue(EcPointFormats[index]);
 					}
 					this.WriteExtension(extensions, 11, cipherList.e(), 1);
 					cipherList = null;
@@ -314,13 +314,13 @@ namespace BlobStorage {
 					}
 				}
 				if (this.useExtendedMasterSecret) {
-					extensions.T(new byte[] { 0, 23, 0, 0 });
+					extensions.WriteBytes(new byte[] { 0, 23, 0, 0 });
 				}
 			}
-			int extensionsLength = extensions.o();
+			int extensionsLength = extensions.GetLength();
 			if (extensionsLength > 0) {
-				body.iR(extensionsLength);
-				body.T(extensions.e());
+				body.WriteUInt16(extensionsLength);
+				body.WriteBytes(extensions.e());
 			}
 			await this.Ts(body);
 

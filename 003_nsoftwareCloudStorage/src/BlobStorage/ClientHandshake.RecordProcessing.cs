@@ -133,17 +133,17 @@ namespace BlobStorage
         {
             while (remaining > 0)
             {
-                int type = reader.tM();
-                int length = reader.tM();
+                int type = reader.ReadUInt16();
+                int length = reader.ReadUInt16();
                 switch (type)
                 {
                     case 16:
-                        int listLength = reader.tM();
+                        int listLength = reader.ReadUInt16();
                         while (listLength > 0)
                         {
-                            int nameLength = reader.S();
+                            int nameLength = reader.ReadByte();
                             if (selectedAlpn.Length > 0) selectedAlpn += ",";
-                            selectedAlpn = StringUtil.PW(reader.ix(nameLength));
+                            selectedAlpn = StringUtil.PW(reader.ReadBytes(nameLength));
                             listLength -= nameLength + 1;
                         }
                         break;
@@ -154,7 +154,7 @@ namespace BlobStorage
                         }
                         break;
                     default:
-                        reader.ix(length);
+                        reader.ReadBytes(length);
                         break;
                 }
                 remaining -= 4 + length;
@@ -162,24 +162,24 @@ namespace BlobStorage
         }
         private bool TryGetSupportedVersion(MessageBuffer reader, int[] version)
         {
-            int position = reader.U();
+            int position = reader.GetPosition();
             try
             {
-                reader.ix(reader.S());
-                reader.tM();
-                reader.S();
-                if (reader.c() > 2)
+                reader.ReadBytes(reader.ReadByte());
+                reader.ReadUInt16();
+                reader.ReadByte();
+                if (reader.GetRemaining() > 2)
                 {
-                    int extensionsLength = reader.tM();
-                    int end = extensionsLength + reader.U();
+                    int extensionsLength = reader.ReadUInt16();
+                    int end = extensionsLength + reader.GetPosition();
                     int extType, extLength;
-                    for (; reader.U() < end; reader.ix(extLength))
+                    for (; reader.GetPosition() < end; reader.ReadBytes(extLength))
                     {
-                        extType = reader.tM();
-                        extLength = reader.tM();
+                        extType = reader.ReadUInt16();
+                        extLength = reader.ReadUInt16();
                         if (extType == 43)
                         {
-                            version[0] = reader.tM();
+                            version[0] = reader.ReadUInt16();
                             return true;
                         }
                     }
@@ -336,9 +336,9 @@ namespace BlobStorage
             int size = length;
             if (currentSession.AtLeastTls10())
             {
-                size = reader.tM();
+                size = reader.ReadUInt16();
             }
-            byte[] encrypted = reader.ix(size);
+            byte[] encrypted = reader.ReadBytes(size);
             byte[] preMasterSecret = null;
             short major, minor;
             try
@@ -359,7 +359,7 @@ namespace BlobStorage
         private void ProcessDhKeyExchange(MessageBuffer reader, int length)
         {
             Ty("ClientKeyExchange with client's diffie-hellman public key received");
-            byte[] publicKey = reader.ix(reader.tM());
+            byte[] publicKey = reader.ReadBytes(reader.ReadUInt16());
             if (publicKey.Length != 0)
             {
                 currentSession.PrivateKey.qR(publicKey);
@@ -376,8 +376,8 @@ namespace BlobStorage
         private void ProcessEcdhKeyExchange(MessageBuffer reader)
         {
             Ty("ClientKeyExchange with client's Elliptic Curve Diffie-Hellman public key received");
-            int size = reader.S() & 255;
-            byte[] publicKey = reader.ix(size);
+            int size = reader.ReadByte() & 255;
+            byte[] publicKey = reader.ReadBytes(size);
             if (publicKey.Length != 0)
             {
                 currentSession.PrivateKey.qR(publicKey);
@@ -456,44 +456,44 @@ namespace BlobStorage
             MessageBuffer message;
             message = TX((byte)1);
             message.id(currentSession.CipherSuiteId);
-            message.T(currentSession.img);
+            message.WriteBytes(currentSession.img);
             if (currentSession.SessionId != null)
             {
-                message.iN(currentSession.SessionId.Length);
-                message.T(currentSession.SessionId);
+                message.WriteByteValue(currentSession.SessionId.Length);
+                message.WriteBytes(currentSession.SessionId);
             }
             else
             {
-                message.iN(0);
+                message.WriteByteValue(0);
             }
-            message.iR(cipherSuites.Length * 2);
+            message.WriteUInt16(cipherSuites.Length * 2);
             for (int i = 0; i < cipherSuites.Length; i++)
             {
-                message.iR(cipherSuites[i]);
+                message.WriteUInt16(cipherSuites[i]);
             }
-            message.iN(1);
-            message.iN(0);
+            message.WriteByteValue(1);
+            message.WriteByteValue(0);
             MessageBuffer extensions = BuildExtensions();
-            message.iR(extensions.o());
-            if (extensions.o() > 0)
+            message.WriteUInt16(extensions.GetLength());
+            if (extensions.GetLength() > 0)
             {
-                message.T(extensions.e());
+                message.WriteBytes(extensions.e());
             }
             return message;
         }
         private void WriteExtension(MessageBuffer buffer, int type, byte[] data, int lengthSize)
         {
-            buffer.iR(type);
-            buffer.iR(data.Length + lengthSize);
+            buffer.WriteUInt16(type);
+            buffer.WriteUInt16(data.Length + lengthSize);
             if (lengthSize == 1)
             {
-                buffer.iN(data.Length);
+                buffer.WriteByteValue(data.Length);
             }
             else
             {
-                buffer.iR(data.Length);
+                buffer.WriteUInt16(data.Length);
             }
-            buffer.T(data);
+            buffer.WriteBytes(data);
         }
         private MessageBuffer BuildExtensions()
         {
@@ -502,26 +502,26 @@ namespace BlobStorage
             {
                 var versions = new MessageBuffer();
                 supportedVersions.Clear();
-                versions.iR(772);
+                versions.WriteUInt16(772);
                 supportedVersions.Add(772);
                 if (r())
                 {
-                    versions.iR(771);
+                    versions.WriteUInt16(771);
                     supportedVersions.Add(771);
                 }
                 if (G())
                 {
-                    versions.iR(770);
+                    versions.WriteUInt16(770);
                     supportedVersions.Add(770);
                 }
                 if (o())
                 {
-                    versions.iR(769);
+                    versions.WriteUInt16(769);
                     supportedVersions.Add(769);
                 }
                 if (V())
                 {
-                    versions.iR(768);
+                    versions.WriteUInt16(768);
                     supportedVersions.Add(768);
                 }
                 WriteExtension(extensions, 43, versions.e(), 1);
@@ -569,15 +569,15 @@ namespace BlobStorage
                 MessageBuffer keyShares = new MessageBuffer();
                 for (int i = 0; i < namedGroupIds.Count; i++)
                 {
-                    groups.iR((int)namedGroupIds[i]);
+                    groups.WriteUInt16((int)namedGroupIds[i]);
                 }
                 for (int i = 0; i < keyExchanges.Count; i++)
                 {
                     KeyExchangeContext share = (KeyExchangeContext)keyExchanges[i];
-                    keyShares.iR(share.GetGroup());
+                    keyShares.WriteUInt16(share.GetGroup());
                     byte[] publicKey = share.GetPublicKey();
-                    keyShares.iR(publicKey.Length);
-                    keyShares.T(publicKey);
+                    keyShares.WriteUInt16(publicKey.Length);
+                    keyShares.WriteBytes(publicKey);
                     LogHexDump("send keyshare pbk", publicKey);
                 }
                 WriteExtension(extensions, 10, groups.e(), 2);
@@ -590,18 +590,18 @@ namespace BlobStorage
                     }
                 }
                 MessageBuffer pskModes = new MessageBuffer();
-                pskModes.iN(1);
+                pskModes.WriteByteValue(1);
                 WriteExtension(extensions, 45, pskModes.e(), 1);
             }
             if (IsNotIpAddress(pskIdentity))
             {
                 byte[] hostBytes = StringUtil.PA(pskIdentity);
-                extensions.iR(0);
-                extensions.iR(hostBytes.Length + 1 + 2 + 2);
-                extensions.iR(hostBytes.Length + 1 + 2);
-                extensions.iN(0);
-                extensions.iR(hostBytes.Length);
-                extensions.T(hostBytes);
+                extensions.WriteUInt16(0);
+                extensions.WriteUInt16(hostBytes.Length + 1 + 2 + 2);
+                extensions.WriteUInt16(hostBytes.Length + 1 + 2);
+                extensions.WriteByteValue(0);
+                extensions.WriteUInt16(hostBytes.Length);
+                extensions.WriteBytes(hostBytes);
             }
             if (D())
             {
@@ -609,7 +609,7 @@ namespace BlobStorage
                 string[] schemeNames = StringUtil.m(signatureAlgorithmsText, ",", true, false);
                 for (int i = 0; i < schemeNames.Length; i++)
                 {
-                    schemes.iR(HostNameMatcher.SchemeId(schemeNames[i]));
+                    schemes.WriteUInt16(HostNameMatcher.SchemeId(schemeNames[i]));
                 }
                 WriteExtension(extensions, 13, schemes.e(), 2);
             }
@@ -624,14 +624,14 @@ namespace BlobStorage
                     for (; i < curveNames.Length; i++)
                     {
                         int curveId = HostNameMatcher.GroupId(curveNames[i]);
-                        curves.iR(curveId);
+                        curves.WriteUInt16(curveId);
                     }
                     WriteExtension(extensions, 10, curves.e(), 2);
-                    curves.qq();
+                    curves.Reset();
                     i = 0;
                     for (; i < EcPointFormats.Length; i++)
                     {
-                        curves.iN(EcPointFormats[i]);
+                        curves.WriteByteValue(EcPointFormats[i]);
                     }
                     WriteExtension(extensions, 11, curves.e(), 1);
                 }
@@ -640,10 +640,10 @@ namespace BlobStorage
                     byte[] signatureAlgorithms = ParseHashSignatureAlgorithms(signatureHashList);
                     if (signatureAlgorithms.Length != 0)
                     {
-                        extensions.iR(13);
-                        extensions.iR(signatureAlgorithms.Length + 2);
-                        extensions.iR(signatureAlgorithms.Length);
-                        extensions.T(signatureAlgorithms);
+                        extensions.WriteUInt16(13);
+                        extensions.WriteUInt16(signatureAlgorithms.Length + 2);
+                        extensions.WriteUInt16(signatureAlgorithms.Length);
+                        extensions.WriteBytes(signatureAlgorithms);
                     }
                 }
             }
@@ -660,18 +660,18 @@ namespace BlobStorage
                             continue;
                         }
                         protocolList.ii((byte)(protocols[i].Length & 255));
-                        protocolList.T(StringUtil.Pd(protocols[i]));
+                        protocolList.WriteBytes(StringUtil.Pd(protocols[i]));
                     }
                     byte[] protocolBytes = protocolList.e();
-                    extensions.iR(16);
-                    extensions.iR(protocolBytes.Length + 2);
-                    extensions.iR(protocolBytes.Length);
-                    extensions.T(protocolBytes);
+                    extensions.WriteUInt16(16);
+                    extensions.WriteUInt16(protocolBytes.Length + 2);
+                    extensions.WriteUInt16(protocolBytes.Length);
+                    extensions.WriteBytes(protocolBytes);
                 }
             }
             if (secureRenegotiation.t)
             {
-                extensions.T(new byte[] { 0x00, 0x17, 0x00, 0x00 });
+                extensions.WriteBytes(new byte[] { 0x00, 0x17, 0x00, 0x00 });
             }
             if (sendHeartbeatExtension && !D())
             {
@@ -681,14 +681,14 @@ namespace BlobStorage
             {
                 if (maxFragmentData != null)
                 {
-                    extensions.iR(57);
-                    extensions.iR(maxFragmentData.Length);
-                    extensions.T(maxFragmentData);
+                    extensions.WriteUInt16(57);
+                    extensions.WriteUInt16(maxFragmentData.Length);
+                    extensions.WriteBytes(maxFragmentData);
                 }
             }
             if (emptyKey != null)
             {
-                if (emptyKey.Length != 0) extensions.T(emptyKey);
+                if (emptyKey.Length != 0) extensions.WriteBytes(emptyKey);
             }
             if (IsResumable() && serverNameIndication.a().Length != 0)
             {
@@ -696,27 +696,27 @@ namespace BlobStorage
                 {
                     byte[] ticket = serverNameIndication.a();
                     var pskExtension = new MessageBuffer();
-                    pskExtension.iR(2 + ticket.Length + 4);
-                    pskExtension.iR(ticket.Length);
-                    pskExtension.T(ticket);
-                    pskExtension.iC(ticketAgeMillis);
-                    pskExtension.iR(1 + pskBinder.Length);
-                    pskExtension.iN(pskBinder.Length);
-                    pskExtension.T(pskBinder);
-                    extensions.iR(41);
-                    extensions.iR(pskExtension.o());
-                    extensions.T(pskExtension.e());
+                    pskExtension.WriteUInt16(2 + ticket.Length + 4);
+                    pskExtension.WriteUInt16(ticket.Length);
+                    pskExtension.WriteBytes(ticket);
+                    pskExtension.WriteUInt32(ticketAgeMillis);
+                    pskExtension.WriteUInt16(1 + pskBinder.Length);
+                    pskExtension.WriteByteValue(pskBinder.Length);
+                    pskExtension.WriteBytes(pskBinder);
+                    extensions.WriteUInt16(41);
+                    extensions.WriteUInt16(pskExtension.GetLength());
+                    extensions.WriteBytes(pskExtension.e());
                 }
                 else
                 {
-                    extensions.iR(35);
-                    extensions.iR(serverNameIndication.a().Length);
-                    extensions.T(serverNameIndication.a());
+                    extensions.WriteUInt16(35);
+                    extensions.WriteUInt16(serverNameIndication.a().Length);
+                    extensions.WriteBytes(serverNameIndication.a());
                 }
             }
             else
             {
-                extensions.T(new byte[] { 0x00, 0x23, 0x00, 0x00 });
+                extensions.WriteBytes(new byte[] { 0x00, 0x23, 0x00, 0x00 });
             }
             return extensions;
         }
@@ -939,12 +939,12 @@ namespace BlobStorage
             HashAlgorithm md5 = CipherFactory.e("MD5");
             HashAlgorithm sha1 = CipherFactory.e("SHA1");
             var buffer = new MessageBuffer();
-            buffer.T(messages);
+            buffer.WriteBytes(messages);
             if (sender != null)
             {
-                buffer.T(sender);
+                buffer.WriteBytes(sender);
             }
-            buffer.T(masterSecret);
+            buffer.WriteBytes(masterSecret);
             byte[] md5Hash = HashTriple(md5, masterSecret, CipherSuite.w, HashPair(md5, buffer.e(), CipherSuite.ill));
             byte[] sha1Hash = HashTriple(sha1, masterSecret, CipherSuite.L, HashPair(sha1, buffer.e(), CipherSuite.ilm));
             return ProtocolConstants.Concat(md5Hash, sha1Hash);

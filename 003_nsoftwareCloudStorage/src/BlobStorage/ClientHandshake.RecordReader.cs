@@ -11,21 +11,21 @@ namespace BlobStorage
 		private async Task<int> ParseHelloExtensionsAsync(MessageBuffer reader)
 		{
 			// Extensions
-			int extensionsLength = reader.tM();
+			int extensionsLength = reader.ReadUInt16();
 			int offset = 0;
 			while (offset < extensionsLength)
 			{
-				int extensionType = reader.tM() & 0xFFFF;
-				int extensionLength = reader.tM();
+				int extensionType = reader.ReadUInt16() & 0xFFFF;
+				int extensionLength = reader.ReadUInt16();
 				offset += (4 + extensionLength);
 				switch (extensionType)
 				{
 				case 0:
-					reader.m(extensionLength);
+					reader.Skip(extensionLength);
 					// SNI is not supported, so it is skipped by Length
 					break;
 				case 1:
-					reader.m(extensionLength);
+					reader.Skip(extensionLength);
 					await T(47, "Unsupported extension: EXT_MAX_FRAGMENT_LENGTH");
 					break;
 				case 10:
@@ -37,40 +37,40 @@ namespace BlobStorage
 					}
 					break;
 				case 14:
-					reader.m(extensionLength);
+					reader.Skip(extensionLength);
 					await T(47, "Unsupported extension: EXT_USE_SRTP");
 					break;
 				case 15:
-					reader.m(extensionLength);
+					reader.Skip(extensionLength);
 					await T(47, "Unsupported extension: EXT_HEARTBEAT");
 					break;
 				case 16:
-					reader.tM(); // ALPN data length (Byte length of the list)
+					reader.ReadUInt16(); // ALPN data length (Byte length of the list)
 					int listOffset = 2;
 					this.selectedAlpn = "";
 					while (listOffset < extensionLength)
 					{
-						int length = reader.S() & 0xFF;
+						int length = reader.ReadByte() & 0xFF;
 						if (length > 0 && selectedAlpn.Length > 0)
 							selectedAlpn += ",";
 						if (length > 0)
-							selectedAlpn += StringUtil.PW(reader.ix(length));
+							selectedAlpn += StringUtil.PW(reader.ReadBytes(length));
 						listOffset += (length + 1);
 					}
 					break;
 				case 19:
-					reader.m(extensionLength);
+					reader.Skip(extensionLength);
 					await T(47, "Unsupported extension: EXT_CLIENT_CERTIFICATE_TYPE");
 					break;
 				case 42:
-					reader.m(extensionLength);
+					reader.Skip(extensionLength);
 					await T(47, "Unsupported extension: EXT_EARLY_DATA");
 					break;
 				case 57:
-					maxFragmentData = reader.ix(extensionLength);
+					maxFragmentData = reader.ReadBytes(extensionLength);
 					break;
 				default:
-					reader.m(extensionLength);
+					reader.Skip(extensionLength);
 					await T(47, "Unsupported extension: " + extensionType);
 					break;
 				}
@@ -87,12 +87,12 @@ namespace BlobStorage
 			{
 				MessageBuffer buffer = TX((byte)4);
 				byte[] ticketBytes = EncryptTicket(activeState.e.Suite.Kt(), activeState.w, StringUtil.o());
-				buffer.iY(604800); // Lifetime
-				buffer.T(FipsCryptoFacade.GenerateRandomBytes(4)); // Age Add
-				buffer.iN(0); //No Nonce
-				buffer.iR(ticketBytes.Length); // Opaque ticket<1..2^16-1>
-				buffer.T(ticketBytes); // ticket
-				buffer.iR(0); // Extensions
+				buffer.WriteInt32(604800); // Lifetime
+				buffer.WriteBytes(FipsCryptoFacade.GenerateRandomBytes(4)); // Age Add
+				buffer.WriteByteValue(0); //No Nonce
+				buffer.WriteUInt16(ticketBytes.Length); // Opaque ticket<1..2^16-1>
+				buffer.WriteBytes(ticketBytes); // ticket
+				buffer.WriteUInt16(0); // Extensions
 				Tn(buffer);
 				await B((byte)22, currentSession.q, buffer);
 				Ty("NewSessionTicket message sent");
@@ -105,17 +105,17 @@ namespace BlobStorage
 			MessageBuffer record = input, headerBuffer = new MessageBuffer();
 			if (handshakeStage == 20)
 			{
-				await WriteOutputAsync(record.y(), 0, record.o());
+				await WriteOutputAsync(record.GetRawBuffer(), 0, record.GetLength());
 			}
 			else
 			{
-				byte contentType = record.J(0);
+				byte contentType = record.GetByteAt(0);
 				if (activeState != null && activeState.n())
 				{
 					if (!ccr || contentType == 23)
 					{
 						if (isRecordLogging)
-							headerBuffer.T(input.e());
+							headerBuffer.WriteBytes(input.e());
 						record = await DecryptRecordAsync(record);
 					}
 				}
@@ -123,7 +123,7 @@ namespace BlobStorage
 				int payloadLength = 0;
 				if (serverRandomBuffer != null)
 				{
-					byte[] keyMaterial = ProtocolConstants.Concat(serverRandomBuffer, record.a(5));
+					byte[] keyMaterial = ProtocolConstants.Concat(serverRandomBuffer, record.CopyFromOffset(5));
 					record = new MessageBuffer(keyMaterial);
 					contentType = (byte)22;
 					payloadLength = keyMaterial.Length;
@@ -131,12 +131,12 @@ namespace BlobStorage
 				}
 				else
 				{
-					contentType = record.S();
-					fragmentLength = record.tM();
-					payloadLength = record.tM();
+					contentType = record.ReadByte();
+					fragmentLength = record.ReadUInt16();
+					payloadLength = record.ReadUInt16();
 				}
 				if (isRecordLogging)
-					LogRecord(record, (headerBuffer.o() > 0) ? headerBuffer : null, false);
+					LogRecord(record, (headerBuffer.GetLength() > 0) ? headerBuffer : null, false);
 				switch (contentType)
 				{
 				case 22:
@@ -167,9 +167,9 @@ namespace BlobStorage
 		}
 		private async Task ReadSsl2RecordAsync(MessageBuffer input)
 		{
-			input.P();
-			int length = input.tM() & 0x7FFF;
-			byte contentType = input.S();
+			input.ResetPosition();
+			int length = input.ReadUInt16() & 0x7FFF;
+			byte contentType = input.ReadByte();
 			byte contentTypeCopy = contentType;
 			if (contentTypeCopy == 1)
 			{
@@ -185,9 +185,9 @@ namespace BlobStorage
 		private async Task<MessageBuffer> DecryptRecordAsync(MessageBuffer input)
 		{
 			MessageBuffer record = new MessageBuffer();
-			byte contentType = input.S();
-			short version = (short)input.tM();
-			int recordLength = input.tM();
+			byte contentType = input.ReadByte();
+			short version = (short)input.ReadUInt16();
+			int recordLength = input.ReadUInt16();
 			MessageBuffer nonce = null;
 			MessageBuffer additionalData = null;
 			byte[] ciphertext = Defaults.bbw;
@@ -205,9 +205,9 @@ namespace BlobStorage
 					}
 					byte[] iv = activeState.e.FixedIv(); // per_connection_iv or client_write_iv
 					long sequenceNumber = activeState.e.NextSequence();
-					nonce.T(P(iv, sequenceNumber)); // Using the per_connection_iv, sequence number network byte order
-					ciphertext = input.ix(input.c() - activeState.e.Suite.pu()); // encrypted_record
-					authTag = input.ix(activeState.e.Suite.pu());
+					nonce.WriteBytes(P(iv, sequenceNumber)); // Using the per_connection_iv, sequence number network byte order
+					ciphertext = input.ReadBytes(input.GetRemaining() - activeState.e.Suite.pu()); // encrypted_record
+					authTag = input.ReadBytes(activeState.e.Suite.pu());
 					/*
 					 struct {
 						opaque content[TLSPlaintext.length];
@@ -218,7 +218,7 @@ namespace BlobStorage
 					 */
 					additionalData.ii(contentType); // TLSCiphertext.opaque_type
 					additionalData.id(version); // TLSCiphertext.legacy_record_version
-					additionalData.iR(recordLength); // TLSCiphertext.length
+					additionalData.WriteUInt16(recordLength); // TLSCiphertext.length
 				}
 				else
 				{
@@ -228,16 +228,16 @@ namespace BlobStorage
 						throw new MailException(286, "AEAD encrypted packet is too short.");
 					}
 					long explicitSequence = activeState.e.NextSequence(); // 64 bit sequence number
-					byte[] explicitNonce = input.ix(8); //Explicit Nonce on wire used
+					byte[] explicitNonce = input.ReadBytes(8); //Explicit Nonce on wire used
 					int innerLength = recordLength - 8 - activeState.e.Suite.pu(); // Length without Explicit Nonce and tag
-					nonce.T(activeState.e.Suite.pl()); // server_write_iv
-					nonce.T(explicitNonce); // explicit_nonce
-					additionalData.iJ(explicitSequence); // Provide sequence number
+					nonce.WriteBytes(activeState.e.Suite.pl()); // server_write_iv
+					nonce.WriteBytes(explicitNonce); // explicit_nonce
+					additionalData.WriteInt64(explicitSequence); // Provide sequence number
 					additionalData.ii(contentType); // 5 bytes of addtional data; we don't currently have the plaintext
 					additionalData.id(version);
-					additionalData.iR(innerLength);
-					ciphertext = input.ix(innerLength); // encrypted_record
-					authTag = input.ix(activeState.e.Suite.pu());
+					additionalData.WriteUInt16(innerLength);
+					ciphertext = input.ReadBytes(innerLength); // encrypted_record
+					authTag = input.ReadBytes(activeState.e.Suite.pu());
 				}
 				try
 				{
@@ -276,8 +276,8 @@ namespace BlobStorage
 					}
 					record.id(version); // store the version
 					LogHexDump("AEAD decrypted plaintext", plaintext);
-					record.iR(plaintext.Length);
-					record.T(plaintext);
+					record.WriteUInt16(plaintext.Length);
+					record.WriteBytes(plaintext);
 					plaintext = null;
 				}
 				catch (Exception ex)
@@ -296,7 +296,7 @@ namespace BlobStorage
 			{
 				record.ii(contentType);
 				record.id(version); // store the version
-				byte[] encrypted = input.ix(recordLength);
+				byte[] encrypted = input.ReadBytes(recordLength);
 				LogHexDump("Encrypted data", encrypted);
 				byte[] decrypted = activeState.e.Suite.D(encrypted);
 				LogHexDump("Decrypted data", decrypted);
@@ -351,13 +351,13 @@ namespace BlobStorage
 					await SendRecords(2, 20);
 					throw new MailException(286, "Invalid MAC found in encrypted packet");
 				}
-				record.iR(plaintextLength - explicitOffset); // store the length
+				record.WriteUInt16(plaintextLength - explicitOffset); // store the length
 				record.T(decrypted, explicitOffset, plaintextLength - explicitOffset); // store the data
 				encrypted = null;
 				decrypted = null;
 				mac = null;
 			}
-			record.P();
+			record.ResetPosition();
 			additionalData = null;
 			nonce = null;
 			return record;
@@ -369,9 +369,9 @@ namespace BlobStorage
 			while (true)
 			{
 				chunk = k(input, offset);
-				if (chunk != null && chunk.o() != 0)
+				if (chunk != null && chunk.GetLength() != 0)
 				{
-					offset += chunk.o();
+					offset += chunk.GetLength();
 					await ProcessRecordAsync(chunk);
 				}
 				else

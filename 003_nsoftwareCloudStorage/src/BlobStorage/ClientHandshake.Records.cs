@@ -11,8 +11,8 @@ namespace BlobStorage
 			if (this.cdl != null)
 			{
 				int written = 0;
-				int offset = input.U();
-				byte[] array = input.y();
+				int offset = input.GetPosition();
+				byte[] array = input.GetRawBuffer();
 				if (this.ccc != null)
 				{
 					written = await this.WriteOutputAsync(this.ccc, 0, this.ccc.Length);
@@ -21,7 +21,7 @@ namespace BlobStorage
 						MessageBuffer combined = new MessageBuffer(this.ccc.Length - written + count);
 						combined.T(this.ccc, written, this.ccc.Length - written);
 						combined.T(array, offset, count);
-						this.ccc = combined.y();
+						this.ccc = combined.GetRawBuffer();
 						return;
 					}
 				}
@@ -68,7 +68,7 @@ namespace BlobStorage
 		{
 			while (remaining > 0)
 			{
-				int recordLength = buffer.U();
+				int recordLength = buffer.GetPosition();
 				int fragmentLength = buffer.x(recordLength + 1);
 				int recordSize = fragmentLength + 4;
 				bool flag = recordSize == remaining;
@@ -83,7 +83,7 @@ namespace BlobStorage
 					bool flag2 = recordSize < remaining;
 					if (flag2)
 					{
-						MessageBuffer chunk = new MessageBuffer(buffer.ix(recordSize));
+						MessageBuffer chunk = new MessageBuffer(buffer.ReadBytes(recordSize));
 						await this.ReadHandshakeMessage(chunk);
 						this.serverRandomBuffer = null;
 						remaining -= recordSize;
@@ -91,7 +91,7 @@ namespace BlobStorage
 					}
 					else
 					{
-						this.serverRandomBuffer = buffer.a(recordLength);
+						this.serverRandomBuffer = buffer.CopyFromOffset(recordLength);
 						remaining = 0;
 					}
 				}
@@ -106,29 +106,29 @@ namespace BlobStorage
 			H = new MessageBuffer(num + data.Length);
 			if (num > 0)
 			{
-				H.T(this.cbq);
+				H.WriteBytes(this.cbq);
 			}
-			H.T(data);
-			H.P();
-			while (H.c() > 4)
+			H.WriteBytes(data);
+			H.ResetPosition();
+			while (H.GetRemaining() > 4)
 			{
-				int recordLength = StringUtil.Q(H.U(H.U() + 1, 3), 0, 3);
-				bool flag = H.c() < recordLength + 4;
+				int recordLength = StringUtil.Q(H.U(H.GetPosition() + 1, 3), 0, 3);
+				bool flag = H.GetRemaining() < recordLength + 4;
 				if (flag)
 				{
 					break;
 				}
-				MessageBuffer chunk = new MessageBuffer(H.ix(recordLength + 4));
+				MessageBuffer chunk = new MessageBuffer(H.ReadBytes(recordLength + 4));
 				await this.ReadHandshakeMessage(chunk);
 				chunk = null;
 			}
-			this.cbq = H.ix(H.c());
+			this.cbq = H.ReadBytes(H.GetRemaining());
 		}
 
 		internal async Task HandleAlertAsync(MessageBuffer input)
 		{
-			byte b = input.S();
-			byte b2 = input.S();
+			byte b = input.ReadByte();
+			byte b2 = input.ReadByte();
 			string alertText = HostNameMatcher.AlertName(b2, this.ccr);
 			bool flag = this.ccr && b2 == 1;
 			if (flag)

@@ -144,8 +144,8 @@ namespace BlobStorage{
             PublicKey=Owner.currentSession.PrivateKey.GetPublicKey();
             PublicKeyLength=PublicKey.Length;
             Writer=Owner.TX((byte)16);
-            Writer.iN(PublicKeyLength);
-            Writer.T(PublicKey);
+            Writer.WriteByteValue(PublicKeyLength);
+            Writer.WriteBytes(PublicKey);
             awaiter=Owner.Ts(Writer).GetAwaiter();
             if (!awaiter.IsCompleted)
             {
@@ -206,13 +206,13 @@ namespace BlobStorage{
             Writer=Owner.TX((byte)16);
             if ((PublicKey.Length&1)!=0)
             {
-              Writer.iR(PublicKey.Length-1);
+              Writer.WriteUInt16(PublicKey.Length-1);
               Writer.T(PublicKey,1,PublicKey.Length-1);
             }
             else
             {
-              Writer.iR(PublicKey.Length);
-              Writer.T(PublicKey);
+              Writer.WriteUInt16(PublicKey.Length);
+              Writer.WriteBytes(PublicKey);
             }
             awaiter=Owner.Ts(Writer).GetAwaiter();
             if (!awaiter.IsCompleted)
@@ -338,15 +338,15 @@ namespace BlobStorage{
                 {
                   HashName="sha384";
                 }
-                Writer.T(ClientHandshake.ParseHashSignatureAlgorithms(HashName+(UseRsa?"-rsa":"-dsa")));
+                Writer.WriteBytes(ClientHandshake.ParseHashSignatureAlgorithms(HashName+(UseRsa?"-rsa":"-dsa")));
                 HashName=null;
               }
               else if (Owner.currentSession.IsTls13())
               {
-                Writer.iR(Owner.currentSession.VerifyAlgorithm);
+                Writer.WriteUInt16(Owner.currentSession.VerifyAlgorithm);
               }
-              Writer.iR(Signature.Length);
-              Writer.T(Signature);
+              Writer.WriteUInt16(Signature.Length);
+              Writer.WriteBytes(Signature);
               signAwaiter=Owner.Ts(Writer).GetAwaiter();
               if (!signAwaiter.IsCompleted)
               {
@@ -558,7 +558,7 @@ namespace BlobStorage{
               Digest=HostNameMatcher.Concat(Owner.currentSession.img,Owner.currentSession.ServerRandom,ServerParams);
               Hasher=Owner.TE(SignatureAlgorithm);
               Digest=Hasher.ComputeHash(Digest);
-              SignatureSeed=Writer.ix(Writer.tM());
+              SignatureSeed=Writer.ReadBytes(Writer.ReadUInt16());
               verifyAwaiter=Owner.currentSession.CheckSignatureAsync(Digest,SignatureSeed,SignatureAlgorithm,IsClient).GetAwaiter();
               if (!verifyAwaiter.IsCompleted)
               {

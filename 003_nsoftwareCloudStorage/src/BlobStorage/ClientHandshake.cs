@@ -168,7 +168,7 @@ namespace BlobStorage
 				MessageBuffer input = new MessageBuffer(pendingLength + count);
 				if (pendingLength > 0)
 				{
-					input.T(this.pendingInput);
+					input.WriteBytes(this.pendingInput);
 				}
 				input.T(buffer, offset, count);
 				this.pendingInput = null;
@@ -351,7 +351,7 @@ namespace BlobStorage
 		{
 			MessageBuffer batch = this.outputBatch;
 			this.outputBatch = null;
-			if (batch != null && batch.o() > 0)
+			if (batch != null && batch.GetLength() > 0)
 			{
 				await Output(batch);
 			}
@@ -359,8 +359,8 @@ namespace BlobStorage
 
 		private async Task Output(MessageBuffer data)
 		{
-			byte[] buffer = data.y();
-			int length = data.o();
+			byte[] buffer = data.GetRawBuffer();
+			int length = data.GetLength();
 			if (this.outputBatch != null)
 			{
 				this.outputBatch.T(buffer, 0, length);
@@ -376,21 +376,21 @@ namespace BlobStorage
 		{
 			MessageBuffer message = new MessageBuffer();
 			message.ii(messageType);
-			message.iB(0);
+			message.WriteInt24(0);
 			return message;
 		}
 
 		// set the length of a handshake message
 		private void Tn(MessageBuffer message)
 		{
-			message.e(1, message.o() - 4);
+			message.WriteInt24At(1, message.GetLength() - 4);
 		}
 
 		// send a handshake message (it joins the transcript)
 		private async Task Ts(MessageBuffer message)
 		{
 			Tn(message);
-			this.handshakeMessages.T(message.y(), 0, message.o());
+			this.handshakeMessages.T(message.GetRawBuffer(), 0, message.GetLength());
 			await B((byte)22, this.currentSession.Version, message);
 		}
 
@@ -404,8 +404,8 @@ namespace BlobStorage
 			MessageBuffer record = new MessageBuffer();
 			record.ii(contentType);
 			record.id(version);
-			record.iR(payload.o());
-			record.T(payload.y(), 0, payload.o());
+			record.WriteUInt16(payload.GetLength());
+			record.T(payload.GetRawBuffer(), 0, payload.GetLength());
 			if (this.activeState != null && this.activeState.WriteState.IsActive())
 			{
 				await Output(EncryptRecordOut(record, contentType, version, payload));
@@ -431,7 +431,7 @@ namespace BlobStorage
 		{
 			CipherState state = this.activeState.WriteState;
 			CipherSuite suite = state.Suite;
-			byte[] data = StringUtil.a(payload.y(), 0, payload.o());
+			byte[] data = StringUtil.a(payload.GetRawBuffer(), 0, payload.GetLength());
 			byte outerType = contentType;
 			if (this.ccr)
 			{
@@ -451,32 +451,32 @@ namespace BlobStorage
 				MessageBuffer additionalData = new MessageBuffer();
 				if (this.ccr)
 				{
-					nonce.T(XorSequence(state.FixedIv(), sequence));
+					nonce.WriteBytes(XorSequence(state.FixedIv(), sequence));
 					additionalData.ii(outerType);
 					additionalData.id(version);
-					additionalData.iR(data.Length + suite.GetTagLength());
+					additionalData.WriteUInt16(data.Length + suite.GetTagLength());
 				}
 				else
 				{
-					nonce.T(state.FixedIv());
-					nonce.iJ(sequence);
-					additionalData.iJ(sequence);
+					nonce.WriteBytes(state.FixedIv());
+					nonce.WriteInt64(sequence);
+					additionalData.WriteInt64(sequence);
 					additionalData.ii(contentType);
 					additionalData.id(version);
-					additionalData.iR(data.Length);
+					additionalData.WriteUInt16(data.Length);
 				}
 				suite.B(nonce.e(), additionalData.e(), null);
 				byte[] encrypted = suite.Encrypt(data);
 				if (this.ccr)
 				{
-					output.iR(encrypted.Length);
+					output.WriteUInt16(encrypted.Length);
 				}
 				else
 				{
-					output.iR(8 + encrypted.Length);
-					output.iJ(sequence);
+					output.WriteUInt16(8 + encrypted.Length);
+					output.WriteInt64(sequence);
 				}
-				output.T(encrypted);
+				output.WriteBytes(encrypted);
 			}
 			else
 			{
@@ -484,13 +484,13 @@ namespace BlobStorage
 				int blockSize = suite.IsRc4() ? 1 : suite.GetBlockSize() / 8;
 				if (!suite.IsRc4() && this.activeState.AtLeastTls11())
 				{
-					plain.T(CipherFactory.iP(blockSize));
+					plain.WriteBytes(CipherFactory.iP(blockSize));
 				}
-				plain.T(data);
-				plain.T(EncryptRecord(state, data, 0, data.Length, sequence, contentType));
+				plain.WriteBytes(data);
+				plain.WriteBytes(EncryptRecord(state, data, 0, data.Length, sequence, contentType));
 				if (!suite.IsRc4())
 				{
-					int padding = blockSize - (plain.o() + 1) % blockSize;
+					int padding = blockSize - (plain.GetLength() + 1) % blockSize;
 					if (padding == blockSize) padding = 0;
 					for (int i = 0; i <= padding; i++)
 					{
@@ -498,8 +498,8 @@ namespace BlobStorage
 					}
 				}
 				byte[] encrypted = suite.Encrypt(plain.e());
-				output.iR(encrypted.Length);
-				output.T(encrypted);
+				output.WriteUInt16(encrypted.Length);
+				output.WriteBytes(encrypted);
 			}
 			return output;
 		}
@@ -550,53 +550,53 @@ namespace BlobStorage
 			{
 				return;
 			}
-			this.handshakeMessages.T(message.y(), offset, length);
+			this.handshakeMessages.T(message.GetRawBuffer(), offset, length);
 		}
 
 		// ---- the records received
 		// the next whole record of the input from offset (SSL 2 ClientHello records too), the rest kept for later
 		private MessageBuffer k(MessageBuffer input, int offset)
 		{
-			int available = input.o() - offset;
+			int available = input.GetLength() - offset;
 			if (available < 5)
 			{
 				SaveRemainder(input, offset);
 				return null;
 			}
-			byte contentType = input.J(offset);
+			byte contentType = input.GetByteAt(offset);
 			if (contentType >= 20 && contentType <= 24)
 			{
-				int payloadLength = ((input.J(offset + 3) & 255) << 8) | (input.J(offset + 4) & 255);
+				int payloadLength = ((input.GetByteAt(offset + 3) & 255) << 8) | (input.GetByteAt(offset + 4) & 255);
 				if (available < payloadLength + 5)
 				{
 					SaveRemainder(input, offset);
 					return null;
 				}
-				return new MessageBuffer(input.y(), offset, payloadLength + 5);
+				return new MessageBuffer(input.GetRawBuffer(), offset, payloadLength + 5);
 			}
 			if (this.isClient)
 			{
 				throw new MailException(276, "Unrecognized SSL packet data received.");
 			}
-			int ssl2Length = (((input.J(offset) & 255) << 8) | (input.J(offset + 1) & 255)) & 32767;
+			int ssl2Length = (((input.GetByteAt(offset) & 255) << 8) | (input.GetByteAt(offset + 1) & 255)) & 32767;
 			if (available < ssl2Length + 2)
 			{
 				SaveRemainder(input, offset);
 				return null;
 			}
-			return new MessageBuffer(input.y(), offset, ssl2Length + 2);
+			return new MessageBuffer(input.GetRawBuffer(), offset, ssl2Length + 2);
 		}
 
 		private void SaveRemainder(MessageBuffer input, int offset)
 		{
-			int remaining = input.o() - offset;
-			this.pendingInput = remaining == 0 ? null : StringUtil.a(input.y(), offset, remaining);
+			int remaining = input.GetLength() - offset;
+			this.pendingInput = remaining == 0 ? null : StringUtil.a(input.GetRawBuffer(), offset, remaining);
 		}
 
 		// a KeyUpdate / close alert of TLS 1.3 joins the transcript
 		private void TJ(MessageBuffer record)
 		{
-			h((byte)21, record, 0, record.o());
+			h((byte)21, record, 0, record.GetLength());
 		}
 
 		// ChangeCipherSpec received: the read keys of the new state come in
@@ -615,13 +615,13 @@ namespace BlobStorage
 		// NewSessionTicket: kept for resumption; the length read
 		private int E(MessageBuffer message, bool tls13)
 		{
-			int start = message.U();
+			int start = message.GetPosition();
 			if (tls13)
 			{
-				long lifetime = StringUtil.Xj(message.ix(4), 0, 4);
-				long ageAdd = StringUtil.Xj(message.ix(4), 0, 4);
-				byte[] nonce = message.ix(message.S());
-				byte[] ticket = message.ix(message.tM());
+				long lifetime = StringUtil.Xj(message.ReadBytes(4), 0, 4);
+				long ageAdd = StringUtil.Xj(message.ReadBytes(4), 0, 4);
+				byte[] nonce = message.ReadBytes(message.ReadByte());
+				byte[] ticket = message.ReadBytes(message.ReadUInt16());
 				ObjectList types = new ObjectList();
 				ObjectList values = new ObjectList();
 				ClientHandshake.T(message, 2, 2, 2, types, values);
@@ -630,13 +630,13 @@ namespace BlobStorage
 			}
 			else
 			{
-				long lifetime = StringUtil.Xj(message.ix(4), 0, 4);
-				byte[] ticket = message.ix(message.tM());
+				long lifetime = StringUtil.Xj(message.ReadBytes(4), 0, 4);
+				byte[] ticket = message.ReadBytes(message.ReadUInt16());
 				byte[] sessionId = (this.currentSession.SessionId != null && this.currentSession.SessionId.Length != 0) ? this.currentSession.SessionId : GenerateRandomKey();
 				this.serverNameIndication = new HttpProxySettings(sessionId, this.currentSession.MasterSecret);
 				this.serverNameIndication.SetTicket(ticket, lifetime, 0, Defaults.bbw, this.pskIdentity, this.currentSession.ReadState.Suite.Kt(), false);
 			}
-			return message.U() - start;
+			return message.GetPosition() - start;
 		}
 
 		// a ClientHello reaches a client only by the peer's fault
@@ -663,7 +663,7 @@ namespace BlobStorage
 				read += typeSize;
 				int itemLength = ReadNumber(data, itemLengthSize);
 				read += itemLengthSize;
-				items.Add(data.ix(itemLength));
+				items.Add(data.ReadBytes(itemLength));
 				read += itemLength;
 			}
 			return read;
@@ -685,10 +685,10 @@ namespace BlobStorage
 		{
 			switch (size)
 			{
-				case 1: return data.S() & 255;
-				case 2: return data.tM();
-				case 3: return data.tq();
-				case 4: return (int)StringUtil.Xj(data.ix(4), 0, 4);
+				case 1: return data.ReadByte() & 255;
+				case 2: return data.ReadUInt16();
+				case 3: return data.ReadUInt24();
+				case 4: return (int)StringUtil.Xj(data.ReadBytes(4), 0, 4);
 				default: throw new MailException(276, "Invalid size=" + size.ToString());
 			}
 		}
@@ -796,7 +796,7 @@ namespace BlobStorage
 		private async Task SendChangeCipherSpecAsync()
 		{
 			MessageBuffer message = new MessageBuffer();
-			message.iN(1);
+			message.WriteByteValue(1);
 			await B((byte)20, this.currentSession.Version, message);
 			if (this.isClient)
 			{
@@ -829,7 +829,7 @@ namespace BlobStorage
 			{
 				this.cdj = verifyData;
 			}
-			message.T(verifyData);
+			message.WriteBytes(verifyData);
 			await Ts(message);
 			Ty("Finished message sent");
 		}
@@ -840,29 +840,29 @@ namespace BlobStorage
 			if (this.ccr)
 			{
 				byte[] context = this.currentSession.CertificateRequestContext;
-				message.iN(context == null ? 0 : context.Length);
+				message.WriteByteValue(context == null ? 0 : context.Length);
 				if (context != null)
 				{
-					message.T(context);
+					message.WriteBytes(context);
 				}
 			}
 			if (this.ecCurveParams == null)
 			{
-				message.iB(0);
+				message.WriteInt24(0);
 				Ty("Client certificate is not specified.");
 			}
 			else
 			{
 				byte[] encoded = this.ecCurveParams.aS();
 				MessageBuffer chain = new MessageBuffer();
-				chain.iB(encoded.Length);
-				chain.T(encoded);
+				chain.WriteInt24(encoded.Length);
+				chain.WriteBytes(encoded);
 				if (this.ccr)
 				{
-					chain.iR(0);
+					chain.WriteUInt16(0);
 				}
-				message.iB(chain.o());
-				message.T(chain.y(), 0, chain.o());
+				message.WriteInt24(chain.GetLength());
+				message.T(chain.GetRawBuffer(), 0, chain.GetLength());
 			}
 			await Ts(message);
 			if (this.ecCurveParams != null)
@@ -880,16 +880,16 @@ namespace BlobStorage
 		private async Task SendCertificateRequestAsync()
 		{
 			MessageBuffer message = TX((byte)13);
-			message.iN(2);
-			message.iN(1);
-			message.iN(2);
+			message.WriteByteValue(2);
+			message.WriteByteValue(1);
+			message.WriteByteValue(2);
 			if (this.currentSession.IsTls12())
 			{
 				byte[] algorithms = ParseHashSignatureAlgorithms("sha256-rsa,sha1-dsa");
-				message.iR(algorithms.Length);
-				message.T(algorithms);
+				message.WriteUInt16(algorithms.Length);
+				message.WriteBytes(algorithms);
 			}
-			message.iR(0);
+			message.WriteUInt16(0);
 			await Ts(message);
 			this.handshakeStage = 3;
 			Ty("CertificateRequest message sent");
@@ -899,22 +899,22 @@ namespace BlobStorage
 		{
 			MessageBuffer message = TX((byte)13);
 			byte[] context = this.currentSession.CertificateRequestContext;
-			message.iN(context == null ? 0 : context.Length);
+			message.WriteByteValue(context == null ? 0 : context.Length);
 			if (context != null)
 			{
-				message.T(context);
+				message.WriteBytes(context);
 			}
 			string[] schemeNames = StringUtil.m(this.signatureAlgorithmsText, ",", true, false);
 			MessageBuffer extensions = new MessageBuffer();
-			extensions.iR(13);
-			extensions.iR(schemeNames.Length * 2 + 2);
-			extensions.iR(schemeNames.Length * 2);
+			extensions.WriteUInt16(13);
+			extensions.WriteUInt16(schemeNames.Length * 2 + 2);
+			extensions.WriteUInt16(schemeNames.Length * 2);
 			for (int i = 0; i < schemeNames.Length; i++)
 			{
-				extensions.iR(HostNameMatcher.SchemeId(schemeNames[i]));
+				extensions.WriteUInt16(HostNameMatcher.SchemeId(schemeNames[i]));
 			}
-			message.iR(extensions.o());
-			message.T(extensions.e());
+			message.WriteUInt16(extensions.GetLength());
+			message.WriteBytes(extensions.e());
 			await Ts(message);
 			Ty("CertificateRequest message sent");
 		}
@@ -965,7 +965,7 @@ namespace BlobStorage
 				}
 				if (writeIds)
 				{
-					message.T(ParseHashSignatureAlgorithms(algorithm + (isRsa ? "-rsa" : "-dsa")));
+					message.WriteBytes(ParseHashSignatureAlgorithms(algorithm + (isRsa ? "-rsa" : "-dsa")));
 				}
 			}
 			return hashName;
@@ -978,17 +978,17 @@ namespace BlobStorage
 			byte[] exponent = TlsContext.StripLeadingZero(rsaParameters.Exponent);
 			this.currentSession.SetPeerRsaKey(rsaParameters);
 			MessageBuffer parameters = new MessageBuffer();
-			parameters.iR(modulus.Length);
-			parameters.T(modulus);
-			parameters.iR(exponent.Length);
-			parameters.T(exponent);
+			parameters.WriteUInt16(modulus.Length);
+			parameters.WriteBytes(modulus);
+			parameters.WriteUInt16(exponent.Length);
+			parameters.WriteBytes(exponent);
 			byte[] parameterBytes = parameters.e();
 			MessageBuffer message = TX((byte)12);
-			message.T(parameterBytes);
+			message.WriteBytes(parameterBytes);
 			string hashName = KeyExchangeHash(message, this.currentSession.ReadState.Suite.Kg(), true);
 			byte[] signature = await SignKeyExchangeAsync(parameterBytes, hashName);
-			message.iR(signature.Length);
-			message.T(signature);
+			message.WriteUInt16(signature.Length);
+			message.WriteBytes(signature);
 			await Ts(message);
 			Ty("ServerKeyExchange message with ephemeral RSA keys sent");
 		}
@@ -1001,21 +1001,21 @@ namespace BlobStorage
 			byte[] generator = exchange.GetGenerator();
 			byte[] publicKey = TlsContext.StripLeadingZero(exchange.GetPublicKey());
 			MessageBuffer parameters = new MessageBuffer();
-			parameters.iR(prime.Length);
-			parameters.T(prime);
-			parameters.iR(generator.Length);
-			parameters.T(generator);
-			parameters.iR(publicKey.Length);
-			parameters.T(publicKey);
+			parameters.WriteUInt16(prime.Length);
+			parameters.WriteBytes(prime);
+			parameters.WriteUInt16(generator.Length);
+			parameters.WriteBytes(generator);
+			parameters.WriteUInt16(publicKey.Length);
+			parameters.WriteBytes(publicKey);
 			byte[] parameterBytes = parameters.e();
 			MessageBuffer message = TX((byte)12);
-			message.T(parameterBytes);
+			message.WriteBytes(parameterBytes);
 			if (!this.currentSession.ReadState.Suite.IsAnonymous())
 			{
 				string hashName = KeyExchangeHash(message, this.currentSession.ReadState.Suite.Kg(), true);
 				byte[] signature = await SignKeyExchangeAsync(parameterBytes, hashName);
-				message.iR(signature.Length);
-				message.T(signature);
+				message.WriteUInt16(signature.Length);
+				message.WriteBytes(signature);
 			}
 			this.currentSession.PrivateKey = exchange;
 			await Ts(message);
@@ -1028,13 +1028,13 @@ namespace BlobStorage
 			exchange.B();
 			byte[] publicKey = exchange.GetPublicKey();
 			MessageBuffer parameters = new MessageBuffer();
-			parameters.iN(3);
-			parameters.iR(exchange.GetGroup());
-			parameters.iN(publicKey.Length);
-			parameters.T(publicKey);
+			parameters.WriteByteValue(3);
+			parameters.WriteUInt16(exchange.GetGroup());
+			parameters.WriteByteValue(publicKey.Length);
+			parameters.WriteBytes(publicKey);
 			byte[] parameterBytes = parameters.e();
 			MessageBuffer message = TX((byte)12);
-			message.T(parameterBytes);
+			message.WriteBytes(parameterBytes);
 			if (!this.currentSession.ReadState.Suite.IsAnonymous())
 			{
 				string hashName = "MD5SHA1";
@@ -1042,12 +1042,12 @@ namespace BlobStorage
 				{
 					int hashId = this.currentSession.HashIndex == 1 ? 4 : (this.currentSession.HashIndex == 2 ? 5 : 2);
 					hashName = hashId == 4 ? "SHA256" : (hashId == 5 ? "SHA384" : "SHA1");
-					message.iN(hashId);
-					message.iN(this.currentSession.ReadState.Suite.pv() == 11 ? 3 : 1);
+					message.WriteByteValue(hashId);
+					message.WriteByteValue(this.currentSession.ReadState.Suite.pv() == 11 ? 3 : 1);
 				}
 				byte[] signature = await SignKeyExchangeAsync(parameterBytes, hashName);
-				message.iR(signature.Length);
-				message.T(signature);
+				message.WriteUInt16(signature.Length);
+				message.WriteBytes(signature);
 			}
 			await Ts(message);
 			Ty("ServerKeyExchange message with Elliptic Curve Diffie-Hellman keys sent");
@@ -1056,21 +1056,21 @@ namespace BlobStorage
 		private async Task SendHelloRetryRequestAsync(TlsContext session, int group, int cipherSuite)
 		{
 			MessageBuffer message = TX((byte)2);
-			message.iR(771);
-			message.T(ProtocolConstants.HelloRetryRandom);
-			message.iN(session.SessionId.Length);
-			message.T(session.SessionId);
-			message.iR(cipherSuite);
-			message.iN(session.ReadState.GetCompression());
+			message.WriteUInt16(771);
+			message.WriteBytes(ProtocolConstants.HelloRetryRandom);
+			message.WriteByteValue(session.SessionId.Length);
+			message.WriteBytes(session.SessionId);
+			message.WriteUInt16(cipherSuite);
+			message.WriteByteValue(session.ReadState.GetCompression());
 			MessageBuffer extensions = new MessageBuffer();
-			extensions.iR(51);
-			extensions.iR(2);
-			extensions.iR(group);
-			extensions.iR(43);
-			extensions.iR(2);
+			extensions.WriteUInt16(51);
+			extensions.WriteUInt16(2);
+			extensions.WriteUInt16(group);
+			extensions.WriteUInt16(43);
+			extensions.WriteUInt16(2);
 			extensions.id(session.Version);
-			message.iR(extensions.o());
-			message.T(extensions.e());
+			message.WriteUInt16(extensions.GetLength());
+			message.WriteBytes(extensions.e());
 			await Ts(message);
 			Ty("HelloRetryRequest message sent");
 			session.ims = true;

@@ -34,9 +34,9 @@ namespace BlobStorage {
 				buffer.ii((byte)padLength);
 				SetType(Type() | 8);
 			}
-			buffer.T(data);
+			buffer.WriteBytes(data);
 			if (padLength > 0) {
-				buffer.T(new byte[padLength]);
+				buffer.WriteBytes(new byte[padLength]);
 			}
 			SetFlags(0);
 			SetPayload(buffer.e());
@@ -48,13 +48,13 @@ namespace BlobStorage {
 			MessageBuffer buffer = new MessageBuffer(Payload());
 			int dataLength = Length();
 			if ((Type() & 8) == 8) {
-				padLength = buffer.S() & 255;
+				padLength = buffer.ReadByte() & 255;
 				dataLength = dataLength - 1 - padLength;
 				if (!(PadLength() < Length())) {
 					throw new MailException(1, "PROTOCOL_ERROR: Receive Data Frame with PadLength " + PadLength() + " more than dataLen " + dataLength + ".");
 				}
 			}
-			data = buffer.ix((int)dataLength);
+			data = buffer.ReadBytes((int)dataLength);
 		}
 	}
 }

@@ -46,24 +46,24 @@ namespace BlobStorage {
 
 		public virtual byte[] Serialize() {
 			MessageBuffer buffer = new MessageBuffer();
-			buffer.iB(0);
+			buffer.WriteInt24(0);
 			buffer.ii((byte)flags);
 			buffer.ii((byte)type);
-			buffer.iY(streamId);
+			buffer.WriteInt32(streamId);
 			if (payload != null) {
-				buffer.T(payload);
+				buffer.WriteBytes(payload);
 			}
-			buffer.e(0, payload == null ? 0 : payload.Length);
+			buffer.WriteInt24At(0, payload == null ? 0 : payload.Length);
 			return buffer.e();
 		}
 
 		public virtual void Deserialize(byte[] data) {
 			MessageBuffer buffer = new MessageBuffer(data);
-			length = buffer.tq();
-			flags = buffer.S() & 255;
-			type = buffer.S() & 255;
-			streamId = buffer.tj();
-			payload = buffer.ix((int)length);
+			length = buffer.ReadUInt24();
+			flags = buffer.ReadByte() & 255;
+			type = buffer.ReadByte() & 255;
+			streamId = buffer.ReadInt32();
+			payload = buffer.ReadBytes((int)length);
 		}
 	}
 }

@@ -16,44 +16,12 @@ namespace BlobStorage {
 			set { dataLength = value; }
 		}
 
-		public void iB(int value) {
-			WriteInt24(value);
-		}
-
 		public void ii(byte value) {
 			WriteByte(value);
 		}
 
-		public void iY(int value) {
-			WriteInt32(value);
-		}
-
-		public void T(byte[] data) {
-			WriteBytes(data);
-		}
-
-		public void e(int offset, int value) {
-			WriteInt24At(offset, value);
-		}
-
 		public byte[] e() {
 			return ToArray();
-		}
-
-		public int tq() {
-			return (int)(ReadIntegerBytes(3) & 0xffffff);
-		}
-
-		public byte S() {
-			return ReadByte();
-		}
-
-		public int tj() {
-			return ReadInt32();
-		}
-
-		public byte[] ix(int count) {
-			return ReadBytes(count);
 		}
 
 		public int Available() {
@@ -108,64 +76,12 @@ namespace BlobStorage {
 			WriteRange(data, offset, length);
 		}
 
-		public void iR(int value) {
-			WriteUInt16(value);
-		}
-
-		public void iN(int value) {
-			WriteByteValue(value);
-		}
-
 		public void id(short value) {
 			WriteInt16(value);
 		}
 
-		public void iC(long value) {
-			WriteUInt32(value);
-		}
-
-		public void iJ(long value) {
-			WriteInt64(value);
-		}
-
-		public int tM() {
-			return ReadUInt16();
-		}
-
-		public int o() {
-			return GetLength();
-		}
-
-		public int c() {
-			return GetRemaining();
-		}
-
-		public int U() {
-			return GetPosition();
-		}
-
 		public void U(int position) {
 			SetPosition(position);
-		}
-
-		public void m(int count) {
-			Skip(count);
-		}
-
-		public byte[] y() {
-			return GetRawBuffer();
-		}
-
-		public byte J(int offset) {
-			return GetByteAt(offset);
-		}
-
-		public void P() {
-			ResetPosition();
-		}
-
-		public void qq() {
-			Reset();
 		}
 
 		public byte[] U(int offset, int length) {
@@ -174,18 +90,6 @@ namespace BlobStorage {
 
 		public int x(int offset) {
 			return ReadInt24At(offset) & 0xffffff;
-		}
-
-		public byte[] a(int offset) {
-			return CopyFromOffset(offset);
-		}
-
-		public void d(int offset, int value) {
-			WriteShortAt(offset, value);
-		}
-
-		public void B(byte[] data) {
-			SetBuffer(data);
 		}
 
 		public void Write(byte[] data) {

@@ -5,7 +5,7 @@ namespace BlobStorage {
 
 		public override byte[] Serialize() {
 			MessageBuffer buffer = new MessageBuffer();
-			buffer.iY(streamDependency);
+			buffer.WriteInt32(streamDependency);
 			buffer.ii((byte)weight);
 			SetFlags(2);
 			SetPayload(buffer.e());
@@ -15,8 +15,8 @@ namespace BlobStorage {
 		public override void Deserialize(byte[] data) {
 			base.Deserialize(data);
 			MessageBuffer buffer = new MessageBuffer(Payload());
-			streamDependency = buffer.tj();
-			weight = buffer.S() & 255;
+			streamDependency = buffer.ReadInt32();
+			weight = buffer.ReadByte() & 255;
 		}
 	}
 }

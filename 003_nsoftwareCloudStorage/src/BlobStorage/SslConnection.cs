@@ -1410,14 +1410,14 @@ namespace BlobStorage
                     if (protolist[nsi].Length > 255)
                         continue;   // too long
                     nativestyle.ii((byte)(protolist[nsi].Length & 255));
-                    nativestyle.T(StringUtil.Pd(protolist[nsi]));
+                    nativestyle.WriteBytes(StringUtil.Pd(protolist[nsi]));
                 }
 
                 byte[] nsArray = nativestyle.e();
-                opensslstyle.iY(nsArray.Length + 4 + 2);
-                opensslstyle.iY(2);
-                opensslstyle.iR(nsArray.Length);
-                opensslstyle.T(nsArray);
+                opensslstyle.WriteInt32(nsArray.Length + 4 + 2);
+                opensslstyle.WriteInt32(2);
+                opensslstyle.WriteUInt16(nsArray.Length);
+                opensslstyle.WriteBytes(nsArray);
                 return opensslstyle.e();
             }
             return null;
@@ -1428,12 +1428,12 @@ namespace BlobStorage
             try
             {
                 MessageBuffer gn = new MessageBuffer();
-                gn.B(b);
-                gn.S();
+                gn.SetBuffer(b);
+                gn.ReadByte();
                 // byte 3
-                gn.tM();
+                gn.ReadUInt16();
                 // bytes 4,5
-                int recdatasize = gn.tM();
+                int recdatasize = gn.ReadUInt16();
                 if (recdatasize + 5 > b.Length)
                     return null;
                 if (recdatasize >= 16384) // maximum record size allowed by protocol
@@ -1442,12 +1442,12 @@ namespace BlobStorage
                 }
 
                 // shortcut to ServerHello data
-                gn.S();
-                int slen32 = gn.tq();
-                if (slen32 > gn.c())
+                gn.ReadByte();
+                int slen32 = gn.ReadUInt24();
+                if (slen32 > gn.GetRemaining())
                     return null;
                 // server hello
-                byte[] sh = gn.ix(slen32);
+                byte[] sh = gn.ReadBytes(slen32);
                 ServerHello ser = new ServerHello();
                 ser.Parse(sh, new int[1]);
                 return ser;
@@ -1464,12 +1464,12 @@ namespace BlobStorage
             try
             {
                 MessageBuffer gn = new MessageBuffer();
-                gn.B(b);
-                gn.S();
+                gn.SetBuffer(b);
+                gn.ReadByte();
                 // byte 3
-                gn.tM();
+                gn.ReadUInt16();
                 // bytes 4,5
-                recordSize = gn.tM();
+                recordSize = gn.ReadUInt16();
                 if (recordSize + 5 > b.Length)
                     return false;
                 if (recordSize >= 16384) // maximum record size allowed by protocol
@@ -1478,21 +1478,21 @@ namespace BlobStorage
                 }
 
                 // shortcut to ClientHello data
-                gn.S();
-                recordSize = gn.tq();
-                gn.tM();
-                gn.ix(32);
-                gn.ix(gn.S());
-                gn.ix(gn.tM());
-                gn.ix(gn.S());
-                int sumCipherSuiteBytes = gn.tM();
-                if (gn.U() + sumCipherSuiteBytes != recordSize + 9)
+                gn.ReadByte();
+                recordSize = gn.ReadUInt24();
+                gn.ReadUInt16();
+                gn.ReadBytes(32);
+                gn.ReadBytes(gn.ReadByte());
+                gn.ReadBytes(gn.ReadUInt16());
+                gn.ReadBytes(gn.ReadByte());
+                int sumCipherSuiteBytes = gn.ReadUInt16();
+                if (gn.GetPosition() + sumCipherSuiteBytes != recordSize + 9)
                     return false;  // overruns the data unless the sums are just right
                 while (sumCipherSuiteBytes > 0)
                 {
-                    gn.tM();
-                    int cslen = gn.tM();
-                    gn.ix(cslen);
+                    gn.ReadUInt16();
+                    int cslen = gn.ReadUInt16();
+                    gn.ReadBytes(cslen);
                     sumCipherSuiteBytes -= 4 + cslen;
                 }
 
@@ -1513,14 +1513,14 @@ namespace BlobStorage
             try
             {
                 MessageBuffer gn = new MessageBuffer();
-                gn.B(b);
-                gn.S();
+                gn.SetBuffer(b);
+                gn.ReadByte();
                 // byte 3
-                gn.tM(); // x03
+                gn.ReadUInt16(); // x03
                 // bytes 4,5
-                gn.tM();
+                gn.ReadUInt16();
                 // and, finally, the very first byte of data is the record type code:
-                return gn.S();
+                return gn.ReadByte();
             }
             catch
             {
@@ -1536,24 +1536,24 @@ namespace BlobStorage
             try
             {
                 MessageBuffer gn = new MessageBuffer();
-                gn.B(b);
-                gn.S(); // skip the record type
+                gn.SetBuffer(b);
+                gn.ReadByte(); // skip the record type
                 // byte 3
-                gn.tM(); // x03
+                gn.ReadUInt16(); // x03
                 // bytes 4,5
-                gn.tM();
-                gn.S();
-                gn.tq();
+                gn.ReadUInt16();
+                gn.ReadByte();
+                gn.ReadUInt24();
                 // byte 6
-                gn.tM();
-                gn.ix(32);
-                gn.ix(gn.S());
-                int ciphersuites = gn.tM() / 2;
+                gn.ReadUInt16();
+                gn.ReadBytes(32);
+                gn.ReadBytes(gn.ReadByte());
+                int ciphersuites = gn.ReadUInt16() / 2;
                 tevs.pq("Cipher Suites:\r\n    ");
 
                 for (int nsi = 0; nsi < ciphersuites; nsi++)
                 {
-                    int cs = gn.tM() & 0xffff;
+                    int cs = gn.ReadUInt16() & 0xffff;
                     if (nsi > 0)
                         tevs.pq(";\r\n    ");
                     tevs.pq(CipherSuite.B(cs));

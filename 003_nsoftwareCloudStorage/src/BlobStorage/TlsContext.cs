@@ -367,7 +367,7 @@ namespace BlobStorage
 				int length = encrypted.Length;
 				if (AtLeastTls10())
 				{
-					s.iR(length);
+					s.WriteUInt16(length);
 				}
 				s.T(encrypted, encrypted.Length - length, length);
 			}
