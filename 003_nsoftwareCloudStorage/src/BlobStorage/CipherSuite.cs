@@ -1357,7 +1357,7 @@ namespace BlobStorage
             buffer.WriteBytes(label);
             buffer.WriteByteValue(context.Length);
             buffer.WriteBytes(context);
-            return buffer.e();
+            return buffer.ToArray();
         }
 
 		/**

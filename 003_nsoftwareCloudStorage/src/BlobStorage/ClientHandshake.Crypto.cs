@@ -114,11 +114,11 @@ namespace BlobStorage
 
             MessageBuffer t2 = new MessageBuffer();
             t2.WriteUInt32(Clock.a() / 1000L);
-            t2.iw(28);
+            t2.WriteRandomBytes(28);
             if (isClient)
-                t1.img = t2.e();
+                t1.img = t2.ToArray();
             else
-                t1.ServerRandom = t2.e();
+                t1.ServerRandom = t2.ToArray();
 
             return t1;
         }
@@ -224,8 +224,8 @@ namespace BlobStorage
             t6.ii(t5);
             t6.id(activeState.Version);
             t6.WriteUInt16(c3);
-            t6.T(b1, i2, c3);
-            return t0.Suite.G(t6.e());
+            t6.WriteRange(b1, i2, c3);
+            return t0.Suite.G(t6.ToArray());
         }
 
         private byte[] EncryptTls12Record(CipherState t0, byte[] b1, int i2, int c3, long l4, byte t5)
@@ -239,9 +239,9 @@ namespace BlobStorage
             t9.WriteInt64(l4);
             t9.ii(t5);
             t9.WriteUInt16(c3);
-            t9.T(b1, i2, c3);
+            t9.WriteRange(b1, i2, c3);
             string t10 = t6.ps();
-            byte[] b11 = HashBytes(t10, t9.e());
+            byte[] b11 = HashBytes(t10, t9.ToArray());
             byte[] b12 = HostNameMatcher.Concat(b7, t6.pA(), b11);
             return HashBytes(t10, b12);
         }
@@ -505,7 +505,7 @@ namespace BlobStorage
                 ticketAgeMillis = serverNameIndication.U();
                 MessageBuffer hello = BuildServerHello();
                 Tn(hello);
-                pskBinder = ComputeBinderValue(hello.e(), suite, serverNameIndication.T(), serverNameIndication.r());
+                pskBinder = ComputeBinderValue(hello.ToArray(), suite, serverNameIndication.T(), serverNameIndication.r());
                 resumptionContext = serverNameIndication.r();
                 resumptionNonce = serverNameIndication.T();
             }
@@ -525,7 +525,7 @@ namespace BlobStorage
             byte[] psk = CipherSuite.a(suite.pd(), secret, HostNameMatcher.ResumptionLabel, nonce, suite.pq(), HostNameMatcher.Tls13LabelPrefix);
             byte[] earlySecret = CipherSuite.c(suite.pd(), new byte[suite.pq()], psk);
             byte[] binderKey = CipherSuite.H(suite.pd(), earlySecret, HostNameMatcher.ResumptionBinderLabel, HashBytes(suite.ps(), Defaults.bbw), HostNameMatcher.Tls13LabelPrefix);
-            byte[] helloHash = HashBytes(suite.ps(), truncated.e());
+            byte[] helloHash = HashBytes(suite.ps(), truncated.ToArray());
             byte[] finishedKey = CipherSuite.a(suite.pd(), binderKey, HostNameMatcher.FinishedLabel, Defaults.bbw, suite.pq(), HostNameMatcher.Tls13LabelPrefix);
             FipsCryptoFacade hmac = new FipsCryptoFacade();
             hmac.InitializeHmac(CipherSuite.o(suite.pd()), finishedKey);
@@ -611,7 +611,7 @@ namespace BlobStorage
             plain.WriteUInt32(issued);
             FipsCryptoFacade aes = new FipsCryptoFacade();
             aes.InitializeSymmetric("AES", encryptionKey, iv, false, TicketCipherMode, System.Security.Cryptography.PaddingMode.None, 0, "");
-            byte[] encrypted = aes.TransformSymmetric(plain.e(), 0, plain.GetLength(), true);
+            byte[] encrypted = aes.TransformSymmetric(plain.ToArray(), 0, plain.GetLength(), true);
             MessageBuffer ticket = new MessageBuffer();
             ticket.WriteBytes(StringUtil.Pd("TLS13 Ticket Key"));
             ticket.WriteBytes(iv);
@@ -619,9 +619,9 @@ namespace BlobStorage
             ticket.WriteBytes(encrypted);
             FipsCryptoFacade hmac = new FipsCryptoFacade();
             hmac.InitializeHmac("HMACSHA256", macKey);
-            hmac.UpdateHmac(ticket.e(), true);
+            hmac.UpdateHmac(ticket.ToArray(), true);
             ticket.WriteBytes(hmac.GetMacOutput());
-            return ticket.e();
+            return ticket.ToArray();
         }
 
         private byte[] DecryptTicket(byte[] ticket, int[] cipherSuite, long[] issued)
@@ -777,8 +777,8 @@ namespace BlobStorage
         {
             if (!isRecordLogging) return;
 
-            byte[] tF = stm2.e();
-            byte[] tG = temp != null ? temp.e() : Defaults.bbw;
+            byte[] tF = stm2.ToArray();
+            byte[] tG = temp != null ? temp.ToArray() : Defaults.bbw;
 
             TextBuffer3 tH = new TextBuffer3();
             TextBuffer3 tI = new TextBuffer3();

@@ -287,13 +287,13 @@ namespace BlobStorage {
 					currentSession.SelectHashAlgorithm();
 					byte[] paddedRecord = handshakeMessages.ToArray();
 					int splitOffset = paddedRecord.Length - (message.GetLength() - 4 - 1);
-					byte[] encryptedRecord = currentSession.ComputeDigest(handshakeMessages.U(0, splitOffset));
+					byte[] encryptedRecord = currentSession.ComputeDigest(handshakeMessages.CopyRange(0, splitOffset));
 					handshakeMessages.Reset();
 					handshakeMessages.WriteByte(254);
 					handshakeMessages.Write(new byte[2]);
 					handshakeMessages.WriteByte(encryptedRecord.Length);
 					handshakeMessages.Write(encryptedRecord);
-					handshakeMessages.T(paddedRecord, splitOffset, paddedRecord.Length - splitOffset);
+					handshakeMessages.WriteRange(paddedRecord, splitOffset, paddedRecord.Length - splitOffset);
 					await WriteServerHello();
 				}
 				else {

@@ -13,7 +13,7 @@ namespace BlobStorage {
             switch (handshakeType) {
                 case 4:
                     if (isLogging) {
-                        LogHexDump("NEW_SESSION_TICKET", buffer.U(headerOffset, bodyEnd));
+                        LogHexDump("NEW_SESSION_TICKET", buffer.CopyRange(headerOffset, bodyEnd));
                     }
                     if (!ccr) {
                         h(contentType, buffer, headerOffset, bodyEnd);
@@ -25,7 +25,7 @@ namespace BlobStorage {
                     break;
                 case 8:
                     if (isLogging) {
-                        LogHexDump("EncryptedExtensions", buffer.U(headerOffset, bodyEnd));
+                        LogHexDump("EncryptedExtensions", buffer.CopyRange(headerOffset, bodyEnd));
                     }
                     h(contentType, buffer, headerOffset, bodyEnd);
                     int extensionsLength = await ParseHelloExtensionsAsync(buffer);
@@ -39,20 +39,20 @@ namespace BlobStorage {
                     }
                     h(contentType, buffer, headerOffset, bodyEnd);
                     if (isLogging) {
-                        LogHexDump("ClientHello", buffer.U(headerOffset, bodyEnd));
+                        LogHexDump("ClientHello", buffer.CopyRange(headerOffset, bodyEnd));
                     }
                     await Q(buffer, bodyLength);
                     break;
                 case 2:
                     if (isLogging) {
-                        LogHexDump("ServerHello", buffer.U(headerOffset, bodyEnd));
+                        LogHexDump("ServerHello", buffer.CopyRange(headerOffset, bodyEnd));
                     }
                     h(contentType, buffer, headerOffset, bodyEnd);
                     await ReadExtensions(buffer, bodyLength);
                     break;
                 case 11:
                     if (isLogging) {
-                        LogHexDump("CERTIFICATE", buffer.U(headerOffset, bodyEnd));
+                        LogHexDump("CERTIFICATE", buffer.CopyRange(headerOffset, bodyEnd));
                     }
                     h(contentType, buffer, headerOffset, bodyEnd);
                     await ReceiveMessage(buffer, bodyLength);
@@ -71,7 +71,7 @@ namespace BlobStorage {
                     break;
                 case 15:
                     if (isLogging) {
-                        LogHexDump("CERTIFICATE_VERIFY", buffer.U(headerOffset, bodyEnd));
+                        LogHexDump("CERTIFICATE_VERIFY", buffer.CopyRange(headerOffset, bodyEnd));
                     }
                     await ReadCertificate(buffer, bodyLength);
                     h(contentType, buffer, headerOffset, bodyEnd);
@@ -87,7 +87,7 @@ namespace BlobStorage {
                     break;
                 case 20:
                     if (isLogging) {
-                        LogHexDump("FINISHED", buffer.U(headerOffset, bodyEnd));
+                        LogHexDump("FINISHED", buffer.CopyRange(headerOffset, bodyEnd));
                     }
                     await ReadChangeCipherSpec(buffer, bodyLength);
                     h(contentType, buffer, headerOffset, bodyEnd);
@@ -117,7 +117,7 @@ namespace BlobStorage {
                     break;
                 case 6:
                     if (isLogging) {
-                        LogHexDump("Tls_1_3_HELLO_RETRY_REQUEST", buffer.U(headerOffset, bodyEnd));
+                        LogHexDump("Tls_1_3_HELLO_RETRY_REQUEST", buffer.CopyRange(headerOffset, bodyEnd));
                     }
                     h(contentType, buffer, headerOffset, bodyEnd);
                     await ReadHelloRetryRequest(buffer, bodyLength);

@@ -11,7 +11,7 @@ namespace BlobStorage {
 			rsaParameters.Modulus = reader.ReadBytes(reader.ReadUInt16());
 			rsaParameters.Exponent = reader.ReadBytes(reader.ReadUInt16());
 			int length = reader.GetPosition();
-			byte[] data = reader.U(modulusStart, length - modulusStart);
+			byte[] data = reader.CopyRange(modulusStart, length - modulusStart);
 			bool flag = false;
 			string hashAlgorithm = this.currentSession.ReadState.Suite.Kg() ? "MD5SHA1" : "SHA1";
 			if (this.currentSession.IsTls12()) {
@@ -160,7 +160,7 @@ namespace BlobStorage {
 				ThreadUtil.i(this.cdg, "SSLNegotiatedKeyExchangeSize", this.activeState.GetKeySize().ToString() ?? "");
 				if (this.ccr) {
 					try {
-						var resumeSecret = this.activeState.ComputeDigest(this.handshakeMessages.e());
+						var resumeSecret = this.activeState.ComputeDigest(this.handshakeMessages.ToArray());
 						this.activeState.SeedBytes = CipherSuite.H(this.activeState.ReadState.Suite.pd(), this.activeState.MasterSecret, HostNameMatcher.ResumptionMasterLabel, resumeSecret, HostNameMatcher.Tls13LabelPrefix);
 						resumeSecret = null;
 					} catch (Exception cs) {
@@ -226,11 +226,11 @@ namespace BlobStorage {
 			for (int zeroIndex = 0; zeroIndex < 16; zeroIndex++) {
 				this.currentSession.img[zeroIndex] = 0;
 			}
-			message.T(this.currentSession.img, 16, 16);
+			message.WriteRange(this.currentSession.img, 16, 16);
 			int recordLength = message.GetLength() - 2;
 			recordLength = (recordLength & 32767) | 32768;
 			message.WriteShortAt(0, recordLength);
-			this.handshakeMessages.T(message.GetRawBuffer(), 2, message.GetLength() - 2);
+			this.handshakeMessages.WriteRange(message.GetRawBuffer(), 2, message.GetLength() - 2);
 			await this.Tv(message);
 			this.Ty("ClientHello (SSL2) message sent");
 		}
@@ -255,7 +255,7 @@ namespace BlobStorage {
 				this.ComputePskBinder();
 			}
 			MessageBuffer hello = this.BuildServerHello();
-			if (this.isLogging) this.LogHexDump("ClientHello", hello.e());
+			if (this.isLogging) this.LogHexDump("ClientHello", hello.ToArray());
 			await this.Ts(hello);
 			this.Ty("ClientHello message sent");
 		}
@@ -283,12 +283,12 @@ namespace BlobStorage {
 				signatureBlock.WriteUInt16(signatureBytes.Length);
 				signatureBlock.WriteBytes(signatureBytes);
 				extensions.WriteUInt16(signatureBlock.GetLength());
-				extensions.WriteBytes(signatureBlock.e());
+				extensions.WriteBytes(signatureBlock.ToArray());
 				signatureBlock.Reset();
 				signatureBlock.id(serverHello.Version);
 				extensions.WriteUInt16(43);
 				extensions.WriteUInt16(signatureBlock.GetLength());
-				extensions.WriteBytes(signatureBlock.e());
+				extensions.WriteBytes(signatureBlock.ToArray());
 				if (!(this.cdb < 0)) {
 					extensions.WriteUInt16(41);
 					extensions.WriteUInt16(2);
@@ -303,7 +303,7 @@ namespace BlobStorage {
 					for (int index = 0; index < EcPointFormats.Length; index++) {
 						cipherList.WriteByteValue(EcPointFormats[index]);
 					}
-					this.WriteExtension(extensions, 11, cipherList.e(), 1);
+					this.WriteExtension(extensions, 11, cipherList.ToArray(), 1);
 					cipherList = null;
 				}
 				if (this.sendHeartbeatExtension) {
@@ -320,12 +320,12 @@ namespace BlobStorage {
 			int extensionsLength = extensions.GetLength();
 			if (extensionsLength > 0) {
 				body.WriteUInt16(extensionsLength);
-				body.WriteBytes(extensions.e());
+				body.WriteBytes(extensions.ToArray());
 			}
 			await this.Ts(body);
 
 			if (this.isLogging) {
-				this.LogHexDump("ServerHello", body.e());
+				this.LogHexDump("ServerHello", body.ToArray());
 			}
 			this.Ty("ServerHello message sent");
 		}

@@ -84,8 +84,8 @@ namespace BlobStorage
             LogHexDump("preHandshakeSecret", derivedSecret);
             byte[] handshakeSecret = CipherSuite.c(cipher.pd(), derivedSecret, sharedSecret);
             LogHexDump("Tls13_HandshakeSecret", handshakeSecret);
-            if (isLogging) LogHexDump("h2 bytes:", handshakeMessages.e());
-            byte[] transcriptHash = currentSession.ComputeDigest(handshakeMessages.e());
+            if (isLogging) LogHexDump("h2 bytes:", handshakeMessages.ToArray());
+            byte[] transcriptHash = currentSession.ComputeDigest(handshakeMessages.ToArray());
             LogHexDump("h2", transcriptHash);
             clientHandshakeTrafficSecret = CipherSuite.H(cipher.pd(), handshakeSecret, HostNameMatcher.ClientHandshakeTrafficLabel, transcriptHash, HostNameMatcher.Tls13LabelPrefix);
             if (keyLogFile.Length > 0) AppendLogLine("CLIENT_HANDSHAKE_TRAFFIC_SECRET", currentSession.img, clientHandshakeTrafficSecret);
@@ -192,7 +192,7 @@ namespace BlobStorage
             }
             finally
             {
-                reader.U(position);
+                reader.SetPosition(position);
             }
         }
         [System.Runtime.CompilerServices.AsyncStateMachine(typeof(CertificateStateMachine))]
@@ -477,7 +477,7 @@ namespace BlobStorage
             message.WriteUInt16(extensions.GetLength());
             if (extensions.GetLength() > 0)
             {
-                message.WriteBytes(extensions.e());
+                message.WriteBytes(extensions.ToArray());
             }
             return message;
         }
@@ -524,7 +524,7 @@ namespace BlobStorage
                     versions.WriteUInt16(768);
                     supportedVersions.Add(768);
                 }
-                WriteExtension(extensions, 43, versions.e(), 1);
+                WriteExtension(extensions, 43, versions.ToArray(), 1);
                 if (keyExchanges.Count == 0 || namedGroupIds.Count == 0)
                 {
                     string[] groupNames = StringUtil.m(supportedGroupsText, ",", true, false);
@@ -580,8 +580,8 @@ namespace BlobStorage
                     keyShares.WriteBytes(publicKey);
                     LogHexDump("send keyshare pbk", publicKey);
                 }
-                WriteExtension(extensions, 10, groups.e(), 2);
-                WriteExtension(extensions, 51, keyShares.e(), 2);
+                WriteExtension(extensions, 10, groups.ToArray(), 2);
+                WriteExtension(extensions, 51, keyShares.ToArray(), 2);
                 if (D() && currentSession.IsClient)
                 {
                     if (currentSession.Finished != null)
@@ -591,7 +591,7 @@ namespace BlobStorage
                 }
                 MessageBuffer pskModes = new MessageBuffer();
                 pskModes.WriteByteValue(1);
-                WriteExtension(extensions, 45, pskModes.e(), 1);
+                WriteExtension(extensions, 45, pskModes.ToArray(), 1);
             }
             if (IsNotIpAddress(pskIdentity))
             {
@@ -611,7 +611,7 @@ namespace BlobStorage
                 {
                     schemes.WriteUInt16(HostNameMatcher.SchemeId(schemeNames[i]));
                 }
-                WriteExtension(extensions, 13, schemes.e(), 2);
+                WriteExtension(extensions, 13, schemes.ToArray(), 2);
             }
             else
             {
@@ -626,14 +626,14 @@ namespace BlobStorage
                         int curveId = HostNameMatcher.GroupId(curveNames[i]);
                         curves.WriteUInt16(curveId);
                     }
-                    WriteExtension(extensions, 10, curves.e(), 2);
+                    WriteExtension(extensions, 10, curves.ToArray(), 2);
                     curves.Reset();
                     i = 0;
                     for (; i < EcPointFormats.Length; i++)
                     {
                         curves.WriteByteValue(EcPointFormats[i]);
                     }
-                    WriteExtension(extensions, 11, curves.e(), 1);
+                    WriteExtension(extensions, 11, curves.ToArray(), 1);
                 }
                 if (r() && !StringUtil.PU(signatureHashList))
                 {
@@ -662,7 +662,7 @@ namespace BlobStorage
                         protocolList.ii((byte)(protocols[i].Length & 255));
                         protocolList.WriteBytes(StringUtil.Pd(protocols[i]));
                     }
-                    byte[] protocolBytes = protocolList.e();
+                    byte[] protocolBytes = protocolList.ToArray();
                     extensions.WriteUInt16(16);
                     extensions.WriteUInt16(protocolBytes.Length + 2);
                     extensions.WriteUInt16(protocolBytes.Length);
@@ -705,7 +705,7 @@ namespace BlobStorage
                     pskExtension.WriteBytes(pskBinder);
                     extensions.WriteUInt16(41);
                     extensions.WriteUInt16(pskExtension.GetLength());
-                    extensions.WriteBytes(pskExtension.e());
+                    extensions.WriteBytes(pskExtension.ToArray());
                 }
                 else
                 {
@@ -806,7 +806,7 @@ namespace BlobStorage
         }
         private byte[] GetHandshakeMessages()
         {
-            return handshakeMessages.e();
+            return handshakeMessages.ToArray();
         }
         [System.Runtime.CompilerServices.AsyncStateMachine(typeof(DrainPendingState))]
         private Task DrainPending()
@@ -945,8 +945,8 @@ namespace BlobStorage
                 buffer.WriteBytes(sender);
             }
             buffer.WriteBytes(masterSecret);
-            byte[] md5Hash = HashTriple(md5, masterSecret, CipherSuite.w, HashPair(md5, buffer.e(), CipherSuite.ill));
-            byte[] sha1Hash = HashTriple(sha1, masterSecret, CipherSuite.L, HashPair(sha1, buffer.e(), CipherSuite.ilm));
+            byte[] md5Hash = HashTriple(md5, masterSecret, CipherSuite.w, HashPair(md5, buffer.ToArray(), CipherSuite.ill));
+            byte[] sha1Hash = HashTriple(sha1, masterSecret, CipherSuite.L, HashPair(sha1, buffer.ToArray(), CipherSuite.ilm));
             return ProtocolConstants.Concat(md5Hash, sha1Hash);
         }
         private void SetMasterSecret(byte[] preMasterSecret)

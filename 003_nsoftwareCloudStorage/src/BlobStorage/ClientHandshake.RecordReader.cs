@@ -115,7 +115,7 @@ namespace BlobStorage
 					if (!ccr || contentType == 23)
 					{
 						if (isRecordLogging)
-							headerBuffer.WriteBytes(input.e());
+							headerBuffer.WriteBytes(input.ToArray());
 						record = await DecryptRecordAsync(record);
 					}
 				}
@@ -241,11 +241,11 @@ namespace BlobStorage
 				}
 				try
 				{
-					activeState.e.Suite.B(nonce.e(), additionalData.e(), authTag);
+					activeState.e.Suite.B(nonce.ToArray(), additionalData.ToArray(), authTag);
 					if (isLogging)
 					{
-						LogHexDump("AEAD decrypt Nonce", nonce.e());
-						LogHexDump("AEAD decrypt additional_data", additionalData.e());
+						LogHexDump("AEAD decrypt Nonce", nonce.ToArray());
+						LogHexDump("AEAD decrypt additional_data", additionalData.ToArray());
 						LogHexDump("AEAD decrypt tag", authTag);
 						LogHexDump("AEAD encrypt Key", activeState.e.Suite.pM());
 						LogHexDump("AEAD encrypted data", ciphertext);
@@ -352,7 +352,7 @@ namespace BlobStorage
 					throw new MailException(286, "Invalid MAC found in encrypted packet");
 				}
 				record.WriteUInt16(plaintextLength - explicitOffset); // store the length
-				record.T(decrypted, explicitOffset, plaintextLength - explicitOffset); // store the data
+				record.WriteRange(decrypted, explicitOffset, plaintextLength - explicitOffset); // store the data
 				encrypted = null;
 				decrypted = null;
 				mac = null;

@@ -19,8 +19,8 @@ namespace BlobStorage
 					if (written < this.ccc.Length)
 					{
 						MessageBuffer combined = new MessageBuffer(this.ccc.Length - written + count);
-						combined.T(this.ccc, written, this.ccc.Length - written);
-						combined.T(array, offset, count);
+						combined.WriteRange(this.ccc, written, this.ccc.Length - written);
+						combined.WriteRange(array, offset, count);
 						this.ccc = combined.GetRawBuffer();
 						return;
 					}
@@ -69,7 +69,7 @@ namespace BlobStorage
 			while (remaining > 0)
 			{
 				int recordLength = buffer.GetPosition();
-				int fragmentLength = buffer.x(recordLength + 1);
+				int fragmentLength = buffer.ReadUInt24At(recordLength + 1);
 				int recordSize = fragmentLength + 4;
 				bool flag = recordSize == remaining;
 				if (flag)
@@ -112,7 +112,7 @@ namespace BlobStorage
 			H.ResetPosition();
 			while (H.GetRemaining() > 4)
 			{
-				int recordLength = StringUtil.Q(H.U(H.GetPosition() + 1, 3), 0, 3);
+				int recordLength = StringUtil.Q(H.CopyRange(H.GetPosition() + 1, 3), 0, 3);
 				bool flag = H.GetRemaining() < recordLength + 4;
 				if (flag)
 				{

@@ -207,7 +207,7 @@ namespace BlobStorage{
             if ((PublicKey.Length&1)!=0)
             {
               Writer.WriteUInt16(PublicKey.Length-1);
-              Writer.T(PublicKey,1,PublicKey.Length-1);
+              Writer.WriteRange(PublicKey,1,PublicKey.Length-1);
             }
             else
             {

@@ -170,7 +170,7 @@ namespace BlobStorage
 				{
 					input.WriteBytes(this.pendingInput);
 				}
-				input.T(buffer, offset, count);
+				input.WriteRange(buffer, offset, count);
 				this.pendingInput = null;
 				await ProcessFragmentsAsync(input);
 			}
@@ -363,7 +363,7 @@ namespace BlobStorage
 			int length = data.GetLength();
 			if (this.outputBatch != null)
 			{
-				this.outputBatch.T(buffer, 0, length);
+				this.outputBatch.WriteRange(buffer, 0, length);
 			}
 			else if (this.cdl != null)
 			{
@@ -390,7 +390,7 @@ namespace BlobStorage
 		private async Task Ts(MessageBuffer message)
 		{
 			Tn(message);
-			this.handshakeMessages.T(message.GetRawBuffer(), 0, message.GetLength());
+			this.handshakeMessages.WriteRange(message.GetRawBuffer(), 0, message.GetLength());
 			await B((byte)22, this.currentSession.Version, message);
 		}
 
@@ -405,7 +405,7 @@ namespace BlobStorage
 			record.ii(contentType);
 			record.id(version);
 			record.WriteUInt16(payload.GetLength());
-			record.T(payload.GetRawBuffer(), 0, payload.GetLength());
+			record.WriteRange(payload.GetRawBuffer(), 0, payload.GetLength());
 			if (this.activeState != null && this.activeState.WriteState.IsActive())
 			{
 				await Output(EncryptRecordOut(record, contentType, version, payload));
@@ -465,7 +465,7 @@ namespace BlobStorage
 					additionalData.id(version);
 					additionalData.WriteUInt16(data.Length);
 				}
-				suite.B(nonce.e(), additionalData.e(), null);
+				suite.B(nonce.ToArray(), additionalData.ToArray(), null);
 				byte[] encrypted = suite.Encrypt(data);
 				if (this.ccr)
 				{
@@ -497,7 +497,7 @@ namespace BlobStorage
 						plain.ii((byte)padding);
 					}
 				}
-				byte[] encrypted = suite.Encrypt(plain.e());
+				byte[] encrypted = suite.Encrypt(plain.ToArray());
 				output.WriteUInt16(encrypted.Length);
 				output.WriteBytes(encrypted);
 			}
@@ -550,7 +550,7 @@ namespace BlobStorage
 			{
 				return;
 			}
-			this.handshakeMessages.T(message.GetRawBuffer(), offset, length);
+			this.handshakeMessages.WriteRange(message.GetRawBuffer(), offset, length);
 		}
 
 		// ---- the records received
@@ -862,7 +862,7 @@ namespace BlobStorage
 					chain.WriteUInt16(0);
 				}
 				message.WriteInt24(chain.GetLength());
-				message.T(chain.GetRawBuffer(), 0, chain.GetLength());
+				message.WriteRange(chain.GetRawBuffer(), 0, chain.GetLength());
 			}
 			await Ts(message);
 			if (this.ecCurveParams != null)
@@ -914,7 +914,7 @@ namespace BlobStorage
 				extensions.WriteUInt16(HostNameMatcher.SchemeId(schemeNames[i]));
 			}
 			message.WriteUInt16(extensions.GetLength());
-			message.WriteBytes(extensions.e());
+			message.WriteBytes(extensions.ToArray());
 			await Ts(message);
 			Ty("CertificateRequest message sent");
 		}
@@ -982,7 +982,7 @@ namespace BlobStorage
 			parameters.WriteBytes(modulus);
 			parameters.WriteUInt16(exponent.Length);
 			parameters.WriteBytes(exponent);
-			byte[] parameterBytes = parameters.e();
+			byte[] parameterBytes = parameters.ToArray();
 			MessageBuffer message = TX((byte)12);
 			message.WriteBytes(parameterBytes);
 			string hashName = KeyExchangeHash(message, this.currentSession.ReadState.Suite.Kg(), true);
@@ -1007,7 +1007,7 @@ namespace BlobStorage
 			parameters.WriteBytes(generator);
 			parameters.WriteUInt16(publicKey.Length);
 			parameters.WriteBytes(publicKey);
-			byte[] parameterBytes = parameters.e();
+			byte[] parameterBytes = parameters.ToArray();
 			MessageBuffer message = TX((byte)12);
 			message.WriteBytes(parameterBytes);
 			if (!this.currentSession.ReadState.Suite.IsAnonymous())
@@ -1032,7 +1032,7 @@ namespace BlobStorage
 			parameters.WriteUInt16(exchange.GetGroup());
 			parameters.WriteByteValue(publicKey.Length);
 			parameters.WriteBytes(publicKey);
-			byte[] parameterBytes = parameters.e();
+			byte[] parameterBytes = parameters.ToArray();
 			MessageBuffer message = TX((byte)12);
 			message.WriteBytes(parameterBytes);
 			if (!this.currentSession.ReadState.Suite.IsAnonymous())
@@ -1070,7 +1070,7 @@ namespace BlobStorage
 			extensions.WriteUInt16(2);
 			extensions.id(session.Version);
 			message.WriteUInt16(extensions.GetLength());
-			message.WriteBytes(extensions.e());
+			message.WriteBytes(extensions.ToArray());
 			await Ts(message);
 			Ty("HelloRetryRequest message sent");
 			session.ims = true;

@@ -39,7 +39,7 @@ namespace BlobStorage {
 				buffer.WriteBytes(new byte[padLength]);
 			}
 			SetFlags(0);
-			SetPayload(buffer.e());
+			SetPayload(buffer.ToArray());
 			return base.Serialize();
 		}
 

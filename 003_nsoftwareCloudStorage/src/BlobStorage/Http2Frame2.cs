@@ -54,7 +54,7 @@ namespace BlobStorage {
 				buffer.WriteBytes(payload);
 			}
 			buffer.WriteInt24At(0, payload == null ? 0 : payload.Length);
-			return buffer.e();
+			return buffer.ToArray();
 		}
 
 		public virtual void Deserialize(byte[] data) {

@@ -20,10 +20,6 @@ namespace BlobStorage {
 			WriteByte(value);
 		}
 
-		public byte[] e() {
-			return ToArray();
-		}
-
 		public int Available() {
 			return GetRemaining();
 		}
@@ -72,23 +68,11 @@ namespace BlobStorage {
 			dataLength = 0;
 		}
 
-		public void T(byte[] data, int offset, int length) {
-			WriteRange(data, offset, length);
-		}
-
 		public void id(short value) {
 			WriteInt16(value);
 		}
 
-		public void U(int position) {
-			SetPosition(position);
-		}
-
-		public byte[] U(int offset, int length) {
-			return CopyRange(offset, length);
-		}
-
-		public int x(int offset) {
+		public int ReadUInt24At(int offset) {
 			return ReadInt24At(offset) & 0xffffff;
 		}
 
@@ -104,7 +88,7 @@ namespace BlobStorage {
 		public MessageBuffer(int size) : base(size) {
 		}
 
-		public void iw(int count) {
+		public void WriteRandomBytes(int count) {
 			WriteBytes(CipherFactory.iP(count));
 		}
 	}

@@ -8,7 +8,7 @@ namespace BlobStorage {
 			buffer.WriteInt32(streamDependency);
 			buffer.ii((byte)weight);
 			SetFlags(2);
-			SetPayload(buffer.e());
+			SetPayload(buffer.ToArray());
 			return base.Serialize();
 		}
 

@@ -1413,12 +1413,12 @@ namespace BlobStorage
                     nativestyle.WriteBytes(StringUtil.Pd(protolist[nsi]));
                 }
 
-                byte[] nsArray = nativestyle.e();
+                byte[] nsArray = nativestyle.ToArray();
                 opensslstyle.WriteInt32(nsArray.Length + 4 + 2);
                 opensslstyle.WriteInt32(2);
                 opensslstyle.WriteUInt16(nsArray.Length);
                 opensslstyle.WriteBytes(nsArray);
-                return opensslstyle.e();
+                return opensslstyle.ToArray();
             }
             return null;
         }

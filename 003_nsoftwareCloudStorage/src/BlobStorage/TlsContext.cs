@@ -369,7 +369,7 @@ namespace BlobStorage
 				{
 					s.WriteUInt16(length);
 				}
-				s.T(encrypted, encrypted.Length - length, length);
+				s.WriteRange(encrypted, encrypted.Length - length, length);
 			}
 			else
 			{
