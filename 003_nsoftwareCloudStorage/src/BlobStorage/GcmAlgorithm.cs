@@ -47,28 +47,28 @@ namespace BlobStorage {
 				canReuse = true;
 				canMultiBlock = true;
 				passThrough = true;
-				core.N(aKey,aIV,aAAD,null,aIVSize,aSeq,true);
-				core.V(resetIVOnReset);
+				core.Start(aKey,aIV,aAAD,null,aIVSize,aSeq,true);
+				core.SetResetOnFinal(resetIVOnReset);
 			}
 
 			public override void ProcessBlocks(byte[] aPlaintext,byte[] aCiphertext,int cb)
 			{
-				core.R(aPlaintext,aCiphertext,null,cb);
+				core.ProcessMessage(aPlaintext,aCiphertext,null,cb);
 			}
 
 			protected override void ProcessBlock()
 			{
-				chainBlock = core.r(chainBlock);
+				chainBlock = core.EncryptUpdate(chainBlock);
 			}
 
 			public override byte[] TransformFinalBlock(byte[] inputBuffer, int inputOffset, int inputCount)
 			{
-				return core.a(inputBuffer,inputOffset,inputCount);
+				return core.Final(inputBuffer,inputOffset,inputCount);
 			}
 
 			public byte[] ReadOutput()
 			{
-				return core.T();
+				return core.GetTag();
 			}
 
 			public void SetAuthData(byte[] aTag)
@@ -83,29 +83,29 @@ namespace BlobStorage {
 				canReuse = true;
 				canMultiBlock = true;
 				passThrough = true;
-				core.N(aKey,aIV,aAAD,aTag,16,aSeq,false);
-				core.V(resetIVOnReset);
+				core.Start(aKey,aIV,aAAD,aTag,16,aSeq,false);
+				core.SetResetOnFinal(resetIVOnReset);
 			}
 
 			public override void ProcessBlocks(byte[] aPlaintext,byte[] aCiphertext,byte[] aOrigTag,int cb) {
-				core.R(aPlaintext,aCiphertext,aOrigTag,cb);
+				core.ProcessMessage(aPlaintext,aCiphertext,aOrigTag,cb);
 			}
 
 			protected override void ProcessBlock()
 			{
-				chainBlock = core.a(chainBlock);
+				chainBlock = core.DecryptUpdate(chainBlock);
 			}
 
 			public override byte[] TransformFinalBlock(byte[] inputBuffer, int inputOffset, int inputCount) {
-				return core.a(inputBuffer,inputOffset,inputCount);
+				return core.Final(inputBuffer,inputOffset,inputCount);
 			}
 
 			public byte[] ReadOutput() {
-				return core.T();
+				return core.GetTag();
 			}
 
 			public void SetAuthData(byte[] aTag) {
-				core.I(aTag);
+				core.SetExpectedTag(aTag);
 			}
 		}
 	}

@@ -30,7 +30,7 @@ namespace BlobStorage {
 		private long startCounter;
 
 		// start: key, nonce, additional data, the tag to check (decryption), tag bits (encryption), start counter
-		public void N(byte[] key, byte[] nonce, byte[] additionalData, byte[] checkTag, int tagSize, long start, bool forEncryption) {
+		public void Start(byte[] key, byte[] nonce, byte[] additionalData, byte[] checkTag, int tagSize, long start, bool forEncryption) {
 			Aes cipher = Aes.Create();
 			cipher.Mode = CipherMode.ECB;
 			cipher.Padding = PaddingMode.None;
@@ -71,36 +71,36 @@ namespace BlobStorage {
 			dataLength = 0;
 		}
 
-		public void V(bool resetIVOnReset) {
+		public void SetResetOnFinal(bool resetIVOnReset) {
 			resetOnFinal = resetIVOnReset;
 		}
 
 		// the tag to check
-		public void I(byte[] checkTag) {
+		public void SetExpectedTag(byte[] checkTag) {
 			expectedTag = checkTag;
 			if (checkTag != null && checkTag.Length > 0) tagLength = checkTag.Length;
 		}
 
 		// the tag of the last finished encryption
-		public byte[] T() {
+		public byte[] GetTag() {
 			return tag;
 		}
 
 		// encrypt a piece
-		public byte[] r(byte[] data) {
+		public byte[] EncryptUpdate(byte[] data) {
 			byte[] output = Crypt(data, 0, data.Length);
 			Hash(output, 0, output.Length);
 			return output;
 		}
 
 		// decrypt a piece
-		public byte[] a(byte[] data) {
+		public byte[] DecryptUpdate(byte[] data) {
 			Hash(data, 0, data.Length);
 			return Crypt(data, 0, data.Length);
 		}
 
 		// the last piece: its output, then the tag made or checked
-		public byte[] a(byte[] input, int offset, int count) {
+		public byte[] Final(byte[] input, int offset, int count) {
 			byte[] output;
 			if (encrypt) {
 				output = Crypt(input, offset, count);
@@ -119,12 +119,12 @@ namespace BlobStorage {
 		}
 
 		// a whole message at once: plain into cipher (encryption) or cipher into plain (decryption, tag checked)
-		public void R(byte[] plain, byte[] cipher, byte[] checkTag, int count) {
+		public void ProcessMessage(byte[] plain, byte[] cipher, byte[] checkTag, int count) {
 			if (encrypt) {
-				Array.Copy(a(plain, 0, count), 0, cipher, 0, count);
+				Array.Copy(Final(plain, 0, count), 0, cipher, 0, count);
 			} else {
-				if (checkTag != null) I(checkTag);
-				Array.Copy(a(cipher, 0, count), 0, plain, 0, count);
+				if (checkTag != null) SetExpectedTag(checkTag);
+				Array.Copy(Final(cipher, 0, count), 0, plain, 0, count);
 			}
 		}
 
