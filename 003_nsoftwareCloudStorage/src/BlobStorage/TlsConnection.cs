@@ -225,7 +225,7 @@ namespace BlobStorage
 
 		public CipherNames GetReadCipherSuite()
 		{
-			return this.activeSession.qgo.t;
+			return this.activeSession.ReadContext.t;
 		}
 
 		public byte[] GetClientHandshakeSecret()
@@ -491,7 +491,7 @@ namespace BlobStorage
 		{
 			if (this.component != null)
 			{
-				string keyExchange = this.isTls13 ? HostNameMatcher.GroupName(this.activeSession.v.GetGroup()) : this.pendingSession.qgo.t.W();
+				string keyExchange = this.isTls13 ? HostNameMatcher.GroupName(this.activeSession.KeyExchange.GetGroup()) : this.pendingSession.ReadContext.t.W();
 				PlatformUtil.SetDictionaryValue(this.connectionInfo, "SSLNegotiatedKeyExchange", keyExchange);
 				bool[] accept = new bool[]
 				{
@@ -577,7 +577,7 @@ namespace BlobStorage
 				{
 					this.PumpEvents();
 				}
-				this.SendRecordBytes(23, this.activeSession.K, data, offset, chunk);
+				this.SendRecordBytes(23, this.activeSession.Version, data, offset, chunk);
 				if (mode == 2 && this.dataSink != null)
 				{
 					byte[] sent = ByteSlicer.T(data, offset, chunk);
@@ -639,7 +639,7 @@ namespace BlobStorage
 		{
 			this.SetHandshakeLength(message);
 			this.handshakeMessages.WriteBytes(message.GetRawBuffer());
-			this.SendRecord(22, this.pendingSession.K, message);
+			this.SendRecord(22, this.pendingSession.Version, message);
 		}
 
 		private void SetHandshakeLength(PacketBuffer message)
@@ -665,7 +665,7 @@ namespace BlobStorage
 			}
 			int length = (int)record.ReadInt16();
 			PacketBuffer plain = new PacketBuffer();
-			int blockSize = (int)this.activeSession.Y.t.o();
+			int blockSize = (int)this.activeSession.WriteContext.t.o();
 			byte[] data = record.ReadBytes(length);
 			if (this.isTls13)
 			{
@@ -682,36 +682,36 @@ namespace BlobStorage
 				this.LogHexDump("AEAD plainTextWithPadding", padded);
 			}
 			PacketBuffer output = this.CreateRecordHeader(contentType, version);
-			if (this.activeSession.Y.t.pD())
+			if (this.activeSession.WriteContext.t.pD())
 			{
 				PacketBuffer nonce = new PacketBuffer();
 				PacketBuffer additionalData = new PacketBuffer();
-				long sequence = this.activeSession.Y.f();
+				long sequence = this.activeSession.WriteContext.f();
 				if (this.isTls13)
 				{
-					byte[] baseNonce = this.activeSession.Y.m();
+					byte[] baseNonce = this.activeSession.WriteContext.m();
 					nonce.WriteBytes(this.XorSequenceIntoNonce(baseNonce, sequence));
 					additionalData.WriteByte(contentType);
 					additionalData.WriteInt16(version);
-					additionalData.WriteUInt16(data.Length + this.activeSession.Y.t.pV());
+					additionalData.WriteUInt16(data.Length + this.activeSession.WriteContext.t.pV());
 				}
 				else
 				{
-					nonce.WriteBytes(this.activeSession.Y.m());
+					nonce.WriteBytes(this.activeSession.WriteContext.m());
 					nonce.WriteInt64(sequence);
 					additionalData.WriteInt64(sequence);
 					additionalData.WriteByte(contentType);
 					additionalData.WriteInt16(version);
 					additionalData.WriteUInt16(length);
 				}
-				this.activeSession.Y.t.I(nonce.ToArray(), additionalData.ToArray(), null);
+				this.activeSession.WriteContext.t.I(nonce.ToArray(), additionalData.ToArray(), null);
 				if (this.debugEnabled)
 				{
 					this.LogHexDump("AEAD encrypt Nonce", nonce.ToArray());
 					this.LogHexDump("AEAD encrypt additional_data", additionalData.ToArray());
-					this.LogHexDump("AEAD encrypt Key", this.activeSession.Y.t.Z());
+					this.LogHexDump("AEAD encrypt Key", this.activeSession.WriteContext.t.Z());
 				}
-				byte[] encrypted = this.activeSession.Y.t.vh(data);
+				byte[] encrypted = this.activeSession.WriteContext.t.vh(data);
 				this.LogHexDump("AEAD encrypted data+tag", encrypted);
 				if (this.isTls13)
 				{
@@ -728,15 +728,15 @@ namespace BlobStorage
 			}
 			else
 			{
-				if (!this.activeSession.Y.t.pa() && this.activeSession.r())
+				if (!this.activeSession.WriteContext.t.pa() && this.activeSession.r())
 				{
 					byte[] explicitIv = HashHelper.XB(blockSize);
 					plain.WriteBytes(explicitIv);
 				}
 				plain.WriteBytes(data);
-				long sequence = this.activeSession.Y.f();
+				long sequence = this.activeSession.WriteContext.f();
 				this.AppendMac(data, plain, sequence, contentType);
-				if (!this.activeSession.Y.t.pa())
+				if (!this.activeSession.WriteContext.t.pa())
 				{
 					int plainLength = plain.GetLength();
 					int padding = blockSize - (plainLength + 1) % blockSize;
@@ -752,7 +752,7 @@ namespace BlobStorage
 				}
 				byte[] plainBytes = plain.ToArray();
 				this.LogHexDump("Plain", plainBytes);
-				byte[] encrypted = this.activeSession.Y.t.vh(plainBytes);
+				byte[] encrypted = this.activeSession.WriteContext.t.vh(plainBytes);
 				this.LogHexDump("Encrypted", encrypted);
 				output.WriteUInt16(encrypted.Length);
 				output.WriteBytes(encrypted);
@@ -1023,14 +1023,14 @@ namespace BlobStorage
 				ObjectList2 types = new ObjectList2();
 				ObjectList2 values = new ObjectList2();
 				TlsConnection.ReadItemList(message, 2, 2, 2, types, values);
-				this.resumableSession.SetTls13Ticket(this.activeSession.t, this.activeSession.qgp, ticket, lifetime, ageAdd, nonce, this.serverName, this.activeSession.qgo.t.Ip());
+				this.resumableSession.SetTls13Ticket(this.activeSession.SessionId, this.activeSession.ResumptionMasterSecret, ticket, lifetime, ageAdd, nonce, this.serverName, this.activeSession.ReadContext.t.Ip());
 			}
 			else
 			{
 				long lifetime = message.ReadIntegerBytes(4);
 				byte[] ticket = message.ReadBytes((int)message.ReadInt16());
-				byte[] sessionId = (this.pendingSession.t != null && this.pendingSession.t.Length != 0) ? this.pendingSession.t : this.NewSessionId();
-				this.resumableSession.SetSessionTicket(sessionId, this.pendingSession.O, ticket, lifetime, this.serverName);
+				byte[] sessionId = (this.pendingSession.SessionId != null && this.pendingSession.SessionId.Length != 0) ? this.pendingSession.SessionId : this.NewSessionId();
+				this.resumableSession.SetSessionTicket(sessionId, this.pendingSession.MasterSecret, ticket, lifetime, this.serverName);
 			}
 			return message.GetPosition() - start;
 		}
@@ -1042,7 +1042,7 @@ namespace BlobStorage
 				return;
 			}
 			PacketBuffer message = this.CreateHandshakeHeader(4);
-			byte[] ticket = this.EncryptTicket(this.activeSession.qgo.t.Ip(), this.activeSession.qgp, ByteSlicer.B());
+			byte[] ticket = this.EncryptTicket(this.activeSession.ReadContext.t.Ip(), this.activeSession.ResumptionMasterSecret, ByteSlicer.B());
 			message.WriteInt32(604800);
 			message.WriteBytes(FipsCryptoFacade.GenerateRandomBytes(4));
 			message.WriteByteValue(0);
@@ -1050,7 +1050,7 @@ namespace BlobStorage
 			message.WriteBytes(ticket);
 			message.WriteUInt16(0);
 			this.SetHandshakeLength(message);
-			this.SendRecord(22, this.pendingSession.K, message);
+			this.SendRecord(22, this.pendingSession.Version, message);
 			this.FireStatus("NewSessionTicket message sent");
 		}
 
@@ -1072,7 +1072,7 @@ namespace BlobStorage
 				}
 				record = this.DecryptRecord(record);
 			}
-			int version = (this.activeSession != null) ? this.activeSession.K : ((this.pendingSession != null) ? this.pendingSession.K : this.GetHighestVersion());
+			int version = (this.activeSession != null) ? this.activeSession.Version : ((this.pendingSession != null) ? this.pendingSession.Version : this.GetHighestVersion());
 			int length = 0;
 			if (this.partialHandshake != null)
 			{
@@ -1095,7 +1095,7 @@ namespace BlobStorage
 			switch (contentType)
 			{
 			case 20:
-				if (!this.isClientSide && this.pendingSession.O == null)
+				if (!this.isClientSide && this.pendingSession.MasterSecret == null)
 				{
 					this.UnexpectedMessage("ChangeCipherSpec");
 				}
@@ -1159,7 +1159,7 @@ namespace BlobStorage
 			byte contentType = (byte)record.ReadByte();
 			short version = (short)record.ReadInt16();
 			int length = (int)record.ReadInt16();
-			if (this.activeSession.qgo.t.pD())
+			if (this.activeSession.ReadContext.t.pD())
 			{
 				PacketBuffer nonce = new PacketBuffer();
 				PacketBuffer additionalData = new PacketBuffer();
@@ -1167,51 +1167,51 @@ namespace BlobStorage
 				byte[] tag = ProviderBase.EmptyBytes;
 				if (this.isTls13)
 				{
-					if (length <= this.activeSession.qgo.t.pV())
+					if (length <= this.activeSession.ReadContext.t.pV())
 					{
 						this.SendAlert(2, 50);
 						throw new MailProtocolException(286, "AEAD encrypted packet is too short.");
 					}
-					byte[] baseNonce = this.activeSession.qgo.m();
-					long sequence = this.activeSession.qgo.f();
+					byte[] baseNonce = this.activeSession.ReadContext.m();
+					long sequence = this.activeSession.ReadContext.f();
 					nonce.WriteBytes(this.XorSequenceIntoNonce(baseNonce, sequence));
-					cipherText = record.ReadBytes(record.GetRemaining() - this.activeSession.qgo.t.pV());
-					tag = record.ReadBytes(this.activeSession.qgo.t.pV());
+					cipherText = record.ReadBytes(record.GetRemaining() - this.activeSession.ReadContext.t.pV());
+					tag = record.ReadBytes(this.activeSession.ReadContext.t.pV());
 					additionalData.WriteByte(contentType);
 					additionalData.WriteInt16(version);
 					additionalData.WriteUInt16(length);
 				}
 				else
 				{
-					if (length < 8 + this.activeSession.qgo.t.pV())
+					if (length < 8 + this.activeSession.ReadContext.t.pV())
 					{
 						this.SendAlert(2, 50);
 						throw new MailProtocolException(286, "AEAD encrypted packet is too short.");
 					}
-					long sequence = this.activeSession.qgo.f();
+					long sequence = this.activeSession.ReadContext.f();
 					byte[] explicitNonce = record.ReadBytes(8);
-					int dataLength = length - 8 - this.activeSession.qgo.t.pV();
-					nonce.WriteBytes(this.activeSession.qgo.t.pI());
+					int dataLength = length - 8 - this.activeSession.ReadContext.t.pV();
+					nonce.WriteBytes(this.activeSession.ReadContext.t.pI());
 					nonce.WriteBytes(explicitNonce);
 					additionalData.WriteInt64(sequence);
 					additionalData.WriteByte(contentType);
 					additionalData.WriteInt16(version);
 					additionalData.WriteUInt16(dataLength);
 					cipherText = record.ReadBytes(dataLength);
-					tag = record.ReadBytes(this.activeSession.qgo.t.pV());
+					tag = record.ReadBytes(this.activeSession.ReadContext.t.pV());
 				}
 				try
 				{
-					this.activeSession.qgo.t.I(nonce.ToArray(), additionalData.ToArray(), tag);
+					this.activeSession.ReadContext.t.I(nonce.ToArray(), additionalData.ToArray(), tag);
 					if (this.debugEnabled)
 					{
 						this.LogHexDump("AEAD decrypt Nonce", nonce.ToArray());
 						this.LogHexDump("AEAD decrypt additional_data", additionalData.ToArray());
 						this.LogHexDump("AEAD decrypt tag", tag);
-						this.LogHexDump("AEAD encrypt Key", this.activeSession.qgo.t.Z());
+						this.LogHexDump("AEAD encrypt Key", this.activeSession.ReadContext.t.Z());
 						this.LogHexDump("AEAD encrypted data", cipherText);
 					}
-					byte[] plain = this.activeSession.qgo.t.vM(cipherText);
+					byte[] plain = this.activeSession.ReadContext.t.vM(cipherText);
 					this.LogHexDump("PlainText from Decrypted", plain);
 					if (this.isTls13)
 					{
@@ -1257,12 +1257,12 @@ namespace BlobStorage
 				result.WriteInt16(version);
 				byte[] encryptedData = record.ReadBytes(length);
 				this.LogHexDump("Encrypted data", encryptedData);
-				byte[] decrypted = this.activeSession.qgo.t.vM(encryptedData);
+				byte[] decrypted = this.activeSession.ReadContext.t.vM(encryptedData);
 				this.LogHexDump("Decrypted data", decrypted);
 				int decryptedLength = decrypted.Length;
 				int padding = 0;
 				int start = 0;
-				if (!this.activeSession.qgo.t.pa())
+				if (!this.activeSession.ReadContext.t.pa())
 				{
 					padding = ((int)decrypted[decryptedLength - 1] & 255);
 					if (padding >= decryptedLength)
@@ -1272,14 +1272,14 @@ namespace BlobStorage
 					}
 					if (this.activeSession.r())
 					{
-						start += this.activeSession.qgo.t.o();
+						start += this.activeSession.ReadContext.t.o();
 					}
 				}
-				int macLength = this.activeSession.qgo.t.D();
-				int end = decryptedLength - macLength - ((!this.activeSession.qgo.t.pa()) ? (padding + 1) : 0);
-				long sequence = this.activeSession.qgo.f();
-				byte[] mac = this.ComputeMac(this.activeSession.qgo, decrypted, start, end - start, sequence, contentType);
-				if (!this.activeSession.qgo.t.pa() && this.activeSession.V())
+				int macLength = this.activeSession.ReadContext.t.D();
+				int end = decryptedLength - macLength - ((!this.activeSession.ReadContext.t.pa()) ? (padding + 1) : 0);
+				long sequence = this.activeSession.ReadContext.f();
+				byte[] mac = this.ComputeMac(this.activeSession.ReadContext, decrypted, start, end - start, sequence, contentType);
+				if (!this.activeSession.ReadContext.t.pa() && this.activeSession.V())
 				{
 					for (int j = decryptedLength - 2; j >= decryptedLength - 1 - padding; j--)
 					{
@@ -1467,8 +1467,8 @@ namespace BlobStorage
 			{
 				this.activeSession = this.pendingSession;
 			}
-			this.activeSession.qgo = this.pendingSession.qgo;
-			this.activeSession.qgo.H();
+			this.activeSession.ReadContext = this.pendingSession.ReadContext;
+			this.activeSession.ReadContext.H();
 			this.FireStatus("ChangeCipherSpec message received. Switching read context");
 			this.activeSession.Q(this.pendingSession);
 			this.activeSession.o();
@@ -1547,7 +1547,7 @@ namespace BlobStorage
 				this.ProcessHelloRequest(message, bodyLength);
 				return;
 			case 1:
-				if (!this.isTls13 || this.pendingSession == null || !this.pendingSession.E)
+				if (!this.isTls13 || this.pendingSession == null || !this.pendingSession.HelloRetryRequestSeen)
 				{
 					this.handshakeMessages = new PacketBuffer();
 				}
@@ -1653,10 +1653,10 @@ namespace BlobStorage
 				this.AppendHandshakeMessage(messageType, message, start, messageLength);
 				if (this.isTls13)
 				{
-					if (this.pendingSession.qgh)
+					if (this.pendingSession.IsClient)
 					{
 						this.DeriveApplicationSecrets(false);
-						if (this.pendingSession.qgi)
+						if (this.pendingSession.CertificateRequested)
 						{
 							this.SendCertificate();
 							this.SendCertificateVerify();
@@ -1674,7 +1674,7 @@ namespace BlobStorage
 					}
 				}
 				this.OnHandshakeComplete();
-				if (this.isTls13 && !this.pendingSession.qgh)
+				if (this.isTls13 && !this.pendingSession.IsClient)
 				{
 					this.SendNewSessionTicket(true);
 				}
@@ -1693,32 +1693,32 @@ namespace BlobStorage
 			byte[] transcriptHash = this.activeSession.a(messages);
 			this.LogHexDump("h4", transcriptHash);
 			CipherNames cipher = this.activeSession.L(sending);
-			this.clientAppSecret = CipherNames.Ow(cipher.pZ(), this.activeSession.O, HostNameMatcher.ClientApplicationTrafficLabel, transcriptHash, HostNameMatcher.Tls13LabelPrefix);
+			this.clientAppSecret = CipherNames.Ow(cipher.pZ(), this.activeSession.MasterSecret, HostNameMatcher.ClientApplicationTrafficLabel, transcriptHash, HostNameMatcher.Tls13LabelPrefix);
 			if (this.keyLogFile.Length > 0)
 			{
-				this.WriteKeyLog("CLIENT_TRAFFIC_SECRET_0", this.activeSession.g, this.clientAppSecret);
+				this.WriteKeyLog("CLIENT_TRAFFIC_SECRET_0", this.activeSession.ClientRandom, this.clientAppSecret);
 			}
 			this.LogHexDump("context.Tls13_ClientTrafficSecret", this.clientAppSecret);
-			this.serverAppSecret = CipherNames.Ow(cipher.pZ(), this.activeSession.O, HostNameMatcher.ServerApplicationTrafficLabel, transcriptHash, HostNameMatcher.Tls13LabelPrefix);
+			this.serverAppSecret = CipherNames.Ow(cipher.pZ(), this.activeSession.MasterSecret, HostNameMatcher.ServerApplicationTrafficLabel, transcriptHash, HostNameMatcher.Tls13LabelPrefix);
 			if (this.keyLogFile.Length > 0)
 			{
-				this.WriteKeyLog("SERVER_TRAFFIC_SECRET_0", this.activeSession.g, this.serverAppSecret);
+				this.WriteKeyLog("SERVER_TRAFFIC_SECRET_0", this.activeSession.ClientRandom, this.serverAppSecret);
 			}
 			this.LogHexDump("context.Tls13_ServerTrafficSecret", this.serverAppSecret);
-			this.activeSession.p = CipherNames.Ow(cipher.pZ(), this.activeSession.O, HostNameMatcher.ExporterMasterLabel, transcriptHash, HostNameMatcher.Tls13LabelPrefix);
+			this.activeSession.ExporterMasterSecret = CipherNames.Ow(cipher.pZ(), this.activeSession.MasterSecret, HostNameMatcher.ExporterMasterLabel, transcriptHash, HostNameMatcher.Tls13LabelPrefix);
 			if (this.keyLogFile.Length > 0)
 			{
-				this.WriteKeyLog("EXPORTER_SECRET", this.activeSession.g, this.activeSession.p);
+				this.WriteKeyLog("EXPORTER_SECRET", this.activeSession.ClientRandom, this.activeSession.ExporterMasterSecret);
 			}
-			this.LogHexDump("context.Tls13_ExportSecret", this.activeSession.p);
-			this.activeSession.qgq = CipherNames.x(cipher.pZ(), this.clientAppSecret, ByteSlicer.Tx("key"), ProviderBase.EmptyBytes, cipher.Q(), HostNameMatcher.Tls13LabelPrefix);
-			this.LogHexDump("context.Tls13_ClientTrafficKey", this.activeSession.qgq);
-			this.activeSession.F = CipherNames.x(cipher.pZ(), this.clientAppSecret, ByteSlicer.Tx("iv"), ProviderBase.EmptyBytes, cipher.o(), HostNameMatcher.Tls13LabelPrefix);
-			this.LogHexDump("context.Tls13_ClientTrafficIV", this.activeSession.F);
-			this.activeSession.N = CipherNames.x(cipher.pZ(), this.serverAppSecret, ByteSlicer.Tx("key"), ProviderBase.EmptyBytes, cipher.Q(), HostNameMatcher.Tls13LabelPrefix);
-			this.LogHexDump("context.Tls13_ServerTrafficKey", this.activeSession.N);
-			this.activeSession.qgr = CipherNames.x(cipher.pZ(), this.serverAppSecret, ByteSlicer.Tx("iv"), ProviderBase.EmptyBytes, cipher.o(), HostNameMatcher.Tls13LabelPrefix);
-			this.LogHexDump("context.Tls13_ServerTrafficIV", this.activeSession.qgr);
+			this.LogHexDump("context.Tls13_ExportSecret", this.activeSession.ExporterMasterSecret);
+			this.activeSession.ClientApplicationKey = CipherNames.x(cipher.pZ(), this.clientAppSecret, ByteSlicer.Tx("key"), ProviderBase.EmptyBytes, cipher.Q(), HostNameMatcher.Tls13LabelPrefix);
+			this.LogHexDump("context.Tls13_ClientTrafficKey", this.activeSession.ClientApplicationKey);
+			this.activeSession.ClientApplicationIv = CipherNames.x(cipher.pZ(), this.clientAppSecret, ByteSlicer.Tx("iv"), ProviderBase.EmptyBytes, cipher.o(), HostNameMatcher.Tls13LabelPrefix);
+			this.LogHexDump("context.Tls13_ClientTrafficIV", this.activeSession.ClientApplicationIv);
+			this.activeSession.ServerApplicationKey = CipherNames.x(cipher.pZ(), this.serverAppSecret, ByteSlicer.Tx("key"), ProviderBase.EmptyBytes, cipher.Q(), HostNameMatcher.Tls13LabelPrefix);
+			this.LogHexDump("context.Tls13_ServerTrafficKey", this.activeSession.ServerApplicationKey);
+			this.activeSession.ServerApplicationIv = CipherNames.x(cipher.pZ(), this.serverAppSecret, ByteSlicer.Tx("iv"), ProviderBase.EmptyBytes, cipher.o(), HostNameMatcher.Tls13LabelPrefix);
+			this.LogHexDump("context.Tls13_ServerTrafficIV", this.activeSession.ServerApplicationIv);
 		}
 
 		private void ProcessHelloRequest(PacketBuffer message, int length)
@@ -1739,11 +1739,11 @@ namespace BlobStorage
 
 		private void ProcessHelloRetryRequest(PacketBuffer message, int length)
 		{
-			if (this.pendingSession.E)
+			if (this.pendingSession.HelloRetryRequestSeen)
 			{
 				this.Fail(10, "HELLO_RETRY_REQUEST can only be sent once.");
 			}
-			this.pendingSession.E = true;
+			this.pendingSession.HelloRetryRequestSeen = true;
 			message.ReadInt16();
 			int read = 2;
 			ObjectList2 types = new ObjectList2();
@@ -1783,7 +1783,7 @@ namespace BlobStorage
 			{
 				this.Fail(50, "Cannot find a matching group id in HELLO_RETRY_REQUEST, the selected groupid is: " + groupId.ToString());
 			}
-			this.pendingSession.qgu = groupId;
+			this.pendingSession.RetryGroup = groupId;
 			this.SendClientHello();
 		}
 
@@ -1801,15 +1801,15 @@ namespace BlobStorage
 				this.UnexpectedMessage("ClientHello");
 			}
 			this.FireStatus(this.DescribeEnabledVersions());
-			if (!this.isTls13 || this.pendingSession == null || !this.pendingSession.E)
+			if (!this.isTls13 || this.pendingSession == null || !this.pendingSession.HelloRetryRequestSeen)
 			{
 				this.pendingSession = this.CreateSession();
 			}
 			short version = (short)message.ReadInt16();
-			this.pendingSession.qgj = version;
+			this.pendingSession.OfferedVersion = version;
 			version = this.SelectVersion(version);
-			this.pendingSession.K = version;
-			this.pendingSession.g = message.ReadBytes(32);
+			this.pendingSession.Version = version;
+			this.pendingSession.ClientRandom = message.ReadBytes(32);
 			byte[] sessionId = message.ReadBytes((int)message.ReadByte());
 			TlsResumableSession cachedSession = this.LookupSession(sessionId);
 			if (cachedSession != null)
@@ -1871,7 +1871,7 @@ namespace BlobStorage
 								version = this.SelectVersion(version);
 							}
 							this.isTls13 = TlsSessionState.y(version);
-							this.pendingSession.K = version;
+							this.pendingSession.Version = version;
 						}
 						catch (System.Exception)
 						{
@@ -2058,7 +2058,7 @@ namespace BlobStorage
 			if (store[0] != null && storePassword[0] != null && subject[0] != null && (storeType[0] != this.localCertificate.P() || !store[0].Equals(certificateStore) || !storePassword[0].Equals(this.localCertificate.J()) || !subject[0].Equals(this.localCertificate.ag())))
 			{
 				this.localCertificate = new CertificateHandle(storeType[0], store[0], storePassword[0], subject[0]);
-				this.pendingSession.qgm = this.localCertificate;
+				this.pendingSession.LocalCertificate = this.localCertificate;
 				this.FireStatus("The certificate is changed in the event SSLConnectionRequest.");
 			}
 			int selectedScheme = 0;
@@ -2072,21 +2072,21 @@ namespace BlobStorage
 					{
 						if (scheme == (int)usableSchemes[j])
 						{
-							this.pendingSession.qgs = scheme;
+							this.pendingSession.PeerSignatureScheme = scheme;
 							selectedScheme = scheme;
 							break;
 						}
 					}
 					if (selectedScheme != 0)
 					{
-						this.pendingSession.qgt = selectedScheme;
+						this.pendingSession.LocalSignatureScheme = selectedScheme;
 						break;
 					}
 				}
 				if (this.debugEnabled)
 				{
-					this.LogDebug("Selected Tls13_PeerSignatureScheme:" + HostNameMatcher.SchemeName(this.pendingSession.qgs));
-					this.LogDebug("Selected Tls13_OurSignatureScheme:" + HostNameMatcher.SchemeName(this.pendingSession.qgt));
+					this.LogDebug("Selected Tls13_PeerSignatureScheme:" + HostNameMatcher.SchemeName(this.pendingSession.PeerSignatureScheme));
+					this.LogDebug("Selected Tls13_OurSignatureScheme:" + HostNameMatcher.SchemeName(this.pendingSession.LocalSignatureScheme));
 				}
 			}
 			if (this.protocolMask == 12288 && !this.isTls13)
@@ -2108,7 +2108,7 @@ namespace BlobStorage
 			{
 				this.isTls13 = false;
 				version = (short)(cipher.pW() & 65535);
-				this.pendingSession.K = version;
+				this.pendingSession.Version = version;
 			}
 			this.FireStatus(TlsConnection.DescribeSelectedVersion((int)version));
 			this.FireStatus("Selected Cipher Suite: " + ((cipher != null) ? cipher.ToString() : null));
@@ -2128,7 +2128,7 @@ namespace BlobStorage
 				}
 				if (sentinel != null)
 				{
-					Array.Copy(sentinel, 0, this.pendingSession.b, this.pendingSession.b.Length - sentinel.Length, sentinel.Length);
+					Array.Copy(sentinel, 0, this.pendingSession.ServerRandom, this.pendingSession.ServerRandom.Length - sentinel.Length, sentinel.Length);
 				}
 			}
 			if (this.isTls13)
@@ -2160,11 +2160,11 @@ namespace BlobStorage
 				this.FireStatus("Selected Group: " + HostNameMatcher.GroupName(groupId));
 				if (peerKey == null)
 				{
-					if (commonGroups13.Count > 0 && !this.pendingSession.E)
+					if (commonGroups13.Count > 0 && !this.pendingSession.HelloRetryRequestSeen)
 					{
-						this.pendingSession.t = sessionId;
-						this.pendingSession.qgo.S(cipher);
-						this.pendingSession.qgo.f(compression);
+						this.pendingSession.SessionId = sessionId;
+						this.pendingSession.ReadContext.S(cipher);
+						this.pendingSession.ReadContext.f(compression);
 						this.pendingSession.o();
 						byte[] helloHash = this.pendingSession.a(this.handshakeMessages.GetRawBuffer());
 						this.handshakeMessages.ClearBuffer();
@@ -2190,9 +2190,9 @@ namespace BlobStorage
 					keyExchange = TlsKeyExchange.CreateFiniteFieldServer();
 					keyExchange.SetGroup(false, groupId, true);
 				}
-				this.pendingSession.v = keyExchange;
+				this.pendingSession.KeyExchange = keyExchange;
 				this.LogHexDump("selectedKeyShare", peerKey);
-				this.pendingSession.v.SetPeerKey(peerKey);
+				this.pendingSession.KeyExchange.SetPeerKey(peerKey);
 			}
 			else
 			{
@@ -2215,18 +2215,18 @@ namespace BlobStorage
 					this.FireStatus("Selected Group: " + HostNameMatcher.GroupName(curve));
 					TlsKeyExchange ecdhe = TlsKeyExchange.CreateEllipticCurve();
 					((TlsEcdhKeyExchange)ecdhe).a(curve, false);
-					this.pendingSession.v = ecdhe;
+					this.pendingSession.KeyExchange = ecdhe;
 				}
 			}
 			if (!this.isTls13 && cachedSession == null)
 			{
 				sessionId = this.NewSessionId();
 			}
-			this.pendingSession.t = sessionId;
-			this.pendingSession.qgo.S(cipher);
-			this.pendingSession.qgo.f(compression);
-			this.pendingSession.Y.S(cipher);
-			this.pendingSession.Y.f(compression);
+			this.pendingSession.SessionId = sessionId;
+			this.pendingSession.ReadContext.S(cipher);
+			this.pendingSession.ReadContext.f(compression);
+			this.pendingSession.WriteContext.S(cipher);
+			this.pendingSession.WriteContext.f(compression);
 			this.pendingSession.o();
 			this.SendServerHandshake(cachedSession);
 		}
@@ -2320,22 +2320,22 @@ namespace BlobStorage
 			message = this.CreateHandshakeHeader(2);
 			message.WriteUInt16(771);
 			message.WriteBytes(HostNameMatcher.HelloRetryRandom);
-			message.WriteByteValue(session.t.Length);
-			message.WriteBytes(session.t);
+			message.WriteByteValue(session.SessionId.Length);
+			message.WriteBytes(session.SessionId);
 			message.WriteUInt16(cipherSuite);
-			message.WriteByteValue(session.qgo.a());
+			message.WriteByteValue(session.ReadContext.a());
 			PacketBuffer extensions = new PacketBuffer();
 			extensions.WriteUInt16(51);
 			extensions.WriteUInt16(2);
 			extensions.WriteUInt16(groupId);
 			extensions.WriteUInt16(43);
 			extensions.WriteUInt16(2);
-			extensions.WriteInt16(session.K);
+			extensions.WriteInt16(session.Version);
 			message.WriteUInt16(extensions.GetLength());
 			message.WriteBytes(extensions.ToArray());
 			this.SendHandshake(message);
 			this.FireStatus("HelloRetryRequest message sent");
-			session.E = true;
+			session.HelloRetryRequestSeen = true;
 		}
 
 		private void ProcessSsl2ClientHello(PacketBuffer message)
@@ -2347,9 +2347,9 @@ namespace BlobStorage
 				throw new MailProtocolException(278, "SSL2 not supported");
 			}
 			this.pendingSession = this.CreateSession();
-			this.pendingSession.qgj = version;
+			this.pendingSession.OfferedVersion = version;
 			version = this.SelectVersion(version);
-			this.pendingSession.K = version;
+			this.pendingSession.Version = version;
 			int suiteCount = (int)message.ReadInt16() / 3;
 			int sessionIdLength = (int)message.ReadInt16();
 			int challengeLength = (int)message.ReadInt16();
@@ -2389,12 +2389,12 @@ namespace BlobStorage
 					challenge = truncated;
 				}
 			}
-			this.pendingSession.t = sessionId;
-			this.pendingSession.g = challenge;
-			this.pendingSession.qgo.S(cipher);
-			this.pendingSession.Y.S(cipher);
-			this.pendingSession.qgo.f(0);
-			this.pendingSession.Y.f(0);
+			this.pendingSession.SessionId = sessionId;
+			this.pendingSession.ClientRandom = challenge;
+			this.pendingSession.ReadContext.S(cipher);
+			this.pendingSession.WriteContext.S(cipher);
+			this.pendingSession.ReadContext.f(0);
+			this.pendingSession.WriteContext.f(0);
 			this.pendingSession.o();
 			this.SendServerHandshake(null);
 		}
@@ -2419,7 +2419,7 @@ namespace BlobStorage
 				this.SendEncryptedExtensions(this.pendingSession);
 				if (!this.sessionResumed)
 				{
-					if (this.requireClientCertificate && !this.pendingSession.qgo.t.II())
+					if (this.requireClientCertificate && !this.pendingSession.ReadContext.t.II())
 					{
 						this.SendTls13CertificateRequest();
 					}
@@ -2428,7 +2428,7 @@ namespace BlobStorage
 				}
 				this.SendFinished(this.pendingSession);
 				this.DeriveApplicationSecrets(true);
-				this.state = ((this.requireClientCertificate && !this.pendingSession.qgo.t.II()) ? 3 : 8);
+				this.state = ((this.requireClientCertificate && !this.pendingSession.ReadContext.t.II()) ? 3 : 8);
 				return;
 			}
 			this.state = 8;
@@ -2438,7 +2438,7 @@ namespace BlobStorage
 			}
 			if (cachedSession != null)
 			{
-				this.pendingSession.O = cachedSession.GetSecret();
+				this.pendingSession.MasterSecret = cachedSession.GetSecret();
 				this.sessionResumed = true;
 				this.DeriveKeyBlock(this.pendingSession);
 				this.SendChangeCipherSpec();
@@ -2448,12 +2448,12 @@ namespace BlobStorage
 			this.BeginBatch();
 			try
 			{
-				if (this.localCertificate != null && !this.pendingSession.qgo.t.II())
+				if (this.localCertificate != null && !this.pendingSession.ReadContext.t.II())
 				{
 					this.SendCertificate();
 				}
 				this.SendServerKeyExchange();
-				if (this.requireClientCertificate && !this.pendingSession.qgo.t.II())
+				if (this.requireClientCertificate && !this.pendingSession.ReadContext.t.II())
 				{
 					this.SendCertificateRequest();
 				}
@@ -2467,29 +2467,29 @@ namespace BlobStorage
 
 		private void DeriveHandshakeSecrets()
 		{
-			this.pendingSession.C = null;
-			this.pendingSession.v.StoreSharedSecret();
-			byte[] sharedSecret = this.pendingSession.v.GetSharedSecret();
+			this.pendingSession.PreSharedKey = null;
+			this.pendingSession.KeyExchange.StoreSharedSecret();
+			byte[] sharedSecret = this.pendingSession.KeyExchange.GetSharedSecret();
 			this.LogHexDump("dhSecret", sharedSecret);
 			this.pendingSession.o();
-			CipherNames cipher = this.pendingSession.qgo.t;
+			CipherNames cipher = this.pendingSession.ReadContext.t;
 			byte[] zeros = new byte[cipher.D()];
 			if (this.sessionResumed)
 			{
-				this.pendingSession.C = CipherNames.x(cipher.pZ(), this.resumptionSecret, ByteSlicer.Tx("resumption"), this.pskNonce, cipher.D(), HostNameMatcher.Tls13LabelPrefix);
+				this.pendingSession.PreSharedKey = CipherNames.x(cipher.pZ(), this.resumptionSecret, ByteSlicer.Tx("resumption"), this.pskNonce, cipher.D(), HostNameMatcher.Tls13LabelPrefix);
 			}
 			else
 			{
-				if (this.pendingSession.C == null)
+				if (this.pendingSession.PreSharedKey == null)
 				{
-					this.pendingSession.C = zeros;
+					this.pendingSession.PreSharedKey = zeros;
 				}
 			}
-			this.LogHexDump("PSK", this.pendingSession.C);
-			byte[] earlySecret = CipherNames.V(cipher.pZ(), zeros, this.pendingSession.C);
+			this.LogHexDump("PSK", this.pendingSession.PreSharedKey);
+			byte[] earlySecret = CipherNames.V(cipher.pZ(), zeros, this.pendingSession.PreSharedKey);
 			if (this.keyLogFile.Length > 0)
 			{
-				this.WriteKeyLog("CLIENT_EARLY_TRAFFIC_SECRET", this.pendingSession.g, earlySecret);
+				this.WriteKeyLog("CLIENT_EARLY_TRAFFIC_SECRET", this.pendingSession.ClientRandom, earlySecret);
 			}
 			this.LogHexDump("Tls13_EarlySecret", earlySecret);
 			byte[] emptyHash = HashHelper.k(cipher.pL()).ComputeHash(ProviderBase.EmptyBytes);
@@ -2508,13 +2508,13 @@ namespace BlobStorage
 			this.clientHandshakeSecret = CipherNames.Ow(cipher.pZ(), handshakeSecret, HostNameMatcher.ClientHandshakeTrafficLabel, transcriptHash, HostNameMatcher.Tls13LabelPrefix);
 			if (this.keyLogFile.Length > 0)
 			{
-				this.WriteKeyLog("CLIENT_HANDSHAKE_TRAFFIC_SECRET", this.pendingSession.g, this.clientHandshakeSecret);
+				this.WriteKeyLog("CLIENT_HANDSHAKE_TRAFFIC_SECRET", this.pendingSession.ClientRandom, this.clientHandshakeSecret);
 			}
 			this.LogHexDump("Tls13_ClientHandshakeTrafficSecret", this.clientHandshakeSecret);
 			this.serverHandshakeSecret = CipherNames.Ow(cipher.pZ(), handshakeSecret, HostNameMatcher.ServerHandshakeTrafficLabel, transcriptHash, HostNameMatcher.Tls13LabelPrefix);
 			if (this.keyLogFile.Length > 0)
 			{
-				this.WriteKeyLog("SERVER_HANDSHAKE_TRAFFIC_SECRET", this.pendingSession.g, this.serverHandshakeSecret);
+				this.WriteKeyLog("SERVER_HANDSHAKE_TRAFFIC_SECRET", this.pendingSession.ClientRandom, this.serverHandshakeSecret);
 			}
 			this.LogHexDump("Tls13_ServerHandshakeTrafficSecret", this.serverHandshakeSecret);
 			byte[] clientKey = CipherNames.x(cipher.pZ(), this.clientHandshakeSecret, ByteSlicer.Tx("key"), ProviderBase.EmptyBytes, cipher.Q(), HostNameMatcher.Tls13LabelPrefix);
@@ -2526,8 +2526,8 @@ namespace BlobStorage
 			byte[] serverIv = CipherNames.x(cipher.pZ(), this.serverHandshakeSecret, ByteSlicer.Tx("iv"), ProviderBase.EmptyBytes, cipher.o(), HostNameMatcher.Tls13LabelPrefix);
 			this.LogHexDump("Tls13_ServerHandshakeIV", serverIv);
 			byte[] derivedSecret = CipherNames.Ow(cipher.pZ(), handshakeSecret, HostNameMatcher.DerivedLabel, emptyHash, HostNameMatcher.Tls13LabelPrefix);
-			this.pendingSession.O = CipherNames.V(cipher.pZ(), derivedSecret, zeros);
-			this.LogHexDump("MasterSecret", this.pendingSession.O);
+			this.pendingSession.MasterSecret = CipherNames.V(cipher.pZ(), derivedSecret, zeros);
+			this.LogHexDump("MasterSecret", this.pendingSession.MasterSecret);
 			this.pendingSession.o(clientKey, clientIv);
 			this.pendingSession.D(serverKey, serverIv);
 			byte[] clientFinishedKey = CipherNames.x(cipher.pZ(), this.clientHandshakeSecret, HostNameMatcher.FinishedLabel, ProviderBase.EmptyBytes, cipher.D(), HostNameMatcher.Tls13LabelPrefix);
@@ -2536,8 +2536,8 @@ namespace BlobStorage
 			this.LogHexDump("server_finished_key", serverFinishedKey);
 			this.pendingSession.a(clientFinishedKey, serverFinishedKey);
 			this.pendingSession.U(clientIv, serverIv);
-			this.pendingSession.qgo.H();
-			this.pendingSession.Y.H();
+			this.pendingSession.ReadContext.H();
+			this.pendingSession.WriteContext.H();
 			if (this.activeSession == null)
 			{
 				this.activeSession = this.pendingSession;
@@ -2560,19 +2560,19 @@ namespace BlobStorage
 				throw new MailProtocolException(276, "Error during handshake: The client and server cannot communicate, because they do not possess a common algorithm.");
 			}
 			length -= 2;
-			this.pendingSession.b = message.ReadBytes(32);
-			this.LogHexDump("ServerRandom", this.pendingSession.b);
-			if (ByteSlicer.gv(this.pendingSession.b, HostNameMatcher.HelloRetryRandom))
+			this.pendingSession.ServerRandom = message.ReadBytes(32);
+			this.LogHexDump("ServerRandom", this.pendingSession.ServerRandom);
+			if (ByteSlicer.gv(this.pendingSession.ServerRandom, HostNameMatcher.HelloRetryRandom))
 			{
-				if (this.pendingSession.E)
+				if (this.pendingSession.HelloRetryRequestSeen)
 				{
 					this.Fail(10, "HELLO_RETRY_REQUEST can only be sent once.");
 				}
 				isRetryRequest = true;
-				this.pendingSession.E = true;
+				this.pendingSession.HelloRetryRequestSeen = true;
 			}
 			length -= 32;
-			this.pendingSession.K = version;
+			this.pendingSession.Version = version;
 			if (version == 771)
 			{
 				int[] supportedVersion = new int[]
@@ -2582,7 +2582,7 @@ namespace BlobStorage
 				if (this.TryReadSupportedVersion(message, supportedVersion))
 				{
 					version = (short)(supportedVersion[0] & 65535);
-					this.pendingSession.K = version;
+					this.pendingSession.Version = version;
 				}
 			}
 			this.isTls13 = TlsSessionState.y(version);
@@ -2602,8 +2602,8 @@ namespace BlobStorage
 					this.Fail(70, "Invalid version.");
 				}
 				this.FireStatus(TlsConnection.DescribeSelectedVersion((int)version));
-				this.pendingSession.t = message.ReadBytes((int)message.ReadByte());
-				length -= this.pendingSession.t.Length + 1;
+				this.pendingSession.SessionId = message.ReadBytes((int)message.ReadByte());
+				length -= this.pendingSession.SessionId.Length + 1;
 				short cipherSuite = message.ReadInt16();
 				length -= 2;
 				bool suiteOffered = false;
@@ -2620,12 +2620,12 @@ namespace BlobStorage
 					this.Fail(47, "Cipher suite invalid.");
 				}
 				this.FireStatus("Selected cipher suite: " + CipherNames.vq((int)cipherSuite));
-				this.pendingSession.qgo.H((int)cipherSuite);
-				this.pendingSession.Y.H((int)cipherSuite);
+				this.pendingSession.ReadContext.H((int)cipherSuite);
+				this.pendingSession.WriteContext.H((int)cipherSuite);
 				byte compression = message.ReadByte();
 				length--;
-				this.pendingSession.qgo.f((int)compression);
-				this.pendingSession.Y.f((int)compression);
+				this.pendingSession.ReadContext.f((int)compression);
+				this.pendingSession.WriteContext.f((int)compression);
 				this.sessionResumed = false;
 				if (length > 0)
 				{
@@ -2653,7 +2653,7 @@ namespace BlobStorage
 							break;
 						}
 						case 44:
-							this.pendingSession.M = message.ReadBytes(message.ReadInt16());
+							this.pendingSession.Cookie = message.ReadBytes(message.ReadInt16());
 							break;
 						case 51:
 						{
@@ -2674,10 +2674,10 @@ namespace BlobStorage
 								{
 									this.Fail(50, "Cannot find a matching group id in HELLO_RETRY_REQUEST, the selected groupid is: " + selectedGroup.ToString());
 								}
-								this.pendingSession.qgu = selectedGroup;
+								this.pendingSession.RetryGroup = selectedGroup;
 								break;
 							}
-							if (this.pendingSession.v != null)
+							if (this.pendingSession.KeyExchange != null)
 							{
 								this.Fail(47, "The server sent more than one server_share entry.");
 							}
@@ -2691,11 +2691,11 @@ namespace BlobStorage
 								TlsKeyExchange share = (TlsKeyExchange)this.keyShares[l];
 								if (share.GetGroup() == groupId)
 								{
-									this.pendingSession.v = share;
+									this.pendingSession.KeyExchange = share;
 									break;
 								}
 							}
-							if (this.pendingSession.v == null)
+							if (this.pendingSession.KeyExchange == null)
 							{
 								this.Fail(47, "No matching group found.");
 							}
@@ -2710,13 +2710,13 @@ namespace BlobStorage
 					if (!isRetryRequest)
 					{
 						this.LogHexDump("group_key", groupKey);
-						this.pendingSession.v.SetPeerKey(groupKey);
+						this.pendingSession.KeyExchange.SetPeerKey(groupKey);
 						this.DeriveHandshakeSecrets();
 					}
 				}
 				if (isRetryRequest)
 				{
-					this.pendingSession.t = null;
+					this.pendingSession.SessionId = null;
 					this.pendingSession.o();
 					byte[] messages = this.handshakeMessages.GetRawBuffer();
 					int helloLength = messages.Length - (message.GetLength() - 4 - 1);
@@ -2751,11 +2751,11 @@ namespace BlobStorage
 					}
 					if (sentinel != null)
 					{
-						int start = this.pendingSession.b.Length - sentinel.Length;
+						int start = this.pendingSession.ServerRandom.Length - sentinel.Length;
 						int index;
 						for (index = sentinel.Length - 1; index >= 0; index--)
 						{
-							if (sentinel[index] != this.pendingSession.b[start + index])
+							if (sentinel[index] != this.pendingSession.ServerRandom[start + index])
 							{
 								break;
 							}
@@ -2771,19 +2771,19 @@ namespace BlobStorage
 				int cipherSuite = (int)message.ReadInt16() & 65535;
 				byte compression = message.ReadByte();
 				length -= 3;
-				this.pendingSession.t = sessionId;
-				this.pendingSession.qgo.H(cipherSuite);
-				this.pendingSession.qgo.f((int)compression);
-				this.pendingSession.Y.H(cipherSuite);
-				this.pendingSession.Y.f((int)compression);
+				this.pendingSession.SessionId = sessionId;
+				this.pendingSession.ReadContext.H(cipherSuite);
+				this.pendingSession.ReadContext.f((int)compression);
+				this.pendingSession.WriteContext.H(cipherSuite);
+				this.pendingSession.WriteContext.f((int)compression);
 				this.pendingSession.o();
 				if (length > 0)
 				{
 					int extensionsLength = (int)message.ReadInt16();
 					this.ProcessServerExtensions(message, extensionsLength);
 				}
-				this.FireStatus(TlsConnection.DescribeSelectedVersion((int)this.pendingSession.K));
-				this.FireStatus("Selected " + this.pendingSession.qgo.t?.ToString() + " cipher suite");
+				this.FireStatus(TlsConnection.DescribeSelectedVersion((int)this.pendingSession.Version));
+				this.FireStatus("Selected " + this.pendingSession.ReadContext.t?.ToString() + " cipher suite");
 				this.state = 1;
 				this.sessionResumed = false;
 				if (this.resumableSession != null && sessionId.Length != 0)
@@ -2792,9 +2792,9 @@ namespace BlobStorage
 					{
 						this.state = 8;
 						this.DeriveKeyBlock(this.pendingSession);
-						if (this.keyLogFile.Length > 0 && this.pendingSession.K != 772)
+						if (this.keyLogFile.Length > 0 && this.pendingSession.Version != 772)
 						{
-							this.WriteKeyLog("CLIENT_RANDOM", this.pendingSession.g, this.pendingSession.O);
+							this.WriteKeyLog("CLIENT_RANDOM", this.pendingSession.ClientRandom, this.pendingSession.MasterSecret);
 						}
 						if (this.activeSession == null)
 						{
@@ -2951,20 +2951,20 @@ namespace BlobStorage
 			}
 			if (chain.Count > 0)
 			{
-				this.pendingSession.qgk = new CertificateHandle((byte[])chain[0]);
+				this.pendingSession.PeerCertificate = new CertificateHandle((byte[])chain[0]);
 			}
-			if (this.pendingSession.qgk == null && !this.isClientSide && this.requireClientCertificate)
+			if (this.pendingSession.PeerCertificate == null && !this.isClientSide && this.requireClientCertificate)
 			{
 				throw new MailProtocolException(276, "Client did not send any certificates and SSLAuthenticateClients is true");
 			}
-			this.VerifyPeerCertificate(this.pendingSession.qgk, chain);
-			if (this.pendingSession.qgo.t.L() == 13 || this.pendingSession.qgo.t.L() == 14)
+			this.VerifyPeerCertificate(this.pendingSession.PeerCertificate, chain);
+			if (this.pendingSession.ReadContext.t.L() == 13 || this.pendingSession.ReadContext.t.L() == 14)
 			{
 				TlsKeyExchange keyExchange = TlsKeyExchange.CreateEllipticCurve();
 				TlsEcdhKeyExchange ecdh = (TlsEcdhKeyExchange)keyExchange;
-				EdKeyParameters peerKey = (EdKeyParameters)CertificateHelper.S(this.pendingSession.qgk);
+				EdKeyParameters peerKey = (EdKeyParameters)CertificateHelper.S(this.pendingSession.PeerCertificate);
 				ecdh.vv(peerKey);
-				this.pendingSession.v = keyExchange;
+				this.pendingSession.KeyExchange = keyExchange;
 			}
 			if (!this.isClientSide || this.isTls13)
 			{
@@ -2985,11 +2985,11 @@ namespace BlobStorage
 				int scheme = message.ReadInt16();
 				if (this.pendingSession.D())
 				{
-					this.pendingSession.qgs = scheme;
+					this.pendingSession.PeerSignatureScheme = scheme;
 				}
 				else
 				{
-					this.pendingSession.qgs = scheme;
+					this.pendingSession.PeerSignatureScheme = scheme;
 					hashName = TlsConnection.GetHashNameFromSignature(scheme);
 				}
 				if (this.debugEnabled)
@@ -3001,15 +3001,15 @@ namespace BlobStorage
 			this.LogHexDump("signature", signature);
 			byte[] messages = this.GetHandshakeMessages();
 			this.LogHexDump("data for h2 : hsMessages", messages);
-			bool isRsa = this.pendingSession.qgk.aZ() == 1;
+			bool isRsa = this.pendingSession.PeerCertificate.aZ() == 1;
 			if (hashName.Length == 0)
 			{
 				hashName = (isRsa ? "MD5SHA1" : "SHA1");
-				if (isRsa && this.pendingSession.qgl == 1)
+				if (isRsa && this.pendingSession.HandshakeHash == 1)
 				{
 					hashName = "SHA256";
 				}
-				if (isRsa && this.pendingSession.qgl == 2)
+				if (isRsa && this.pendingSession.HandshakeHash == 2)
 				{
 					hashName = "SHA384";
 				}
@@ -3017,13 +3017,13 @@ namespace BlobStorage
 			byte[] toVerify = null;
 			if (this.pendingSession.I())
 			{
-				toVerify = this.ComputeSsl3Hash(null, this.pendingSession.O, messages);
+				toVerify = this.ComputeSsl3Hash(null, this.pendingSession.MasterSecret, messages);
 			}
 			else
 			{
 				if (this.pendingSession.D())
 				{
-					hashName = HostNameMatcher.SchemeHashName(this.pendingSession.qgs);
+					hashName = HostNameMatcher.SchemeHashName(this.pendingSession.PeerSignatureScheme);
 					toVerify = this.pendingSession.B(messages, false);
 				}
 				else
@@ -3048,7 +3048,7 @@ namespace BlobStorage
 			{
 				this.UnexpectedMessage("ServerKeyExchange");
 			}
-			switch (this.pendingSession.qgo.t.L())
+			switch (this.pendingSession.ReadContext.t.L())
 			{
 			case 1:
 			case 2:
@@ -3078,7 +3078,7 @@ namespace BlobStorage
 			}
 			byte contextLength = message.ReadByte();
 			length--;
-			this.pendingSession.h = message.ReadBytes((int)contextLength);
+			this.pendingSession.CertificateRequestContext = message.ReadBytes((int)contextLength);
 			length -= (int)contextLength;
 			PacketBuffer extensions = new PacketBuffer();
 			int extensionsLength = (int)message.ReadInt16();
@@ -3141,7 +3141,7 @@ namespace BlobStorage
 							this.LogDebug("Selected Tls13_OurSignatureScheme(EXT_SIG_ALG_CERT):" + HostNameMatcher.SchemeName(selected));
 						}
 						certificateSchemeSet = true;
-						this.pendingSession.qgt = selected;
+						this.pendingSession.LocalSignatureScheme = selected;
 					}
 					else
 					{
@@ -3151,7 +3151,7 @@ namespace BlobStorage
 							{
 								this.LogDebug("Selected Tls13_OurSignatureScheme(EXT_SIG_ALG):" + HostNameMatcher.SchemeName(selected));
 							}
-							this.pendingSession.qgt = selected;
+							this.pendingSession.LocalSignatureScheme = selected;
 						}
 					}
 					break;
@@ -3163,7 +3163,7 @@ namespace BlobStorage
 				}
 			}
 			this.state = 3;
-			this.pendingSession.qgi = true;
+			this.pendingSession.CertificateRequested = true;
 		}
 
 		private void ProcessCertificateRequest(PacketBuffer message, int length)
@@ -3181,7 +3181,7 @@ namespace BlobStorage
 			}
 			int authoritiesLength = (int)message.ReadInt16();
 			message.ReadBytes(authoritiesLength);
-			this.pendingSession.qgi = true;
+			this.pendingSession.CertificateRequested = true;
 		}
 
 		private void ProcessServerEcdhKeyExchange(PacketBuffer message, int length)
@@ -3202,10 +3202,10 @@ namespace BlobStorage
 			int end = message.GetPosition();
 			int paramsLength = end - start;
 			byte[] parameters = message.CopyRange(start, paramsLength);
-			if (!this.pendingSession.qgo.t.II())
+			if (!this.pendingSession.ReadContext.t.II())
 			{
 				bool isPss = false;
-				string hashName = this.pendingSession.qgo.t.IE() ? "MD5SHA1" : "SHA1";
+				string hashName = this.pendingSession.ReadContext.t.IE() ? "MD5SHA1" : "SHA1";
 				if (this.pendingSession.a())
 				{
 					int hashId = (int)message.ReadByte();
@@ -3280,7 +3280,7 @@ namespace BlobStorage
 				}
 				this.VerifyKeyExchangeSignature(parameters, message, hashName, isPss);
 			}
-			this.pendingSession.v = keyExchange;
+			this.pendingSession.KeyExchange = keyExchange;
 		}
 
 		private void ProcessServerDhKeyExchange(PacketBuffer message, int length)
@@ -3298,17 +3298,17 @@ namespace BlobStorage
 			int end = message.GetPosition();
 			int paramsLength = end - start;
 			byte[] parameters = message.CopyRange(start, paramsLength);
-			if (!this.pendingSession.qgo.t.II())
+			if (!this.pendingSession.ReadContext.t.II())
 			{
 				bool isPss = false;
-				string hashName = this.pendingSession.qgo.t.IE() ? "MD5SHA1" : "SHA1";
+				string hashName = this.pendingSession.ReadContext.t.IE() ? "MD5SHA1" : "SHA1";
 				if (this.pendingSession.a())
 				{
 					int scheme = (int)message.ReadInt16();
-					if (this.pendingSession.qgo.t.IE())
+					if (this.pendingSession.ReadContext.t.IE())
 					{
 						hashName = "SHA256";
-						if (this.pendingSession.qgl == 2)
+						if (this.pendingSession.HandshakeHash == 2)
 						{
 							hashName = "SHA384";
 						}
@@ -3366,7 +3366,7 @@ namespace BlobStorage
 				}
 				this.VerifyKeyExchangeSignature(parameters, message, hashName, isPss);
 			}
-			this.pendingSession.v = keyExchange;
+			this.pendingSession.KeyExchange = keyExchange;
 		}
 
 		private void ProcessServerRsaKeyExchange(PacketBuffer message, int length)
@@ -3379,14 +3379,14 @@ namespace BlobStorage
 			int paramsLength = end - start;
 			byte[] parameters = message.CopyRange(start, paramsLength);
 			bool isPss = false;
-			string hashName = this.pendingSession.qgo.t.IE() ? "MD5SHA1" : "SHA1";
+			string hashName = this.pendingSession.ReadContext.t.IE() ? "MD5SHA1" : "SHA1";
 			if (this.pendingSession.a())
 			{
 				int scheme = (int)message.ReadInt16();
-				if (this.pendingSession.qgo.t.IE())
+				if (this.pendingSession.ReadContext.t.IE())
 				{
 					hashName = "SHA256";
-					if (this.pendingSession.qgl == 2)
+					if (this.pendingSession.HandshakeHash == 2)
 					{
 						hashName = "SHA384";
 					}
@@ -3453,12 +3453,12 @@ namespace BlobStorage
 			this.BeginBatch();
 			try
 			{
-				if (this.pendingSession.qgi)
+				if (this.pendingSession.CertificateRequested)
 				{
 					this.SendCertificate();
 				}
 				this.SendClientKeyExchange();
-				if (this.pendingSession.qgi)
+				if (this.pendingSession.CertificateRequested)
 				{
 					this.SendCertificateVerify();
 				}
@@ -3509,7 +3509,7 @@ namespace BlobStorage
 			{
 				this.UnexpectedMessage("ClientKeyExchange");
 			}
-			switch (this.pendingSession.qgo.t.L())
+			switch (this.pendingSession.ReadContext.t.L())
 			{
 			case 1:
 			case 2:
@@ -3545,8 +3545,8 @@ namespace BlobStorage
 			catch (System.Exception)
 			{
 			}
-			short major = (short)(this.pendingSession.qgj >> 8);
-			short minor = (short)(this.pendingSession.qgj & 255);
+			short major = (short)(this.pendingSession.OfferedVersion >> 8);
+			short minor = (short)(this.pendingSession.OfferedVersion & 255);
 			if (preMasterSecret == null || preMasterSecret[0] != (byte)major || preMasterSecret[1] != (byte)minor)
 			{
 				preMasterSecret = HashHelper.XB(48);
@@ -3562,17 +3562,17 @@ namespace BlobStorage
 			byte[] publicKey = message.ReadBytes((int)message.ReadInt16());
 			if (publicKey.Length != 0)
 			{
-				this.pendingSession.v.SetPeerKey(publicKey);
+				this.pendingSession.KeyExchange.SetPeerKey(publicKey);
 			}
 			else
 			{
-				if (this.pendingSession.qgk == null)
+				if (this.pendingSession.PeerCertificate == null)
 				{
 					throw new MailProtocolException(276, "Client has no certificate and didn't provide DH keys");
 				}
 				throw new MailProtocolException(278, "Certificates with Fixed Diffie-Hellman keys not supported at this time");
 			}
-			byte[] sharedSecret = this.pendingSession.v.ComputeSharedSecret();
+			byte[] sharedSecret = this.pendingSession.KeyExchange.ComputeSharedSecret();
 			this.GenerateMasterSecret(TlsSessionState.I(sharedSecret));
 			this.ClearBytes(sharedSecret);
 		}
@@ -3584,22 +3584,22 @@ namespace BlobStorage
 			byte[] publicKey = message.ReadBytes(keyLength);
 			if (publicKey.Length != 0)
 			{
-				this.pendingSession.v.SetPeerKey(publicKey);
+				this.pendingSession.KeyExchange.SetPeerKey(publicKey);
 			}
 			else
 			{
-				if (this.pendingSession.qgk == null)
+				if (this.pendingSession.PeerCertificate == null)
 				{
 					throw new MailProtocolException(276, "Client has no certificate and didn't provide ECDH keys");
 				}
 				throw new MailProtocolException(278, "Certificates with Fixed Elliptic Curve Diffie-Hellman keys not supported at this time");
 			}
-			if (this.pendingSession.qgo.t.L() == 14 || this.pendingSession.qgo.t.L() == 13)
+			if (this.pendingSession.ReadContext.t.L() == 14 || this.pendingSession.ReadContext.t.L() == 13)
 			{
 				EdKeyParameters localKey = (EdKeyParameters)CertificateHelper.S(this.localCertificate);
-				((TlsEcdhKeyExchange)this.pendingSession.v).vN(localKey);
+				((TlsEcdhKeyExchange)this.pendingSession.KeyExchange).vN(localKey);
 			}
-			byte[] sharedSecret = this.pendingSession.v.ComputeSharedSecret();
+			byte[] sharedSecret = this.pendingSession.KeyExchange.ComputeSharedSecret();
 			this.GenerateMasterSecret(sharedSecret);
 			this.ClearBytes(sharedSecret);
 		}
@@ -3609,7 +3609,7 @@ namespace BlobStorage
 			string text = "Negotiated SSL parameters:";
 			text += " Protocol: ";
 			string versionName = "";
-			switch (this.activeSession.K)
+			switch (this.activeSession.Version)
 			{
 			case 768:
 				versionName = "SSL3";
@@ -3631,7 +3631,7 @@ namespace BlobStorage
 				break;
 			}
 			text += versionName;
-			CipherNames cipher = this.activeSession.qgo.t;
+			CipherNames cipher = this.activeSession.ReadContext.t;
 			text = text + " Cipher: " + cipher.r() + " Cipher strength: " + (cipher.Q() * 8).ToString();
 			if (!cipher.pD())
 			{
@@ -3641,7 +3641,7 @@ namespace BlobStorage
 			string keyExchange = "";
 			if (this.isTls13)
 			{
-				keyExchange = HostNameMatcher.GroupName(this.activeSession.v.GetGroup());
+				keyExchange = HostNameMatcher.GroupName(this.activeSession.KeyExchange.GetGroup());
 			}
 			else
 			{
@@ -3650,8 +3650,8 @@ namespace BlobStorage
 			text = text + " Key exchange: " + keyExchange + " Key exchange strength: " + this.activeSession.U().ToString();
 			if (this.isTls13)
 			{
-				text = text + " Local Signature scheme: " + ((this.activeSession.qgt == 0) ? "None" : HostNameMatcher.SchemeName(this.activeSession.qgt));
-				text = text + " Remote Signature scheme: " + ((this.activeSession.qgs == 0) ? "None" : HostNameMatcher.SchemeName(this.activeSession.qgs));
+				text = text + " Local Signature scheme: " + ((this.activeSession.LocalSignatureScheme == 0) ? "None" : HostNameMatcher.SchemeName(this.activeSession.LocalSignatureScheme));
+				text = text + " Remote Signature scheme: " + ((this.activeSession.PeerSignatureScheme == 0) ? "None" : HostNameMatcher.SchemeName(this.activeSession.PeerSignatureScheme));
 			}
 			PlatformUtil.SetDictionaryValue(this.connectionInfo, "SSLNegotiatedVersion", versionName);
 			PlatformUtil.SetDictionaryValue(this.connectionInfo, "SSLNegotiatedCipher", cipher.r());
@@ -3664,7 +3664,7 @@ namespace BlobStorage
 				try
 				{
 					byte[] transcriptHash = this.activeSession.a(this.handshakeMessages.ToArray());
-					this.activeSession.qgp = CipherNames.Ow(this.activeSession.qgo.t.pZ(), this.activeSession.O, HostNameMatcher.ResumptionMasterLabel, transcriptHash, HostNameMatcher.Tls13LabelPrefix);
+					this.activeSession.ResumptionMasterSecret = CipherNames.Ow(this.activeSession.ReadContext.t.pZ(), this.activeSession.MasterSecret, HostNameMatcher.ResumptionMasterLabel, transcriptHash, HostNameMatcher.Tls13LabelPrefix);
 				}
 				catch (System.Exception ex)
 				{
@@ -3678,7 +3678,7 @@ namespace BlobStorage
 			this.FireStatus(text);
 			this.handshakeMessages = null;
 			this.state = 10;
-			this.activeSession.E = false;
+			this.activeSession.HelloRetryRequestSeen = false;
 			if (this.clientOptions.u && !this.sessionResumed)
 			{
 				this.CompleteHandshake(new MailProtocolException(293, "TLS session is not resumed"));
@@ -3719,11 +3719,11 @@ namespace BlobStorage
 			PacketBuffer message = new PacketBuffer();
 			message.WriteUInt16(0);
 			message.WriteByte(1);
-			this.pendingSession.qgj = this.GetHighestVersion();
-			message.WriteInt16(this.pendingSession.qgj);
+			this.pendingSession.OfferedVersion = this.GetHighestVersion();
+			message.WriteInt16(this.pendingSession.OfferedVersion);
 			this.FireStatus(this.DescribeEnabledVersions());
-			int[] suites = CipherNames.OX(this.hostPattern, (int)this.pendingSession.qgj, this.allowWeakDh, this.protocolMask, ProviderBase.UseFipsCompliantApi);
-			byte[] sessionId = this.pendingSession.t;
+			int[] suites = CipherNames.OX(this.hostPattern, (int)this.pendingSession.OfferedVersion, this.allowWeakDh, this.protocolMask, ProviderBase.UseFipsCompliantApi);
+			byte[] sessionId = this.pendingSession.SessionId;
 			if (sessionId == null)
 			{
 				sessionId = ProviderBase.EmptyBytes;
@@ -3739,9 +3739,9 @@ namespace BlobStorage
 			message.WriteBytes(sessionId);
 			for (int j = 0; j < 16; j++)
 			{
-				this.pendingSession.g[j] = 0;
+				this.pendingSession.ClientRandom[j] = 0;
 			}
-			message.WriteRange(this.pendingSession.g, 16, 16);
+			message.WriteRange(this.pendingSession.ClientRandom, 16, 16);
 			int length = message.GetLength() - 2;
 			length = ((length & 32767) | 32768);
 			message.WriteShortAt(0, (long)length);
@@ -3754,17 +3754,17 @@ namespace BlobStorage
 		{
 			this.state = 0;
 			this.partialHandshake = null;
-			if (this.handshakeMessages == null || !this.SupportsTls13() || (this.pendingSession != null && !this.pendingSession.E))
+			if (this.handshakeMessages == null || !this.SupportsTls13() || (this.pendingSession != null && !this.pendingSession.HelloRetryRequestSeen))
 			{
 				this.handshakeMessages = new PacketBuffer();
 				this.pendingSession = this.CreateSession();
 			}
-			this.pendingSession.qgj = this.GetHighestVersion();
-			if (!this.isTls13 && !this.pendingSession.E)
+			this.pendingSession.OfferedVersion = this.GetHighestVersion();
+			if (!this.isTls13 && !this.pendingSession.HelloRetryRequestSeen)
 			{
-				this.pendingSession.K = this.pendingSession.qgj;
+				this.pendingSession.Version = this.pendingSession.OfferedVersion;
 			}
-			this.offeredCipherSuites = CipherNames.OX(this.hostPattern, this.SupportsTls13() ? 772 : ((int)this.pendingSession.qgj), this.allowWeakDh, this.protocolMask, ProviderBase.UseFipsCompliantApi);
+			this.offeredCipherSuites = CipherNames.OX(this.hostPattern, this.SupportsTls13() ? 772 : ((int)this.pendingSession.OfferedVersion), this.allowWeakDh, this.protocolMask, ProviderBase.UseFipsCompliantApi);
 			this.FireStatus(this.DescribeEnabledVersions());
 			this.FireStatus(TlsConnection.DescribeCipherSuites(this.offeredCipherSuites));
 			this.groupIds.Clear();
@@ -3795,12 +3795,12 @@ namespace BlobStorage
 		private PacketBuffer BuildClientHello()
 		{
 			PacketBuffer message = this.CreateHandshakeHeader(1);
-			message.WriteInt16(this.pendingSession.qgj);
-			message.WriteBytes(this.pendingSession.g);
-			if (this.pendingSession.t != null)
+			message.WriteInt16(this.pendingSession.OfferedVersion);
+			message.WriteBytes(this.pendingSession.ClientRandom);
+			if (this.pendingSession.SessionId != null)
 			{
-				message.WriteByteValue(this.pendingSession.t.Length);
-				message.WriteBytes(this.pendingSession.t);
+				message.WriteByteValue(this.pendingSession.SessionId.Length);
+				message.WriteBytes(this.pendingSession.SessionId);
 			}
 			else
 			{
@@ -3878,9 +3878,9 @@ namespace BlobStorage
 							int groupId = HostNameMatcher.GroupId(groupName);
 							this.groupIds.Add(groupId);
 							bool sendShare = this.keyShareGroups.Contains(groupName);
-							if (this.pendingSession.E)
+							if (this.pendingSession.HelloRetryRequestSeen)
 							{
-								sendShare = (groupId == this.pendingSession.qgu);
+								sendShare = (groupId == this.pendingSession.RetryGroup);
 							}
 							if (sendShare)
 							{
@@ -3898,7 +3898,7 @@ namespace BlobStorage
 									share.SetGroup(false, groupId, true);
 								}
 								this.keyShares.Add(share);
-								if (this.pendingSession.E)
+								if (this.pendingSession.HelloRetryRequestSeen)
 								{
 									break;
 								}
@@ -3923,9 +3923,9 @@ namespace BlobStorage
 				}
 				this.WriteExtension(extensions, 10, groupList.ToArray(), 2);
 				this.WriteExtension(extensions, 51, shareList.ToArray(), 2);
-				if (this.SupportsTls13() && this.pendingSession.E && this.pendingSession.M != null)
+				if (this.SupportsTls13() && this.pendingSession.HelloRetryRequestSeen && this.pendingSession.Cookie != null)
 				{
-					this.WriteExtension(extensions, 44, this.pendingSession.M, 2);
+					this.WriteExtension(extensions, 44, this.pendingSession.Cookie, 2);
 				}
 				PacketBuffer pskModes = new PacketBuffer();
 				pskModes.WriteByteValue(1);
@@ -4068,7 +4068,7 @@ namespace BlobStorage
 
 		private void SendServerHello(TlsSessionState session)
 		{
-			bool tls13 = TlsSessionState.y(session.K);
+			bool tls13 = TlsSessionState.y(session.Version);
 			PacketBuffer message = this.CreateHandshakeHeader(2);
 			if (tls13)
 			{
@@ -4076,27 +4076,27 @@ namespace BlobStorage
 			}
 			else
 			{
-				message.WriteInt16(session.K);
+				message.WriteInt16(session.Version);
 			}
-			message.WriteBytes(session.b);
-			message.WriteByteValue(session.t.Length);
-			message.WriteBytes(session.t);
-			int cipherSuite = session.qgo.t.Ip();
+			message.WriteBytes(session.ServerRandom);
+			message.WriteByteValue(session.SessionId.Length);
+			message.WriteBytes(session.SessionId);
+			int cipherSuite = session.ReadContext.t.Ip();
 			message.WriteUInt16(cipherSuite);
 			PacketBuffer extensions = new PacketBuffer();
 			if (this.isTls13)
 			{
-				message.WriteByteValue(session.qgo.a());
+				message.WriteByteValue(session.ReadContext.a());
 				extensions.WriteUInt16(51);
 				PacketBuffer entry = new PacketBuffer();
-				entry.WriteUInt16(session.v.GetGroup());
-				byte[] publicKey = session.v.GetPublicKey();
+				entry.WriteUInt16(session.KeyExchange.GetGroup());
+				byte[] publicKey = session.KeyExchange.GetPublicKey();
 				entry.WriteUInt16(publicKey.Length);
 				entry.WriteBytes(publicKey);
 				extensions.WriteUInt16(entry.GetLength());
 				extensions.WriteBytes(entry.ToArray());
 				entry.ClearBuffer();
-				entry.WriteInt16(session.K);
+				entry.WriteInt16(session.Version);
 				extensions.WriteUInt16(43);
 				extensions.WriteUInt16(entry.GetLength());
 				extensions.WriteBytes(entry.ToArray());
@@ -4109,7 +4109,7 @@ namespace BlobStorage
 			}
 			else
 			{
-				message.WriteByteValue(session.qgo.a());
+				message.WriteByteValue(session.ReadContext.a());
 				if (CipherNames.vi(cipherSuite))
 				{
 					PacketBuffer formats = new PacketBuffer();
@@ -4200,11 +4200,11 @@ namespace BlobStorage
 		private void SendTls13CertificateRequest()
 		{
 			PacketBuffer message = this.CreateHandshakeHeader(13);
-			int contextLength = (this.pendingSession.h != null) ? this.pendingSession.h.Length : 0;
+			int contextLength = (this.pendingSession.CertificateRequestContext != null) ? this.pendingSession.CertificateRequestContext.Length : 0;
 			message.WriteByteValue(contextLength);
 			if (contextLength > 0)
 			{
-				message.WriteBytes(this.pendingSession.h);
+				message.WriteBytes(this.pendingSession.CertificateRequestContext);
 			}
 			PacketBuffer extensions = new PacketBuffer();
 			extensions.WriteUInt16(13);
@@ -4225,22 +4225,22 @@ namespace BlobStorage
 		{
 			PacketBuffer message = new PacketBuffer();
 			message.WriteByteValue(1);
-			this.SendRecord(20, (short)this.pendingSession.K, message);
+			this.SendRecord(20, (short)this.pendingSession.Version, message);
 			if (this.isClientSide)
 			{
-				this.resumableSession = new TlsResumableSession(this.pendingSession.t, this.pendingSession.O);
+				this.resumableSession = new TlsResumableSession(this.pendingSession.SessionId, this.pendingSession.MasterSecret);
 				this.resumableSession.SetHost(this.serverName);
 			}
 			else
 			{
-				this.StoreSession(new TlsResumableSession(this.pendingSession.t, this.pendingSession.O));
+				this.StoreSession(new TlsResumableSession(this.pendingSession.SessionId, this.pendingSession.MasterSecret));
 			}
 			if (!this.isClientSide || this.activeSession == null)
 			{
 				this.activeSession = this.pendingSession;
 			}
-			this.activeSession.Y = this.pendingSession.Y;
-			this.activeSession.Y.H();
+			this.activeSession.WriteContext = this.pendingSession.WriteContext;
+			this.activeSession.WriteContext.H();
 			this.FireStatus("ChangeCipherSpec message sent. Switching write context");
 		}
 
@@ -4264,13 +4264,13 @@ namespace BlobStorage
 
 		private void ActivateApplicationKeys(TlsSessionState session)
 		{
-			session.qgo.H(session.qgo.t.Ip());
-			session.Y.H(session.Y.t.Ip());
-			session.o(session.qgq, session.F);
-			session.D(session.N, session.qgr);
-			session.U(session.F, session.qgr);
-			session.qgo.H();
-			session.Y.H();
+			session.ReadContext.H(session.ReadContext.t.Ip());
+			session.WriteContext.H(session.WriteContext.t.Ip());
+			session.o(session.ClientApplicationKey, session.ClientApplicationIv);
+			session.D(session.ServerApplicationKey, session.ServerApplicationIv);
+			session.U(session.ClientApplicationIv, session.ServerApplicationIv);
+			session.ReadContext.H();
+			session.WriteContext.H();
 		}
 
 		private void SendAlert(int level, int description)
@@ -4278,7 +4278,7 @@ namespace BlobStorage
 			PacketBuffer alert = new PacketBuffer(2);
 			alert.WriteByteValue(level);
 			alert.WriteByteValue(description);
-			short version = (this.pendingSession != null) ? this.pendingSession.K : this.activeSession.K;
+			short version = (this.pendingSession != null) ? this.pendingSession.Version : this.activeSession.Version;
 			this.SendRecord(21, version, alert);
 		}
 
@@ -4292,16 +4292,16 @@ namespace BlobStorage
 			PacketBuffer message = this.CreateHandshakeHeader(11);
 			if (this.isTls13)
 			{
-				message.WriteByteValue((this.pendingSession.h == null) ? 0 : this.pendingSession.h.Length);
-				if (this.pendingSession.h != null)
+				message.WriteByteValue((this.pendingSession.CertificateRequestContext == null) ? 0 : this.pendingSession.CertificateRequestContext.Length);
+				if (this.pendingSession.CertificateRequestContext != null)
 				{
-					message.WriteBytes(this.pendingSession.h);
+					message.WriteBytes(this.pendingSession.CertificateRequestContext);
 				}
 			}
 			if (this.localCertificate == null)
 			{
 				message.WriteInt24(0);
-				if (this.pendingSession.qgh && this.pendingSession.qgi)
+				if (this.pendingSession.IsClient && this.pendingSession.CertificateRequested)
 				{
 					this.FireStatus("Client certificate is not specified.");
 				}
@@ -4352,7 +4352,7 @@ namespace BlobStorage
 
 		private void SendServerKeyExchange()
 		{
-			switch (this.pendingSession.qgo.t.L())
+			switch (this.pendingSession.ReadContext.t.L())
 			{
 			case 2:
 				if (this.pendingSession.L())
@@ -4393,17 +4393,17 @@ namespace BlobStorage
 			byte[] parameterBytes = parameters.ToArray();
 			PacketBuffer message = this.CreateHandshakeHeader(12);
 			message.WriteBytes(parameterBytes);
-			bool isRsa = this.pendingSession.qgo.t.IE();
+			bool isRsa = this.pendingSession.ReadContext.t.IE();
 			string hashName = isRsa ? "MD5SHA1" : "SHA1";
 			if (this.pendingSession.a())
 			{
 				string algorithm = "sha1";
-				if (isRsa && this.pendingSession.qgl == 1)
+				if (isRsa && this.pendingSession.HandshakeHash == 1)
 				{
 					algorithm = "sha256";
 					hashName = "SHA256";
 				}
-				if (isRsa && this.pendingSession.qgl == 2)
+				if (isRsa && this.pendingSession.HandshakeHash == 2)
 				{
 					algorithm = "sha384";
 					hashName = "SHA384";
@@ -4420,7 +4420,7 @@ namespace BlobStorage
 		private void SendDhServerKeyExchange()
 		{
 			TlsKeyExchange keyExchange = TlsKeyExchange.CreateFiniteFieldServer();
-			keyExchange.SetGroup(this.pendingSession.qgo.t.IV(), this.dhKeySize, false);
+			keyExchange.SetGroup(this.pendingSession.ReadContext.t.IV(), this.dhKeySize, false);
 			byte[] prime = TlsSessionState.I(keyExchange.GetPrime());
 			byte[] generator = keyExchange.GetGenerator();
 			byte[] publicKey = TlsSessionState.I(keyExchange.GetPublicKey());
@@ -4434,19 +4434,19 @@ namespace BlobStorage
 			byte[] parameterBytes = parameters.ToArray();
 			PacketBuffer message = this.CreateHandshakeHeader(12);
 			message.WriteBytes(parameterBytes);
-			if (!this.pendingSession.qgo.t.II())
+			if (!this.pendingSession.ReadContext.t.II())
 			{
-				bool isRsa = this.pendingSession.qgo.t.IE();
+				bool isRsa = this.pendingSession.ReadContext.t.IE();
 				string hashName = isRsa ? "MD5SHA1" : "SHA1";
 				if (this.pendingSession.a())
 				{
 					string algorithm = "sha1";
-					if (isRsa && this.pendingSession.qgl == 1)
+					if (isRsa && this.pendingSession.HandshakeHash == 1)
 					{
 						algorithm = "sha256";
 						hashName = "SHA256";
 					}
-					if (isRsa && this.pendingSession.qgl == 2)
+					if (isRsa && this.pendingSession.HandshakeHash == 2)
 					{
 						algorithm = "sha384";
 						hashName = "SHA384";
@@ -4457,14 +4457,14 @@ namespace BlobStorage
 				message.WriteUInt16(signature.Length);
 				message.WriteBytes(signature);
 			}
-			this.pendingSession.v = keyExchange;
+			this.pendingSession.KeyExchange = keyExchange;
 			this.SendHandshake(message);
 			this.FireStatus("ServerKeyExchange message with Diffie-Hellman keys sent");
 		}
 
 		private void SendEcdhServerKeyExchange()
 		{
-			TlsEcdhKeyExchange ecdh = (TlsEcdhKeyExchange)this.pendingSession.v;
+			TlsEcdhKeyExchange ecdh = (TlsEcdhKeyExchange)this.pendingSession.KeyExchange;
 			ecdh.T();
 			byte[] publicKey = ecdh.GetPublicKey();
 			PacketBuffer parameters = new PacketBuffer();
@@ -4475,20 +4475,20 @@ namespace BlobStorage
 			byte[] parameterBytes = parameters.ToArray();
 			PacketBuffer message = this.CreateHandshakeHeader(12);
 			message.WriteBytes(parameterBytes);
-			if (!this.pendingSession.qgo.t.II())
+			if (!this.pendingSession.ReadContext.t.II())
 			{
 				string hashAlgorithm = "MD5SHA1";
 				if (this.pendingSession.a())
 				{
 					int hashId;
-					if (this.pendingSession.qgl == 1)
+					if (this.pendingSession.HandshakeHash == 1)
 					{
 						hashId = 4;
 						hashAlgorithm = "sha256";
 					}
 					else
 					{
-						if (this.pendingSession.qgl == 2)
+						if (this.pendingSession.HandshakeHash == 2)
 						{
 							hashId = 5;
 							hashAlgorithm = "sha384";
@@ -4499,7 +4499,7 @@ namespace BlobStorage
 							hashAlgorithm = "sha1";
 						}
 					}
-					int signatureId = (this.pendingSession.qgo.t.L() == 11) ? 3 : 1;
+					int signatureId = (this.pendingSession.ReadContext.t.L() == 11) ? 3 : 1;
 					message.WriteByteValue(hashId);
 					message.WriteByteValue(signatureId);
 				}
@@ -4513,7 +4513,7 @@ namespace BlobStorage
 
 		private void SendClientKeyExchange()
 		{
-			switch (this.pendingSession.Y.t.L())
+			switch (this.pendingSession.WriteContext.t.L())
 			{
 			case 1:
 			case 2:
@@ -4536,8 +4536,8 @@ namespace BlobStorage
 		private void SendRsaClientKeyExchange()
 		{
 			byte[] preMasterSecret = HashHelper.XB(48);
-			preMasterSecret[0] = (byte)(this.pendingSession.qgj >> 8);
-			preMasterSecret[1] = (byte)(this.pendingSession.qgj & 255);
+			preMasterSecret[0] = (byte)(this.pendingSession.OfferedVersion >> 8);
+			preMasterSecret[1] = (byte)(this.pendingSession.OfferedVersion & 255);
 			PacketBuffer message = this.CreateHandshakeHeader(16);
 			this.pendingSession.H(preMasterSecret, message);
 			this.SendHandshake(message);
@@ -4548,23 +4548,23 @@ namespace BlobStorage
 
 		private void SendEcdhClientKeyExchange()
 		{
-			this.pendingSession.v.GenerateKeyPair();
-			byte[] publicKey = this.pendingSession.v.GetPublicKey();
+			this.pendingSession.KeyExchange.GenerateKeyPair();
+			byte[] publicKey = this.pendingSession.KeyExchange.GetPublicKey();
 			int keyLength = publicKey.Length;
 			PacketBuffer message = this.CreateHandshakeHeader(16);
 			message.WriteByteValue(keyLength);
 			message.WriteBytes(publicKey);
 			this.SendHandshake(message);
 			this.FireStatus("ClientKeyExchange message with Elliptic Curve Diffie-Hellman public key sent");
-			byte[] sharedSecret = this.pendingSession.v.ComputeSharedSecret();
+			byte[] sharedSecret = this.pendingSession.KeyExchange.ComputeSharedSecret();
 			this.GenerateMasterSecret(sharedSecret);
 			this.ClearBytes(sharedSecret);
 		}
 
 		private void SendDhClientKeyExchange()
 		{
-			this.pendingSession.v.GenerateKeyPair();
-			byte[] publicKey = this.pendingSession.v.GetPublicKey();
+			this.pendingSession.KeyExchange.GenerateKeyPair();
+			byte[] publicKey = this.pendingSession.KeyExchange.GetPublicKey();
 			PacketBuffer message = this.CreateHandshakeHeader(16);
 			if ((publicKey.Length & 1) != 0)
 			{
@@ -4578,7 +4578,7 @@ namespace BlobStorage
 			}
 			this.SendHandshake(message);
 			this.FireStatus("ClientKeyExchange message with Diffie-Hellman public key sent");
-			byte[] sharedSecret = this.pendingSession.v.ComputeSharedSecret();
+			byte[] sharedSecret = this.pendingSession.KeyExchange.ComputeSharedSecret();
 			this.GenerateMasterSecret(TlsSessionState.I(sharedSecret));
 			this.ClearBytes(sharedSecret);
 		}
@@ -4595,7 +4595,7 @@ namespace BlobStorage
 			byte[] toSign = null;
 			if (this.pendingSession.I())
 			{
-				toSign = this.ComputeSsl3Hash(null, this.pendingSession.O, messages);
+				toSign = this.ComputeSsl3Hash(null, this.pendingSession.MasterSecret, messages);
 			}
 			else
 			{
@@ -4605,7 +4605,7 @@ namespace BlobStorage
 				}
 				else
 				{
-					toSign = ((this.pendingSession.qgm.aZ() == 1) ? this.pendingSession.a(messages) : HashHelper.Z("SHA1").ComputeHash(messages));
+					toSign = ((this.pendingSession.LocalCertificate.aZ() == 1) ? this.pendingSession.a(messages) : HashHelper.Z("SHA1").ComputeHash(messages));
 				}
 			}
 			this.LogHexDump("Calc certificate verify, toVerify:", toSign);
@@ -4613,13 +4613,13 @@ namespace BlobStorage
 			this.LogHexDump("Calc certificate verify, signature:", signature);
 			if (this.pendingSession.a())
 			{
-				bool isRsa = this.pendingSession.qgm.aZ() == 1;
+				bool isRsa = this.pendingSession.LocalCertificate.aZ() == 1;
 				string algorithm = "sha1";
-				if (isRsa && this.pendingSession.qgl == 1)
+				if (isRsa && this.pendingSession.HandshakeHash == 1)
 				{
 					algorithm = "sha256";
 				}
-				if (isRsa && this.pendingSession.qgl == 2)
+				if (isRsa && this.pendingSession.HandshakeHash == 2)
 				{
 					algorithm = "sha384";
 				}
@@ -4629,7 +4629,7 @@ namespace BlobStorage
 			{
 				if (this.pendingSession.D())
 				{
-					message.WriteUInt16(this.pendingSession.qgt);
+					message.WriteUInt16(this.pendingSession.LocalSignatureScheme);
 				}
 			}
 			message.WriteUInt16(signature.Length);
@@ -4639,7 +4639,7 @@ namespace BlobStorage
 
 		private byte[] ComputeVerifyData(TlsSessionState session, byte[] label, bool sending)
 		{
-			byte[] masterSecret = session.O;
+			byte[] masterSecret = session.MasterSecret;
 			byte[] messages = this.GetHandshakeMessages();
 			this.LogHexDump("masterSecret", masterSecret);
 			this.LogHexDump("data for hsMessages", messages);
@@ -4656,10 +4656,10 @@ namespace BlobStorage
 				return cipher.vv(transcriptHash);
 			}
 			byte[] messagesHash = session.a(messages);
-			CipherNames writeCipher = session.Y.t;
+			CipherNames writeCipher = session.WriteContext.t;
 			if (writeCipher == null)
 			{
-				writeCipher = session.qgo.t;
+				writeCipher = session.ReadContext.t;
 			}
 			return this.activeSession.T(masterSecret, label, messagesHash, writeCipher.Ia());
 		}
@@ -4683,12 +4683,12 @@ namespace BlobStorage
 		private void GenerateMasterSecret(byte[] preMasterKey)
 		{
 			this.LogHexDump("pre-master-secret", preMasterKey);
-			this.pendingSession.O = (this.pendingSession.V() ? this.DeriveTlsMasterSecret(preMasterKey) : this.DeriveSsl3MasterSecret(preMasterKey));
+			this.pendingSession.MasterSecret = (this.pendingSession.V() ? this.DeriveTlsMasterSecret(preMasterKey) : this.DeriveSsl3MasterSecret(preMasterKey));
 			if (this.keyLogFile.Length > 0)
 			{
-				this.WriteKeyLog("CLIENT_RANDOM", this.pendingSession.g, this.pendingSession.O);
+				this.WriteKeyLog("CLIENT_RANDOM", this.pendingSession.ClientRandom, this.pendingSession.MasterSecret);
 			}
-			this.LogHexDump("master-secret", this.pendingSession.O);
+			this.LogHexDump("master-secret", this.pendingSession.MasterSecret);
 			this.FireStatus("Master Secret Key generated");
 		}
 
@@ -4697,9 +4697,9 @@ namespace BlobStorage
 			if (!this.extendedMasterSecret)
 			{
 				byte[] label = HostNameMatcher.MasterSecretLabel;
-				byte[] clientRandom = this.pendingSession.g;
+				byte[] clientRandom = this.pendingSession.ClientRandom;
 				this.LogHexDump("client-random", clientRandom);
-				byte[] serverRandom = this.pendingSession.b;
+				byte[] serverRandom = this.pendingSession.ServerRandom;
 				this.LogHexDump("server-random", serverRandom);
 				byte[] seed = HostNameMatcher.Concat(label, clientRandom, serverRandom);
 				return this.pendingSession.T(preMasterKey, seed, 48);
@@ -4716,9 +4716,9 @@ namespace BlobStorage
 
 		private byte[] DeriveSsl3MasterSecret(byte[] preMasterKey)
 		{
-			byte[] clientRandom = this.pendingSession.g;
+			byte[] clientRandom = this.pendingSession.ClientRandom;
 			this.LogHexDump("client-random", clientRandom);
-			byte[] serverRandom = this.pendingSession.b;
+			byte[] serverRandom = this.pendingSession.ServerRandom;
 			this.LogHexDump("server-random", serverRandom);
 			byte[] seed = HostNameMatcher.Concat(clientRandom, serverRandom);
 			return this.pendingSession.T(preMasterKey, seed, 48);
@@ -4744,23 +4744,23 @@ namespace BlobStorage
 		private TlsSessionState CreateSession()
 		{
 			TlsSessionState session = new TlsSessionState();
-			session.qgo.a(this.ticketsEnabled);
-			session.Y.a(this.ticketsEnabled);
-			session.qgh = this.isClientSide;
-			session.K = 769;
-			session.qgm = this.localCertificate;
+			session.ReadContext.a(this.ticketsEnabled);
+			session.WriteContext.a(this.ticketsEnabled);
+			session.IsClient = this.isClientSide;
+			session.Version = 769;
+			session.LocalCertificate = this.localCertificate;
 			if (this.activeSession != null)
 			{
-				session.t = this.activeSession.t;
-				session.qgk = this.activeSession.qgk;
-				session.O = this.activeSession.O;
+				session.SessionId = this.activeSession.SessionId;
+				session.PeerCertificate = this.activeSession.PeerCertificate;
+				session.MasterSecret = this.activeSession.MasterSecret;
 			}
 			if (this.resumableSession != null && this.resumableSession.CanResume())
 			{
 				if (this.allowResumption && this.resumableSession.IsForHost(this.serverName))
 				{
-					session.t = this.resumableSession.GetSessionId();
-					session.O = this.resumableSession.GetSecret();
+					session.SessionId = this.resumableSession.GetSessionId();
+					session.MasterSecret = this.resumableSession.GetSecret();
 					this.FireStatus("Resuming previous SSL session.");
 				}
 			}
@@ -4769,21 +4769,21 @@ namespace BlobStorage
 			random.WriteBytes(HashHelper.XB(28));
 			if (this.isClientSide)
 			{
-				session.g = random.ToArray();
+				session.ClientRandom = random.ToArray();
 			}
 			else
 			{
-				session.b = random.ToArray();
+				session.ServerRandom = random.ToArray();
 			}
 			return session;
 		}
 
 		private void DeriveKeyBlock(TlsSessionState session)
 		{
-			byte[] masterSecret = session.O;
-			CipherNames cipher = session.qgo.t;
+			byte[] masterSecret = session.MasterSecret;
+			CipherNames cipher = session.ReadContext.t;
 			byte[] label = session.I() ? ProviderBase.EmptyBytes : HostNameMatcher.KeyExpansionLabel;
-			byte[] seed = HostNameMatcher.Concat(session.b, session.g);
+			byte[] seed = HostNameMatcher.Concat(session.ServerRandom, session.ClientRandom);
 			if (cipher.pD())
 			{
 				byte[] keyBlock = session.T(masterSecret, label, seed, 2 * (cipher.Q() + 4));
@@ -4809,7 +4809,7 @@ namespace BlobStorage
 			byte[] serverEncryptionKey = blockReader.ReadBytes(cipher.Q());
 			if (cipher.IV())
 			{
-				seed = HostNameMatcher.Concat(session.g, session.b);
+				seed = HostNameMatcher.Concat(session.ClientRandom, session.ServerRandom);
 				clientEncryptionKey = session.T(clientEncryptionKey, HostNameMatcher.ClientWriteKeyLabel, seed, (int)cipher.U());
 				serverEncryptionKey = session.T(serverEncryptionKey, HostNameMatcher.ServerWriteKeyLabel, seed, (int)cipher.U());
 				blockReader = new PacketBuffer(session.T(ProviderBase.EmptyBytes, HostNameMatcher.IvBlockLabel, seed, 2 * (int)cipher.o()));
@@ -4915,7 +4915,7 @@ namespace BlobStorage
 
 		private void AppendMac(byte[] data, PacketBuffer output, long sequence, byte contentType)
 		{
-			byte[] mac = this.ComputeMac(this.activeSession.Y, data, 0, data.Length, sequence, contentType);
+			byte[] mac = this.ComputeMac(this.activeSession.WriteContext, data, 0, data.Length, sequence, contentType);
 			output.WriteBytes(mac);
 		}
 
@@ -4933,7 +4933,7 @@ namespace BlobStorage
 			PacketBuffer input = new PacketBuffer(13 + count);
 			input.WriteInt64(sequence);
 			input.WriteByte(contentType);
-			input.WriteInt16(this.activeSession.K);
+			input.WriteInt16(this.activeSession.Version);
 			input.WriteUInt16(count);
 			input.WriteRange(data, offset, count);
 			return context.t.vv(input.ToArray());
@@ -4965,7 +4965,7 @@ namespace BlobStorage
 
 		private void VerifyKeyExchangeSignature(byte[] parameters, PacketBuffer message, string hashName, bool isPss)
 		{
-			byte[] signed = HostNameMatcher.Concat(this.pendingSession.g, this.pendingSession.b, parameters);
+			byte[] signed = HostNameMatcher.Concat(this.pendingSession.ClientRandom, this.pendingSession.ServerRandom, parameters);
 			HashAlgorithm hash = this.CreateSignatureHash(hashName);
 			signed = hash.ComputeHash(signed);
 			byte[] signature = message.ReadBytes((int)message.ReadInt16());
@@ -4978,7 +4978,7 @@ namespace BlobStorage
 
 		private byte[] SignKeyExchange(byte[] parameters, string hashName)
 		{
-			byte[] data = HostNameMatcher.Concat(this.pendingSession.g, this.pendingSession.b, parameters);
+			byte[] data = HostNameMatcher.Concat(this.pendingSession.ClientRandom, this.pendingSession.ServerRandom, parameters);
 			HashAlgorithm hashAlgorithm = this.CreateSignatureHash(hashName);
 			data = hashAlgorithm.ComputeHash(data);
 			return this.pendingSession.D(data);
@@ -5111,10 +5111,10 @@ namespace BlobStorage
 			try
 			{
 				TlsSessionState session = new TlsSessionState();
-				session.K = 772;
-				session.qgo.H(this.resumableSession.GetCipherSuite());
+				session.Version = 772;
+				session.ReadContext.H(this.resumableSession.GetCipherSuite());
 				session.o();
-				CipherNames cipher = session.qgo.t;
+				CipherNames cipher = session.ReadContext.t;
 				this.pskBinder = new byte[cipher.D()];
 				this.obfuscatedTicketAge = this.resumableSession.ObfuscatedTicketAge();
 				PacketBuffer hello = this.BuildClientHello();
@@ -5190,10 +5190,10 @@ namespace BlobStorage
 					if (ByteSlicer.B() - issued[0] <= 604800L)
 					{
 						TlsSessionState session = new TlsSessionState();
-						session.K = 772;
-						session.qgo.H(cipherSuite[0]);
+						session.Version = 772;
+						session.ReadContext.H(cipherSuite[0]);
 						session.o();
-						CipherNames cipher = session.qgo.t;
+						CipherNames cipher = session.ReadContext.t;
 						byte[] binder = this.ComputePskBinder(clientHello, cipher, secret, new byte[0]);
 						if (ByteSlicer.gv(binder, (byte[])binders[i]))
 						{

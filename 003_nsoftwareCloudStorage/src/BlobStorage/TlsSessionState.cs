@@ -10,41 +10,41 @@ namespace BlobStorage
 	/// </summary>
 	internal sealed class TlsSessionState
 	{
-		public TlsRecordContext qgo = new TlsRecordContext();   // read
-		public TlsRecordContext Y = new TlsRecordContext();     // write
-		public TlsKeyExchange v = null;
-		public short K = 771;           // negotiated version
-		public short qgj = 771;         // highest version offered
-		public byte[] g = null;         // client random
-		public byte[] b = null;         // server random
-		public byte[] t = null;         // session id
-		public byte[] O = null;         // master secret
-		public byte[] M = null;         // TLS 1.3 cookie
-		public byte[] h = null;         // certificate request context
-		public byte[] C = null;         // pre-shared key
-		public byte[] p = null;         // exporter master secret
-		public byte[] qgp = null;       // resumption master secret
-		public byte[] qgq = null;       // client application key
-		public byte[] F = null;         // client application iv
-		public byte[] N = null;         // server application key
-		public byte[] qgr = null;       // server application iv
-		public bool E = false;          // hello retry request seen
-		public bool qgh = false;        // client side
-		public bool qgi = false;        // certificate requested
-		public CertificateHandle qgk = null;    // peer certificate
-		public CertificateHandle qgm = null;    // local certificate
-		public int qgl = 0;             // handshake hash: 0 default, 1 SHA256, 2 SHA384
-		public int qgs = 0;             // peer signature scheme
-		public int qgt = 0;             // local signature scheme
-		public int qgu = 0;             // group asked by a hello retry request
+		public TlsRecordContext ReadContext = new TlsRecordContext();   // read
+		public TlsRecordContext WriteContext = new TlsRecordContext();     // write
+		public TlsKeyExchange KeyExchange = null;
+		public short Version = 771;           // negotiated version
+		public short OfferedVersion = 771;         // highest version offered
+		public byte[] ClientRandom = null;         // client random
+		public byte[] ServerRandom = null;         // server random
+		public byte[] SessionId = null;         // session id
+		public byte[] MasterSecret = null;         // master secret
+		public byte[] Cookie = null;         // TLS 1.3 cookie
+		public byte[] CertificateRequestContext = null;         // certificate request context
+		public byte[] PreSharedKey = null;         // pre-shared key
+		public byte[] ExporterMasterSecret = null;         // exporter master secret
+		public byte[] ResumptionMasterSecret = null;       // resumption master secret
+		public byte[] ClientApplicationKey = null;       // client application key
+		public byte[] ClientApplicationIv = null;         // client application iv
+		public byte[] ServerApplicationKey = null;         // server application key
+		public byte[] ServerApplicationIv = null;       // server application iv
+		public bool HelloRetryRequestSeen = false;          // hello retry request seen
+		public bool IsClient = false;        // client side
+		public bool CertificateRequested = false;        // certificate requested
+		public CertificateHandle PeerCertificate = null;    // peer certificate
+		public CertificateHandle LocalCertificate = null;    // local certificate
+		public int HandshakeHash = 0;             // handshake hash: 0 default, 1 SHA256, 2 SHA384
+		public int PeerSignatureScheme = 0;             // peer signature scheme
+		public int LocalSignatureScheme = 0;             // local signature scheme
+		public int RetryGroup = 0;             // group asked by a hello retry request
 
 		private RSAParameters serverRsaKey;
 		private bool hasServerRsaKey = false;
 
 		public TlsSessionState()
 		{
-			this.g = new byte[32];
-			this.b = new byte[32];
+			this.ClientRandom = new byte[32];
+			this.ServerRandom = new byte[32];
 		}
 
 		public static bool y(int version)
@@ -80,52 +80,52 @@ namespace BlobStorage
 		}
 
 		// ---- version checks
-		public bool I() { return this.K == 768; }                       // SSL 3.0
-		public bool V() { return this.K >= 769; }                       // TLS
-		public bool r() { return this.K >= 770; }                       // explicit CBC IV
-		public bool a() { return this.K == 771; }                       // TLS 1.2
-		public bool D() { return y(this.K); }                       // TLS 1.3
-		public bool L() { return this.qgo.t != null && this.qgo.t.U() < 16; }  // export suite
+		public bool I() { return this.Version == 768; }                       // SSL 3.0
+		public bool V() { return this.Version >= 769; }                       // TLS
+		public bool r() { return this.Version >= 770; }                       // explicit CBC IV
+		public bool a() { return this.Version == 771; }                       // TLS 1.2
+		public bool D() { return y(this.Version); }                       // TLS 1.3
+		public bool L() { return this.ReadContext.t != null && this.ReadContext.t.U() < 16; }  // export suite
 
 		// ---- directions
-		public bool Q() { return this.qgo.active; }
-		public bool H() { return this.Y.active; }
+		public bool Q() { return this.ReadContext.active; }
+		public bool H() { return this.WriteContext.active; }
 
 		// take the negotiated state of a new handshake
 		public void Q(TlsSessionState other)
 		{
-			this.K = other.K;
-			this.t = other.t;
-			this.O = other.O;
-			this.g = other.g;
-			this.b = other.b;
-			this.qgk = other.qgk;
-			this.qgo = other.qgo;
-			this.Y = other.Y;
-			this.v = other.v;
-			this.qgl = other.qgl;
+			this.Version = other.Version;
+			this.SessionId = other.SessionId;
+			this.MasterSecret = other.MasterSecret;
+			this.ClientRandom = other.ClientRandom;
+			this.ServerRandom = other.ServerRandom;
+			this.PeerCertificate = other.PeerCertificate;
+			this.ReadContext = other.ReadContext;
+			this.WriteContext = other.WriteContext;
+			this.KeyExchange = other.KeyExchange;
+			this.HandshakeHash = other.HandshakeHash;
 		}
 
 		// the cipher of the client (sending as client) or server direction
 		public CipherNames L(bool sending)
 		{
-			return (sending == this.qgh) ? this.Y.t : this.qgo.t;
+			return (sending == this.IsClient) ? this.WriteContext.t : this.ReadContext.t;
 		}
 
 		// select the handshake hash from the cipher suite
 		public void o()
 		{
-			CipherNames cipher = this.qgo.t ?? this.Y.t;
-			this.qgl = 0;
+			CipherNames cipher = this.ReadContext.t ?? this.WriteContext.t;
+			this.HandshakeHash = 0;
 			if (cipher != null && (this.a() || this.D()))
 			{
 				string hash = cipher.pL();
-				this.qgl = hash == "SHA384" ? 2 : 1;
+				this.HandshakeHash = hash == "SHA384" ? 2 : 1;
 			}
 		}
 
-		private CipherNames ClientCipher() { return this.qgh ? this.Y.t : this.qgo.t; }
-		private CipherNames ServerCipher() { return this.qgh ? this.qgo.t : this.Y.t; }
+		private CipherNames ClientCipher() { return this.IsClient ? this.WriteContext.t : this.ReadContext.t; }
+		private CipherNames ServerCipher() { return this.IsClient ? this.ReadContext.t : this.WriteContext.t; }
 
 		// client write key and iv
 		public void o(byte[] key, byte[] iv)
@@ -149,8 +149,8 @@ namespace BlobStorage
 		// client and server fixed IVs of AEAD suites
 		public void U(byte[] clientIv, byte[] serverIv)
 		{
-			TlsRecordContext client = this.qgh ? this.Y : this.qgo;
-			TlsRecordContext server = this.qgh ? this.qgo : this.Y;
+			TlsRecordContext client = this.IsClient ? this.WriteContext : this.ReadContext;
+			TlsRecordContext server = this.IsClient ? this.ReadContext : this.WriteContext;
 			client.SetFixedIv(clientIv);
 			server.SetFixedIv(serverIv);
 			client.t.SetIv(clientIv);
@@ -160,15 +160,15 @@ namespace BlobStorage
 		// key exchange strength in bits
 		public int U()
 		{
-			if (this.v != null) return this.v.Bits();
-			if (this.qgk != null) return this.qgk.KeyBits();
+			if (this.KeyExchange != null) return this.KeyExchange.Bits();
+			if (this.PeerCertificate != null) return this.PeerCertificate.KeyBits();
 			return 0;
 		}
 
 		// Finished label
 		public byte[] G(bool sending)
 		{
-			bool client = sending == this.qgh;
+			bool client = sending == this.IsClient;
 			if (this.I())
 			{
 				return client ? new byte[] { 0x43, 0x4C, 0x4E, 0x54 } : new byte[] { 0x53, 0x52, 0x56, 0x52 };
@@ -180,7 +180,7 @@ namespace BlobStorage
 
 		private string HandshakeHashName()
 		{
-			return this.qgl == 2 ? "SHA384" : (this.qgl == 1 ? "SHA256" : "MD5SHA1");
+			return this.HandshakeHash == 2 ? "SHA384" : (this.HandshakeHash == 1 ? "SHA256" : "MD5SHA1");
 		}
 
 		private static byte[] Hash(string name, byte[] data)
@@ -209,12 +209,12 @@ namespace BlobStorage
 		public byte[] B(byte[] messages, bool sending)
 		{
 			byte[] transcript = this.a(messages);
-			bool server = sending != this.qgh;
+			bool server = sending != this.IsClient;
 			byte[] pad = new byte[64];
 			for (int i = 0; i < 64; i++) pad[i] = 0x20;
 			byte[] context = ByteSlicer.Tx(server ? "TLS 1.3, server CertificateVerify" : "TLS 1.3, client CertificateVerify");
 			byte[] content = HostNameMatcher.Concat(pad, HostNameMatcher.Concat(context, new byte[1]), transcript);
-			return Hash(HostNameMatcher.SchemeHashName(sending ? this.qgt : this.qgs), content);
+			return Hash(HostNameMatcher.SchemeHashName(sending ? this.LocalSignatureScheme : this.PeerSignatureScheme), content);
 		}
 
 		// PRF(secret, label, seed) of the negotiated version
@@ -229,7 +229,7 @@ namespace BlobStorage
 			{
 				return Ssl3Prf(secret, seed, length);
 			}
-			if (this.qgl == 0)
+			if (this.HandshakeHash == 0)
 			{
 				int half = (secret.Length + 1) / 2;
 				byte[] md5 = PHash("HMACMD5", ByteSlicer.T(secret, 0, half), seed, length);
@@ -237,7 +237,7 @@ namespace BlobStorage
 				for (int i = 0; i < length; i++) md5[i] ^= sha1[i];
 				return md5;
 			}
-			return PHash(this.qgl == 2 ? "HMACSHA384" : "HMACSHA256", secret, seed, length);
+			return PHash(this.HandshakeHash == 2 ? "HMACSHA384" : "HMACSHA256", secret, seed, length);
 		}
 
 		private static byte[] PHash(string algorithm, byte[] secret, byte[] seed, int length)
@@ -292,7 +292,7 @@ namespace BlobStorage
 		// encrypt the pre-master secret to the server's key and write it to the ClientKeyExchange
 		public void H(byte[] preMasterSecret, PacketBuffer message)
 		{
-			RSAParameters key = this.hasServerRsaKey ? this.serverRsaKey : this.qgk.GetRsaPublicKey();
+			RSAParameters key = this.hasServerRsaKey ? this.serverRsaKey : this.PeerCertificate.GetRsaPublicKey();
 			byte[] encrypted;
 			using (RSACryptoServiceProvider rsa = new RSACryptoServiceProvider())
 			{
@@ -309,7 +309,7 @@ namespace BlobStorage
 		// decrypt an RSA encrypted pre-master secret with the local key
 		public byte[] n(byte[] encrypted)
 		{
-			RSA rsa = this.hasServerRsaKey ? null : this.qgm.GetRsaPrivateKey();
+			RSA rsa = this.hasServerRsaKey ? null : this.LocalCertificate.GetRsaPrivateKey();
 			if (rsa == null)
 			{
 				RSACryptoServiceProvider temp = new RSACryptoServiceProvider();
@@ -322,27 +322,27 @@ namespace BlobStorage
 		// sign a hash with the local key
 		public byte[] D(byte[] hash)
 		{
-			RSAParameters key = this.qgm.GetRsaPrivateParameters();
+			RSAParameters key = this.LocalCertificate.GetRsaPrivateParameters();
 			return RsaSign(key, hash);
 		}
 
 		// verify a peer signature over a hash
 		public bool n(byte[] hash, byte[] signature, string hashName)
 		{
-			return this.n(hash, signature, hashName, (this.D() || this.a()) && this.qgs >= 0x0804 && this.qgs <= 0x080B);
+			return this.n(hash, signature, hashName, (this.D() || this.a()) && this.PeerSignatureScheme >= 0x0804 && this.PeerSignatureScheme <= 0x080B);
 		}
 
 		public bool n(byte[] hash, byte[] signature, string hashName, bool isPss)
 		{
-			if (this.qgk == null)
+			if (this.PeerCertificate == null)
 			{
 				return false;
 			}
-			if (this.qgk.aZ() == 1)
+			if (this.PeerCertificate.aZ() == 1)
 			{
-				return RsaVerify(this.qgk.GetRsaPublicKey(), hash, signature, hashName, isPss);
+				return RsaVerify(this.PeerCertificate.GetRsaPublicKey(), hash, signature, hashName, isPss);
 			}
-			return this.qgk.VerifyEcdsa(hash, signature);
+			return this.PeerCertificate.VerifyEcdsa(hash, signature);
 		}
 
 		// ---- RSA with PKCS#1 v1.5 and PSS encodings (RFC 8017)
