@@ -422,10 +422,10 @@ namespace BlobStorage
 
 		private HashAlgorithm CreateSignatureHash(string hashName)
 		{
-			bool useDefault = this.activeSession != null && this.activeSession.V() && !this.activeSession.I() && !this.activeSession.a();
+			bool useDefault = this.activeSession != null && this.activeSession.IsTls() && !this.activeSession.IsSsl3() && !this.activeSession.IsTls12();
 			if (!useDefault)
 			{
-				useDefault = (this.pendingSession != null && this.pendingSession.V() && !this.pendingSession.I() && !this.pendingSession.a());
+				useDefault = (this.pendingSession != null && this.pendingSession.IsTls() && !this.pendingSession.IsSsl3() && !this.pendingSession.IsTls12());
 			}
 			if (useDefault)
 			{
@@ -620,7 +620,7 @@ namespace BlobStorage
 			PacketBuffer record = this.CreateRecordHeader(contentType, version);
 			record.WriteUInt16(count);
 			record.WriteRange(data, offset, count);
-			if (this.activeSession != null && this.activeSession.H())
+			if (this.activeSession != null && this.activeSession.IsWriteActive())
 			{
 				record.ResetPosition();
 				this.EncryptAndSend(record);
@@ -728,7 +728,7 @@ namespace BlobStorage
 			}
 			else
 			{
-				if (!this.activeSession.WriteContext.t.pa() && this.activeSession.r())
+				if (!this.activeSession.WriteContext.t.pa() && this.activeSession.HasExplicitIv())
 				{
 					byte[] explicitIv = HashHelper.XB(blockSize);
 					plain.WriteBytes(explicitIv);
@@ -1064,7 +1064,7 @@ namespace BlobStorage
 				return;
 			}
 			byte contentType = record.GetByteAt(0);
-			if (this.activeSession != null && this.activeSession.Q() && (!this.isTls13 || contentType == 23))
+			if (this.activeSession != null && this.activeSession.IsReadActive() && (!this.isTls13 || contentType == 23))
 			{
 				if (this.traceEnabled)
 				{
@@ -1270,7 +1270,7 @@ namespace BlobStorage
 						this.SendAlert(2, 20);
 						throw new MailProtocolException(286, "Invalid padding found in encrypted packet");
 					}
-					if (this.activeSession.r())
+					if (this.activeSession.HasExplicitIv())
 					{
 						start += this.activeSession.ReadContext.t.o();
 					}
@@ -1279,7 +1279,7 @@ namespace BlobStorage
 				int end = decryptedLength - macLength - ((!this.activeSession.ReadContext.t.pa()) ? (padding + 1) : 0);
 				long sequence = this.activeSession.ReadContext.f();
 				byte[] mac = this.ComputeMac(this.activeSession.ReadContext, decrypted, start, end - start, sequence, contentType);
-				if (!this.activeSession.ReadContext.t.pa() && this.activeSession.V())
+				if (!this.activeSession.ReadContext.t.pa() && this.activeSession.IsTls())
 				{
 					for (int j = decryptedLength - 2; j >= decryptedLength - 1 - padding; j--)
 					{
@@ -1470,8 +1470,8 @@ namespace BlobStorage
 			this.activeSession.ReadContext = this.pendingSession.ReadContext;
 			this.activeSession.ReadContext.H();
 			this.FireStatus("ChangeCipherSpec message received. Switching read context");
-			this.activeSession.Q(this.pendingSession);
-			this.activeSession.o();
+			this.activeSession.TakeNegotiated(this.pendingSession);
+			this.activeSession.SelectHandshakeHash();
 		}
 
 		private void ProcessHandshakeRecord(PacketBuffer record, int length)
@@ -1690,9 +1690,9 @@ namespace BlobStorage
 		{
 			byte[] messages = this.GetHandshakeMessages();
 			this.LogHexDump("data for h4, hsMessages", messages);
-			byte[] transcriptHash = this.activeSession.a(messages);
+			byte[] transcriptHash = this.activeSession.TranscriptHash(messages);
 			this.LogHexDump("h4", transcriptHash);
-			CipherNames cipher = this.activeSession.L(sending);
+			CipherNames cipher = this.activeSession.DirectionCipher(sending);
 			this.clientAppSecret = CipherNames.Ow(cipher.pZ(), this.activeSession.MasterSecret, HostNameMatcher.ClientApplicationTrafficLabel, transcriptHash, HostNameMatcher.Tls13LabelPrefix);
 			if (this.keyLogFile.Length > 0)
 			{
@@ -1866,11 +1866,11 @@ namespace BlobStorage
 						version = (short)((int)versions[j] & 65535);
 						try
 						{
-							if (!(TlsSessionState.y(version) && this.SupportsTls13()))
+							if (!(TlsSessionState.IsTls13Version(version) && this.SupportsTls13()))
 							{
 								version = this.SelectVersion(version);
 							}
-							this.isTls13 = TlsSessionState.y(version);
+							this.isTls13 = TlsSessionState.IsTls13Version(version);
 							this.pendingSession.Version = version;
 						}
 						catch (System.Exception)
@@ -2112,7 +2112,7 @@ namespace BlobStorage
 			}
 			this.FireStatus(TlsConnection.DescribeSelectedVersion((int)version));
 			this.FireStatus("Selected Cipher Suite: " + ((cipher != null) ? cipher.ToString() : null));
-			if (this.SupportsTls13() && !TlsSessionState.y(version) && !this.isTls13)
+			if (this.SupportsTls13() && !TlsSessionState.IsTls13Version(version) && !this.isTls13)
 			{
 				byte[] sentinel = null;
 				if (version == 771)
@@ -2165,8 +2165,8 @@ namespace BlobStorage
 						this.pendingSession.SessionId = sessionId;
 						this.pendingSession.ReadContext.S(cipher);
 						this.pendingSession.ReadContext.f(compression);
-						this.pendingSession.o();
-						byte[] helloHash = this.pendingSession.a(this.handshakeMessages.GetRawBuffer());
+						this.pendingSession.SelectHandshakeHash();
+						byte[] helloHash = this.pendingSession.TranscriptHash(this.handshakeMessages.GetRawBuffer());
 						this.handshakeMessages.ClearBuffer();
 						this.handshakeMessages.WriteByteValue(254);
 						this.handshakeMessages.WriteBytes(new byte[2]);
@@ -2227,7 +2227,7 @@ namespace BlobStorage
 			this.pendingSession.ReadContext.f(compression);
 			this.pendingSession.WriteContext.S(cipher);
 			this.pendingSession.WriteContext.f(compression);
-			this.pendingSession.o();
+			this.pendingSession.SelectHandshakeHash();
 			this.SendServerHandshake(cachedSession);
 		}
 
@@ -2395,7 +2395,7 @@ namespace BlobStorage
 			this.pendingSession.WriteContext.S(cipher);
 			this.pendingSession.ReadContext.f(0);
 			this.pendingSession.WriteContext.f(0);
-			this.pendingSession.o();
+			this.pendingSession.SelectHandshakeHash();
 			this.SendServerHandshake(null);
 		}
 
@@ -2471,7 +2471,7 @@ namespace BlobStorage
 			this.pendingSession.KeyExchange.StoreSharedSecret();
 			byte[] sharedSecret = this.pendingSession.KeyExchange.GetSharedSecret();
 			this.LogHexDump("dhSecret", sharedSecret);
-			this.pendingSession.o();
+			this.pendingSession.SelectHandshakeHash();
 			CipherNames cipher = this.pendingSession.ReadContext.t;
 			byte[] zeros = new byte[cipher.D()];
 			if (this.sessionResumed)
@@ -2503,7 +2503,7 @@ namespace BlobStorage
 			{
 				this.LogHexDump("h2 bytes:", this.handshakeMessages.ToArray());
 			}
-			byte[] transcriptHash = this.pendingSession.a(this.handshakeMessages.ToArray());
+			byte[] transcriptHash = this.pendingSession.TranscriptHash(this.handshakeMessages.ToArray());
 			this.LogHexDump("h2", transcriptHash);
 			this.clientHandshakeSecret = CipherNames.Ow(cipher.pZ(), handshakeSecret, HostNameMatcher.ClientHandshakeTrafficLabel, transcriptHash, HostNameMatcher.Tls13LabelPrefix);
 			if (this.keyLogFile.Length > 0)
@@ -2528,14 +2528,14 @@ namespace BlobStorage
 			byte[] derivedSecret = CipherNames.Ow(cipher.pZ(), handshakeSecret, HostNameMatcher.DerivedLabel, emptyHash, HostNameMatcher.Tls13LabelPrefix);
 			this.pendingSession.MasterSecret = CipherNames.V(cipher.pZ(), derivedSecret, zeros);
 			this.LogHexDump("MasterSecret", this.pendingSession.MasterSecret);
-			this.pendingSession.o(clientKey, clientIv);
-			this.pendingSession.D(serverKey, serverIv);
+			this.pendingSession.SetClientKey(clientKey, clientIv);
+			this.pendingSession.SetServerKey(serverKey, serverIv);
 			byte[] clientFinishedKey = CipherNames.x(cipher.pZ(), this.clientHandshakeSecret, HostNameMatcher.FinishedLabel, ProviderBase.EmptyBytes, cipher.D(), HostNameMatcher.Tls13LabelPrefix);
 			this.LogHexDump("client_finished_key", clientFinishedKey);
 			byte[] serverFinishedKey = CipherNames.x(cipher.pZ(), this.serverHandshakeSecret, HostNameMatcher.FinishedLabel, ProviderBase.EmptyBytes, cipher.D(), HostNameMatcher.Tls13LabelPrefix);
 			this.LogHexDump("server_finished_key", serverFinishedKey);
-			this.pendingSession.a(clientFinishedKey, serverFinishedKey);
-			this.pendingSession.U(clientIv, serverIv);
+			this.pendingSession.SetMacKeys(clientFinishedKey, serverFinishedKey);
+			this.pendingSession.SetFixedIvs(clientIv, serverIv);
 			this.pendingSession.ReadContext.H();
 			this.pendingSession.WriteContext.H();
 			if (this.activeSession == null)
@@ -2543,7 +2543,7 @@ namespace BlobStorage
 				this.activeSession = this.pendingSession;
 				return;
 			}
-			this.activeSession.Q(this.pendingSession);
+			this.activeSession.TakeNegotiated(this.pendingSession);
 		}
 
 		private void ProcessServerHello(PacketBuffer message, int length)
@@ -2585,7 +2585,7 @@ namespace BlobStorage
 					this.pendingSession.Version = version;
 				}
 			}
-			this.isTls13 = TlsSessionState.y(version);
+			this.isTls13 = TlsSessionState.IsTls13Version(version);
 			if (this.isTls13)
 			{
 				bool versionOffered = false;
@@ -2717,10 +2717,10 @@ namespace BlobStorage
 				if (isRetryRequest)
 				{
 					this.pendingSession.SessionId = null;
-					this.pendingSession.o();
+					this.pendingSession.SelectHandshakeHash();
 					byte[] messages = this.handshakeMessages.GetRawBuffer();
 					int helloLength = messages.Length - (message.GetLength() - 4 - 1);
-					byte[] helloHash = this.pendingSession.a(this.handshakeMessages.CopyRange(0, helloLength));
+					byte[] helloHash = this.pendingSession.TranscriptHash(this.handshakeMessages.CopyRange(0, helloLength));
 					this.handshakeMessages.ClearBuffer();
 					this.handshakeMessages.WriteByteValue(254);
 					this.handshakeMessages.WriteBytes(new byte[2]);
@@ -2776,7 +2776,7 @@ namespace BlobStorage
 				this.pendingSession.ReadContext.f((int)compression);
 				this.pendingSession.WriteContext.H(cipherSuite);
 				this.pendingSession.WriteContext.f((int)compression);
-				this.pendingSession.o();
+				this.pendingSession.SelectHandshakeHash();
 				if (length > 0)
 				{
 					int extensionsLength = (int)message.ReadInt16();
@@ -2802,7 +2802,7 @@ namespace BlobStorage
 						}
 						else
 						{
-							this.activeSession.Q(this.pendingSession);
+							this.activeSession.TakeNegotiated(this.pendingSession);
 						}
 						this.sessionResumed = true;
 						this.FireStatus("Resuming previous SSL session.");
@@ -2980,10 +2980,10 @@ namespace BlobStorage
 				this.UnexpectedMessage("CertificateVerify");
 			}
 			string hashName = "";
-			if (this.pendingSession.a() || this.pendingSession.D())
+			if (this.pendingSession.IsTls12() || this.pendingSession.IsTls13())
 			{
 				int scheme = message.ReadInt16();
-				if (this.pendingSession.D())
+				if (this.pendingSession.IsTls13())
 				{
 					this.pendingSession.PeerSignatureScheme = scheme;
 				}
@@ -3015,16 +3015,16 @@ namespace BlobStorage
 				}
 			}
 			byte[] toVerify = null;
-			if (this.pendingSession.I())
+			if (this.pendingSession.IsSsl3())
 			{
 				toVerify = this.ComputeSsl3Hash(null, this.pendingSession.MasterSecret, messages);
 			}
 			else
 			{
-				if (this.pendingSession.D())
+				if (this.pendingSession.IsTls13())
 				{
 					hashName = HostNameMatcher.SchemeHashName(this.pendingSession.PeerSignatureScheme);
-					toVerify = this.pendingSession.B(messages, false);
+					toVerify = this.pendingSession.CertificateVerifyHash(messages, false);
 				}
 				else
 				{
@@ -3032,7 +3032,7 @@ namespace BlobStorage
 				}
 				this.LogHexDump("toVerify", toVerify);
 			}
-			if (this.pendingSession.n(toVerify, signature, hashName))
+			if (this.pendingSession.VerifySignature(toVerify, signature, hashName))
 			{
 				this.state = 8;
 				return;
@@ -3206,7 +3206,7 @@ namespace BlobStorage
 			{
 				bool isPss = false;
 				string hashName = this.pendingSession.ReadContext.t.IE() ? "MD5SHA1" : "SHA1";
-				if (this.pendingSession.a())
+				if (this.pendingSession.IsTls12())
 				{
 					int hashId = (int)message.ReadByte();
 					int scheme = (int)(hashId << 8 | (int)message.ReadByte());
@@ -3302,7 +3302,7 @@ namespace BlobStorage
 			{
 				bool isPss = false;
 				string hashName = this.pendingSession.ReadContext.t.IE() ? "MD5SHA1" : "SHA1";
-				if (this.pendingSession.a())
+				if (this.pendingSession.IsTls12())
 				{
 					int scheme = (int)message.ReadInt16();
 					if (this.pendingSession.ReadContext.t.IE())
@@ -3380,7 +3380,7 @@ namespace BlobStorage
 			byte[] parameters = message.CopyRange(start, paramsLength);
 			bool isPss = false;
 			string hashName = this.pendingSession.ReadContext.t.IE() ? "MD5SHA1" : "SHA1";
-			if (this.pendingSession.a())
+			if (this.pendingSession.IsTls12())
 			{
 				int scheme = (int)message.ReadInt16();
 				if (this.pendingSession.ReadContext.t.IE())
@@ -3443,7 +3443,7 @@ namespace BlobStorage
 				}
 			}
 			this.VerifyKeyExchangeSignature(parameters, message, hashName, isPss);
-			this.pendingSession.e(rsaParameters);
+			this.pendingSession.SetServerRsaKey(rsaParameters);
 		}
 
 		private void ProcessServerHelloDone(int length)
@@ -3483,7 +3483,7 @@ namespace BlobStorage
 			}
 			byte[] theirVerify = message.ReadBytes(length);
 			this.LogHexDump("theirVerify", theirVerify);
-			byte[] label = this.activeSession.G(false);
+			byte[] label = this.activeSession.FinishedLabel(false);
 			this.LogHexDump("label", label);
 			byte[] ourVerify = this.ComputeVerifyData(this.activeSession, label, false);
 			this.LogHexDump("ourVerify", ourVerify);
@@ -3532,7 +3532,7 @@ namespace BlobStorage
 		{
 			this.FireStatus("ClientKeyExchange message with rsa encrypted pre-master-secret received");
 			int size = length;
-			if (this.pendingSession.V())
+			if (this.pendingSession.IsTls())
 			{
 				size = (int)message.ReadInt16();
 			}
@@ -3540,7 +3540,7 @@ namespace BlobStorage
 			byte[] preMasterSecret = null;
 			try
 			{
-				preMasterSecret = this.pendingSession.n(encryptedData);
+				preMasterSecret = this.pendingSession.DecryptPreMasterSecret(encryptedData);
 			}
 			catch (System.Exception)
 			{
@@ -3573,7 +3573,7 @@ namespace BlobStorage
 				throw new MailProtocolException(278, "Certificates with Fixed Diffie-Hellman keys not supported at this time");
 			}
 			byte[] sharedSecret = this.pendingSession.KeyExchange.ComputeSharedSecret();
-			this.GenerateMasterSecret(TlsSessionState.I(sharedSecret));
+			this.GenerateMasterSecret(TlsSessionState.StripLeadingZeros(sharedSecret));
 			this.ClearBytes(sharedSecret);
 		}
 
@@ -3647,7 +3647,7 @@ namespace BlobStorage
 			{
 				keyExchange = cipher.W();
 			}
-			text = text + " Key exchange: " + keyExchange + " Key exchange strength: " + this.activeSession.U().ToString();
+			text = text + " Key exchange: " + keyExchange + " Key exchange strength: " + this.activeSession.KeyExchangeBits().ToString();
 			if (this.isTls13)
 			{
 				text = text + " Local Signature scheme: " + ((this.activeSession.LocalSignatureScheme == 0) ? "None" : HostNameMatcher.SchemeName(this.activeSession.LocalSignatureScheme));
@@ -3658,12 +3658,12 @@ namespace BlobStorage
 			PlatformUtil.SetDictionaryValue(this.connectionInfo, "SSLNegotiatedCipherSuite", cipher.It());
 			PlatformUtil.SetDictionaryValue(this.connectionInfo, "SSLNegotiatedKeySize", (cipher.Q() * 8).ToString() ?? "");
 			PlatformUtil.SetDictionaryValue(this.connectionInfo, "SSLNegotiatedKeyExchange", keyExchange);
-			PlatformUtil.SetDictionaryValue(this.connectionInfo, "SSLNegotiatedKeyExchangeSize", this.activeSession.U().ToString() ?? "");
+			PlatformUtil.SetDictionaryValue(this.connectionInfo, "SSLNegotiatedKeyExchangeSize", this.activeSession.KeyExchangeBits().ToString() ?? "");
 			if (this.isTls13)
 			{
 				try
 				{
-					byte[] transcriptHash = this.activeSession.a(this.handshakeMessages.ToArray());
+					byte[] transcriptHash = this.activeSession.TranscriptHash(this.handshakeMessages.ToArray());
 					this.activeSession.ResumptionMasterSecret = CipherNames.Ow(this.activeSession.ReadContext.t.pZ(), this.activeSession.MasterSecret, HostNameMatcher.ResumptionMasterLabel, transcriptHash, HostNameMatcher.Tls13LabelPrefix);
 				}
 				catch (System.Exception ex)
@@ -4068,7 +4068,7 @@ namespace BlobStorage
 
 		private void SendServerHello(TlsSessionState session)
 		{
-			bool tls13 = TlsSessionState.y(session.Version);
+			bool tls13 = TlsSessionState.IsTls13Version(session.Version);
 			PacketBuffer message = this.CreateHandshakeHeader(2);
 			if (tls13)
 			{
@@ -4168,7 +4168,7 @@ namespace BlobStorage
 			message.WriteByteValue(2);
 			message.WriteByteValue(1);
 			message.WriteByteValue(2);
-			if (this.pendingSession.a())
+			if (this.pendingSession.IsTls12())
 			{
 				byte[] algorithms = TlsConnection.EncodeSignatureAlgorithms("sha256-rsa,sha1-dsa");
 				message.WriteUInt16(algorithms.Length);
@@ -4246,7 +4246,7 @@ namespace BlobStorage
 
 		private void SendFinished(TlsSessionState session)
 		{
-			byte[] label = session.G(true);
+			byte[] label = session.FinishedLabel(true);
 			PacketBuffer message = this.CreateHandshakeHeader(20);
 			if (this.IsServer())
 			{
@@ -4266,9 +4266,9 @@ namespace BlobStorage
 		{
 			session.ReadContext.H(session.ReadContext.t.Ip());
 			session.WriteContext.H(session.WriteContext.t.Ip());
-			session.o(session.ClientApplicationKey, session.ClientApplicationIv);
-			session.D(session.ServerApplicationKey, session.ServerApplicationIv);
-			session.U(session.ClientApplicationIv, session.ServerApplicationIv);
+			session.SetClientKey(session.ClientApplicationKey, session.ClientApplicationIv);
+			session.SetServerKey(session.ServerApplicationKey, session.ServerApplicationIv);
+			session.SetFixedIvs(session.ClientApplicationIv, session.ServerApplicationIv);
 			session.ReadContext.H();
 			session.WriteContext.H();
 		}
@@ -4355,7 +4355,7 @@ namespace BlobStorage
 			switch (this.pendingSession.ReadContext.t.L())
 			{
 			case 2:
-				if (this.pendingSession.L())
+				if (this.pendingSession.IsExportSuite())
 				{
 					this.SendRsaServerKeyExchange();
 					return;
@@ -4381,10 +4381,10 @@ namespace BlobStorage
 
 		private void SendRsaServerKeyExchange()
 		{
-			RSAParameters rsaParameters = TlsSessionState.W();
-			byte[] modulus = TlsSessionState.I(rsaParameters.Modulus);
-			byte[] exponent = TlsSessionState.I(rsaParameters.Exponent);
-			this.pendingSession.e(rsaParameters);
+			RSAParameters rsaParameters = TlsSessionState.DefaultRsaKey();
+			byte[] modulus = TlsSessionState.StripLeadingZeros(rsaParameters.Modulus);
+			byte[] exponent = TlsSessionState.StripLeadingZeros(rsaParameters.Exponent);
+			this.pendingSession.SetServerRsaKey(rsaParameters);
 			PacketBuffer parameters = new PacketBuffer(modulus.Length + exponent.Length + 4);
 			parameters.WriteUInt16(modulus.Length);
 			parameters.WriteBytes(modulus);
@@ -4395,7 +4395,7 @@ namespace BlobStorage
 			message.WriteBytes(parameterBytes);
 			bool isRsa = this.pendingSession.ReadContext.t.IE();
 			string hashName = isRsa ? "MD5SHA1" : "SHA1";
-			if (this.pendingSession.a())
+			if (this.pendingSession.IsTls12())
 			{
 				string algorithm = "sha1";
 				if (isRsa && this.pendingSession.HandshakeHash == 1)
@@ -4421,9 +4421,9 @@ namespace BlobStorage
 		{
 			TlsKeyExchange keyExchange = TlsKeyExchange.CreateFiniteFieldServer();
 			keyExchange.SetGroup(this.pendingSession.ReadContext.t.IV(), this.dhKeySize, false);
-			byte[] prime = TlsSessionState.I(keyExchange.GetPrime());
+			byte[] prime = TlsSessionState.StripLeadingZeros(keyExchange.GetPrime());
 			byte[] generator = keyExchange.GetGenerator();
-			byte[] publicKey = TlsSessionState.I(keyExchange.GetPublicKey());
+			byte[] publicKey = TlsSessionState.StripLeadingZeros(keyExchange.GetPublicKey());
 			PacketBuffer parameters = new PacketBuffer(prime.Length + generator.Length + publicKey.Length + 6);
 			parameters.WriteUInt16(prime.Length);
 			parameters.WriteBytes(prime);
@@ -4438,7 +4438,7 @@ namespace BlobStorage
 			{
 				bool isRsa = this.pendingSession.ReadContext.t.IE();
 				string hashName = isRsa ? "MD5SHA1" : "SHA1";
-				if (this.pendingSession.a())
+				if (this.pendingSession.IsTls12())
 				{
 					string algorithm = "sha1";
 					if (isRsa && this.pendingSession.HandshakeHash == 1)
@@ -4478,7 +4478,7 @@ namespace BlobStorage
 			if (!this.pendingSession.ReadContext.t.II())
 			{
 				string hashAlgorithm = "MD5SHA1";
-				if (this.pendingSession.a())
+				if (this.pendingSession.IsTls12())
 				{
 					int hashId;
 					if (this.pendingSession.HandshakeHash == 1)
@@ -4539,7 +4539,7 @@ namespace BlobStorage
 			preMasterSecret[0] = (byte)(this.pendingSession.OfferedVersion >> 8);
 			preMasterSecret[1] = (byte)(this.pendingSession.OfferedVersion & 255);
 			PacketBuffer message = this.CreateHandshakeHeader(16);
-			this.pendingSession.H(preMasterSecret, message);
+			this.pendingSession.WritePreMasterSecret(preMasterSecret, message);
 			this.SendHandshake(message);
 			this.FireStatus("ClientKeyExchange message with encrypted pre-master-secret sent");
 			this.GenerateMasterSecret(preMasterSecret);
@@ -4579,7 +4579,7 @@ namespace BlobStorage
 			this.SendHandshake(message);
 			this.FireStatus("ClientKeyExchange message with Diffie-Hellman public key sent");
 			byte[] sharedSecret = this.pendingSession.KeyExchange.ComputeSharedSecret();
-			this.GenerateMasterSecret(TlsSessionState.I(sharedSecret));
+			this.GenerateMasterSecret(TlsSessionState.StripLeadingZeros(sharedSecret));
 			this.ClearBytes(sharedSecret);
 		}
 
@@ -4593,25 +4593,25 @@ namespace BlobStorage
 			byte[] messages = this.GetHandshakeMessages();
 			this.LogHexDump("Calc certificate verify, hsMessages:", messages);
 			byte[] toSign = null;
-			if (this.pendingSession.I())
+			if (this.pendingSession.IsSsl3())
 			{
 				toSign = this.ComputeSsl3Hash(null, this.pendingSession.MasterSecret, messages);
 			}
 			else
 			{
-				if (this.pendingSession.D())
+				if (this.pendingSession.IsTls13())
 				{
-					toSign = this.pendingSession.B(messages, true);
+					toSign = this.pendingSession.CertificateVerifyHash(messages, true);
 				}
 				else
 				{
-					toSign = ((this.pendingSession.LocalCertificate.aZ() == 1) ? this.pendingSession.a(messages) : HashHelper.Z("SHA1").ComputeHash(messages));
+					toSign = ((this.pendingSession.LocalCertificate.aZ() == 1) ? this.pendingSession.TranscriptHash(messages) : HashHelper.Z("SHA1").ComputeHash(messages));
 				}
 			}
 			this.LogHexDump("Calc certificate verify, toVerify:", toSign);
-			byte[] signature = this.pendingSession.D(toSign);
+			byte[] signature = this.pendingSession.Sign(toSign);
 			this.LogHexDump("Calc certificate verify, signature:", signature);
-			if (this.pendingSession.a())
+			if (this.pendingSession.IsTls12())
 			{
 				bool isRsa = this.pendingSession.LocalCertificate.aZ() == 1;
 				string algorithm = "sha1";
@@ -4627,7 +4627,7 @@ namespace BlobStorage
 			}
 			else
 			{
-				if (this.pendingSession.D())
+				if (this.pendingSession.IsTls13())
 				{
 					message.WriteUInt16(this.pendingSession.LocalSignatureScheme);
 				}
@@ -4643,25 +4643,25 @@ namespace BlobStorage
 			byte[] messages = this.GetHandshakeMessages();
 			this.LogHexDump("masterSecret", masterSecret);
 			this.LogHexDump("data for hsMessages", messages);
-			if (session.I())
+			if (session.IsSsl3())
 			{
 				return this.ComputeSsl3Hash(label, masterSecret, messages);
 			}
-			if (session.D())
+			if (session.IsTls13())
 			{
-				byte[] transcriptHash = session.a(messages);
+				byte[] transcriptHash = session.TranscriptHash(messages);
 				this.LogHexDump("hash", transcriptHash);
-				CipherNames cipher = session.L(sending);
+				CipherNames cipher = session.DirectionCipher(sending);
 				this.LogHexDump("cipher hmac base key", cipher.pr());
 				return cipher.vv(transcriptHash);
 			}
-			byte[] messagesHash = session.a(messages);
+			byte[] messagesHash = session.TranscriptHash(messages);
 			CipherNames writeCipher = session.WriteContext.t;
 			if (writeCipher == null)
 			{
 				writeCipher = session.ReadContext.t;
 			}
-			return this.activeSession.T(masterSecret, label, messagesHash, writeCipher.Ia());
+			return this.activeSession.Prf(masterSecret, label, messagesHash, writeCipher.Ia());
 		}
 
 		private byte[] ComputeSsl3Hash(byte[] sender, byte[] masterSecret, byte[] messages)
@@ -4683,7 +4683,7 @@ namespace BlobStorage
 		private void GenerateMasterSecret(byte[] preMasterKey)
 		{
 			this.LogHexDump("pre-master-secret", preMasterKey);
-			this.pendingSession.MasterSecret = (this.pendingSession.V() ? this.DeriveTlsMasterSecret(preMasterKey) : this.DeriveSsl3MasterSecret(preMasterKey));
+			this.pendingSession.MasterSecret = (this.pendingSession.IsTls() ? this.DeriveTlsMasterSecret(preMasterKey) : this.DeriveSsl3MasterSecret(preMasterKey));
 			if (this.keyLogFile.Length > 0)
 			{
 				this.WriteKeyLog("CLIENT_RANDOM", this.pendingSession.ClientRandom, this.pendingSession.MasterSecret);
@@ -4702,16 +4702,16 @@ namespace BlobStorage
 				byte[] serverRandom = this.pendingSession.ServerRandom;
 				this.LogHexDump("server-random", serverRandom);
 				byte[] seed = HostNameMatcher.Concat(label, clientRandom, serverRandom);
-				return this.pendingSession.T(preMasterKey, seed, 48);
+				return this.pendingSession.Prf(preMasterKey, seed, 48);
 			}
 			byte[] sessionHash = ProviderBase.EmptyBytes;
 			this.FireStatus("Use extended master secret");
 			byte[] messages = this.GetHandshakeMessages();
-			sessionHash = this.pendingSession.a(messages);
+			sessionHash = this.pendingSession.TranscriptHash(messages);
 			byte[] extendedSeed = HostNameMatcher.Concat(HostNameMatcher.ExtendedMasterSecretLabel, sessionHash, ProviderBase.EmptyBytes);
 			this.LogHexDump("calc Session hash, hsMessages", messages);
 			this.LogHexDump("seed", extendedSeed);
-			return this.pendingSession.T(preMasterKey, extendedSeed, 48);
+			return this.pendingSession.Prf(preMasterKey, extendedSeed, 48);
 		}
 
 		private byte[] DeriveSsl3MasterSecret(byte[] preMasterKey)
@@ -4721,7 +4721,7 @@ namespace BlobStorage
 			byte[] serverRandom = this.pendingSession.ServerRandom;
 			this.LogHexDump("server-random", serverRandom);
 			byte[] seed = HostNameMatcher.Concat(clientRandom, serverRandom);
-			return this.pendingSession.T(preMasterKey, seed, 48);
+			return this.pendingSession.Prf(preMasterKey, seed, 48);
 		}
 
 		private byte[] HashInner(HashAlgorithm hash, byte[] data, byte[] pad)
@@ -4782,23 +4782,23 @@ namespace BlobStorage
 		{
 			byte[] masterSecret = session.MasterSecret;
 			CipherNames cipher = session.ReadContext.t;
-			byte[] label = session.I() ? ProviderBase.EmptyBytes : HostNameMatcher.KeyExpansionLabel;
+			byte[] label = session.IsSsl3() ? ProviderBase.EmptyBytes : HostNameMatcher.KeyExpansionLabel;
 			byte[] seed = HostNameMatcher.Concat(session.ServerRandom, session.ClientRandom);
 			if (cipher.pD())
 			{
-				byte[] keyBlock = session.T(masterSecret, label, seed, 2 * (cipher.Q() + 4));
+				byte[] keyBlock = session.Prf(masterSecret, label, seed, 2 * (cipher.Q() + 4));
 				this.LogHexDump("Key Block", keyBlock);
 				PacketBuffer reader = new PacketBuffer(keyBlock);
 				byte[] clientKey = reader.ReadBytes((int)cipher.Q());
 				byte[] serverKey = reader.ReadBytes((int)cipher.Q());
 				byte[] clientIv = reader.ReadBytes(4);
 				byte[] serverIv = reader.ReadBytes(4);
-				session.o(clientKey, ProviderBase.EmptyBytes);
-				session.D(serverKey, ProviderBase.EmptyBytes);
-				session.U(clientIv, serverIv);
+				session.SetClientKey(clientKey, ProviderBase.EmptyBytes);
+				session.SetServerKey(serverKey, ProviderBase.EmptyBytes);
+				session.SetFixedIvs(clientIv, serverIv);
 				return;
 			}
-			byte[] block = session.T(masterSecret, label, seed, 256);
+			byte[] block = session.Prf(masterSecret, label, seed, 256);
 			this.LogHexDump("Key Block", block);
 			PacketBuffer blockReader = new PacketBuffer(block);
 			byte[] clientMacKey = blockReader.ReadBytes(cipher.D());
@@ -4810,9 +4810,9 @@ namespace BlobStorage
 			if (cipher.IV())
 			{
 				seed = HostNameMatcher.Concat(session.ClientRandom, session.ServerRandom);
-				clientEncryptionKey = session.T(clientEncryptionKey, HostNameMatcher.ClientWriteKeyLabel, seed, (int)cipher.U());
-				serverEncryptionKey = session.T(serverEncryptionKey, HostNameMatcher.ServerWriteKeyLabel, seed, (int)cipher.U());
-				blockReader = new PacketBuffer(session.T(ProviderBase.EmptyBytes, HostNameMatcher.IvBlockLabel, seed, 2 * (int)cipher.o()));
+				clientEncryptionKey = session.Prf(clientEncryptionKey, HostNameMatcher.ClientWriteKeyLabel, seed, (int)cipher.U());
+				serverEncryptionKey = session.Prf(serverEncryptionKey, HostNameMatcher.ServerWriteKeyLabel, seed, (int)cipher.U());
+				blockReader = new PacketBuffer(session.Prf(ProviderBase.EmptyBytes, HostNameMatcher.IvBlockLabel, seed, 2 * (int)cipher.o()));
 			}
 			byte[] clientIvBytes = blockReader.ReadBytes(cipher.o());
 			byte[] serverIvBytes = blockReader.ReadBytes(cipher.o());
@@ -4820,9 +4820,9 @@ namespace BlobStorage
 			this.LogHexDump("Server Encryption Key", serverEncryptionKey);
 			this.LogHexDump("Client IV", clientIvBytes);
 			this.LogHexDump("server IV", serverIvBytes);
-			session.a(clientMacKey, serverMacKey);
-			session.o(clientEncryptionKey, clientIvBytes);
-			session.D(serverEncryptionKey, serverIvBytes);
+			session.SetMacKeys(clientMacKey, serverMacKey);
+			session.SetClientKey(clientEncryptionKey, clientIvBytes);
+			session.SetServerKey(serverEncryptionKey, serverIvBytes);
 		}
 
 		private bool IsVersionEnabled(short version)
@@ -4845,7 +4845,7 @@ namespace BlobStorage
 			}
 			if (this.SupportsTls13())
 			{
-				return TlsSessionState.y(version) || version == 771;
+				return TlsSessionState.IsTls13Version(version) || version == 771;
 			}
 			return false;
 		}
@@ -4866,7 +4866,7 @@ namespace BlobStorage
 				pemText += (string)pemChain[i];
 			}
 			int checkMode = this.clientOptions.I();
-			uint status = CertificateHelper.VerifyCertificateChain(certificate, pemChain, this.revocationUrl, this.clientOptions.r, this.crlPath, this.validationFlags, (this.isClientSide && (this.validationFlags & 2147483648L) == 0L) ? this.serverName : "", (this.isClientSide && this.pendingSession.a()) ? this.hashSignatureList : "", warnings, messages, checkMode, this.checkRevocation);
+			uint status = CertificateHelper.VerifyCertificateChain(certificate, pemChain, this.revocationUrl, this.clientOptions.r, this.crlPath, this.validationFlags, (this.isClientSide && (this.validationFlags & 2147483648L) == 0L) ? this.serverName : "", (this.isClientSide && this.pendingSession.IsTls12()) ? this.hashSignatureList : "", warnings, messages, checkMode, this.checkRevocation);
 			if (checkMode != 0 && status == HostNameMatcher.Ok)
 			{
 				this.FireStatus("OCSP/CRL check OK.");
@@ -4921,7 +4921,7 @@ namespace BlobStorage
 
 		private byte[] ComputeMac(TlsRecordContext context, byte[] data, int offset, int count, long sequence, byte contentType)
 		{
-			if (this.activeSession.V())
+			if (this.activeSession.IsTls())
 			{
 				return this.ComputeTlsMac(context, data, offset, count, sequence, contentType);
 			}
@@ -4969,7 +4969,7 @@ namespace BlobStorage
 			HashAlgorithm hash = this.CreateSignatureHash(hashName);
 			signed = hash.ComputeHash(signed);
 			byte[] signature = message.ReadBytes((int)message.ReadInt16());
-			if (!this.pendingSession.n(signed, signature, hashName, isPss))
+			if (!this.pendingSession.VerifySignature(signed, signature, hashName, isPss))
 			{
 				this.SendAlert(1, 40);
 				throw new MailProtocolException(276, "Failed to verify key exchange signature");
@@ -4981,7 +4981,7 @@ namespace BlobStorage
 			byte[] data = HostNameMatcher.Concat(this.pendingSession.ClientRandom, this.pendingSession.ServerRandom, parameters);
 			HashAlgorithm hashAlgorithm = this.CreateSignatureHash(hashName);
 			data = hashAlgorithm.ComputeHash(data);
-			return this.pendingSession.D(data);
+			return this.pendingSession.Sign(data);
 		}
 
 		private byte[] NewSessionId()
@@ -5113,7 +5113,7 @@ namespace BlobStorage
 				TlsSessionState session = new TlsSessionState();
 				session.Version = 772;
 				session.ReadContext.H(this.resumableSession.GetCipherSuite());
-				session.o();
+				session.SelectHandshakeHash();
 				CipherNames cipher = session.ReadContext.t;
 				this.pskBinder = new byte[cipher.D()];
 				this.obfuscatedTicketAge = this.resumableSession.ObfuscatedTicketAge();
@@ -5192,7 +5192,7 @@ namespace BlobStorage
 						TlsSessionState session = new TlsSessionState();
 						session.Version = 772;
 						session.ReadContext.H(cipherSuite[0]);
-						session.o();
+						session.SelectHandshakeHash();
 						CipherNames cipher = session.ReadContext.t;
 						byte[] binder = this.ComputePskBinder(clientHello, cipher, secret, new byte[0]);
 						if (ByteSlicer.gv(binder, (byte[])binders[i]))
@@ -5481,7 +5481,7 @@ namespace BlobStorage
 				builder.hs("TLS1.2");
 				break;
 			default:
-				if (TlsSessionState.y((short)(version & 65535)))
+				if (TlsSessionState.IsTls13Version((short)(version & 65535)))
 				{
 					builder.hs("TLS1.3");
 				}

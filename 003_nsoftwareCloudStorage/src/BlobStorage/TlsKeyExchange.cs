@@ -79,12 +79,12 @@ namespace BlobStorage
 
 		public void SetPrime(byte[] p)
 		{
-			this.prime = TlsSessionState.I(p);
+			this.prime = TlsSessionState.StripLeadingZeros(p);
 		}
 
 		public void SetGenerator(byte[] g)
 		{
-			this.generator = TlsSessionState.I(g);
+			this.generator = TlsSessionState.StripLeadingZeros(g);
 		}
 
 		public byte[] GetPrime()

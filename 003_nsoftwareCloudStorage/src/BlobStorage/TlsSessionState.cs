@@ -47,13 +47,13 @@ namespace BlobStorage
 			this.ServerRandom = new byte[32];
 		}
 
-		public static bool y(int version)
+		public static bool IsTls13Version(int version)
 		{
 			return version == 772;
 		}
 
 		// big-endian bytes without leading zeros
-		public static byte[] I(byte[] value)
+		public static byte[] StripLeadingZeros(byte[] value)
 		{
 			int start = 0;
 			while (start < value.Length - 1 && value[start] == 0) start++;
@@ -63,7 +63,7 @@ namespace BlobStorage
 		// the temporary RSA key a server sends in a ServerKeyExchange
 		private static RSAParameters defaultRsa;
 		private static bool defaultRsaMade = false;
-		public static RSAParameters W()
+		public static RSAParameters DefaultRsaKey()
 		{
 			lock (typeof(TlsSessionState))
 			{
@@ -80,19 +80,19 @@ namespace BlobStorage
 		}
 
 		// ---- version checks
-		public bool I() { return this.Version == 768; }                       // SSL 3.0
-		public bool V() { return this.Version >= 769; }                       // TLS
-		public bool r() { return this.Version >= 770; }                       // explicit CBC IV
-		public bool a() { return this.Version == 771; }                       // TLS 1.2
-		public bool D() { return y(this.Version); }                       // TLS 1.3
-		public bool L() { return this.ReadContext.t != null && this.ReadContext.t.U() < 16; }  // export suite
+		public bool IsSsl3() { return this.Version == 768; }                       // SSL 3.0
+		public bool IsTls() { return this.Version >= 769; }                       // TLS
+		public bool HasExplicitIv() { return this.Version >= 770; }                       // explicit CBC IV
+		public bool IsTls12() { return this.Version == 771; }                       // TLS 1.2
+		public bool IsTls13() { return IsTls13Version(this.Version); }                       // TLS 1.3
+		public bool IsExportSuite() { return this.ReadContext.t != null && this.ReadContext.t.U() < 16; }  // export suite
 
 		// ---- directions
-		public bool Q() { return this.ReadContext.active; }
-		public bool H() { return this.WriteContext.active; }
+		public bool IsReadActive() { return this.ReadContext.active; }
+		public bool IsWriteActive() { return this.WriteContext.active; }
 
 		// take the negotiated state of a new handshake
-		public void Q(TlsSessionState other)
+		public void TakeNegotiated(TlsSessionState other)
 		{
 			this.Version = other.Version;
 			this.SessionId = other.SessionId;
@@ -107,17 +107,17 @@ namespace BlobStorage
 		}
 
 		// the cipher of the client (sending as client) or server direction
-		public CipherNames L(bool sending)
+		public CipherNames DirectionCipher(bool sending)
 		{
 			return (sending == this.IsClient) ? this.WriteContext.t : this.ReadContext.t;
 		}
 
 		// select the handshake hash from the cipher suite
-		public void o()
+		public void SelectHandshakeHash()
 		{
 			CipherNames cipher = this.ReadContext.t ?? this.WriteContext.t;
 			this.HandshakeHash = 0;
-			if (cipher != null && (this.a() || this.D()))
+			if (cipher != null && (this.IsTls12() || this.IsTls13()))
 			{
 				string hash = cipher.pL();
 				this.HandshakeHash = hash == "SHA384" ? 2 : 1;
@@ -128,26 +128,26 @@ namespace BlobStorage
 		private CipherNames ServerCipher() { return this.IsClient ? this.ReadContext.t : this.WriteContext.t; }
 
 		// client write key and iv
-		public void o(byte[] key, byte[] iv)
+		public void SetClientKey(byte[] key, byte[] iv)
 		{
 			ClientCipher().a(key, iv);
 		}
 
 		// server write key and iv
-		public void D(byte[] key, byte[] iv)
+		public void SetServerKey(byte[] key, byte[] iv)
 		{
 			ServerCipher().a(key, iv);
 		}
 
 		// client and server MAC (TLS 1.3: finished) keys
-		public void a(byte[] clientKey, byte[] serverKey)
+		public void SetMacKeys(byte[] clientKey, byte[] serverKey)
 		{
 			ClientCipher().macKey = clientKey;
 			ServerCipher().macKey = serverKey;
 		}
 
 		// client and server fixed IVs of AEAD suites
-		public void U(byte[] clientIv, byte[] serverIv)
+		public void SetFixedIvs(byte[] clientIv, byte[] serverIv)
 		{
 			TlsRecordContext client = this.IsClient ? this.WriteContext : this.ReadContext;
 			TlsRecordContext server = this.IsClient ? this.ReadContext : this.WriteContext;
@@ -158,7 +158,7 @@ namespace BlobStorage
 		}
 
 		// key exchange strength in bits
-		public int U()
+		public int KeyExchangeBits()
 		{
 			if (this.KeyExchange != null) return this.KeyExchange.Bits();
 			if (this.PeerCertificate != null) return this.PeerCertificate.KeyBits();
@@ -166,10 +166,10 @@ namespace BlobStorage
 		}
 
 		// Finished label
-		public byte[] G(bool sending)
+		public byte[] FinishedLabel(bool sending)
 		{
 			bool client = sending == this.IsClient;
-			if (this.I())
+			if (this.IsSsl3())
 			{
 				return client ? new byte[] { 0x43, 0x4C, 0x4E, 0x54 } : new byte[] { 0x53, 0x52, 0x56, 0x52 };
 			}
@@ -200,15 +200,15 @@ namespace BlobStorage
 		}
 
 		// transcript hash of the handshake messages
-		public byte[] a(byte[] messages)
+		public byte[] TranscriptHash(byte[] messages)
 		{
 			return Hash(HandshakeHashName(), messages);
 		}
 
 		// TLS 1.3 CertificateVerify content hash (RFC 8446, 4.4.3)
-		public byte[] B(byte[] messages, bool sending)
+		public byte[] CertificateVerifyHash(byte[] messages, bool sending)
 		{
-			byte[] transcript = this.a(messages);
+			byte[] transcript = this.TranscriptHash(messages);
 			bool server = sending != this.IsClient;
 			byte[] pad = new byte[64];
 			for (int i = 0; i < 64; i++) pad[i] = 0x20;
@@ -218,14 +218,14 @@ namespace BlobStorage
 		}
 
 		// PRF(secret, label, seed) of the negotiated version
-		public byte[] T(byte[] secret, byte[] label, byte[] seed, int length)
+		public byte[] Prf(byte[] secret, byte[] label, byte[] seed, int length)
 		{
-			return this.T(secret, HostNameMatcher.Concat(label, seed), length);
+			return this.Prf(secret, HostNameMatcher.Concat(label, seed), length);
 		}
 
-		public byte[] T(byte[] secret, byte[] seed, int length)
+		public byte[] Prf(byte[] secret, byte[] seed, int length)
 		{
-			if (this.I())
+			if (this.IsSsl3())
 			{
 				return Ssl3Prf(secret, seed, length);
 			}
@@ -283,14 +283,14 @@ namespace BlobStorage
 
 		// ---- RSA key exchange and signatures
 
-		public void e(RSAParameters key)
+		public void SetServerRsaKey(RSAParameters key)
 		{
 			this.serverRsaKey = key;
 			this.hasServerRsaKey = true;
 		}
 
 		// encrypt the pre-master secret to the server's key and write it to the ClientKeyExchange
-		public void H(byte[] preMasterSecret, PacketBuffer message)
+		public void WritePreMasterSecret(byte[] preMasterSecret, PacketBuffer message)
 		{
 			RSAParameters key = this.hasServerRsaKey ? this.serverRsaKey : this.PeerCertificate.GetRsaPublicKey();
 			byte[] encrypted;
@@ -299,7 +299,7 @@ namespace BlobStorage
 				rsa.ImportParameters(key);
 				encrypted = rsa.Encrypt(preMasterSecret, false);
 			}
-			if (this.V())
+			if (this.IsTls())
 			{
 				message.WriteUInt16(encrypted.Length);
 			}
@@ -307,7 +307,7 @@ namespace BlobStorage
 		}
 
 		// decrypt an RSA encrypted pre-master secret with the local key
-		public byte[] n(byte[] encrypted)
+		public byte[] DecryptPreMasterSecret(byte[] encrypted)
 		{
 			RSA rsa = this.hasServerRsaKey ? null : this.LocalCertificate.GetRsaPrivateKey();
 			if (rsa == null)
@@ -320,19 +320,19 @@ namespace BlobStorage
 		}
 
 		// sign a hash with the local key
-		public byte[] D(byte[] hash)
+		public byte[] Sign(byte[] hash)
 		{
 			RSAParameters key = this.LocalCertificate.GetRsaPrivateParameters();
 			return RsaSign(key, hash);
 		}
 
 		// verify a peer signature over a hash
-		public bool n(byte[] hash, byte[] signature, string hashName)
+		public bool VerifySignature(byte[] hash, byte[] signature, string hashName)
 		{
-			return this.n(hash, signature, hashName, (this.D() || this.a()) && this.PeerSignatureScheme >= 0x0804 && this.PeerSignatureScheme <= 0x080B);
+			return this.VerifySignature(hash, signature, hashName, (this.IsTls13() || this.IsTls12()) && this.PeerSignatureScheme >= 0x0804 && this.PeerSignatureScheme <= 0x080B);
 		}
 
-		public bool n(byte[] hash, byte[] signature, string hashName, bool isPss)
+		public bool VerifySignature(byte[] hash, byte[] signature, string hashName, bool isPss)
 		{
 			if (this.PeerCertificate == null)
 			{
