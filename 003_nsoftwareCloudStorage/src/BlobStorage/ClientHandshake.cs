@@ -102,26 +102,25 @@ namespace BlobStorage
 		}
 
 		// ---- the settings ProxyConnection.SetupSslAsync gives the engine
-		internal void T(bool value) { this.verifyPeers = value; }
-		internal void y(string value) { this.signatureHashList = value ?? ""; }
-		internal void P(string value) { this.cipherSuiteList = value ?? ""; }
-		internal void k(string value) { this.signatureAlgorithmsText = value ?? ""; }
-		internal void n(string value) { this.supportedGroupsText = value ?? ""; }
-		internal void m(string value) { this.offeredGroupNames = value ?? ""; }
-		internal void J(string value) { this.alpnProtocolList = value ?? ""; }
-		internal void Ta(byte[] value) { this.emptyKey = value; }
-		internal void U(bool value) { this.allowWeakDh = value; }
-		internal void o(int value) { this.dhKeySize = value; }
+		internal void SetVerifyPeers(bool value) { this.verifyPeers = value; }
+		internal void SetSignatureHashList(string value) { this.signatureHashList = value ?? ""; }
+		internal void SetCipherSuiteList(string value) { this.cipherSuiteList = value ?? ""; }
+		internal void SetSignatureAlgorithms(string value) { this.signatureAlgorithmsText = value ?? ""; }
+		internal void SetSupportedGroups(string value) { this.supportedGroupsText = value ?? ""; }
+		internal void SetOfferedGroupNames(string value) { this.offeredGroupNames = value ?? ""; }
+		internal void SetAlpnProtocols(string value) { this.alpnProtocolList = value ?? ""; }
+		internal void SetEmptyKey(byte[] value) { this.emptyKey = value; }
+		internal void SetAllowWeakDh(bool value) { this.allowWeakDh = value; }
+		internal void SetDhKeySize(int value) { this.dhKeySize = value; }
 		internal void Z(string value) { this.cdf = value ?? ""; }
-		internal void Q(bool value) { this.isRecordLogging = value; }
+		internal void SetRecordLogging(bool value) { this.isRecordLogging = value; }
 		internal void G(string value) { this.cco = value ?? ""; }
-		internal void W(RenegotiationInfo value) { this.secureRenegotiation = value ?? new RenegotiationInfo(); }
+		internal void SetSecureRenegotiation(RenegotiationInfo value) { this.secureRenegotiation = value ?? new RenegotiationInfo(); }
 		internal void a(bool value) { this.cdo = value; }
-		internal void bq(string value) { this.caCertificatePath = value ?? ""; }
-		internal void r(string value) { this.keyLogFile = value ?? ""; }
+		internal void SetKeyLogFile(string value) { this.keyLogFile = value ?? ""; }
 
 		// the negotiated ALPN protocol
-		internal string I() { return this.selectedAlpn; }
+		internal string GetSelectedAlpn() { return this.selectedAlpn; }
 
 		// ---- IAsyncStreamReader
 		public void SetCertificateName(string name) { this.certificateName = name ?? ""; }

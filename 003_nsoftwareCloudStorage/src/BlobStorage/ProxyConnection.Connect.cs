@@ -164,23 +164,23 @@ namespace BlobStorage
             else {
                 //Use internal SSL implementation.
                 session = new ClientHandshake(this.useSessionCache, this.GetMinVersion());
-                ((ClientHandshake)session).T(this.sslEnabledFlag);
-                ((ClientHandshake)session).y(this.signatureAlgorithms);
-                ((ClientHandshake)session).P(this.ecdheCurves);
-                ((ClientHandshake)session).k(this.allSignatureSchemes);
-                ((ClientHandshake)session).n(this.allGroups);
-                ((ClientHandshake)session).m(this.supportedGroups);
-                ((ClientHandshake)session).J(this.sessionTicket);
-                ((ClientHandshake)session).Ta(this.masterSecret);
-                ((ClientHandshake)session).U(this.resumableFlag);
-                ((ClientHandshake)session).o(this.maxMessageSize);
+                ((ClientHandshake)session).SetVerifyPeers(this.sslEnabledFlag);
+                ((ClientHandshake)session).SetSignatureHashList(this.signatureAlgorithms);
+                ((ClientHandshake)session).SetCipherSuiteList(this.ecdheCurves);
+                ((ClientHandshake)session).SetSignatureAlgorithms(this.allSignatureSchemes);
+                ((ClientHandshake)session).SetSupportedGroups(this.allGroups);
+                ((ClientHandshake)session).SetOfferedGroupNames(this.supportedGroups);
+                ((ClientHandshake)session).SetAlpnProtocols(this.sessionTicket);
+                ((ClientHandshake)session).SetEmptyKey(this.masterSecret);
+                ((ClientHandshake)session).SetAllowWeakDh(this.resumableFlag);
+                ((ClientHandshake)session).SetDhKeySize(this.maxMessageSize);
                 ((ClientHandshake)session).Z(this.caBundlePaths);
-                ((ClientHandshake)session).Q(this.handshakeFinished);
+                ((ClientHandshake)session).SetRecordLogging(this.handshakeFinished);
                 ((ClientHandshake)session).G(this.sniName);
-                ((ClientHandshake)session).W(this.tlsOptions);
+                ((ClientHandshake)session).SetSecureRenegotiation(this.tlsOptions);
                 ((ClientHandshake)session).a(this.useSystemTrust);
-                ((ClientHandshake)session).bq(this.clientAuthPolicy);
-                ((ClientHandshake)session).r(this.clientCertName);
+                ((ClientHandshake)session).SetCaCertificatePath(this.clientAuthPolicy);
+                ((ClientHandshake)session).SetKeyLogFile(this.clientCertName);
                 if (this.credentialHandle != null && !(this.credentialHandle is HttpProxySettings))
                     this.credentialHandle = null;
                 this.FireSSLStatus("Using internal security API.");
@@ -236,7 +236,7 @@ namespace BlobStorage
                     this.tlsExtensions = ((SslConnection)session).GetSynchronizeEvents();
                 }
                 else {
-                    this.tlsExtensions = ((ClientHandshake)session).I();
+                    this.tlsExtensions = ((ClientHandshake)session).GetSelectedAlpn();
                 }
 
             }

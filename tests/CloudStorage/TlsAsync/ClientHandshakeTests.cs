@@ -50,23 +50,23 @@ namespace BackEnd.Tests.CloudStorage.TlsAsync
 		private static ClientHandshake Create(Transport transport, string trustedCertificates)
 		{
 			ClientHandshake engine = new ClientHandshake(true, 0);
-			engine.T(true);
-			engine.y("sha512-ecdsa,sha512-rsa,sha512-dsa,sha384-ecdsa,sha384-rsa,sha384-dsa,sha256-ecdsa,sha256-rsa,sha256-dsa,sha224-ecdsa,sha224-rsa,sha224-dsa,sha1-ecdsa,sha1-rsa,sha1-dsa");
-			engine.P("ecdhe_secp256r1,ecdhe_secp384r1,ecdhe_secp521r1");
-			engine.k("rsa_pss_sha256,rsa_pss_sha384,rsa_pss_sha512,rsa_pkcs1_sha256,rsa_pkcs1_sha384,rsa_pkcs1_sha512,ecdsa_secp256r1_sha256,ecdsa_secp384r1_sha384,ecdsa_secp521r1_sha512,ed25519,ed448");
-			engine.n("ecdhe_x25519,ecdhe_x448,ecdhe_secp256r1,ecdhe_secp384r1,ecdhe_secp521r1,ffdhe_2048,ffdhe_3072,ffdhe_4096,ffdhe_6144,ffdhe_8192");
-			engine.m("ecdhe_x25519,ecdhe_secp256r1,ecdhe_secp384r1,ffdhe_2048,ffdhe_3072");
-			engine.J("");
-			engine.Ta(new byte[0]);
-			engine.U(false);
-			engine.o(2048);
+			engine.SetVerifyPeers(true);
+			engine.SetSignatureHashList("sha512-ecdsa,sha512-rsa,sha512-dsa,sha384-ecdsa,sha384-rsa,sha384-dsa,sha256-ecdsa,sha256-rsa,sha256-dsa,sha224-ecdsa,sha224-rsa,sha224-dsa,sha1-ecdsa,sha1-rsa,sha1-dsa");
+			engine.SetCipherSuiteList("ecdhe_secp256r1,ecdhe_secp384r1,ecdhe_secp521r1");
+			engine.SetSignatureAlgorithms("rsa_pss_sha256,rsa_pss_sha384,rsa_pss_sha512,rsa_pkcs1_sha256,rsa_pkcs1_sha384,rsa_pkcs1_sha512,ecdsa_secp256r1_sha256,ecdsa_secp384r1_sha384,ecdsa_secp521r1_sha512,ed25519,ed448");
+			engine.SetSupportedGroups("ecdhe_x25519,ecdhe_x448,ecdhe_secp256r1,ecdhe_secp384r1,ecdhe_secp521r1,ffdhe_2048,ffdhe_3072,ffdhe_4096,ffdhe_6144,ffdhe_8192");
+			engine.SetOfferedGroupNames("ecdhe_x25519,ecdhe_secp256r1,ecdhe_secp384r1,ffdhe_2048,ffdhe_3072");
+			engine.SetAlpnProtocols("");
+			engine.SetEmptyKey(new byte[0]);
+			engine.SetAllowWeakDh(false);
+			engine.SetDhKeySize(2048);
 			engine.Z("");
-			engine.Q(false);
+			engine.SetRecordLogging(false);
 			engine.G(trustedCertificates ?? "");
-			engine.W(new RenegotiationInfo());
+			engine.SetSecureRenegotiation(new RenegotiationInfo());
 			engine.a(false);
-			engine.bq("");
-			engine.r("");
+			engine.SetCaCertificatePath("");
+			engine.SetKeyLogFile("");
 			engine.SetStatusListener(transport);
 			engine.SetClientCertificate(null);
 			engine.SetVerifyCertificate(true);
@@ -138,7 +138,7 @@ namespace BackEnd.Tests.CloudStorage.TlsAsync
 				Transport transport = new Transport(client.GetStream());
 				ClientHandshake engine = Create(transport, File.ReadAllText(Path.Combine(this.folder, "cert.pem")));
 				engine.SetProtocols(0x3000);
-				engine.m("ecdhe_x25519,ecdhe_secp256r1");
+				engine.SetOfferedGroupNames("ecdhe_x25519,ecdhe_secp256r1");
 				engine.OpenAsync(transport).GetAwaiter().GetResult();
 				Pump(engine, transport, () => transport.Finished);
 				Assert.Null(transport.Error);
