@@ -131,7 +131,7 @@ namespace BlobStorage {
         private async Task ReadHelloRequest(MessageBuffer input, int unusedLength) {
             Ty("HelloRequest message received; server wants to renegotiate connection");
             if (handshakeStage == 10) {
-                if (m()) {
+                if (RenegotiationAllowed()) {
                     await WriteServerHello();
                 } else {
                     Ty("Renegotiate is disabled. Send NO_RENEGOTIATION alert message.");

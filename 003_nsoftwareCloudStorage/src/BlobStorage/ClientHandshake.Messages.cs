@@ -85,7 +85,7 @@ namespace BlobStorage {
 				throw new MailException(286, "Could not verify the Finished message received");
 			}
 
-			if (this.c()) {
+			if (this.IsClientSide()) {
 				this.cdj = theirVerify;
 			} else {
 				this.heartbeatExtensionData = theirVerify;

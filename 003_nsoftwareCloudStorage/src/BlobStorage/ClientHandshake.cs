@@ -261,10 +261,10 @@ namespace BlobStorage
 		private bool D() { return (this.protocolMask & 0x3000) != 0; }
 
 		// renegotiation allowed
-		private bool m() { return this.allowRenegotiation; }
+		private bool RenegotiationAllowed() { return this.allowRenegotiation; }
 
 		// the Finished received is the server's
-		private bool c() { return this.isClient; }
+		private bool IsClientSide() { return this.isClient; }
 
 		// ---- events
 		private void Ty(string message)
