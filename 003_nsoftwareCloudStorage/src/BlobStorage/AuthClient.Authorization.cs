@@ -14,7 +14,7 @@ namespace BlobStorage
 			try
 			{
 				await qp();
-				bE("Bearer " + ByteSlicer.gg(3, this.hgt));
+				bE("Bearer " + ByteSlicer.gg(3, this.accessToken));
 
 				BF("https://api.office.com/discovery/v2.0/me/services");
 				await Bj(1);
@@ -33,25 +33,25 @@ namespace BlobStorage
 			response = response.Trim();
 			if (response.StartsWith("{", StringComparison.Ordinal))
 			{
-				hhf.Reset();
-				hhf.SetStreamingEnabled(true);
-				hhf.SetUseMasterThread(true);
-				hhf.SetSourceText(response); await hhf.ReadInputAsync();
+				responseJson.Reset();
+				responseJson.SetStreamingEnabled(true);
+				responseJson.SetUseMasterThread(true);
+				responseJson.SetSourceText(response); await responseJson.ReadInputAsync();
 				string path = "/json/value";
-				if (await hhf.CheckErrorAsync(path))
+				if (await responseJson.CheckErrorAsync(path))
 				{
-					hhf.SetPendingError(path);
-					int entryCount = hhf.GetIndentLevel();
+					responseJson.SetPendingError(path);
+					int entryCount = responseJson.GetIndentLevel();
 					for (int entryIndex = 1; entryIndex <= entryCount; entryIndex++)
 					{
 						string entryPath = path + "/[" + entryIndex.ToString() + "]";
 
-						hhf.SetPendingError(entryPath);
+						responseJson.SetPendingError(entryPath);
 						string capability = EE("capability");
 						string apiVersion = EE("serviceApiVersion");
-						if (StringUtil.Xd(capability, TT) && StringUtil.Xd(apiVersion, Tr))
+						if (StringUtil.Xd(capability, office365Capability) && StringUtil.Xd(apiVersion, office365ApiVersion))
 						{
-							TE = EE("serviceEndpointUri");
+							office365Endpoint = EE("serviceEndpointUri");
 							resourceId = EE("serviceResourceId");
 							break;
 						}
@@ -98,12 +98,12 @@ namespace BlobStorage
 			{
 				throw new MailException(811, "Unexpected response: " + responseText);
 			}
-			hhf.Reset();
-			hhf.SetStreamingEnabled(true);
-			hhf.SetUseMasterThread(true);
-			hhf.SetSourceText(responseText); await hhf.ReadInputAsync();
-			hhf.SetPendingError("/json");
-			for (XmlTreeNode cursor = hhf.GetUseMasterThread().U(); cursor != null; cursor = cursor.o())
+			responseJson.Reset();
+			responseJson.SetStreamingEnabled(true);
+			responseJson.SetUseMasterThread(true);
+			responseJson.SetSourceText(responseText); await responseJson.ReadInputAsync();
+			responseJson.SetPendingError("/json");
+			for (XmlTreeNode cursor = responseJson.GetUseMasterThread().U(); cursor != null; cursor = cursor.o())
 			{
 				Pairs.Add(new NameValuePair(cursor.r(), cursor.pp(), false));
 			}
@@ -119,7 +119,7 @@ namespace BlobStorage
 				if (fieldName.Equals("access_token"))
 				{
 					P(field.Value());
-					string[] tokenParts = StringUtil.Xn(hgt, ".");
+					string[] tokenParts = StringUtil.Xn(accessToken, ".");
 					if (tokenParts.Length == 3 && ByteSlicer.Tg(StringUtil.Pd(tokenParts[1])))
 					{
 						if (tokenParts[1].Length % 4 == 2)
@@ -132,16 +132,16 @@ namespace BlobStorage
 						}
 						try
 						{
-							hht = StringUtil.PW(StringUtil.W(tokenParts[1]));
+							jwtPayload = StringUtil.PW(StringUtil.W(tokenParts[1]));
 						}
 						catch (Exception)
 						{
 							continue;
 						}
-						hhg.Reset();
-						hhg.SetStreamingEnabled(true);
-						hhg.SetUseMasterThread(true);
-						hhg.SetSourceText(hht); await hhg.ReadInputAsync();
+						jwtJson.Reset();
+						jwtJson.SetStreamingEnabled(true);
+						jwtJson.SetUseMasterThread(true);
+						jwtJson.SetSourceText(jwtPayload); await jwtJson.ReadInputAsync();
 					}
 				}
 				else if (fieldName.Equals("refresh_token"))
@@ -191,54 +191,54 @@ namespace BlobStorage
 				}
 				if (KY(this.redirectUri))
 				{
-					this.redirectUri = (pV() ? "https" : "http") + "://" + this.hhe + ":" + this.Server.GetLocalPort().ToString();
+					this.redirectUri = (pV() ? "https" : "http") + "://" + this.webServerHost + ":" + this.Server.GetLocalPort().ToString();
 				}
 			}
-			if (hgw)
+			if (rebuildAuthorizationUrl)
 			{
 				string text = await GetAuthorizationUrlAsync();
-				E = text;
+				authorizationUrl = text;
 			}
-			hgw = true;
+			rebuildAuthorizationUrl = true;
 			string[] browserArgs = new string[]
 			{
 				Ig()
 			};
-			if (hgy == 3)
+			if (clientProfile == 3)
 			{
 				browserArgs[0] = "";
 			}
-			string[] authorizationUrls = new string[] { E };
+			string[] authorizationUrls = new string[] { authorizationUrl };
 			RaiseLaunchBrowser(authorizationUrls, browserArgs);
-			E = authorizationUrls[0];
+			authorizationUrl = authorizationUrls[0];
 			if (!KY(browserArgs[0]))
 			{
-				cm("Launching a browser with the authorization URL: " + E);
-				P(browserArgs[0], E, true, him);
+				cm("Launching a browser with the authorization URL: " + authorizationUrl);
+				P(browserArgs[0], authorizationUrl, true, createNoWindow);
 			}
 			if (((ServerSocketBase)Server).GetTimeout())
 			{
 				Server.SetEnabled(true);
-				if (d > 0)
+				if (browserResponseTimeout > 0)
 				{
-					hhl = Clock.a() + d * TimeoutMultiplier;
+					browserDeadline = Clock.a() + browserResponseTimeout * TimeoutMultiplier;
 				}
-				while (Server.IsEnabled() && !hhm)
+				while (Server.IsEnabled() && !cancelled)
 				{
 					await WaitForTimeoutAsync();
 					await Server.WaitForTimeoutAsync();
-					if (hhm)
+					if (cancelled)
 					{
 						Server.SetEnabled(false);
 					}
-					if (d > 0 && Clock.a() > hhl)
+					if (browserResponseTimeout > 0 && Clock.a() > browserDeadline)
 					{
 						Server.SetEnabled(false);
 						await BeginLoginAsync();
 						throw new MailException(201, "Timeout.");
 					}
 				}
-				if (!hhc)
+				if (!reuseWebServer)
 				{
 					await BeginLoginAsync();
 				}
@@ -251,9 +251,9 @@ namespace BlobStorage
 
 		private async Task RefreshIfNeededAsync()
 		{
-			if (KY(this.hgt))
+			if (KY(this.accessToken))
 			{
-				if (KY(this.AuthCode))
+				if (KY(this.authorizationCode))
 				{
 					await AuthorizeInteractiveAsync(false, false);
 				}
@@ -263,16 +263,16 @@ namespace BlobStorage
 
 		private async Task AcquireAccessTokenAsync()
 		{
-			if (KY(this.hgt))
+			if (KY(this.accessToken))
 			{
-				if (KY(this.AuthCode))
+				if (KY(this.authorizationCode))
 				{
-					if (hgw)
+					if (rebuildAuthorizationUrl)
 					{
 						string text = await GetAuthorizationUrlAsync();
-						E = text;
+						authorizationUrl = text;
 					}
-					hgw = true;
+					rebuildAuthorizationUrl = true;
 					throw new MailException(809, "The AuthorizationCode property must be set before calling this method.");
 				}
 				await RequestTokenAsync(false);
@@ -281,16 +281,16 @@ namespace BlobStorage
 
 		private async Task LoadSessionAsync()
 		{
-			if (KY(this.hgt))
+			if (KY(this.accessToken))
 			{
-				hhs = IH();
+				jwtAssertion = IH();
 				await RequestTokenAsync(false);
 			}
 		}
 
 		private async Task AuthorizeBrowserAsync()
 		{
-			if (!KY(this.hgt))
+			if (!KY(this.accessToken))
 			{
 				return;
 			}
@@ -304,53 +304,53 @@ namespace BlobStorage
 				{
 					await InitializeAsync();
 				}
-				this.redirectUri = (pV() ? "https" : "http") + "://" + this.hhe + ":" + this.Server.GetLocalPort().ToString();
+				this.redirectUri = (pV() ? "https" : "http") + "://" + this.webServerHost + ":" + this.Server.GetLocalPort().ToString();
 			}
-			if (hgw)
+			if (rebuildAuthorizationUrl)
 			{
 				string text = await GetAuthorizationUrlAsync();
-				E = text;
+				authorizationUrl = text;
 			}
-			hgw = true;
+			rebuildAuthorizationUrl = true;
 			string[] browserArgs = new string[]
 			{
 				Ig()
 			};
-			if (hgy == 3)
+			if (clientProfile == 3)
 			{
 				browserArgs[0] = "";
 			}
-			string[] authorizationUrls = new string[] { E };
+			string[] authorizationUrls = new string[] { authorizationUrl };
 			RaiseLaunchBrowser(authorizationUrls, browserArgs);
-			E = authorizationUrls[0];
+			authorizationUrl = authorizationUrls[0];
 			if (!KY(browserArgs[0]))
 			{
-				cm("Launching a browser with the authorization URL: " + E);
-				P(browserArgs[0], E, false, him);
+				cm("Launching a browser with the authorization URL: " + authorizationUrl);
+				P(browserArgs[0], authorizationUrl, false, createNoWindow);
 			}
 			if (((ServerSocketBase)Server).GetTimeout())
 			{
 				Server.SetEnabled(true);
-				if (d > 0)
+				if (browserResponseTimeout > 0)
 				{
-					hhl = Clock.a() + d * TimeoutMultiplier;
+					browserDeadline = Clock.a() + browserResponseTimeout * TimeoutMultiplier;
 				}
-				while (Server.IsEnabled() && !hhm)
+				while (Server.IsEnabled() && !cancelled)
 				{
 					await WaitForTimeoutAsync();
 					await Server.WaitForTimeoutAsync();
-					if (hhm)
+					if (cancelled)
 					{
 						Server.SetEnabled(false);
 					}
-					if (d > 0 && Clock.a() > hhl)
+					if (browserResponseTimeout > 0 && Clock.a() > browserDeadline)
 					{
 						Server.SetEnabled(false);
 						await BeginLoginAsync();
 						throw new MailException(201, "Timeout.");
 					}
 				}
-				if (!hhc)
+				if (!reuseWebServer)
 				{
 					await BeginLoginAsync();
 				}

@@ -6,13 +6,13 @@ namespace BlobStorage {
 	internal partial class AuthClient : HttpClientSession {
 
 		public async Task ValidateTokenAsync() {
-			this.hhq.Clear();
-			this.hhr.Clear();
+			this.tokenInfoNames.Clear();
+			this.tokenInfoValues.Clear();
 			MailException ex = null;
 			try
 			{
 				this.BZ(Defaults.bbw);
-				this.BF(this.G + "?access_token=" + this.I());
+				this.BF(this.tokenInfoUrl + "?access_token=" + this.I());
 				await this.Bj(1);
 			}
 			catch (MailException e) {
@@ -25,20 +25,20 @@ namespace BlobStorage {
 			string err_msg = "";
 			xml = xml.Trim();
 			if (xml.StartsWith("{", StringComparison.Ordinal)) {
-				this.hhf.Reset();
-				this.hhf.SetStreamingEnabled(true);
-				this.hhf.SetUseMasterThread(true);
-				this.hhf.SetSourceText(xml); await this.hhf.ReadInputAsync();
-				this.hhf.SetPendingError("/json");
-				XmlTreeNode elem = this.hhf.GetUseMasterThread().U();
+				this.responseJson.Reset();
+				this.responseJson.SetStreamingEnabled(true);
+				this.responseJson.SetUseMasterThread(true);
+				this.responseJson.SetSourceText(xml); await this.responseJson.ReadInputAsync();
+				this.responseJson.SetPendingError("/json");
+				XmlTreeNode elem = this.responseJson.GetUseMasterThread().U();
 				while (elem != null) {
 					string name = elem.r().ToLower(CultureInfo.InvariantCulture);
 					string content = elem.pp();
 					if (name.Equals("error")) {
 						err_msg = content;
 					}
-					this.hhq.Add(name);
-					this.hhr.Add(content);
+					this.tokenInfoNames.Add(name);
+					this.tokenInfoValues.Add(content);
 					elem = elem.o();
 				}
 			}
@@ -53,19 +53,19 @@ namespace BlobStorage {
 
 		public async Task<String> ConfigAsync(ConfigEntry2 t) {
 			if (t.MatchesKey("AuthorizationURL")) {
-				if (t.IsKeyOnly())  { return this.E; }
-				this.E = t.RawValue();
-				this.hgw = KY(this.E);
+				if (t.IsKeyOnly())  { return this.authorizationUrl; }
+				this.authorizationUrl = t.RawValue();
+				this.rebuildAuthorizationUrl = KY(this.authorizationUrl);
 				return "";
 			}
 			else if (t.MatchesKey("WebServerHost")) {
-				if (t.IsKeyOnly())  { return this.hhe; }
-				this.hhe = t.RawValue();
+				if (t.IsKeyOnly())  { return this.webServerHost; }
+				this.webServerHost = t.RawValue();
 				return "";
 			}
 			else if (t.MatchesKey("ReUseWebServer")) {
-				if (t.IsKeyOnly())  { return "" + this.hhc; }
-				this.hhc = t.AsBool();
+				if (t.IsKeyOnly())  { return "" + this.reuseWebServer; }
+				this.reuseWebServer = t.AsBool();
 				return "";
 			}
 			else if (t.MatchesKey("AuthorizationTokenType")) {
@@ -89,16 +89,16 @@ namespace BlobStorage {
 				return "";
 			}
 			else if (t.MatchesKey("BrowserResponseTimeout")) {
-				if (t.IsKeyOnly())  { return "" + this.d; }
-				this.d = t.AsInt();
+				if (t.IsKeyOnly())  { return "" + this.browserResponseTimeout; }
+				this.browserResponseTimeout = t.AsInt();
 				return "";
 			}
 			else if (t.MatchesKey("DeviceUserCode") && t.IsKeyOnly()) {
 				return this.Kz("user_code");
 			}
 			else if (t.MatchesKey("TokenInfoURL")) {
-				if (t.IsKeyOnly())  { return "" + this.G; }
-				this.G = t.Value();
+				if (t.IsKeyOnly())  { return "" + this.tokenInfoUrl; }
+				this.tokenInfoUrl = t.Value();
 				return "";
 			}
 			else if (t.MatchesKey("ValidateToken")) {
@@ -106,47 +106,47 @@ namespace BlobStorage {
 				return "";
 			}
 			else if (t.MatchesKey("TokenInfoFieldCount")) {
-				if (t.IsKeyOnly())  { return "" + this.hhq.Count; }
+				if (t.IsKeyOnly())  { return "" + this.tokenInfoNames.Count; }
 			}
 			else if (t.MatchesKey("TokenInfoFieldName")) {
-				if (t.IsKeyOnly())  { return "" + this.hhq[t.ParsedIndex()]; }
+				if (t.IsKeyOnly())  { return "" + this.tokenInfoNames[t.ParsedIndex()]; }
 			}
 			else if (t.MatchesKey("TokenInfoFieldValue")) {
-				if (t.IsKeyOnly())  { return "" + this.hhr[t.ParsedIndex()]; }
+				if (t.IsKeyOnly())  { return "" + this.tokenInfoValues[t.ParsedIndex()]; }
 			}
 			else if (t.MatchesKey("JWTCertStoreType")) {
-				if (t.IsKeyOnly())  { return "" + this.hhu; }
-				this.hhu = t.AsInt();
+				if (t.IsKeyOnly())  { return "" + this.jwtCertStoreType; }
+				this.jwtCertStoreType = t.AsInt();
 				return "";
 			}
 			else if (t.MatchesKey("JWTCertStore")) {
-				if (t.IsKeyOnly())  { return this.F; }
-				this.F = t.RawValue();
+				if (t.IsKeyOnly())  { return this.jwtCertStore; }
+				this.jwtCertStore = t.RawValue();
 				return "";
 			}
 			else if (t.MatchesKey("JWTCertStorePassword")) {
-				if (t.IsKeyOnly())  { return this.baseUrl; }
-				this.baseUrl = t.RawValue();
+				if (t.IsKeyOnly())  { return this.jwtCertStorePassword; }
+				this.jwtCertStorePassword = t.RawValue();
 				return "";
 			}
 			else if (t.MatchesKey("JWTCertSubject")) {
-				if (t.IsKeyOnly())  { return this.hhv; }
-				this.hhv = t.RawValue();
+				if (t.IsKeyOnly())  { return this.jwtCertSubject; }
+				this.jwtCertSubject = t.RawValue();
 				return "";
 			}
 			else if (t.MatchesKey("JWTIssuer")) {
-				if (t.IsKeyOnly())  { return this.hhx; }
-				this.hhx = t.RawValue();
+				if (t.IsKeyOnly())  { return this.jwtIssuer; }
+				this.jwtIssuer = t.RawValue();
 				return "";
 			}
 			else if (t.MatchesKey("JWTAudience")) {
-				if (t.IsKeyOnly())  { return this.hhy; }
-				this.hhy = t.RawValue();
+				if (t.IsKeyOnly())  { return this.jwtAudience; }
+				this.jwtAudience = t.RawValue();
 				return "";
 			}
 			else if (t.MatchesKey("JWTSubject")) {
-				if (t.IsKeyOnly())  { return this.hhw; }
-				this.hhw = t.RawValue();
+				if (t.IsKeyOnly())  { return this.jwtSubject; }
+				this.jwtSubject = t.RawValue();
 				return "";
 			}
 			else if (t.MatchesKey("JWTSignatureAlgorithm")) {
@@ -155,8 +155,8 @@ namespace BlobStorage {
 				return "";
 			}
 			else if (t.MatchesKey("JWTValidityTime")) {
-				if (t.IsKeyOnly())  { return "" + this.hia; }
-				this.hia = t.AsInt();
+				if (t.IsKeyOnly())  { return "" + this.jwtValidityTime; }
+				this.jwtValidityTime = t.AsInt();
 				return "";
 			}
 			else if (t.MatchesKey("JWTHeader")) {
@@ -165,68 +165,68 @@ namespace BlobStorage {
 				return "";
 			}
 			else if (t.MatchesKey("JWTServiceProvider")) {
-				if (t.IsKeyOnly())  { return "" + this.hib; }
-				this.hib = t.AsInt();
+				if (t.IsKeyOnly())  { return "" + this.jwtServiceProvider; }
+				this.jwtServiceProvider = t.AsInt();
 				return "";
 			}
 			else if (t.MatchesKey("JWTPayload")) {
-				if (t.IsKeyOnly())  { return this.hht; }
+				if (t.IsKeyOnly())  { return this.jwtPayload; }
 			}
 			else if (t.MatchesKey("JWTXPath")) {
-				if (t.IsKeyOnly())  { return this.hhg.GetLastToken(); }
-				this.hhg.SetPendingError(t.RawValue());
+				if (t.IsKeyOnly())  { return this.jwtJson.GetLastToken(); }
+				this.jwtJson.SetPendingError(t.RawValue());
 				return "";
 			}
 			else if (t.MatchesKey("JWTXText")) {
-				if (t.IsKeyOnly())  { return this.hhg.GetErrorMessage(); }
+				if (t.IsKeyOnly())  { return this.jwtJson.GetErrorMessage(); }
 			}
 			else if (t.MatchesKey("JWTXChildCount")) {
-				if (t.IsKeyOnly())  { return "" + this.hhg.GetIndentLevel(); }
+				if (t.IsKeyOnly())  { return "" + this.jwtJson.GetIndentLevel(); }
 			}
 			else if (t.MatchesKey("JWTXChildName")) {
 				if (t.IsKeyOnly()) {
 					int index = t.ParsedIndex();
-					if (index >= 0 && index < this.hhg.GetIndentLevel()) {
-						return ((XmlTreeNode)this.hhg.GetEvents()[index]).r();
+					if (index >= 0 && index < this.jwtJson.GetIndentLevel()) {
+						return ((XmlTreeNode)this.jwtJson.GetEvents()[index]).r();
 					}
 				}
 			}
 			else if (t.MatchesKey("JWTXChildXText")) {
 				if (t.IsKeyOnly()) {
 					int index = t.ParsedIndex();
-					if (index >= 0 && index < this.hhg.GetIndentLevel()) {
-						return ((XmlTreeNode)this.hhg.GetEvents()[index]).pp();
+					if (index >= 0 && index < this.jwtJson.GetIndentLevel()) {
+						return ((XmlTreeNode)this.jwtJson.GetEvents()[index]).pp();
 					}
 				}
 			}
 			else if (t.MatchesKey("JWTXElement")) {
-				if (t.IsKeyOnly())  { return this.hhg.GetTimeout(); }
+				if (t.IsKeyOnly())  { return this.jwtJson.GetTimeout(); }
 			}
 			else if (t.MatchesKey("JWTXParent")) {
-				if (t.IsKeyOnly())  { return this.hhg.GetRecordFileName(); }
+				if (t.IsKeyOnly())  { return this.jwtJson.GetRecordFileName(); }
 			}
 			else if (t.MatchesKey("JWTXSubTree")) {
-				if (t.IsKeyOnly())  { return this.hhg.ResetState3(); }
+				if (t.IsKeyOnly())  { return this.jwtJson.ResetState3(); }
 			}
 			else if (t.MatchesKey("FormVarCount")) {
-				if (t.IsKeyOnly())  { return "" + this.hic.GetCount(); }
+				if (t.IsKeyOnly())  { return "" + this.extraParamNames.GetCount(); }
 				int count = t.AsInt();
-				this.hic.DropAt(count);
-				this.hid.DropAt(count);
+				this.extraParamNames.DropAt(count);
+				this.extraParamValues.DropAt(count);
 				return "";
 			}
 			else if (t.MatchesKey("FormVarValue")) {
 				int index = t.ParsedIndex();
-				if (index >= this.hid.GetCount()) { return ""; }
-				if (t.IsKeyOnly())  { return this.hid.GetString(index); }
-				this.hid.InsertAt(index, t.RawValue());
+				if (index >= this.extraParamValues.GetCount()) { return ""; }
+				if (t.IsKeyOnly())  { return this.extraParamValues.GetString(index); }
+				this.extraParamValues.InsertAt(index, t.RawValue());
 				return "";
 			}
 			else if (t.MatchesKey("FormVarName")) {
 				int index = t.ParsedIndex();
-				if (index >= this.hic.GetCount()) { return ""; }
-				if (t.IsKeyOnly())  { return this.hic.GetString(index); }
-				this.hic.InsertAt(index, t.RawValue());
+				if (index >= this.extraParamNames.GetCount()) { return ""; }
+				if (t.IsKeyOnly())  { return this.extraParamNames.GetString(index); }
+				this.extraParamNames.InsertAt(index, t.RawValue());
 				return "";
 			}
 			else if (t.MatchesKey("Office365Resource")) {
@@ -235,22 +235,22 @@ namespace BlobStorage {
 				return "";
 			}
 			else if (t.MatchesKey("Office365ServiceCapability")) {
-				if (t.IsKeyOnly())  { return this.TT; }
-				this.TT = t.RawValue();
+				if (t.IsKeyOnly())  { return this.office365Capability; }
+				this.office365Capability = t.RawValue();
 				return "";
 			}
 			else if (t.MatchesKey("Office365ServiceAPIVersion")) {
-				if (t.IsKeyOnly())  { return this.Tr; }
-				this.Tr = t.RawValue();
+				if (t.IsKeyOnly())  { return this.office365ApiVersion; }
+				this.office365ApiVersion = t.RawValue();
 				return "";
 			}
 			else if (t.MatchesKey("Office365ServiceEndpoint")) {
-				if (t.IsKeyOnly())  { return this.TE; }
+				if (t.IsKeyOnly())  { return this.office365Endpoint; }
 				return "";
 			}
 			else if (t.MatchesKey("IncludeEmptyRedirectURI")) {
-				if (t.IsKeyOnly())  { return "" + ((this.hif) ? "True" : "False"); }
-				this.hif = t.AsBool();
+				if (t.IsKeyOnly())  { return "" + ((this.includeEmptyRedirectUri) ? "True" : "False"); }
+				this.includeEmptyRedirectUri = t.AsBool();
 				return "";
 			}
 			else if (t.MatchesKey("AccessTokenExp") && t.IsKeyOnly()) {
@@ -262,23 +262,23 @@ namespace BlobStorage {
 				return "";
 			}
 			else if (t.MatchesKey("CodeChallengeMethod") || t.MatchesKey("PKCEChallengeEncoding")) {
-				if (t.IsKeyOnly())  { return "" + this.hih; }
-				this.hih = t.AsInt();
+				if (t.IsKeyOnly())  { return "" + this.codeChallengeMethod; }
+				this.codeChallengeMethod = t.AsInt();
 				return "";
 			}
 			else if (t.MatchesKey("DeviceGrantType")) {
-				if (t.IsKeyOnly())  { return this.Tm; }
-				this.Tm = t.RawValue();
+				if (t.IsKeyOnly())  { return this.deviceGrantType; }
+				this.deviceGrantType = t.RawValue();
 				return "";
 			}
 			else if (t.MatchesKey("CreateNoWindow")) {
-				if (t.IsKeyOnly())  { return "" + ((this.him) ? "True" : "False"); }
-				this.him = t.AsBool();
+				if (t.IsKeyOnly())  { return "" + ((this.createNoWindow) ? "True" : "False"); }
+				this.createNoWindow = t.AsBool();
 				return "";
 			}
 			else if (t.MatchesKey("EncodeBearerToken")) {
-				if (t.IsKeyOnly())  { return "" + ((this.hil) ? "True" : "False"); }
-				this.hil = t.AsBool();
+				if (t.IsKeyOnly())  { return "" + ((this.encodeToken) ? "True" : "False"); }
+				this.encodeToken = t.AsBool();
 				return "";
 			}
 			else if (t.MatchesKey("ResponseSuccessHeading")) {
@@ -306,38 +306,38 @@ namespace BlobStorage {
 				return "";
 			}
 			else if (t.MatchesKey("ResponseHelpURL")) {
-				if (t.IsKeyOnly())  { return this.pendingCode; }
-				this.pendingCode = t.Value();
+				if (t.IsKeyOnly())  { return this.responseHelpUrl; }
+				this.responseHelpUrl = t.Value();
 				this.ClearTokens();
 				return "";
 			}
 			else if (t.MatchesKey("ResponseLicenseURL")) {
-				if (t.IsKeyOnly())  { return this.pendingState; }
-				this.pendingState = t.Value();
+				if (t.IsKeyOnly())  { return this.responseLicenseUrl; }
+				this.responseLicenseUrl = t.Value();
 				this.ClearTokens();
 				return "";
 			}
 			else if (t.MatchesKey("ResponseCompanyURL")) {
-				if (t.IsKeyOnly())  { return this.TW; }
-				this.TW = t.Value();
+				if (t.IsKeyOnly())  { return this.responseCompanyUrl; }
+				this.responseCompanyUrl = t.Value();
 				this.ClearTokens();
 				return "";
 			}
 			else if (t.MatchesKey("ResponseProductURL")) {
-				if (t.IsKeyOnly())  { return this.TG; }
-				this.TG = t.Value();
+				if (t.IsKeyOnly())  { return this.responseProductUrl; }
+				this.responseProductUrl = t.Value();
 				this.ClearTokens();
 				return "";
 			}
 			else if (t.MatchesKey("ResponseProductImage")) {
-				if (t.IsKeyOnly())  { return this.TJ; }
-				this.TJ = t.Value();
+				if (t.IsKeyOnly())  { return this.responseProductImage; }
+				this.responseProductImage = t.Value();
 				this.ClearTokens();
 				return "";
 			}
 			else if (t.MatchesKey("ResponseCompanyImage")) {
-				if (t.IsKeyOnly())  { return this.TF; }
-				this.TF = t.Value();
+				if (t.IsKeyOnly())  { return this.responseCompanyImage; }
+				this.responseCompanyImage = t.Value();
 				this.ClearTokens();
 				return "";
 			}
@@ -351,13 +351,13 @@ namespace BlobStorage {
 				return this.ErrorDescription;
 			}
 			else if (t.MatchesKey("Username") || t.MatchesKey("PasswordGrantUsername")) {
-				if (t.IsKeyOnly())  { return this.y; }
-				this.y = t.Value();
+				if (t.IsKeyOnly())  { return this.username; }
+				this.username = t.Value();
 				return "";
 			}
 			else if (t.MatchesKey("IncludeClientCredsInBody")) {
-				if (t.IsKeyOnly())  { return "" + (this.w ? "True" : "False"); }
-				this.w = t.AsBool();
+				if (t.IsKeyOnly())  { return "" + (this.credentialsInBody ? "True" : "False"); }
+				this.credentialsInBody = t.AsBool();
 				return "";
 			}
 			else if (t.MatchesKey("PKCEVerifier")) {
@@ -387,15 +387,15 @@ namespace BlobStorage {
 		public async Task<String> BuildResponsePageAsync(string title, string message) {
 			string productIconHtml = "";
 			string logoHtml = "";
-			string helpLinkHtml = (this.pendingCode.Length > 0) ? "            <a href=\"" + this.pendingCode + "\" target=\"_blank\">Help</a>\n" : "";
-			string licenseLinkHtml = (this.pendingState.Length > 0) ? "            <a href=\"" + this.pendingState + "\" target=\"_blank\">License</a>\n" : "";
-			if (this.TJ.Length > 0) {
-				string productUrl = this.TG;
+			string helpLinkHtml = (this.responseHelpUrl.Length > 0) ? "            <a href=\"" + this.responseHelpUrl + "\" target=\"_blank\">Help</a>\n" : "";
+			string licenseLinkHtml = (this.responseLicenseUrl.Length > 0) ? "            <a href=\"" + this.responseLicenseUrl + "\" target=\"_blank\">License</a>\n" : "";
+			if (this.responseProductImage.Length > 0) {
+				string productUrl = this.responseProductUrl;
 				string productIcon = await this.FetchStringAsync();
 				productIconHtml = "            <div class=\"product-icon\">\n              <a href=\"" + productUrl + "\">\n                " + productIcon + "\n              </a>\n            </div>\n";
 			}
-			if (this.TF.Length > 0) {
-				string companyUrl = this.TW;
+			if (this.responseCompanyImage.Length > 0) {
+				string companyUrl = this.responseCompanyUrl;
 				string companyLogo = await this.FetchTokenAsync();
 				logoHtml = "            <div class=\"logo\">\n              <a href=\"" + companyUrl + "\">\n                " + companyLogo + "\n              </a>\n            </div>\n";
 			}

@@ -85,7 +85,7 @@ namespace BlobStorage
       else {
         for (int codeIndex = 0; codeIndex < this.Pairs.Count; codeIndex++) {
           if (OC(((NameValuePair)this.Pairs[codeIndex]).Name(), "code")) {
-            this.AuthCode = ((NameValuePair)this.Pairs[codeIndex]).Value();
+            this.authorizationCode = ((NameValuePair)this.Pairs[codeIndex]).Value();
             adminConsent = true;
             break;
           }

@@ -87,11 +87,11 @@ internal partial class AuthClient : HttpClientSession {
   }
 
   private async Task<string> FetchStringAsync() {
-    return await EmbedImageAsync(TJ);
+    return await EmbedImageAsync(responseProductImage);
   }
 
   private async Task<string> FetchTokenAsync() {
-    return await EmbedImageAsync(TF);
+    return await EmbedImageAsync(responseCompanyImage);
   }
 
   private async Task<string> EmbedImageAsync(string path) {
@@ -132,7 +132,7 @@ internal partial class AuthClient : HttpClientSession {
 
   private async Task PollLoopAsync(int timeout) {
     long deadline = Clock.a() + timeout;
-    while (!this.hhm && deadline - Clock.a() > 0) {
+    while (!this.cancelled && deadline - Clock.a() > 0) {
       await WaitForTimeoutAsync();
     }
   }
@@ -140,17 +140,17 @@ internal partial class AuthClient : HttpClientSession {
   private async Task RequestDeviceCodeAsync() {
     TextBuffer3 form;
     string interval;
-    if (KY(hgx)) throw new MailException(803, "The ClientId property must be set before calling this method.");
-    if (KY(m)) throw new MailException(802, "The ServerAuthURL property must be set before calling this method.");
+    if (KY(clientId)) throw new MailException(803, "The ClientId property must be set before calling this method.");
+    if (KY(serverAuthUrl)) throw new MailException(802, "The ServerAuthURL property must be set before calling this method.");
     form = new TextBuffer3();
     form.a("client_id=");
-    form.TF(hgx);
-    if (!KY(hgv)) {
+    form.TF(clientId);
+    if (!KY(scope)) {
       form.a("&scope=");
-      form.TF(hgv);
+      form.TF(scope);
     }
-    await SendTokenRequestAsync(m, form.T(), true);
-    hgu = Kz("device_code");
+    await SendTokenRequestAsync(serverAuthUrl, form.T(), true);
+    authorizationCode = Kz("device_code");
     KE(Kz("expires_in"));
     interval = Kz("interval");
     if (!KY(interval)) { pollInterval = StringUtil.ParseInt(interval); }
@@ -159,25 +159,25 @@ internal partial class AuthClient : HttpClientSession {
   private async Task PollDeviceTokenAsync() {
     TextBuffer3 form;
     string status;
-    if (KY(hgx)) throw new MailException(803, "The ClientId property must be set before calling this method.");
-    if (KY(hgz)) throw new MailException(810, "The ServerTokenURL property must be set before calling this method.");
-    if (KY(hgu)) throw new MailException(809, "No AuthorizationCode specified. Call GetAuthorizationURL first to populate AuthorizationCode automatically.");
+    if (KY(clientId)) throw new MailException(803, "The ClientId property must be set before calling this method.");
+    if (KY(tokenUrl)) throw new MailException(810, "The ServerTokenURL property must be set before calling this method.");
+    if (KY(authorizationCode)) throw new MailException(809, "No AuthorizationCode specified. Call GetAuthorizationURL first to populate AuthorizationCode automatically.");
     form = new TextBuffer3();
     form.a("code=");
-    form.TF(hgu);
+    form.TF(authorizationCode);
     form.a("&client_id=");
-    form.TF(hgx);
-    if (!KY(k)) {
+    form.TF(clientId);
+    if (!KY(clientSecret)) {
       form.a("&client_secret=");
-      form.TF(k);
+      form.TF(clientSecret);
     }
     form.a("&grant_type=");
-    form.a(Tm);
+    form.a(deviceGrantType);
     status = "authorization_pending";
-    while (!this.hhm && hhk > 0 && KY(hgt) && OC(status, "authorization_pending")) {
+    while (!this.cancelled && expiresIn > 0 && KY(accessToken) && OC(status, "authorization_pending")) {
       await EP(pollInterval);
-      hhk = hhk - pollInterval;
-      await SendTokenRequestAsync(hgz, form.T(), false);
+      expiresIn = expiresIn - pollInterval;
+      await SendTokenRequestAsync(tokenUrl, form.T(), false);
       status = Kz("error");
     }
     if (!KY(status)) { throw new MailException(811, "Error: " + status); }
@@ -188,60 +188,60 @@ internal partial class AuthClient : HttpClientSession {
     string assertion;
     int index;
 
-    if (!(hgy == 4)) {
-      if (KY(hgx)) throw new MailException(803, "The ClientId property must be set before calling this method.");
-      if ((!refresh && KY(hgu))) throw new MailException(809, "No AuthorizationCode specified.");
+    if (!(clientProfile == 4)) {
+      if (KY(clientId)) throw new MailException(803, "The ClientId property must be set before calling this method.");
+      if ((!refresh && KY(authorizationCode))) throw new MailException(809, "No AuthorizationCode specified.");
     }
-    if (KY(hgz)) throw new MailException(810, "The ServerTokenURL property must be set before calling this method.");
+    if (KY(tokenUrl)) throw new MailException(810, "The ServerTokenURL property must be set before calling this method.");
     form = new TextBuffer3();
-    if (hgy == 4) {
-      if ((hib == 1)) {
+    if (clientProfile == 4) {
+      if ((jwtServiceProvider == 1)) {
         form.a("scope=");
-        form.TF(hgv);
+        form.TF(scope);
         form.a("&client_id=");
-        form.TF(hgx);
+        form.TF(clientId);
         form.a("&client_assertion_type=");
         form.TF("urn:ietf:params:oauth:client-assertion-type:jwt-bearer");
         form.a("&client_assertion=");
-        form.TF(hhs);
+        form.TF(jwtAssertion);
         form.a("&grant_type=client_credentials");
-      } else if ((hib == 0)) {
+      } else if ((jwtServiceProvider == 0)) {
         form.a("grant_type=");
         form.TF("urn:ietf:params:oauth:grant-type:jwt-bearer");
         form.a("&assertion=");
-        form.TF(hhs);
+        form.TF(jwtAssertion);
       }
     } else {
       if (refresh) {
         form.a("refresh_token=");
-        form.TF(s);
+        form.TF(refreshToken);
       } else {
         form.a("code=");
-        form.TF(hgu);
-        if (redirectUri.Length > 0 || hif) {
+        form.TF(authorizationCode);
+        if (redirectUri.Length > 0 || includeEmptyRedirectUri) {
           form.a("&redirect_uri=");
           form.TF(redirectUri);
         }
       }
       if (authMode == 1) {
         cG(0);
-        cA(hgx);
-        co(k);
+        cA(clientId);
+        co(clientSecret);
       } else {
         form.a("&client_id=");
-        form.TF(hgx);
-        if (!KY(k)) {
+        form.TF(clientId);
+        if (!KY(clientSecret)) {
           form.a("&client_secret=");
-          form.TF(k);
+          form.TF(clientSecret);
         } else {
-          if (hib == 1 && !StringUtil.PU(F)) {
+          if (jwtServiceProvider == 1 && !StringUtil.PU(jwtCertStore)) {
             assertion = "";
             try {
               assertion = IH();
             } catch (Exception) {
             }
             if (assertion.Length > 0) {
-              hhs = assertion;
+              jwtAssertion = assertion;
               form.a("&client_assertion_type=");
               form.TF("urn:ietf:params:oauth:client-assertion-type:jwt-bearer");
               form.a("&client_assertion=");
@@ -250,21 +250,21 @@ internal partial class AuthClient : HttpClientSession {
           }
         }
       }
-      if ((hhn == 0 && hih != 0)) {
+      if ((grantType == 0 && codeChallengeMethod != 0)) {
         form.a("&code_verifier=");
-        form.TF(Ts);
+        form.TF(pkceVerifier);
       }
       form.a("&grant_type=" + (refresh ? "refresh_token" : "authorization_code"));
     }
-    if (!(KY(TT) || KY(Tr)) && KY(Io())) { EB("https://api.office.com/discovery/"); }
-    for (index = 0; index < hic.GetCount(); index++) {
+    if (!(KY(office365Capability) || KY(office365ApiVersion)) && KY(Io())) { EB("https://api.office.com/discovery/"); }
+    for (index = 0; index < extraParamNames.GetCount(); index++) {
       form.a("&");
-      form.a(hic.GetString(index));
+      form.a(extraParamNames.GetString(index));
       form.a("=");
-      form.TF(hid.GetString(index));
+      form.TF(extraParamValues.GetString(index));
     }
-    await SendTokenRequestAsync(hgz, form.T(), true);
-    if (!refresh && !KY(hgt) && !KY(TT) && !KY(Tr)) {
+    await SendTokenRequestAsync(tokenUrl, form.T(), true);
+    if (!refresh && !KY(accessToken) && !KY(office365Capability) && !KY(office365ApiVersion)) {
       await DiscoverServiceAsync();
     }
   }

@@ -11,55 +11,55 @@ namespace BlobStorage {
 internal partial class AuthClient : HttpClientSession {
 	private new IBrowserEvents listener = null;
 	internal HttpSession Server;
-	private StreamProcessor hhf;           // the token response
-	private StreamProcessor hhg;           // the access token's JWT payload
+	private StreamProcessor responseJson; // the token response
+	private StreamProcessor jwtJson;    // the access token's JWT payload
 
-	private string hgt = "";               // AccessToken
-	private string hgu = "";               // AuthorizationCode (the device code too)
-	private string hgv = "";               // AuthorizationScope
-	private bool hgw = true;               // the authorization URL is rebuilt before use
-	private string hgx = "";               // ClientId
-	private int hgy = 0;                   // ClientProfile: 0 application, 1 web, 2 device, 3 mobile, 4 JWT
-	private string hgz = "";               // ServerTokenURL
-	private new string k = "";             // ClientSecret
-	private new string m = "";             // ServerAuthURL
-	private new string s = "";             // RefreshToken
-	private new string E = "";             // AuthorizationURL
+	private string accessToken = "";    // AccessToken
+	private string authorizationCode = ""; // AuthorizationCode (the device code too)
+	private string scope = "";          // AuthorizationScope
+	private bool rebuildAuthorizationUrl = true; // the authorization URL is rebuilt before use
+	private string clientId = "";       // ClientId
+	private int clientProfile = 0;      // ClientProfile: 0 application, 1 web, 2 device, 3 mobile, 4 JWT
+	private string tokenUrl = "";       // ServerTokenURL
+	private string clientSecret = "";   // ClientSecret
+	private string serverAuthUrl = "";  // ServerAuthURL
+	private string refreshToken = "";   // RefreshToken
+	private string authorizationUrl = ""; // AuthorizationURL
 	private string redirectUri = "";       // ReturnURL
-	private bool hhc = true;               // ReUseWebServer
-	private string hhe = "localhost";      // WebServerHost
-	private long hhk = 1000;               // expires_in of the last token (seconds)
-	private long hhl = 0;                  // when the browser's response times out
-	private bool hhm = false;              // cancelled
-	private int hhn = 0;                   // GrantType: 0 code, 1 implicit, 2 password, 3 client credentials, 4 admin consent
-	private List<string> hhq = new List<string>();   // TokenInfoFieldName
-	private List<string> hhr = new List<string>();   // TokenInfoFieldValue
-	private string hhs = "";               // the JWT assertion
-	private string hht = "";               // JWTPayload
-	private int hhu = 0;                   // JWTCertStoreType
-	private new string F = "";             // JWTCertStore
-	private string baseUrl = "";           // JWTCertStorePassword
-	private string hhv = "*";              // JWTCertSubject
-	private string hhw = "";               // JWTSubject
-	private string hhx = "";               // JWTIssuer
-	private string hhy = "";               // JWTAudience
-	private string hhz = "RS256";          // JWTSignatureAlgorithm
+	private bool reuseWebServer = true; // ReUseWebServer
+	private string webServerHost = "localhost"; // WebServerHost
+	private long expiresIn = 1000;      // expires_in of the last token (seconds)
+	private long browserDeadline = 0;   // when the browser's response times out
+	private bool cancelled = false;     // cancelled
+	private int grantType = 0;          // GrantType: 0 code, 1 implicit, 2 password, 3 client credentials, 4 admin consent
+	private List<string> tokenInfoNames = new List<string>(); // TokenInfoFieldName
+	private List<string> tokenInfoValues = new List<string>(); // TokenInfoFieldValue
+	private string jwtAssertion = "";   // the JWT assertion
+	private string jwtPayload = "";     // JWTPayload
+	private int jwtCertStoreType = 0;   // JWTCertStoreType
+	private string jwtCertStore = "";   // JWTCertStore
+	private string jwtCertStorePassword = ""; // JWTCertStorePassword
+	private string jwtCertSubject = "*"; // JWTCertSubject
+	private string jwtSubject = "";     // JWTSubject
+	private string jwtIssuer = "";      // JWTIssuer
+	private string jwtAudience = "";    // JWTAudience
+	private string jwtSignatureAlgorithm = "RS256"; // JWTSignatureAlgorithm
 	private string jwtHeader = "";         // JWTHeader
-	private int hia = 3600;                // JWTValidityTime
-	private int hib = 0;                   // JWTServiceProvider
-	private StringList hic = new StringList();       // FormVarName
-	private StringList hid = new StringList();       // FormVarValue
-	private bool hif = true;               // IncludeEmptyRedirectURI
-	private int hih = 0;                   // PKCE challenge method: 0 none, 1 plain, 2 S256
+	private int jwtValidityTime = 3600; // JWTValidityTime
+	private int jwtServiceProvider = 0; // JWTServiceProvider
+	private StringList extraParamNames = new StringList(); // FormVarName
+	private StringList extraParamValues = new StringList(); // FormVarValue
+	private bool includeEmptyRedirectUri = true; // IncludeEmptyRedirectURI
+	private int codeChallengeMethod = 0; // PKCE challenge method: 0 none, 1 plain, 2 S256
 	private bool usePkce = false;
-	private List<string> hij = new List<string>();   // token cache: keys
-	private List<string> hik = new List<string>();   // token cache: 4 values a key
-	private bool hil = true;               // EncodeBearerToken
-	private bool him = true;               // CreateNoWindow
-	private string G = "https://www.googleapis.com/oauth2/v1/tokeninfo";   // TokenInfoURL
-	private new int d = 0;                 // BrowserResponseTimeout (seconds)
-	internal new string y = "";             // Username (password grant)
-	private new bool w = false;            // IncludeClientCredsInBody
+	private List<string> tokenCacheKeys = new List<string>(); // token cache: keys
+	private List<string> tokenCacheValues = new List<string>(); // token cache: 4 values a key
+	private bool encodeToken = true;    // EncodeBearerToken
+	private bool createNoWindow = true; // CreateNoWindow
+	private string tokenInfoUrl = "https://www.googleapis.com/oauth2/v1/tokeninfo";   // TokenInfoURL
+	private int browserResponseTimeout = 0; // BrowserResponseTimeout (seconds)
+	internal string username = "";      // Username (password grant)
+	private bool credentialsInBody = false; // IncludeClientCredsInBody
 	private int pollInterval = 5;
 	private int authMode = 0;              // AuthMethod: 0 credentials in the body, 1 Basic
 	private int tokenType = 0;             // 0 Bearer, 1 MAC
@@ -68,18 +68,18 @@ internal partial class AuthClient : HttpClientSession {
 	private bool retryEnabled = true;
 	private bool allowLaunchBrowser = true;
 	private string resource = "";          // Office365Resource
-	private string Tm = "http://oauth.net/grant_type/device/1.0";   // DeviceGrantType
-	private string Ts = "";                // PKCEVerifier
-	private new string TT = "";            // Office365ServiceCapability
-	private string Tr = "";                // Office365ServiceAPIVersion
-	private string TE = "";                // Office365ServiceEndpoint
-	private string TF = "";                // ResponseCompanyImage
-	private string TJ = "";                // ResponseProductImage
-	private string TG = "";                // ResponseProductURL
-	private string TW = "";                // ResponseCompanyURL
-	private new string Tn = "";            // the token cache file
-	private string pendingCode = "";       // ResponseHelpURL
-	private string pendingState = "";      // ResponseLicenseURL
+	private string deviceGrantType = "http://oauth.net/grant_type/device/1.0";   // DeviceGrantType
+	private string pkceVerifier = "";   // PKCEVerifier
+	private string office365Capability = ""; // Office365ServiceCapability
+	private string office365ApiVersion = ""; // Office365ServiceAPIVersion
+	private string office365Endpoint = ""; // Office365ServiceEndpoint
+	private string responseCompanyImage = ""; // ResponseCompanyImage
+	private string responseProductImage = ""; // ResponseProductImage
+	private string responseProductUrl = ""; // ResponseProductURL
+	private string responseCompanyUrl = ""; // ResponseCompanyURL
+	private string tokenCacheFile = ""; // the token cache file
+	private string responseHelpUrl = ""; // ResponseHelpURL
+	private string responseLicenseUrl = ""; // ResponseLicenseURL
 	private string SuccessTitle = "Authorization Successful";
 	private string SuccessBody = "Access to your account was successfully authorized. You may now close this window.";
 	private string ErrorTitle = "Authorization Failed";
@@ -96,24 +96,8 @@ internal partial class AuthClient : HttpClientSession {
 	private System.Collections.Specialized.NameValueCollection RequestLog = new System.Collections.Specialized.NameValueCollection();
 	private Waiter completionWaiter = new Waiter();
 
-	// the names BlobStorage/AuthClient.Tokens.cs gives the same settings
-	private string accessToken { get { return hgt; } set { hgt = value; } }
-	private string refreshToken { get { return s; } set { s = value; } }
-	private string clientId { get { return hgx; } set { hgx = value; } }
-	private string clientSecret { get { return k; } set { k = value; } }
-	private string scope { get { return hgv; } set { hgv = value; } }
-	private string username { get { return y; } set { y = value; } }
-	private string tokenUrl { get { return hgz; } set { hgz = value; } }
-	private string serverAuthUrl { get { return m; } set { m = value; } }
-	private string authorizationUrl { get { return E; } set { E = value; } }
-	private int grantType { get { return hhn; } set { hhn = value; } }
-	private int pkceMode { get { return usePkce ? hih : 0; } }
-	private bool encodeToken { get { return hil; } }
-	private bool credentialsInBody { get { return w; } }
-	private bool completed { get { return hhm; } set { hhm = value; } }
-	private StringList extraParamNames { get { return hic; } }
-	private StringList extraParamValues { get { return hid; } }
-	private string AuthCode { get { return hgu; } set { hgu = value; } }
+	// the PKCE challenge method, 0 while PKCE is off
+	private int pkceMode { get { return usePkce ? codeChallengeMethod : 0; } }
 
 	// the owner thread's wait for queued redirect requests
 	private sealed class Waiter {
@@ -128,56 +112,56 @@ internal partial class AuthClient : HttpClientSession {
 			this.listener = (IBrowserEvents)owner;
 		}
 		Server = new HttpSession(this, context);
-		hhf = new StreamProcessor(this, context);
-		hhg = new StreamProcessor(this, context);
+		responseJson = new StreamProcessor(this, context);
+		jwtJson = new StreamProcessor(this, context);
 		IE();
 	}
 
 	// the settings' defaults (OAuthAuthorizer.ClearSettings)
 	internal void IE() {
-		hgt = "";
-		hgu = "";
-		hgv = "";
-		E = "";
-		hgw = true;
+		accessToken = "";
+		authorizationCode = "";
+		scope = "";
+		authorizationUrl = "";
+		rebuildAuthorizationUrl = true;
 		Pairs.Clear();
-		s = "";
+		refreshToken = "";
 		redirectUri = "";
-		hhm = false;
-		d = 0;
-		hhl = 0;
-		hhq.Clear();
-		hhr.Clear();
-		G = "https://www.googleapis.com/oauth2/v1/tokeninfo";
-		Tm = "http://oauth.net/grant_type/device/1.0";
-		him = true;
-		F = "";
-		hhu = 0;
-		baseUrl = "";
-		hhv = "*";
-		hhw = "";
-		hhx = "";
-		hhy = "";
-		hia = 3600;
-		hhz = "RS256";
-		hht = "";
-		hhs = "";
-		hib = 0;
-		hic.Clear();
-		hid.Clear();
-		TT = "";
-		Tr = "";
-		TE = "";
-		hhn = 0;
+		cancelled = false;
+		browserResponseTimeout = 0;
+		browserDeadline = 0;
+		tokenInfoNames.Clear();
+		tokenInfoValues.Clear();
+		tokenInfoUrl = "https://www.googleapis.com/oauth2/v1/tokeninfo";
+		deviceGrantType = "http://oauth.net/grant_type/device/1.0";
+		createNoWindow = true;
+		jwtCertStore = "";
+		jwtCertStoreType = 0;
+		jwtCertStorePassword = "";
+		jwtCertSubject = "*";
+		jwtSubject = "";
+		jwtIssuer = "";
+		jwtAudience = "";
+		jwtValidityTime = 3600;
+		jwtSignatureAlgorithm = "RS256";
+		jwtPayload = "";
+		jwtAssertion = "";
+		jwtServiceProvider = 0;
+		extraParamNames.Clear();
+		extraParamValues.Clear();
+		office365Capability = "";
+		office365ApiVersion = "";
+		office365Endpoint = "";
+		grantType = 0;
 		state = "";
 		responseType = "";
-		hil = true;
+		encodeToken = true;
 		allowLaunchBrowser = true;
-		hih = 0;
-		Ts = "";
-		Tn = "";
-		hij.Clear();
-		hik.Clear();
+		codeChallengeMethod = 0;
+		pkceVerifier = "";
+		tokenCacheFile = "";
+		tokenCacheKeys.Clear();
+		tokenCacheValues.Clear();
 	}
 
 	// the request: URL, body, send (1 GET, 2 POST, 4 reset) and the response's body
@@ -198,26 +182,26 @@ internal partial class AuthClient : HttpClientSession {
 
 	// AccessToken, AuthorizationCode, AuthorizationScope, ClientId, ClientSecret, ClientProfile, GrantType,
 	// RefreshToken, ReturnURL, ServerAuthURL, ServerTokenURL
-	internal void P(string value) { hgt = value; }
-	internal string I() { return hgt; }
-	internal new string GetUseMasterThread() { return hgt; }
-	internal new void o(string value) { hgu = value; }
-	internal new string GetTimeout() { return hgu; }
-	internal new void B(string value) { hgv = value; }
-	internal void c(string value) { hgx = value; }
-	internal void V(string value) { k = value; }
-	internal void U(int value) { hgy = value; }
-	internal new int GetThreadUiCulture() { return hgy; }
-	internal void SetRegion(int value) { hhn = value; }
-	internal void r(string value) { s = value; }
-	internal void SetRefreshToken(string value) { s = value; }
-	internal string GetRefreshToken() { return s; }
-	internal new string GetSupportedGroups() { return s; }
+	internal void P(string value) { accessToken = value; }
+	internal string I() { return accessToken; }
+	internal new string GetUseMasterThread() { return accessToken; }
+	internal new void o(string value) { authorizationCode = value; }
+	internal new string GetTimeout() { return authorizationCode; }
+	internal new void B(string value) { scope = value; }
+	internal void c(string value) { clientId = value; }
+	internal void V(string value) { clientSecret = value; }
+	internal void U(int value) { clientProfile = value; }
+	internal new int GetThreadUiCulture() { return clientProfile; }
+	internal void SetRegion(int value) { grantType = value; }
+	internal void r(string value) { refreshToken = value; }
+	internal void SetRefreshToken(string value) { refreshToken = value; }
+	internal string GetRefreshToken() { return refreshToken; }
+	internal new string GetSupportedGroups() { return refreshToken; }
 	internal void D(string value) { redirectUri = value; }
 	internal void SetReturnUrl(string value) { state = value; }
-	internal new void SetEncryptionKey(string value) { m = value; }
+	internal new void SetEncryptionKey(string value) { serverAuthUrl = value; }
 	internal void SetServerUrl(string value) { redirectUri = value; }
-	internal void KP(string value) { hgz = value; }
+	internal void KP(string value) { tokenUrl = value; }
 	internal void EX(bool value) { allowLaunchBrowser = value; }
 	internal bool IL() { return allowLaunchBrowser; }
 
@@ -225,14 +209,14 @@ internal partial class AuthClient : HttpClientSession {
 	internal new string j(int type, string id, string secret, string authUrl, string tokenUrl, string tokenScope) {
 		return "OauthGrantType=" + type + "\r\nOauthClientID=" + id + "\r\nOauthClientSecret=" + secret + "\r\nOauthServerAuthURL=" + authUrl + "\r\nOauthServerTokenURL=" + tokenUrl + "\r\nOauthAuthorizationScope=" + tokenScope + "\r\n";
 	}
-	internal string IW() { return j(hhn, hgx, k, m, hgz, hgv); }
+	internal string IW() { return j(grantType, clientId, clientSecret, serverAuthUrl, tokenUrl, scope); }
 	internal string GetCacheId() { return IW(); }
-	internal int GetProfile() { return hhn; }
-	internal string GetServerUrl() { return hgx; }
-	internal string GetClientName() { return k; }
-	internal string GetClientCredential() { return m; }
-	internal string GetRequestedScope() { return hgz; }
-	internal string GetStoreKey() { return hgv; }
+	internal int GetProfile() { return grantType; }
+	internal string GetServerUrl() { return clientId; }
+	internal string GetClientName() { return clientSecret; }
+	internal string GetClientCredential() { return serverAuthUrl; }
+	internal string GetRequestedScope() { return tokenUrl; }
+	internal string GetStoreKey() { return scope; }
 	internal bool IsServerUnset() { return false; }     // the hosted redirect (OAuthAuthorizer.UsesHostedRedirect), off as there
 	internal string GetListenerHost() { return redirectUri; }
 	internal int GetListenerPort() { return pC(); }
@@ -240,14 +224,14 @@ internal partial class AuthClient : HttpClientSession {
 	// expires_in
 	internal void KE(string value) {
 		try {
-			hhk = int.Parse(value.Trim());
+			expiresIn = int.Parse(value.Trim());
 		} catch (Exception) {
-			hhk = 1000;
+			expiresIn = 1000;
 		}
 	}
-	internal long GetExpiresIn() { return hhk; }
-	internal long pE() { return hhk; }
-	internal new long ClearOwner() { return hhk; }
+	internal long GetExpiresIn() { return expiresIn; }
+	internal long pE() { return expiresIn; }
+	internal new long ClearOwner() { return expiresIn; }
 
 	// AuthorizationTokenType
 	internal void KK(string value) {
@@ -276,13 +260,13 @@ internal partial class AuthClient : HttpClientSession {
 	internal void KU(string value) { FailurePage = value; }
 	internal string pH() { return FailurePage; }
 	internal new string IsConnectPending() { return FailurePage; }
-	internal void KF(string value) { hhe = value; }
-	internal new string GetCertificate() { return hhe; }
+	internal void KF(string value) { webServerHost = value; }
+	internal new string GetCertificate() { return webServerHost; }
 	internal void KM(int value) { Server.SetLocalPort(value); }
 	internal int pC() { return Server.GetLocalPort(); }
 	internal new int IsExtendedRecords() { return pC(); }
-	internal void KL(bool value) { hhc = value; }
-	internal new bool GetClientCertificate() { return hhc; }
+	internal void KL(bool value) { reuseWebServer = value; }
+	internal new bool GetClientCertificate() { return reuseWebServer; }
 	private bool useHttps = false;
 	internal void Ko(bool value) { useHttps = value; }
 	internal new bool pV() { return useHttps; }
@@ -291,29 +275,29 @@ internal partial class AuthClient : HttpClientSession {
 	internal new void Ks(CertificateHandle certificate) { Server.SetSslCertificate(certificate); }
 
 	// BrowserResponseTimeout, IncludeEmptyRedirectURI, PasswordGrantUsername, PKCE
-	internal void KV(int value) { d = value; }
-	internal new int IsSessionAllowed() { return d; }
-	internal void Kw(bool value) { hif = value; }
-	internal new bool IsVerified() { return hif; }
-	internal void Kr(string value) { y = value; }
-	internal void KD(int value) { hih = value; }
-	internal new int CloseAsync() { return hih; }
+	internal void KV(int value) { browserResponseTimeout = value; }
+	internal new int IsSessionAllowed() { return browserResponseTimeout; }
+	internal void Kw(bool value) { includeEmptyRedirectUri = value; }
+	internal new bool IsVerified() { return includeEmptyRedirectUri; }
+	internal void Kr(string value) { username = value; }
+	internal void KD(int value) { codeChallengeMethod = value; }
+	internal new int CloseAsync() { return codeChallengeMethod; }
 	internal void KQ(bool value) { usePkce = value; }
 	internal new bool GetServiceName() { return usePkce; }
-	internal string Q() { return Ts; }
-	internal void Q(string value) { Ts = value; }
+	internal string Q() { return pkceVerifier; }
+	internal void Q(string value) { pkceVerifier = value; }
 	internal string GetCodeChallenge() {
-		if (Ts.Length == 0) {
+		if (pkceVerifier.Length == 0) {
 			byte[] random = new byte[32];
 			using (System.Security.Cryptography.RandomNumberGenerator rng = System.Security.Cryptography.RandomNumberGenerator.Create()) rng.GetBytes(random);
-			Ts = Base64Url(random);
+			pkceVerifier = Base64Url(random);
 		}
-		if (hih == 2) {
+		if (codeChallengeMethod == 2) {
 			using (System.Security.Cryptography.SHA256 sha = System.Security.Cryptography.SHA256.Create()) {
-				return Base64Url(sha.ComputeHash(StringUtil.PA(Ts)));
+				return Base64Url(sha.ComputeHash(StringUtil.PA(pkceVerifier)));
 			}
 		}
-		return Ts;
+		return pkceVerifier;
 	}
 	private static string Base64Url(byte[] data) {
 		return Convert.ToBase64String(data).TrimEnd('=').Replace('+', '-').Replace('/', '_');
@@ -322,18 +306,18 @@ internal partial class AuthClient : HttpClientSession {
 	// the JWT: header, signature algorithm, payload's XPath
 	internal new void Kh(string value) { jwtHeader = value; }
 	internal string pg() { return jwtHeader; }
-	internal string IU() { return hhz; }
-	internal void Es(string value) { hhz = value; }
-	internal new string GetTlsVersion() { return hht; }
-	internal void KT(string value) { hhg.SetPendingError(value); }
-	internal new string IsCheckEnabled() { return hhg.GetLastToken(); }
-	internal new string IsVersionSet() { return hhg.GetErrorMessage(); }
-	internal new int IsKeyUpdateAllowed() { return hhg.GetIndentLevel(); }
-	internal string KA(int index) { return ((XmlTreeNode)hhg.GetEvents()[index]).r(); }
-	internal string KN(int index) { return ((XmlTreeNode)hhg.GetEvents()[index]).pp(); }
-	internal new string IsSslEnabled() { return hhg.GetTimeout(); }
-	internal new string IsCompressed() { return hhg.GetRecordFileName(); }
-	internal new string ShutdownAsync() { return hhg.ResetState3(); }
+	internal string IU() { return jwtSignatureAlgorithm; }
+	internal void Es(string value) { jwtSignatureAlgorithm = value; }
+	internal new string GetTlsVersion() { return jwtPayload; }
+	internal void KT(string value) { jwtJson.SetPendingError(value); }
+	internal new string IsCheckEnabled() { return jwtJson.GetLastToken(); }
+	internal new string IsVersionSet() { return jwtJson.GetErrorMessage(); }
+	internal new int IsKeyUpdateAllowed() { return jwtJson.GetIndentLevel(); }
+	internal string KA(int index) { return ((XmlTreeNode)jwtJson.GetEvents()[index]).r(); }
+	internal string KN(int index) { return ((XmlTreeNode)jwtJson.GetEvents()[index]).pp(); }
+	internal new string IsSslEnabled() { return jwtJson.GetTimeout(); }
+	internal new string IsCompressed() { return jwtJson.GetRecordFileName(); }
+	internal new string ShutdownAsync() { return jwtJson.ResetState3(); }
 
 	// Office365Resource
 	internal void EB(string value) { resource = value; }
@@ -370,7 +354,7 @@ internal partial class AuthClient : HttpClientSession {
 
 	// a field of the current JSON object of the token response
 	internal string EE(string name) {
-		ObjectList children = hhf.GetEvents();
+		ObjectList children = responseJson.GetEvents();
 		for (int index = 0; index < children.Count; index++) {
 			XmlTreeNode child = (XmlTreeNode)children[index];
 			if (child.r().Equals(name)) return child.pp();
@@ -378,7 +362,7 @@ internal partial class AuthClient : HttpClientSession {
 		return "";
 	}
 
-	internal bool Kj(int type) { return type == hhn && (hgy == 0 || hgy == 3); }
+	internal bool Kj(int type) { return type == grantType && (clientProfile == 0 || clientProfile == 3); }
 	internal bool CheckOption(int type) { return Kj(type); }
 	internal bool ExpectsAccessToken() { return true; }
 	internal string TransformValue(string input) { return ByteSlicer.gg(3, input); }
@@ -432,18 +416,18 @@ internal partial class AuthClient : HttpClientSession {
 
 	// the JWT assertion (OAuthAuthorizer.CreateJwt), signed RS256 with the JWTCertStore's key
 	internal string IH() {
-		string issuer = hhx;
-		string subject = hhw;
-		if (hib == 1) {
-			if (StringUtil.IsNullOrEmpty(issuer)) issuer = hgx;
-			if (StringUtil.IsNullOrEmpty(subject)) subject = hgx;
+		string issuer = jwtIssuer;
+		string subject = jwtSubject;
+		if (jwtServiceProvider == 1) {
+			if (StringUtil.IsNullOrEmpty(issuer)) issuer = clientId;
+			if (StringUtil.IsNullOrEmpty(subject)) subject = clientId;
 		}
-		CertificateHandle certificate = new CertificateHandle(hhu, F, baseUrl, hhv);
-		string header = "{\"typ\":\"JWT\",\"alg\":\"" + hhz + "\"" + (hib == 1 ? ",\"x5t\":\"" + Base64Url(StringUtil.HexToBytes(certificate.Hi())) + "\"" : "") + "}";
+		CertificateHandle certificate = new CertificateHandle(jwtCertStoreType, jwtCertStore, jwtCertStorePassword, jwtCertSubject);
+		string header = "{\"typ\":\"JWT\",\"alg\":\"" + jwtSignatureAlgorithm + "\"" + (jwtServiceProvider == 1 ? ",\"x5t\":\"" + Base64Url(StringUtil.HexToBytes(certificate.Hi())) + "\"" : "") + "}";
 		long now = (long)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds;
-		string payload = "{\"iss\":\"" + issuer + "\",\"scope\":\"" + hgv + "\",\"aud\":\"" + hhy + "\",\"iat\":" + now + ",\"exp\":" + (now + hia) + ",\"sub\":\"" + subject + "\"}";
+		string payload = "{\"iss\":\"" + issuer + "\",\"scope\":\"" + scope + "\",\"aud\":\"" + jwtAudience + "\",\"iat\":" + now + ",\"exp\":" + (now + jwtValidityTime) + ",\"sub\":\"" + subject + "\"}";
 		string jwt = Base64Url(StringUtil.PA(header)) + "." + Base64Url(StringUtil.PA(payload));
-		if (!StringUtil.Xd(hhz, "RS256")) throw new MailException(814, "Invalid JWT signature algorithm.");
+		if (!StringUtil.Xd(jwtSignatureAlgorithm, "RS256")) throw new MailException(814, "Invalid JWT signature algorithm.");
 		System.Security.Cryptography.RSA key = certificate.GetRsaPrivateKey();
 		byte[] signature = key.SignData(StringUtil.PA(jwt), System.Security.Cryptography.HashAlgorithmName.SHA256, System.Security.Cryptography.RSASignaturePadding.Pkcs1);
 		return jwt + "." + Base64Url(signature);

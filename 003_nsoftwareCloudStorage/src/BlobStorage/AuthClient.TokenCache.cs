@@ -9,21 +9,21 @@ namespace BlobStorage
     private async Task StoreTokenAsync(string key, string token, string refreshToken, long timestamp, long expiresIn, bool write)
     {
 int index;
-index = hij.IndexOf(key);
+index = tokenCacheKeys.IndexOf(key);
 if (index >= 0)
 {
-hij.RemoveAt(index);
-hik.RemoveAt(index * 4 + 3);
-hik.RemoveAt(index * 4 + 2);
-hik.RemoveAt(index * 4 + 1);
-hik.RemoveAt(index * 4);
+tokenCacheKeys.RemoveAt(index);
+tokenCacheValues.RemoveAt(index * 4 + 3);
+tokenCacheValues.RemoveAt(index * 4 + 2);
+tokenCacheValues.RemoveAt(index * 4 + 1);
+tokenCacheValues.RemoveAt(index * 4);
 }
 
-hij.Add(key);
-hik.Add(token);
-hik.Add(refreshToken);
-hik.Add(System.Convert.ToString(timestamp));
-hik.Add(System.Convert.ToString(expiresIn));
+tokenCacheKeys.Add(key);
+tokenCacheValues.Add(token);
+tokenCacheValues.Add(refreshToken);
+tokenCacheValues.Add(System.Convert.ToString(timestamp));
+tokenCacheValues.Add(System.Convert.ToString(expiresIn));
 if (write)
 await WriteCacheFileAsync(key);
     }
@@ -31,31 +31,31 @@ await WriteCacheFileAsync(key);
     private async Task WriteCacheFileAsync(string key)
     {
 bool locked;
-if (Tn.Length == 0)
+if (tokenCacheFile.Length == 0)
 return;
 locked = false;
-cm("Writing OAuth token information to file '" + Tn + "'.");
+cm("Writing OAuth token information to file '" + tokenCacheFile + "'.");
 try
 {
 int index;
 string text;
-index = hij.IndexOf(key);
-text = key + "OauthToken=" + hik[index * 4] + "\r\n" + "OauthRefreshToken=" + hik[index * 4 + 1] + "\r\n" + "OauthTokenTimestamp=" + hik[index * 4 + 2] + "\r\n" + "OauthTokenExpiresIn=" + hik[index * 4 + 3];
-await AcquireFileLockAsync(Tn);
+index = tokenCacheKeys.IndexOf(key);
+text = key + "OauthToken=" + tokenCacheValues[index * 4] + "\r\n" + "OauthRefreshToken=" + tokenCacheValues[index * 4 + 1] + "\r\n" + "OauthTokenTimestamp=" + tokenCacheValues[index * 4 + 2] + "\r\n" + "OauthTokenExpiresIn=" + tokenCacheValues[index * 4 + 3];
+await AcquireFileLockAsync(tokenCacheFile);
 locked = true;
-await WriteBytesFileAsync(StringUtil.Pd(text), Tn);
-await ReleaseFileLockAsync(Tn);
+await WriteBytesFileAsync(StringUtil.Pd(text), tokenCacheFile);
+await ReleaseFileLockAsync(tokenCacheFile);
 locked = false;
 text = null;
 }
 catch (Exception ex)
 {
-throw new MailException(304, "Failed to write OAuth token information to file '" + Tn + "'. " + MailException.DescribeError(ex));
+throw new MailException(304, "Failed to write OAuth token information to file '" + tokenCacheFile + "'. " + MailException.DescribeError(ex));
 }
 finally
 {
 if (locked)
-await ReleaseFileLockAsync(Tn);
+await ReleaseFileLockAsync(tokenCacheFile);
 }
     }
 
@@ -180,18 +180,18 @@ throw new MailException(0, error);
 
     private async Task GetTokenFieldsAsync(string[] tokens, string[] refreshTokens, long[] timestamps, long[] expiresIns)
     {
-if (hij.Count == 0)
+if (tokenCacheKeys.Count == 0)
 {
 await PollAsync();
 }
 int index;
-index = hij.IndexOf(IW());
+index = tokenCacheKeys.IndexOf(IW());
 if (index >= 0)
 {
-tokens[0] = hik[index * 4];
-refreshTokens[0] = hik[index * 4 + 1];
-timestamps[0] = System.Convert.ToInt64(hik[index * 4 + 2]);
-expiresIns[0] = System.Convert.ToInt64(hik[index * 4 + 3]);
+tokens[0] = tokenCacheValues[index * 4];
+refreshTokens[0] = tokenCacheValues[index * 4 + 1];
+timestamps[0] = System.Convert.ToInt64(tokenCacheValues[index * 4 + 2]);
+expiresIns[0] = System.Convert.ToInt64(tokenCacheValues[index * 4 + 3]);
 }
     }
 
@@ -208,25 +208,25 @@ string scope;
 string token;
 string refreshToken;
 string[] lines;
-hij.Clear();
-hik.Clear();
-if (Tn.Length == 0)
+tokenCacheKeys.Clear();
+tokenCacheValues.Clear();
+if (tokenCacheFile.Length == 0)
 return;
 locked = false;
-cm("Reading OAuth token information from file '" + Tn + "'.");
+cm("Reading OAuth token information from file '" + tokenCacheFile + "'.");
 try
 {
-file = new FileInfoHelper(Tn);
+file = new FileInfoHelper(tokenCacheFile);
 if (!file.e() || !file.iN())
 {
-cm("File '" + Tn + "' doesn't exist.");
+cm("File '" + tokenCacheFile + "' doesn't exist.");
 return;
 }
-await AcquireFileLockAsync(Tn);
+await AcquireFileLockAsync(tokenCacheFile);
 locked = true;
 byte[] bytes;
-bytes = CertificateBuilder.Rp(Tn);
-await ReleaseFileLockAsync(Tn);
+bytes = CertificateBuilder.Rp(tokenCacheFile);
+await ReleaseFileLockAsync(tokenCacheFile);
 locked = false;
 string content;
 content = StringUtil.PW(bytes);
@@ -302,22 +302,22 @@ throw new System.Exception("'OauthToken' and'OauthRefreshToken' is missing.");
 string key;
 key = j(int.Parse(grantType), clientId, clientSecret, authUrl, tokenUrl, scope);
 await StoreTokenAsync(key, token, refreshToken, long.Parse(timestamp), long.Parse(expiresIn), false);
-cm("Loaded OAuth cache file '" + Tn + "' successfully.");
+cm("Loaded OAuth cache file '" + tokenCacheFile + "' successfully.");
 }
 catch (Exception ex)
 {
-FireError(305, "Failed to read OAuth token information from file '" + Tn + "'. " + MailException.DescribeError(ex));
+FireError(305, "Failed to read OAuth token information from file '" + tokenCacheFile + "'. " + MailException.DescribeError(ex));
 }
 finally
 {
 if (locked)
-await ReleaseFileLockAsync(Tn);
+await ReleaseFileLockAsync(tokenCacheFile);
 }
     }
 
     internal async Task InitializeAsync()
     {
-await Server.ConnectAsync(hhe, pC());
+await Server.ConnectAsync(webServerHost, pC());
     }
 
     internal async Task BeginLoginAsync()
@@ -334,7 +334,7 @@ await ContinueAsync(4);
 
     private async Task FlushAsync()
     {
-hhm = true;
+cancelled = true;
 await FinishAsync2();
     }
 

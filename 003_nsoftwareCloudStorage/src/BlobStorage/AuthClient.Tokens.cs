@@ -86,7 +86,7 @@ namespace BlobStorage {
         }
         public async global::System.Threading.Tasks.Task RequestDeviceTokenAsync() {
             if (global::BlobStorage.AuthClient.IsEmpty(this.accessToken)) {
-                if (global::BlobStorage.AuthClient.IsEmpty(this.AuthCode)) {
+                if (global::BlobStorage.AuthClient.IsEmpty(this.authorizationCode)) {
                     this.authorizationUrl = await this.GetAuthorizationUrlAsync();
                     throw new global::BlobStorage.MailException(809, "DeviceUserCode must be set before calling this method.");
                 }
@@ -96,7 +96,7 @@ namespace BlobStorage {
             }
         }
         public async global::System.Threading.Tasks.Task<string> GetAuthorizationAsync() {
-            this.completed = false;
+            this.cancelled = false;
             if (global::BlobStorage.AuthClient.IsEmpty(this.refreshToken)) {
                 switch (this.grantType) {
                 case 3:

@@ -254,7 +254,7 @@ internal sealed class OAuthConnection : AuthClient {
 		}
 		else if(entry.MatchesKey("OAuthPasswordGrantUsername")) {
 			if(entry.IsKeyOnly()) {
-				return(y);
+				return(username);
 			}
 			else {
 				Kr(entry.RawValue());
