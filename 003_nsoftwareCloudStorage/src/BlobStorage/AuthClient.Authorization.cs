@@ -13,10 +13,10 @@ namespace BlobStorage
 			string resourceId = null;
 			try
 			{
-				await qp();
+				await ClearRequestBodyAsync();
 				bE("Bearer " + ByteSlicer.gg(3, this.accessToken));
 
-				BF("https://api.office.com/discovery/v2.0/me/services");
+				SetRequestUrl("https://api.office.com/discovery/v2.0/me/services");
 				await Bj(1);
 			}
 			catch (MailException e)
@@ -47,12 +47,12 @@ namespace BlobStorage
 						string entryPath = path + "/[" + entryIndex.ToString() + "]";
 
 						responseJson.SetPendingError(entryPath);
-						string capability = EE("capability");
-						string apiVersion = EE("serviceApiVersion");
+						string capability = GetJsonField("capability");
+						string apiVersion = GetJsonField("serviceApiVersion");
 						if (StringUtil.Xd(capability, office365Capability) && StringUtil.Xd(apiVersion, office365ApiVersion))
 						{
-							office365Endpoint = EE("serviceEndpointUri");
-							resourceId = EE("serviceResourceId");
+							office365Endpoint = GetJsonField("serviceEndpointUri");
+							resourceId = GetJsonField("serviceResourceId");
 							break;
 						}
 					}
@@ -68,7 +68,7 @@ namespace BlobStorage
 			{
 				throw new MailException(812, "An Office 365 service matching the specified capability and API version could not be found.");
 			}
-			EB(resourceId);
+			SetOffice365Resource(resourceId);
 			await RequestTokenAsync(true);
 		}
 
@@ -77,9 +77,9 @@ namespace BlobStorage
 			MailException pendingError = null;
 			try
 			{
-				BZ(StringUtil.PA(requestBody));
+				SetRequestBody(StringUtil.PA(requestBody));
 				cN("application/x-www-form-urlencoded");
-				BF(requestUrl);
+				SetRequestUrl(requestUrl);
 				await Bj(2);
 			}
 			catch (MailException e)
@@ -118,7 +118,7 @@ namespace BlobStorage
 				string fieldName = field.Name().ToLower(CultureInfo.InvariantCulture);
 				if (fieldName.Equals("access_token"))
 				{
-					P(field.Value());
+					SetAccessToken(field.Value());
 					string[] tokenParts = StringUtil.Xn(accessToken, ".");
 					if (tokenParts.Length == 3 && ByteSlicer.Tg(StringUtil.Pd(tokenParts[1])))
 					{
@@ -150,11 +150,11 @@ namespace BlobStorage
 				}
 				else if (fieldName.Equals("token_type"))
 				{
-					KK(field.Value());
+					SetTokenType(field.Value());
 				}
 				else if (fieldName.Equals("expires_in"))
 				{
-					KE(field.Value());
+					SetExpiresIn(field.Value());
 				}
 			}
 
@@ -179,7 +179,7 @@ namespace BlobStorage
 
 		private async Task AuthorizeInteractiveAsync(bool requireAuthCode, bool forceLaunch)
 		{
-			if (!IL())
+			if (!GetAllowLaunchBrowser())
 			{
 				throw new MailException(816, "AllowLaunchBrowser is false, launch browser failed.");
 			}
@@ -191,7 +191,7 @@ namespace BlobStorage
 				}
 				if (KY(this.redirectUri))
 				{
-					this.redirectUri = (pV() ? "https" : "http") + "://" + this.webServerHost + ":" + this.Server.GetLocalPort().ToString();
+					this.redirectUri = (GetWebServerSslEnabled() ? "https" : "http") + "://" + this.webServerHost + ":" + this.Server.GetLocalPort().ToString();
 				}
 			}
 			if (rebuildAuthorizationUrl)
@@ -202,7 +202,7 @@ namespace BlobStorage
 			rebuildAuthorizationUrl = true;
 			string[] browserArgs = new string[]
 			{
-				Ig()
+				GetBrowserCommand()
 			};
 			if (clientProfile == 3)
 			{
@@ -283,7 +283,7 @@ namespace BlobStorage
 		{
 			if (KY(this.accessToken))
 			{
-				jwtAssertion = IH();
+				jwtAssertion = CreateJwt();
 				await RequestTokenAsync(false);
 			}
 		}
@@ -294,7 +294,7 @@ namespace BlobStorage
 			{
 				return;
 			}
-			if (!IL())
+			if (!GetAllowLaunchBrowser())
 			{
 				throw new MailException(816, "AllowLaunchBrowser is false, launch browser failed.");
 			}
@@ -304,7 +304,7 @@ namespace BlobStorage
 				{
 					await InitializeAsync();
 				}
-				this.redirectUri = (pV() ? "https" : "http") + "://" + this.webServerHost + ":" + this.Server.GetLocalPort().ToString();
+				this.redirectUri = (GetWebServerSslEnabled() ? "https" : "http") + "://" + this.webServerHost + ":" + this.Server.GetLocalPort().ToString();
 			}
 			if (rebuildAuthorizationUrl)
 			{
@@ -314,7 +314,7 @@ namespace BlobStorage
 			rebuildAuthorizationUrl = true;
 			string[] browserArgs = new string[]
 			{
-				Ig()
+				GetBrowserCommand()
 			};
 			if (clientProfile == 3)
 			{

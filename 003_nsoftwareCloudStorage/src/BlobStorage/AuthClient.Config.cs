@@ -11,8 +11,8 @@ namespace BlobStorage {
 			MailException ex = null;
 			try
 			{
-				this.BZ(Defaults.bbw);
-				this.BF(this.tokenInfoUrl + "?access_token=" + this.I());
+				this.SetRequestBody(Defaults.bbw);
+				this.SetRequestUrl(this.tokenInfoUrl + "?access_token=" + this.GetOAuthToken());
 				await this.Bj(1);
 			}
 			catch (MailException e) {
@@ -69,18 +69,18 @@ namespace BlobStorage {
 				return "";
 			}
 			else if (t.MatchesKey("AuthorizationTokenType")) {
-				if (t.IsKeyOnly())  { return this.pI(); }
-				this.KK(t.RawValue());
+				if (t.IsKeyOnly())  { return this.GetTokenType(); }
+				this.SetTokenType(t.RawValue());
 				return "";
 			}
 			else if (t.MatchesKey("WebServerResponse")) {
-				if (t.IsKeyOnly())  { return this.pD(); }
-				this.KX(t.RawValue());
+				if (t.IsKeyOnly())  { return this.GetWebServerResponse(); }
+				this.SetWebServerResponse(t.RawValue());
 				return "";
 			}
 			else if (t.MatchesKey("WebServerFailedResponse")) {
-				if (t.IsKeyOnly())  { return this.pH(); }
-				this.KU(t.RawValue());
+				if (t.IsKeyOnly())  { return this.GetWebServerFailedResponse(); }
+				this.SetWebServerFailedResponse(t.RawValue());
 				return "";
 			}
 			else if (t.MatchesKey("PollingInterval")) {
@@ -150,8 +150,8 @@ namespace BlobStorage {
 				return "";
 			}
 			else if (t.MatchesKey("JWTSignatureAlgorithm")) {
-				if (t.IsKeyOnly())  { return this.IU(); }
-				this.Es(t.RawValue());
+				if (t.IsKeyOnly())  { return this.GetJwtSignatureAlgorithm(); }
+				this.SetJwtSignatureAlgorithm(t.RawValue());
 				return "";
 			}
 			else if (t.MatchesKey("JWTValidityTime")) {
@@ -160,8 +160,8 @@ namespace BlobStorage {
 				return "";
 			}
 			else if (t.MatchesKey("JWTHeader")) {
-				if (t.IsKeyOnly())  { return this.pg(); }
-				this.Kh(t.RawValue());
+				if (t.IsKeyOnly())  { return this.GetJwtHeader(); }
+				this.SetJwtHeader(t.RawValue());
 				return "";
 			}
 			else if (t.MatchesKey("JWTServiceProvider")) {
@@ -230,8 +230,8 @@ namespace BlobStorage {
 				return "";
 			}
 			else if (t.MatchesKey("Office365Resource")) {
-				if (t.IsKeyOnly())  { return this.Io(); }
-				this.EB(t.RawValue());
+				if (t.IsKeyOnly())  { return this.GetOffice365Resource(); }
+				this.SetOffice365Resource(t.RawValue());
 				return "";
 			}
 			else if (t.MatchesKey("Office365ServiceCapability")) {
@@ -361,7 +361,7 @@ namespace BlobStorage {
 				return "";
 			}
 			else if (t.MatchesKey("PKCEVerifier")) {
-				if (t.IsKeyOnly())  { return this.Q(); }
+				if (t.IsKeyOnly())  { return this.GetPkceVerifier(); }
 				this.Q(t.RawValue());
 				return "";
 			}

@@ -22,12 +22,12 @@ namespace BlobStorage
       }
       bool adminConsent = false;
       StringList firstTree = new StringList();
-      this.a(queryString, "&", firstTree);
+      this.SplitInto(queryString, "&", firstTree);
       this.Pairs.Clear();
       StringList pair = new StringList();
       for (int matchCount = 0; matchCount < firstTree.GetCount(); matchCount++) {
         pair.Clear();
-        this.a(firstTree.GetString(matchCount), "=", pair);
+        this.SplitInto(firstTree.GetString(matchCount), "=", pair);
         if (pair.GetCount() == 2) {
           pair.InsertAt(1, ByteSlicer.TT(pair.GetString(1)));
           this.Pairs.Add(new NameValuePair(pair.GetString(0), pair.GetString(1), false));
@@ -52,7 +52,7 @@ namespace BlobStorage
           }
         }
       } 
-      else if (this.Kj(1)) {
+      else if (this.UsesGrantType(1)) {
         if (!firstText.Equals("/nsoftwareURLFragmentResolver")) {
           string html = "<!DOCTYPE html>\n<html lang=\"en\">\n    <HEAD>\n      <script>\n          window.onload = function(e) {\n              var url = window.location.href\n              var pos = url.indexOf('#')\n              var para = url.substring(pos + 1)\n              var getUrl = '" + (this.Server.IsVersionSet() ? "https://" : "http://") + this.Server.GetLocalHost() + ":" + this.Server.GetLocalPort() + "/nsoftwareURLFragmentResolver?' + para\n              var http = new(this.XMLHttpRequest || ActiveXObject)('MSXML2.XMLHTTP.3.0');\n              http.open('GET', getUrl, true);\n              http.send(null);\n          }\n      </script>\n    </HEAD>\n    <body><h3 style='color:green;margin:30px'>OAuth Get Authorization Successful!</h3></body>\n</HTML>";
           string headerText = "HTTP/1.1 200 OK\r\nContent-Length: " + html.Length + "\r\nContent-Type: text/html\r\n";
@@ -65,26 +65,26 @@ namespace BlobStorage
           string lookupKey = ((NameValuePair)this.Pairs[depth]).Name().ToLower(System.Globalization.CultureInfo.InvariantCulture);
           string lookupValue = ((NameValuePair)this.Pairs[depth]).Value();
           if (lookupKey.Equals("access_token")) {
-            this.P(lookupValue);
+            this.SetAccessToken(lookupValue);
             adminConsent = true;
           } 
           else if (lookupKey.Equals("refresh_token")) {
             this.r(lookupValue);
           } 
           else if (lookupKey.Equals("token_type")) {
-            this.KK(lookupValue);
+            this.SetTokenType(lookupValue);
           } 
           else if (lookupKey.Equals("expires_in")) {
-            this.KE(lookupValue);
+            this.SetExpiresIn(lookupValue);
           } 
           else if (lookupKey.Equals("code")) {
-            this.o(lookupValue);
+            this.SetAuthorizationCode(lookupValue);
           }
         }
       } 
       else {
         for (int codeIndex = 0; codeIndex < this.Pairs.Count; codeIndex++) {
-          if (OC(((NameValuePair)this.Pairs[codeIndex]).Name(), "code")) {
+          if (AreEqual(((NameValuePair)this.Pairs[codeIndex]).Name(), "code")) {
             this.authorizationCode = ((NameValuePair)this.Pairs[codeIndex]).Value();
             adminConsent = true;
             break;

@@ -12,8 +12,8 @@ internal partial class AuthClient : HttpClientSession {
       long number2) { }
 
   public override void Reinitialize() {
-    IE();
-    BZ(Defaults.bbw);
+    ClearSettings();
+    SetRequestBody(Defaults.bbw);
     TaskHelper.a(base.SendRequestAsync(4));
   }
 
@@ -151,7 +151,7 @@ internal partial class AuthClient : HttpClientSession {
     }
     await SendTokenRequestAsync(serverAuthUrl, form.T(), true);
     authorizationCode = Kz("device_code");
-    KE(Kz("expires_in"));
+    SetExpiresIn(Kz("expires_in"));
     interval = Kz("interval");
     if (!KY(interval)) { pollInterval = StringUtil.ParseInt(interval); }
   }
@@ -174,8 +174,8 @@ internal partial class AuthClient : HttpClientSession {
     form.a("&grant_type=");
     form.a(deviceGrantType);
     status = "authorization_pending";
-    while (!this.cancelled && expiresIn > 0 && KY(accessToken) && OC(status, "authorization_pending")) {
-      await EP(pollInterval);
+    while (!this.cancelled && expiresIn > 0 && KY(accessToken) && AreEqual(status, "authorization_pending")) {
+      await WaitSecondsAsync(pollInterval);
       expiresIn = expiresIn - pollInterval;
       await SendTokenRequestAsync(tokenUrl, form.T(), false);
       status = Kz("error");
@@ -237,7 +237,7 @@ internal partial class AuthClient : HttpClientSession {
           if (jwtServiceProvider == 1 && !StringUtil.PU(jwtCertStore)) {
             assertion = "";
             try {
-              assertion = IH();
+              assertion = CreateJwt();
             } catch (Exception) {
             }
             if (assertion.Length > 0) {
@@ -256,7 +256,7 @@ internal partial class AuthClient : HttpClientSession {
       }
       form.a("&grant_type=" + (refresh ? "refresh_token" : "authorization_code"));
     }
-    if (!(KY(office365Capability) || KY(office365ApiVersion)) && KY(Io())) { EB("https://api.office.com/discovery/"); }
+    if (!(KY(office365Capability) || KY(office365ApiVersion)) && KY(GetOffice365Resource())) { SetOffice365Resource("https://api.office.com/discovery/"); }
     for (index = 0; index < extraParamNames.GetCount(); index++) {
       form.a("&");
       form.a(extraParamNames.GetString(index));

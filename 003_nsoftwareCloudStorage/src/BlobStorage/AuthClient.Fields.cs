@@ -114,11 +114,11 @@ internal partial class AuthClient : HttpClientSession {
 		Server = new HttpSession(this, context);
 		responseJson = new StreamProcessor(this, context);
 		jwtJson = new StreamProcessor(this, context);
-		IE();
+		ClearSettings();
 	}
 
 	// the settings' defaults (OAuthAuthorizer.ClearSettings)
-	internal void IE() {
+	internal void ClearSettings() {
 		accessToken = "";
 		authorizationCode = "";
 		scope = "";
@@ -165,12 +165,12 @@ internal partial class AuthClient : HttpClientSession {
 	}
 
 	// the request: URL, body, send (1 GET, 2 POST, 4 reset) and the response's body
-	internal void BF(string url) { tj(url, false); }
-	internal void BZ(byte[] data) { SetPostData(data, 0, data.Length); }
+	internal void SetRequestUrl(string url) { tj(url, false); }
+	internal void SetRequestBody(byte[] data) { SetPostData(data, 0, data.Length); }
 	internal async Task Bj(int kind) { await SendRequestAsync(kind); }
 	internal async Task ContinueAsync(int kind) { await SendRequestAsync(kind); }
 	internal async Task FinishAsync2() { await SendRequestAsync(0); }
-	internal async Task qp() { BZ(Defaults.bbw); await Task.Yield(); }
+	internal async Task ClearRequestBodyAsync() { SetRequestBody(Defaults.bbw); await Task.Yield(); }
 	internal void cA(string user) { X = user; }
 	internal void co(string password) { fuu = password; }
 	internal void SetAuthUser(string user) { X = user; }
@@ -178,51 +178,51 @@ internal partial class AuthClient : HttpClientSession {
 
 	internal static new bool KY(string value) { return IsEmpty(value); }
 	internal static bool IsEmpty(string value) { return (value == null) || !(value.Length > 0); }
-	internal static bool OC(string a, string b) { return string.Equals(a, b); }
+	internal static bool AreEqual(string a, string b) { return string.Equals(a, b); }
 
 	// AccessToken, AuthorizationCode, AuthorizationScope, ClientId, ClientSecret, ClientProfile, GrantType,
 	// RefreshToken, ReturnURL, ServerAuthURL, ServerTokenURL
-	internal void P(string value) { accessToken = value; }
-	internal string I() { return accessToken; }
+	internal void SetAccessToken(string value) { accessToken = value; }
+	internal string GetOAuthToken() { return accessToken; }
 	internal new string GetUseMasterThread() { return accessToken; }
-	internal new void o(string value) { authorizationCode = value; }
-	internal new string GetTimeout() { return authorizationCode; }
-	internal new void B(string value) { scope = value; }
-	internal void c(string value) { clientId = value; }
-	internal void V(string value) { clientSecret = value; }
-	internal void U(int value) { clientProfile = value; }
-	internal new int GetThreadUiCulture() { return clientProfile; }
-	internal void SetRegion(int value) { grantType = value; }
+	internal void SetAuthorizationCode(string value) { authorizationCode = value; }
+	internal string GetAuthorizationCode() { return authorizationCode; }
+	internal void SetScope(string value) { scope = value; }
+	internal void SetClientId(string value) { clientId = value; }
+	internal void SetClientSecret(string value) { clientSecret = value; }
+	internal void SetClientProfile(int value) { clientProfile = value; }
+	internal int GetClientProfile() { return clientProfile; }
+	internal void SetGrantType(int value) { grantType = value; }
 	internal void r(string value) { refreshToken = value; }
 	internal void SetRefreshToken(string value) { refreshToken = value; }
 	internal string GetRefreshToken() { return refreshToken; }
 	internal new string GetSupportedGroups() { return refreshToken; }
-	internal void D(string value) { redirectUri = value; }
-	internal void SetReturnUrl(string value) { state = value; }
-	internal new void SetEncryptionKey(string value) { serverAuthUrl = value; }
+	internal void SetRedirectUri(string value) { redirectUri = value; }
+	internal void SetState(string value) { state = value; }
+	internal void SetServerAuthUrl(string value) { serverAuthUrl = value; }
 	internal void SetServerUrl(string value) { redirectUri = value; }
-	internal void KP(string value) { tokenUrl = value; }
-	internal void EX(bool value) { allowLaunchBrowser = value; }
-	internal bool IL() { return allowLaunchBrowser; }
+	internal void SetTokenUrl(string value) { tokenUrl = value; }
+	internal void SetAllowLaunchBrowser(bool value) { allowLaunchBrowser = value; }
+	internal bool GetAllowLaunchBrowser() { return allowLaunchBrowser; }
 
 	// the token cache's key and the values handed to OnTokenReceived / OnAuthorizationComplete
-	internal new string j(int type, string id, string secret, string authUrl, string tokenUrl, string tokenScope) {
+	internal string BuildCacheKey(int type, string id, string secret, string authUrl, string tokenUrl, string tokenScope) {
 		return "OauthGrantType=" + type + "\r\nOauthClientID=" + id + "\r\nOauthClientSecret=" + secret + "\r\nOauthServerAuthURL=" + authUrl + "\r\nOauthServerTokenURL=" + tokenUrl + "\r\nOauthAuthorizationScope=" + tokenScope + "\r\n";
 	}
-	internal string IW() { return j(grantType, clientId, clientSecret, serverAuthUrl, tokenUrl, scope); }
-	internal string GetCacheId() { return IW(); }
-	internal int GetProfile() { return grantType; }
-	internal string GetServerUrl() { return clientId; }
-	internal string GetClientName() { return clientSecret; }
-	internal string GetClientCredential() { return serverAuthUrl; }
-	internal string GetRequestedScope() { return tokenUrl; }
-	internal string GetStoreKey() { return scope; }
-	internal bool IsServerUnset() { return false; }     // the hosted redirect (OAuthAuthorizer.UsesHostedRedirect), off as there
-	internal string GetListenerHost() { return redirectUri; }
-	internal int GetListenerPort() { return pC(); }
+	internal string GetCacheKey() { return BuildCacheKey(grantType, clientId, clientSecret, serverAuthUrl, tokenUrl, scope); }
+	internal string GetCacheId() { return GetCacheKey(); }
+	internal int GetGrantType() { return grantType; }
+	internal string GetClientId() { return clientId; }
+	internal string GetClientSecret() { return clientSecret; }
+	internal string GetServerAuthUrl() { return serverAuthUrl; }
+	internal string GetTokenUrl() { return tokenUrl; }
+	internal string GetScope() { return scope; }
+	internal bool UsesHostedRedirect() { return false; }     // the hosted redirect (OAuthAuthorizer.UsesHostedRedirect), off as there
+	internal string GetRedirectUri() { return redirectUri; }
+	internal int GetListenerPort() { return GetWebServerPort(); }
 
 	// expires_in
-	internal void KE(string value) {
+	internal void SetExpiresIn(string value) {
 		try {
 			expiresIn = int.Parse(value.Trim());
 		} catch (Exception) {
@@ -234,7 +234,7 @@ internal partial class AuthClient : HttpClientSession {
 	internal new long ClearOwner() { return expiresIn; }
 
 	// AuthorizationTokenType
-	internal void KK(string value) {
+	internal void SetTokenType(string value) {
 		value = value.ToLower(CultureInfo.InvariantCulture);
 		if (value.Equals("bearer")) {
 			tokenType = 0;
@@ -242,7 +242,7 @@ internal partial class AuthClient : HttpClientSession {
 			tokenType = 1;
 		}
 	}
-	internal string pI() {
+	internal string GetTokenType() {
 		switch (tokenType) {
 			case 0:
 				return "Bearer";
@@ -251,40 +251,40 @@ internal partial class AuthClient : HttpClientSession {
 		}
 		return "Unknown";
 	}
-	internal new string IsTlsExtended() { return pI(); }
+	internal new string IsTlsExtended() { return GetTokenType(); }
 
 	// the web server's pages, host, port, reuse, SSL and its being active
-	internal void KX(string value) { SuccessPage = value; }
-	internal string pD() { return SuccessPage; }
+	internal void SetWebServerResponse(string value) { SuccessPage = value; }
+	internal string GetWebServerResponse() { return SuccessPage; }
 	internal new string IsAllowResume() { return SuccessPage; }
-	internal void KU(string value) { FailurePage = value; }
-	internal string pH() { return FailurePage; }
+	internal void SetWebServerFailedResponse(string value) { FailurePage = value; }
+	internal string GetWebServerFailedResponse() { return FailurePage; }
 	internal new string IsConnectPending() { return FailurePage; }
-	internal void KF(string value) { webServerHost = value; }
-	internal new string GetCertificate() { return webServerHost; }
-	internal void KM(int value) { Server.SetLocalPort(value); }
-	internal int pC() { return Server.GetLocalPort(); }
-	internal new int IsExtendedRecords() { return pC(); }
-	internal void KL(bool value) { reuseWebServer = value; }
-	internal new bool GetClientCertificate() { return reuseWebServer; }
+	internal void SetWebServerHost(string value) { webServerHost = value; }
+	internal string GetWebServerHost() { return webServerHost; }
+	internal void SetWebServerPort(int value) { Server.SetLocalPort(value); }
+	internal int GetWebServerPort() { return Server.GetLocalPort(); }
+	internal new int IsExtendedRecords() { return GetWebServerPort(); }
+	internal void SetReuseWebServer(bool value) { reuseWebServer = value; }
+	internal bool GetReuseWebServer() { return reuseWebServer; }
 	private bool useHttps = false;
-	internal void Ko(bool value) { useHttps = value; }
-	internal new bool pV() { return useHttps; }
+	internal void SetWebServerSslEnabled(bool value) { useHttps = value; }
+	internal bool GetWebServerSslEnabled() { return useHttps; }
 	internal new bool GetTextEncoding() { return useHttps; }
-	internal new bool GetServerCertificate() { return Server.GetTimeout(); }
-	internal new void Ks(CertificateHandle certificate) { Server.SetSslCertificate(certificate); }
+	internal bool IsWebServerActive() { return Server.GetTimeout(); }
+	internal void SetWebServerCertificate(CertificateHandle certificate) { Server.SetSslCertificate(certificate); }
 
 	// BrowserResponseTimeout, IncludeEmptyRedirectURI, PasswordGrantUsername, PKCE
-	internal void KV(int value) { browserResponseTimeout = value; }
-	internal new int IsSessionAllowed() { return browserResponseTimeout; }
-	internal void Kw(bool value) { includeEmptyRedirectUri = value; }
-	internal new bool IsVerified() { return includeEmptyRedirectUri; }
-	internal void Kr(string value) { username = value; }
-	internal void KD(int value) { codeChallengeMethod = value; }
-	internal new int CloseAsync() { return codeChallengeMethod; }
-	internal void KQ(bool value) { usePkce = value; }
-	internal new bool GetServiceName() { return usePkce; }
-	internal string Q() { return pkceVerifier; }
+	internal void SetBrowserResponseTimeout(int value) { browserResponseTimeout = value; }
+	internal int GetBrowserResponseTimeout() { return browserResponseTimeout; }
+	internal void SetIncludeEmptyRedirectUri(bool value) { includeEmptyRedirectUri = value; }
+	internal bool GetIncludeEmptyRedirectUri() { return includeEmptyRedirectUri; }
+	internal void SetPasswordGrantUsername(string value) { username = value; }
+	internal void SetCodeChallengeMethod(int value) { codeChallengeMethod = value; }
+	internal int GetCodeChallengeMethod() { return codeChallengeMethod; }
+	internal void SetUsePkce(bool value) { usePkce = value; }
+	internal bool GetUsePkce() { return usePkce; }
+	internal string GetPkceVerifier() { return pkceVerifier; }
 	internal void Q(string value) { pkceVerifier = value; }
 	internal string GetCodeChallenge() {
 		if (pkceVerifier.Length == 0) {
@@ -304,27 +304,27 @@ internal partial class AuthClient : HttpClientSession {
 	}
 
 	// the JWT: header, signature algorithm, payload's XPath
-	internal new void Kh(string value) { jwtHeader = value; }
-	internal string pg() { return jwtHeader; }
-	internal string IU() { return jwtSignatureAlgorithm; }
-	internal void Es(string value) { jwtSignatureAlgorithm = value; }
-	internal new string GetTlsVersion() { return jwtPayload; }
-	internal void KT(string value) { jwtJson.SetPendingError(value); }
-	internal new string IsCheckEnabled() { return jwtJson.GetLastToken(); }
-	internal new string IsVersionSet() { return jwtJson.GetErrorMessage(); }
-	internal new int IsKeyUpdateAllowed() { return jwtJson.GetIndentLevel(); }
-	internal string KA(int index) { return ((XmlTreeNode)jwtJson.GetEvents()[index]).r(); }
-	internal string KN(int index) { return ((XmlTreeNode)jwtJson.GetEvents()[index]).pp(); }
-	internal new string IsSslEnabled() { return jwtJson.GetTimeout(); }
-	internal new string IsCompressed() { return jwtJson.GetRecordFileName(); }
-	internal new string ShutdownAsync() { return jwtJson.ResetState3(); }
+	internal void SetJwtHeader(string value) { jwtHeader = value; }
+	internal string GetJwtHeader() { return jwtHeader; }
+	internal string GetJwtSignatureAlgorithm() { return jwtSignatureAlgorithm; }
+	internal void SetJwtSignatureAlgorithm(string value) { jwtSignatureAlgorithm = value; }
+	internal string GetJwtPayload() { return jwtPayload; }
+	internal void SetJwtXPath(string value) { jwtJson.SetPendingError(value); }
+	internal string GetJwtXPath() { return jwtJson.GetLastToken(); }
+	internal string GetJwtXText() { return jwtJson.GetErrorMessage(); }
+	internal int GetJwtXChildCount() { return jwtJson.GetIndentLevel(); }
+	internal string GetJwtXChildName(int index) { return ((XmlTreeNode)jwtJson.GetEvents()[index]).r(); }
+	internal string GetJwtXChildXText(int index) { return ((XmlTreeNode)jwtJson.GetEvents()[index]).pp(); }
+	internal string GetJwtXElement() { return jwtJson.GetTimeout(); }
+	internal string GetJwtXParent() { return jwtJson.GetRecordFileName(); }
+	internal string GetJwtXSubTree() { return jwtJson.ResetState3(); }
 
 	// Office365Resource
-	internal void EB(string value) { resource = value; }
-	internal string Io() { return resource; }
+	internal void SetOffice365Resource(string value) { resource = value; }
+	internal string GetOffice365Resource() { return resource; }
 
 	// the authorization URL's parameters
-	internal new ObjectList2 RunLoopAsync() { return Pairs; }
+	internal ObjectList2 GetParams() { return Pairs; }
 	internal int FindParamIndex(string name, bool encoded) {
 		for (int index = 0; index < Pairs.Count; index++) {
 			NameValuePair param = (NameValuePair)Pairs[index];
@@ -353,7 +353,7 @@ internal partial class AuthClient : HttpClientSession {
 	internal string Kz(string name) { return GetResponseValue(name); }
 
 	// a field of the current JSON object of the token response
-	internal string EE(string name) {
+	internal string GetJsonField(string name) {
 		ObjectList children = responseJson.GetEvents();
 		for (int index = 0; index < children.Count; index++) {
 			XmlTreeNode child = (XmlTreeNode)children[index];
@@ -362,17 +362,17 @@ internal partial class AuthClient : HttpClientSession {
 		return "";
 	}
 
-	internal bool Kj(int type) { return type == grantType && (clientProfile == 0 || clientProfile == 3); }
-	internal bool CheckOption(int type) { return Kj(type); }
+	internal bool UsesGrantType(int type) { return type == grantType && (clientProfile == 0 || clientProfile == 3); }
+	internal bool CheckOption(int type) { return UsesGrantType(type); }
 	internal bool ExpectsAccessToken() { return true; }
 	internal string TransformValue(string input) { return ByteSlicer.gg(3, input); }
 
 	// wait the polling interval (seconds), or a moment between tries of the cache file's lock
-	internal async Task EP(int seconds) { await Task.Delay(seconds * 1000); }
-	internal async Task Ov() { await Task.Delay(10); }
+	internal async Task WaitSecondsAsync(int seconds) { await Task.Delay(seconds * 1000); }
+	internal async Task WaitForLockAsync() { await Task.Delay(10); }
 
 	// split text at separator into target
-	internal void a(string text, string separator, StringList target) {
+	internal void SplitInto(string text, string separator, StringList target) {
 		string[] parts = StringUtil.m(text, separator, false);
 		for (int index = 0; index < parts.Length; index++) {
 			if (parts[index].Length > 0) target.AddText(parts[index]);
@@ -380,7 +380,7 @@ internal partial class AuthClient : HttpClientSession {
 	}
 
 	// the browser's command (OAuthAuthorizer.GetBrowserCommand) and its start
-	internal string Ig() {
+	internal string GetBrowserCommand() {
 		string platform = "win";
 		if (Environment.OSVersion.Platform == PlatformID.Unix) {
 			if (Directory.Exists("/Applications") && Directory.Exists("/System")) platform = "mac";
@@ -415,7 +415,7 @@ internal partial class AuthClient : HttpClientSession {
 	}
 
 	// the JWT assertion (OAuthAuthorizer.CreateJwt), signed RS256 with the JWTCertStore's key
-	internal string IH() {
+	internal string CreateJwt() {
 		string issuer = jwtIssuer;
 		string subject = jwtSubject;
 		if (jwtServiceProvider == 1) {

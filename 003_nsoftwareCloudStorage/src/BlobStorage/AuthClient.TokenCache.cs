@@ -135,7 +135,7 @@ catch (Exception)
 
 }
 }
-await Ov();
+await WaitForLockAsync();
 lockFile = null;
 }
 if (error == null)
@@ -170,7 +170,7 @@ catch (Exception e)
 if (error == null)
 error = MailException.DescribeError(e);
 }
-await Ov();
+await WaitForLockAsync();
 lockFile = null;
 }
 if (error == null)
@@ -185,7 +185,7 @@ if (tokenCacheKeys.Count == 0)
 await PollAsync();
 }
 int index;
-index = tokenCacheKeys.IndexOf(IW());
+index = tokenCacheKeys.IndexOf(GetCacheKey());
 if (index >= 0)
 {
 tokens[0] = tokenCacheValues[index * 4];
@@ -300,7 +300,7 @@ throw new System.Exception("'OauthTokenExpiresIn' is missing.");
 if (token.Length == 0 && refreshToken.Length == 0)
 throw new System.Exception("'OauthToken' and'OauthRefreshToken' is missing.");
 string key;
-key = j(int.Parse(grantType), clientId, clientSecret, authUrl, tokenUrl, scope);
+key = BuildCacheKey(int.Parse(grantType), clientId, clientSecret, authUrl, tokenUrl, scope);
 await StoreTokenAsync(key, token, refreshToken, long.Parse(timestamp), long.Parse(expiresIn), false);
 cm("Loaded OAuth cache file '" + tokenCacheFile + "' successfully.");
 }
@@ -317,7 +317,7 @@ await ReleaseFileLockAsync(tokenCacheFile);
 
     internal async Task InitializeAsync()
     {
-await Server.ConnectAsync(webServerHost, pC());
+await Server.ConnectAsync(webServerHost, GetWebServerPort());
     }
 
     internal async Task BeginLoginAsync()
@@ -327,8 +327,8 @@ await Server.LoadAsync();
 
     private async Task StartSessionAsync()
     {
-IE();
-BZ(Defaults.bbw);
+ClearSettings();
+SetRequestBody(Defaults.bbw);
 await ContinueAsync(4);
     }
 

@@ -229,20 +229,20 @@ namespace BlobStorage {
             long[] expiresIn;
             expiresIn = new long[1];
             await this.GetTokenFieldsAsync(accessTokens, refreshTokens, issuedAt, expiresIn);
-            this.OnTokenReceived(this.GetProfile(), this.GetServerUrl(), this.GetClientName(), this.GetClientCredential(), this.GetRequestedScope(), this.GetStoreKey(), accessTokens, refreshTokens, issuedAt, expiresIn);
+            this.OnTokenReceived(this.GetGrantType(), this.GetClientId(), this.GetClientSecret(), this.GetServerAuthUrl(), this.GetTokenUrl(), this.GetScope(), accessTokens, refreshTokens, issuedAt, expiresIn);
             if ((accessTokens[0].Length > 0) && ((global::BlobStorage.Clock.GetMilliseconds() < (issuedAt[0] + ((expiresIn[0] * 1000L) * 0.9))))) {
                 return accessTokens[0];
             }
             if (useInteractive) {
-                if (this.IsServerUnset()) {
+                if (this.UsesHostedRedirect()) {
                     this.SetServerUrl("https://oauth.nsoftware.com/oauth");
                     await this.InitializeAsync();
-                    this.SetReturnUrl(global::BlobStorage.ByteSlicer.a(global::BlobStorage.ByteSlicer.TO("http://localhost:" + this.GetListenerPort().ToString())));
+                    this.SetState(global::BlobStorage.ByteSlicer.a(global::BlobStorage.ByteSlicer.TO("http://localhost:" + this.GetListenerPort().ToString())));
                 }
                 else {
-                    if (!this.GetListenerHost().Equals("")) {
+                    if (!this.GetRedirectUri().Equals("")) {
                         await this.InitializeAsync();
-                        this.SetReturnUrl(global::BlobStorage.ByteSlicer.a(global::BlobStorage.ByteSlicer.TO("http://localhost:" + this.GetListenerPort().ToString())));
+                        this.SetState(global::BlobStorage.ByteSlicer.a(global::BlobStorage.ByteSlicer.TO("http://localhost:" + this.GetListenerPort().ToString())));
                     }
                 }
             }
@@ -262,7 +262,7 @@ namespace BlobStorage {
             logMessage = global::BlobStorage.TextBuffer3.Format("OAuth token obtained. (timestamp=%lld, expire=%lld)", issuedAt[0], expiresIn[0]);
             this.cm(logMessage);
             await this.StoreTokenAsync(this.GetCacheId(), accessToken, this.GetRefreshToken(), issuedAt[0], expiresIn[0], true);
-            this.OnAuthorizationComplete(this.GetProfile(), this.GetServerUrl(), this.GetClientName(), this.GetClientCredential(), this.GetRequestedScope(), this.GetStoreKey(), accessToken, this.GetRefreshToken(), issuedAt[0], expiresIn[0]);
+            this.OnAuthorizationComplete(this.GetGrantType(), this.GetClientId(), this.GetClientSecret(), this.GetServerAuthUrl(), this.GetTokenUrl(), this.GetScope(), accessToken, this.GetRefreshToken(), issuedAt[0], expiresIn[0]);
             if (useInteractive && ((global::BlobStorage.ServerSocketBase)this.Server).GetTimeout()) {
                 await this.BeginLoginAsync();
             }

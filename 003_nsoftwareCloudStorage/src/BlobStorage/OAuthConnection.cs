@@ -49,8 +49,8 @@ internal sealed class OAuthConnection : AuthClient {
 		tokenRequestFlag = false;
 		accessToken = "";
 		await base.RunSessionAsync();
-		KQ(true);
-		KD(2);
+		SetUsePkce(true);
+		SetCodeChallengeMethod(2);
 	}
 	public override void Reinitialize() {
 		request.Reset();
@@ -58,23 +58,23 @@ internal sealed class OAuthConnection : AuthClient {
 		tokenRequestFlag = false;
 		accessToken = "";
 		base.Reinitialize();
-		KQ(true);
-		KD(2);
+		SetUsePkce(true);
+		SetCodeChallengeMethod(2);
 	}
 	public async Task SetSynchronizeEvents(bool refresh) {
-		EX(refresh);
-		P(request.GetAddress());
-		B(request.GetToken());
-		c(request.GetAccount());
-		V(request.GetRegion());
-		U(request.GetMode());
-		SetRegion(request.GetRuntimeName());
+		SetAllowLaunchBrowser(refresh);
+		SetAccessToken(request.GetAddress());
+		SetScope(request.GetToken());
+		SetClientId(request.GetAccount());
+		SetClientSecret(request.GetRegion());
+		SetClientProfile(request.GetMode());
+		SetGrantType(request.GetRuntimeName());
 		r(request.GetAgent());
-		D(request.GetLocale());
-		SetEncryptionKey(request.GetChannel());
-		KP(request.GetSignature());
-		if(GetThreadUiCulture() == 1) {
-			o(request.GetNewLine());
+		SetRedirectUri(request.GetLocale());
+		SetServerAuthUrl(request.GetChannel());
+		SetTokenUrl(request.GetSignature());
+		if(GetClientProfile() == 1) {
+			SetAuthorizationCode(request.GetNewLine());
 		}
 		try {
 			accessToken = await base.EU(tokenRequestFlag);
@@ -91,7 +91,7 @@ internal sealed class OAuthConnection : AuthClient {
 			accessToken = "Bearer " + accessToken;
 		}
 		
-		request.SetNewLine(GetTimeout());
+		request.SetNewLine(GetAuthorizationCode());
 		request.SetAddress(GetUseMasterThread());
 		request.SetAgent(GetSupportedGroups());
 	}
@@ -131,7 +131,7 @@ internal sealed class OAuthConnection : AuthClient {
 				return(IsTlsExtended());
 			}
 			else {
-				KK(entry.RawValue());
+				SetTokenType(entry.RawValue());
 			}
 		}
 		else if(entry.MatchesKey("OAuthAutomaticRefresh")) {
@@ -144,49 +144,49 @@ internal sealed class OAuthConnection : AuthClient {
 		}
 		else if(entry.MatchesKey("OAuthBrowserResponseTimeout")) {
 			if(entry.IsKeyOnly()) {
-				return(IsSessionAllowed().ToString() ??"");
+				return(GetBrowserResponseTimeout().ToString() ??"");
 			}
 			else {
-				KV(entry.AsInt());
+				SetBrowserResponseTimeout(entry.AsInt());
 			}
 		}
 		else if(entry.MatchesKey("OAuthIncludeEmptyRedirectURI")) {
 			if(entry.IsKeyOnly()) {
-				return(IsVerified() ?"True" : "False");
+				return(GetIncludeEmptyRedirectUri() ?"True" : "False");
 			}
 			else {
-				Kw(entry.AsBool());
+				SetIncludeEmptyRedirectUri(entry.AsBool());
 			}
 		}
 		else if(entry.MatchesKey("OAuthJWTPayload")) {
 			if(entry.IsKeyOnly()) {
-				return(GetTlsVersion());
+				return(GetJwtPayload());
 			}
 		}
 		else if(entry.MatchesKey("OAuthJWTXPath")) {
 			if(entry.IsKeyOnly()) {
-				return(IsCheckEnabled());
+				return(GetJwtXPath());
 			}
 			else {
-				KT(entry.RawValue());
+				SetJwtXPath(entry.RawValue());
 			}
 		}
 		else if(entry.MatchesKey("OAuthJWTXText")) {
 			if(entry.IsKeyOnly()) {
-				return(IsVersionSet());
+				return(GetJwtXText());
 			}
 		}
 		else if(entry.MatchesKey("OAuthJWTXChildCount")) {
 			if(entry.IsKeyOnly()) {
-				return(IsKeyUpdateAllowed().ToString() ??"");
+				return(GetJwtXChildCount().ToString() ??"");
 			}
 		}
 		else if(entry.MatchesKey("OAuthJWTXChildName")) {
 			int nameIndex;
 			if(entry.IsKeyOnly()) {
 				nameIndex = entry.ParsedIndex();
-				if(nameIndex >= 0 && nameIndex < IsKeyUpdateAllowed()) {
-					return(KA(nameIndex));
+				if(nameIndex >= 0 && nameIndex < GetJwtXChildCount()) {
+					return(GetJwtXChildName(nameIndex));
 				}
 			}
 		}
@@ -194,62 +194,62 @@ internal sealed class OAuthConnection : AuthClient {
 			int textIndex;
 			if(entry.IsKeyOnly()) {
 				textIndex = entry.ParsedIndex();
-				if(textIndex >= 0 && textIndex < IsKeyUpdateAllowed()) {
-					return(KN(textIndex));
+				if(textIndex >= 0 && textIndex < GetJwtXChildCount()) {
+					return(GetJwtXChildXText(textIndex));
 				}
 			}
 		}
 		else if(entry.MatchesKey("OAuthJWTXElement")) {
 			if(entry.IsKeyOnly()) {
-				return(IsSslEnabled());
+				return(GetJwtXElement());
 			}
 		}
 		else if(entry.MatchesKey("OAuthJWTXParent")) {
 			if(entry.IsKeyOnly()) {
-				return(IsCompressed());
+				return(GetJwtXParent());
 			}
 		}
 		else if(entry.MatchesKey("OAuthJWTXSubTree")) {
 			if(entry.IsKeyOnly()) {
-				return(ShutdownAsync());
+				return(GetJwtXSubTree());
 			}
 		}
 		else if(entry.MatchesKey("OAuthParamCount")) {
 			if(entry.IsKeyOnly()) {
-				return(RunLoopAsync().Count.ToString() ??"");
+				return(GetParams().Count.ToString() ??"");
 			}
 			else {
 				int paramCount;
 				paramCount = entry.AsInt();
-				while(paramCount > 0 && RunLoopAsync().Count < paramCount) {
-					RunLoopAsync().Add(new NameValuePair());
+				while(paramCount > 0 && GetParams().Count < paramCount) {
+					GetParams().Add(new NameValuePair());
 				}
 			}
 		}
 		else if(entry.MatchesKey("OAuthParamName")) {
 			int paramNameIndex;
 			paramNameIndex = entry.ParsedIndex();
-			if(paramNameIndex >= RunLoopAsync().Count) {
+			if(paramNameIndex >= GetParams().Count) {
 				return("");
 			}
 			if(entry.IsKeyOnly()) {
-				return(((NameValuePair)RunLoopAsync()[paramNameIndex]).Name());
+				return(((NameValuePair)GetParams()[paramNameIndex]).Name());
 			}
 			else {
-				((NameValuePair)RunLoopAsync()[paramNameIndex]).SetName(entry.RawValue());
+				((NameValuePair)GetParams()[paramNameIndex]).SetName(entry.RawValue());
 			}
 		}
 		else if(entry.MatchesKey("OAuthParamValue")) {
 			int paramValueIndex;
 			paramValueIndex = entry.ParsedIndex();
-			if(paramValueIndex >= RunLoopAsync().Count) {
+			if(paramValueIndex >= GetParams().Count) {
 				return("");
 			}
 			if(entry.IsKeyOnly()) {
-				return(((NameValuePair)RunLoopAsync()[paramValueIndex]).Value());
+				return(((NameValuePair)GetParams()[paramValueIndex]).Value());
 			}
 			else {
-				((NameValuePair)RunLoopAsync()[paramValueIndex]).SetValue(entry.RawValue());
+				((NameValuePair)GetParams()[paramValueIndex]).SetValue(entry.RawValue());
 			}
 		}
 		else if(entry.MatchesKey("OAuthPasswordGrantUsername")) {
@@ -257,31 +257,31 @@ internal sealed class OAuthConnection : AuthClient {
 				return(username);
 			}
 			else {
-				Kr(entry.RawValue());
+				SetPasswordGrantUsername(entry.RawValue());
 			}
 		}
 		else if(entry.MatchesKey("OAuthPKCEChallengeEncoding")) {
 			if(entry.IsKeyOnly()) {
-				return(CloseAsync().ToString() ??"");
+				return(GetCodeChallengeMethod().ToString() ??"");
 			}
 			else {
-				KD(entry.AsInt());
+				SetCodeChallengeMethod(entry.AsInt());
 			}
 		}
 		else if(entry.MatchesKey("OAuthReUseWebServer")) {
 			if(entry.IsKeyOnly()) {
-				return(GetClientCertificate() ?"True" : "False");
+				return(GetReuseWebServer() ?"True" : "False");
 			}
 			else {
-				KL(entry.AsBool());
+				SetReuseWebServer(entry.AsBool());
 			}
 		}
 		else if(entry.MatchesKey("OAuthUsePKCE")) {
 			if(entry.IsKeyOnly()) {
-				return(GetServiceName() ?"True" : "False");
+				return(GetUsePkce() ?"True" : "False");
 			}
 			else {
-				KQ(entry.AsBool());
+				SetUsePkce(entry.AsBool());
 			}
 		}
 		else if(entry.MatchesKey("OAuthWebServerFailedResponse")) {
@@ -289,15 +289,15 @@ internal sealed class OAuthConnection : AuthClient {
 				return(IsConnectPending());
 			}
 			else {
-				KU(entry.RawValue());
+				SetWebServerFailedResponse(entry.RawValue());
 			}
 		}
 		else if(entry.MatchesKey("OAuthWebServerHost")) {
 			if(entry.IsKeyOnly()) {
-				return(GetCertificate());
+				return(GetWebServerHost());
 			}
 			else {
-				KF(entry.RawValue());
+				SetWebServerHost(entry.RawValue());
 			}
 		}
 		else if(entry.MatchesKey("OAuthWebServerPort")) {
@@ -305,7 +305,7 @@ internal sealed class OAuthConnection : AuthClient {
 				return(IsExtendedRecords().ToString() ??"");
 			}
 			else {
-				KM(entry.AsInt());
+				SetWebServerPort(entry.AsInt());
 			}
 		}
 		else if(entry.MatchesKey("OAuthWebServerResponse")) {
@@ -313,7 +313,7 @@ internal sealed class OAuthConnection : AuthClient {
 				return(IsAllowResume());
 			}
 			else {
-				KX(entry.RawValue());
+				SetWebServerResponse(entry.RawValue());
 			}
 		}
 		else if(entry.MatchesKey("OAuthWebServerCertStore")) {
@@ -347,7 +347,7 @@ internal sealed class OAuthConnection : AuthClient {
 			}
 			else {
 				certSubject = entry.RawValue();
-				Ks(new CertificateHandle(certStoreType, certStore, certStorePassword, certSubject));
+				SetWebServerCertificate(new CertificateHandle(certStoreType, certStore, certStorePassword, certSubject));
 			}
 		}
 		else if(entry.MatchesKey("OAuthWebServerSSLEnabled")) {
@@ -355,12 +355,12 @@ internal sealed class OAuthConnection : AuthClient {
 				return(GetTextEncoding() ?"True" : "False");
 			}
 			else {
-				Ko(entry.AsBool());
+				SetWebServerSslEnabled(entry.AsBool());
 			}
 		}
 		else if(entry.MatchesKey("OAuthWebServerActive")) {
 			if(entry.IsKeyOnly()) {
-				return(GetServerCertificate() ?"True" : "False");
+				return(IsWebServerActive() ?"True" : "False");
 			}
 			else {
 				if(entry.AsBool()) {
