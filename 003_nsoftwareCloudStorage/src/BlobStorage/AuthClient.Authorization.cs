@@ -17,7 +17,7 @@ namespace BlobStorage
 				bE("Bearer " + ByteSlicer.gg(3, this.accessToken));
 
 				SetRequestUrl("https://api.office.com/discovery/v2.0/me/services");
-				await Bj(1);
+				await SendRequestAsync(1);
 			}
 			catch (MailException e)
 			{
@@ -29,7 +29,7 @@ namespace BlobStorage
 			}
 
 			string response = bcj.V(this.IsAutomatic());
-			if (pendingError != null && KY(response)) throw pendingError;
+			if (pendingError != null && IsEmpty(response)) throw pendingError;
 			response = response.Trim();
 			if (response.StartsWith("{", StringComparison.Ordinal))
 			{
@@ -64,7 +64,7 @@ namespace BlobStorage
 			}
 
 			if (pendingError != null) throw pendingError;
-			if (KY(resourceId))
+			if (IsEmpty(resourceId))
 			{
 				throw new MailException(812, "An Office 365 service matching the specified capability and API version could not be found.");
 			}
@@ -80,7 +80,7 @@ namespace BlobStorage
 				SetRequestBody(StringUtil.PA(requestBody));
 				cN("application/x-www-form-urlencoded");
 				SetRequestUrl(requestUrl);
-				await Bj(2);
+				await SendRequestAsync(2);
 			}
 			catch (MailException e)
 			{
@@ -88,7 +88,7 @@ namespace BlobStorage
 			}
 
 			string responseText = this.bcj.V(this.IsAutomatic());
-			if (pendingError != null && KY(responseText))
+			if (pendingError != null && IsEmpty(responseText))
 			{
 				throw pendingError;
 			}
@@ -146,7 +146,7 @@ namespace BlobStorage
 				}
 				else if (fieldName.Equals("refresh_token"))
 				{
-					r(field.Value());
+					SetRefreshToken(field.Value());
 				}
 				else if (fieldName.Equals("token_type"))
 				{
@@ -164,12 +164,12 @@ namespace BlobStorage
 				{
 					throw pendingError;
 				}
-				string errorCode = Kz("error");
-				if (!KY(errorCode))
+				string errorCode = GetResponseValue("error");
+				if (!IsEmpty(errorCode))
 				{
 					if (ResponseMode == 4)
 					{
-						string errorDescription = Kz("error_description");
+						string errorDescription = GetResponseValue("error_description");
 						throw new MailException(811, "Error: " + errorCode + (errorDescription.Length > 0 ? ", description: " + errorDescription : ""));
 					}
 					throw new MailException(811, "Error: " + errorCode);
@@ -183,13 +183,13 @@ namespace BlobStorage
 			{
 				throw new MailException(816, "AllowLaunchBrowser is false, launch browser failed.");
 			}
-			if (KY(this.redirectUri) | forceLaunch)
+			if (IsEmpty(this.redirectUri) | forceLaunch)
 			{
 				if (!((ServerSocketBase)this.Server).GetTimeout())
 				{
 					await InitializeAsync();
 				}
-				if (KY(this.redirectUri))
+				if (IsEmpty(this.redirectUri))
 				{
 					this.redirectUri = (GetWebServerSslEnabled() ? "https" : "http") + "://" + this.webServerHost + ":" + this.Server.GetLocalPort().ToString();
 				}
@@ -211,10 +211,10 @@ namespace BlobStorage
 			string[] authorizationUrls = new string[] { authorizationUrl };
 			RaiseLaunchBrowser(authorizationUrls, browserArgs);
 			authorizationUrl = authorizationUrls[0];
-			if (!KY(browserArgs[0]))
+			if (!IsEmpty(browserArgs[0]))
 			{
 				cm("Launching a browser with the authorization URL: " + authorizationUrl);
-				P(browserArgs[0], authorizationUrl, true, createNoWindow);
+				StartBrowser(browserArgs[0], authorizationUrl, true, createNoWindow);
 			}
 			if (((ServerSocketBase)Server).GetTimeout())
 			{
@@ -251,9 +251,9 @@ namespace BlobStorage
 
 		private async Task RefreshIfNeededAsync()
 		{
-			if (KY(this.accessToken))
+			if (IsEmpty(this.accessToken))
 			{
-				if (KY(this.authorizationCode))
+				if (IsEmpty(this.authorizationCode))
 				{
 					await AuthorizeInteractiveAsync(false, false);
 				}
@@ -263,9 +263,9 @@ namespace BlobStorage
 
 		private async Task AcquireAccessTokenAsync()
 		{
-			if (KY(this.accessToken))
+			if (IsEmpty(this.accessToken))
 			{
-				if (KY(this.authorizationCode))
+				if (IsEmpty(this.authorizationCode))
 				{
 					if (rebuildAuthorizationUrl)
 					{
@@ -281,7 +281,7 @@ namespace BlobStorage
 
 		private async Task LoadSessionAsync()
 		{
-			if (KY(this.accessToken))
+			if (IsEmpty(this.accessToken))
 			{
 				jwtAssertion = CreateJwt();
 				await RequestTokenAsync(false);
@@ -290,7 +290,7 @@ namespace BlobStorage
 
 		private async Task AuthorizeBrowserAsync()
 		{
-			if (!KY(this.accessToken))
+			if (!IsEmpty(this.accessToken))
 			{
 				return;
 			}
@@ -298,7 +298,7 @@ namespace BlobStorage
 			{
 				throw new MailException(816, "AllowLaunchBrowser is false, launch browser failed.");
 			}
-			if (KY(this.redirectUri))
+			if (IsEmpty(this.redirectUri))
 			{
 				if (!((ServerSocketBase)this.Server).GetTimeout())
 				{
@@ -323,10 +323,10 @@ namespace BlobStorage
 			string[] authorizationUrls = new string[] { authorizationUrl };
 			RaiseLaunchBrowser(authorizationUrls, browserArgs);
 			authorizationUrl = authorizationUrls[0];
-			if (!KY(browserArgs[0]))
+			if (!IsEmpty(browserArgs[0]))
 			{
 				cm("Launching a browser with the authorization URL: " + authorizationUrl);
-				P(browserArgs[0], authorizationUrl, false, createNoWindow);
+				StartBrowser(browserArgs[0], authorizationUrl, false, createNoWindow);
 			}
 			if (((ServerSocketBase)Server).GetTimeout())
 			{

@@ -13,13 +13,13 @@ namespace BlobStorage {
 			{
 				this.SetRequestBody(Defaults.bbw);
 				this.SetRequestUrl(this.tokenInfoUrl + "?access_token=" + this.GetOAuthToken());
-				await this.Bj(1);
+				await this.SendRequestAsync(1);
 			}
 			catch (MailException e) {
 				ex = e;
 			}
 			string xml = this.bcj.V(this.IsAutomatic());
-			if (ex != null && KY(xml)) {
+			if (ex != null && IsEmpty(xml)) {
 				throw ex;
 			}
 			string err_msg = "";
@@ -55,7 +55,7 @@ namespace BlobStorage {
 			if (t.MatchesKey("AuthorizationURL")) {
 				if (t.IsKeyOnly())  { return this.authorizationUrl; }
 				this.authorizationUrl = t.RawValue();
-				this.rebuildAuthorizationUrl = KY(this.authorizationUrl);
+				this.rebuildAuthorizationUrl = IsEmpty(this.authorizationUrl);
 				return "";
 			}
 			else if (t.MatchesKey("WebServerHost")) {
@@ -94,7 +94,7 @@ namespace BlobStorage {
 				return "";
 			}
 			else if (t.MatchesKey("DeviceUserCode") && t.IsKeyOnly()) {
-				return this.Kz("user_code");
+				return this.GetResponseValue("user_code");
 			}
 			else if (t.MatchesKey("TokenInfoURL")) {
 				if (t.IsKeyOnly())  { return "" + this.tokenInfoUrl; }
@@ -254,7 +254,7 @@ namespace BlobStorage {
 				return "";
 			}
 			else if (t.MatchesKey("AccessTokenExp") && t.IsKeyOnly()) {
-				return "" + this.pE();
+				return "" + this.GetExpiresIn();
 			}
 			else if (t.MatchesKey("AuthMethod")) {
 				if (t.IsKeyOnly())  { return "" + this.authMode; }
@@ -362,7 +362,7 @@ namespace BlobStorage {
 			}
 			else if (t.MatchesKey("PKCEVerifier")) {
 				if (t.IsKeyOnly())  { return this.GetPkceVerifier(); }
-				this.Q(t.RawValue());
+				this.SetPkceVerifier(t.RawValue());
 				return "";
 			}
 			else {

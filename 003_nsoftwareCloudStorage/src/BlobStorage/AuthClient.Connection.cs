@@ -69,7 +69,7 @@ namespace BlobStorage
             adminConsent = true;
           } 
           else if (lookupKey.Equals("refresh_token")) {
-            this.r(lookupValue);
+            this.SetRefreshToken(lookupValue);
           } 
           else if (lookupKey.Equals("token_type")) {
             this.SetTokenType(lookupValue);

@@ -140,47 +140,47 @@ internal partial class AuthClient : HttpClientSession {
   private async Task RequestDeviceCodeAsync() {
     TextBuffer3 form;
     string interval;
-    if (KY(clientId)) throw new MailException(803, "The ClientId property must be set before calling this method.");
-    if (KY(serverAuthUrl)) throw new MailException(802, "The ServerAuthURL property must be set before calling this method.");
+    if (IsEmpty(clientId)) throw new MailException(803, "The ClientId property must be set before calling this method.");
+    if (IsEmpty(serverAuthUrl)) throw new MailException(802, "The ServerAuthURL property must be set before calling this method.");
     form = new TextBuffer3();
     form.a("client_id=");
     form.TF(clientId);
-    if (!KY(scope)) {
+    if (!IsEmpty(scope)) {
       form.a("&scope=");
       form.TF(scope);
     }
     await SendTokenRequestAsync(serverAuthUrl, form.T(), true);
-    authorizationCode = Kz("device_code");
-    SetExpiresIn(Kz("expires_in"));
-    interval = Kz("interval");
-    if (!KY(interval)) { pollInterval = StringUtil.ParseInt(interval); }
+    authorizationCode = GetResponseValue("device_code");
+    SetExpiresIn(GetResponseValue("expires_in"));
+    interval = GetResponseValue("interval");
+    if (!IsEmpty(interval)) { pollInterval = StringUtil.ParseInt(interval); }
   }
 
   private async Task PollDeviceTokenAsync() {
     TextBuffer3 form;
     string status;
-    if (KY(clientId)) throw new MailException(803, "The ClientId property must be set before calling this method.");
-    if (KY(tokenUrl)) throw new MailException(810, "The ServerTokenURL property must be set before calling this method.");
-    if (KY(authorizationCode)) throw new MailException(809, "No AuthorizationCode specified. Call GetAuthorizationURL first to populate AuthorizationCode automatically.");
+    if (IsEmpty(clientId)) throw new MailException(803, "The ClientId property must be set before calling this method.");
+    if (IsEmpty(tokenUrl)) throw new MailException(810, "The ServerTokenURL property must be set before calling this method.");
+    if (IsEmpty(authorizationCode)) throw new MailException(809, "No AuthorizationCode specified. Call GetAuthorizationURL first to populate AuthorizationCode automatically.");
     form = new TextBuffer3();
     form.a("code=");
     form.TF(authorizationCode);
     form.a("&client_id=");
     form.TF(clientId);
-    if (!KY(clientSecret)) {
+    if (!IsEmpty(clientSecret)) {
       form.a("&client_secret=");
       form.TF(clientSecret);
     }
     form.a("&grant_type=");
     form.a(deviceGrantType);
     status = "authorization_pending";
-    while (!this.cancelled && expiresIn > 0 && KY(accessToken) && AreEqual(status, "authorization_pending")) {
+    while (!this.cancelled && expiresIn > 0 && IsEmpty(accessToken) && AreEqual(status, "authorization_pending")) {
       await WaitSecondsAsync(pollInterval);
       expiresIn = expiresIn - pollInterval;
       await SendTokenRequestAsync(tokenUrl, form.T(), false);
-      status = Kz("error");
+      status = GetResponseValue("error");
     }
-    if (!KY(status)) { throw new MailException(811, "Error: " + status); }
+    if (!IsEmpty(status)) { throw new MailException(811, "Error: " + status); }
   }
 
   private async Task RequestTokenAsync(bool refresh) {
@@ -189,10 +189,10 @@ internal partial class AuthClient : HttpClientSession {
     int index;
 
     if (!(clientProfile == 4)) {
-      if (KY(clientId)) throw new MailException(803, "The ClientId property must be set before calling this method.");
-      if ((!refresh && KY(authorizationCode))) throw new MailException(809, "No AuthorizationCode specified.");
+      if (IsEmpty(clientId)) throw new MailException(803, "The ClientId property must be set before calling this method.");
+      if ((!refresh && IsEmpty(authorizationCode))) throw new MailException(809, "No AuthorizationCode specified.");
     }
-    if (KY(tokenUrl)) throw new MailException(810, "The ServerTokenURL property must be set before calling this method.");
+    if (IsEmpty(tokenUrl)) throw new MailException(810, "The ServerTokenURL property must be set before calling this method.");
     form = new TextBuffer3();
     if (clientProfile == 4) {
       if ((jwtServiceProvider == 1)) {
@@ -225,12 +225,12 @@ internal partial class AuthClient : HttpClientSession {
       }
       if (authMode == 1) {
         cG(0);
-        cA(clientId);
-        co(clientSecret);
+        SetAuthUser(clientId);
+        SetAuthPassword(clientSecret);
       } else {
         form.a("&client_id=");
         form.TF(clientId);
-        if (!KY(clientSecret)) {
+        if (!IsEmpty(clientSecret)) {
           form.a("&client_secret=");
           form.TF(clientSecret);
         } else {
@@ -256,7 +256,7 @@ internal partial class AuthClient : HttpClientSession {
       }
       form.a("&grant_type=" + (refresh ? "refresh_token" : "authorization_code"));
     }
-    if (!(KY(office365Capability) || KY(office365ApiVersion)) && KY(GetOffice365Resource())) { SetOffice365Resource("https://api.office.com/discovery/"); }
+    if (!(IsEmpty(office365Capability) || IsEmpty(office365ApiVersion)) && IsEmpty(GetOffice365Resource())) { SetOffice365Resource("https://api.office.com/discovery/"); }
     for (index = 0; index < extraParamNames.GetCount(); index++) {
       form.a("&");
       form.a(extraParamNames.GetString(index));
@@ -264,7 +264,7 @@ internal partial class AuthClient : HttpClientSession {
       form.TF(extraParamValues.GetString(index));
     }
     await SendTokenRequestAsync(tokenUrl, form.T(), true);
-    if (!refresh && !KY(accessToken) && !KY(office365Capability) && !KY(office365ApiVersion)) {
+    if (!refresh && !IsEmpty(accessToken) && !IsEmpty(office365Capability) && !IsEmpty(office365ApiVersion)) {
       await DiscoverServiceAsync();
     }
   }

@@ -167,16 +167,11 @@ internal partial class AuthClient : HttpClientSession {
 	// the request: URL, body, send (1 GET, 2 POST, 4 reset) and the response's body
 	internal void SetRequestUrl(string url) { tj(url, false); }
 	internal void SetRequestBody(byte[] data) { SetPostData(data, 0, data.Length); }
-	internal async Task Bj(int kind) { await SendRequestAsync(kind); }
-	internal async Task ContinueAsync(int kind) { await SendRequestAsync(kind); }
 	internal async Task FinishAsync2() { await SendRequestAsync(0); }
 	internal async Task ClearRequestBodyAsync() { SetRequestBody(Defaults.bbw); await Task.Yield(); }
-	internal void cA(string user) { X = user; }
-	internal void co(string password) { fuu = password; }
 	internal void SetAuthUser(string user) { X = user; }
 	internal void SetAuthPassword(string password) { fuu = password; }
 
-	internal static new bool KY(string value) { return IsEmpty(value); }
 	internal static bool IsEmpty(string value) { return (value == null) || !(value.Length > 0); }
 	internal static bool AreEqual(string a, string b) { return string.Equals(a, b); }
 
@@ -184,7 +179,6 @@ internal partial class AuthClient : HttpClientSession {
 	// RefreshToken, ReturnURL, ServerAuthURL, ServerTokenURL
 	internal void SetAccessToken(string value) { accessToken = value; }
 	internal string GetOAuthToken() { return accessToken; }
-	internal new string GetUseMasterThread() { return accessToken; }
 	internal void SetAuthorizationCode(string value) { authorizationCode = value; }
 	internal string GetAuthorizationCode() { return authorizationCode; }
 	internal void SetScope(string value) { scope = value; }
@@ -193,14 +187,11 @@ internal partial class AuthClient : HttpClientSession {
 	internal void SetClientProfile(int value) { clientProfile = value; }
 	internal int GetClientProfile() { return clientProfile; }
 	internal void SetGrantType(int value) { grantType = value; }
-	internal void r(string value) { refreshToken = value; }
 	internal void SetRefreshToken(string value) { refreshToken = value; }
 	internal string GetRefreshToken() { return refreshToken; }
-	internal new string GetSupportedGroups() { return refreshToken; }
 	internal void SetRedirectUri(string value) { redirectUri = value; }
 	internal void SetState(string value) { state = value; }
 	internal void SetServerAuthUrl(string value) { serverAuthUrl = value; }
-	internal void SetServerUrl(string value) { redirectUri = value; }
 	internal void SetTokenUrl(string value) { tokenUrl = value; }
 	internal void SetAllowLaunchBrowser(bool value) { allowLaunchBrowser = value; }
 	internal bool GetAllowLaunchBrowser() { return allowLaunchBrowser; }
@@ -210,7 +201,6 @@ internal partial class AuthClient : HttpClientSession {
 		return "OauthGrantType=" + type + "\r\nOauthClientID=" + id + "\r\nOauthClientSecret=" + secret + "\r\nOauthServerAuthURL=" + authUrl + "\r\nOauthServerTokenURL=" + tokenUrl + "\r\nOauthAuthorizationScope=" + tokenScope + "\r\n";
 	}
 	internal string GetCacheKey() { return BuildCacheKey(grantType, clientId, clientSecret, serverAuthUrl, tokenUrl, scope); }
-	internal string GetCacheId() { return GetCacheKey(); }
 	internal int GetGrantType() { return grantType; }
 	internal string GetClientId() { return clientId; }
 	internal string GetClientSecret() { return clientSecret; }
@@ -219,7 +209,6 @@ internal partial class AuthClient : HttpClientSession {
 	internal string GetScope() { return scope; }
 	internal bool UsesHostedRedirect() { return false; }     // the hosted redirect (OAuthAuthorizer.UsesHostedRedirect), off as there
 	internal string GetRedirectUri() { return redirectUri; }
-	internal int GetListenerPort() { return GetWebServerPort(); }
 
 	// expires_in
 	internal void SetExpiresIn(string value) {
@@ -230,8 +219,6 @@ internal partial class AuthClient : HttpClientSession {
 		}
 	}
 	internal long GetExpiresIn() { return expiresIn; }
-	internal long pE() { return expiresIn; }
-	internal new long ClearOwner() { return expiresIn; }
 
 	// AuthorizationTokenType
 	internal void SetTokenType(string value) {
@@ -251,26 +238,21 @@ internal partial class AuthClient : HttpClientSession {
 		}
 		return "Unknown";
 	}
-	internal new string IsTlsExtended() { return GetTokenType(); }
 
 	// the web server's pages, host, port, reuse, SSL and its being active
 	internal void SetWebServerResponse(string value) { SuccessPage = value; }
 	internal string GetWebServerResponse() { return SuccessPage; }
-	internal new string IsAllowResume() { return SuccessPage; }
 	internal void SetWebServerFailedResponse(string value) { FailurePage = value; }
 	internal string GetWebServerFailedResponse() { return FailurePage; }
-	internal new string IsConnectPending() { return FailurePage; }
 	internal void SetWebServerHost(string value) { webServerHost = value; }
 	internal string GetWebServerHost() { return webServerHost; }
 	internal void SetWebServerPort(int value) { Server.SetLocalPort(value); }
 	internal int GetWebServerPort() { return Server.GetLocalPort(); }
-	internal new int IsExtendedRecords() { return GetWebServerPort(); }
 	internal void SetReuseWebServer(bool value) { reuseWebServer = value; }
 	internal bool GetReuseWebServer() { return reuseWebServer; }
 	private bool useHttps = false;
 	internal void SetWebServerSslEnabled(bool value) { useHttps = value; }
 	internal bool GetWebServerSslEnabled() { return useHttps; }
-	internal new bool GetTextEncoding() { return useHttps; }
 	internal bool IsWebServerActive() { return Server.GetTimeout(); }
 	internal void SetWebServerCertificate(CertificateHandle certificate) { Server.SetSslCertificate(certificate); }
 
@@ -285,7 +267,7 @@ internal partial class AuthClient : HttpClientSession {
 	internal void SetUsePkce(bool value) { usePkce = value; }
 	internal bool GetUsePkce() { return usePkce; }
 	internal string GetPkceVerifier() { return pkceVerifier; }
-	internal void Q(string value) { pkceVerifier = value; }
+	internal void SetPkceVerifier(string value) { pkceVerifier = value; }
 	internal string GetCodeChallenge() {
 		if (pkceVerifier.Length == 0) {
 			byte[] random = new byte[32];
@@ -350,7 +332,6 @@ internal partial class AuthClient : HttpClientSession {
 		}
 		return "";
 	}
-	internal string Kz(string name) { return GetResponseValue(name); }
 
 	// a field of the current JSON object of the token response
 	internal string GetJsonField(string name) {
@@ -363,7 +344,6 @@ internal partial class AuthClient : HttpClientSession {
 	}
 
 	internal bool UsesGrantType(int type) { return type == grantType && (clientProfile == 0 || clientProfile == 3); }
-	internal bool CheckOption(int type) { return UsesGrantType(type); }
 	internal bool ExpectsAccessToken() { return true; }
 	internal string TransformValue(string input) { return ByteSlicer.gg(3, input); }
 
@@ -391,7 +371,7 @@ internal partial class AuthClient : HttpClientSession {
 		return "xdg-open";
 	}
 
-	internal void P(string command, string arguments, bool wait, bool createNoWindow) {
+	internal void StartBrowser(string command, string arguments, bool wait, bool createNoWindow) {
 		try {
 			if (Environment.OSVersion.Platform != PlatformID.Unix) {
 				arguments = arguments.Replace("^", "^^").Replace("&", "^&").Replace("|", "^|").Replace("<", "^<").Replace(">", "^>");
@@ -439,11 +419,6 @@ internal partial class AuthClient : HttpClientSession {
 		string label = RequestLog.Get(index);
 		RequestLog.Remove(connectionId);
 		await SendRequestAsync(connectionId, label);
-	}
-
-	// OAuthConnection's token (OAuthAuthorizer.GetAccessToken, handed the same flag)
-	internal async Task<string> EU(bool forceNew) {
-		return await GetAccessTokenAsync(forceNew);
 	}
 }
 }

@@ -329,7 +329,7 @@ await Server.LoadAsync();
     {
 ClearSettings();
 SetRequestBody(Defaults.bbw);
-await ContinueAsync(4);
+await SendRequestAsync(4);
     }
 
     private async Task FlushAsync()

@@ -183,7 +183,7 @@ namespace BlobStorage {
             sbUrl.AppendChar(this.serverAuthUrl.IndexOf("?", System.StringComparison.Ordinal) < 0 ? '?' : '&');
             this.SetParam("client_id", this.clientId);
             if (global::BlobStorage.StringUtil.IsNullOrEmpty(this.responseType)) {
-                this.SetParam("response_type", this.CheckOption(1) ? "token" : "code");
+                this.SetParam("response_type", this.UsesGrantType(1) ? "token" : "code");
             }
             else {
                 this.SetParam("response_type", this.responseType);
@@ -235,14 +235,14 @@ namespace BlobStorage {
             }
             if (useInteractive) {
                 if (this.UsesHostedRedirect()) {
-                    this.SetServerUrl("https://oauth.nsoftware.com/oauth");
+                    this.SetRedirectUri("https://oauth.nsoftware.com/oauth");
                     await this.InitializeAsync();
-                    this.SetState(global::BlobStorage.ByteSlicer.a(global::BlobStorage.ByteSlicer.TO("http://localhost:" + this.GetListenerPort().ToString())));
+                    this.SetState(global::BlobStorage.ByteSlicer.a(global::BlobStorage.ByteSlicer.TO("http://localhost:" + this.GetWebServerPort().ToString())));
                 }
                 else {
                     if (!this.GetRedirectUri().Equals("")) {
                         await this.InitializeAsync();
-                        this.SetState(global::BlobStorage.ByteSlicer.a(global::BlobStorage.ByteSlicer.TO("http://localhost:" + this.GetListenerPort().ToString())));
+                        this.SetState(global::BlobStorage.ByteSlicer.a(global::BlobStorage.ByteSlicer.TO("http://localhost:" + this.GetWebServerPort().ToString())));
                     }
                 }
             }
@@ -261,7 +261,7 @@ namespace BlobStorage {
             string logMessage;
             logMessage = global::BlobStorage.TextBuffer3.Format("OAuth token obtained. (timestamp=%lld, expire=%lld)", issuedAt[0], expiresIn[0]);
             this.cm(logMessage);
-            await this.StoreTokenAsync(this.GetCacheId(), accessToken, this.GetRefreshToken(), issuedAt[0], expiresIn[0], true);
+            await this.StoreTokenAsync(this.GetCacheKey(), accessToken, this.GetRefreshToken(), issuedAt[0], expiresIn[0], true);
             this.OnAuthorizationComplete(this.GetGrantType(), this.GetClientId(), this.GetClientSecret(), this.GetServerAuthUrl(), this.GetTokenUrl(), this.GetScope(), accessToken, this.GetRefreshToken(), issuedAt[0], expiresIn[0]);
             if (useInteractive && ((global::BlobStorage.ServerSocketBase)this.Server).GetTimeout()) {
                 await this.BeginLoginAsync();

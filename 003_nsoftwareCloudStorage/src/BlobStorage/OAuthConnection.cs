@@ -69,7 +69,7 @@ internal sealed class OAuthConnection : AuthClient {
 		SetClientSecret(request.GetRegion());
 		SetClientProfile(request.GetMode());
 		SetGrantType(request.GetRuntimeName());
-		r(request.GetAgent());
+		SetRefreshToken(request.GetAgent());
 		SetRedirectUri(request.GetLocale());
 		SetServerAuthUrl(request.GetChannel());
 		SetTokenUrl(request.GetSignature());
@@ -77,7 +77,7 @@ internal sealed class OAuthConnection : AuthClient {
 			SetAuthorizationCode(request.GetNewLine());
 		}
 		try {
-			accessToken = await base.EU(tokenRequestFlag);
+			accessToken = await base.GetAccessTokenAsync(tokenRequestFlag);
 		} catch (MailException ex) {
 			if(!refresh && ex.GetCode() == 816) {
 				throw(new MailException(701, "Access token is not set or expired."));
@@ -92,8 +92,8 @@ internal sealed class OAuthConnection : AuthClient {
 		}
 		
 		request.SetNewLine(GetAuthorizationCode());
-		request.SetAddress(GetUseMasterThread());
-		request.SetAgent(GetSupportedGroups());
+		request.SetAddress(GetOAuthToken());
+		request.SetAgent(GetRefreshToken());
 	}
 	public bool IsOAuthSslOnly(ConfigEntry2 entry) {
 		if((entry.MatchesKey("OAuthAccessTokenExpiration") || entry.MatchesKey("OAuthAuthorizationTokenType")
@@ -120,7 +120,7 @@ internal sealed class OAuthConnection : AuthClient {
 	public async Task<string> GetOptionAsync(ConfigEntry2 entry) {
 		if(entry.MatchesKey("OAuthAccessTokenExpiration")) {
 			if(entry.IsKeyOnly()) {
-				return(ClearOwner().ToString() ??"");
+				return(GetExpiresIn().ToString() ??"");
 			}
 			else {
 				return(await ConfigAsync(entry));
@@ -128,7 +128,7 @@ internal sealed class OAuthConnection : AuthClient {
 		}
 		else if(entry.MatchesKey("OAuthAuthorizationTokenType")) {
 			if(entry.IsKeyOnly()) {
-				return(IsTlsExtended());
+				return(GetTokenType());
 			}
 			else {
 				SetTokenType(entry.RawValue());
@@ -286,7 +286,7 @@ internal sealed class OAuthConnection : AuthClient {
 		}
 		else if(entry.MatchesKey("OAuthWebServerFailedResponse")) {
 			if(entry.IsKeyOnly()) {
-				return(IsConnectPending());
+				return(GetWebServerFailedResponse());
 			}
 			else {
 				SetWebServerFailedResponse(entry.RawValue());
@@ -302,7 +302,7 @@ internal sealed class OAuthConnection : AuthClient {
 		}
 		else if(entry.MatchesKey("OAuthWebServerPort")) {
 			if(entry.IsKeyOnly()) {
-				return(IsExtendedRecords().ToString() ??"");
+				return(GetWebServerPort().ToString() ??"");
 			}
 			else {
 				SetWebServerPort(entry.AsInt());
@@ -310,7 +310,7 @@ internal sealed class OAuthConnection : AuthClient {
 		}
 		else if(entry.MatchesKey("OAuthWebServerResponse")) {
 			if(entry.IsKeyOnly()) {
-				return(IsAllowResume());
+				return(GetWebServerResponse());
 			}
 			else {
 				SetWebServerResponse(entry.RawValue());
@@ -352,7 +352,7 @@ internal sealed class OAuthConnection : AuthClient {
 		}
 		else if(entry.MatchesKey("OAuthWebServerSSLEnabled")) {
 			if(entry.IsKeyOnly()) {
-				return(GetTextEncoding() ?"True" : "False");
+				return(GetWebServerSslEnabled() ?"True" : "False");
 			}
 			else {
 				SetWebServerSslEnabled(entry.AsBool());
