@@ -44,7 +44,7 @@ namespace BlobStorage {
 			while (closed == false || queue.a() > 0) {
 				lock (syncRoot) {
 					if (queue.a() <= 0) {
-						ThreadUtil.q(syncRoot, 20);
+						ThreadUtil.WaitOrDelay(syncRoot, 20);
 						continue;
 					}
 					byte[] data = (byte[])queue.r(0);

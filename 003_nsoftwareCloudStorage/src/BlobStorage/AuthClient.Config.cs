@@ -378,8 +378,8 @@ namespace BlobStorage {
 			}
 			finally
 			{
-				if (ReferenceEquals(ThreadUtil.v(), this.OwnerKey) && !this.completionWaiter.r()) {
-					await this.completionWaiter.P();
+				if (ReferenceEquals(ThreadUtil.GetCurrentThread(), this.OwnerKey) && !this.completionWaiter.r()) {
+					await this.completionWaiter.ResetAsync();
 				}
 			}
 		}

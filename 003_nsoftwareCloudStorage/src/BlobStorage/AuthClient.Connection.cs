@@ -8,7 +8,7 @@ namespace BlobStorage
 {
   internal partial class AuthClient : HttpClientSession {
     internal async System.Threading.Tasks.Task SendRequestAsync(string connectionId, string label) {
-      if (this.OwnerKey != null && !object.ReferenceEquals(ThreadUtil.v(), this.OwnerKey)) {
+      if (this.OwnerKey != null && !object.ReferenceEquals(ThreadUtil.GetCurrentThread(), this.OwnerKey)) {
         this.RequestLog.Add(connectionId, label);
         this.WaitForCompletion();
         return;
@@ -57,7 +57,7 @@ namespace BlobStorage
           string html = "<!DOCTYPE html>\n<html lang=\"en\">\n    <HEAD>\n      <script>\n          window.onload = function(e) {\n              var url = window.location.href\n              var pos = url.indexOf('#')\n              var para = url.substring(pos + 1)\n              var getUrl = '" + (this.Server.IsVersionSet() ? "https://" : "http://") + this.Server.GetLocalHost() + ":" + this.Server.GetLocalPort() + "/nsoftwareURLFragmentResolver?' + para\n              var http = new(this.XMLHttpRequest || ActiveXObject)('MSXML2.XMLHTTP.3.0');\n              http.open('GET', getUrl, true);\n              http.send(null);\n          }\n      </script>\n    </HEAD>\n    <body><h3 style='color:green;margin:30px'>OAuth Get Authorization Successful!</h3></body>\n</HTML>";
           string headerText = "HTTP/1.1 200 OK\r\nContent-Length: " + html.Length + "\r\nContent-Type: text/html\r\n";
           headerText = headerText + "\r\n" + html;
-          await this.Server.r(connectionId, StringUtil.Pd(headerText));
+          await this.Server.SendToConnectionAsync(connectionId, StringUtil.Pd(headerText));
           return;
         }
         firstText = "/";
@@ -120,8 +120,8 @@ namespace BlobStorage
         response = response + "Content-Length: " + bodies[0].Length + "\r\n";
       }
       response = response + "\r\n" + bodies[0];
-      await this.Server.r(connectionId, StringUtil.PA(response));
-      await this.Server.m(connectionId);
+      await this.Server.SendToConnectionAsync(connectionId, StringUtil.PA(response));
+      await this.Server.CloseConnectionAsync(connectionId);
       if (!hasMatch) {
         this.Server.SetEnabled(false);
         await ((ServerSocketBase)this.Server).GetThreadCulture();

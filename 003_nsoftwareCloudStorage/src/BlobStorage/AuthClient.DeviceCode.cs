@@ -22,13 +22,13 @@ internal partial class AuthClient : HttpClientSession {
   }
 
   private void WaitForCompletion() {
-    ThreadUtil.u(((Defaults)this).t);
+    ThreadUtil.PulseAll(((Defaults)this).t);
 
     while(!completionWaiter.IsEmpty()) {
-      TaskHelper.a(ThreadUtil.q(((Defaults)this).t, 20));
+      TaskHelper.a(ThreadUtil.WaitOrDelay(((Defaults)this).t, 20));
     }
 
-    ThreadUtil.u(((Defaults)this).t);
+    ThreadUtil.PulseAll(((Defaults)this).t);
   }
 
   private void ClearTokens() {

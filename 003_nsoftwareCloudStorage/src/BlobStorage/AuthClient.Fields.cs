@@ -104,7 +104,7 @@ internal partial class AuthClient : HttpClientSession {
 		private int count = 0;
 		public bool IsEmpty() { return count == 0; }
 		public bool r() { return count == 0; }
-		public async Task P() { count = 0; await Task.Yield(); }
+		public async Task ResetAsync() { count = 0; await Task.Yield(); }
 	}
 
 	public AuthClient(object owner, object context) : base(owner, context) {

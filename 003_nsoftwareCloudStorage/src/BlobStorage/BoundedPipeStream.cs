@@ -24,7 +24,7 @@ namespace BlobStorage {
 				chunks.Add(StringUtil.a(buffer, offset, count));
 				bufferedBytes += count;
 				while (bufferedBytes > 8388608) {
-					ThreadUtil.q(syncRoot, 20);
+					ThreadUtil.WaitOrDelay(syncRoot, 20);
 				}
 			}
 		}
@@ -52,7 +52,7 @@ namespace BlobStorage {
 							chunks.L(StringUtil.a(data, length, data.Length - length), 0);
 						}
 					} else {
-						ThreadUtil.q(syncRoot, 20);
+						ThreadUtil.WaitOrDelay(syncRoot, 20);
 						transport.bK();
 					}
 				}
@@ -73,7 +73,7 @@ namespace BlobStorage {
 					if (bufferedBytes < 8388608) {
 						transport.bK();
 					}
-					ThreadUtil.q(syncRoot, 20);
+					ThreadUtil.WaitOrDelay(syncRoot, 20);
 				}
 			}
 		}

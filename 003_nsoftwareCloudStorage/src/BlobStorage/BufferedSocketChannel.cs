@@ -588,13 +588,13 @@ namespace BlobStorage
 		// wait until a pending delivery or close has moved on
 		protected async Task FlushPendingAsync(int milliseconds)
 		{
-			await ThreadUtil.q(waiter, milliseconds);
+			await ThreadUtil.WaitOrDelay(waiter, milliseconds);
 		}
 
 		protected void TriggerWaiter()
 		{
-			ThreadUtil.u(waiter);
-			ThreadUtil.u(owner.t);
+			ThreadUtil.PulseAll(waiter);
+			ThreadUtil.PulseAll(owner.t);
 		}
 
 		protected void ReportError(MailException error)

@@ -144,7 +144,7 @@ namespace BlobStorage {
             byte[] k = new byte[Key.Length + i + j + CngNative.azr.Length];
 
             int q = 0;
-            ThreadUtil.T(CngNative.azr, 0, k, q, CngNative.azr.Length);
+            ThreadUtil.CopyBytes(CngNative.azr, 0, k, q, CngNative.azr.Length);
             q = q + CngNative.azr.Length;
 
             k[q] = 1;
@@ -152,10 +152,10 @@ namespace BlobStorage {
 
             byte[] s = System.BitConverter.GetBytes(Key.Length);
 
-            ThreadUtil.T(s, 0, k, q, j);
+            ThreadUtil.CopyBytes(s, 0, k, q, j);
             q += j;
 
-            ThreadUtil.T(Key, 0, k, q, Key.Length);
+            ThreadUtil.CopyBytes(Key, 0, k, q, Key.Length);
 
             uint u = CngNative.N(this.AlgorithmHandle, IntPtr.Zero, CngNative.C, out this.keyHandle, this.keyObject, e,
                 k, k.Length, 0);
@@ -341,8 +341,8 @@ namespace BlobStorage {
                 if (!this.bypassBuffering) {
                     if (this.pendingBlock != null && this.pendingBlock.Length > 0) {
                         byte[] s = new byte[this.pendingBlock.Length + i];
-                        ThreadUtil.T(this.pendingBlock, 0, s, 0, this.pendingBlock.Length);
-                        ThreadUtil.T(d, e, s, this.pendingBlock.Length, i);
+                        ThreadUtil.CopyBytes(this.pendingBlock, 0, s, 0, this.pendingBlock.Length);
+                        ThreadUtil.CopyBytes(d, e, s, this.pendingBlock.Length, i);
                         this.pendingBlock = null;
                         d = s;
                         e = 0;

@@ -1440,7 +1440,7 @@ namespace BlobStorage
 
                 while (!this.receiveEnabled)
                 {
-                    ThreadUtil.q(((Defaults)this).t, 100);
+                    ThreadUtil.WaitOrDelay(((Defaults)this).t, 100);
                     if (sender != NetSocket) return; // socket outlived its owner
                 }
 

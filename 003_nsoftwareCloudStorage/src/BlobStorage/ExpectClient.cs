@@ -223,7 +223,7 @@ namespace BlobStorage {
     public virtual void SetTimeout(int value) {
       if (value > 2147483) value = 2147483;
       Timeout = value;
-      ThreadUtil.u(base.t);
+      ThreadUtil.PulseAll(base.t);
     }
 
     public virtual int GetTimeout() {
@@ -375,7 +375,7 @@ namespace BlobStorage {
 
     internal virtual async Task InterruptAsync() {
       V(new MailException(301, "Interrupted."));
-      ThreadUtil.u(base.t);
+      ThreadUtil.PulseAll(base.t);
     }
 
     public virtual async Task DelayAsync() {

@@ -462,7 +462,7 @@ namespace BlobStorage
 		{
 			EncodingOptions state = (EncodingOptions)result.AsyncState;
 			state.enabled = true;
-			ThreadUtil.u(((Defaults)this).t);
+			ThreadUtil.PulseAll(((Defaults)this).t);
 		}
 
 		internal void Bw(HttpWebRequest request)

@@ -16,7 +16,7 @@ namespace BlobStorage
 		public HttpSession(AuthClient c, object d) : base(c, d) {
 			owner = c;
 			SetConnectPending(true);
-			dN(65536);
+			SetBufferSize(65536);
 		}
 
 
@@ -35,14 +35,14 @@ namespace BlobStorage
 			if (!StringUtil.PU(path)) {
 				this.SetLocalHost(path);
 			}
-			this.y(true);
+			this.SetUseAnyAddressFallback(true);
 			await this.StartListeningAsync(true);
-			await this.Rs(true);
+			await this.SetAcceptingAsync(true);
 		}
 
 		public async System.Threading.Tasks.Task LoadAsync() {
 			this.enabled = false;
-			await this.Rs(false);
+			await this.SetAcceptingAsync(false);
 			await this.ConnectInternalAsync(false, false);
 			while (!this.IsClosed()) {
 				await this.owner.WaitForTimeoutAsync();

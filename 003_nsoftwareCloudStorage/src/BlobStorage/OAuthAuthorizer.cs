@@ -617,7 +617,7 @@ namespace BlobStorage {
       name = name.ToLower(CultureInfo.InvariantCulture);
       for (int index = 0; index < (parameters.Count); index++) {
         OAuthParameter param = ((OAuthParameter) (parameters[index]));
-        if (param.n() == isRequestParam && param.T().Equals(name)) {
+        if (param.IsRequestParam() == isRequestParam && param.T().Equals(name)) {
           return index;
         }
       }
@@ -991,7 +991,7 @@ namespace BlobStorage {
 
       for (int index = 0; index < (parameters.Count); index++) {
         OAuthParameter param = ((OAuthParameter) (parameters[index]));
-        if (!param.n()) {
+        if (!param.IsRequestParam()) {
           string name = param.T().ToLower(CultureInfo.InvariantCulture);
           if (name.Equals("access_token")) {
             AccessToken(param.Q());
@@ -1490,7 +1490,7 @@ namespace BlobStorage {
 
           for (int index = 0; index < (parameters.Count); index++) {
             OAuthParameter param = ((OAuthParameter) (parameters[index]));
-            if (param.n()) {
+            if (param.IsRequestParam()) {
               url.Nw(param.T());
               url.J('=');
               url.Nw(param.Q());
@@ -1535,7 +1535,7 @@ namespace BlobStorage {
 
           for (int index = 0; index < (parameters.Count); index++) {
             OAuthParameter param = ((OAuthParameter) (parameters[index]));
-            if (param.n()) {
+            if (param.IsRequestParam()) {
               url.Nw(param.T());
               url.J('=');
               url.Nw(param.Q());

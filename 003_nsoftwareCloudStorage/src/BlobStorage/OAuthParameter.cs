@@ -36,7 +36,7 @@ namespace BlobStorage
 		public void D(string value) { SetValue(value); }
 
 		// whether it is sent with the request (false: received in a response)
-		public bool n() { return requestParam; }
+		public bool IsRequestParam() { return requestParam; }
 
 		// --- Oauth (its Params list copies its items with it) ---
 		public object Clone() { return MemberwiseClone(); }

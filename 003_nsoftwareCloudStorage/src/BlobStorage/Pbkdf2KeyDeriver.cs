@@ -97,7 +97,7 @@ namespace BlobStorage
 				offset += hlen;
 			}
 
-			ThreadUtil.T(tmp, 0, pDerivedKey, 0, dklen);
+			ThreadUtil.CopyBytes(tmp, 0, pDerivedKey, 0, dklen);
 			return pDerivedKey;
 		}
 
@@ -107,7 +107,7 @@ namespace BlobStorage
 		{
 			i++;
 			byte[] u = new byte[salt.Length + 4];
-			ThreadUtil.T(salt, 0, u, 0, salt.Length);
+			ThreadUtil.CopyBytes(salt, 0, u, 0, salt.Length);
 			u[salt.Length] = (byte)((i & 0xff000000L) >> 24);
 			u[salt.Length + 1] = (byte)((i & 0x00ff0000) >> 16);
 			u[salt.Length + 2] = (byte)((i & 0x0000ff00) >> 8);
@@ -122,7 +122,7 @@ namespace BlobStorage
 				u = CipherFactory.Q(hmac);
 				Xor(uc, u);
 			}
-			ThreadUtil.T(uc, 0, dest, destOffset, uc.Length);
+			ThreadUtil.CopyBytes(uc, 0, dest, destOffset, uc.Length);
 		}
 
 		private static void Xor(byte[] target, byte[] source)

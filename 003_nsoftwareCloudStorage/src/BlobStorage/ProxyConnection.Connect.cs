@@ -24,7 +24,7 @@ namespace BlobStorage
                         }
 
                         this.sendQueue.Reset();
-                        ThreadUtil.u(((Defaults)this).t);
+                        ThreadUtil.PulseAll(((Defaults)this).t);
                     }
                 }
                 else {
@@ -80,7 +80,7 @@ namespace BlobStorage
                 else {
                     object lastTarget = this.connection.gO();
                     while (lastTarget == this.connection.gO() && this.connectionState != 3) {
-                        await ThreadUtil.q(((Defaults)this).t, 100);
+                        await ThreadUtil.WaitOrDelay(((Defaults)this).t, 100);
                         if (this.connectionState == 2) {
                             await this.X(buffer, flush);
                             break;

@@ -1054,7 +1054,7 @@ internal partial class ProxyConnection : ExpectClient, ISslEvents
 					{
 						afterWait = false;
 						remainingWait -= 20;
-						if (ThreadUtil.v() == Owner.MasterThread)
+						if (ThreadUtil.GetCurrentThread() == Owner.MasterThread)
 						{
 							lockTarget = Owner.t;
 							lockTaken = false;
@@ -1087,7 +1087,7 @@ internal partial class ProxyConnection : ExpectClient, ISslEvents
 					{
 						break;
 					}
-					TaskAwaiter waitAwaiter = ThreadUtil.q(Owner.t, 20).GetAwaiter();
+					TaskAwaiter waitAwaiter = ThreadUtil.WaitOrDelay(Owner.t, 20).GetAwaiter();
 					if (!waitAwaiter.IsCompleted)
 					{
 						State = num = 0;

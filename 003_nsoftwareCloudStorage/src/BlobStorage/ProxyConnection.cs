@@ -1236,7 +1236,7 @@ namespace BlobStorage {
 				V(error);
 				TaskHelper.a(connection.RunSessionAsync(false, false));
 			}
-			ThreadUtil.u(t);
+			ThreadUtil.PulseAll(t);
 		}
 
 		// the channel's calls: the socket is up or ended, data came in, the socket can be written again
@@ -1399,7 +1399,7 @@ namespace BlobStorage {
 		// SOCKS4: the request with the address; SOCKS4a: with the host name
 		private async Task EL()
 		{
-			System.Net.IPAddress address = ThreadUtil.x(remoteHost, false);
+			System.Net.IPAddress address = ThreadUtil.ResolveAddress(remoteHost, false);
 			byte[] ip = address.GetAddressBytes();
 			if (ip.Length != 4) throw new MailException(118, "Firewall error. SOCKS4 needs an IPv4 address.");
 			byte[] user = StringUtil.Py(proxy.GetUser());

@@ -82,7 +82,7 @@ namespace BlobStorage
 		{
 			if (this.Listening)
 			{
-				return ThreadUtil.R(this.serverSocket);
+				return ThreadUtil.GetLocalPort(this.serverSocket);
 			}
 			return base.GetLocalPort();
 		}
@@ -91,7 +91,7 @@ namespace BlobStorage
 		{
 			if (this.Listening)
 			{
-				return ThreadUtil.A(this.serverSocket);
+				return ThreadUtil.GetLocalAddress(this.serverSocket);
 			}
 			if (this.localHost != null && this.localHost.Length > 0)
 			{
@@ -106,7 +106,7 @@ namespace BlobStorage
 
 		protected internal virtual string Release()
 		{
-			return ThreadUtil.h();
+			return ThreadUtil.GetHostName();
 		}
 
 		protected internal bool BindExclusively = true;
@@ -385,12 +385,12 @@ namespace BlobStorage
 					{
 					}
 				}
-				ThreadUtil.u(base.t);
+				ThreadUtil.PulseAll(base.t);
 				if (wait)
 				{
 					while (this.ListenerThread != null)
 					{
-						await ThreadUtil.q(base.t, 20);
+						await ThreadUtil.WaitOrDelay(base.t, 20);
 					}
 					while (this.serverSocket != null)
 					{
@@ -459,7 +459,7 @@ namespace BlobStorage
 							{
 								this.serverSocket = null;
 								this.ListenerThread = null;
-								ThreadUtil.u(base.t);
+								ThreadUtil.PulseAll(base.t);
 								return;
 							}
 						}
@@ -497,7 +497,7 @@ namespace BlobStorage
 				}
 			}
 			this.serverSocket = null;
-			ThreadUtil.u(base.t);
+			ThreadUtil.PulseAll(base.t);
 			this.ListenerThread = null;
 		}
 

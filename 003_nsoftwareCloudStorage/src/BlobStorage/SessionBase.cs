@@ -20,13 +20,13 @@ internal abstract class SessionBase : ServerSocketBase {
 	protected internal void SetConnectPending(bool value) { connectPending = value; }
 
 	// the receive buffer's size
-	protected internal void dN(int size) { bufferSize = size; }
+	protected internal void SetBufferSize(int size) { bufferSize = size; }
 
 	// whether the local host falls back to any address
-	protected internal void y(bool value) { UseAnyAddressFallback = value; }
+	protected internal void SetUseAnyAddressFallback(bool value) { UseAnyAddressFallback = value; }
 
 	// whether new connections are accepted
-	protected internal async Task Rs(bool value) {
+	protected internal async Task SetAcceptingAsync(bool value) {
 		accepting = value;
 		await Task.Yield();
 	}
@@ -45,7 +45,7 @@ internal abstract class SessionBase : ServerSocketBase {
 			ids = new string[connections.Count];
 			connections.Keys.CopyTo(ids, 0);
 		}
-		foreach (string id in ids) await m(id);
+		foreach (string id in ids) await CloseConnectionAsync(id);
 	}
 
 	private bool IsClosed(string connection) {
@@ -57,7 +57,7 @@ internal abstract class SessionBase : ServerSocketBase {
 	}
 
 	// send data on a connection
-	public async Task r(string connection, byte[] data) {
+	public async Task SendToConnectionAsync(string connection, byte[] data) {
 		Socket socket;
 		lock (connections) {
 			if (!connections.TryGetValue(connection, out socket)) throw new MailException(0, "No such connection: " + connection);
@@ -66,7 +66,7 @@ internal abstract class SessionBase : ServerSocketBase {
 	}
 
 	// close a connection
-	public async Task m(string connection) {
+	public async Task CloseConnectionAsync(string connection) {
 		Socket socket;
 		lock (connections) {
 			if (!connections.TryGetValue(connection, out socket)) return;
@@ -117,10 +117,10 @@ internal abstract class SessionBase : ServerSocketBase {
 				if (IsClosed(id)) break;
 				await ReceiveAsync(id, StringUtil.PA(line), true);
 			}
-			if (!connectPending) await m(id);
+			if (!connectPending) await CloseConnectionAsync(id);
 		} catch (Exception ex) {
 			FireError(0, MailException.DescribeError(ex));
-			await m(id);
+			await CloseConnectionAsync(id);
 		}
 	}
 }

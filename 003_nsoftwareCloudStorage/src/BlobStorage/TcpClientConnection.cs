@@ -693,8 +693,8 @@ namespace BlobStorage
 
                             try
                             {
-                                IPAddress localAddress = StringUtil.PU(localHost) ? IPAddress.Any : ThreadUtil.x(localHost, false);
-                                IPAddress hostIPAddr = ThreadUtil.x(remoteHost, false);
+                                IPAddress localAddress = StringUtil.PU(localHost) ? IPAddress.Any : ThreadUtil.ResolveAddress(localHost, false);
+                                IPAddress hostIPAddr = ThreadUtil.ResolveAddress(remoteHost, false);
 
                                 IPAddr = hostIPAddr;
                                 localIPAddr = localAddress;
@@ -894,7 +894,7 @@ namespace BlobStorage
 
                     while (suppressErrors && closeState != 0 && closeState != 2)
                     {
-                        if (workerThread == ThreadUtil.v())
+                        if (workerThread == ThreadUtil.GetCurrentThread())
                             break;
                         await owner.WaitForTimeoutAsync();
                     }
@@ -989,7 +989,7 @@ namespace BlobStorage
                 try
                 {
                     canWrite = socket.Poll(1000, SelectMode.SelectWrite);
-                    ThreadUtil.q(base.t, 10);
+                    ThreadUtil.WaitOrDelay(base.t, 10);
                 }
                 catch (Exception)
                 {
@@ -1186,8 +1186,8 @@ namespace BlobStorage
                 try
                 {
                     if (!StringUtil.PU(localHost))
-                        localAddress = ThreadUtil.x(localHost, true);
-                    remoteAddress = ThreadUtil.x(remoteHost, true);
+                        localAddress = ThreadUtil.ResolveAddress(localHost, true);
+                    remoteAddress = ThreadUtil.ResolveAddress(remoteHost, true);
 
                     Socket socket = new Socket(remoteAddress.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
                     if (reuseAddress)

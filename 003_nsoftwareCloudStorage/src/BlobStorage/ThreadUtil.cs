@@ -10,7 +10,7 @@ namespace BlobStorage
 	{
 		// wait until woken on monitor or milliseconds pass: at once when the caller holds the monitor,
 		// else as a task to await
-		public static System.Threading.Tasks.Task q(object monitor, int milliseconds)
+		public static System.Threading.Tasks.Task WaitOrDelay(object monitor, int milliseconds)
 		{
 			if (Monitor.IsEntered(monitor))
 			{
@@ -21,7 +21,7 @@ namespace BlobStorage
 		}
 
 		// wake every thread waiting on monitor
-		public static void u(object monitor)
+		public static void PulseAll(object monitor)
 		{
 			lock (monitor)
 			{
@@ -30,7 +30,7 @@ namespace BlobStorage
 		}
 
 		// copy length bytes of source from sourceIndex into destination at destinationIndex
-		public static void T(byte[] source, int sourceIndex, byte[] destination, int destinationIndex, int length)
+		public static void CopyBytes(byte[] source, int sourceIndex, byte[] destination, int destinationIndex, int length)
 		{
 			PlatformUtil.CopyBytes(source, sourceIndex, destination, destinationIndex, length);
 		}
@@ -51,7 +51,7 @@ namespace BlobStorage
 
 		// --- the calls of the async socket connection (TcpClientConnection, ProxyConnection)
 		// the address of a host name or literal; preferIPv6 picks an IPv6 address where there is one
-		public static System.Net.IPAddress x(string host, bool preferIPv6)
+		public static System.Net.IPAddress ResolveAddress(string host, bool preferIPv6)
 		{
 			System.Net.IPAddress address;
 			if (System.Net.IPAddress.TryParse(host, out address)) return address;
@@ -64,7 +64,7 @@ namespace BlobStorage
 			return all[0];
 		}
 
-		public static Thread v()
+		public static Thread GetCurrentThread()
 		{
 			return Thread.CurrentThread;
 		}
@@ -92,17 +92,17 @@ namespace BlobStorage
 		public static System.Collections.IEnumerator GetKeyEnumerator(System.Collections.Hashtable table) { return PlatformUtil.GetDictionaryKeyEnumerator(table); }
 
 		// ---- ServerSocketBase: the listening socket's own port and address, this machine's host name
-		public static int R(System.Net.Sockets.Socket socket)
+		public static int GetLocalPort(System.Net.Sockets.Socket socket)
 		{
 			return ((System.Net.IPEndPoint)socket.LocalEndPoint).Port;
 		}
 
-		public static string A(System.Net.Sockets.Socket socket)
+		public static string GetLocalAddress(System.Net.Sockets.Socket socket)
 		{
 			return ((System.Net.IPEndPoint)socket.LocalEndPoint).Address.ToString();
 		}
 
-		public static string h()
+		public static string GetHostName()
 		{
 			return System.Net.Dns.GetHostName();
 		}

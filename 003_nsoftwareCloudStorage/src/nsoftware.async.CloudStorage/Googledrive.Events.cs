@@ -228,7 +228,7 @@ namespace nsoftware.@async.CloudStorage {
           }
         }, null);
         while (!finished) {
-          ThreadUtil.q(syncObj, 10);
+          ThreadUtil.WaitOrDelay(syncObj, 10);
         }
         if (error != null) {
           throw error;
