@@ -378,7 +378,7 @@ namespace BlobStorage {
 			}
 			finally
 			{
-				if (ReferenceEquals(ThreadUtil.GetCurrentThread(), this.OwnerKey) && !this.completionWaiter.r()) {
+				if (ReferenceEquals(ThreadUtil.GetCurrentThread(), this.OwnerKey) && !this.completionWaiter.IsEmpty()) {
 					await this.completionWaiter.ResetAsync();
 				}
 			}

@@ -103,7 +103,6 @@ internal partial class AuthClient : HttpClientSession {
 	private sealed class Waiter {
 		private int count = 0;
 		public bool IsEmpty() { return count == 0; }
-		public bool r() { return count == 0; }
 		public async Task ResetAsync() { count = 0; await Task.Yield(); }
 	}
 

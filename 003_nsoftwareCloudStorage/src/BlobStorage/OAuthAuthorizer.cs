@@ -533,8 +533,8 @@ namespace BlobStorage {
     public string FindParamValue(string name) {
       for (int index = 0; index < (parameters.Count); index++) {
         OAuthParameter param = ((OAuthParameter) (parameters[index]));
-        if (ByteSlicer.gw(param.T(), name)) {
-          return param.Q();
+        if (ByteSlicer.gw(param.GetName(), name)) {
+          return param.GetValue();
         }
       }
       return "";
@@ -609,7 +609,7 @@ namespace BlobStorage {
       int index = IndexOfParam(name, false);
       if (index < 0) return ""; else {
         OAuthParameter param = ((OAuthParameter) (parameters[index]));
-        return param.Q();
+        return param.GetValue();
       }
     }
 
@@ -617,7 +617,7 @@ namespace BlobStorage {
       name = name.ToLower(CultureInfo.InvariantCulture);
       for (int index = 0; index < (parameters.Count); index++) {
         OAuthParameter param = ((OAuthParameter) (parameters[index]));
-        if (param.IsRequestParam() == isRequestParam && param.T().Equals(name)) {
+        if (param.IsRequestParam() == isRequestParam && param.GetName().Equals(name)) {
           return index;
         }
       }
@@ -992,9 +992,9 @@ namespace BlobStorage {
       for (int index = 0; index < (parameters.Count); index++) {
         OAuthParameter param = ((OAuthParameter) (parameters[index]));
         if (!param.IsRequestParam()) {
-          string name = param.T().ToLower(CultureInfo.InvariantCulture);
+          string name = param.GetName().ToLower(CultureInfo.InvariantCulture);
           if (name.Equals("access_token")) {
-            AccessToken(param.Q());
+            AccessToken(param.GetValue());
             string[] parts= ByteSlicer.gM(accessToken, ".");
             if (parts.Length == 3 && ByteSlicer.Tg(ByteSlicer.Tx(parts[1]))) {
               if (parts[1].Length % 4 == 2) {
@@ -1017,11 +1017,11 @@ namespace BlobStorage {
               }
             }
           } else if (name.Equals("refresh_token")) {
-            RefreshToken(param.Q());
+            RefreshToken(param.GetValue());
           } else if (name.Equals("token_type")) {
-            ParseTokenType(param.Q());
+            ParseTokenType(param.GetValue());
           } else if (name.Equals("expires_in")) {
-            SetExpiresIn(param.Q());
+            SetExpiresIn(param.GetValue());
           }
         }
       }
@@ -1421,7 +1421,7 @@ namespace BlobStorage {
       name = name.ToLower(CultureInfo.InvariantCulture);
       int index = IndexOfParam(name, true);
       if (index >= 0) {
-        ((OAuthParameter) (parameters[index])).D(value);
+        ((OAuthParameter) (parameters[index])).SetValue(value);
       } else {
         parameters.Add(new OAuthParameter(name.ToLower(CultureInfo.InvariantCulture), value));
       }
@@ -1491,9 +1491,9 @@ namespace BlobStorage {
           for (int index = 0; index < (parameters.Count); index++) {
             OAuthParameter param = ((OAuthParameter) (parameters[index]));
             if (param.IsRequestParam()) {
-              url.Nw(param.T());
+              url.Nw(param.GetName());
               url.J('=');
-              url.Nw(param.Q());
+              url.Nw(param.GetValue());
               url.J('&');
             }
           }
@@ -1536,9 +1536,9 @@ namespace BlobStorage {
           for (int index = 0; index < (parameters.Count); index++) {
             OAuthParameter param = ((OAuthParameter) (parameters[index]));
             if (param.IsRequestParam()) {
-              url.Nw(param.T());
+              url.Nw(param.GetName());
               url.J('=');
-              url.Nw(param.Q());
+              url.Nw(param.GetValue());
               url.J('&');
             }
           }
@@ -2429,8 +2429,8 @@ namespace BlobStorage {
 
         if (grantType == 4) { //o365
           for (int index = 0; index < (parameters.Count); index++) {
-            string name = ((OAuthParameter) (parameters[index])).T().ToLower(CultureInfo.InvariantCulture);
-            string value = ((OAuthParameter) (parameters[index])).Q();
+            string name = ((OAuthParameter) (parameters[index])).GetName().ToLower(CultureInfo.InvariantCulture);
+            string value = ((OAuthParameter) (parameters[index])).GetValue();
             if (name.Equals("tenant")) {
               adminConsentTenant = value;
             } else if (name.Equals("admin_consent")) {
@@ -2476,8 +2476,8 @@ namespace BlobStorage {
           path = "/"; //so we are consistent with the Google OAuth redirect path
 
           for (int index = 0; index < (parameters.Count); index++) {
-            string name = ((OAuthParameter) (parameters[index])).T().ToLower(CultureInfo.InvariantCulture);
-            string value = ((OAuthParameter) (parameters[index])).Q();
+            string name = ((OAuthParameter) (parameters[index])).GetName().ToLower(CultureInfo.InvariantCulture);
+            string value = ((OAuthParameter) (parameters[index])).GetValue();
             if (name.Equals("access_token")) {
               AccessToken(value);
               authorized = true;
@@ -2494,8 +2494,8 @@ namespace BlobStorage {
 
         } else {
           for (int index = 0; index < (parameters.Count); index++) {
-            if (EqualsIgnoreCase(((OAuthParameter) (parameters[index])).T(), "code")) {
-              authorizationCode = ((OAuthParameter) (parameters[index])).Q();
+            if (EqualsIgnoreCase(((OAuthParameter) (parameters[index])).GetName(), "code")) {
+              authorizationCode = ((OAuthParameter) (parameters[index])).GetValue();
               authorized = true;
               break;
             }

@@ -26,14 +26,11 @@ namespace BlobStorage
 			this.requestParam = requestParam;
 		}
 
-		public string T() { return name; }
 		public string GetName() { return name; }
 		public void SetName(string value) { name = value ?? ""; }
 
-		public string Q() { return value; }
 		public string GetValue() { return value; }
 		public void SetValue(string value) { this.value = value ?? ""; }
-		public void D(string value) { SetValue(value); }
 
 		// whether it is sent with the request (false: received in a response)
 		public bool IsRequestParam() { return requestParam; }

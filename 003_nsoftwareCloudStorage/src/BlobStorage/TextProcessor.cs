@@ -128,7 +128,7 @@ namespace BlobStorage {
           else {
             closeInputStream = closeInputStreamAfterProcess;
           }
-          TextReader bufferedReader = ThreadUtil.v(inputStream, bcj.k());
+          TextReader bufferedReader = ThreadUtil.CreateReader(inputStream, bcj.k());
           char[] chars = new char[131072];
           int count;
           while ((count = await bufferedReader.ReadAsync(chars, 0, chars.Length)) > 0) {

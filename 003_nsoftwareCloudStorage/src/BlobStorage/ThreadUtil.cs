@@ -43,12 +43,6 @@ namespace BlobStorage
 			return new System.IO.StreamReader(stream, encoding);
 		}
 
-		public static System.IO.TextReader v(System.IO.Stream stream, string charset)
-		{
-			return CreateReader(stream, charset);
-
-		}
-
 		// --- the calls of the async socket connection (TcpClientConnection, ProxyConnection)
 		// the address of a host name or literal; preferIPv6 picks an IPv6 address where there is one
 		public static System.Net.IPAddress ResolveAddress(string host, bool preferIPv6)
