@@ -24,12 +24,12 @@ internal sealed class OAuthConnection : AuthClient {
 	
 	public void SendTextAsync(string channel, string signature, string token) {
 		Reinitialize();
-		request.SetChannel(channel);
-		request.SetSignature(signature);
-		request.SetToken(token);
+		request.SetServerAuthUrl(channel);
+		request.SetServerTokenUrl(signature);
+		request.SetScope(token);
 	}
 	public bool GetThreadCulture() {
-		return(!StringUtil.PU(request.GetAccount()));
+		return(!StringUtil.PU(request.GetClientId()));
 	}
 	public bool GetInputCount() {
 		return this.automaticRefresh;
@@ -63,18 +63,18 @@ internal sealed class OAuthConnection : AuthClient {
 	}
 	public async Task SetSynchronizeEvents(bool refresh) {
 		SetAllowLaunchBrowser(refresh);
-		SetAccessToken(request.GetAddress());
-		SetScope(request.GetToken());
-		SetClientId(request.GetAccount());
-		SetClientSecret(request.GetRegion());
-		SetClientProfile(request.GetMode());
-		SetGrantType(request.GetRuntimeName());
-		SetRefreshToken(request.GetAgent());
-		SetRedirectUri(request.GetLocale());
-		SetServerAuthUrl(request.GetChannel());
-		SetTokenUrl(request.GetSignature());
+		SetAccessToken(request.GetAccessToken());
+		SetScope(request.GetScope());
+		SetClientId(request.GetClientId());
+		SetClientSecret(request.GetClientSecret());
+		SetClientProfile(request.GetClientProfile());
+		SetGrantType(request.GetGrantType());
+		SetRefreshToken(request.GetRefreshToken());
+		SetRedirectUri(request.GetReturnUrl());
+		SetServerAuthUrl(request.GetServerAuthUrl());
+		SetTokenUrl(request.GetServerTokenUrl());
 		if(GetClientProfile() == 1) {
-			SetAuthorizationCode(request.GetNewLine());
+			SetAuthorizationCode(request.GetAuthorizationCode());
 		}
 		try {
 			accessToken = await base.GetAccessTokenAsync(tokenRequestFlag);
@@ -91,9 +91,9 @@ internal sealed class OAuthConnection : AuthClient {
 			accessToken = "Bearer " + accessToken;
 		}
 		
-		request.SetNewLine(GetAuthorizationCode());
-		request.SetAddress(GetOAuthToken());
-		request.SetAgent(GetRefreshToken());
+		request.SetAuthorizationCode(GetAuthorizationCode());
+		request.SetAccessToken(GetOAuthToken());
+		request.SetRefreshToken(GetRefreshToken());
 	}
 	public bool IsOAuthSslOnly(ConfigEntry2 entry) {
 		if((entry.MatchesKey("OAuthAccessTokenExpiration") || entry.MatchesKey("OAuthAuthorizationTokenType")

@@ -3,58 +3,58 @@ using System;
 namespace BlobStorage {
 // The OAuth settings of an async component (its OAuth property), kept for OAuthConnection: the async counterpart of ClientConfig.
 internal sealed class ProfileRequest {
-	private string address = "";     // access token
-	private string newLine = "";     // authorization code
-	private string token = "";       // authorization scope
-	private string account = "";     // client id
-	private string region = "";      // client secret
-	private int mode = 0;            // client profile
-	private int runtimeName = 0;     // grant type
-	private string agent = "";       // refresh token
-	private string locale = "";      // return URL
-	private string channel = "";     // server authorization URL
-	private string signature = "";   // server token URL
+	private string accessToken = "";
+	private string authorizationCode = "";
+	private string scope = "";
+	private string clientId = "";
+	private string clientSecret = "";
+	private int clientProfile = 0;
+	private int grantType = 0;
+	private string refreshToken = "";
+	private string returnUrl = "";
+	private string serverAuthUrl = "";
+	private string serverTokenUrl = "";
 	private OAuthConnection owner = null;
 
 	public ProfileRequest(OAuthConnection owner) {
 		this.owner = owner;
 	}
 
-	public string GetAddress() { return address; }
-	public void SetAddress(string value) { address = value; }
-	public string GetNewLine() { return newLine; }
-	public void SetNewLine(string value) { newLine = value; }
-	public string GetToken() { return token; }
-	public void SetToken(string value) { token = value; }
-	public string GetAccount() { return account; }
-	public void SetAccount(string value) { account = value; }
-	public string GetRegion() { return region; }
-	public void SetRegion(string value) { region = value; }
-	public int GetMode() { return mode; }
-	public void SetMode(int value) { mode = value; }
-	public int GetRuntimeName() { return runtimeName; }
-	public void SetRuntimeName(int value) { runtimeName = value; }
-	public string GetAgent() { return agent; }
-	public void SetAgent(string value) { agent = value; }
-	public string GetLocale() { return locale; }
-	public void SetLocale(string value) { locale = value; }
-	public string GetChannel() { return channel; }
-	public void SetChannel(string value) { channel = value; }
-	public string GetSignature() { return signature; }
-	public void SetSignature(string value) { signature = value; }
+	public string GetAccessToken() { return accessToken; }
+	public void SetAccessToken(string value) { accessToken = value; }
+	public string GetAuthorizationCode() { return authorizationCode; }
+	public void SetAuthorizationCode(string value) { authorizationCode = value; }
+	public string GetScope() { return scope; }
+	public void SetScope(string value) { scope = value; }
+	public string GetClientId() { return clientId; }
+	public void SetClientId(string value) { clientId = value; }
+	public string GetClientSecret() { return clientSecret; }
+	public void SetClientSecret(string value) { clientSecret = value; }
+	public int GetClientProfile() { return clientProfile; }
+	public void SetClientProfile(int value) { clientProfile = value; }
+	public int GetGrantType() { return grantType; }
+	public void SetGrantType(int value) { grantType = value; }
+	public string GetRefreshToken() { return refreshToken; }
+	public void SetRefreshToken(string value) { refreshToken = value; }
+	public string GetReturnUrl() { return returnUrl; }
+	public void SetReturnUrl(string value) { returnUrl = value; }
+	public string GetServerAuthUrl() { return serverAuthUrl; }
+	public void SetServerAuthUrl(string value) { serverAuthUrl = value; }
+	public string GetServerTokenUrl() { return serverTokenUrl; }
+	public void SetServerTokenUrl(string value) { serverTokenUrl = value; }
 
 	public void Reset() {
-		address = "";
-		newLine = "";
-		token = "";
-		account = "";
-		region = "";
-		mode = 0;
-		runtimeName = 0;
-		agent = "";
-		locale = "";
-		channel = "";
-		signature = "";
+		accessToken = "";
+		authorizationCode = "";
+		scope = "";
+		clientId = "";
+		clientSecret = "";
+		clientProfile = 0;
+		grantType = 0;
+		refreshToken = "";
+		returnUrl = "";
+		serverAuthUrl = "";
+		serverTokenUrl = "";
 	}
 }
 }

@@ -24,13 +24,13 @@ public class OAuthSettings {
   {
     get {
       try {
-        return request != null ? request.GetAddress() : obj.GetServerAddress();
+        return request != null ? request.GetAccessToken() : obj.GetServerAddress();
       }
       catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageException(ex); }
     }
     set {
       try {
-        if (request != null) request.SetAddress(value); else obj.SetServerAddress(value);
+        if (request != null) request.SetAccessToken(value); else obj.SetServerAddress(value);
       }
       catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageException(ex); }
     }
@@ -40,13 +40,13 @@ public class OAuthSettings {
   {
     get {
       try {
-        return request != null ? request.GetNewLine() : obj.GetUserAgent();
+        return request != null ? request.GetAuthorizationCode() : obj.GetUserAgent();
       }
       catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageException(ex); }
     }
     set {
       try {
-        if (request != null) request.SetNewLine(value); else obj.SetUserAgent(value);
+        if (request != null) request.SetAuthorizationCode(value); else obj.SetUserAgent(value);
       }
       catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageException(ex); }
     }
@@ -56,13 +56,13 @@ public class OAuthSettings {
   {
     get {
       try {
-        return request != null ? request.GetToken() : obj.GetClientId();
+        return request != null ? request.GetScope() : obj.GetClientId();
       }
       catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageException(ex); }
     }
     set {
       try {
-        if (request != null) request.SetToken(value); else obj.SetClientId(value);
+        if (request != null) request.SetScope(value); else obj.SetClientId(value);
       }
       catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageException(ex); }
     }
@@ -72,13 +72,13 @@ public class OAuthSettings {
   {
     get {
       try {
-        return request != null ? request.GetAccount() : obj.GetDeviceName();
+        return request != null ? request.GetClientId() : obj.GetDeviceName();
       }
       catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageException(ex); }
     }
     set {
       try {
-        if (request != null) request.SetAccount(value); else obj.SetDeviceName(value);
+        if (request != null) request.SetClientId(value); else obj.SetDeviceName(value);
       }
       catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageException(ex); }
     }
@@ -88,13 +88,13 @@ public class OAuthSettings {
   {
     get {
       try {
-        return (OAuthClientProfiles)(request != null ? request.GetMode() : obj.GetProfile());
+        return (OAuthClientProfiles)(request != null ? request.GetClientProfile() : obj.GetProfile());
       }
       catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageException(ex); }
     }
     set {
       try {
-        if (request != null) request.SetMode((int)value); else obj.SetProfile((int)value);
+        if (request != null) request.SetClientProfile((int)value); else obj.SetProfile((int)value);
       }
       catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageException(ex); }
     }
@@ -104,13 +104,13 @@ public class OAuthSettings {
   {
     get {
       try {
-        return request != null ? request.GetRegion() : obj.GetSessionKey();
+        return request != null ? request.GetClientSecret() : obj.GetSessionKey();
       }
       catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageException(ex); }
     }
     set {
       try {
-        if (request != null) request.SetRegion(value); else obj.SetSessionKey(value);
+        if (request != null) request.SetClientSecret(value); else obj.SetSessionKey(value);
       }
       catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageException(ex); }
     }
@@ -120,13 +120,13 @@ public class OAuthSettings {
   {
     get {
       try {
-        return (OAuthGrantTypes)(request != null ? request.GetRuntimeName() : obj.GetReadTimeout());
+        return (OAuthGrantTypes)(request != null ? request.GetGrantType() : obj.GetReadTimeout());
       }
       catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageException(ex); }
     }
     set {
       try {
-        if (request != null) request.SetRuntimeName((int)value); else obj.SetReadTimeout((int)value);
+        if (request != null) request.SetGrantType((int)value); else obj.SetReadTimeout((int)value);
       }
       catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageException(ex); }
     }
@@ -136,13 +136,13 @@ public class OAuthSettings {
   {
     get {
       try {
-        return request != null ? request.GetAgent() : obj.GetRegion();
+        return request != null ? request.GetRefreshToken() : obj.GetRegion();
       }
       catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageException(ex); }
     }
     set {
       try {
-        if (request != null) request.SetAgent(value); else obj.SetRegion(value);
+        if (request != null) request.SetRefreshToken(value); else obj.SetRegion(value);
       }
       catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageException(ex); }
     }
@@ -152,13 +152,13 @@ public class OAuthSettings {
   {
     get {
       try {
-        return request != null ? request.GetLocale() : obj.GetEndpoint();
+        return request != null ? request.GetReturnUrl() : obj.GetEndpoint();
       }
       catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageException(ex); }
     }
     set {
       try {
-        if (request != null) request.SetLocale(value); else obj.SetEndpoint(value);
+        if (request != null) request.SetReturnUrl(value); else obj.SetEndpoint(value);
       }
       catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageException(ex); }
     }
@@ -168,13 +168,13 @@ public class OAuthSettings {
   {
     get {
       try {
-        return request != null ? request.GetChannel() : obj.GetTenant();
+        return request != null ? request.GetServerAuthUrl() : obj.GetTenant();
       }
       catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageException(ex); }
     }
     set {
       try {
-        if (request != null) request.SetChannel(value); else obj.SetTenant(value);
+        if (request != null) request.SetServerAuthUrl(value); else obj.SetTenant(value);
       }
       catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageException(ex); }
     }
@@ -184,13 +184,13 @@ public class OAuthSettings {
   {
     get {
       try {
-        return request != null ? request.GetSignature() : obj.GetLocale();
+        return request != null ? request.GetServerTokenUrl() : obj.GetLocale();
       }
       catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageException(ex); }
     }
     set {
       try {
-        if (request != null) request.SetSignature(value); else obj.SetLocale(value);
+        if (request != null) request.SetServerTokenUrl(value); else obj.SetLocale(value);
       }
       catch(BlobStorage.MailProtocolException ex) { throw new CloudStorageException(ex); }
     }

@@ -80,31 +80,31 @@ namespace BackEnd.Tests.CloudStorage.GoogledriveAsync
 					// client credentials, and the password grant (the client's id and secret as the user's)
 					DriveFileService credentials = NewEngine(server, nsoftware.CloudStorage.OAuthGrantTypes.cogtClientCredentials);
 					credentials.RefreshAuthorization().GetAwaiter().GetResult();
-					Assert.Contains("\"sub\":\"backup-app\"", UserInfo(server, credentials.GetApiService().GetAddress()));
+					Assert.Contains("\"sub\":\"backup-app\"", UserInfo(server, credentials.GetApiService().GetAccessToken()));
 					DriveFileService password = NewEngine(server, nsoftware.CloudStorage.OAuthGrantTypes.cogtPassword, "pw-app", "pw-app-password");
 					password.RefreshAuthorization().GetAwaiter().GetResult();
-					Assert.Contains("\"sub\":\"pw-app\"", UserInfo(server, password.GetApiService().GetAddress()));
+					Assert.Contains("\"sub\":\"pw-app\"", UserInfo(server, password.GetApiService().GetAccessToken()));
 
 					// authorization code with PKCE (S256): the stand-in checks the verifier against the challenge
 					DriveFileService code = NewEngine(server, nsoftware.CloudStorage.OAuthGrantTypes.cogtAuthorizationCode);
 					code.h("OAuthUsePKCE=true").GetAwaiter().GetResult();
 					code.h("OAuthPKCEChallengeEncoding=2").GetAwaiter().GetResult();
-					code.GetApiService().SetToken("files");
+					code.GetApiService().SetScope("files");
 					code.RefreshAuthorization().GetAwaiter().GetResult();
 					ProfileRequest oauth = code.GetApiService();
-					string first = oauth.GetAddress();
+					string first = oauth.GetAccessToken();
 					Assert.Contains("\"sub\":\"user-backup-app\"", UserInfo(server, first));
-					Assert.NotEqual("", oauth.GetAgent());                       // RefreshToken
+					Assert.NotEqual("", oauth.GetRefreshToken());                       // RefreshToken
 					Assert.Contains("Authorization Successful", File.ReadAllText(landed));
 
 					code.RefreshAuthorization().GetAwaiter().GetResult();         // while it is valid, the token kept is used
-					Assert.Equal(first, oauth.GetAddress());
+					Assert.Equal(first, oauth.GetAccessToken());
 
 					// refresh: a component given the RefreshToken (no token cached) asks for a new access token; the old one ends
 					DriveFileService refresh = NewEngine(server, nsoftware.CloudStorage.OAuthGrantTypes.cogtAuthorizationCode);
-					refresh.GetApiService().SetAgent(oauth.GetAgent());
+					refresh.GetApiService().SetRefreshToken(oauth.GetRefreshToken());
 					refresh.RefreshAuthorization().GetAwaiter().GetResult();
-					string second = refresh.GetApiService().GetAddress();
+					string second = refresh.GetApiService().GetAccessToken();
 					Assert.NotEqual(first, second);
 					Assert.Equal("Unauthorized", UserInfo(server, first));
 					Assert.Contains("\"scope\":\"files\"", UserInfo(server, second));
