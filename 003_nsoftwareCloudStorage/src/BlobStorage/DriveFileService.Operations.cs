@@ -216,7 +216,7 @@ namespace BlobStorage
         #endregion
 
         internal async System.Threading.Tasks.Task RefreshAuthorization() {
-            await oauthClient.SetSynchronizeEvents(true);
+            await oauthClient.AuthorizeAsync(true);
             SetAccessToken(oauthClient.GetAccessToken());
         }
     }

@@ -129,9 +129,9 @@ internal partial class DriveFileService : ElementAccessor, IResourceListEvents, 
 	{
 		if (count < 0)
 		count = data.Length;
-		if (oauthClient.GetThreadCulture() && accessToken.H() == 0) {
-			if (oauthClient.GetInputCount())
-			await oauthClient.SetSynchronizeEvents(false);
+		if (oauthClient.HasClientId() && accessToken.H() == 0) {
+			if (oauthClient.IsAutomaticRefresh())
+			await oauthClient.AuthorizeAsync(false);
 			SetAccessToken(oauthClient.GetAccessToken());
 		}
 		var header = new TextBuffer3();

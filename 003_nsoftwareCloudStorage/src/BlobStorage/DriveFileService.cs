@@ -49,7 +49,7 @@ namespace BlobStorage
 		{
 			if (hostObj is IResourceListEvents) host = (IResourceListEvents)hostObj;
 			oauthClient = new OAuthConnection(null, parentObj, this);
-			oauthClient.SendTextAsync("https://accounts.google.com/o/oauth2/auth", "https://accounts.google.com/o/oauth2/token", "https://www.googleapis.com/auth/drive");
+			oauthClient.Configure("https://accounts.google.com/o/oauth2/auth", "https://accounts.google.com/o/oauth2/token", "https://www.googleapis.com/auth/drive");
 			ResetState();
 		}
 
@@ -96,7 +96,7 @@ namespace BlobStorage
 			sharingEmail.L();
 			downloadBuffer.L();
 			accessToken.L();
-			oauthClient.SendTextAsync("https://accounts.google.com/o/oauth2/auth", "https://accounts.google.com/o/oauth2/token", "https://www.googleapis.com/auth/drive");
+			oauthClient.Configure("https://accounts.google.com/o/oauth2/auth", "https://accounts.google.com/o/oauth2/token", "https://www.googleapis.com/auth/drive");
 		}
 
 		// the component's Reset: the engine's settings and lists back to those of a new component
@@ -312,7 +312,7 @@ namespace BlobStorage
 
 		public ProfileRequest GetApiService()
 		{
-			return oauthClient.GetRecordFileName();
+			return oauthClient.GetSettings();
 		}
 
 		private void WriteFieldSelection(string fields)

@@ -22,16 +22,16 @@ internal sealed class OAuthConnection : AuthClient {
 		this.automaticRefresh = true;
 	}
 	
-	public void SendTextAsync(string channel, string signature, string token) {
+	public void Configure(string serverAuthUrl, string serverTokenUrl, string scope) {
 		Reinitialize();
-		request.SetServerAuthUrl(channel);
-		request.SetServerTokenUrl(signature);
-		request.SetScope(token);
+		request.SetServerAuthUrl(serverAuthUrl);
+		request.SetServerTokenUrl(serverTokenUrl);
+		request.SetScope(scope);
 	}
-	public bool GetThreadCulture() {
+	public bool HasClientId() {
 		return(!StringUtil.PU(request.GetClientId()));
 	}
-	public bool GetInputCount() {
+	public bool IsAutomaticRefresh() {
 		return this.automaticRefresh;
 	}
 	
@@ -39,7 +39,7 @@ internal sealed class OAuthConnection : AuthClient {
 		return accessToken;
 	}
 	
-	public ProfileRequest GetRecordFileName() {
+	public ProfileRequest GetSettings() {
 		return request;
 	}
 	
@@ -61,7 +61,7 @@ internal sealed class OAuthConnection : AuthClient {
 		SetUsePkce(true);
 		SetCodeChallengeMethod(2);
 	}
-	public async Task SetSynchronizeEvents(bool refresh) {
+	public async Task AuthorizeAsync(bool refresh) {
 		SetAllowLaunchBrowser(refresh);
 		SetAccessToken(request.GetAccessToken());
 		SetScope(request.GetScope());
