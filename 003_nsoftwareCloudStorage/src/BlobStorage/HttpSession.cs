@@ -13,15 +13,15 @@ namespace BlobStorage
 
 		private TextBuffer3 requestBuffer = new TextBuffer3();
 
-		public HttpSession(AuthClient c, object d) : base(c, d) {
-			owner = c;
+		public HttpSession(AuthClient client, object context) : base(client, context) {
+			owner = client;
 			SetConnectPending(true);
 			SetBufferSize(65536);
 		}
 
 
-		public void SetEnabled(bool c) {
-			this.enabled = c;
+		public void SetEnabled(bool value) {
+			this.enabled = value;
 		}
 
 
@@ -73,8 +73,8 @@ namespace BlobStorage
 			return true;
 		}
 
-		protected internal override void AllowAll(string c, int d, bool[] e) {
-			e[0] = true;
+		protected internal override void AllowAll(string host, int port, bool[] accept) {
+			accept[0] = true;
 		}
 	}
 }
