@@ -51,322 +51,322 @@ namespace BlobStorage {
 			}
 		}
 
-		public async Task<String> ConfigAsync(ConfigEntry2 t) {
-			if (t.MatchesKey("AuthorizationURL")) {
-				if (t.IsKeyOnly())  { return this.authorizationUrl; }
-				this.authorizationUrl = t.RawValue();
+		public async Task<String> ConfigAsync(ConfigEntry2 entry) {
+			if (entry.MatchesKey("AuthorizationURL")) {
+				if (entry.IsKeyOnly())  { return this.authorizationUrl; }
+				this.authorizationUrl = entry.RawValue();
 				this.rebuildAuthorizationUrl = IsEmpty(this.authorizationUrl);
 				return "";
 			}
-			else if (t.MatchesKey("WebServerHost")) {
-				if (t.IsKeyOnly())  { return this.webServerHost; }
-				this.webServerHost = t.RawValue();
+			else if (entry.MatchesKey("WebServerHost")) {
+				if (entry.IsKeyOnly())  { return this.webServerHost; }
+				this.webServerHost = entry.RawValue();
 				return "";
 			}
-			else if (t.MatchesKey("ReUseWebServer")) {
-				if (t.IsKeyOnly())  { return "" + this.reuseWebServer; }
-				this.reuseWebServer = t.AsBool();
+			else if (entry.MatchesKey("ReUseWebServer")) {
+				if (entry.IsKeyOnly())  { return "" + this.reuseWebServer; }
+				this.reuseWebServer = entry.AsBool();
 				return "";
 			}
-			else if (t.MatchesKey("AuthorizationTokenType")) {
-				if (t.IsKeyOnly())  { return this.GetTokenType(); }
-				this.SetTokenType(t.RawValue());
+			else if (entry.MatchesKey("AuthorizationTokenType")) {
+				if (entry.IsKeyOnly())  { return this.GetTokenType(); }
+				this.SetTokenType(entry.RawValue());
 				return "";
 			}
-			else if (t.MatchesKey("WebServerResponse")) {
-				if (t.IsKeyOnly())  { return this.GetWebServerResponse(); }
-				this.SetWebServerResponse(t.RawValue());
+			else if (entry.MatchesKey("WebServerResponse")) {
+				if (entry.IsKeyOnly())  { return this.GetWebServerResponse(); }
+				this.SetWebServerResponse(entry.RawValue());
 				return "";
 			}
-			else if (t.MatchesKey("WebServerFailedResponse")) {
-				if (t.IsKeyOnly())  { return this.GetWebServerFailedResponse(); }
-				this.SetWebServerFailedResponse(t.RawValue());
+			else if (entry.MatchesKey("WebServerFailedResponse")) {
+				if (entry.IsKeyOnly())  { return this.GetWebServerFailedResponse(); }
+				this.SetWebServerFailedResponse(entry.RawValue());
 				return "";
 			}
-			else if (t.MatchesKey("PollingInterval")) {
-				if (t.IsKeyOnly())  { return "" + this.pollInterval; }
-				this.pollInterval = t.AsInt();
+			else if (entry.MatchesKey("PollingInterval")) {
+				if (entry.IsKeyOnly())  { return "" + this.pollInterval; }
+				this.pollInterval = entry.AsInt();
 				return "";
 			}
-			else if (t.MatchesKey("BrowserResponseTimeout")) {
-				if (t.IsKeyOnly())  { return "" + this.browserResponseTimeout; }
-				this.browserResponseTimeout = t.AsInt();
+			else if (entry.MatchesKey("BrowserResponseTimeout")) {
+				if (entry.IsKeyOnly())  { return "" + this.browserResponseTimeout; }
+				this.browserResponseTimeout = entry.AsInt();
 				return "";
 			}
-			else if (t.MatchesKey("DeviceUserCode") && t.IsKeyOnly()) {
+			else if (entry.MatchesKey("DeviceUserCode") && entry.IsKeyOnly()) {
 				return this.GetResponseValue("user_code");
 			}
-			else if (t.MatchesKey("TokenInfoURL")) {
-				if (t.IsKeyOnly())  { return "" + this.tokenInfoUrl; }
-				this.tokenInfoUrl = t.Value();
+			else if (entry.MatchesKey("TokenInfoURL")) {
+				if (entry.IsKeyOnly())  { return "" + this.tokenInfoUrl; }
+				this.tokenInfoUrl = entry.Value();
 				return "";
 			}
-			else if (t.MatchesKey("ValidateToken")) {
+			else if (entry.MatchesKey("ValidateToken")) {
 				await this.ValidateTokenAsync();
 				return "";
 			}
-			else if (t.MatchesKey("TokenInfoFieldCount")) {
-				if (t.IsKeyOnly())  { return "" + this.tokenInfoNames.Count; }
+			else if (entry.MatchesKey("TokenInfoFieldCount")) {
+				if (entry.IsKeyOnly())  { return "" + this.tokenInfoNames.Count; }
 			}
-			else if (t.MatchesKey("TokenInfoFieldName")) {
-				if (t.IsKeyOnly())  { return "" + this.tokenInfoNames[t.ParsedIndex()]; }
+			else if (entry.MatchesKey("TokenInfoFieldName")) {
+				if (entry.IsKeyOnly())  { return "" + this.tokenInfoNames[entry.ParsedIndex()]; }
 			}
-			else if (t.MatchesKey("TokenInfoFieldValue")) {
-				if (t.IsKeyOnly())  { return "" + this.tokenInfoValues[t.ParsedIndex()]; }
+			else if (entry.MatchesKey("TokenInfoFieldValue")) {
+				if (entry.IsKeyOnly())  { return "" + this.tokenInfoValues[entry.ParsedIndex()]; }
 			}
-			else if (t.MatchesKey("JWTCertStoreType")) {
-				if (t.IsKeyOnly())  { return "" + this.jwtCertStoreType; }
-				this.jwtCertStoreType = t.AsInt();
+			else if (entry.MatchesKey("JWTCertStoreType")) {
+				if (entry.IsKeyOnly())  { return "" + this.jwtCertStoreType; }
+				this.jwtCertStoreType = entry.AsInt();
 				return "";
 			}
-			else if (t.MatchesKey("JWTCertStore")) {
-				if (t.IsKeyOnly())  { return this.jwtCertStore; }
-				this.jwtCertStore = t.RawValue();
+			else if (entry.MatchesKey("JWTCertStore")) {
+				if (entry.IsKeyOnly())  { return this.jwtCertStore; }
+				this.jwtCertStore = entry.RawValue();
 				return "";
 			}
-			else if (t.MatchesKey("JWTCertStorePassword")) {
-				if (t.IsKeyOnly())  { return this.jwtCertStorePassword; }
-				this.jwtCertStorePassword = t.RawValue();
+			else if (entry.MatchesKey("JWTCertStorePassword")) {
+				if (entry.IsKeyOnly())  { return this.jwtCertStorePassword; }
+				this.jwtCertStorePassword = entry.RawValue();
 				return "";
 			}
-			else if (t.MatchesKey("JWTCertSubject")) {
-				if (t.IsKeyOnly())  { return this.jwtCertSubject; }
-				this.jwtCertSubject = t.RawValue();
+			else if (entry.MatchesKey("JWTCertSubject")) {
+				if (entry.IsKeyOnly())  { return this.jwtCertSubject; }
+				this.jwtCertSubject = entry.RawValue();
 				return "";
 			}
-			else if (t.MatchesKey("JWTIssuer")) {
-				if (t.IsKeyOnly())  { return this.jwtIssuer; }
-				this.jwtIssuer = t.RawValue();
+			else if (entry.MatchesKey("JWTIssuer")) {
+				if (entry.IsKeyOnly())  { return this.jwtIssuer; }
+				this.jwtIssuer = entry.RawValue();
 				return "";
 			}
-			else if (t.MatchesKey("JWTAudience")) {
-				if (t.IsKeyOnly())  { return this.jwtAudience; }
-				this.jwtAudience = t.RawValue();
+			else if (entry.MatchesKey("JWTAudience")) {
+				if (entry.IsKeyOnly())  { return this.jwtAudience; }
+				this.jwtAudience = entry.RawValue();
 				return "";
 			}
-			else if (t.MatchesKey("JWTSubject")) {
-				if (t.IsKeyOnly())  { return this.jwtSubject; }
-				this.jwtSubject = t.RawValue();
+			else if (entry.MatchesKey("JWTSubject")) {
+				if (entry.IsKeyOnly())  { return this.jwtSubject; }
+				this.jwtSubject = entry.RawValue();
 				return "";
 			}
-			else if (t.MatchesKey("JWTSignatureAlgorithm")) {
-				if (t.IsKeyOnly())  { return this.GetJwtSignatureAlgorithm(); }
-				this.SetJwtSignatureAlgorithm(t.RawValue());
+			else if (entry.MatchesKey("JWTSignatureAlgorithm")) {
+				if (entry.IsKeyOnly())  { return this.GetJwtSignatureAlgorithm(); }
+				this.SetJwtSignatureAlgorithm(entry.RawValue());
 				return "";
 			}
-			else if (t.MatchesKey("JWTValidityTime")) {
-				if (t.IsKeyOnly())  { return "" + this.jwtValidityTime; }
-				this.jwtValidityTime = t.AsInt();
+			else if (entry.MatchesKey("JWTValidityTime")) {
+				if (entry.IsKeyOnly())  { return "" + this.jwtValidityTime; }
+				this.jwtValidityTime = entry.AsInt();
 				return "";
 			}
-			else if (t.MatchesKey("JWTHeader")) {
-				if (t.IsKeyOnly())  { return this.GetJwtHeader(); }
-				this.SetJwtHeader(t.RawValue());
+			else if (entry.MatchesKey("JWTHeader")) {
+				if (entry.IsKeyOnly())  { return this.GetJwtHeader(); }
+				this.SetJwtHeader(entry.RawValue());
 				return "";
 			}
-			else if (t.MatchesKey("JWTServiceProvider")) {
-				if (t.IsKeyOnly())  { return "" + this.jwtServiceProvider; }
-				this.jwtServiceProvider = t.AsInt();
+			else if (entry.MatchesKey("JWTServiceProvider")) {
+				if (entry.IsKeyOnly())  { return "" + this.jwtServiceProvider; }
+				this.jwtServiceProvider = entry.AsInt();
 				return "";
 			}
-			else if (t.MatchesKey("JWTPayload")) {
-				if (t.IsKeyOnly())  { return this.jwtPayload; }
+			else if (entry.MatchesKey("JWTPayload")) {
+				if (entry.IsKeyOnly())  { return this.jwtPayload; }
 			}
-			else if (t.MatchesKey("JWTXPath")) {
-				if (t.IsKeyOnly())  { return this.jwtJson.GetLastToken(); }
-				this.jwtJson.SetPendingError(t.RawValue());
+			else if (entry.MatchesKey("JWTXPath")) {
+				if (entry.IsKeyOnly())  { return this.jwtJson.GetLastToken(); }
+				this.jwtJson.SetPendingError(entry.RawValue());
 				return "";
 			}
-			else if (t.MatchesKey("JWTXText")) {
-				if (t.IsKeyOnly())  { return this.jwtJson.GetErrorMessage(); }
+			else if (entry.MatchesKey("JWTXText")) {
+				if (entry.IsKeyOnly())  { return this.jwtJson.GetErrorMessage(); }
 			}
-			else if (t.MatchesKey("JWTXChildCount")) {
-				if (t.IsKeyOnly())  { return "" + this.jwtJson.GetIndentLevel(); }
+			else if (entry.MatchesKey("JWTXChildCount")) {
+				if (entry.IsKeyOnly())  { return "" + this.jwtJson.GetIndentLevel(); }
 			}
-			else if (t.MatchesKey("JWTXChildName")) {
-				if (t.IsKeyOnly()) {
-					int index = t.ParsedIndex();
+			else if (entry.MatchesKey("JWTXChildName")) {
+				if (entry.IsKeyOnly()) {
+					int index = entry.ParsedIndex();
 					if (index >= 0 && index < this.jwtJson.GetIndentLevel()) {
 						return ((XmlTreeNode)this.jwtJson.GetEvents()[index]).r();
 					}
 				}
 			}
-			else if (t.MatchesKey("JWTXChildXText")) {
-				if (t.IsKeyOnly()) {
-					int index = t.ParsedIndex();
+			else if (entry.MatchesKey("JWTXChildXText")) {
+				if (entry.IsKeyOnly()) {
+					int index = entry.ParsedIndex();
 					if (index >= 0 && index < this.jwtJson.GetIndentLevel()) {
 						return ((XmlTreeNode)this.jwtJson.GetEvents()[index]).pp();
 					}
 				}
 			}
-			else if (t.MatchesKey("JWTXElement")) {
-				if (t.IsKeyOnly())  { return this.jwtJson.GetTimeout(); }
+			else if (entry.MatchesKey("JWTXElement")) {
+				if (entry.IsKeyOnly())  { return this.jwtJson.GetTimeout(); }
 			}
-			else if (t.MatchesKey("JWTXParent")) {
-				if (t.IsKeyOnly())  { return this.jwtJson.GetRecordFileName(); }
+			else if (entry.MatchesKey("JWTXParent")) {
+				if (entry.IsKeyOnly())  { return this.jwtJson.GetRecordFileName(); }
 			}
-			else if (t.MatchesKey("JWTXSubTree")) {
-				if (t.IsKeyOnly())  { return this.jwtJson.ResetState3(); }
+			else if (entry.MatchesKey("JWTXSubTree")) {
+				if (entry.IsKeyOnly())  { return this.jwtJson.ResetState3(); }
 			}
-			else if (t.MatchesKey("FormVarCount")) {
-				if (t.IsKeyOnly())  { return "" + this.extraParamNames.GetCount(); }
-				int count = t.AsInt();
+			else if (entry.MatchesKey("FormVarCount")) {
+				if (entry.IsKeyOnly())  { return "" + this.extraParamNames.GetCount(); }
+				int count = entry.AsInt();
 				this.extraParamNames.DropAt(count);
 				this.extraParamValues.DropAt(count);
 				return "";
 			}
-			else if (t.MatchesKey("FormVarValue")) {
-				int index = t.ParsedIndex();
+			else if (entry.MatchesKey("FormVarValue")) {
+				int index = entry.ParsedIndex();
 				if (index >= this.extraParamValues.GetCount()) { return ""; }
-				if (t.IsKeyOnly())  { return this.extraParamValues.GetString(index); }
-				this.extraParamValues.InsertAt(index, t.RawValue());
+				if (entry.IsKeyOnly())  { return this.extraParamValues.GetString(index); }
+				this.extraParamValues.InsertAt(index, entry.RawValue());
 				return "";
 			}
-			else if (t.MatchesKey("FormVarName")) {
-				int index = t.ParsedIndex();
+			else if (entry.MatchesKey("FormVarName")) {
+				int index = entry.ParsedIndex();
 				if (index >= this.extraParamNames.GetCount()) { return ""; }
-				if (t.IsKeyOnly())  { return this.extraParamNames.GetString(index); }
-				this.extraParamNames.InsertAt(index, t.RawValue());
+				if (entry.IsKeyOnly())  { return this.extraParamNames.GetString(index); }
+				this.extraParamNames.InsertAt(index, entry.RawValue());
 				return "";
 			}
-			else if (t.MatchesKey("Office365Resource")) {
-				if (t.IsKeyOnly())  { return this.GetOffice365Resource(); }
-				this.SetOffice365Resource(t.RawValue());
+			else if (entry.MatchesKey("Office365Resource")) {
+				if (entry.IsKeyOnly())  { return this.GetOffice365Resource(); }
+				this.SetOffice365Resource(entry.RawValue());
 				return "";
 			}
-			else if (t.MatchesKey("Office365ServiceCapability")) {
-				if (t.IsKeyOnly())  { return this.office365Capability; }
-				this.office365Capability = t.RawValue();
+			else if (entry.MatchesKey("Office365ServiceCapability")) {
+				if (entry.IsKeyOnly())  { return this.office365Capability; }
+				this.office365Capability = entry.RawValue();
 				return "";
 			}
-			else if (t.MatchesKey("Office365ServiceAPIVersion")) {
-				if (t.IsKeyOnly())  { return this.office365ApiVersion; }
-				this.office365ApiVersion = t.RawValue();
+			else if (entry.MatchesKey("Office365ServiceAPIVersion")) {
+				if (entry.IsKeyOnly())  { return this.office365ApiVersion; }
+				this.office365ApiVersion = entry.RawValue();
 				return "";
 			}
-			else if (t.MatchesKey("Office365ServiceEndpoint")) {
-				if (t.IsKeyOnly())  { return this.office365Endpoint; }
+			else if (entry.MatchesKey("Office365ServiceEndpoint")) {
+				if (entry.IsKeyOnly())  { return this.office365Endpoint; }
 				return "";
 			}
-			else if (t.MatchesKey("IncludeEmptyRedirectURI")) {
-				if (t.IsKeyOnly())  { return "" + ((this.includeEmptyRedirectUri) ? "True" : "False"); }
-				this.includeEmptyRedirectUri = t.AsBool();
+			else if (entry.MatchesKey("IncludeEmptyRedirectURI")) {
+				if (entry.IsKeyOnly())  { return "" + ((this.includeEmptyRedirectUri) ? "True" : "False"); }
+				this.includeEmptyRedirectUri = entry.AsBool();
 				return "";
 			}
-			else if (t.MatchesKey("AccessTokenExp") && t.IsKeyOnly()) {
+			else if (entry.MatchesKey("AccessTokenExp") && entry.IsKeyOnly()) {
 				return "" + this.GetExpiresIn();
 			}
-			else if (t.MatchesKey("AuthMethod")) {
-				if (t.IsKeyOnly())  { return "" + this.authMode; }
-				this.authMode = t.AsInt();
+			else if (entry.MatchesKey("AuthMethod")) {
+				if (entry.IsKeyOnly())  { return "" + this.authMode; }
+				this.authMode = entry.AsInt();
 				return "";
 			}
-			else if (t.MatchesKey("CodeChallengeMethod") || t.MatchesKey("PKCEChallengeEncoding")) {
-				if (t.IsKeyOnly())  { return "" + this.codeChallengeMethod; }
-				this.codeChallengeMethod = t.AsInt();
+			else if (entry.MatchesKey("CodeChallengeMethod") || entry.MatchesKey("PKCEChallengeEncoding")) {
+				if (entry.IsKeyOnly())  { return "" + this.codeChallengeMethod; }
+				this.codeChallengeMethod = entry.AsInt();
 				return "";
 			}
-			else if (t.MatchesKey("DeviceGrantType")) {
-				if (t.IsKeyOnly())  { return this.deviceGrantType; }
-				this.deviceGrantType = t.RawValue();
+			else if (entry.MatchesKey("DeviceGrantType")) {
+				if (entry.IsKeyOnly())  { return this.deviceGrantType; }
+				this.deviceGrantType = entry.RawValue();
 				return "";
 			}
-			else if (t.MatchesKey("CreateNoWindow")) {
-				if (t.IsKeyOnly())  { return "" + ((this.createNoWindow) ? "True" : "False"); }
-				this.createNoWindow = t.AsBool();
+			else if (entry.MatchesKey("CreateNoWindow")) {
+				if (entry.IsKeyOnly())  { return "" + ((this.createNoWindow) ? "True" : "False"); }
+				this.createNoWindow = entry.AsBool();
 				return "";
 			}
-			else if (t.MatchesKey("EncodeBearerToken")) {
-				if (t.IsKeyOnly())  { return "" + ((this.encodeToken) ? "True" : "False"); }
-				this.encodeToken = t.AsBool();
+			else if (entry.MatchesKey("EncodeBearerToken")) {
+				if (entry.IsKeyOnly())  { return "" + ((this.encodeToken) ? "True" : "False"); }
+				this.encodeToken = entry.AsBool();
 				return "";
 			}
-			else if (t.MatchesKey("ResponseSuccessHeading")) {
-				if (t.IsKeyOnly())  { return this.SuccessTitle; }
-				this.SuccessTitle = t.Value();
+			else if (entry.MatchesKey("ResponseSuccessHeading")) {
+				if (entry.IsKeyOnly())  { return this.SuccessTitle; }
+				this.SuccessTitle = entry.Value();
 				this.SuccessPage = "";
 				return "";
 			}
-			else if (t.MatchesKey("ResponseSuccessMessage")) {
-				if (t.IsKeyOnly())  { return this.SuccessBody; }
-				this.SuccessBody = t.Value();
+			else if (entry.MatchesKey("ResponseSuccessMessage")) {
+				if (entry.IsKeyOnly())  { return this.SuccessBody; }
+				this.SuccessBody = entry.Value();
 				this.SuccessPage = "";
 				return "";
 			}
-			else if (t.MatchesKey("ResponseFailureHeading")) {
-				if (t.IsKeyOnly())  { return this.ErrorTitle; }
-				this.ErrorTitle = t.Value();
+			else if (entry.MatchesKey("ResponseFailureHeading")) {
+				if (entry.IsKeyOnly())  { return this.ErrorTitle; }
+				this.ErrorTitle = entry.Value();
 				this.FailurePage = "";
 				return "";
 			}
-			else if (t.MatchesKey("ResponseFailureMessage")) {
-				if (t.IsKeyOnly())  { return this.ErrorBody; }
-				this.ErrorBody = t.Value();
+			else if (entry.MatchesKey("ResponseFailureMessage")) {
+				if (entry.IsKeyOnly())  { return this.ErrorBody; }
+				this.ErrorBody = entry.Value();
 				this.FailurePage = "";
 				return "";
 			}
-			else if (t.MatchesKey("ResponseHelpURL")) {
-				if (t.IsKeyOnly())  { return this.responseHelpUrl; }
-				this.responseHelpUrl = t.Value();
-				this.ClearTokens();
+			else if (entry.MatchesKey("ResponseHelpURL")) {
+				if (entry.IsKeyOnly())  { return this.responseHelpUrl; }
+				this.responseHelpUrl = entry.Value();
+				this.ClearResponsePages();
 				return "";
 			}
-			else if (t.MatchesKey("ResponseLicenseURL")) {
-				if (t.IsKeyOnly())  { return this.responseLicenseUrl; }
-				this.responseLicenseUrl = t.Value();
-				this.ClearTokens();
+			else if (entry.MatchesKey("ResponseLicenseURL")) {
+				if (entry.IsKeyOnly())  { return this.responseLicenseUrl; }
+				this.responseLicenseUrl = entry.Value();
+				this.ClearResponsePages();
 				return "";
 			}
-			else if (t.MatchesKey("ResponseCompanyURL")) {
-				if (t.IsKeyOnly())  { return this.responseCompanyUrl; }
-				this.responseCompanyUrl = t.Value();
-				this.ClearTokens();
+			else if (entry.MatchesKey("ResponseCompanyURL")) {
+				if (entry.IsKeyOnly())  { return this.responseCompanyUrl; }
+				this.responseCompanyUrl = entry.Value();
+				this.ClearResponsePages();
 				return "";
 			}
-			else if (t.MatchesKey("ResponseProductURL")) {
-				if (t.IsKeyOnly())  { return this.responseProductUrl; }
-				this.responseProductUrl = t.Value();
-				this.ClearTokens();
+			else if (entry.MatchesKey("ResponseProductURL")) {
+				if (entry.IsKeyOnly())  { return this.responseProductUrl; }
+				this.responseProductUrl = entry.Value();
+				this.ClearResponsePages();
 				return "";
 			}
-			else if (t.MatchesKey("ResponseProductImage")) {
-				if (t.IsKeyOnly())  { return this.responseProductImage; }
-				this.responseProductImage = t.Value();
-				this.ClearTokens();
+			else if (entry.MatchesKey("ResponseProductImage")) {
+				if (entry.IsKeyOnly())  { return this.responseProductImage; }
+				this.responseProductImage = entry.Value();
+				this.ClearResponsePages();
 				return "";
 			}
-			else if (t.MatchesKey("ResponseCompanyImage")) {
-				if (t.IsKeyOnly())  { return this.responseCompanyImage; }
-				this.responseCompanyImage = t.Value();
-				this.ClearTokens();
+			else if (entry.MatchesKey("ResponseCompanyImage")) {
+				if (entry.IsKeyOnly())  { return this.responseCompanyImage; }
+				this.responseCompanyImage = entry.Value();
+				this.ClearResponsePages();
 				return "";
 			}
-			else if (t.MatchesKey("Microsoft365AdminConsentTenant") && t.IsKeyOnly()) {
+			else if (entry.MatchesKey("Microsoft365AdminConsentTenant") && entry.IsKeyOnly()) {
 				return this.Tenant;
 			}
-			else if (t.MatchesKey("Microsoft365AdminConsentError") && t.IsKeyOnly()) {
+			else if (entry.MatchesKey("Microsoft365AdminConsentError") && entry.IsKeyOnly()) {
 				return this.Error;
 			}
-			else if (t.MatchesKey("Microsoft365AdminConsentErrorDesc") && t.IsKeyOnly()) {
+			else if (entry.MatchesKey("Microsoft365AdminConsentErrorDesc") && entry.IsKeyOnly()) {
 				return this.ErrorDescription;
 			}
-			else if (t.MatchesKey("Username") || t.MatchesKey("PasswordGrantUsername")) {
-				if (t.IsKeyOnly())  { return this.username; }
-				this.username = t.Value();
+			else if (entry.MatchesKey("Username") || entry.MatchesKey("PasswordGrantUsername")) {
+				if (entry.IsKeyOnly())  { return this.username; }
+				this.username = entry.Value();
 				return "";
 			}
-			else if (t.MatchesKey("IncludeClientCredsInBody")) {
-				if (t.IsKeyOnly())  { return "" + (this.credentialsInBody ? "True" : "False"); }
-				this.credentialsInBody = t.AsBool();
+			else if (entry.MatchesKey("IncludeClientCredsInBody")) {
+				if (entry.IsKeyOnly())  { return "" + (this.credentialsInBody ? "True" : "False"); }
+				this.credentialsInBody = entry.AsBool();
 				return "";
 			}
-			else if (t.MatchesKey("PKCEVerifier")) {
-				if (t.IsKeyOnly())  { return this.GetPkceVerifier(); }
-				this.SetPkceVerifier(t.RawValue());
+			else if (entry.MatchesKey("PKCEVerifier")) {
+				if (entry.IsKeyOnly())  { return this.GetPkceVerifier(); }
+				this.SetPkceVerifier(entry.RawValue());
 				return "";
 			}
 			else {
-				return await base.HandleOptionAsync(t);
+				return await base.HandleOptionAsync(entry);
 			}
 			return "";
 		}
@@ -391,12 +391,12 @@ namespace BlobStorage {
 			string licenseLinkHtml = (this.responseLicenseUrl.Length > 0) ? "            <a href=\"" + this.responseLicenseUrl + "\" target=\"_blank\">License</a>\n" : "";
 			if (this.responseProductImage.Length > 0) {
 				string productUrl = this.responseProductUrl;
-				string productIcon = await this.FetchStringAsync();
+				string productIcon = await this.EmbedProductImageAsync();
 				productIconHtml = "            <div class=\"product-icon\">\n              <a href=\"" + productUrl + "\">\n                " + productIcon + "\n              </a>\n            </div>\n";
 			}
 			if (this.responseCompanyImage.Length > 0) {
 				string companyUrl = this.responseCompanyUrl;
-				string companyLogo = await this.FetchTokenAsync();
+				string companyLogo = await this.EmbedCompanyImageAsync();
 				logoHtml = "            <div class=\"logo\">\n              <a href=\"" + companyUrl + "\">\n                " + companyLogo + "\n              </a>\n            </div>\n";
 			}
 			return "<!DOCTYPE html>\n" + "<html xmlns=\"http://www.w3.org/1999/xhtml\">" + "\n" + "<head>\n  <title>" + title + "</title>\n  <style>\n      body {\n        font: 16px \"Segoe UI\", \"Helvetica Neue\", Tahoma, Arial, Verdana, sans-serif;\n        color: #373f43;\n        margin: 0;\n        padding: 0;\n        width: 100%;\n        height: 100%;\n      }\n      img {\n        width: 100%;\n      }\n      #header_container {\n        height: 70px;\n        position: fixed;\n        top: 0;\n        border-bottom: solid 1px gainsboro;\n        background-color: #fff;\n        z-index: 900;\n      }\n      #main .container {\n        width: 100vw;\n        height: 100vh;\n        text-align: center;\n      }\n      .menu-row {\n        display: flex;\n        align-items: center;\n        justify-content: space-between;\n        flex-flow: wrap;\n        min-height: 70px;\n        padding: 0 15px;\n        position: relative;\n      }\n      .row *,\n      .row ::after,\n      .row ::before {\n        -webkit-box-sizing: border-box;\n        -moz-box-sizing: border-box;\n        box-sizing: border-box;\n      }\n      .section-menu {\n        width: 100%;\n      }\n      .section-menu .row,\n      #submenu_container .row {\n        margin: 0;\n      }\n      .menu-logo-column {\n        width: 20% \\9;\n      }\n      a {\n        color: #177cb8;\n        text-decoration: none;\n      }\n      #footer {\n        position: absolute;\n        bottom: 0;\n        width: 100%;\n        height: 2.5rem;\n      }\n      .fixed-footer {\n        width: 100%;\n        position: fixed;\n        bottom: 0;\n        border-top: solid 1px #f1f1f1;\n        padding: 1em 0;\n      }\n      .result {\n        width: calc(100% - 40px);\n        max-width: 500px;\n        left: 0;\n        right: 0;\n        margin-left: auto;\n        margin-right: auto;\n        position: absolute;\n        top: calc(50% - 50px);\n        -ms-transform: translateY(-50%);\n        transform: translateY(-50%);\n        padding: 20px;\n      }\n      @media screen and (max-width: 901px) {\n        .result {\n          top: 50%;\n        }\n      }\n      .result-container {\n        width: 100%;\n        height: 100%;\n        border-radius: 5px;\n        border: 1px #cecece solid;\n      }\n      .result-header {\n        padding: 15px 30px;\n        border-bottom: 1px #cecece solid;\n        text-align: center;\n        font-weight: bolder;\n      }\n      .result-body {\n        padding: 50px 30px 30px;\n      }\n      .product-icon {\n        width: 150px;\n        height: auto;\n        margin: 30px auto 60px;\n      }\n      .result-body p {\n        font-size: 15px;\n        text-align: center;\n        margin: 0 0 5px 0;\n      }\n      .result-legal {\n        padding: 10px;\n        font-size: 13px;\n      }\n      .result-legal .left {\n        float: left;\n      }\n      .result-legal .left .logo {\n        width: 120px;\n        display: block;\n      }\n      .result-legal .left .logo > svg {\n        width: 100%;\n      }\n      .result-legal .right {\n        text-align: right;\n      }\n      .result-legal .right a {\n        color: #aeaeae;\n        margin: 0 5px;\n      }\n    </style>\n</head>\n" + "<body>\n" + "  <div id=\"main\">\n" + "    <div class=\"container\">\n" + "      <div class=\"result\">\n" + "        <div class=\"result-container\">\n" + "          <div class=\"result-header\">" + title + "</div>\n" + "          <div class=\"result-body\">\n" + productIconHtml + "            <div class=\"result-text\">\n" + "              <p>" + message + "</p>\n" + "            </div>\n" + "          </div>\n" + "        </div>\n" + "        <div class=\"result-legal\">\n" + "          <div class=\"left\">\n" + logoHtml + "          </div>\n" + "          <div class=\"right\">\n" + helpLinkHtml + licenseLinkHtml + "          </div>\n" + "        </div>\n" + "      </div>\n" + "    </div>\n" + "  </div>\n" + "</body>\n" + "</html>";

@@ -31,7 +31,7 @@ internal partial class AuthClient : HttpClientSession {
     ThreadUtil.PulseAll(((Defaults)this).t);
   }
 
-  private void ClearTokens() {
+  private void ClearResponsePages() {
     SuccessPage = "";
     FailurePage = "";
   }
@@ -86,11 +86,11 @@ internal partial class AuthClient : HttpClientSession {
     }
   }
 
-  private async Task<string> FetchStringAsync() {
+  private async Task<string> EmbedProductImageAsync() {
     return await EmbedImageAsync(responseProductImage);
   }
 
-  private async Task<string> FetchTokenAsync() {
+  private async Task<string> EmbedCompanyImageAsync() {
     return await EmbedImageAsync(responseCompanyImage);
   }
 
