@@ -415,9 +415,9 @@ internal partial class AuthClient : HttpClientSession {
 	// a redirect request queued for the owner thread
 	internal async Task WaitAuthAsync(int index) {
 		string connectionId = RequestLog.GetKey(index);
-		string label = RequestLog.Get(index);
+		string requestUrl = RequestLog.Get(index);
 		RequestLog.Remove(connectionId);
-		await SendRequestAsync(connectionId, label);
+		await SendRequestAsync(connectionId, requestUrl);
 	}
 }
 }
