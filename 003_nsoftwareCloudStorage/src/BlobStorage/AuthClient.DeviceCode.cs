@@ -3,13 +3,13 @@ using System.Threading.Tasks;
 
 namespace BlobStorage {
 internal partial class AuthClient : HttpClientSession {
-  public virtual void OnTokenReceived(int code, string value1, string value2, string value3,
-      string value4, string value5, string[] names, string[] values, long[] numbers1,
-      long[] numbers2) {}
+  public virtual void OnTokenReceived(int grantType, string clientId, string clientSecret, string serverAuthUrl,
+      string tokenUrl, string scope, string[] accessToken, string[] refreshToken, long[] issuedAt,
+      long[] expiresIn) {}
 
-  public virtual void OnAuthorizationComplete(int code, string value1, string value2, string value3,
-      string value4, string value5, string value6, string value7, long number1,
-      long number2) { }
+  public virtual void OnAuthorizationComplete(int grantType, string clientId, string clientSecret, string serverAuthUrl,
+      string tokenUrl, string scope, string accessToken, string refreshToken, long issuedAt,
+      long expiresIn) { }
 
   public override void Reinitialize() {
     ClearSettings();
