@@ -843,11 +843,11 @@ namespace BlobStorage {
 
           rpn.aJ(clientCertificate);
 
-          rpn.aE(firewallType);
+          rpn.SetSslProvider(firewallType);
 
           lastCertificate = rpn.Hv();
-          rpn.P(authConfig.GetAuthUrl());
-          rpn.fa(authConfig.GetPassword());
+          rpn.SetAccessKey(authConfig.GetAuthUrl());
+          rpn.SetSecretKey(authConfig.GetPassword());
           rpn.SetEncryptionAlgorithm(timeout);
           rpn.SetEncryptionPassword(secretKey.n());
           rpn.SetEncryptionIV(encryptionIv.n());
@@ -856,7 +856,7 @@ namespace BlobStorage {
           ApplyLocalHost(rpn);
           rpn.SetLocalFileObject(localFile);
           rpn.SetStartByte(startByte);
-          rpn.Kv(this.J());
+          rpn.SetTimeout(this.J());
           break;
         }
 
@@ -1010,11 +1010,11 @@ namespace BlobStorage {
 
           rpr.aJ(clientCertificate);
 
-          rpr.aE(firewallType);
+          rpr.SetSslProvider(firewallType);
 
           lastCertificate = rpr.Hv();
-          rpr.P(authConfig.GetAuthUrl());
-          rpr.fa(authConfig.GetPassword());
+          rpr.SetAccessKey(authConfig.GetAuthUrl());
+          rpr.SetSecretKey(authConfig.GetPassword());
           rpr.SetEncryptionAlgorithm(timeout);
           rpr.SetEncryptionPassword(secretKey.n());
           rpr.SetEncryptionIV(encryptionIv.n());
@@ -1023,7 +1023,7 @@ namespace BlobStorage {
           ApplyLocalHost(rpr);
           rpr.SetLocalFileObject(localFile);
           rpr.SetStartByte(startByte);
-          rpr.Kv(this.J());
+          rpr.SetTimeout(this.J());
           break;
         }
 
@@ -1107,12 +1107,12 @@ namespace BlobStorage {
 
           rpu.aJ(clientCertificate);
 
-          rpu.aE(firewallType);
+          rpu.SetSslProvider(firewallType);
 
           lastCertificate = rpu.Hv();
-          rpu.P(authConfig.GetAuthUrl());
+          rpu.SetAccessKey(authConfig.GetAuthUrl());
           rpu.SetAuthorization(hostName.n());
-          rpu.fa(authConfig.GetPassword());
+          rpu.SetSecretKey(authConfig.GetPassword());
           rpu.SetEncryptionAlgorithm(timeout);
           rpu.SetEncryptionPassword(secretKey.n());
           rpu.SetEncryptionIV(encryptionIv.n());
@@ -1122,7 +1122,7 @@ namespace BlobStorage {
           rpu.SetLocalFileObject(localFile);
           rpu.fb(authConfig.GetUsername());
           rpu.SetStartByte(startByte);
-          rpu.Kv(this.J());
+          rpu.SetTimeout(this.J());
           break;
         }
 
@@ -1180,11 +1180,11 @@ namespace BlobStorage {
 
           rpw.aJ(clientCertificate);
 
-          rpw.aE(firewallType);
+          rpw.SetSslProvider(firewallType);
 
           lastCertificate = rpw.Hv();
-          rpw.P(authConfig.GetAuthUrl());
-          rpw.fa(authConfig.GetPassword());
+          rpw.SetAccessKey(authConfig.GetAuthUrl());
+          rpw.SetSecretKey(authConfig.GetPassword());
           rpw.SetEncryptionAlgorithm(timeout);
           rpw.SetEncryptionPassword(secretKey.n());
           rpw.SetEncryptionIV(encryptionIv.n());
@@ -1193,7 +1193,7 @@ namespace BlobStorage {
           ApplyLocalHost(rpw);
           rpw.SetLocalFileObject(localFile);
           rpw.SetStartByte(startByte);
-          rpw.Kv(this.J());
+          rpw.SetTimeout(this.J());
           break;
         }
 
@@ -1213,11 +1213,11 @@ namespace BlobStorage {
 
           rpx.aJ(clientCertificate);
 
-          rpx.aE(firewallType);
+          rpx.SetSslProvider(firewallType);
 
           lastCertificate = rpx.Hv();
-          rpx.P(authConfig.GetAuthUrl());
-          rpx.fa(authConfig.GetPassword());
+          rpx.SetAccessKey(authConfig.GetAuthUrl());
+          rpx.SetSecretKey(authConfig.GetPassword());
           rpx.SetEncryptionAlgorithm(timeout);
           rpx.SetEncryptionPassword(secretKey.n());
           rpx.SetEncryptionIV(encryptionIv.n());
@@ -1226,7 +1226,7 @@ namespace BlobStorage {
           ApplyLocalHost(rpx);
           rpx.SetLocalFileObject(localFile);
           rpx.SetStartByte(startByte);
-          rpx.Kv(this.J());
+          rpx.SetTimeout(this.J());
           break;
         }
 
@@ -1278,11 +1278,11 @@ namespace BlobStorage {
 
           rpz.aJ(clientCertificate);
 
-          rpz.aE(firewallType);
+          rpz.SetSslProvider(firewallType);
 
           lastCertificate = rpz.Hv();
-          rpz.P(authConfig.GetAuthUrl());
-          rpz.fa(authConfig.GetPassword());
+          rpz.SetAccessKey(authConfig.GetAuthUrl());
+          rpz.SetSecretKey(authConfig.GetPassword());
           rpz.SetEncryptionAlgorithm(timeout);
           rpz.SetEncryptionPassword(secretKey.n());
           rpz.SetEncryptionIV(encryptionIv.n());
@@ -1291,7 +1291,7 @@ namespace BlobStorage {
           ApplyLocalHost(rpz);
           rpz.SetLocalFileObject(localFile);
           rpz.SetStartByte(startByte);
-          rpz.Kv(this.J());
+          rpz.SetTimeout(this.J());
           break;
         }
         default:
@@ -1352,8 +1352,8 @@ namespace BlobStorage {
           TextBuffer key = new TextBuffer();
           TransferEngine2.SplitPath(path.n(), bucket, key, true);
           this.RequireBucket(bucket);
-          rpn.r(bucket.n());
-          rpn.fx(key.n());
+          rpn.SetBucket(bucket.n());
+          rpn.DeleteObject(key.n());
           break;
         }
 
@@ -1387,8 +1387,8 @@ namespace BlobStorage {
           TextBuffer key = new TextBuffer();
           TransferEngine2.SplitPath(path.n(), bucket, key, true);
           this.RequireBucket(bucket);
-          rpr.r(bucket.n());
-          rpr.fx(key.n());
+          rpr.SetBucket(bucket.n());
+          rpr.DeleteObject(key.n());
           break;
         }
 
@@ -1440,8 +1440,8 @@ namespace BlobStorage {
           TextBuffer key = new TextBuffer();
           TransferEngine2.SplitPath(path.n(), bucket, key, true);
           this.RequireBucket(bucket);
-          rpz.r(bucket.n());
-          rpz.fx(key.n());
+          rpz.SetBucket(bucket.n());
+          rpz.DeleteObject(key.n());
           break;
         }}
 
@@ -1477,8 +1477,8 @@ namespace BlobStorage {
           rpn.SetDownloadStream(localStream);
           TransferEngine2.SplitPath(path.n(), bucket, key, true);
           this.RequireBucket(bucket);
-          rpn.r(bucket.n());
-          rpn.fN(key.n());
+          rpn.SetBucket(bucket.n());
+          rpn.GetObject(key.n());
           break;
         }
 
@@ -1517,8 +1517,8 @@ namespace BlobStorage {
           rpr.SetDownloadStream(localStream);
           TransferEngine2.SplitPath(path.n(), bucket, key, true);
           this.RequireBucket(bucket);
-          rpr.r(bucket.n());
-          rpr.fN(key.n());
+          rpr.SetBucket(bucket.n());
+          rpr.GetObject(key.n());
           break;
         }
 
@@ -1578,8 +1578,8 @@ namespace BlobStorage {
           rpz.SetDownloadStream(localStream);
           TransferEngine2.SplitPath(path.n(), bucket, key, true);
           this.RequireBucket(bucket);
-          rpz.r(bucket.n());
-          rpz.fN(key.n());
+          rpz.SetBucket(bucket.n());
+          rpz.GetObject(key.n());
           break;
         }}
 
@@ -1598,12 +1598,12 @@ namespace BlobStorage {
           TextBuffer prefix = new TextBuffer();
           TransferEngine2.SplitPath(path.n(), bucket, prefix, true);
           if (bucket.e() == 0) {
-            rpn.gP();
+            rpn.ListBuckets();
           }
           else {
-            rpn.r(bucket.n());
+            rpn.SetBucket(bucket.n());
             if (!(recursiveDirList)) {
-              rpn.Z("/");
+              rpn.SetObjectDelimiter("/");
             }
 
             if (prefix.e() > 0) {
@@ -1611,19 +1611,19 @@ namespace BlobStorage {
                 prefix.x("/");
               }
 
-              rpn.ff(prefix.n());
-              rpn.fw(true);
+              rpn.SetObjectPrefix(prefix.n());
+              rpn.SetListByPrefix(true);
             }
 
             try {
               do {
-                rpn.go();
-              } while (this.GetLength(rpn.Z()) > 0);
+                rpn.ListObjects();
+              } while (this.GetLength(rpn.GetObjectMarker()) > 0);
             }
             finally {
-              rpn.ff("");
-              rpn.fw(false);
-              rpn.Z("");
+              rpn.SetObjectPrefix("");
+              rpn.SetListByPrefix(false);
+              rpn.SetObjectDelimiter("");
             }
           }
 
@@ -1660,12 +1660,12 @@ namespace BlobStorage {
           TextBuffer prefix = new TextBuffer();
           TransferEngine2.SplitPath(path.n(), bucket, prefix, true);
           if (bucket.e() == 0) {
-            rpr.gP();
+            rpr.ListBuckets();
           }
           else {
-            rpr.r(bucket.n());
+            rpr.SetBucket(bucket.n());
             if (!(recursiveDirList)) {
-              rpr.Z("/");
+              rpr.SetObjectDelimiter("/");
             }
 
             if (prefix.e() > 0) {
@@ -1673,19 +1673,19 @@ namespace BlobStorage {
                 prefix.x("/");
               }
 
-              rpr.ff(prefix.n());
-              rpr.fw(true);
+              rpr.SetObjectPrefix(prefix.n());
+              rpr.SetListByPrefix(true);
             }
 
             try {
               do {
-                rpr.go();
-              } while (this.GetLength(rpr.Z()) > 0);
+                rpr.ListObjects();
+              } while (this.GetLength(rpr.GetObjectMarker()) > 0);
             }
             finally {
-              rpr.ff("");
-              rpr.fw(false);
-              rpr.Z("");
+              rpr.SetObjectPrefix("");
+              rpr.SetListByPrefix(false);
+              rpr.SetObjectDelimiter("");
             }
           }
 
@@ -1740,12 +1740,12 @@ namespace BlobStorage {
           TextBuffer prefix = new TextBuffer();
           TransferEngine2.SplitPath(path.n(), bucket, prefix, true);
           if (bucket.e() == 0) {
-            rpz.gP();
+            rpz.ListBuckets();
           }
           else {
-            rpz.r(bucket.n());
+            rpz.SetBucket(bucket.n());
             if (!(recursiveDirList)) {
-              rpz.Z("/");
+              rpz.SetObjectDelimiter("/");
             }
 
             if (prefix.e() > 0) {
@@ -1753,19 +1753,19 @@ namespace BlobStorage {
                 prefix.x("/");
               }
 
-              rpz.ff(prefix.n());
-              rpz.fw(true);
+              rpz.SetObjectPrefix(prefix.n());
+              rpz.SetListByPrefix(true);
             }
 
             try {
               do {
-                rpz.go();
-              } while (this.GetLength(rpz.Z()) > 0);
+                rpz.ListObjects();
+              } while (this.GetLength(rpz.GetObjectMarker()) > 0);
             }
             finally {
-              rpz.ff("");
-              rpz.fw(false);
-              rpz.Z("");
+              rpz.SetObjectPrefix("");
+              rpz.SetListByPrefix(false);
+              rpz.SetObjectDelimiter("");
             }
           }
 
@@ -1786,16 +1786,16 @@ namespace BlobStorage {
           TextBuffer bucket = new TextBuffer();
           TextBuffer key = new TextBuffer();
           TransferEngine2.SplitPath(path.n(), bucket, key, true);
-          rpn.r(bucket.n());
+          rpn.SetBucket(bucket.n());
           if (key.e() == 0) {
-            rpn.PI();
+            rpn.CreateBucket();
           }
           else {
             if (!(key.Nm("/"))) {
               key.x("/");
             }
 
-            rpn.fO(key.n());
+            rpn.CreateObject(key.n());
           }
 
           break;
@@ -1833,16 +1833,16 @@ namespace BlobStorage {
           TextBuffer bucket = new TextBuffer();
           TextBuffer key = new TextBuffer();
           TransferEngine2.SplitPath(path.n(), bucket, key, true);
-          rpr.r(bucket.n());
+          rpr.SetBucket(bucket.n());
           if (key.e() == 0) {
-            rpr.PI();
+            rpr.CreateBucket();
           }
           else {
             if (!(key.Nm("/"))) {
               key.x("/");
             }
 
-            rpr.fO(key.n());
+            rpr.CreateObject(key.n());
           }
 
           break;
@@ -1901,16 +1901,16 @@ namespace BlobStorage {
           TextBuffer bucket = new TextBuffer();
           TextBuffer key = new TextBuffer();
           TransferEngine2.SplitPath(path.n(), bucket, key, true);
-          rpz.r(bucket.n());
+          rpz.SetBucket(bucket.n());
           if (key.e() == 0) {
-            rpz.PI();
+            rpz.CreateBucket();
           }
           else {
             if (!(key.Nm("/"))) {
               key.x("/");
             }
 
-            rpz.fO(key.n());
+            rpz.CreateObject(key.n());
           }
 
           break;
@@ -1932,17 +1932,17 @@ namespace BlobStorage {
           TextBuffer bucket = new TextBuffer();
           TextBuffer key = new TextBuffer();
           TransferEngine2.SplitPath(path.n(), bucket, key, true);
-          rpn.r(bucket.n());
+          rpn.SetBucket(bucket.n());
           if (key.e() == 0) {
             rpn.DeleteFolderObjects("");
-            rpn.PZ();
+            rpn.DeleteBucket();
           }
           else {
             if (!(key.Nm("/"))) {
               key.x("/");
             }
 
-            rpn.fx(key.n());
+            rpn.DeleteObject(key.n());
           }
 
           break;
@@ -1977,17 +1977,17 @@ namespace BlobStorage {
           TextBuffer bucket = new TextBuffer();
           TextBuffer key = new TextBuffer();
           TransferEngine2.SplitPath(path.n(), bucket, key, true);
-          rpr.r(bucket.n());
+          rpr.SetBucket(bucket.n());
           if (key.e() == 0) {
             rpr.DeleteFolderObjects("");
-            rpr.PZ();
+            rpr.DeleteBucket();
           }
           else {
             if (!(key.Nm("/"))) {
               key.x("/");
             }
 
-            rpr.fx(key.n());
+            rpr.DeleteObject(key.n());
           }
 
           break;
@@ -2040,17 +2040,17 @@ namespace BlobStorage {
           TextBuffer bucket = new TextBuffer();
           TextBuffer key = new TextBuffer();
           TransferEngine2.SplitPath(path.n(), bucket, key, true);
-          rpz.r(bucket.n());
+          rpz.SetBucket(bucket.n());
           if (key.e() == 0) {
             rpz.DeleteFolderObjects("");
-            rpz.PZ();
+            rpz.DeleteBucket();
           }
           else {
             if (!(key.Nm("/"))) {
               key.x("/");
             }
 
-            rpz.fx(key.n());
+            rpz.DeleteObject(key.n());
           }
 
           break;
@@ -2159,7 +2159,7 @@ namespace BlobStorage {
           TextBuffer key = new TextBuffer();
           TransferEngine2.SplitPath(path.n(), bucket, key, true);
           this.RequireBucket(bucket);
-          rpz.r(bucket.n());
+          rpz.SetBucket(bucket.n());
           rpz.CopyObjectWithoutPrefix(key.n(), newName);
           break;
         }}
@@ -2188,12 +2188,12 @@ namespace BlobStorage {
           TransferEngine2.SplitPath(path.n(), bucket, key, true);
           this.RequireBucket(bucket);
           rpn.SetStartByte(0);
-          rpn.r(bucket.n());
+          rpn.SetBucket(bucket.n());
 
           if (!(overwrite)) {
             bool exists = false;
             try {
-              rpn.fZ(key.n());
+              rpn.GetObjectInfo(key.n());
               exists = true;
             }
             catch (MailProtocolException) {
@@ -2205,7 +2205,7 @@ namespace BlobStorage {
           }
 
           rpn.SetUploadStream2(uploadStream);
-          rpn.fO(key.n());
+          rpn.CreateObject(key.n());
           break;
         }
 
@@ -2274,12 +2274,12 @@ namespace BlobStorage {
           TransferEngine2.SplitPath(path.n(), bucket, key, true);
           this.RequireBucket(bucket);
           rpr.SetStartByte(0);
-          rpr.r(bucket.n());
+          rpr.SetBucket(bucket.n());
 
           if (!(overwrite)) {
             bool exists = false;
             try {
-              rpr.fZ(key.n());
+              rpr.GetObjectInfo(key.n());
               exists = true;
             }
             catch (MailProtocolException) {
@@ -2291,7 +2291,7 @@ namespace BlobStorage {
           }
 
           rpr.SetUploadStream2(uploadStream);
-          rpr.fO(key.n());
+          rpr.CreateObject(key.n());
           break;
         }
 
@@ -2385,12 +2385,12 @@ namespace BlobStorage {
           TransferEngine2.SplitPath(path.n(), bucket, key, true);
           this.RequireBucket(bucket);
           rpz.SetStartByte(0);
-          rpz.r(bucket.n());
+          rpz.SetBucket(bucket.n());
 
           if (!(overwrite)) {
             bool exists = false;
             try {
-              rpz.fZ(key.n());
+              rpz.GetObjectInfo(key.n());
               exists = true;
             }
             catch (MailProtocolException) {
@@ -2402,7 +2402,7 @@ namespace BlobStorage {
           }
 
           rpz.SetUploadStream2(uploadStream);
-          rpz.fO(key.n());
+          rpz.CreateObject(key.n());
           break;
         }}
 
@@ -2431,8 +2431,8 @@ namespace BlobStorage {
           TransferEngine2.SplitPath(destination, targetBucket, targetKey, true);
           this.RequireBucket(targetBucket);
           this.RequireBucket(sourceBucket);
-          rpn.r(sourceBucket.n());
-          rpn.o(sourceKey.n(), targetBucket.n(), targetKey.n());
+          rpn.SetBucket(sourceBucket.n());
+          rpn.CopyObject(sourceKey.n(), targetBucket.n(), targetKey.n());
           break;
         }
 
@@ -2471,8 +2471,8 @@ namespace BlobStorage {
           TransferEngine2.SplitPath(destination, targetBucket, targetKey, true);
           this.RequireBucket(targetBucket);
           this.RequireBucket(sourceBucket);
-          rpr.r(sourceBucket.n());
-          rpr.o(sourceKey.n(), targetBucket.n(), targetKey.n());
+          rpr.SetBucket(sourceBucket.n());
+          rpr.CopyObject(sourceKey.n(), targetBucket.n(), targetKey.n());
           break;
         }
 
@@ -2532,8 +2532,8 @@ namespace BlobStorage {
           TransferEngine2.SplitPath(destination, targetBucket, targetKey, true);
           this.RequireBucket(sourceBucket);
           this.RequireBucket(targetBucket);
-          rpz.r(sourceBucket.n());
-          rpz.o(sourceKey.n(), targetBucket.n(), targetKey.n());
+          rpz.SetBucket(sourceBucket.n());
+          rpz.CopyObject(sourceKey.n(), targetBucket.n(), targetKey.n());
           break;
         }}
 

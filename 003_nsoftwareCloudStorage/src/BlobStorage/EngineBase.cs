@@ -7,7 +7,7 @@ namespace BlobStorage {
 	// The S3 REST engine the S3-style components' engines derive from: bucket, object, multipart, version,
 	// ACL and presigned-link requests, signed with AWS Signature Version 4 and sent through
 	// the HTTP transport (TransferEngine2/HttpComponent). Results come back in the bucket, object, part and
-	// metadata lists and through the list events. The components call it by the short names at the end.
+	// metadata lists and through the list events.
 	internal abstract class EngineBase<TBucket, TObject, TPart> : TransferEngine2
 		where TBucket : CredentialArgs
 		where TObject : TransferArgs
@@ -1088,111 +1088,6 @@ namespace BlobStorage {
 		public void Interrupt() { Cancel(); }
 		public void ResetHeaders() { otherHeaders = ""; contentType = ""; contentDisposition = ""; Range.o(); SetStartByte(0); }
 
-		/******* The same members by the short names Amazons3, S3 and others call *******/
-
-		public string P() { return GetAccessKey(); }
-		public void P(string str) { SetAccessKey(str); }
-		public void P(string objectName, string uploadId) { CompleteMultipartUpload(objectName, uploadId); }
-		public int c() { return GetAccessPolicy(); }
-		public void f(int num) { SetAccessPolicy(num); }
-		public string T() { return GetBucket(); }
-		public void r(string str) { SetBucket(str); }
-		public ObjectList2 L() { return GetBuckets(); }
-		public string e() { return GetContentDisposition(); }
-		public new void c(string str) { SetContentDisposition(str); }
-		public string y() { return GetContentType(); }
-		public void V(string str) { SetContentType(str); }
-		public int MN() { return GetEncryptionAlgorithm(); }
-		public void hw(int num) { SetEncryptionAlgorithm(num); }
-		public string Mw() { return GetEncryptionPassword(); }
-		public void hj(string str) { SetEncryptionPassword(str); }
-		public int cE() { return GetFollowRedirects(); }
-		public void HN(int num) { SetFollowRedirects(num); }
-		public bool BI() { return IsIdle(); }
-		public string Mi() { return GetLocalFile(); }
-		public void hz(string str) { SetLocalFile(str); }
-		public string Kw() { return GetLocalHost(); }
-		public void Kl(string str) { SetLocalHost(str); }
-		public new ObjectList2 H() { return GetMetadata(); }
-		public byte[] B() { return GetObjectData(); }
-		public void x(byte[] data) { SetObjectData(data); }
-		public string I() { return GetObjectDelimiter(); }
-		public void Z(string str) { SetObjectDelimiter(str); }
-		public string Z() { return GetObjectMarker(); }
-		public void fP(string str) { SetObjectMarker(str); }
-		public string Pn() { return GetObjectPrefix(); }
-		public void ff(string str) { SetObjectPrefix(str); }
-		public ObjectList2 U() { return GetObjects(); }
-		public string Pg() { return GetOtherHeaders(); }
-		public void fq(string str) { SetOtherHeaders(str); }
-		public bool Ms() { return GetOverwrite(); }
-		public void MO(bool flag) { SetOverwrite(flag); }
-		public ObjectList2 cp() { return GetParsedHeaders(); }
-		public string PR() { return GetPartMarker(); }
-		public void fh(string str) { SetPartMarker(str); }
-		public ObjectList2 Ps() { return GetParts(); }
-		public ObjectList2 Pc() { return GetQueryParams(); }
-		public string PM() { return GetRange(); }
-		public void fd(string str) { SetRange(str); }
-		public string Po() { return GetRegion(); }
-		public void fK(string str) { SetRegion(str); }
-		public string PW() { return GetSecretKey(); }
-		public void fa(string str) { SetSecretKey(str); }
-		public int aZ() { return GetSslProvider(); }
-		public void aE(int num) { SetSslProvider(num); }
-		public void aE(ProxySettings proxy) { SetProxySettings(proxy); }
-		public long Md() { return GetStartByte(); }
-		public void Mb(long num) { SetStartByte(num); }
-		public void Kv(int num) { SetTimeout(num); }
-		public bool PA() { return GetUseSsl(); }
-		public void fV(bool flag) { SetUseSsl(flag); }
-		public bool Pk() { return GetUseVirtualHosting(); }
-		public void fe(bool flag) { SetUseVirtualHosting(flag); }
-		public string Pv() { return GetVersionId(); }
-		public void ft(string str) { SetVersionId(str); }
-		public bool PF() { return GetVersioningEnabled(); }
-		public void fi(bool flag) { SetVersioningEnabled(flag); }
-		public string PQ() { return GetVersionMarker(); }
-		public void fg(string str) { SetVersionMarker(str); }
-		public int gW() { return GetServiceProvider(); }
-		public void Jq(int num) { SetServiceProvider(num); }
-
-		public void a(string objectName, string uploadId) { AbortMultipartUpload(objectName, uploadId); }
-		public void T(string name, string value) { AddMetadata(name, value); }
-		public void r(string name, string value) { AddQueryParam(name, value); }
-		public void fM(string objectName) { AppendObject(objectName); }
-		public bool PB() { return BucketExists(); }
-		public bool PH() { return CheckVersioningEnabled(); }
-		public void o(string srcObjectName, string destBucket, string destObjectName) { CopyObject(srcObjectName, destBucket, destObjectName); }
-		public void a(string srcObjectName, string destBucket, string destObjectName, int destPartNumber, string destUploadId) { CopyPart(srcObjectName, destBucket, destObjectName, destPartNumber, destUploadId); }
-		public void PI() { CreateBucket(); }
-		public void fO(string objectName) { CreateObject(objectName); }
-		public void PZ() { DeleteBucket(); }
-		public void fx(string objectName) { DeleteObject(objectName); }
-		public void PX() { DisableVersioning(); }
-		public void Tw() { DoEvents(); }
-		public void PU() { EnableVersioning(); }
-		public string gn() { return GetBucketLocation(); }
-		public string y(string objectName, int expires) { return GetLink(objectName, expires); }
-		public void fN(string objectName) { GetObject(objectName); }
-		public void fZ(string objectName) { GetObjectInfo(objectName); }
-		public void JP(string objectName) { GetTorrent(objectName); }
-		public void Kh() { Interrupt(); }
-		public void gP() { ListBuckets(); }
-		public void gc() { ListMultipartUploads(); }
-		public void go() { ListObjects(); }
-		public void k(string objectName, string uploadId) { ListParts(objectName, uploadId); }
-		public void gT() { ListVersions(); }
-		public void Ku() { Reset(); }
-		public void hF() { ResetHeaders(); }
-		public void D(string httpMethod, string objectName, string requestBody) { SendCustomRequest(httpMethod, objectName, requestBody); }
-		public void Mp(IStreamAdapter stream) { SetDownloadStream(stream); }
-		public void MK(IStreamAdapter stream) { SetUploadStream(stream); }
-		public string Jf(string objectName) { return StartMultipartUpload(objectName); }
-		public void gL() { UpdateBucketACL(); }
-		public void JJ(string objectName) { UpdateObjectACL(objectName); }
-		public void a(string objectName, int partNumber, string uploadId) { UploadPart(objectName, partNumber, uploadId); }
-
 		/******* Wasabi, Googlestorage *******/
 
 		// Composes the object from the objects named in the part list (in part-number order) by a
@@ -1222,7 +1117,6 @@ namespace BlobStorage {
 		public string GetMarker() { return GetObjectMarker(); }
 		public void SetMarker(string str) { SetObjectMarker(str); }
 		public void SetListByPrefix(bool flag) { listByPrefix = flag; }
-		public void fw(bool flag) { SetListByPrefix(flag); }
 
 		// Deletes every object whose name starts with the folder's prefix, then the folder object itself.
 		public void DeleteFolderObjects(string folder) {

@@ -48,7 +48,7 @@ namespace nsoftware.CloudStorage{
 			try {
 				syncObj = new object();
 				this.obj = new BlobStorage.ForwardingClient(this, syncObj);
-				obj.SetText("CloudStorage"); obj.SetTag("8669"); obj.P(""); obj.f(0); obj.r(""); obj.hw(0); obj.HN(0); obj.hz(""); obj.MO(false); obj.fK("us-east-1"); obj.fa(""); obj.aE(0); obj.Kv(60); 
+				obj.SetText("CloudStorage"); obj.SetTag("8669"); obj.SetAccessKey(""); obj.SetAccessPolicy(0); obj.SetBucket(""); obj.SetEncryptionAlgorithm(0); obj.SetFollowRedirects(0); obj.SetLocalFile(""); obj.SetOverwrite(false); obj.SetRegion("us-east-1"); obj.SetSecretKey(""); obj.SetSslProvider(0); obj.SetTimeout(60); 
 			}
 			catch (BlobStorage.MailProtocolException) {
 			}
@@ -149,7 +149,7 @@ namespace nsoftware.CloudStorage{
 		public void AbortMultipartUpload(string objectName, string uploadId) {
 			RTKCheck();
 			try {
-				obj.a(objectName, uploadId);
+				obj.AbortMultipartUpload(objectName, uploadId);
 			}
 			catch (BlobStorage.MailProtocolException ex) {
 				throw new nsoftware.CloudStorage.CloudStorageAmazons3Exception(ex);
@@ -162,7 +162,7 @@ namespace nsoftware.CloudStorage{
 		public void AddMetadata(string name, string value) {
 			RTKCheck();
 			try {
-				obj.T(name, value);
+				obj.AddMetadata(name, value);
 			}
 			catch (BlobStorage.MailProtocolException ex) {
 				throw new nsoftware.CloudStorage.CloudStorageAmazons3Exception(ex);
@@ -175,7 +175,7 @@ namespace nsoftware.CloudStorage{
 		public void AddQueryParam(string name, string value) {
 			RTKCheck();
 			try {
-				obj.r(name, value);
+				obj.AddQueryParam(name, value);
 			}
 			catch (BlobStorage.MailProtocolException ex) {
 				throw new nsoftware.CloudStorage.CloudStorageAmazons3Exception(ex);
@@ -188,7 +188,7 @@ namespace nsoftware.CloudStorage{
 		public void AppendObject(string objectName) {
 			RTKCheck();
 			try {
-				obj.fM(objectName);
+				obj.AppendObject(objectName);
 			}
 			catch (BlobStorage.MailProtocolException ex) {
 				throw new nsoftware.CloudStorage.CloudStorageAmazons3Exception(ex);
@@ -201,7 +201,7 @@ namespace nsoftware.CloudStorage{
 		public bool BucketExists() {
 			RTKCheck();
 			try {
-				return obj.PB();
+				return obj.BucketExists();
 			}
 			catch (BlobStorage.MailProtocolException ex) {
 				throw new nsoftware.CloudStorage.CloudStorageAmazons3Exception(ex);
@@ -214,7 +214,7 @@ namespace nsoftware.CloudStorage{
 		public bool CheckVersioningEnabled() {
 			RTKCheck();
 			try {
-				return obj.PH();
+				return obj.CheckVersioningEnabled();
 			}
 			catch (BlobStorage.MailProtocolException ex) {
 				throw new nsoftware.CloudStorage.CloudStorageAmazons3Exception(ex);
@@ -227,7 +227,7 @@ namespace nsoftware.CloudStorage{
 		public void CompleteMultipartUpload(string objectName, string uploadId) {
 			RTKCheck();
 			try {
-				obj.P(objectName, uploadId);
+				obj.CompleteMultipartUpload(objectName, uploadId);
 			}
 			catch (BlobStorage.MailProtocolException ex) {
 				throw new nsoftware.CloudStorage.CloudStorageAmazons3Exception(ex);
@@ -263,7 +263,7 @@ namespace nsoftware.CloudStorage{
 		public void CopyObject(string srcObjectName, string destBucket, string destObjectName) {
 			RTKCheck();
 			try {
-				obj.o(srcObjectName, destBucket, destObjectName);
+				obj.CopyObject(srcObjectName, destBucket, destObjectName);
 			}
 			catch (BlobStorage.MailProtocolException ex) {
 				throw new nsoftware.CloudStorage.CloudStorageAmazons3Exception(ex);
@@ -276,7 +276,7 @@ namespace nsoftware.CloudStorage{
 		public void CopyPart(string srcObjectName, string destBucket, string destObjectName, int destPartNumber, string destUploadId) {
 			RTKCheck();
 			try {
-				obj.a(srcObjectName, destBucket, destObjectName, destPartNumber, destUploadId);
+				obj.CopyPart(srcObjectName, destBucket, destObjectName, destPartNumber, destUploadId);
 			}
 			catch (BlobStorage.MailProtocolException ex) {
 				throw new nsoftware.CloudStorage.CloudStorageAmazons3Exception(ex);
@@ -289,7 +289,7 @@ namespace nsoftware.CloudStorage{
 		public void CreateBucket() {
 			RTKCheck();
 			try {
-				obj.PI();
+				obj.CreateBucket();
 			}
 			catch (BlobStorage.MailProtocolException ex) {
 				throw new nsoftware.CloudStorage.CloudStorageAmazons3Exception(ex);
@@ -302,7 +302,7 @@ namespace nsoftware.CloudStorage{
 		public void CreateObject(string objectName) {
 			RTKCheck();
 			try {
-				obj.fO(objectName);
+				obj.CreateObject(objectName);
 			}
 			catch (BlobStorage.MailProtocolException ex) {
 				throw new nsoftware.CloudStorage.CloudStorageAmazons3Exception(ex);
@@ -315,7 +315,7 @@ namespace nsoftware.CloudStorage{
 		public void DeleteBucket() {
 			RTKCheck();
 			try {
-				obj.PZ();
+				obj.DeleteBucket();
 			}
 			catch (BlobStorage.MailProtocolException ex) {
 				throw new nsoftware.CloudStorage.CloudStorageAmazons3Exception(ex);
@@ -328,7 +328,7 @@ namespace nsoftware.CloudStorage{
 		public void DeleteObject(string objectName) {
 			RTKCheck();
 			try {
-				obj.fx(objectName);
+				obj.DeleteObject(objectName);
 			}
 			catch (BlobStorage.MailProtocolException ex) {
 				throw new nsoftware.CloudStorage.CloudStorageAmazons3Exception(ex);
@@ -341,7 +341,7 @@ namespace nsoftware.CloudStorage{
 		public void DisableVersioning() {
 			RTKCheck();
 			try {
-				obj.PX();
+				obj.DisableVersioning();
 			}
 			catch (BlobStorage.MailProtocolException ex) {
 				throw new nsoftware.CloudStorage.CloudStorageAmazons3Exception(ex);
@@ -354,7 +354,7 @@ namespace nsoftware.CloudStorage{
 		public void DoEvents() {
 			RTKCheck();
 			try {
-				obj.Tw();
+				obj.DoEvents();
 			}
 			catch (BlobStorage.MailProtocolException ex) {
 				throw new nsoftware.CloudStorage.CloudStorageAmazons3Exception(ex);
@@ -367,7 +367,7 @@ namespace nsoftware.CloudStorage{
 		public void EnableVersioning() {
 			RTKCheck();
 			try {
-				obj.PU();
+				obj.EnableVersioning();
 			}
 			catch (BlobStorage.MailProtocolException ex) {
 				throw new nsoftware.CloudStorage.CloudStorageAmazons3Exception(ex);
@@ -380,7 +380,7 @@ namespace nsoftware.CloudStorage{
 		public string GetBucketLocation() {
 			RTKCheck();
 			try {
-				return obj.gn();
+				return obj.GetBucketLocation();
 			}
 			catch (BlobStorage.MailProtocolException ex) {
 				throw new nsoftware.CloudStorage.CloudStorageAmazons3Exception(ex);
@@ -393,7 +393,7 @@ namespace nsoftware.CloudStorage{
 		public string GetLink(string objectName, int expires) {
 			RTKCheck();
 			try {
-				return obj.y(objectName, expires);
+				return obj.GetLink(objectName, expires);
 			}
 			catch (BlobStorage.MailProtocolException ex) {
 				throw new nsoftware.CloudStorage.CloudStorageAmazons3Exception(ex);
@@ -406,7 +406,7 @@ namespace nsoftware.CloudStorage{
 		public void GetObject(string objectName) {
 			RTKCheck();
 			try {
-				obj.fN(objectName);
+				obj.GetObject(objectName);
 			}
 			catch (BlobStorage.MailProtocolException ex) {
 				throw new nsoftware.CloudStorage.CloudStorageAmazons3Exception(ex);
@@ -419,7 +419,7 @@ namespace nsoftware.CloudStorage{
 		public void GetObjectInfo(string objectName) {
 			RTKCheck();
 			try {
-				obj.fZ(objectName);
+				obj.GetObjectInfo(objectName);
 			}
 			catch (BlobStorage.MailProtocolException ex) {
 				throw new nsoftware.CloudStorage.CloudStorageAmazons3Exception(ex);
@@ -432,7 +432,7 @@ namespace nsoftware.CloudStorage{
 		public void GetTorrent(string objectName) {
 			RTKCheck();
 			try {
-				obj.JP(objectName);
+				obj.GetTorrent(objectName);
 			}
 			catch (BlobStorage.MailProtocolException ex) {
 				throw new nsoftware.CloudStorage.CloudStorageAmazons3Exception(ex);
@@ -445,7 +445,7 @@ namespace nsoftware.CloudStorage{
 		public void Interrupt() {
 			RTKCheck();
 			try {
-				obj.Kh();
+				obj.Interrupt();
 			}
 			catch (BlobStorage.MailProtocolException ex) {
 				throw new nsoftware.CloudStorage.CloudStorageAmazons3Exception(ex);
@@ -458,7 +458,7 @@ namespace nsoftware.CloudStorage{
 		public void ListBuckets() {
 			RTKCheck();
 			try {
-				obj.gP();
+				obj.ListBuckets();
 			}
 			catch (BlobStorage.MailProtocolException ex) {
 				throw new nsoftware.CloudStorage.CloudStorageAmazons3Exception(ex);
@@ -471,7 +471,7 @@ namespace nsoftware.CloudStorage{
 		public void ListMultipartUploads() {
 			RTKCheck();
 			try {
-				obj.gc();
+				obj.ListMultipartUploads();
 			}
 			catch (BlobStorage.MailProtocolException ex) {
 				throw new nsoftware.CloudStorage.CloudStorageAmazons3Exception(ex);
@@ -484,7 +484,7 @@ namespace nsoftware.CloudStorage{
 		public void ListObjects() {
 			RTKCheck();
 			try {
-				obj.go();
+				obj.ListObjects();
 			}
 			catch (BlobStorage.MailProtocolException ex) {
 				throw new nsoftware.CloudStorage.CloudStorageAmazons3Exception(ex);
@@ -497,7 +497,7 @@ namespace nsoftware.CloudStorage{
 		public void ListParts(string objectName, string uploadId) {
 			RTKCheck();
 			try {
-				obj.k(objectName, uploadId);
+				obj.ListParts(objectName, uploadId);
 			}
 			catch (BlobStorage.MailProtocolException ex) {
 				throw new nsoftware.CloudStorage.CloudStorageAmazons3Exception(ex);
@@ -510,7 +510,7 @@ namespace nsoftware.CloudStorage{
 		public void ListVersions() {
 			RTKCheck();
 			try {
-				obj.gT();
+				obj.ListVersions();
 			}
 			catch (BlobStorage.MailProtocolException ex) {
 				throw new nsoftware.CloudStorage.CloudStorageAmazons3Exception(ex);
@@ -523,7 +523,7 @@ namespace nsoftware.CloudStorage{
 		public void Reset() {
 			RTKCheck();
 			try {
-				obj.Ku();
+				obj.Reset();
 			}
 			catch (BlobStorage.MailProtocolException ex) {
 				throw new nsoftware.CloudStorage.CloudStorageAmazons3Exception(ex);
@@ -536,7 +536,7 @@ namespace nsoftware.CloudStorage{
 		public void ResetHeaders() {
 			RTKCheck();
 			try {
-				obj.hF();
+				obj.ResetHeaders();
 			}
 			catch (BlobStorage.MailProtocolException ex) {
 				throw new nsoftware.CloudStorage.CloudStorageAmazons3Exception(ex);
@@ -549,7 +549,7 @@ namespace nsoftware.CloudStorage{
 		public void SendCustomRequest(string httpMethod, string objectName, string requestBody) {
 			RTKCheck();
 			try {
-				obj.D(httpMethod, objectName, requestBody);
+				obj.SendCustomRequest(httpMethod, objectName, requestBody);
 			}
 			catch (BlobStorage.MailProtocolException ex) {
 				throw new nsoftware.CloudStorage.CloudStorageAmazons3Exception(ex);
@@ -562,7 +562,7 @@ namespace nsoftware.CloudStorage{
 		public void SetDownloadStream(Stream downloadStream) {
 			RTKCheck();
 			try {
-				obj.Mp((BlobStorage.IStreamAdapter)downloadStream);
+				obj.SetDownloadStream((BlobStorage.IStreamAdapter)downloadStream);
 			}
 			catch (BlobStorage.MailProtocolException ex) {
 				throw new nsoftware.CloudStorage.CloudStorageAmazons3Exception(ex);
@@ -575,7 +575,7 @@ namespace nsoftware.CloudStorage{
 		public void SetUploadStream(Stream uploadStream) {
 			RTKCheck();
 			try {
-				obj.MK((BlobStorage.IStreamAdapter)uploadStream);
+				obj.SetUploadStream((BlobStorage.IStreamAdapter)uploadStream);
 			}
 			catch (BlobStorage.MailProtocolException ex) {
 				throw new nsoftware.CloudStorage.CloudStorageAmazons3Exception(ex);
@@ -588,7 +588,7 @@ namespace nsoftware.CloudStorage{
 		public string StartMultipartUpload(string objectName) {
 			RTKCheck();
 			try {
-				return obj.Jf(objectName);
+				return obj.StartMultipartUpload(objectName);
 			}
 			catch (BlobStorage.MailProtocolException ex) {
 				throw new nsoftware.CloudStorage.CloudStorageAmazons3Exception(ex);
@@ -601,7 +601,7 @@ namespace nsoftware.CloudStorage{
 		public void UpdateBucketACL() {
 			RTKCheck();
 			try {
-				obj.gL();
+				obj.UpdateBucketACL();
 			}
 			catch (BlobStorage.MailProtocolException ex) {
 				throw new nsoftware.CloudStorage.CloudStorageAmazons3Exception(ex);
@@ -614,7 +614,7 @@ namespace nsoftware.CloudStorage{
 		public void UpdateObjectACL(string objectName) {
 			RTKCheck();
 			try {
-				obj.JJ(objectName);
+				obj.UpdateObjectACL(objectName);
 			}
 			catch (BlobStorage.MailProtocolException ex) {
 				throw new nsoftware.CloudStorage.CloudStorageAmazons3Exception(ex);
@@ -627,7 +627,7 @@ namespace nsoftware.CloudStorage{
 		public void UploadPart(string objectName, int partNumber, string uploadId) {
 			RTKCheck();
 			try {
-				obj.a(objectName, partNumber, uploadId);
+				obj.UploadPart(objectName, partNumber, uploadId);
 			}
 			catch (BlobStorage.MailProtocolException ex) {
 				throw new nsoftware.CloudStorage.CloudStorageAmazons3Exception(ex);
@@ -1210,11 +1210,11 @@ namespace nsoftware.CloudStorage{
 		[Description("The access key to use for authentication.")]
 		public string AccessKey {
 			get {
-				try { return obj.P(); }
+				try { return obj.GetAccessKey(); }
 				catch (BlobStorage.MailProtocolException ex) { throw (new CloudStorageAmazons3Exception(ex)); }
 			}
 			set {
-				try { obj.P(value); }
+				try { obj.SetAccessKey(value); }
 				catch (BlobStorage.MailProtocolException ex) { throw (new CloudStorageAmazons3Exception(ex)); }
 			}
 		}
@@ -1229,11 +1229,11 @@ namespace nsoftware.CloudStorage{
 		[Description("The canned access policy to apply to a bucket or object.")]
 		public Amazons3AccessPolicies AccessPolicy {
 			get {
-				try { return (Amazons3AccessPolicies) obj.c(); }
+				try { return (Amazons3AccessPolicies) obj.GetAccessPolicy(); }
 				catch (BlobStorage.MailProtocolException ex) { throw (new CloudStorageAmazons3Exception(ex)); }
 			}
 			set {
-				try { obj.f((int) value); }
+				try { obj.SetAccessPolicy((int) value); }
 				catch (BlobStorage.MailProtocolException ex) { throw (new CloudStorageAmazons3Exception(ex)); }
 			}
 		}
@@ -1248,11 +1248,11 @@ namespace nsoftware.CloudStorage{
 		[Description("Selects a bucket.")]
 		public string Bucket {
 			get {
-				try { return obj.T(); }
+				try { return obj.GetBucket(); }
 				catch (BlobStorage.MailProtocolException ex) { throw (new CloudStorageAmazons3Exception(ex)); }
 			}
 			set {
-				try { obj.r(value); }
+				try { obj.SetBucket(value); }
 				catch (BlobStorage.MailProtocolException ex) { throw (new CloudStorageAmazons3Exception(ex)); }
 			}
 		}
@@ -1266,7 +1266,7 @@ namespace nsoftware.CloudStorage{
 		[Description("A collection of buckets.")]
 		public S3BucketList Buckets {
 			get {
-				try { return new S3BucketList(obj.L(), true); }
+				try { return new S3BucketList(obj.GetBuckets(), true); }
 				catch (BlobStorage.MailProtocolException ex) { throw (new CloudStorageAmazons3Exception(ex)); }
 			}
 		}
@@ -1281,11 +1281,11 @@ namespace nsoftware.CloudStorage{
 		[Description("Content disposition to send for an object.")]
 		public string ContentDisposition {
 			get {
-				try { return obj.e(); }
+				try { return obj.GetContentDisposition(); }
 				catch (BlobStorage.MailProtocolException ex) { throw (new CloudStorageAmazons3Exception(ex)); }
 			}
 			set {
-				try { obj.c(value); }
+				try { obj.SetContentDisposition(value); }
 				catch (BlobStorage.MailProtocolException ex) { throw (new CloudStorageAmazons3Exception(ex)); }
 			}
 		}
@@ -1300,11 +1300,11 @@ namespace nsoftware.CloudStorage{
 		[Description("Content type to send for an object.")]
 		public string ContentType {
 			get {
-				try { return obj.y(); }
+				try { return obj.GetContentType(); }
 				catch (BlobStorage.MailProtocolException ex) { throw (new CloudStorageAmazons3Exception(ex)); }
 			}
 			set {
-				try { obj.V(value); }
+				try { obj.SetContentType(value); }
 				catch (BlobStorage.MailProtocolException ex) { throw (new CloudStorageAmazons3Exception(ex)); }
 			}
 		}
@@ -1319,11 +1319,11 @@ namespace nsoftware.CloudStorage{
 		[Description("The encryption algorithm.")]
 		public Amazons3EncryptionAlgorithms EncryptionAlgorithm {
 			get {
-				try { return (Amazons3EncryptionAlgorithms) obj.MN(); }
+				try { return (Amazons3EncryptionAlgorithms) obj.GetEncryptionAlgorithm(); }
 				catch (BlobStorage.MailProtocolException ex) { throw (new CloudStorageAmazons3Exception(ex)); }
 			}
 			set {
-				try { obj.hw((int) value); }
+				try { obj.SetEncryptionAlgorithm((int) value); }
 				catch (BlobStorage.MailProtocolException ex) { throw (new CloudStorageAmazons3Exception(ex)); }
 			}
 		}
@@ -1338,11 +1338,11 @@ namespace nsoftware.CloudStorage{
 		[Description("The encryption password.")]
 		public string EncryptionPassword {
 			get {
-				try { return obj.Mw(); }
+				try { return obj.GetEncryptionPassword(); }
 				catch (BlobStorage.MailProtocolException ex) { throw (new CloudStorageAmazons3Exception(ex)); }
 			}
 			set {
-				try { obj.hj(value); }
+				try { obj.SetEncryptionPassword(value); }
 				catch (BlobStorage.MailProtocolException ex) { throw (new CloudStorageAmazons3Exception(ex)); }
 			}
 		}
@@ -1377,11 +1377,11 @@ namespace nsoftware.CloudStorage{
 		[Description("Determines what happens when the server issues a redirect.")]
 		public Amazons3FollowRedirects FollowRedirects {
 			get {
-				try { return (Amazons3FollowRedirects) obj.cE(); }
+				try { return (Amazons3FollowRedirects) obj.GetFollowRedirects(); }
 				catch (BlobStorage.MailProtocolException ex) { throw (new CloudStorageAmazons3Exception(ex)); }
 			}
 			set {
-				try { obj.HN((int) value); }
+				try { obj.SetFollowRedirects((int) value); }
 				catch (BlobStorage.MailProtocolException ex) { throw (new CloudStorageAmazons3Exception(ex)); }
 			}
 		}
@@ -1397,7 +1397,7 @@ namespace nsoftware.CloudStorage{
 		[ReadOnly(true)]
 		public bool Idle {
 			get {
-				try { return obj.BI(); }
+				try { return obj.IsIdle(); }
 				catch (BlobStorage.MailProtocolException ex) { throw (new CloudStorageAmazons3Exception(ex)); }
 			}
 		}
@@ -1412,11 +1412,11 @@ namespace nsoftware.CloudStorage{
 		[Description("The location of the local file.")]
 		public string LocalFile {
 			get {
-				try { return obj.Mi(); }
+				try { return obj.GetLocalFile(); }
 				catch (BlobStorage.MailProtocolException ex) { throw (new CloudStorageAmazons3Exception(ex)); }
 			}
 			set {
-				try { obj.hz(value); }
+				try { obj.SetLocalFile(value); }
 				catch (BlobStorage.MailProtocolException ex) { throw (new CloudStorageAmazons3Exception(ex)); }
 			}
 		}
@@ -1431,11 +1431,11 @@ namespace nsoftware.CloudStorage{
 		[Description("The name of the local host or user-assigned IP interface through which connections are initiated or accepted.")]
 		public string LocalHost {
 			get {
-				try { return obj.Kw(); }
+				try { return obj.GetLocalHost(); }
 				catch (BlobStorage.MailProtocolException ex) { throw (new CloudStorageAmazons3Exception(ex)); }
 			}
 			set {
-				try { obj.Kl(value); }
+				try { obj.SetLocalHost(value); }
 				catch (BlobStorage.MailProtocolException ex) { throw (new CloudStorageAmazons3Exception(ex)); }
 			}
 		}
@@ -1449,7 +1449,7 @@ namespace nsoftware.CloudStorage{
 		[Description("A collection of metadata items.")]
 		public S3MetadataList Metadata {
 			get {
-				try { return new S3MetadataList(obj.H(), false); }
+				try { return new S3MetadataList(obj.GetMetadata(), false); }
 				catch (BlobStorage.MailProtocolException ex) { throw (new CloudStorageAmazons3Exception(ex)); }
 			}
 		}
@@ -1463,11 +1463,11 @@ namespace nsoftware.CloudStorage{
 		[Description("The data that was downloaded, or that should be uploaded.")]
 		public byte[] ObjectDataB {
 			get {
-				try { return obj.B(); }
+				try { return obj.GetObjectData(); }
 				catch (BlobStorage.MailProtocolException ex) { throw (new CloudStorageAmazons3Exception(ex)); }
 			}
 			set {
-				try { obj.x((value != null) ? (byte[]) value.Clone() : null); }
+				try { obj.SetObjectData((value != null) ? (byte[]) value.Clone() : null); }
 				catch (BlobStorage.MailProtocolException ex) { throw (new CloudStorageAmazons3Exception(ex)); }
 			}
 		}
@@ -1482,11 +1482,11 @@ namespace nsoftware.CloudStorage{
 		[Description("The data that was downloaded, or that should be uploaded.")]
 		public string ObjectData {
 			get {
-				try { return BlobStorage.TextEncoding.T(obj.B(), obj.GetCharset()); }
+				try { return BlobStorage.TextEncoding.T(obj.GetObjectData(), obj.GetCharset()); }
 				catch (BlobStorage.MailProtocolException ex) { throw (new CloudStorageAmazons3Exception(ex)); }
 			}
 			set {
-				try { obj.x(BlobStorage.TextEncoding.a(value, obj.GetCharset())); }
+				try { obj.SetObjectData(BlobStorage.TextEncoding.a(value, obj.GetCharset())); }
 				catch (BlobStorage.MailProtocolException ex) { throw (new CloudStorageAmazons3Exception(ex)); }
 			}
 		}
@@ -1495,7 +1495,7 @@ namespace nsoftware.CloudStorage{
 		/// The data that was downloaded, or that should be uploaded.
 		/// </summary>
 		public void SetObjectData(byte[] value, int offset, int length) {
-			try { obj.x(BlobStorage.ByteSlicer.T(value, offset, length)); }
+			try { obj.SetObjectData(BlobStorage.ByteSlicer.T(value, offset, length)); }
 			catch (BlobStorage.MailProtocolException ex) { throw (new CloudStorageAmazons3Exception(ex)); }
 		}
 
@@ -1509,11 +1509,11 @@ namespace nsoftware.CloudStorage{
 		[Description("The delimiter string to use when listing objects.")]
 		public string ObjectDelimiter {
 			get {
-				try { return obj.I(); }
+				try { return obj.GetObjectDelimiter(); }
 				catch (BlobStorage.MailProtocolException ex) { throw (new CloudStorageAmazons3Exception(ex)); }
 			}
 			set {
-				try { obj.Z(value); }
+				try { obj.SetObjectDelimiter(value); }
 				catch (BlobStorage.MailProtocolException ex) { throw (new CloudStorageAmazons3Exception(ex)); }
 			}
 		}
@@ -1528,11 +1528,11 @@ namespace nsoftware.CloudStorage{
 		[Description("A marker indicating what page of objects to return next.")]
 		public string ObjectMarker {
 			get {
-				try { return obj.Z(); }
+				try { return obj.GetObjectMarker(); }
 				catch (BlobStorage.MailProtocolException ex) { throw (new CloudStorageAmazons3Exception(ex)); }
 			}
 			set {
-				try { obj.fP(value); }
+				try { obj.SetObjectMarker(value); }
 				catch (BlobStorage.MailProtocolException ex) { throw (new CloudStorageAmazons3Exception(ex)); }
 			}
 		}
@@ -1547,11 +1547,11 @@ namespace nsoftware.CloudStorage{
 		[Description("A prefix used to restrict the results returned when listing objects.")]
 		public string ObjectPrefix {
 			get {
-				try { return obj.Pn(); }
+				try { return obj.GetObjectPrefix(); }
 				catch (BlobStorage.MailProtocolException ex) { throw (new CloudStorageAmazons3Exception(ex)); }
 			}
 			set {
-				try { obj.ff(value); }
+				try { obj.SetObjectPrefix(value); }
 				catch (BlobStorage.MailProtocolException ex) { throw (new CloudStorageAmazons3Exception(ex)); }
 			}
 		}
@@ -1565,7 +1565,7 @@ namespace nsoftware.CloudStorage{
 		[Description("A collection of objects.")]
 		public S3ObjectList Objects {
 			get {
-				try { return new S3ObjectList(obj.U(), true); }
+				try { return new S3ObjectList(obj.GetObjects(), true); }
 				catch (BlobStorage.MailProtocolException ex) { throw (new CloudStorageAmazons3Exception(ex)); }
 			}
 		}
@@ -1580,11 +1580,11 @@ namespace nsoftware.CloudStorage{
 		[Description("This property includes other headers as determined by the user (optional).")]
 		public string OtherHeaders {
 			get {
-				try { return obj.Pg(); }
+				try { return obj.GetOtherHeaders(); }
 				catch (BlobStorage.MailProtocolException ex) { throw (new CloudStorageAmazons3Exception(ex)); }
 			}
 			set {
-				try { obj.fq(value); }
+				try { obj.SetOtherHeaders(value); }
 				catch (BlobStorage.MailProtocolException ex) { throw (new CloudStorageAmazons3Exception(ex)); }
 			}
 		}
@@ -1599,11 +1599,11 @@ namespace nsoftware.CloudStorage{
 		[Description("Determines if local files are overwritten.")]
 		public bool Overwrite {
 			get {
-				try { return obj.Ms(); }
+				try { return obj.GetOverwrite(); }
 				catch (BlobStorage.MailProtocolException ex) { throw (new CloudStorageAmazons3Exception(ex)); }
 			}
 			set {
-				try { obj.MO(value); }
+				try { obj.SetOverwrite(value); }
 				catch (BlobStorage.MailProtocolException ex) { throw (new CloudStorageAmazons3Exception(ex)); }
 			}
 		}
@@ -1617,7 +1617,7 @@ namespace nsoftware.CloudStorage{
 		[Description("This property includes a collection of headers returned from the last request.")]
 		public HeaderList ParsedHeaders {
 			get {
-				try { return new HeaderList(obj.cp(), true); }
+				try { return new HeaderList(obj.GetParsedHeaders(), true); }
 				catch (BlobStorage.MailProtocolException ex) { throw (new CloudStorageAmazons3Exception(ex)); }
 			}
 		}
@@ -1632,11 +1632,11 @@ namespace nsoftware.CloudStorage{
 		[Description("A marker indicating what page of parts to return next.")]
 		public string PartMarker {
 			get {
-				try { return obj.PR(); }
+				try { return obj.GetPartMarker(); }
 				catch (BlobStorage.MailProtocolException ex) { throw (new CloudStorageAmazons3Exception(ex)); }
 			}
 			set {
-				try { obj.fh(value); }
+				try { obj.SetPartMarker(value); }
 				catch (BlobStorage.MailProtocolException ex) { throw (new CloudStorageAmazons3Exception(ex)); }
 			}
 		}
@@ -1650,7 +1650,7 @@ namespace nsoftware.CloudStorage{
 		[Description("A collection of multipart upload parts.")]
 		public S3PartList Parts {
 			get {
-				try { return new S3PartList(obj.Ps(), true); }
+				try { return new S3PartList(obj.GetParts(), true); }
 				catch (BlobStorage.MailProtocolException ex) { throw (new CloudStorageAmazons3Exception(ex)); }
 			}
 		}
@@ -1668,7 +1668,7 @@ namespace nsoftware.CloudStorage{
 				catch (BlobStorage.MailProtocolException ex) { throw (new CloudStorageAmazons3Exception(ex)); }
 			}
 			set {
-				try { obj.aE((value != null) ? value.Unwrap() : null); }
+				try { obj.SetProxySettings((value != null) ? value.Unwrap() : null); }
 				catch (BlobStorage.MailProtocolException ex) { throw (new CloudStorageAmazons3Exception(ex)); }
 			}
 		}
@@ -1684,7 +1684,7 @@ namespace nsoftware.CloudStorage{
 		[Description("Additional query parameters to be included in the request.")]
 		public QueryParamList QueryParams {
 			get {
-				try { return new QueryParamList(obj.Pc(), false); }
+				try { return new QueryParamList(obj.GetQueryParams(), false); }
 				catch (BlobStorage.MailProtocolException ex) { throw (new CloudStorageAmazons3Exception(ex)); }
 			}
 		}
@@ -1699,11 +1699,11 @@ namespace nsoftware.CloudStorage{
 		[Description("The range of bytes to request.")]
 		public string Range {
 			get {
-				try { return obj.PM(); }
+				try { return obj.GetRange(); }
 				catch (BlobStorage.MailProtocolException ex) { throw (new CloudStorageAmazons3Exception(ex)); }
 			}
 			set {
-				try { obj.fd(value); }
+				try { obj.SetRange(value); }
 				catch (BlobStorage.MailProtocolException ex) { throw (new CloudStorageAmazons3Exception(ex)); }
 			}
 		}
@@ -1718,11 +1718,11 @@ namespace nsoftware.CloudStorage{
 		[Description("The region the component will make requests against.")]
 		public string Region {
 			get {
-				try { return obj.Po(); }
+				try { return obj.GetRegion(); }
 				catch (BlobStorage.MailProtocolException ex) { throw (new CloudStorageAmazons3Exception(ex)); }
 			}
 			set {
-				try { obj.fK(value); }
+				try { obj.SetRegion(value); }
 				catch (BlobStorage.MailProtocolException ex) { throw (new CloudStorageAmazons3Exception(ex)); }
 			}
 		}
@@ -1737,11 +1737,11 @@ namespace nsoftware.CloudStorage{
 		[Description("The secret key to use for authentication.")]
 		public string SecretKey {
 			get {
-				try { return obj.PW(); }
+				try { return obj.GetSecretKey(); }
 				catch (BlobStorage.MailProtocolException ex) { throw (new CloudStorageAmazons3Exception(ex)); }
 			}
 			set {
-				try { obj.fa(value); }
+				try { obj.SetSecretKey(value); }
 				catch (BlobStorage.MailProtocolException ex) { throw (new CloudStorageAmazons3Exception(ex)); }
 			}
 		}
@@ -1798,11 +1798,11 @@ namespace nsoftware.CloudStorage{
 		[Description("This specifies the SSL/TLS implementation to use.")]
 		public Amazons3SSLProviders SSLProvider {
 			get {
-				try { return (Amazons3SSLProviders) obj.aZ(); }
+				try { return (Amazons3SSLProviders) obj.GetSslProvider(); }
 				catch (BlobStorage.MailProtocolException ex) { throw (new CloudStorageAmazons3Exception(ex)); }
 			}
 			set {
-				try { obj.aE((int) value); }
+				try { obj.SetSslProvider((int) value); }
 				catch (BlobStorage.MailProtocolException ex) { throw (new CloudStorageAmazons3Exception(ex)); }
 			}
 		}
@@ -1834,11 +1834,11 @@ namespace nsoftware.CloudStorage{
 		[Description("The byte offset from which to resume the upload or download.")]
 		public long StartByte {
 			get {
-				try { return obj.Md(); }
+				try { return obj.GetStartByte(); }
 				catch (BlobStorage.MailProtocolException ex) { throw (new CloudStorageAmazons3Exception(ex)); }
 			}
 			set {
-				try { obj.Mb(value); }
+				try { obj.SetStartByte(value); }
 				catch (BlobStorage.MailProtocolException ex) { throw (new CloudStorageAmazons3Exception(ex)); }
 			}
 		}
@@ -1857,7 +1857,7 @@ namespace nsoftware.CloudStorage{
 				catch (BlobStorage.MailProtocolException ex) { throw (new CloudStorageAmazons3Exception(ex)); }
 			}
 			set {
-				try { obj.Kv(value); }
+				try { obj.SetTimeout(value); }
 				catch (BlobStorage.MailProtocolException ex) { throw (new CloudStorageAmazons3Exception(ex)); }
 			}
 		}
@@ -1872,11 +1872,11 @@ namespace nsoftware.CloudStorage{
 		[Description("Whether to use SSL/TLS when connecting.")]
 		public bool UseSSL {
 			get {
-				try { return obj.PA(); }
+				try { return obj.GetUseSsl(); }
 				catch (BlobStorage.MailProtocolException ex) { throw (new CloudStorageAmazons3Exception(ex)); }
 			}
 			set {
-				try { obj.fV(value); }
+				try { obj.SetUseSsl(value); }
 				catch (BlobStorage.MailProtocolException ex) { throw (new CloudStorageAmazons3Exception(ex)); }
 			}
 		}
@@ -1891,11 +1891,11 @@ namespace nsoftware.CloudStorage{
 		[Description("Determines which URL style to use when making requests.")]
 		public bool UseVirtualHosting {
 			get {
-				try { return obj.Pk(); }
+				try { return obj.GetUseVirtualHosting(); }
 				catch (BlobStorage.MailProtocolException ex) { throw (new CloudStorageAmazons3Exception(ex)); }
 			}
 			set {
-				try { obj.fe(value); }
+				try { obj.SetUseVirtualHosting(value); }
 				catch (BlobStorage.MailProtocolException ex) { throw (new CloudStorageAmazons3Exception(ex)); }
 			}
 		}
@@ -1910,11 +1910,11 @@ namespace nsoftware.CloudStorage{
 		[Description("The object version to make requests against.")]
 		public string VersionId {
 			get {
-				try { return obj.Pv(); }
+				try { return obj.GetVersionId(); }
 				catch (BlobStorage.MailProtocolException ex) { throw (new CloudStorageAmazons3Exception(ex)); }
 			}
 			set {
-				try { obj.ft(value); }
+				try { obj.SetVersionId(value); }
 				catch (BlobStorage.MailProtocolException ex) { throw (new CloudStorageAmazons3Exception(ex)); }
 			}
 		}
@@ -1930,11 +1930,11 @@ namespace nsoftware.CloudStorage{
 		[Browsable(false)]
 		public bool VersioningEnabled {
 			get {
-				try { return obj.PF(); }
+				try { return obj.GetVersioningEnabled(); }
 				catch (BlobStorage.MailProtocolException ex) { throw (new CloudStorageAmazons3Exception(ex)); }
 			}
 			set {
-				try { obj.fi(value); }
+				try { obj.SetVersioningEnabled(value); }
 				catch (BlobStorage.MailProtocolException ex) { throw (new CloudStorageAmazons3Exception(ex)); }
 			}
 		}
@@ -1949,11 +1949,11 @@ namespace nsoftware.CloudStorage{
 		[Description("A marker indicating what page of object versions to return next.")]
 		public string VersionMarker {
 			get {
-				try { return obj.PQ(); }
+				try { return obj.GetVersionMarker(); }
 				catch (BlobStorage.MailProtocolException ex) { throw (new CloudStorageAmazons3Exception(ex)); }
 			}
 			set {
-				try { obj.fg(value); }
+				try { obj.SetVersionMarker(value); }
 				catch (BlobStorage.MailProtocolException ex) { throw (new CloudStorageAmazons3Exception(ex)); }
 			}
 		}

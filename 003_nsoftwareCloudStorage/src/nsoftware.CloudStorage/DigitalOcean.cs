@@ -550,17 +550,17 @@ namespace nsoftware.CloudStorage
 
                 ((ProviderBase)obj).SetTag("8669");
 
-                obj.P(""); //AccessKey                                  
-                obj.f(0); //AccessPolicy                                
-                obj.r(""); //Bucket                                     
-                obj.hw(0); //EncryptionAlgorithm                        
-                obj.HN(0); //FollowRedirects                            
-                obj.hz(""); //LocalFile                                 
-                obj.MO(false); //Overwrite                                
-                obj.fK("nyc3"); //Region                                    
-                obj.fa(""); //SecretKey                                 
-                obj.aE(0); //SSLProvider                                
-                obj.Kv(60); //Timeout                                   
+                obj.SetAccessKey(""); //AccessKey                                  
+                obj.SetAccessPolicy(0); //AccessPolicy                                
+                obj.SetBucket(""); //Bucket                                     
+                obj.SetEncryptionAlgorithm(0); //EncryptionAlgorithm                        
+                obj.SetFollowRedirects(0); //FollowRedirects                            
+                obj.SetLocalFile(""); //LocalFile                                 
+                obj.SetOverwrite(false); //Overwrite                                
+                obj.SetRegion("nyc3"); //Region                                    
+                obj.SetSecretKey(""); //SecretKey                                 
+                obj.SetSslProvider(0); //SSLProvider                                
+                obj.SetTimeout(60); //Timeout                                   
             }
             catch (MailProtocolException)
             {
@@ -1349,8 +1349,8 @@ namespace nsoftware.CloudStorage
         [DefaultValue("")]
         public string AccessKey
         {
-            get { try { return obj.P(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
-            set { try { obj.P(value); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
+            get { try { return obj.GetAccessKey(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
+            set { try { obj.SetAccessKey(value); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
         }
 
 
@@ -1362,8 +1362,8 @@ namespace nsoftware.CloudStorage
         [DefaultValue(DigitaloceanAccessPolicies.ptPrivate)]
         public DigitaloceanAccessPolicies AccessPolicy
         {
-            get { try { return (DigitaloceanAccessPolicies)obj.c(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
-            set { try { obj.f((int)value); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
+            get { try { return (DigitaloceanAccessPolicies)obj.GetAccessPolicy(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
+            set { try { obj.SetAccessPolicy((int)value); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
         }
 
 
@@ -1375,8 +1375,8 @@ namespace nsoftware.CloudStorage
         [DefaultValue("")]
         public string Bucket
         {
-            get { try { return obj.T(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
-            set { try { obj.r(value); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
+            get { try { return obj.GetBucket(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
+            set { try { obj.SetBucket(value); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
         }
 
 
@@ -1387,7 +1387,7 @@ namespace nsoftware.CloudStorage
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Visible)]
         public S3BucketList Buckets
         {
-            get { try { return new S3BucketList(obj.L(), true); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
+            get { try { return new S3BucketList(obj.GetBuckets(), true); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
         }
 
 
@@ -1399,8 +1399,8 @@ namespace nsoftware.CloudStorage
         [DefaultValue("")]
         public string ContentDisposition
         {
-            get { try { return obj.e(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
-            set { try { obj.c(value); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
+            get { try { return obj.GetContentDisposition(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
+            set { try { obj.SetContentDisposition(value); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
         }
 
 
@@ -1412,8 +1412,8 @@ namespace nsoftware.CloudStorage
         [DefaultValue("")]
         public string ContentType
         {
-            get { try { return obj.y(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
-            set { try { obj.V(value); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
+            get { try { return obj.GetContentType(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
+            set { try { obj.SetContentType(value); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
         }
 
 
@@ -1425,8 +1425,8 @@ namespace nsoftware.CloudStorage
         [DefaultValue(DigitaloceanEncryptionAlgorithms.eaAES)]
         public DigitaloceanEncryptionAlgorithms EncryptionAlgorithm
         {
-            get { try { return (DigitaloceanEncryptionAlgorithms)obj.MN(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
-            set { try { obj.hw((int)value); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
+            get { try { return (DigitaloceanEncryptionAlgorithms)obj.GetEncryptionAlgorithm(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
+            set { try { obj.SetEncryptionAlgorithm((int)value); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
         }
 
 
@@ -1438,8 +1438,8 @@ namespace nsoftware.CloudStorage
         [DefaultValue("")]
         public string EncryptionPassword
         {
-            get { try { return obj.Mw(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
-            set { try { obj.hj(value); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
+            get { try { return obj.GetEncryptionPassword(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
+            set { try { obj.SetEncryptionPassword(value); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
         }
 
 
@@ -1469,8 +1469,8 @@ namespace nsoftware.CloudStorage
         [DefaultValue(DigitaloceanFollowRedirects.frNever)]
         public DigitaloceanFollowRedirects FollowRedirects
         {
-            get { try { return (DigitaloceanFollowRedirects)obj.cE(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
-            set { try { obj.HN((int)value); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
+            get { try { return (DigitaloceanFollowRedirects)obj.GetFollowRedirects(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
+            set { try { obj.SetFollowRedirects((int)value); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
         }
 
 
@@ -1483,7 +1483,7 @@ namespace nsoftware.CloudStorage
         [DefaultValue(true)]
         public bool Idle
         {
-            get { try { return obj.BI(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
+            get { try { return obj.IsIdle(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
         }
 
 
@@ -1495,8 +1495,8 @@ namespace nsoftware.CloudStorage
         [DefaultValue("")]
         public string LocalFile
         {
-            get { try { return obj.Mi(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
-            set { try { obj.hz(value); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
+            get { try { return obj.GetLocalFile(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
+            set { try { obj.SetLocalFile(value); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
         }
 
 
@@ -1508,8 +1508,8 @@ namespace nsoftware.CloudStorage
         [DefaultValue("")]
         public string LocalHost
         {
-            get { try { return obj.Kw(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
-            set { try { obj.Kl(value); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
+            get { try { return obj.GetLocalHost(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
+            set { try { obj.SetLocalHost(value); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
         }
 
 
@@ -1520,7 +1520,7 @@ namespace nsoftware.CloudStorage
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
         public S3MetadataList Metadata
         {
-            get { try { return new S3MetadataList(obj.H(), false); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
+            get { try { return new S3MetadataList(obj.GetMetadata(), false); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
         }
 
 
@@ -1531,8 +1531,8 @@ namespace nsoftware.CloudStorage
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
         public byte[] ObjectDataB
         {
-            get { try { return obj.B(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
-            set { try { obj.x(value != null ? (byte[])value.Clone() : null); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
+            get { try { return obj.GetObjectData(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
+            set { try { obj.SetObjectData(value != null ? (byte[])value.Clone() : null); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
         }
 
         /// <include file="DigitaloceanDocs.xml" path="docs/dtsProp[@name='ObjectData']/*"/>
@@ -1543,13 +1543,13 @@ namespace nsoftware.CloudStorage
         [DefaultValue("")]
         public string ObjectData
         {
-            get { try { return TextEncoding.T(obj.B(), obj.GetCharset()); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
-            set { try { obj.x(TextEncoding.a(value, obj.GetCharset())); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
+            get { try { return TextEncoding.T(obj.GetObjectData(), obj.GetCharset()); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
+            set { try { obj.SetObjectData(TextEncoding.a(value, obj.GetCharset())); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
         }
 
         public void SetObjectData(byte[] value, int offset, int length)
         {
-            try { obj.x(ByteSlicer.T(value, offset, length)); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); }
+            try { obj.SetObjectData(ByteSlicer.T(value, offset, length)); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); }
         }
 
 
@@ -1561,8 +1561,8 @@ namespace nsoftware.CloudStorage
         [DefaultValue("")]
         public string ObjectDelimiter
         {
-            get { try { return obj.I(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
-            set { try { obj.Z(value); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
+            get { try { return obj.GetObjectDelimiter(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
+            set { try { obj.SetObjectDelimiter(value); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
         }
 
 
@@ -1574,8 +1574,8 @@ namespace nsoftware.CloudStorage
         [DefaultValue("")]
         public string ObjectMarker
         {
-            get { try { return obj.Z(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
-            set { try { obj.fP(value); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
+            get { try { return obj.GetObjectMarker(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
+            set { try { obj.SetObjectMarker(value); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
         }
 
 
@@ -1587,8 +1587,8 @@ namespace nsoftware.CloudStorage
         [DefaultValue("")]
         public string ObjectPrefix
         {
-            get { try { return obj.Pn(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
-            set { try { obj.ff(value); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
+            get { try { return obj.GetObjectPrefix(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
+            set { try { obj.SetObjectPrefix(value); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
         }
 
 
@@ -1599,7 +1599,7 @@ namespace nsoftware.CloudStorage
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Visible)]
         public S3ObjectList Objects
         {
-            get { try { return new S3ObjectList(obj.U(), true); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
+            get { try { return new S3ObjectList(obj.GetObjects(), true); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
         }
 
 
@@ -1611,8 +1611,8 @@ namespace nsoftware.CloudStorage
         [DefaultValue("")]
         public string OtherHeaders
         {
-            get { try { return obj.Pg(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
-            set { try { obj.fq(value); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
+            get { try { return obj.GetOtherHeaders(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
+            set { try { obj.SetOtherHeaders(value); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
         }
 
 
@@ -1624,8 +1624,8 @@ namespace nsoftware.CloudStorage
         [DefaultValue(false)]
         public bool Overwrite
         {
-            get { try { return obj.Ms(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
-            set { try { obj.MO(value); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
+            get { try { return obj.GetOverwrite(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
+            set { try { obj.SetOverwrite(value); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
         }
 
 
@@ -1636,7 +1636,7 @@ namespace nsoftware.CloudStorage
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Visible)]
         public HeaderList ParsedHeaders
         {
-            get { try { return new HeaderList(obj.cp(), true); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
+            get { try { return new HeaderList(obj.GetParsedHeaders(), true); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
         }
 
 
@@ -1648,8 +1648,8 @@ namespace nsoftware.CloudStorage
         [DefaultValue("")]
         public string PartMarker
         {
-            get { try { return obj.PR(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
-            set { try { obj.fh(value); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
+            get { try { return obj.GetPartMarker(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
+            set { try { obj.SetPartMarker(value); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
         }
 
 
@@ -1660,7 +1660,7 @@ namespace nsoftware.CloudStorage
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Visible)]
         public S3PartList Parts
         {
-            get { try { return new S3PartList(obj.Ps(), true); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
+            get { try { return new S3PartList(obj.GetParts(), true); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
         }
 
 
@@ -1672,7 +1672,7 @@ namespace nsoftware.CloudStorage
         public Proxy Proxy
         {
             get { try { ProxySettings rtrn  = obj.BG(); return rtrn != null ? new Proxy(rtrn) : null; } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
-            set { try { obj.aE(value != null ? value.Unwrap() : null); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
+            set { try { obj.SetProxySettings(value != null ? value.Unwrap() : null); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
         }
 
         [EditorBrowsable(EditorBrowsableState.Never)]
@@ -1689,7 +1689,7 @@ namespace nsoftware.CloudStorage
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
         public QueryParamList QueryParams
         {
-            get { try { return new QueryParamList(obj.Pc(), false); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
+            get { try { return new QueryParamList(obj.GetQueryParams(), false); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
         }
 
 
@@ -1701,8 +1701,8 @@ namespace nsoftware.CloudStorage
         [DefaultValue("")]
         public string Range
         {
-            get { try { return obj.PM(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
-            set { try { obj.fd(value); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
+            get { try { return obj.GetRange(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
+            set { try { obj.SetRange(value); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
         }
 
 
@@ -1714,8 +1714,8 @@ namespace nsoftware.CloudStorage
         [DefaultValue("nyc3")]
         public string Region
         {
-            get { try { return obj.Po(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
-            set { try { obj.fK(value); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
+            get { try { return obj.GetRegion(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
+            set { try { obj.SetRegion(value); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
         }
 
 
@@ -1727,8 +1727,8 @@ namespace nsoftware.CloudStorage
         [DefaultValue("")]
         public string SecretKey
         {
-            get { try { return obj.PW(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
-            set { try { obj.fa(value); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
+            get { try { return obj.GetSecretKey(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
+            set { try { obj.SetSecretKey(value); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
         }
 
 
@@ -1778,8 +1778,8 @@ namespace nsoftware.CloudStorage
         [DefaultValue(DigitaloceanSSLProviders.sslpAutomatic)]
         public DigitaloceanSSLProviders SSLProvider
         {
-            get { try { return (DigitaloceanSSLProviders)obj.aZ(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
-            set { try { obj.aE((int)value); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
+            get { try { return (DigitaloceanSSLProviders)obj.GetSslProvider(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
+            set { try { obj.SetSslProvider((int)value); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
         }
 
 
@@ -1809,8 +1809,8 @@ namespace nsoftware.CloudStorage
         [DefaultValue(0L)]
         public long StartByte
         {
-            get { try { return obj.Md(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
-            set { try { obj.Mb(value); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
+            get { try { return obj.GetStartByte(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
+            set { try { obj.SetStartByte(value); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
         }
 
 
@@ -1823,7 +1823,7 @@ namespace nsoftware.CloudStorage
         public int Timeout
         {
             get { try { return ((ITimeoutSettings)obj).J(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
-            set { try { obj.Kv(value); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
+            set { try { obj.SetTimeout(value); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
         }
 
 
@@ -1835,8 +1835,8 @@ namespace nsoftware.CloudStorage
         [DefaultValue(true)]
         public bool UseVirtualHosting
         {
-            get { try { return obj.Pk(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
-            set { try { obj.fe(value); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
+            get { try { return obj.GetUseVirtualHosting(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
+            set { try { obj.SetUseVirtualHosting(value); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
         }
 
 
@@ -1848,8 +1848,8 @@ namespace nsoftware.CloudStorage
         [DefaultValue("")]
         public string VersionId
         {
-            get { try { return obj.Pv(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
-            set { try { obj.ft(value); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
+            get { try { return obj.GetVersionId(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
+            set { try { obj.SetVersionId(value); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
         }
 
         /// <include file="DigitaloceanDocs.xml" path="docs/dtsProp[@name='VersioningEnabled']/*"/>
@@ -1861,8 +1861,8 @@ namespace nsoftware.CloudStorage
         [DefaultValue(false)]
         public bool VersioningEnabled
         {
-            get { try { return obj.PF(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
-            set { try { obj.fi(value); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
+            get { try { return obj.GetVersioningEnabled(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
+            set { try { obj.SetVersioningEnabled(value); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
         }
 
 
@@ -1874,8 +1874,8 @@ namespace nsoftware.CloudStorage
         [DefaultValue("")]
         public string VersionMarker
         {
-            get { try { return obj.PQ(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
-            set { try { obj.fg(value); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
+            get { try { return obj.GetVersionMarker(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
+            set { try { obj.SetVersionMarker(value); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
         }
 
         #endregion
@@ -1886,7 +1886,7 @@ namespace nsoftware.CloudStorage
         public void AbortMultipartUpload(string objectName, string uploadId)
         {
             RTKCheck();
-            try {  obj.a(objectName, uploadId); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); }
+            try {  obj.AbortMultipartUpload(objectName, uploadId); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); }
         }
 
 
@@ -1894,7 +1894,7 @@ namespace nsoftware.CloudStorage
         public void AddMetadata(string name, string value)
         {
             RTKCheck();
-            try {  obj.T(name, value); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); }
+            try {  obj.AddMetadata(name, value); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); }
         }
 
 
@@ -1902,7 +1902,7 @@ namespace nsoftware.CloudStorage
         public void AddQueryParam(string name, string value)
         {
             RTKCheck();
-            try {  obj.r(name, value); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); }
+            try {  obj.AddQueryParam(name, value); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); }
         }
 
 
@@ -1910,7 +1910,7 @@ namespace nsoftware.CloudStorage
         public bool BucketExists()
         {
             RTKCheck();
-            try { return obj.PB(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); }
+            try { return obj.BucketExists(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); }
         }
 
 
@@ -1918,7 +1918,7 @@ namespace nsoftware.CloudStorage
         public bool CheckVersioningEnabled()
         {
             RTKCheck();
-            try { return obj.PH(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); }
+            try { return obj.CheckVersioningEnabled(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); }
         }
 
 
@@ -1926,7 +1926,7 @@ namespace nsoftware.CloudStorage
         public void CompleteMultipartUpload(string objectName, string uploadId)
         {
             RTKCheck();
-            try {  obj.P(objectName, uploadId); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); }
+            try {  obj.CompleteMultipartUpload(objectName, uploadId); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); }
         }
 
 
@@ -1955,7 +1955,7 @@ namespace nsoftware.CloudStorage
         public void CopyObject(string srcObjectName, string destBucket, string destObjectName)
         {
             RTKCheck();
-            try {  obj.o(srcObjectName, destBucket, destObjectName); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); }
+            try {  obj.CopyObject(srcObjectName, destBucket, destObjectName); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); }
         }
 
 
@@ -1963,7 +1963,7 @@ namespace nsoftware.CloudStorage
         public void CopyPart(string srcObjectName, string destBucket, string destObjectName, int destPartNumber, string destUploadId)
         {
             RTKCheck();
-            try {  obj.a(srcObjectName, destBucket, destObjectName, destPartNumber, destUploadId); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); }
+            try {  obj.CopyPart(srcObjectName, destBucket, destObjectName, destPartNumber, destUploadId); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); }
         }
 
 
@@ -1971,7 +1971,7 @@ namespace nsoftware.CloudStorage
         public void CreateBucket()
         {
             RTKCheck();
-            try {  obj.PI(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); }
+            try {  obj.CreateBucket(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); }
         }
 
 
@@ -1979,7 +1979,7 @@ namespace nsoftware.CloudStorage
         public void CreateObject(string objectName)
         {
             RTKCheck();
-            try {  obj.fO(objectName); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); }
+            try {  obj.CreateObject(objectName); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); }
         }
 
 
@@ -1987,7 +1987,7 @@ namespace nsoftware.CloudStorage
         public void DeleteBucket()
         {
             RTKCheck();
-            try {  obj.PZ(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); }
+            try {  obj.DeleteBucket(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); }
         }
 
 
@@ -1995,7 +1995,7 @@ namespace nsoftware.CloudStorage
         public void DeleteObject(string objectName)
         {
             RTKCheck();
-            try {  obj.fx(objectName); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); }
+            try {  obj.DeleteObject(objectName); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); }
         }
 
 
@@ -2003,7 +2003,7 @@ namespace nsoftware.CloudStorage
         public void DisableVersioning()
         {
             RTKCheck();
-            try {  obj.PX(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); }
+            try {  obj.DisableVersioning(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); }
         }
 
 
@@ -2011,7 +2011,7 @@ namespace nsoftware.CloudStorage
         public void DoEvents()
         {
             RTKCheck();
-            try {  obj.Tw(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); }
+            try {  obj.DoEvents(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); }
         }
 
 
@@ -2019,7 +2019,7 @@ namespace nsoftware.CloudStorage
         public void EnableVersioning()
         {
             RTKCheck();
-            try {  obj.PU(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); }
+            try {  obj.EnableVersioning(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); }
         }
 
 
@@ -2027,7 +2027,7 @@ namespace nsoftware.CloudStorage
         public string GetBucketLocation()
         {
             RTKCheck();
-            try { return obj.gn(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); }
+            try { return obj.GetBucketLocation(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); }
         }
 
 
@@ -2035,7 +2035,7 @@ namespace nsoftware.CloudStorage
         public string GetLink(string objectName, int expires)
         {
             RTKCheck();
-            try { return obj.y(objectName, expires); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); }
+            try { return obj.GetLink(objectName, expires); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); }
         }
 
 
@@ -2043,7 +2043,7 @@ namespace nsoftware.CloudStorage
         public void GetObject(string objectName)
         {
             RTKCheck();
-            try {  obj.fN(objectName); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); }
+            try {  obj.GetObject(objectName); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); }
         }
 
 
@@ -2051,7 +2051,7 @@ namespace nsoftware.CloudStorage
         public void GetObjectInfo(string objectName)
         {
             RTKCheck();
-            try {  obj.fZ(objectName); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); }
+            try {  obj.GetObjectInfo(objectName); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); }
         }
 
 
@@ -2059,7 +2059,7 @@ namespace nsoftware.CloudStorage
         public void Interrupt()
         {
             RTKCheck();
-            try {  obj.Kh(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); }
+            try {  obj.Interrupt(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); }
         }
 
 
@@ -2067,7 +2067,7 @@ namespace nsoftware.CloudStorage
         public void ListBuckets()
         {
             RTKCheck();
-            try {  obj.gP(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); }
+            try {  obj.ListBuckets(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); }
         }
 
 
@@ -2075,7 +2075,7 @@ namespace nsoftware.CloudStorage
         public void ListMultipartUploads()
         {
             RTKCheck();
-            try {  obj.gc(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); }
+            try {  obj.ListMultipartUploads(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); }
         }
 
 
@@ -2083,7 +2083,7 @@ namespace nsoftware.CloudStorage
         public void ListObjects()
         {
             RTKCheck();
-            try {  obj.go(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); }
+            try {  obj.ListObjects(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); }
         }
 
 
@@ -2091,7 +2091,7 @@ namespace nsoftware.CloudStorage
         public void ListParts(string objectName, string uploadId)
         {
             RTKCheck();
-            try {  obj.k(objectName, uploadId); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); }
+            try {  obj.ListParts(objectName, uploadId); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); }
         }
 
 
@@ -2099,7 +2099,7 @@ namespace nsoftware.CloudStorage
         public void ListVersions()
         {
             RTKCheck();
-            try {  obj.gT(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); }
+            try {  obj.ListVersions(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); }
         }
 
 
@@ -2107,7 +2107,7 @@ namespace nsoftware.CloudStorage
         public void Reset()
         {
             RTKCheck();
-            try {  obj.Ku(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); }
+            try {  obj.Reset(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); }
         }
 
 
@@ -2115,7 +2115,7 @@ namespace nsoftware.CloudStorage
         public void ResetHeaders()
         {
             RTKCheck();
-            try {  obj.hF(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); }
+            try {  obj.ResetHeaders(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); }
         }
 
 
@@ -2123,7 +2123,7 @@ namespace nsoftware.CloudStorage
         public void SendCustomRequest(string httpMethod, string objectName, string requestBody)
         {
             RTKCheck();
-            try {  obj.D(httpMethod, objectName, requestBody); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); }
+            try {  obj.SendCustomRequest(httpMethod, objectName, requestBody); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); }
         }
 
 
@@ -2131,7 +2131,7 @@ namespace nsoftware.CloudStorage
         public void SetDownloadStream(System.IO.Stream downloadStream)
         {
             RTKCheck();
-            try {  obj.Mp((IStreamAdapter)downloadStream); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); }
+            try {  obj.SetDownloadStream((IStreamAdapter)downloadStream); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); }
         }
 
 
@@ -2139,7 +2139,7 @@ namespace nsoftware.CloudStorage
         public void SetUploadStream(System.IO.Stream uploadStream)
         {
             RTKCheck();
-            try {  obj.MK((IStreamAdapter)uploadStream); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); }
+            try {  obj.SetUploadStream((IStreamAdapter)uploadStream); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); }
         }
 
 
@@ -2147,7 +2147,7 @@ namespace nsoftware.CloudStorage
         public string StartMultipartUpload(string objectName)
         {
             RTKCheck();
-            try { return obj.Jf(objectName); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); }
+            try { return obj.StartMultipartUpload(objectName); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); }
         }
 
 
@@ -2155,7 +2155,7 @@ namespace nsoftware.CloudStorage
         public void UpdateBucketACL()
         {
             RTKCheck();
-            try {  obj.gL(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); }
+            try {  obj.UpdateBucketACL(); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); }
         }
 
 
@@ -2163,7 +2163,7 @@ namespace nsoftware.CloudStorage
         public void UpdateObjectACL(string objectName)
         {
             RTKCheck();
-            try {  obj.JJ(objectName); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); }
+            try {  obj.UpdateObjectACL(objectName); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); }
         }
 
 
@@ -2171,7 +2171,7 @@ namespace nsoftware.CloudStorage
         public void UploadPart(string objectName, int partNumber, string uploadId)
         {
             RTKCheck();
-            try {  obj.a(objectName, partNumber, uploadId); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); }
+            try {  obj.UploadPart(objectName, partNumber, uploadId); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); }
         }
 
         #endregion

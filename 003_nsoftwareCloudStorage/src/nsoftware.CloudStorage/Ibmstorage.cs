@@ -70,17 +70,17 @@ namespace nsoftware.CloudStorage {
         this.obj = new IbmStorageBase(this, syncObj);
         this.obj.SetText("CloudStorage");
         this.obj.SetTag("8669");
-        this.obj.P("");
-        this.obj.f(0);
-        this.obj.r("");
-        this.obj.hw(0);
-        this.obj.HN(0);
-        this.obj.hz("");
-        this.obj.MO(false);
-        this.obj.fK("us");
-        this.obj.fa("");
-        this.obj.aE(0);
-        this.obj.Kv(60);
+        this.obj.SetAccessKey("");
+        this.obj.SetAccessPolicy(0);
+        this.obj.SetBucket("");
+        this.obj.SetEncryptionAlgorithm(0);
+        this.obj.SetFollowRedirects(0);
+        this.obj.SetLocalFile("");
+        this.obj.SetOverwrite(false);
+        this.obj.SetRegion("us");
+        this.obj.SetSecretKey("");
+        this.obj.SetSslProvider(0);
+        this.obj.SetTimeout(60);
 
       }catch(MailProtocolException){}
       
@@ -714,7 +714,7 @@ namespace nsoftware.CloudStorage {
     public string AccessKey {
       get {
         try {
-          return obj.P();
+          return obj.GetAccessKey();
         }
         catch (MailProtocolException e) {
           throw new CloudStorageIbmstorageException(e);
@@ -722,7 +722,7 @@ namespace nsoftware.CloudStorage {
       }
       set {
         try {
-          obj.P(value);
+          obj.SetAccessKey(value);
         }
         catch (MailProtocolException e) {
           throw new CloudStorageIbmstorageException(e);
@@ -741,7 +741,7 @@ namespace nsoftware.CloudStorage {
     public IbmstorageAccessPolicies AccessPolicy {
       get {
         try {
-          return (IbmstorageAccessPolicies)obj.c();
+          return (IbmstorageAccessPolicies)obj.GetAccessPolicy();
         }
         catch (MailProtocolException e) {
           throw new CloudStorageIbmstorageException(e);
@@ -749,7 +749,7 @@ namespace nsoftware.CloudStorage {
       }
       set {
         try {
-          obj.f((int)value);
+          obj.SetAccessPolicy((int)value);
         }
         catch (MailProtocolException e) {
           throw new CloudStorageIbmstorageException(e);
@@ -768,7 +768,7 @@ namespace nsoftware.CloudStorage {
     public string Bucket {
       get {
         try {
-          return obj.T();
+          return obj.GetBucket();
         }
         catch (MailProtocolException e) {
           throw new CloudStorageIbmstorageException(e);
@@ -776,7 +776,7 @@ namespace nsoftware.CloudStorage {
       }
       set {
         try {
-          obj.r(value);
+          obj.SetBucket(value);
         }
         catch (MailProtocolException e) {
           throw new CloudStorageIbmstorageException(e);
@@ -798,7 +798,7 @@ namespace nsoftware.CloudStorage {
     public S3BucketList Buckets {
       get {
         try {
-          return new S3BucketList(obj.L(), true);
+          return new S3BucketList(obj.GetBuckets(), true);
         }
         catch (MailProtocolException e) {
           throw new CloudStorageIbmstorageException(e);
@@ -817,7 +817,7 @@ namespace nsoftware.CloudStorage {
     public string ContentDisposition {
       get {
         try {
-          return obj.e();
+          return obj.GetContentDisposition();
         }
         catch (MailProtocolException e) {
           throw new CloudStorageIbmstorageException(e);
@@ -825,7 +825,7 @@ namespace nsoftware.CloudStorage {
       }
       set {
         try {
-          obj.c(value);
+          obj.SetContentDisposition(value);
         }
         catch (MailProtocolException e) {
           throw new CloudStorageIbmstorageException(e);
@@ -845,7 +845,7 @@ namespace nsoftware.CloudStorage {
     public string ContentType {
       get {
         try {
-          return obj.y();
+          return obj.GetContentType();
         }
         catch (MailProtocolException e) {
           throw new CloudStorageIbmstorageException(e);
@@ -853,7 +853,7 @@ namespace nsoftware.CloudStorage {
       }
       set {
         try {
-          obj.V(value);
+          obj.SetContentType(value);
         }
         catch (MailProtocolException e) {
           throw new CloudStorageIbmstorageException(e);
@@ -876,7 +876,7 @@ namespace nsoftware.CloudStorage {
     public IbmstorageEncryptionAlgorithms EncryptionAlgorithm {
       get {
         try {
-          return (IbmstorageEncryptionAlgorithms)obj.MN();
+          return (IbmstorageEncryptionAlgorithms)obj.GetEncryptionAlgorithm();
         }
         catch (MailProtocolException e) {
           throw new CloudStorageIbmstorageException(e);
@@ -884,7 +884,7 @@ namespace nsoftware.CloudStorage {
       }
       set {
         try {
-          obj.hw((int)value);
+          obj.SetEncryptionAlgorithm((int)value);
         }
         catch (MailProtocolException e) {
           throw new CloudStorageIbmstorageException(e);
@@ -906,7 +906,7 @@ namespace nsoftware.CloudStorage {
     public string EncryptionPassword {
       get {
         try {
-          return obj.Mw();
+          return obj.GetEncryptionPassword();
         }
         catch (MailProtocolException e) {
           throw new CloudStorageIbmstorageException(e);
@@ -914,7 +914,7 @@ namespace nsoftware.CloudStorage {
       }
       set {
         try {
-          obj.hj(value);
+          obj.SetEncryptionPassword(value);
         }
         catch (MailProtocolException e) {
           throw new CloudStorageIbmstorageException(e);
@@ -975,7 +975,7 @@ namespace nsoftware.CloudStorage {
     public IbmstorageFollowRedirects FollowRedirects {
       get {
         try {
-          return (IbmstorageFollowRedirects)obj.cE();
+          return (IbmstorageFollowRedirects)obj.GetFollowRedirects();
         }
         catch (MailProtocolException e) {
           throw new CloudStorageIbmstorageException(e);
@@ -983,7 +983,7 @@ namespace nsoftware.CloudStorage {
       }
       set {
         try {
-          obj.HN((int)value);
+          obj.SetFollowRedirects((int)value);
         }
         catch (MailProtocolException e) {
           throw new CloudStorageIbmstorageException(e);
@@ -998,7 +998,7 @@ namespace nsoftware.CloudStorage {
     public bool Idle {
       get {
         try {
-          return obj.BI();
+          return obj.IsIdle();
         }
         catch (MailProtocolException e) {
           throw new CloudStorageIbmstorageException(e);
@@ -1029,7 +1029,7 @@ namespace nsoftware.CloudStorage {
     public string LocalFile {
       get {
         try {
-          return obj.Mi();
+          return obj.GetLocalFile();
         }
         catch (MailProtocolException e) {
           throw new CloudStorageIbmstorageException(e);
@@ -1037,7 +1037,7 @@ namespace nsoftware.CloudStorage {
       }
       set {
         try {
-          obj.hz(value);
+          obj.SetLocalFile(value);
         }
         catch (MailProtocolException e) {
           throw new CloudStorageIbmstorageException(e);
@@ -1059,7 +1059,7 @@ namespace nsoftware.CloudStorage {
     public string LocalHost {
       get {
         try {
-          return obj.Kw();
+          return obj.GetLocalHost();
         }
         catch (MailProtocolException e) {
           throw new CloudStorageIbmstorageException(e);
@@ -1067,7 +1067,7 @@ namespace nsoftware.CloudStorage {
       }
       set {
         try {
-          obj.Kl(value);
+          obj.SetLocalHost(value);
         }
         catch (MailProtocolException e) {
           throw new CloudStorageIbmstorageException(e);
@@ -1087,7 +1087,7 @@ namespace nsoftware.CloudStorage {
     public S3MetadataList Metadata {
       get {
         try {
-          return new S3MetadataList(obj.H(), false);
+          return new S3MetadataList(obj.GetMetadata(), false);
         }
         catch (MailProtocolException e) {
           throw new CloudStorageIbmstorageException(e);
@@ -1114,7 +1114,7 @@ namespace nsoftware.CloudStorage {
     public byte[] ObjectDataB {
       get {
         try {
-          return obj.B();
+          return obj.GetObjectData();
         }
         catch (MailProtocolException e) {
           throw new CloudStorageIbmstorageException(e);
@@ -1122,7 +1122,7 @@ namespace nsoftware.CloudStorage {
       }
       set {
         try {
-          obj.x(value != null ? (byte[])value.Clone() : null);
+          obj.SetObjectData(value != null ? (byte[])value.Clone() : null);
         }
         catch (MailProtocolException e) {
           throw new CloudStorageIbmstorageException(e);
@@ -1148,7 +1148,7 @@ namespace nsoftware.CloudStorage {
     public string ObjectData {
       get {
         try {
-          return TextEncoding.T(obj.B(), obj.GetCharset());
+          return TextEncoding.T(obj.GetObjectData(), obj.GetCharset());
         }
         catch (MailProtocolException e) {
           throw new CloudStorageIbmstorageException(e);
@@ -1156,7 +1156,7 @@ namespace nsoftware.CloudStorage {
       }
       set {
         try {
-          obj.x(TextEncoding.a(value, obj.GetCharset()));
+          obj.SetObjectData(TextEncoding.a(value, obj.GetCharset()));
         }
         catch (MailProtocolException e) {
           throw new CloudStorageIbmstorageException(e);
@@ -1166,7 +1166,7 @@ namespace nsoftware.CloudStorage {
 
     public void SetObjectData(byte[] value, int offset, int length) {
       try {
-        obj.x(ByteSlicer.T(value, offset, length));
+        obj.SetObjectData(ByteSlicer.T(value, offset, length));
       } catch (MailProtocolException e) {
         throw new CloudStorageIbmstorageException(e);
       }
@@ -1184,7 +1184,7 @@ namespace nsoftware.CloudStorage {
     public string ObjectDelimiter {
       get {
         try {
-          return obj.I();
+          return obj.GetObjectDelimiter();
         }
         catch (MailProtocolException e) {
           throw new CloudStorageIbmstorageException(e);
@@ -1192,7 +1192,7 @@ namespace nsoftware.CloudStorage {
       }
       set {
         try {
-          obj.Z(value);
+          obj.SetObjectDelimiter(value);
         }
         catch (MailProtocolException e) {
           throw new CloudStorageIbmstorageException(e);
@@ -1212,7 +1212,7 @@ namespace nsoftware.CloudStorage {
     public string ObjectMarker {
       get {
         try {
-          return obj.Z();
+          return obj.GetObjectMarker();
         }
         catch (MailProtocolException e) {
           throw new CloudStorageIbmstorageException(e);
@@ -1220,7 +1220,7 @@ namespace nsoftware.CloudStorage {
       }
       set {
         try {
-          obj.fP(value);
+          obj.SetObjectMarker(value);
         }
         catch (MailProtocolException e) {
           throw new CloudStorageIbmstorageException(e);
@@ -1240,7 +1240,7 @@ namespace nsoftware.CloudStorage {
     public string ObjectPrefix {
       get {
         try {
-          return obj.Pn();
+          return obj.GetObjectPrefix();
         }
         catch (MailProtocolException e) {
           throw new CloudStorageIbmstorageException(e);
@@ -1248,7 +1248,7 @@ namespace nsoftware.CloudStorage {
       }
       set {
         try {
-          obj.ff(value);
+          obj.SetObjectPrefix(value);
         }
         catch (MailProtocolException e) {
           throw new CloudStorageIbmstorageException(e);
@@ -1268,7 +1268,7 @@ namespace nsoftware.CloudStorage {
     public S3ObjectList Objects {
       get {
         try {
-          return new S3ObjectList(obj.U(), true);
+          return new S3ObjectList(obj.GetObjects(), true);
         }
         catch (MailProtocolException e) {
           throw new CloudStorageIbmstorageException(e);
@@ -1289,7 +1289,7 @@ namespace nsoftware.CloudStorage {
     public string OtherHeaders {
       get {
         try {
-          return obj.Pg();
+          return obj.GetOtherHeaders();
         }
         catch (MailProtocolException e) {
           throw new CloudStorageIbmstorageException(e);
@@ -1297,7 +1297,7 @@ namespace nsoftware.CloudStorage {
       }
       set {
         try {
-          obj.fq(value);
+          obj.SetOtherHeaders(value);
         }
         catch (MailProtocolException e) {
           throw new CloudStorageIbmstorageException(e);
@@ -1317,7 +1317,7 @@ namespace nsoftware.CloudStorage {
     public bool Overwrite {
       get {
         try {
-          return obj.Ms();
+          return obj.GetOverwrite();
         }
         catch (MailProtocolException e) {
           throw new CloudStorageIbmstorageException(e);
@@ -1325,7 +1325,7 @@ namespace nsoftware.CloudStorage {
       }
       set {
         try {
-          obj.MO(value);
+          obj.SetOverwrite(value);
         }
         catch (MailProtocolException e) {
           throw new CloudStorageIbmstorageException(e);
@@ -1343,7 +1343,7 @@ namespace nsoftware.CloudStorage {
     public HeaderList ParsedHeaders {
       get {
         try {
-          return new HeaderList(obj.cp(), true);
+          return new HeaderList(obj.GetParsedHeaders(), true);
         }
         catch (MailProtocolException e) {
           throw new CloudStorageIbmstorageException(e);
@@ -1363,7 +1363,7 @@ namespace nsoftware.CloudStorage {
     public string PartMarker {
       get {
         try {
-          return obj.PR();
+          return obj.GetPartMarker();
         }
         catch (MailProtocolException e) {
           throw new CloudStorageIbmstorageException(e);
@@ -1371,7 +1371,7 @@ namespace nsoftware.CloudStorage {
       }
       set {
         try {
-          obj.fh(value);
+          obj.SetPartMarker(value);
         }
         catch (MailProtocolException e) {
           throw new CloudStorageIbmstorageException(e);
@@ -1391,7 +1391,7 @@ namespace nsoftware.CloudStorage {
     public S3PartList Parts {
       get {
         try {
-          return new S3PartList(obj.Ps(), true);
+          return new S3PartList(obj.GetParts(), true);
         }
         catch (MailProtocolException e) {
           throw new CloudStorageIbmstorageException(e);
@@ -1417,7 +1417,7 @@ namespace nsoftware.CloudStorage {
       }
       set {
         try {
-          obj.aE(value != null ? value.Unwrap() : null);
+          obj.SetProxySettings(value != null ? value.Unwrap() : null);
         }
         catch (MailProtocolException e) {
           throw new CloudStorageIbmstorageException(e);
@@ -1442,7 +1442,7 @@ namespace nsoftware.CloudStorage {
     public QueryParamList QueryParams {
       get {
         try {
-          return new QueryParamList(obj.Pc(), false);
+          return new QueryParamList(obj.GetQueryParams(), false);
         }
         catch (MailProtocolException e) {
           throw new CloudStorageIbmstorageException(e);
@@ -1461,7 +1461,7 @@ namespace nsoftware.CloudStorage {
     public string Range {
       get {
         try {
-          return obj.PM();
+          return obj.GetRange();
         }
         catch (MailProtocolException e) {
           throw new CloudStorageIbmstorageException(e);
@@ -1469,7 +1469,7 @@ namespace nsoftware.CloudStorage {
       }
       set {
         try {
-          obj.fd(value);
+          obj.SetRange(value);
         }
         catch (MailProtocolException e) {
           throw new CloudStorageIbmstorageException(e);
@@ -1488,7 +1488,7 @@ namespace nsoftware.CloudStorage {
     public string Region {
       get {
         try {
-          return obj.Po();
+          return obj.GetRegion();
         }
         catch (MailProtocolException e) {
           throw new CloudStorageIbmstorageException(e);
@@ -1496,7 +1496,7 @@ namespace nsoftware.CloudStorage {
       }
       set {
         try {
-          obj.fK(value);
+          obj.SetRegion(value);
         }
         catch (MailProtocolException e) {
           throw new CloudStorageIbmstorageException(e);
@@ -1517,7 +1517,7 @@ namespace nsoftware.CloudStorage {
     public string SecretKey {
       get {
         try {
-          return obj.PW();
+          return obj.GetSecretKey();
         }
         catch (MailProtocolException e) {
           throw new CloudStorageIbmstorageException(e);
@@ -1525,7 +1525,7 @@ namespace nsoftware.CloudStorage {
       }
       set {
         try {
-          obj.fa(value);
+          obj.SetSecretKey(value);
         }
         catch (MailProtocolException e) {
           throw new CloudStorageIbmstorageException(e);
@@ -1615,7 +1615,7 @@ namespace nsoftware.CloudStorage {
     public IbmstorageSSLProviders SSLProvider {
       get {
         try {
-          return (IbmstorageSSLProviders)obj.aZ();
+          return (IbmstorageSSLProviders)obj.GetSslProvider();
         }
         catch (MailProtocolException e) {
           throw new CloudStorageIbmstorageException(e);
@@ -1623,7 +1623,7 @@ namespace nsoftware.CloudStorage {
       }
       set {
         try {
-          obj.aE((int)value);
+          obj.SetSslProvider((int)value);
         }
         catch (MailProtocolException e) {
           throw new CloudStorageIbmstorageException(e);
@@ -1665,7 +1665,7 @@ namespace nsoftware.CloudStorage {
     public long StartByte {
       get {
         try {
-          return obj.Md();
+          return obj.GetStartByte();
         }
         catch (MailProtocolException e) {
           throw new CloudStorageIbmstorageException(e);
@@ -1673,7 +1673,7 @@ namespace nsoftware.CloudStorage {
       }
       set {
         try {
-          obj.Mb(value);
+          obj.SetStartByte(value);
         }
         catch (MailProtocolException e) {
           throw new CloudStorageIbmstorageException(e);
@@ -1701,7 +1701,7 @@ namespace nsoftware.CloudStorage {
       }
       set {
         try {
-          obj.Kv(value);
+          obj.SetTimeout(value);
         }
         catch (MailProtocolException e) {
           throw new CloudStorageIbmstorageException(e);
@@ -1725,7 +1725,7 @@ namespace nsoftware.CloudStorage {
     public bool UseVirtualHosting {
       get {
         try {
-          return obj.Pk();
+          return obj.GetUseVirtualHosting();
         }
         catch (MailProtocolException e) {
           throw new CloudStorageIbmstorageException(e);
@@ -1733,7 +1733,7 @@ namespace nsoftware.CloudStorage {
       }
       set {
         try {
-          obj.fe(value);
+          obj.SetUseVirtualHosting(value);
         }
         catch (MailProtocolException e) {
           throw new CloudStorageIbmstorageException(e);
@@ -1753,7 +1753,7 @@ namespace nsoftware.CloudStorage {
     public string VersionId {
       get {
         try {
-          return obj.Pv();
+          return obj.GetVersionId();
         }
         catch (MailProtocolException e) {
           throw new CloudStorageIbmstorageException(e);
@@ -1761,7 +1761,7 @@ namespace nsoftware.CloudStorage {
       }
       set {
         try {
-          obj.ft(value);
+          obj.SetVersionId(value);
         }
         catch (MailProtocolException e) {
           throw new CloudStorageIbmstorageException(e);
@@ -1779,7 +1779,7 @@ namespace nsoftware.CloudStorage {
     public bool VersioningEnabled {
       get {
         try {
-          return obj.PF();
+          return obj.GetVersioningEnabled();
         }
         catch (MailProtocolException e) {
           throw new CloudStorageIbmstorageException(e);
@@ -1787,7 +1787,7 @@ namespace nsoftware.CloudStorage {
       }
       set {
         try {
-          obj.fi(value);
+          obj.SetVersioningEnabled(value);
         }
         catch (MailProtocolException e) {
           throw new CloudStorageIbmstorageException(e);
@@ -1806,7 +1806,7 @@ namespace nsoftware.CloudStorage {
     public string VersionMarker {
       get {
         try {
-          return obj.PQ();
+          return obj.GetVersionMarker();
         }
         catch (MailProtocolException e) {
           throw new CloudStorageIbmstorageException(e);
@@ -1814,7 +1814,7 @@ namespace nsoftware.CloudStorage {
       }
       set {
         try {
-          obj.fg(value);
+          obj.SetVersionMarker(value);
         }
         catch (MailProtocolException e) {
           throw new CloudStorageIbmstorageException(e);
@@ -1834,7 +1834,7 @@ namespace nsoftware.CloudStorage {
     public void AbortMultipartUpload(string objectName, string uploadId) {
       RTKCheck();
       try {
-        obj.a(objectName, uploadId);
+        obj.AbortMultipartUpload(objectName, uploadId);
       }
       catch (MailProtocolException e) {
         throw new CloudStorageIbmstorageException(e);
@@ -1852,7 +1852,7 @@ namespace nsoftware.CloudStorage {
     public void AddMetadata(string name, string value) {
       RTKCheck();
       try {
-        obj.T(name, value);
+        obj.AddMetadata(name, value);
       }
       catch (MailProtocolException e) {
         throw new CloudStorageIbmstorageException(e);
@@ -1870,7 +1870,7 @@ namespace nsoftware.CloudStorage {
     public void AddQueryParam(string name, string value) {
       RTKCheck();
       try {
-        obj.r(name, value);
+        obj.AddQueryParam(name, value);
       }
       catch (MailProtocolException e) {
         throw new CloudStorageIbmstorageException(e);
@@ -1886,7 +1886,7 @@ namespace nsoftware.CloudStorage {
     public bool BucketExists() {
       RTKCheck();
       try {
-        return obj.PB();
+        return obj.BucketExists();
       }
       catch (MailProtocolException e) {
         throw new CloudStorageIbmstorageException(e);
@@ -1902,7 +1902,7 @@ namespace nsoftware.CloudStorage {
     public bool CheckVersioningEnabled() {
       RTKCheck();
       try {
-        return obj.PH();
+        return obj.CheckVersioningEnabled();
       }
       catch (MailProtocolException e) {
         throw new CloudStorageIbmstorageException(e);
@@ -1918,7 +1918,7 @@ namespace nsoftware.CloudStorage {
     public void CompleteMultipartUpload(string objectName, string uploadId) {
       RTKCheck();
       try {
-        obj.P(objectName, uploadId);
+        obj.CompleteMultipartUpload(objectName, uploadId);
       }
       catch (MailProtocolException e) {
         throw new CloudStorageIbmstorageException(e);
@@ -1971,7 +1971,7 @@ namespace nsoftware.CloudStorage {
     public void CopyObject(string srcObjectName, string destBucket, string destObjectName) {
       RTKCheck();
       try {
-        obj.o(srcObjectName, destBucket, destObjectName);
+        obj.CopyObject(srcObjectName, destBucket, destObjectName);
       }
       catch (MailProtocolException e) {
         throw new CloudStorageIbmstorageException(e);
@@ -1987,7 +1987,7 @@ namespace nsoftware.CloudStorage {
     public void CopyPart(string srcObjectName, string destBucket, string destObjectName, int destPartNumber, string destUploadId) {
       RTKCheck();
       try {
-        obj.a(srcObjectName, destBucket, destObjectName, destPartNumber, destUploadId);
+        obj.CopyPart(srcObjectName, destBucket, destObjectName, destPartNumber, destUploadId);
       }
       catch (MailProtocolException e) {
         throw new CloudStorageIbmstorageException(e);
@@ -2003,7 +2003,7 @@ namespace nsoftware.CloudStorage {
     public void CreateBucket() {
       RTKCheck();
       try {
-        obj.PI();
+        obj.CreateBucket();
       }
       catch (MailProtocolException e) {
         throw new CloudStorageIbmstorageException(e);
@@ -2021,7 +2021,7 @@ namespace nsoftware.CloudStorage {
     public void CreateObject(string objectName) {
       RTKCheck();
       try {
-        obj.fO(objectName);
+        obj.CreateObject(objectName);
       }
       catch (MailProtocolException e) {
         throw new CloudStorageIbmstorageException(e);
@@ -2037,7 +2037,7 @@ namespace nsoftware.CloudStorage {
     public void DeleteBucket() {
       RTKCheck();
       try {
-        obj.PZ();
+        obj.DeleteBucket();
       }
       catch (MailProtocolException e) {
         throw new CloudStorageIbmstorageException(e);
@@ -2053,7 +2053,7 @@ namespace nsoftware.CloudStorage {
     public void DeleteObject(string objectName) {
       RTKCheck();
       try {
-        obj.fx(objectName);
+        obj.DeleteObject(objectName);
       }
       catch (MailProtocolException e) {
         throw new CloudStorageIbmstorageException(e);
@@ -2069,7 +2069,7 @@ namespace nsoftware.CloudStorage {
     public void DisableVersioning() {
       RTKCheck();
       try {
-        obj.PX();
+        obj.DisableVersioning();
       }
       catch (MailProtocolException e) {
         throw new CloudStorageIbmstorageException(e);
@@ -2085,7 +2085,7 @@ namespace nsoftware.CloudStorage {
     public void DoEvents() {
       RTKCheck();
       try {
-        obj.Tw();
+        obj.DoEvents();
       }
       catch (MailProtocolException e) {
         throw new CloudStorageIbmstorageException(e);
@@ -2101,7 +2101,7 @@ namespace nsoftware.CloudStorage {
     public void EnableVersioning() {
       RTKCheck();
       try {
-        obj.PU();
+        obj.EnableVersioning();
       }
       catch (MailProtocolException e) {
         throw new CloudStorageIbmstorageException(e);
@@ -2117,7 +2117,7 @@ namespace nsoftware.CloudStorage {
     public string GetBucketLocation() {
       RTKCheck();
       try {
-        return obj.gn();
+        return obj.GetBucketLocation();
       }
       catch (MailProtocolException e) {
         throw new CloudStorageIbmstorageException(e);
@@ -2133,7 +2133,7 @@ namespace nsoftware.CloudStorage {
     public string GetLink(string objectName, int expires) {
       RTKCheck();
       try {
-        return obj.y(objectName, expires);
+        return obj.GetLink(objectName, expires);
       }
       catch (MailProtocolException e) {
         throw new CloudStorageIbmstorageException(e);
@@ -2151,7 +2151,7 @@ namespace nsoftware.CloudStorage {
     public void GetObject(string objectName) {
       RTKCheck();
       try {
-        obj.fN(objectName);
+        obj.GetObject(objectName);
       }
       catch (MailProtocolException e) {
         throw new CloudStorageIbmstorageException(e);
@@ -2167,7 +2167,7 @@ namespace nsoftware.CloudStorage {
     public void GetObjectInfo(string objectName) {
       RTKCheck();
       try {
-        obj.fZ(objectName);
+        obj.GetObjectInfo(objectName);
       }
       catch (MailProtocolException e) {
         throw new CloudStorageIbmstorageException(e);
@@ -2183,7 +2183,7 @@ namespace nsoftware.CloudStorage {
     public void Interrupt() {
       RTKCheck();
       try {
-        obj.Kh();
+        obj.Interrupt();
       }
       catch (MailProtocolException e) {
         throw new CloudStorageIbmstorageException(e);
@@ -2201,7 +2201,7 @@ namespace nsoftware.CloudStorage {
     public void ListBuckets() {
       RTKCheck();
       try {
-        obj.gP();
+        obj.ListBuckets();
       }
       catch (MailProtocolException e) {
         throw new CloudStorageIbmstorageException(e);
@@ -2217,7 +2217,7 @@ namespace nsoftware.CloudStorage {
     public void ListMultipartUploads() {
       RTKCheck();
       try {
-        obj.gc();
+        obj.ListMultipartUploads();
       }
       catch (MailProtocolException e) {
         throw new CloudStorageIbmstorageException(e);
@@ -2235,7 +2235,7 @@ namespace nsoftware.CloudStorage {
     public void ListObjects() {
       RTKCheck();
       try {
-        obj.go();
+        obj.ListObjects();
       }
       catch (MailProtocolException e) {
         throw new CloudStorageIbmstorageException(e);
@@ -2251,7 +2251,7 @@ namespace nsoftware.CloudStorage {
     public void ListParts(string objectName, string uploadId) {
       RTKCheck();
       try {
-        obj.k(objectName, uploadId);
+        obj.ListParts(objectName, uploadId);
       }
       catch (MailProtocolException e) {
         throw new CloudStorageIbmstorageException(e);
@@ -2269,7 +2269,7 @@ namespace nsoftware.CloudStorage {
     public void ListVersions() {
       RTKCheck();
       try {
-        obj.gT();
+        obj.ListVersions();
       }
       catch (MailProtocolException e) {
         throw new CloudStorageIbmstorageException(e);
@@ -2285,7 +2285,7 @@ namespace nsoftware.CloudStorage {
     public void Reset() {
       RTKCheck();
       try {
-        obj.Ku();
+        obj.Reset();
       }
       catch (MailProtocolException e) {
         throw new CloudStorageIbmstorageException(e);
@@ -2301,7 +2301,7 @@ namespace nsoftware.CloudStorage {
     public void ResetHeaders() {
       RTKCheck();
       try {
-        obj.hF();
+        obj.ResetHeaders();
       }
       catch (MailProtocolException e) {
         throw new CloudStorageIbmstorageException(e);
@@ -2319,7 +2319,7 @@ namespace nsoftware.CloudStorage {
     public void SendCustomRequest(string httpMethod, string objectName, string requestBody) {
       RTKCheck();
       try {
-        obj.D(httpMethod, objectName, requestBody);
+        obj.SendCustomRequest(httpMethod, objectName, requestBody);
       }
       catch (MailProtocolException e) {
         throw new CloudStorageIbmstorageException(e);
@@ -2338,7 +2338,7 @@ namespace nsoftware.CloudStorage {
     public void SetDownloadStream(System.IO.Stream downloadStream) {
       RTKCheck();
       try {
-        obj.Mp((IStreamAdapter)downloadStream);
+        obj.SetDownloadStream((IStreamAdapter)downloadStream);
       }
       catch (MailProtocolException e) {
         throw new CloudStorageIbmstorageException(e);
@@ -2357,7 +2357,7 @@ namespace nsoftware.CloudStorage {
     public void SetUploadStream(System.IO.Stream uploadStream) {
       RTKCheck();
       try {
-        obj.MK((IStreamAdapter)uploadStream);
+        obj.SetUploadStream((IStreamAdapter)uploadStream);
       }
       catch (MailProtocolException e) {
         throw new CloudStorageIbmstorageException(e);
@@ -2373,7 +2373,7 @@ namespace nsoftware.CloudStorage {
     public string StartMultipartUpload(string objectName) {
       RTKCheck();
       try {
-        return obj.Jf(objectName);
+        return obj.StartMultipartUpload(objectName);
       }
       catch (MailProtocolException e) {
         throw new CloudStorageIbmstorageException(e);
@@ -2386,7 +2386,7 @@ namespace nsoftware.CloudStorage {
     public void UpdateBucketACL() {
       RTKCheck();
       try {
-        obj.gL();
+        obj.UpdateBucketACL();
       }
       catch (MailProtocolException e) {
         throw new CloudStorageIbmstorageException(e);
@@ -2402,7 +2402,7 @@ namespace nsoftware.CloudStorage {
     public void UpdateObjectACL(string objectName) {
       RTKCheck();
       try {
-        obj.JJ(objectName);
+        obj.UpdateObjectACL(objectName);
       }
       catch (MailProtocolException e) {
         throw new CloudStorageIbmstorageException(e);
@@ -2418,7 +2418,7 @@ namespace nsoftware.CloudStorage {
     public void UploadPart(string objectName, int partNumber, string uploadId) {
       RTKCheck();
       try {
-        obj.a(objectName, partNumber, uploadId);
+        obj.UploadPart(objectName, partNumber, uploadId);
       }
       catch (MailProtocolException e) {
         throw new CloudStorageIbmstorageException(e);

@@ -322,17 +322,17 @@ namespace nsoftware.CloudStorage {
         obj = new LinodeStorageBase(this, syncObj);
         obj.SetText("CloudStorage");
         ((ProviderBase)obj).SetTag("8669");
-        obj.P("");
-        obj.f(0);
-        obj.r("");
-        obj.hw(0);
-        obj.HN(0);
-        obj.hz("");
-        obj.MO(false);
-        obj.fK("us-east-1");
-        obj.fa("");
-        obj.aE(0);
-        obj.Kv(60);
+        obj.SetAccessKey("");
+        obj.SetAccessPolicy(0);
+        obj.SetBucket("");
+        obj.SetEncryptionAlgorithm(0);
+        obj.SetFollowRedirects(0);
+        obj.SetLocalFile("");
+        obj.SetOverwrite(false);
+        obj.SetRegion("us-east-1");
+        obj.SetSecretKey("");
+        obj.SetSslProvider(0);
+        obj.SetTimeout(60);
       } catch (MailProtocolException) { }
       if (rtk != null) {
         this.rtk = rtk;
@@ -789,14 +789,14 @@ namespace nsoftware.CloudStorage {
     public string AccessKey {
       get {
 		    try {
-          return obj.P();
+          return obj.GetAccessKey();
         } catch(MailProtocolException e) {
           throw new CloudStorageLinodeException(e);
         }
       }
       set {
 		    try {
-          obj.P(value);
+          obj.SetAccessKey(value);
         } catch (MailProtocolException e) {
           throw new CloudStorageLinodeException(e);
         }
@@ -811,14 +811,14 @@ namespace nsoftware.CloudStorage {
     public LinodeAccessPolicies AccessPolicy {
       get {
 		    try {
-          return (LinodeAccessPolicies)obj.c();
+          return (LinodeAccessPolicies)obj.GetAccessPolicy();
         } catch(MailProtocolException e) {
           throw new CloudStorageLinodeException(e);
         }
       }
       set {
 		    try {
-          obj.f((int)value);
+          obj.SetAccessPolicy((int)value);
         } catch (MailProtocolException e) {
           throw new CloudStorageLinodeException(e);
         }
@@ -833,14 +833,14 @@ namespace nsoftware.CloudStorage {
     public string Bucket {
       get {
 		    try {
-          return obj.T();
+          return obj.GetBucket();
         } catch(MailProtocolException e) {
           throw new CloudStorageLinodeException(e);
         }
       }
       set {
 		    try {
-          obj.r(value);
+          obj.SetBucket(value);
         } catch (MailProtocolException e) {
           throw new CloudStorageLinodeException(e);
         }
@@ -854,7 +854,7 @@ namespace nsoftware.CloudStorage {
     public S3BucketList Buckets {
       get {
 		    try {
-		      return new S3BucketList(obj.L(), true);
+		      return new S3BucketList(obj.GetBuckets(), true);
         } catch(MailProtocolException e) {
           throw new CloudStorageLinodeException(e);
         }
@@ -869,14 +869,14 @@ namespace nsoftware.CloudStorage {
     public string ContentDisposition {
       get {
 		    try {
-          return obj.e();
+          return obj.GetContentDisposition();
         } catch(MailProtocolException e) {
           throw new CloudStorageLinodeException(e);
         }
       }
       set {
 		    try {
-          obj.c(value);
+          obj.SetContentDisposition(value);
         } catch (MailProtocolException e) {
           throw new CloudStorageLinodeException(e);
         }
@@ -891,14 +891,14 @@ namespace nsoftware.CloudStorage {
     public string ContentType {
       get {
 		    try {
-          return obj.y();
+          return obj.GetContentType();
         } catch(MailProtocolException e) {
           throw new CloudStorageLinodeException(e);
         }
       }
       set {
 		    try {
-          obj.V(value);
+          obj.SetContentType(value);
         } catch (MailProtocolException e) {
           throw new CloudStorageLinodeException(e);
         }
@@ -913,14 +913,14 @@ namespace nsoftware.CloudStorage {
     public LinodeEncryptionAlgorithms EncryptionAlgorithm {
       get {
 		    try {
-          return (LinodeEncryptionAlgorithms)obj.MN();
+          return (LinodeEncryptionAlgorithms)obj.GetEncryptionAlgorithm();
         } catch(MailProtocolException e) {
           throw new CloudStorageLinodeException(e);
         }
       }
       set {
 		    try {
-          obj.hw((int)value);
+          obj.SetEncryptionAlgorithm((int)value);
         } catch (MailProtocolException e) {
           throw new CloudStorageLinodeException(e);
         }
@@ -935,14 +935,14 @@ namespace nsoftware.CloudStorage {
     public string EncryptionPassword {
       get {
 		    try {
-          return obj.Mw();
+          return obj.GetEncryptionPassword();
         } catch(MailProtocolException e) {
           throw new CloudStorageLinodeException(e);
         }
       }
       set {
 		    try {
-          obj.hj(value);
+          obj.SetEncryptionPassword(value);
         } catch (MailProtocolException e) {
           throw new CloudStorageLinodeException(e);
         }
@@ -981,14 +981,14 @@ namespace nsoftware.CloudStorage {
     public LinodeFollowRedirects FollowRedirects {
       get {
 		    try {
-          return (LinodeFollowRedirects)obj.cE();
+          return (LinodeFollowRedirects)obj.GetFollowRedirects();
         } catch(MailProtocolException e) {
           throw new CloudStorageLinodeException(e);
         }
       }
       set {
 		    try {
-          obj.HN((int)value);
+          obj.SetFollowRedirects((int)value);
         } catch (MailProtocolException e) {
           throw new CloudStorageLinodeException(e);
         }
@@ -1004,7 +1004,7 @@ namespace nsoftware.CloudStorage {
     public bool Idle {
       get {
 		    try {
-          return obj.BI();
+          return obj.IsIdle();
         } catch(MailProtocolException e) {
           throw new CloudStorageLinodeException(e);
         }
@@ -1019,14 +1019,14 @@ namespace nsoftware.CloudStorage {
     public string LocalFile {
       get {
 		    try {
-          return obj.Mi();
+          return obj.GetLocalFile();
         } catch(MailProtocolException e) {
           throw new CloudStorageLinodeException(e);
         }
       }
       set {
 		    try {
-          obj.hz(value);
+          obj.SetLocalFile(value);
         } catch (MailProtocolException e) {
           throw new CloudStorageLinodeException(e);
         }
@@ -1041,14 +1041,14 @@ namespace nsoftware.CloudStorage {
     public string LocalHost {
       get {
 		    try {
-          return obj.Kw();
+          return obj.GetLocalHost();
         } catch(MailProtocolException e) {
           throw new CloudStorageLinodeException(e);
         }
       }
       set {
 		    try {
-          obj.Kl(value);
+          obj.SetLocalHost(value);
         } catch (MailProtocolException e) {
           throw new CloudStorageLinodeException(e);
         }
@@ -1062,7 +1062,7 @@ namespace nsoftware.CloudStorage {
     public S3MetadataList Metadata {
       get {
 		    try {
-		      return new S3MetadataList(obj.H(), false);
+		      return new S3MetadataList(obj.GetMetadata(), false);
         } catch(MailProtocolException e) {
           throw new CloudStorageLinodeException(e);
         }
@@ -1076,14 +1076,14 @@ namespace nsoftware.CloudStorage {
       public byte[] ObjectDataB {
       get {
 		    try {
-          return obj.B();
+          return obj.GetObjectData();
         } catch(MailProtocolException e) {
           throw new CloudStorageLinodeException(e);
         }
       }
       set {
 		    try {
-          obj.x((value != null) ? (byte[])value.Clone() : null);
+          obj.SetObjectData((value != null) ? (byte[])value.Clone() : null);
         } catch (MailProtocolException e) {
           throw new CloudStorageLinodeException(e);
         }
@@ -1098,14 +1098,14 @@ namespace nsoftware.CloudStorage {
       public string ObjectData {
       get {
 		    try {
-          return TextEncoding.T(obj.B(), obj.GetCharset());
+          return TextEncoding.T(obj.GetObjectData(), obj.GetCharset());
         } catch(MailProtocolException e) {
           throw new CloudStorageLinodeException(e);
         }
       }
       set {
 		    try {
-          obj.x(TextEncoding.a(value, obj.GetCharset()));
+          obj.SetObjectData(TextEncoding.a(value, obj.GetCharset()));
         } catch (MailProtocolException e) {
           throw new CloudStorageLinodeException(e);
         }
@@ -1114,7 +1114,7 @@ namespace nsoftware.CloudStorage {
 
 	  public void SetObjectData (byte[] value, int offset, int length) {
       try {
-        obj.x(ByteSlicer.T(value, offset, length));
+        obj.SetObjectData(ByteSlicer.T(value, offset, length));
       } catch (MailProtocolException e) {
         throw new CloudStorageLinodeException(e);
       }
@@ -1128,14 +1128,14 @@ namespace nsoftware.CloudStorage {
     public string ObjectDelimiter {
       get {
 		    try {
-          return obj.I();
+          return obj.GetObjectDelimiter();
         } catch(MailProtocolException e) {
           throw new CloudStorageLinodeException(e);
         }
       }
       set {
 		    try {
-          obj.Z(value);
+          obj.SetObjectDelimiter(value);
         } catch (MailProtocolException e) {
           throw new CloudStorageLinodeException(e);
         }
@@ -1150,14 +1150,14 @@ namespace nsoftware.CloudStorage {
     public string ObjectMarker {
       get {
 		    try {
-          return obj.Z();
+          return obj.GetObjectMarker();
         } catch(MailProtocolException e) {
           throw new CloudStorageLinodeException(e);
         }
       }
       set {
 		    try {
-          obj.fP(value);
+          obj.SetObjectMarker(value);
         } catch (MailProtocolException e) {
           throw new CloudStorageLinodeException(e);
         }
@@ -1172,14 +1172,14 @@ namespace nsoftware.CloudStorage {
     public string ObjectPrefix {
       get {
 		    try {
-          return obj.Pn();
+          return obj.GetObjectPrefix();
         } catch(MailProtocolException e) {
           throw new CloudStorageLinodeException(e);
         }
       }
       set {
 		    try {
-          obj.ff(value);
+          obj.SetObjectPrefix(value);
         } catch (MailProtocolException e) {
           throw new CloudStorageLinodeException(e);
         }
@@ -1193,7 +1193,7 @@ namespace nsoftware.CloudStorage {
     public S3ObjectList Objects {
       get {
 		    try {
-		      return new S3ObjectList(obj.U(), true);
+		      return new S3ObjectList(obj.GetObjects(), true);
         } catch(MailProtocolException e) {
           throw new CloudStorageLinodeException(e);
         }
@@ -1208,14 +1208,14 @@ namespace nsoftware.CloudStorage {
     public string OtherHeaders {
       get {
 		    try {
-          return obj.Pg();
+          return obj.GetOtherHeaders();
         } catch(MailProtocolException e) {
           throw new CloudStorageLinodeException(e);
         }
       }
       set {
 		    try {
-          obj.fq(value);
+          obj.SetOtherHeaders(value);
         } catch (MailProtocolException e) {
           throw new CloudStorageLinodeException(e);
         }
@@ -1230,14 +1230,14 @@ namespace nsoftware.CloudStorage {
     public bool Overwrite {
       get {
 		    try {
-          return obj.Ms();
+          return obj.GetOverwrite();
         } catch(MailProtocolException e) {
           throw new CloudStorageLinodeException(e);
         }
       }
       set {
 		    try {
-          obj.MO(value);
+          obj.SetOverwrite(value);
         } catch (MailProtocolException e) {
           throw new CloudStorageLinodeException(e);
         }
@@ -1251,7 +1251,7 @@ namespace nsoftware.CloudStorage {
     public HeaderList ParsedHeaders {
       get {
 		    try {
-		      return new HeaderList(obj.cp(), true);
+		      return new HeaderList(obj.GetParsedHeaders(), true);
         } catch(MailProtocolException e) {
           throw new CloudStorageLinodeException(e);
         }
@@ -1266,14 +1266,14 @@ namespace nsoftware.CloudStorage {
     public string PartMarker {
       get {
 		    try {
-          return obj.PR();
+          return obj.GetPartMarker();
         } catch(MailProtocolException e) {
           throw new CloudStorageLinodeException(e);
         }
       }
       set {
 		    try {
-          obj.fh(value);
+          obj.SetPartMarker(value);
         } catch (MailProtocolException e) {
           throw new CloudStorageLinodeException(e);
         }
@@ -1287,7 +1287,7 @@ namespace nsoftware.CloudStorage {
     public S3PartList Parts {
       get {
 		    try {
-		      return new S3PartList(obj.Ps(), true);
+		      return new S3PartList(obj.GetParts(), true);
         } catch(MailProtocolException e) {
           throw new CloudStorageLinodeException(e);
         }
@@ -1309,7 +1309,7 @@ namespace nsoftware.CloudStorage {
       }
       set {
         try {
-          obj.aE((value == null ? null : value.Unwrap()));
+          obj.SetProxySettings((value == null ? null : value.Unwrap()));
         } catch (MailProtocolException e) {
           throw new CloudStorageLinodeException(e);
         }
@@ -1325,7 +1325,7 @@ namespace nsoftware.CloudStorage {
     public QueryParamList QueryParams {
       get {
 		    try {
-		      return new QueryParamList(obj.Pc(), false);
+		      return new QueryParamList(obj.GetQueryParams(), false);
         } catch(MailProtocolException e) {
           throw new CloudStorageLinodeException(e);
         }
@@ -1340,14 +1340,14 @@ namespace nsoftware.CloudStorage {
     public string Range {
       get {
 		    try {
-          return obj.PM();
+          return obj.GetRange();
         } catch(MailProtocolException e) {
           throw new CloudStorageLinodeException(e);
         }
       }
       set {
 		    try {
-          obj.fd(value);
+          obj.SetRange(value);
         } catch (MailProtocolException e) {
           throw new CloudStorageLinodeException(e);
         }
@@ -1362,14 +1362,14 @@ namespace nsoftware.CloudStorage {
     public string Region {
       get {
 		    try {
-          return obj.Po();
+          return obj.GetRegion();
         } catch(MailProtocolException e) {
           throw new CloudStorageLinodeException(e);
         }
       }
       set {
 		    try {
-          obj.fK(value);
+          obj.SetRegion(value);
         } catch (MailProtocolException e) {
           throw new CloudStorageLinodeException(e);
         }
@@ -1384,14 +1384,14 @@ namespace nsoftware.CloudStorage {
 		public string SecretKey {
       get {
 		    try {
-          return obj.PW();
+          return obj.GetSecretKey();
         } catch(MailProtocolException e) {
           throw new CloudStorageLinodeException(e);
         }
       }
       set {
 		    try {
-          obj.fa(value);
+          obj.SetSecretKey(value);
         } catch (MailProtocolException e) {
           throw new CloudStorageLinodeException(e);
         }
@@ -1456,14 +1456,14 @@ namespace nsoftware.CloudStorage {
     public LinodeSSLProviders SSLProvider {
       get {
 		    try {
-          return (LinodeSSLProviders)obj.aZ();
+          return (LinodeSSLProviders)obj.GetSslProvider();
         } catch(MailProtocolException e) {
           throw new CloudStorageLinodeException(e);
         }
       }
       set {
 		    try {
-          obj.aE((int)value);
+          obj.SetSslProvider((int)value);
         } catch (MailProtocolException e) {
           throw new CloudStorageLinodeException(e);
         }
@@ -1496,14 +1496,14 @@ namespace nsoftware.CloudStorage {
     public long StartByte {
       get {
 		    try {
-          return obj.Md();
+          return obj.GetStartByte();
         } catch(MailProtocolException e) {
           throw new CloudStorageLinodeException(e);
         }
       }
       set {
 		    try {
-          obj.Mb(value);
+          obj.SetStartByte(value);
         } catch (MailProtocolException e) {
           throw new CloudStorageLinodeException(e);
         }
@@ -1530,7 +1530,7 @@ namespace nsoftware.CloudStorage {
 			{
 				try
 				{
-					obj.Kv(value);
+					obj.SetTimeout(value);
 				}
 				catch (MailProtocolException e)
 				{
@@ -1547,14 +1547,14 @@ namespace nsoftware.CloudStorage {
     public bool UseVirtualHosting {
       get {
 		    try {
-          return obj.Pk();
+          return obj.GetUseVirtualHosting();
         } catch(MailProtocolException e) {
           throw new CloudStorageLinodeException(e);
         }
       }
       set {
 		    try {
-          obj.fe(value);
+          obj.SetUseVirtualHosting(value);
         } catch (MailProtocolException e) {
           throw new CloudStorageLinodeException(e);
         }
@@ -1569,14 +1569,14 @@ namespace nsoftware.CloudStorage {
     public string VersionId {
       get {
 		    try {
-          return obj.Pv();
+          return obj.GetVersionId();
         } catch(MailProtocolException e) {
           throw new CloudStorageLinodeException(e);
         }
       }
       set {
 		    try {
-          obj.ft(value);
+          obj.SetVersionId(value);
         } catch (MailProtocolException e) {
           throw new CloudStorageLinodeException(e);
         }
@@ -1592,14 +1592,14 @@ namespace nsoftware.CloudStorage {
     public bool VersioningEnabled {
       get {
 		    try {
-          return obj.PF();
+          return obj.GetVersioningEnabled();
         } catch(MailProtocolException e) {
           throw new CloudStorageLinodeException(e);
         }
       }
       set {
 		    try {
-          obj.fi(value);
+          obj.SetVersioningEnabled(value);
         } catch (MailProtocolException e) {
           throw new CloudStorageLinodeException(e);
         }
@@ -1614,14 +1614,14 @@ namespace nsoftware.CloudStorage {
     public string VersionMarker {
       get {
 		    try {
-          return obj.PQ();
+          return obj.GetVersionMarker();
         } catch(MailProtocolException e) {
           throw new CloudStorageLinodeException(e);
         }
       }
       set {
 		    try {
-          obj.fg(value);
+          obj.SetVersionMarker(value);
         } catch (MailProtocolException e) {
           throw new CloudStorageLinodeException(e);
         }
@@ -1641,7 +1641,7 @@ namespace nsoftware.CloudStorage {
     public void AbortMultipartUpload(string objectName, string uploadId) {
       RTKCheck();
 		  try {
-        obj.a(objectName, uploadId);
+        obj.AbortMultipartUpload(objectName, uploadId);
       } catch (MailProtocolException e) {
         throw new CloudStorageLinodeException(e);
       }
@@ -1655,7 +1655,7 @@ namespace nsoftware.CloudStorage {
     public void AddMetadata(string name, string value) {
       RTKCheck();
 		  try {
-        obj.T(name, value);
+        obj.AddMetadata(name, value);
       } catch (MailProtocolException e) {
         throw new CloudStorageLinodeException(e);
       }
@@ -1669,7 +1669,7 @@ namespace nsoftware.CloudStorage {
     public void AddQueryParam(string name, string value) {
       RTKCheck();
 		  try {
-        obj.r(name, value);
+        obj.AddQueryParam(name, value);
       } catch (MailProtocolException e) {
         throw new CloudStorageLinodeException(e);
       }
@@ -1681,7 +1681,7 @@ namespace nsoftware.CloudStorage {
     public bool BucketExists() {
       RTKCheck();
 		  try {
-        return obj.PB();
+        return obj.BucketExists();
       } catch (MailProtocolException e) {
         throw new CloudStorageLinodeException(e);
       }
@@ -1693,7 +1693,7 @@ namespace nsoftware.CloudStorage {
     public bool CheckVersioningEnabled() {
       RTKCheck();
 		  try {
-        return obj.PH();
+        return obj.CheckVersioningEnabled();
       } catch (MailProtocolException e) {
         throw new CloudStorageLinodeException(e);
       }
@@ -1708,7 +1708,7 @@ namespace nsoftware.CloudStorage {
     public void CompleteMultipartUpload(string objectName, string uploadId) {
       RTKCheck();
 		  try {
-        obj.P(objectName, uploadId);
+        obj.CompleteMultipartUpload(objectName, uploadId);
       } catch (MailProtocolException e) {
         throw new CloudStorageLinodeException(e);
       }
@@ -1742,7 +1742,7 @@ namespace nsoftware.CloudStorage {
     public void CopyObject(string srcObjectName, string destBucket, string destObjectName) {
       RTKCheck();
 		  try {
-        obj.o(srcObjectName, destBucket, destObjectName);
+        obj.CopyObject(srcObjectName, destBucket, destObjectName);
       } catch (MailProtocolException e) {
         throw new CloudStorageLinodeException(e);
       }
@@ -1760,7 +1760,7 @@ namespace nsoftware.CloudStorage {
     public void CopyPart(string srcObjectName, string destBucket, string destObjectName, int destPartNumber, string destUploadId) {
       RTKCheck();
 		  try {
-        obj.a(srcObjectName, destBucket, destObjectName, destPartNumber, destUploadId);
+        obj.CopyPart(srcObjectName, destBucket, destObjectName, destPartNumber, destUploadId);
       } catch (MailProtocolException e) {
         throw new CloudStorageLinodeException(e);
       }
@@ -1772,7 +1772,7 @@ namespace nsoftware.CloudStorage {
     public void CreateBucket() {
       RTKCheck();
 		  try {
-        obj.PI();
+        obj.CreateBucket();
       } catch (MailProtocolException e) {
         throw new CloudStorageLinodeException(e);
       }
@@ -1785,7 +1785,7 @@ namespace nsoftware.CloudStorage {
     public void CreateObject(string objectName) {
       RTKCheck();
 		  try {
-        obj.fO(objectName);
+        obj.CreateObject(objectName);
       } catch (MailProtocolException e) {
         throw new CloudStorageLinodeException(e);
       }
@@ -1797,7 +1797,7 @@ namespace nsoftware.CloudStorage {
     public void DeleteBucket() {
       RTKCheck();
 		  try {
-        obj.PZ();
+        obj.DeleteBucket();
       } catch (MailProtocolException e) {
         throw new CloudStorageLinodeException(e);
       }
@@ -1810,7 +1810,7 @@ namespace nsoftware.CloudStorage {
     public void DeleteObject(string objectName) {
       RTKCheck();
 		  try {
-        obj.fx(objectName);
+        obj.DeleteObject(objectName);
       } catch (MailProtocolException e) {
         throw new CloudStorageLinodeException(e);
       }
@@ -1822,7 +1822,7 @@ namespace nsoftware.CloudStorage {
     public void DisableVersioning() {
       RTKCheck();
 		  try {
-        obj.PX();
+        obj.DisableVersioning();
       } catch (MailProtocolException e) {
         throw new CloudStorageLinodeException(e);
       }
@@ -1844,7 +1844,7 @@ namespace nsoftware.CloudStorage {
     public void DoEvents() {
       RTKCheck();
 		  try {
-        obj.Tw();
+        obj.DoEvents();
       } catch (MailProtocolException e) {
         throw new CloudStorageLinodeException(e);
       }
@@ -1856,7 +1856,7 @@ namespace nsoftware.CloudStorage {
     public void EnableVersioning() {
       RTKCheck();
 		  try {
-        obj.PU();
+        obj.EnableVersioning();
       } catch (MailProtocolException e) {
         throw new CloudStorageLinodeException(e);
       }
@@ -1868,7 +1868,7 @@ namespace nsoftware.CloudStorage {
     public string GetBucketLocation() {
       RTKCheck();
 		  try {
-        return obj.gn();
+        return obj.GetBucketLocation();
       } catch (MailProtocolException e) {
         throw new CloudStorageLinodeException(e);
       }
@@ -1883,7 +1883,7 @@ namespace nsoftware.CloudStorage {
 		public string GetLink(string objectName, int expires) {
       RTKCheck();
 		  try {
-        return obj.y(objectName, expires);
+        return obj.GetLink(objectName, expires);
       } catch (MailProtocolException e) {
         throw new CloudStorageLinodeException(e);
       }
@@ -1897,7 +1897,7 @@ namespace nsoftware.CloudStorage {
     public void GetObject(string objectName) {
       RTKCheck();
 		  try {
-        obj.fN(objectName);
+        obj.GetObject(objectName);
       } catch (MailProtocolException e) {
         throw new CloudStorageLinodeException(e);
       }
@@ -1911,7 +1911,7 @@ namespace nsoftware.CloudStorage {
 		public void GetObjectInfo(string objectName) {
       RTKCheck();
 		  try {
-        obj.fZ(objectName);
+        obj.GetObjectInfo(objectName);
       } catch (MailProtocolException e) {
         throw new CloudStorageLinodeException(e);
       }
@@ -1923,7 +1923,7 @@ namespace nsoftware.CloudStorage {
     public void Interrupt() {
       RTKCheck();
 		  try {
-        obj.Kh();
+        obj.Interrupt();
       } catch (MailProtocolException e) {
         throw new CloudStorageLinodeException(e);
       }
@@ -1935,7 +1935,7 @@ namespace nsoftware.CloudStorage {
     public void ListBuckets() {
       RTKCheck();
 		  try {
-        obj.gP();
+        obj.ListBuckets();
       } catch (MailProtocolException e) {
         throw new CloudStorageLinodeException(e);
       }
@@ -1947,7 +1947,7 @@ namespace nsoftware.CloudStorage {
     public void ListMultipartUploads() {
       RTKCheck();
 		  try {
-        obj.gc();
+        obj.ListMultipartUploads();
       } catch (MailProtocolException e) {
         throw new CloudStorageLinodeException(e);
       }
@@ -1959,7 +1959,7 @@ namespace nsoftware.CloudStorage {
     public void ListObjects() {
       RTKCheck();
 		  try {
-        obj.go();
+        obj.ListObjects();
       } catch (MailProtocolException e) {
         throw new CloudStorageLinodeException(e);
       }
@@ -1973,7 +1973,7 @@ namespace nsoftware.CloudStorage {
     public void ListParts(string objectName, string uploadId) {
       RTKCheck();
 		  try {
-        obj.k(objectName, uploadId);
+        obj.ListParts(objectName, uploadId);
       } catch (MailProtocolException e) {
         throw new CloudStorageLinodeException(e);
       }
@@ -1985,7 +1985,7 @@ namespace nsoftware.CloudStorage {
     public void ListVersions() {
       RTKCheck();
 		  try {
-        obj.gT();
+        obj.ListVersions();
       } catch (MailProtocolException e) {
         throw new CloudStorageLinodeException(e);
       }
@@ -1997,7 +1997,7 @@ namespace nsoftware.CloudStorage {
     public void Reset() {
       RTKCheck();
 		  try {
-        obj.Ku();
+        obj.Reset();
       } catch (MailProtocolException e) {
         throw new CloudStorageLinodeException(e);
       }
@@ -2009,7 +2009,7 @@ namespace nsoftware.CloudStorage {
     public void ResetHeaders() {
       RTKCheck();
 		  try {
-        obj.hF();
+        obj.ResetHeaders();
       } catch (MailProtocolException e) {
         throw new CloudStorageLinodeException(e);
       }
@@ -2024,7 +2024,7 @@ namespace nsoftware.CloudStorage {
     public void SendCustomRequest(string httpMethod, string objectName, string requestBody) {
       RTKCheck();
 		  try {
-        obj.D(httpMethod, objectName, requestBody);
+        obj.SendCustomRequest(httpMethod, objectName, requestBody);
       } catch (MailProtocolException e) {
         throw new CloudStorageLinodeException(e);
       }
@@ -2037,7 +2037,7 @@ namespace nsoftware.CloudStorage {
     public void SetDownloadStream(System.IO.Stream downloadStream) {
       RTKCheck();
 		  try {
-        obj.Mp((IStreamAdapter)downloadStream);
+        obj.SetDownloadStream((IStreamAdapter)downloadStream);
       } catch (MailProtocolException e) {
         throw new CloudStorageLinodeException(e);
       }
@@ -2050,7 +2050,7 @@ namespace nsoftware.CloudStorage {
     public void SetUploadStream(System.IO.Stream uploadStream) {
       RTKCheck();
 		  try {
-        obj.MK((IStreamAdapter)uploadStream);
+        obj.SetUploadStream((IStreamAdapter)uploadStream);
       } catch (MailProtocolException e) {
         throw new CloudStorageLinodeException(e);
       }
@@ -2064,7 +2064,7 @@ namespace nsoftware.CloudStorage {
     public string StartMultipartUpload(string objectName) {
       RTKCheck();
 		  try {
-        return obj.Jf(objectName);
+        return obj.StartMultipartUpload(objectName);
       } catch (MailProtocolException e) {
         throw new CloudStorageLinodeException(e);
       }
@@ -2076,7 +2076,7 @@ namespace nsoftware.CloudStorage {
     public void UpdateBucketACL() {
       RTKCheck();
 		  try {
-        obj.gL();
+        obj.UpdateBucketACL();
       } catch (MailProtocolException e) {
         throw new CloudStorageLinodeException(e);
       }
@@ -2090,7 +2090,7 @@ namespace nsoftware.CloudStorage {
     public void UpdateObjectACL(string objectName) {
       RTKCheck();
 		  try {
-        obj.JJ(objectName);
+        obj.UpdateObjectACL(objectName);
       } catch (MailProtocolException e) {
         throw new CloudStorageLinodeException(e);
       }
@@ -2105,7 +2105,7 @@ namespace nsoftware.CloudStorage {
     public void UploadPart(string objectName, int partNumber, string uploadId) {
       RTKCheck();
 		  try {
-        obj.a(objectName, partNumber, uploadId);
+        obj.UploadPart(objectName, partNumber, uploadId);
       } catch (MailProtocolException e) {
         throw new CloudStorageLinodeException(e);
       }

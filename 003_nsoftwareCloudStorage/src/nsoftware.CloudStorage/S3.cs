@@ -71,17 +71,17 @@ namespace nsoftware.CloudStorage {
 				obj = new ListEventForwarder(this, syncObj);
 				obj.SetText("CloudStorage");
 				((BlobStorage.ProviderBase)obj).SetTag("8669");
-				obj.P("");
-				obj.f(0);
-				obj.r("");
-				obj.hw(0);
-				obj.HN(0);
-				obj.hz("");
-				obj.MO(false);
-				obj.fK("us-east-1");
-				obj.fa("");
-				obj.aE(0);
-				obj.Kv(60);
+				obj.SetAccessKey("");
+				obj.SetAccessPolicy(0);
+				obj.SetBucket("");
+				obj.SetEncryptionAlgorithm(0);
+				obj.SetFollowRedirects(0);
+				obj.SetLocalFile("");
+				obj.SetOverwrite(false);
+				obj.SetRegion("us-east-1");
+				obj.SetSecretKey("");
+				obj.SetSslProvider(0);
+				obj.SetTimeout(60);
 			} catch (BlobStorage.MailProtocolException e) {
 			}
 			if (rtk != null) {
@@ -172,7 +172,7 @@ namespace nsoftware.CloudStorage {
 		public string AccessKey {
 			get {
 				try {
-					return obj.P();
+					return obj.GetAccessKey();
 				}
 				catch(BlobStorage.MailProtocolException e) {
 					throw new CloudStorageS3Exception(e);
@@ -180,7 +180,7 @@ namespace nsoftware.CloudStorage {
 			}
 			set {
 				try {
-					obj.P(value);
+					obj.SetAccessKey(value);
 				}
 				catch(BlobStorage.MailProtocolException e) {
 					throw new CloudStorageS3Exception(e);
@@ -201,7 +201,7 @@ namespace nsoftware.CloudStorage {
 		public S3AccessPolicies AccessPolicy {
 			get {
 				try {
-					return (S3AccessPolicies) obj.c();
+					return (S3AccessPolicies) obj.GetAccessPolicy();
 				}
 				catch(BlobStorage.MailProtocolException e) {
 					throw new CloudStorageS3Exception(e);
@@ -209,7 +209,7 @@ namespace nsoftware.CloudStorage {
 			}
 			set {
 				try {
-					obj.f((int) value);
+					obj.SetAccessPolicy((int) value);
 				}
 				catch(BlobStorage.MailProtocolException e) {
 					throw new CloudStorageS3Exception(e);
@@ -230,7 +230,7 @@ namespace nsoftware.CloudStorage {
 		public string Bucket {
 			get {
 				try {
-					return (string) obj.T();
+					return (string) obj.GetBucket();
 				}
 				catch(BlobStorage.MailProtocolException e) {
 					throw new CloudStorageS3Exception(e);
@@ -238,7 +238,7 @@ namespace nsoftware.CloudStorage {
 			}
 			set {
 				try {
-					obj.r(value);
+					obj.SetBucket(value);
 				}
 				catch(BlobStorage.MailProtocolException e) {
 					throw new CloudStorageS3Exception(e);
@@ -258,7 +258,7 @@ namespace nsoftware.CloudStorage {
 		public S3BucketList Buckets {
 			get {
 				try {
-					return (S3BucketList) (new S3BucketList(obj.L(), true));
+					return (S3BucketList) (new S3BucketList(obj.GetBuckets(), true));
 				}
 				catch(BlobStorage.MailProtocolException e) {
 					throw new CloudStorageS3Exception(e);
@@ -279,7 +279,7 @@ namespace nsoftware.CloudStorage {
 		public string ContentDisposition {
 			get {
 				try {
-					return (string) obj.e();
+					return (string) obj.GetContentDisposition();
 				}
 				catch(BlobStorage.MailProtocolException e) {
 					throw new CloudStorageS3Exception(e);
@@ -287,7 +287,7 @@ namespace nsoftware.CloudStorage {
 			}
 			set {
 				try {
-					obj.c(value);
+					obj.SetContentDisposition(value);
 				}
 				catch(BlobStorage.MailProtocolException e) {
 					throw new CloudStorageS3Exception(e);
@@ -308,7 +308,7 @@ namespace nsoftware.CloudStorage {
 		public string ContentType {
 			get {
 				try {
-					return (string) obj.y();
+					return (string) obj.GetContentType();
 				}
 				catch(BlobStorage.MailProtocolException e) {
 					throw new CloudStorageS3Exception(e);
@@ -316,7 +316,7 @@ namespace nsoftware.CloudStorage {
 			}
 			set {
 				try {
-					obj.V(value);
+					obj.SetContentType(value);
 				}
 				catch(BlobStorage.MailProtocolException e) {
 					throw new CloudStorageS3Exception(e);
@@ -337,7 +337,7 @@ namespace nsoftware.CloudStorage {
 		public S3EncryptionAlgorithms EncryptionAlgorithm {
 			get {
 				try {
-					return (S3EncryptionAlgorithms) obj.MN();
+					return (S3EncryptionAlgorithms) obj.GetEncryptionAlgorithm();
 				}
 				catch(BlobStorage.MailProtocolException e) {
 					throw new CloudStorageS3Exception(e);
@@ -345,7 +345,7 @@ namespace nsoftware.CloudStorage {
 			}
 			set {
 				try {
-					obj.hw((int) value);
+					obj.SetEncryptionAlgorithm((int) value);
 				}
 				catch(BlobStorage.MailProtocolException e) {
 					throw new CloudStorageS3Exception(e);
@@ -366,7 +366,7 @@ namespace nsoftware.CloudStorage {
 		public string EncryptionPassword {
 			get {
 				try {
-					return (string) obj.Mw();
+					return (string) obj.GetEncryptionPassword();
 				}
 				catch(BlobStorage.MailProtocolException e) {
 					throw new CloudStorageS3Exception(e);
@@ -374,7 +374,7 @@ namespace nsoftware.CloudStorage {
 			}
 			set {
 				try {
-					obj.hj(value);
+					obj.SetEncryptionPassword(value);
 				}
 				catch(BlobStorage.MailProtocolException e) {
 					throw new CloudStorageS3Exception(e);
@@ -426,7 +426,7 @@ namespace nsoftware.CloudStorage {
 		public S3FollowRedirects FollowRedirects {
 			get {
 				try {
-					return (S3FollowRedirects) obj.cE();
+					return (S3FollowRedirects) obj.GetFollowRedirects();
 				}
 				catch(BlobStorage.MailProtocolException e) {
 					throw new CloudStorageS3Exception(e);
@@ -434,7 +434,7 @@ namespace nsoftware.CloudStorage {
 			}
 			set {
 				try {
-					obj.HN((int) value);
+					obj.SetFollowRedirects((int) value);
 				}
 				catch(BlobStorage.MailProtocolException e) {
 					throw new CloudStorageS3Exception(e);
@@ -456,7 +456,7 @@ namespace nsoftware.CloudStorage {
 		public bool Idle {
 			get {
 				try {
-					return (bool) obj.BI();
+					return (bool) obj.IsIdle();
 				}
 				catch(BlobStorage.MailProtocolException e) {
 					throw new CloudStorageS3Exception(e);
@@ -477,7 +477,7 @@ namespace nsoftware.CloudStorage {
 		public string LocalFile {
 			get {
 				try {
-					return (string) obj.Mi();
+					return (string) obj.GetLocalFile();
 				}
 				catch(BlobStorage.MailProtocolException e) {
 					throw new CloudStorageS3Exception(e);
@@ -485,7 +485,7 @@ namespace nsoftware.CloudStorage {
 			}
 			set {
 				try {
-					obj.hz(value);
+					obj.SetLocalFile(value);
 				}
 				catch(BlobStorage.MailProtocolException e) {
 					throw new CloudStorageS3Exception(e);
@@ -506,7 +506,7 @@ namespace nsoftware.CloudStorage {
 		public string LocalHost {
 			get {
 				try {
-					return (string) obj.Kw();
+					return (string) obj.GetLocalHost();
 				}
 				catch(BlobStorage.MailProtocolException e) {
 					throw new CloudStorageS3Exception(e);
@@ -514,7 +514,7 @@ namespace nsoftware.CloudStorage {
 			}
 			set {
 				try {
-					obj.Kl(value);
+					obj.SetLocalHost(value);
 				}
 				catch(BlobStorage.MailProtocolException e) {
 					throw new CloudStorageS3Exception(e);
@@ -534,7 +534,7 @@ namespace nsoftware.CloudStorage {
 		public S3MetadataList Metadata {
 			get {
 				try {
-					return (S3MetadataList) (new S3MetadataList(obj.H(), false));
+					return (S3MetadataList) (new S3MetadataList(obj.GetMetadata(), false));
 				}
 				catch(BlobStorage.MailProtocolException e) {
 					throw new CloudStorageS3Exception(e);
@@ -554,7 +554,7 @@ namespace nsoftware.CloudStorage {
 		public byte[] ObjectDataB {
 			get {
 				try {
-					return (byte[]) obj.B();
+					return (byte[]) obj.GetObjectData();
 				}
 				catch(BlobStorage.MailProtocolException e) {
 					throw new CloudStorageS3Exception(e);
@@ -562,7 +562,7 @@ namespace nsoftware.CloudStorage {
 			}
 			set {
 				try {
-					obj.x(value != null ? (byte[]) value.Clone() : null);
+					obj.SetObjectData(value != null ? (byte[]) value.Clone() : null);
 				}
 				catch(BlobStorage.MailProtocolException e) {
 					throw new CloudStorageS3Exception(e);
@@ -583,7 +583,7 @@ namespace nsoftware.CloudStorage {
 		public string ObjectData {
 			get {
 				try {
-					return (string) BlobStorage.TextEncoding.T(obj.B(), obj.GetCharset());
+					return (string) BlobStorage.TextEncoding.T(obj.GetObjectData(), obj.GetCharset());
 				}
 				catch(BlobStorage.MailProtocolException e) {
 					throw new CloudStorageS3Exception(e);
@@ -591,7 +591,7 @@ namespace nsoftware.CloudStorage {
 			}
 			set {
 				try {
-					obj.x((byte[]) BlobStorage.TextEncoding.a(value, obj.GetCharset()));
+					obj.SetObjectData((byte[]) BlobStorage.TextEncoding.a(value, obj.GetCharset()));
 				}
 				catch(BlobStorage.MailProtocolException e) {
 					throw new CloudStorageS3Exception(e);
@@ -601,7 +601,7 @@ namespace nsoftware.CloudStorage {
 
     public void SetObjectData(byte[] value, int offset, int length) { 
       try {
-        obj.x((byte[])BlobStorage.ByteSlicer.T(value, offset, length));
+        obj.SetObjectData((byte[])BlobStorage.ByteSlicer.T(value, offset, length));
       } catch (BlobStorage.MailProtocolException e) {
         throw new CloudStorageS3Exception(e);
       }
@@ -620,7 +620,7 @@ namespace nsoftware.CloudStorage {
 		public string ObjectDelimiter {
 			get {
 				try {
-					return (string) obj.I();
+					return (string) obj.GetObjectDelimiter();
 				}
 				catch(BlobStorage.MailProtocolException e) {
 					throw new CloudStorageS3Exception(e);
@@ -628,7 +628,7 @@ namespace nsoftware.CloudStorage {
 			}
 			set {
 				try {
-					obj.Z(value);
+					obj.SetObjectDelimiter(value);
 				}
 				catch(BlobStorage.MailProtocolException e) {
 					throw new CloudStorageS3Exception(e);
@@ -649,7 +649,7 @@ namespace nsoftware.CloudStorage {
 		public string ObjectMarker {
 			get {
 				try {
-					return (string) obj.Z();
+					return (string) obj.GetObjectMarker();
 				}
 				catch(BlobStorage.MailProtocolException e) {
 					throw new CloudStorageS3Exception(e);
@@ -657,7 +657,7 @@ namespace nsoftware.CloudStorage {
 			}
 			set {
 				try {
-					obj.fP(value);
+					obj.SetObjectMarker(value);
 				}
 				catch(BlobStorage.MailProtocolException e) {
 					throw new CloudStorageS3Exception(e);
@@ -678,7 +678,7 @@ namespace nsoftware.CloudStorage {
 		public string ObjectPrefix {
 			get {
 				try {
-					return (string) obj.Pn();
+					return (string) obj.GetObjectPrefix();
 				}
 				catch(BlobStorage.MailProtocolException e) {
 					throw new CloudStorageS3Exception(e);
@@ -686,7 +686,7 @@ namespace nsoftware.CloudStorage {
 			}
 			set {
 				try {
-					obj.ff(value);
+					obj.SetObjectPrefix(value);
 				}
 				catch(BlobStorage.MailProtocolException e) {
 					throw new CloudStorageS3Exception(e);
@@ -706,7 +706,7 @@ namespace nsoftware.CloudStorage {
 		public S3ObjectList Objects {
 			get {
 				try {
-					return (S3ObjectList) (new S3ObjectList(obj.U(), true));
+					return (S3ObjectList) (new S3ObjectList(obj.GetObjects(), true));
 				}
 				catch(BlobStorage.MailProtocolException e) {
 					throw new CloudStorageS3Exception(e);
@@ -727,7 +727,7 @@ namespace nsoftware.CloudStorage {
 		public string OtherHeaders {
 			get {
 				try {
-					return (string) obj.Pg();
+					return (string) obj.GetOtherHeaders();
 				}
 				catch(BlobStorage.MailProtocolException e) {
 					throw new CloudStorageS3Exception(e);
@@ -735,7 +735,7 @@ namespace nsoftware.CloudStorage {
 			}
 			set {
 				try {
-					obj.fq(value);
+					obj.SetOtherHeaders(value);
 				}
 				catch(BlobStorage.MailProtocolException e) {
 					throw new CloudStorageS3Exception(e);
@@ -756,7 +756,7 @@ namespace nsoftware.CloudStorage {
 		public bool Overwrite {
 			get {
 				try {
-					return (bool) obj.Ms();
+					return (bool) obj.GetOverwrite();
 				}
 				catch(BlobStorage.MailProtocolException e) {
 					throw new CloudStorageS3Exception(e);
@@ -764,7 +764,7 @@ namespace nsoftware.CloudStorage {
 			}
 			set {
 				try {
-					obj.MO(value);
+					obj.SetOverwrite(value);
 				}
 				catch(BlobStorage.MailProtocolException e) {
 					throw new CloudStorageS3Exception(e);
@@ -784,7 +784,7 @@ namespace nsoftware.CloudStorage {
 		public HeaderList ParsedHeaders {
 			get {
 				try {
-					return (HeaderList) (new HeaderList(obj.cp(), true));
+					return (HeaderList) (new HeaderList(obj.GetParsedHeaders(), true));
 				}
 				catch(BlobStorage.MailProtocolException e) {
 					throw new CloudStorageS3Exception(e);
@@ -805,7 +805,7 @@ namespace nsoftware.CloudStorage {
 		public string PartMarker {
 			get {
 				try {
-					return (string) obj.PR();
+					return (string) obj.GetPartMarker();
 				}
 				catch(BlobStorage.MailProtocolException e) {
 					throw new CloudStorageS3Exception(e);
@@ -813,7 +813,7 @@ namespace nsoftware.CloudStorage {
 			}
 			set {
 				try {
-					obj.fh(value);
+					obj.SetPartMarker(value);
 				}
 				catch(BlobStorage.MailProtocolException e) {
 					throw new CloudStorageS3Exception(e);
@@ -833,7 +833,7 @@ namespace nsoftware.CloudStorage {
 		public S3PartList Parts {
 			get {
 				try {
-					return (S3PartList) (new S3PartList(obj.Ps(), true));
+					return (S3PartList) (new S3PartList(obj.GetParts(), true));
 				}
 				catch(BlobStorage.MailProtocolException e) {
 					throw new CloudStorageS3Exception(e);
@@ -862,7 +862,7 @@ namespace nsoftware.CloudStorage {
 			}
 			set {
 				try {
-					obj.aE(value != null ? value.Unwrap() : null);
+					obj.SetProxySettings(value != null ? value.Unwrap() : null);
 				}
 				catch(BlobStorage.MailProtocolException e) {
 					throw new CloudStorageS3Exception(e);
@@ -884,7 +884,7 @@ namespace nsoftware.CloudStorage {
 		public S3QueryParamList QueryParams {
 			get {
 				try {
-					return (S3QueryParamList) (new S3QueryParamList(obj.Pc(), false));
+					return (S3QueryParamList) (new S3QueryParamList(obj.GetQueryParams(), false));
 				}
 				catch(BlobStorage.MailProtocolException e) {
 					throw new CloudStorageS3Exception(e);
@@ -905,7 +905,7 @@ namespace nsoftware.CloudStorage {
 		public string Range {
 			get {
 				try {
-					return (string) obj.PM();
+					return (string) obj.GetRange();
 				}
 				catch(BlobStorage.MailProtocolException e) {
 					throw new CloudStorageS3Exception(e);
@@ -913,7 +913,7 @@ namespace nsoftware.CloudStorage {
 			}
 			set {
 				try {
-					obj.fd(value);
+					obj.SetRange(value);
 				}
 				catch(BlobStorage.MailProtocolException e) {
 					throw new CloudStorageS3Exception(e);
@@ -934,7 +934,7 @@ namespace nsoftware.CloudStorage {
 		public string Region {
 			get {
 				try {
-					return (string) obj.Po();
+					return (string) obj.GetRegion();
 				}
 				catch(BlobStorage.MailProtocolException e) {
 					throw new CloudStorageS3Exception(e);
@@ -942,7 +942,7 @@ namespace nsoftware.CloudStorage {
 			}
 			set {
 				try {
-					obj.fK(value);
+					obj.SetRegion(value);
 				}
 				catch(BlobStorage.MailProtocolException e) {
 					throw new CloudStorageS3Exception(e);
@@ -963,7 +963,7 @@ namespace nsoftware.CloudStorage {
 		public string SecretKey {
 			get {
 				try {
-					return (string) obj.PW();
+					return (string) obj.GetSecretKey();
 				}
 				catch(BlobStorage.MailProtocolException e) {
 					throw new CloudStorageS3Exception(e);
@@ -971,7 +971,7 @@ namespace nsoftware.CloudStorage {
 			}
 			set {
 				try {
-					obj.fa(value);
+					obj.SetSecretKey(value);
 				}
 				catch(BlobStorage.MailProtocolException e) {
 					throw new CloudStorageS3Exception(e);
@@ -992,7 +992,7 @@ namespace nsoftware.CloudStorage {
 		public S3ServiceProviders ServiceProvider {
 			get {
 				try {
-					return (S3ServiceProviders) obj.gW();
+					return (S3ServiceProviders) obj.GetServiceProvider();
 				}
 				catch(BlobStorage.MailProtocolException e) {
 					throw new CloudStorageS3Exception(e);
@@ -1000,7 +1000,7 @@ namespace nsoftware.CloudStorage {
 			}
 			set {
 				try {
-					obj.Jq((int) value);
+					obj.SetServiceProvider((int) value);
 				}
 				catch(BlobStorage.MailProtocolException e) {
 					throw new CloudStorageS3Exception(e);
@@ -1085,7 +1085,7 @@ namespace nsoftware.CloudStorage {
 		public S3SSLProviders SSLProvider {
 			get {
 				try {
-					return (S3SSLProviders) obj.aZ();
+					return (S3SSLProviders) obj.GetSslProvider();
 				}
 				catch(BlobStorage.MailProtocolException e) {
 					throw new CloudStorageS3Exception(e);
@@ -1093,7 +1093,7 @@ namespace nsoftware.CloudStorage {
 			}
 			set {
 				try {
-					obj.aE((int) value);
+					obj.SetSslProvider((int) value);
 				}
 				catch(BlobStorage.MailProtocolException e) {
 					throw new CloudStorageS3Exception(e);
@@ -1138,7 +1138,7 @@ namespace nsoftware.CloudStorage {
 		public long StartByte {
 			get {
 				try {
-					return (long) obj.Md();
+					return (long) obj.GetStartByte();
 				}
 				catch(BlobStorage.MailProtocolException e) {
 					throw new CloudStorageS3Exception(e);
@@ -1146,7 +1146,7 @@ namespace nsoftware.CloudStorage {
 			}
 			set {
 				try {
-					obj.Mb(value);
+					obj.SetStartByte(value);
 				}
 				catch(BlobStorage.MailProtocolException e) {
 					throw new CloudStorageS3Exception(e);
@@ -1175,7 +1175,7 @@ namespace nsoftware.CloudStorage {
 			}
 			set {
 				try {
-					obj.Kv(value);
+					obj.SetTimeout(value);
 				}
 				catch(BlobStorage.MailProtocolException e) {
 					throw new CloudStorageS3Exception(e);
@@ -1196,7 +1196,7 @@ namespace nsoftware.CloudStorage {
 		public bool UseSSL {
 			get {
 				try {
-					return (bool) obj.PA();
+					return (bool) obj.GetUseSsl();
 				}
 				catch(BlobStorage.MailProtocolException e) {
 					throw new CloudStorageS3Exception(e);
@@ -1204,7 +1204,7 @@ namespace nsoftware.CloudStorage {
 			}
 			set {
 				try {
-					obj.fV(value);
+					obj.SetUseSsl(value);
 				}
 				catch(BlobStorage.MailProtocolException e) {
 					throw new CloudStorageS3Exception(e);
@@ -1225,7 +1225,7 @@ namespace nsoftware.CloudStorage {
 		public bool UseVirtualHosting {
 			get {
 				try {
-					return (bool) obj.Pk();
+					return (bool) obj.GetUseVirtualHosting();
 				}
 				catch(BlobStorage.MailProtocolException e) {
 					throw new CloudStorageS3Exception(e);
@@ -1233,7 +1233,7 @@ namespace nsoftware.CloudStorage {
 			}
 			set {
 				try {
-					obj.fe(value);
+					obj.SetUseVirtualHosting(value);
 				}
 				catch(BlobStorage.MailProtocolException e) {
 					throw new CloudStorageS3Exception(e);
@@ -1254,7 +1254,7 @@ namespace nsoftware.CloudStorage {
 		public string VersionId {
 			get {
 				try {
-					return (string) obj.Pv();
+					return (string) obj.GetVersionId();
 				}
 				catch(BlobStorage.MailProtocolException e) {
 					throw new CloudStorageS3Exception(e);
@@ -1262,7 +1262,7 @@ namespace nsoftware.CloudStorage {
 			}
 			set {
 				try {
-					obj.ft(value);
+					obj.SetVersionId(value);
 				}
 				catch(BlobStorage.MailProtocolException e) {
 					throw new CloudStorageS3Exception(e);
@@ -1284,7 +1284,7 @@ namespace nsoftware.CloudStorage {
 		public bool VersioningEnabled {
 			get {
 				try {
-					return (bool) obj.PF();
+					return (bool) obj.GetVersioningEnabled();
 				}
 				catch(BlobStorage.MailProtocolException e) {
 					throw new CloudStorageS3Exception(e);
@@ -1292,7 +1292,7 @@ namespace nsoftware.CloudStorage {
 			}
 			set {
 				try {
-					obj.fi(value);
+					obj.SetVersioningEnabled(value);
 				}
 				catch(BlobStorage.MailProtocolException e) {
 					throw new CloudStorageS3Exception(e);
@@ -1313,7 +1313,7 @@ namespace nsoftware.CloudStorage {
 		public string VersionMarker {
 			get {
 				try {
-					return (string) obj.PQ();
+					return (string) obj.GetVersionMarker();
 				}
 				catch(BlobStorage.MailProtocolException e) {
 					throw new CloudStorageS3Exception(e);
@@ -1321,7 +1321,7 @@ namespace nsoftware.CloudStorage {
 			}
 			set {
 				try {
-					obj.fg(value);
+					obj.SetVersionMarker(value);
 				}
 				catch(BlobStorage.MailProtocolException e) {
 					throw new CloudStorageS3Exception(e);
@@ -1339,7 +1339,7 @@ namespace nsoftware.CloudStorage {
 		public void AbortMultipartUpload(string objectName, string uploadId) {
 			RTKCheck();
 			try {
-				obj.a(objectName, uploadId);
+				obj.AbortMultipartUpload(objectName, uploadId);
 			}
 			catch (BlobStorage.MailProtocolException ex) {
 				throw new CloudStorageS3Exception(ex);
@@ -1349,7 +1349,7 @@ namespace nsoftware.CloudStorage {
 		public void AddMetadata(string name, string value) { 
 			RTKCheck();
 			try {
-				obj.T(name, value);
+				obj.AddMetadata(name, value);
 			}
 			catch (BlobStorage.MailProtocolException ex) {
 				throw new CloudStorageS3Exception(ex);
@@ -1359,7 +1359,7 @@ namespace nsoftware.CloudStorage {
 		public void AddQueryParam(string name, string value) {
 			RTKCheck();
 			try {
-				obj.r(name, value);
+				obj.AddQueryParam(name, value);
 			}
 			catch (BlobStorage.MailProtocolException ex) {
 				throw new CloudStorageS3Exception(ex);
@@ -1369,7 +1369,7 @@ namespace nsoftware.CloudStorage {
 		public void AppendObject(string objectName) {
 			RTKCheck();
 			try {
-				obj.fM(objectName);
+				obj.AppendObject(objectName);
 			}
 			catch (BlobStorage.MailProtocolException ex) {
 				throw new CloudStorageS3Exception(ex);
@@ -1379,7 +1379,7 @@ namespace nsoftware.CloudStorage {
 		public bool BucketExists() {
 			RTKCheck();
 			try {
-				return (bool) obj.PB();
+				return (bool) obj.BucketExists();
 			}
 			catch (BlobStorage.MailProtocolException ex) {
 				throw new CloudStorageS3Exception(ex);
@@ -1389,7 +1389,7 @@ namespace nsoftware.CloudStorage {
 		public bool CheckVersioningEnabled() {
 			RTKCheck();
 			try {
-				return (bool) obj.PH();
+				return (bool) obj.CheckVersioningEnabled();
 			}
 			catch (BlobStorage.MailProtocolException ex) {
 				throw new CloudStorageS3Exception(ex);
@@ -1403,7 +1403,7 @@ namespace nsoftware.CloudStorage {
 		public void CompleteMultipartUpload(string objectName, string uploadId) { 
 			RTKCheck();
 			try {
-				obj.P(objectName, uploadId);
+				obj.CompleteMultipartUpload(objectName, uploadId);
 			}
 			catch (BlobStorage.MailProtocolException ex){
 				throw new CloudStorageS3Exception(ex);
@@ -1432,7 +1432,7 @@ namespace nsoftware.CloudStorage {
 		public void CopyObject(string srcObjectName, string destBucket, string destObjectName) { 
 			RTKCheck();
 			try {
-				obj.o(srcObjectName, destBucket, destObjectName);
+				obj.CopyObject(srcObjectName, destBucket, destObjectName);
 			}
 			catch (BlobStorage.MailProtocolException ex) {
 				throw new CloudStorageS3Exception(ex);
@@ -1442,7 +1442,7 @@ namespace nsoftware.CloudStorage {
 		public void CopyPart(string srcObjectName, string destBucket, string destObjectName, int destPartNumber, string destUploadId) {
 			RTKCheck();
 			try {
-				obj.a(srcObjectName, destBucket, destObjectName, destPartNumber, destUploadId);
+				obj.CopyPart(srcObjectName, destBucket, destObjectName, destPartNumber, destUploadId);
 			}
 			catch (BlobStorage.MailProtocolException ex){
 				throw new CloudStorageS3Exception(ex);
@@ -1452,7 +1452,7 @@ namespace nsoftware.CloudStorage {
 		public void CreateBucket() {
 			RTKCheck();
 			try {
-				obj.PI();
+				obj.CreateBucket();
 			}
 			catch (BlobStorage.MailProtocolException ex){
 				throw new CloudStorageS3Exception(ex);
@@ -1462,7 +1462,7 @@ namespace nsoftware.CloudStorage {
 		public void CreateObject(string objectName) {
 			RTKCheck();
 			try {
-				obj.fO(objectName);
+				obj.CreateObject(objectName);
 			}
 			catch (BlobStorage.MailProtocolException ex){
 				throw new CloudStorageS3Exception(ex);
@@ -1472,7 +1472,7 @@ namespace nsoftware.CloudStorage {
 		public void DeleteBucket() {
 			RTKCheck();
 			try {
-				obj.PZ();
+				obj.DeleteBucket();
 			}
 			catch (BlobStorage.MailProtocolException ex){
 				throw new CloudStorageS3Exception(ex);
@@ -1482,7 +1482,7 @@ namespace nsoftware.CloudStorage {
 		public void DeleteObject(string objectName) {
 			RTKCheck();
 			try {
-				obj.fx(objectName);
+				obj.DeleteObject(objectName);
 			}
 			catch (BlobStorage.MailProtocolException ex){
 				throw new CloudStorageS3Exception(ex);
@@ -1492,7 +1492,7 @@ namespace nsoftware.CloudStorage {
 		public void DisableVersioning() {
 			RTKCheck();
 			try {
-				obj.PX();
+				obj.DisableVersioning();
 			}
 			catch (BlobStorage.MailProtocolException ex){
 				throw new CloudStorageS3Exception(ex);
@@ -1502,7 +1502,7 @@ namespace nsoftware.CloudStorage {
 		public void DoEvents() {
 			RTKCheck();
 			try {
-				obj.Tw();
+				obj.DoEvents();
 			}
 			catch (BlobStorage.MailProtocolException ex){
 				throw new CloudStorageS3Exception(ex);
@@ -1512,7 +1512,7 @@ namespace nsoftware.CloudStorage {
 		public void EnableVersioning() {
 			RTKCheck();
 			try {
-				obj.PU();
+				obj.EnableVersioning();
 			}
 			catch (BlobStorage.MailProtocolException ex){
 				throw new CloudStorageS3Exception(ex);
@@ -1522,7 +1522,7 @@ namespace nsoftware.CloudStorage {
 		public string GetBucketLocation() {
 			RTKCheck();
 			try {
-				return obj.gn();
+				return obj.GetBucketLocation();
 			}
 			catch (BlobStorage.MailProtocolException ex){
 				throw new CloudStorageS3Exception(ex);
@@ -1532,7 +1532,7 @@ namespace nsoftware.CloudStorage {
 		public string GetLink(string objectName, int expires) {
 			RTKCheck();
 			try {
-				return obj.y(objectName, expires);
+				return obj.GetLink(objectName, expires);
 			}
 			catch (BlobStorage.MailProtocolException ex){
 				throw new CloudStorageS3Exception(ex);
@@ -1542,7 +1542,7 @@ namespace nsoftware.CloudStorage {
 		public void GetObject(string objectName) {
 			RTKCheck();
 			try {
-				obj.fN(objectName);
+				obj.GetObject(objectName);
 			}
 			catch (BlobStorage.MailProtocolException ex){
 				throw new CloudStorageS3Exception(ex);
@@ -1552,7 +1552,7 @@ namespace nsoftware.CloudStorage {
 		public void GetObjectInfo(string objectName) {
 			RTKCheck();
 			try {
-				obj.fZ(objectName);
+				obj.GetObjectInfo(objectName);
 			}
 			catch (BlobStorage.MailProtocolException ex){
 				throw new CloudStorageS3Exception(ex);
@@ -1562,7 +1562,7 @@ namespace nsoftware.CloudStorage {
 		public void Interrupt() {
 			RTKCheck();
 			try {
-				obj.Kh();
+				obj.Interrupt();
 			}
 			catch (BlobStorage.MailProtocolException ex){
 				throw new CloudStorageS3Exception(ex);
@@ -1572,7 +1572,7 @@ namespace nsoftware.CloudStorage {
 		public void ListBuckets() {
 			RTKCheck();
 			try {
-				obj.gP();
+				obj.ListBuckets();
 			}
 			catch (BlobStorage.MailProtocolException ex){
 				throw new CloudStorageS3Exception(ex);
@@ -1582,7 +1582,7 @@ namespace nsoftware.CloudStorage {
 		public void ListMultipartUploads() {
 			RTKCheck();
 			try {
-				obj.gc();
+				obj.ListMultipartUploads();
 			}
 			catch (BlobStorage.MailProtocolException ex){
 				throw new CloudStorageS3Exception(ex);
@@ -1592,7 +1592,7 @@ namespace nsoftware.CloudStorage {
 		public void ListObjects() {
 			RTKCheck();
 			try {
-				obj.go();
+				obj.ListObjects();
 			}
 			catch (BlobStorage.MailProtocolException ex){
 				throw new CloudStorageS3Exception(ex);
@@ -1602,7 +1602,7 @@ namespace nsoftware.CloudStorage {
 		public void ListParts(string objectName, string uploadId) {
 			RTKCheck();
 			try {
-				obj.k(objectName, uploadId);
+				obj.ListParts(objectName, uploadId);
 			}
 			catch (BlobStorage.MailProtocolException ex){
 				throw new CloudStorageS3Exception(ex);
@@ -1612,7 +1612,7 @@ namespace nsoftware.CloudStorage {
 		public void ListVersions() {
 			RTKCheck();
 			try {
-				obj.gT();
+				obj.ListVersions();
 			}
 			catch (BlobStorage.MailProtocolException ex){
 				throw new CloudStorageS3Exception(ex);
@@ -1622,7 +1622,7 @@ namespace nsoftware.CloudStorage {
 		public void Reset() {
 			RTKCheck();
 			try {
-				obj.Ku();
+				obj.Reset();
 			}
 			catch (BlobStorage.MailProtocolException ex){
 				throw new CloudStorageS3Exception(ex);
@@ -1632,7 +1632,7 @@ namespace nsoftware.CloudStorage {
 		public void ResetHeaders() {
 			RTKCheck();
 			try {
-				obj.hF();
+				obj.ResetHeaders();
 			}
 			catch (BlobStorage.MailProtocolException ex){
 				throw new CloudStorageS3Exception(ex);
@@ -1642,7 +1642,7 @@ namespace nsoftware.CloudStorage {
 		public void SendCustomRequest(string httpMethod, string objectName, string requestBody) {
 			RTKCheck();
 			try {
-				obj.D(httpMethod, objectName, requestBody);
+				obj.SendCustomRequest(httpMethod, objectName, requestBody);
 			}
 			catch (BlobStorage.MailProtocolException ex){
 				throw new CloudStorageS3Exception(ex);
@@ -1652,7 +1652,7 @@ namespace nsoftware.CloudStorage {
 		public void SetDownloadStream(System.IO.Stream downloadStream) {
 			RTKCheck();
 			try {
-				obj.Mp((BlobStorage.IStreamAdapter)downloadStream);
+				obj.SetDownloadStream((BlobStorage.IStreamAdapter)downloadStream);
 			}
 			catch (BlobStorage.MailProtocolException ex){
 				throw new CloudStorageS3Exception(ex);
@@ -1662,7 +1662,7 @@ namespace nsoftware.CloudStorage {
 		public void SetUploadStream(System.IO.Stream uploadStream) {
 			RTKCheck();
 			try {
-				obj.MK((BlobStorage.IStreamAdapter)uploadStream);
+				obj.SetUploadStream((BlobStorage.IStreamAdapter)uploadStream);
 			}
 			catch (BlobStorage.MailProtocolException ex){
 				throw new CloudStorageS3Exception(ex);
@@ -1672,7 +1672,7 @@ namespace nsoftware.CloudStorage {
 		public string StartMultipartUpload(string objectName) {
 			RTKCheck();
 			try {
-				return obj.Jf(objectName);
+				return obj.StartMultipartUpload(objectName);
 			}
 			catch (BlobStorage.MailProtocolException ex){
 				throw new CloudStorageS3Exception(ex);
@@ -1682,7 +1682,7 @@ namespace nsoftware.CloudStorage {
 		public void UpdateBucketACL() {
 			RTKCheck();
 			try {
-				obj.gL();
+				obj.UpdateBucketACL();
 			}
 			catch (BlobStorage.MailProtocolException ex){
 				throw new CloudStorageS3Exception(ex);
@@ -1692,7 +1692,7 @@ namespace nsoftware.CloudStorage {
 		public void UpdateObjectACL(string objectName) {
 			RTKCheck();
 			try {
-				obj.JJ(objectName);
+				obj.UpdateObjectACL(objectName);
 			}
 			catch (BlobStorage.MailProtocolException ex){
 				throw new CloudStorageS3Exception(ex);
@@ -1702,7 +1702,7 @@ namespace nsoftware.CloudStorage {
 		public void UploadPart(string objectName, int partNumber, string uploadId) {
 			RTKCheck();
 			try {
-				obj.a(objectName, partNumber, uploadId);
+				obj.UploadPart(objectName, partNumber, uploadId);
 			}
 			catch (BlobStorage.MailProtocolException ex){
 				throw new CloudStorageS3Exception(ex);

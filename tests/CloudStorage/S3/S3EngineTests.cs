@@ -51,26 +51,26 @@ namespace BackEnd.Tests.CloudStorage.S3
     private ForwardingClient NewEngine(Sink sink, string bucket)
     {
       ForwardingClient obj = new ForwardingClient(sink, new object());
-      obj.SetText("CloudStorage"); obj.SetTag("8669"); obj.P(""); obj.f(0); obj.r(""); obj.hw(0); obj.HN(0); obj.hz(""); obj.MO(false); obj.fK("us-east-1"); obj.fa(""); obj.aE(0); obj.Kv(60);
-      obj.P(S3Server.AccessKey);
-      obj.fa(S3Server.SecretKey);
+      obj.SetText("CloudStorage"); obj.SetTag("8669"); obj.SetAccessKey(""); obj.SetAccessPolicy(0); obj.SetBucket(""); obj.SetEncryptionAlgorithm(0); obj.SetFollowRedirects(0); obj.SetLocalFile(""); obj.SetOverwrite(false); obj.SetRegion("us-east-1"); obj.SetSecretKey(""); obj.SetSslProvider(0); obj.SetTimeout(60);
+      obj.SetAccessKey(S3Server.AccessKey);
+      obj.SetSecretKey(S3Server.SecretKey);
       obj.ApplyConfig("URL=" + server.Url);
-      obj.fe(false);
-      obj.r(bucket);
+      obj.SetUseVirtualHosting(false);
+      obj.SetBucket(bucket);
       return obj;
     }
 
     private ForwardingClient NewBucket(Sink sink, string bucket)
     {
       ForwardingClient obj = NewEngine(sink, bucket);
-      obj.PI();
+      obj.CreateBucket();
       return obj;
     }
 
     private static void Put(ForwardingClient obj, string name, string text)
     {
-      obj.x(Encoding.UTF8.GetBytes(text));
-      obj.fO(name);
+      obj.SetObjectData(Encoding.UTF8.GetBytes(text));
+      obj.CreateObject(name);
     }
 
     [Fact]
@@ -78,14 +78,14 @@ namespace BackEnd.Tests.CloudStorage.S3
     {
       Sink sink = new Sink();
       ForwardingClient obj = NewEngine(sink, "first-bucket");
-      obj.PI();
-      obj.r("second-bucket");
-      obj.PI();
-      obj.gP();
+      obj.CreateBucket();
+      obj.SetBucket("second-bucket");
+      obj.CreateBucket();
+      obj.ListBuckets();
       Assert.Contains("first-bucket", sink.Buckets);
       Assert.Contains("second-bucket", sink.Buckets);
-      Assert.True(obj.L().Count >= 2);
-      Assert.True(obj.PB());
+      Assert.True(obj.GetBuckets().Count >= 2);
+      Assert.True(obj.BucketExists());
     }
 
     [Fact]
@@ -94,20 +94,20 @@ namespace BackEnd.Tests.CloudStorage.S3
       Sink sink = new Sink();
       ForwardingClient obj = NewBucket(sink, "upload-bucket");
       Put(obj, "docs/small.txt", "small object");
-      string uploadId = obj.Jf("docs/big.bin");
+      string uploadId = obj.StartMultipartUpload("docs/big.bin");
       string[] parts = { new string('a', 5 * 1024 * 1024), new string('b', 5 * 1024 * 1024), "last part" };
       for (int i = 0; i < parts.Length; i++)
       {
-        obj.x(Encoding.UTF8.GetBytes(parts[i]));
-        obj.a("docs/big.bin", i + 1, uploadId);
+        obj.SetObjectData(Encoding.UTF8.GetBytes(parts[i]));
+        obj.UploadPart("docs/big.bin", i + 1, uploadId);
       }
-      obj.P("docs/big.bin", uploadId);
+      obj.CompleteMultipartUpload("docs/big.bin", uploadId);
       Put(obj, "other/skip.txt", "not listed");
 
-      obj.ff("docs/");
-      obj.go();
+      obj.SetObjectPrefix("docs/");
+      obj.ListObjects();
       Assert.Equal(new[] { "docs/big.bin:" + (10 * 1024 * 1024 + 9), "docs/small.txt:12" }, sink.Objects.ToArray());
-      Assert.Equal(2, obj.U().Count);
+      Assert.Equal(2, obj.GetObjects().Count);
     }
 
     [Fact]
@@ -119,19 +119,19 @@ namespace BackEnd.Tests.CloudStorage.S3
       string file = Path.Combine(Path.GetTempPath(), "s3-download-" + Guid.NewGuid().ToString("N"));
       try
       {
-        obj.x(null);
-        obj.hz(file);
-        obj.fN("data.txt");
+        obj.SetObjectData(null);
+        obj.SetLocalFile(file);
+        obj.GetObject("data.txt");
         Assert.Equal("0123456789abcdef", File.ReadAllText(file));
       }
       finally
       {
         File.Delete(file);
       }
-      obj.hz("");
-      obj.fd("4-7");
-      obj.fN("data.txt");
-      Assert.Equal("4567", Encoding.UTF8.GetString(obj.B()));
+      obj.SetLocalFile("");
+      obj.SetRange("4-7");
+      obj.GetObject("data.txt");
+      Assert.Equal("4567", Encoding.UTF8.GetString(obj.GetObjectData()));
     }
 
     [Fact]
@@ -141,14 +141,14 @@ namespace BackEnd.Tests.CloudStorage.S3
       ForwardingClient obj = NewBucket(sink, "copy-bucket");
       NewBucket(new Sink(), "copy-target");
       Put(obj, "source.txt", "copied text");
-      obj.o("source.txt", "copy-target", "copy.txt");
-      obj.fx("source.txt");
+      obj.CopyObject("source.txt", "copy-target", "copy.txt");
+      obj.DeleteObject("source.txt");
 
-      obj.go();
+      obj.ListObjects();
       Assert.Empty(sink.Objects);
-      obj.r("copy-target");
-      obj.fN("copy.txt");
-      Assert.Equal("copied text", Encoding.UTF8.GetString(obj.B()));
+      obj.SetBucket("copy-target");
+      obj.GetObject("copy.txt");
+      Assert.Equal("copied text", Encoding.UTF8.GetString(obj.GetObjectData()));
     }
 
     [Fact]
@@ -156,16 +156,16 @@ namespace BackEnd.Tests.CloudStorage.S3
     {
       Sink sink = new Sink();
       ForwardingClient obj = NewBucket(sink, "meta-bucket");
-      obj.T("owner", "backup");
-      obj.T("kind", "daily");
-      obj.V("text/plain");
+      obj.AddMetadata("owner", "backup");
+      obj.AddMetadata("kind", "daily");
+      obj.SetContentType("text/plain");
       Put(obj, "meta.txt", "with metadata");
-      obj.H().Clear();
+      obj.GetMetadata().Clear();
 
-      obj.fZ("meta.txt");
+      obj.GetObjectInfo("meta.txt");
       Assert.Equal("backup", sink.Metadata["owner"]);
       Assert.Equal("daily", sink.Metadata["kind"]);
-      Assert.Equal(2, obj.H().Count);
+      Assert.Equal(2, obj.GetMetadata().Count);
       Assert.Equal(new[] { "meta.txt:13" }, sink.Objects.ToArray());
     }
 
@@ -175,7 +175,7 @@ namespace BackEnd.Tests.CloudStorage.S3
       Sink sink = new Sink();
       ForwardingClient obj = NewBucket(sink, "link-bucket");
       Put(obj, "shared file.txt", "shared by link");
-      string link = obj.y("shared file.txt", 300);
+      string link = obj.GetLink("shared file.txt", 300);
       Assert.Contains("X-Amz-Signature=", link);
       using (WebClient client = new WebClient())
       {
@@ -187,10 +187,10 @@ namespace BackEnd.Tests.CloudStorage.S3
     public void MissingBucketEndsInTheServersErrorCodeAndMessage()
     {
       ForwardingClient obj = NewEngine(new Sink(), "no-such-bucket");
-      MailProtocolException e = Assert.Throws<MailProtocolException>(() => obj.go());
+      MailProtocolException e = Assert.Throws<MailProtocolException>(() => obj.ListObjects());
       Assert.Equal(600, e.GetErrorCode());
       Assert.StartsWith("NoSuchBucket: The specified bucket does not exist", e.Message);
-      Assert.False(obj.PB());
+      Assert.False(obj.BucketExists());
     }
 
     private static ErrorBase Pair(string name, string value)
@@ -208,9 +208,9 @@ namespace BackEnd.Tests.CloudStorage.S3
     public void SignsAsAwsPublishedExamples()
     {
       ForwardingClient obj = new ForwardingClient(new Sink(), new object());
-      obj.P("AKIAIOSFODNN7EXAMPLE");
-      obj.fa("wJalrXUtnFEMI/K7MDENG/bPxRfiCYEXAMPLEKEY");
-      obj.fK("us-east-1");
+      obj.SetAccessKey("AKIAIOSFODNN7EXAMPLE");
+      obj.SetSecretKey("wJalrXUtnFEMI/K7MDENG/bPxRfiCYEXAMPLEKEY");
+      obj.SetRegion("us-east-1");
       DateTime when = new DateTime(2013, 5, 24, 0, 0, 0, DateTimeKind.Utc);
       string empty = "e3b0c44298fc1c149afbf4c8996fb92427ae41e4649b934ca495991b7852b855";
       ObjectList headers = new ObjectList();
@@ -243,29 +243,29 @@ namespace BackEnd.Tests.CloudStorage.S3
       Put(obj, "a.txt", "a");
       Put(obj, "b.txt", "bb");
       Put(obj, "c/d.txt", "ddd");
-      obj.r("max-keys", "1");
-      obj.Z("/");
+      obj.AddQueryParam("max-keys", "1");
+      obj.SetObjectDelimiter("/");
       int pages = 0;
       do
       {
-        obj.go();
+        obj.ListObjects();
         pages++;
       }
-      while (obj.Z().Length > 0 && pages < 10);
+      while (obj.GetObjectMarker().Length > 0 && pages < 10);
       Assert.True(pages > 1);
       Assert.Equal(new[] { "a.txt:1", "b.txt:2" }, sink.Objects.ToArray());
       Assert.Contains("c/", sink.Prefixes);
-      Assert.Equal(2, obj.U().Count);
+      Assert.Equal(2, obj.GetObjects().Count);
     }
 
     // As S3's constructor, then ServiceProvider, AccessKey, SecretKey and UseVirtualHosting.
     private static ListEventForwarder NewS3Engine(Sink sink, int provider)
     {
       ListEventForwarder obj = new ListEventForwarder(sink, new object());
-      obj.SetText("CloudStorage"); ((ProviderBase)obj).SetTag("8669"); obj.P(""); obj.f(0); obj.r(""); obj.hw(0); obj.HN(0); obj.hz(""); obj.MO(false); obj.fK("us-east-1"); obj.fa(""); obj.aE(0); obj.Kv(60);
-      obj.Jq(provider);
-      obj.P(S3Server.AccessKey);
-      obj.fa(S3Server.SecretKey);
+      obj.SetText("CloudStorage"); ((ProviderBase)obj).SetTag("8669"); obj.SetAccessKey(""); obj.SetAccessPolicy(0); obj.SetBucket(""); obj.SetEncryptionAlgorithm(0); obj.SetFollowRedirects(0); obj.SetLocalFile(""); obj.SetOverwrite(false); obj.SetRegion("us-east-1"); obj.SetSecretKey(""); obj.SetSslProvider(0); obj.SetTimeout(60);
+      obj.SetServiceProvider(provider);
+      obj.SetAccessKey(S3Server.AccessKey);
+      obj.SetSecretKey(S3Server.SecretKey);
       return obj;
     }
 
@@ -275,15 +275,15 @@ namespace BackEnd.Tests.CloudStorage.S3
       Sink sink = new Sink();
       ListEventForwarder obj = NewS3Engine(sink, 255);
       obj.ApplyConfig("URL=" + server.Url);
-      obj.fe(false);
-      obj.r("custom-provider-bucket");
-      obj.PI();
-      obj.x(Encoding.UTF8.GetBytes("via S3"));
-      obj.fO("s3.txt");
-      obj.go();
-      obj.fN("s3.txt");
+      obj.SetUseVirtualHosting(false);
+      obj.SetBucket("custom-provider-bucket");
+      obj.CreateBucket();
+      obj.SetObjectData(Encoding.UTF8.GetBytes("via S3"));
+      obj.CreateObject("s3.txt");
+      obj.ListObjects();
+      obj.GetObject("s3.txt");
       Assert.Equal(new[] { "s3.txt:6" }, sink.Objects.ToArray());
-      Assert.Equal("via S3", Encoding.UTF8.GetString(obj.B()));
+      Assert.Equal("via S3", Encoding.UTF8.GetString(obj.GetObjectData()));
     }
 
     [Fact]
@@ -293,21 +293,21 @@ namespace BackEnd.Tests.CloudStorage.S3
       TextBuffer url = new TextBuffer();
       obj.BuildRequestUrl("bkt", "a dir/k+1.txt", url);
       Assert.Equal("https://bkt.s3.amazonaws.com/a%20dir/k%2B1.txt", url.n());
-      obj.fK("eu-west-1");
-      obj.fe(false);
+      obj.SetRegion("eu-west-1");
+      obj.SetUseVirtualHosting(false);
       obj.BuildRequestUrl("bkt", "k", url);
       Assert.Equal("https://s3.eu-west-1.amazonaws.com/bkt/k", url.n());
-      obj.Jq(3);
-      obj.fV(false);
+      obj.SetServiceProvider(3);
+      obj.SetUseSsl(false);
       obj.BuildRequestUrl("bkt", "", url);
       Assert.Equal("http://s3.eu-west-1.wasabisys.com/bkt/", url.n());
-      obj.Jq(9);
-      obj.fe(true);
+      obj.SetServiceProvider(9);
+      obj.SetUseVirtualHosting(true);
       obj.BuildRequestUrl("bkt", "k", url);
       Assert.Equal("http://bkt.eu-west-1.linodeobjects.com/k", url.n());
-      obj.Jq(255);
+      obj.SetServiceProvider(255);
       Assert.Throws<MailProtocolException>(() => obj.BuildRequestUrl("bkt", "k", url));
-      Assert.Throws<MailProtocolException>(() => obj.Jq(13));
+      Assert.Throws<MailProtocolException>(() => obj.SetServiceProvider(13));
     }
 
     // Amazons3's own engine (its field obj): the methods its RTKCheck refuses without a runtime key run on it,
@@ -327,19 +327,19 @@ namespace BackEnd.Tests.CloudStorage.S3
       s3.Bucket = "component-bucket";
       ForwardingClient obj = EngineOf(s3);
       obj.ApplyConfig("URL=" + server.Url);                       // Config("URL=...")
-      obj.PI();                                                     // CreateBucket
+      obj.CreateBucket();                                                     // CreateBucket
       s3.Metadata.Add(new nsoftware.CloudStorage.S3Metadata("owner", "backup"));
       ((nsoftware.CloudStorage.S3Metadata)s3.Metadata[0].Clone()).Value = "other";  // a clone is a copy: the listed item is sent
       s3.ObjectData = "with metadata";
-      obj.fO("meta.txt");                                           // CreateObject
+      obj.CreateObject("meta.txt");                                           // CreateObject
       s3.Metadata.Clear();
 
-      obj.fZ("meta.txt");                                           // GetObjectInfo
+      obj.GetObjectInfo("meta.txt");                                           // GetObjectInfo
       Assert.Equal("owner=backup", s3.Metadata[0].Name + "=" + s3.Metadata[0].Value);
-      obj.go();                                                     // ListObjects
+      obj.ListObjects();                                                     // ListObjects
       Assert.Equal("meta.txt", s3.Objects[0].ObjectName);
       Assert.Equal(13L, s3.Objects[0].Size);
-      obj.gP();                                                     // ListBuckets
+      obj.ListBuckets();                                                     // ListBuckets
       Assert.Contains(s3.Buckets, b => b.BucketName == "component-bucket");
     }
 
@@ -351,16 +351,16 @@ namespace BackEnd.Tests.CloudStorage.S3
       ForwardingClient obj = NewBucket(sink, "progress-bucket");
       byte[] data = new byte[3 * 1024 * 1024 + 5];
       new Random(7).NextBytes(data);
-      obj.x(data);
-      obj.fO("progress.bin");
+      obj.SetObjectData(data);
+      obj.CreateObject("progress.bin");
       Assert.Equal("0:0/" + data.Length + ":0", sink.Progress[0]);
       Assert.Equal("0:" + data.Length + "/" + data.Length + ":100", sink.Progress[sink.Progress.Count - 1]);
       sink.Progress.Clear();
-      obj.x(null);
-      obj.fN("progress.bin");
+      obj.SetObjectData(null);
+      obj.GetObject("progress.bin");
       Assert.Equal("1:0/" + data.Length + ":0", sink.Progress[0]);
       Assert.Equal("1:" + data.Length + "/" + data.Length + ":100", sink.Progress[sink.Progress.Count - 1]);
-      Assert.Equal(data, obj.B());
+      Assert.Equal(data, obj.GetObjectData());
     }
 
     // The base settings SessionToken, StorageClass and UseServerSideEncryption are kept and sent: the token signed in
@@ -379,7 +379,7 @@ namespace BackEnd.Tests.CloudStorage.S3
       Put(obj, "kept.txt", "stored in a class");
       Assert.Contains("x-amz-security-token: FQoGZXIvYXdzEXAMPLETOKEN", sink.Requests[sink.Requests.Count - 1]);
       Assert.Matches("SignedHeaders=[^,]*x-amz-security-token", sink.Requests[sink.Requests.Count - 1]);
-      obj.fZ("kept.txt");
+      obj.GetObjectInfo("kept.txt");
       Assert.Equal("STANDARD_IA", sink.Headers["x-amz-storage-class"]);
       Assert.Equal("AES256", sink.Headers["x-amz-server-side-encryption"]);
     }
@@ -400,8 +400,8 @@ namespace BackEnd.Tests.CloudStorage.S3
       File.WriteAllBytes(file, data);
       try
       {
-        obj.hz(file);
-        obj.fO("parts.bin");
+        obj.SetLocalFile(file);
+        obj.CreateObject("parts.bin");
       }
       finally
       {
@@ -409,14 +409,14 @@ namespace BackEnd.Tests.CloudStorage.S3
       }
       Assert.Equal(new[] { "1/3", "2/3", "3/3" }, sink.Fragments.ToArray());
       Assert.Equal(3, sink.Requests.FindAll(r => r.StartsWith("PUT ") && r.Contains("partNumber=")).Count);
-      obj.hz("");
-      obj.fN("parts.bin");
-      Assert.Equal(data, obj.B());
+      obj.SetLocalFile("");
+      obj.GetObject("parts.bin");
+      Assert.Equal(data, obj.GetObjectData());
       Assert.EndsWith("-3\"", sink.Headers["ETag"]);
 
       sink.Requests.Clear();
-      obj.x(new byte[5 * 1024 * 1024]);
-      obj.fO("one.bin");
+      obj.SetObjectData(new byte[5 * 1024 * 1024]);
+      obj.CreateObject("one.bin");
       Assert.Single(sink.Requests);
       Assert.Equal(new[] { "1/3", "2/3", "3/3" }, sink.Fragments.ToArray());
     }
@@ -428,9 +428,9 @@ namespace BackEnd.Tests.CloudStorage.S3
       Sink sink = new Sink();
       ForwardingClient obj = NewBucket(sink, "missing-file-bucket");
       string file = Path.Combine(Path.GetTempPath(), "s3-missing-" + Guid.NewGuid().ToString("N"));
-      obj.hz(file);
+      obj.SetLocalFile(file);
       sink.Requests.Clear();
-      MailProtocolException e = Assert.Throws<MailProtocolException>(() => obj.fO("missing.txt"));
+      MailProtocolException e = Assert.Throws<MailProtocolException>(() => obj.CreateObject("missing.txt"));
       Assert.Equal(611, e.GetErrorCode());
       Assert.Equal("Cannot open file \"" + file + "\" for reading.", e.Message);
       Assert.Empty(sink.Requests);
@@ -443,35 +443,35 @@ namespace BackEnd.Tests.CloudStorage.S3
     {
       Sink sink = new Sink();
       ForwardingClient obj = NewBucket(sink, "crypt-bucket");
-      obj.hj("a secret password");
+      obj.SetEncryptionPassword("a secret password");
       byte[] plain = Encoding.UTF8.GetBytes("the plain text of a backup, which the server must not hold");
-      obj.x(plain);
-      obj.fO("secret.txt");
+      obj.SetObjectData(plain);
+      obj.CreateObject("secret.txt");
       obj.ApplyConfig("SimpleUploadLimit=" + (5 * 1024 * 1024));
       obj.ApplyConfig("FragmentSize=" + (5 * 1024 * 1024));
       byte[] big = new byte[6 * 1024 * 1024];
       new Random(5).NextBytes(big);
-      obj.x(big);
-      obj.fO("big-secret.bin");
+      obj.SetObjectData(big);
+      obj.CreateObject("big-secret.bin");
       Assert.Equal(new[] { "1/2", "2/2" }, sink.Fragments.ToArray());
 
       ForwardingClient plainEngine = NewEngine(new Sink(), "crypt-bucket");
-      plainEngine.fN("secret.txt");
-      byte[] stored = plainEngine.B();
+      plainEngine.GetObject("secret.txt");
+      byte[] stored = plainEngine.GetObjectData();
       Assert.Equal(0, stored.Length % 16);
       Assert.True(stored.Length > plain.Length);
       Assert.DoesNotContain("plain text", Encoding.UTF8.GetString(stored));
 
-      obj.x(null);
-      obj.fN("secret.txt");
-      Assert.Equal(plain, obj.B());
-      obj.fN("big-secret.bin");
-      Assert.Equal(big, obj.B());
+      obj.SetObjectData(null);
+      obj.GetObject("secret.txt");
+      Assert.Equal(plain, obj.GetObjectData());
+      obj.GetObject("big-secret.bin");
+      Assert.Equal(big, obj.GetObjectData());
       string file = Path.Combine(Path.GetTempPath(), "s3-decrypted-" + Guid.NewGuid().ToString("N"));
       try
       {
-        obj.hz(file);
-        obj.fN("secret.txt");
+        obj.SetLocalFile(file);
+        obj.GetObject("secret.txt");
         Assert.Equal(plain, File.ReadAllBytes(file));
       }
       finally

@@ -19,7 +19,7 @@ namespace BackEnd.Tests.CloudStorage.S3Compat
     internal override EngineBase<CredentialArgs, TransferArgs, ObjectArgs> NewDefaultEngine()
     {
       IbmStorageBase obj = new IbmStorageBase(sink, new object());
-      obj.SetText("CloudStorage"); obj.SetTag("8669"); obj.P(""); obj.f(0); obj.r(""); obj.hw(0); obj.HN(0); obj.hz(""); obj.MO(false); obj.fK("us"); obj.fa(""); obj.aE(0); obj.Kv(60);
+      obj.SetText("CloudStorage"); obj.SetTag("8669"); obj.SetAccessKey(""); obj.SetAccessPolicy(0); obj.SetBucket(""); obj.SetEncryptionAlgorithm(0); obj.SetFollowRedirects(0); obj.SetLocalFile(""); obj.SetOverwrite(false); obj.SetRegion("us"); obj.SetSecretKey(""); obj.SetSslProvider(0); obj.SetTimeout(60);
       return obj;
     }
 
@@ -27,12 +27,12 @@ namespace BackEnd.Tests.CloudStorage.S3Compat
     internal override EngineBase<CredentialArgs, TransferArgs, ObjectArgs> NewEngine(string bucket)
     {
       IbmStorageBase obj = (IbmStorageBase)NewDefaultEngine();
-      obj.fK("us-east-1"); // moto_server takes the region of the signature as the bucket's, and knows only AWS regions
-      obj.P(S3Server.AccessKey);
-      obj.fa(S3Server.SecretKey);
+      obj.SetRegion("us-east-1"); // moto_server takes the region of the signature as the bucket's, and knows only AWS regions
+      obj.SetAccessKey(S3Server.AccessKey);
+      obj.SetSecretKey(S3Server.SecretKey);
       obj.ApplyConfig("URL=" + server.Url);
-      obj.fe(false);
-      obj.r(bucket);
+      obj.SetUseVirtualHosting(false);
+      obj.SetBucket(bucket);
       return obj;
     }
   }

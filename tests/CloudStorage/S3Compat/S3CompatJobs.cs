@@ -38,22 +38,22 @@ namespace BackEnd.Tests.CloudStorage.S3Compat
     protected abstract string DefaultObjectUrl { get; }
 
     // The component's public methods, as they call the engine.
-    internal virtual void CreateBucket(EngineBase<CredentialArgs, TransferArgs, ObjectArgs> obj) { obj.PI(); }
-    internal virtual void ListBuckets(EngineBase<CredentialArgs, TransferArgs, ObjectArgs> obj) { obj.gP(); }
-    internal virtual void SetObjectData(EngineBase<CredentialArgs, TransferArgs, ObjectArgs> obj, byte[] data) { obj.x(data); }
-    internal virtual byte[] GetObjectData(EngineBase<CredentialArgs, TransferArgs, ObjectArgs> obj) { return obj.B(); }
-    internal virtual void CreateObject(EngineBase<CredentialArgs, TransferArgs, ObjectArgs> obj, string name) { obj.fO(name); }
-    internal virtual string StartMultipartUpload(EngineBase<CredentialArgs, TransferArgs, ObjectArgs> obj, string name) { return obj.Jf(name); }
-    internal virtual void UploadPart(EngineBase<CredentialArgs, TransferArgs, ObjectArgs> obj, string name, int number, string uploadId) { obj.a(name, number, uploadId); }
-    internal virtual void CompleteMultipartUpload(EngineBase<CredentialArgs, TransferArgs, ObjectArgs> obj, string name, string uploadId) { obj.P(name, uploadId); }
-    internal virtual void SetObjectPrefix(EngineBase<CredentialArgs, TransferArgs, ObjectArgs> obj, string prefix) { obj.ff(prefix); }
-    internal virtual void ListObjects(EngineBase<CredentialArgs, TransferArgs, ObjectArgs> obj) { obj.go(); }
-    internal virtual void SetLocalFile(EngineBase<CredentialArgs, TransferArgs, ObjectArgs> obj, string file) { obj.hz(file); }
-    internal virtual void GetObject(EngineBase<CredentialArgs, TransferArgs, ObjectArgs> obj, string name) { obj.fN(name); }
-    internal virtual void CopyObject(EngineBase<CredentialArgs, TransferArgs, ObjectArgs> obj, string src, string destBucket, string dest) { obj.o(src, destBucket, dest); }
-    internal virtual void DeleteObject(EngineBase<CredentialArgs, TransferArgs, ObjectArgs> obj, string name) { obj.fx(name); }
-    internal virtual void AddMetadata(EngineBase<CredentialArgs, TransferArgs, ObjectArgs> obj, string name, string value) { obj.T(name, value); }
-    internal virtual void GetObjectInfo(EngineBase<CredentialArgs, TransferArgs, ObjectArgs> obj, string name) { obj.fZ(name); }
+    internal virtual void CreateBucket(EngineBase<CredentialArgs, TransferArgs, ObjectArgs> obj) { obj.CreateBucket(); }
+    internal virtual void ListBuckets(EngineBase<CredentialArgs, TransferArgs, ObjectArgs> obj) { obj.ListBuckets(); }
+    internal virtual void SetObjectData(EngineBase<CredentialArgs, TransferArgs, ObjectArgs> obj, byte[] data) { obj.SetObjectData(data); }
+    internal virtual byte[] GetObjectData(EngineBase<CredentialArgs, TransferArgs, ObjectArgs> obj) { return obj.GetObjectData(); }
+    internal virtual void CreateObject(EngineBase<CredentialArgs, TransferArgs, ObjectArgs> obj, string name) { obj.CreateObject(name); }
+    internal virtual string StartMultipartUpload(EngineBase<CredentialArgs, TransferArgs, ObjectArgs> obj, string name) { return obj.StartMultipartUpload(name); }
+    internal virtual void UploadPart(EngineBase<CredentialArgs, TransferArgs, ObjectArgs> obj, string name, int number, string uploadId) { obj.UploadPart(name, number, uploadId); }
+    internal virtual void CompleteMultipartUpload(EngineBase<CredentialArgs, TransferArgs, ObjectArgs> obj, string name, string uploadId) { obj.CompleteMultipartUpload(name, uploadId); }
+    internal virtual void SetObjectPrefix(EngineBase<CredentialArgs, TransferArgs, ObjectArgs> obj, string prefix) { obj.SetObjectPrefix(prefix); }
+    internal virtual void ListObjects(EngineBase<CredentialArgs, TransferArgs, ObjectArgs> obj) { obj.ListObjects(); }
+    internal virtual void SetLocalFile(EngineBase<CredentialArgs, TransferArgs, ObjectArgs> obj, string file) { obj.SetLocalFile(file); }
+    internal virtual void GetObject(EngineBase<CredentialArgs, TransferArgs, ObjectArgs> obj, string name) { obj.GetObject(name); }
+    internal virtual void CopyObject(EngineBase<CredentialArgs, TransferArgs, ObjectArgs> obj, string src, string destBucket, string dest) { obj.CopyObject(src, destBucket, dest); }
+    internal virtual void DeleteObject(EngineBase<CredentialArgs, TransferArgs, ObjectArgs> obj, string name) { obj.DeleteObject(name); }
+    internal virtual void AddMetadata(EngineBase<CredentialArgs, TransferArgs, ObjectArgs> obj, string name, string value) { obj.AddMetadata(name, value); }
+    internal virtual void GetObjectInfo(EngineBase<CredentialArgs, TransferArgs, ObjectArgs> obj, string name) { obj.GetObjectInfo(name); }
 
     internal EngineBase<CredentialArgs, TransferArgs, ObjectArgs> NewBucket(string bucket)
     {
