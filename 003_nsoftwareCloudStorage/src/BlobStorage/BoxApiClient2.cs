@@ -1877,7 +1877,7 @@ namespace BlobStorage {
                 streamPosition = GetUploadPosition();
             }
 
-            bool savedState = aQ();
+            bool savedState = GetCloseStreamAfterTransfer();
 
             TextBuffer savedContentType = new TextBuffer();
             TextBuffer savedHeaders = new TextBuffer();
@@ -1947,7 +1947,7 @@ namespace BlobStorage {
 
                     if (streamPosition > -1)
                     {
-                        af(false);
+                        SetCloseStreamAfterTransfer(false);
                     }
 
                     // upload the fragments
@@ -2005,7 +2005,7 @@ namespace BlobStorage {
                 LogEnabled = false;
 
                 CompleteTransfer();
-                af(savedState);
+                SetCloseStreamAfterTransfer(savedState);
             }
         }
 
@@ -2216,7 +2216,7 @@ namespace BlobStorage {
                     multipart.SetTempFilePath(this.uploadTempFile.n());
                     multipart.WriteMessage();
 
-                    c(this.uploadTempFile.n());
+                    SetAttachedFile(this.uploadTempFile.n());
                 }
                 else
                 {

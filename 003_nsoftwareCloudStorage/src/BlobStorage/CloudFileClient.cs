@@ -841,11 +841,11 @@ namespace BlobStorage {
 
           ((ISslCertificateSettings)rpn).al(serverCertificate);
 
-          rpn.aJ(clientCertificate);
+          rpn.SetSslAcceptServerCert(clientCertificate);
 
           rpn.SetSslProvider(firewallType);
 
-          lastCertificate = rpn.Hv();
+          lastCertificate = rpn.GetSslServerCert();
           rpn.SetAccessKey(authConfig.GetAuthUrl());
           rpn.SetSecretKey(authConfig.GetPassword());
           rpn.SetEncryptionAlgorithm(timeout);
@@ -874,11 +874,11 @@ namespace BlobStorage {
 
           ((ISslCertificateSettings)azureBlob).al(serverCertificate);
 
-          azureBlob.aJ(clientCertificate);
+          azureBlob.SetSslAcceptServerCert(clientCertificate);
 
           azureBlob.aE(firewallType);
 
-          lastCertificate = azureBlob.Hv();
+          lastCertificate = azureBlob.GetSslServerCert();
           azureBlob.SetAccessKey(authConfig.GetAuthUrl());
           azureBlob.SetAccountName(authConfig.GetTokenUrl());
           azureBlob.SetEncryptionAlgorithm(timeout);
@@ -908,11 +908,11 @@ namespace BlobStorage {
 
           ((ISslCertificateSettings)azureFile).al(serverCertificate);
 
-          azureFile.aJ(clientCertificate);
+          azureFile.SetSslAcceptServerCert(clientCertificate);
 
           azureFile.aE(firewallType);
 
-          lastCertificate = azureFile.Hv();
+          lastCertificate = azureFile.GetSslServerCert();
           azureFile.SetAccessKey(authConfig.GetAuthUrl());
           azureFile.SetAccountName(authConfig.GetTokenUrl());
           azureFile.SetEncryptionAlgorithm(timeout);
@@ -941,11 +941,11 @@ namespace BlobStorage {
 
           ((ISslCertificateSettings)backblaze).al(serverCertificate);
 
-          backblaze.aJ(clientCertificate);
+          backblaze.SetSslAcceptServerCert(clientCertificate);
 
           backblaze.aE(firewallType);
 
-          lastCertificate = backblaze.Hv();
+          lastCertificate = backblaze.GetSslServerCert();
           ((StorageClient)backblaze).SetApplicationKeyId(authConfig.GetClientSecret());
           backblaze.WriteEmpty(authConfig.GetClientId());
           backblaze.SetEncryptionAlgorithm(timeout);
@@ -975,11 +975,11 @@ namespace BlobStorage {
 
           ((ISslCertificateSettings)cacheFileSystem).al(serverCertificate);
 
-          cacheFileSystem.aJ(clientCertificate);
+          cacheFileSystem.SetSslAcceptServerCert(clientCertificate);
 
           cacheFileSystem.aE(firewallType);
 
-          lastCertificate = cacheFileSystem.Hv();
+          lastCertificate = cacheFileSystem.GetSslServerCert();
           cacheFileSystem.SetAuthorization(hostName.n());
           cacheFileSystem.SetEncryptionAlgorithm(timeout);
           cacheFileSystem.SetEncryptionPassword(secretKey.n());
@@ -1008,11 +1008,11 @@ namespace BlobStorage {
 
           ((ISslCertificateSettings)rpr).al(serverCertificate);
 
-          rpr.aJ(clientCertificate);
+          rpr.SetSslAcceptServerCert(clientCertificate);
 
           rpr.SetSslProvider(firewallType);
 
-          lastCertificate = rpr.Hv();
+          lastCertificate = rpr.GetSslServerCert();
           rpr.SetAccessKey(authConfig.GetAuthUrl());
           rpr.SetSecretKey(authConfig.GetPassword());
           rpr.SetEncryptionAlgorithm(timeout);
@@ -1041,11 +1041,11 @@ namespace BlobStorage {
 
           ((ISslCertificateSettings)forwardingFileSystem).al(serverCertificate);
 
-          forwardingFileSystem.aJ(clientCertificate);
+          forwardingFileSystem.SetSslAcceptServerCert(clientCertificate);
 
           forwardingFileSystem.aE(firewallType);
 
-          lastCertificate = forwardingFileSystem.Hv();
+          lastCertificate = forwardingFileSystem.GetSslServerCert();
           forwardingFileSystem.SetAuthorization(hostName.n());
           forwardingFileSystem.SetEncryptionAlgorithm(timeout);
           forwardingFileSystem.SetEncryptionPassword(secretKey.n());
@@ -1073,11 +1073,11 @@ namespace BlobStorage {
 
           ((ISslCertificateSettings)googleDrive).al(serverCertificate);
 
-          googleDrive.aJ(clientCertificate);
+          googleDrive.SetSslAcceptServerCert(clientCertificate);
 
           ((ISslCertificateSettings)googleDrive).aE(firewallType);
 
-          lastCertificate = googleDrive.Hv();
+          lastCertificate = googleDrive.GetSslServerCert();
           googleDrive.SetAuthorization(hostName.n());
           googleDrive.SetEncryptionAlgorithm(timeout);
           googleDrive.SetEncryptionPassword(secretKey.n());
@@ -1105,11 +1105,11 @@ namespace BlobStorage {
 
           ((ISslCertificateSettings)rpu).al(serverCertificate);
 
-          rpu.aJ(clientCertificate);
+          rpu.SetSslAcceptServerCert(clientCertificate);
 
           rpu.SetSslProvider(firewallType);
 
-          lastCertificate = rpu.Hv();
+          lastCertificate = rpu.GetSslServerCert();
           rpu.SetAccessKey(authConfig.GetAuthUrl());
           rpu.SetAuthorization(hostName.n());
           rpu.SetSecretKey(authConfig.GetPassword());
@@ -1140,11 +1140,11 @@ namespace BlobStorage {
 
           ((ISslCertificateSettings)hadoopFileSystem).al(serverCertificate);
 
-          hadoopFileSystem.aJ(clientCertificate);
+          hadoopFileSystem.SetSslAcceptServerCert(clientCertificate);
 
           hadoopFileSystem.aE(firewallType);
 
-          lastCertificate = hadoopFileSystem.Hv();
+          lastCertificate = hadoopFileSystem.GetSslServerCert();
           hadoopFileSystem.SetAuthMechanism(authConfig.GetAuthMechanism());
 
           hadoopFileSystem.SetDelegationToken(hostName.n());
@@ -1178,11 +1178,11 @@ namespace BlobStorage {
 
           ((ISslCertificateSettings)rpw).al(serverCertificate);
 
-          rpw.aJ(clientCertificate);
+          rpw.SetSslAcceptServerCert(clientCertificate);
 
           rpw.SetSslProvider(firewallType);
 
-          lastCertificate = rpw.Hv();
+          lastCertificate = rpw.GetSslServerCert();
           rpw.SetAccessKey(authConfig.GetAuthUrl());
           rpw.SetSecretKey(authConfig.GetPassword());
           rpw.SetEncryptionAlgorithm(timeout);
@@ -1211,11 +1211,11 @@ namespace BlobStorage {
 
           ((ISslCertificateSettings)rpx).al(serverCertificate);
 
-          rpx.aJ(clientCertificate);
+          rpx.SetSslAcceptServerCert(clientCertificate);
 
           rpx.SetSslProvider(firewallType);
 
-          lastCertificate = rpx.Hv();
+          lastCertificate = rpx.GetSslServerCert();
           rpx.SetAccessKey(authConfig.GetAuthUrl());
           rpx.SetSecretKey(authConfig.GetPassword());
           rpx.SetEncryptionAlgorithm(timeout);
@@ -1244,11 +1244,11 @@ namespace BlobStorage {
 
           ((ISslCertificateSettings)remoteFileSystem).al(serverCertificate);
 
-          remoteFileSystem.aJ(clientCertificate);
+          remoteFileSystem.SetSslAcceptServerCert(clientCertificate);
 
           remoteFileSystem.aE(firewallType);
 
-          lastCertificate = remoteFileSystem.Hv();
+          lastCertificate = remoteFileSystem.GetSslServerCert();
           remoteFileSystem.SetAuthorization(hostName.n());
           remoteFileSystem.SetEncryptionAlgorithm(timeout);
           remoteFileSystem.SetEncryptionPassword(secretKey.n());
@@ -1276,11 +1276,11 @@ namespace BlobStorage {
 
           ((ISslCertificateSettings)rpz).al(serverCertificate);
 
-          rpz.aJ(clientCertificate);
+          rpz.SetSslAcceptServerCert(clientCertificate);
 
           rpz.SetSslProvider(firewallType);
 
-          lastCertificate = rpz.Hv();
+          lastCertificate = rpz.GetSslServerCert();
           rpz.SetAccessKey(authConfig.GetAuthUrl());
           rpz.SetSecretKey(authConfig.GetPassword());
           rpz.SetEncryptionAlgorithm(timeout);
@@ -1300,20 +1300,20 @@ namespace BlobStorage {
     }
 
     private void ApplyFirewall(HttpComponent component) {
-      component.HO().G(firewall.J());
+      component.GetFirewall().G(firewall.J());
       // Check for changes in firewall settings
-      if (component.HO().Equals(firewall)) {
+      if (component.GetFirewall().Equals(firewall)) {
         return;
       }
 
       try {
-        component.Hm(firewall);
+        component.SetFirewall(firewall);
       }
       catch (MailProtocolException ex) {
         if (ex.GetErrorCode() == 211) {
           FireLog(1, "Firewall changed, disconnect the current connection", "Info");
-          component.HW();
-          component.Hm(firewall);
+          component.Disconnect();
+          component.SetFirewall(firewall);
         }
       }
 
@@ -1327,13 +1327,13 @@ namespace BlobStorage {
       }
 
       try {
-        component.Kl(localHost.n());
+        component.SetLocalHost(localHost.n());
       }
       catch (MailProtocolException ex) {
         if (ex.GetErrorCode() == 211) {
           FireLog(1, "LocalHost changed, disconnect the current connection", "Info");
-          component.HW();
-          component.Kl(localHost.n());
+          component.Disconnect();
+          component.SetLocalHost(localHost.n());
         }
       }
 

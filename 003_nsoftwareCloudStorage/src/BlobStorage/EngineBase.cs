@@ -410,7 +410,7 @@ namespace BlobStorage {
 			if(UploadStream != null) {
 				MemoryStream ms = new MemoryStream();
 				UploadStream.CopyTo(ms);
-				if(aQ()) UploadStream.Close();
+				if(GetCloseStreamAfterTransfer()) UploadStream.Close();
 				return ms.ToArray();
 			}
 			if(LocalFile.Length() > 0) {
@@ -447,7 +447,7 @@ namespace BlobStorage {
 			}
 			if(DownloadStream != null) {
 				DownloadStream.Write(body, 0, body.Length);
-				if(aQ()) DownloadStream.Close();
+				if(GetCloseStreamAfterTransfer()) DownloadStream.Close();
 				objectData = new byte[0];
 			}
 			else if(LocalFile.Length() > 0) {

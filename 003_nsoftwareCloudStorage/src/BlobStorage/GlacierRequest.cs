@@ -98,7 +98,7 @@ namespace BlobStorage {
 			accessKey.o();
 			secretKey.o();
 			Head("us-east-1");
-			this.va(64000);
+			this.SetBufferSize(64000);
 			SetFollowRedirects(1);
 			InitSigner();
 		}
@@ -313,7 +313,7 @@ namespace BlobStorage {
 			}
 			else if(z.NameEquals("RawRequest") || z.NameEquals("FullRequest")) {
 				if(!HasTransferLog()) throw new MailProtocolException(602, "You must set TransferredRequest to On first.");
-				if(z.IsFlag()) return ByteSlicer.Tm(sentHeaderBytes) + ByteSlicer.Tm(transferLog.o());
+				if(z.IsFlag()) return ByteSlicer.Tm(sentHeaderBytes) + ByteSlicer.Tm(transferLog.ToArray());
 				else return "";
 			}
 			else if(z.NameEquals("RawResponse") || z.NameEquals("FullResponse")) {

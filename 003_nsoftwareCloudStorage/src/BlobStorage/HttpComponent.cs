@@ -18,7 +18,7 @@ namespace BlobStorage
     /// <summary>Expected length of the body in one direction (0 send, 1 receive); -1 when not known.</summary>
     internal sealed class TransferState
     {
-      public long a = -1;
+      public long expectedLength = -1;
     }
 
     /// <summary>Copy of the body bytes sent, kept when TransferredRequest is on.</summary>
@@ -36,7 +36,7 @@ namespace BlobStorage
         data.SetLength(0);
       }
 
-      public byte[] o()
+      public byte[] ToArray()
       {
         return data.ToArray();
       }
@@ -45,7 +45,7 @@ namespace BlobStorage
     private const int ActionGet = 1, ActionPost = 2, ActionHead = 3, ActionPut = 5, ActionDelete = 6;
 
     private ISslEvents sslEvents = null;
-    protected internal TransferState[] t = new TransferState[] { new TransferState(), new TransferState() };
+    protected internal TransferState[] transferStates = new TransferState[] { new TransferState(), new TransferState() };
     protected internal TransferLog transferLog = new TransferLog();
     protected internal byte[] sentHeaderBytes = null;
 
@@ -93,15 +93,15 @@ namespace BlobStorage
     private string connectionKey = "";
 
     // The thread the component was made on when it runs a message loop (a UI thread), else null.
-    protected internal System.Threading.Thread ppp = null;
+    protected internal System.Threading.Thread uiThread = null;
 
     // Clock2.J() ticks (milliseconds) in a second.
-    protected internal const long ppn = 1000;
+    protected internal const long TicksPerSecond = 1000;
 
     protected HttpComponent(object owner, object context) : base(owner, context)
     {
       if (owner is ISslEvents) sslEvents = (ISslEvents)owner;
-      if (System.Threading.SynchronizationContext.Current != null) ppp = System.Threading.Thread.CurrentThread;
+      if (System.Threading.SynchronizationContext.Current != null) uiThread = System.Threading.Thread.CurrentThread;
     }
 
     /******* Request settings *******/
@@ -213,16 +213,6 @@ namespace BlobStorage
       firewall = value ?? new FirewallSettings2();
     }
 
-    public FirewallSettings2 HO()
-    {
-      return GetFirewall();
-    }
-
-    public void Hm(FirewallSettings2 value)
-    {
-      SetFirewall(value);
-    }
-
     public ProxySettings GetProxy()
     {
       return proxy;
@@ -231,11 +221,6 @@ namespace BlobStorage
     public void SetProxySettings(ProxySettings value)
     {
       proxy = value ?? new ProxySettings();
-    }
-
-    public ProxySettings BG()
-    {
-      return GetProxy();
     }
 
     // Whether plain HTTP requests go to the proxy with the absolute URL (not tunnelled).
@@ -308,13 +293,13 @@ namespace BlobStorage
     }
 
     // The received body goes to this file (empty: to memory).
-    public void U(string fileName)
+    public void SetDownloadFile(string fileName)
     {
       localFile = fileName ?? "";
     }
 
     // The request body is read from this file (empty: from the post data).
-    public void c(string fileName)
+    public void SetAttachedFile(string fileName)
     {
       attachedFile = fileName ?? "";
     }
@@ -341,13 +326,13 @@ namespace BlobStorage
       transferLimit = limit;
     }
 
-    public void va(int size)
+    public void SetBufferSize(int size)
     {
       if (size > 0) bufferSize = size;
     }
 
     // Whether the upload and download streams are closed when a transfer is done.
-    public bool aQ()
+    public bool GetCloseStreamAfterTransfer()
     {
       return closeStreamAfterTransfer;
     }
@@ -690,8 +675,8 @@ namespace BlobStorage
       bodyMode = 0;
       responseState = 0;
       totalBytes = 0;
-      t[0].a = -1;
-      t[1].a = -1;
+      transferStates[0].expectedLength = -1;
+      transferStates[1].expectedLength = -1;
     }
 
     private string FindHeader(string name)
@@ -1148,7 +1133,7 @@ namespace BlobStorage
     {
       responseState = 0;
       bodyMode = bodyLength >= 0 ? 1 : 2;
-      t[0].a = bodyLength;
+      transferStates[0].expectedLength = bodyLength;
       totalBytes = 0;
       FireStartTransfer(0);
       byte[] buffer = new byte[bufferSize];
@@ -1234,7 +1219,7 @@ namespace BlobStorage
 
       responseState = 1;
       bodyMode = chunked ? 2 : (length >= 0 ? 1 : 0);
-      t[1].a = noBody ? 0 : length;
+      transferStates[1].expectedLength = noBody ? 0 : length;
       totalBytes = 0;
 
       bool success = statusCode >= 200 && statusCode < 300;
@@ -1350,22 +1335,6 @@ namespace BlobStorage
       ClearResponse();
     }
 
-    // Amazons3/S3: the server certificate to accept and the server's certificate, under their short names
-    public CertificateHandle aR()
-    {
-      return GetSslAcceptServerCert();
-    }
-
-    public void aJ(CertificateHandle certificate)
-    {
-      SetSslAcceptServerCert(certificate);
-    }
-
-    public CertificateHandle Hv()
-    {
-      return GetSslServerCert();
-    }
-
     /******* ShareFile (ShareFileClient): a request to url by its method *******/
 
     public void Get(string url)
@@ -1435,21 +1404,16 @@ namespace BlobStorage
       else CloseConnection();
     }
 
-    // Box (BoxApiClient2): sets whether the streams are closed when a transfer is done (aQ reads it)
-    public void af(bool value)
+    // Box (BoxApiClient2): sets whether the streams are closed when a transfer is done (GetCloseStreamAfterTransfer reads it)
+    public void SetCloseStreamAfterTransfer(bool value)
     {
       closeStreamAfterTransfer = value;
     }
 
-    // Cloudfiles: CloudFileClient drops its provider engine's connection and sets its LocalHost by these short names
-    public void HW()
+    // Cloudfiles: CloudFileClient drops its provider engine's connection by this
+    public void Disconnect()
     {
       CloseConnection();
-    }
-
-    public void Kl(string host)
-    {
-      SetLocalHost(host);
     }
 
     // Cloudfiles (CloudStorageCore's Box file system): the code of a status line ("HTTP/1.1 404 Not Found" -> "404")

@@ -1064,7 +1064,7 @@ namespace BlobStorage {
 
         webServer.I(true);
 
-        if (browserResponseTimeout > 0) browserDeadline = Clock2.J() + browserResponseTimeout * ppn;
+        if (browserResponseTimeout > 0) browserDeadline = Clock2.J() + browserResponseTimeout * TicksPerSecond;
         while (webServer.T() && !cancelled) {
           Poll();
           webServer.Kl();
@@ -1189,7 +1189,7 @@ namespace BlobStorage {
 
         webServer.I(true);
 
-        if (browserResponseTimeout>0) browserDeadline = Clock2.J() + browserResponseTimeout * ppn;
+        if (browserResponseTimeout>0) browserDeadline = Clock2.J() + browserResponseTimeout * TicksPerSecond;
         while (webServer.T() && !cancelled) {
           Poll();
           webServer.Kl();
@@ -2185,7 +2185,7 @@ namespace BlobStorage {
       try {
         base.FinishTransfer(action);
       } finally {
-        if (PlatformUtil.GetCurrentThread() == (ppp)) { //if this is called synchronously on the UI thread
+        if (PlatformUtil.GetCurrentThread() == (uiThread)) { //if this is called synchronously on the UI thread
           if (!responseWaiter.n()) {
             responseWaiter.B(); //Reset the helper that might have been used to handle the waiting for the thread
           }
@@ -2397,7 +2397,7 @@ namespace BlobStorage {
     #region Protected Handle Web Request Methods
     internal void HandleRedirect(string connection, string request) {
 
-      if (ppp != null && (PlatformUtil.GetCurrentThread() != (ppp))) { // Called on thread other than the UI thread
+      if (uiThread != null && (PlatformUtil.GetCurrentThread() != (uiThread))) { // Called on thread other than the UI thread
         responseWaiter.T(connection, request);
         WaitForRedirectHandled();
       } else {

@@ -94,7 +94,7 @@ namespace BlobStorage
       DeferRequest = false;
       this.EndProgress();
       ClearLogBuffers();
-      this.va(1024 * 1024);
+      this.SetBufferSize(1024 * 1024);
       hashAlgorithmName = "";
 
       /*****Config Options*****/
@@ -659,7 +659,7 @@ namespace BlobStorage
 
         if (inputStream != null)
         {
-          closeInput = aQ();
+          closeInput = GetCloseStreamAfterTransfer();
           input = inputStream;
         }
         else if ((data != null) && data.J() > 0)
@@ -851,7 +851,7 @@ namespace BlobStorage
 
     private void FinishDecryption(IStreamAdapter stream)
     {
-      if (stream != null && stream is DecryptStream && aQ() == false)
+      if (stream != null && stream is DecryptStream && GetCloseStreamAfterTransfer() == false)
       {
         try
         {
@@ -965,7 +965,7 @@ namespace BlobStorage
 
     protected internal void EnsureLocalFileExists()
     {
-      if (base.t[1].a == 0)
+      if (base.transferStates[1].expectedLength == 0)
       {
         try
         {
@@ -1138,7 +1138,7 @@ namespace BlobStorage
             }
             WriteLocalFileName(DownloadTempFile);
           }
-          base.U(DownloadTempFile.n());
+          base.SetDownloadFile(DownloadTempFile.n());
         }
       }
       else
@@ -1149,7 +1149,7 @@ namespace BlobStorage
         }
         else if (LocalFile.Length() > 0)
         {
-          base.U(GetLocalFileSource());
+          base.SetDownloadFile(GetLocalFileSource());
         }
       }
 
@@ -1193,9 +1193,9 @@ namespace BlobStorage
 
     protected internal bool TryTransferFile(string fileName)
     {
-      if (GetLength(fileName) > 0) this.c(fileName);
+      if (GetLength(fileName) > 0) this.SetAttachedFile(fileName);
       else if (UploadStream != null) base.SetUploadStream(UploadStream);
-      else if (LocalFile.Length() > 0) this.c(GetLocalFilePath());
+      else if (LocalFile.Length() > 0) this.SetAttachedFile(GetLocalFilePath());
       else return true;
 
       return false;
@@ -1336,7 +1336,7 @@ namespace BlobStorage
 
         if (UploadStream != null)
         {
-          if (aQ())
+          if (GetCloseStreamAfterTransfer())
           {
             try
             {
@@ -1496,7 +1496,7 @@ namespace BlobStorage
             }
             else
             {
-              progressTotal = base.t[1].a;
+              progressTotal = base.transferStates[1].expectedLength;
               if (ProgressAbsolute) progressTotal += StartByte;
             }
           }
@@ -1553,8 +1553,8 @@ namespace BlobStorage
     {
       this.RequestHeaders.Clear();
       ExtraHeaders.Clear();
-      base.U("");
-      this.c("");
+      base.SetDownloadFile("");
+      this.SetAttachedFile("");
       IStreamAdapter stream = ((ComponentBase)this).H();
       base.SetProxyUrl((IStreamAdapter)null);
       base.SetUploadStream(null);
@@ -1639,7 +1639,7 @@ namespace BlobStorage
         throw new MailProtocolException(602, "You must set TransferredRequest to ON first.");
       }
 
-      result.x((sentHeaderBytes != null ? ByteSlicer.TK(sentHeaderBytes) : "") + ByteSlicer.TK(transferLog.o()));
+      result.x((sentHeaderBytes != null ? ByteSlicer.TK(sentHeaderBytes) : "") + ByteSlicer.TK(transferLog.ToArray()));
     }
 
     private void WriteRawResponse(TextBuffer result)

@@ -1356,11 +1356,11 @@ namespace nsoftware.CloudStorage{
 		[Description("A set of properties related to firewall access.")]
 		public nsoftware.CloudStorage.Firewall Firewall {
 			get {
-				try { BlobStorage.FirewallSettings2 val = obj.HO(); return (val != null) ? new nsoftware.CloudStorage.Firewall(val) : null; }
+				try { BlobStorage.FirewallSettings2 val = obj.GetFirewall(); return (val != null) ? new nsoftware.CloudStorage.Firewall(val) : null; }
 				catch (BlobStorage.MailProtocolException ex) { throw (new CloudStorageAmazons3Exception(ex)); }
 			}
 			set {
-				try { obj.Hm((value != null) ? value.Unwrap() : null); }
+				try { obj.SetFirewall((value != null) ? value.Unwrap() : null); }
 				catch (BlobStorage.MailProtocolException ex) { throw (new CloudStorageAmazons3Exception(ex)); }
 			}
 		}
@@ -1664,7 +1664,7 @@ namespace nsoftware.CloudStorage{
 		[Description("This property includes a set of properties related to proxy access.")]
 		public nsoftware.CloudStorage.Proxy Proxy {
 			get {
-				try { BlobStorage.ProxySettings val = obj.BG(); return (val != null) ? new nsoftware.CloudStorage.Proxy(val) : null; }
+				try { BlobStorage.ProxySettings val = obj.GetProxy(); return (val != null) ? new nsoftware.CloudStorage.Proxy(val) : null; }
 				catch (BlobStorage.MailProtocolException ex) { throw (new CloudStorageAmazons3Exception(ex)); }
 			}
 			set {
@@ -1756,11 +1756,11 @@ namespace nsoftware.CloudStorage{
 		[Editor("nsoftware.CloudStorage.CertificateUITypeEditor, nsoftware.CloudStorage.Design, Version=22.0.0.0, Culture=neutral, PublicKeyToken=cdc168f89cffe9cf", "System.Drawing.Design.UITypeEditor, System.Drawing, Version=2.0.0.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a")]
 		public nsoftware.CloudStorage.Certificate SSLAcceptServerCert {
 			get {
-				try { BlobStorage.CertificateHandle val = obj.aR(); return (val != null) ? new nsoftware.CloudStorage.Certificate(val) : null; }
+				try { BlobStorage.CertificateHandle val = obj.GetSslAcceptServerCert(); return (val != null) ? new nsoftware.CloudStorage.Certificate(val) : null; }
 				catch (BlobStorage.MailProtocolException ex) { throw (new CloudStorageAmazons3Exception(ex)); }
 			}
 			set {
-				try { obj.aJ((value != null) ? value.Unwrap() : null); }
+				try { obj.SetSslAcceptServerCert((value != null) ? value.Unwrap() : null); }
 				catch (BlobStorage.MailProtocolException ex) { throw (new CloudStorageAmazons3Exception(ex)); }
 			}
 		}
@@ -1817,7 +1817,7 @@ namespace nsoftware.CloudStorage{
 		[ReadOnly(true)]
 		public nsoftware.CloudStorage.Certificate SSLServerCert {
 			get {
-				try { BlobStorage.CertificateHandle val = obj.Hv(); return (val != null) ? new nsoftware.CloudStorage.Certificate(val) : null; }
+				try { BlobStorage.CertificateHandle val = obj.GetSslServerCert(); return (val != null) ? new nsoftware.CloudStorage.Certificate(val) : null; }
 				catch (BlobStorage.MailProtocolException ex) { throw (new CloudStorageAmazons3Exception(ex)); }
 			}
 		}

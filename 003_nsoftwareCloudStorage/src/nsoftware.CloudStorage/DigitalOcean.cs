@@ -1450,8 +1450,8 @@ namespace nsoftware.CloudStorage
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
         public Firewall Firewall
         {
-            get { try { FirewallSettings2 rtrn  = obj.HO(); return rtrn != null ? new Firewall(rtrn) : null; } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
-            set { try { obj.Hm(value != null ? value.Unwrap() : null); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
+            get { try { FirewallSettings2 rtrn  = obj.GetFirewall(); return rtrn != null ? new Firewall(rtrn) : null; } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
+            set { try { obj.SetFirewall(value != null ? value.Unwrap() : null); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
         }
 
         [EditorBrowsable(EditorBrowsableState.Never)]
@@ -1671,7 +1671,7 @@ namespace nsoftware.CloudStorage
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
         public Proxy Proxy
         {
-            get { try { ProxySettings rtrn  = obj.BG(); return rtrn != null ? new Proxy(rtrn) : null; } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
+            get { try { ProxySettings rtrn  = obj.GetProxy(); return rtrn != null ? new Proxy(rtrn) : null; } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
             set { try { obj.SetProxySettings(value != null ? value.Unwrap() : null); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
         }
 
@@ -1740,8 +1740,8 @@ namespace nsoftware.CloudStorage
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
         public Certificate SSLAcceptServerCert
         {
-            get { try { CertificateHandle rtrn  = obj.aR(); return rtrn != null ? new Certificate(rtrn) : null; } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
-            set { try { obj.aJ(value != null ? value.Unwrap() : null); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
+            get { try { CertificateHandle rtrn  = obj.GetSslAcceptServerCert(); return rtrn != null ? new Certificate(rtrn) : null; } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
+            set { try { obj.SetSslAcceptServerCert(value != null ? value.Unwrap() : null); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
         }
 
         [EditorBrowsable(EditorBrowsableState.Never)]
@@ -1791,7 +1791,7 @@ namespace nsoftware.CloudStorage
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
         public Certificate SSLServerCert
         {
-            get { try { CertificateHandle rtrn  = obj.Hv(); return rtrn != null ? new Certificate(rtrn) : null; } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
+            get { try { CertificateHandle rtrn  = obj.GetSslServerCert(); return rtrn != null ? new Certificate(rtrn) : null; } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
         }
 
         [EditorBrowsable(EditorBrowsableState.Never)]

@@ -933,7 +933,7 @@ namespace nsoftware.CloudStorage {
     public Firewall Firewall {
       get {
         try {
-          FirewallSettings2 te = obj.HO();
+          FirewallSettings2 te = obj.GetFirewall();
           return te != null ? new Firewall(te) : null;
         }
         catch (MailProtocolException e) {
@@ -942,7 +942,7 @@ namespace nsoftware.CloudStorage {
       }
       set {
         try {
-          obj.Hm(value != null ? value.Unwrap() : null);
+          obj.SetFirewall(value != null ? value.Unwrap() : null);
         }
         catch (MailProtocolException e) {
           throw new CloudStorageIbmstorageException(e);
@@ -1408,7 +1408,7 @@ namespace nsoftware.CloudStorage {
     public Proxy Proxy {
       get {
         try {
-          ProxySettings te = obj.BG();
+          ProxySettings te = obj.GetProxy();
           return te != null ? new Proxy(te) : null;
         }
         catch (MailProtocolException e) {
@@ -1547,7 +1547,7 @@ namespace nsoftware.CloudStorage {
     public Certificate SSLAcceptServerCert {
       get {
         try {
-          CertificateHandle te = obj.aR();
+          CertificateHandle te = obj.GetSslAcceptServerCert();
           return te != null ? new Certificate(te) : null;
         }
         catch (MailProtocolException e) {
@@ -1556,7 +1556,7 @@ namespace nsoftware.CloudStorage {
       }
       set {
         try {
-          obj.aJ(value != null ? value.Unwrap() : null);
+          obj.SetSslAcceptServerCert(value != null ? value.Unwrap() : null);
         }
         catch (MailProtocolException e) {
           throw new CloudStorageIbmstorageException(e);
@@ -1641,7 +1641,7 @@ namespace nsoftware.CloudStorage {
     public Certificate SSLServerCert {
       get {
         try {
-          CertificateHandle te = obj.Hv();
+          CertificateHandle te = obj.GetSslServerCert();
           return te != null ? new Certificate(te) : null;
         }
         catch (MailProtocolException e) {

@@ -956,7 +956,7 @@ namespace nsoftware.CloudStorage {
     public Firewall Firewall {
       get {
         try {
-          FirewallSettings2 v = obj.HO();
+          FirewallSettings2 v = obj.GetFirewall();
           return v != null ? new Firewall(v) : null;
         } catch(MailProtocolException e) {
           throw new CloudStorageLinodeException(e);
@@ -964,7 +964,7 @@ namespace nsoftware.CloudStorage {
       }
       set {
         try {
-          obj.Hm((value == null ? null : value.Unwrap()));
+          obj.SetFirewall((value == null ? null : value.Unwrap()));
         } catch (MailProtocolException e) {
           throw new CloudStorageLinodeException(e);
         }
@@ -1301,7 +1301,7 @@ namespace nsoftware.CloudStorage {
     public Proxy Proxy {
       get {
         try {
-          ProxySettings v = obj.BG();
+          ProxySettings v = obj.GetProxy();
           return v != null ? new Proxy(v) : null;
         } catch(MailProtocolException e) {
           throw new CloudStorageLinodeException(e);
@@ -1406,7 +1406,7 @@ namespace nsoftware.CloudStorage {
     public Certificate SSLAcceptServerCert {
       get {
         try {
-          CertificateHandle v = obj.aR();
+          CertificateHandle v = obj.GetSslAcceptServerCert();
           return v != null ? new Certificate(v) : null;
         } catch(MailProtocolException e) {
           throw new CloudStorageLinodeException(e);
@@ -1414,7 +1414,7 @@ namespace nsoftware.CloudStorage {
       }
       set {
         try {
-          obj.aJ((value == null ? null : value.Unwrap()));
+          obj.SetSslAcceptServerCert((value == null ? null : value.Unwrap()));
         } catch (MailProtocolException e) {
           throw new CloudStorageLinodeException(e);
         }
@@ -1478,7 +1478,7 @@ namespace nsoftware.CloudStorage {
     public Certificate SSLServerCert {
       get {
         try {
-          CertificateHandle v = obj.Hv();
+          CertificateHandle v = obj.GetSslServerCert();
           return v != null ? new Certificate(v) : null;
         } catch(MailProtocolException e) {
           throw new CloudStorageLinodeException(e);

@@ -848,7 +848,7 @@ using BlobStorage;
     public Firewall Firewall {
     get {
       try {
-        FirewallSettings2 firewall = obj.HO();
+        FirewallSettings2 firewall = obj.GetFirewall();
     return firewall != null ? new Firewall(firewall) : null;
       }
       catch(MailProtocolException ex) {
@@ -857,7 +857,7 @@ using BlobStorage;
     }
     set {
       try {
-        obj.Hm(value != null ? value.Unwrap() : null);
+        obj.SetFirewall(value != null ? value.Unwrap() : null);
       }
       catch(MailProtocolException ex) {
         throw new CloudStorageOnedriveException(ex);
@@ -1311,7 +1311,7 @@ using BlobStorage;
   public Certificate SSLAcceptServerCert {
     get {
       try {
-        CertificateHandle sslacceptservercert = obj.aR();
+        CertificateHandle sslacceptservercert = obj.GetSslAcceptServerCert();
     return sslacceptservercert != null ? new Certificate(sslacceptservercert) : null;
       }
       catch(MailProtocolException ex) {
@@ -1320,7 +1320,7 @@ using BlobStorage;
     }
     set {
       try {
-        obj.aJ(value != null ? value.Unwrap() : null);
+        obj.SetSslAcceptServerCert(value != null ? value.Unwrap() : null);
       }
       catch(MailProtocolException ex) {
         throw new CloudStorageOnedriveException(ex);
@@ -1393,7 +1393,7 @@ using BlobStorage;
   public Certificate SSLServerCert {
     get {
       try {
-        CertificateHandle sslservercert = obj.Hv();
+        CertificateHandle sslservercert = obj.GetSslServerCert();
     return sslservercert != null ? new Certificate(sslservercert) : null;
       }
       catch(MailProtocolException ex) {

@@ -394,7 +394,7 @@ namespace nsoftware.CloudStorage {
 		public Firewall Firewall {
 			get {
 				try {
-					FirewallSettings2 val = obj.HO();
+					FirewallSettings2 val = obj.GetFirewall();
 					return (val != null ? new Firewall(val) : null);
 				}
 				catch(BlobStorage.MailProtocolException e) {
@@ -403,7 +403,7 @@ namespace nsoftware.CloudStorage {
 			}
 			set {
 				try {
-					obj.Hm(value != null ? value.Unwrap() : null);
+					obj.SetFirewall(value != null ? value.Unwrap() : null);
 				}
 				catch(BlobStorage.MailProtocolException e) {
 					throw new CloudStorageS3Exception(e);
@@ -853,7 +853,7 @@ namespace nsoftware.CloudStorage {
 		public Proxy Proxy {
 			get {
 				try {
-					ProxySettings val = obj.BG();
+					ProxySettings val = obj.GetProxy();
 					return (val != null ? new Proxy(val) : null);
 				}
 				catch(BlobStorage.MailProtocolException e) {
@@ -1021,7 +1021,7 @@ namespace nsoftware.CloudStorage {
 		public Certificate SSLAcceptServerCert {
 			get {
 				try {
-					CertificateHandle val = obj.aR();
+					CertificateHandle val = obj.GetSslAcceptServerCert();
 					return (val != null ? new Certificate(val) : null);
 				}
 				catch(BlobStorage.MailProtocolException e) {
@@ -1030,7 +1030,7 @@ namespace nsoftware.CloudStorage {
 			}
 			set {
 				try {
-					obj.aJ(value != null ? value.Unwrap() : null);
+					obj.SetSslAcceptServerCert(value != null ? value.Unwrap() : null);
 				}
 				catch(BlobStorage.MailProtocolException e) {
 					throw new CloudStorageS3Exception(e);
@@ -1114,7 +1114,7 @@ namespace nsoftware.CloudStorage {
 		public Certificate SSLServerCert {
 			get {
 				try {
-					CertificateHandle val = obj.Hv();
+					CertificateHandle val = obj.GetSslServerCert();
 					return (val != null ? new Certificate(val) : null);
 				}
 				catch(BlobStorage.MailProtocolException e) {
