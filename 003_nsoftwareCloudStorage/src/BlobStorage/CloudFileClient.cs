@@ -839,7 +839,7 @@ namespace BlobStorage {
           this.ApplyFirewall(rpn);
           rpn.SetProxySettings(proxy);
 
-          ((ISslCertificateSettings)rpn).al(serverCertificate);
+          ((ISslCertificateSettings)rpn).SetSslCert(serverCertificate);
 
           rpn.SetSslAcceptServerCert(clientCertificate);
 
@@ -872,11 +872,11 @@ namespace BlobStorage {
           this.ApplyFirewall(azureBlob);
           azureBlob.SetProxySettings(proxy);
 
-          ((ISslCertificateSettings)azureBlob).al(serverCertificate);
+          ((ISslCertificateSettings)azureBlob).SetSslCert(serverCertificate);
 
           azureBlob.SetSslAcceptServerCert(clientCertificate);
 
-          azureBlob.aE(firewallType);
+          azureBlob.SetSslProvider(firewallType);
 
           lastCertificate = azureBlob.GetSslServerCert();
           azureBlob.SetAccessKey(authConfig.GetAuthUrl());
@@ -906,11 +906,11 @@ namespace BlobStorage {
           this.ApplyFirewall(azureFile);
           azureFile.SetProxySettings(proxy);
 
-          ((ISslCertificateSettings)azureFile).al(serverCertificate);
+          ((ISslCertificateSettings)azureFile).SetSslCert(serverCertificate);
 
           azureFile.SetSslAcceptServerCert(clientCertificate);
 
-          azureFile.aE(firewallType);
+          azureFile.SetSslProvider(firewallType);
 
           lastCertificate = azureFile.GetSslServerCert();
           azureFile.SetAccessKey(authConfig.GetAuthUrl());
@@ -939,11 +939,11 @@ namespace BlobStorage {
           this.ApplyFirewall(backblaze);
           backblaze.SetProxySettings(proxy);
 
-          ((ISslCertificateSettings)backblaze).al(serverCertificate);
+          ((ISslCertificateSettings)backblaze).SetSslCert(serverCertificate);
 
           backblaze.SetSslAcceptServerCert(clientCertificate);
 
-          backblaze.aE(firewallType);
+          backblaze.SetSslProvider(firewallType);
 
           lastCertificate = backblaze.GetSslServerCert();
           ((StorageClient)backblaze).SetApplicationKeyId(authConfig.GetClientSecret());
@@ -973,11 +973,11 @@ namespace BlobStorage {
           this.ApplyFirewall(cacheFileSystem);
           cacheFileSystem.SetProxySettings(proxy);
 
-          ((ISslCertificateSettings)cacheFileSystem).al(serverCertificate);
+          ((ISslCertificateSettings)cacheFileSystem).SetSslCert(serverCertificate);
 
           cacheFileSystem.SetSslAcceptServerCert(clientCertificate);
 
-          cacheFileSystem.aE(firewallType);
+          cacheFileSystem.SetSslProvider(firewallType);
 
           lastCertificate = cacheFileSystem.GetSslServerCert();
           cacheFileSystem.SetAuthorization(hostName.n());
@@ -1006,7 +1006,7 @@ namespace BlobStorage {
           this.ApplyFirewall(rpr);
           rpr.SetProxySettings(proxy);
 
-          ((ISslCertificateSettings)rpr).al(serverCertificate);
+          ((ISslCertificateSettings)rpr).SetSslCert(serverCertificate);
 
           rpr.SetSslAcceptServerCert(clientCertificate);
 
@@ -1039,11 +1039,11 @@ namespace BlobStorage {
           this.ApplyFirewall(forwardingFileSystem);
           forwardingFileSystem.SetProxySettings(proxy);
 
-          ((ISslCertificateSettings)forwardingFileSystem).al(serverCertificate);
+          ((ISslCertificateSettings)forwardingFileSystem).SetSslCert(serverCertificate);
 
           forwardingFileSystem.SetSslAcceptServerCert(clientCertificate);
 
-          forwardingFileSystem.aE(firewallType);
+          forwardingFileSystem.SetSslProvider(firewallType);
 
           lastCertificate = forwardingFileSystem.GetSslServerCert();
           forwardingFileSystem.SetAuthorization(hostName.n());
@@ -1071,11 +1071,11 @@ namespace BlobStorage {
           this.ApplyFirewall(googleDrive);
           googleDrive.SetProxySettings(proxy);
 
-          ((ISslCertificateSettings)googleDrive).al(serverCertificate);
+          ((ISslCertificateSettings)googleDrive).SetSslCert(serverCertificate);
 
           googleDrive.SetSslAcceptServerCert(clientCertificate);
 
-          ((ISslCertificateSettings)googleDrive).aE(firewallType);
+          ((ISslCertificateSettings)googleDrive).SetSslProvider(firewallType);
 
           lastCertificate = googleDrive.GetSslServerCert();
           googleDrive.SetAuthorization(hostName.n());
@@ -1103,7 +1103,7 @@ namespace BlobStorage {
           this.ApplyFirewall(rpu);
           rpu.SetProxySettings(proxy);
 
-          ((ISslCertificateSettings)rpu).al(serverCertificate);
+          ((ISslCertificateSettings)rpu).SetSslCert(serverCertificate);
 
           rpu.SetSslAcceptServerCert(clientCertificate);
 
@@ -1138,11 +1138,11 @@ namespace BlobStorage {
           this.ApplyFirewall(hadoopFileSystem);
           hadoopFileSystem.SetProxySettings(proxy);
 
-          ((ISslCertificateSettings)hadoopFileSystem).al(serverCertificate);
+          ((ISslCertificateSettings)hadoopFileSystem).SetSslCert(serverCertificate);
 
           hadoopFileSystem.SetSslAcceptServerCert(clientCertificate);
 
-          hadoopFileSystem.aE(firewallType);
+          hadoopFileSystem.SetSslProvider(firewallType);
 
           lastCertificate = hadoopFileSystem.GetSslServerCert();
           hadoopFileSystem.SetAuthMechanism(authConfig.GetAuthMechanism());
@@ -1176,7 +1176,7 @@ namespace BlobStorage {
           this.ApplyFirewall(rpw);
           rpw.SetProxySettings(proxy);
 
-          ((ISslCertificateSettings)rpw).al(serverCertificate);
+          ((ISslCertificateSettings)rpw).SetSslCert(serverCertificate);
 
           rpw.SetSslAcceptServerCert(clientCertificate);
 
@@ -1209,7 +1209,7 @@ namespace BlobStorage {
           this.ApplyFirewall(rpx);
           rpx.SetProxySettings(proxy);
 
-          ((ISslCertificateSettings)rpx).al(serverCertificate);
+          ((ISslCertificateSettings)rpx).SetSslCert(serverCertificate);
 
           rpx.SetSslAcceptServerCert(clientCertificate);
 
@@ -1242,11 +1242,11 @@ namespace BlobStorage {
           this.ApplyFirewall(remoteFileSystem);
           remoteFileSystem.SetProxySettings(proxy);
 
-          ((ISslCertificateSettings)remoteFileSystem).al(serverCertificate);
+          ((ISslCertificateSettings)remoteFileSystem).SetSslCert(serverCertificate);
 
           remoteFileSystem.SetSslAcceptServerCert(clientCertificate);
 
-          remoteFileSystem.aE(firewallType);
+          remoteFileSystem.SetSslProvider(firewallType);
 
           lastCertificate = remoteFileSystem.GetSslServerCert();
           remoteFileSystem.SetAuthorization(hostName.n());
@@ -1274,7 +1274,7 @@ namespace BlobStorage {
           this.ApplyFirewall(rpz);
           rpz.SetProxySettings(proxy);
 
-          ((ISslCertificateSettings)rpz).al(serverCertificate);
+          ((ISslCertificateSettings)rpz).SetSslCert(serverCertificate);
 
           rpz.SetSslAcceptServerCert(clientCertificate);
 
@@ -1322,7 +1322,7 @@ namespace BlobStorage {
 
     private void ApplyLocalHost(HttpComponent component) {
       // Check for changes in LocalHost
-      if (component.pqg.Equals(localHost.n())) {
+      if (component.LocalHost.Equals(localHost.n())) {
         return;
       }
 

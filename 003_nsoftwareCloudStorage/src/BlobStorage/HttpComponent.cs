@@ -274,17 +274,7 @@ namespace BlobStorage
     // The client certificate and the TLS provider (0 automatic, 1 platform, 2 internal).
     public CertificateHandle GetSSLCert()
     {
-      return aB();
-    }
-
-    public CertificateHandle GetSslCert()
-    {
-      return aB();
-    }
-
-    public void SetSslCert(CertificateHandle certificate)
-    {
-      al(certificate);
+      return GetSslCert();
     }
 
     public int GetSSLProvider()

@@ -7,12 +7,12 @@ namespace BlobStorage
 	/// </summary>
 	internal abstract class ISslCertificateSettings : ITimeoutSettings
 	{
-		/// <summary>The local address bytes last set (see pqg).</summary>
+		/// <summary>The local address bytes last set (see LocalHost).</summary>
 		internal sealed class LocalAddress
 		{
 			private byte[] address = new byte[0];
 
-			public void Kj(byte[] value)
+			public void SetAddress(byte[] value)
 			{
 				address = value ?? new byte[0];
 			}
@@ -21,14 +21,14 @@ namespace BlobStorage
 		/// <summary>The address a listener falls back to when it cannot use the one asked for.</summary>
 		internal sealed class AnyAddress
 		{
-			public System.Net.IPAddress T()
+			public System.Net.IPAddress GetAddress()
 			{
 				return System.Net.Sockets.Socket.OSSupportsIPv6 ? System.Net.IPAddress.IPv6Any : System.Net.IPAddress.Any;
 			}
 		}
 
-		protected internal LocalAddress pqj = new LocalAddress();
-		protected internal static AnyAddress rsr = new AnyAddress();
+		protected internal LocalAddress localAddress = new LocalAddress();
+		protected internal static AnyAddress anyAddress = new AnyAddress();
 
 		// TLS settings: provider (0 automatic, 1 platform, 2 internal: the project's own), start mode (0 automatic, 1 implicit,
 		// 2 explicit, 3 none), the local certificate
@@ -40,7 +40,7 @@ namespace BlobStorage
 		private int ipVersion = 0;
 
 		// the local address and port to bind to (empty and 0: any)
-		protected internal string pqg = "";
+		protected internal string LocalHost = "";
 		protected internal int LocalPort = 0;
 
 		protected ISslCertificateSettings(object owner, object monitor) : base(monitor)
@@ -49,12 +49,12 @@ namespace BlobStorage
 
 		public virtual string GetLocalHost()
 		{
-			return pqg;
+			return LocalHost;
 		}
 
 		public virtual void SetLocalHost(string host)
 		{
-			pqg = host ?? "";
+			LocalHost = host ?? "";
 		}
 
 		public virtual int GetLocalPort()
@@ -84,76 +84,66 @@ namespace BlobStorage
 			SetSSLProvider(provider);
 		}
 
-		public int Hi()
-		{
-			return sslProvider;
-		}
-
-		public int aU()
+		public int GetSslStartMode()
 		{
 			return sslStartMode;
 		}
 
-		public void aU(int mode)
+		public void SetSslStartMode(int mode)
 		{
 			sslStartMode = mode;
 		}
 
-		public CertificateHandle aB()
+		public CertificateHandle GetSslCert()
 		{
 			return sslCert;
 		}
 
-		public void al(CertificateHandle certificate)
+		public void SetSslCert(CertificateHandle certificate)
 		{
 			sslCert = certificate;
 		}
 
 		public void SetSSLCert(CertificateHandle certificate)
 		{
-			al(certificate);
+			SetSslCert(certificate);
 		}
 
-		public bool aH()
+		public bool AllowsIPv6()
 		{
 			return ipVersion != 0;
 		}
 
-		public int av()
+		public int GetIPVersion()
 		{
 			return ipVersion;
 		}
 
 		// clear what a previous run left pending
-		public void KY()
+		public void ClearError()
 		{
 			SetError(null);
 		}
 
 		// wait milliseconds
-		public void Kh(int milliseconds)
+		public void Sleep(int milliseconds)
 		{
 			System.Threading.Thread.Sleep(milliseconds);
 		}
 
 		// load the TLS provider before a server starts: the project's own TLS (2) and the platform's
 		// (0, 1) need no loading here, so only an unknown provider is refused
-		public static void gw(bool stateDirty, int provider)
+		public static void LoadSslProvider(bool stateDirty, int provider)
 		{
 			if (provider < 0 || provider > 2) throw new MailProtocolException(202, "Invalid SSLProvider.");
 		}
 
 		// the handshake ended; error is null where it succeeded
-		public virtual void vt(MailProtocolException error)
+		public virtual void OnHandshakeEnded(MailProtocolException error)
 		{
 		}
 
-		// Azureblob: the readable names its SSLCert and SSLAcceptServerCert properties call through this base
-		public void SetSslCert(CertificateHandle certificate)
-		{
-			al(certificate);
-		}
-
+		// Azureblob: the readable name its SSLAcceptServerCert property calls through this base
 		public CertificateHandle GetSslAcceptServerCert()
 		{
 			HttpComponent http = this as HttpComponent;
@@ -162,15 +152,8 @@ namespace BlobStorage
 
 		// --- Amazonglacier, Oauth: the other certificate and firewall settings the components reach through
 		// this base; the engines (HttpComponent) hold them
-		public CertificateHandle GetSslCert() { return aB(); }
 		public CertificateHandle GetSslServerCert() { return ((HttpComponent)this).GetSslServerCert(); }
 		public FirewallSettings2 GetFirewall() { return ((HttpComponent)this).GetFirewall(); }
-
-		// Cloudfiles: CloudFileClient sets its provider engine's SSL provider by this short name
-		public void aE(int provider)
-		{
-			SetSslProvider(provider);
-		}
 
 		// ---- SchannelSession, SSLPipeline.cs: the handshake was abandoned before it ended
 		public virtual void OnHandshakeAborted()

@@ -338,11 +338,11 @@ namespace BlobStorage {
     }
 
     public CertificateHandle SslCertificate() {
-      return webServer.aB();
+      return webServer.GetSslCert();
     }
 
     public void SslCertificate(CertificateHandle value) {
-      webServer.al(value);
+      webServer.SetSslCert(value);
     }
 
     public void State(string value) {

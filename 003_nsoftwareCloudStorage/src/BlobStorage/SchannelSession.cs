@@ -1332,7 +1332,7 @@ namespace BlobStorage
         ISslCertificateSettings handler = eventSink as ISslCertificateSettings;
         if (handler != null)
         {
-          handler.vt(sslException);
+          handler.OnHandshakeEnded(sslException);
         }
       }
 

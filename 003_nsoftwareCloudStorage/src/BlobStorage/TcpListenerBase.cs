@@ -100,8 +100,8 @@ internal abstract class TcpListenerBase : ISslCertificateSettings
 			{
 				throw new MailProtocolException(107, "Cannot change LocalHost when Listening is true.");
 			}
-			pqg = host;
-			pqj.Kj(ByteSlicer.n(host));
+			LocalHost = host;
+			localAddress.SetAddress(ByteSlicer.n(host));
 		}
 	}
 
@@ -121,9 +121,9 @@ internal abstract class TcpListenerBase : ISslCertificateSettings
 			{
 				return PlatformUtil.GetLocalAddress(serverSocket);
 			}
-			else if ( pqg != null && pqg.Length > 0 )
+			else if ( LocalHost != null && LocalHost.Length > 0 )
 			{
-				return pqg;
+				return LocalHost;
 			}
 			else if ( UseDefaultLocalHost )
 			{
@@ -161,16 +161,16 @@ internal abstract class TcpListenerBase : ISslCertificateSettings
 			{
 				StopListening();
 			}
-			KY();
+			ClearError();
 
-			if ( aU() == 1 || aU() == 0 )
+			if ( GetSslStartMode() == 1 || GetSslStartMode() == 0 )
 			{
-				if ( aB() == null )
+				if ( GetSslCert() == null )
 				{
 					const string message = "A valid certificate is required before the server can be activated.";
 					throw new MailProtocolException(282, message);
 				}
-				ISslCertificateSettings.gw(IsStateDirty(), Hi());
+				ISslCertificateSettings.LoadSslProvider(IsStateDirty(), GetSslProvider());
 			}
 			IPAddress address = null;
 			string localHost = GetLocalHost();
@@ -178,7 +178,7 @@ internal abstract class TcpListenerBase : ISslCertificateSettings
 			Exception createError = null;
 			try
 			{
-				address = aH() ? System.Net.IPAddress.IPv6Any : System.Net.IPAddress.Any;
+				address = AllowsIPv6() ? System.Net.IPAddress.IPv6Any : System.Net.IPAddress.Any;
 				if ( localHost.Length > 0 )
 				{
 					IPHostEntry hostEntry = ( ! IPAddress.TryParse(localHost.Trim(), out address) ) ? Dns.GetHostEntry(localHost) : null ;
@@ -187,7 +187,7 @@ internal abstract class TcpListenerBase : ISslCertificateSettings
 						address = hostEntry.AddressList[0];
 						for ( int i = 0 ; (i) < (hostEntry.AddressList.Length) ; i++ )
 						{
-							if ( (int)hostEntry.AddressList[i].AddressFamily == (aH() ? (int)AddressFamily.InterNetworkV6 : (int)AddressFamily.InterNetwork)  )
+							if ( (int)hostEntry.AddressList[i].AddressFamily == (AllowsIPv6() ? (int)AddressFamily.InterNetworkV6 : (int)AddressFamily.InterNetwork)  )
 							{
 								address = hostEntry.AddressList[i];
 								break;
@@ -207,7 +207,7 @@ internal abstract class TcpListenerBase : ISslCertificateSettings
 			{
 				if ( serverSocket == null && (localHost == null || localHost.Length == 0) && FallbackToAnyAddress == true )
 				{
-					address = rsr.T();
+					address = anyAddress.GetAddress();
 					serverSocket = new System.Net.Sockets.Socket(address.AddressFamily, System.Net.Sockets.SocketType.Stream, System.Net.Sockets.ProtocolType.Tcp);
 				}
 			}
@@ -235,7 +235,7 @@ internal abstract class TcpListenerBase : ISslCertificateSettings
 			{
 				try
 				{
-					if ( address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetworkV6 && av() == 2 )
+					if ( address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetworkV6 && GetIPVersion() == 2 )
 					{
 						serverSocket.SetSocketOption(System.Net.Sockets.SocketOptionLevel.IPv6, System.Net.Sockets.SocketOptionName.IPv6Only, false);
 					}
@@ -313,7 +313,7 @@ internal abstract class TcpListenerBase : ISslCertificateSettings
 
 				while ( ! Listening )
 				{
-					Kh(1);
+					Sleep(1);
 				}
 
 			}

@@ -513,7 +513,7 @@ namespace BlobStorage
 			{
 				ISslCertificateSettings settings = (ISslCertificateSettings)this.component;
 				this.lastException = error;
-				settings.vt(error);
+				settings.OnHandshakeEnded(error);
 			}
 			if (this.dataSink != null)
 			{

@@ -1777,11 +1777,11 @@ namespace nsoftware.CloudStorage{
 		[Editor("nsoftware.CloudStorage.CertificateUITypeEditor, nsoftware.CloudStorage.Design, Version=22.0.0.0, Culture=neutral, PublicKeyToken=cdc168f89cffe9cf", "System.Drawing.Design.UITypeEditor, System.Drawing, Version=2.0.0.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a")]
 		public nsoftware.CloudStorage.Certificate SSLCert {
 			get {
-				try { BlobStorage.CertificateHandle val = obj.aB(); return (val != null) ? new nsoftware.CloudStorage.Certificate(val) : null; }
+				try { BlobStorage.CertificateHandle val = obj.GetSslCert(); return (val != null) ? new nsoftware.CloudStorage.Certificate(val) : null; }
 				catch (BlobStorage.MailProtocolException ex) { throw (new CloudStorageAmazons3Exception(ex)); }
 			}
 			set {
-				try { ((BlobStorage.ISslCertificateSettings) obj).al((value != null) ? value.Unwrap() : null); }
+				try { ((BlobStorage.ISslCertificateSettings) obj).SetSslCert((value != null) ? value.Unwrap() : null); }
 				catch (BlobStorage.MailProtocolException ex) { throw (new CloudStorageAmazons3Exception(ex)); }
 			}
 		}

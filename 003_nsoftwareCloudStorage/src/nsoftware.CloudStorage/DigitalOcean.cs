@@ -1759,8 +1759,8 @@ namespace nsoftware.CloudStorage
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
         public Certificate SSLCert
         {
-            get { try { CertificateHandle rtrn  = obj.aB(); return rtrn != null ? new Certificate(rtrn) : null; } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
-            set { try { ((ISslCertificateSettings)obj).al(value != null ? value.Unwrap() : null); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
+            get { try { CertificateHandle rtrn  = obj.GetSslCert(); return rtrn != null ? new Certificate(rtrn) : null; } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
+            set { try { ((ISslCertificateSettings)obj).SetSslCert(value != null ? value.Unwrap() : null); } catch (MailProtocolException ex) { throw new CloudStorageDigitaloceanException(ex); } }
         }
 
         [EditorBrowsable(EditorBrowsableState.Never)]

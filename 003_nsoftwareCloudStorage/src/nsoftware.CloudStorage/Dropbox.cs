@@ -1002,7 +1002,7 @@ namespace nsoftware.CloudStorage {
     [Editor("nsoftware.CloudStorage.CertificateUITypeEditor, nsoftware.CloudStorage.Design, Version=22.0.0.0, Culture=neutral, PublicKeyToken=cdc168f89cffe9cf", "System.Drawing.Design.UITypeEditor, System.Drawing, Version=2.0.0.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a")]
     public Certificate SSLCert {
       get {try{BlobStorage.CertificateHandle ret=(BlobStorage.CertificateHandle)obj.GetSslCert();return ret!=null?new Certificate(ret):null;}catch(BlobStorage.MailProtocolException ex){throw new CloudStorageDropboxException(ex);}}
-      set {try{((BlobStorage.ISslCertificateSettings)obj).al(value != null ? value.Unwrap() : null);}catch(BlobStorage.MailProtocolException ex){throw new CloudStorageDropboxException(ex);}}
+      set {try{((BlobStorage.ISslCertificateSettings)obj).SetSslCert(value != null ? value.Unwrap() : null);}catch(BlobStorage.MailProtocolException ex){throw new CloudStorageDropboxException(ex);}}
     }
     [EditorBrowsable(EditorBrowsableState.Never)]
     private bool ShouldSerializeSSLCert() { return SSLCert != null; }

@@ -1580,7 +1580,7 @@ namespace nsoftware.CloudStorage {
     public Certificate SSLCert {
       get {
         try {
-          CertificateHandle te = obj.aB();
+          CertificateHandle te = obj.GetSslCert();
           return te != null ? new Certificate(te) : null;
         }
         catch (MailProtocolException e) {
@@ -1589,7 +1589,7 @@ namespace nsoftware.CloudStorage {
       }
       set {
         try {
-          ((ISslCertificateSettings) obj).al(value != null ? value.Unwrap() : null);
+          ((ISslCertificateSettings) obj).SetSslCert(value != null ? value.Unwrap() : null);
         }
         catch (MailProtocolException e) {
           throw new CloudStorageIbmstorageException(e);

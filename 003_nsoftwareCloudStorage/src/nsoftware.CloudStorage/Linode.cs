@@ -1431,7 +1431,7 @@ namespace nsoftware.CloudStorage {
     public Certificate SSLCert {
       get {
         try {
-          CertificateHandle v = obj.aB();
+          CertificateHandle v = obj.GetSslCert();
           return v != null ? new Certificate(v) : null;
         } catch(MailProtocolException e) {
           throw new CloudStorageLinodeException(e);
@@ -1439,7 +1439,7 @@ namespace nsoftware.CloudStorage {
       }
       set {
         try {
-          ((ISslCertificateSettings)obj).al((value == null ? null : value.Unwrap()));
+          ((ISslCertificateSettings)obj).SetSslCert((value == null ? null : value.Unwrap()));
         } catch (MailProtocolException e) {
           throw new CloudStorageLinodeException(e);
         }

@@ -1340,7 +1340,7 @@ using BlobStorage;
   public Certificate SSLCert {
     get {
       try {
-        CertificateHandle sslcert = obj.aB();
+        CertificateHandle sslcert = obj.GetSslCert();
     return sslcert != null ? new Certificate(sslcert) : null;
       }
       catch(MailProtocolException ex) {
@@ -1349,7 +1349,7 @@ using BlobStorage;
     }
     set {
       try {
-        ((ISslCertificateSettings)obj).al(value != null ? value.Unwrap() : null);
+        ((ISslCertificateSettings)obj).SetSslCert(value != null ? value.Unwrap() : null);
       }
       catch(MailProtocolException ex) {
         throw new CloudStorageOnedriveException(ex);

@@ -1053,7 +1053,7 @@ namespace nsoftware.CloudStorage {
 		public Certificate SSLCert {
 			get {
 				try {
-					CertificateHandle val = obj.aB();
+					CertificateHandle val = obj.GetSslCert();
 					return (val != null ? new Certificate(val) : null);
 				}
 				catch(BlobStorage.MailProtocolException e) {
@@ -1062,7 +1062,7 @@ namespace nsoftware.CloudStorage {
 			}
 			set {
 				try {
-					((BlobStorage.ISslCertificateSettings)obj).al(value != null ? value.Unwrap() : null);
+					((BlobStorage.ISslCertificateSettings)obj).SetSslCert(value != null ? value.Unwrap() : null);
 				}
 				catch(BlobStorage.MailProtocolException e) {
 					throw new CloudStorageS3Exception(e);
