@@ -238,7 +238,7 @@ namespace BlobStorage
 
 		private void WriteAll(byte[] data)
 		{
-			pto.Ou(data, 0, data.Length);
+			pto.Write(data, 0, data.Length);
 		}
 	}
 }

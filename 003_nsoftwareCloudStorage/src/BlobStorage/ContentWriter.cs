@@ -683,9 +683,9 @@ namespace BlobStorage
       int b0;
       int b1;
       int b2;
-      b0 = inputStream.Kz() & 255;
-      b1 = inputStream.Kz() & 255;
-      b2 = inputStream.Kz() & 255;
+      b0 = inputStream.ReadNextByte() & 255;
+      b1 = inputStream.ReadNextByte() & 255;
+      b2 = inputStream.ReadNextByte() & 255;
       if ((b0 == 239) && (b1 == 187) && (b2 == 191))
       {
         this.detectedEncoding = "UTF-8";
@@ -693,7 +693,7 @@ namespace BlobStorage
       else
       {
         int b3;
-        b3 = inputStream.Kz() & 255;
+        b3 = inputStream.ReadNextByte() & 255;
         if (((b0 == 0) && (b1 == 0)) && ((b2 == 254) && (b3 == 255)))
         {
           this.detectedEncoding = "UTF-32BE";
@@ -739,15 +739,15 @@ namespace BlobStorage
         byte b = 0;
         do
         {
-          b = (byte)(inputStream.Kz() & 255);
+          b = (byte)(inputStream.ReadNextByte() & 255);
           byteArrayBuffer.AppendByte(b);
         }
-        while (b != 62 && inputStream.Ft() > 0);
+        while (b != 62 && inputStream.BytesLeft() > 0);
         string s;
         s = StringUtil.gi(byteArrayBuffer.ToArray(), this.detectedEncoding);
-        while (!(s.EndsWith(">", global::System.StringComparison.Ordinal)) && (inputStream.Ft() > 0))
+        while (!(s.EndsWith(">", global::System.StringComparison.Ordinal)) && (inputStream.BytesLeft() > 0))
         {
-          byteArrayBuffer.AppendByte((byte)(inputStream.Kz() & 255));
+          byteArrayBuffer.AppendByte((byte)(inputStream.ReadNextByte() & 255));
           s = StringUtil.gi(byteArrayBuffer.ToArray(), this.detectedEncoding);
         }
         this.ParseChunk(s);
@@ -813,7 +813,7 @@ namespace BlobStorage
         {
           try
           {
-            fileStream.Kd();
+            fileStream.CloseAdapter();
           }
           catch (global::System.Exception)
           {

@@ -16,7 +16,7 @@ namespace BlobStorage
 		public DecryptStream(IStreamAdapter target, ICryptoTransform decryptor)
 		{
 			this.target = target;
-			crypto = new System.Security.Cryptography.CryptoStream(new NonClosingStream(target.K), decryptor, CryptoStreamMode.Write);
+			crypto = new System.Security.Cryptography.CryptoStream(new NonClosingStream(target.AsStream), decryptor, CryptoStreamMode.Write);
 		}
 
 		public override int Read(byte[] buffer, int offset, int count) { throw new NotSupportedException(); }
@@ -28,7 +28,7 @@ namespace BlobStorage
 		}
 
 		// decrypt and write the last block, leaving the target open
-		public override void Kj()
+		public override void FlushFinal()
 		{
 			if (finished) return;
 			finished = true;
@@ -38,7 +38,7 @@ namespace BlobStorage
 
 		public override void Close()
 		{
-			Kj();
+			FlushFinal();
 			target.Close();
 		}
 

@@ -921,7 +921,7 @@ namespace BlobStorage {
 				}
 				byte[] ah = new byte[65536];
 				int aj = 0;
-				while((aj = ac.KR(ah)) > 0) {
+				while((aj = ac.ReadFully(ah)) > 0) {
 					z.n(ah, aj);
 				}
 			}
@@ -931,7 +931,7 @@ namespace BlobStorage {
 			finally {
 				if(ae && ac != null) {
 					try {
-						ac.Kd();
+						ac.CloseAdapter();
 					}
 					catch(System.Exception) {
 					}

@@ -404,7 +404,7 @@ internal sealed class ContentDecoder {
       if (input != null) {
         int read = 0;
         byte[] block = new byte[4096];
-        while ((read = input.OY(block, 0, block.Length)) > 0)
+        while ((read = input.ReadBlock(block, 0, block.Length)) > 0)
           gzip.Write(block, 0, read);
       }
       gzip.Close();
@@ -463,7 +463,7 @@ internal sealed class GzipEncodingStream : IStreamAdapter {
     }
   }
 
-  public override int Kz() {
+  public override int ReadNextByte() {
     if (Available() == 0) {
       this.Fill();
       if (Available() == 0) {
@@ -473,11 +473,11 @@ internal sealed class GzipEncodingStream : IStreamAdapter {
     return pending[pendingPosition++];
   }
 
-  public override int KR(byte[] buffer) {
-    return OY(buffer, 0, buffer.Length);
+  public override int ReadFully(byte[] buffer) {
+    return ReadBlock(buffer, 0, buffer.Length);
   }
 
-  public override int OY(byte[] buffer, int offset, int count) {
+  public override int ReadBlock(byte[] buffer, int offset, int count) {
     int total = 0;
     while (total < count) {
       if (Available() == 0) {
@@ -494,13 +494,13 @@ internal sealed class GzipEncodingStream : IStreamAdapter {
     return total;
   }
 
-  public override int Ft() {
-    int remaining = Available() + source.Ft();
+  public override int BytesLeft() {
+    int remaining = Available() + source.BytesLeft();
     return (remaining > 0) ? remaining : 0;
   }
 
-  public override void Kd() {
-    source.Kd();
+  public override void CloseAdapter() {
+    source.CloseAdapter();
     source = null;
   }
 
@@ -509,7 +509,7 @@ internal sealed class GzipEncodingStream : IStreamAdapter {
       return;
     while (Available() == 0) {
       byte[] block = new byte[4096];
-      int read = source.OY(block, 0, block.Length);
+      int read = source.ReadBlock(block, 0, block.Length);
       if (read > 0) {
         gzip.Write(block, 0, read);
         if (output.I() > 0L) {

@@ -719,7 +719,7 @@ namespace BlobStorage
         else if (uploadStream != null)
         {
           body = uploadStream;
-          bodyLength = uploadStream.K.CanSeek ? uploadStream.K.Length - uploadStream.K.Position : -1;
+          bodyLength = uploadStream.AsStream.CanSeek ? uploadStream.AsStream.Length - uploadStream.AsStream.Position : -1;
         }
         else
         {

@@ -5,7 +5,7 @@ namespace BlobStorage
 {
 	/// <summary>
 	/// Base of the transport's stream adapters (a class, despite its name). An adapter either wraps a
-	/// System.IO.Stream (K) or is written on its own virtual reads and writes; it converts to a Stream
+	/// System.IO.Stream (AsStream) or is written on its own virtual reads and writes; it converts to a Stream
 	/// where one is needed, and a caller's Stream converts to an adapter over it.
 	/// </summary>
 	internal abstract class IStreamAdapter
@@ -15,7 +15,7 @@ namespace BlobStorage
 		private Stream view;
 
 		// the adapter as a System.IO.Stream
-		public Stream K
+		public Stream AsStream
 		{
 			get
 			{
@@ -27,7 +27,7 @@ namespace BlobStorage
 
 		public static implicit operator Stream(IStreamAdapter adapter)
 		{
-			return adapter == null ? null : adapter.K;
+			return adapter == null ? null : adapter.AsStream;
 		}
 
 		public static explicit operator IStreamAdapter(Stream stream)
@@ -77,26 +77,26 @@ namespace BlobStorage
 		}
 
 		// bytes left to read
-		public virtual int Ft()
+		public virtual int BytesLeft()
 		{
-			Stream s = K;
+			Stream s = AsStream;
 			return s.CanSeek ? (int)Math.Min(int.MaxValue, s.Length - s.Position) : 0;
 		}
 
 		// close
-		public virtual void Kd()
+		public virtual void CloseAdapter()
 		{
 			Close();
 		}
 
 		// read up to count bytes into buffer at offset; 0 at the end
-		public virtual int OY(byte[] buffer, int offset, int count)
+		public virtual int ReadBlock(byte[] buffer, int offset, int count)
 		{
 			return Read(buffer, offset, count);
 		}
 
 		// read as many bytes as fill buffer (fewer only at the end)
-		public virtual int KR(byte[] buffer)
+		public virtual int ReadFully(byte[] buffer)
 		{
 			int total = 0;
 			int read;
@@ -107,37 +107,25 @@ namespace BlobStorage
 		// copy the rest of the adapter's data to destination
 		public void CopyTo(Stream destination)
 		{
-			K.CopyTo(destination);
+			AsStream.CopyTo(destination);
 		}
 
 		// write all of data
-		public void Ki(byte[] data)
+		public void WriteAll(byte[] data)
 		{
 			if (data != null && data.Length > 0) Write(data, 0, data.Length);
 		}
 
-		// write count bytes of buffer from offset
-		public void Ou(byte[] buffer, int offset, int count)
-		{
-			Write(buffer, offset, count);
-		}
-
 		// finish what is pending (the last block of a transform) without closing
-		public virtual void Kj()
+		public virtual void FlushFinal()
 		{
 			Flush();
 		}
 
-		// move to position from the start; returns the new position
-		public long KA(long position)
-		{
-			return Seek(position);
-		}
-
 		// whether the stream can seek
-		public bool FO()
+		public bool CanSeek()
 		{
-			return K.CanSeek;
+			return AsStream.CanSeek;
 		}
 
 		/// <summary>An adapter over a caller's stream.</summary>
@@ -176,7 +164,7 @@ namespace BlobStorage
 		// --- Amazonglacier (the XML reader ContentWriter reads a file's first bytes with it) ---
 
 		// read one byte; -1 at the end
-		public virtual int Kz()
+		public virtual int ReadNextByte()
 		{
 			return ReadByte();
 		}

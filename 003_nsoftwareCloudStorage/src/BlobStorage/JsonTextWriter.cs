@@ -196,7 +196,7 @@ namespace BlobStorage
 					{
 						try
 						{
-							InputFileStream.Kd();
+							InputFileStream.CloseAdapter();
 						}
 						catch (System.IO.IOException)
 						{
@@ -672,7 +672,7 @@ namespace BlobStorage
 				try
 				{
 					byte[] outbuf = ByteSlicer.gs(Data, Base64Util.e());
-					OutputFileStream.Ou(outbuf, 0, outbuf.Length);
+					OutputFileStream.Write(outbuf, 0, outbuf.Length);
 				}
 				catch (System.IO.IOException ex)
 				{
@@ -694,7 +694,7 @@ namespace BlobStorage
 			{
 				try
 				{
-					OutputFileStream.Kj(); // Flush
+					OutputFileStream.FlushFinal(); // Flush
 				}
 				catch (System.IO.IOException)
 				{
@@ -704,7 +704,7 @@ namespace BlobStorage
 			{
 				try
 				{
-					OutputFileStream.Kd(); // Close
+					OutputFileStream.CloseAdapter(); // Close
 				}
 				catch (System.IO.IOException)
 				{

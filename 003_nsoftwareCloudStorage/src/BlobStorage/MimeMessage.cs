@@ -425,7 +425,7 @@ internal sealed class MimeMessage : ITimeoutSettings
 				source = inputStream;
 				try
 				{
-					startPosition = inputStream.Ft();
+					startPosition = inputStream.BytesLeft();
 				}
 				catch ( System.IO.IOException ) {}
 				closeSource = false;
@@ -469,7 +469,7 @@ internal sealed class MimeMessage : ITimeoutSettings
 
 					while ( ( count = coder.ptn.Read(buffer)) > 0 ) 
 					{
-						coder.pto.Ou(buffer, 0, count);
+						coder.pto.Write(buffer, 0, count);
 					}
 					break;
 				} // end of switch
@@ -512,7 +512,7 @@ internal sealed class MimeMessage : ITimeoutSettings
 				{
 					try
 					{
-						inputStream.Seek(( inputStream.Ft() - startPosition ));
+						inputStream.Seek(( inputStream.BytesLeft() - startPosition ));
 					}
 					catch (System.IO.IOException) {}
 
@@ -787,7 +787,7 @@ internal sealed class MimeMessage : ITimeoutSettings
 					byte[] buffer = new byte[20000];
 					while ( ( count = coder.ptn.Read(buffer)) > 0 )
 					{
-						coder.pto.Ou(buffer, 0, count);
+						coder.pto.Write(buffer, 0, count);
 					}
 					break;
 				}
@@ -821,7 +821,7 @@ internal sealed class MimeMessage : ITimeoutSettings
 	{
 		try
 		{
-			output.Ou(data, offset, count);
+			output.Write(data, offset, count);
 		}
 		catch ( Exception ex )
 		{
@@ -932,7 +932,7 @@ internal sealed class MimeMessage : ITimeoutSettings
 				input = inputStream;
 				ClearParts();
 				mainPart.Content = sourceData;
-				ParseMessage(input, input.Ft());
+				ParseMessage(input, input.BytesLeft());
 				break;
 			case 3:
 				output = (IStreamAdapter)(Stream)new BufferingStream((IStreamAdapter)(new FileBackedStream(ByteSlicer.TK(mainPart.Content))));

@@ -154,7 +154,7 @@ namespace BlobStorage {
             ByteBuffer collected = new ByteBuffer();
             try {
                 int count;
-                while ((count = this.KR(chunk)) >= 0) {
+                while ((count = this.ReadFully(chunk)) >= 0) {
                     collected.AppendRange(chunk, 0, count);
                 }
                 return encoding.DecodeBytesToString(collected.ToArray());
@@ -168,7 +168,7 @@ namespace BlobStorage {
             ByteBuffer collected = new ByteBuffer();
             try {
                 int count;
-                while ((count = this.KR(chunk)) >= 0) {
+                while ((count = this.ReadFully(chunk)) >= 0) {
                     collected.AppendRange(chunk, 0, count);
                 }
                 return collected.ToArray();
@@ -189,7 +189,7 @@ namespace BlobStorage {
             byte[] chunk = new byte[0x4e20];
             int count;
             try {
-                while ((count = this.KR(chunk)) >= 0) {
+                while ((count = this.ReadFully(chunk)) >= 0) {
                     continue;
                 }
             } catch (System.IO.IOException) {
@@ -215,7 +215,7 @@ namespace BlobStorage {
         internal LimitedStream(IStreamAdapter input, long position, long length, bool disposeInput) {
             this.input = input;
             try {
-                if (input.KA(position) != position) {
+                if (input.Seek(position) != position) {
                     this.pendingError = new System.IO.IOException();
                 }
             } catch (System.IO.IOException exception) {
@@ -694,7 +694,7 @@ namespace BlobStorage {
             }
             if (this.ContentStream != null) {
                 try {
-                    return this.ContentStream.Ft();
+                    return this.ContentStream.BytesLeft();
                 }
                 catch (Exception) {
                     return 0;

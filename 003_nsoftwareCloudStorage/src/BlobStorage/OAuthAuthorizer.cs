@@ -272,8 +272,8 @@ namespace BlobStorage {
         FileFormatDetector file = new FileFormatDetector(json);
         if (file.a()) {
           reader = new FileReader(file);
-          byte[] data = new byte[reader.Ft()];
-          reader.OY(data, 0, data.Length);
+          byte[] data = new byte[reader.BytesLeft()];
+          reader.ReadBlock(data, 0, data.Length);
           json = ByteSlicer.TJ(data);
         }
 
@@ -313,7 +313,7 @@ namespace BlobStorage {
       } finally {
         if (reader != null) {
           try {
-            reader.Kd();
+            reader.CloseAdapter();
           } catch (Exception) {
           }
           reader = null;
@@ -503,16 +503,16 @@ namespace BlobStorage {
           FileReader reader = null;
           try {
             reader = new FileReader(file);
-            while ((read = reader.KR(chunk)) > 0) {
+            while ((read = reader.ReadFully(chunk)) > 0) {
               buffer.AppendRange(chunk, 0, read);
             }
-            reader.Kd();
+            reader.CloseAdapter();
           } catch (Exception) {
             throw new MailProtocolException(305, "Could not read file (" + file.r() + ").");
           } finally {
             if (reader != null) {
               try {
-                reader.Kd();
+                reader.CloseAdapter();
               } catch (Exception) {
               }
             }

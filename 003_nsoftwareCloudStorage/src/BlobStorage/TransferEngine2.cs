@@ -441,7 +441,7 @@ namespace BlobStorage
       if (UploadStream == null || position < 0) return;
       try
       {
-        UploadStream.K.Seek(position, System.IO.SeekOrigin.Begin);
+        UploadStream.AsStream.Seek(position, System.IO.SeekOrigin.Begin);
       }
       catch (System.IO.IOException theIOException)
       {
@@ -457,8 +457,8 @@ namespace BlobStorage
       }
       else
       {
-        if (!UploadStream.FO()) throw new MailProtocolException(612, "Upload stream must support seeking.");
-        return UploadStream.K.Position;
+        if (!UploadStream.CanSeek()) throw new MailProtocolException(612, "Upload stream must support seeking.");
+        return UploadStream.AsStream.Position;
       }
     }
 
@@ -522,7 +522,7 @@ namespace BlobStorage
           SeekUploadStream(position);
           if (closeStream)
           {
-            UploadStream.Kd();
+            UploadStream.CloseAdapter();
             UploadStream = null;
           }
         }
@@ -546,7 +546,7 @@ namespace BlobStorage
         {
           try
           {
-            fileStream.Kd();
+            fileStream.CloseAdapter();
           }
           catch (System.Exception)
           {
@@ -748,7 +748,7 @@ namespace BlobStorage
         byte[] finalBlock;
         do
         {
-          bytesRead = input.KR(buffer);
+          bytesRead = input.ReadFully(buffer);
           if (bytesRead > 0)
           {
             int count = 0;
@@ -791,7 +791,7 @@ namespace BlobStorage
               pending.I(count);
             }
 
-            output.Ki(transformed.Q());
+            output.WriteAll(transformed.Q());
           }
         } while (bytesRead > 0);
 
@@ -812,7 +812,7 @@ namespace BlobStorage
             throw new MailProtocolException(code, MailProtocolException.DescribeError(theE));
           }
 
-          output.Ki(finalBlock);
+          output.WriteAll(finalBlock);
         }
 
       }
@@ -826,7 +826,7 @@ namespace BlobStorage
         {
           if (closeInput && input != null)
           {
-            input.Kd();
+            input.CloseAdapter();
             input = null;
           }
 
@@ -838,7 +838,7 @@ namespace BlobStorage
               data.k(((MemoryOutputStream)output).V());
             }
 
-            output.Kd();
+            output.CloseAdapter();
             output = null;
           }
         }
@@ -855,7 +855,7 @@ namespace BlobStorage
       {
         try
         {
-          stream.Kj();
+          stream.FlushFinal();
         }
         catch (System.Exception theE)
         {
@@ -1013,7 +1013,7 @@ namespace BlobStorage
     {
       if (UploadStream != null)
       {
-        return UploadStream.K.Length - UploadStream.K.Position;
+        return UploadStream.AsStream.Length - UploadStream.AsStream.Position;
       }
       else if (LocalFile.Length() != 0)
       {
@@ -1212,7 +1212,7 @@ namespace BlobStorage
         {
           try
           {
-            remaining -= source.OY(fragment.n(), fragmentLength - remaining, remaining);
+            remaining -= source.ReadBlock(fragment.n(), fragmentLength - remaining, remaining);
           }
           catch (System.IO.IOException theIOException)
           {
@@ -1258,7 +1258,7 @@ namespace BlobStorage
           try
           {
             reader = new FileReader(path);
-            if (StartByte > 0) reader.KA(StartByte);
+            if (StartByte > 0) reader.Seek(StartByte);
           }
           catch (System.Exception)
           {
@@ -1266,7 +1266,7 @@ namespace BlobStorage
             {
               try
               {
-                reader.Kd();
+                reader.CloseAdapter();
               }
               catch (System.IO.IOException)
               {
@@ -1281,7 +1281,7 @@ namespace BlobStorage
         {
           try
           {
-            UploadStream.KA(StartByte);
+            UploadStream.Seek(StartByte);
           }
           catch (System.Exception)
           {
@@ -1317,7 +1317,7 @@ namespace BlobStorage
             {
               try
               {
-                reader.Kd();
+                reader.CloseAdapter();
               }
               catch (System.IO.IOException)
               {
@@ -1340,7 +1340,7 @@ namespace BlobStorage
           {
             try
             {
-              UploadStream.Kd();
+              UploadStream.CloseAdapter();
             }
             catch (System.Exception theE)
             {
@@ -1353,7 +1353,7 @@ namespace BlobStorage
         {
           try
           {
-            reader.Kd();
+            reader.CloseAdapter();
           }
           catch (System.IO.IOException theIOException)
           {
