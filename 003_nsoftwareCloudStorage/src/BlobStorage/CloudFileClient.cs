@@ -2221,7 +2221,7 @@ namespace BlobStorage {
         {
           azureFile.SetUploadStream2(uploadStream);
           azureFile.SetStartByte(0);
-          azureFile.J(path.n());
+          azureFile.SetXPath(path.n());
           break;
         }
 

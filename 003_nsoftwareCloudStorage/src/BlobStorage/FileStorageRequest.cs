@@ -569,18 +569,18 @@ namespace BlobStorage
             this.BuildUrl(shareName.n(), filePath, url);
             AddExtraHeader("comp", "rangelist");
             SendRequestText(url.n(), 1, "");
-            J("/Ranges");
+            SetXPath("/Ranges");
             ranges.Clear();
-            int count = base.r();
+            int count = base.GetXChildCount();
             if (count > 0)
             {
                 for (int index = 1; index <= count; index++)
                 {
                     ByteRange range = new ByteRange();
-                    J("/Ranges", index, "/Start");
-                    range.SetStart(pV());
-                    J("/Ranges", index, "/End");
-                    range.SetEnd(pV());
+                    SetXPath("/Ranges", index, "/Start");
+                    range.SetStart(GetXLong());
+                    SetXPath("/Ranges", index, "/End");
+                    range.SetEnd(GetXLong());
                     ranges.Add(range);
                 }
             }
@@ -604,8 +604,8 @@ namespace BlobStorage
                 AddExtraHeader("restype", "share");
                 AddExtraHeader("comp", "stats");
                 SendRequestText(url.n(), 1, "");
-                J("/ShareStats/ShareUsage");
-                share.SetStatsType(pI());
+                SetXPath("/ShareStats/ShareUsage");
+                share.SetStatsType(GetXInt());
                 shares.Clear();
                 shares.Add(share);
             }
@@ -639,7 +639,7 @@ namespace BlobStorage
                 entries.Clear();
             }
             ParseEntries(shareName.n(), directory.n());
-            if (!P("/EnumerationResults/NextMarker", marker))
+            if (!TryGetXText("/EnumerationResults/NextMarker", marker))
             {
                 marker.o();
             }
@@ -663,7 +663,7 @@ namespace BlobStorage
                 shares.Clear();
             }
             ParseShares();
-            if (!P("/EnumerationResults/NextMarker", shareMarker))
+            if (!TryGetXText("/EnumerationResults/NextMarker", shareMarker))
             {
                 shareMarker.o();
             }
@@ -872,27 +872,27 @@ namespace BlobStorage
 
         private void ParseEntries(string share, string parentPath)
         {
-            J("/EnumerationResults/Entries");
-            int count = base.r();
+            SetXPath("/EnumerationResults/Entries");
+            int count = base.GetXChildCount();
             int resourceType;
             TextBuffer path = new TextBuffer();
             for (int index = 1; index <= count; index++)
             {
-                T("/EnumerationResults/Entries", index);
-                resourceType = CompareOrdinal("File", base.a()) == 0 ? 0 : 1;
+                SelectChild("/EnumerationResults/Entries", index);
+                resourceType = CompareOrdinal("File", base.GetXElement()) == 0 ? 0 : 1;
                 path.k(parentPath);
                 if (!path.Nm("/")) path.J('/');
-                J("/EnumerationResults/Entries", index, "/Name");
-                path.x(U());
+                SetXPath("/EnumerationResults/Entries", index, "/Name");
+                path.x(GetXText());
                 FileResourceInfo info = new FileResourceInfo();
-                info.SetName(U());
+                info.SetName(GetXText());
                 info.SetPath(path.n());
                 info.SetCopySource(share);
                 info.SetKind(resourceType);
                 if (resourceType == 0)
                 {
-                    J("/EnumerationResults/Entries", index, "/Properties/Content-Length");
-                    info.SetContentLength(pV());
+                    SetXPath("/EnumerationResults/Entries", index, "/Properties/Content-Length");
+                    info.SetContentLength(GetXLong());
                 }
                 entries.Add(info);
                 FireResourceList(info.GetName(), info.GetPath(), info.GetCopySource(), info.GetKind(), info.GetLastModified(), info.GetContentLength(), info.GetContentMd5());
@@ -912,18 +912,18 @@ namespace BlobStorage
         private void ParseShares()
         {
       
-            J("/EnumerationResults/Shares");
-            for (int count = base.r(), index = 1; index <= count; index++)
+            SetXPath("/EnumerationResults/Shares");
+            for (int count = base.GetXChildCount(), index = 1; index <= count; index++)
             {
                 ShareInfo2 share = new ShareInfo2();
-                J("/EnumerationResults/Shares", index, "/Properties/Etag");
-                share.SetShareEtag(U());
-                J("/EnumerationResults/Shares", index, "/Properties/Last-Modified");
-                share.SetShareLastModified(U());
-                J("/EnumerationResults/Shares", index, "/Name");
-                share.SetShareName(U());
-                J("/EnumerationResults/Shares", index, "/Properties/Quota");
-                share.SetQuota(pI());
+                SetXPath("/EnumerationResults/Shares", index, "/Properties/Etag");
+                share.SetShareEtag(GetXText());
+                SetXPath("/EnumerationResults/Shares", index, "/Properties/Last-Modified");
+                share.SetShareLastModified(GetXText());
+                SetXPath("/EnumerationResults/Shares", index, "/Name");
+                share.SetShareName(GetXText());
+                SetXPath("/EnumerationResults/Shares", index, "/Properties/Quota");
+                share.SetQuota(GetXInt());
                 shares.Add(share);
                 FireShareList(share.GetShareName(), share.GetShareLastModified(), share.GetShareEtag(), share.GetQuota());
             }
@@ -1225,28 +1225,28 @@ namespace BlobStorage
         protected internal override void OnResponseError(TextBuffer response)
         {
             TextBuffer message = new TextBuffer();
-            W();
+            ResetParser();
             try
             {
-                A.r(response.n());
-                A.k();
-                J("/Error/Code");
-                message.y("Server Error [%s]", U());
-                if (e("/Error/Message"))
+                ResponseParser.r(response.n());
+                ResponseParser.k();
+                SetXPath("/Error/Code");
+                message.y("Server Error [%s]", GetXText());
+                if (HasXPath("/Error/Message"))
                 {
                     message.x(": ");
-                    message.x(U());
+                    message.x(GetXText());
                 }
-                if (e("/Error/Reason"))
+                if (HasXPath("/Error/Reason"))
                 {
                     message.x(" (Reason: ");
-                    message.x(U());
+                    message.x(GetXText());
                     message.J(')');
                 }
-                if (e("/Error/HeaderName"))
+                if (HasXPath("/Error/HeaderName"))
                 {
                     message.x(" (HeaderName: ");
-                    message.x(U());
+                    message.x(GetXText());
                     message.J(')');
                 }
             }
