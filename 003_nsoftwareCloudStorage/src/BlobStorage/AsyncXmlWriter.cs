@@ -23,7 +23,7 @@ private int depth = 0;
    if (owner is IErrorEvents) {
     errorEvents = (IErrorEvents) owner;
    }
-   Y("utf-8");
+   SetCodecCharset("utf-8");
   }
 
   public void SetOutputFile(String value) { // Setter for path.

@@ -22,7 +22,7 @@ namespace BlobStorage {
       trustStatus = 0;
       CertStoreManager store = new CertStoreManager(this, this, true);
       store.SetCaCertFilePaths(caCertPaths);
-      TaskHelper.H<string>(store.h("SearchMachineStore=" + searchMachineStore.ToString()));
+      TaskHelper.H<string>(store.ConfigureAsync("SearchMachineStore=" + searchMachineStore.ToString()));
       store.SetCurrentCert(cert);
       TaskHelper.H<string>(store.EvaluateChain());
       return trustStatus;

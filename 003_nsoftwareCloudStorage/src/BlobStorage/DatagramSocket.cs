@@ -420,7 +420,7 @@ namespace BlobStorage
 
         internal async Task SendStringAsync(String text)
         {
-            await SendIfNotEmptyAsync(TextConverter.B(text, this.Og()));
+            await SendIfNotEmptyAsync(TextConverter.B(text, this.GetCodecCharset()));
         }
 
         internal virtual int GetTimeToLive()
@@ -1228,7 +1228,7 @@ namespace BlobStorage
                     return;
                 }
 
-                this.bck = null;
+                this.heldError = null;
                 IPHostEntry entry = await System.Net.Dns.GetHostEntryAsync(this.remoteHost);
                 this.ApplyRemoteHostEntry(entry);
             }
@@ -1458,7 +1458,7 @@ namespace BlobStorage
             }
             catch (Exception ex)
             {
-                this.M(new MailException(ex, "DatagramSocket error in HandleReceive()"));
+                this.FireAndKeepError(new MailException(ex, "DatagramSocket error in HandleReceive()"));
             }
 
             this.StartReceive();

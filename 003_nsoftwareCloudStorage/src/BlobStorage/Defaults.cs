@@ -13,11 +13,11 @@ namespace BlobStorage
 		// the lock of the component
 		protected internal object t;
 
-		// the error left pending for the caller (V sets it, i throws it)
-		protected internal MailException bck = null;
+		// the error left pending for the caller (KeepError sets it, ThrowPendingError throws it)
+		protected internal MailException heldError = null;
 
 		// whether the component is disposed
-		protected internal bool bco = false;
+		protected internal bool isDisposed = false;
 
 		protected Defaults(object syncRoot)
 		{
@@ -25,22 +25,22 @@ namespace BlobStorage
 		}
 
 		// leave an error pending (the first one is kept)
-		public void V(MailException error)
+		public void KeepError(MailException error)
 		{
 			lock (t)
 			{
-				if (bck == null) bck = error;
+				if (heldError == null) heldError = error;
 			}
 		}
 
 		// throw the pending error, if any
-		public void i()
+		public void ThrowPendingError()
 		{
 			MailException error;
 			lock (t)
 			{
-				error = bck;
-				bck = null;
+				error = heldError;
+				heldError = null;
 			}
 			if (error != null) throw error;
 		}
@@ -78,8 +78,8 @@ namespace BlobStorage
 		// and whether the platform (Windows) crypto may be used
 		public static byte[] bbw { get { return ProviderBase.EmptyBytes; } }
 		public static bool bce { get { return ProviderBase.UseFipsCompliantApi; } }
-		public static bool bcf { get { return ProviderBase.AllowWeakAlgorithms; } }
-		public static int bch { get { return ProviderBase.RngAlgorithm; } }
+		public static bool AllowWeakAlgorithms { get { return ProviderBase.AllowWeakAlgorithms; } }
+		public static int RngAlgorithm { get { return ProviderBase.RngAlgorithm; } }
 
 		public static bool A()
 		{
@@ -104,12 +104,12 @@ namespace BlobStorage
 		}
 
 		// --- TextProcessor passes the disposed state on to its XML parser and writer ---
-		public virtual void F(bool value)
+		public virtual void SetDisposed(bool value)
 		{
-			bco = value;
+			isDisposed = value;
 		}
 
-		// --- the charset of the async XML/JSON engines (AsyncXmlWriter, TextProcessor: bcj and Y;
+		// --- the charset of the async XML/JSON engines (AsyncXmlWriter, TextProcessor: bcj and SetCodecCharset;
 		// StreamProcessor: Codec), the settings object they hand their parser, and the length of a text ---
 		protected internal MimeHeaderCodec2 bcj = new MimeHeaderCodec2(false);
 
@@ -118,7 +118,7 @@ namespace BlobStorage
 			get { return bcj; }
 		}
 
-		protected internal void Y(string charset)
+		protected internal void SetCodecCharset(string charset)
 		{
 			bcj.ParseCharset(charset);
 		}
@@ -133,8 +133,8 @@ namespace BlobStorage
 			return o(text);
 		}
 
-		// --- MimeReader: the end of a header block (CRLF as bbz below) ---
-		public static byte[] bca { get { return new byte[] { 13, 10, 13, 10 }; } }
+		// --- MimeReader: the end of a header block (CRLF as CrLfBytes below) ---
+		public static byte[] HeaderTerminator { get { return new byte[] { 13, 10, 13, 10 }; } }
 
 		// --- the object the component's SyncRoot property sets (the async components' context) and gets
 		protected internal object context = null;
@@ -147,8 +147,8 @@ namespace BlobStorage
 
 		// --- CRLF and the blank line that ends an HTTP header block; the TLS provider chosen for all
 		// connections (false: the project's own TLS); the platforms the transport tells apart
-		public static byte[] bbz = new byte[] { 13, 10 };
-		public static byte[] bby = new byte[] { 13, 10, 13, 10 };
+		public static byte[] CrLfBytes = new byte[] { 13, 10 };
+		public static byte[] BlankLineBytes = new byte[] { 13, 10, 13, 10 };
 		public static bool UsePlatformSecurity = false;
 
 		public static bool IsMacPlatform()
@@ -156,28 +156,28 @@ namespace BlobStorage
 			return Environment.OSVersion.Platform == PlatformID.MacOSX;
 		}
 
-		public static bool R()
+		public static bool IsNotWindows()
 		{
 			return !A();
 		}
 
 		// the error left pending (ProxyConnection, SslConnection: the connect and the TLS negotiation's outcome)
-		internal MailException E()
+		internal MailException GetHeldError()
 		{
-			return bck;
+			return heldError;
 		}
 
 		// --- DatagramSocket: the charset text is sent in; an error met outside a call (a receive):
 		// the error event, and the error left pending for the next call ---
-		protected internal string Og()
+		protected internal string GetCodecCharset()
 		{
 			return bcj.GetEncodingCharset();
 		}
 
-		public void M(MailException error)
+		public void FireAndKeepError(MailException error)
 		{
 			FireError(error.GetCode(), error.GetMessage());
-			V(error);
+			KeepError(error);
 		}
 
 
@@ -192,9 +192,8 @@ namespace BlobStorage
 		public static bool NativeApiAvailable { get { return ProviderBase.UseSecurityApi; } }
 		public static bool IsLegacyWindows() { return IsWindows() && Environment.OSVersion.Version.Major < 6; }
 		protected internal object owner { get { return t; } }
-		protected internal MailException pendingError { get { return bck; } }
-		protected internal void ThrowPendingError() { i(); }
-		public Task<string> h(string setting) { return HandleOptionAsync(new ConfigEntry2(setting)); }
+		protected internal MailException pendingError { get { return heldError; } }
+		public Task<string> ConfigureAsync(string setting) { return HandleOptionAsync(new ConfigEntry2(setting)); }
 
 		// ---- OcspRequestor.cs's ProxyCredential: the system's automatic proxy lookup exists on Windows only
 		public static bool IsAutoProxyAvailable() { return IsWindows(); }

@@ -254,7 +254,7 @@ namespace BlobStorage
 						byte[] rand = null;
 						if(paddingMode == PaddingMode.ISO10126)
 						{
-							if(!Defaults.bcf)		// Don't support ISO10126 (non-repeatable as output does not include already-determined pad.)
+							if(!Defaults.AllowWeakAlgorithms)		// Don't support ISO10126 (non-repeatable as output does not include already-determined pad.)
 								throw new MailException(702, "ISO10126 is deprecated.");
 							rand = CipherFactory.iP(this.blockSize);
 						}

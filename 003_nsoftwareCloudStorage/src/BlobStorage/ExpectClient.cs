@@ -255,7 +255,7 @@ namespace BlobStorage {
       }
 
       StartTimer();
-      bck = null;
+      heldError = null;
     }
 
     public virtual async Task WaitForTimeoutAsync() {
@@ -276,7 +276,7 @@ namespace BlobStorage {
         throw new MailException(201, "Timeout.");
       }
 
-      i();
+      ThrowPendingError();
       if (guiAvailable) {
         if (SyncContextHelper.a()) {
           SyncContextHelper.T();
@@ -292,7 +292,7 @@ namespace BlobStorage {
         }
       }
 
-      i();
+      ThrowPendingError();
     }
 
     internal virtual void CheckTimeout(int budget) {
@@ -300,7 +300,7 @@ namespace BlobStorage {
         throw new MailException(201, "Timeout.");
       }
 
-      i();
+      ThrowPendingError();
     }
 
     protected virtual void OnInputReceived(int value) {
@@ -346,7 +346,7 @@ namespace BlobStorage {
     }
 
     public override void OnGuiChanged(bool value) {
-      if (value && !bco) {
+      if (value && !isDisposed) {
         TaskHelper.a(InterruptAsync());
       }
     }
@@ -374,7 +374,7 @@ namespace BlobStorage {
     }
 
     internal virtual async Task InterruptAsync() {
-      V(new MailException(301, "Interrupted."));
+      KeepError(new MailException(301, "Interrupted."));
       ThreadUtil.PulseAll(base.t);
     }
 

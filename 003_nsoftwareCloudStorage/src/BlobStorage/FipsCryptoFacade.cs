@@ -376,7 +376,7 @@ namespace BlobStorage
 
 		public void ResetRandomGenerator()
 		{
-			SetRandomAlgorithm(Defaults.bch == 2 ? "hash_drbg" : "rng");
+			SetRandomAlgorithm(Defaults.RngAlgorithm == 2 ? "hash_drbg" : "rng");
 		}
 
 		public void SetRandomAlgorithm(string sRNG)

@@ -149,8 +149,8 @@ namespace BlobStorage {
 					bool[] reconnectFlags = new bool[]{!keepAlive};
 					bool authHandled = false;
 					bool authRetried = false;
-					if (this.bck != null) {
-						int challengeCode = this.bck.GetCode();
+					if (this.heldError != null) {
+						int challengeCode = this.heldError.GetCode();
 						switch (challengeCode) {
 							case 151:
 							case 157:
@@ -197,7 +197,7 @@ namespace BlobStorage {
 				this.fwn.qF();
 				this.GetRecordFileName();
 			}
-			this.i();
+			this.ThrowPendingError();
 		} //SendRequestAsync
 		
 				private async Task BuildAuthorizationHeaderAsync(bool verboseLogging) {

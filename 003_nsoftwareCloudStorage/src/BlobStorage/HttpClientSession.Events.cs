@@ -19,7 +19,7 @@ namespace BlobStorage
 
 		public virtual void FireHeader(string aa, string ab)
 		{
-			if (listener != null && bck == null)
+			if (listener != null && heldError == null)
 			{
 				listener.S(aa, ab);
 			}
@@ -57,7 +57,7 @@ namespace BlobStorage
 
 		public virtual void FireEntry(string aa, string ab, string ac, string ad, string ae, bool af)
 		{
-			if (listener != null && bck == null)
+			if (listener != null && heldError == null)
 			{
 				listener.a(aa, ab, ac, ad, ae, af);
 			}

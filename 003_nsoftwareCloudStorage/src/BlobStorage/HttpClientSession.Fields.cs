@@ -229,7 +229,7 @@ namespace BlobStorage
 				fud = 0;
 				pendingBody.Reset();
 				fwf.B();
-				RT(Defaults.bbz);
+				RT(Defaults.CrLfBytes);
 			}
 			return Task.FromResult(0);
 		}
@@ -403,7 +403,7 @@ namespace BlobStorage
 			if (O == 3)
 			{
 				await Rs(false);
-				RT(Defaults.bbz);
+				RT(Defaults.CrLfBytes);
 			}
 		}
 
@@ -467,7 +467,7 @@ namespace BlobStorage
 
 		internal void Bw(HttpWebRequest request)
 		{
-			if (bck != null)
+			if (heldError != null)
 			{
 				request.Abort();
 			}

@@ -214,9 +214,9 @@ namespace BlobStorage
 						await WaitForTimeoutAsync();
 					}
 				}
-				if (pendingError == null && bck != null)
+				if (pendingError == null && heldError != null)
 				{
-					throw bck;
+					throw heldError;
 				}
 				while (IsConnected())
 				{
@@ -315,7 +315,7 @@ namespace BlobStorage
 							{
 								to("\r\n", "RequestBody");
 							}
-							await SendChunkAsync(Defaults.bbz, 1);
+							await SendChunkAsync(Defaults.CrLfBytes, 1);
 						}
 					}
 				}

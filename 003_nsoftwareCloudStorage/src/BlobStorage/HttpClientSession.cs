@@ -325,7 +325,7 @@ namespace BlobStorage
                                     catch (MailException ExecuteError){
                                         b = 0;
                                         V(ExecuteError);
-                                        ((Defaults)this).M(ExecuteError);
+                                        ((Defaults)this).FireAndKeepError(ExecuteError);
                                     }
                             }
                             FireEndTransfer(1);

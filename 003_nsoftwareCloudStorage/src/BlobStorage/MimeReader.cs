@@ -669,13 +669,13 @@ namespace BlobStorage
     internal void ParseStream(BodyStream input, long len)
     {
       ProgressStream progressStream = new ProgressStream(input, len, 0, 100, this, ((Defaults)this).t);
-      DelimitedStream inStream = new DelimitedStream(progressStream, Defaults.bca);
+      DelimitedStream inStream = new DelimitedStream(progressStream, Defaults.HeaderTerminator);
 
       if ((headerBytes.Length == 0))
       {
         ByteBuffer2 tbs = new ByteBuffer2();
         tbs.SetAll(inStream.ReadAllBytes());
-        tbs.Append(Defaults.bbz);
+        tbs.Append(Defaults.CrLfBytes);
         headerBytes = tbs.ToArray();
       }
 
@@ -720,7 +720,7 @@ namespace BlobStorage
         while ((maxParts == -1) || (parts.Count < maxParts))
         {
           inStream.SetWholeWord(false);
-          inStream.SetDelimiter(Defaults.bca);
+          inStream.SetDelimiter(Defaults.HeaderTerminator);
           long lbPos = inStream.GetPosition();
           byte[] sb = inStream.ReadAllBytes();
           if ((sb.Length == 0 && GetAllowBlankLine()))
@@ -728,9 +728,9 @@ namespace BlobStorage
             sb = inStream.ReadAllBytes();
             if ((sb.Length > 0 && !ByteBuffer2.StartsWith(sb, StringUtil.Py("--"))))
             {
-              if (!ByteBuffer2.StartsWith(sb, Defaults.bbz))
+              if (!ByteBuffer2.StartsWith(sb, Defaults.CrLfBytes))
               {
-                ByteBuffer2 tb = new ByteBuffer2(Defaults.bbz);
+                ByteBuffer2 tb = new ByteBuffer2(Defaults.CrLfBytes);
                 tb.Append(sb);
                 sb = tb.ToArray();
               }
@@ -740,11 +740,11 @@ namespace BlobStorage
           if (ByteBuffer2.StartsWith(sb, StringUtil.Py("--")))
             break;
           MimePart curPart = CreateChildPart();
-          if (ByteBuffer2.StartsWith(sb, Defaults.bbz))
+          if (ByteBuffer2.StartsWith(sb, Defaults.CrLfBytes))
           {
             ByteBuffer2 tbs = new ByteBuffer2();
             tbs.Assign(sb, 2, sb.Length - 2);
-            tbs.Append(Defaults.bbz);
+            tbs.Append(Defaults.CrLfBytes);
             lbPos += 2L;
             headerBytes = tbs.ToArray();
           }
@@ -787,13 +787,13 @@ namespace BlobStorage
     internal async Task ParseStreamAsync(BodyStream input, long len)
     {
       ProgressStream progressStream = new ProgressStream(input, len, 0, 100, this, ((Defaults)this).t);
-      DelimitedStream inStream = new DelimitedStream(progressStream, Defaults.bca);
+      DelimitedStream inStream = new DelimitedStream(progressStream, Defaults.HeaderTerminator);
 
       if ((headerBytes.Length == 0))
       {
         ByteBuffer2 tbs = new ByteBuffer2();
         tbs.SetAll(await inStream.ReadAllBytesAsync());
-        tbs.Append(Defaults.bbz);
+        tbs.Append(Defaults.CrLfBytes);
         headerBytes = tbs.ToArray();
       }
 
@@ -838,7 +838,7 @@ namespace BlobStorage
         while ((maxParts == -1) || (parts.Count < maxParts))
         {
           inStream.SetWholeWord(false);
-          await inStream.SetDelimiterAsync(Defaults.bca);
+          await inStream.SetDelimiterAsync(Defaults.HeaderTerminator);
           long lbPos = inStream.GetPosition();
           byte[] sb = await inStream.ReadAllBytesAsync();
           if ((sb.Length == 0 && GetAllowBlankLine()))
@@ -846,9 +846,9 @@ namespace BlobStorage
             sb = await inStream.ReadAllBytesAsync();
             if ((sb.Length > 0 && !ByteBuffer2.StartsWith(sb, StringUtil.Py("--"))))
             {
-              if (!ByteBuffer2.StartsWith(sb, Defaults.bbz))
+              if (!ByteBuffer2.StartsWith(sb, Defaults.CrLfBytes))
               {
-                ByteBuffer2 tb = new ByteBuffer2(Defaults.bbz);
+                ByteBuffer2 tb = new ByteBuffer2(Defaults.CrLfBytes);
                 tb.Append(sb);
                 sb = tb.ToArray();
               }
@@ -858,11 +858,11 @@ namespace BlobStorage
           if (ByteBuffer2.StartsWith(sb, StringUtil.Py("--")))
             break;
           MimePart curPart = CreateChildPart();
-          if (ByteBuffer2.StartsWith(sb, Defaults.bbz))
+          if (ByteBuffer2.StartsWith(sb, Defaults.CrLfBytes))
           {
             ByteBuffer2 tbs = new ByteBuffer2();
             tbs.Assign(sb, 2, sb.Length - 2);
-            tbs.Append(Defaults.bbz);
+            tbs.Append(Defaults.CrLfBytes);
             lbPos += 2L;
             headerBytes = tbs.ToArray();
           }
@@ -1164,7 +1164,7 @@ namespace BlobStorage
       if (parts.Count > 0)
       {
         if (leadingLineBreak)
-          CurPartLocal(output, Defaults.bbz);
+          CurPartLocal(output, Defaults.CrLfBytes);
         byte[] lbbnd = StringUtil.Pd("--" + GetBoundary());
         CurPartLocal(output, lbbnd);
         progress = 0;
@@ -1174,11 +1174,11 @@ namespace BlobStorage
         for (int x = 0; x < parts.Count; x++)
         {
           MimePart curPart = GetPart(x);
-          CurPartLocal(output, Defaults.bbz);
+          CurPartLocal(output, Defaults.CrLfBytes);
           CurPartLocal(output, StringUtil.Pd(InternallyWriteMimeHeaders(curPart)));
-          CurPartLocal(output, Defaults.bbz);
+          CurPartLocal(output, Defaults.CrLfBytes);
           InternallyWriteMimePartBody(output, x);
-          CurPartLocal(output, Defaults.bbz);
+          CurPartLocal(output, Defaults.CrLfBytes);
           CurPartLocal(output, lbbnd);
         }
         CurPartLocal(output, StringUtil.Pd("--\r\n"));
@@ -1193,7 +1193,7 @@ namespace BlobStorage
       if (parts.Count > 0)
       {
         if (leadingLineBreak)
-          await CurPartLocalAsync(output, Defaults.bbz);
+          await CurPartLocalAsync(output, Defaults.CrLfBytes);
         byte[] lbbnd = StringUtil.Pd("--" + GetBoundary());
         await CurPartLocalAsync(output, lbbnd);
         progress = 0;
@@ -1203,11 +1203,11 @@ namespace BlobStorage
         for (int x = 0; x < parts.Count; x++)
         {
           MimePart curPart = GetPart(x);
-          await CurPartLocalAsync(output, Defaults.bbz);
+          await CurPartLocalAsync(output, Defaults.CrLfBytes);
           await CurPartLocalAsync(output, StringUtil.Pd(InternallyWriteMimeHeaders(curPart)));
-          await CurPartLocalAsync(output, Defaults.bbz);
+          await CurPartLocalAsync(output, Defaults.CrLfBytes);
           await WritePartBodyAsync(output, x);
-          await CurPartLocalAsync(output, Defaults.bbz);
+          await CurPartLocalAsync(output, Defaults.CrLfBytes);
           await CurPartLocalAsync(output, lbbnd);
         }
         await CurPartLocalAsync(output, StringUtil.Pd("--\r\n"));

@@ -7,7 +7,7 @@ namespace BlobStorage
     {
         private async Task WriteLoopAsync(byte[] buffer, bool flush)
         {
-            if (this.bck != null) {
+            if (this.heldError != null) {
                 return;
             }
 
@@ -117,10 +117,10 @@ namespace BlobStorage
                 case 0:
                     break;
                 case 1:
-                    await this.dF(error ?? (this.bck != null ? this.bck : new MailException(32000, "Could not establish connection.")));
+                    await this.dF(error ?? (this.heldError != null ? this.heldError : new MailException(32000, "Could not establish connection.")));
                     break;
                 default:
-                    await this.dh(this.bck);
+                    await this.dh(this.heldError);
                     break;
             }
 
@@ -214,8 +214,8 @@ namespace BlobStorage
                     if (!isSecure) {
                         SslConnection platformSession;
                         platformSession = (SslConnection)session;
-                        if (platformSession.E() != null) {
-                            throw platformSession.E();
+                        if (platformSession.GetHeldError() != null) {
+                            throw platformSession.GetHeldError();
                         }
 
                     }
@@ -278,7 +278,7 @@ namespace BlobStorage
                             {
                                 case 1:
                                     this.handshakeCount = 2;
-                                    this.connection.gv(Defaults.bbz);
+                                    this.connection.gv(Defaults.CrLfBytes);
                                     await this.connection.gw(true);
                                     return;
                                 case 2:
@@ -296,7 +296,7 @@ namespace BlobStorage
                 }
                 catch (System.Exception cs) {
                     this.V(cs);
-                    await this.dF(this.E());
+                    await this.dF(this.GetHeldError());
                     try {
                         await this.connection.RunSessionAsync(false, false);
                     }

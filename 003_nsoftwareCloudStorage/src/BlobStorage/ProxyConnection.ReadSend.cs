@@ -68,7 +68,7 @@ namespace BlobStorage {
       while (expectedHost == null)
       {
         if (!IsConnected())
-          throw bck == null ? new MailException(32000, "Connection closed.") : bck;
+          throw heldError == null ? new MailException(32000, "Connection closed.") : heldError;
         await WaitForTimeoutAsync();
       }
       retryWindow = 0;
@@ -222,7 +222,7 @@ namespace BlobStorage {
         }
 
         if (reconnect && connectionState != 2)
-          i();
+          ThrowPendingError();
       }
       finally
       {

@@ -686,7 +686,7 @@ namespace BlobStorage
                                         switch (this.Phase)
                                         {
                                             case 1:
-                                                this.Owner.connection.gv(Defaults.bby);
+                                                this.Owner.connection.gv(Defaults.BlankLineBytes);
                                                 this.Owner.recvQueue.Reset();
                                                 this.Owner.tempBuffer = null;
                                                 pending = this.Owner.SendProxyConnectAsync();

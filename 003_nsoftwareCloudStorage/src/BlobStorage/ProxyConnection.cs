@@ -326,7 +326,7 @@ namespace BlobStorage {
 		}
 
 		public override void OnGuiChanged(bool aa) {
-			if (aa && !bco) {
+			if (aa && !isDisposed) {
 				try {
 					TaskHelper.a(ConnectInternalAsync(false, false));
 				}
@@ -1186,10 +1186,10 @@ namespace BlobStorage {
 		{
 			if (error == null)
 			{
-				lock (t) bck = null;
+				lock (t) heldError = null;
 				return;
 			}
-			base.V(error as MailException ?? new MailException(error));
+			base.KeepError(error as MailException ?? new MailException(error));
 		}
 
 
@@ -1387,7 +1387,7 @@ namespace BlobStorage {
 
 		private async Task k(byte[] data, bool endOfLine)
 		{
-			connection.gv(Defaults.bby);
+			connection.gv(Defaults.BlankLineBytes);
 			await y(data, endOfLine);
 		}
 

@@ -377,7 +377,7 @@ namespace BlobStorage
             await this.sendSemaphore.WaitAsync();
             try
             {
-                i();
+                ThrowPendingError();
                 if (inHandshake)
                 {
                     // In a blocking socket, datain() would block until
@@ -1165,7 +1165,7 @@ namespace BlobStorage
             }
             catch (Exception ex)
             {
-                V(new MailException(ex));
+                KeepError(new MailException(ex));
             }
         }
 
@@ -1380,7 +1380,7 @@ namespace BlobStorage
                     ex = new MailException(l);
                 }
 
-                this.V(ex);
+                this.KeepError(ex);
             }
 
             if (this.events != null && this.events is ProxyConnection)

@@ -647,7 +647,7 @@ namespace BlobStorage
             while (closeState != 0)
                 await FlushPendingAsync(1);
 
-            owner.bck = null;
+            owner.heldError = null;
 
             readPosition = scanPosition = writePosition = 0;
             closeState = 0;
@@ -770,7 +770,7 @@ namespace BlobStorage
                         }
                         catch (Exception e)
                         {
-                            if (!(Defaults.R() && localPort == 0))
+                            if (!(Defaults.IsNotWindows() && localPort == 0))
                             {
                                 string message = localPort != 0
                                     ? string.Format("Could not bind to LocalAddress or LocalPort ({0}:{1}). Error: {2}", localIPAddr, localPort, e.Message)
@@ -941,7 +941,7 @@ namespace BlobStorage
             }
             catch (Exception ex)
             {
-                owner.bck = new MailException(ex);
+                owner.heldError = new MailException(ex);
             }
         }
 
@@ -969,10 +969,10 @@ namespace BlobStorage
             }
             catch (Exception ex)
             {
-                owner.bck = new MailException(ex);
+                owner.heldError = new MailException(ex);
             }
 
-            owner.i();
+            owner.ThrowPendingError();
             TriggerWaiter();
         }
 

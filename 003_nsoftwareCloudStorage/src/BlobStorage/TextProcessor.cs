@@ -39,10 +39,10 @@ namespace BlobStorage {
       }
     }
 
-    public override void F(bool value) {
-      xml.F(value);
-      streamWriter.F(value);
-      base.F(value);
+    public override void SetDisposed(bool value) {
+      xml.SetDisposed(value);
+      streamWriter.SetDisposed(value);
+      base.SetDisposed(value);
     }
 
     public void SetDeferredOutput(bool value) {

@@ -289,7 +289,7 @@ internal class TransferClient : ProxyConnection
         case 0:
           throw error;
         case 1:
-          this.M(error);
+          this.FireAndKeepError(error);
           break;
       }
     }
@@ -506,7 +506,7 @@ internal class TransferClient : ProxyConnection
 
   internal virtual async Task ResetState3()
   {
-    this.i();
+    this.ThrowPendingError();
     this.receivedLine = null;
     if (buffer.GetLength() > 0 && this.TryReceive())
     {
@@ -519,7 +519,7 @@ internal class TransferClient : ProxyConnection
     {
       if (!this.IsConnected())
       {
-        throw this.bck == null ? new MailException(32000, "Connection closed.") : this.bck;
+        throw this.heldError == null ? new MailException(32000, "Connection closed.") : this.heldError;
       }
 
       await this.WaitForTimeoutAsync();
@@ -528,7 +528,7 @@ internal class TransferClient : ProxyConnection
 
   internal virtual async Task RunLoopAsync()
   {
-    this.i();
+    this.ThrowPendingError();
     this.receivedLine = null;
     if (this.buffer.GetLength() > 0)
     {
@@ -576,7 +576,7 @@ internal class TransferClient : ProxyConnection
 
   public override async Task ReportChunkAsync(int count, byte[] data)
   {
-    if (this.bck == null)
+    if (this.heldError == null)
     {
       this.bytesTransferred = this.bytesTransferred + count;
       this.OnBlockReceived(0, this.bytesTransferred, data);

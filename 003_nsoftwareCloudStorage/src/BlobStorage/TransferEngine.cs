@@ -1355,7 +1355,7 @@ if (k0 == 8) {
 		}
 
 		protected internal void WriteLineEnding(TextBuffer3 k) {
-			k.m(StringUtil.PL(Defaults.bbz));
+			k.m(StringUtil.PL(Defaults.CrLfBytes));
 		}
 
 		protected internal void JoinValues(StringList k, String k0, TextBuffer3 k1) {

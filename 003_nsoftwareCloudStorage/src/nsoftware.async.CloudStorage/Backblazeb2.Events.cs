@@ -14,7 +14,7 @@ namespace nsoftware.@async.CloudStorage {
 		public void FireMetadataList(string bucketId, string fileId, string name, string value) {
 			if (metadataListHandler != null) {
 				Backblazeb2MetadataListEventArgs e = new Backblazeb2MetadataListEventArgs();
-				e.Charset = obj.Og();
+				e.Charset = obj.GetCodecCharset();
 				e._BucketId = bucketId;
 				e._FileId = fileId;
 				e._Name = name;
@@ -28,7 +28,7 @@ namespace nsoftware.@async.CloudStorage {
 				} catch (Exception ex) {
 					MailException ce = new MailException(ex, -1, "An unhandled error occurred in the MetadataList event handler: " + ex.Message);
 					ReportEventError(ce);
-					obj.M(ce);
+					obj.FireAndKeepError(ce);
 				}
 			}
 		}
@@ -60,7 +60,7 @@ namespace nsoftware.@async.CloudStorage {
 		public void FirePartList(int partNumber, string multipartFileId, long size, long createdTime, string SHA1Hash) {
 			if (partListHandler != null) {
 				Backblazeb2PartListEventArgs e = new Backblazeb2PartListEventArgs();
-				e.Charset = obj.Og();
+				e.Charset = obj.GetCodecCharset();
 				e._PartNumber = partNumber;
 				e._MultipartFileId = multipartFileId;
 				e._Size = size;
@@ -75,7 +75,7 @@ namespace nsoftware.@async.CloudStorage {
 				} catch (Exception ex) {
 					MailException ce = new MailException(ex, -1, "An unhandled error occurred in the PartList event handler: " + ex.Message);
 					ReportEventError(ce);
-					obj.M(ce);
+					obj.FireAndKeepError(ce);
 				}
 			}
 		}
@@ -107,7 +107,7 @@ namespace nsoftware.@async.CloudStorage {
 		public void FireProgress(int direction, long bytesTransferred, long totalBytes, int percentDone) {
 			if (progressHandler != null) {
 				Backblazeb2ProgressEventArgs e = new Backblazeb2ProgressEventArgs();
-				e.Charset = obj.Og();
+				e.Charset = obj.GetCodecCharset();
 				e._Direction = direction;
 				e._BytesTransferred = bytesTransferred;
 				e._TotalBytes = totalBytes;
@@ -121,7 +121,7 @@ namespace nsoftware.@async.CloudStorage {
 				} catch (Exception ex) {
 					MailException ce = new MailException(ex, -1, "An unhandled error occurred in the Progress event handler: " + ex.Message);
 					ReportEventError(ce);
-					obj.M(ce);
+					obj.FireAndKeepError(ce);
 				}
 			}
 		}
@@ -153,7 +153,7 @@ namespace nsoftware.@async.CloudStorage {
 		public void FireSSLServerAuthentication(byte[] certEncoded, string certSubject, string certIssuer, string status, bool[] accept) {
 			if (sslServerAuthHandler != null) {
 				Backblazeb2SSLServerAuthenticationEventArgs e = new Backblazeb2SSLServerAuthenticationEventArgs();
-				e.Charset = obj.Og();
+				e.Charset = obj.GetCodecCharset();
 				e._CertEncodedB = certEncoded;
 				e._CertSubject = certSubject;
 				e._CertIssuer = certIssuer;
@@ -168,7 +168,7 @@ namespace nsoftware.@async.CloudStorage {
 				} catch (Exception ex) {
 					MailException ce = new MailException(ex, -1, "An unhandled error occurred in the SSLServerAuthentication event handler: " + ex.Message);
 					ReportEventError(ce);
-					obj.M(ce);
+					obj.FireAndKeepError(ce);
 				}
 				accept[0] = e._Accept;
 			}
@@ -201,7 +201,7 @@ namespace nsoftware.@async.CloudStorage {
 		public void FireSSLStatus(string message) {
 			if (sslStatusHandler != null) {
 				Backblazeb2SSLStatusEventArgs e = new Backblazeb2SSLStatusEventArgs();
-				e.Charset = obj.Og();
+				e.Charset = obj.GetCodecCharset();
 				e._Message = message;
 				try {
 					if (invoker != null && invoker != SynchronizationContext.Current) {
@@ -212,7 +212,7 @@ namespace nsoftware.@async.CloudStorage {
 				} catch (Exception ex) {
 					MailException ce = new MailException(ex, -1, "An unhandled error occurred in the SSLStatus event handler: " + ex.Message);
 					ReportEventError(ce);
-					obj.M(ce);
+					obj.FireAndKeepError(ce);
 				}
 			}
 		}
@@ -244,7 +244,7 @@ namespace nsoftware.@async.CloudStorage {
 		public void FireStartTransfer(int direction) {
 			if (startTransferHandler != null) {
 				Backblazeb2StartTransferEventArgs e = new Backblazeb2StartTransferEventArgs();
-				e.Charset = obj.Og();
+				e.Charset = obj.GetCodecCharset();
 				e._Direction = direction;
 				try {
 					if (invoker != null && invoker != SynchronizationContext.Current) {
@@ -255,7 +255,7 @@ namespace nsoftware.@async.CloudStorage {
 				} catch (Exception ex) {
 					MailException ce = new MailException(ex, -1, "An unhandled error occurred in the StartTransfer event handler: " + ex.Message);
 					ReportEventError(ce);
-					obj.M(ce);
+					obj.FireAndKeepError(ce);
 				}
 			}
 		}
@@ -287,7 +287,7 @@ namespace nsoftware.@async.CloudStorage {
 		public void FireTransfer(int direction, long bytesTransferred, int percentDone, byte[] text) {
 			if (transferHandler != null) {
 				Backblazeb2TransferEventArgs e = new Backblazeb2TransferEventArgs();
-				e.Charset = obj.Og();
+				e.Charset = obj.GetCodecCharset();
 				e._Direction = direction;
 				e._BytesTransferred = bytesTransferred;
 				e._PercentDone = percentDone;
@@ -301,7 +301,7 @@ namespace nsoftware.@async.CloudStorage {
 				} catch (Exception ex) {
 					MailException ce = new MailException(ex, -1, "An unhandled error occurred in the Transfer event handler: " + ex.Message);
 					ReportEventError(ce);
-					obj.M(ce);
+					obj.FireAndKeepError(ce);
 				}
 			}
 		}
@@ -622,14 +622,14 @@ namespace nsoftware.@async.CloudStorage {
 		public string FileData {
 			get {
 				try {
-					return TextConverter.GetString(obj.GetFileData(), obj.Og());
+					return TextConverter.GetString(obj.GetFileData(), obj.GetCodecCharset());
 				} catch (MailException ex) {
 					throw new CloudStorageBackblazeb2Exception(ex);
 				}
 			}
 			set {
 				try {
-					obj.SetFileData(TextConverter.GetBytes(value, obj.Og()));
+					obj.SetFileData(TextConverter.GetBytes(value, obj.GetCodecCharset()));
 				} catch (MailException ex) {
 					throw new CloudStorageBackblazeb2Exception(ex);
 				}

@@ -165,7 +165,7 @@ namespace nsoftware.@async.CloudStorage {
 		public void FireAppKeyList(string keyId, string keyName, string capabilities, string allowedBucketId, string allowedPrefix, long expirationTime) {
 			if (appKeyListHandler != null) {
 				Backblazeb2AppKeyListEventArgs e = new Backblazeb2AppKeyListEventArgs();
-				e.Charset = obj.Og();
+				e.Charset = obj.GetCodecCharset();
 				e._KeyId = keyId;
 				e._KeyName = keyName;
 				e._Capabilities = capabilities;
@@ -181,7 +181,7 @@ namespace nsoftware.@async.CloudStorage {
 				} catch (Exception ex) {
 					MailException ce = new MailException(ex, -1, "An unhandled error occurred in the AppKeyList event handler: " + ex.Message);
 					ReportEventError(ce);
-					obj.M(ce);
+					obj.FireAndKeepError(ce);
 				}
 			}
 		}
@@ -212,7 +212,7 @@ namespace nsoftware.@async.CloudStorage {
 		public void FireBucketList(string id, string name, string kind, long revision) {
 			if (bucketListHandler != null) {
 				Backblazeb2BucketListEventArgs e = new Backblazeb2BucketListEventArgs();
-				e.Charset = obj.Og();
+				e.Charset = obj.GetCodecCharset();
 				e._Id = id;
 				e._Name = name;
 				e._Kind = kind;
@@ -226,7 +226,7 @@ namespace nsoftware.@async.CloudStorage {
 				} catch (Exception ex) {
 					MailException ce = new MailException(ex, -1, "An unhandled error occurred in the BucketList event handler: " + ex.Message);
 					ReportEventError(ce);
-					obj.M(ce);
+					obj.FireAndKeepError(ce);
 				}
 			}
 		}
@@ -257,7 +257,7 @@ namespace nsoftware.@async.CloudStorage {
 		public void FireEndTransfer(int direction) {
 			if (endTransferHandler != null) {
 				Backblazeb2EndTransferEventArgs e = new Backblazeb2EndTransferEventArgs();
-				e.Charset = obj.Og();
+				e.Charset = obj.GetCodecCharset();
 				e._Direction = direction;
 				try {
 					if (invoker != null && invoker != SynchronizationContext.Current) {
@@ -268,7 +268,7 @@ namespace nsoftware.@async.CloudStorage {
 				} catch (Exception ex) {
 					MailException ce = new MailException(ex, -1, "An unhandled error occurred in the EndTransfer event handler: " + ex.Message);
 					ReportEventError(ce);
-					obj.M(ce);
+					obj.FireAndKeepError(ce);
 				}
 			}
 		}
@@ -299,7 +299,7 @@ namespace nsoftware.@async.CloudStorage {
 		public void FireFileList(string id, string name, string bucketId, long size, string contentType, long createdTime, long modifiedTime, string SHA1Hash, string kind) {
 			if (fileListHandler != null) {
 				Backblazeb2FileListEventArgs e = new Backblazeb2FileListEventArgs();
-				e.Charset = obj.Og();
+				e.Charset = obj.GetCodecCharset();
 				e._Id = id;
 				e._Name = name;
 				e._BucketId = bucketId;
@@ -318,7 +318,7 @@ namespace nsoftware.@async.CloudStorage {
 				} catch (Exception ex) {
 					MailException ce = new MailException(ex, -1, "An unhandled error occurred in the FileList event handler: " + ex.Message);
 					ReportEventError(ce);
-					obj.M(ce);
+					obj.FireAndKeepError(ce);
 				}
 			}
 		}
@@ -349,7 +349,7 @@ namespace nsoftware.@async.CloudStorage {
 		public void FireFragmentComplete(int fragmentNumber, int fragmentCount, bool[] interrupt) {
 			if (fragmentCompleteHandler != null) {
 				Backblazeb2FragmentCompleteEventArgs e = new Backblazeb2FragmentCompleteEventArgs();
-				e.Charset = obj.Og();
+				e.Charset = obj.GetCodecCharset();
 				e._FragmentNumber = fragmentNumber;
 				e._FragmentCount = fragmentCount;
 				e._Interrupt = interrupt[0];
@@ -362,7 +362,7 @@ namespace nsoftware.@async.CloudStorage {
 				} catch (Exception ex) {
 					MailException ce = new MailException(ex, -1, "An unhandled error occurred in the FragmentComplete event handler: " + ex.Message);
 					ReportEventError(ce);
-					obj.M(ce);
+					obj.FireAndKeepError(ce);
 				}
 				interrupt[0] = e._Interrupt;
 			}
@@ -394,7 +394,7 @@ namespace nsoftware.@async.CloudStorage {
 		public void FireHeader(string field, string value) {
 			if (headerHandler != null) {
 				Backblazeb2HeaderEventArgs e = new Backblazeb2HeaderEventArgs();
-				e.Charset = obj.Og();
+				e.Charset = obj.GetCodecCharset();
 				e._Field = field;
 				e._Value = value;
 				try {
@@ -406,7 +406,7 @@ namespace nsoftware.@async.CloudStorage {
 				} catch (Exception ex) {
 					MailException ce = new MailException(ex, -1, "An unhandled error occurred in the Header event handler: " + ex.Message);
 					ReportEventError(ce);
-					obj.M(ce);
+					obj.FireAndKeepError(ce);
 				}
 			}
 		}
@@ -437,7 +437,7 @@ namespace nsoftware.@async.CloudStorage {
 		public void FireLog(int logLevel, string message, string logType) {
 			if (logHandler != null) {
 				Backblazeb2LogEventArgs e = new Backblazeb2LogEventArgs();
-				e.Charset = obj.Og();
+				e.Charset = obj.GetCodecCharset();
 				e._LogLevel = logLevel;
 				e._Message = message;
 				e._LogType = logType;
@@ -450,7 +450,7 @@ namespace nsoftware.@async.CloudStorage {
 				} catch (Exception ex) {
 					MailException ce = new MailException(ex, -1, "An unhandled error occurred in the Log event handler: " + ex.Message);
 					ReportEventError(ce);
-					obj.M(ce);
+					obj.FireAndKeepError(ce);
 				}
 			}
 		}
@@ -481,7 +481,7 @@ namespace nsoftware.@async.CloudStorage {
 		public void FireError(int errorCode, string description) {
 			if (errorHandler != null) {
 				Backblazeb2ErrorEventArgs e = new Backblazeb2ErrorEventArgs();
-				e.Charset = obj.Og();
+				e.Charset = obj.GetCodecCharset();
 				e._ErrorCode = errorCode;
 				e._Description = description;
 				if (invoker != null && invoker != SynchronizationContext.Current) {

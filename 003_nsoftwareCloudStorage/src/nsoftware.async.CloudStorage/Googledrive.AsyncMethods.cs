@@ -27,7 +27,7 @@ namespace nsoftware.@async.CloudStorage {
 				if (!disposed) await ConfigGuard.WaitAsync(cancellationToken);
 				obj.I(cancellationToken);
 
-				var configurationStringValue = await obj.h(configurationString);
+				var configurationStringValue = await obj.ConfigureAsync(configurationString);
 				var configValue = configurationStringValue;
 
 				return configValue;

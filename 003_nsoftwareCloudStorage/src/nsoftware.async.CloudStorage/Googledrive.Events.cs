@@ -29,7 +29,7 @@ namespace nsoftware.@async.CloudStorage {
     public void FireResourceList(string id, string name, string extension, string description, int resourceType, string sharedDriveId, string createdTime, string modifiedTime, long size, bool trashed) {
       if (resourceListHandler != null) {
         GoogledriveResourceListEventArgs e = new GoogledriveResourceListEventArgs();
-        e.Charset = obj.Og();
+        e.Charset = obj.GetCodecCharset();
         e._Id = id;
         e._Name = name;
         e._Extension = extension;
@@ -64,7 +64,7 @@ namespace nsoftware.@async.CloudStorage {
     public void FireSharedDriveList(string id, string name, string createdTime, bool hidden, int capabilities, int restrictions) {
       if (sharedDriveListHandler != null) {
         GoogledriveSharedDriveListEventArgs e = new GoogledriveSharedDriveListEventArgs();
-        e.Charset = obj.Og();
+        e.Charset = obj.GetCodecCharset();
         e._Id = id;
         e._Name = name;
         e._CreatedTime = createdTime;
@@ -95,7 +95,7 @@ namespace nsoftware.@async.CloudStorage {
     public void FireSSLServerAuthentication(byte[] certEncoded, string certSubject, string certIssuer, string status, bool[] accept) {
       if (sslServerAuthHandler != null) {
         GoogledriveSSLServerAuthenticationEventArgs e = new GoogledriveSSLServerAuthenticationEventArgs();
-        e.Charset = obj.Og();
+        e.Charset = obj.GetCodecCharset();
         e._CertEncodedB = certEncoded;
         e._CertSubject = certSubject;
         e._CertIssuer = certIssuer;
@@ -126,7 +126,7 @@ namespace nsoftware.@async.CloudStorage {
     public void FireSSLStatus(string message) {
       if (sslStatusHandler != null) {
         GoogledriveSSLStatusEventArgs e = new GoogledriveSSLStatusEventArgs();
-        e.Charset = obj.Og();
+        e.Charset = obj.GetCodecCharset();
         e._Message = message;
         try {
           if ((invoker != null) && (invoker != SynchronizationContext.Current)) {
@@ -152,7 +152,7 @@ namespace nsoftware.@async.CloudStorage {
     public void FireStartTransfer(int direction) {
       if (startTransferHandler != null) {
         GoogledriveStartTransferEventArgs e = new GoogledriveStartTransferEventArgs();
-        e.Charset = obj.Og();
+        e.Charset = obj.GetCodecCharset();
         e._Direction = direction;
         try {
           if ((invoker != null) && (invoker != SynchronizationContext.Current)) {
@@ -178,7 +178,7 @@ namespace nsoftware.@async.CloudStorage {
     public void FireTransfer(int direction, long bytesTransferred, int percentDone, byte[] text) {
       if (transferHandler != null) {
         GoogledriveTransferEventArgs e = new GoogledriveTransferEventArgs();
-        e.Charset = obj.Og();
+        e.Charset = obj.GetCodecCharset();
         e._Direction = direction;
         e._BytesTransferred = bytesTransferred;
         e._PercentDone = percentDone;

@@ -73,7 +73,7 @@ namespace nsoftware.@async.CloudStorage {
 		public void FireError(int errorCode, string description) {
 			if (errorHandler != null) {
 				GoogledriveErrorEventArgs e = new GoogledriveErrorEventArgs();
-				e.Charset = obj.Og();
+				e.Charset = obj.GetCodecCharset();
 				e._ErrorCode = errorCode;
 				e._Description = description;
 				try {
@@ -97,7 +97,7 @@ namespace nsoftware.@async.CloudStorage {
 		public void FireChangeList(string resourceId, string sharedDriveId, bool removed, string time, int changeType) {
 			if (changeListHandler != null) {
 				GoogledriveChangeListEventArgs e = new GoogledriveChangeListEventArgs();
-				e.Charset = obj.Og();
+				e.Charset = obj.GetCodecCharset();
 				e._ResourceId = resourceId;
 				e._SharedDriveId = sharedDriveId;
 				e._Removed = removed;
@@ -127,7 +127,7 @@ namespace nsoftware.@async.CloudStorage {
 		public void FireEndTransfer(int direction) {
 			if (endTransferHandler != null) {
 				GoogledriveEndTransferEventArgs e = new GoogledriveEndTransferEventArgs();
-				e.Charset = obj.Og();
+				e.Charset = obj.GetCodecCharset();
 				e._Direction = direction;
 				try {
 					if ((invoker != null) && (invoker != SynchronizationContext.Current)) {
@@ -153,7 +153,7 @@ namespace nsoftware.@async.CloudStorage {
 		public void FireFragmentComplete(int fragmentNumber, int fragmentCount, bool[] interrupt) {
 			if (fragmentCompleteHandler != null) {
 				GoogledriveFragmentCompleteEventArgs e = new GoogledriveFragmentCompleteEventArgs();
-				e.Charset = obj.Og();
+				e.Charset = obj.GetCodecCharset();
 				e._FragmentNumber = fragmentNumber;
 				e._FragmentCount = fragmentCount;
 				e._Interrupt = interrupt[0];
@@ -182,7 +182,7 @@ namespace nsoftware.@async.CloudStorage {
 		public void FireHeader(string field, string value) {
 			if (headerHandler != null) {
 				GoogledriveHeaderEventArgs e = new GoogledriveHeaderEventArgs();
-				e.Charset = obj.Og();
+				e.Charset = obj.GetCodecCharset();
 				e._Field = field;
 				e._Value = value;
 				try {
@@ -209,7 +209,7 @@ namespace nsoftware.@async.CloudStorage {
 		public void FireLog(int logLevel, string message, string logType) {
 			if (logHandler != null) {
 				GoogledriveLogEventArgs e = new GoogledriveLogEventArgs();
-				e.Charset = obj.Og();
+				e.Charset = obj.GetCodecCharset();
 				e._LogLevel = logLevel;
 				e._Message = message;
 				e._LogType = logType;
@@ -237,7 +237,7 @@ namespace nsoftware.@async.CloudStorage {
 		public void FirePermissionList(string id, int role, int permissionType, string email, string domain, bool allowFileDiscovery) {
 			if (permissionListHandler != null) {
 				GoogledrivePermissionListEventArgs e = new GoogledrivePermissionListEventArgs();
-				e.Charset = obj.Og();
+				e.Charset = obj.GetCodecCharset();
 				e._Id = id;
 				e._Role = role;
 				e._PermissionType = permissionType;
@@ -268,7 +268,7 @@ namespace nsoftware.@async.CloudStorage {
 		public void FireProgress(int direction, long bytesTransferred, long totalBytes, int percentDone) {
 			if (progressHandler != null) {
 				GoogledriveProgressEventArgs e = new GoogledriveProgressEventArgs();
-				e.Charset = obj.Og();
+				e.Charset = obj.GetCodecCharset();
 				e._Direction = direction;
 				e._BytesTransferred = bytesTransferred;
 				e._TotalBytes = totalBytes;

@@ -40,8 +40,8 @@ namespace nsoftware.@async.CloudStorage {
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
 		[DefaultValue("")]
 		public string ResourceData {
-			get { try {return TextConverter.Decode(obj.GetFileBytes(), obj.Og());} catch (MailException ex) {throw new CloudStorageGoogledriveException(ex);} }
-			set { try {obj.SetFileBytes(TextConverter.Encode(value, obj.Og()));} catch (MailException ex) {throw new CloudStorageGoogledriveException(ex);} }
+			get { try {return TextConverter.Decode(obj.GetFileBytes(), obj.GetCodecCharset());} catch (MailException ex) {throw new CloudStorageGoogledriveException(ex);} }
+			set { try {obj.SetFileBytes(TextConverter.Encode(value, obj.GetCodecCharset()));} catch (MailException ex) {throw new CloudStorageGoogledriveException(ex);} }
 		}
 		public void SetResourceData(byte[] value, int offset, int length) { try { obj.SetFileBytes(StringUtil.CopyRange(value, offset, length)); } catch (MailException ex) { throw new CloudStorageGoogledriveException(ex); } }
 		/// <summary>

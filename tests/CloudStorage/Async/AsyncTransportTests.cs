@@ -106,7 +106,7 @@ namespace BackEnd.Tests.CloudStorage.Async
 				Task.Run(async () =>
 				{
 					await client.ConnectAsync("127.0.0.1", server.Port);
-					client.RT(Defaults.bbz);
+					client.RT(Defaults.CrLfBytes);
 					await client.Rs(false);
 					await client.SendHeadersAsync("GET /chain HTTP/1.0", "\r\n\r\n");
 					Assert.Equal("HTTP/1.0 203 Served Here", client.receivedLine);
@@ -157,7 +157,7 @@ namespace BackEnd.Tests.CloudStorage.Async
 					Task<MailException> reading = Task.Run(async () =>
 					{
 						await client.ConnectAsync("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port);
-						client.RT(Defaults.bbz);
+						client.RT(Defaults.CrLfBytes);
 						await client.Rs(false);
 						try
 						{
@@ -206,7 +206,7 @@ namespace BackEnd.Tests.CloudStorage.Async
 				Task.Run(async () =>
 				{
 					await client.ConnectAsync("backend.test", 8080);
-					client.RT(Defaults.bbz);
+					client.RT(Defaults.CrLfBytes);
 					await client.Rs(false);
 					await client.SendHeadersAsync("GET /tunnel HTTP/1.0", "\r\n\r\n");
 					Assert.Equal("HTTP/1.0 203 Served Here", client.receivedLine);
@@ -324,7 +324,7 @@ namespace BackEnd.Tests.CloudStorage.Async
 				Task.Run(async () =>
 				{
 					await client.ConnectAsync("backend.test", 2121);
-					client.RT(Defaults.bbz);
+					client.RT(Defaults.CrLfBytes);
 					await client.Rs(false);
 					await client.ResetState3();
 					Assert.Equal("220 through the firewall", client.receivedLine);

@@ -12,11 +12,11 @@ namespace BackEnd.Tests.CloudStorage.Async
 		public async Task SettingsReachTheRequestAndUnknownNamesGoToTheBase()
 		{
 			HttpClientSession session = new HttpClientSession(null, new object());
-			await session.h("UserAgent=abc");
-			await session.h("UseChunkedEncoding=yes");
-			Assert.Equal("True", await session.h("UseChunkedEncoding"));
+			await session.ConfigureAsync("UserAgent=abc");
+			await session.ConfigureAsync("UseChunkedEncoding=yes");
+			Assert.Equal("True", await session.ConfigureAsync("UseChunkedEncoding"));
 			Assert.Contains("User-Agent: abc\r\n", await session.U("GET", false));
-			MailException error = await Assert.ThrowsAsync<MailException>(() => session.h("NoSuchSetting=1"));
+			MailException error = await Assert.ThrowsAsync<MailException>(() => session.ConfigureAsync("NoSuchSetting=1"));
 			Assert.Equal(202, error.GetCode());
 		}
 	}

@@ -221,8 +221,8 @@ namespace BackEnd.Tests.CloudStorage.Backblazeb2Async
 				var listed = new List<string>();
 				drive.OnResourceList += (sender, e) => listed.Add(e.Id + "/" + e.Name);
 				var obj = (DriveFileService)typeof(nsoftware.@async.CloudStorage.Googledrive).GetField("obj", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(drive);
-				await obj.h("URL=" + server.BaseUrl);
-				await obj.h("UsePlatformHTTPClient=true");
+				await obj.ConfigureAsync("URL=" + server.BaseUrl);
+				await obj.ConfigureAsync("UsePlatformHTTPClient=true");
 				drive.Authorization = "Bearer " + server.Token;
 				obj.SetFileBytes(Encoding.ASCII.GetBytes("through the platform client"));
 				string id = await obj.CopyFileAsync("d.txt", "text/plain");

@@ -64,7 +64,7 @@ namespace BackEnd.Tests.CloudStorage.Googledrive
 			// the async Googledrive hands out the same list types over its own engine's records
 			var asyncDrive = new nsoftware.@async.CloudStorage.Googledrive();
 			var asyncEngine = (DriveFileService)typeof(nsoftware.@async.CloudStorage.Googledrive).GetField("obj", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(asyncDrive);
-			asyncEngine.h("URL=" + server.BaseUrl).GetAwaiter().GetResult();
+			asyncEngine.ConfigureAsync("URL=" + server.BaseUrl).GetAwaiter().GetResult();
 			asyncEngine.SetAccessToken("Bearer " + server.Token);
 			asyncEngine.ListResources().GetAwaiter().GetResult();                 // ListResources
 			Assert.Equal(new[] { id + "|renamed.txt|11|True" }, asyncDrive.Resources.Select(r => r.Id + "|" + r.Name + "|" + r.Size + "|" + r.Starred).ToArray());

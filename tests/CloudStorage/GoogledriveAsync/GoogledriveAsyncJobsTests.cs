@@ -52,7 +52,7 @@ namespace BackEnd.Tests.CloudStorage.GoogledriveAsync
 				obj.SetOverwrite(false);
 				obj.SetSslProvider(0);
 				obj.SetTimeout(60);
-				obj.h("URL=" + server.BaseUrl).GetAwaiter().GetResult();
+				obj.ConfigureAsync("URL=" + server.BaseUrl).GetAwaiter().GetResult();
 				obj.SetAccessToken("Bearer " + server.Token);
 			}
 			catch (Exception)
@@ -152,7 +152,7 @@ namespace BackEnd.Tests.CloudStorage.GoogledriveAsync
 		public void ResumableUpload_FiresFragmentComplete_AndCanBeInterrupted()
 		{
 			obj.SetTransferActive(true);
-			obj.h("FragmentSize=4").GetAwaiter().GetResult();
+			obj.ConfigureAsync("FragmentSize=4").GetAwaiter().GetResult();
 			obj.SetFileBytes(Encoding.UTF8.GetBytes("0123456789"));
 			obj.CopyFileAsync("f.txt", "text/plain").GetAwaiter().GetResult();
 			Assert.Equal(new[] { "1/3", "2/3", "3/3" }, owner.Fragments.ToArray());
@@ -174,8 +174,8 @@ namespace BackEnd.Tests.CloudStorage.GoogledriveAsync
 			string folder = Path.Combine(server.DataFolder, "out");
 			Directory.CreateDirectory(folder);
 
-			obj.h("DocsExportFormat=txt").GetAwaiter().GetResult();
-			Assert.Equal("txt", obj.h("DocsExportFormat").GetAwaiter().GetResult());
+			obj.ConfigureAsync("DocsExportFormat=txt").GetAwaiter().GetResult();
+			Assert.Equal("txt", obj.ConfigureAsync("DocsExportFormat").GetAwaiter().GetResult());
 			obj.SetLocalFilePath(Path.Combine(folder, "areport"));
 			obj.DownloadResource(id, "").GetAwaiter().GetResult();
 			Assert.Equal(new[] { "areport.txt" }, Array.ConvertAll(Directory.GetFiles(folder), Path.GetFileName));
@@ -212,14 +212,14 @@ namespace BackEnd.Tests.CloudStorage.GoogledriveAsync
 		[Fact]
 		public void Reset_RestoresTheDefaults()
 		{
-			obj.h("MaxResults=5").GetAwaiter().GetResult();
+			obj.ConfigureAsync("MaxResults=5").GetAwaiter().GetResult();
 			obj.CreateFolder("r", "").GetAwaiter().GetResult();
 			obj.ListResources().GetAwaiter().GetResult();
 			Assert.NotEmpty(obj.GetPermissionEntries());
 			obj.RunSessionAsync().GetAwaiter().GetResult();
-			Assert.Equal("-1", obj.h("MaxResults").GetAwaiter().GetResult());
+			Assert.Equal("-1", obj.ConfigureAsync("MaxResults").GetAwaiter().GetResult());
 			Assert.Empty(obj.GetPermissionEntries());
-			Assert.Equal("https://www.googleapis.com", obj.h("URL").GetAwaiter().GetResult());
+			Assert.Equal("https://www.googleapis.com", obj.ConfigureAsync("URL").GetAwaiter().GetResult());
 		}
 
 		private static byte[] Pattern(int length)

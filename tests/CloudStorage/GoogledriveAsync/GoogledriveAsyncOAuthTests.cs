@@ -51,12 +51,12 @@ namespace BackEnd.Tests.CloudStorage.GoogledriveAsync
 			using (CloudApisServer server = StartServer())
 			{
 				DriveFileService obj = NewEngine(server, nsoftware.CloudStorage.OAuthGrantTypes.cogtClientCredentials);
-				obj.h("OAuthWebServerPort=54321").GetAwaiter().GetResult();
-				obj.h("OAuthUsePKCE=false").GetAwaiter().GetResult();
+				obj.ConfigureAsync("OAuthWebServerPort=54321").GetAwaiter().GetResult();
+				obj.ConfigureAsync("OAuthUsePKCE=false").GetAwaiter().GetResult();
 				obj.RefreshAuthorization().GetAwaiter().GetResult();
-				Assert.Equal("3600", obj.h("OAuthAccessTokenExpiration").GetAwaiter().GetResult());
-				Assert.Equal("54321", obj.h("OAuthWebServerPort").GetAwaiter().GetResult());
-				Assert.Equal("False", obj.h("OAuthUsePKCE").GetAwaiter().GetResult());
+				Assert.Equal("3600", obj.ConfigureAsync("OAuthAccessTokenExpiration").GetAwaiter().GetResult());
+				Assert.Equal("54321", obj.ConfigureAsync("OAuthWebServerPort").GetAwaiter().GetResult());
+				Assert.Equal("False", obj.ConfigureAsync("OAuthUsePKCE").GetAwaiter().GetResult());
 			}
 		}
 
@@ -87,8 +87,8 @@ namespace BackEnd.Tests.CloudStorage.GoogledriveAsync
 
 					// authorization code with PKCE (S256): the stand-in checks the verifier against the challenge
 					DriveFileService code = NewEngine(server, nsoftware.CloudStorage.OAuthGrantTypes.cogtAuthorizationCode);
-					code.h("OAuthUsePKCE=true").GetAwaiter().GetResult();
-					code.h("OAuthPKCEChallengeEncoding=2").GetAwaiter().GetResult();
+					code.ConfigureAsync("OAuthUsePKCE=true").GetAwaiter().GetResult();
+					code.ConfigureAsync("OAuthPKCEChallengeEncoding=2").GetAwaiter().GetResult();
 					code.GetApiService().SetScope("files");
 					code.RefreshAuthorization().GetAwaiter().GetResult();
 					ProfileRequest oauth = code.GetApiService();
