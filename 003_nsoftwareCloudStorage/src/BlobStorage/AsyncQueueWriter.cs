@@ -51,15 +51,15 @@ namespace BlobStorage {
 					queue.m(0);
 					pendingBytes -= data.Length;
 					byte[] sizeLine = StringUtil.Pd(StringUtil.Pk(data.Length) + "\r\n");
-					transport.q(sizeLine, 0, sizeLine.Length, 1);
-					transport.q(data, 0, data.Length, 2);
-					transport.q(Defaults.CrLfBytes, 0, 2, 1);
+					transport.SendAllAsync(sizeLine, 0, sizeLine.Length, 1);
+					transport.SendAllAsync(data, 0, data.Length, 2);
+					transport.SendAllAsync(Defaults.CrLfBytes, 0, 2, 1);
 				}
 			}
 			lock (syncRoot) {
 				byte[] lastLine = StringUtil.Pd(StringUtil.Pk(0) + "\r\n");
-				transport.q(lastLine, 0, lastLine.Length, 1);
-				transport.q(Defaults.CrLfBytes, 0, 2, 1);
+				transport.SendAllAsync(lastLine, 0, lastLine.Length, 1);
+				transport.SendAllAsync(Defaults.CrLfBytes, 0, 2, 1);
 			}
 		}
 	}

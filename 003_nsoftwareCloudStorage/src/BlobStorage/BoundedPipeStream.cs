@@ -53,7 +53,7 @@ namespace BlobStorage {
 						}
 					} else {
 						ThreadUtil.WaitOrDelay(syncRoot, 20);
-						transport.bK();
+						transport.ReadAvailable();
 					}
 				}
 				bufferedBytes -= read;
@@ -71,7 +71,7 @@ namespace BlobStorage {
 			while (closed == false) {
 				lock (syncRoot) {
 					if (bufferedBytes < 8388608) {
-						transport.bK();
+						transport.ReadAvailable();
 					}
 					ThreadUtil.WaitOrDelay(syncRoot, 20);
 				}

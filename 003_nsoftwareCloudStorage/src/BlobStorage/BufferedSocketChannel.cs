@@ -182,48 +182,48 @@ namespace BlobStorage
 		}
 
 		// the socket in use (the owner compares it to see whether a connect has ended)
-		public object gO()
+		public object GetSocket()
 		{
 			return socket;
 		}
 
 		// end-of-line bytes data is delivered by (empty: as it comes)
-		public byte[] bt()
+		public byte[] GetEol()
 		{
 			return eol;
 		}
 
-		public void gv(byte[] value)
+		public void SetEol(byte[] value)
 		{
 			eol = value ?? new byte[0];
 			scanPosition = readPosition;
 		}
 
 		// fixed record length data is delivered by (0: none)
-		public void Oz(int value)
+		public void SetRecordLength(int value)
 		{
 			recordLength = value;
 		}
 
 		// single-line mode: deliver one line at a time and wait to be asked for the next
-		public bool gu()
+		public bool IsSingleLine()
 		{
 			return singleLine;
 		}
 
-		public void Od(bool value)
+		public void SetSingleLine(bool value)
 		{
 			singleLine = value;
 		}
 
 		// a response is due: keep reading while the owner waits for it
-		public void gM(bool value)
+		public void SetResponsePending(bool value)
 		{
 			responsePending = value;
 		}
 
 		// start or stop reading from the socket
-		public async Task gw(bool value)
+		public async Task SetReceivingAsync(bool value)
 		{
 			isHalted = !value;
 			if (!value || socket == null)
@@ -290,12 +290,12 @@ namespace BlobStorage
 		}
 
 		// send all of the data
-		public async Task p(byte[] buffer, int offset, int length)
+		public async Task SendAllAsync(byte[] buffer, int offset, int length)
 		{
-			await q(buffer, offset, length, 0);
+			await SendAllAsync(buffer, offset, length, 0);
 		}
 
-		public async Task q(byte[] buffer, int offset, int length, int timeout)
+		public async Task SendAllAsync(byte[] buffer, int offset, int length, int timeout)
 		{
 			if (activeTransform != null)
 			{
@@ -308,7 +308,7 @@ namespace BlobStorage
 		}
 
 		// put a TLS session on the connection and run its handshake
-		public async Task gR(IAsyncStreamReader session)
+		public async Task AttachTransformAsync(IAsyncStreamReader session)
 		{
 			activeTransform = session;
 			await session.OpenAsync(this);
@@ -331,7 +331,7 @@ namespace BlobStorage
 		}
 
 		// read what the socket has into the connection's buffers
-		public void bK()
+		public void ReadAvailable()
 		{
 			TaskHelper.a(OnReadyAsync());
 		}

@@ -11,7 +11,7 @@ namespace BlobStorage {
 			if ((Data == null) || (Data.Length == 0) || (R == 0)) {
 				try {
 					await Rs(false);
-					connection.gM(false);
+					connection.SetResponsePending(false);
 					await ConnectInternalAsync(false, false);
 				} finally {
 					try {

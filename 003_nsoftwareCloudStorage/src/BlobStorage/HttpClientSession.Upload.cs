@@ -171,7 +171,7 @@ namespace BlobStorage
 		{
 			try
 			{
-				connection.gM(true);
+				connection.SetResponsePending(true);
 				O = 0;
 				await tq(true, 0L);
 				while (IsConnected() && O == 0)
@@ -257,7 +257,7 @@ namespace BlobStorage
 			finally
 			{
 				await Rs(false);
-				connection.gM(false);
+				connection.SetResponsePending(false);
 				int statusNumber = -1;
 				try
 				{

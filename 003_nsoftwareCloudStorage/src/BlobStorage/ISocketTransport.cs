@@ -6,7 +6,7 @@ namespace BlobStorage
 	internal interface ISocketTransport
 	{
 		// read what the socket has into the connection's buffers
-		void bK();
+		void ReadAvailable();
 
 		// --- what ProxyConnection asks of its connection (TcpClientConnection over BufferedSocketChannel)
 		System.Threading.Tasks.Task SetRemoteHostAsync(string host);
@@ -38,18 +38,18 @@ namespace BlobStorage
 		long GetMaxTransferRate();
 		void SetMaxTransferRate(long value);
 		void ReplaceSocket(System.Net.Sockets.Socket socket);
-		object gO();
-		byte[] bt();
-		void gv(byte[] eol);
-		void Oz(int recordLength);
-		bool gu();
-		void Od(bool singleLine);
-		void gM(bool responsePending);
-		System.Threading.Tasks.Task gw(bool receive);
+		object GetSocket();
+		byte[] GetEol();
+		void SetEol(byte[] eol);
+		void SetRecordLength(int recordLength);
+		bool IsSingleLine();
+		void SetSingleLine(bool singleLine);
+		void SetResponsePending(bool responsePending);
+		System.Threading.Tasks.Task SetReceivingAsync(bool receive);
 		System.Threading.Tasks.Task RunSessionAsync(bool connect, bool wait);
-		System.Threading.Tasks.Task p(byte[] buffer, int offset, int length);
-		System.Threading.Tasks.Task q(byte[] buffer, int offset, int length, int timeout);
-		System.Threading.Tasks.Task gR(IAsyncStreamReader session);
+		System.Threading.Tasks.Task SendAllAsync(byte[] buffer, int offset, int length);
+		System.Threading.Tasks.Task SendAllAsync(byte[] buffer, int offset, int length, int timeout);
+		System.Threading.Tasks.Task AttachTransformAsync(IAsyncStreamReader session);
 		System.Threading.Tasks.Task ReleaseTransformAsync();
 		System.Threading.Tasks.Task FlushAsync();
 	}

@@ -78,15 +78,15 @@ namespace BlobStorage
                     }
                 }
                 else {
-                    object lastTarget = this.connection.gO();
-                    while (lastTarget == this.connection.gO() && this.connectionState != 3) {
+                    object lastTarget = this.connection.GetSocket();
+                    while (lastTarget == this.connection.GetSocket() && this.connectionState != 3) {
                         await ThreadUtil.WaitOrDelay(((Defaults)this).t, 100);
                         if (this.connectionState == 2) {
                             await this.X(buffer, flush);
                             break;
                         }
 
-                        if (this.connection.gO() == null) {
+                        if (this.connection.GetSocket() == null) {
                             break;
                         }
                     }
@@ -200,7 +200,7 @@ namespace BlobStorage
             session.SetCertificateName(this.allowedHosts);
             session.SetAllowRenegotiation(this.keyUpdateFlag);
             session.SetCaCertificatePath(this.clientAuthPolicy);
-            await this.connection.gR(session);
+            await this.connection.AttachTransformAsync(session);
 
             if (timeoutSeconds > 0) {
                 long deadlineTicks = Clock.a() + timeoutSeconds * 1000;
@@ -261,7 +261,7 @@ namespace BlobStorage
                 try {
                     // the connect's caller waits until reading is set as the owner asks (at the end), as for TLS
                     this.isLocked = true;
-                    await this.connection.gw(false);
+                    await this.connection.SetReceivingAsync(false);
                     bool retry = true;
                     int timeout = this.StartTicks != 0L ? this.Timeout : 20;
                     if (this.ConnectAsync() > 0) {
@@ -278,8 +278,8 @@ namespace BlobStorage
                             {
                                 case 1:
                                     this.handshakeCount = 2;
-                                    this.connection.gv(Defaults.CrLfBytes);
-                                    await this.connection.gw(true);
+                                    this.connection.SetEol(Defaults.CrLfBytes);
+                                    await this.connection.SetReceivingAsync(true);
                                     return;
                                 case 2:
                                     retry = await this.SetupSslAsync(timeout);
@@ -291,7 +291,7 @@ namespace BlobStorage
                     if (retry) {
                         this.gV();
                         await this.dF(null);
-                        await this.connection.gw(this.isEnabled);
+                        await this.connection.SetReceivingAsync(this.isEnabled);
                     }
                 }
                 catch (System.Exception cs) {

@@ -180,7 +180,7 @@ namespace BlobStorage {
           sendState = 0;
           sendQueue.Reset();
           V(null);
-          await connection.gw(true);
+          await connection.SetReceivingAsync(true);
         }
         else if (connectionState == 0)
         {

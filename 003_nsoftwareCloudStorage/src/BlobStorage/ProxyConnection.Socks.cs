@@ -31,7 +31,7 @@ namespace BlobStorage
                     {
                         int awaitState;
                         this.Owner.serverName = null;
-                        this.Owner.connection.Oz(5);
+                        this.Owner.connection.SetRecordLength(5);
                         if (this.Owner.isSuspended)
                         {
                             this.Owner.localHost = "";
@@ -679,21 +679,21 @@ namespace BlobStorage
                                     }
                                     else
                                     {
-                                        this.Owner.isRenegotiating = this.Owner.connection.gu();
-                                        this.Owner.inputBuffer = this.Owner.connection.bt();
-                                        this.Owner.connection.Od(false);
+                                        this.Owner.isRenegotiating = this.Owner.connection.IsSingleLine();
+                                        this.Owner.inputBuffer = this.Owner.connection.GetEol();
+                                        this.Owner.connection.SetSingleLine(false);
                                         this.Phase = this.Owner.proxy.GetFirewallType();
                                         switch (this.Phase)
                                         {
                                             case 1:
-                                                this.Owner.connection.gv(Defaults.BlankLineBytes);
+                                                this.Owner.connection.SetEol(Defaults.BlankLineBytes);
                                                 this.Owner.recvQueue.Reset();
                                                 this.Owner.tempBuffer = null;
                                                 pending = this.Owner.SendProxyConnectAsync();
                                                 awaitState = 2;
                                                 break;
                                             case 8:
-                                                this.Owner.connection.Od(true);
+                                                this.Owner.connection.SetSingleLine(true);
                                                 this.Owner.recvQueue.Reset();
                                                 this.Owner.tempBuffer = null;
                                                 this.Owner.handshakeState.n();
@@ -702,28 +702,28 @@ namespace BlobStorage
                                                 break;
                                             case 4:
                                             case 5:
-                                                this.Owner.connection.Od(true);
+                                                this.Owner.connection.SetSingleLine(true);
                                                 this.Owner.recvQueue.Reset();
                                                 this.Owner.tempBuffer = null;
                                                 pending = this.Owner.Es();
                                                 awaitState = 4;
                                                 break;
                                             case 2:
-                                                this.Owner.connection.gv(Defaults.bbw);
-                                                this.Owner.connection.Oz(8);
+                                                this.Owner.connection.SetEol(Defaults.bbw);
+                                                this.Owner.connection.SetRecordLength(8);
                                                 pending = this.Owner.EL();
                                                 awaitState = 5;
                                                 break;
                                             case 10:
-                                                this.Owner.connection.gv(Defaults.bbw);
-                                                this.Owner.connection.Oz(8);
+                                                this.Owner.connection.SetEol(Defaults.bbw);
+                                                this.Owner.connection.SetRecordLength(8);
                                                 pending = this.Owner.EW();
                                                 awaitState = 6;
                                                 break;
                                             case 3:
                                                 this.Owner.sendState = 1;
-                                                this.Owner.connection.gv(Defaults.bbw);
-                                                this.Owner.connection.Oz(2);
+                                                this.Owner.connection.SetEol(Defaults.bbw);
+                                                this.Owner.connection.SetRecordLength(2);
                                                 pending = this.Owner.EZ();
                                                 awaitState = 7;
                                                 break;

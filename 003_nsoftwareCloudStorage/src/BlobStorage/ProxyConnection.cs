@@ -1089,7 +1089,7 @@ namespace BlobStorage {
 			}
 			else
 			{
-				await connection.gw(false);
+				await connection.SetReceivingAsync(false);
 			}
 		}
 
@@ -1100,12 +1100,12 @@ namespace BlobStorage {
 
 		internal void RT(byte[] eol)
 		{
-			connection.gv(eol ?? Defaults.bbw);
+			connection.SetEol(eol ?? Defaults.bbw);
 		}
 
 		internal byte[] EI()
 		{
-			return connection.bt();
+			return connection.GetEol();
 		}
 
 		internal void dN(int length)
@@ -1126,8 +1126,8 @@ namespace BlobStorage {
 
 		private Task StartReadingAsync(bool pause)
 		{
-			connection.Od(isConnectPending);
-			if (!pause && connectionState == 2) return connection.gw(isEnabled);
+			connection.SetSingleLine(isConnectPending);
+			if (!pause && connectionState == 2) return connection.SetReceivingAsync(isEnabled);
 			return Task.CompletedTask;
 		}
 
@@ -1322,7 +1322,7 @@ namespace BlobStorage {
 			if (restoreTimeout) ResetSession();
 			try
 			{
-				await connection.q(data, offset, count, mode);
+				await connection.SendAllAsync(data, offset, count, mode);
 			}
 			finally
 			{
@@ -1347,7 +1347,7 @@ namespace BlobStorage {
 		// raw bytes to the socket (the firewall negotiation, before the connection is up)
 		internal Task OF(byte[] data)
 		{
-			return connection.p(data, 0, data.Length);
+			return connection.SendAllAsync(data, 0, data.Length);
 		}
 
 		// the rest of an HTTP CONNECT request: the host, the user agent and the blank line's start
@@ -1376,8 +1376,8 @@ namespace BlobStorage {
 			{
 				throw new MailException(118, "Firewall error. " + statusLine);
 			}
-			connection.Od(isRenegotiating);
-			connection.gv(inputBuffer ?? Defaults.bbw);
+			connection.SetSingleLine(isRenegotiating);
+			connection.SetEol(inputBuffer ?? Defaults.bbw);
 			await FirewallCompleteAsync();
 		}
 
@@ -1387,7 +1387,7 @@ namespace BlobStorage {
 
 		private async Task k(byte[] data, bool endOfLine)
 		{
-			connection.gv(Defaults.BlankLineBytes);
+			connection.SetEol(Defaults.BlankLineBytes);
 			await y(data, endOfLine);
 		}
 
@@ -1430,9 +1430,9 @@ namespace BlobStorage {
 			if (recvQueue.GetLength() < 8) return;
 			byte[] reply = recvQueue.GetRange(0, 8);
 			recvQueue.Reset();
-			connection.Oz(0);
-			connection.Od(isRenegotiating);
-			connection.gv(inputBuffer ?? Defaults.bbw);
+			connection.SetRecordLength(0);
+			connection.SetSingleLine(isRenegotiating);
+			connection.SetEol(inputBuffer ?? Defaults.bbw);
 			ReplyErrorReporter stateMachine = new ReplyErrorReporter();
 			stateMachine.Owner = this;
 			stateMachine.Reply = reply;
@@ -1477,7 +1477,7 @@ namespace BlobStorage {
 		private Task gI()
 		{
 			// the connect reply's first five bytes: version, reply code, reserved, address type, address start
-			connection.Oz(5);
+			connection.SetRecordLength(5);
 			DomainConnectSender stateMachine = new DomainConnectSender();
 			stateMachine.Owner = this;
 			stateMachine.Builder = AsyncTaskMethodBuilder.Create();
@@ -1507,9 +1507,9 @@ namespace BlobStorage {
 			recvQueue.Reset();
 			if (sendState == 4)
 			{
-				connection.Oz(0);
-				connection.Od(isRenegotiating);
-				connection.gv(inputBuffer ?? Defaults.bbw);
+				connection.SetRecordLength(0);
+				connection.SetSingleLine(isRenegotiating);
+				connection.SetEol(inputBuffer ?? Defaults.bbw);
 			}
 			bool addressRead = sendState == 4;
 			AuthNegotiator stateMachine = new AuthNegotiator();
@@ -1534,15 +1534,15 @@ namespace BlobStorage {
 			{
 				case 1:
 					serverName = (first & 255).ToString() + ".";
-					connection.Oz(5);
+					connection.SetRecordLength(5);
 					break;
 				case 3:
 					serverName = "";
-					connection.Oz((first & 255) + 2);
+					connection.SetRecordLength((first & 255) + 2);
 					break;
 				default:
 					serverName = StringUtil.Z(first) + ":";
-					connection.Oz(17);
+					connection.SetRecordLength(17);
 					break;
 			}
 		}
@@ -1596,7 +1596,7 @@ namespace BlobStorage {
 					else
 					{
 						Owner.isEnabled = true;
-						awaiter = Owner.connection.gw(true).GetAwaiter();
+						awaiter = Owner.connection.SetReceivingAsync(true).GetAwaiter();
 						if (!awaiter.IsCompleted)
 						{
 							State = num = 0;
