@@ -12,7 +12,7 @@ namespace BlobStorage
 
 		// ---- used by the TLS connection
 		// seconds since 1970
-		public static long B() { return (long)(DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds; }
+		public static long UnixSeconds() { return (long)(DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds; }
 		// a copy
 		public static byte[] H(byte[] data) { return data == null ? null : (byte[])data.Clone(); }
 		// big-endian integer of length bytes
@@ -26,14 +26,13 @@ namespace BlobStorage
 			if (result.Count == 1 && result[0].Length == 0) return new string[0];
 			return result.ToArray();
 		}
-		public static string[] gM(string text, string separator) { return P(text, separator, true, true); }
 		// lower-case hex text as bytes
-		public static byte[] TH(byte[] data) { return Tx(BitConverter.ToString(data ?? new byte[0]).Replace("-", "").ToLowerInvariant()); }
-		public static string Tv(int value) { return value.ToString("X"); }
+		public static byte[] ToLowerHexBytes(byte[] data) { return Tx(BitConverter.ToString(data ?? new byte[0]).Replace("-", "").ToLowerInvariant()); }
+		public static string ToHexString(int value) { return value.ToString("X"); }
 		// hex of a value, bytes wide
-		public static string gu(int value, int bytes) { return ((uint)value).ToString("X" + (2 * bytes)); }
-		public static string k(uint value, int bytes, bool upper) { string hex = value.ToString("x" + (2 * bytes)); return upper ? hex.ToUpperInvariant() : hex; }
-		public static byte[] bt(byte[] first, byte[] second) { byte[] result = new byte[first.Length + second.Length]; Array.Copy(first, result, first.Length); Array.Copy(second, 0, result, first.Length, second.Length); return result; }
+		public static string ToHexString(int value, int bytes) { return ((uint)value).ToString("X" + (2 * bytes)); }
+		public static string ToHexString(uint value, int bytes, bool upper) { string hex = value.ToString("x" + (2 * bytes)); return upper ? hex.ToUpperInvariant() : hex; }
+		public static byte[] Concat(byte[] first, byte[] second) { byte[] result = new byte[first.Length + second.Length]; Array.Copy(first, result, first.Length); Array.Copy(second, 0, result, first.Length, second.Length); return result; }
 		public static bool gv(byte[] first, byte[] second)
 		{
 			if (first == null || second == null || first.Length != second.Length) return first == second;
@@ -49,14 +48,14 @@ namespace BlobStorage
 		}
 
 		// default charset of the engines
-		public static Encoding c() { return Encoding.Default; }
+		public static Encoding DefaultEncoding() { return Encoding.Default; }
 
 		// ---- charset conversions
 		public static byte[] Tx(string text) { return Latin1.GetBytes(text ?? ""); }
 		public static string Tm(byte[] data) { return data == null ? "" : Latin1.GetString(data); }
-		public static byte[] Ta(string text) { return c().GetBytes(text ?? ""); }
-		public static string TK(byte[] data) { return data == null ? "" : c().GetString(data); }
-		public static string QT(byte[] data, int offset, int length) { return c().GetString(data, offset, length); }
+		public static byte[] Ta(string text) { return DefaultEncoding().GetBytes(text ?? ""); }
+		public static string TK(byte[] data) { return data == null ? "" : DefaultEncoding().GetString(data); }
+		public static string QT(byte[] data, int offset, int length) { return DefaultEncoding().GetString(data, offset, length); }
 		public static byte[] gs(string text, string charset) { return (string.IsNullOrEmpty(charset) ? Encoding.UTF8 : Encoding.GetEncoding(charset)).GetBytes(text ?? ""); }
 		public static string gR(byte[] data, string charset) { return data == null ? "" : Encoding.GetEncoding(charset).GetString(data); }
 		public static string r(byte[] data, int offset, int length, string charset) { return Encoding.GetEncoding(charset).GetString(data, offset, length); }
@@ -77,8 +76,7 @@ namespace BlobStorage
 		}
 
 		// hexadecimal text to number
-		public static long TE(string hex) { return Convert.ToInt64(hex, 16); }
-		public static long Tz(string hex) { return Convert.ToInt64(hex, 16); }
+		public static long ParseHex(string hex) { return Convert.ToInt64(hex, 16); }
 
 
 		public static string ToHex(byte[] data) { return TextBuffer.ToHex(data); }
@@ -119,7 +117,7 @@ namespace BlobStorage
 		}
 
 		// a value of its own for each call, of one length (Azureblob's block ids, each fragment's own)
-		public static string I()
+		public static string NewUniqueId()
 		{
 			return Guid.NewGuid().ToString("N");
 		}

@@ -184,7 +184,7 @@ namespace BlobStorage
 			{
 				while (derived.Length < keyLength)
 				{
-					byte[] input = ByteSlicer.bt(ByteSlicer.bt(previous, passwordBytes), salt);
+					byte[] input = ByteSlicer.Concat(ByteSlicer.Concat(previous, passwordBytes), salt);
 					previous = md5.ComputeHash(input);
 					derived.Write(previous, 0, previous.Length);
 				}

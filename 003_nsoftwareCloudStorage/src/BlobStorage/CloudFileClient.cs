@@ -2614,7 +2614,7 @@ namespace BlobStorage {
     private void SplitSegments(string text, string separator, StringList2 result) {
       result.Clear();
 
-      string[] parts = ByteSlicer.gM(text, separator);
+      string[] parts = ByteSlicer.SplitOn(text, separator);
       for (int i = 0; i <= parts.Length - 1; i++) {
         if (parts[i].Length > 0)
         {

@@ -204,7 +204,7 @@ internal sealed class ConfigEntry
 			{
 			if (s.StartsWith("0x", StringComparison.Ordinal))
 				{
-				return (int)ByteSlicer.TE(ByteSlicer.gX(s, 2));
+				return (int)ByteSlicer.ParseHex(ByteSlicer.gX(s, 2));
 				}
 			return int.Parse(s);
 			}
@@ -224,7 +224,7 @@ internal sealed class ConfigEntry
 			{
 			if (s.StartsWith("0x", StringComparison.Ordinal))
 				{
-				return ByteSlicer.Tz(ByteSlicer.gX(s, 2));
+				return ByteSlicer.ParseHex(ByteSlicer.gX(s, 2));
 				}
 			return Int64.Parse(s);
 			}

@@ -17,7 +17,7 @@ namespace BlobStorage
 		{
 			lock (this.sessions)
 			{
-				this.sessions[ByteSlicer.TH(session.GetSessionId())] = session;
+				this.sessions[ByteSlicer.ToLowerHexBytes(session.GetSessionId())] = session;
 			}
 		}
 
@@ -25,7 +25,7 @@ namespace BlobStorage
 		{
 			lock (this.sessions)
 			{
-				return (TlsResumableSession)this.sessions[ByteSlicer.TH(sessionId)];
+				return (TlsResumableSession)this.sessions[ByteSlicer.ToLowerHexBytes(sessionId)];
 			}
 		}
 	}

@@ -38,7 +38,7 @@ namespace BlobStorage
 		{
 			if (setFromLocale)
 			{
-				if(ByteSlicer.c().CodePage == 932) //Japanese
+				if(ByteSlicer.DefaultEncoding().CodePage == 932) //Japanese
 					SetMode(1);
 				else
 					SetMode(0);
@@ -1108,7 +1108,7 @@ internal sealed class ByteBuffer
         SetBytes(b, offset, length);
     }
 
-    private string encodingName = ByteSlicer.c().WebName;
+    private string encodingName = ByteSlicer.DefaultEncoding().WebName;
 
     private bool collectAfterGrow = false;
 

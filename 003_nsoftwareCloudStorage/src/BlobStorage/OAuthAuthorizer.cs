@@ -995,7 +995,7 @@ namespace BlobStorage {
           string name = param.GetName().ToLower(CultureInfo.InvariantCulture);
           if (name.Equals("access_token")) {
             AccessToken(param.GetValue());
-            string[] parts= ByteSlicer.gM(accessToken, ".");
+            string[] parts= ByteSlicer.SplitOn(accessToken, ".");
             if (parts.Length == 3 && ByteSlicer.Tg(ByteSlicer.Tx(parts[1]))) {
               if (parts[1].Length % 4 == 2) {
                 parts[1] += "==";
@@ -1396,7 +1396,7 @@ namespace BlobStorage {
     
     private string CreateCodeChallenge() {
       this.pkceVerifier = ByteSlicer.x(HashHelper.XB(32));
-      this.pkceVerifier = ByteSlicer.gM(this.pkceVerifier, "=")[0]; //strip off any padding
+      this.pkceVerifier = ByteSlicer.SplitOn(this.pkceVerifier, "=")[0]; //strip off any padding
       // replace '+' with '-'
       this.pkceVerifier = this.pkceVerifier.Replace("+", "-");
       // replace '/' with '_'

@@ -217,7 +217,7 @@ namespace BlobStorage
 
 	protected internal virtual int GetDefaultCharsetMode()
 		{
-		if (ByteSlicer.c().CodePage == 932)
+		if (ByteSlicer.DefaultEncoding().CodePage == 932)
 			{
 			return 1;
 			}

@@ -9,7 +9,7 @@ namespace BlobStorage
 	internal class StringUtil
 	{
 		// default charset
-		public static Encoding U() { return ByteSlicer.c(); }
+		public static Encoding U() { return ByteSlicer.DefaultEncoding(); }
 
 		// ---- text to bytes
 		public static byte[] Pd(string text) { return ByteSlicer.Ta(text); }
@@ -31,8 +31,8 @@ namespace BlobStorage
 		public static string XU(string text, int start) { return ByteSlicer.gX(text, start); }
 
 		// hexadecimal text to number
-		public static long Pv(string hex) { return ByteSlicer.TE(hex); }
-		public static long PQ(string hex) { return ByteSlicer.TE(hex); }
+		public static long Pv(string hex) { return ByteSlicer.ParseHex(hex); }
+		public static long PQ(string hex) { return ByteSlicer.ParseHex(hex); }
 
 		public static bool PU(string text) { return string.IsNullOrEmpty(text); }
 		public static bool pH(string text) { return string.IsNullOrEmpty(text); }
@@ -63,7 +63,7 @@ namespace BlobStorage
 		// --- Amazonglacier (the names the XML reader ContentWriter calls; the same as ByteSlicer's) ---
 		public static string gX(string text, int start) { return ByteSlicer.gX(text, start); }
 		public static string Z(string text, int start, int end) { return ByteSlicer.Z(text, start, end); }
-		public static long TE(string hex) { return ByteSlicer.TE(hex); }
+		public static long TE(string hex) { return ByteSlicer.ParseHex(hex); }
 		public static bool gw(string first, string second) { return ByteSlicer.gw(first, second); }
 		// bytes as text in the named encoding (UTF-8 when the name is empty or unknown)
 		public static string gi(byte[] data, string encoding)

@@ -10,14 +10,14 @@ namespace BlobStorage
 	{
 		private static Encoding Resolve(string charset)
 		{
-			if (charset == null || charset.Length == 0) return ByteSlicer.c();
+			if (charset == null || charset.Length == 0) return ByteSlicer.DefaultEncoding();
 			try
 			{
 				return Encoding.GetEncoding(charset);
 			}
 			catch (ArgumentException)
 			{
-				return ByteSlicer.c();
+				return ByteSlicer.DefaultEncoding();
 			}
 		}
 

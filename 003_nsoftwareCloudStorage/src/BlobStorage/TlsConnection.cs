@@ -499,7 +499,7 @@ namespace BlobStorage
 				};
 				if (status != HostNameMatcher.Ok)
 				{
-					message = "[" + ByteSlicer.Tv((int)status) + "] " + message;
+					message = "[" + ByteSlicer.ToHexString((int)status) + "] " + message;
 				}
 				this.component.FireSSLServerAuthentication(encoded, certificate.ag(), certificate.aU(), message, accept);
 				return accept[0];
@@ -539,7 +539,7 @@ namespace BlobStorage
 				};
 				if (status != HostNameMatcher.Ok)
 				{
-					message = "[" + ByteSlicer.Tv((int)status) + "] " + message;
+					message = "[" + ByteSlicer.ToHexString((int)status) + "] " + message;
 				}
 				this.tlsEvents.M("", encoded, certificate.ag(), certificate.aU(), message, accept);
 				return accept[0];
@@ -1042,7 +1042,7 @@ namespace BlobStorage
 				return;
 			}
 			PacketBuffer message = this.CreateHandshakeHeader(4);
-			byte[] ticket = this.EncryptTicket(this.activeSession.ReadContext.t.Ip(), this.activeSession.ResumptionMasterSecret, ByteSlicer.B());
+			byte[] ticket = this.EncryptTicket(this.activeSession.ReadContext.t.Ip(), this.activeSession.ResumptionMasterSecret, ByteSlicer.UnixSeconds());
 			message.WriteInt32(604800);
 			message.WriteBytes(FipsCryptoFacade.GenerateRandomBytes(4));
 			message.WriteByteValue(0);
@@ -3267,7 +3267,7 @@ namespace BlobStorage
 													}
 													else
 													{
-														this.FireStatus("onServerECDHKeyExchange: Unknown hash algorithm value 0x" + ByteSlicer.Tv(scheme));
+														this.FireStatus("onServerECDHKeyExchange: Unknown hash algorithm value 0x" + ByteSlicer.ToHexString(scheme));
 													}
 												}
 											}
@@ -3356,7 +3356,7 @@ namespace BlobStorage
 										}
 										else
 										{
-											this.FireStatus("onServerDHKeyExchange: Unknown hash algorithm value 0x" + ByteSlicer.Tv(scheme));
+											this.FireStatus("onServerDHKeyExchange: Unknown hash algorithm value 0x" + ByteSlicer.ToHexString(scheme));
 										}
 									}
 								}
@@ -3434,7 +3434,7 @@ namespace BlobStorage
 									}
 									else
 									{
-										this.FireStatus("onServerRSAKeyExchange: Unknown hash algorithm value 0x" + ByteSlicer.Tv(scheme));
+										this.FireStatus("onServerRSAKeyExchange: Unknown hash algorithm value 0x" + ByteSlicer.ToHexString(scheme));
 									}
 								}
 							}
@@ -3636,7 +3636,7 @@ namespace BlobStorage
 			if (!cipher.pD())
 			{
 				text = text + " Hash: " + cipher.pL();
-				text = text + " Hash Strength: " + ByteSlicer.gu(cipher.D(), 4);
+				text = text + " Hash Strength: " + ByteSlicer.ToHexString(cipher.D(), 4);
 			}
 			string keyExchange = "";
 			if (this.isTls13)
@@ -3986,7 +3986,7 @@ namespace BlobStorage
 			}
 			if (!ByteSlicer.pH(this.applicationProtocols))
 			{
-				string[] protocols = ByteSlicer.gM(this.applicationProtocols, ",");
+				string[] protocols = ByteSlicer.SplitOn(this.applicationProtocols, ",");
 				if (protocols.Length != 0)
 				{
 					PacketBuffer protocolList = new PacketBuffer();
@@ -4127,7 +4127,7 @@ namespace BlobStorage
 					}
 					else
 					{
-						this.WriteExtension(extensions, 65281, ByteSlicer.bt(this.clientVerifyData, this.serverVerifyData), 1);
+						this.WriteExtension(extensions, 65281, ByteSlicer.Concat(this.clientVerifyData, this.serverVerifyData), 1);
 					}
 				}
 				if (this.extendedMasterSecret)
@@ -4888,7 +4888,7 @@ namespace BlobStorage
 					"Error verifying ",
 					side,
 					" certificate: ",
-					ByteSlicer.k(status, 4, true),
+					ByteSlicer.ToHexString(status, 4, true),
 					" ",
 					messages[0]
 				});
@@ -5187,7 +5187,7 @@ namespace BlobStorage
 					{
 						continue;
 					}
-					if (ByteSlicer.B() - issued[0] <= 604800L)
+					if (ByteSlicer.UnixSeconds() - issued[0] <= 604800L)
 					{
 						TlsSessionState session = new TlsSessionState();
 						session.Version = 772;
@@ -5274,9 +5274,9 @@ namespace BlobStorage
 			FileStream fileStream = File.Open(this.keyLogFile, FileMode.Append, FileAccess.Write, FileShare.ReadWrite);
 			fileStream.Write(ByteSlicer.Tx(label), 0, label.Length);
 			fileStream.WriteByte(32);
-			fileStream.Write(ByteSlicer.TH(clientRandom), 0, 2 * clientRandom.Length);
+			fileStream.Write(ByteSlicer.ToLowerHexBytes(clientRandom), 0, 2 * clientRandom.Length);
 			fileStream.WriteByte(32);
-			fileStream.Write(ByteSlicer.TH(secret), 0, 2 * secret.Length);
+			fileStream.Write(ByteSlicer.ToLowerHexBytes(secret), 0, 2 * secret.Length);
 			fileStream.WriteByte(10);
 			fileStream.Close();
 		}

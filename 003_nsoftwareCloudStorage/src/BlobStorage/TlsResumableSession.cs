@@ -36,7 +36,7 @@ namespace BlobStorage
 		// whether there is something to resume with
 		public bool CanResume()
 		{
-			if (this.lifetime > 0 && ByteSlicer.B() - this.received > this.lifetime)
+			if (this.lifetime > 0 && ByteSlicer.UnixSeconds() - this.received > this.lifetime)
 			{
 				return false;
 			}
@@ -58,7 +58,7 @@ namespace BlobStorage
 		// obfuscated ticket age in milliseconds (RFC 8446, 4.2.11.1)
 		public long ObfuscatedTicketAge()
 		{
-			return ((ByteSlicer.B() - this.received) * 1000L + this.ageAdd) & 0xFFFFFFFFL;
+			return ((ByteSlicer.UnixSeconds() - this.received) * 1000L + this.ageAdd) & 0xFFFFFFFFL;
 		}
 
 		// a TLS 1.3 ticket
@@ -73,7 +73,7 @@ namespace BlobStorage
 			this.host = host ?? "";
 			this.cipherSuite = cipherSuite;
 			this.tls13 = true;
-			this.received = ByteSlicer.B();
+			this.received = ByteSlicer.UnixSeconds();
 		}
 
 		// a TLS 1.2 session ticket (RFC 5077)
@@ -85,7 +85,7 @@ namespace BlobStorage
 			this.lifetime = lifetime;
 			this.host = host ?? "";
 			this.tls13 = false;
-			this.received = ByteSlicer.B();
+			this.received = ByteSlicer.UnixSeconds();
 		}
 	}
 }

@@ -1799,7 +1799,7 @@ namespace BlobStorage
 
     protected internal void WriteDate(TextBuffer result)
     {
-      result.k(ByteSlicer.I());
+      result.k(ByteSlicer.NewUniqueId());
     }
 
     protected internal void JoinValues(StringList2 values, string separator, TextBuffer result)
