@@ -14,7 +14,7 @@ namespace BlobStorage
 			try
 			{
 				await ClearRequestBodyAsync();
-				bE("Bearer " + ByteSlicer.gg(3, this.accessToken));
+				bE("Bearer " + ByteSlicer.EncodeText(3, this.accessToken));
 
 				SetRequestUrl("https://api.office.com/discovery/v2.0/me/services");
 				await SendRequestAsync(1);
@@ -120,7 +120,7 @@ namespace BlobStorage
 				{
 					SetAccessToken(field.Value());
 					string[] tokenParts = StringUtil.Xn(accessToken, ".");
-					if (tokenParts.Length == 3 && ByteSlicer.Tg(StringUtil.Pd(tokenParts[1])))
+					if (tokenParts.Length == 3 && ByteSlicer.IsBase64Url(StringUtil.Pd(tokenParts[1])))
 					{
 						if (tokenParts[1].Length % 4 == 2)
 						{

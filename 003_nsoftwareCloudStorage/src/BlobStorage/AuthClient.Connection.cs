@@ -29,7 +29,7 @@ namespace BlobStorage
         pair.Clear();
         this.SplitInto(queryParts.GetString(partIndex), "=", pair);
         if (pair.GetCount() == 2) {
-          pair.InsertAt(1, ByteSlicer.TT(pair.GetString(1)));
+          pair.InsertAt(1, ByteSlicer.UrlDecode(pair.GetString(1)));
           this.Pairs.Add(new NameValuePair(pair.GetString(0), pair.GetString(1), false));
         }
       }

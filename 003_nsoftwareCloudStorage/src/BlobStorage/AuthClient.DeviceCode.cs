@@ -126,7 +126,7 @@ internal partial class AuthClient : HttpClientSession {
       return StringUtil.Pe(data.ToArray());
     }
     string encoded;
-    encoded = ByteSlicer.a(data.ToArray());
+    encoded = ByteSlicer.ToBase64Text(data.ToArray());
     return "<img src=\"data:image/png;base64," + encoded + "\" />";
   }
 

@@ -344,7 +344,7 @@ internal partial class AuthClient : HttpClientSession {
 
 	internal bool UsesGrantType(int type) { return type == grantType && (clientProfile == 0 || clientProfile == 3); }
 	internal bool ExpectsAccessToken() { return true; }
-	internal string TransformValue(string input) { return ByteSlicer.gg(3, input); }
+	internal string TransformValue(string input) { return ByteSlicer.EncodeText(3, input); }
 
 	// wait the polling interval (seconds), or a moment between tries of the cache file's lock
 	internal async Task WaitSecondsAsync(int seconds) { await Task.Delay(seconds * 1000); }

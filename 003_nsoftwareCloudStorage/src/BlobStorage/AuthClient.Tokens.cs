@@ -136,7 +136,7 @@ namespace BlobStorage {
             if (this.tokenType != 0) {
                 throw new global::BlobStorage.MailException(806, "Unsupported token type. Only the Bearer token type is allowed.");
             }
-            return "Bearer " + (this.encodeToken ? global::BlobStorage.ByteSlicer.gg(3, this.accessToken) : this.accessToken);
+            return "Bearer " + (this.encodeToken ? global::BlobStorage.ByteSlicer.EncodeText(3, this.accessToken) : this.accessToken);
         }
         public async global::System.Threading.Tasks.Task<string> TransformValueAsync(string input) {
             return this.TransformValue(input);
@@ -237,12 +237,12 @@ namespace BlobStorage {
                 if (this.UsesHostedRedirect()) {
                     this.SetRedirectUri("https://oauth.nsoftware.com/oauth");
                     await this.InitializeAsync();
-                    this.SetState(global::BlobStorage.ByteSlicer.a(global::BlobStorage.ByteSlicer.TO("http://localhost:" + this.GetWebServerPort().ToString())));
+                    this.SetState(global::BlobStorage.ByteSlicer.ToBase64Text(global::BlobStorage.ByteSlicer.TO("http://localhost:" + this.GetWebServerPort().ToString())));
                 }
                 else {
                     if (!this.GetRedirectUri().Equals("")) {
                         await this.InitializeAsync();
-                        this.SetState(global::BlobStorage.ByteSlicer.a(global::BlobStorage.ByteSlicer.TO("http://localhost:" + this.GetWebServerPort().ToString())));
+                        this.SetState(global::BlobStorage.ByteSlicer.ToBase64Text(global::BlobStorage.ByteSlicer.TO("http://localhost:" + this.GetWebServerPort().ToString())));
                     }
                 }
             }

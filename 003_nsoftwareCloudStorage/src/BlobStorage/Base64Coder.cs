@@ -91,7 +91,7 @@ namespace BlobStorage
 			using (System.Security.Cryptography.SHA256 sha = System.Security.Cryptography.SHA256.Create())
 			{
 				byte[] digest = sha.ComputeHash(input);
-				output = encodeDigest ? ByteSlicer.Od(digest, false) : digest;
+				output = encodeDigest ? ByteSlicer.Base64Encode(digest, false) : digest;
 			}
 		}
 

@@ -111,7 +111,7 @@ namespace BlobStorage
 		}
 	
 		// base64 of data, as ASCII bytes (TransferEngine2's encoded digest: Box's "Digest: sha=...")
-		public static byte[] Od(byte[] data, bool lineBreaks)
+		public static byte[] Base64Encode(byte[] data, bool lineBreaks)
 		{
 			return Encoding.ASCII.GetBytes(Convert.ToBase64String(data, lineBreaks ? Base64FormattingOptions.InsertLineBreaks : Base64FormattingOptions.None));
 		}
@@ -122,12 +122,12 @@ namespace BlobStorage
 			return Guid.NewGuid().ToString("N");
 		}
 	
-		// base64 (a) and base64url without padding (x) of data
-		public static string a(byte[] data) { return Convert.ToBase64String(data); }
-		public static string x(byte[] data) { return Convert.ToBase64String(data).TrimEnd('=').Replace('+', '-').Replace('/', '_'); }
+		// base64 (ToBase64Text) and base64url without padding (ToBase64Url) of data
+		public static string ToBase64Text(byte[] data) { return Convert.ToBase64String(data); }
+		public static string ToBase64Url(byte[] data) { return Convert.ToBase64String(data).TrimEnd('=').Replace('+', '-').Replace('/', '_'); }
 
 		// bytes of base64url text
-		public static byte[] m(string text)
+		public static byte[] FromBase64Url(string text)
 		{
 			string value = (text ?? "").Replace('-', '+').Replace('_', '/');
 			switch (value.Length % 4) { case 2: value += "=="; break; case 3: value += "="; break; }
@@ -135,7 +135,7 @@ namespace BlobStorage
 		}
 
 		// whether data is base64url text
-		public static bool Tg(byte[] data)
+		public static bool IsBase64Url(byte[] data)
 		{
 			foreach (byte b in data)
 			{
@@ -145,7 +145,7 @@ namespace BlobStorage
 		}
 
 		// bytes of hex text
-		public static byte[] Tr(string hex)
+		public static byte[] FromHex(string hex)
 		{
 			string digits = (hex ?? "").Replace(" ", "").Replace(":", "");
 			byte[] data = new byte[digits.Length / 2];
@@ -153,30 +153,30 @@ namespace BlobStorage
 			return data;
 		}
 
-		// encode text (gg) or bytes (gC): 3 URL encoding, 14 base64url
-		public static string gg(int kind, string text)
+		// encode text (EncodeText) or bytes (EncodeBytes): 3 URL encoding, 14 base64url
+		public static string EncodeText(int kind, string text)
 		{
 			if (kind == 3) return Uri.EscapeDataString(text ?? "");
-			if (kind == 14) return x(Encoding.UTF8.GetBytes(text ?? ""));
+			if (kind == 14) return ToBase64Url(Encoding.UTF8.GetBytes(text ?? ""));
 			throw new MailProtocolException(202, "Unsupported encoding: " + kind);
 		}
 
-		public static byte[] gC(int kind, byte[] data)
+		public static byte[] EncodeBytes(int kind, byte[] data)
 		{
 			if (kind == 1) return Encoding.ASCII.GetBytes(Convert.ToBase64String(data));
-			if (kind == 14) return Encoding.ASCII.GetBytes(x(data));
+			if (kind == 14) return Encoding.ASCII.GetBytes(ToBase64Url(data));
 			if (kind == 3) return Encoding.ASCII.GetBytes(Uri.EscapeDataString(Encoding.UTF8.GetString(data)));
 			throw new MailProtocolException(202, "Unsupported encoding: " + kind);
 		}
 
 		// URL-decoded text
-		public static string TT(string text) { return Uri.UnescapeDataString((text ?? "").Replace('+', ' ')); }
+		public static string UrlDecode(string text) { return Uri.UnescapeDataString((text ?? "").Replace('+', ' ')); }
 
 		// whether a URL is already percent-encoded
-		public static bool py(string url) { return url != null && System.Text.RegularExpressions.Regex.IsMatch(url, "%[0-9A-Fa-f]{2}"); }
+		public static bool IsPercentEncoded(string url) { return url != null && System.Text.RegularExpressions.Regex.IsMatch(url, "%[0-9A-Fa-f]{2}"); }
 
 		// the address text of a host, as bytes
-		public static byte[] n(string host) { return Encoding.ASCII.GetBytes(host ?? ""); }
+		public static byte[] GetHostBytes(string host) { return Encoding.ASCII.GetBytes(host ?? ""); }
 
 		// the parts of text between separators, optionally trimmed
 		public static string[] U(string text, string separator, bool trim)
@@ -191,7 +191,7 @@ namespace BlobStorage
 		public static byte[] StringToBytes(string text) { return Encoding.UTF8.GetBytes(text ?? ""); }
 
 		// Onedrive (OneDriveClient): whether the bytes are well-formed UTF-8
-		public static bool pa(byte[] data) { try { new UTF8Encoding(false, true).GetString(data ?? new byte[0]); return true; } catch (ArgumentException) { return false; } }
+		public static bool IsUtf8(byte[] data) { try { new UTF8Encoding(false, true).GetString(data ?? new byte[0]); return true; } catch (ArgumentException) { return false; } }
 
 		// Azureblob
 		public static string SubstringFrom(string text, int start) { return gX(text, start); }
@@ -202,16 +202,16 @@ namespace BlobStorage
 		// Box (HeaderParser): the text from start up to end
 		public static string Substring(string text, int start, int end) { return Z(text, start, end); }
 		// transport (MIME: MimeMessage, MimePart2): the four bytes of a number, high byte first
-		public static byte[] pL(int value) { return new byte[] { (byte)(value >> 24), (byte)(value >> 16), (byte)(value >> 8), (byte)value }; }
+		public static byte[] IntToBytes(int value) { return new byte[] { (byte)(value >> 24), (byte)(value >> 16), (byte)(value >> 8), (byte)value }; }
 		// the text of the bytes in the default charset
 		public static string T(byte[] data) { return data == null ? "" : QT(data, 0, data.Length); }
 		// ---- Pkcs12Archive
 		// true when the data is binary DER (a SEQUENCE), not base64 text
-		public static bool Tu(byte[] data) { return data != null && data.Length > 0 && data[0] == 0x30; }
+		public static bool IsDer(byte[] data) { return data != null && data.Length > 0 && data[0] == 0x30; }
 		// the data decoded: 1 from base64 text
-		public static byte[] gt(int encoding, byte[] data) { return encoding == 1 ? Convert.FromBase64String(Tm(data).Replace("\r", "").Replace("\n", "").Trim()) : data; }
+		public static byte[] DecodeData(int encoding, byte[] data) { return encoding == 1 ? Convert.FromBase64String(Tm(data).Replace("\r", "").Replace("\n", "").Trim()) : data; }
 		// the bytes as hexadecimal text
-		public static string x(byte[] data, int offset, int length) { return BitConverter.ToString(data, offset, length).Replace("-", ""); }
+		public static string ToUpperHex(byte[] data, int offset, int length) { return BitConverter.ToString(data, offset, length).Replace("-", ""); }
 
 		// ---- certificate helper, certificate manager, OCSP
 		public static bool IsEmpty(string text) { return pH(text); }
@@ -236,12 +236,10 @@ namespace BlobStorage
 		public static string[] Tokenize(string text, string separator, bool trim, bool skipEmpty) { return P(text, separator, trim, skipEmpty); }
 		// a system store's name as the registry keeps it
 		public static string DecodeStoreName(string name) { return name ?? ""; }
-		public static byte[] FromHex(string hex) { return Tr(hex); }
 		// a serial number given as hex text
-		public static byte[] SerialToBytes(string hex) { return Tr(hex); }
+		public static byte[] SerialToBytes(string hex) { return FromHex(hex); }
 		public static byte[] FromBase64(string text) { return Convert.FromBase64String((text ?? "").Replace("\r", "").Replace("\n", "").Trim()); }
-		public static byte[] Base64Encode(byte[] data, bool lineBreaks) { return Od(data, lineBreaks); }
-		public static byte[] ToBase64(byte[] data) { return Od(data, false); }
+		public static byte[] ToBase64(byte[] data) { return Base64Encode(data, false); }
 		// PEM of DER bytes under a label
 		public static byte[] ToPem(byte[] der, string label) { return gK(der, label); }
 		public static byte[] PemEncode(byte[] der, string label) { return gK(der, label); }
@@ -259,7 +257,7 @@ namespace BlobStorage
 		// bytes (ConvertBytes) or text (ConvertText) encoded: 1 base64, 8 hex
 		public static byte[] ConvertBytes(int kind, byte[] data)
 		{
-			if (kind == 1) return Od(data, false);
+			if (kind == 1) return Base64Encode(data, false);
 			if (kind == 8) return Tx(BitConverter.ToString(data ?? new byte[0]).Replace("-", ""));
 			throw new MailProtocolException(202, "Unsupported encoding: " + kind);
 		}

@@ -144,7 +144,7 @@ namespace BlobStorage
 			MemoryStream macData = new MemoryStream();
 			foreach (byte[] part in new byte[][] { System.Text.Encoding.ASCII.GetBytes(algorithm), System.Text.Encoding.ASCII.GetBytes(encryption), System.Text.Encoding.UTF8.GetBytes(comment), publicBlob, privateBlob })
 			{
-				macData.Write(ByteSlicer.pL(part.Length), 0, 4);
+				macData.Write(ByteSlicer.IntToBytes(part.Length), 0, 4);
 				macData.Write(part, 0, part.Length);
 			}
 			byte[] macKey;

@@ -28,7 +28,7 @@ namespace BlobStorage
             version.M = 2;
             SignedCertificate certificate = new SignedCertificate();
             certificate.a.t.l = version;
-            certificate.a.a.Y = new BigNumber(1, ByteSlicer.pL(serialNumber)).J();
+            certificate.a.a.Y = new BigNumber(1, ByteSlicer.IntToBytes(serialNumber)).J();
             if (issuer == null)
             {
                 certificate.a.N.K = T(subject);
@@ -638,7 +638,7 @@ namespace BlobStorage
                         string hex = ByteSlicer.gX((string)values[i], 1);
                         Asn1StringDecoder decoder = new Asn1StringDecoder();
                         decoder.H(false);
-                        decoder.f(ByteSlicer.Tr(hex));
+                        decoder.f(ByteSlicer.FromHex(hex));
                         hex = a(decoder);
                         values.V(hex, i);
                     }

@@ -665,7 +665,7 @@ internal sealed class MimeMessage : ITimeoutSettings
 		{
 			if ( GetBoundary().Length == 0 )
 			{
-				SetBoundary(boundaryPrefix + ByteSlicer.Tm(ByteSlicer.gC(1, ByteSlicer.pL(random.Next()))));
+				SetBoundary(boundaryPrefix + ByteSlicer.Tm(ByteSlicer.EncodeBytes(1, ByteSlicer.IntToBytes(random.Next()))));
 			}
 		}
 

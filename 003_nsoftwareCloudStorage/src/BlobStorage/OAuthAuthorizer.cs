@@ -521,7 +521,7 @@ namespace BlobStorage {
           if (image.EndsWith(".svg", StringComparison.Ordinal)) {
             return ByteSlicer.TJ(buffer.ToArray());
           } else {
-            string encoded = ByteSlicer.a(buffer.ToArray());
+            string encoded = ByteSlicer.ToBase64Text(buffer.ToArray());
             return "<img src=\"data:image/png;base64," + encoded + "\" />";
           }
 
@@ -871,7 +871,7 @@ namespace BlobStorage {
 
       try {
         Connect();
-        SetAuthorization("Bearer " + ByteSlicer.gg(3, accessToken));
+        SetAuthorization("Bearer " + ByteSlicer.EncodeText(3, accessToken));
         SetUrl("https://api.office.com/discovery/v2.0/me/services");
         SendAction(1);
       } catch (MailProtocolException e) {
@@ -996,7 +996,7 @@ namespace BlobStorage {
           if (name.Equals("access_token")) {
             AccessToken(param.GetValue());
             string[] parts= ByteSlicer.SplitOn(accessToken, ".");
-            if (parts.Length == 3 && ByteSlicer.Tg(ByteSlicer.Tx(parts[1]))) {
+            if (parts.Length == 3 && ByteSlicer.IsBase64Url(ByteSlicer.Tx(parts[1]))) {
               if (parts[1].Length % 4 == 2) {
                 parts[1] += "==";
               } else if (parts[1].Length % 4 == 3) {
@@ -1004,7 +1004,7 @@ namespace BlobStorage {
               }
               bool decoded = true;
               try{
-                jwtPayload = ByteSlicer.Tm(ByteSlicer.m(parts[1]));
+                jwtPayload = ByteSlicer.Tm(ByteSlicer.FromBase64Url(parts[1]));
               }catch(Exception){
                 decoded = false;
               }
@@ -1137,10 +1137,10 @@ namespace BlobStorage {
       if (jwtServiceProvider == 1) {//Google
         CertificateHandle certificate = new CertificateHandle(jwtCertStoreType, jwtCertStore, jwtCertStorePassword, jwtCertSubject);
 
-        AppendJsonField("x5t", ByteSlicer.x(ByteSlicer.Tr(certificate.Hi())), json);
+        AppendJsonField("x5t", ByteSlicer.ToBase64Url(ByteSlicer.FromHex(certificate.Hi())), json);
       }
       EndJson(json);
-      jwt = ByteSlicer.gg(14, json.r());
+      jwt = ByteSlicer.EncodeText(14, json.r());
 
       long now = global::TimePoint.T().L() / 1000;
       json = new CharBuilder();
@@ -1153,10 +1153,10 @@ namespace BlobStorage {
       AppendJsonField("sub", subject, json);
 
       EndJson(json);
-      jwt = jwt + "." + ByteSlicer.gg(14, json.r());
+      jwt = jwt + "." + ByteSlicer.EncodeText(14, json.r());
 
       if (!IsEmpty(jwtSignatureAlgorithm) && ByteSlicer.gw(jwtSignatureAlgorithm, "RS256")) {
-        jwt = jwt + "." + ByteSlicer.TJ(ByteSlicer.gC(14, SignJwt(jwt, jwtCertStoreType, jwtCertStore, jwtCertStorePassword, jwtCertSubject)));
+        jwt = jwt + "." + ByteSlicer.TJ(ByteSlicer.EncodeBytes(14, SignJwt(jwt, jwtCertStoreType, jwtCertStore, jwtCertStorePassword, jwtCertSubject)));
       } else {
         throw new MailProtocolException(814, "Invalid JWT signature algorithm.");
       }
@@ -1395,7 +1395,7 @@ namespace BlobStorage {
     }
     
     private string CreateCodeChallenge() {
-      this.pkceVerifier = ByteSlicer.x(HashHelper.XB(32));
+      this.pkceVerifier = ByteSlicer.ToBase64Url(HashHelper.XB(32));
       this.pkceVerifier = ByteSlicer.SplitOn(this.pkceVerifier, "=")[0]; //strip off any padding
       // replace '+' with '-'
       this.pkceVerifier = this.pkceVerifier.Replace("+", "-");
@@ -1408,7 +1408,7 @@ namespace BlobStorage {
         string challenge = "";
         try {
           byte[] hash = HashHelper.ii("SHA256", ByteSlicer.Ta(this.pkceVerifier));
-          challenge = ByteSlicer.x(hash);
+          challenge = ByteSlicer.ToBase64Url(hash);
         } catch (Exception) {
         }
         return challenge;
@@ -1473,7 +1473,7 @@ namespace BlobStorage {
       if (IsTokenRequired() && IsEmpty(accessToken)) throw new MailProtocolException(801, "The server did not return an access token.");
       if (tokenType != 0) throw new MailProtocolException(806, "Unsupported token type. Only the Bearer token type is allowed.");
 
-      return "Bearer " + ((encodeBearerToken) ? ByteSlicer.gg(3, accessToken) : accessToken);
+      return "Bearer " + ((encodeBearerToken) ? ByteSlicer.EncodeText(3, accessToken) : accessToken);
     }
 
     public string BuildAuthorizationUrl() {
@@ -1583,12 +1583,12 @@ namespace BlobStorage {
           if (UsesHostedRedirect()) {
             RedirectUri("https://oauth.example/oauth"); //force the hosted OAuth app to get the refresh token
             StartWebServer();
-            string localState = ByteSlicer.a(ByteSlicer.TO("http://localhost:" + ServerPort().ToString()));
+            string localState = ByteSlicer.ToBase64Text(ByteSlicer.TO("http://localhost:" + ServerPort().ToString()));
             State(localState);
           } else {
             if (!ResetState().Equals("")) {
               StartWebServer();
-              string localState = ByteSlicer.a(ByteSlicer.TO("http://localhost:" + ServerPort().ToString()));
+              string localState = ByteSlicer.ToBase64Text(ByteSlicer.TO("http://localhost:" + ServerPort().ToString()));
               State(localState);
             }
           }
@@ -2423,7 +2423,7 @@ namespace BlobStorage {
           if (!(pair.GetCount() == 2)) {
             continue;
           }
-          pair.InsertAt(1, ByteSlicer.TT(pair.GetItem(1)));
+          pair.InsertAt(1, ByteSlicer.UrlDecode(pair.GetItem(1)));
           parameters.Add(new OAuthParameter(pair.GetItem(0), pair.GetItem(1), false));
         }
 

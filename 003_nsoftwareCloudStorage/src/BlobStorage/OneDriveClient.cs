@@ -1455,7 +1455,7 @@ namespace BlobStorage {
 					if (reencodeQuery) {
 						name.a();
 						value.a();
-						if (ByteSlicer.pa(value.D())) {
+						if (ByteSlicer.IsUtf8(value.D())) {
 							value.L(value.D());
 						}
 					}

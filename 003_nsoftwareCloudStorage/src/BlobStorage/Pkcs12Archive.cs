@@ -8,8 +8,8 @@ internal sealed class Pkcs12Archive {
     if (data == null || data.Length == 0) {
       return;
     }
-    if (!ByteSlicer.Tu(data)) {
-      data = ByteSlicer.gt(1, data);
+    if (!ByteSlicer.IsDer(data)) {
+      data = ByteSlicer.DecodeData(1, data);
     }
     this.password = password;
     Pkcs12Pfx pfx = new Pkcs12Pfx();
@@ -81,7 +81,7 @@ internal sealed class Pkcs12Archive {
         Asn1StringDecoder value = attribute.b.NM(0);
         byte[] bytes = value.Y;
         if (oid.Equals("1.2.840.113549.1.9.21") && value.N == 4) {
-          return ByteSlicer.x(bytes, 0, bytes.Length).ToString() ?? "";
+          return ByteSlicer.ToUpperHex(bytes, 0, bytes.Length).ToString() ?? "";
         }
         if (oid.Equals("1.2.840.113549.1.9.20") && value.N == 30) {
           string name = ByteSlicer.gR(bytes, "UTF-16BE");

@@ -81,7 +81,7 @@ namespace BlobStorage
 		public static byte[] GetBytes(string text, string charset) { return string.IsNullOrEmpty(charset) ? ByteSlicer.Ta(text) : ByteSlicer.gs(text, charset); }
 		// MimeReader: a path setting (null as empty); the bytes of an int (big endian); bytes as digits
 		// (format 1: hexadecimal); text split at a separator (each piece trimmed when asked)
-		public static byte[] PX(int value) { return ByteSlicer.pL(value); }
+		public static byte[] PX(int value) { return ByteSlicer.IntToBytes(value); }
 		public static byte[] c(int format, byte[] data)
 		{
 			if (format != 1) throw new MailException(202, "Unsupported encoding format: " + format);
@@ -184,7 +184,7 @@ namespace BlobStorage
 		}
 		public static byte[] W(string base64) { return Convert.FromBase64String(base64.Replace("\r", "").Replace("\n", "").Trim()); }
 		// true when data is binary DER (a SEQUENCE), not text
-		public static bool Pg(byte[] data) { return ByteSlicer.Tu(data); }
+		public static bool Pg(byte[] data) { return ByteSlicer.IsDer(data); }
 		// a serial number in hexadecimal text as bytes
 		public static byte[] Po(string hex) { hex = (hex ?? "").Replace(" ", ""); return FromHex(hex.Length % 2 == 1 ? "0" + hex : hex); }
 	

@@ -101,7 +101,7 @@ internal abstract class TcpListenerBase : ISslCertificateSettings
 				throw new MailProtocolException(107, "Cannot change LocalHost when Listening is true.");
 			}
 			LocalHost = host;
-			localAddress.SetAddress(ByteSlicer.n(host));
+			localAddress.SetAddress(ByteSlicer.GetHostBytes(host));
 		}
 	}
 

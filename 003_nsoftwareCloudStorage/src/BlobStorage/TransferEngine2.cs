@@ -554,7 +554,7 @@ namespace BlobStorage
         }
       }
 
-      if (hexEncode) result.k(ByteSlicer.Tm(ByteSlicer.Od(hash, false)));
+      if (hexEncode) result.k(ByteSlicer.Tm(ByteSlicer.Base64Encode(hash, false)));
       else
       {
         result.o();

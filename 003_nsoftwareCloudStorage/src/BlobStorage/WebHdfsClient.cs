@@ -727,7 +727,7 @@ class WebHdfsClient: JsonNodeBase, IResourceCountEventsV2, IBaseTransferEvents, 
       try {
         BuildRequestUrl(url, requestUrl);
 
-        ApplyConfig(ByteSlicer.py(requestUrl.n()) ? "EncodeURL=FALSE" : "EncodeURL=TRUE");
+        ApplyConfig(ByteSlicer.IsPercentEncoded(requestUrl.n()) ? "EncodeURL=FALSE" : "EncodeURL=TRUE");
 
         SetUrl(requestUrl.n());
         AppendPostData(data, 0, length);
