@@ -19,7 +19,7 @@ namespace BlobStorage
 		{
 			this.certificates.Clear();
 			byte[] data = storeType == 11 ? System.IO.File.ReadAllBytes(ByteSlicer.ToFileName(storeData)) : storeData;
-			string text = ByteSlicer.Tm(data);
+			string text = ByteSlicer.ToText(data);
 			if (text.IndexOf("-----BEGIN PKCS7-----", StringComparison.Ordinal) >= 0)
 			{
 				data = CertificateHelper.DecodePem(text, "PKCS7");

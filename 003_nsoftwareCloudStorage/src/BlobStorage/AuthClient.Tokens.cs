@@ -237,12 +237,12 @@ namespace BlobStorage {
                 if (this.UsesHostedRedirect()) {
                     this.SetRedirectUri("https://oauth.nsoftware.com/oauth");
                     await this.InitializeAsync();
-                    this.SetState(global::BlobStorage.ByteSlicer.ToBase64Text(global::BlobStorage.ByteSlicer.TO("http://localhost:" + this.GetWebServerPort().ToString())));
+                    this.SetState(global::BlobStorage.ByteSlicer.ToBase64Text(global::BlobStorage.ByteSlicer.ToUtf8Bytes("http://localhost:" + this.GetWebServerPort().ToString())));
                 }
                 else {
                     if (!this.GetRedirectUri().Equals("")) {
                         await this.InitializeAsync();
-                        this.SetState(global::BlobStorage.ByteSlicer.ToBase64Text(global::BlobStorage.ByteSlicer.TO("http://localhost:" + this.GetWebServerPort().ToString())));
+                        this.SetState(global::BlobStorage.ByteSlicer.ToBase64Text(global::BlobStorage.ByteSlicer.ToUtf8Bytes("http://localhost:" + this.GetWebServerPort().ToString())));
                     }
                 }
             }

@@ -13,8 +13,6 @@ namespace BlobStorage
 		// ---- used by the TLS connection
 		// seconds since 1970
 		public static long UnixSeconds() { return (long)(DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds; }
-		// a copy
-		public static byte[] H(byte[] data) { return data == null ? null : (byte[])data.Clone(); }
 		// big-endian integer of length bytes
 		public static int P(byte[] data, int offset, int length) { int value = 0; for (int i = 0; i < length; i++) value = (value << 8) | data[offset + i]; return value; }
 		// split on a separator, trimming (trim) and dropping empty items (skipEmpty)
@@ -27,47 +25,46 @@ namespace BlobStorage
 			return result.ToArray();
 		}
 		// lower-case hex text as bytes
-		public static byte[] ToLowerHexBytes(byte[] data) { return Tx(BitConverter.ToString(data ?? new byte[0]).Replace("-", "").ToLowerInvariant()); }
+		public static byte[] ToLowerHexBytes(byte[] data) { return ToBytes(BitConverter.ToString(data ?? new byte[0]).Replace("-", "").ToLowerInvariant()); }
 		public static string ToHexString(int value) { return value.ToString("X"); }
 		// hex of a value, bytes wide
 		public static string ToHexString(int value, int bytes) { return ((uint)value).ToString("X" + (2 * bytes)); }
 		public static string ToHexString(uint value, int bytes, bool upper) { string hex = value.ToString("x" + (2 * bytes)); return upper ? hex.ToUpperInvariant() : hex; }
 		public static byte[] Concat(byte[] first, byte[] second) { byte[] result = new byte[first.Length + second.Length]; Array.Copy(first, result, first.Length); Array.Copy(second, 0, result, first.Length, second.Length); return result; }
-		public static bool gv(byte[] first, byte[] second)
+		public static bool AreEqual(byte[] first, byte[] second)
 		{
 			if (first == null || second == null || first.Length != second.Length) return first == second;
 			int diff = 0; for (int i = 0; i < first.Length; i++) diff |= first[i] ^ second[i];
 			return diff == 0;
 		}
-		public static bool pH(string text) { return text == null || text.Length == 0; }
+		public static bool IsEmpty(string text) { return text == null || text.Length == 0; }
 		// PEM text of DER bytes
-		public static byte[] gK(byte[] der, string label)
+		public static byte[] ToPem(byte[] der, string label)
 		{
 			string body = Convert.ToBase64String(der, Base64FormattingOptions.InsertLineBreaks).Replace("\r\n", "\n");
-			return Tx("-----BEGIN " + label + "-----\n" + body + "\n-----END " + label + "-----\n");
+			return ToBytes("-----BEGIN " + label + "-----\n" + body + "\n-----END " + label + "-----\n");
 		}
 
 		// default charset of the engines
 		public static Encoding DefaultEncoding() { return Encoding.Default; }
 
 		// ---- charset conversions
-		public static byte[] Tx(string text) { return Latin1.GetBytes(text ?? ""); }
-		public static string Tm(byte[] data) { return data == null ? "" : Latin1.GetString(data); }
+		public static byte[] ToBytes(string text) { return Latin1.GetBytes(text ?? ""); }
+		public static string ToText(byte[] data) { return data == null ? "" : Latin1.GetString(data); }
 		public static byte[] Ta(string text) { return DefaultEncoding().GetBytes(text ?? ""); }
 		public static string TK(byte[] data) { return data == null ? "" : DefaultEncoding().GetString(data); }
 		public static string QT(byte[] data, int offset, int length) { return DefaultEncoding().GetString(data, offset, length); }
 		public static byte[] gs(string text, string charset) { return (string.IsNullOrEmpty(charset) ? Encoding.UTF8 : Encoding.GetEncoding(charset)).GetBytes(text ?? ""); }
 		public static string gR(byte[] data, string charset) { return data == null ? "" : Encoding.GetEncoding(charset).GetString(data); }
 		public static string r(byte[] data, int offset, int length, string charset) { return Encoding.GetEncoding(charset).GetString(data, offset, length); }
-		public static byte[] TO(string text) { return Encoding.UTF8.GetBytes(text ?? ""); }
-		public static string TJ(byte[] data) { return data == null ? "" : Encoding.UTF8.GetString(data); }
+		public static byte[] ToUtf8Bytes(string text) { return Encoding.UTF8.GetBytes(text ?? ""); }
 		// the network-order bytes of an integer, without leading zero bytes (one byte for 0..255: HeaderParameter's
 		// decoded bytes, EdDSA's context length)
 		public static byte[] Tw(int value) { byte[] data = { (byte)(value >> 24), (byte)(value >> 16), (byte)(value >> 8), (byte)value }; int start = 0; while (start < 3 && data[start] == 0) start++; return T(data, start, 4 - start); }
 
 		// ---- slices
-		public static string Z(string text, int start, int end) { return text.Substring(start, end - start); }
-		public static string gX(string text, int start) { return start >= text.Length ? "" : text.Substring(start); }
+		public static string Slice(string text, int start, int end) { return text.Substring(start, end - start); }
+		public static string SubstringFrom(string text, int start) { return start >= text.Length ? "" : text.Substring(start); }
 		public static byte[] T(byte[] data, int offset, int length)
 		{
 			byte[] result = new byte[length];
@@ -83,7 +80,7 @@ namespace BlobStorage
 
 		public static byte[] CopyOf(byte[] data) { return data == null ? null : (byte[])data.Clone(); }
 
-		public static bool gw(string first, string second) { return string.Equals(first, second, StringComparison.OrdinalIgnoreCase); }
+		public static bool EqualsIgnoreCase(string first, string second) { return string.Equals(first, second, StringComparison.OrdinalIgnoreCase); }
 
 		// ---- 32-bit integers packed big endian (U/Qb) and little endian (L/Qn)
 		public static void U(long value, byte[] data, int offset, int length)
@@ -194,13 +191,12 @@ namespace BlobStorage
 		public static bool IsUtf8(byte[] data) { try { new UTF8Encoding(false, true).GetString(data ?? new byte[0]); return true; } catch (ArgumentException) { return false; } }
 
 		// Azureblob
-		public static string SubstringFrom(string text, int start) { return gX(text, start); }
 		// Amazonglacier (ArchiveData), Hadoopdfs (ResourceData): the length bytes of data from offset
 		public static byte[] Slice(byte[] data, int offset, int length) { byte[] part = new byte[length]; Array.Copy(data, offset, part, 0, length); return part; }
 		public static byte[] CopyBytes(byte[] data, int offset, int length) { return Slice(data, offset, length); }
 
 		// Box (HeaderParser): the text from start up to end
-		public static string Substring(string text, int start, int end) { return Z(text, start, end); }
+		public static string Substring(string text, int start, int end) { return Slice(text, start, end); }
 		// transport (MIME: MimeMessage, MimePart2): the four bytes of a number, high byte first
 		public static byte[] IntToBytes(int value) { return new byte[] { (byte)(value >> 24), (byte)(value >> 16), (byte)(value >> 8), (byte)value }; }
 		// the text of the bytes in the default charset
@@ -209,29 +205,22 @@ namespace BlobStorage
 		// true when the data is binary DER (a SEQUENCE), not base64 text
 		public static bool IsDer(byte[] data) { return data != null && data.Length > 0 && data[0] == 0x30; }
 		// the data decoded: 1 from base64 text
-		public static byte[] DecodeData(int encoding, byte[] data) { return encoding == 1 ? Convert.FromBase64String(Tm(data).Replace("\r", "").Replace("\n", "").Trim()) : data; }
+		public static byte[] DecodeData(int encoding, byte[] data) { return encoding == 1 ? Convert.FromBase64String(ToText(data).Replace("\r", "").Replace("\n", "").Trim()) : data; }
 		// the bytes as hexadecimal text
 		public static string ToUpperHex(byte[] data, int offset, int length) { return BitConverter.ToString(data, offset, length).Replace("-", ""); }
 
 		// ---- certificate helper, certificate manager, OCSP
-		public static bool IsEmpty(string text) { return pH(text); }
-		public static bool EqualsIgnoreCase(string first, string second) { return gw(first, second); }
-		public static bool AreEqual(byte[] first, byte[] second) { return gv(first, second); }
-		public static byte[] Copy(byte[] data) { return H(data); }
-		public static byte[] Clone(byte[] data) { return H(data); }
+		public static byte[] Copy(byte[] data) { return CopyOf(data); }
+		public static byte[] Clone(byte[] data) { return CopyOf(data); }
 		// text as bytes and back, one byte a character
-		public static byte[] ToBytes(string text) { return Tx(text); }
-		public static byte[] GetBytes(string text) { return Tx(text); }
-		public static byte[] EncodeString(string text) { return Tx(text); }
-		public static string ToText(byte[] data) { return Tm(data); }
-		public static string GetString(byte[] data) { return Tm(data); }
-		public static string ToFileName(byte[] data) { return Tm(data); }
+		public static byte[] GetBytes(string text) { return ToBytes(text); }
+		public static byte[] EncodeString(string text) { return ToBytes(text); }
+		public static string GetString(byte[] data) { return ToText(data); }
+		public static string ToFileName(byte[] data) { return ToText(data); }
 		public static string GetStringRange(byte[] data, int offset, int end) { return Latin1.GetString(data, offset, (end < 0 ? data.Length : end) - offset); }
-		public static byte[] ToUtf8Bytes(string text) { return TO(text); }
-		public static string SliceFrom(string text, int start) { return gX(text, start); }
+		public static string SliceFrom(string text, int start) { return SubstringFrom(text, start); }
 		public static string[] Split(string text, string separator) { return P(text, separator, false, false); }
 		public static string[] Split(string text, string separator, bool trim) { return P(text, separator, trim, false); }
-		public static string Slice(string text, int start, int end) { return Z(text, start, end); }
 		public static string[] SplitOn(string text, string separator) { return P(text, separator, true, true); }
 		public static string[] Tokenize(string text, string separator, bool trim, bool skipEmpty) { return P(text, separator, trim, skipEmpty); }
 		// a system store's name as the registry keeps it
@@ -241,8 +230,7 @@ namespace BlobStorage
 		public static byte[] FromBase64(string text) { return Convert.FromBase64String((text ?? "").Replace("\r", "").Replace("\n", "").Trim()); }
 		public static byte[] ToBase64(byte[] data) { return Base64Encode(data, false); }
 		// PEM of DER bytes under a label
-		public static byte[] ToPem(byte[] der, string label) { return gK(der, label); }
-		public static byte[] PemEncode(byte[] der, string label) { return gK(der, label); }
+		public static byte[] PemEncode(byte[] der, string label) { return ToPem(der, label); }
 		// bytes that are not printable text
 		public static bool IsBinary(byte[] data)
 		{
@@ -258,10 +246,10 @@ namespace BlobStorage
 		public static byte[] ConvertBytes(int kind, byte[] data)
 		{
 			if (kind == 1) return Base64Encode(data, false);
-			if (kind == 8) return Tx(BitConverter.ToString(data ?? new byte[0]).Replace("-", ""));
+			if (kind == 8) return ToBytes(BitConverter.ToString(data ?? new byte[0]).Replace("-", ""));
 			throw new MailProtocolException(202, "Unsupported encoding: " + kind);
 		}
-		public static string ConvertText(int kind, string text) { return Tm(ConvertBytes(kind, TO(text))); }
+		public static string ConvertText(int kind, string text) { return ToText(ConvertBytes(kind, ToUtf8Bytes(text))); }
 		// the first length bytes, zero-padded
 		public static byte[] Resize(int length, byte[] data)
 		{
@@ -276,7 +264,7 @@ namespace BlobStorage
 			return new byte[] { (byte)(flags & 0xFF) };
 		}
 		// --- XmlWriterCore takes the text after a position ---
-		public static string Substring(string text, int start) { return gX(text, start); }
+		public static string Substring(string text, int start) { return SubstringFrom(text, start); }
 
 		// ---- SchannelSession, SSLPipeline.cs: PEM text of base64 text (lines of 64 characters)
 		public static byte[] WrapPem(byte[] base64, string label)

@@ -48,7 +48,7 @@ internal sealed class CertificateCollection {
         int certIndex = CertificateHelper.aj(archive.certs, subject);
         if (!(certIndex < 0)) {
           archive.Certificate = new X509CertificateData((CertificateReader) archive.certs[certIndex]);
-          if (!ByteSlicer.pH((string) archive.localKeyIds[certIndex])) {
+          if (!ByteSlicer.IsEmpty((string) archive.localKeyIds[certIndex])) {
             CertificateHelper.aX(archive.PrivateKey, archive.GetKeyBlob((string) archive.localKeyIds[certIndex]));
           }
         } else {
@@ -233,7 +233,7 @@ internal sealed class CertificateCollection {
   }
 
   public void ImportFromText(string text) {
-    ImportRaw(ByteSlicer.TO(text));
+    ImportRaw(ByteSlicer.ToUtf8Bytes(text));
   }
 
   public void ImportRaw(byte[] data) {
@@ -246,7 +246,7 @@ internal sealed class CertificateCollection {
     CertificateHelper.ParseInputData(this, data, password, storeInfo, isText, index);
     inputIndex = index[0];
     if (isText[0]) {
-      pemText = ByteSlicer.TJ(data);
+      pemText = ByteSlicer.BytesToString(data);
       rawData = CertificateHelper.br(pemText);
     } else {
       rawData = data;

@@ -157,7 +157,7 @@ namespace BlobStorage
 			{
 				mac = ByteSlicer.ToHex(hmac.ComputeHash(macData.ToArray()));
 			}
-			if (!ByteSlicer.gw(mac, (string)headers["Private-MAC"]))
+			if (!ByteSlicer.EqualsIgnoreCase(mac, (string)headers["Private-MAC"]))
 			{
 				throw new MailProtocolException(271, CertificateBuilder.LastError);
 			}

@@ -39,7 +39,7 @@ namespace BlobStorage
 
 		public static string ExportPublicKey(SigningKey key)
 		{
-			return ByteSlicer.Tm(ByteSlicer.gK(key.EncodePublicKeyInfo(), "PUBLIC KEY"));
+			return ByteSlicer.ToText(ByteSlicer.ToPem(key.EncodePublicKeyInfo(), "PUBLIC KEY"));
 		}
 
 		public static string FormatKey(SigningKey key)
@@ -90,7 +90,7 @@ namespace BlobStorage
 			if (name == "X509" || name == "PEM")
 			{
 				if (certificate == null && key != null && includeKey) return ByteSlicer.ToBytes(key.ExportPem());
-				string text = ByteSlicer.Tm(ByteSlicer.gK(RequireCertificate(certificate), "CERTIFICATE"));
+				string text = ByteSlicer.ToText(ByteSlicer.ToPem(RequireCertificate(certificate), "CERTIFICATE"));
 				if (includeKey && key != null && key.HasPrivateKey()) text += key.ExportPem();
 				return ByteSlicer.ToBytes(text);
 			}
@@ -166,7 +166,7 @@ namespace BlobStorage
 				return key.ExportPem();
 			}
 			writer.EndSequence();
-			return ByteSlicer.Tm(ByteSlicer.gK(writer.GetEncoded(), label));
+			return ByteSlicer.ToText(ByteSlicer.ToPem(writer.GetEncoded(), label));
 		}
 	}
 }

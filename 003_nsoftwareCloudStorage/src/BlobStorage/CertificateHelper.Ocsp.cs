@@ -45,7 +45,7 @@ internal sealed partial class CertificateHelper {
         }
       }
     }
-    if (issuer == null && !ByteSlicer.pH(issuerCertificates)) {
+    if (issuer == null && !ByteSlicer.IsEmpty(issuerCertificates)) {
       string[] pems = SplitPemCertificates(issuerCertificates);
       for (int i = 0; i < pems.Length; i++) {
         CertificateHandle candidate = new CertificateHandle(7, pems[i], "", "*");

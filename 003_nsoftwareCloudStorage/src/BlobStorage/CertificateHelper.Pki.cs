@@ -35,7 +35,7 @@ namespace BlobStorage
 
 		private static bool BytesEqual(byte[] first, byte[] second)
 		{
-			return ByteSlicer.gv(first, second);
+			return ByteSlicer.AreEqual(first, second);
 		}
 
 		private static byte[] ReadFileBytes(string path)

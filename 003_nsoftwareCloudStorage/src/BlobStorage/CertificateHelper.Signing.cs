@@ -200,7 +200,7 @@ namespace BlobStorage
 
         public static string SignCertificationRequest(byte[] requestData, int serialNumber, int startOffsetDays, int validityDays, CertificateHandle issuer, string algorithm)
         {
-            string text = ByteSlicer.Tm(requestData);
+            string text = ByteSlicer.ToText(requestData);
             byte[] encoded = ag(text, "NEW CERTIFICATE REQUEST");
             if (encoded == null)
                 encoded = ag(text, "CERTIFICATE REQUEST");
@@ -222,7 +222,7 @@ namespace BlobStorage
             try
             {
                 SignedCertificate certificate = CreateCertificate(key, subject, serialNumber, startOffsetDays, validityDays, issuer, extensions, algorithm);
-                return ByteSlicer.Tm(ByteSlicer.gK(certificate.c(), "CERTIFICATE"));
+                return ByteSlicer.ToText(ByteSlicer.ToPem(certificate.c(), "CERTIFICATE"));
             }
             catch (System.Exception ex)
             {
@@ -609,8 +609,8 @@ namespace BlobStorage
                     if (((object)value) == null || !value.Equals("="))
                         return name;
                     value = ReadDistinguishedNameToken(input);
-                    if (key.ToUpper(System.Globalization.CultureInfo.InvariantCulture).StartsWith("OID.", System.StringComparison.Ordinal) && IsOidString(ByteSlicer.gX(key, 4)))
-                        key = ByteSlicer.gX(key, 4);
+                    if (key.ToUpper(System.Globalization.CultureInfo.InvariantCulture).StartsWith("OID.", System.StringComparison.Ordinal) && IsOidString(ByteSlicer.SubstringFrom(key, 4)))
+                        key = ByteSlicer.SubstringFrom(key, 4);
                     if (IsOidString(key) && AttributeAliases.ContainsKey(key))
                         key = J(key);
                     keys.Add(key.ToUpper(System.Globalization.CultureInfo.InvariantCulture));
@@ -635,7 +635,7 @@ namespace BlobStorage
                         keys.V("T", i);
                     if (((string)values[i]).StartsWith("#", System.StringComparison.Ordinal))
                     {
-                        string hex = ByteSlicer.gX((string)values[i], 1);
+                        string hex = ByteSlicer.SubstringFrom((string)values[i], 1);
                         Asn1StringDecoder decoder = new Asn1StringDecoder();
                         decoder.H(false);
                         decoder.f(ByteSlicer.FromHex(hex));

@@ -35,10 +35,10 @@ internal sealed class ConfigEntry
 			}
 		else
 			{
-			name = ByteSlicer.Z(sourceKey, 0, eqPos).Trim();
+			name = ByteSlicer.Slice(sourceKey, 0, eqPos).Trim();
 			if (eqPos < sourceKey.Length - 1)
 				{
-				value = ByteSlicer.gX(sourceKey, eqPos + 1).Trim();
+				value = ByteSlicer.SubstringFrom(sourceKey, eqPos + 1).Trim();
 				}
 
 				#region Unbracketize (Simple) 
@@ -50,7 +50,7 @@ internal sealed class ConfigEntry
 					{
 					lastPos--;
 					}
-				value = ByteSlicer.Z(value, 1, lastPos);
+				value = ByteSlicer.Slice(value, 1, lastPos);
 				if (isXmlItem)
 					{
 					CharBuilder buf = new CharBuilder();
@@ -100,9 +100,9 @@ internal sealed class ConfigEntry
 				}
 			if (rightSub != eqPos)
 				{
-				qualifier = ByteSlicer.Z(name, eqPos + 1, rightSub).Trim();
+				qualifier = ByteSlicer.Slice(name, eqPos + 1, rightSub).Trim();
 				}
-			name = ByteSlicer.Z(name, 0, eqPos) + (rightSub == name.Length ? "" : ByteSlicer.gX(name, rightSub + 1));
+			name = ByteSlicer.Slice(name, 0, eqPos) + (rightSub == name.Length ? "" : ByteSlicer.SubstringFrom(name, rightSub + 1));
 			}
 		#endregion Subscript access 
 
@@ -147,7 +147,7 @@ internal sealed class ConfigEntry
 
 	public bool NameEquals(string input)
 		{
-		return ByteSlicer.gw(name, input);
+		return ByteSlicer.EqualsIgnoreCase(name, input);
 		}
 
 	public string GetName()
@@ -204,7 +204,7 @@ internal sealed class ConfigEntry
 			{
 			if (s.StartsWith("0x", StringComparison.Ordinal))
 				{
-				return (int)ByteSlicer.ParseHex(ByteSlicer.gX(s, 2));
+				return (int)ByteSlicer.ParseHex(ByteSlicer.SubstringFrom(s, 2));
 				}
 			return int.Parse(s);
 			}
@@ -224,7 +224,7 @@ internal sealed class ConfigEntry
 			{
 			if (s.StartsWith("0x", StringComparison.Ordinal))
 				{
-				return ByteSlicer.ParseHex(ByteSlicer.gX(s, 2));
+				return ByteSlicer.ParseHex(ByteSlicer.SubstringFrom(s, 2));
 				}
 			return Int64.Parse(s);
 			}

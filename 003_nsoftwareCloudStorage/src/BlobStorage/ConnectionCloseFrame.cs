@@ -14,7 +14,7 @@ namespace BlobStorage
 			this.FrameType = frameType;
 			this.ErrorCode = errCode;
 			this.FrameType2 = failFrameType;
-			this.ReasonPhrase = ByteSlicer.TO(reasonStr);
+			this.ReasonPhrase = ByteSlicer.ToUtf8Bytes(reasonStr);
 		}
 		public override void ReadPayload(VarIntBuffer r)
 		{
@@ -51,7 +51,7 @@ namespace BlobStorage
 		public string GetErrorDescription()
 		{
 			if (this.ReasonPhrase != null && this.ReasonPhrase.Length != 0)
-				return ByteSlicer.TJ(this.ReasonPhrase);
+				return ByteSlicer.BytesToString(this.ReasonPhrase);
 			else if (this.FrameType != 28)
 				return "No error description";
 			else if (this.ErrorCode >= 256L && this.ErrorCode <= 511L)
@@ -104,7 +104,7 @@ namespace BlobStorage
 			}
 			if (this.ReasonPhrase != null && this.ReasonPhrase.Length != 0)
 			{
-				s += ", Reason: " + ByteSlicer.TJ(this.ReasonPhrase);
+				s += ", Reason: " + ByteSlicer.BytesToString(this.ReasonPhrase);
 			}
 			else
 			{

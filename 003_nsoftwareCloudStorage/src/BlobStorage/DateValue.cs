@@ -18,7 +18,7 @@ namespace BlobStorage
 		{
 			Asn1Detector reader = new Asn1Detector(element);
 			reader.Decode();
-			string text = ByteSlicer.Tm(reader.GetOctets());
+			string text = ByteSlicer.ToText(reader.GetOctets());
 			string[] formats = reader.GetTag() == 0x17
 				? new string[] { "yyMMddHHmmss'Z'", "yyMMddHHmm'Z'" }
 				: new string[] { "yyyyMMddHHmmss'Z'", "yyyyMMddHHmmss.FFF'Z'", "yyyyMMddHHmm'Z'" };

@@ -69,11 +69,11 @@ namespace BlobStorage
 		public void a(EdKeyParameters source, bool includePrivate)
 		{
 			this.pkw = source.pkw;
-			this.N = ByteSlicer.H(source.N);
-			this.O = ByteSlicer.H(source.O);
-			this.A = ByteSlicer.H(source.A);
-			this.s = includePrivate ? ByteSlicer.H(source.s) : null;
-			this.pkv = includePrivate ? ByteSlicer.H(source.pkv) : null;
+			this.N = ByteSlicer.CopyOf(source.N);
+			this.O = ByteSlicer.CopyOf(source.O);
+			this.A = ByteSlicer.CopyOf(source.A);
+			this.s = includePrivate ? ByteSlicer.CopyOf(source.s) : null;
+			this.pkv = includePrivate ? ByteSlicer.CopyOf(source.pkv) : null;
 		}
 
 		// a new key pair of a curve
@@ -182,7 +182,7 @@ namespace BlobStorage
 				EdKeyParameters derived = new EdKeyParameters();
 				derived.a(this, true);
 				derived.G();
-				return ByteSlicer.gv(derived.N, this.N);
+				return ByteSlicer.AreEqual(derived.N, this.N);
 			}
 			EdCurveParameters parameters = this.k();
 			if (parameters == null || this.O == null || this.A == null || this.O.Length == 0 || this.A.Length == 0) return false;

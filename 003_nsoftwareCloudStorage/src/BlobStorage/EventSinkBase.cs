@@ -721,9 +721,9 @@ namespace BlobStorage {
           return;
         bool isFolder = name.EndsWith("/", StringComparison.Ordinal);
         if (isFolder)
-          name = ByteSlicer.Z(name, 0, name.Length - 1);
+          name = ByteSlicer.Slice(name, 0, name.Length - 1);
         if (prefix.e() > 0 && name.StartsWith(prefix.n(), StringComparison.Ordinal))
-          name = ByteSlicer.gX(name, prefix.e());
+          name = ByteSlicer.SubstringFrom(name, prefix.e());
         base.owner.OnDirListItem(name, isFolder, contentLength, lastModified, "");
       }
     }
@@ -751,9 +751,9 @@ namespace BlobStorage {
           return;
         bool isFolder = name.EndsWith("/", StringComparison.Ordinal);
         if (isFolder)
-          name = ByteSlicer.Z(name, 0, name.Length - 1);
+          name = ByteSlicer.Slice(name, 0, name.Length - 1);
         if (prefix.e() > 0 && name.StartsWith(prefix.n(), StringComparison.Ordinal))
-          name = ByteSlicer.gX(name, prefix.e());
+          name = ByteSlicer.SubstringFrom(name, prefix.e());
         base.owner.OnDirListItem(name, isFolder, 0, "", "");
       }
     }
@@ -821,9 +821,9 @@ namespace BlobStorage {
           return;
         bool isFolder = action.Equals("folder");
         if (isFolder && fileName.EndsWith("/", StringComparison.Ordinal))
-          fileName = ByteSlicer.Z(fileName, 0, fileName.Length - 1);
+          fileName = ByteSlicer.Slice(fileName, 0, fileName.Length - 1);
         if (prefix.e() > 0 && fileName.StartsWith(prefix.n(), StringComparison.Ordinal))
-          fileName = ByteSlicer.gX(fileName, prefix.e());
+          fileName = ByteSlicer.SubstringFrom(fileName, prefix.e());
         base.owner.OnDirListItem(fileName, isFolder, contentLength, this.folder.FormatTimestamp(uploadTimestamp), "");
       }
     }

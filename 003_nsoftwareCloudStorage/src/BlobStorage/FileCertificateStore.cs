@@ -20,7 +20,7 @@ namespace BlobStorage
 		{
 			this.certificates.Clear();
 			byte[] data = System.IO.File.ReadAllBytes(ByteSlicer.ToFileName(storeData));
-			string text = ByteSlicer.Tm(data);
+			string text = ByteSlicer.ToText(data);
 			if (text.IndexOf("-----BEGIN CERTIFICATE-----", StringComparison.Ordinal) >= 0)
 			{
 				foreach (byte[] der in CertificateHandle.PemBlocks(text))
@@ -39,7 +39,7 @@ namespace BlobStorage
 		{
 			foreach (X509Certificate2 certificate in this.certificates)
 			{
-				if (certificate.Subject == subject && (thumbprint == null || thumbprint.Length == 0 || ByteSlicer.gv(thumbprint, certificate.GetCertHash())))
+				if (certificate.Subject == subject && (thumbprint == null || thumbprint.Length == 0 || ByteSlicer.AreEqual(thumbprint, certificate.GetCertHash())))
 				{
 					return new StoreCertificate(certificate.RawData, certificate.Subject, new CertificateHandle(certificate.RawData).GetKeyAlgorithm());
 				}

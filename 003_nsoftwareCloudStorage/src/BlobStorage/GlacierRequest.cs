@@ -126,7 +126,7 @@ namespace BlobStorage {
 			}
 		}
 		public byte[] GetResponseState() {
-			return ByteSlicer.Tx(jobOutputText.n());
+			return ByteSlicer.ToBytes(jobOutputText.n());
 		}
 		public ObjectList2 GetJobs() {
 			return jobs;
@@ -313,11 +313,11 @@ namespace BlobStorage {
 			}
 			else if(z.NameEquals("RawRequest") || z.NameEquals("FullRequest")) {
 				if(!HasTransferLog()) throw new MailProtocolException(602, "You must set TransferredRequest to On first.");
-				if(z.IsFlag()) return ByteSlicer.Tm(sentHeaderBytes) + ByteSlicer.Tm(transferLog.ToArray());
+				if(z.IsFlag()) return ByteSlicer.ToText(sentHeaderBytes) + ByteSlicer.ToText(transferLog.ToArray());
 				else return "";
 			}
 			else if(z.NameEquals("RawResponse") || z.NameEquals("FullResponse")) {
-				if(z.IsFlag()) return GetStatusLine() + "\r\n" + GetTransferredHeaders() + "\r\n" + ByteSlicer.TJ(GetResponseBody());
+				if(z.IsFlag()) return GetStatusLine() + "\r\n" + GetTransferredHeaders() + "\r\n" + ByteSlicer.BytesToString(GetResponseBody());
 				else return "";
 			}
 			else if(z.NameEquals("LastCanonicalRequest") && z.IsFlag()) {
@@ -1080,7 +1080,7 @@ namespace BlobStorage {
 				default:
 					break;
 			}
-			SetPostData(ByteSlicer.Tx(z.n()));
+			SetPostData(ByteSlicer.ToBytes(z.n()));
 			GlacierRequestSigner.Sha256Hex(z, payloadHash);
 			if(action == 8 || action == 19) {
 				base.SetCookie("x-amz-content-sha256", payloadHash.n());
@@ -1345,10 +1345,10 @@ namespace BlobStorage {
 			}
 			isJson = this.IsJsonResponse();
 			if(isJson) {
-				json.vi(ByteSlicer.TJ(GetResponseBody()));
+				json.vi(ByteSlicer.BytesToString(GetResponseBody()));
 			}
 			else if(this.IsXmlResponse()) {
-				xml.Parse(ByteSlicer.TJ(GetResponseBody()));
+				xml.Parse(ByteSlicer.BytesToString(GetResponseBody()));
 			}
 		}
 		private bool IsJsonResponse() {

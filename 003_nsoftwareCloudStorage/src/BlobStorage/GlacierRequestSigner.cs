@@ -5,7 +5,7 @@ namespace BlobStorage {
 	// AWS Signature Version 4 signer of the Glacier engine: signs a request (method, URL, query
 	// parameters, headers, payload hash) with the access key, secret key, region and service, and
 	// the hash helpers the engine computes its SHA-256 tree hashes with. A TextBuffer holding raw bytes
-	// holds them one byte a char (Latin-1), as ByteSlicer.Tx/Tm convert them.
+	// holds them one byte a char (Latin-1), as ByteSlicer.ToBytes/Tm convert them.
 	internal sealed class GlacierRequestSigner {
 		private static readonly Encoding Latin1 = Encoding.GetEncoding(28591);
 		private object owner;

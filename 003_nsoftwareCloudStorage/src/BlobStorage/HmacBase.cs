@@ -20,25 +20,25 @@ namespace BlobStorage {
 		}
 
 		public void ConfigureBlockSize(String hashName) {
-			if (ByteSlicer.gw(hashName, "SHA1")) {
+			if (ByteSlicer.EqualsIgnoreCase(hashName, "SHA1")) {
 				blockSize = 64;
 			}
-else if (ByteSlicer.gw(hashName, "SHA224")) {
+else if (ByteSlicer.EqualsIgnoreCase(hashName, "SHA224")) {
 				blockSize = 64;
 			}
-else if (ByteSlicer.gw(hashName, "SHA256")) {
+else if (ByteSlicer.EqualsIgnoreCase(hashName, "SHA256")) {
 				blockSize = 64;
 			}
-else if (ByteSlicer.gw(hashName, "SHA384")) {
+else if (ByteSlicer.EqualsIgnoreCase(hashName, "SHA384")) {
 				blockSize = 128;
 			}
-else if (ByteSlicer.gw(hashName, "SHA512")) {
+else if (ByteSlicer.EqualsIgnoreCase(hashName, "SHA512")) {
 				blockSize = 128;
 			}
-else if (ByteSlicer.gw(hashName, "MD5")) {
+else if (ByteSlicer.EqualsIgnoreCase(hashName, "MD5")) {
 				blockSize = 64;
 			}
-else if (ByteSlicer.gw(hashName, "RIPEMD160")) {
+else if (ByteSlicer.EqualsIgnoreCase(hashName, "RIPEMD160")) {
 				blockSize = 64;
 			}
 else {

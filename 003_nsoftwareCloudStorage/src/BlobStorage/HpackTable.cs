@@ -108,7 +108,7 @@ internal sealed class HpackTable {
   }
 
   private static int EntrySize(string name, string value) {
-    return 32 + ByteSlicer.TO(name).Length + ByteSlicer.TO(value).Length;
+    return 32 + ByteSlicer.ToUtf8Bytes(name).Length + ByteSlicer.ToUtf8Bytes(value).Length;
   }
 }
 }

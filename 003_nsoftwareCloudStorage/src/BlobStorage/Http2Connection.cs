@@ -852,10 +852,10 @@ internal sealed class Http2HeadersFrame : Http2Frame {
 
   public static bool IsConnectionHeader(string name, string value) {
     for (int index = 0; index < connectionHeaders.Length; index++) {
-      if (ByteSlicer.gw(name, connectionHeaders[index])) {
+      if (ByteSlicer.EqualsIgnoreCase(name, connectionHeaders[index])) {
         return true;
       }
-      if (ByteSlicer.gw(name, "te") && !ByteSlicer.gw(value, "trailers")) {
+      if (ByteSlicer.EqualsIgnoreCase(name, "te") && !ByteSlicer.EqualsIgnoreCase(value, "trailers")) {
         return true;
       }
     }
@@ -939,7 +939,7 @@ internal sealed class Http2HeadersFrame : Http2Frame {
       string name = ((HeaderEntry)headerList[index]).a().ToLower(System.Globalization.CultureInfo.InvariantCulture);
       string value = ((HeaderEntry)headerList[index]).T();
       for (int item = 0; item < unindexed.Length; item++) {
-        if (ByteSlicer.gw(name, unindexed[item])) {
+        if (ByteSlicer.EqualsIgnoreCase(name, unindexed[item])) {
           neverIndexed = true;
           break;
         }
@@ -980,7 +980,7 @@ internal sealed class Http2HeadersFrame : Http2Frame {
           else {
             byte[] nameLength = EncodeInteger(name.Length, 7);
             writer.WriteBytes(nameLength);
-            writer.WriteBytes(ByteSlicer.TO(name));
+            writer.WriteBytes(ByteSlicer.ToUtf8Bytes(name));
           }
         }
         if (useHuffman) {
@@ -994,7 +994,7 @@ internal sealed class Http2HeadersFrame : Http2Frame {
         else {
           byte[] valueLength = EncodeInteger(value.Length, 7);
           writer.WriteBytes(valueLength);
-          writer.WriteBytes(ByteSlicer.TO(value));
+          writer.WriteBytes(ByteSlicer.ToUtf8Bytes(value));
         }
         if (!neverIndexed) {
           table.a(name, value);
@@ -1013,7 +1013,7 @@ internal sealed class Http2HeadersFrame : Http2Frame {
       return HuffmanCoder.a(reader.ReadBytes(length));
     }
     else {
-      return ByteSlicer.TJ(reader.ReadBytes(length));
+      return ByteSlicer.BytesToString(reader.ReadBytes(length));
     }
   }
 

@@ -89,7 +89,7 @@ internal sealed class HuffmanCoder {
   }
 
   public static byte[] r(string text) {
-    byte[] data = ByteSlicer.TO(text);
+    byte[] data = ByteSlicer.ToUtf8Bytes(text);
     ByteBuffer4 result = new ByteBuffer4();
     ulong bits = 0;
     int count = 0;
@@ -136,7 +136,7 @@ internal sealed class HuffmanCoder {
     }
     if (depth > 7 || !allOnes)
       throw new MailProtocolException(9, "COMPRESSION_ERROR: invalid Huffman padding.");
-    return ByteSlicer.TJ(result.Q());
+    return ByteSlicer.BytesToString(result.Q());
   }
 }
 }

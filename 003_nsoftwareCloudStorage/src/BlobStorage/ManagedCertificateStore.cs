@@ -35,7 +35,7 @@ namespace BlobStorage
 		{
 			foreach (X509Certificate2 certificate in this.store.Certificates)
 			{
-				if (certificate.Subject == subject && (thumbprint == null || thumbprint.Length == 0 || ByteSlicer.gv(thumbprint, certificate.GetCertHash())))
+				if (certificate.Subject == subject && (thumbprint == null || thumbprint.Length == 0 || ByteSlicer.AreEqual(thumbprint, certificate.GetCertHash())))
 				{
 					return new StoreCertificate(certificate.RawData, certificate.Subject, new CertificateHandle(certificate.RawData).GetKeyAlgorithm());
 				}

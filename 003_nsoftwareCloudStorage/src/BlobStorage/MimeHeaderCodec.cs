@@ -185,13 +185,13 @@ namespace BlobStorage
 					char t = d[i];
 					if(t == ' ' || t == '\t' || t == '\r' || t == '\n') 
                     {
-						k = textKnockback(c, ByteSlicer.Tx(l.r()), k, g);
+						k = textKnockback(c, ByteSlicer.ToBytes(l.r()), k, g);
 						l = new CharBuilder(t.ToString());
 					}
 					else
 						l.hs(t);
 				}
-				textKnockback(c, ByteSlicer.Tx(l.r()), k, g);
+				textKnockback(c, ByteSlicer.ToBytes(l.r()), k, g);
 			}
 			else
 			{
@@ -224,8 +224,8 @@ namespace BlobStorage
 					o.SetAllBytes(EnvironmentInfo.SpaceByte);
 				}
 
-				byte[] bla = ByteSlicer.Tx("=?" + e + "?B?");
-				byte[] ble = ByteSlicer.Tx("?=");
+				byte[] bla = ByteSlicer.ToBytes("=?" + e + "?B?");
+				byte[] ble = ByteSlicer.ToBytes("?=");
 				int meta = bla.Length + ble.Length;
 
 				g = (g - 4 - meta) * 3 / 4;
@@ -252,7 +252,7 @@ namespace BlobStorage
 						else
 							mm -= 2;
 
-						eb.H(ByteSlicer.gs(ByteSlicer.Z(d, m, mm), e));
+						eb.H(ByteSlicer.gs(ByteSlicer.Slice(d, m, mm), e));
 						eb.aa(2);
 						
 						byte[] bs = eb.y();
@@ -351,7 +351,7 @@ namespace BlobStorage
 			j += k;
 			doFolding(g, j.ToString(), q, r, e);
 
-			return ByteSlicer.Tm(g.ToArray());
+			return ByteSlicer.ToText(g.ToArray());
         }
 
         internal string DecodeHeader(string c) 
@@ -390,7 +390,7 @@ namespace BlobStorage
                 }
 
                 // Append any unencoded text preceding the next encoded section
-                string prepreamble = (ByteSlicer.Z(h, d, p - 2));
+                string prepreamble = (ByteSlicer.Slice(h, d, p - 2));
                 s += s.Length > 0 ? prepreamble.Trim() : prepreamble;
                 
                 // Read out the charset tag and then jump past its delimiter
@@ -399,7 +399,7 @@ namespace BlobStorage
                 {
                     break;
                 }
-                string charset = ByteSlicer.Z(h, p, cse);
+                string charset = ByteSlicer.Slice(h, p, cse);
                 cse++;
 
                 // Read out the encoding method tag and then jump past its delimiter
@@ -408,7 +408,7 @@ namespace BlobStorage
                 {
                     break;
                 }
-                string t8 = ByteSlicer.Z(h, cse, m);
+                string t8 = ByteSlicer.Slice(h, cse, m);
                 m++;
 
                 // Read out the encoded string and then jump past its delimiter
@@ -418,17 +418,17 @@ namespace BlobStorage
                     d = p - 2; // For purposes of reading the rest of the string
                     break;
                 }
-                string x = ByteSlicer.Z(h, m, d);
+                string x = ByteSlicer.Slice(h, m, d);
 
                 try
                 {
-                    int mode = ByteSlicer.gw(t8, "b") ? 1 : 2;
+                    int mode = ByteSlicer.EqualsIgnoreCase(t8, "b") ? 1 : 2;
                     if (mode == 2)
                     {
                         x = x.Replace('_', ' ');
                     }
 
-                    t.S(ByteSlicer.Tx(x));
+                    t.S(ByteSlicer.ToBytes(x));
                     t.f(mode);
                     t.aa(1);
 
@@ -449,7 +449,7 @@ namespace BlobStorage
             }
 
             // Append any unencoded text following the last encoded section
-            s += ByteSlicer.gX(h, d);
+            s += ByteSlicer.SubstringFrom(h, d);
 
             string ret = "";
             int kBegin = 0;
@@ -477,11 +477,11 @@ namespace BlobStorage
 
                 kBegin += 3;
 
-                ret += ByteSlicer.Z(s, last, kEnd);
+                ret += ByteSlicer.Slice(s, last, kEnd);
 
                 try
                 {
-                    ret += ByteSlicer.gR(ByteSlicer.Tx(ByteSlicer.Z(s, kEnd, kBegin)), "ISO-2022-JP");
+                    ret += ByteSlicer.gR(ByteSlicer.ToBytes(ByteSlicer.Slice(s, kEnd, kBegin)), "ISO-2022-JP");
                 }
                 catch (Exception)
                 {
@@ -492,7 +492,7 @@ namespace BlobStorage
 
             if (last >= 0 && last < s.Length)
             {
-                ret += ByteSlicer.gX(s, last);
+                ret += ByteSlicer.SubstringFrom(s, last);
             }
 
             return ret.Trim();
@@ -1020,7 +1020,7 @@ internal class MailProtocolException : System.Exception
 		/// <returns>head part</returns>
 		public string GetPrecedingText()
 		{
-			return ByteSlicer.Z(input, this.previousEnd, matchStart);
+			return ByteSlicer.Slice(input, this.previousEnd, matchStart);
 		}
 
 		/// <summary>
@@ -1039,7 +1039,7 @@ internal class MailProtocolException : System.Exception
 		/// <returns>tail part</returns>
 		public string GetRemainingText()
         {
-            return ByteSlicer.gX(input, matchEnd);
+            return ByteSlicer.SubstringFrom(input, matchEnd);
         }
         
 		/// <summary>

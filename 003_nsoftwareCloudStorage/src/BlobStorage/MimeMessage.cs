@@ -619,7 +619,7 @@ internal sealed class MimeMessage : ITimeoutSettings
 				part.StartOffset = partStart;
 				part.ContentOffset = scanner.GetPosition();
 				scanner.SetDelimiterCheck(true);
-				scanner.ResetBoundary(ByteSlicer.Tx(boundaryLine));
+				scanner.ResetBoundary(ByteSlicer.ToBytes(boundaryLine));
 				if ( ! scanner.ReadUntilBoundary() )
 				{
 					if ( GetAllowMissingBoundary() )
@@ -665,7 +665,7 @@ internal sealed class MimeMessage : ITimeoutSettings
 		{
 			if ( GetBoundary().Length == 0 )
 			{
-				SetBoundary(boundaryPrefix + ByteSlicer.Tm(ByteSlicer.EncodeBytes(1, ByteSlicer.IntToBytes(random.Next()))));
+				SetBoundary(boundaryPrefix + ByteSlicer.ToText(ByteSlicer.EncodeBytes(1, ByteSlicer.IntToBytes(random.Next()))));
 			}
 		}
 
@@ -730,7 +730,7 @@ internal sealed class MimeMessage : ITimeoutSettings
 			{
 				if ( names[i].ToLower(System.Globalization.CultureInfo.InvariantCulture).StartsWith(charset.ToLower(System.Globalization.CultureInfo.InvariantCulture) + ":", System.StringComparison.Ordinal) )
 				{
-					part.SetCharset(ByteSlicer.gX(names[i], (charset.Length + 1)));
+					part.SetCharset(ByteSlicer.SubstringFrom(names[i], (charset.Length + 1)));
 				}
 			}
 		}
@@ -750,7 +750,7 @@ internal sealed class MimeMessage : ITimeoutSettings
 			{
 				source = part.GetContentStream();
 			}
-			else if ( ! ByteSlicer.pH(part.GetTextContent()) ) 
+			else if ( ! ByteSlicer.IsEmpty(part.GetTextContent()) ) 
 			{
 				try
 				{
@@ -834,7 +834,7 @@ internal sealed class MimeMessage : ITimeoutSettings
 		string headerText = BuildHeaderText(mainPart);
 		if ( includeHeaders )
 		{
-			WriteBytes(output, ByteSlicer.Tx(headerText));
+			WriteBytes(output, ByteSlicer.ToBytes(headerText));
 		}
 		if ( parts.Count > 0 )
 		{
@@ -842,7 +842,7 @@ internal sealed class MimeMessage : ITimeoutSettings
 			{
 				WriteBytes(output, ProviderBase.CrLf);
 			}
-			byte[] boundary = ByteSlicer.Tx("--" + GetBoundary());
+			byte[] boundary = ByteSlicer.ToBytes("--" + GetBoundary());
 			WriteBytes(output, boundary);
 			progressBase = 0;
 			totalLength = 1;
@@ -854,14 +854,14 @@ internal sealed class MimeMessage : ITimeoutSettings
 			{
 				MimePart2 part =  GetPart(i);
 				WriteBytes(output, ProviderBase.CrLf);
-				WriteBytes(output, ByteSlicer.Tx(BuildHeaderText(part)));
+				WriteBytes(output, ByteSlicer.ToBytes(BuildHeaderText(part)));
 				WriteBytes(output, ProviderBase.CrLf);
 				WritePart(output, i);
 				WriteBytes(output, ProviderBase.CrLf);
 
 				WriteBytes(output, boundary);
 			}
-			WriteBytes(output, ByteSlicer.Tx("--\r\n"));
+			WriteBytes(output, ByteSlicer.ToBytes("--\r\n"));
 		}
 	}
 

@@ -366,8 +366,8 @@ namespace BlobStorage {
         public void ParseContentDisposition(string type) {
             int index = type.IndexOf(";", StringComparison.Ordinal);
             if (index > 0) {
-                this.Disposition = ByteSlicer.Z(type, 0, index);
-                this.ParseDispositionParams(ByteSlicer.gX(type, index + 1));
+                this.Disposition = ByteSlicer.Slice(type, 0, index);
+                this.ParseDispositionParams(ByteSlicer.SubstringFrom(type, index + 1));
             }
             else {
                 this.Disposition = type;
@@ -441,8 +441,8 @@ namespace BlobStorage {
         public void ParseContentType(string type) {
             int index = type.IndexOf(";", StringComparison.Ordinal);
             if (index > 0) {
-                this.ContentType = ByteSlicer.Z(type, 0, index);
-                this.ParseContentTypeParams(ByteSlicer.gX(type, index+1));
+                this.ContentType = ByteSlicer.Slice(type, 0, index);
+                this.ParseContentTypeParams(ByteSlicer.SubstringFrom(type, index+1));
             }
             else {
                 this.ContentType = type;
@@ -497,12 +497,12 @@ namespace BlobStorage {
         public void SetContentTransferEncoding(string encoding) {
             this.TransferEncoding = encoding;
             this.EncodingIndex = -1;
-            if (ByteSlicer.gw("x-uuencode", encoding) || ByteSlicer.gw("x-uue", encoding)) {
+            if (ByteSlicer.EqualsIgnoreCase("x-uuencode", encoding) || ByteSlicer.EqualsIgnoreCase("x-uue", encoding)) {
                 this.EncodingIndex = 5;
             }
             else {
                 for (int i = 0; i < EncodingNames.Length; i++) {
-                    if (ByteSlicer.gw(EncodingNames[i], encoding)) {
+                    if (ByteSlicer.EqualsIgnoreCase(EncodingNames[i], encoding)) {
                         this.EncodingIndex = i;
                         break;
                     }
@@ -523,7 +523,7 @@ namespace BlobStorage {
             int dotIndex = value.LastIndexOf('.');
             if ((this.ContentType.Length == 0) && (dotIndex > -1)) {
                 try {
-                    string extension = ByteSlicer.gX(value, dotIndex + 1).ToLower(CultureInfo.InvariantCulture);
+                    string extension = ByteSlicer.SubstringFrom(value, dotIndex + 1).ToLower(CultureInfo.InvariantCulture);
                     object entry;
                     if ((entry = PlatformUtil.GetDictionaryValue(ExtensionMimeTypes, extension)) != null) {
                         this.ParseContentType(((string[])entry)[0]);
@@ -679,7 +679,7 @@ namespace BlobStorage {
             if (!this.IsLoaded && (this.message != null)) {
                 this.message.EncodePart(this, useText);
                 this.IsLoaded = true;
-                if (ByteSlicer.pH(this.Charset)) {
+                if (ByteSlicer.IsEmpty(this.Charset)) {
                     this.Charset = this.message.Fb();
                 }
                 this.message = null;
@@ -804,7 +804,7 @@ namespace BlobStorage {
         }
 
         public override string GetStringContent() {
-            if (ByteSlicer.pH(this.Charset) && this.GetKeepFormat()) {
+            if (ByteSlicer.IsEmpty(this.Charset) && this.GetKeepFormat()) {
                 byte[] buffer = this.GetContent();
                 if ((buffer != null) && (buffer.Length > 0)) {
                     return ByteSlicer.T(buffer);

@@ -75,7 +75,7 @@ namespace BlobStorage
 
         public bool MatchesValue(string s)
         {
-            return ByteSlicer.gw(Name, s);
+            return ByteSlicer.EqualsIgnoreCase(Name, s);
         }
     }
 }

@@ -274,7 +274,7 @@ namespace BlobStorage {
           reader = new FileReader(file);
           byte[] data = new byte[reader.BytesLeft()];
           reader.ReadBlock(data, 0, data.Length);
-          json = ByteSlicer.TJ(data);
+          json = ByteSlicer.BytesToString(data);
         }
 
         JsonDocument doc = new JsonDocument(null, new Object());
@@ -519,7 +519,7 @@ namespace BlobStorage {
           }
 
           if (image.EndsWith(".svg", StringComparison.Ordinal)) {
-            return ByteSlicer.TJ(buffer.ToArray());
+            return ByteSlicer.BytesToString(buffer.ToArray());
           } else {
             string encoded = ByteSlicer.ToBase64Text(buffer.ToArray());
             return "<img src=\"data:image/png;base64," + encoded + "\" />";
@@ -533,7 +533,7 @@ namespace BlobStorage {
     public string FindParamValue(string name) {
       for (int index = 0; index < (parameters.Count); index++) {
         OAuthParameter param = ((OAuthParameter) (parameters[index]));
-        if (ByteSlicer.gw(param.GetName(), name)) {
+        if (ByteSlicer.EqualsIgnoreCase(param.GetName(), name)) {
           return param.GetValue();
         }
       }
@@ -818,7 +818,7 @@ namespace BlobStorage {
             body.Nw(clientSecret);
           } else {
             //https://cloud.google.com/datastore/docs/access/service-account-authentication
-            if ((jwtServiceProvider == 1) && !ByteSlicer.pH(jwtCertStore)) {
+            if ((jwtServiceProvider == 1) && !ByteSlicer.IsEmpty(jwtCertStore)) {
               string assertion = "";
               try {
                 assertion = CreateJwt();
@@ -911,7 +911,7 @@ namespace BlobStorage {
             capability = ReadJsonChild("capability");
             apiVersion = ReadJsonChild("serviceApiVersion");
 
-            if (ByteSlicer.gw(capability, this.office365Capability) && ByteSlicer.gw(apiVersion, office365ApiVersion)) {
+            if (ByteSlicer.EqualsIgnoreCase(capability, this.office365Capability) && ByteSlicer.EqualsIgnoreCase(apiVersion, office365ApiVersion)) {
 
               this.office365Endpoint = ReadJsonChild("serviceEndpointUri");
               resourceId = ReadJsonChild("serviceResourceId");
@@ -955,7 +955,7 @@ namespace BlobStorage {
 
       MailProtocolException error = null;
       try {
-        SetPostData(ByteSlicer.TO(body));
+        SetPostData(ByteSlicer.ToUtf8Bytes(body));
         SetContentType("application/x-www-form-urlencoded");
         SetUrl(url);
         SendAction(2);
@@ -996,7 +996,7 @@ namespace BlobStorage {
           if (name.Equals("access_token")) {
             AccessToken(param.GetValue());
             string[] parts= ByteSlicer.SplitOn(accessToken, ".");
-            if (parts.Length == 3 && ByteSlicer.IsBase64Url(ByteSlicer.Tx(parts[1]))) {
+            if (parts.Length == 3 && ByteSlicer.IsBase64Url(ByteSlicer.ToBytes(parts[1]))) {
               if (parts[1].Length % 4 == 2) {
                 parts[1] += "==";
               } else if (parts[1].Length % 4 == 3) {
@@ -1004,7 +1004,7 @@ namespace BlobStorage {
               }
               bool decoded = true;
               try{
-                jwtPayload = ByteSlicer.Tm(ByteSlicer.FromBase64Url(parts[1]));
+                jwtPayload = ByteSlicer.ToText(ByteSlicer.FromBase64Url(parts[1]));
               }catch(Exception){
                 decoded = false;
               }
@@ -1121,10 +1121,10 @@ namespace BlobStorage {
       string issuer = jwtIssuer;
       string subject = jwtSubject;
       if (jwtServiceProvider == 1) { //Google
-        if (ByteSlicer.pH(issuer)) {
+        if (ByteSlicer.IsEmpty(issuer)) {
           issuer = clientId;
         }
-        if (ByteSlicer.pH(subject)) {
+        if (ByteSlicer.IsEmpty(subject)) {
           subject = clientId;
         }
       }
@@ -1155,8 +1155,8 @@ namespace BlobStorage {
       EndJson(json);
       jwt = jwt + "." + ByteSlicer.EncodeText(14, json.r());
 
-      if (!IsEmpty(jwtSignatureAlgorithm) && ByteSlicer.gw(jwtSignatureAlgorithm, "RS256")) {
-        jwt = jwt + "." + ByteSlicer.TJ(ByteSlicer.EncodeBytes(14, SignJwt(jwt, jwtCertStoreType, jwtCertStore, jwtCertStorePassword, jwtCertSubject)));
+      if (!IsEmpty(jwtSignatureAlgorithm) && ByteSlicer.EqualsIgnoreCase(jwtSignatureAlgorithm, "RS256")) {
+        jwt = jwt + "." + ByteSlicer.BytesToString(ByteSlicer.EncodeBytes(14, SignJwt(jwt, jwtCertStoreType, jwtCertStore, jwtCertStorePassword, jwtCertSubject)));
       } else {
         throw new MailProtocolException(814, "Invalid JWT signature algorithm.");
       }
@@ -1306,7 +1306,7 @@ namespace BlobStorage {
       try {
         CertificateHandle certificate = new CertificateHandle(storeType, store, password, subject);
 
-        signature = HashHelper.I(CertificateHelper.U(certificate), ByteSlicer.TO(data), "sha256");
+        signature = HashHelper.I(CertificateHelper.U(certificate), ByteSlicer.ToUtf8Bytes(data), "sha256");
       } catch (Exception e) {
         throw new MailProtocolException(e, 815, "The JWT signature operation failed: " + MailProtocolException.DescribeError(e));
       }
@@ -1508,7 +1508,7 @@ namespace BlobStorage {
           
           RequestDeviceCode();
 
-          if (ByteSlicer.pH(GetResponseParam("verification_url"))) {
+          if (ByteSlicer.IsEmpty(GetResponseParam("verification_url"))) {
             return GetResponseParam("verification_uri");
           } else {
             return GetResponseParam("verification_url");
@@ -1518,7 +1518,7 @@ namespace BlobStorage {
           url.J(serverAuthUrl.IndexOf("?", StringComparison.Ordinal) < 0 ? '?' : '&');
 
           AddParamIfMissing("client_id", clientId);
-          if (ByteSlicer.pH(responseType)) {
+          if (ByteSlicer.IsEmpty(responseType)) {
             AddParamIfMissing("response_type", IsGrantType(1) ? "token" : "code");
           } else {
             AddParamIfMissing("response_type", responseType);
@@ -1583,12 +1583,12 @@ namespace BlobStorage {
           if (UsesHostedRedirect()) {
             RedirectUri("https://oauth.example/oauth"); //force the hosted OAuth app to get the refresh token
             StartWebServer();
-            string localState = ByteSlicer.ToBase64Text(ByteSlicer.TO("http://localhost:" + ServerPort().ToString()));
+            string localState = ByteSlicer.ToBase64Text(ByteSlicer.ToUtf8Bytes("http://localhost:" + ServerPort().ToString()));
             State(localState);
           } else {
             if (!ResetState().Equals("")) {
               StartWebServer();
-              string localState = ByteSlicer.ToBase64Text(ByteSlicer.TO("http://localhost:" + ServerPort().ToString()));
+              string localState = ByteSlicer.ToBase64Text(ByteSlicer.ToUtf8Bytes("http://localhost:" + ServerPort().ToString()));
               State(localState);
             }
           }
@@ -1604,7 +1604,7 @@ namespace BlobStorage {
         }
 
         string token = GetAuthorizationHeader();
-        if (token.StartsWith("Bearer ", StringComparison.Ordinal)) token = ByteSlicer.gX(token, "Bearer ".Length);        
+        if (token.StartsWith("Bearer ", StringComparison.Ordinal)) token = ByteSlicer.SubstringFrom(token, "Bearer ".Length);        
 
         timestamp[0] = Clock2.J();
         lifetime[0] = ExpiresIn();
@@ -1661,7 +1661,7 @@ namespace BlobStorage {
 
         locked = true;
 
-        WriteFile(ByteSlicer.Tx(content), this.tokenCacheFile);
+        WriteFile(ByteSlicer.ToBytes(content), this.tokenCacheFile);
 
         UnlockFile(this.tokenCacheFile);
 
@@ -1796,7 +1796,7 @@ namespace BlobStorage {
 
         locked = false;
 
-        string content = ByteSlicer.Tm(data);
+        string content = ByteSlicer.ToText(data);
         string grantTypeText = "";
         string id = "";
         string secret = "";
@@ -2405,8 +2405,8 @@ namespace BlobStorage {
         string query = "";
         int queryStart = request.IndexOf("?", StringComparison.Ordinal);
         if (queryStart > 0) {
-          path = ByteSlicer.Z(request, 0, queryStart);
-          query = ByteSlicer.gX(request, queryStart + 1);
+          path = ByteSlicer.Slice(request, 0, queryStart);
+          query = ByteSlicer.SubstringFrom(request, queryStart + 1);
         }
 
         bool authorized = false;
@@ -2434,7 +2434,7 @@ namespace BlobStorage {
             if (name.Equals("tenant")) {
               adminConsentTenant = value;
             } else if (name.Equals("admin_consent")) {
-              authorized = ByteSlicer.gw(value, "true");
+              authorized = ByteSlicer.EqualsIgnoreCase(value, "true");
               adminConsentGranted=authorized;
             } else if (name.Equals("error")) {
               this.adminConsentError = value;
@@ -2469,7 +2469,7 @@ namespace BlobStorage {
             string redirectResponse = "HTTP/1.1 200 OK\r\nContent-Length: " + html.Length + "\r\nContent-Type: text/html\r\n";
 
             redirectResponse = redirectResponse + "\r\n" + html;
-            webServer.n(connection, ByteSlicer.Tx(redirectResponse));
+            webServer.n(connection, ByteSlicer.ToBytes(redirectResponse));
             return;
           }
 
@@ -2534,7 +2534,7 @@ namespace BlobStorage {
         }
         response = response + "\r\n" + body[0];
 
-        webServer.n(connection, ByteSlicer.TO(response));
+        webServer.n(connection, ByteSlicer.ToUtf8Bytes(response));
 
         webServer.B(connection);
 

@@ -36,7 +36,7 @@ internal sealed class Pkcs12Archive {
       throw new MailProtocolException("error");
     }
     for (int i = 0; i < localKeyIds.Count; i++) {
-      if (!ByteSlicer.pH(GetKeyBlob((string) localKeyIds[i]))) {
+      if (!ByteSlicer.IsEmpty(GetKeyBlob((string) localKeyIds[i]))) {
         Certificate = new X509CertificateData((CertificateReader) certs[i]);
         PrivateKey = new SigningKey();
         CertificateHelper.aX(PrivateKey, GetKeyBlob((string) localKeyIds[i]));
@@ -69,7 +69,7 @@ internal sealed class Pkcs12Archive {
       } else if (bag.M.l is EncryptedPrivateKeyInfo) {
         keyLocalKeyIds.Add((object) this.GetAttribute(bag.t.n, "1.2.840.113549.1.9.21"));
         keyFriendlyNames.Add((object) this.GetAttribute(bag.t.n, "1.2.840.113549.1.9.20"));
-        keyBlobs.Add((object) ByteSlicer.Tm(ByteSlicer.gK(ExtractPrivateKey((EncryptedPrivateKeyInfo) bag.M.l), "PRIVATE KEY")));
+        keyBlobs.Add((object) ByteSlicer.ToText(ByteSlicer.ToPem(ExtractPrivateKey((EncryptedPrivateKeyInfo) bag.M.l), "PRIVATE KEY")));
       }
     }
   }
@@ -85,7 +85,7 @@ internal sealed class Pkcs12Archive {
         }
         if (oid.Equals("1.2.840.113549.1.9.20") && value.N == 30) {
           string name = ByteSlicer.gR(bytes, "UTF-16BE");
-          for (; name.Length > 0 && name[name.Length - 1] == 0; name = ByteSlicer.Z(name, 0, name.Length - 1)) {
+          for (; name.Length > 0 && name[name.Length - 1] == 0; name = ByteSlicer.Slice(name, 0, name.Length - 1)) {
           }
           return name;
         }
@@ -238,28 +238,28 @@ internal sealed class Pkcs12Archive {
     }
     keyAlgorithm = keyInfo.Algorithm.g.K;
     if (keyAlgorithm.Equals("1.2.840.113549.1.1.1")) {
-      byte[] rsaKey = ByteSlicer.H(keyInfo.PrivateKey.Value);
+      byte[] rsaKey = ByteSlicer.CopyOf(keyInfo.PrivateKey.Value);
       keyInfo = new Pkcs8PrivateKeyInfo();
       keyInfo.Version.M = 0;
       keyInfo.Algorithm.g.K = keyAlgorithm;
       keyInfo.PrivateKey.Value = rsaKey;
-      return ByteSlicer.H(keyInfo.Encode());
+      return ByteSlicer.CopyOf(keyInfo.Encode());
     } else if (keyAlgorithm.Equals("1.2.840.10040.4.1")) {
-      byte[] dsaKey = ByteSlicer.H(keyInfo.PrivateKey.Value);
+      byte[] dsaKey = ByteSlicer.CopyOf(keyInfo.PrivateKey.Value);
       Pkcs8PrivateKeyInfo dsaInfo = new Pkcs8PrivateKeyInfo();
       dsaInfo.Version.M = 0;
       dsaInfo.Algorithm = keyInfo.Algorithm;
       dsaInfo.PrivateKey.Value = dsaKey;
-      return ByteSlicer.H(dsaInfo.Encode());
+      return ByteSlicer.CopyOf(dsaInfo.Encode());
     } else if (keyAlgorithm.Equals("1.2.840.10045.2.1")) {
-      byte[] ecKey = ByteSlicer.H(keyInfo.PrivateKey.Value);
+      byte[] ecKey = ByteSlicer.CopyOf(keyInfo.PrivateKey.Value);
       Pkcs8PrivateKeyInfo ecInfo = new Pkcs8PrivateKeyInfo();
       ecInfo.Version.M = 0;
       ecInfo.Algorithm = keyInfo.Algorithm;
       ecInfo.PrivateKey.Value = ecKey;
-      return ByteSlicer.H(ecInfo.Encode());
+      return ByteSlicer.CopyOf(ecInfo.Encode());
     } else if (keyAlgorithm.Equals("1.3.101.112") || keyAlgorithm.Equals("1.3.101.113")) {
-      byte[] edKey = ByteSlicer.H(keyInfo.PrivateKey.Value);
+      byte[] edKey = ByteSlicer.CopyOf(keyInfo.PrivateKey.Value);
       Pkcs8PrivateKeyInfo edInfo = new Pkcs8PrivateKeyInfo();
       edInfo.Version.M = 1;
       edInfo.Algorithm = keyInfo.Algorithm;
@@ -275,7 +275,7 @@ internal sealed class Pkcs12Archive {
         keyInfo.PublicKey = publicKeyWriter.Qx();
       }
       edInfo.PublicKey = keyInfo.PublicKey;
-      return ByteSlicer.H(edInfo.Encode());
+      return ByteSlicer.CopyOf(edInfo.Encode());
     } else {
       return null;
     }

@@ -416,13 +416,13 @@ namespace BlobStorage
 		{
 		int len1 = Math.Min(inpV.Length, limit);
 		int len2 = Math.Min(b.Length, limit);
-		return this.CompareOrdinal(ByteSlicer.Z(inpV.ToLower(System.Globalization.CultureInfo.InvariantCulture), 0, len1), ByteSlicer.Z(b.ToLower(System.Globalization.CultureInfo.InvariantCulture), 0, len2));
+		return this.CompareOrdinal(ByteSlicer.Slice(inpV.ToLower(System.Globalization.CultureInfo.InvariantCulture), 0, len1), ByteSlicer.Slice(b.ToLower(System.Globalization.CultureInfo.InvariantCulture), 0, len2));
 		}
 	public virtual int ComparePrefix(string inpV, string b, int limit)
 		{
 		int len1 = Math.Min(inpV.Length, limit);
 		int len2 = Math.Min(b.Length, limit);
-		return this.CompareOrdinal(ByteSlicer.Z(inpV, 0, len1), ByteSlicer.Z(b, 0, len2));
+		return this.CompareOrdinal(ByteSlicer.Slice(inpV, 0, len1), ByteSlicer.Slice(b, 0, len2));
 		}
 
 	public int ParseInt(string s)
@@ -458,7 +458,7 @@ namespace BlobStorage
 				start--;
 				}
 
-			return int.Parse(ByteSlicer.Z(s, start, end));
+			return int.Parse(ByteSlicer.Slice(s, start, end));
 			}
 		catch (Exception ignored)
 			{
@@ -499,7 +499,7 @@ namespace BlobStorage
 				start--;
 				}
 
-			return Int64.Parse(ByteSlicer.Z(s, start, end));
+			return Int64.Parse(ByteSlicer.Slice(s, start, end));
 			}
 		catch (Exception ignored)
 			{

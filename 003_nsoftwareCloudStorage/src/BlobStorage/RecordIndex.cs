@@ -43,7 +43,7 @@ namespace BlobStorage
 					}
 				}
 				// second loop weeds out records whose keys do not match the extra string
-				if (validIndex.Count > 1 && !ByteSlicer.pH(extra))
+				if (validIndex.Count > 1 && !ByteSlicer.IsEmpty(extra))
 				{
 					for (int i = validIndex.Count - 1; 0 <= i && 1 < validIndex.Count; i--)
 					{

@@ -493,7 +493,7 @@ internal class SigningKey : IItemAccessor, IEntryProvider, IContainerProvider, I
   // ---- writing: PEM text of the key (PKCS#8 PRIVATE KEY, or PUBLIC KEY when public)
   internal string ExportPem() {
     if (!hasPrivate) {
-      return ByteSlicer.Tm(ByteSlicer.gK(EncodePublicKeyInfo(), "PUBLIC KEY"));
+      return ByteSlicer.ToText(ByteSlicer.ToPem(EncodePublicKeyInfo(), "PUBLIC KEY"));
     }
     DerValue algorithm;
     DerValue privateKey;
@@ -526,7 +526,7 @@ internal class SigningKey : IItemAccessor, IEntryProvider, IContainerProvider, I
         throw new MailProtocolException(288, "No key to encode.");
     }
     byte[] info = DerValue.Sequence(DerValue.Integer(0), algorithm, DerValue.OctetString(privateKey.Encode())).Encode();
-    return ByteSlicer.Tm(ByteSlicer.gK(info, "PRIVATE KEY"));
+    return ByteSlicer.ToText(ByteSlicer.ToPem(info, "PRIVATE KEY"));
   }
 
   // ---- reading the encodings

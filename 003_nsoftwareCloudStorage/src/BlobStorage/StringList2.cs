@@ -21,7 +21,7 @@ internal sealed class StringList2 {
   // append the first characters of a string onto list
   public int AddPrefix(string value, int length) {
     if (length > value.Length) length = value.Length;
-    this.items.Add(ByteSlicer.Z(value, 0, length));  // add first substring onto list
+    this.items.Add(ByteSlicer.Slice(value, 0, length));  // add first substring onto list
     return 0;
   }  // AddPrefix(string, int)
 

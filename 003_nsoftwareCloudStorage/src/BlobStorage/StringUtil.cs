@@ -27,8 +27,8 @@ namespace BlobStorage
 		// ---- slices
 		public static byte[] a(byte[] data, int offset, int length) { return ByteSlicer.T(data, offset, length); }
 		public static byte[] SubArray(byte[] data, int offset, int length) { return ByteSlicer.T(data, offset, length); }
-		public static string XP(string text, int start, int end) { return ByteSlicer.Z(text, start, end); }
-		public static string XU(string text, int start) { return ByteSlicer.gX(text, start); }
+		public static string XP(string text, int start, int end) { return ByteSlicer.Slice(text, start, end); }
+		public static string XU(string text, int start) { return ByteSlicer.SubstringFrom(text, start); }
 
 		// hexadecimal text to number
 		public static long Pv(string hex) { return ByteSlicer.ParseHex(hex); }
@@ -52,7 +52,7 @@ namespace BlobStorage
 			return value;
 		}
 
-		public static bool Xd(string first, string second) { return ByteSlicer.gw(first, second); }
+		public static bool Xd(string first, string second) { return ByteSlicer.EqualsIgnoreCase(first, second); }
 		// the pieces of text between the separators
 		public static string[] Xn(string text, string separator) { return text.Split(new string[] { separator }, System.StringSplitOptions.None); }
 
@@ -61,10 +61,10 @@ namespace BlobStorage
 		public static byte[] e(byte[] data) { return Encoding.ASCII.GetBytes(Convert.ToBase64String(data)); }
 
 		// --- Amazonglacier (the names the XML reader ContentWriter calls; the same as ByteSlicer's) ---
-		public static string gX(string text, int start) { return ByteSlicer.gX(text, start); }
-		public static string Z(string text, int start, int end) { return ByteSlicer.Z(text, start, end); }
+		public static string gX(string text, int start) { return ByteSlicer.SubstringFrom(text, start); }
+		public static string Z(string text, int start, int end) { return ByteSlicer.Slice(text, start, end); }
 		public static long TE(string hex) { return ByteSlicer.ParseHex(hex); }
-		public static bool gw(string first, string second) { return ByteSlicer.gw(first, second); }
+		public static bool gw(string first, string second) { return ByteSlicer.EqualsIgnoreCase(first, second); }
 		// bytes as text in the named encoding (UTF-8 when the name is empty or unknown)
 		public static string gi(byte[] data, string encoding)
 		{
@@ -122,8 +122,8 @@ namespace BlobStorage
 		public static byte[] GetAsciiBytes(string text) { return Encoding.ASCII.GetBytes(text ?? ""); }
 		public static byte[] GetPasswordBytes(string password) { return Encoding.UTF8.GetBytes(password ?? ""); }
 		public static string GetString(byte[] data) { return data == null ? "" : Encoding.UTF8.GetString(data); }
-		public static string BytesToString(byte[] data) { return data == null ? "" : ByteSlicer.Tm(data); }
-		public static string ToAsciiString(byte[] data) { return data == null ? "" : ByteSlicer.Tm(data); }
+		public static string BytesToString(byte[] data) { return data == null ? "" : ByteSlicer.ToText(data); }
+		public static string ToAsciiString(byte[] data) { return data == null ? "" : ByteSlicer.ToText(data); }
 		public static string DecodeUtf8(byte[] data) { return data == null ? "" : Encoding.UTF8.GetString(data); }
 		public static string DecodeString(byte[] data, string charset) { return data == null ? "" : Encoding.GetEncoding(charset).GetString(data); }
 		public static byte[] EncodeString(string text, string charset) { return Encoding.GetEncoding(charset).GetBytes(text ?? ""); }
@@ -151,7 +151,7 @@ namespace BlobStorage
 			Array.Copy(data, 0, result, count, data.Length);
 			return result;
 		}
-		public static byte[] ToPem(byte[] der, string label) { return ByteSlicer.gK(der, label); }
+		public static byte[] ToPem(byte[] der, string label) { return ByteSlicer.ToPem(der, label); }
 		// PEM text of data with headers, its base64 in lines of lineLength
 		public static byte[] EncodePem(byte[] data, string label, int encoding, int lineLength, string headers)
 		{
@@ -163,8 +163,8 @@ namespace BlobStorage
 		}
 
 		// ---- the key store: KeyStore.cs, CertificateBuilder.ParseAndVerify.cs
-		public static byte[] o(byte[] data) { return ByteSlicer.H(data); }
-		public static byte[] k(byte[] der, string label) { return ByteSlicer.gK(der, label); }
+		public static byte[] o(byte[] data) { return ByteSlicer.CopyOf(data); }
+		public static byte[] k(byte[] der, string label) { return ByteSlicer.ToPem(der, label); }
 		// the parts of text between separators, trimmed, empty parts left out when asked
 		public static string[] m(string text, string separator, bool trim, bool removeEmpty)
 		{
@@ -270,7 +270,7 @@ namespace BlobStorage
 		public static byte[] CopyBytes(byte[] data) { return data == null ? null : (byte[])data.Clone(); }
 		public static bool IsEmpty(string text) { return string.IsNullOrEmpty(text); }
 		public static string Substring(string text, int start, int end) { return text.Substring(start, end - start); }
-		public static bool BytesEqual(byte[] first, byte[] second) { return ByteSlicer.gv(first, second); }
+		public static bool BytesEqual(byte[] first, byte[] second) { return ByteSlicer.AreEqual(first, second); }
 		public static string EmptyIfNull(string text) { return text ?? ""; }
 	}
 }

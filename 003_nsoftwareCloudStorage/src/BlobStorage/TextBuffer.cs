@@ -129,7 +129,7 @@ namespace BlobStorage
 		public void I(long value) { text = value.ToString(); }
 		public void H(string s, int length) { k(s == null ? "" : s.Substring(0, Math.Min(length, s.Length))); }
 		public void r(byte[] data, int length) { text = data == null ? "" : Encoding.UTF8.GetString(data, 0, length); }
-		// append length bytes, one char a byte (GlacierRequest, its only caller, reads an archive in 64 KB chunks into it and sends it as ByteSlicer.Tx gives the chars back)
+		// append length bytes, one char a byte (GlacierRequest, its only caller, reads an archive in 64 KB chunks into it and sends it as ByteSlicer.ToBytes gives the chars back)
 		public void n(byte[] data, int length) { if (data != null) text += Encoding.GetEncoding(28591).GetString(data, 0, length); }
 		public void y(string format, object[] args) { text = FormatText(format, args); }
 		public void Format(string format, params object[] args) { text = FormatText(format, args); }

@@ -984,7 +984,7 @@ namespace BlobStorage
 						}
 						if (nameLength > 0)
 						{
-							this.negotiatedProtocol += ByteSlicer.Tm(message.ReadBytes(nameLength));
+							this.negotiatedProtocol += ByteSlicer.ToText(message.ReadBytes(nameLength));
 						}
 						position += nameLength + 1;
 					}
@@ -1145,7 +1145,7 @@ namespace BlobStorage
 
 		internal byte[] XorSequenceIntoNonce(byte[] nonce, long sequence)
 		{
-			byte[] result = ByteSlicer.H(nonce);
+			byte[] result = ByteSlicer.CopyOf(nonce);
 			for (int i = 0; i < 8; i++)
 			{
 				result[result.Length - i - 1] ^= (byte)((sequence >> i * 8 & 255L));
@@ -1711,13 +1711,13 @@ namespace BlobStorage
 				this.WriteKeyLog("EXPORTER_SECRET", this.activeSession.ClientRandom, this.activeSession.ExporterMasterSecret);
 			}
 			this.LogHexDump("context.Tls13_ExportSecret", this.activeSession.ExporterMasterSecret);
-			this.activeSession.ClientApplicationKey = CipherNames.x(cipher.pZ(), this.clientAppSecret, ByteSlicer.Tx("key"), ProviderBase.EmptyBytes, cipher.Q(), HostNameMatcher.Tls13LabelPrefix);
+			this.activeSession.ClientApplicationKey = CipherNames.x(cipher.pZ(), this.clientAppSecret, ByteSlicer.ToBytes("key"), ProviderBase.EmptyBytes, cipher.Q(), HostNameMatcher.Tls13LabelPrefix);
 			this.LogHexDump("context.Tls13_ClientTrafficKey", this.activeSession.ClientApplicationKey);
-			this.activeSession.ClientApplicationIv = CipherNames.x(cipher.pZ(), this.clientAppSecret, ByteSlicer.Tx("iv"), ProviderBase.EmptyBytes, cipher.o(), HostNameMatcher.Tls13LabelPrefix);
+			this.activeSession.ClientApplicationIv = CipherNames.x(cipher.pZ(), this.clientAppSecret, ByteSlicer.ToBytes("iv"), ProviderBase.EmptyBytes, cipher.o(), HostNameMatcher.Tls13LabelPrefix);
 			this.LogHexDump("context.Tls13_ClientTrafficIV", this.activeSession.ClientApplicationIv);
-			this.activeSession.ServerApplicationKey = CipherNames.x(cipher.pZ(), this.serverAppSecret, ByteSlicer.Tx("key"), ProviderBase.EmptyBytes, cipher.Q(), HostNameMatcher.Tls13LabelPrefix);
+			this.activeSession.ServerApplicationKey = CipherNames.x(cipher.pZ(), this.serverAppSecret, ByteSlicer.ToBytes("key"), ProviderBase.EmptyBytes, cipher.Q(), HostNameMatcher.Tls13LabelPrefix);
 			this.LogHexDump("context.Tls13_ServerTrafficKey", this.activeSession.ServerApplicationKey);
-			this.activeSession.ServerApplicationIv = CipherNames.x(cipher.pZ(), this.serverAppSecret, ByteSlicer.Tx("iv"), ProviderBase.EmptyBytes, cipher.o(), HostNameMatcher.Tls13LabelPrefix);
+			this.activeSession.ServerApplicationIv = CipherNames.x(cipher.pZ(), this.serverAppSecret, ByteSlicer.ToBytes("iv"), ProviderBase.EmptyBytes, cipher.o(), HostNameMatcher.Tls13LabelPrefix);
 			this.LogHexDump("context.Tls13_ServerTrafficIV", this.activeSession.ServerApplicationIv);
 		}
 
@@ -1970,7 +1970,7 @@ namespace BlobStorage
 							this.SendAlert(2, 47);
 							throw new MailProtocolException(286, "Invalid EXT_RENEGOTIATION_INFO");
 						}
-						if (!ByteSlicer.gv(info.ReadBytes(infoLength), this.clientVerifyData))
+						if (!ByteSlicer.AreEqual(info.ReadBytes(infoLength), this.clientVerifyData))
 						{
 							this.SendAlert(2, 47);
 							throw new MailProtocolException(286, "Invalid EXT_RENEGOTIATION_INFO");
@@ -2476,7 +2476,7 @@ namespace BlobStorage
 			byte[] zeros = new byte[cipher.D()];
 			if (this.sessionResumed)
 			{
-				this.pendingSession.PreSharedKey = CipherNames.x(cipher.pZ(), this.resumptionSecret, ByteSlicer.Tx("resumption"), this.pskNonce, cipher.D(), HostNameMatcher.Tls13LabelPrefix);
+				this.pendingSession.PreSharedKey = CipherNames.x(cipher.pZ(), this.resumptionSecret, ByteSlicer.ToBytes("resumption"), this.pskNonce, cipher.D(), HostNameMatcher.Tls13LabelPrefix);
 			}
 			else
 			{
@@ -2517,13 +2517,13 @@ namespace BlobStorage
 				this.WriteKeyLog("SERVER_HANDSHAKE_TRAFFIC_SECRET", this.pendingSession.ClientRandom, this.serverHandshakeSecret);
 			}
 			this.LogHexDump("Tls13_ServerHandshakeTrafficSecret", this.serverHandshakeSecret);
-			byte[] clientKey = CipherNames.x(cipher.pZ(), this.clientHandshakeSecret, ByteSlicer.Tx("key"), ProviderBase.EmptyBytes, cipher.Q(), HostNameMatcher.Tls13LabelPrefix);
+			byte[] clientKey = CipherNames.x(cipher.pZ(), this.clientHandshakeSecret, ByteSlicer.ToBytes("key"), ProviderBase.EmptyBytes, cipher.Q(), HostNameMatcher.Tls13LabelPrefix);
 			this.LogHexDump("Tls13_ClientHandshakeKey", clientKey);
-			byte[] clientIv = CipherNames.x(cipher.pZ(), this.clientHandshakeSecret, ByteSlicer.Tx("iv"), ProviderBase.EmptyBytes, cipher.o(), HostNameMatcher.Tls13LabelPrefix);
+			byte[] clientIv = CipherNames.x(cipher.pZ(), this.clientHandshakeSecret, ByteSlicer.ToBytes("iv"), ProviderBase.EmptyBytes, cipher.o(), HostNameMatcher.Tls13LabelPrefix);
 			this.LogHexDump("Tls13_ClientHandshakeIV", clientIv);
-			byte[] serverKey = CipherNames.x(cipher.pZ(), this.serverHandshakeSecret, ByteSlicer.Tx("key"), ProviderBase.EmptyBytes, cipher.Q(), HostNameMatcher.Tls13LabelPrefix);
+			byte[] serverKey = CipherNames.x(cipher.pZ(), this.serverHandshakeSecret, ByteSlicer.ToBytes("key"), ProviderBase.EmptyBytes, cipher.Q(), HostNameMatcher.Tls13LabelPrefix);
 			this.LogHexDump("Tls13_ServerHandshakeKey", serverKey);
-			byte[] serverIv = CipherNames.x(cipher.pZ(), this.serverHandshakeSecret, ByteSlicer.Tx("iv"), ProviderBase.EmptyBytes, cipher.o(), HostNameMatcher.Tls13LabelPrefix);
+			byte[] serverIv = CipherNames.x(cipher.pZ(), this.serverHandshakeSecret, ByteSlicer.ToBytes("iv"), ProviderBase.EmptyBytes, cipher.o(), HostNameMatcher.Tls13LabelPrefix);
 			this.LogHexDump("Tls13_ServerHandshakeIV", serverIv);
 			byte[] derivedSecret = CipherNames.Ow(cipher.pZ(), handshakeSecret, HostNameMatcher.DerivedLabel, emptyHash, HostNameMatcher.Tls13LabelPrefix);
 			this.pendingSession.MasterSecret = CipherNames.V(cipher.pZ(), derivedSecret, zeros);
@@ -2562,7 +2562,7 @@ namespace BlobStorage
 			length -= 2;
 			this.pendingSession.ServerRandom = message.ReadBytes(32);
 			this.LogHexDump("ServerRandom", this.pendingSession.ServerRandom);
-			if (ByteSlicer.gv(this.pendingSession.ServerRandom, HostNameMatcher.HelloRetryRandom))
+			if (ByteSlicer.AreEqual(this.pendingSession.ServerRandom, HostNameMatcher.HelloRetryRandom))
 			{
 				if (this.pendingSession.HelloRetryRequestSeen)
 				{
@@ -2831,7 +2831,7 @@ namespace BlobStorage
 						{
 							this.negotiatedProtocol += ",";
 						}
-						this.negotiatedProtocol = ByteSlicer.Tm(message.ReadBytes(nameLength));
+						this.negotiatedProtocol = ByteSlicer.ToText(message.ReadBytes(nameLength));
 						listLength -= nameLength + 1;
 					}
 					break;
@@ -3487,7 +3487,7 @@ namespace BlobStorage
 			this.LogHexDump("label", label);
 			byte[] ourVerify = this.ComputeVerifyData(this.activeSession, label, false);
 			this.LogHexDump("ourVerify", ourVerify);
-			if (!ByteSlicer.gv(ourVerify, theirVerify))
+			if (!ByteSlicer.AreEqual(ourVerify, theirVerify))
 			{
 				this.SendAlert(2, 40);
 				throw new MailProtocolException(286, "Could not verify the Finished message received");
@@ -3933,7 +3933,7 @@ namespace BlobStorage
 			}
 			if (TlsConnection.IsIpAddress(this.serverName))
 			{
-				byte[] hostBytes = ByteSlicer.TO(this.serverName);
+				byte[] hostBytes = ByteSlicer.ToUtf8Bytes(this.serverName);
 				extensions.WriteUInt16(0);
 				extensions.WriteUInt16(hostBytes.Length + 1 + 2 + 2);
 				extensions.WriteUInt16(hostBytes.Length + 1 + 2);
@@ -3972,7 +3972,7 @@ namespace BlobStorage
 					}
 					this.WriteExtension(extensions, 11, curves.ToArray(), 1);
 				}
-				if (this.SupportsTls12() && !ByteSlicer.pH(this.hashSignatureList))
+				if (this.SupportsTls12() && !ByteSlicer.IsEmpty(this.hashSignatureList))
 				{
 					byte[] algorithms = TlsConnection.EncodeSignatureAlgorithms(this.hashSignatureList);
 					if (algorithms.Length != 0)
@@ -3984,7 +3984,7 @@ namespace BlobStorage
 					}
 				}
 			}
-			if (!ByteSlicer.pH(this.applicationProtocols))
+			if (!ByteSlicer.IsEmpty(this.applicationProtocols))
 			{
 				string[] protocols = ByteSlicer.SplitOn(this.applicationProtocols, ",");
 				if (protocols.Length != 0)
@@ -3995,7 +3995,7 @@ namespace BlobStorage
 						if (protocols[p].Length <= 255)
 						{
 							protocolList.WriteByte((byte)(protocols[p].Length & 255));
-							protocolList.WriteBytes(ByteSlicer.Tx(protocols[p]));
+							protocolList.WriteBytes(ByteSlicer.ToBytes(protocols[p]));
 						}
 					}
 					byte[] protocolBytes = protocolList.ToArray();
@@ -4862,7 +4862,7 @@ namespace BlobStorage
 				{
 					pemText += "\r\n";
 				}
-				pemChain.Add(ByteSlicer.Tm(ByteSlicer.gK((byte[])chain[i], "CERTIFICATE")));
+				pemChain.Add(ByteSlicer.ToText(ByteSlicer.ToPem((byte[])chain[i], "CERTIFICATE")));
 				pemText += (string)pemChain[i];
 			}
 			int checkMode = this.clientOptions.I();
@@ -4871,7 +4871,7 @@ namespace BlobStorage
 			{
 				this.FireStatus("OCSP/CRL check OK.");
 			}
-			if (!ByteSlicer.pH(warnings[0]))
+			if (!ByteSlicer.IsEmpty(warnings[0]))
 			{
 				this.ReportError(280, warnings[0]);
 			}
@@ -4898,11 +4898,11 @@ namespace BlobStorage
 			bool accepted = false;
 			if (this.isClientSide)
 			{
-				accepted = this.ConfirmServerCertificate(ByteSlicer.Tx(pemText), certificate, status, messages[0]);
+				accepted = this.ConfirmServerCertificate(ByteSlicer.ToBytes(pemText), certificate, status, messages[0]);
 			}
 			else
 			{
-				accepted = this.ConfirmClientCertificate(ByteSlicer.Tx(pemText), certificate, status, messages[0]);
+				accepted = this.ConfirmClientCertificate(ByteSlicer.ToBytes(pemText), certificate, status, messages[0]);
 			}
 			if (!accepted)
 			{
@@ -5132,7 +5132,7 @@ namespace BlobStorage
 		private byte[] ComputePskBinder(byte[] clientHello, CipherNames cipher, byte[] resumptionMasterSecret, byte[] nonce)
 		{
 			this.LogHexDump("CalcPSKBinder ClientHello", clientHello);
-			this.LogHexDump("CalcPSKBinder Cipher", ByteSlicer.Tx(cipher.r()));
+			this.LogHexDump("CalcPSKBinder Cipher", ByteSlicer.ToBytes(cipher.r()));
 			this.LogHexDump("CalcPSKBinder ResumptionSecret", resumptionMasterSecret);
 			this.LogHexDump("CalcPSKBinder Nonce", nonce);
 			PacketBuffer truncatedHello = new PacketBuffer(clientHello, 0, clientHello.Length - (3 + cipher.D()));
@@ -5195,7 +5195,7 @@ namespace BlobStorage
 						session.SelectHandshakeHash();
 						CipherNames cipher = session.ReadContext.t;
 						byte[] binder = this.ComputePskBinder(clientHello, cipher, secret, new byte[0]);
-						if (ByteSlicer.gv(binder, (byte[])binders[i]))
+						if (ByteSlicer.AreEqual(binder, (byte[])binders[i]))
 						{
 							selectedIndex[0] = i;
 							return secret;
@@ -5226,7 +5226,7 @@ namespace BlobStorage
 			aes.InitializeSymmetric("AES", encryptionKey, iv, false, TlsConnection.CounterMode, PaddingMode.None, 0, "");
 			byte[] encrypted = aes.TransformSymmetric(state.ToArray(), 0, state.GetLength(), true);
 			PacketBuffer ticket = new PacketBuffer();
-			ticket.WriteBytes(ByteSlicer.Tx("TLS13 Ticket Key"));
+			ticket.WriteBytes(ByteSlicer.ToBytes("TLS13 Ticket Key"));
 			ticket.WriteBytes(iv);
 			ticket.WriteUInt16(encrypted.Length);
 			ticket.WriteBytes(encrypted);
@@ -5250,7 +5250,7 @@ namespace BlobStorage
 			FipsCryptoFacade hmac = new FipsCryptoFacade();
 			hmac.InitializeHmac("HMACSHA256", macKey);
 			hmac.UpdateHmac(signedPart, true);
-			if (!ByteSlicer.gv(hmac.GetMacOutput(), mac))
+			if (!ByteSlicer.AreEqual(hmac.GetMacOutput(), mac))
 			{
 				throw new MailProtocolException("Invalid ticket mac");
 			}
@@ -5272,7 +5272,7 @@ namespace BlobStorage
 				File.Create(this.keyLogFile).Close();
 			}
 			FileStream fileStream = File.Open(this.keyLogFile, FileMode.Append, FileAccess.Write, FileShare.ReadWrite);
-			fileStream.Write(ByteSlicer.Tx(label), 0, label.Length);
+			fileStream.Write(ByteSlicer.ToBytes(label), 0, label.Length);
 			fileStream.WriteByte(32);
 			fileStream.Write(ByteSlicer.ToLowerHexBytes(clientRandom), 0, 2 * clientRandom.Length);
 			fileStream.WriteByte(32);

@@ -52,7 +52,7 @@ namespace BlobStorage
 
 		public bool HasSessionId(byte[] sessionId)
 		{
-			return ByteSlicer.gv(this.sessionId, sessionId);
+			return ByteSlicer.AreEqual(this.sessionId, sessionId);
 		}
 
 		// obfuscated ticket age in milliseconds (RFC 8446, 4.2.11.1)

@@ -173,7 +173,7 @@ namespace BlobStorage
 			{
 				return client ? new byte[] { 0x43, 0x4C, 0x4E, 0x54 } : new byte[] { 0x53, 0x52, 0x56, 0x52 };
 			}
-			return ByteSlicer.Tx(client ? "client finished" : "server finished");
+			return ByteSlicer.ToBytes(client ? "client finished" : "server finished");
 		}
 
 		// ---- hashes and PRF
@@ -212,7 +212,7 @@ namespace BlobStorage
 			bool server = sending != this.IsClient;
 			byte[] pad = new byte[64];
 			for (int i = 0; i < 64; i++) pad[i] = 0x20;
-			byte[] context = ByteSlicer.Tx(server ? "TLS 1.3, server CertificateVerify" : "TLS 1.3, client CertificateVerify");
+			byte[] context = ByteSlicer.ToBytes(server ? "TLS 1.3, server CertificateVerify" : "TLS 1.3, client CertificateVerify");
 			byte[] content = HostNameMatcher.Concat(pad, HostNameMatcher.Concat(context, new byte[1]), transcript);
 			return Hash(HostNameMatcher.SchemeHashName(sending ? this.LocalSignatureScheme : this.PeerSignatureScheme), content);
 		}
@@ -395,7 +395,7 @@ namespace BlobStorage
 			expected[1] = 1;
 			for (int i = 2; i < k - digestInfo.Length - 1; i++) expected[i] = 0xFF;
 			Array.Copy(digestInfo, 0, expected, k - digestInfo.Length, digestInfo.Length);
-			return ByteSlicer.gv(em, expected);
+			return ByteSlicer.AreEqual(em, expected);
 		}
 
 		private static int ModulusBits(byte[] modulus)
@@ -442,7 +442,7 @@ namespace BlobStorage
 			}
 			byte[] salt = ByteSlicer.T(maskedDb, separator + 1, hLen);
 			byte[] check = Hash(hashName, HostNameMatcher.Concat(new byte[8], hash, salt));
-			return ByteSlicer.gv(check, h);
+			return ByteSlicer.AreEqual(check, h);
 		}
 	}
 }

@@ -554,7 +554,7 @@ namespace BlobStorage
         }
       }
 
-      if (hexEncode) result.k(ByteSlicer.Tm(ByteSlicer.Base64Encode(hash, false)));
+      if (hexEncode) result.k(ByteSlicer.ToText(ByteSlicer.Base64Encode(hash, false)));
       else
       {
         result.o();
@@ -1649,7 +1649,7 @@ namespace BlobStorage
         throw new MailProtocolException(602, "You must set TransferredRequest to ON first.");
       }
 
-      result.x(GetStatusLine() + "\r\n" + GetTransferredHeaders() + "\r\n" + ByteSlicer.Tm(GetResponseBody()));
+      result.x(GetStatusLine() + "\r\n" + GetTransferredHeaders() + "\r\n" + ByteSlicer.ToText(GetResponseBody()));
     }
 
     protected internal string GetHeaderValue(string name)

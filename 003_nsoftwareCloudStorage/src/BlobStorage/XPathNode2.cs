@@ -103,18 +103,18 @@ namespace BlobStorage
                 if ((ii = e.IndexOf("[", StringComparison.Ordinal)) > -1)
                 {
                     jj = e.IndexOf("]", ii, StringComparison.Ordinal);
-                    bs = ByteSlicer.Z(e, ii + 1, jj).Trim();
-                    e = ByteSlicer.Z(e, 0, ii).Trim();
+                    bs = ByteSlicer.Slice(e, ii + 1, jj).Trim();
+                    e = ByteSlicer.Slice(e, 0, ii).Trim();
                 }
 
                 if ((ii = e.IndexOf(":", StringComparison.Ordinal)) > -1)
                 {
-                    String pre = LookupNamespace(ByteSlicer.Z(e, 0, ii).Trim());
+                    String pre = LookupNamespace(ByteSlicer.Slice(e, 0, ii).Trim());
                     if (pre.Length == 0)
                         return null;
                     if (!pre.EndsWith("/", StringComparison.Ordinal))
                         pre += "/";
-                    e = pre + ByteSlicer.gX(e, ii + 1).Trim();
+                    e = pre + ByteSlicer.SubstringFrom(e, ii + 1).Trim();
                 }
 
                 if (rt && e.Length > 0 && !Matches(e))
@@ -160,7 +160,7 @@ namespace BlobStorage
                         String na = ""; String va = "";
                         if ((ii = bs.IndexOf("=", 1, StringComparison.Ordinal)) > 1)
                         {
-                            na = ByteSlicer.Z(bs, 1, ii).Trim();
+                            na = ByteSlicer.Slice(bs, 1, ii).Trim();
                             ii++;
                             jj = bs.Length - 1;
                             char c = bs[jj];
@@ -171,10 +171,10 @@ namespace BlobStorage
                             if (c == '"' || c == '\'')
                                 while (bs[jj] == c)
                                     jj--;
-                            va = ByteSlicer.Z(bs, ii, jj + 1).Trim();
+                            va = ByteSlicer.Slice(bs, ii, jj + 1).Trim();
                         }
                         else
-                            na = ByteSlicer.gX(bs, 1).Trim();
+                            na = ByteSlicer.SubstringFrom(bs, 1).Trim();
 
                         if (!rt)
                         {
@@ -191,7 +191,7 @@ namespace BlobStorage
                         jj = 0;
                         if ((ii = bs.IndexOf("-", StringComparison.Ordinal)) > -1)
                         {
-                            String nn = ByteSlicer.gX(bs, ii + 1).Trim();
+                            String nn = ByteSlicer.SubstringFrom(bs, ii + 1).Trim();
                             if (IsNumeric(nn))
                                 jj = ParseNumber(nn);
                             else
@@ -263,8 +263,8 @@ namespace BlobStorage
             int i = name.IndexOf(":", StringComparison.Ordinal);
             if (i >= 0)
             {
-                e = ByteSlicer.Z(name, 0, i);
-                name = ByteSlicer.gX(name, i + 1);
+                e = ByteSlicer.Slice(name, 0, i);
+                name = ByteSlicer.SubstringFrom(name, i + 1);
             }
 
             for (int ii = 0; ii < Attributes.Count; ii++)
