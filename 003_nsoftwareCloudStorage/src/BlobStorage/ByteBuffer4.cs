@@ -47,11 +47,11 @@ namespace BlobStorage
 		public void k(byte[] bytes) { length = 0; Write(bytes, 0, bytes == null ? 0 : bytes.Length); }
 		public void SetBytes(byte[] bytes) { k(bytes); }
 		public void Assign(byte[] bytes) { k(bytes); }
-		public void AssignString(string text) { k(ByteSlicer.Ta(text)); }
+		public void AssignString(string text) { k(ByteSlicer.GetDefaultBytes(text)); }
 		public void o(byte[] bytes, int count) { length = 0; Write(bytes, 0, count); }
 
 		// ---- append
-		public void Append(string text) { byte[] bytes = ByteSlicer.Ta(text); Write(bytes, 0, bytes.Length); }
+		public void Append(string text) { byte[] bytes = ByteSlicer.GetDefaultBytes(text); Write(bytes, 0, bytes.Length); }
 		public void AppendInt(int value) { Append(value.ToString()); }
 		public void r(byte value) { Ensure(length + 1); data[length++] = value; }
 		public void x(byte[] bytes, int count) { Write(bytes, 0, count); }

@@ -14,9 +14,9 @@ namespace BlobStorage
 		// seconds since 1970
 		public static long UnixSeconds() { return (long)(DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds; }
 		// big-endian integer of length bytes
-		public static int P(byte[] data, int offset, int length) { int value = 0; for (int i = 0; i < length; i++) value = (value << 8) | data[offset + i]; return value; }
+		public static int ReadBigEndianInt(byte[] data, int offset, int length) { int value = 0; for (int i = 0; i < length; i++) value = (value << 8) | data[offset + i]; return value; }
 		// split on a separator, trimming (trim) and dropping empty items (skipEmpty)
-		public static string[] P(string text, string separator, bool trim, bool skipEmpty)
+		public static string[] Tokenize(string text, string separator, bool trim, bool skipEmpty)
 		{
 			string[] parts = (text ?? "").Split(new string[] { separator }, StringSplitOptions.None);
 			System.Collections.Generic.List<string> result = new System.Collections.Generic.List<string>();
@@ -51,16 +51,16 @@ namespace BlobStorage
 		// ---- charset conversions
 		public static byte[] ToBytes(string text) { return Latin1.GetBytes(text ?? ""); }
 		public static string ToText(byte[] data) { return data == null ? "" : Latin1.GetString(data); }
-		public static byte[] Ta(string text) { return DefaultEncoding().GetBytes(text ?? ""); }
-		public static string TK(byte[] data) { return data == null ? "" : DefaultEncoding().GetString(data); }
-		public static string QT(byte[] data, int offset, int length) { return DefaultEncoding().GetString(data, offset, length); }
-		public static byte[] gs(string text, string charset) { return (string.IsNullOrEmpty(charset) ? Encoding.UTF8 : Encoding.GetEncoding(charset)).GetBytes(text ?? ""); }
-		public static string gR(byte[] data, string charset) { return data == null ? "" : Encoding.GetEncoding(charset).GetString(data); }
-		public static string r(byte[] data, int offset, int length, string charset) { return Encoding.GetEncoding(charset).GetString(data, offset, length); }
+		public static byte[] GetDefaultBytes(string text) { return DefaultEncoding().GetBytes(text ?? ""); }
+		public static string GetDefaultString(byte[] data) { return data == null ? "" : DefaultEncoding().GetString(data); }
+		public static string GetDefaultString(byte[] data, int offset, int length) { return DefaultEncoding().GetString(data, offset, length); }
+		public static byte[] GetCharsetBytes(string text, string charset) { return (string.IsNullOrEmpty(charset) ? Encoding.UTF8 : Encoding.GetEncoding(charset)).GetBytes(text ?? ""); }
+		public static string GetCharsetString(byte[] data, string charset) { return data == null ? "" : Encoding.GetEncoding(charset).GetString(data); }
+		public static string GetCharsetString(byte[] data, int offset, int length, string charset) { return Encoding.GetEncoding(charset).GetString(data, offset, length); }
 		public static byte[] ToUtf8Bytes(string text) { return Encoding.UTF8.GetBytes(text ?? ""); }
 		// the network-order bytes of an integer, without leading zero bytes (one byte for 0..255: HeaderParameter's
 		// decoded bytes, EdDSA's context length)
-		public static byte[] Tw(int value) { byte[] data = { (byte)(value >> 24), (byte)(value >> 16), (byte)(value >> 8), (byte)value }; int start = 0; while (start < 3 && data[start] == 0) start++; return T(data, start, 4 - start); }
+		public static byte[] ToMinimalBytes(int value) { byte[] data = { (byte)(value >> 24), (byte)(value >> 16), (byte)(value >> 8), (byte)value }; int start = 0; while (start < 3 && data[start] == 0) start++; return T(data, start, 4 - start); }
 
 		// ---- slices
 		public static string Slice(string text, int start, int end) { return text.Substring(start, end - start); }
@@ -82,25 +82,25 @@ namespace BlobStorage
 
 		public static bool EqualsIgnoreCase(string first, string second) { return string.Equals(first, second, StringComparison.OrdinalIgnoreCase); }
 
-		// ---- 32-bit integers packed big endian (U/Qb) and little endian (L/Qn)
-		public static void U(long value, byte[] data, int offset, int length)
+		// ---- 32-bit integers packed big endian (WriteBigEndian/ReadBigEndian) and little endian (WriteLittleEndian/ReadLittleEndian)
+		public static void WriteBigEndian(long value, byte[] data, int offset, int length)
 		{
 			for (int i = 0; i < length; i++) data[offset + i] = (byte)(value >> (8 * (length - 1 - i)));
 		}
 
-		public static long Qb(byte[] data, int offset, int length)
+		public static long ReadBigEndian(byte[] data, int offset, int length)
 		{
 			long value = 0;
 			for (int i = 0; i < length; i++) value = (value << 8) | data[offset + i];
 			return value;
 		}
 
-		public static void L(long value, byte[] data, int offset, int length)
+		public static void WriteLittleEndian(long value, byte[] data, int offset, int length)
 		{
 			for (int i = 0; i < length; i++) data[offset + i] = (byte)(value >> (8 * i));
 		}
 
-		public static long Qn(byte[] data, int offset, int length)
+		public static long ReadLittleEndian(byte[] data, int offset, int length)
 		{
 			long value = 0;
 			for (int i = length - 1; i >= 0; i--) value = (value << 8) | data[offset + i];
@@ -176,7 +176,7 @@ namespace BlobStorage
 		public static byte[] GetHostBytes(string host) { return Encoding.ASCII.GetBytes(host ?? ""); }
 
 		// the parts of text between separators, optionally trimmed
-		public static string[] U(string text, string separator, bool trim)
+		public static string[] SplitAt(string text, string separator, bool trim)
 		{
 			string[] parts = (text ?? "").Split(new string[] { separator }, StringSplitOptions.None);
 			if (trim) for (int i = 0; i < parts.Length; i++) parts[i] = parts[i].Trim();
@@ -199,8 +199,6 @@ namespace BlobStorage
 		public static string Substring(string text, int start, int end) { return Slice(text, start, end); }
 		// transport (MIME: MimeMessage, MimePart2): the four bytes of a number, high byte first
 		public static byte[] IntToBytes(int value) { return new byte[] { (byte)(value >> 24), (byte)(value >> 16), (byte)(value >> 8), (byte)value }; }
-		// the text of the bytes in the default charset
-		public static string T(byte[] data) { return data == null ? "" : QT(data, 0, data.Length); }
 		// ---- Pkcs12Archive
 		// true when the data is binary DER (a SEQUENCE), not base64 text
 		public static bool IsDer(byte[] data) { return data != null && data.Length > 0 && data[0] == 0x30; }
@@ -219,10 +217,9 @@ namespace BlobStorage
 		public static string ToFileName(byte[] data) { return ToText(data); }
 		public static string GetStringRange(byte[] data, int offset, int end) { return Latin1.GetString(data, offset, (end < 0 ? data.Length : end) - offset); }
 		public static string SliceFrom(string text, int start) { return SubstringFrom(text, start); }
-		public static string[] Split(string text, string separator) { return P(text, separator, false, false); }
-		public static string[] Split(string text, string separator, bool trim) { return P(text, separator, trim, false); }
-		public static string[] SplitOn(string text, string separator) { return P(text, separator, true, true); }
-		public static string[] Tokenize(string text, string separator, bool trim, bool skipEmpty) { return P(text, separator, trim, skipEmpty); }
+		public static string[] Split(string text, string separator) { return Tokenize(text, separator, false, false); }
+		public static string[] Split(string text, string separator, bool trim) { return Tokenize(text, separator, trim, false); }
+		public static string[] SplitOn(string text, string separator) { return Tokenize(text, separator, true, true); }
 		// a system store's name as the registry keeps it
 		public static string DecodeStoreName(string name) { return name ?? ""; }
 		// a serial number given as hex text

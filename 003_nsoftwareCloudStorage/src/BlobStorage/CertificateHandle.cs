@@ -219,7 +219,7 @@ namespace BlobStorage
 		public string aU() { return this.certificate.Issuer; }
 		public byte[] aS() { return this.certificate.RawData; }
 		public int P() { return this.storeType; }
-		public byte[] U() { return ByteSlicer.Ta(this.store); }
+		public byte[] U() { return ByteSlicer.GetDefaultBytes(this.store); }
 		public string J() { return this.password; }
 
 		// the certificate and the chain it came with

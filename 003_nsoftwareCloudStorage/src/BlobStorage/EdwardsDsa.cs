@@ -426,7 +426,7 @@ namespace BlobStorage {
             expanded[31] = (byte)(expanded[31] & 63 | 64);
             sha.Initialize();
             sha.TransformBlock(Ed25519ContextPrefix, 0, Ed25519ContextPrefix.Length, Ed25519ContextPrefix, 0);
-            byte[] lengthPrefix = ByteSlicer.Tw(context.Length);
+            byte[] lengthPrefix = ByteSlicer.ToMinimalBytes(context.Length);
             sha.TransformBlock(lengthPrefix, 0, lengthPrefix.Length, lengthPrefix, 0);
             sha.TransformBlock(context, 0, context.Length, context, 0);
             sha.TransformBlock(expanded, 32, 32, expanded, 32);
@@ -467,7 +467,7 @@ namespace BlobStorage {
             expanded[31] = (byte)(expanded[31] & 63 | 64);
             sha.Initialize();
             sha.TransformBlock(Ed25519PrehashPrefix, 0, Ed25519PrehashPrefix.Length, Ed25519PrehashPrefix, 0);
-            byte[] lengthPrefix = ByteSlicer.Tw(context.Length);
+            byte[] lengthPrefix = ByteSlicer.ToMinimalBytes(context.Length);
             sha.TransformBlock(lengthPrefix, 0, lengthPrefix.Length, lengthPrefix, 0);
             sha.TransformBlock(context, 0, context.Length, context, 0);
             sha.TransformBlock(expanded, 32, 32, expanded, 32);
@@ -525,7 +525,7 @@ namespace BlobStorage {
             }
             byte[] sValue = new byte[32];
             Array.Copy(signature, 32, sValue, 0, 32);
-            byte[] lengthPrefix = ByteSlicer.Tw(context.Length);
+            byte[] lengthPrefix = ByteSlicer.ToMinimalBytes(context.Length);
             sha.TransformBlock(Ed25519ContextPrefix, 0, Ed25519ContextPrefix.Length, Ed25519ContextPrefix, 0);
             sha.TransformBlock(lengthPrefix, 0, lengthPrefix.Length, lengthPrefix, 0);
             sha.TransformBlock(context, 0, context.Length, context, 0);
@@ -562,7 +562,7 @@ namespace BlobStorage {
             }
             byte[] sValue = new byte[32];
             Array.Copy(signature, 32, sValue, 0, 32);
-            byte[] lengthPrefix = ByteSlicer.Tw(context.Length);
+            byte[] lengthPrefix = ByteSlicer.ToMinimalBytes(context.Length);
             sha.TransformBlock(Ed25519PrehashPrefix, 0, Ed25519PrehashPrefix.Length, Ed25519PrehashPrefix, 0);
             sha.TransformBlock(lengthPrefix, 0, lengthPrefix.Length, lengthPrefix, 0);
             sha.TransformBlock(context, 0, context.Length, context, 0);
@@ -595,7 +595,7 @@ namespace BlobStorage {
             shake.Initialize();
             shake.a(912);
             shake.TransformBlock(Ed448Prefix, 0, Ed448Prefix.Length, Ed448Prefix, 0);
-            byte[] lengthPrefix = ByteSlicer.Tw(context.Length);
+            byte[] lengthPrefix = ByteSlicer.ToMinimalBytes(context.Length);
             shake.TransformBlock(lengthPrefix, 0, lengthPrefix.Length, lengthPrefix, 0);
             shake.TransformBlock(context, 0, context.Length, context, 0);
             shake.TransformBlock(expanded, 57, 57, expanded, 57);
@@ -648,7 +648,7 @@ namespace BlobStorage {
             shake.Initialize();
             shake.a(912);
             shake.TransformBlock(Ed448PrehashPrefix, 0, Ed448PrehashPrefix.Length, Ed448PrehashPrefix, 0);
-            byte[] lengthPrefix = ByteSlicer.Tw(context.Length);
+            byte[] lengthPrefix = ByteSlicer.ToMinimalBytes(context.Length);
             shake.TransformBlock(lengthPrefix, 0, lengthPrefix.Length, lengthPrefix, 0);
             shake.TransformBlock(context, 0, context.Length, context, 0);
             shake.TransformBlock(expanded, 57, 57, expanded, 57);
@@ -698,7 +698,7 @@ namespace BlobStorage {
             ShakeDigest shake = new ShakeDigest();
             shake.a(912);
             shake.TransformBlock(Ed448Prefix, 0, Ed448Prefix.Length, Ed448Prefix, 0);
-            byte[] lengthPrefix = ByteSlicer.Tw(context.Length);
+            byte[] lengthPrefix = ByteSlicer.ToMinimalBytes(context.Length);
             shake.TransformBlock(lengthPrefix, 0, lengthPrefix.Length, lengthPrefix, 0);
             shake.TransformBlock(context, 0, context.Length, context, 0);
             shake.TransformBlock(signature, 0, 57, signature, 0);
@@ -746,7 +746,7 @@ namespace BlobStorage {
             shake.Initialize();
             shake.a(912);
             shake.TransformBlock(Ed448PrehashPrefix, 0, Ed448PrehashPrefix.Length, Ed448PrehashPrefix, 0);
-            byte[] lengthPrefix = ByteSlicer.Tw(context.Length);
+            byte[] lengthPrefix = ByteSlicer.ToMinimalBytes(context.Length);
             shake.TransformBlock(lengthPrefix, 0, lengthPrefix.Length, lengthPrefix, 0);
             shake.TransformBlock(context, 0, context.Length, context, 0);
             shake.TransformBlock(signature, 0, 57, signature, 0);

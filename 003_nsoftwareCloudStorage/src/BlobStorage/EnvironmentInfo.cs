@@ -56,7 +56,7 @@ namespace BlobStorage {
 		CrLfBytes = new byte[] { 13, 10 };
 		CrLfCrLfBytes = new byte[] { 13, 10, 13, 10 };
 		NewLineText = GetNewLine();
-		NewLineByteArray = ByteSlicer.Ta(NewLineText);
+		NewLineByteArray = ByteSlicer.GetDefaultBytes(NewLineText);
 		DotNetVersion = GetRuntimeName();
 		}
 }

@@ -932,7 +932,7 @@ internal sealed class Http2HeadersFrame : Http2Frame {
   }
 
   public static byte[] EncodeHeaders(bool useHuffman, ObjectList2 headerList, HpackTable table, string unindexedNames) {
-    string[] unindexed = ((unindexedNames.Length > 0)) ? ByteSlicer.U(unindexedNames, ",", true) : new string[0];
+    string[] unindexed = ((unindexedNames.Length > 0)) ? ByteSlicer.SplitAt(unindexedNames, ",", true) : new string[0];
     PacketBuffer writer = new PacketBuffer();
     for (int index = 0; index < headerList.Count; index++) {
       bool neverIndexed = false;

@@ -37,7 +37,7 @@ namespace BlobStorage
 			keyText.T(s.ReadBytes(s.ReadInt16()));
 			for (i = 0; i < fieldCount; i++)
 			{
-				fieldNames.Add(ByteSlicer.TK(s.ReadBytes(s.ReadInt16())));
+				fieldNames.Add(ByteSlicer.GetDefaultString(s.ReadBytes(s.ReadInt16())));
 			}
 			if (protocol != 1)
 				this.header = s.ReadInt32();

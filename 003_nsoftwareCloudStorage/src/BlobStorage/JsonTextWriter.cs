@@ -671,7 +671,7 @@ namespace BlobStorage
 			{
 				try
 				{
-					byte[] outbuf = ByteSlicer.gs(Data, Base64Util.e());
+					byte[] outbuf = ByteSlicer.GetCharsetBytes(Data, Base64Util.e());
 					OutputFileStream.Write(outbuf, 0, outbuf.Length);
 				}
 				catch (System.IO.IOException ex)

@@ -252,7 +252,7 @@ namespace BlobStorage
 						else
 							mm -= 2;
 
-						eb.H(ByteSlicer.gs(ByteSlicer.Slice(d, m, mm), e));
+						eb.H(ByteSlicer.GetCharsetBytes(ByteSlicer.Slice(d, m, mm), e));
 						eb.aa(2);
 						
 						byte[] bs = eb.y();
@@ -432,7 +432,7 @@ namespace BlobStorage
                     t.f(mode);
                     t.aa(1);
 
-                    s += ByteSlicer.gR(t.P(), charset);
+                    s += ByteSlicer.GetCharsetString(t.P(), charset);
                 }
                 catch (Exception)
                 {
@@ -481,7 +481,7 @@ namespace BlobStorage
 
                 try
                 {
-                    ret += ByteSlicer.gR(ByteSlicer.ToBytes(ByteSlicer.Slice(s, kEnd, kBegin)), "ISO-2022-JP");
+                    ret += ByteSlicer.GetCharsetString(ByteSlicer.ToBytes(ByteSlicer.Slice(s, kEnd, kBegin)), "ISO-2022-JP");
                 }
                 catch (Exception)
                 {
@@ -500,20 +500,20 @@ namespace BlobStorage
 
         internal string DecodeBytes(byte[] b, int o, int l) 
 		{
-			return ((decodeCharset!=null) && (decodeCharset.Length > 0)) ?	ByteSlicer.r(b, o, l, decodeCharset) : 
-													ByteSlicer.QT(b, o, l);
+			return ((decodeCharset!=null) && (decodeCharset.Length > 0)) ?	ByteSlicer.GetCharsetString(b, o, l, decodeCharset) : 
+													ByteSlicer.GetDefaultString(b, o, l);
 		}
 
         internal string DecodeBytesToString(byte[] b) 
 		{
-			return ((decodeCharset!=null) && (decodeCharset.Length > 0)) ?	ByteSlicer.gR(b, decodeCharset) :
-													ByteSlicer.TK(b);
+			return ((decodeCharset!=null) && (decodeCharset.Length > 0)) ?	ByteSlicer.GetCharsetString(b, decodeCharset) :
+													ByteSlicer.GetDefaultString(b);
 		}
 
         internal byte[] EncodeString(string s) 
 		{
-            return ((encodeCharset != null) && (encodeCharset.Length > 0)) ?	ByteSlicer.gs(s, encodeCharset) :
-													ByteSlicer.Ta(s);
+            return ((encodeCharset != null) && (encodeCharset.Length > 0)) ?	ByteSlicer.GetCharsetBytes(s, encodeCharset) :
+													ByteSlicer.GetDefaultBytes(s);
 		}
 
         // transport (MIME: MimeMessage): the charset, header encoding and decoding under the names it calls
@@ -1199,7 +1199,7 @@ internal sealed class ByteBuffer
     ///<param name='str'>String to use.</param>
     public ByteBuffer SetText(string str)
     {
-        return SetAllBytes(ByteSlicer.gs(str, encodingName));
+        return SetAllBytes(ByteSlicer.GetCharsetBytes(str, encodingName));
     }
 
 	/// <summary>
@@ -1228,7 +1228,7 @@ internal sealed class ByteBuffer
 	/// <param name="str">The string to append.</param>
     public ByteBuffer AppendText(string str)
 	{
-		return AppendBytes(ByteSlicer.gs(str, encodingName));
+		return AppendBytes(ByteSlicer.GetCharsetBytes(str, encodingName));
 	}
 
 	/// <summary>
@@ -1268,7 +1268,7 @@ internal sealed class ByteBuffer
 	/// <param name="i">The integer to append.</param>
     public ByteBuffer AppendIntegerBytes(int i)
     {
-        return AppendBytes(ByteSlicer.Tw(i));
+        return AppendBytes(ByteSlicer.ToMinimalBytes(i));
     }
 
 	/// <summary>
@@ -1601,7 +1601,7 @@ internal sealed class ByteBuffer
 	/// <returns>A string created from the bytes of the buffer.</returns>
     public string ToDefaultString()
     {
-        return ByteSlicer.QT(t, 0, ppf);
+        return ByteSlicer.GetDefaultString(t, 0, ppf);
     }
 
     /// <summary>
@@ -1610,7 +1610,7 @@ internal sealed class ByteBuffer
     /// <returns>The string.</returns>
     public string ToEncodedString()
     {
-        return ByteSlicer.r(t, 0, ppf, encodingName);
+        return ByteSlicer.GetCharsetString(t, 0, ppf, encodingName);
     }
 }
 
@@ -1838,7 +1838,7 @@ internal class PacketBuffer
 
 	public void WriteCString(string s) 
 	{
-		byte[] str = ByteSlicer.Ta(s);
+		byte[] str = ByteSlicer.GetDefaultBytes(s);
 		int idx = 0;
 
 		while(idx < str.Length && str[idx] != 0)
@@ -1903,7 +1903,7 @@ internal class PacketBuffer
     /* Writes the string bytes with a 4 byte length prefix. */
     public void WriteLengthPrefixedString(string s)
     {
-        this.WriteLengthPrefixedBytes(ByteSlicer.Ta(s));
+        this.WriteLengthPrefixedBytes(ByteSlicer.GetDefaultBytes(s));
     }
 
     public virtual void WriteLengthPrefixedBytes(byte[] bytestr)
@@ -1989,7 +1989,7 @@ internal class PacketBuffer
         string s;
         if (idx <= dataLength)
         {
-            s = ByteSlicer.QT(buffer, position, idx - position);
+            s = ByteSlicer.GetDefaultString(buffer, position, idx - position);
             position = idx + 1;
         }
         else
@@ -2045,7 +2045,7 @@ internal class PacketBuffer
 
     public string ReadLengthPrefixedString()
 	{
-		return ByteSlicer.TK(ReadLengthPrefixedBytes());
+		return ByteSlicer.GetDefaultString(ReadLengthPrefixedBytes());
 	}
 
     public virtual byte[] ReadLengthPrefixedBytes()
@@ -2094,12 +2094,12 @@ internal sealed class BigEndianCodec : IntegerCodec
 {
 	public override void WriteInteger(long p, byte[] b, int offset, int length)
 	{
-		ByteSlicer.U(p, b, offset, length);
+		ByteSlicer.WriteBigEndian(p, b, offset, length);
 	}
 
 	public override long ReadInteger(byte[] b, int offset, int length)
 	{
-		return ByteSlicer.Qb(b, offset, length);
+		return ByteSlicer.ReadBigEndian(b, offset, length);
 	}
 }
 
@@ -2107,12 +2107,12 @@ internal sealed class LittleEndianCodec : IntegerCodec
 {
 	public override void WriteInteger(long p, byte[] b, int offset, int length)
 	{
-		ByteSlicer.L(p, b, offset, length);
+		ByteSlicer.WriteLittleEndian(p, b, offset, length);
 	}
 
 	public override long ReadInteger(byte[] b, int offset, int length)
 	{
-		return ByteSlicer.Qn(b, offset, length);
+		return ByteSlicer.ReadLittleEndian(b, offset, length);
 	}
 }
 

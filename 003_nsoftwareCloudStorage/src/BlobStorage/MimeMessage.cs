@@ -405,17 +405,17 @@ internal sealed class MimeMessage : ITimeoutSettings
 					string fileName;
 					if (State.Q().Length > 0)
 					{
-						fileName = ByteSlicer.gR(sourceData, State.Q() );
+						fileName = ByteSlicer.GetCharsetString(sourceData, State.Q() );
 					}
 					else
 					{
-						fileName = ByteSlicer.TK(sourceData);
+						fileName = ByteSlicer.GetDefaultString(sourceData);
 					}
 					source = (IStreamAdapter)(Stream)new BufferedStreamAdapter((IStreamAdapter)(new FileReader(fileName)));
 				}
 				catch ( System.IO.IOException )
 				{
-					throw new MailProtocolException(303, "Could not open file \"" + ByteSlicer.TK(mainPart.Content) + "\".");
+					throw new MailProtocolException(303, "Could not open file \"" + ByteSlicer.GetDefaultString(mainPart.Content) + "\".");
 				}
 				break;
 			case 2:
@@ -572,7 +572,7 @@ internal sealed class MimeMessage : ITimeoutSettings
 		else
 		{
 			scanner.SetDelimiterCheck(true);
-			scanner.ResetBoundary(ByteSlicer.Ta("--" + GetBoundary()));
+			scanner.ResetBoundary(ByteSlicer.GetDefaultBytes("--" + GetBoundary()));
 			scanner.ReadText(this.State);
 			mainPart.ContentLength = ( scanner.GetPosition() - mainPart.ContentOffset - ( GetBoundary().Length + 2 ) );
 
@@ -588,7 +588,7 @@ internal sealed class MimeMessage : ITimeoutSettings
 				if ( line.Length == 0 && GetAllowBlankLineBeforeHeaders() )
 				{
 					line = scanner.ReadAllBytes();
-					if ( line.Length != 0 && ByteBuffer.StartsWithBytes(line, ByteSlicer.Ta("--")) == false )
+					if ( line.Length != 0 && ByteBuffer.StartsWithBytes(line, ByteSlicer.GetDefaultBytes("--")) == false )
 					{
 						if ( ByteBuffer.StartsWithBytes(line, ProviderBase.CrLf) == false )
 						{
@@ -598,7 +598,7 @@ internal sealed class MimeMessage : ITimeoutSettings
 						}
 					}
 				}
-				if ( ByteBuffer.StartsWithBytes(line, ByteSlicer.Ta("--")) )
+				if ( ByteBuffer.StartsWithBytes(line, ByteSlicer.GetDefaultBytes("--")) )
 				{
 					break;
 				}
@@ -719,13 +719,13 @@ internal sealed class MimeMessage : ITimeoutSettings
 		for ( int i = 0 ; (i) < (headers.Count) ; i++ )
 		{
 			HeaderEntry header = (HeaderEntry)(headers[i]);
-			NotifyPartHeader(partIndex, header.I(), ByteSlicer.Ta(header.V()));
+			NotifyPartHeader(partIndex, header.I(), ByteSlicer.GetDefaultBytes(header.V()));
 		}
 		part.LoadHeaders(headers, true, part == mainPart);
 		string charset = part.GetStringContent();
 		if ( alternateCharsetNames.Length > 0 && charset.Length > 0 && alternateCharsetNames.ToLower(System.Globalization.CultureInfo.InvariantCulture).Contains(charset.ToLower(System.Globalization.CultureInfo.InvariantCulture) + ":") )
 		{
-			string[] names = ByteSlicer.U(alternateCharsetNames, ";" , true);
+			string[] names = ByteSlicer.SplitAt(alternateCharsetNames, ";" , true);
 			for ( int i = 0 ; (i) < (names.Length) ; i++ )
 			{
 				if ( names[i].ToLower(System.Globalization.CultureInfo.InvariantCulture).StartsWith(charset.ToLower(System.Globalization.CultureInfo.InvariantCulture) + ":", System.StringComparison.Ordinal) )
@@ -891,13 +891,13 @@ internal sealed class MimeMessage : ITimeoutSettings
 				string fileName;
 				if (State.Q().Length > 0)
 				{
-					headerBytes = ByteSlicer.gs(GetMainContentType(), State.Q());
-					fileName = ByteSlicer.gR(sourceData, State.Q());
+					headerBytes = ByteSlicer.GetCharsetBytes(GetMainContentType(), State.Q());
+					fileName = ByteSlicer.GetCharsetString(sourceData, State.Q());
 				}
 				else
 				{
-					headerBytes = ByteSlicer.Ta(GetMainContentType());
-					fileName = ByteSlicer.TK(sourceData);
+					headerBytes = ByteSlicer.GetDefaultBytes(GetMainContentType());
+					fileName = ByteSlicer.GetDefaultString(sourceData);
 				}
 				input = (IStreamAdapter)(Stream)new BufferedStreamAdapter((IStreamAdapter)(new FileReader(fileName) ));
 				ClearParts();
@@ -908,11 +908,11 @@ internal sealed class MimeMessage : ITimeoutSettings
 				sourceData = mainPart.Content;
 				if (State.Q().Length > 0)
 				{
-					headerBytes = ByteSlicer.gs(GetMainContentType(), State.Q());
+					headerBytes = ByteSlicer.GetCharsetBytes(GetMainContentType(), State.Q());
 				}
 				else
 				{
-					headerBytes = ByteSlicer.Ta(GetMainContentType());
+					headerBytes = ByteSlicer.GetDefaultBytes(GetMainContentType());
 				}
 				input = new ByteArrayStream(mainPart.Content);
 				ClearParts();
@@ -923,11 +923,11 @@ internal sealed class MimeMessage : ITimeoutSettings
 				sourceData = mainPart.Content;
 				if (State.Q().Length > 0)
 				{
-					headerBytes = ByteSlicer.gs(GetMainContentType(), State.Q());
+					headerBytes = ByteSlicer.GetCharsetBytes(GetMainContentType(), State.Q());
 				}
 				else
 				{
-					headerBytes = ByteSlicer.Ta(GetMainContentType());
+					headerBytes = ByteSlicer.GetDefaultBytes(GetMainContentType());
 				}
 				input = inputStream;
 				ClearParts();
@@ -935,7 +935,7 @@ internal sealed class MimeMessage : ITimeoutSettings
 				ParseMessage(input, input.BytesLeft());
 				break;
 			case 3:
-				output = (IStreamAdapter)(Stream)new BufferingStream((IStreamAdapter)(new FileBackedStream(ByteSlicer.TK(mainPart.Content))));
+				output = (IStreamAdapter)(Stream)new BufferingStream((IStreamAdapter)(new FileBackedStream(ByteSlicer.GetDefaultString(mainPart.Content))));
 				WriteMessageTo(output);
 				break;
 			case 4:

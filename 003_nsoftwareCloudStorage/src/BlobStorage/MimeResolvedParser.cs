@@ -807,7 +807,7 @@ namespace BlobStorage {
             if (ByteSlicer.IsEmpty(this.Charset) && this.GetKeepFormat()) {
                 byte[] buffer = this.GetContent();
                 if ((buffer != null) && (buffer.Length > 0)) {
-                    return ByteSlicer.T(buffer);
+                    return ByteSlicer.GetDefaultString(buffer);
                 }
             }
             return this.Charset;

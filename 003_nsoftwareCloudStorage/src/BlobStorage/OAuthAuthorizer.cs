@@ -1407,7 +1407,7 @@ namespace BlobStorage {
       } else if (pkceMethod == 2) {
         string challenge = "";
         try {
-          byte[] hash = HashHelper.ii("SHA256", ByteSlicer.Ta(this.pkceVerifier));
+          byte[] hash = HashHelper.ii("SHA256", ByteSlicer.GetDefaultBytes(this.pkceVerifier));
           challenge = ByteSlicer.ToBase64Url(hash);
         } catch (Exception) {
         }
@@ -1807,7 +1807,7 @@ namespace BlobStorage {
         string refresh = "";
         string timestamp = "";
         string lifetime = "";
-        string[] lines = ByteSlicer.U(content, "\r\n", true);
+        string[] lines = ByteSlicer.SplitAt(content, "\r\n", true);
 
         for (int index = 0; index < (lines.Length); index++) {
           string line = lines[index];
@@ -1815,7 +1815,7 @@ namespace BlobStorage {
             lines[index] = line + " ";
           }
           //e.g., OauthAccessToken=abc=def=ghi
-          string[] pair = ByteSlicer.P(lines[index], "=", true, true);
+          string[] pair = ByteSlicer.Tokenize(lines[index], "=", true, true);
           if (!(pair.Length == 2)) {
             LogInfo("Invalid OAuth cache file line '" + lines[index] + "', ignoring it.");
           } else {

@@ -84,7 +84,7 @@ internal sealed class Pkcs12Archive {
           return ByteSlicer.ToUpperHex(bytes, 0, bytes.Length).ToString() ?? "";
         }
         if (oid.Equals("1.2.840.113549.1.9.20") && value.N == 30) {
-          string name = ByteSlicer.gR(bytes, "UTF-16BE");
+          string name = ByteSlicer.GetCharsetString(bytes, "UTF-16BE");
           for (; name.Length > 0 && name[name.Length - 1] == 0; name = ByteSlicer.Slice(name, 0, name.Length - 1)) {
           }
           return name;

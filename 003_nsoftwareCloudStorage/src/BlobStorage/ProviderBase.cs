@@ -57,7 +57,7 @@ namespace BlobStorage
 		CrLfCrLf[3] = 10;
 
 		NewLine = "\r\n";
-		NewLineBytes = ByteSlicer.Ta(NewLine);
+		NewLineBytes = ByteSlicer.GetDefaultBytes(NewLine);
 		BackSlash = "\\";
 
 		ProviderBase.UseSecurityApi = ProviderBase.IsWindowsOs();

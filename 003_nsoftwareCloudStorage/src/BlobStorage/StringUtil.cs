@@ -12,17 +12,17 @@ namespace BlobStorage
 		public static Encoding U() { return ByteSlicer.DefaultEncoding(); }
 
 		// ---- text to bytes
-		public static byte[] Pd(string text) { return ByteSlicer.Ta(text); }
-		public static byte[] Py(string text) { return ByteSlicer.Ta(text); }
-		public static byte[] PA(string text) { return ByteSlicer.Ta(text); }
-		public static byte[] Xf(string text, string charset) { return ByteSlicer.gs(text, charset); }
-		public static byte[] I(int value) { return ByteSlicer.Tw(value); }
+		public static byte[] Pd(string text) { return ByteSlicer.GetDefaultBytes(text); }
+		public static byte[] Py(string text) { return ByteSlicer.GetDefaultBytes(text); }
+		public static byte[] PA(string text) { return ByteSlicer.GetDefaultBytes(text); }
+		public static byte[] Xf(string text, string charset) { return ByteSlicer.GetCharsetBytes(text, charset); }
+		public static byte[] I(int value) { return ByteSlicer.ToMinimalBytes(value); }
 
 		// ---- bytes to text
-		public static string PL(byte[] data) { return ByteSlicer.TK(data); }
-		public static string PW(byte[] data) { return ByteSlicer.TK(data); }
-		public static string XR(byte[] data, int offset, int length) { return ByteSlicer.QT(data, offset, length); }
-		public static string a(byte[] data, int offset, int length, string charset) { return ByteSlicer.r(data, offset, length, charset); }
+		public static string PL(byte[] data) { return ByteSlicer.GetDefaultString(data); }
+		public static string PW(byte[] data) { return ByteSlicer.GetDefaultString(data); }
+		public static string XR(byte[] data, int offset, int length) { return ByteSlicer.GetDefaultString(data, offset, length); }
+		public static string a(byte[] data, int offset, int length, string charset) { return ByteSlicer.GetCharsetString(data, offset, length, charset); }
 
 		// ---- slices
 		public static byte[] a(byte[] data, int offset, int length) { return ByteSlicer.T(data, offset, length); }
@@ -41,7 +41,7 @@ namespace BlobStorage
 		public static byte[] Xp(long value, int length)
 		{
 			byte[] data = new byte[length];
-			ByteSlicer.U(value, data, 0, length);
+			ByteSlicer.WriteBigEndian(value, data, 0, length);
 			return data;
 		}
 
@@ -57,7 +57,7 @@ namespace BlobStorage
 		public static string[] Xn(string text, string separator) { return text.Split(new string[] { separator }, System.StringSplitOptions.None); }
 
 		// RequestSigner (s3compat): bytes as text of a charset; bytes base64-encoded
-		public static string XG(byte[] data, string charset) { return ByteSlicer.r(data, 0, data.Length, charset); }
+		public static string XG(byte[] data, string charset) { return ByteSlicer.GetCharsetString(data, 0, data.Length, charset); }
 		public static byte[] e(byte[] data) { return Encoding.ASCII.GetBytes(Convert.ToBase64String(data)); }
 
 		// --- Amazonglacier (the names the XML reader ContentWriter calls; the same as ByteSlicer's) ---
@@ -77,8 +77,8 @@ namespace BlobStorage
 		// --- XmlDocumentLoader reads the lengths of the saved document tree (big endian, as Xp writes them) ---
 		public static int y(byte[] data, int offset, int length) { return (int)Xj(data, offset, length); }
 		// text of bytes in the default charset (TextProcessor's written XML); text as bytes of a charset (StreamProcessor's JSON)
-		public static string Pe(byte[] data) { return ByteSlicer.T(data); }
-		public static byte[] GetBytes(string text, string charset) { return string.IsNullOrEmpty(charset) ? ByteSlicer.Ta(text) : ByteSlicer.gs(text, charset); }
+		public static string Pe(byte[] data) { return ByteSlicer.GetDefaultString(data); }
+		public static byte[] GetBytes(string text, string charset) { return string.IsNullOrEmpty(charset) ? ByteSlicer.GetDefaultBytes(text) : ByteSlicer.GetCharsetBytes(text, charset); }
 		// MimeReader: a path setting (null as empty); the bytes of an int (big endian); bytes as digits
 		// (format 1: hexadecimal); text split at a separator (each piece trimmed when asked)
 		public static byte[] PX(int value) { return ByteSlicer.IntToBytes(value); }

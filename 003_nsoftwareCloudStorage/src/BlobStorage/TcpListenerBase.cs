@@ -331,7 +331,7 @@ internal abstract class TcpListenerBase : ISslCertificateSettings
 
 	public static int NextPortInRange(string ranges, int port)
 	{
-		string[] entries = ByteSlicer.U(ranges, "," , true);
+		string[] entries = ByteSlicer.SplitAt(ranges, "," , true);
 		int firstPort = -1;
 		for ( int i = 0 ; i < entries.Length ; i++ )
 		{
@@ -343,7 +343,7 @@ internal abstract class TcpListenerBase : ISslCertificateSettings
 			{
 				entries[i] += "65535";
 			}
-			string[] bounds = ByteSlicer.U(entries[i], "-" , true);
+			string[] bounds = ByteSlicer.SplitAt(entries[i], "-" , true);
 			int low = 0;
 			int high = 0;
 			try

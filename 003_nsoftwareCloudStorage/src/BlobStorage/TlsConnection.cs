@@ -1521,7 +1521,7 @@ namespace BlobStorage
 			input.ResetPosition();
 			while (input.GetRemaining() > 4)
 			{
-				int bodyLength = ByteSlicer.P(input.CopyRange(input.GetPosition() + 1, 3), 0, 3);
+				int bodyLength = ByteSlicer.ReadBigEndianInt(input.CopyRange(input.GetPosition() + 1, 3), 0, 3);
 				if (input.GetRemaining() < bodyLength + 4)
 				{
 					break;
@@ -1770,7 +1770,7 @@ namespace BlobStorage
 				this.Fail(50, "Cannot find group id in HELLO_RETRY_REQUEST");
 			}
 			bool found = false;
-			string[] groups = ByteSlicer.P("ecdhe_x25519,ecdhe_x448,ecdhe_secp256r1,ecdhe_secp384r1,ecdhe_secp521r1,ffdhe_2048,ffdhe_3072,ffdhe_4096,ffdhe_6144,ffdhe_8192", ",", true, false);
+			string[] groups = ByteSlicer.Tokenize("ecdhe_x25519,ecdhe_x448,ecdhe_secp256r1,ecdhe_secp384r1,ecdhe_secp521r1,ffdhe_2048,ffdhe_3072,ffdhe_4096,ffdhe_6144,ffdhe_8192", ",", true, false);
 			for (int k = 0; k < groups.Length; k++)
 			{
 				if (HostNameMatcher.GroupId(groups[k]) == groupId)
@@ -1889,8 +1889,8 @@ namespace BlobStorage
 					{
 						this.Fail(50, "Invalid EXT_SUPPORTED_GROUPS");
 					}
-					string[] groups13 = ByteSlicer.P(this.supportedGroups13, ",", true, false);
-					string[] ecGroupNames = ByteSlicer.P(this.ecGroups, ",", true, false);
+					string[] groups13 = ByteSlicer.Tokenize(this.supportedGroups13, ",", true, false);
+					string[] ecGroupNames = ByteSlicer.Tokenize(this.ecGroups, ",", true, false);
 					for (int j = 0; j < groups.Count; j++)
 					{
 						int group = (int)groups[j];
@@ -2037,7 +2037,7 @@ namespace BlobStorage
 					schemeNames += schemeName;
 				}
 			}
-			string certificateStore = ByteSlicer.TK(this.localCertificate.U());
+			string certificateStore = ByteSlicer.GetDefaultString(this.localCertificate.U());
 			int[] storeType = new int[]
 			{
 				this.localCertificate.P()
@@ -2233,7 +2233,7 @@ namespace BlobStorage
 
 		private static ObjectList2 GetUsableSignatureSchemes(CertificateHandle certificate, string schemeList)
 		{
-			string[] names = ByteSlicer.P(schemeList, ",", true, false);
+			string[] names = ByteSlicer.Tokenize(schemeList, ",", true, false);
 			int[] schemes = new int[names.Length];
 			for (int i = 0; i < names.Length; i++)
 			{
@@ -2661,7 +2661,7 @@ namespace BlobStorage
 							{
 								bool groupFound = false;
 								int selectedGroup = message.ReadInt16();
-								string[] groups = ByteSlicer.P("ecdhe_x25519,ecdhe_x448,ecdhe_secp256r1,ecdhe_secp384r1,ecdhe_secp521r1,ffdhe_2048,ffdhe_3072,ffdhe_4096,ffdhe_6144,ffdhe_8192", ",", true, false);
+								string[] groups = ByteSlicer.Tokenize("ecdhe_x25519,ecdhe_x448,ecdhe_secp256r1,ecdhe_secp384r1,ecdhe_secp521r1,ffdhe_2048,ffdhe_3072,ffdhe_4096,ffdhe_6144,ffdhe_8192", ",", true, false);
 								for (int k = 0; k < groups.Length; k++)
 								{
 									if (selectedGroup == HostNameMatcher.GroupId(groups[k]))
@@ -3869,7 +3869,7 @@ namespace BlobStorage
 				this.WriteExtension(extensions, 43, versions.ToArray(), 1);
 				if (this.keyShares.Count == 0 || this.groupIds.Count == 0)
 				{
-					string[] groupNames = ByteSlicer.P(this.supportedGroups13, ",", true, false);
+					string[] groupNames = ByteSlicer.Tokenize(this.supportedGroups13, ",", true, false);
 					for (int i = 0; i < groupNames.Length; i++)
 					{
 						string groupName = groupNames[i];
@@ -3944,7 +3944,7 @@ namespace BlobStorage
 			if (this.SupportsTls13())
 			{
 				PacketBuffer schemes = new PacketBuffer();
-				string[] schemeNames = ByteSlicer.P(this.signatureAlgorithms, ",", true, false);
+				string[] schemeNames = ByteSlicer.Tokenize(this.signatureAlgorithms, ",", true, false);
 				for (int l = 0; l < schemeNames.Length; l++)
 				{
 					schemes.WriteUInt16(HostNameMatcher.SchemeId(schemeNames[l]));
@@ -3956,7 +3956,7 @@ namespace BlobStorage
 				if (CipherNames.vR(this.offeredCipherSuites))
 				{
 					PacketBuffer curves = new PacketBuffer();
-					string[] curveNames = ByteSlicer.P(this.ecGroups, ",", true, false);
+					string[] curveNames = ByteSlicer.Tokenize(this.ecGroups, ",", true, false);
 					for (int m = 0; m < curveNames.Length; m++)
 					{
 						int curveId = HostNameMatcher.GroupId(curveNames[m]);
@@ -4208,7 +4208,7 @@ namespace BlobStorage
 			}
 			PacketBuffer extensions = new PacketBuffer();
 			extensions.WriteUInt16(13);
-			string[] schemeNames = ByteSlicer.P(this.signatureAlgorithms, ",", true, false);
+			string[] schemeNames = ByteSlicer.Tokenize(this.signatureAlgorithms, ",", true, false);
 			extensions.WriteUInt16(schemeNames.Length * 2 + 2);
 			extensions.WriteUInt16(schemeNames.Length * 2);
 			for (int i = 0; i < schemeNames.Length; i++)
@@ -5300,11 +5300,11 @@ namespace BlobStorage
 
 		internal static byte[] EncodeSignatureAlgorithms(string list)
 		{
-			string[] entries = ByteSlicer.P(list, ",", true, true);
+			string[] entries = ByteSlicer.Tokenize(list, ",", true, true);
 			ByteBuffer result = new ByteBuffer();
 			for (int i = 0; i < entries.Length; i++)
 			{
-				string[] parts = ByteSlicer.P(entries[i], "-", true, true);
+				string[] parts = ByteSlicer.Tokenize(entries[i], "-", true, true);
 				if (parts.Length == 2)
 				{
 					int hashId = -1;
@@ -5705,10 +5705,10 @@ namespace BlobStorage
 			{
 				return "";
 			}
-			string[] entries = ByteSlicer.P(value, ",", true, false);
+			string[] entries = ByteSlicer.Tokenize(value, ",", true, false);
 			for (int i = 0; i < entries.Length; i++)
 			{
-				string[] parts = ByteSlicer.P(entries[i], "-", true, false);
+				string[] parts = ByteSlicer.Tokenize(entries[i], "-", true, false);
 				if (parts.Length != 2)
 				{
 					throw new MailProtocolException(202, "Invalid TLS12SignatureAlgorithms value '" + entries[i] + "'.");
@@ -5734,7 +5734,7 @@ namespace BlobStorage
 			{
 				return "";
 			}
-			string[] entries = ByteSlicer.P(value, ",", true, false);
+			string[] entries = ByteSlicer.Tokenize(value, ",", true, false);
 			for (int i = 0; i < entries.Length; i++)
 			{
 				if (!"rsa_pss_sha256,rsa_pss_sha384,rsa_pss_sha512,rsa_pkcs1_sha256,rsa_pkcs1_sha384,rsa_pkcs1_sha512,ecdsa_secp256r1_sha256,ecdsa_secp384r1_sha384,ecdsa_secp521r1_sha512,ed25519,ed448".Contains(entries[i]))
@@ -5756,7 +5756,7 @@ namespace BlobStorage
 			{
 				return "";
 			}
-			string[] entries = ByteSlicer.P(value, ",", true, false);
+			string[] entries = ByteSlicer.Tokenize(value, ",", true, false);
 			string allowed = tls13 ? "ecdhe_x25519,ecdhe_x448,ecdhe_secp256r1,ecdhe_secp384r1,ecdhe_secp521r1,ffdhe_2048,ffdhe_3072,ffdhe_4096,ffdhe_6144,ffdhe_8192" : "ecdhe_secp256r1,ecdhe_secp384r1,ecdhe_secp521r1";
 			for (int i = 0; i < entries.Length; i++)
 			{

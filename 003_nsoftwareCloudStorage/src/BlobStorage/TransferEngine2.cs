@@ -1639,7 +1639,7 @@ namespace BlobStorage
         throw new MailProtocolException(602, "You must set TransferredRequest to ON first.");
       }
 
-      result.x((sentHeaderBytes != null ? ByteSlicer.TK(sentHeaderBytes) : "") + ByteSlicer.TK(transferLog.ToArray()));
+      result.x((sentHeaderBytes != null ? ByteSlicer.GetDefaultString(sentHeaderBytes) : "") + ByteSlicer.GetDefaultString(transferLog.ToArray()));
     }
 
     private void WriteRawResponse(TextBuffer result)

@@ -754,7 +754,7 @@ namespace BlobStorage {
     }
 
     private static void SaveString(Stream file, string value) {
-      byte[] data = ByteSlicer.Ta(value);
+      byte[] data = ByteSlicer.GetDefaultBytes(value);
       SaveInt(file, data.Length);
       file.Write(data, 0, data.Length);
     }
