@@ -50,14 +50,14 @@ namespace BlobStorage {
 					byte[] data = (byte[])queue.r(0);
 					queue.m(0);
 					pendingBytes -= data.Length;
-					byte[] sizeLine = StringUtil.Pd(StringUtil.Pk(data.Length) + "\r\n");
+					byte[] sizeLine = StringUtil.Pd(ByteSlicer.ToHexString(data.Length) + "\r\n");
 					transport.SendAllAsync(sizeLine, 0, sizeLine.Length, 1);
 					transport.SendAllAsync(data, 0, data.Length, 2);
 					transport.SendAllAsync(Defaults.CrLfBytes, 0, 2, 1);
 				}
 			}
 			lock (syncRoot) {
-				byte[] lastLine = StringUtil.Pd(StringUtil.Pk(0) + "\r\n");
+				byte[] lastLine = StringUtil.Pd(ByteSlicer.ToHexString(0) + "\r\n");
 				transport.SendAllAsync(lastLine, 0, lastLine.Length, 1);
 				transport.SendAllAsync(Defaults.CrLfBytes, 0, 2, 1);
 			}

@@ -246,8 +246,8 @@ public async Task WriteXmlDeclarationAsync(String version, bool hasEncoding, boo
   bool valid = false;
   int colon = name.IndexOf(':');
   if (colon > 0) {
-   prefix[0] = StringUtil.XP(name, 0, colon);
-   localName[0] = StringUtil.XU(name, colon + 1);
+   prefix[0] = ByteSlicer.Slice(name, 0, colon);
+   localName[0] = ByteSlicer.SubstringFrom(name, colon + 1);
    valid = IsValidName(prefix[0]);
    valid = valid && IsValidName(localName[0]);
   } else if (colon < 0) {

@@ -77,7 +77,7 @@ namespace BlobStorage
 			MailException pendingError = null;
 			try
 			{
-				SetRequestBody(StringUtil.PA(requestBody));
+				SetRequestBody(ByteSlicer.GetDefaultBytes(requestBody));
 				cN("application/x-www-form-urlencoded");
 				SetRequestUrl(requestUrl);
 				await SendRequestAsync(2);
@@ -132,7 +132,7 @@ namespace BlobStorage
 						}
 						try
 						{
-							jwtPayload = StringUtil.PW(StringUtil.W(tokenParts[1]));
+							jwtPayload = ByteSlicer.GetDefaultString(StringUtil.W(tokenParts[1]));
 						}
 						catch (Exception)
 						{

@@ -17,8 +17,8 @@ namespace BlobStorage
       string queryString = "";
       int index = requestUrl.IndexOf("?", System.StringComparison.Ordinal);
       if (index > 0) {
-        path = StringUtil.XP(requestUrl, 0, index);
-        queryString = StringUtil.XU(requestUrl, index + 1);
+        path = ByteSlicer.Slice(requestUrl, 0, index);
+        queryString = ByteSlicer.SubstringFrom(requestUrl, index + 1);
       }
       bool authorized = false;
       StringList queryParts = new StringList();
@@ -120,7 +120,7 @@ namespace BlobStorage
         response = response + "Content-Length: " + bodies[0].Length + "\r\n";
       }
       response = response + "\r\n" + bodies[0];
-      await this.Server.SendToConnectionAsync(connectionId, StringUtil.PA(response));
+      await this.Server.SendToConnectionAsync(connectionId, ByteSlicer.GetDefaultBytes(response));
       await this.Server.CloseConnectionAsync(connectionId);
       if (!notFound) {
         this.Server.SetEnabled(false);

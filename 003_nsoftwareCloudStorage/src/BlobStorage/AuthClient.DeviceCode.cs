@@ -123,7 +123,7 @@ internal partial class AuthClient : HttpClientSession {
       }
     }
     if (path.EndsWith(".svg", StringComparison.Ordinal)) {
-      return StringUtil.Pe(data.ToArray());
+      return ByteSlicer.GetDefaultString(data.ToArray());
     }
     string encoded;
     encoded = ByteSlicer.ToBase64Text(data.ToArray());
@@ -234,7 +234,7 @@ internal partial class AuthClient : HttpClientSession {
           form.a("&client_secret=");
           form.TF(clientSecret);
         } else {
-          if (jwtServiceProvider == 1 && !StringUtil.PU(jwtCertStore)) {
+          if (jwtServiceProvider == 1 && !StringUtil.IsNullOrEmpty(jwtCertStore)) {
             assertion = "";
             try {
               assertion = CreateJwt();

@@ -275,7 +275,7 @@ internal partial class AuthClient : HttpClientSession {
 		}
 		if (codeChallengeMethod == 2) {
 			using (System.Security.Cryptography.SHA256 sha = System.Security.Cryptography.SHA256.Create()) {
-				return Base64Url(sha.ComputeHash(StringUtil.PA(pkceVerifier)));
+				return Base64Url(sha.ComputeHash(ByteSlicer.GetDefaultBytes(pkceVerifier)));
 			}
 		}
 		return pkceVerifier;
@@ -405,10 +405,10 @@ internal partial class AuthClient : HttpClientSession {
 		string header = "{\"typ\":\"JWT\",\"alg\":\"" + jwtSignatureAlgorithm + "\"" + (jwtServiceProvider == 1 ? ",\"x5t\":\"" + Base64Url(StringUtil.HexToBytes(certificate.Hi())) + "\"" : "") + "}";
 		long now = (long)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds;
 		string payload = "{\"iss\":\"" + issuer + "\",\"scope\":\"" + scope + "\",\"aud\":\"" + jwtAudience + "\",\"iat\":" + now + ",\"exp\":" + (now + jwtValidityTime) + ",\"sub\":\"" + subject + "\"}";
-		string jwt = Base64Url(StringUtil.PA(header)) + "." + Base64Url(StringUtil.PA(payload));
+		string jwt = Base64Url(ByteSlicer.GetDefaultBytes(header)) + "." + Base64Url(ByteSlicer.GetDefaultBytes(payload));
 		if (!StringUtil.Xd(jwtSignatureAlgorithm, "RS256")) throw new MailException(814, "Invalid JWT signature algorithm.");
 		System.Security.Cryptography.RSA key = certificate.GetRsaPrivateKey();
-		byte[] signature = key.SignData(StringUtil.PA(jwt), System.Security.Cryptography.HashAlgorithmName.SHA256, System.Security.Cryptography.RSASignaturePadding.Pkcs1);
+		byte[] signature = key.SignData(ByteSlicer.GetDefaultBytes(jwt), System.Security.Cryptography.HashAlgorithmName.SHA256, System.Security.Cryptography.RSASignaturePadding.Pkcs1);
 		return jwt + "." + Base64Url(signature);
 	}
 

@@ -229,7 +229,7 @@ bytes = CertificateBuilder.Rp(tokenCacheFile);
 await ReleaseFileLockAsync(tokenCacheFile);
 locked = false;
 string content;
-content = StringUtil.PW(bytes);
+content = ByteSlicer.GetDefaultString(bytes);
 grantType = "";
 clientId = "";
 clientSecret = "";

@@ -255,7 +255,7 @@ namespace BlobStorage {
             }
             string accessToken;
             accessToken = await this.GetAuthorizationAsync();
-            if (accessToken.StartsWith("Bearer ", System.StringComparison.Ordinal)) accessToken = global::BlobStorage.StringUtil.XU(accessToken, "Bearer ".Length);
+            if (accessToken.StartsWith("Bearer ", System.StringComparison.Ordinal)) accessToken = global::BlobStorage.ByteSlicer.SubstringFrom(accessToken, "Bearer ".Length);
             issuedAt[0] = global::BlobStorage.Clock.GetMilliseconds();
             expiresIn[0] = this.GetExpiresIn();
             string logMessage;

@@ -77,7 +77,7 @@ internal sealed class ByteBuffer3 {
   
   // Decode this buffer as a string.
   public string GetText() {
-    return StringUtil.PL(buffer.ToArray());
+    return ByteSlicer.GetDefaultString(buffer.ToArray());
   }
   
   // Return a copy of the exact byte array of this data.
@@ -134,7 +134,7 @@ internal sealed class ByteBuffer3 {
   }
   
   public int AppendTextEncoded(string text) {
-    buffer.Append(StringUtil.PA(text));
+    buffer.Append(ByteSlicer.GetDefaultBytes(text));
     return 0;
   }
   

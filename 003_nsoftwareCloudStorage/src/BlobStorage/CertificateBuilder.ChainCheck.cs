@@ -93,7 +93,7 @@ namespace BlobStorage {
 					}
 				}
 			}
-			if (issuerCertificate == null && !StringUtil.PU(trustedRoots)) {
+			if (issuerCertificate == null && !StringUtil.IsNullOrEmpty(trustedRoots)) {
 				string[] rootCertificates = CertificateBuilder.SplitCertificates(trustedRoots);
 				for (int rootIndex = 0; rootIndex < rootCertificates.Length; rootIndex++) {
 					CertificateHandle2 rootCertificate = new CertificateHandle2(7, rootCertificates[rootIndex], "", "*");
@@ -182,7 +182,7 @@ namespace BlobStorage {
 								}
 							}
 						}
-						if (matchedIssuer == null && !StringUtil.PU (IssuerUrl)) {
+						if (matchedIssuer == null && !StringUtil.IsNullOrEmpty (IssuerUrl)) {
 							string[] issuerUris = CertificateBuilder.SplitCertificates (IssuerUrl);
 							int uriIndex = 0;
 							for (; uriIndex < issuerUris.Length; uriIndex++) {
@@ -236,7 +236,7 @@ namespace BlobStorage {
 			}
 			string message = "";
 			bool policyMatched = false;
-			if (Chain.Count > 0 && !StringUtil.PU (Policy)) {
+			if (Chain.Count > 0 && !StringUtil.IsNullOrEmpty (Policy)) {
 				string[] policyNames = StringUtil.Xn (Policy, ",");
 				CertificateHandle2 policyCertificate = new CertificateHandle2 (9, (string)Chain[Chain.Count - 1], "", "*");
 				for (int policyIndex = 0; policyIndex < policyNames.Length; policyIndex++) {
@@ -262,7 +262,7 @@ namespace BlobStorage {
 					chainCertificate = new CertificateHandle2 (9, message, "", Certificate.Bk ());
 				}
 				if (status == HostNameMatcher.Ok) {
-					if (!StringUtil.PU (ServerName)) {
+					if (!StringUtil.IsNullOrEmpty (ServerName)) {
 						string[] rootCertificates = CertificateBuilder.SplitCertificates (ServerName);
 						ObjectList rootList = new ObjectList ();
 						for (int rootIndex = 0; rootIndex < rootCertificates.Length; rootIndex++) {
@@ -289,7 +289,7 @@ namespace BlobStorage {
 								CertificateHandle2 uriCertificate = new CertificateHandle2 (9, (string)Chain[uriIndex], "", "*");
 								await CertificateBuilder.CheckRevocationListAsync (uriCertificate, uriIndex, chainCertificate, Chain, ServerName, false);
 							}
-							if (!StringUtil.PU (ServerName)) {
+							if (!StringUtil.IsNullOrEmpty (ServerName)) {
 								string[] uriRoots = CertificateBuilder.SplitCertificates (ServerName);
 								for (int rootPosition = 1; rootPosition < uriRoots.Length; rootPosition++) {
 									CertificateHandle2 rootEntryCertificate = new CertificateHandle2 (9, uriRoots[rootPosition], "", "*");
@@ -308,13 +308,13 @@ namespace BlobStorage {
 			}
 
 			if (status == HostNameMatcher.Ok) {
-				if (!StringUtil.PU (Hostname) && !HostNameMatcher.MatchesSubject (Certificate.Bk (), Hostname) && !HostNameMatcher.MatchesAltNames (Certificate.BA (), Hostname)) {
+				if (!StringUtil.IsNullOrEmpty (Hostname) && !HostNameMatcher.MatchesSubject (Certificate.Bk (), Hostname) && !HostNameMatcher.MatchesAltNames (Certificate.BA (), Hostname)) {
 					status = 275;
 					Messages[0] = "Server name does not match server certificate";
 				}
 			}
 
-			if (!StringUtil.PU (SignatureAlgorithm) && Certificate != null && Certificate.cI () != null) {
+			if (!StringUtil.IsNullOrEmpty (SignatureAlgorithm) && Certificate != null && Certificate.cI () != null) {
 				string signatureName = Certificate.cI ().Trim ();
 				bool signatureMatched = true;
 				if (StringUtil.Xd (signatureName, "sha1RSA"))

@@ -17,8 +17,8 @@ public static bool ValidatePuttyKey(string text, System.Collections.Hashtable he
         if (line[0].Contains(":"))
         {
             int colon = line[0].IndexOf(":", StringComparison.Ordinal);
-            string name = StringUtil.XP(line[0], 0, colon).Trim();
-            string value = StringUtil.XU(line[0], colon + 1).Trim();
+            string name = ByteSlicer.Slice(line[0], 0, colon).Trim();
+            string value = ByteSlicer.SubstringFrom(line[0], colon + 1).Trim();
             ThreadUtil.i(headers, name,value);
             if (name.Equals("Public-Lines"))
             {
@@ -102,7 +102,7 @@ public static bool ValidatePuttyKey(string text, System.Collections.Hashtable he
 			if (fromFile != null) fromFile[0] = false;
 			if (format != null) format[0] = 0;
 			if (data.Length < 1024) {
-				string path = StringUtil.Pe(data);
+				string path = ByteSlicer.GetDefaultString(data);
 				if (new FileInfoHelper(path).e()) {
 					if (log != null) log.a("Input data is in file format.\r\n");
 					data = Rp(path);
@@ -110,7 +110,7 @@ public static bool ValidatePuttyKey(string text, System.Collections.Hashtable he
 					isRawData = false;
 				}
 			}
-			string text = StringUtil.PW(data);
+			string text = ByteSlicer.GetDefaultString(data);
 			ObjectList certificates = new ObjectList();
 			ObjectList keys = new ObjectList();
 			ObjectList tags = new ObjectList();
@@ -139,7 +139,7 @@ public static bool ValidatePuttyKey(string text, System.Collections.Hashtable he
 						if (format != null) format[0] = isRawData ? 7 : 6;
 						StoreEntry2 entry = new StoreEntry2();
 						entry.certificate = cert;
-						entry.rawData = StringUtil.k(body, "CERTIFICATE");
+						entry.rawData = ByteSlicer.ToPem(body, "CERTIFICATE");
 						store.AddEntry(entry);
 						certificate = cert;
 					} else if (tag.Equals("SSH2 ENCRYPTED PRIVATE KEY")) {
@@ -155,7 +155,7 @@ public static bool ValidatePuttyKey(string text, System.Collections.Hashtable he
 						StoreEntry2 entry = new StoreEntry2();
 						entry.key = key;
 						entry.rawData = StringUtil.Pd(RU(key));
-						entry.key.Cs(StringUtil.e(body));
+						entry.key.Cs(StringUtil.Base64Encode(body));
 						store.AddEntry(entry);
 					} else if (tag.Equals("OPENSSH PRIVATE KEY")) {
 						m(key, body, password);
@@ -173,12 +173,12 @@ public static bool ValidatePuttyKey(string text, System.Collections.Hashtable he
 						store.AddEntry(entry);
 						privateKey = key;
 					} else if (tag.Equals("PUBLIC KEY")) {
-						Yc(key, StringUtil.PW(StringUtil.k(body, "PUBLIC KEY")));
+						Yc(key, ByteSlicer.GetDefaultString(ByteSlicer.ToPem(body, "PUBLIC KEY")));
 						if (format != null) format[0] = isRawData ? 7 : 6;
 						StoreEntry2 entry = new StoreEntry2();
 						entry.key = key;
 						entry.rawData = StringUtil.Pd(RU(key));
-						entry.key.Cs(StringUtil.e(body));
+						entry.key.Cs(StringUtil.Base64Encode(body));
 						store.AddEntry(entry);
 					} else {
 						string cipherName = null;
@@ -186,7 +186,7 @@ public static bool ValidatePuttyKey(string text, System.Collections.Hashtable he
 						if (tagHeaders != null && ThreadUtil.m(tagHeaders ,"DEK-Info") != null) {
 							string[] dekInfo = StringUtil.m((string)ThreadUtil.m(tagHeaders,"DEK-Info"), ",", true);
 							cipherName = dekInfo[0];
-							iv = StringUtil.U(8, StringUtil.Py(dekInfo[1]));
+							iv = StringUtil.U(8, ByteSlicer.GetDefaultBytes(dekInfo[1]));
 						}
 						if (tag.Equals("RSA PRIVATE KEY")) {
 							body = DecryptKeyBlob(body, password, cipherName, iv, false);
@@ -216,28 +216,28 @@ public static bool ValidatePuttyKey(string text, System.Collections.Hashtable he
 							store.AddEntry(entry);
 							privateKey = key;
 						} else if (tag.Equals("RSA PUBLIC KEY")) {
-							Yc(key, StringUtil.PW(StringUtil.k(body, "RSA PUBLIC KEY")));
+							Yc(key, ByteSlicer.GetDefaultString(ByteSlicer.ToPem(body, "RSA PUBLIC KEY")));
 							if (format != null) format[0] = isRawData ? 7 : 6;
 							StoreEntry2 entry = new StoreEntry2();
 							entry.key = key;
 							entry.rawData = StringUtil.Pd(RU(key));
-							entry.key.Cs(StringUtil.e(body));
+							entry.key.Cs(StringUtil.Base64Encode(body));
 							store.AddEntry(entry);
 						} else if (tag.Equals("DSA PUBLIC KEY")) {
-							Yc(key, StringUtil.PW(StringUtil.k(body, "DSA PUBLIC KEY")));
+							Yc(key, ByteSlicer.GetDefaultString(ByteSlicer.ToPem(body, "DSA PUBLIC KEY")));
 							if (format != null) format[0] = isRawData ? 7 : 6;
 							StoreEntry2 entry = new StoreEntry2();
 							entry.key = key;
 							entry.rawData = StringUtil.Pd(RU(key));
-							entry.key.Cs(StringUtil.e(body));
+							entry.key.Cs(StringUtil.Base64Encode(body));
 							store.AddEntry(entry);
 						} else if (tag.Equals("EC PUBLIC KEY")) {
-							Yc(key, StringUtil.PW(StringUtil.k(body, "EC PUBLIC KEY")));
+							Yc(key, ByteSlicer.GetDefaultString(ByteSlicer.ToPem(body, "EC PUBLIC KEY")));
 							if (format != null) format[0] = isRawData ? 7 : 6;
 							StoreEntry2 entry = new StoreEntry2();
 							entry.key = key;
 							entry.rawData = StringUtil.Pd(RU(key));
-							entry.key.Cs(StringUtil.e(body));
+							entry.key.Cs(StringUtil.Base64Encode(body));
 							store.AddEntry(entry);
 						} else if (tag.Equals("SECURITY KEY")) {
 							EcdsaEntry securityKey = new EcdsaEntry();
@@ -284,7 +284,7 @@ public static bool ValidatePuttyKey(string text, System.Collections.Hashtable he
 						if (format != null) format[0] = isRawData ? 7 : 6;
 						StoreEntry2 entry = new StoreEntry2();
 						entry.certificate = cert;
-						entry.rawData = StringUtil.k(data, "CERTIFICATE");
+						entry.rawData = ByteSlicer.ToPem(data, "CERTIFICATE");
 						store.AddEntry(entry);
 						if (log != null) log.a("Successfully parsed ASN.1 input data as X509 certificate.\r\n");
 						return;
@@ -324,7 +324,7 @@ public static bool ValidatePuttyKey(string text, System.Collections.Hashtable he
 					for (int i = 0; i < certificates.Count; i++) {
 						StoreEntry2 entry = new StoreEntry2();
 						entry.certificate = (Certificate2)certificates[i];
-						entry.rawData = StringUtil.k(entry.certificate.B(), "CERTIFICATE");
+						entry.rawData = ByteSlicer.ToPem(entry.certificate.B(), "CERTIFICATE");
 						store.AddEntry(entry);
 					}
 					for (int i = 0; i < keys.Count; i++) {
@@ -504,11 +504,11 @@ public static bool ValidatePuttyKey(string text, System.Collections.Hashtable he
 			while (true) {
 				index = text.IndexOf("-----BEGIN CERTIFICATE-----", index, StringComparison.Ordinal);
 				if (index > start) {
-					parts.AddText(StringUtil.XP(text, start, index));
+					parts.AddText(ByteSlicer.Slice(text, start, index));
 					start = index;
 				} else if (index < 0) {
 					if (start >= 0) {
-						parts.AddText(StringUtil.XU(text, start));
+						parts.AddText(ByteSlicer.SubstringFrom(text, start));
 					}
 					break;
 				}
@@ -566,7 +566,7 @@ public static bool ValidatePuttyKey(string text, System.Collections.Hashtable he
 			}
 			string chainText = "";
 			bool skipRoot = false;
-			if (chain.Count > 0 && !StringUtil.PU(excludedRoots)) {
+			if (chain.Count > 0 && !StringUtil.IsNullOrEmpty(excludedRoots)) {
 				string[] rootNames = StringUtil.Xn(excludedRoots, ",");
 				CertificateHandle2 rootCert = new CertificateHandle2(9, (string)chain[chain.Count - 1], "", "*");
 				for (int i = 0; i < rootNames.Length; i++) {
@@ -593,7 +593,7 @@ public static bool ValidatePuttyKey(string text, System.Collections.Hashtable he
 					chainCert = new CertificateHandle2(9, chainText, "", certificate.Bk());
 				}
 				if (result == HostNameMatcher.Ok) {
-					if (!StringUtil.PU(trustedCerts)) {
+					if (!StringUtil.IsNullOrEmpty(trustedCerts)) {
 						string[] trusted = SplitCertificates(trustedCerts);
 						ObjectList trustedList = new ObjectList();
 						for (int i = 0; i < trusted.Length; i++) {
@@ -618,7 +618,7 @@ public static bool ValidatePuttyKey(string text, System.Collections.Hashtable he
 								CertificateHandle2 chainEntry = new CertificateHandle2(9, (string)chain[i], "", "*");
 								CheckRevocationList(chainEntry, i, chainCert, chain, trustedCerts, false);
 							}
-							if (!StringUtil.PU(trustedCerts)) {
+							if (!StringUtil.IsNullOrEmpty(trustedCerts)) {
 								string[] trustedParts = SplitCertificates(trustedCerts);
 								for (int i = 1; i < trustedParts.Length; i++) {
 									CertificateHandle2 trustedEntry = new CertificateHandle2(9, trustedParts[i], "", "*");
@@ -635,11 +635,11 @@ public static bool ValidatePuttyKey(string text, System.Collections.Hashtable he
 				errors[0] = "Error verifying certificate chain: " + MailException.DescribeError(ex);
 				result = 275;
 			}
-			if ((result == HostNameMatcher.Ok) && (!StringUtil.PU(serverName) && (!HostNameMatcher.MatchesSubject(certificate.Bk(), serverName) && !HostNameMatcher.MatchesAltNames(certificate.BA(), serverName)))) {
+			if ((result == HostNameMatcher.Ok) && (!StringUtil.IsNullOrEmpty(serverName) && (!HostNameMatcher.MatchesSubject(certificate.Bk(), serverName) && !HostNameMatcher.MatchesAltNames(certificate.BA(), serverName)))) {
 				result = 275;
 				messages[0] = "Server name does not match server certificate";
 			}
-			if (!StringUtil.PU(allowedSignatures) && certificate != null && (object)certificate.cI() != null) {
+			if (!StringUtil.IsNullOrEmpty(allowedSignatures) && certificate != null && (object)certificate.cI() != null) {
 				string signatureName = certificate.cI().Trim();
 				bool supported = true;
 				if (StringUtil.Xd(signatureName, "sha1RSA")) {
@@ -735,7 +735,7 @@ public static bool ValidatePuttyKey(string text, System.Collections.Hashtable he
 						}
 					}
 				}
-				if (issuer == null && !StringUtil.PU(trustedCerts)) {
+				if (issuer == null && !StringUtil.IsNullOrEmpty(trustedCerts)) {
 					string[] trusted = SplitCertificates(trustedCerts);
 					for (int k = 0; k < trusted.Length; k++) {
 						CertificateHandle2 candidate = new CertificateHandle2(7, trusted[k], "", "*");

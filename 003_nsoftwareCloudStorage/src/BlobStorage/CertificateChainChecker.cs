@@ -174,7 +174,7 @@ namespace BlobStorage {
       SignatureWriter attribute = new SignatureWriter();
       string oid = LookupOid(name);
       attribute.d(oid, 6);
-      attribute.W(StringUtil.PA(value), GetStringTag(oid));
+      attribute.W(ByteSlicer.GetDefaultBytes(value), GetStringTag(oid));
       attribute.Tn();
       return attribute;
     }

@@ -144,7 +144,7 @@ namespace BlobStorage
         internal static string GetDisplayName(int number) {
             string text = (string) ThreadUtil.m(suiteNames, (object)number);
 
-            if (StringUtil.PU(text)) {
+            if (StringUtil.IsNullOrEmpty(text)) {
                 text = "Unknown (" + number + ")";
             }
 
@@ -1252,7 +1252,7 @@ namespace BlobStorage
 
         private static System.Security.Cryptography.KeyedHashAlgorithm CreateHmac(int hashType) {
             string hmacName = GetHmacName(hashType);
-            if (StringUtil.PU(hmacName)) {
+            if (StringUtil.IsNullOrEmpty(hmacName)) {
                 return null;
             }
 	        return CreateHmacByName(hmacName);

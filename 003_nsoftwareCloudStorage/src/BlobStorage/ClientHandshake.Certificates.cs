@@ -393,7 +393,7 @@ namespace BlobStorage
                     }
                     else
                     {
-                        Ty("onServerECDHKeyExchange: Unknown hash algorithm value 0x" + StringUtil.Pk(scheme));
+                        Ty("onServerECDHKeyExchange: Unknown hash algorithm value 0x" + ByteSlicer.ToHexString(scheme));
                     }
                 }
 
@@ -468,7 +468,7 @@ namespace BlobStorage
                     }
                     else
                     {
-                        Ty("onServerDHKeyExchange: Unknown hash algorithm value 0x" + StringUtil.Pk(scheme));
+                        Ty("onServerDHKeyExchange: Unknown hash algorithm value 0x" + ByteSlicer.ToHexString(scheme));
                     }
                 }
 

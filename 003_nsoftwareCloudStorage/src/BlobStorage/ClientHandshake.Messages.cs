@@ -38,7 +38,7 @@ namespace BlobStorage {
 					hashAlgorithm = "SHA512";
 					flag = true;
 				} else {
-					this.Ty("onServerRSAKeyExchange: Unknown hash algorithm value 0x" + StringUtil.Pk(index));
+					this.Ty("onServerRSAKeyExchange: Unknown hash algorithm value 0x" + ByteSlicer.ToHexString(index));
 				}
 			}
 			await this.WriteHandshakeAsync(data, reader, hashAlgorithm, flag);

@@ -143,7 +143,7 @@ namespace BlobStorage
                         {
                             int nameLength = reader.ReadByte();
                             if (selectedAlpn.Length > 0) selectedAlpn += ",";
-                            selectedAlpn = StringUtil.PW(reader.ReadBytes(nameLength));
+                            selectedAlpn = ByteSlicer.GetDefaultString(reader.ReadBytes(nameLength));
                             listLength -= nameLength + 1;
                         }
                         break;
@@ -595,7 +595,7 @@ namespace BlobStorage
             }
             if (IsNotIpAddress(pskIdentity))
             {
-                byte[] hostBytes = StringUtil.PA(pskIdentity);
+                byte[] hostBytes = ByteSlicer.GetDefaultBytes(pskIdentity);
                 extensions.WriteUInt16(0);
                 extensions.WriteUInt16(hostBytes.Length + 1 + 2 + 2);
                 extensions.WriteUInt16(hostBytes.Length + 1 + 2);
@@ -635,7 +635,7 @@ namespace BlobStorage
                     }
                     WriteExtension(extensions, 11, curves.ToArray(), 1);
                 }
-                if (r() && !StringUtil.PU(signatureHashList))
+                if (r() && !StringUtil.IsNullOrEmpty(signatureHashList))
                 {
                     byte[] signatureAlgorithms = ParseHashSignatureAlgorithms(signatureHashList);
                     if (signatureAlgorithms.Length != 0)
@@ -647,7 +647,7 @@ namespace BlobStorage
                     }
                 }
             }
-            if (!StringUtil.PU(alpnProtocolList))
+            if (!StringUtil.IsNullOrEmpty(alpnProtocolList))
             {
                 string[] protocols = StringUtil.Xn(alpnProtocolList, ",");
                 if (protocols.Length != 0)

@@ -54,7 +54,7 @@ namespace BlobStorage
 						if (length > 0 && selectedAlpn.Length > 0)
 							selectedAlpn += ",";
 						if (length > 0)
-							selectedAlpn += StringUtil.PW(reader.ReadBytes(length));
+							selectedAlpn += ByteSlicer.GetDefaultString(reader.ReadBytes(length));
 						listOffset += (length + 1);
 					}
 					break;

@@ -434,7 +434,7 @@ namespace BlobStorage{
                 {
                   PemChain+="\r\n";
                 }
-                CertificateChain.Add(StringUtil.PW(StringUtil.k((byte[])Certificates[Index],"CERTIFICATE")));
+                CertificateChain.Add(ByteSlicer.GetDefaultString(ByteSlicer.ToPem((byte[])Certificates[Index],"CERTIFICATE")));
                 PemChain+=(string)CertificateChain[Index];
               }
               CheckRequested=Owner.secureRenegotiation.T();
@@ -454,7 +454,7 @@ namespace BlobStorage{
             {
               Owner.Ty("OCSP/CRL check OK.");
             }
-            if (!StringUtil.PU(OcspErrors[0]))
+            if (!StringUtil.IsNullOrEmpty(OcspErrors[0]))
             {
               Owner.a(280,OcspErrors[0]);
             }

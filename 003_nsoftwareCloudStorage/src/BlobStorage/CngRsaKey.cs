@@ -524,7 +524,7 @@ namespace BlobStorage {
         /// </summary>
         /// <param name="c">Hash algorithm name</param>
         public string NormalizeHashName(string c) {
-            if (StringUtil.PU(c)) return "SHA1";
+            if (StringUtil.IsNullOrEmpty(c)) return "SHA1";
             c = c.ToUpper();
             if (c.Equals("SHA1")) return "SHA1";
             else if (c.Equals("SHA256")) return "SHA256";

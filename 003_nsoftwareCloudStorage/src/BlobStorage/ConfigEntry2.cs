@@ -40,16 +40,16 @@ if (separator == -1) {
 keyOnly = true;
 key = text.Trim();
 } else {
-key = StringUtil.XP(text, 0, separator).Trim();
+key = ByteSlicer.Slice(text, 0, separator).Trim();
 if (separator < text.Length - 1) {
-value = StringUtil.XU(text, separator + 1).Trim();
+value = ByteSlicer.SubstringFrom(text, separator + 1).Trim();
 }
 if (value.StartsWith("\"", StringComparison.Ordinal)) {
 int end = value.Length;
 if (value[end-1] == '"') {
 	end--;
 }
-value = StringUtil.XP(value, 1, end); // remove quotes
+value = ByteSlicer.Slice(value, 1, end); // remove quotes
 if (unescape) { // unescape
 HeaderWriter builder = new HeaderWriter();
 for (int i = 0; i < value.Length; i++) {
@@ -79,9 +79,9 @@ if (close < 0) {
 close = key.Length;
 }
 if (close != separator) { // found custom tag
-indexText = StringUtil.XP(key, separator + 1, close).Trim();
+indexText = ByteSlicer.Slice(key, separator + 1, close).Trim();
 } // found custom tag
-key = StringUtil.XP(key, 0, separator) + (close == key.Length ? "" : StringUtil.XU(key, close + 1));
+key = ByteSlicer.Slice(key, 0, separator) + (close == key.Length ? "" : ByteSlicer.SubstringFrom(key, close + 1));
 } // end [
 } // ctor
 
@@ -130,7 +130,7 @@ return 0;
 }
 try {
 if (text.StartsWith("0x", StringComparison.Ordinal)) {
-return (int)StringUtil.Pv(StringUtil.XU(text, 2));
+return (int)ByteSlicer.ParseHex(ByteSlicer.SubstringFrom(text, 2));
 }
 return int.Parse(text);
 } catch (Exception) {
@@ -141,7 +141,7 @@ public long AsLong() {
 string text = value.ToLower(System.Globalization.CultureInfo.InvariantCulture).Trim();
 try {
 if (text.StartsWith("0x", StringComparison.Ordinal)) {
-return StringUtil.PQ(StringUtil.XU(text, 2));
+return ByteSlicer.ParseHex(ByteSlicer.SubstringFrom(text, 2));
 }
 return long.Parse(text);
 } catch (Exception) {

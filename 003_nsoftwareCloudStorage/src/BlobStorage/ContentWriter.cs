@@ -510,7 +510,7 @@ namespace BlobStorage
       if (index > -1)
       {
         string nsUriPre = StringUtil.Z(nsUri, 0, index);
-        string nsUriName = StringUtil.gX(nsUri, index + 1);
+        string nsUriName = ByteSlicer.SubstringFrom(nsUri, index + 1);
         NamespaceDeclaration2 declaration;
         declaration = new NamespaceDeclaration2(nsUriName, nsUriPre);
         if (this.collectNamespaces)
@@ -712,7 +712,7 @@ namespace BlobStorage
           this.detectedEncoding = "UTF-16LE";
           isUTF16 = true;
         }
-        if (!(StringUtil.pH(this.detectedEncoding)))
+        if (!(StringUtil.IsNullOrEmpty(this.detectedEncoding)))
         {
           if (!(isUTF16))
           {
@@ -1174,7 +1174,7 @@ namespace BlobStorage
         if (tag.StartsWith("/", global::System.StringComparison.Ordinal))
         {
           absolutePath = true;
-          tag = StringUtil.gX(tag, 1);
+          tag = ByteSlicer.SubstringFrom(tag, 1);
         }
         XPathNode2 currentTreeElement;
         currentTreeElement = null;
@@ -1358,7 +1358,7 @@ namespace BlobStorage
         {
           if (buffer[parsedCharsFrom + 1] == 'x')
           {
-            xmlText.Append((char)StringUtil.TE(buffer.ToString(parsedCharsFrom + 2, parsedCharsTo - (parsedCharsFrom + 2))));
+            xmlText.Append((char)ByteSlicer.ParseHex(buffer.ToString(parsedCharsFrom + 2, parsedCharsTo - (parsedCharsFrom + 2))));
           }
           else
           {
@@ -1383,7 +1383,7 @@ namespace BlobStorage
       {
         string entityName;
         entityName = this.Slice(this.entityStart, this.entityEnd);
-        if (!this.IsLenient() && StringUtil.pH(entityName))
+        if (!this.IsLenient() && StringUtil.IsNullOrEmpty(entityName))
         {
           throw new MailProtocolException(204, "Unescaped character " + this.buffer[this.entityStart - 1] + " in the XML");
         }
@@ -1429,7 +1429,7 @@ namespace BlobStorage
         int colon = this.attributeName.IndexOf(":", global::System.StringComparison.Ordinal);
         if (colon > 0)
         {
-          prefix = StringUtil.gX(this.attributeName, colon + 1);
+          prefix = ByteSlicer.SubstringFrom(this.attributeName, colon + 1);
         }
         string uri = this.GetToken();
         NamespaceDeclaration2 declaration = new NamespaceDeclaration2(uri, prefix);
@@ -1481,7 +1481,7 @@ namespace BlobStorage
 
     private void HandleStartElement(bool isEmpty)
     {
-      if (this.elementName.Length == 6 && StringUtil.gw("SCRIPT", this.elementName))
+      if (this.elementName.Length == 6 && ByteSlicer.EqualsIgnoreCase("SCRIPT", this.elementName))
       {
         this.inScript = true;
       }
@@ -1525,7 +1525,7 @@ namespace BlobStorage
     {
       this.FlushText(FlushContent);
       string name = isEmpty ? this.elementName : this.nameTable.Intern(this.buffer, this.tokenStart, this.tokenEnd);
-      if (this.inScript && StringUtil.gw(name, "SCRIPT"))
+      if (this.inScript && ByteSlicer.EqualsIgnoreCase(name, "SCRIPT"))
       {
         this.inScript = false;
       }
@@ -1633,7 +1633,7 @@ namespace BlobStorage
       if (spacePos > -1)
       {
         string attributePairs;
-        attributePairs = StringUtil.gX(rawValue, spacePos + 1);
+        attributePairs = ByteSlicer.SubstringFrom(rawValue, spacePos + 1);
         RegexReplacer m;
         m = AttributePattern.Matches(attributePairs);
         if (m.HasMatches())
@@ -1644,7 +1644,7 @@ namespace BlobStorage
             attribName = m.GetGroupValue(1);
             string attribValue;
             attribValue = m.GetGroupValue(3);
-            if (StringUtil.gw(attribName, "encoding"))
+            if (ByteSlicer.EqualsIgnoreCase(attribName, "encoding"))
             {
               this.detectedEncoding = attribValue;
             }
@@ -1736,7 +1736,7 @@ namespace BlobStorage
       p = qName.IndexOf(':');
       if (p > 0)
       {
-        elemName = StringUtil.gX(qName, p + 1);
+        elemName = ByteSlicer.SubstringFrom(qName, p + 1);
         elemPre = StringUtil.Z(qName, 0, p);
       }
       else
@@ -1804,7 +1804,7 @@ namespace BlobStorage
       p = qName.IndexOf(':');
       if (p > 0)
       {
-        return StringUtil.gX(qName, p + 1);
+        return ByteSlicer.SubstringFrom(qName, p + 1);
       }
       else
       {
@@ -1863,7 +1863,7 @@ namespace BlobStorage
         {
           attrUri = "http://www.w3.org/XML/1998/namespace";
         }
-        attrName = StringUtil.gX(qName, p + 1);
+        attrName = ByteSlicer.SubstringFrom(qName, p + 1);
       }
       attrUri = this.LookupAttributeNamespace(attrPrefix);
       return new NameTest(attrPrefix, attrName, attrUri, qName);

@@ -95,7 +95,7 @@ namespace BlobStorage {
 			int pos;
 			uint dwProvType;
 
-			if (StringUtil.PU(providerName))
+			if (StringUtil.IsNullOrEmpty(providerName))
 			{
 				return PROV_RSA_FULL;
 			}

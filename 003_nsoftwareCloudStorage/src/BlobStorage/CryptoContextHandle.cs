@@ -48,7 +48,7 @@ namespace BlobStorage {
 		// If all that fails, the provider type is set to PROV_RSA_FULL as default.
 		public static uint ParseProvider(ref string capiProvType) {
 			int indexOfNameValueSep = -1;
-			if(StringUtil.pH(capiProvType))
+			if(StringUtil.IsNullOrEmpty(capiProvType))
 				return 1;
 
 			indexOfNameValueSep = capiProvType.IndexOf(':');

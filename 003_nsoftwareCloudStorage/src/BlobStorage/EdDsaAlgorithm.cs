@@ -712,7 +712,7 @@ namespace BlobStorage
 
 				sha512.Initialize();
 				sha512.TransformBlock(Ed25519CtxDomain, 0, Ed25519CtxDomain.Length, Ed25519CtxDomain, 0);
-				contextLength = StringUtil.I(context.Length);
+				contextLength = ByteSlicer.ToMinimalBytes(context.Length);
 				sha512.TransformBlock(contextLength, 0, contextLength.Length, contextLength, 0);
 				sha512.TransformBlock(context, 0, context.Length, context, 0);
 				sha512.TransformBlock(expandedKey, Ed25519KeyLength, Ed25519KeyLength, expandedKey, Ed25519KeyLength);
@@ -773,7 +773,7 @@ namespace BlobStorage
 
 				sha512.Initialize();
 				sha512.TransformBlock(Ed25519PhDomain, 0, Ed25519PhDomain.Length, Ed25519PhDomain, 0);
-				contextLength = StringUtil.I(context.Length);
+				contextLength = ByteSlicer.ToMinimalBytes(context.Length);
 				sha512.TransformBlock(contextLength, 0, contextLength.Length, contextLength, 0);
 				sha512.TransformBlock(context, 0, context.Length, context, 0);
 				sha512.TransformBlock(expandedKey, Ed25519KeyLength, Ed25519KeyLength, expandedKey, Ed25519KeyLength);
@@ -868,7 +868,7 @@ namespace BlobStorage
 					sBytes = new byte[Ed25519KeyLength];
 					System.Array.Copy(signature, Ed25519KeyLength, sBytes, 0, Ed25519KeyLength);
 
-					contextLength = StringUtil.I(context.Length);
+					contextLength = ByteSlicer.ToMinimalBytes(context.Length);
 					sha512.TransformBlock(Ed25519CtxDomain, 0, Ed25519CtxDomain.Length, Ed25519CtxDomain, 0);
 					sha512.TransformBlock(contextLength, 0, contextLength.Length, contextLength, 0);
 					sha512.TransformBlock(context, 0, context.Length, context, 0);
@@ -928,7 +928,7 @@ namespace BlobStorage
 				sBytes = new byte[Ed25519KeyLength];
 				System.Array.Copy(signature, Ed25519KeyLength, sBytes, 0, Ed25519KeyLength);
 
-				byte[] contextLength = StringUtil.I(context.Length);
+				byte[] contextLength = ByteSlicer.ToMinimalBytes(context.Length);
 				sha512.TransformBlock(Ed25519PhDomain, 0, Ed25519PhDomain.Length, Ed25519PhDomain, 0);
 				sha512.TransformBlock(contextLength, 0, contextLength.Length, contextLength, 0);
 				sha512.TransformBlock(context, 0, context.Length, context, 0);
@@ -979,7 +979,7 @@ namespace BlobStorage
 				shake.Initialize();
 				shake.SetOutputBits(912);
 				shake.TransformBlock(Ed448Domain, 0, Ed448Domain.Length, Ed448Domain, 0);
-				contextLength = StringUtil.I(context.Length);
+				contextLength = ByteSlicer.ToMinimalBytes(context.Length);
 				shake.TransformBlock(contextLength, 0, contextLength.Length, contextLength, 0);
 				shake.TransformBlock(context, 0, context.Length, context, 0);
 				shake.TransformBlock(expandedKey, Ed448KeyLength, Ed448KeyLength, expandedKey, Ed448KeyLength);
@@ -1054,7 +1054,7 @@ namespace BlobStorage
 				shake.Initialize();
 				shake.SetOutputBits(912);
 				shake.TransformBlock(Ed448PhDomain, 0, Ed448PhDomain.Length, Ed448PhDomain, 0);
-				contextLength = StringUtil.I(context.Length);
+				contextLength = ByteSlicer.ToMinimalBytes(context.Length);
 				shake.TransformBlock(contextLength, 0, contextLength.Length, contextLength, 0);
 				shake.TransformBlock(context, 0, context.Length, context, 0);
 				shake.TransformBlock(expandedKey, Ed448KeyLength, Ed448KeyLength, expandedKey, Ed448KeyLength);
@@ -1125,7 +1125,7 @@ namespace BlobStorage
 					{
 						shake.SetOutputBits(912);
 						shake.TransformBlock(Ed448Domain, 0, Ed448Domain.Length, Ed448Domain, 0);
-						contextLength = StringUtil.I(context.Length);
+						contextLength = ByteSlicer.ToMinimalBytes(context.Length);
 						shake.TransformBlock(contextLength, 0, contextLength.Length, contextLength, 0);
 						shake.TransformBlock(context, 0, context.Length, context, 0);
 						shake.TransformBlock(signature, 0, Ed448KeyLength, signature, 0);
@@ -1194,7 +1194,7 @@ namespace BlobStorage
 				shake.Initialize();
 				shake.SetOutputBits(912);
 				shake.TransformBlock(Ed448PhDomain, 0, Ed448PhDomain.Length, Ed448PhDomain, 0);
-				contextLength = StringUtil.I(context.Length);
+				contextLength = ByteSlicer.ToMinimalBytes(context.Length);
 				shake.TransformBlock(contextLength, 0, contextLength.Length, contextLength, 0);
 				shake.TransformBlock(context, 0, context.Length, context, 0);
 				shake.TransformBlock(signature, 0, Ed448KeyLength, signature, 0);

@@ -147,7 +147,7 @@ namespace BlobStorage {
       }
       else if (option.MatchesKey("RecordToString")) {
         if (option.IsKeyOnly()) {
-          return (RecordBuffer == null) ? "" : StringUtil.PL(RecordBuffer.ToArray());
+          return (RecordBuffer == null) ? "" : ByteSlicer.GetDefaultString(RecordBuffer.ToArray());
         }
         else if (StringUtil.Xd(option.RawValue(), "on")) {
           RecordBuffer = new ByteBuffer2();
@@ -432,14 +432,14 @@ namespace BlobStorage {
         bool isBinary = !IsText(data);
         switch (dir) {
           case 0:
-            WriteRecording(StringUtil.Py("\r\nexpect -exact \""));
+            WriteRecording(ByteSlicer.GetDefaultBytes("\r\nexpect -exact \""));
             WriteEscaped(data, isBinary);
-            WriteRecording(StringUtil.Py("\"\r\n"));
+            WriteRecording(ByteSlicer.GetDefaultBytes("\"\r\n"));
             break;
           case 1:
-            WriteRecording((isBinary) ? StringUtil.Py("\r\nsend -binary \"") : StringUtil.Py("\r\nsend -nonewline \""));
+            WriteRecording((isBinary) ? ByteSlicer.GetDefaultBytes("\r\nsend -binary \"") : ByteSlicer.GetDefaultBytes("\r\nsend -nonewline \""));
             WriteEscaped(data, isBinary);
-            WriteRecording(StringUtil.Py("\"\r\n"));
+            WriteRecording(ByteSlicer.GetDefaultBytes("\"\r\n"));
             break;
         }
       }
@@ -459,13 +459,13 @@ namespace BlobStorage {
           else {
             int na = data[i];
             String tmp = "\\" + ((na >> 6) & 0x07) + ((na >> 3) & 0x07) + (na & 0x07);
-            WriteRecording(StringUtil.Py(tmp));
+            WriteRecording(ByteSlicer.GetDefaultBytes(tmp));
           } 
         }
         else {
           switch (c) {
             case '\\': case '$': case '"': case '{': case '}': case '[': case ']':
-              WriteRecording(StringUtil.Py("\\"));
+              WriteRecording(ByteSlicer.GetDefaultBytes("\\"));
               break;
 
             default: break;
@@ -512,7 +512,7 @@ namespace BlobStorage {
 
     public static String GetAttrNames(Object context, Object credentials) {
       String names = QueryContextNames(context);
-      if (StringUtil.PU(names)) {
+      if (StringUtil.IsNullOrEmpty(names)) {
         names = QueryCredentialNames(credentials);
       }
 

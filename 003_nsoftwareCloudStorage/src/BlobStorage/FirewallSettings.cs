@@ -113,12 +113,12 @@ namespace BlobStorage {
         CryptoStream credCt = new CryptoStream(null, new Object());
         credCt.Q(1);
         credCt.c(65535);
-        credCt.n(StringUtil.Py(user + ":" + password));
+        credCt.n(ByteSlicer.GetDefaultBytes(user + ":" + password));
         try {
           credCt.XE(2);
         } catch (MailException ex) {
         }
-        authorization = StringUtil.PW(credCt.r());
+        authorization = ByteSlicer.GetDefaultString(credCt.r());
       }
     }
     public bool GetLabel() {

@@ -143,19 +143,19 @@ namespace BlobStorage {
         paramValue = nv.GetValue();
         int starPos = paramName.IndexOf("*0", StringComparison.Ordinal);
         if (starPos > 0) {
-          pfn = StringUtil.XP(paramName, 0, starPos+1);
+          pfn = ByteSlicer.Slice(paramName, 0, starPos+1);
           gv = nv;
-          nv.SetName(StringUtil.XP(paramName, 0, starPos));
+          nv.SetName(ByteSlicer.Slice(paramName, 0, starPos));
         }
         if (paramName.EndsWith("*", StringComparison.Ordinal)) {
           if (starPos < 0)
-            nv.SetName(StringUtil.XP(paramName, 0, paramName.Length-1));
+            nv.SetName(ByteSlicer.Slice(paramName, 0, paramName.Length-1));
           int p1 = paramValue.IndexOf('\'', 0);
           int p2 = paramValue.IndexOf('\'', p1+1);
           if (p1 > 0 && p2 > p1) {
-            ctn = StringUtil.XP(paramValue, 0, p1);
-            ln = StringUtil.XP(paramValue, p1+1, p2);
-            paramValue = StringUtil.XU(paramValue, p2+1);
+            ctn = ByteSlicer.Slice(paramValue, 0, p1);
+            ln = ByteSlicer.Slice(paramValue, p1+1, p2);
+            paramValue = ByteSlicer.SubstringFrom(paramValue, p2+1);
             nv.charset = ctn;
             nv.language = ln;
           }

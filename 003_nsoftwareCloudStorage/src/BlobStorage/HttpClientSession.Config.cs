@@ -46,11 +46,11 @@ namespace BlobStorage
 		internal new void GetAllowedHosts() { fwf.B(); }
 
 		// TransferredHeaders and StatusLine of the last response
-		internal new string GetLocalCertificate() { return StringUtil.PW(fwe.o()); }
+		internal new string GetLocalCertificate() { return ByteSlicer.GetDefaultString(fwe.o()); }
 		internal new string GetClientCertificate() { return fvd; }
 
 		// TransferredRequest: the request's headers and body kept while it is On (fwc collects the body sent)
-		internal new string GetServiceName() { return fwc == null ? null : StringUtil.PW(fwb ?? Defaults.EmptyBytes) + StringUtil.PW(fwc.o()); }
+		internal new string GetServiceName() { return fwc == null ? null : ByteSlicer.GetDefaultString(fwb ?? Defaults.EmptyBytes) + ByteSlicer.GetDefaultString(fwc.o()); }
 		internal void cB(bool on) { fwc = on ? (fwc ?? new ByteCollector()) : null; }
 
 		// SentHeaders: the header lines with the values of the fields named in SecureHeaderFields hidden
@@ -87,17 +87,17 @@ namespace BlobStorage
 		internal new async Task<string> GetProtocolFlags()
 		{
 			string spn = ((ProxyConnection)this).GetServiceName();
-			fws.T(StringUtil.PU(spn) ? "HTTP/" + fum : spn);
+			fws.T(StringUtil.IsNullOrEmpty(spn) ? "HTTP/" + fum : spn);
 			fws.P(X);
 			fws.o(fum);
 			await fws.pp();
-			return StringUtil.PW(fws.qs());
+			return ByteSlicer.GetDefaultString(fws.qs());
 		}
 
 		internal new Task<string> GetMinVersion()
 		{
 			string spn = ((ProxyConnection)this).GetServiceName();
-			return Task.FromResult(R("Negotiate", X, fuu, StringUtil.PU(spn) ? "HTTP/" + fum : spn, j));
+			return Task.FromResult(R("Negotiate", X, fuu, StringUtil.IsNullOrEmpty(spn) ? "HTTP/" + fum : spn, j));
 		}
 
 		// OtherHeaders

@@ -244,20 +244,20 @@ namespace BlobStorage {
 						if (verboseLogging) this.tv("AuthScheme: Negotiate", "Info");
 						string negotiateSpn = ((ProxyConnection)this).GetServiceName();
 						if (negotiateSpn == null || negotiateSpn.Length == 0) negotiateSpn = string.Concat("HTTP/", this.fum);
-						if (this.Tn || !StringUtil.PU(this.fws.qd())) {
-							if (StringUtil.PU(this.fws.qd()) && StringUtil.PU(this.fws.pt())) {
+						if (this.Tn || !StringUtil.IsNullOrEmpty(this.fws.qd())) {
+							if (StringUtil.IsNullOrEmpty(this.fws.qd()) && StringUtil.IsNullOrEmpty(this.fws.pt())) {
 								this.fws.n(this.fuu);
 							}
 							this.fws.T(negotiateSpn);
 							this.fws.P(this.X);
-							if (!StringUtil.PU(this.proxyBypass)) {
+							if (!StringUtil.IsNullOrEmpty(this.proxyBypass)) {
 								this.fws.o(this.proxyBypass);
 							} else {
 								this.fws.o(this.fum);
 							}
 							this.fws.L(true);
 							await this.fws.pp();
-							this.fuv = StringUtil.PW(this.fws.qs());
+							this.fuv = ByteSlicer.GetDefaultString(this.fws.qs());
 						} else {
 							this.fuv = this.R("Negotiate", this.X, this.fuu, negotiateSpn, this.j);
 							if (verboseLogging) this.tv(((ProxyConnection)this).GetAbsoluteTimeout(), "Info");

@@ -56,7 +56,7 @@ namespace BlobStorage
 		// the HTTP version of the exchange
 		internal new string GetServerCertificate()
 		{
-			return StringUtil.PU(fvg) ? fve : fvg;
+			return StringUtil.IsNullOrEmpty(fvg) ? fve : fvg;
 		}
 
 		// the request URI the Digest answer is for
@@ -262,7 +262,7 @@ namespace BlobStorage
 		{
 			TlsSession session = new TlsSession(false, false, false);
 			session.SetSpnego(scheme.Equals("Negotiate"));
-			byte[] input = StringUtil.PU(challenge) ? Defaults.EmptyBytes : Convert.FromBase64String(challenge);
+			byte[] input = StringUtil.IsNullOrEmpty(challenge) ? Defaults.EmptyBytes : Convert.FromBase64String(challenge);
 			string domain = "";
 			int slash = userName.IndexOf('\\');
 			if (slash > 0) { domain = userName.Substring(0, slash); userName = userName.Substring(slash + 1); }
@@ -334,11 +334,11 @@ namespace BlobStorage
 			{
 				pendingBody.AppendOrAssign(data);
 				if (!complete) return;
-				string line = StringUtil.XR(pendingBody.ToArray(), 0, pendingBody.GetLength());
+				string line = ByteSlicer.GetDefaultString(pendingBody.ToArray(), 0, pendingBody.GetLength());
 				pendingBody.Reset();
 				if (line.Length > 0)
 				{
-					fwe.m(StringUtil.Xf(line + "\r\n", bcj.k()));
+					fwe.m(ByteSlicer.GetCharsetBytes(line + "\r\n", bcj.k()));
 					int colon = line.IndexOf(':');
 					if (line[0] == ' ' || line[0] == '\t') AddHeader("", line.Trim());
 					else if (colon > 0) tM(line.Substring(0, colon).Trim(), line.Substring(colon + 1).Trim());
@@ -379,7 +379,7 @@ namespace BlobStorage
 				{
 					int end = IndexOfLineEnd(held);
 					if (end < 0) return;
-					string line = StringUtil.XR(held, 0, end);
+					string line = ByteSlicer.GetDefaultString(held, 0, end);
 					pendingBody.RemoveRange(0, end + 2);
 					if (g == 4)
 					{

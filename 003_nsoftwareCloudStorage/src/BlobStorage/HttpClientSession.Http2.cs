@@ -73,7 +73,7 @@ namespace BlobStorage
 				foreach (HeaderEntry header in headers)
 				{
 					if (header.a().StartsWith(":", StringComparison.Ordinal)) continue;
-					fwe.m(StringUtil.Xf(header.a() + ": " + header.T() + "\r\n", bcj.k()));
+					fwe.m(ByteSlicer.GetCharsetBytes(header.a() + ": " + header.T() + "\r\n", bcj.k()));
 					tM(header.a(), header.T());
 				}
 				if (status != null && fuc != 3 && !status.Equals("204") && !status.Equals("304"))

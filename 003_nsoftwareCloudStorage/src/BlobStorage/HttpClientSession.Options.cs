@@ -75,7 +75,7 @@ namespace BlobStorage
 			}
 			else if (tokenContext.T("TransferredData") && tokenContext.y())
 			{
-				return StringUtil.PL(IsAutomatic());
+				return ByteSlicer.GetDefaultString(IsAutomatic());
 			}
 			else if (tokenContext.T("ResetTransferredData") && tokenContext.y())
 			{
@@ -92,7 +92,7 @@ namespace BlobStorage
 			else if (tokenContext.T("StatusCode") && tokenContext.y())
 			{
 				string ticketText = GetClientCertificate();
-				if (!StringUtil.PU(ticketText))
+				if (!StringUtil.IsNullOrEmpty(ticketText))
 					return BY(ticketText);
 			}
 			else if (tokenContext.T("TransferredRequest"))
@@ -104,7 +104,7 @@ namespace BlobStorage
 			}
 			else if (tokenContext.T("SentHeaders") && tokenContext.y())
 			{
-				return fwb == null ? "" : P(StringUtil.PL(fwb), KY);
+				return fwb == null ? "" : P(ByteSlicer.GetDefaultString(fwb), KY);
 			}
 			else if (tokenContext.T("SecureHeaderFields"))
 			{

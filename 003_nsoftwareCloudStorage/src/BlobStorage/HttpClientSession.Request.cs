@@ -10,7 +10,7 @@ namespace BlobStorage
 		public virtual void SetAccessToken(string value)
 		{
 			B(value ?? "");
-			if (!StringUtil.PU(value)) retryCount2 = 2;
+			if (!StringUtil.IsNullOrEmpty(value)) retryCount2 = 2;
 		}
 		public virtual string GetAccessToken() { return Cp(); }
 

@@ -79,10 +79,10 @@ namespace BlobStorage {
 					writer.pq(fun);
 				}
 
-				writer.pq(" HTTP/" + (StringUtil.PU(fvg) ? fve : fvg) + "\r\n");
+				writer.pq(" HTTP/" + (StringUtil.IsNullOrEmpty(fvg) ? fve : fvg) + "\r\n");
 			}
 
-			string prefix = (fvc.Length > 4) ? StringUtil.XP(fvc, 0, 5) : "";
+			string prefix = (fvc.Length > 4) ? ByteSlicer.Slice(fvc, 0, 5) : "";
 			bool hasHostHeader = StringUtil.Xd(prefix, "host:");
 			if (!hasHostHeader && !fwo) {
 				writer.pq("Host: " + fum);
@@ -217,8 +217,8 @@ namespace BlobStorage {
 					string t = x[i];
 					int colonIdx = t.IndexOf(":", StringComparison.Ordinal);
 					if (colonIdx >= 0) {
-						String field = StringUtil.XP(t, 0, colonIdx).Trim();
-						String value = StringUtil.XU(t, (colonIdx + 1)).Trim();
+						String field = ByteSlicer.Slice(t, 0, colonIdx).Trim();
+						String value = ByteSlicer.SubstringFrom(t, (colonIdx + 1)).Trim();
 						if (!StringUtil.Xd(field, "Host")) {
 							tEv.Add(field);
 							tEv.Add(value);

@@ -19,7 +19,7 @@ namespace BlobStorage
 					{
 						if (M >= 3)
 						{
-							to(StringUtil.Pe(StringUtil.T(8, buffer, 0, count, true)), "RequestBody");
+							to(ByteSlicer.GetDefaultString(StringUtil.T(8, buffer, 0, count, true)), "RequestBody");
 						}
 						fvu.WriteData(buffer, 0, count, false);
 					}
@@ -195,7 +195,7 @@ namespace BlobStorage
 						O = 2;
 						b = 1;
 						SetConnectPending(false);
-						await UploadDataAsync(StringUtil.Xf(fvd + "\r\n", GetTextEncoding()), false);
+						await UploadDataAsync(ByteSlicer.GetCharsetBytes(fvd + "\r\n", GetTextEncoding()), false);
 						RT(Defaults.bbw);
 						await Rs(true);
 						while (IsConnected() && O == 2)
@@ -239,7 +239,7 @@ namespace BlobStorage
 				}
 				tv("Transfer Complete", "Info");
 				cm("Response: " + fvd + ", " + fue.ToString() + " Bytes Transferred");
-				if (pendingError != null && StringUtil.PU(fvd))
+				if (pendingError != null && StringUtil.IsNullOrEmpty(fvd))
 				{
 					throw new MailException(pendingError);
 				}
@@ -300,9 +300,9 @@ namespace BlobStorage
 						{
 							if (M >= 3)
 							{
-								to(StringUtil.Pk(chunkLength) + "\r\n", "RequestBody");
+								to(ByteSlicer.ToHexString(chunkLength) + "\r\n", "RequestBody");
 							}
-							await SendCommandAsync(StringUtil.Pk(chunkLength) + "\r\n", 1);
+							await SendCommandAsync(ByteSlicer.ToHexString(chunkLength) + "\r\n", 1);
 						}
 						if (M >= 3)
 						{

@@ -112,9 +112,9 @@ namespace BlobStorage
                 if (fwh.IsProxyCredential())
                     Request.Proxy = WebProxy.GetDefaultProxy();
                 else
-                if (!StringUtil.PU(fwh.GetDomain())){
+                if (!StringUtil.IsNullOrEmpty(fwh.GetDomain())){
                     Request.Proxy = new WebProxy(fwh.GetDomain(), fwh.GetPort());
-                    if (!StringUtil.PU(fwh.GetUserName()))
+                    if (!StringUtil.IsNullOrEmpty(fwh.GetUserName()))
                         Request.Proxy.Credentials = new NetworkCredential(fwh.GetUserName(), fwh.GetPassword());
                     else
                         Request.Proxy.Credentials = CredentialCache.DefaultCredentials;
@@ -283,7 +283,7 @@ namespace BlobStorage
                     string[] HeaderValues = Response.Headers.GetValues(HeaderKey);
                     foreach (string HeaderValue in HeaderValues)
                     {
-                        fwe.m(StringUtil.Xf(HeaderKey + ": " + HeaderValue + "\r\n", bcj.k()));
+                        fwe.m(ByteSlicer.GetCharsetBytes(HeaderKey + ": " + HeaderValue + "\r\n", bcj.k()));
                         tM(HeaderKey, HeaderValue);
                     }
                 }

@@ -32,7 +32,7 @@ namespace BlobStorage
 		public async System.Threading.Tasks.Task ConnectAsync(string path, int port) {
 			await this.LoadAsync();
 			this.ResetSession();
-			if (!StringUtil.PU(path)) {
+			if (!StringUtil.IsNullOrEmpty(path)) {
 				this.SetLocalHost(path);
 			}
 			this.SetUseAnyAddressFallback(true);
@@ -55,7 +55,7 @@ namespace BlobStorage
 			if (!(this.enabled && data.Length != 0)) {
 				return;
 			}
-			this.requestBuffer.Append(StringUtil.PW(data));
+			this.requestBuffer.Append(ByteSlicer.GetDefaultString(data));
 			if (!keepAlive) {
 				return;
 			}

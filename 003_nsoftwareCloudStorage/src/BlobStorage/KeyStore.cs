@@ -84,7 +84,7 @@ namespace BlobStorage
         }
       }
 
-      if (issuerCertificate == null && !StringUtil.PU(policy))
+      if (issuerCertificate == null && !StringUtil.IsNullOrEmpty(policy))
       {
         string[] candidateUris = CertificateBuilder.SplitCertificates(policy);
         for (int uriIndex = 0; uriIndex < candidateUris.Length; uriIndex++)
@@ -218,7 +218,7 @@ namespace BlobStorage
           {
             archive.primaryCertificate =
               new Certificate2((ChainLink)archive.certificates[index]);
-            if (!StringUtil.PU((string)archive.certLocalIds[index]))
+            if (!StringUtil.IsNullOrEmpty((string)archive.certLocalIds[index]))
             {
               CertificateBuilder.YH(archive.primaryKey,
                 archive.GetAlias((string)archive.certLocalIds[index]));
@@ -466,7 +466,7 @@ namespace BlobStorage
     }
 
     /**************************************************/
-    public void ImportBase64(string data) {this.ImportData(StringUtil.PA(data));}
+    public void ImportBase64(string data) {this.ImportData(ByteSlicer.GetDefaultBytes(data));}
 
     /**************************************************/
     public void ImportData(byte[] data) {this.ImportWithPassword(data,"");}
@@ -480,7 +480,7 @@ namespace BlobStorage
       formatVersion = version[0];
       if (isText[0])
       {
-        storeText = StringUtil.Pe(data);
+        storeText = ByteSlicer.GetDefaultString(data);
         storeBytes = CertificateBuilder.Rp(storeText);
       }
       else
@@ -671,7 +671,7 @@ namespace BlobStorage
     public void Load(byte[] data,string password)
     {
       if (data == null || data.Length == 0) return;
-      if (!StringUtil.Pg(data)) {data = StringUtil.U(1,data);}
+      if (!ByteSlicer.IsDer(data)) {data = StringUtil.U(1,data);}
       this.password = password;
       AuthenticatedSafe authSafe = new AuthenticatedSafe();
       authSafe.P(data);
@@ -704,7 +704,7 @@ namespace BlobStorage
       if (this.primaryCertificate == null) throw new MailException("error");
       for (int idIndex = 0; idIndex < this.certLocalIds.Count; idIndex++)
       {
-        if (!StringUtil.PU(this.GetAlias((string)this.certLocalIds[idIndex])))
+        if (!StringUtil.IsNullOrEmpty(this.GetAlias((string)this.certLocalIds[idIndex])))
         {
           this.primaryKey = new AsymmetricKeyPair();
           CertificateBuilder.YH(this.primaryKey,this.GetAlias((string)this.certLocalIds[idIndex]));
@@ -752,7 +752,7 @@ namespace BlobStorage
             "1.2.840.113549.1.9.21"));
           this.keyFriendlyNames.Add((object)this.GetAttributeValue(bag.ixb.fpp,
             "1.2.840.113549.1.9.20"));
-          this.privateKeys.Add((object)StringUtil.PW(StringUtil.k(
+          this.privateKeys.Add((object)ByteSlicer.GetDefaultString(ByteSlicer.ToPem(
             this.ExtractPrivateKey((KeyBag)bag.P.W),"PRIVATE KEY")));
         }
       }
@@ -776,7 +776,7 @@ namespace BlobStorage
           {
             string name = StringUtil.XG(bytes,"UTF-16BE");
             for (; name.Length > 0 && name[name.Length - 1] == 0;
-              name = StringUtil.XP(name,0,name.Length - 1))
+              name = ByteSlicer.Slice(name,0,name.Length - 1))
             {
             }
 

@@ -171,7 +171,7 @@ sealed class MatchCursor {
 
 	// Gets the string up to the last match.
 	public string GetPrefix() {
-		return StringUtil.XP(text, previousEnd, matchStart);
+		return ByteSlicer.Slice(text, previousEnd, matchStart);
 	}
 
 	// Appends this matching result to specified string buffer.
@@ -181,7 +181,7 @@ sealed class MatchCursor {
 
 	// Gets the string for the rest of the text.
 	public string GetSuffix() {
-		return StringUtil.XU(text, matchEnd);
+		return ByteSlicer.SubstringFrom(text, matchEnd);
 	}
 
 	// Appends this matching result to specified string buffer at once.
@@ -314,7 +314,7 @@ abstract class CloneableBase : RuntimeInfo,System.ICloneable {
 
 		/** Clears the byte array and puts bytes from passed string then converted to byte array using default encoding set up in the charset property */
 		public ByteBuffer2 SetText(string text) {
-			return SetAll(StringUtil.Xf(text, charset));
+			return SetAll(ByteSlicer.GetCharsetBytes(text, charset));
 		}
 
 		/** Appends bytes from passed array to this byte array */
@@ -329,7 +329,7 @@ abstract class CloneableBase : RuntimeInfo,System.ICloneable {
 
 		/** Appends bytes from passed string to this byte array */
 		public ByteBuffer2 AppendText(string text) {
-			return this.Append(StringUtil.Xf(text, charset));
+			return this.Append(ByteSlicer.GetCharsetBytes(text, charset));
 		}
 
 		/** Appends bytes from passed array to this byte array */
@@ -350,7 +350,7 @@ abstract class CloneableBase : RuntimeInfo,System.ICloneable {
 
 		/** Appends bytes from passed integer number to this byte array */
 		public ByteBuffer2 AppendInt32(int value) {
-			return this.Append(StringUtil.I(value));
+			return this.Append(ByteSlicer.ToMinimalBytes(value));
 		}
 
 		/** Appends 1 byte to this byte array */
@@ -510,7 +510,7 @@ abstract class CloneableBase : RuntimeInfo,System.ICloneable {
 		// Convertion services:
 		/** Converts buffer contents to string using default charset*/
 		public string GetText() {
-			return StringUtil.XR(data, 0, length);
+			return ByteSlicer.GetDefaultString(data, 0, length);
 		}
 
 		/** Converts buffer contents to string using specified charset*/

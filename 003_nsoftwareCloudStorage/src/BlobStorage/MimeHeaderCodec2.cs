@@ -192,7 +192,7 @@ sealed class MimeHeaderCodec2 : StringUtil {
 						end = text.Length;
 					else end -= 2;
 
-					encoder.n(StringUtil.Xf(StringUtil.XP(text, index, end), charset));
+					encoder.n(ByteSlicer.GetCharsetBytes(ByteSlicer.Slice(text, index, end), charset));
 					encoder.XE(2);
 					byte[] chunk = encoder.r();
 					encoded.AppendRange(prefix, 0, prefix.Length);
@@ -255,7 +255,7 @@ sealed class MimeHeaderCodec2 : StringUtil {
 		}
 		pending = pending + word;
 		AppendEncoded(buffer, pending, charset, previousCharset, wrap);
-		return StringUtil.PW(buffer.ToArray());
+		return ByteSlicer.GetDefaultString(buffer.ToArray());
 		// job done.
 	}
 
@@ -280,22 +280,22 @@ sealed class MimeHeaderCodec2 : StringUtil {
 			begin += 2;
 			int close = encodedHeader.IndexOf("?=", begin, System.StringComparison.Ordinal);
 			if (close == -1) break;
-			string plain = StringUtil.XP(encodedHeader, position, begin - 2);
+			string plain = ByteSlicer.Slice(encodedHeader, position, begin - 2);
 			result += result.Length > 0 ? plain.Trim() : plain;
 			end = encodedHeader.IndexOf("?", begin, System.StringComparison.Ordinal);
 			if (end == -1) break;
-			string charset = StringUtil.XP(encodedHeader, begin, end);
+			string charset = ByteSlicer.Slice(encodedHeader, begin, end);
 			end += 1;
 			dataStart = encodedHeader.IndexOf("?", end, System.StringComparison.Ordinal);
 			if (dataStart == -1) break;
-			string encoding = StringUtil.XP(encodedHeader, end, dataStart);
+			string encoding = ByteSlicer.Slice(encodedHeader, end, dataStart);
 			dataStart += 1;
 			position = encodedHeader.IndexOf("?=", dataStart, System.StringComparison.Ordinal);
 			if (position == -1) {
 				position = begin - 2;
 				break;
 			}
-			string data = StringUtil.XP(encodedHeader, dataStart, position);
+			string data = ByteSlicer.Slice(encodedHeader, dataStart, position);
 			try {
 				int method = StringUtil.Xd(encoding, "b") ? 1 : 2;
 				if (method == 2) data = data.Replace('_', ' ');
@@ -307,7 +307,7 @@ sealed class MimeHeaderCodec2 : StringUtil {
 			position += 2;
 			if (encodedHeader.IndexOf(" ", position, System.StringComparison.Ordinal) == position) position++;
 		}
-		result += StringUtil.XU(encodedHeader, position);
+		result += ByteSlicer.SubstringFrom(encodedHeader, position);
 		string decoded = "";
 		// All valid Japanese characters preceded by ESC code,
 		// so if we restored the mail header we must recognize the Japanese sequences
@@ -321,13 +321,13 @@ sealed class MimeHeaderCodec2 : StringUtil {
 			int stop = result.IndexOf("\u001B(B", begin, System.StringComparison.Ordinal);
 			if (stop == -1) stop = result.IndexOf("\u001B(J", begin, System.StringComparison.Ordinal);
 			if (stop == -1) break;
-			decoded += StringUtil.XP(result, end, begin);
+			decoded += ByteSlicer.Slice(result, end, begin);
 			end = stop + 3;
 			try {
-				decoded += StringUtil.XG(StringUtil.Pd(StringUtil.XP(result, begin, end)), "ISO-2022-JP");
+				decoded += StringUtil.XG(StringUtil.Pd(ByteSlicer.Slice(result, begin, end)), "ISO-2022-JP");
 			} catch (System.Exception) {}
 		}
-		if (end >= 0 && end < result.Length) decoded += StringUtil.XU(result, end);
+		if (end >= 0 && end < result.Length) decoded += ByteSlicer.SubstringFrom(result, end);
 		return decoded.Trim();
 		// restoring process is done.
 	}
@@ -337,12 +337,12 @@ sealed class MimeHeaderCodec2 : StringUtil {
 	//  @return result of conversion.
 
 	internal string DecodeRange(byte[] data, int offset, int length) {
-		return (object)decodingCharset != null && decodingCharset.Length > 0 ? StringUtil.a(data, offset, length, decodingCharset) : StringUtil.XR(data, offset, length);
+		return (object)decodingCharset != null && decodingCharset.Length > 0 ? StringUtil.a(data, offset, length, decodingCharset) : ByteSlicer.GetDefaultString(data, offset, length);
 	}
 
 	// Converts byte array to the string representation using the decoding charset.
 	internal string DecodeBytes(byte[] data) {
-		return (object)decodingCharset != null && decodingCharset.Length > 0 ? StringUtil.XG(data, decodingCharset) : StringUtil.PL(data);
+		return (object)decodingCharset != null && decodingCharset.Length > 0 ? StringUtil.XG(data, decodingCharset) : ByteSlicer.GetDefaultString(data);
 	}
 
 	// Converts string to the bytes array representation using the encoding charset.
@@ -350,7 +350,7 @@ sealed class MimeHeaderCodec2 : StringUtil {
 	//  @return result of conversion.
 
 	internal byte[] EncodeToBytes(string text) {
-		return (object)encodingCharset != null && encodingCharset.Length > 0 ? StringUtil.Xf(text, encodingCharset) : StringUtil.Py(text);
+		return (object)encodingCharset != null && encodingCharset.Length > 0 ? ByteSlicer.GetCharsetBytes(text, encodingCharset) : ByteSlicer.GetDefaultBytes(text);
 	}
 
 	// --- the names the async XML/JSON/MIME engines (AsyncXmlWriter, TextProcessor, StreamProcessor,

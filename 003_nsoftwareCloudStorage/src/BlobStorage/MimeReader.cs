@@ -322,7 +322,7 @@ namespace BlobStorage
 
     public void SetTempFilePath(string value)
     {
-      tempFilePath = StringUtil.P(value);
+      tempFilePath = StringUtil.EmptyIfNull(value);
     }
 
     public string GetTempFilePath()
@@ -409,13 +409,13 @@ namespace BlobStorage
               if ((bcj.G().Length > 0))
                 s = StringUtil.XG(savedData, bcj.G());
               else
-                s = StringUtil.PL(savedData);
+                s = ByteSlicer.GetDefaultString(savedData);
 
               inFile = new StreamWrapper(new FileReadStream(s));
             }
             catch (IOException)
             {
-              throw new MailException(303, "Could not open file \"" + StringUtil.PL(rootPart.gza) + "\".");
+              throw new MailException(303, "Could not open file \"" + ByteSlicer.GetDefaultString(rootPart.gza) + "\".");
             }
             break;
           case ActionReadMemory:
@@ -541,13 +541,13 @@ namespace BlobStorage
               if ((bcj.G().Length > 0))
                 s = StringUtil.XG(savedData, bcj.G());
               else
-                s = StringUtil.PL(savedData);
+                s = ByteSlicer.GetDefaultString(savedData);
 
               inFile = new StreamWrapper(new FileReadStream(s));
             }
             catch (IOException)
             {
-              throw new MailException(303, "Could not open file \"" + StringUtil.PL(rootPart.gza) + "\".");
+              throw new MailException(303, "Could not open file \"" + ByteSlicer.GetDefaultString(rootPart.gza) + "\".");
             }
             break;
           case ActionReadMemory:
@@ -710,7 +710,7 @@ namespace BlobStorage
       else
       {
         inStream.SetWholeWord(true);
-        inStream.SetDelimiter(StringUtil.Py("--" + GetBoundary()));
+        inStream.SetDelimiter(ByteSlicer.GetDefaultBytes("--" + GetBoundary()));
         inStream.ReadString(bcj);
         rootPart.gze = inStream.GetPosition() - rootPart.K - (GetBoundary().Length + 2);
 
@@ -726,7 +726,7 @@ namespace BlobStorage
           if ((sb.Length == 0 && GetAllowBlankLine()))
           {
             sb = inStream.ReadAllBytes();
-            if ((sb.Length > 0 && !ByteBuffer2.StartsWith(sb, StringUtil.Py("--"))))
+            if ((sb.Length > 0 && !ByteBuffer2.StartsWith(sb, ByteSlicer.GetDefaultBytes("--"))))
             {
               if (!ByteBuffer2.StartsWith(sb, Defaults.CrLfBytes))
               {
@@ -737,7 +737,7 @@ namespace BlobStorage
             }
           }
 
-          if (ByteBuffer2.StartsWith(sb, StringUtil.Py("--")))
+          if (ByteBuffer2.StartsWith(sb, ByteSlicer.GetDefaultBytes("--")))
             break;
           MimePart curPart = CreateChildPart();
           if (ByteBuffer2.StartsWith(sb, Defaults.CrLfBytes))
@@ -828,7 +828,7 @@ namespace BlobStorage
       else
       {
         inStream.SetWholeWord(true);
-        await inStream.SetDelimiterAsync(StringUtil.Py("--" + GetBoundary()));
+        await inStream.SetDelimiterAsync(ByteSlicer.GetDefaultBytes("--" + GetBoundary()));
         await inStream.ReadStringAsync(bcj);
         rootPart.gze = inStream.GetPosition() - rootPart.K - (GetBoundary().Length + 2);
 
@@ -844,7 +844,7 @@ namespace BlobStorage
           if ((sb.Length == 0 && GetAllowBlankLine()))
           {
             sb = await inStream.ReadAllBytesAsync();
-            if ((sb.Length > 0 && !ByteBuffer2.StartsWith(sb, StringUtil.Py("--"))))
+            if ((sb.Length > 0 && !ByteBuffer2.StartsWith(sb, ByteSlicer.GetDefaultBytes("--"))))
             {
               if (!ByteBuffer2.StartsWith(sb, Defaults.CrLfBytes))
               {
@@ -855,7 +855,7 @@ namespace BlobStorage
             }
           }
 
-          if (ByteBuffer2.StartsWith(sb, StringUtil.Py("--")))
+          if (ByteBuffer2.StartsWith(sb, ByteSlicer.GetDefaultBytes("--")))
             break;
           MimePart curPart = CreateChildPart();
           if (ByteBuffer2.StartsWith(sb, Defaults.CrLfBytes))
@@ -916,7 +916,7 @@ namespace BlobStorage
     {
       if ((toMimePart == rootPart))
         if (((GetBoundary().Length == 0)))
-          SetBoundary(boundaryPrefix + StringUtil.PW(StringUtil.c(1, StringUtil.PX(random.Next()))));
+          SetBoundary(boundaryPrefix + ByteSlicer.GetDefaultString(StringUtil.c(1, ByteSlicer.IntToBytes(random.Next()))));
 
       if (((toMimePart == rootPart) && toMimePart.y().Equals("")))
         toMimePart.H("multipart/mixed");
@@ -960,7 +960,7 @@ namespace BlobStorage
       for (int x = 0; x < tbsHeaders.Count; x++)
       {
         NameValueEntry head = (NameValueEntry)tbsHeaders[x];
-        NotifyData(cntH, head.GetName(), StringUtil.Py(head.GetValue()));
+        NotifyData(cntH, head.GetName(), ByteSlicer.GetDefaultBytes(head.GetValue()));
       }
 
       thisMimePart.T(tbsHeaders, true, (thisMimePart == rootPart));
@@ -972,7 +972,7 @@ namespace BlobStorage
         {
           if (appendHeader[i].ToLower(CultureInfo.InvariantCulture).StartsWith(typestr.ToLower(CultureInfo.InvariantCulture) + ":", StringComparison.Ordinal))
           {
-            thisMimePart.XG(StringUtil.XU(appendHeader[i], (typestr.Length + 1)));
+            thisMimePart.XG(ByteSlicer.SubstringFrom(appendHeader[i], (typestr.Length + 1)));
           }
         }
       }
@@ -995,7 +995,7 @@ namespace BlobStorage
         BodyStream inFile;
         if (thisMimePart.tF() != null)
           inFile = thisMimePart.tF();
-        else if (!StringUtil.PU(thisMimePart.tj()))
+        else if (!StringUtil.IsNullOrEmpty(thisMimePart.tj()))
         {
           try
           {
@@ -1062,7 +1062,7 @@ namespace BlobStorage
         BodyStream inFile;
         if (thisMimePart.tF() != null)
           inFile = thisMimePart.tF();
-        else if (!StringUtil.PU(await thisMimePart.td()))
+        else if (!StringUtil.IsNullOrEmpty(await thisMimePart.td()))
         {
           try
           {
@@ -1243,13 +1243,13 @@ namespace BlobStorage
               string filePath;
               if ((bcj.G().Length > 0))
               {
-                headerBytes = StringUtil.Xf(GetContentType(), bcj.G());
+                headerBytes = ByteSlicer.GetCharsetBytes(GetContentType(), bcj.G());
                 filePath = StringUtil.XG(savedData, bcj.G());
               }
               else
               {
-                headerBytes = StringUtil.Py(GetContentType());
-                filePath = StringUtil.PL(savedData);
+                headerBytes = ByteSlicer.GetDefaultBytes(GetContentType());
+                filePath = ByteSlicer.GetDefaultString(savedData);
               }
 
               tempInternalFile = new StreamWrapper(new FileReadStream(filePath));
@@ -1261,9 +1261,9 @@ namespace BlobStorage
             case ActionReadMemory:
               savedData = rootPart.gza;
               if ((bcj.G().Length > 0))
-                headerBytes = StringUtil.Xf(GetContentType(), bcj.G());
+                headerBytes = ByteSlicer.GetCharsetBytes(GetContentType(), bcj.G());
               else
-                headerBytes = StringUtil.Py(GetContentType());
+                headerBytes = ByteSlicer.GetDefaultBytes(GetContentType());
 
               tempInternalFile = new ByteArrayContent(rootPart.gza);
               ClearParts();
@@ -1274,9 +1274,9 @@ namespace BlobStorage
             case ActionReadStream:
               savedData = rootPart.gza;
               if ((bcj.G().Length > 0))
-                headerBytes = StringUtil.Xf(GetContentType(), bcj.G());
+                headerBytes = ByteSlicer.GetCharsetBytes(GetContentType(), bcj.G());
               else
-                headerBytes = StringUtil.Py(GetContentType());
+                headerBytes = ByteSlicer.GetDefaultBytes(GetContentType());
 
               tempInternalFile = inputStream;
               ClearParts();
@@ -1285,7 +1285,7 @@ namespace BlobStorage
               ParseStream(tempInternalFile, tempInternalFile.qN());
               break;
             case ActionSaveFile:
-              outFile = new StreamAdapter(new FileSink(StringUtil.PL(rootPart.gza)));
+              outFile = new StreamAdapter(new FileSink(ByteSlicer.GetDefaultString(rootPart.gza)));
               InternallyBuildMime(outFile);
               break;
             case ActionSaveBuffer:
@@ -1355,13 +1355,13 @@ namespace BlobStorage
               string filePath;
               if ((bcj.G().Length > 0))
               {
-                headerBytes = StringUtil.Xf(GetContentType(), bcj.G());
+                headerBytes = ByteSlicer.GetCharsetBytes(GetContentType(), bcj.G());
                 filePath = StringUtil.XG(savedData, bcj.G());
               }
               else
               {
-                headerBytes = StringUtil.Py(GetContentType());
-                filePath = StringUtil.PL(savedData);
+                headerBytes = ByteSlicer.GetDefaultBytes(GetContentType());
+                filePath = ByteSlicer.GetDefaultString(savedData);
               }
 
               tempInternalFile = new StreamWrapper(new FileReadStream(filePath));
@@ -1373,9 +1373,9 @@ namespace BlobStorage
             case ActionReadMemory:
               savedData = rootPart.gza;
               if ((bcj.G().Length > 0))
-                headerBytes = StringUtil.Xf(GetContentType(), bcj.G());
+                headerBytes = ByteSlicer.GetCharsetBytes(GetContentType(), bcj.G());
               else
-                headerBytes = StringUtil.Py(GetContentType());
+                headerBytes = ByteSlicer.GetDefaultBytes(GetContentType());
 
               tempInternalFile = new ByteArrayContent(rootPart.gza);
               ClearParts();
@@ -1386,9 +1386,9 @@ namespace BlobStorage
             case ActionReadStream:
               savedData = rootPart.gza;
               if ((bcj.G().Length > 0))
-                headerBytes = StringUtil.Xf(GetContentType(), bcj.G());
+                headerBytes = ByteSlicer.GetCharsetBytes(GetContentType(), bcj.G());
               else
-                headerBytes = StringUtil.Py(GetContentType());
+                headerBytes = ByteSlicer.GetDefaultBytes(GetContentType());
 
               tempInternalFile = inputStream;
               ClearParts();
@@ -1397,7 +1397,7 @@ namespace BlobStorage
               await ParseStreamAsync(tempInternalFile, (long)tempInternalFile.qN());
               break;
             case ActionSaveFile:
-              outFile = new StreamAdapter(new FileSink(StringUtil.PL(rootPart.gza)));
+              outFile = new StreamAdapter(new FileSink(ByteSlicer.GetDefaultString(rootPart.gza)));
               await InternallyBuildMimeAsync(outFile);
               break;
             case ActionSaveBuffer:

@@ -29,7 +29,7 @@ internal sealed class OAuthConnection : AuthClient {
 		request.SetScope(scope);
 	}
 	public bool HasClientId() {
-		return(!StringUtil.PU(request.GetClientId()));
+		return(!StringUtil.IsNullOrEmpty(request.GetClientId()));
 	}
 	public bool IsAutomaticRefresh() {
 		return this.automaticRefresh;
@@ -319,7 +319,7 @@ internal sealed class OAuthConnection : AuthClient {
 		else if(entry.MatchesKey("OAuthWebServerCertStore")) {
 			if(entry.IsKeyOnly()) {
 				
-				return(StringUtil.PW(certStore));
+				return(ByteSlicer.GetDefaultString(certStore));
 			}
 			else {
 				certStore = StringUtil.Pd(entry.RawValue());

@@ -194,7 +194,7 @@ namespace BlobStorage
             session.SetLogSink(this.certValidator);
             session.SetProtocols(this.protocolFlags);
             //must set common name to host connected to. This prevents man-in-the-middle attacks.
-            session.SetTargetHost(this.useSessionCache ? StringUtil.PU(this.hostNameOverride) ? this.GetRemoteHost() : this.hostNameOverride : this.GetLocalHost());
+            session.SetTargetHost(this.useSessionCache ? StringUtil.IsNullOrEmpty(this.hostNameOverride) ? this.GetRemoteHost() : this.hostNameOverride : this.GetLocalHost());
             session.SetResumeSession(this.verifiedFlag);
             session.SetReturnChainInfo(isSecure ? this.sessionAllowed : this.legacyResumeFlag);
             session.SetCertificateName(this.allowedHosts);

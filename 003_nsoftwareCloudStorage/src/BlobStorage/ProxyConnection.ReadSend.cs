@@ -93,7 +93,7 @@ namespace BlobStorage {
 
     public async Task SendStringAsync(string text)
     {
-      await Rz(StringUtil.Xf(text, GetTextEncoding()));
+      await Rz(ByteSlicer.GetCharsetBytes(text, GetTextEncoding()));
     }
 
     public async Task SendLineAsync(string line)

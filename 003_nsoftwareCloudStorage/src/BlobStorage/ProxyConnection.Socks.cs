@@ -227,8 +227,8 @@ namespace BlobStorage
                     }
                     else
                     {
-                        this.UserBytes = StringUtil.Py(this.Owner.proxy.GetUser());
-                        this.PasswordBytes = StringUtil.Py(this.Owner.proxy.GetPassword());
+                        this.UserBytes = ByteSlicer.GetDefaultBytes(this.Owner.proxy.GetUser());
+                        this.PasswordBytes = ByteSlicer.GetDefaultBytes(this.Owner.proxy.GetPassword());
                         this.Request = new byte[3 + this.UserBytes.Length + this.PasswordBytes.Length];
                         this.Request[0] = 1;
                         this.Request[1] = (byte)this.UserBytes.Length;
@@ -358,8 +358,8 @@ namespace BlobStorage
                     }
                     else
                     {
-                        this.UserBytes = StringUtil.Py(this.Owner.proxy.GetUser());
-                        this.HostBytes = StringUtil.Py(this.Owner.remoteHost);
+                        this.UserBytes = ByteSlicer.GetDefaultBytes(this.Owner.proxy.GetUser());
+                        this.HostBytes = ByteSlicer.GetDefaultBytes(this.Owner.remoteHost);
                         this.HostLength = this.HostBytes.Length;
                         this.Request = new byte[8 + this.UserBytes.Length + 1 + this.HostLength + 1];
                         this.Request[0] = 4;
@@ -882,7 +882,7 @@ namespace BlobStorage
                                 else if (this.Owner.serverName.Length == 0)
                                 {
                                     this.Index = this.AddressBytes.Length - 2;
-                                    this.Owner.serverName = StringUtil.XR(this.AddressBytes, 0, this.Index);
+                                    this.Owner.serverName = ByteSlicer.GetDefaultString(this.AddressBytes, 0, this.Index);
                                 }
                                 else
                                 {
@@ -900,7 +900,7 @@ namespace BlobStorage
                             catch (Exception parseError)
                             {
                                 this.CaughtError = parseError;
-                                throw new MailException(118, string.Concat("Firewall error. ", StringUtil.PL(this.Owner.tempBuffer), "."));
+                                throw new MailException(118, string.Concat("Firewall error. ", ByteSlicer.GetDefaultString(this.Owner.tempBuffer), "."));
                             }
                             if (this.Owner.localHost.Length == 0)
                             {

@@ -71,11 +71,11 @@ internal partial class ProxyConnection : ExpectClient, ISslEvents
 				{
 					if (Request.IsKeyOnly())
 					{
-						result = StringUtil.PL(Owner.GetOutputBuffer());
+						result = ByteSlicer.GetDefaultString(Owner.GetOutputBuffer());
 					}
 					else
 					{
-						Owner.SetOutputData(StringUtil.Py(Request.Value()));
+						Owner.SetOutputData(ByteSlicer.GetDefaultBytes(Request.Value()));
 					}
 				}
 				else if (Request.MatchesKey("FirewallListener"))

@@ -1368,7 +1368,7 @@ namespace BlobStorage {
 		private async Task y(byte[] data, bool endOfLine)
 		{
 			if (!endOfLine) return;
-			string reply = StringUtil.XR(data, 0, data.Length);
+			string reply = ByteSlicer.GetDefaultString(data, 0, data.Length);
 			int lineEnd = reply.IndexOf("\r\n", StringComparison.Ordinal);
 			string statusLine = lineEnd < 0 ? reply : reply.Substring(0, lineEnd);
 			string[] parts = statusLine.Split(' ');
@@ -1402,7 +1402,7 @@ namespace BlobStorage {
 			System.Net.IPAddress address = ThreadUtil.ResolveAddress(remoteHost, false);
 			byte[] ip = address.GetAddressBytes();
 			if (ip.Length != 4) throw new MailException(118, "Firewall error. SOCKS4 needs an IPv4 address.");
-			byte[] user = StringUtil.Py(proxy.GetUser());
+			byte[] user = ByteSlicer.GetDefaultBytes(proxy.GetUser());
 			byte[] request = new byte[9 + user.Length];
 			request[0] = 4;
 			request[1] = 1;
@@ -1571,7 +1571,7 @@ namespace BlobStorage {
 				Array.Copy(ip, 0, result, 1, ip.Length);
 				return result;
 			}
-			byte[] name = StringUtil.Py(host);
+			byte[] name = ByteSlicer.GetDefaultBytes(host);
 			byte[] named = new byte[name.Length + 2];
 			named[0] = 3;
 			named[1] = (byte)name.Length;

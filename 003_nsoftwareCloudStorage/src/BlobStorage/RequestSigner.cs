@@ -312,7 +312,7 @@ namespace BlobStorage
 			TextBuffer3 hash = new TextBuffer3();
 			try
 			{
-				hash.m(StringUtil.PW(StringUtil.e(CipherFactory.W("hmacSHA1", key.n(), input.n()))));
+				hash.m(ByteSlicer.GetDefaultString(StringUtil.Base64Encode(CipherFactory.W("hmacSHA1", key.n(), input.n()))));
 			}
 			catch (System.Exception)
 			{

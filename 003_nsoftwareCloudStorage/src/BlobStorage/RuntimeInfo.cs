@@ -74,7 +74,7 @@ internal class RuntimeInfo {
  /**
   * New line in user's OS.
   */
- public static byte[] NewLineBytes = StringUtil.Py(NewLine);
+ public static byte[] NewLineBytes = ByteSlicer.GetDefaultBytes(NewLine);
 
 
  /**

@@ -110,12 +110,12 @@ internal abstract class SessionBase : ServerSocketBase {
 				int read = await Task.Factory.FromAsync(socket.BeginReceive(buffer, 0, buffer.Length, SocketFlags.None, null, null), socket.EndReceive);
 				if (read <= 0) break;
 				head.AppendRange(buffer, 0, read);
-				if (StringUtil.PW(head.ToArray()).IndexOf("\r\n\r\n", StringComparison.Ordinal) >= 0) break;
+				if (ByteSlicer.GetDefaultString(head.ToArray()).IndexOf("\r\n\r\n", StringComparison.Ordinal) >= 0) break;
 			}
-			string[] lines = StringUtil.PW(head.ToArray()).Split(new string[] { "\r\n" }, StringSplitOptions.None);
+			string[] lines = ByteSlicer.GetDefaultString(head.ToArray()).Split(new string[] { "\r\n" }, StringSplitOptions.None);
 			foreach (string line in lines) {
 				if (IsClosed(id)) break;
-				await ReceiveAsync(id, StringUtil.PA(line), true);
+				await ReceiveAsync(id, ByteSlicer.GetDefaultBytes(line), true);
 			}
 			if (!connectPending) await CloseConnectionAsync(id);
 		} catch (Exception ex) {

@@ -681,7 +681,7 @@ namespace BlobStorage
                                                 ref issuer,
                                                 ref certificate,
                                                 ref chain);
-                            if (certResult == (int)SecurityStatusLib.CERT_E_CN_NO_MATCH && (certOptions & 0x80000000L) == 0 && !StringUtil.PU(targetHost))
+                            if (certResult == (int)SecurityStatusLib.CERT_E_CN_NO_MATCH && (certOptions & 0x80000000L) == 0 && !StringUtil.IsNullOrEmpty(targetHost))
                             {
                                 // the auto-validation allows for * and ? wildcards in the host name on the certificate.
                                 // partial host names are accepted as well, e.g. "servername" against "servername.domain.ext".
@@ -740,7 +740,7 @@ namespace BlobStorage
                                     this.ReportError(new MailException(280, "OCSP/CRL check failed"));
                                 }
                             }
-                            if ((certResult == unchecked((int)0x800B0109) || certResult == unchecked((int)0x800B010A)) && (!StringUtil.PU(this.caCertificatePath)))
+                            if ((certResult == unchecked((int)0x800B0109) || certResult == unchecked((int)0x800B010A)) && (!StringUtil.IsNullOrEmpty(this.caCertificatePath)))
                             {
                                 // verify the chain against the trusted CA certificates
                                 string[] tmpnames = CertificateBuilder.SplitCertificates(chain);
@@ -847,8 +847,8 @@ namespace BlobStorage
             {
                 throw new Exception();
             }
-            byte[] pem = StringUtil.k(StringUtil.o(der), "CERTIFICATE");
-            return StringUtil.PW(pem);
+            byte[] pem = ByteSlicer.ToPem(StringUtil.o(der), "CERTIFICATE");
+            return ByteSlicer.GetDefaultString(pem);
         }
 
         // Decrypts the received record. Returns whether more data is left to decrypt.
@@ -1397,7 +1397,7 @@ namespace BlobStorage
         /* ALPN extension bytes */
         private byte[] BuildAlpnExtension()
         {
-            if (!StringUtil.PU(this.alpnProtocols))
+            if (!StringUtil.IsNullOrEmpty(this.alpnProtocols))
             {
                 MessageBuffer opensslstyle = new MessageBuffer();
                 string[] protolist = StringUtil.Xn(this.alpnProtocols, ",");

@@ -23,7 +23,7 @@ internal sealed class StringList {
   public int AddPrefix(string text, int length) {
     if (length > text.Length)
       length = text.Length;
-    items.Add((object)(StringUtil.XP(text, 0, length)));
+    items.Add((object)(ByteSlicer.Slice(text, 0, length)));
     return 0;
   }
   

@@ -13,29 +13,16 @@ namespace BlobStorage
 
 		// ---- text to bytes
 		public static byte[] Pd(string text) { return ByteSlicer.GetDefaultBytes(text); }
-		public static byte[] Py(string text) { return ByteSlicer.GetDefaultBytes(text); }
-		public static byte[] PA(string text) { return ByteSlicer.GetDefaultBytes(text); }
-		public static byte[] Xf(string text, string charset) { return ByteSlicer.GetCharsetBytes(text, charset); }
-		public static byte[] I(int value) { return ByteSlicer.ToMinimalBytes(value); }
 
 		// ---- bytes to text
-		public static string PL(byte[] data) { return ByteSlicer.GetDefaultString(data); }
-		public static string PW(byte[] data) { return ByteSlicer.GetDefaultString(data); }
-		public static string XR(byte[] data, int offset, int length) { return ByteSlicer.GetDefaultString(data, offset, length); }
 		public static string a(byte[] data, int offset, int length, string charset) { return ByteSlicer.GetCharsetString(data, offset, length, charset); }
 
 		// ---- slices
 		public static byte[] a(byte[] data, int offset, int length) { return ByteSlicer.T(data, offset, length); }
 		public static byte[] SubArray(byte[] data, int offset, int length) { return ByteSlicer.T(data, offset, length); }
-		public static string XP(string text, int start, int end) { return ByteSlicer.Slice(text, start, end); }
-		public static string XU(string text, int start) { return ByteSlicer.SubstringFrom(text, start); }
 
 		// hexadecimal text to number
-		public static long Pv(string hex) { return ByteSlicer.ParseHex(hex); }
-		public static long PQ(string hex) { return ByteSlicer.ParseHex(hex); }
 
-		public static bool PU(string text) { return string.IsNullOrEmpty(text); }
-		public static bool pH(string text) { return string.IsNullOrEmpty(text); }
 
 		// unsigned integer as length bytes, big endian (Xp), and back (Xj)
 		public static byte[] Xp(long value, int length)
@@ -58,13 +45,9 @@ namespace BlobStorage
 
 		// RequestSigner (s3compat): bytes as text of a charset; bytes base64-encoded
 		public static string XG(byte[] data, string charset) { return ByteSlicer.GetCharsetString(data, 0, data.Length, charset); }
-		public static byte[] e(byte[] data) { return Encoding.ASCII.GetBytes(Convert.ToBase64String(data)); }
 
 		// --- Amazonglacier (the names the XML reader ContentWriter calls; the same as ByteSlicer's) ---
-		public static string gX(string text, int start) { return ByteSlicer.SubstringFrom(text, start); }
 		public static string Z(string text, int start, int end) { return ByteSlicer.Slice(text, start, end); }
-		public static long TE(string hex) { return ByteSlicer.ParseHex(hex); }
-		public static bool gw(string first, string second) { return ByteSlicer.EqualsIgnoreCase(first, second); }
 		// bytes as text in the named encoding (UTF-8 when the name is empty or unknown)
 		public static string gi(byte[] data, string encoding)
 		{
@@ -77,11 +60,9 @@ namespace BlobStorage
 		// --- XmlDocumentLoader reads the lengths of the saved document tree (big endian, as Xp writes them) ---
 		public static int y(byte[] data, int offset, int length) { return (int)Xj(data, offset, length); }
 		// text of bytes in the default charset (TextProcessor's written XML); text as bytes of a charset (StreamProcessor's JSON)
-		public static string Pe(byte[] data) { return ByteSlicer.GetDefaultString(data); }
 		public static byte[] GetBytes(string text, string charset) { return string.IsNullOrEmpty(charset) ? ByteSlicer.GetDefaultBytes(text) : ByteSlicer.GetCharsetBytes(text, charset); }
 		// MimeReader: a path setting (null as empty); the bytes of an int (big endian); bytes as digits
 		// (format 1: hexadecimal); text split at a separator (each piece trimmed when asked)
-		public static byte[] PX(int value) { return ByteSlicer.IntToBytes(value); }
 		public static byte[] c(int format, byte[] data)
 		{
 			if (format != 1) throw new MailException(202, "Unsupported encoding format: " + format);
@@ -109,9 +90,6 @@ namespace BlobStorage
 
 		// two hex digits of a byte (an IPv6 address read from a SOCKS5 reply)
 		public static string Z(byte value) { return value.ToString("x2"); }
-
-		// a text that may be null, as a text (TransferClient's paths)
-		public static string P(string text) { return text ?? ""; }
 
 		// ---- CertificateBuilder
 		public static string Slice(string text, int start, int end) { return text.Substring(start, end - start); }
@@ -164,7 +142,6 @@ namespace BlobStorage
 
 		// ---- the key store: KeyStore.cs, CertificateBuilder.ParseAndVerify.cs
 		public static byte[] o(byte[] data) { return ByteSlicer.CopyOf(data); }
-		public static byte[] k(byte[] der, string label) { return ByteSlicer.ToPem(der, label); }
 		// the parts of text between separators, trimmed, empty parts left out when asked
 		public static string[] m(string text, string separator, bool trim, bool removeEmpty)
 		{
@@ -184,7 +161,6 @@ namespace BlobStorage
 		}
 		public static byte[] W(string base64) { return Convert.FromBase64String(base64.Replace("\r", "").Replace("\n", "").Trim()); }
 		// true when data is binary DER (a SEQUENCE), not text
-		public static bool Pg(byte[] data) { return ByteSlicer.IsDer(data); }
 		// a serial number in hexadecimal text as bytes
 		public static byte[] Po(string hex) { hex = (hex ?? "").Replace(" ", ""); return FromHex(hex.Length % 2 == 1 ? "0" + hex : hex); }
 	
@@ -214,12 +190,6 @@ namespace BlobStorage
 			return value.ToString((lowerCase ? "x" : "X") + (bytes * 2).ToString());
 		}
 
-		// a number as hexadecimal text
-		public static string Pk(int value)
-		{
-			return value.ToString("X");
-		}
-
 		// bytes as hexadecimal text (the key log's form)
 		public static string PM(byte[] data)
 		{
@@ -230,7 +200,7 @@ namespace BlobStorage
 		// offset, and their text (the request body logged)
 		public static string Q(int mode, string text) { return System.Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(text)); }
 		public static byte[] T(int mode, byte[] data, int offset, int count, bool copy) { return a(data, offset, count); }
-		public static string Xd(byte[] data, int offset, int count) { return XR(data, offset, count); }
+		public static string Xd(byte[] data, int offset, int count) { return ByteSlicer.GetDefaultString(data, offset, count); }
 
 		// a big-endian number of length bytes at offset
 		public static int Q(byte[] data, int offset, int length)

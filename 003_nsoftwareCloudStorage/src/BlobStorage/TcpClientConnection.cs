@@ -693,7 +693,7 @@ namespace BlobStorage
 
                             try
                             {
-                                IPAddress localAddress = StringUtil.PU(localHost) ? IPAddress.Any : ThreadUtil.ResolveAddress(localHost, false);
+                                IPAddress localAddress = StringUtil.IsNullOrEmpty(localHost) ? IPAddress.Any : ThreadUtil.ResolveAddress(localHost, false);
                                 IPAddress hostIPAddr = ThreadUtil.ResolveAddress(remoteHost, false);
 
                                 IPAddr = hostIPAddr;
@@ -1185,7 +1185,7 @@ namespace BlobStorage
                 IPAddress remoteAddress = null;
                 try
                 {
-                    if (!StringUtil.PU(localHost))
+                    if (!StringUtil.IsNullOrEmpty(localHost))
                         localAddress = ThreadUtil.ResolveAddress(localHost, true);
                     remoteAddress = ThreadUtil.ResolveAddress(remoteHost, true);
 

@@ -54,7 +54,7 @@ namespace BlobStorage {
     }
 
     public string GetPreserveWhitespace() {
-      return StringUtil.Pe(streamWriter.GetBufferedBytes());
+      return ByteSlicer.GetDefaultString(streamWriter.GetBufferedBytes());
     }
 
     public int GetCount() {
@@ -433,7 +433,7 @@ namespace BlobStorage {
       await streamWriter.SetStream(outputStream);
       streamWriter.SetUseCustomEventQueue(closeOutputStreamAfterProcess);
       if (!xmlDeclaration.HasEmptyVersion() && includeXmlDeclaration) {
-        await streamWriter.WriteXmlDeclarationAsync(xmlDeclaration.GetVersion(), !StringUtil.PU(xmlDeclaration.GetEncoding()), xmlDeclaration.GetStandalone());
+        await streamWriter.WriteXmlDeclarationAsync(xmlDeclaration.GetVersion(), !StringUtil.IsNullOrEmpty(xmlDeclaration.GetEncoding()), xmlDeclaration.GetStandalone());
       }
       outputPrepared = true;
     }

@@ -37,7 +37,7 @@ namespace BlobStorage {
 		// bindingContext is the TLS security context whose channel bindings go with it, if any
 		public byte[] GetAuthToken(string package, string user, string domain, string password, string target, byte[] inputToken, object bindingContext) {
 			string name = spnego ? "Negotiate" : package;
-			bool currentUser = useCurrentUser || StringUtil.PU(user);
+			bool currentUser = useCurrentUser || StringUtil.IsNullOrEmpty(user);
 			byte[] input = (inputToken == null || inputToken.Length == 0) ? null : inputToken;
 			byte[] token = NativeInterop.GetAuthToken(name, user, password, domain, target, input, currentUser, ref credentials, ref context, bindingContext, tlsExtended, flags, log);
 			log.pq(name + ": " + (input == null ? 0 : input.Length) + " bytes in, " + (token == null ? 0 : token.Length) + " bytes out\r\n");

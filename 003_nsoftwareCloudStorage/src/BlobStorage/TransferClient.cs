@@ -41,7 +41,7 @@ internal class TransferClient : ProxyConnection
 
   public virtual void SetTargetPath(string path)
   {
-    this.targetPath = StringUtil.P(path);
+    this.targetPath = StringUtil.EmptyIfNull(path);
     if (this.targetPath.Length != 0)
     {
       this.localStream = null;
@@ -64,7 +64,7 @@ internal class TransferClient : ProxyConnection
 
   public void SetTlsExtensions(string path)
   {
-    this.sourcePath = StringUtil.P(path);
+    this.sourcePath = StringUtil.EmptyIfNull(path);
     if (this.sourcePath.Length != 0)
     {
       this.sourceStream = null;
@@ -215,7 +215,7 @@ internal class TransferClient : ProxyConnection
 
     string padded = (text.EndsWith("\r", System.StringComparison.Ordinal)) ? text + "\n\r\n" : text + "\r\n\r\n";
     int end = padded.IndexOf("\r\n\r\n", System.StringComparison.Ordinal);
-    return StringUtil.XP(padded, 0, end + 2);
+    return ByteSlicer.Slice(padded, 0, end + 2);
   }
 
   protected internal bool GetTimeout()
@@ -545,7 +545,7 @@ internal class TransferClient : ProxyConnection
 
   protected internal virtual string DecodeText(byte[] data, int offset, int count)
   {
-    return StringUtil.XR(data, offset, count);
+    return ByteSlicer.GetDefaultString(data, offset, count);
   }
 
   public override async Task UploadDataAsync(byte[] data, bool complete)
@@ -561,7 +561,7 @@ internal class TransferClient : ProxyConnection
       this.buffer.AppendOrAssign(data);
       if (complete)
       {
-        this.buffer.AppendText(StringUtil.PL(this.EI()));
+        this.buffer.AppendText(ByteSlicer.GetDefaultString(this.EI()));
       }
 
       if (!this.TryReceiveLine(false))

@@ -468,7 +468,7 @@ if (LocalFileState.GetLength() > 0) {
 				} catch (Exception) { }
 			}
 			if (k9) {
-				jG.m(StringUtil.PW(StringUtil.Base64Encode(bytes, false)));
+				jG.m(ByteSlicer.GetDefaultString(StringUtil.Base64Encode(bytes, false)));
 			} else {
 				jG.L();
 				jG.Tb(bytes);
@@ -1218,14 +1218,14 @@ if (k0 == 8) {
 			if (!GetUserAgent()) {
 				throw new MailException(602, "You must set TransferredRequest to ON first.");
 			}
-			k.a( (fwb != null ? StringUtil.PL(fwb) : "") + StringUtil.PL(fwc.o()));
+			k.a( (fwb != null ? ByteSlicer.GetDefaultString(fwb) : "") + ByteSlicer.GetDefaultString(fwc.o()));
 		}
 
 		void WriteResponseLog(TextBuffer3 k) {
 			if (!GetUserAgent()) {
 				throw new MailException(602, "You must set TransferredRequest to ON first.");
 			}
-			k.a(GetClientCertificate() + "\r\n" + GetLocalCertificate() + "\r\n" + StringUtil.PW(IsAutomatic()));
+			k.a(GetClientCertificate() + "\r\n" + GetLocalCertificate() + "\r\n" + ByteSlicer.GetDefaultString(IsAutomatic()));
 		}
 
 		protected internal string GetHeaderValue(String k) {
@@ -1355,7 +1355,7 @@ if (k0 == 8) {
 		}
 
 		protected internal void WriteLineEnding(TextBuffer3 k) {
-			k.m(StringUtil.PL(Defaults.CrLfBytes));
+			k.m(ByteSlicer.GetDefaultString(Defaults.CrLfBytes));
 		}
 
 		protected internal void JoinValues(StringList k, String k0, TextBuffer3 k1) {

@@ -220,15 +220,15 @@ internal sealed class XPathNode : CloneableBase
       if ((index = name.IndexOf("[", System.StringComparison.Ordinal)) > -1) 
       {
         end = name.IndexOf("]", index, System.StringComparison.Ordinal);
-        modifier = StringUtil.XP(name, index + 1, end).Trim();
-        name = StringUtil.XP(name, 0, index).Trim();
+        modifier = ByteSlicer.Slice(name, index + 1, end).Trim();
+        name = ByteSlicer.Slice(name, 0, index).Trim();
       }
       
       // Handle namespaces
       if ((index = name.IndexOf(":", System.StringComparison.Ordinal)) > -1) 
       {
         // Namespaces following ':', e.g, ns:book
-        string prefix = this.LookupNamespace(StringUtil.XP(name, 0, index).Trim());
+        string prefix = this.LookupNamespace(ByteSlicer.Slice(name, 0, index).Trim());
         if (prefix.Length == 0) 
         {
           return null;
@@ -239,7 +239,7 @@ internal sealed class XPathNode : CloneableBase
           prefix += "/";
         }
         
-        name = prefix + StringUtil.XU(name, index + 1).Trim();
+        name = prefix + ByteSlicer.SubstringFrom(name, index + 1).Trim();
       }
       
       // Attempt to locate the node in this node by using the 'xxx' part of 'xxx[yyy]'
@@ -312,7 +312,7 @@ internal sealed class XPathNode : CloneableBase
           if ((index = modifier.IndexOf("=", 1, System.StringComparison.Ordinal)) > 1)
           {            
             // href[@class="editing"]
-            attributeName = StringUtil.XP(modifier, 1, index).Trim();
+            attributeName = ByteSlicer.Slice(modifier, 1, index).Trim();
             index++;
             
             end = modifier.Length - 1;
@@ -336,12 +336,12 @@ internal sealed class XPathNode : CloneableBase
               }
             }            
 
-            attributeValue = StringUtil.XP(modifier, index, end + 1).Trim();
+            attributeValue = ByteSlicer.Slice(modifier, index, end + 1).Trim();
           } 
           else 
           {
             // href[@class]
-            attributeName = StringUtil.XU(modifier, 1).Trim();
+            attributeName = ByteSlicer.SubstringFrom(modifier, 1).Trim();
           }
           
           if (!matchSelf) 
@@ -368,7 +368,7 @@ internal sealed class XPathNode : CloneableBase
           // If there's a minus, find the next xx of last()-xx
           if ((index = modifier.IndexOf("-", System.StringComparison.Ordinal)) > -1) 
           {
-            string offsetText = StringUtil.XU(modifier, index + 1).Trim();
+            string offsetText = ByteSlicer.SubstringFrom(modifier, index + 1).Trim();
             
             if (IsInteger(offsetText)) 
             {
@@ -520,8 +520,8 @@ internal sealed class XPathNode : CloneableBase
     if (!(colon < 0))
     {
       // Namespace - e.g. linguist:blah
-      prefix = StringUtil.XP(attributeName, 0, colon);
-      attributeName = StringUtil.XU(attributeName, colon + 1);
+      prefix = ByteSlicer.Slice(attributeName, 0, colon);
+      attributeName = ByteSlicer.SubstringFrom(attributeName, colon + 1);
     }
     
     int i = 0;

@@ -105,8 +105,8 @@ using System.IO;
             string prefix;
             prefix = "";
             if (i > 0) {
-                prefix = StringUtil.XP(rawName, 0, i);
-                localName = StringUtil.XU(rawName, i + 1);
+                prefix = ByteSlicer.Slice(rawName, 0, i);
+                localName = ByteSlicer.SubstringFrom(rawName, i + 1);
             }
             RegisterNamespace(prefix, namespaceUri);
             return new QualifiedName(prefix, localName, namespaceUri, rawName);
@@ -120,7 +120,7 @@ using System.IO;
             byte[] data;
             data = new byte [length];
             length = await stream.a(data, 0, length);
-            return (StringUtil.XR(data, 0, length));
+            return (ByteSlicer.GetDefaultString(data, 0, length));
         }
         private byte[] intBuffer = new byte [4];
         private ObjectList namespaces = new ObjectList();
