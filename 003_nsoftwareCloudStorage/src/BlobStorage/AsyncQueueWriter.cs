@@ -25,7 +25,7 @@ namespace BlobStorage {
 
 		public override void Write(byte[] buffer, int offset, int count) {
 			lock (syncRoot) {
-				queue.Add(StringUtil.a(buffer, offset, count));
+				queue.Add(StringUtil.SubArray(buffer, offset, count));
 				pendingBytes += count;
 			}
 			if (!started) {

@@ -119,7 +119,7 @@ namespace BlobStorage
 				if (fieldName.Equals("access_token"))
 				{
 					SetAccessToken(field.Value());
-					string[] tokenParts = StringUtil.Xn(accessToken, ".");
+					string[] tokenParts = StringUtil.SplitText(accessToken, ".");
 					if (tokenParts.Length == 3 && ByteSlicer.IsBase64Url(StringUtil.Pd(tokenParts[1])))
 					{
 						if (tokenParts[1].Length % 4 == 2)
@@ -132,7 +132,7 @@ namespace BlobStorage
 						}
 						try
 						{
-							jwtPayload = ByteSlicer.GetDefaultString(StringUtil.W(tokenParts[1]));
+							jwtPayload = ByteSlicer.GetDefaultString(StringUtil.FromBase64(tokenParts[1]));
 						}
 						catch (Exception)
 						{

@@ -352,7 +352,7 @@ internal partial class AuthClient : HttpClientSession {
 
 	// split text at separator into target
 	internal void SplitInto(string text, string separator, StringList target) {
-		string[] parts = StringUtil.m(text, separator, false);
+		string[] parts = StringUtil.SplitAt(text, separator, false);
 		for (int index = 0; index < parts.Length; index++) {
 			if (parts[index].Length > 0) target.AddText(parts[index]);
 		}

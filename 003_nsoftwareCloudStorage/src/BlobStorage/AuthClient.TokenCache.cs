@@ -242,7 +242,7 @@ string timestamp;
 timestamp = "";
 string expiresIn;
 expiresIn = "";
-lines = StringUtil.m(content, "\r\n", true);
+lines = StringUtil.SplitAt(content, "\r\n", true);
 int lineIndex;
 lineIndex = 0;
 while (lineIndex < lines.Length)
@@ -252,7 +252,7 @@ line = lines[lineIndex];
 if (lines[lineIndex].Length > 0 && line.EndsWith("=", StringComparison.Ordinal))
 lines[lineIndex] = line + " ";
 string[] parts;
-parts = StringUtil.m(lines[lineIndex], "=", true, true);
+parts = StringUtil.SplitParts(lines[lineIndex], "=", true, true);
 if (parts.Length != 2)
 {
 cm("Invalid OAuth cache file line " + (lineIndex + 1) + ", ignoring it.");

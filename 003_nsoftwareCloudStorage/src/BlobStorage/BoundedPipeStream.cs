@@ -21,7 +21,7 @@ namespace BlobStorage {
 
 		public override void Write(byte[] buffer, int offset, int count) {
 			lock (syncRoot) {
-				chunks.Add(StringUtil.a(buffer, offset, count));
+				chunks.Add(StringUtil.SubArray(buffer, offset, count));
 				bufferedBytes += count;
 				while (bufferedBytes > 8388608) {
 					ThreadUtil.WaitOrDelay(syncRoot, 20);
@@ -49,7 +49,7 @@ namespace BlobStorage {
 							Clock.Ot(data, 0, buffer, offset, length);
 							read += length;
 							offset += length;
-							chunks.L(StringUtil.a(data, length, data.Length - length), 0);
+							chunks.L(StringUtil.SubArray(data, length, data.Length - length), 0);
 						}
 					} else {
 						ThreadUtil.WaitOrDelay(syncRoot, 20);

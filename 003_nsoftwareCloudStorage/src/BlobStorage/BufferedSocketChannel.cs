@@ -532,12 +532,12 @@ namespace BlobStorage
 							break;
 						}
 						// a line longer than MaxLineLength comes in parts
-						data = StringUtil.a(receiveBuffer, readPosition, maxLine);
+						data = StringUtil.SubArray(receiveBuffer, readPosition, maxLine);
 						readPosition += maxLine;
 					}
 					else
 					{
-						data = StringUtil.a(receiveBuffer, readPosition, found - readPosition);
+						data = StringUtil.SubArray(receiveBuffer, readPosition, found - readPosition);
 						readPosition = found + eol.Length;
 						endOfLine = true;
 					}
@@ -549,13 +549,13 @@ namespace BlobStorage
 					{
 						break;
 					}
-					data = StringUtil.a(receiveBuffer, readPosition, recordLength);
+					data = StringUtil.SubArray(receiveBuffer, readPosition, recordLength);
 					readPosition += recordLength;
 					scanPosition = readPosition;
 				}
 				else
 				{
-					data = StringUtil.a(receiveBuffer, readPosition, writePosition - readPosition);
+					data = StringUtil.SubArray(receiveBuffer, readPosition, writePosition - readPosition);
 					// data may come in meanwhile: only what was taken is read
 					readPosition += data.Length;
 					scanPosition = readPosition;

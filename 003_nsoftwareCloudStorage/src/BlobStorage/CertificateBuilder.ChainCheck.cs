@@ -7,11 +7,11 @@ using System.Threading.Tasks;
 namespace BlobStorage {
 	internal sealed partial class CertificateBuilder {
 		private static bool MatchesSignatureAlgorithm(string allowedAlgorithms, string hashName, string keyAlgorithm) {
-			string[] entries = StringUtil.m(allowedAlgorithms, ",", true, true);
+			string[] entries = StringUtil.SplitParts(allowedAlgorithms, ",", true, true);
 			bool okSigner = false;
 			bool okKeyAlgo = false;
 			for (int i = 0; i < entries.Length; i++) {
-				string[] parts = StringUtil.m(entries[i], "-", true, true);
+				string[] parts = StringUtil.SplitParts(entries[i], "-", true, true);
 				if (parts.Length == 2) {
 					string signer = parts[0].Trim().ToLower(CultureInfo.InvariantCulture);
 					string keyAlgo = parts[1].Trim().ToLower(CultureInfo.InvariantCulture);
@@ -204,7 +204,7 @@ namespace BlobStorage {
 							return false;
 						}
 						if (crlInfo.t.Count > 0) {
-							byte[] serialBytes = StringUtil.Po (Certificate.cE ());
+							byte[] serialBytes = StringUtil.SerialToBytes (Certificate.cE ());
 							for (int revokedIndex = 0; revokedIndex < crlInfo.t.Count; revokedIndex++) {
 								if (CertificateBuilder.Yz ((byte[])crlInfo.t[revokedIndex], serialBytes)) {
 									throw new MailException (280, "The certificate was revoked. The revocation date is: " + crlInfo.p[revokedIndex]);
@@ -237,7 +237,7 @@ namespace BlobStorage {
 			string message = "";
 			bool policyMatched = false;
 			if (Chain.Count > 0 && !StringUtil.IsNullOrEmpty (Policy)) {
-				string[] policyNames = StringUtil.Xn (Policy, ",");
+				string[] policyNames = StringUtil.SplitText (Policy, ",");
 				CertificateHandle2 policyCertificate = new CertificateHandle2 (9, (string)Chain[Chain.Count - 1], "", "*");
 				for (int policyIndex = 0; policyIndex < policyNames.Length; policyIndex++) {
 					if (policyCertificate.cA ().Equals (policyNames[policyIndex])) {

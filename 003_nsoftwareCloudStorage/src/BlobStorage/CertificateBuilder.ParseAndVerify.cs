@@ -184,9 +184,9 @@ public static bool ValidatePuttyKey(string text, System.Collections.Hashtable he
 						string cipherName = null;
 						byte[] iv = null;
 						if (tagHeaders != null && ThreadUtil.m(tagHeaders ,"DEK-Info") != null) {
-							string[] dekInfo = StringUtil.m((string)ThreadUtil.m(tagHeaders,"DEK-Info"), ",", true);
+							string[] dekInfo = StringUtil.SplitAt((string)ThreadUtil.m(tagHeaders,"DEK-Info"), ",", true);
 							cipherName = dekInfo[0];
-							iv = StringUtil.U(8, ByteSlicer.GetDefaultBytes(dekInfo[1]));
+							iv = StringUtil.Decode(8, ByteSlicer.GetDefaultBytes(dekInfo[1]));
 						}
 						if (tag.Equals("RSA PRIVATE KEY")) {
 							body = DecryptKeyBlob(body, password, cipherName, iv, false);
@@ -260,7 +260,7 @@ public static bool ValidatePuttyKey(string text, System.Collections.Hashtable he
 					if (store.LinkPrivateKeys()) if (format != null) format[0] = isRawData ? 7 : 6;
 				}
 			} else {
-				if (IsBase64String(text)) data = StringUtil.W(text);
+				if (IsBase64String(text)) data = StringUtil.FromBase64(text);
 				if (SignatureWriter.aK(data, true)) {
 					try {
 						Pkcs12Archive2 pfx = new Pkcs12Archive2();
@@ -375,7 +375,7 @@ public static bool ValidatePuttyKey(string text, System.Collections.Hashtable he
 					};
 					if (text.StartsWith("ssh-", StringComparison.Ordinal) && (text.Contains("\n") || text.Contains("\r"))) {
 						text = text.Replace("\r\n", "\n").Replace("\r", "\n");
-						lines = StringUtil.m(text, "\n", true, false);
+						lines = StringUtil.SplitParts(text, "\n", true, false);
 					}
 					for (int i = 0; i < lines.Length; i++) {
 						text = lines[i];
@@ -385,7 +385,7 @@ public static bool ValidatePuttyKey(string text, System.Collections.Hashtable he
 						StoreEntry2 entry = new StoreEntry2();
 						entry.key = key;
 						entry.rawData = StringUtil.Pd(RU(key));
-						string[] parts = StringUtil.m(text, " ", true, false);
+						string[] parts = StringUtil.SplitParts(text, " ", true, false);
 						if (parts.Length >= 2) entry.key.Cs(StringUtil.Pd(parts[1]));
 						store.AddEntry(entry);
 						if (log != null) log.a("Successfully parsed ASCII input data as OpenSSH public key.\r\n");
@@ -567,7 +567,7 @@ public static bool ValidatePuttyKey(string text, System.Collections.Hashtable he
 			string chainText = "";
 			bool skipRoot = false;
 			if (chain.Count > 0 && !StringUtil.IsNullOrEmpty(excludedRoots)) {
-				string[] rootNames = StringUtil.Xn(excludedRoots, ",");
+				string[] rootNames = StringUtil.SplitText(excludedRoots, ",");
 				CertificateHandle2 rootCert = new CertificateHandle2(9, (string)chain[chain.Count - 1], "", "*");
 				for (int i = 0; i < rootNames.Length; i++) {
 					if (rootCert.cA().Equals(rootNames[i])) {
@@ -756,7 +756,7 @@ public static bool ValidatePuttyKey(string text, System.Collections.Hashtable he
 				if (crl.t.Count == 0) {
 					continue;
 				}
-				byte[] serial = StringUtil.Po(certificate.cE());
+				byte[] serial = StringUtil.SerialToBytes(certificate.cE());
 				for (int k = 0; k < crl.t.Count; k++) {
 					if (Yz((byte[])crl.t[k], serial)) {
 						throw new MailException(280, "The certificate was revoked. The revocation date is: " + crl.p[k]?.ToString());

@@ -1096,7 +1096,7 @@ namespace BlobStorage
 
 			// no wildcards? must be a semi-colon delimited list of explicit cipher suite names
 			if (names.IndexOf("*", StringComparison.Ordinal) == -1) {
-				string[] parts = StringUtil.m(names, ";", true);
+				string[] parts = StringUtil.SplitAt(names, ";", true);
 	            candidates = new ObjectList();
 
 				for (int i = 0; i < parts.Length; i++) {
@@ -1236,7 +1236,7 @@ namespace BlobStorage
 
 		// for debugging purposes only
         public override string ToString() {
-            return name + " (0x" + StringUtil.XX(number, 2, false) + ")";
+            return name + " (0x" + StringUtil.ToHexString(number, 2, false) + ")";
         }
 
         public CipherSuite Instantiate(bool bIsServer) {

@@ -287,11 +287,11 @@ namespace BlobStorage
             const byte hash_algorithm_sha384 = 5;
             const byte hash_algorithm_sha512 = 6;
 
-            string[] t1 = StringUtil.m(t0, ",", true, true);
+            string[] t1 = StringUtil.SplitParts(t0, ",", true, true);
             ByteBuffer2 tv = new ByteBuffer2();
             for (int t2 = 0; t2 < t1.Length; t2++)
             {
-                string[] t3 = StringUtil.m(t1[t2], "-", true, true);
+                string[] t3 = StringUtil.SplitParts(t1[t2], "-", true, true);
                 if (t3.Length == 2)
                 {
                     int h = -1;
@@ -573,7 +573,7 @@ namespace BlobStorage
                     {
                         continue;
                     }
-                    if (StringUtil.o() - issued[0] > 604800L)
+                    if (StringUtil.NowInSeconds() - issued[0] > 604800L)
                     {
                         continue;
                     }
@@ -583,7 +583,7 @@ namespace BlobStorage
                     context.SelectHashAlgorithm();
                     CipherSuite suite = context.ReadState.Suite;
                     byte[] binder = ComputeBinderValue(hello, suite, secret, new byte[0]);
-                    if (StringUtil.XX(binder, (byte[])binders[index]))
+                    if (ByteSlicer.AreEqual(binder, (byte[])binders[index]))
                     {
                         selected[0] = index;
                         return secret;
@@ -600,8 +600,8 @@ namespace BlobStorage
 
         private byte[] EncryptTicket(int cipherSuite, byte[] secret, long issued)
         {
-            byte[] encryptionKey = StringUtil.a(ticketKey, 0, 16);
-            byte[] macKey = StringUtil.a(ticketKey, 16, 16);
+            byte[] encryptionKey = StringUtil.SubArray(ticketKey, 0, 16);
+            byte[] macKey = StringUtil.SubArray(ticketKey, 16, 16);
             byte[] iv = FipsCryptoFacade.GenerateRandomBytes(16);
             MessageBuffer plain = new MessageBuffer();
             plain.WriteUInt16(0x0304);
@@ -626,18 +626,18 @@ namespace BlobStorage
 
         private byte[] DecryptTicket(byte[] ticket, int[] cipherSuite, long[] issued)
         {
-            byte[] encryptionKey = StringUtil.a(ticketKey, 0, 16);
-            byte[] macKey = StringUtil.a(ticketKey, 16, 16);
+            byte[] encryptionKey = StringUtil.SubArray(ticketKey, 0, 16);
+            byte[] macKey = StringUtil.SubArray(ticketKey, 16, 16);
             MessageBuffer reader = new MessageBuffer(ticket, 0, ticket.Length);
             byte[] keyName = reader.ReadBytes(16);
             byte[] iv = reader.ReadBytes(16);
             byte[] encrypted = reader.ReadBytes(reader.ReadUInt16());
             byte[] mac = reader.ReadBytes(32);
-            byte[] signedPart = StringUtil.a(ticket, 0, 34 + encrypted.Length);
+            byte[] signedPart = StringUtil.SubArray(ticket, 0, 34 + encrypted.Length);
             FipsCryptoFacade hmac = new FipsCryptoFacade();
             hmac.InitializeHmac("HMACSHA256", macKey);
             hmac.UpdateHmac(signedPart, true);
-            if (!StringUtil.XX(hmac.GetMacOutput(), mac))
+            if (!ByteSlicer.AreEqual(hmac.GetMacOutput(), mac))
             {
                 throw new MailException("Invalid ticket mac");
             }
@@ -656,7 +656,7 @@ namespace BlobStorage
         {
             if (!System.IO.File.Exists(keyLogFile)) System.IO.File.Create(keyLogFile).Close();
             System.IO.FileStream stream = System.IO.File.Open(keyLogFile, System.IO.FileMode.Append, System.IO.FileAccess.Write, System.IO.FileShare.ReadWrite);
-            byte[] line = StringUtil.Pd(label + " " + StringUtil.PM(first) + " " + StringUtil.PM(second) + "\n");
+            byte[] line = StringUtil.Pd(label + " " + StringUtil.ToLowerHex(first) + " " + StringUtil.ToLowerHex(second) + "\n");
             stream.Write(line, 0, line.Length);
             stream.Close();
         }
@@ -680,10 +680,10 @@ namespace BlobStorage
             if (s == null) return "";
             s = s.Trim();
             if (s.Length == 0) return "";
-            string[] t1 = StringUtil.m(s, ",", true, false);
+            string[] t1 = StringUtil.SplitParts(s, ",", true, false);
             for (int t2 = 0; t2 < t1.Length; t2++)
             {
-                string[] t3 = StringUtil.m(t1[t2], "-", true, false);
+                string[] t3 = StringUtil.SplitParts(t1[t2], "-", true, false);
                 if (t3.Length == 2)
                 {
                     string t4 = t3[0].Trim().ToLower(System.Globalization.CultureInfo.InvariantCulture);
@@ -713,7 +713,7 @@ namespace BlobStorage
             if (toCheck == null) return "";
             toCheck = toCheck.Trim();
             if (toCheck.Length == 0) return "";
-            string[] temp3 = StringUtil.m(toCheck, ",", true, false);
+            string[] temp3 = StringUtil.SplitParts(toCheck, ",", true, false);
             for (int i = 0; i < temp3.Length; i++)
             {
                 if (!"rsa_pss_sha256,rsa_pss_sha384,rsa_pss_sha512,rsa_pkcs1_sha256,rsa_pkcs1_sha384,rsa_pkcs1_sha512,ecdsa_secp256r1_sha256,ecdsa_secp384r1_sha384,ecdsa_secp521r1_sha512,ed25519,ed448".Contains(temp3[i]))
@@ -729,7 +729,7 @@ namespace BlobStorage
             if (toCheck == null) return "";
             toCheck = toCheck.Trim();
             if (toCheck.Length == 0) return "";
-            string[] temp3 = StringUtil.m(toCheck, ",", true, false);
+            string[] temp3 = StringUtil.SplitParts(toCheck, ",", true, false);
             string tg = allowExtended ? "ecdhe_x25519,ecdhe_x448,ecdhe_secp256r1,ecdhe_secp384r1,ecdhe_secp521r1,ffdhe_2048,ffdhe_3072,ffdhe_4096,ffdhe_6144,ffdhe_8192" : "ecdhe_secp256r1,ecdhe_secp384r1,ecdhe_secp521r1";
             for (int i = 0; i < temp3.Length; i++)
             {

@@ -140,7 +140,7 @@ namespace BlobStorage {
 			currentSession.ServerRandom = message.ReadBytes(32);
 			LogHexDump("ServerRandom", currentSession.ServerRandom);
 
-			if (StringUtil.XX(currentSession.ServerRandom, ProtocolConstants.HelloRetryRandom)) {
+			if (ByteSlicer.AreEqual(currentSession.ServerRandom, ProtocolConstants.HelloRetryRandom)) {
 				if (currentSession.IsClient) {
 					await T(10, "HELLO_RETRY_REQUEST can only be sent once.");
 				}
@@ -212,7 +212,7 @@ namespace BlobStorage {
 								if (retryRequested) {
 									bool groupMatched = false;
 									int requestedGroup = message.ReadInt16();
-									string[] groupNames = StringUtil.m("ecdhe_x25519,ecdhe_x448,ecdhe_secp256r1,ecdhe_secp384r1,ecdhe_secp521r1,ffdhe_2048,ffdhe_3072,ffdhe_4096,ffdhe_6144,ffdhe_8192", ",", true, false);
+									string[] groupNames = StringUtil.SplitParts("ecdhe_x25519,ecdhe_x448,ecdhe_secp256r1,ecdhe_secp384r1,ecdhe_secp521r1,ffdhe_2048,ffdhe_3072,ffdhe_4096,ffdhe_6144,ffdhe_8192", ",", true, false);
 
 									for (int groupIndex = 0; groupIndex < groupNames.Length; groupIndex++) {
 										if (requestedGroup == HostNameMatcher.GroupId(groupNames[groupIndex])) {

@@ -173,7 +173,7 @@ namespace BlobStorage {
             }
 
             bool groupFound = false;
-            string[] supportedGroups = StringUtil.m("ecdhe_x25519,ecdhe_x448,ecdhe_secp256r1,ecdhe_secp384r1,ecdhe_secp521r1,ffdhe_2048,ffdhe_3072,ffdhe_4096,ffdhe_6144,ffdhe_8192", ",", true, false);
+            string[] supportedGroups = StringUtil.SplitParts("ecdhe_x25519,ecdhe_x448,ecdhe_secp256r1,ecdhe_secp384r1,ecdhe_secp521r1,ffdhe_2048,ffdhe_3072,ffdhe_4096,ffdhe_6144,ffdhe_8192", ",", true, false);
             foreach (string groupName in supportedGroups) {
                 int groupCode = HostNameMatcher.GroupId(groupName);
                 if (groupCode == selectedGroupId) {

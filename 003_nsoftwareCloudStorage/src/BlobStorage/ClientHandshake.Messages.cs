@@ -80,7 +80,7 @@ namespace BlobStorage {
 			byte[] ourVerify = this.ComputeVerifyData(this.activeState, label, false);
 			this.LogHexDump("ourVerify", ourVerify);
 
-			if (!StringUtil.XX(ourVerify, theirVerify)) {
+			if (!ByteSlicer.AreEqual(ourVerify, theirVerify)) {
 				await this.SendRecords(2, 40);
 				throw new MailException(286, "Could not verify the Finished message received");
 			}
@@ -139,7 +139,7 @@ namespace BlobStorage {
 				report = report + " Cipher: " + cipherSuite.pb() + " Cipher strength: " + (cipherSuite.pK() * 8).ToString();
 				if (cipherSuite.pw() == false) {
 					report = report + " Hash: " + cipherSuite.ps();
-					report = report + " Hash Strength: " + StringUtil.XE(cipherSuite.pq(), 4);
+					report = report + " Hash Strength: " + StringUtil.ToHexDigits(cipherSuite.pq(), 4);
 				}
 				string keyExchangeName = "";
 				if (this.ccr) {
@@ -310,7 +310,7 @@ namespace BlobStorage {
 					if (this.heartbeatExtensionData.Length == 0) {
 						this.WriteExtension(extensions, 65281, Defaults.bbw, 1);
 					} else {
-						this.WriteExtension(extensions, 65281, StringUtil.Xs(this.heartbeatExtensionData, this.cdj), 1);
+						this.WriteExtension(extensions, 65281, StringUtil.Concat(this.heartbeatExtensionData, this.cdj), 1);
 					}
 				}
 				if (this.useExtendedMasterSecret) {

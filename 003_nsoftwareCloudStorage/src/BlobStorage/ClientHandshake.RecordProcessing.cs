@@ -527,7 +527,7 @@ namespace BlobStorage
                 WriteExtension(extensions, 43, versions.ToArray(), 1);
                 if (keyExchanges.Count == 0 || namedGroupIds.Count == 0)
                 {
-                    string[] groupNames = StringUtil.m(supportedGroupsText, ",", true, false);
+                    string[] groupNames = StringUtil.SplitParts(supportedGroupsText, ",", true, false);
                     for (int i = 0; i < groupNames.Length; i++)
                     {
                         string groupName = groupNames[i];
@@ -606,7 +606,7 @@ namespace BlobStorage
             if (D())
             {
                 var schemes = new MessageBuffer();
-                string[] schemeNames = StringUtil.m(signatureAlgorithmsText, ",", true, false);
+                string[] schemeNames = StringUtil.SplitParts(signatureAlgorithmsText, ",", true, false);
                 for (int i = 0; i < schemeNames.Length; i++)
                 {
                     schemes.WriteUInt16(HostNameMatcher.SchemeId(schemeNames[i]));
@@ -619,7 +619,7 @@ namespace BlobStorage
                 if (hasEcc)
                 {
                     var curves = new MessageBuffer();
-                    string[] curveNames = StringUtil.m(cipherSuiteList, ",", true, false);
+                    string[] curveNames = StringUtil.SplitParts(cipherSuiteList, ",", true, false);
                     int i = 0;
                     for (; i < curveNames.Length; i++)
                     {
@@ -649,7 +649,7 @@ namespace BlobStorage
             }
             if (!StringUtil.IsNullOrEmpty(alpnProtocolList))
             {
-                string[] protocols = StringUtil.Xn(alpnProtocolList, ",");
+                string[] protocols = StringUtil.SplitText(alpnProtocolList, ",");
                 if (protocols.Length != 0)
                 {
                     var protocolList = new MessageBuffer();

@@ -86,7 +86,7 @@ namespace BlobStorage
 			if (sendTicket == true)
 			{
 				MessageBuffer buffer = TX((byte)4);
-				byte[] ticketBytes = EncryptTicket(activeState.e.Suite.Kt(), activeState.w, StringUtil.o());
+				byte[] ticketBytes = EncryptTicket(activeState.e.Suite.Kt(), activeState.w, StringUtil.NowInSeconds());
 				buffer.WriteInt32(604800); // Lifetime
 				buffer.WriteBytes(FipsCryptoFacade.GenerateRandomBytes(4)); // Age Add
 				buffer.WriteByteValue(0); //No Nonce
@@ -267,7 +267,7 @@ namespace BlobStorage
 						byte realContentType = plaintext[plaintext.Length - paddingCount - 1];
 						if (isLogging)
 							LogMessage("Data realContentType:" + realContentType);
-						plaintext = StringUtil.a(plaintext, 0, plaintext.Length - paddingCount - 1);
+						plaintext = StringUtil.SubArray(plaintext, 0, plaintext.Length - paddingCount - 1);
 						record.ii(realContentType); // Set the Content Type to the valid one, "Size" will represent the attempted Length
 					}
 					else

@@ -28,7 +28,7 @@ namespace BlobStorage
 				written = await this.WriteOutputAsync(array, offset, count);
 				if (written < count)
 				{
-					this.ccc = StringUtil.a(array, offset + written, count - written);
+					this.ccc = StringUtil.SubArray(array, offset + written, count - written);
 				}
 				else
 				{
@@ -112,7 +112,7 @@ namespace BlobStorage
 			H.ResetPosition();
 			while (H.GetRemaining() > 4)
 			{
-				int recordLength = StringUtil.Q(H.CopyRange(H.GetPosition() + 1, 3), 0, 3);
+				int recordLength = StringUtil.ReadBigEndianInt(H.CopyRange(H.GetPosition() + 1, 3), 0, 3);
 				bool flag = H.GetRemaining() < recordLength + 4;
 				if (flag)
 				{

@@ -466,7 +466,7 @@ namespace BlobStorage{
             Side=(Owner.isClient?"Server":"Client");
             if (StatusCode!=HostNameMatcher.Ok)
             {
-              ErrorMessage="Error verifying "+Side+" certificate: "+StringUtil.XX(StatusCode,4,true)+" "+Messages[0];
+              ErrorMessage="Error verifying "+Side+" certificate: "+StringUtil.ToHexString(StatusCode,4,true)+" "+Messages[0];
               Owner.Ty(ErrorMessage);
               Owner.a(280,ErrorMessage);
               ErrorMessage=null;

@@ -207,10 +207,10 @@ namespace BlobStorage
 				while (count > 0)
 				{
 					int size = Math.Min(count, 16384);
-					await B((byte)23, this.activeState.Version, new MessageBuffer(StringUtil.a(buffer, offset, size)));
+					await B((byte)23, this.activeState.Version, new MessageBuffer(StringUtil.SubArray(buffer, offset, size)));
 					if (flags == 2 && this.cdl != null)
 					{
-						this.cdl.ForwardBytes(StringUtil.a(buffer, offset, size));
+						this.cdl.ForwardBytes(StringUtil.SubArray(buffer, offset, size));
 					}
 					else if (flags == 3 && this.cdl != null)
 					{
@@ -243,7 +243,7 @@ namespace BlobStorage
 			count = Math.Min(buffer.Length - offset, count);
 			count = Math.Min(this.ccc.Length, count);
 			Array.Copy(this.ccc, 0, buffer, offset, count);
-			this.ccc = count < this.ccc.Length ? StringUtil.a(this.ccc, count, this.ccc.Length - count) : null;
+			this.ccc = count < this.ccc.Length ? StringUtil.SubArray(this.ccc, count, this.ccc.Length - count) : null;
 			return count;
 		}
 
@@ -329,7 +329,7 @@ namespace BlobStorage
 			bool[] accept = new bool[] { status == HostNameMatcher.Ok };
 			if (status != HostNameMatcher.Ok)
 			{
-				message = "[" + StringUtil.XX((int)status, 4, true) + "] " + message;
+				message = "[" + StringUtil.ToHexString((int)status, 4, true) + "] " + message;
 			}
 			this.events.FireSSLServerAuthentication(encoded, certificate.ag(), certificate.aU(), message, accept);
 			return accept[0];
@@ -430,7 +430,7 @@ namespace BlobStorage
 		{
 			CipherState state = this.activeState.WriteState;
 			CipherSuite suite = state.Suite;
-			byte[] data = StringUtil.a(payload.GetRawBuffer(), 0, payload.GetLength());
+			byte[] data = StringUtil.SubArray(payload.GetRawBuffer(), 0, payload.GetLength());
 			byte outerType = contentType;
 			if (this.ccr)
 			{
@@ -589,7 +589,7 @@ namespace BlobStorage
 		private void SaveRemainder(MessageBuffer input, int offset)
 		{
 			int remaining = input.GetLength() - offset;
-			this.pendingInput = remaining == 0 ? null : StringUtil.a(input.GetRawBuffer(), offset, remaining);
+			this.pendingInput = remaining == 0 ? null : StringUtil.SubArray(input.GetRawBuffer(), offset, remaining);
 		}
 
 		// a KeyUpdate / close alert of TLS 1.3 joins the transcript
@@ -617,8 +617,8 @@ namespace BlobStorage
 			int start = message.GetPosition();
 			if (tls13)
 			{
-				long lifetime = StringUtil.Xj(message.ReadBytes(4), 0, 4);
-				long ageAdd = StringUtil.Xj(message.ReadBytes(4), 0, 4);
+				long lifetime = StringUtil.ReadBigEndian(message.ReadBytes(4), 0, 4);
+				long ageAdd = StringUtil.ReadBigEndian(message.ReadBytes(4), 0, 4);
 				byte[] nonce = message.ReadBytes(message.ReadByte());
 				byte[] ticket = message.ReadBytes(message.ReadUInt16());
 				ObjectList types = new ObjectList();
@@ -629,7 +629,7 @@ namespace BlobStorage
 			}
 			else
 			{
-				long lifetime = StringUtil.Xj(message.ReadBytes(4), 0, 4);
+				long lifetime = StringUtil.ReadBigEndian(message.ReadBytes(4), 0, 4);
 				byte[] ticket = message.ReadBytes(message.ReadUInt16());
 				byte[] sessionId = (this.currentSession.SessionId != null && this.currentSession.SessionId.Length != 0) ? this.currentSession.SessionId : GenerateRandomKey();
 				this.serverNameIndication = new HttpProxySettings(sessionId, this.currentSession.MasterSecret);
@@ -687,7 +687,7 @@ namespace BlobStorage
 				case 1: return data.ReadByte() & 255;
 				case 2: return data.ReadUInt16();
 				case 3: return data.ReadUInt24();
-				case 4: return (int)StringUtil.Xj(data.ReadBytes(4), 0, 4);
+				case 4: return (int)StringUtil.ReadBigEndian(data.ReadBytes(4), 0, 4);
 				default: throw new MailException(276, "Invalid size=" + size.ToString());
 			}
 		}
@@ -695,7 +695,7 @@ namespace BlobStorage
 		// the signature schemes of a list that the local certificate's key can make
 		internal static ObjectList ParseSignatureSchemes(CertificateHandle2 certificate, string schemeList)
 		{
-			string[] names = StringUtil.m(schemeList, ",", true, false);
+			string[] names = StringUtil.SplitParts(schemeList, ",", true, false);
 			ObjectList usable = new ObjectList();
 			int keyType = certificate == null ? 0 : certificate.cN();
 			for (int i = 0; i < names.Length; i++)
@@ -903,7 +903,7 @@ namespace BlobStorage
 			{
 				message.WriteBytes(context);
 			}
-			string[] schemeNames = StringUtil.m(this.signatureAlgorithmsText, ",", true, false);
+			string[] schemeNames = StringUtil.SplitParts(this.signatureAlgorithmsText, ",", true, false);
 			MessageBuffer extensions = new MessageBuffer();
 			extensions.WriteUInt16(13);
 			extensions.WriteUInt16(schemeNames.Length * 2 + 2);

@@ -93,13 +93,13 @@ namespace BlobStorage {
 
             ByteBuffer2 k = new ByteBuffer2();
             k.Append(f);
-            k.Append(StringUtil.Xp(j, 4));
-            k.Append(StringUtil.Xp(this.keyParameters.Exponent.Length, 4));
-            k.Append(StringUtil.Xp(this.keyParameters.Modulus.Length, 4));
+            k.Append(StringUtil.ToBigEndianBytes(j, 4));
+            k.Append(StringUtil.ToBigEndianBytes(this.keyParameters.Exponent.Length, 4));
+            k.Append(StringUtil.ToBigEndianBytes(this.keyParameters.Modulus.Length, 4));
 
             if ((f == CngNative.azp) || (f == CngNative.azq)) {
-                k.Append(StringUtil.Xp(this.keyParameters.P.Length, 4));
-                k.Append(StringUtil.Xp(this.keyParameters.Q.Length, 4));
+                k.Append(StringUtil.ToBigEndianBytes(this.keyParameters.P.Length, 4));
+                k.Append(StringUtil.ToBigEndianBytes(this.keyParameters.Q.Length, 4));
             } else {
                 k.Append(new byte[4]);
                 k.Append(new byte[4]);
@@ -246,21 +246,21 @@ namespace BlobStorage {
             m = m + 4;
 
             // Key length
-            int s = (int)StringUtil.Xj(j, m, 4);
+            int s = (int)StringUtil.ReadBigEndian(j, m, 4);
             m = m + 4;
 
-            int t = (int)StringUtil.Xj(j, m, 4);
+            int t = (int)StringUtil.ReadBigEndian(j, m, 4);
             m = m + 4;
 
-            int u = (int)StringUtil.Xj(j, m, 4);
+            int u = (int)StringUtil.ReadBigEndian(j, m, 4);
             m = m + 4;
 
             int v = 0;
             int x = 0;
             if ((k == CngNative.azy) || k.Equals(CngNative.H)) {
-                v = (int)StringUtil.Xj(j, m, 4);
+                v = (int)StringUtil.ReadBigEndian(j, m, 4);
                 m = m + 4;
-                x = (int)StringUtil.Xj(j, m, 4);
+                x = (int)StringUtil.ReadBigEndian(j, m, 4);
                 m = m + 4;
             }
 

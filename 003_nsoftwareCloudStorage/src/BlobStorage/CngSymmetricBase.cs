@@ -361,7 +361,7 @@ namespace BlobStorage {
                         int v = (i % (this.algorithm.BlockSize / 8));
                         if (v > 0) {
                             i -= v;
-                            this.pendingBlock = StringUtil.a(j, e + i, v);
+                            this.pendingBlock = StringUtil.SubArray(j, e + i, v);
                         }
                     }
 

@@ -34,9 +34,9 @@ namespace BlobStorage {
             int t = 0;
 
             if (m.Length > 0) {
-                string[] z = StringUtil.Xn(m, ",");
+                string[] z = StringUtil.SplitText(m, ",");
                 for (int aa = 0; aa <= z.Length - 1; aa++) {
-                    string[] ab = StringUtil.Xn(z[aa], "=");
+                    string[] ab = StringUtil.SplitText(z[aa], "=");
                     if (ab.Length != 2) continue;
 
                     TextBuffer3 ac = new TextBuffer3();

@@ -108,7 +108,7 @@ namespace BlobStorage {
 					pos++;
 					pos++;
 				}
-				data = StringUtil.a(header, pos, header.Length - pos);
+				data = StringUtil.SubArray(header, pos, header.Length - pos);
 				count = data.Length;
 				offset = 0;
 				gzipHeader = null;

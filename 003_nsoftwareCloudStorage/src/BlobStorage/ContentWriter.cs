@@ -509,7 +509,7 @@ namespace BlobStorage
       index = nsUri.IndexOf(":", global::System.StringComparison.Ordinal);
       if (index > -1)
       {
-        string nsUriPre = StringUtil.Z(nsUri, 0, index);
+        string nsUriPre = StringUtil.Slice(nsUri, 0, index);
         string nsUriName = ByteSlicer.SubstringFrom(nsUri, index + 1);
         NamespaceDeclaration2 declaration;
         declaration = new NamespaceDeclaration2(nsUriName, nsUriPre);
@@ -744,11 +744,11 @@ namespace BlobStorage
         }
         while (b != 62 && inputStream.BytesLeft() > 0);
         string s;
-        s = StringUtil.gi(byteArrayBuffer.ToArray(), this.detectedEncoding);
+        s = StringUtil.GetStringOrUtf8(byteArrayBuffer.ToArray(), this.detectedEncoding);
         while (!(s.EndsWith(">", global::System.StringComparison.Ordinal)) && (inputStream.BytesLeft() > 0))
         {
           byteArrayBuffer.AppendByte((byte)(inputStream.ReadNextByte() & 255));
-          s = StringUtil.gi(byteArrayBuffer.ToArray(), this.detectedEncoding);
+          s = StringUtil.GetStringOrUtf8(byteArrayBuffer.ToArray(), this.detectedEncoding);
         }
         this.ParseChunk(s);
       }
@@ -1737,7 +1737,7 @@ namespace BlobStorage
       if (p > 0)
       {
         elemName = ByteSlicer.SubstringFrom(qName, p + 1);
-        elemPre = StringUtil.Z(qName, 0, p);
+        elemPre = StringUtil.Slice(qName, 0, p);
       }
       else
       {
@@ -1858,7 +1858,7 @@ namespace BlobStorage
       p = qName.IndexOf(':');
       if (p > 0)
       {
-        attrPrefix = StringUtil.Z(qName, 0, p);
+        attrPrefix = StringUtil.Slice(qName, 0, p);
         if (attrPrefix.Equals("xml"))
         {
           attrUri = "http://www.w3.org/XML/1998/namespace";

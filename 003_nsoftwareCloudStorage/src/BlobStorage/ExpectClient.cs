@@ -428,7 +428,7 @@ namespace BlobStorage {
 
     internal void RecordData(int dir, byte[] data, int off, int len) {
       if ((recordFile != null || RecordBuffer != null) && len > 0) {
-        if (off != 0 || len != data.Length) data = StringUtil.a(data, off, len);
+        if (off != 0 || len != data.Length) data = StringUtil.SubArray(data, off, len);
         bool isBinary = !IsText(data);
         switch (dir) {
           case 0:

@@ -218,7 +218,7 @@ namespace BlobStorage {
 					this.fuv = "";
 					if (this.X.Length != 0 || this.fuu.Length != 0) {
 						if (verboseLogging) this.tv("AuthScheme: Basic", "Info");
-						this.fuv = string.Concat("Basic ", StringUtil.Q(1, string.Concat(this.X, ":", this.fuu)));
+						this.fuv = string.Concat("Basic ", StringUtil.ToBase64Utf8(1, string.Concat(this.X, ":", this.fuu)));
 					}
 					break;
 				case 1:

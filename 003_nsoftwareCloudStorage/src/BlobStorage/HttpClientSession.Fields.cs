@@ -424,7 +424,7 @@ namespace BlobStorage
 			if (b == 1)
 			{
 				fwf.OF(data, 0, count);
-				OnBlockReceived(1, fue, StringUtil.a(data, 0, count));
+				OnBlockReceived(1, fue, StringUtil.SubArray(data, 0, count));
 			}
 			else if (b == 2)
 			{

@@ -210,7 +210,7 @@ namespace BlobStorage {
 				fwb = await Bo(P);
 				string s;
 				s = await U(P, false);
-				string[] x = StringUtil.Xn(s, "\r\n");
+				string[] x = StringUtil.SplitText(s, "\r\n");
 				s = null;
 				int i = 0;
 				for ( ; i < x.Length; i++) {

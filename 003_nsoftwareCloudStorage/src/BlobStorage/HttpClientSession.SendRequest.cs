@@ -228,7 +228,7 @@ internal partial class HttpClientSession : TransferClient
 		if (((ProxyConnection)this).GetTimeout().Length > 0)
 		{
 			tv("Received ALPN: " + ((ProxyConnection)this).GetTimeout(), "Info");
-			string[] protocols = StringUtil.Xn(((ProxyConnection)this).GetTimeout(), ",");
+			string[] protocols = StringUtil.SplitText(((ProxyConnection)this).GetTimeout(), ",");
 			for (int index = 0; index < protocols.Length; ++index)
 			{
 				if (protocols[index].Equals("h2"))

@@ -19,7 +19,7 @@ namespace BlobStorage
 					{
 						if (M >= 3)
 						{
-							to(ByteSlicer.GetDefaultString(StringUtil.T(8, buffer, 0, count, true)), "RequestBody");
+							to(ByteSlicer.GetDefaultString(StringUtil.SubArray(buffer, 0, count)), "RequestBody");
 						}
 						fvu.WriteData(buffer, 0, count, false);
 					}

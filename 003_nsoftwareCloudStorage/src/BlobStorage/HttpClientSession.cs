@@ -315,7 +315,7 @@ namespace BlobStorage
                                         BytesRead = (int)Math.Max(0L, Math.Min((long)BytesRead, fwa - (fue - BytesRead)));
                                     if (BytesRead > 0)
                                         fwf.OF(ChunkBuffer, 0, BytesRead);
-                                    OnBlockReceived(1, fue, StringUtil.a(ChunkBuffer, 0, BytesRead));
+                                    OnBlockReceived(1, fue, StringUtil.SubArray(ChunkBuffer, 0, BytesRead));
                                 }
                                 else if (b == 2)
                                     try{

@@ -65,7 +65,7 @@ namespace BlobStorage {
 
 		// the server resumes this session
 		public bool TryResume(byte[] id) {
-			return sessionId != null && id != null && StringUtil.XX(sessionId, id);
+			return sessionId != null && id != null && ByteSlicer.AreEqual(sessionId, id);
 		}
 	}
 }

@@ -671,7 +671,7 @@ namespace BlobStorage
     public void Load(byte[] data,string password)
     {
       if (data == null || data.Length == 0) return;
-      if (!ByteSlicer.IsDer(data)) {data = StringUtil.U(1,data);}
+      if (!ByteSlicer.IsDer(data)) {data = StringUtil.Decode(1,data);}
       this.password = password;
       AuthenticatedSafe authSafe = new AuthenticatedSafe();
       authSafe.P(data);
@@ -770,11 +770,11 @@ namespace BlobStorage
           byte[] bytes = value.fpj;
           if (oid.Equals("1.2.840.113549.1.9.21") && value.N == 4)
           {
-            return StringUtil.y(bytes,0,bytes.Length).ToString() ?? "";
+            return StringUtil.ReadBigEndianInt(bytes,0,bytes.Length).ToString() ?? "";
           }
           if (oid.Equals("1.2.840.113549.1.9.20") && value.N == 30)
           {
-            string name = StringUtil.XG(bytes,"UTF-16BE");
+            string name = StringUtil.GetCharsetString(bytes,"UTF-16BE");
             for (; name.Length > 0 && name[name.Length - 1] == 0;
               name = ByteSlicer.Slice(name,0,name.Length - 1))
             {
@@ -1019,40 +1019,40 @@ namespace BlobStorage
 
       if (this.keyAlgorithm.Equals("1.2.840.113549.1.1.1"))
       {
-        byte[] rsaKey = StringUtil.o(keyInfo.ixw.fpj);
+        byte[] rsaKey = ByteSlicer.CopyOf(keyInfo.ixw.fpj);
         keyInfo = new PrivateKeyInfo();
         keyInfo.t.M = 0;
         keyInfo.g.M.M = this.keyAlgorithm;
         keyInfo.ixw.fpj = rsaKey;
-        return StringUtil.o(keyInfo.n());
+        return ByteSlicer.CopyOf(keyInfo.n());
       }
       else
       if (this.keyAlgorithm.Equals("1.2.840.10040.4.1"))
       {
-        byte[] dsaKey = StringUtil.o(keyInfo.ixw.fpj);
+        byte[] dsaKey = ByteSlicer.CopyOf(keyInfo.ixw.fpj);
 
         PrivateKeyInfo dsaInfo = new PrivateKeyInfo();
         dsaInfo.t.M = 0;
         dsaInfo.g = keyInfo.g;
         dsaInfo.ixw.fpj = dsaKey;
-        return StringUtil.o(dsaInfo.n());
+        return ByteSlicer.CopyOf(dsaInfo.n());
       }
       else
       if (this.keyAlgorithm.Equals("1.2.840.10045.2.1"))
       {
-        byte[] ecKey = StringUtil.o(keyInfo.ixw.fpj);
+        byte[] ecKey = ByteSlicer.CopyOf(keyInfo.ixw.fpj);
 
         PrivateKeyInfo ecInfo = new PrivateKeyInfo();
         ecInfo.t.M = 0;
         ecInfo.g = keyInfo.g;
         ecInfo.ixw.fpj = ecKey;
-        return StringUtil.o(ecInfo.n());
+        return ByteSlicer.CopyOf(ecInfo.n());
       }
       else
       if (this.keyAlgorithm.Equals("1.3.101.112") || this.keyAlgorithm.Equals(
         "1.3.101.113"))
       {
-        byte[] edKey = StringUtil.o(keyInfo.ixw.fpj);
+        byte[] edKey = ByteSlicer.CopyOf(keyInfo.ixw.fpj);
         PrivateKeyInfo edInfo = new PrivateKeyInfo();
         edInfo.t.M = 1;
         edInfo.g = keyInfo.g;
@@ -1070,7 +1070,7 @@ namespace BlobStorage
         }
 
         edInfo.ixx = keyInfo.ixx;
-        return StringUtil.o(edInfo.n());
+        return ByteSlicer.CopyOf(edInfo.n());
       }
       else
       {

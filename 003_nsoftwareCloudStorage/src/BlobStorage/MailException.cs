@@ -260,7 +260,7 @@ abstract class CloneableBase : RuntimeInfo,System.ICloneable {
 			Assign(source, offset, count);
 		}
 
-	private string charset = StringUtil.U().WebName;
+	private string charset = ByteSlicer.DefaultEncoding().WebName;
 	private bool collectOnGrow = false;
 	// Internal constructor
 		internal ByteBuffer2(int size) {
@@ -296,7 +296,7 @@ abstract class CloneableBase : RuntimeInfo,System.ICloneable {
 			if (data.Length > count) {
 				System.Array.Copy(source, offset, data, 0, count);
 			} else {
-				data = StringUtil.a(source, offset, count);
+				data = StringUtil.SubArray(source, offset, count);
 			}
 			length = count;
 			return this;
@@ -515,7 +515,7 @@ abstract class CloneableBase : RuntimeInfo,System.ICloneable {
 
 		/** Converts buffer contents to string using specified charset*/
 		public string GetTextWithCharset() {
-			return StringUtil.a(data, 0, length, charset);
+			return ByteSlicer.GetCharsetString(data, 0, length, charset);
 		}
 	}
 }

@@ -22,7 +22,7 @@ sealed class MimeHeaderCodec2 : StringUtil {
 	// sets profile parameters to the mode for the given running system.
 	public MimeHeaderCodec2(bool useSystemMode) {
 		if (useSystemMode) {
-			if (StringUtil.U().CodePage == 932) SetMode(1); else SetMode(0);
+			if (ByteSlicer.DefaultEncoding().CodePage == 932) SetMode(1); else SetMode(0);
 		}
 	}
 
@@ -302,7 +302,7 @@ sealed class MimeHeaderCodec2 : StringUtil {
 				decoder.U(StringUtil.Pd(data));
 				decoder.Q(method);
 				decoder.XE(1);
-				result += StringUtil.XG(decoder.P(), charset);
+				result += StringUtil.GetCharsetString(decoder.P(), charset);
 			} catch (System.Exception) {}
 			position += 2;
 			if (encodedHeader.IndexOf(" ", position, System.StringComparison.Ordinal) == position) position++;
@@ -324,7 +324,7 @@ sealed class MimeHeaderCodec2 : StringUtil {
 			decoded += ByteSlicer.Slice(result, end, begin);
 			end = stop + 3;
 			try {
-				decoded += StringUtil.XG(StringUtil.Pd(ByteSlicer.Slice(result, begin, end)), "ISO-2022-JP");
+				decoded += StringUtil.GetCharsetString(StringUtil.Pd(ByteSlicer.Slice(result, begin, end)), "ISO-2022-JP");
 			} catch (System.Exception) {}
 		}
 		if (end >= 0 && end < result.Length) decoded += ByteSlicer.SubstringFrom(result, end);
@@ -337,12 +337,12 @@ sealed class MimeHeaderCodec2 : StringUtil {
 	//  @return result of conversion.
 
 	internal string DecodeRange(byte[] data, int offset, int length) {
-		return (object)decodingCharset != null && decodingCharset.Length > 0 ? StringUtil.a(data, offset, length, decodingCharset) : ByteSlicer.GetDefaultString(data, offset, length);
+		return (object)decodingCharset != null && decodingCharset.Length > 0 ? ByteSlicer.GetCharsetString(data, offset, length, decodingCharset) : ByteSlicer.GetDefaultString(data, offset, length);
 	}
 
 	// Converts byte array to the string representation using the decoding charset.
 	internal string DecodeBytes(byte[] data) {
-		return (object)decodingCharset != null && decodingCharset.Length > 0 ? StringUtil.XG(data, decodingCharset) : ByteSlicer.GetDefaultString(data);
+		return (object)decodingCharset != null && decodingCharset.Length > 0 ? StringUtil.GetCharsetString(data, decodingCharset) : ByteSlicer.GetDefaultString(data);
 	}
 
 	// Converts string to the bytes array representation using the encoding charset.

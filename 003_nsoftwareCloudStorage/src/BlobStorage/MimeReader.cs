@@ -407,7 +407,7 @@ namespace BlobStorage
             {
               string s;
               if ((bcj.G().Length > 0))
-                s = StringUtil.XG(savedData, bcj.G());
+                s = StringUtil.GetCharsetString(savedData, bcj.G());
               else
                 s = ByteSlicer.GetDefaultString(savedData);
 
@@ -539,7 +539,7 @@ namespace BlobStorage
             {
               string s;
               if ((bcj.G().Length > 0))
-                s = StringUtil.XG(savedData, bcj.G());
+                s = StringUtil.GetCharsetString(savedData, bcj.G());
               else
                 s = ByteSlicer.GetDefaultString(savedData);
 
@@ -916,7 +916,7 @@ namespace BlobStorage
     {
       if ((toMimePart == rootPart))
         if (((GetBoundary().Length == 0)))
-          SetBoundary(boundaryPrefix + ByteSlicer.GetDefaultString(StringUtil.c(1, ByteSlicer.IntToBytes(random.Next()))));
+          SetBoundary(boundaryPrefix + ByteSlicer.GetDefaultString(StringUtil.ToLowerHexBytes(1, ByteSlicer.IntToBytes(random.Next()))));
 
       if (((toMimePart == rootPart) && toMimePart.y().Equals("")))
         toMimePart.H("multipart/mixed");
@@ -967,7 +967,7 @@ namespace BlobStorage
       string typestr = thisMimePart.qE();
       if (alternateCharsetNames.Length > 0 && typestr.Length > 0 && alternateCharsetNames.ToLower(CultureInfo.InvariantCulture).Contains(typestr.ToLower(CultureInfo.InvariantCulture) + ":"))
       {
-        string[] appendHeader = StringUtil.m(alternateCharsetNames, ";", true);
+        string[] appendHeader = StringUtil.SplitAt(alternateCharsetNames, ";", true);
         for (int i = 0; i < appendHeader.Length; i++)
         {
           if (appendHeader[i].ToLower(CultureInfo.InvariantCulture).StartsWith(typestr.ToLower(CultureInfo.InvariantCulture) + ":", StringComparison.Ordinal))
@@ -1244,7 +1244,7 @@ namespace BlobStorage
               if ((bcj.G().Length > 0))
               {
                 headerBytes = ByteSlicer.GetCharsetBytes(GetContentType(), bcj.G());
-                filePath = StringUtil.XG(savedData, bcj.G());
+                filePath = StringUtil.GetCharsetString(savedData, bcj.G());
               }
               else
               {
@@ -1356,7 +1356,7 @@ namespace BlobStorage
               if ((bcj.G().Length > 0))
               {
                 headerBytes = ByteSlicer.GetCharsetBytes(GetContentType(), bcj.G());
-                filePath = StringUtil.XG(savedData, bcj.G());
+                filePath = StringUtil.GetCharsetString(savedData, bcj.G());
               }
               else
               {

@@ -20,7 +20,7 @@ namespace BlobStorage
                             this.expectedHost = this.sendQueue.GetTextWithCharset();
                         }
                         else {
-                            this.expectedHost = StringUtil.XG(this.sendQueue.ToArray(), this.proxyUser);
+                            this.expectedHost = StringUtil.GetCharsetString(this.sendQueue.ToArray(), this.proxyUser);
                         }
 
                         this.sendQueue.Reset();

@@ -888,7 +888,7 @@ namespace BlobStorage
                                 {
                                     for (this.Index = 0; this.Index < 15; this.Index++)
                                     {
-                                        this.Owner.serverName = string.Concat(this.Owner.serverName, StringUtil.Z(this.AddressBytes[this.Index]));
+                                        this.Owner.serverName = string.Concat(this.Owner.serverName, StringUtil.ToHexByte(this.AddressBytes[this.Index]));
                                         if (this.Index < 14)
                                         {
                                             this.Owner.serverName = string.Concat(this.Owner.serverName, ":");

@@ -1541,7 +1541,7 @@ namespace BlobStorage {
 					connection.SetRecordLength((first & 255) + 2);
 					break;
 				default:
-					serverName = StringUtil.Z(first) + ":";
+					serverName = StringUtil.ToHexByte(first) + ":";
 					connection.SetRecordLength(17);
 					break;
 			}

@@ -997,7 +997,7 @@ namespace BlobStorage
 		{
 			byte[] bytes = StringUtil.Pd(input.T());
 			byte[] encoded = CryptoStream.XR(bytes);
-			result.m(StringUtil.XG(encoded, "ISO-8859-1"));
+			result.m(StringUtil.GetCharsetString(encoded, "ISO-8859-1"));
 		}
 
 		/// <summary>
@@ -1007,7 +1007,7 @@ namespace BlobStorage
 		{
 			byte[] bytes = input.n();
 			byte[] encoded = CryptoStream.OF(bytes, false);
-			result.m(StringUtil.XG(encoded, "US-ASCII"));
+			result.m(StringUtil.GetCharsetString(encoded, "US-ASCII"));
 		}
 
 		/// <summary>

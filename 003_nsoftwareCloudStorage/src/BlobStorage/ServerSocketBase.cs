@@ -306,7 +306,7 @@ namespace BlobStorage
 
 		public static int FindAvailablePort(string range, int currentPort)
 		{
-			string[] parts = StringUtil.m(range, ",", true);
+			string[] parts = StringUtil.SplitAt(range, ",", true);
 			int firstPort = -1;
 			for (int index = 0; index < parts.Length; index++)
 			{
@@ -316,7 +316,7 @@ namespace BlobStorage
 					{
 						parts[index] = parts[index] + "65535";
 					}
-					string[] bounds = StringUtil.m(parts[index], "-", true);
+					string[] bounds = StringUtil.SplitAt(parts[index], "-", true);
 					int lowPort = 0;
 					int highPort = 0;
 					try

@@ -847,7 +847,7 @@ namespace BlobStorage
             {
                 throw new Exception();
             }
-            byte[] pem = ByteSlicer.ToPem(StringUtil.o(der), "CERTIFICATE");
+            byte[] pem = ByteSlicer.ToPem(ByteSlicer.CopyOf(der), "CERTIFICATE");
             return ByteSlicer.GetDefaultString(pem);
         }
 
@@ -1400,7 +1400,7 @@ namespace BlobStorage
             if (!StringUtil.IsNullOrEmpty(this.alpnProtocols))
             {
                 MessageBuffer opensslstyle = new MessageBuffer();
-                string[] protolist = StringUtil.Xn(this.alpnProtocols, ",");
+                string[] protolist = StringUtil.SplitText(this.alpnProtocols, ",");
                 if (protolist.Length == 0)
                     return null;
                 MessageBuffer nativestyle = new MessageBuffer();

@@ -8,31 +8,26 @@ namespace BlobStorage
 	/// </summary>
 	internal class StringUtil
 	{
-		// default charset
-		public static Encoding U() { return ByteSlicer.DefaultEncoding(); }
-
 		// ---- text to bytes
 		public static byte[] Pd(string text) { return ByteSlicer.GetDefaultBytes(text); }
 
 		// ---- bytes to text
-		public static string a(byte[] data, int offset, int length, string charset) { return ByteSlicer.GetCharsetString(data, offset, length, charset); }
 
 		// ---- slices
-		public static byte[] a(byte[] data, int offset, int length) { return ByteSlicer.T(data, offset, length); }
 		public static byte[] SubArray(byte[] data, int offset, int length) { return ByteSlicer.T(data, offset, length); }
 
 		// hexadecimal text to number
 
 
-		// unsigned integer as length bytes, big endian (Xp), and back (Xj)
-		public static byte[] Xp(long value, int length)
+		// unsigned integer as length bytes, big endian (ToBigEndianBytes), and back (ReadBigEndian)
+		public static byte[] ToBigEndianBytes(long value, int length)
 		{
 			byte[] data = new byte[length];
 			ByteSlicer.WriteBigEndian(value, data, 0, length);
 			return data;
 		}
 
-		public static long Xj(byte[] data, int offset, int length)
+		public static long ReadBigEndian(byte[] data, int offset, int length)
 		{
 			long value = 0;
 			for (int i = 0; i < length; i++) value = (value << 8) | data[offset + i];
@@ -41,15 +36,14 @@ namespace BlobStorage
 
 		public static bool Xd(string first, string second) { return ByteSlicer.EqualsIgnoreCase(first, second); }
 		// the pieces of text between the separators
-		public static string[] Xn(string text, string separator) { return text.Split(new string[] { separator }, System.StringSplitOptions.None); }
+		public static string[] SplitText(string text, string separator) { return text.Split(new string[] { separator }, System.StringSplitOptions.None); }
 
 		// RequestSigner (s3compat): bytes as text of a charset; bytes base64-encoded
-		public static string XG(byte[] data, string charset) { return ByteSlicer.GetCharsetString(data, 0, data.Length, charset); }
+		public static string GetCharsetString(byte[] data, string charset) { return ByteSlicer.GetCharsetString(data, 0, data.Length, charset); }
 
 		// --- Amazonglacier (the names the XML reader ContentWriter calls; the same as ByteSlicer's) ---
-		public static string Z(string text, int start, int end) { return ByteSlicer.Slice(text, start, end); }
 		// bytes as text in the named encoding (UTF-8 when the name is empty or unknown)
-		public static string gi(byte[] data, string encoding)
+		public static string GetStringOrUtf8(byte[] data, string encoding)
 		{
 			System.Text.Encoding enc = System.Text.Encoding.UTF8;
 			try { if (!string.IsNullOrEmpty(encoding)) enc = System.Text.Encoding.GetEncoding(encoding); }
@@ -57,18 +51,17 @@ namespace BlobStorage
 			return enc.GetString(data);
 		}
 
-		// --- XmlDocumentLoader reads the lengths of the saved document tree (big endian, as Xp writes them) ---
-		public static int y(byte[] data, int offset, int length) { return (int)Xj(data, offset, length); }
+		// --- XmlDocumentLoader reads the lengths of the saved document tree (big endian, as ToBigEndianBytes writes them) ---
 		// text of bytes in the default charset (TextProcessor's written XML); text as bytes of a charset (StreamProcessor's JSON)
 		public static byte[] GetBytes(string text, string charset) { return string.IsNullOrEmpty(charset) ? ByteSlicer.GetDefaultBytes(text) : ByteSlicer.GetCharsetBytes(text, charset); }
 		// MimeReader: a path setting (null as empty); the bytes of an int (big endian); bytes as digits
 		// (format 1: hexadecimal); text split at a separator (each piece trimmed when asked)
-		public static byte[] c(int format, byte[] data)
+		public static byte[] ToLowerHexBytes(int format, byte[] data)
 		{
 			if (format != 1) throw new MailException(202, "Unsupported encoding format: " + format);
 			return Encoding.ASCII.GetBytes(BitConverter.ToString(data).Replace("-", "").ToLowerInvariant());
 		}
-		public static string[] m(string text, string separator, bool trim)
+		public static string[] SplitAt(string text, string separator, bool trim)
 		{
 			string[] pieces = text.Split(new string[] { separator }, System.StringSplitOptions.None);
 			if (trim) for (int i = 0; i < pieces.Length; i++) pieces[i] = pieces[i].Trim();
@@ -89,7 +82,7 @@ namespace BlobStorage
 		}
 
 		// two hex digits of a byte (an IPv6 address read from a SOCKS5 reply)
-		public static string Z(byte value) { return value.ToString("x2"); }
+		public static string ToHexByte(byte value) { return value.ToString("x2"); }
 
 		// ---- CertificateBuilder
 		public static string Slice(string text, int start, int end) { return text.Substring(start, end - start); }
@@ -141,9 +134,8 @@ namespace BlobStorage
 		}
 
 		// ---- the key store: KeyStore.cs, CertificateBuilder.ParseAndVerify.cs
-		public static byte[] o(byte[] data) { return ByteSlicer.CopyOf(data); }
 		// the parts of text between separators, trimmed, empty parts left out when asked
-		public static string[] m(string text, string separator, bool trim, bool removeEmpty)
+		public static string[] SplitParts(string text, string separator, bool trim, bool removeEmpty)
 		{
 			System.Collections.Generic.List<string> parts = new System.Collections.Generic.List<string>();
 			foreach (string part in text.Split(new string[] { separator }, StringSplitOptions.None))
@@ -154,15 +146,15 @@ namespace BlobStorage
 			return parts.ToArray();
 		}
 		// data decoded: 1 base64 text, 8 hexadecimal text
-		public static byte[] U(int encoding, byte[] data)
+		public static byte[] Decode(int encoding, byte[] data)
 		{
 			string text = Encoding.ASCII.GetString(data).Replace("\r", "").Replace("\n", "").Trim();
 			return encoding == 8 ? FromHex(text) : Convert.FromBase64String(text);
 		}
-		public static byte[] W(string base64) { return Convert.FromBase64String(base64.Replace("\r", "").Replace("\n", "").Trim()); }
+		public static byte[] FromBase64(string base64) { return Convert.FromBase64String(base64.Replace("\r", "").Replace("\n", "").Trim()); }
 		// true when data is binary DER (a SEQUENCE), not text
 		// a serial number in hexadecimal text as bytes
-		public static byte[] Po(string hex) { hex = (hex ?? "").Replace(" ", ""); return FromHex(hex.Length % 2 == 1 ? "0" + hex : hex); }
+		public static byte[] SerialToBytes(string hex) { hex = (hex ?? "").Replace(" ", ""); return FromHex(hex.Length % 2 == 1 ? "0" + hex : hex); }
 	
 		// ---- CertStoreManager: store data, paths and texts as the certificate manager converts them
 		public static byte[] CopyRange(byte[] data, int offset, int length) { return ByteSlicer.Slice(data, offset, length); }
@@ -185,53 +177,42 @@ namespace BlobStorage
 
 		// ---- async TLS engine
 		// a number as hexadecimal text of (at least) the given number of bytes
-		public static string XX(long value, int bytes, bool lowerCase)
+		public static string ToHexString(long value, int bytes, bool lowerCase)
 		{
 			return value.ToString((lowerCase ? "x" : "X") + (bytes * 2).ToString());
 		}
 
 		// bytes as hexadecimal text (the key log's form)
-		public static string PM(byte[] data)
+		public static string ToLowerHex(byte[] data)
 		{
 			return data == null ? "" : BitConverter.ToString(data).Replace("-", "").ToLowerInvariant();
 		}
 
 		// HttpClientSession: a text's bytes in base64 (the Basic credentials; mode 1: UTF-8), count bytes at
 		// offset, and their text (the request body logged)
-		public static string Q(int mode, string text) { return System.Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(text)); }
-		public static byte[] T(int mode, byte[] data, int offset, int count, bool copy) { return a(data, offset, count); }
+		public static string ToBase64Utf8(int mode, string text) { return System.Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(text)); }
 		public static string Xd(byte[] data, int offset, int count) { return ByteSlicer.GetDefaultString(data, offset, count); }
 
 		// a big-endian number of length bytes at offset
-		public static int Q(byte[] data, int offset, int length)
+		public static int ReadBigEndianInt(byte[] data, int offset, int length)
 		{
-			return (int)Xj(data, offset, length);
+			return (int)ReadBigEndian(data, offset, length);
 		}
 
 		// a number as hexadecimal text of (at least) the given number of digits
-		public static string XE(int value, int digits)
+		public static string ToHexDigits(int value, int digits)
 		{
 			return value.ToString("X" + digits.ToString());
 		}
 
 		// first followed by second
-		public static byte[] Xs(byte[] first, byte[] second)
+		public static byte[] Concat(byte[] first, byte[] second)
 		{
 			return ProtocolConstants.Concat(first, second);
 		}
 
-		// the same bytes
-		public static bool XX(byte[] first, byte[] second)
-		{
-			if (first == null || second == null) return first == second;
-			if (first.Length != second.Length) return false;
-			int difference = 0;
-			for (int i = 0; i < first.Length; i++) difference |= first[i] ^ second[i];
-			return difference == 0;
-		}
-
 		// the time now in seconds (session tickets' issue time)
-		public static long o()
+		public static long NowInSeconds()
 		{
 			return DateTime.UtcNow.Ticks / TimeSpan.TicksPerSecond;
 		}

@@ -45,9 +45,9 @@ namespace BlobStorage
 			long initialTweak = 0;
 			int dataUnitLength = 0;
 			if (options.Length > 0) {
-				string[] pairs = StringUtil.Xn(options, ",");
+				string[] pairs = StringUtil.SplitText(options, ",");
 				for (int index = 0; index < pairs.Length; index++) {
-					string[] pair = StringUtil.Xn(pairs[index], "=");
+					string[] pair = StringUtil.SplitText(pairs[index], "=");
 					if (pair.Length != 2) {
 						continue;
 					}

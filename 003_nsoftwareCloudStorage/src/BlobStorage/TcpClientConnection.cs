@@ -561,7 +561,7 @@ namespace BlobStorage
                             byte[] buffer2;
                             if (num < buffer.Length)
                             {
-                                buffer2 = StringUtil.a(buffer, offset, num);
+                                buffer2 = StringUtil.SubArray(buffer, offset, num);
                             }
                             else
                             {

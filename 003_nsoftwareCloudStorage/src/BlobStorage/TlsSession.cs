@@ -46,7 +46,7 @@ namespace BlobStorage {
 
 		// the data sealed by the server with the session key (done[0]: false while the message is incomplete)
 		public byte[] DecryptKey(byte[] data, int offset, bool[] done) {
-			byte[] message = StringUtil.a(data, offset, data.Length - offset);
+			byte[] message = StringUtil.SubArray(data, offset, data.Length - offset);
 			return NativeInterop.DecryptMessage(context, message, message.Length, ref done[0]);
 		}
 

@@ -597,7 +597,7 @@ internal class TransferClient : ProxyConnection
 
   public virtual void ReportBlock(int direction, long total, byte[] data, int offset, int count)
   {
-    this.OnBlockReceived(direction, total, StringUtil.a(data, offset, count));
+    this.OnBlockReceived(direction, total, StringUtil.SubArray(data, offset, count));
   }
 
   public virtual void OnBlockReceived(int direction, long total, byte[] data)

@@ -760,7 +760,7 @@ namespace BlobStorage {
     }
 
     private static void SaveInt(Stream file, int value) {
-      byte[] data = StringUtil.Xp(value, 4);
+      byte[] data = StringUtil.ToBigEndianBytes(value, 4);
       file.Write(data, 0, 4);
     }
 

@@ -126,7 +126,7 @@ using System.IO;
         private ObjectList namespaces = new ObjectList();
         private async System.Threading.Tasks.Task<int> ReadIntAsync(BodyStream stream) {
             if (await stream.a(this.intBuffer, 0, 4) != 4) throw new System.IO.EndOfStreamException();
-            return (StringUtil.y(this.intBuffer, 0, 4));
+            return (StringUtil.ReadBigEndianInt(this.intBuffer, 0, 4));
         }
         private void RegisterNamespace(string prefix, string namespaceUri) {
             for (int i = 0; i < namespaces.Count; i ++) {
