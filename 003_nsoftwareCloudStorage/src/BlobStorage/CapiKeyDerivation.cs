@@ -9,7 +9,7 @@ namespace BlobStorage
 		public static BigNumber[] K(BigNumber generator, BigNumber modulus, int keyBits)
 		{
 			BigNumber[] pair = new BigNumber[2];
-			pair[0] = new BigNumber(1, HashHelper.XB(keyBits / 8));
+			pair[0] = new BigNumber(1, HashHelper.GetRandomBytes(keyBits / 8));
 			pair[1] = generator.p(pair[0], modulus);
 			return pair;
 		}

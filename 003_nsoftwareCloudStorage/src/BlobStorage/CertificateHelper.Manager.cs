@@ -148,7 +148,7 @@ namespace BlobStorage
 				RSAParameters rsa = key.U();
 				foreach (byte[] value in new byte[][] { rsa.Modulus, rsa.Exponent, rsa.D, rsa.P, rsa.Q, rsa.DP, rsa.DQ, rsa.InverseQ })
 				{
-					writer.AddInteger(CipherFactory.ToUnsignedInteger(HashHelper.Xf(value)));
+					writer.AddInteger(CipherFactory.ToUnsignedInteger(HashHelper.TrimLeadingZeros(value)));
 				}
 				label = "RSA PRIVATE KEY";
 			}
@@ -157,7 +157,7 @@ namespace BlobStorage
 				DSAParameters dsa = key.S();
 				foreach (byte[] value in new byte[][] { dsa.P, dsa.Q, dsa.G, dsa.Y, dsa.X })
 				{
-					writer.AddInteger(CipherFactory.ToUnsignedInteger(HashHelper.Xf(value)));
+					writer.AddInteger(CipherFactory.ToUnsignedInteger(HashHelper.TrimLeadingZeros(value)));
 				}
 				label = "DSA PRIVATE KEY";
 			}

@@ -11,7 +11,7 @@ namespace BlobStorage
 	internal sealed partial class CertificateHelper
 	{
 		// the RSA key parameters of a certificate (RSAParameters; with the private part when the store gave
-		// the key): what the JWT is signed with (HashHelper.I) and a signature is checked with (HashHelper.J)
+		// the key): what the JWT is signed with (HashHelper.Sign) and a signature is checked with (HashHelper.Verify)
 		public static object U(CertificateHandle certificate)
 		{
 			return certificate.HasPrivateKey() ? certificate.GetRsaPrivateParameters() : certificate.GetRsaPublicKey();
@@ -109,11 +109,11 @@ namespace BlobStorage
 		{
 			string algorithmName = cipherName.StartsWith("AES", StringComparison.Ordinal) ? "aes" : "3des";
 			int keyLength = cipherName.Equals("AES-256-CBC") ? 32 : cipherName.Equals("AES-128-CBC") ? 16 : 24;
-			byte[] key = HashHelper.P(iterations, hmacName, System.Text.Encoding.UTF8.GetBytes(password ?? ""), salt, keyLength);
-			using (SymmetricAlgorithm cipher = HashHelper.a(algorithmName))
+			byte[] key = HashHelper.Pbkdf2(iterations, hmacName, System.Text.Encoding.UTF8.GetBytes(password ?? ""), salt, keyLength);
+			using (SymmetricAlgorithm cipher = HashHelper.CreateCipher(algorithmName))
 			{
-				HashHelper.e(cipher, PaddingMode.PKCS7);
-				HashHelper.G(cipher, CipherMode.CBC);
+				HashHelper.SetPadding(cipher, PaddingMode.PKCS7);
+				HashHelper.SetMode(cipher, CipherMode.CBC);
 				ICryptoTransform transform = encrypt ? cipher.CreateEncryptor(key, iv) : cipher.CreateDecryptor(key, iv);
 				return transform.TransformFinalBlock(data, 0, data.Length);
 			}

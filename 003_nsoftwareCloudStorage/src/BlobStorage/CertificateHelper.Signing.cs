@@ -79,13 +79,13 @@ namespace BlobStorage
                 {
                     certificate.K.g.K = algorithmOid;
                     System.Security.Cryptography.RSAParameters rsaParameters = (System.Security.Cryptography.RSAParameters)U(issuer);
-                    signature = HashHelper.I((object)rsaParameters, toBeSigned, GetHashAlgorithmName(algorithmOid));
+                    signature = HashHelper.Sign((object)rsaParameters, toBeSigned, GetHashAlgorithmName(algorithmOid));
                 }
                 else if (issuer.aZ() == 2)
                 {
                     certificate.K.g.K = algorithmOid;
                     System.Security.Cryptography.DSAParameters dsaParameters = (System.Security.Cryptography.DSAParameters)o(issuer);
-                    byte[] dsaSignature = HashHelper.I((object)dsaParameters, toBeSigned, "SHA1");
+                    byte[] dsaSignature = HashHelper.Sign((object)dsaParameters, toBeSigned, "SHA1");
                     DsaSignatureEncoder dsaEncoder = new DsaSignatureEncoder();
                     dsaEncoder.K.Y = ByteSlicer.T(dsaSignature, 0, dsaSignature.Length / 2);
                     dsaEncoder.Y.Y = ByteSlicer.T(dsaSignature, dsaSignature.Length / 2, dsaSignature.Length / 2);
@@ -105,12 +105,12 @@ namespace BlobStorage
                 if (key.T())
                 {
                     certificate.K.g.K = algorithmOid;
-                    signature = HashHelper.I((object)key.o(), toBeSigned, GetHashAlgorithmName(algorithmOid));
+                    signature = HashHelper.Sign((object)key.o(), toBeSigned, GetHashAlgorithmName(algorithmOid));
                 }
                 else if (key.e())
                 {
                     certificate.K.g.K = algorithmOid;
-                    byte[] dsaSignature = HashHelper.I((object)key.V(), toBeSigned, "SHA1");
+                    byte[] dsaSignature = HashHelper.Sign((object)key.V(), toBeSigned, "SHA1");
                     DsaSignatureEncoder dsaEncoder = new DsaSignatureEncoder();
                     dsaEncoder.K.Y = ByteSlicer.T(dsaSignature, 0, dsaSignature.Length / 2);
                     dsaEncoder.Y.Y = ByteSlicer.T(dsaSignature, dsaSignature.Length / 2, dsaSignature.Length / 2);
@@ -119,17 +119,17 @@ namespace BlobStorage
                 else if (key.a())
                 {
                     certificate.K.g.K = algorithmOid;
-                    byte[] ecdsaSignature = HashHelper.I((object)key.I(), toBeSigned, GetEcdsaHashName(algorithmOid));
+                    byte[] ecdsaSignature = HashHelper.Sign((object)key.I(), toBeSigned, GetEcdsaHashName(algorithmOid));
                     EcdsaSignatureEncoder ecdsaEncoder = new EcdsaSignatureEncoder();
-                    ecdsaEncoder.Y.Y = HashHelper.Xf(ByteSlicer.T(ecdsaSignature, 0, ecdsaSignature.Length / 2));
-                    ecdsaEncoder.o.Y = HashHelper.Xf(ByteSlicer.T(ecdsaSignature, ecdsaSignature.Length / 2, ecdsaSignature.Length / 2));
+                    ecdsaEncoder.Y.Y = HashHelper.TrimLeadingZeros(ByteSlicer.T(ecdsaSignature, 0, ecdsaSignature.Length / 2));
+                    ecdsaEncoder.o.Y = HashHelper.TrimLeadingZeros(ByteSlicer.T(ecdsaSignature, ecdsaSignature.Length / 2, ecdsaSignature.Length / 2));
                     signature = ecdsaEncoder.c();
                 }
                 else if (key.r())
                 {
                     certificate.K.g.K = algorithmOid;
                     certificate.K.N.S(false);
-                    signature = HashHelper.I((object)key.Q(), toBeSigned, (string)null);
+                    signature = HashHelper.Sign((object)key.Q(), toBeSigned, (string)null);
                 }
             }
             byte[] bitString = new byte[signature.Length + 1];
@@ -170,11 +170,11 @@ namespace BlobStorage
             byte[] bitString;
             if (key.T())
             {
-                signature = HashHelper.I((object)key.q, requestInfo, GetHashAlgorithmName(request.n.g.K));
+                signature = HashHelper.Sign((object)key.q, requestInfo, GetHashAlgorithmName(request.n.g.K));
             }
             else if (key.e())
             {
-                byte[] dsaSignature = HashHelper.I((object)key.t, requestInfo, "SHA1");
+                byte[] dsaSignature = HashHelper.Sign((object)key.t, requestInfo, "SHA1");
                 DsaSignatureEncoder dsaEncoder = new DsaSignatureEncoder();
                 dsaEncoder.K.Y = ByteSlicer.T(dsaSignature, 0, dsaSignature.Length / 2);
                 dsaEncoder.Y.Y = ByteSlicer.T(dsaSignature, dsaSignature.Length / 2, dsaSignature.Length / 2);
@@ -182,15 +182,15 @@ namespace BlobStorage
             }
             else if (key.a())
             {
-                byte[] ecdsaSignature = HashHelper.I((object)key.K, requestInfo, GetEcdsaHashName(request.n.g.K));
+                byte[] ecdsaSignature = HashHelper.Sign((object)key.K, requestInfo, GetEcdsaHashName(request.n.g.K));
                 EcdsaSignatureEncoder ecdsaEncoder = new EcdsaSignatureEncoder();
-                ecdsaEncoder.Y.Y = HashHelper.Xf(ByteSlicer.T(ecdsaSignature, 0, ecdsaSignature.Length / 2));
-                ecdsaEncoder.o.Y = HashHelper.Xf(ByteSlicer.T(ecdsaSignature, ecdsaSignature.Length / 2, ecdsaSignature.Length / 2));
+                ecdsaEncoder.Y.Y = HashHelper.TrimLeadingZeros(ByteSlicer.T(ecdsaSignature, 0, ecdsaSignature.Length / 2));
+                ecdsaEncoder.o.Y = HashHelper.TrimLeadingZeros(ByteSlicer.T(ecdsaSignature, ecdsaSignature.Length / 2, ecdsaSignature.Length / 2));
                 signature = ecdsaEncoder.c();
             }
             else if (key.r())
             {
-                signature = HashHelper.I((object)key.pzt, requestInfo, (string)null);
+                signature = HashHelper.Sign((object)key.pzt, requestInfo, (string)null);
             }
             bitString = new byte[signature.Length + 1];
             Clock2.T((Array)signature, 0, (Array)bitString, 1, signature.Length);
@@ -248,7 +248,7 @@ namespace BlobStorage
             {
                 System.Security.Cryptography.RSAParameters rsaParameters = (System.Security.Cryptography.RSAParameters)U(certificate);
                 ByteBuffer buffer = new ByteBuffer(signature, 1, signature.Length - 1);
-                return HashHelper.J((object)rsaParameters, buffer.ToArray(), data, GetHashAlgorithmName(algorithm));
+                return HashHelper.Verify((object)rsaParameters, buffer.ToArray(), data, GetHashAlgorithmName(algorithm));
             }
             else if (certificate.aZ() == 2)
             {
@@ -259,19 +259,19 @@ namespace BlobStorage
                 byte[] rawSignature = new byte[width * 2];
                 Clock2.T((Array)asn1.K.Y, 0, (Array)rawSignature, width - asn1.K.Y.Length, asn1.K.Y.Length);
                 Clock2.T((Array)asn1.Y.Y, 0, (Array)rawSignature, width * 2 - asn1.Y.Y.Length, asn1.Y.Y.Length);
-                return HashHelper.J((object)dsaParameters, rawSignature, data, "SHA1");
+                return HashHelper.Verify((object)dsaParameters, rawSignature, data, "SHA1");
             }
             else if (certificate.aZ() == 3)
             {
                 EdKeyParameters keyParameters = (EdKeyParameters)S(certificate);
                 ByteBuffer buffer = new ByteBuffer(signature, 1, signature.Length - 1);
-                return HashHelper.J((object)keyParameters, buffer.ToArray(), data, GetEcdsaHashName(algorithm));
+                return HashHelper.Verify((object)keyParameters, buffer.ToArray(), data, GetEcdsaHashName(algorithm));
             }
             else if (certificate.aZ() == 4)
             {
                 EdKeyParameters keyParameters = (EdKeyParameters)V(certificate);
                 ByteBuffer buffer = new ByteBuffer(signature, 1, signature.Length - 1);
-                return HashHelper.J((object)keyParameters, buffer.ToArray(), data, (string)null);
+                return HashHelper.Verify((object)keyParameters, buffer.ToArray(), data, (string)null);
             }
             else return false;
         }
@@ -282,11 +282,11 @@ namespace BlobStorage
             options.g.K = algorithm;
             if (key.T())
             {
-            	return HashHelper.I((object)key.o(), data, GetHashAlgorithmName(algorithm));
+            	return HashHelper.Sign((object)key.o(), data, GetHashAlgorithmName(algorithm));
             }
             else if (key.e())
             {
-                byte[] signatureBytes = HashHelper.I((object)key.V(), data, "SHA1");
+                byte[] signatureBytes = HashHelper.Sign((object)key.V(), data, "SHA1");
                 DsaSignatureEncoder encoder = new DsaSignatureEncoder();
                 encoder.K.Y = ByteSlicer.T(signatureBytes, 0, signatureBytes.Length / 2);
                 encoder.Y.Y = ByteSlicer.T(signatureBytes, signatureBytes.Length / 2, signatureBytes.Length / 2);
@@ -294,16 +294,16 @@ namespace BlobStorage
             }
             else if (key.a())
             {
-                byte[] signatureBytes = HashHelper.I((object)key.I(), data, GetEcdsaHashName(algorithm));
+                byte[] signatureBytes = HashHelper.Sign((object)key.I(), data, GetEcdsaHashName(algorithm));
                 EcdsaSignatureEncoder encoder = new EcdsaSignatureEncoder();
-                encoder.Y.Y = HashHelper.Xf(ByteSlicer.T(signatureBytes, 0, signatureBytes.Length / 2));
-                encoder.o.Y = HashHelper.Xf(ByteSlicer.T(signatureBytes, signatureBytes.Length / 2, signatureBytes.Length / 2));
+                encoder.Y.Y = HashHelper.TrimLeadingZeros(ByteSlicer.T(signatureBytes, 0, signatureBytes.Length / 2));
+                encoder.o.Y = HashHelper.TrimLeadingZeros(ByteSlicer.T(signatureBytes, signatureBytes.Length / 2, signatureBytes.Length / 2));
                 return encoder.c();
             }
             else if (key.r())
             {
                 options.N.S(false);
-                return HashHelper.I((object)key.Q(), data, (string)null);
+                return HashHelper.Sign((object)key.Q(), data, (string)null);
             }
             else throw new MailProtocolException(202, "Unknown Key type to used to calculate signature");
         }
@@ -468,9 +468,9 @@ namespace BlobStorage
                 }
                 else if (algorithmOid.Equals("1.2.840.113549.1.12.1.3") || algorithmOid.Equals("1.2.840.113549.1.12.1.4"))
                 {
-                    System.Security.Cryptography.SymmetricAlgorithm cipher = HashHelper.a("tripledes");
-                    HashHelper.G(cipher, System.Security.Cryptography.CipherMode.CBC);
-                    HashHelper.e(cipher, System.Security.Cryptography.PaddingMode.PKCS7);
+                    System.Security.Cryptography.SymmetricAlgorithm cipher = HashHelper.CreateCipher("tripledes");
+                    HashHelper.SetMode(cipher, System.Security.Cryptography.CipherMode.CBC);
+                    HashHelper.SetPadding(cipher, System.Security.Cryptography.PaddingMode.PKCS7);
                     System.Security.Cryptography.ICryptoTransform transform = cipher.CreateDecryptor(key, iv);
                     return transform.TransformFinalBlock(data, 0, data.Length);
                 }
@@ -527,8 +527,8 @@ namespace BlobStorage
             try
             {
                 byte[] key = derivation.P(1, 20);
-                System.Security.Cryptography.KeyedHashAlgorithm hmac = HashHelper.Xv("HMACSHA1");
-                HashHelper.T(hmac, key);
+                System.Security.Cryptography.KeyedHashAlgorithm hmac = HashHelper.CreateHmac("HMACSHA1");
+                HashHelper.SetHmacKey(hmac, key);
                 return hmac.ComputeHash(data);
             }
             catch (System.Exception)

@@ -12,19 +12,19 @@ namespace BlobStorage
 		// the hash algorithm of a name
 		public static HashAlgorithm D(string hashName)
 		{
-			return HashHelper.k(hashName);
+			return HashHelper.CreateHash(hashName);
 		}
 
 		// hash size in bits
 		public static int k(HashAlgorithm algorithm)
 		{
-			return HashHelper.Q(algorithm);
+			return HashHelper.GetHashSize(algorithm);
 		}
 
 		// the value of a finished hash
 		public static byte[] Q(HashAlgorithm algorithm)
 		{
-			return HashHelper.H(algorithm);
+			return HashHelper.GetHashValue(algorithm);
 		}
 
 		// the HMAC of a name (HMACSHA1, HMACSHA256...)
@@ -44,13 +44,13 @@ namespace BlobStorage
 		// random bytes
 		public static byte[] iP(int length)
 		{
-			return HashHelper.XB(length);
+			return HashHelper.GetRandomBytes(length);
 		}
 
 		// count random bytes into data from offset
 		public static void A(byte[] data, int offset, int count)
 		{
-			byte[] random = HashHelper.XB(count);
+			byte[] random = HashHelper.GetRandomBytes(count);
 			Array.Copy(random, 0, data, offset, count);
 		}
 
@@ -121,7 +121,7 @@ namespace BlobStorage
 		// HMAC name ("HMACSHA256", "hmacSHA1")
 		public static byte[] S(string hashName, byte[] data)
 		{
-			return HashHelper.ii(hashName, data);
+			return HashHelper.ComputePlatformHash(hashName, data);
 		}
 
 		public static byte[] W(string hmacName, byte[] key, byte[] data)
@@ -136,12 +136,12 @@ namespace BlobStorage
 		// --- EdDsaAlgorithm: ECDSA signatures as DER SEQUENCE { INTEGER r, INTEGER s } ---
 		public static byte[] to(byte[] r, byte[] s)
 		{
-			return HashHelper.ip(r, s);
+			return HashHelper.EncodeDerSignature(r, s);
 		}
 
 		public static bool td(byte[] signature, EcdsaSignatureParts parts)
 		{
-			return HashHelper.iJ(signature, parts);
+			return HashHelper.DecodeDerSignature(signature, parts);
 		}
 
 		// ---- CertificateBuilder: certificates, requests and key stores
@@ -175,7 +175,7 @@ namespace BlobStorage
 			{
 				return signer.SignData(data);
 			}
-			return signer.SignHash(HashHelper.k(hashName).ComputeHash(data));
+			return signer.SignHash(HashHelper.CreateHash(hashName).ComputeHash(data));
 		}
 
 		public static bool Verify(RSAParameters key, byte[] signature, byte[] data, string hashName)
@@ -205,7 +205,7 @@ namespace BlobStorage
 			{
 				return verifier.VerifyData(data, signature);
 			}
-			return verifier.VerifyHash(HashHelper.k(hashName).ComputeHash(data), signature);
+			return verifier.VerifyHash(HashHelper.CreateHash(hashName).ComputeHash(data), signature);
 		}
 
 		private static HashAlgorithmName ToHashName(string hashName)
@@ -233,17 +233,17 @@ namespace BlobStorage
 			return value;
 		}
 
-		public static HashAlgorithm CreateHash(string hashName) { return HashHelper.k(hashName); }
+		public static HashAlgorithm CreateHash(string hashName) { return HashHelper.CreateHash(hashName); }
 		public static byte[] GetHash(HashAlgorithm algorithm) { return algorithm.Hash; }
 		public static KeyedHashAlgorithm CreateHmac(string hmacName) { return T(hmacName); }
 		public static void SetHmacKey(KeyedHashAlgorithm hmac, byte[] key) { y(hmac, key); }
-		public static SymmetricAlgorithm CreateSymmetric(string name) { return HashHelper.a(name); }
-		public static SymmetricAlgorithm CreateSymmetricAlgorithm(string name) { return HashHelper.a(name.Equals("tripledes") ? "3des" : name); }
+		public static SymmetricAlgorithm CreateSymmetric(string name) { return HashHelper.CreateCipher(name); }
+		public static SymmetricAlgorithm CreateSymmetricAlgorithm(string name) { return HashHelper.CreateCipher(name.Equals("tripledes") ? "3des" : name); }
 		public static void SetMode(SymmetricAlgorithm algorithm, CipherMode mode) { algorithm.Mode = mode; }
 		public static void SetCipherMode(SymmetricAlgorithm algorithm, CipherMode mode) { algorithm.Mode = mode; }
 		public static void SetPadding(SymmetricAlgorithm algorithm, PaddingMode padding) { algorithm.Padding = padding; }
-		public static byte[] DerivePbkdf2(int iterations, string hmacName, byte[] password, byte[] salt, int length) { return HashHelper.P(iterations, hmacName, password, salt, length); }
-		public static byte[] RandomBytes(int length) { return HashHelper.XB(length); }
+		public static byte[] DerivePbkdf2(int iterations, string hmacName, byte[] password, byte[] salt, int length) { return HashHelper.Pbkdf2(iterations, hmacName, password, salt, length); }
+		public static byte[] RandomBytes(int length) { return HashHelper.GetRandomBytes(length); }
 		public static void FillRandom(byte[] data) { using (RandomNumberGenerator random = RandomNumberGenerator.Create()) random.GetBytes(data); }
 		public static void NormalizeRsaParameters(ref RSAParameters parameters) { @is(ref parameters); }
 
@@ -258,7 +258,7 @@ namespace BlobStorage
 		}
 
 		// the key store's names (KeyStore.cs)
-		public static SymmetricAlgorithm G(string name) { return HashHelper.a(name); }
+		public static SymmetricAlgorithm G(string name) { return HashHelper.CreateCipher(name); }
 		public static void U(SymmetricAlgorithm algorithm, PaddingMode padding) { algorithm.Padding = padding; }
 		public static void o(SymmetricAlgorithm algorithm, CipherMode mode) { algorithm.Mode = mode; }
 		public static void i(SymmetricAlgorithm algorithm, int keySize) { algorithm.KeySize = keySize; }

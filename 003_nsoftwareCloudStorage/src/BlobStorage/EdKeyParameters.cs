@@ -97,7 +97,7 @@ namespace BlobStorage
 			}
 			else if (key.n() > 0)
 			{
-				key.s = HashHelper.XB(key.o() || key.W() ? 32 : key.U() ? 57 : 56);
+				key.s = HashHelper.GetRandomBytes(key.o() || key.W() ? 32 : key.U() ? 57 : 56);
 			}
 			else
 			{

@@ -186,7 +186,7 @@ namespace BlobStorage {
                 Array.Copy(rBytes, 0, signature, 0, rBytes.Length);
                 Array.Copy(sBytes, 0, signature, rBytes.Length, sBytes.Length);
             } else {
-                signature = HashHelper.ip(rBytes, sBytes);
+                signature = HashHelper.EncodeDerSignature(rBytes, sBytes);
             }
             return signature;
         }
@@ -195,7 +195,7 @@ namespace BlobStorage {
             EdCurveParameters curve = key.k();
             ValidateKey();
             SignatureBlob parsed = new SignatureBlob();
-            bool isEncoded = HashHelper.iJ(signature, parsed);
+            bool isEncoded = HashHelper.DecodeDerSignature(signature, parsed);
             if (!isEncoded) {
                 int half = signature.Length >> 1;
                 int rest = signature.Length - half;
@@ -395,14 +395,14 @@ namespace BlobStorage {
             if (privateKey.Length != 32 || !(publicKey.Length == 32)) throw new CryptographicException("Bad key parameter length");
             if (signature.Length < 64) throw new CryptographicException("Bad signature parameter length");
             ScalarValue noncePoint = new ScalarValue();
-            HashAlgorithm sha = HashHelper.k("SHA512");
+            HashAlgorithm sha = HashHelper.CreateHash("SHA512");
             byte[] expanded = sha.ComputeHash(privateKey, 0, privateKey.Length);
             expanded[0] = (byte)(expanded[0] & 248);
             expanded[31] = (byte)(expanded[31] & 63 | 64);
             sha.Initialize();
             sha.TransformBlock(expanded, 32, 32, expanded, 32);
             sha.TransformFinalBlock(message, offset, count);
-            byte[] nonce = HashHelper.H(sha);
+            byte[] nonce = HashHelper.GetHashValue(sha);
             EncodingOps.m(nonce);
             EncodingOps.Ty(ref noncePoint, nonce);
             EncodingOps.U(signature, noncePoint);
@@ -410,7 +410,7 @@ namespace BlobStorage {
             sha.TransformBlock(signature, 0, 32, signature, 0);
             sha.TransformBlock(publicKey, 0, 32, publicKey, 0);
             sha.TransformFinalBlock(message, offset, count);
-            byte[] challenge = HashHelper.H(sha);
+            byte[] challenge = HashHelper.GetHashValue(sha);
             EncodingOps.m(challenge);
             EncodingOps.B(signature, 32, challenge, expanded, nonce);
         }
@@ -420,7 +420,7 @@ namespace BlobStorage {
             if (context.Length == 0 || context.Length > 255) throw new CryptographicException("Bad context parameter length");
             if (signature.Length < 64) throw new CryptographicException("Bad signature parameter length");
             ScalarValue noncePoint = new ScalarValue();
-            HashAlgorithm sha = HashHelper.k("SHA512");
+            HashAlgorithm sha = HashHelper.CreateHash("SHA512");
             byte[] expanded = sha.ComputeHash(privateKey);
             expanded[0] = (byte)(expanded[0] & 248);
             expanded[31] = (byte)(expanded[31] & 63 | 64);
@@ -431,7 +431,7 @@ namespace BlobStorage {
             sha.TransformBlock(context, 0, context.Length, context, 0);
             sha.TransformBlock(expanded, 32, 32, expanded, 32);
             sha.TransformFinalBlock(message, offset, count);
-            byte[] nonce = HashHelper.H(sha);
+            byte[] nonce = HashHelper.GetHashValue(sha);
             EncodingOps.m(nonce);
             EncodingOps.Ty(ref noncePoint, nonce);
             EncodingOps.U(signature, noncePoint);
@@ -442,7 +442,7 @@ namespace BlobStorage {
             sha.TransformBlock(signature, 0, 32, signature, 0);
             sha.TransformBlock(publicKey, 0, 32, publicKey, 0);
             sha.TransformFinalBlock(message, offset, count);
-            byte[] challenge = HashHelper.H(sha);
+            byte[] challenge = HashHelper.GetHashValue(sha);
             EncodingOps.m(challenge);
             EncodingOps.B(signature, 32, challenge, expanded, nonce);
         }
@@ -452,7 +452,7 @@ namespace BlobStorage {
             if (context.Length > 255) throw new CryptographicException("Bad context parameter length");
             if (signature.Length < 64) throw new CryptographicException("Bad signature parameter length");
             ScalarValue noncePoint = new ScalarValue();
-            HashAlgorithm sha = HashHelper.k("SHA512");
+            HashAlgorithm sha = HashHelper.CreateHash("SHA512");
             byte[] prehash;
             if (prehashed) {
                 if (!(count == 64)) throw new CryptographicException("Bad message hash length");
@@ -472,7 +472,7 @@ namespace BlobStorage {
             sha.TransformBlock(context, 0, context.Length, context, 0);
             sha.TransformBlock(expanded, 32, 32, expanded, 32);
             sha.TransformFinalBlock(prehash, 0, prehash.Length);
-            byte[] nonce = HashHelper.H(sha);
+            byte[] nonce = HashHelper.GetHashValue(sha);
             EncodingOps.m(nonce);
             EncodingOps.Ty(ref noncePoint, nonce);
             EncodingOps.U(signature, noncePoint);
@@ -483,7 +483,7 @@ namespace BlobStorage {
             sha.TransformBlock(signature, 0, 32, signature, 0);
             sha.TransformBlock(publicKey, 0, 32, publicKey, 0);
             sha.TransformFinalBlock(prehash, 0, prehash.Length);
-            byte[] challenge = HashHelper.H(sha);
+            byte[] challenge = HashHelper.GetHashValue(sha);
             EncodingOps.m(challenge);
             EncodingOps.B(signature, 32, challenge, expanded, nonce);
         }
@@ -493,7 +493,7 @@ namespace BlobStorage {
             if (!(signature.Length == 64)) throw new CryptographicException("Bad signature parameter length");
             ScalarValue publicPoint = new ScalarValue();
             CurvePoint checkPoint = new CurvePoint();
-            HashAlgorithm sha = HashHelper.k("SHA512");
+            HashAlgorithm sha = HashHelper.CreateHash("SHA512");
             if ((signature[63] & 224) != 0 || !EncodingOps.TP(ref publicPoint, publicKey)) {
                 return false;
             }
@@ -502,7 +502,7 @@ namespace BlobStorage {
             sha.TransformBlock(signature, 0, 32, signature, 0);
             sha.TransformBlock(publicKey, 0, 32, publicKey, 0);
             sha.TransformFinalBlock(message, offset, count);
-            byte[] challenge = HashHelper.H(sha);
+            byte[] challenge = HashHelper.GetHashValue(sha);
             EncodingOps.m(challenge);
             EncodingOps.B(ref checkPoint, challenge, publicPoint, sValue);
             byte[] encoded = new byte[32];
@@ -519,7 +519,7 @@ namespace BlobStorage {
             if (context.Length == 0 || context.Length > 255) throw new CryptographicException("Bad context parameter length");
             ScalarValue publicPoint = new ScalarValue();
             CurvePoint checkPoint = new CurvePoint();
-            HashAlgorithm sha = HashHelper.k("SHA512");
+            HashAlgorithm sha = HashHelper.CreateHash("SHA512");
             if ((signature[63] & 224) != 0 || !EncodingOps.TP(ref publicPoint, publicKey)) {
                 return false;
             }
@@ -532,7 +532,7 @@ namespace BlobStorage {
             sha.TransformBlock(signature, 0, 32, signature, 0);
             sha.TransformBlock(publicKey, 0, 32, publicKey, 0);
             sha.TransformFinalBlock(message, offset, count);
-            byte[] challenge = HashHelper.H(sha);
+            byte[] challenge = HashHelper.GetHashValue(sha);
             EncodingOps.m(challenge);
             EncodingOps.B(ref checkPoint, challenge, publicPoint, sValue);
             byte[] encoded = new byte[32];
@@ -550,7 +550,7 @@ namespace BlobStorage {
             ScalarValue publicPoint = new ScalarValue();
             CurvePoint checkPoint = new CurvePoint();
             if ((signature[63] & 224) != 0 || !EncodingOps.TP(ref publicPoint, publicKey)) return false;
-            HashAlgorithm sha = HashHelper.k("SHA512");
+            HashAlgorithm sha = HashHelper.CreateHash("SHA512");
             byte[] prehash;
             if (prehashed) {
                 if (!(count == 64)) throw new CryptographicException("Bad message hash length");
@@ -569,7 +569,7 @@ namespace BlobStorage {
             sha.TransformBlock(signature, 0, 32, signature, 0);
             sha.TransformBlock(publicKey, 0, 32, publicKey, 0);
             sha.TransformFinalBlock(prehash, 0, prehash.Length);
-            byte[] challenge = HashHelper.H(sha);
+            byte[] challenge = HashHelper.GetHashValue(sha);
             EncodingOps.m(challenge);
             EncodingOps.B(ref checkPoint, challenge, publicPoint, sValue);
             byte[] encoded = new byte[32];
@@ -600,7 +600,7 @@ namespace BlobStorage {
             shake.TransformBlock(context, 0, context.Length, context, 0);
             shake.TransformBlock(expanded, 57, 57, expanded, 57);
             shake.TransformFinalBlock(message, offset, count);
-            byte[] nonceHash = HashHelper.H(shake);
+            byte[] nonceHash = HashHelper.GetHashValue(shake);
             uint[] nonceScalar = new uint[14];
             EncodingOps.BY(ref nonceScalar, nonceHash, nonceHash.Length);
             EncodingOps.rQ(noncePoint, nonceScalar);
@@ -613,7 +613,7 @@ namespace BlobStorage {
             shake.TransformBlock(signature, 0, 57, signature, 0);
             shake.TransformBlock(publicKey, 0, 57, publicKey, 0);
             shake.TransformFinalBlock(message, offset, count);
-            byte[] challengeHash = HashHelper.H(shake);
+            byte[] challengeHash = HashHelper.GetHashValue(shake);
             uint[] challengeScalar = new uint[14];
             EncodingOps.BY(ref challengeScalar, challengeHash, challengeHash.Length);
             EncodingOps.i(ref nonceScalar, 14, challengeScalar, 14, secretScalar, 14, -1);
@@ -653,7 +653,7 @@ namespace BlobStorage {
             shake.TransformBlock(context, 0, context.Length, context, 0);
             shake.TransformBlock(expanded, 57, 57, expanded, 57);
             shake.TransformFinalBlock(prehash, 0, prehash.Length);
-            byte[] nonceHash = HashHelper.H(shake);
+            byte[] nonceHash = HashHelper.GetHashValue(shake);
             uint[] nonceScalar = new uint[14];
             EncodingOps.BY(ref nonceScalar, nonceHash, nonceHash.Length);
             EncodingOps.rQ(noncePoint, nonceScalar);
@@ -666,7 +666,7 @@ namespace BlobStorage {
             shake.TransformBlock(signature, 0, 57, signature, 0);
             shake.TransformBlock(publicKey, 0, 57, publicKey, 0);
             shake.TransformFinalBlock(prehash, 0, prehash.Length);
-            byte[] challengeHash = HashHelper.H(shake);
+            byte[] challengeHash = HashHelper.GetHashValue(shake);
             uint[] challengeScalar = new uint[14];
             EncodingOps.BY(ref challengeScalar, challengeHash, challengeHash.Length);
             EncodingOps.i(ref nonceScalar, 14, challengeScalar, 14, secretScalar, 14, -1);
@@ -704,7 +704,7 @@ namespace BlobStorage {
             shake.TransformBlock(signature, 0, 57, signature, 0);
             shake.TransformBlock(publicKey, 0, 57, publicKey, 0);
             shake.TransformFinalBlock(message, offset, count);
-            byte[] challengeHash = HashHelper.H(shake);
+            byte[] challengeHash = HashHelper.GetHashValue(shake);
             uint[] challengeScalar = new uint[14];
             EncodingOps.BY(ref challengeScalar, challengeHash, challengeHash.Length);
             EncodingOps.BH(ref expected, sScalar, 448);
@@ -752,7 +752,7 @@ namespace BlobStorage {
             shake.TransformBlock(signature, 0, 57, signature, 0);
             shake.TransformBlock(publicKey, 0, 57, publicKey, 0);
             shake.TransformFinalBlock(prehash, 0, prehash.Length);
-            byte[] challengeHash = HashHelper.H(shake);
+            byte[] challengeHash = HashHelper.GetHashValue(shake);
             uint[] challengeScalar = new uint[14];
             EncodingOps.BY(ref challengeScalar, challengeHash, challengeHash.Length);
             EncodingOps.BH(ref expected, sScalar, 448);

@@ -93,7 +93,7 @@ namespace BlobStorage {
 
         // result = a random number of words 32-bit words
         public static void a(FieldNumber result, int words) {
-            result.Value = FromBytes(HashHelper.XB(words * 4), 0, words * 4);
+            result.Value = FromBytes(HashHelper.GetRandomBytes(words * 4), 0, words * 4);
         }
 
         // result = a + value

@@ -9,19 +9,13 @@ namespace BlobStorage
 	internal static class HashHelper
 	{
 		// set length bytes of data from offset to zero
-		public static void a(byte[] data, int offset, int length)
+		public static void Clear(byte[] data, int offset, int length)
 		{
 			Array.Clear(data, offset, length);
 		}
 
-		// the hash algorithm of a name, as the TLS connection creates it
-		public static HashAlgorithm Z(string hashName)
-		{
-			return k(hashName);
-		}
-
 		// random bytes
-		public static byte[] XB(int length)
+		public static byte[] GetRandomBytes(int length)
 		{
 			byte[] bytes = new byte[length];
 			using (RandomNumberGenerator rng = RandomNumberGenerator.Create())
@@ -32,7 +26,7 @@ namespace BlobStorage
 		}
 
 		// the hash algorithm of a name (SHA1, SHA256, MD5, RIPEMD160 ...)
-		public static HashAlgorithm k(string hashName)
+		public static HashAlgorithm CreateHash(string hashName)
 		{
 			string name = hashName == null ? "" : hashName.Replace("-", "").ToUpperInvariant();
 			switch (name)
@@ -50,19 +44,19 @@ namespace BlobStorage
 		}
 
 		// hash size in bits
-		public static int Q(HashAlgorithm algorithm)
+		public static int GetHashSize(HashAlgorithm algorithm)
 		{
 			return algorithm.HashSize;
 		}
 
 		// the value of a finished hash
-		public static byte[] H(HashAlgorithm algorithm)
+		public static byte[] GetHashValue(HashAlgorithm algorithm)
 		{
 			return algorithm.Hash;
 		}
 		
 		// a hash algorithm by name; provider: 1 managed, 2 FIPS, 3 platform (all the platform's here)
-		public static System.Security.Cryptography.HashAlgorithm iN(string name, int provider)
+		public static System.Security.Cryptography.HashAlgorithm CreatePlatformHash(string name, int provider)
 		{
 			string key = (name ?? "").Replace("-", "").ToUpperInvariant();
 			System.Security.Cryptography.HashAlgorithm algorithm;
@@ -79,16 +73,16 @@ namespace BlobStorage
 		}
 
 		// the digest of data by the named hash
-		public static byte[] ii(string name, byte[] data)
+		public static byte[] ComputePlatformHash(string name, byte[] data)
 		{
-			using (System.Security.Cryptography.HashAlgorithm algorithm = iN(name, 3))
+			using (System.Security.Cryptography.HashAlgorithm algorithm = CreatePlatformHash(name, 3))
 			{
 				return algorithm.ComputeHash(data);
 			}
 		}
 
 		// PBKDF2 (RFC 8018) with the named HMAC: length bytes from password and salt
-		public static byte[] P(int iterations, string hmacName, byte[] password, byte[] salt, int length)
+		public static byte[] Pbkdf2(int iterations, string hmacName, byte[] password, byte[] salt, int length)
 		{
 			using (System.Security.Cryptography.HMAC hmac = System.Security.Cryptography.HMAC.Create(hmacName))
 			{
@@ -120,7 +114,7 @@ namespace BlobStorage
 		}
 
 		// a symmetric cipher by name (the ones the platform has)
-		public static System.Security.Cryptography.SymmetricAlgorithm a(string name)
+		public static System.Security.Cryptography.SymmetricAlgorithm CreateCipher(string name)
 		{
 			switch ((name ?? "").ToLowerInvariant())
 			{
@@ -135,36 +129,30 @@ namespace BlobStorage
 		}
 
 		// key size in bits
-		public static void m(System.Security.Cryptography.SymmetricAlgorithm algorithm, int keySize) { algorithm.KeySize = keySize; }
-		public static int n(System.Security.Cryptography.SymmetricAlgorithm algorithm) { return algorithm.KeySize; }
+		public static void SetKeySize(System.Security.Cryptography.SymmetricAlgorithm algorithm, int keySize) { algorithm.KeySize = keySize; }
+		public static int GetKeySize(System.Security.Cryptography.SymmetricAlgorithm algorithm) { return algorithm.KeySize; }
 
 		// block size in bits
-		public static int U(System.Security.Cryptography.SymmetricAlgorithm algorithm) { return algorithm.BlockSize; }
+		public static int GetBlockSize(System.Security.Cryptography.SymmetricAlgorithm algorithm) { return algorithm.BlockSize; }
 
-		public static void U(System.Security.Cryptography.SymmetricAlgorithm algorithm, byte[] key) { algorithm.Key = key; }
-		public static void x(System.Security.Cryptography.SymmetricAlgorithm algorithm, byte[] iv) { algorithm.IV = iv; }
-		public static void G(System.Security.Cryptography.SymmetricAlgorithm algorithm, System.Security.Cryptography.CipherMode mode) { algorithm.Mode = mode; }
-		public static void e(System.Security.Cryptography.SymmetricAlgorithm algorithm, System.Security.Cryptography.PaddingMode padding) { algorithm.Padding = padding; }
+		public static void SetKey(System.Security.Cryptography.SymmetricAlgorithm algorithm, byte[] key) { algorithm.Key = key; }
+		public static void SetIV(System.Security.Cryptography.SymmetricAlgorithm algorithm, byte[] iv) { algorithm.IV = iv; }
+		public static void SetMode(System.Security.Cryptography.SymmetricAlgorithm algorithm, System.Security.Cryptography.CipherMode mode) { algorithm.Mode = mode; }
+		public static void SetPadding(System.Security.Cryptography.SymmetricAlgorithm algorithm, System.Security.Cryptography.PaddingMode padding) { algorithm.Padding = padding; }
 
 		// RSA PKCS#1 v1.5 signature of data with the named hash
-		public static byte[] I(RSA key, byte[] data, string hashName)
+		public static byte[] SignRsa(RSA key, byte[] data, string hashName)
 		{
 			string name = (hashName ?? "").Replace("-", "").ToUpperInvariant();
 			HashAlgorithmName hash = name == "SHA1" ? HashAlgorithmName.SHA1 : name == "SHA384" ? HashAlgorithmName.SHA384 : name == "SHA512" ? HashAlgorithmName.SHA512 : HashAlgorithmName.SHA256;
 			return key.SignData(data, hash, RSASignaturePadding.Pkcs1);
 		}
 
-		// random bytes (as BlowfishAlgorithm names it)
-		public static byte[] GetRandomBytes(int length)
-		{
-			return XB(length);
-		}
-
 		// ---- OCSP, certificate helper
 		// the hash of data with the named algorithm
 		public static byte[] ComputeHash(string hashName, byte[] data)
 		{
-			using (HashAlgorithm algorithm = k(hashName))
+			using (HashAlgorithm algorithm = CreateHash(hashName))
 			{
 				return algorithm.ComputeHash(data);
 			}
@@ -172,7 +160,7 @@ namespace BlobStorage
 
 		// --- EdwardsDsa: ECDSA signatures as DER SEQUENCE { INTEGER r, INTEGER s } ---
 		// the DER encoding of r and s (unsigned big-endian bytes)
-		public static byte[] ip(byte[] r, byte[] s)
+		public static byte[] EncodeDerSignature(byte[] r, byte[] s)
 		{
 			byte[] first = DerInteger(r);
 			byte[] second = DerInteger(s);
@@ -183,7 +171,7 @@ namespace BlobStorage
 		}
 
 		// r and s of a DER-encoded signature into parts; false where signature is not one
-		public static bool iJ(byte[] signature, SignatureBlob parts)
+		public static bool DecodeDerSignature(byte[] signature, SignatureBlob parts)
 		{
 			int offset = 0;
 			byte[] sequence = DerRead(signature, ref offset, 0x30);
@@ -244,7 +232,7 @@ namespace BlobStorage
 		// --- verify a signature of data with a public key: RSAParameters (PKCS#1 v1.5 with the named
 		// hash), DSAParameters (r || s over SHA-1), EdKeyParameters (EdDSA over the data where hashName is
 		// null, else ECDSA over the named hash of the data, DER or r || s) ---
-		public static bool J(object key, byte[] signature, byte[] data, string hashName)
+		public static bool Verify(object key, byte[] signature, byte[] data, string hashName)
 		{
 			if (key is RSAParameters)
 			{
@@ -267,7 +255,7 @@ namespace BlobStorage
 				EdwardsDsa dsa = new EdwardsDsa();
 				dsa.ImportKeyParameters((EdKeyParameters)key);
 				if (hashName == null) return dsa.VerifyData(data, signature);
-				return dsa.VerifyHash(k(hashName).ComputeHash(data), signature);
+				return dsa.VerifyHash(CreateHash(hashName).ComputeHash(data), signature);
 			}
 			throw new CryptographicException("Unsupported key type.");
 		}
@@ -281,8 +269,8 @@ namespace BlobStorage
 
 		// ---- CertificateHelper: signatures with the key parameters the certificate gives
 		// (RSAParameters, DSAParameters, EdKeyParameters of an ECDSA or EdDSA key; EdDSA without a hash);
-		// J (above) verifies them
-		public static byte[] I(object key, byte[] data, string hashName)
+		// Verify (above) verifies them
+		public static byte[] Sign(object key, byte[] data, string hashName)
 		{
 			if (key is RSAParameters)
 			{
@@ -297,19 +285,19 @@ namespace BlobStorage
 		}
 
 		// an unsigned number without its leading zero bytes
-		public static byte[] Xf(byte[] value)
+		public static byte[] TrimLeadingZeros(byte[] value)
 		{
 			int start = 0;
 			while (start < value.Length - 1 && value[start] == 0) start++;
 			return ByteSlicer.T(value, start, value.Length - start);
 		}
 
-		public static KeyedHashAlgorithm Xv(string hmacName)
+		public static KeyedHashAlgorithm CreateHmac(string hmacName)
 		{
 			return CipherFactory.T(hmacName);
 		}
 
-		public static void T(KeyedHashAlgorithm hmac, byte[] key)
+		public static void SetHmacKey(KeyedHashAlgorithm hmac, byte[] key)
 		{
 			CipherFactory.y(hmac, key);
 		}

@@ -16,7 +16,7 @@ namespace BlobStorage {
 		private SecureRandomSource entropySource = null;
 
 		public HashRandomGenerator() {
-			hash = HashHelper.k("sha256");
+			hash = HashHelper.CreateHash("sha256");
 			seedLength = 440;
 			entropyLength = 32;
 			nonce = null;
@@ -80,8 +80,8 @@ namespace BlobStorage {
 				hash.TransformBlock(prefix, 0, 1, null, 0);
 				hash.TransformBlock(state, 0, state.Length, null, 0);
 				hash.TransformFinalBlock(additionalInput, 0, additionalInput.Length);
-				HashHelper.H(hash);
-				AddTo(state, HashHelper.H(hash));
+				HashHelper.GetHashValue(hash);
+				AddTo(state, HashHelper.GetHashValue(hash));
 			}
 			HashGen(data);
 			prefix[0] = 3;
@@ -89,7 +89,7 @@ namespace BlobStorage {
 			hash.TransformBlock(prefix, 0, 1, null, 0);
 			hash.TransformFinalBlock(state, 0, state.Length);
 			byte[] counter = new byte[]{(byte)(reseedCounter >> 24), (byte)(reseedCounter >> 16), (byte)(reseedCounter >> 8), (byte)reseedCounter};
-			AddTo(state, HashHelper.H(hash));
+			AddTo(state, HashHelper.GetHashValue(hash));
 			AddTo(state, constant);
 			AddTo(state, counter);
 			reseedCounter++;
@@ -109,7 +109,7 @@ namespace BlobStorage {
 
 		private void HashGen(byte[] output) {
 			int length = output.Length;
-			int hashLength = HashHelper.Q(hash) / 8;
+			int hashLength = HashHelper.GetHashSize(hash) / 8;
 			int blocks = (length + hashLength - 1) / hashLength;
 			byte[] data = new byte[state.Length];
 			Array.Copy(state, 0, data, 0, state.Length);
@@ -126,7 +126,7 @@ namespace BlobStorage {
 
 		private byte[] HashDerive(byte[] first, byte[] second, byte[] third, byte[] fourth) {
 			byte counter = 1;
-			int hashLength = HashHelper.Q(hash) / 8;
+			int hashLength = HashHelper.GetHashSize(hash) / 8;
 			int blocks = ((seedLength / 8) + hashLength - 1) / hashLength;
 			int offset = 0;
 			byte[] header = new byte[5];
@@ -146,7 +146,7 @@ namespace BlobStorage {
 				int count;
 				if (hashLength + offset > result.Length) count = result.Length - offset; else count = hashLength;
 				hash.TransformFinalBlock((new byte[0]), 0, 0);
-				Array.Copy(HashHelper.H(hash), 0, result, offset, count);
+				Array.Copy(HashHelper.GetHashValue(hash), 0, result, offset, count);
 				offset += count;
 				counter++;
 			}

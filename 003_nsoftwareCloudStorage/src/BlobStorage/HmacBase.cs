@@ -53,12 +53,12 @@ else {
 			innerHash = CreateHashAlgorithm(this.algorithmName);
 			outerHash = CreateHashAlgorithm(this.algorithmName);
 			this.started = false;
-			HashSizeValue = HashHelper.Q(outerHash);
+			HashSizeValue = HashHelper.GetHashSize(outerHash);
 			HashValue = new byte[HashSizeValue / 8];
 		}
 
 		protected virtual HashAlgorithm CreateHashAlgorithm(String hashName) {
-			return HashHelper.k(hashName);
+			return HashHelper.CreateHash(hashName);
 		}
 
 		public override byte[] Key {
@@ -129,11 +129,11 @@ else {
 		protected override byte[] HashFinal() {
 			innerHash.TransformFinalBlock(block, 0, blockOffset);
 			blockOffset = 0;
-			byte[] innerResult = HashHelper.H(innerHash);
+			byte[] innerResult = HashHelper.GetHashValue(innerHash);
 			outerHash.Initialize();
 			outerHash.TransformBlock(this.outerPad, 0, blockSize, this.outerPad, 0);
 			outerHash.TransformFinalBlock(innerResult, 0, innerResult.Length);
-			Array.Copy(HashHelper.H(outerHash), 0, HashValue, 0, HashSizeValue / 8);
+			Array.Copy(HashHelper.GetHashValue(outerHash), 0, HashValue, 0, HashSizeValue / 8);
 			return HashValue;
 		}
 	}

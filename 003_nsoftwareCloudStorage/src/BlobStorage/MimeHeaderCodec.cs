@@ -1922,7 +1922,7 @@ internal class PacketBuffer
 	public void WriteZeros(int length)
 	{
 		EnsureWritableCapacity(length);
-		HashHelper.a(buffer, position, length);
+		HashHelper.Clear(buffer, position, length);
 		position += length;
 		dataLength += length;
 	}

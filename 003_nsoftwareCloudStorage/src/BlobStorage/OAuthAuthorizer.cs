@@ -1306,7 +1306,7 @@ namespace BlobStorage {
       try {
         CertificateHandle certificate = new CertificateHandle(storeType, store, password, subject);
 
-        signature = HashHelper.I(CertificateHelper.U(certificate), ByteSlicer.ToUtf8Bytes(data), "sha256");
+        signature = HashHelper.Sign(CertificateHelper.U(certificate), ByteSlicer.ToUtf8Bytes(data), "sha256");
       } catch (Exception e) {
         throw new MailProtocolException(e, 815, "The JWT signature operation failed: " + MailProtocolException.DescribeError(e));
       }
@@ -1395,7 +1395,7 @@ namespace BlobStorage {
     }
     
     private string CreateCodeChallenge() {
-      this.pkceVerifier = ByteSlicer.ToBase64Url(HashHelper.XB(32));
+      this.pkceVerifier = ByteSlicer.ToBase64Url(HashHelper.GetRandomBytes(32));
       this.pkceVerifier = ByteSlicer.SplitOn(this.pkceVerifier, "=")[0]; //strip off any padding
       // replace '+' with '-'
       this.pkceVerifier = this.pkceVerifier.Replace("+", "-");
@@ -1407,7 +1407,7 @@ namespace BlobStorage {
       } else if (pkceMethod == 2) {
         string challenge = "";
         try {
-          byte[] hash = HashHelper.ii("SHA256", ByteSlicer.GetDefaultBytes(this.pkceVerifier));
+          byte[] hash = HashHelper.ComputePlatformHash("SHA256", ByteSlicer.GetDefaultBytes(this.pkceVerifier));
           challenge = ByteSlicer.ToBase64Url(hash);
         } catch (Exception) {
         }

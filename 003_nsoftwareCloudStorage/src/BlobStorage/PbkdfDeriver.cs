@@ -24,7 +24,7 @@ namespace BlobStorage
 			byte[] output = new byte[total];
 			byte[] previous = new byte[0];
 			int produced = 0;
-			using (HashAlgorithm hash = HashHelper.k(this.hashName))
+			using (HashAlgorithm hash = HashHelper.CreateHash(this.hashName))
 			{
 				while (produced < total)
 				{

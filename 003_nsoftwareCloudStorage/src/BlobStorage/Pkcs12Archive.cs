@@ -189,17 +189,17 @@ internal sealed class Pkcs12Archive {
       }
       SymmetricAlgorithm symmetric;
       if (algorithm.Equals("1.2.840.113549.1.12.1.3") || algorithm.Equals("1.2.840.113549.1.12.1.4")) {
-        symmetric = HashHelper.a("3des");
-        HashHelper.e(symmetric, PaddingMode.PKCS7);
-        HashHelper.G(symmetric, CipherMode.CBC);
+        symmetric = HashHelper.CreateCipher("3des");
+        HashHelper.SetPadding(symmetric, PaddingMode.PKCS7);
+        HashHelper.SetMode(symmetric, CipherMode.CBC);
         decryptor = symmetric.CreateDecryptor(key, iv);
         return decryptor.TransformFinalBlock(data, 0, data.Length);
       }
       if (algorithm.Equals("1.2.840.113549.1.12.1.5") || algorithm.Equals("1.2.840.113549.1.12.1.6")) {
-        symmetric = HashHelper.a("rc2");
-        HashHelper.e(symmetric, PaddingMode.PKCS7);
-        HashHelper.G(symmetric, CipherMode.CBC);
-        HashHelper.m(symmetric, keyBits);
+        symmetric = HashHelper.CreateCipher("rc2");
+        HashHelper.SetPadding(symmetric, PaddingMode.PKCS7);
+        HashHelper.SetMode(symmetric, CipherMode.CBC);
+        HashHelper.SetKeySize(symmetric, keyBits);
         decryptor = symmetric.CreateDecryptor(key, iv);
         return decryptor.TransformFinalBlock(data, 0, data.Length);
       }

@@ -54,7 +54,7 @@ internal sealed class Pkcs12KeyDerivation2 {
   public byte[] DeriveMacKey(int iterations, int length) { return Derive(3, iterations, length); }
 
   private byte[] Derive(byte id, int iterations, int length) {
-    using (HashAlgorithm hash = HashHelper.k(hashName)) {
+    using (HashAlgorithm hash = HashHelper.CreateHash(hashName)) {
       int u = hash.HashSize / 8;
       int v = u > 32 ? 128 : 64;
       byte[] d = new byte[v];

@@ -29,12 +29,12 @@ namespace BlobStorage
 
 		public override void GenerateKey()
 		{
-			KeyValue = HashHelper.XB(KeySizeValue / 8);
+			KeyValue = HashHelper.GetRandomBytes(KeySizeValue / 8);
 		}
 
 		public override void GenerateIV()
 		{
-			IVValue = HashHelper.XB(BlockSizeValue / 8);
+			IVValue = HashHelper.GetRandomBytes(BlockSizeValue / 8);
 		}
 	}
 }

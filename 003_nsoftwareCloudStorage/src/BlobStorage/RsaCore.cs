@@ -66,7 +66,7 @@ namespace BlobStorage
 				Array.Copy(hash.ComputeHash(label ?? new byte[0]), db, hLen);
 				db[db.Length - data.Length - 1] = 1;
 				Array.Copy(data, 0, db, db.Length - data.Length, data.Length);
-				byte[] seed = HashHelper.XB(hLen);
+				byte[] seed = HashHelper.GetRandomBytes(hLen);
 				Xor(db, Mgf1(seed, db.Length, mgfHashAlgorithm ?? hashAlgorithm));
 				Xor(seed, Mgf1(db, hLen, mgfHashAlgorithm ?? hashAlgorithm));
 				Array.Copy(seed, 0, block, 1, hLen);
@@ -153,7 +153,7 @@ namespace BlobStorage
 			int sLen = saltLength < 0 ? hLen : saltLength;
 			int emLen = (emBits + 7) / 8;
 			if (emLen < hLen + sLen + 2) throw new CryptographicException("Encoding error: the key is too short for this hash and salt.");
-			byte[] salt = HashHelper.XB(sLen);
+			byte[] salt = HashHelper.GetRandomBytes(sLen);
 			byte[] h = hash.ComputeHash(Concat(new byte[8], mHash, salt));
 			byte[] db = new byte[emLen - hLen - 1];
 			db[emLen - sLen - hLen - 2] = 1;
@@ -251,7 +251,7 @@ namespace BlobStorage
 
 		private static HashAlgorithm Hash(string name)
 		{
-			return HashHelper.k(name == null || name.Length == 0 ? "SHA1" : name);
+			return HashHelper.CreateHash(name == null || name.Length == 0 ? "SHA1" : name);
 		}
 
 		private static void Xor(byte[] target, byte[] mask)

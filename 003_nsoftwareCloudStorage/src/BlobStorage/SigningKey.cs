@@ -261,7 +261,7 @@ internal class SigningKey : IItemAccessor, IEntryProvider, IContainerProvider, I
         derivation.P("SHA1");
         derivation.r(password);
         int iterations = parameters[1].IntValue();
-        using (SymmetricAlgorithm tripleDes = HashHelper.a("3des")) {
+        using (SymmetricAlgorithm tripleDes = HashHelper.CreateCipher("3des")) {
           plain = tripleDes.CreateDecryptor(derivation.o(iterations, 24), derivation.U(iterations, 8)).TransformFinalBlock(encrypted, 0, encrypted.Length);
         }
       } else {

@@ -429,9 +429,9 @@ namespace BlobStorage
 			}
 			if (useDefault)
 			{
-				return HashHelper.Z(hashName);
+				return HashHelper.CreateHash(hashName);
 			}
-			return HashHelper.k(hashName);
+			return HashHelper.CreateHash(hashName);
 		}
 
 		private void ReportError(int code, string message)
@@ -730,7 +730,7 @@ namespace BlobStorage
 			{
 				if (!this.activeSession.WriteContext.t.pa() && this.activeSession.HasExplicitIv())
 				{
-					byte[] explicitIv = HashHelper.XB(blockSize);
+					byte[] explicitIv = HashHelper.GetRandomBytes(blockSize);
 					plain.WriteBytes(explicitIv);
 				}
 				plain.WriteBytes(data);
@@ -2492,7 +2492,7 @@ namespace BlobStorage
 				this.WriteKeyLog("CLIENT_EARLY_TRAFFIC_SECRET", this.pendingSession.ClientRandom, earlySecret);
 			}
 			this.LogHexDump("Tls13_EarlySecret", earlySecret);
-			byte[] emptyHash = HashHelper.k(cipher.pL()).ComputeHash(ProviderBase.EmptyBytes);
+			byte[] emptyHash = HashHelper.CreateHash(cipher.pL()).ComputeHash(ProviderBase.EmptyBytes);
 			this.LogHexDump("h0", emptyHash);
 			byte[] preHandshakeSecret = earlySecret;
 			preHandshakeSecret = CipherNames.Ow(cipher.pZ(), earlySecret, HostNameMatcher.DerivedLabel, emptyHash, HostNameMatcher.Tls13LabelPrefix);
@@ -3028,7 +3028,7 @@ namespace BlobStorage
 				}
 				else
 				{
-					toVerify = HashHelper.Z(hashName).ComputeHash(messages);
+					toVerify = HashHelper.CreateHash(hashName).ComputeHash(messages);
 				}
 				this.LogHexDump("toVerify", toVerify);
 			}
@@ -3549,7 +3549,7 @@ namespace BlobStorage
 			short minor = (short)(this.pendingSession.OfferedVersion & 255);
 			if (preMasterSecret == null || preMasterSecret[0] != (byte)major || preMasterSecret[1] != (byte)minor)
 			{
-				preMasterSecret = HashHelper.XB(48);
+				preMasterSecret = HashHelper.GetRandomBytes(48);
 				this.FireStatus("Failed to decrypt Client RSA pre-master-secret, generating new random one");
 			}
 			this.GenerateMasterSecret(preMasterSecret);
@@ -4535,7 +4535,7 @@ namespace BlobStorage
 
 		private void SendRsaClientKeyExchange()
 		{
-			byte[] preMasterSecret = HashHelper.XB(48);
+			byte[] preMasterSecret = HashHelper.GetRandomBytes(48);
 			preMasterSecret[0] = (byte)(this.pendingSession.OfferedVersion >> 8);
 			preMasterSecret[1] = (byte)(this.pendingSession.OfferedVersion & 255);
 			PacketBuffer message = this.CreateHandshakeHeader(16);
@@ -4605,7 +4605,7 @@ namespace BlobStorage
 				}
 				else
 				{
-					toSign = ((this.pendingSession.LocalCertificate.aZ() == 1) ? this.pendingSession.TranscriptHash(messages) : HashHelper.Z("SHA1").ComputeHash(messages));
+					toSign = ((this.pendingSession.LocalCertificate.aZ() == 1) ? this.pendingSession.TranscriptHash(messages) : HashHelper.CreateHash("SHA1").ComputeHash(messages));
 				}
 			}
 			this.LogHexDump("Calc certificate verify, toVerify:", toSign);
@@ -4666,8 +4666,8 @@ namespace BlobStorage
 
 		private byte[] ComputeSsl3Hash(byte[] sender, byte[] masterSecret, byte[] messages)
 		{
-			HashAlgorithm md5 = HashHelper.Z("MD5");
-			HashAlgorithm sha1 = HashHelper.Z("SHA1");
+			HashAlgorithm md5 = HashHelper.CreateHash("MD5");
+			HashAlgorithm sha1 = HashHelper.CreateHash("SHA1");
 			PacketBuffer data = new PacketBuffer();
 			data.WriteBytes(messages);
 			if (sender != null)
@@ -4729,7 +4729,7 @@ namespace BlobStorage
 			hash.Initialize();
 			hash.TransformBlock(data, 0, data.Length, data, 0);
 			hash.TransformFinalBlock(pad, 0, pad.Length);
-			return HashHelper.H(hash);
+			return HashHelper.GetHashValue(hash);
 		}
 
 		private byte[] HashOuter(HashAlgorithm hash, byte[] secret, byte[] pad, byte[] innerHash)
@@ -4738,7 +4738,7 @@ namespace BlobStorage
 			hash.TransformBlock(secret, 0, secret.Length, secret, 0);
 			hash.TransformBlock(pad, 0, pad.Length, pad, 0);
 			hash.TransformFinalBlock(innerHash, 0, innerHash.Length);
-			return HashHelper.H(hash);
+			return HashHelper.GetHashValue(hash);
 		}
 
 		private TlsSessionState CreateSession()
@@ -4766,7 +4766,7 @@ namespace BlobStorage
 			}
 			PacketBuffer random = new PacketBuffer();
 			random.WriteUInt32(Clock2.J() / 1000L);
-			random.WriteBytes(HashHelper.XB(28));
+			random.WriteBytes(HashHelper.GetRandomBytes(28));
 			if (this.isClientSide)
 			{
 				session.ClientRandom = random.ToArray();
@@ -4959,7 +4959,7 @@ namespace BlobStorage
 
 		private static byte[] HashBytes(string hashName, byte[] data)
 		{
-			HashAlgorithm hashAlgorithm = HashHelper.Z(hashName);
+			HashAlgorithm hashAlgorithm = HashHelper.CreateHash(hashName);
 			return hashAlgorithm.ComputeHash(data);
 		}
 
@@ -4986,7 +4986,7 @@ namespace BlobStorage
 
 		private byte[] NewSessionId()
 		{
-			return HashHelper.XB(32);
+			return HashHelper.GetRandomBytes(32);
 		}
 
 		private void ClearBytes(byte[] data)

@@ -193,7 +193,7 @@ namespace BlobStorage
 					return HostNameMatcher.Concat(md5.ComputeHash(data), sha1.ComputeHash(data));
 				}
 			}
-			using (HashAlgorithm hash = HashHelper.Z(name))
+			using (HashAlgorithm hash = HashHelper.CreateHash(name))
 			{
 				return hash.ComputeHash(data);
 			}

@@ -477,15 +477,15 @@ namespace BlobStorage
         {
           if (ProviderBase.UseFipsCompliantApi)
           {
-            hashAlgorithm = HashHelper.iN(algorithmName, 2);
+            hashAlgorithm = HashHelper.CreatePlatformHash(algorithmName, 2);
           }
           else if (UsePlatformHash)
           {
-            hashAlgorithm = HashHelper.iN(algorithmName, 3);
+            hashAlgorithm = HashHelper.CreatePlatformHash(algorithmName, 3);
           }
           else
           {
-            hashAlgorithm = HashHelper.iN(algorithmName, 1);
+            hashAlgorithm = HashHelper.CreatePlatformHash(algorithmName, 1);
           }
           hashAlgorithmName = algorithmName;
         }
@@ -575,39 +575,39 @@ namespace BlobStorage
         switch (algorithm)
         {
           case (int)EncryptionAlgorithms.eaAES:
-            return HashHelper.a("aes");
+            return HashHelper.CreateCipher("aes");
           case (int)EncryptionAlgorithms.eaDES:
-            return HashHelper.a("des");
+            return HashHelper.CreateCipher("des");
           case (int)EncryptionAlgorithms.eaIDEA:
-            return HashHelper.a("idea");
+            return HashHelper.CreateCipher("idea");
           case (int)EncryptionAlgorithms.eaRC2:
-            System.Security.Cryptography.SymmetricAlgorithm rc2 = HashHelper.a("rc2");
-            HashHelper.m(rc2, 128);
+            System.Security.Cryptography.SymmetricAlgorithm rc2 = HashHelper.CreateCipher("rc2");
+            HashHelper.SetKeySize(rc2, 128);
             return rc2;
           case (int)EncryptionAlgorithms.eaRC4:
-            System.Security.Cryptography.SymmetricAlgorithm rc4 = HashHelper.a("rc4");
-            HashHelper.m(rc4, 2048);
+            System.Security.Cryptography.SymmetricAlgorithm rc4 = HashHelper.CreateCipher("rc4");
+            HashHelper.SetKeySize(rc4, 2048);
             return rc4;
           case (int)EncryptionAlgorithms.eaChaCha20:
-            return HashHelper.a("chacha20");
+            return HashHelper.CreateCipher("chacha20");
           case (int)EncryptionAlgorithms.eaTripleDES:
-            System.Security.Cryptography.SymmetricAlgorithm tripleDes = HashHelper.a("3des");
-            HashHelper.m(tripleDes, 192);
+            System.Security.Cryptography.SymmetricAlgorithm tripleDes = HashHelper.CreateCipher("3des");
+            HashHelper.SetKeySize(tripleDes, 192);
             return tripleDes;
           case (int)EncryptionAlgorithms.eaBlowfish:
-            System.Security.Cryptography.SymmetricAlgorithm blowfish = HashHelper.a("blowfish");
-            HashHelper.m(blowfish, 448);
+            System.Security.Cryptography.SymmetricAlgorithm blowfish = HashHelper.CreateCipher("blowfish");
+            HashHelper.SetKeySize(blowfish, 448);
             return blowfish;
           case (int)EncryptionAlgorithms.eaTwofish:
-            return HashHelper.a("twofish");
+            return HashHelper.CreateCipher("twofish");
           case (int)EncryptionAlgorithms.eaCast128:
-            return HashHelper.a("cast5");
+            return HashHelper.CreateCipher("cast5");
           case (int)EncryptionAlgorithms.eaXXTEA:
-            return HashHelper.a("xxtea");
+            return HashHelper.CreateCipher("xxtea");
           case (int)EncryptionAlgorithms.eaRijndael:
-            return HashHelper.a("Rijndael");
+            return HashHelper.CreateCipher("Rijndael");
           case (int)EncryptionAlgorithms.eaSalsa20:
-            return HashHelper.a("salsa20");
+            return HashHelper.CreateCipher("salsa20");
           default:
             throw new MailProtocolException(601, "Unsupported algorithm");
         }
@@ -637,8 +637,8 @@ namespace BlobStorage
       if (data == null && GetLength(GetLocalFilePath()) == 0) throw new MailProtocolException(508, "Must provide either a file or data to encrypt/decrypt.");
 
       System.Security.Cryptography.SymmetricAlgorithm algorithm = CreateSymmetricAlgorithm(EncryptionAlgorithm);
-      HashHelper.G(algorithm, System.Security.Cryptography.CipherMode.CBC);
-      HashHelper.e(algorithm, System.Security.Cryptography.PaddingMode.PKCS7);
+      HashHelper.SetMode(algorithm, System.Security.Cryptography.CipherMode.CBC);
+      HashHelper.SetPadding(algorithm, System.Security.Cryptography.PaddingMode.PKCS7);
 
       IStreamAdapter input;
       IStreamAdapter output;
@@ -712,8 +712,8 @@ namespace BlobStorage
 
       try
       {
-        HashHelper.x(algorithm, iv.D());
-        HashHelper.U(algorithm, key.D());
+        HashHelper.SetIV(algorithm, iv.D());
+        HashHelper.SetKey(algorithm, key.D());
       }
       catch (System.Security.Cryptography.CryptographicException)
       {
@@ -755,7 +755,7 @@ namespace BlobStorage
             int produced = 0;
             transformed.e();
 
-            int blockLength = HashHelper.U(algorithm) / 8;
+            int blockLength = HashHelper.GetBlockSize(algorithm) / 8;
 
             if (encrypt)
             {
@@ -883,8 +883,8 @@ namespace BlobStorage
       try
       {
         System.Security.Cryptography.SymmetricAlgorithm algorithm = CreateSymmetricAlgorithm(EncryptionAlgorithm);
-        HashHelper.G(algorithm, System.Security.Cryptography.CipherMode.CBC);
-        HashHelper.e(algorithm, System.Security.Cryptography.PaddingMode.PKCS7);
+        HashHelper.SetMode(algorithm, System.Security.Cryptography.CipherMode.CBC);
+        HashHelper.SetPadding(algorithm, System.Security.Cryptography.PaddingMode.PKCS7);
         return algorithm.CreateDecryptor(key.D(), iv.D());
       }
       catch (System.Exception theE)
@@ -914,8 +914,8 @@ namespace BlobStorage
         {
           System.Security.Cryptography.SymmetricAlgorithm algorithm = CreateSymmetricAlgorithm(EncryptionAlgorithm);
 
-          int keyLength = (int)(HashHelper.n(algorithm) / 8);
-          int ivLength = GetKeySizeBytes(EncryptionAlgorithm, HashHelper.U(algorithm));
+          int keyLength = (int)(HashHelper.GetKeySize(algorithm) / 8);
+          int ivLength = GetKeySizeBytes(EncryptionAlgorithm, HashHelper.GetBlockSize(algorithm));
 
           byte[] keyBytes = new byte[keyLength];
           byte[] ivBytes = new byte[ivLength];
@@ -928,8 +928,8 @@ namespace BlobStorage
           }
           else if (KdfAlgorithm == (int)PasswordKDFAlgorithms.pkAesHash2)
           {
-            byte[] salt = HashHelper.ii("sha256", EncryptionPassword.D());
-            byte[] derived = HashHelper.P(1000, "HMACSHA256", EncryptionPassword.D(), salt, keyLength + ivLength);
+            byte[] salt = HashHelper.ComputePlatformHash("sha256", EncryptionPassword.D());
+            byte[] derived = HashHelper.Pbkdf2(1000, "HMACSHA256", EncryptionPassword.D(), salt, keyLength + ivLength);
             Clock2.T(derived, 0, keyBytes, 0, keyBytes.Length);
             Clock2.T(derived, keyBytes.Length, ivBytes, 0, ivBytes.Length);
           }

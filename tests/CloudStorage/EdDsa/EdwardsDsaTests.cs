@@ -43,7 +43,7 @@ namespace BackEnd.Tests.CloudStorage.EdDsa
 			Assert.Equal(Bytes(signature), dsa.SignData(Bytes(message)));
 
 			// a certificate's public key only, verified as CertificateHelper.VerifySignature does
-			Assert.True(HashHelper.J((object)dsa.ExportKeyParameters(false), Bytes(signature), Bytes(message), (string)null));
+			Assert.True(HashHelper.Verify((object)dsa.ExportKeyParameters(false), Bytes(signature), Bytes(message), (string)null));
 		}
 
 		[Fact]
