@@ -19,21 +19,19 @@ namespace BlobStorage
 		}
 
 		// choose the coding: 1 base64, 2 Q encoding
-		public void f(int codingMode) { mode = codingMode; }
+		public void SetMode(int codingMode) { mode = codingMode; }
 
 		// fold long encoded output into lines
-		public void av(bool fold) { folding = fold; }
+		public void SetFolding(bool fold) { folding = fold; }
 
 		// the data to code
-		public void H(byte[] data) { input = data ?? new byte[0]; }
-		public void S(byte[] data) { input = data ?? new byte[0]; }
+		public void SetInput(byte[] data) { input = data ?? new byte[0]; }
 
 		// the coded result
-		public byte[] y() { return output; }
-		public byte[] P() { return output; }
+		public byte[] GetOutput() { return output; }
 
 		// run: 1 decode, 2 encode
-		public void aa(int action)
+		public void Run(int action)
 		{
 			if (action == 2) output = mode == 1 ? Encode64() : EncodeQ();
 			else output = mode == 1 ? Convert.FromBase64String(Encoding.ASCII.GetString(input).Trim()) : DecodeQ();
@@ -79,13 +77,13 @@ namespace BlobStorage
 			return result.ToArray();
 		}
 	
-		// digest modes (f): 4 SHA-256; whether the digest is given hex-encoded
+		// digest modes (SetMode): 4 SHA-256; whether the digest is given hex-encoded
 		private bool encodeDigest = true;
 
-		public void a(bool encode) { encodeDigest = encode; }
+		public void SetEncodeDigest(bool encode) { encodeDigest = encode; }
 
 		// compute the digest of the input (digest modes)
-		public void r()
+		public void ComputeDigest()
 		{
 			if (mode != 4) throw new MailProtocolException(202, "Unsupported hash algorithm.");
 			using (System.Security.Cryptography.SHA256 sha = System.Security.Cryptography.SHA256.Create())
@@ -95,14 +93,14 @@ namespace BlobStorage
 			}
 		}
 
-		// transport (MIME: MimeMessage): stream coding of a part's body, from ptn to pto
-		public IStreamAdapter ptn { get; set; }
-		public IStreamAdapter pto { get; set; }
+		// transport (MIME: MimeMessage): stream coding of a part's body, from InputStream to OutputStream
+		public IStreamAdapter InputStream { get; set; }
+		public IStreamAdapter OutputStream { get; set; }
 
 		private bool uuencoded = false;
 
 		// quoted-printable decoding; invalid escapes are kept as they are when asked to
-		public void ad(bool ignoreInvalid)
+		public void DecodeQuotedPrintable(bool ignoreInvalid)
 		{
 			byte[] data = ReadAll();
 			MemoryStream result = new MemoryStream();
@@ -140,7 +138,7 @@ namespace BlobStorage
 		}
 
 		// base64 decoding
-		public void Ty()
+		public void DecodeBase64()
 		{
 			string text = Encoding.ASCII.GetString(ReadAll());
 			StringBuilder clean = new StringBuilder(text.Length);
@@ -158,13 +156,13 @@ namespace BlobStorage
 			}
 		}
 
-		// uuencoding: U() chooses it, Td() decodes
-		public void U()
+		// uuencoding: UseUuencoding() chooses it, DecodeUuencoded() decodes
+		public void UseUuencoding()
 		{
 			uuencoded = true;
 		}
 
-		public void Td()
+		public void DecodeUuencoded()
 		{
 			if (!uuencoded) throw new MailProtocolException(202, "Unsupported encoding.");
 			string[] lines = Encoding.ASCII.GetString(ReadAll()).Replace("\r", "").Split('\n');
@@ -192,7 +190,7 @@ namespace BlobStorage
 		}
 
 		// quoted-printable encoding, lines of at most 76 characters
-		public void TG()
+		public void EncodeQuotedPrintable()
 		{
 			byte[] data = ReadAll();
 			StringBuilder text = new StringBuilder();
@@ -221,7 +219,7 @@ namespace BlobStorage
 		}
 
 		// base64 encoding, lines of 76 characters
-		public void TE()
+		public void EncodeBase64()
 		{
 			string text = Convert.ToBase64String(ReadAll(), Base64FormattingOptions.InsertLineBreaks);
 			WriteAll(Encoding.ASCII.GetBytes(text));
@@ -232,13 +230,13 @@ namespace BlobStorage
 			MemoryStream data = new MemoryStream();
 			byte[] buffer = new byte[65536];
 			int count;
-			while ((count = ptn.Read(buffer)) > 0) data.Write(buffer, 0, count);
+			while ((count = InputStream.Read(buffer)) > 0) data.Write(buffer, 0, count);
 			return data.ToArray();
 		}
 
 		private void WriteAll(byte[] data)
 		{
-			pto.Write(data, 0, data.Length);
+			OutputStream.Write(data, 0, data.Length);
 		}
 	}
 }

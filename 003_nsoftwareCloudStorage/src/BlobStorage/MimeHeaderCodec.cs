@@ -203,8 +203,8 @@ namespace BlobStorage
 				*/
 
 				Base64Coder eb = new Base64Coder(null, new object());
-				eb.f(1);
-				eb.av(false);
+				eb.SetMode(1);
+				eb.SetFolding(false);
 
 				int m = 0;
 				
@@ -252,10 +252,10 @@ namespace BlobStorage
 						else
 							mm -= 2;
 
-						eb.H(ByteSlicer.GetCharsetBytes(ByteSlicer.Slice(d, m, mm), e));
-						eb.aa(2);
+						eb.SetInput(ByteSlicer.GetCharsetBytes(ByteSlicer.Slice(d, m, mm), e));
+						eb.Run(2);
 						
-						byte[] bs = eb.y();
+						byte[] bs = eb.GetOutput();
 
 						o.AppendRange(bla, 0, bla.Length);
 						o.AppendRange(bs, 0, bs.Length);
@@ -428,11 +428,11 @@ namespace BlobStorage
                         x = x.Replace('_', ' ');
                     }
 
-                    t.S(ByteSlicer.ToBytes(x));
-                    t.f(mode);
-                    t.aa(1);
+                    t.SetInput(ByteSlicer.ToBytes(x));
+                    t.SetMode(mode);
+                    t.Run(1);
 
-                    s += ByteSlicer.GetCharsetString(t.P(), charset);
+                    s += ByteSlicer.GetCharsetString(t.GetOutput(), charset);
                 }
                 catch (Exception)
                 {

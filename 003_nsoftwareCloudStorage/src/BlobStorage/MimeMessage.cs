@@ -431,14 +431,14 @@ internal sealed class MimeMessage : ITimeoutSettings
 				closeSource = false;
 				break;
 			}
-			coder.ptn = new LimitedStream(source, part.ContentOffset, part.ContentLength, closeSource);
+			coder.InputStream = new LimitedStream(source, part.ContentOffset, part.ContentLength, closeSource);
 			FileFormatDetector tempFile = null;
 			if ( toFile )
 			{
 				try
 				{
 					tempFile = FileFormatDetector.V(tempFilePath);
-					coder.pto = (IStreamAdapter)(Stream)new BufferingStream((IStreamAdapter)(new FileBackedStream(tempFile)));
+					coder.OutputStream = (IStreamAdapter)(Stream)new BufferingStream((IStreamAdapter)(new FileBackedStream(tempFile)));
 				}
 				catch ( System.IO.IOException )
 				{
@@ -447,29 +447,29 @@ internal sealed class MimeMessage : ITimeoutSettings
 			}
 			else
 			{
-				coder.pto = new MemoryOutputStream();
+				coder.OutputStream = new MemoryOutputStream();
 			}
 			try
 			{
 				switch ( part.GetEncodingIndex() )
 				{
 				case 1:
-					coder.ad(ignoreInvalidQPEncoding);
+					coder.DecodeQuotedPrintable(ignoreInvalidQPEncoding);
 					break;
 				case 2:
-					coder.Ty();
+					coder.DecodeBase64();
 					break;
 				case 5:
-					coder.U();
-					coder.Td();
+					coder.UseUuencoding();
+					coder.DecodeUuencoded();
 					break;
 				default:
 					int count;
 					byte[] buffer = new byte[65536];
 
-					while ( ( count = coder.ptn.Read(buffer)) > 0 ) 
+					while ( ( count = coder.InputStream.Read(buffer)) > 0 ) 
 					{
-						coder.pto.Write(buffer, 0, count);
+						coder.OutputStream.Write(buffer, 0, count);
 					}
 					break;
 				} // end of switch
@@ -485,24 +485,24 @@ internal sealed class MimeMessage : ITimeoutSettings
 			else
 			{
 
-				part.Content = ((MemoryOutputStream)coder.pto).V();
+				part.Content = ((MemoryOutputStream)coder.OutputStream).V();
 			}
 		}
 		finally
 		{
-			if ( coder.ptn != null && 6 != lastAction )
+			if ( coder.InputStream != null && 6 != lastAction )
 			{
 				try
 				{
-					coder.ptn.Close();
+					coder.InputStream.Close();
 				}
 				catch ( IOException ) {}
 			}
-			if ( coder.pto != null )
+			if ( coder.OutputStream != null )
 			{
 				try
 				{
-					coder.pto.Close();
+					coder.OutputStream.Close();
 				}
 				catch ( IOException ) {}
 			}
@@ -518,8 +518,8 @@ internal sealed class MimeMessage : ITimeoutSettings
 
 				}
 			}
-			coder.ptn = null;
-			coder.pto = null;
+			coder.InputStream = null;
+			coder.OutputStream = null;
 		}
 	}
 
@@ -768,8 +768,8 @@ internal sealed class MimeMessage : ITimeoutSettings
 
 			int length = part.GetContentLength();
 			int share = (int)(( (long)length * 100 ) / totalLength);
-			coder.ptn = new ProgressStream3(source, length, progressBase, progressBase + share, this, SyncRoot);
-			coder.pto = output;
+			coder.InputStream = new ProgressStream3(source, length, progressBase, progressBase + share, this, SyncRoot);
+			coder.OutputStream = output;
 
 			progressBase += share;
 			try
@@ -777,17 +777,17 @@ internal sealed class MimeMessage : ITimeoutSettings
 				switch ( part.GetEncodingIndex() )
 				{
 				case 1:
-					coder.TG();
+					coder.EncodeQuotedPrintable();
 					break;
 				case 2:
-					coder.TE();
+					coder.EncodeBase64();
 					break;
 				default:
 					int count;
 					byte[] buffer = new byte[20000];
-					while ( ( count = coder.ptn.Read(buffer)) > 0 )
+					while ( ( count = coder.InputStream.Read(buffer)) > 0 )
 					{
-						coder.pto.Write(buffer, 0, count);
+						coder.OutputStream.Write(buffer, 0, count);
 					}
 					break;
 				}
@@ -799,16 +799,16 @@ internal sealed class MimeMessage : ITimeoutSettings
 		}
 		finally
 		{
-			if ( coder.ptn != null )
+			if ( coder.InputStream != null )
 			{
 				try
 				{
-					coder.ptn.Close();
+					coder.InputStream.Close();
 				}
 				catch ( IOException ) {}
 			}
-			coder.ptn = null;
-			coder.pto = null;
+			coder.InputStream = null;
+			coder.OutputStream = null;
 		}
 	}
 

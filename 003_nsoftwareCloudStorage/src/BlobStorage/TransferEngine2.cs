@@ -947,20 +947,20 @@ namespace BlobStorage
     protected internal void DeriveKeyWithHash(byte[] input, TextBuffer result)
     {
       Base64Coder deriver = new Base64Coder(null, ((ProviderBase)this).SyncRoot);
-      deriver.a(false);
-      deriver.S(input);
-      deriver.f((int)KDFAlgorithms.hkSHA256);
+      deriver.SetEncodeDigest(false);
+      deriver.SetInput(input);
+      deriver.SetMode((int)KDFAlgorithms.hkSHA256);
 
       try
       {
-        deriver.r();
+        deriver.ComputeDigest();
       }
       catch (MailProtocolException)
       {
         result.T(ProviderBase.EmptyBytes);
         return;
       }
-      result.T(deriver.P());
+      result.T(deriver.GetOutput());
     }
 
     protected internal void EnsureLocalFileExists()
