@@ -117,9 +117,9 @@ namespace BlobStorage
 				expanded[31] &= 63;
 				expanded[31] |= 64;
 				ScalarValue point = new ScalarValue();
-				EncodingOps.Ty(ref point, expanded);
+				EncodingOps.Ed25519MultiplyBase(ref point, expanded);
 				this.N = new byte[32];
-				EncodingOps.U(this.N, point);
+				EncodingOps.Ed25519Encode(this.N, point);
 			}
 			else if (this.U())
 			{
@@ -129,25 +129,25 @@ namespace BlobStorage
 				expanded[0] &= 252;
 				expanded[55] |= 128;
 				uint[] scalar = new uint[14];
-				EncodingOps.rm(ref scalar, expanded);
+				EncodingOps.Ed448DecodeScalar(ref scalar, expanded);
 				EdwardsPoint point = new EdwardsPoint();
-				EncodingOps.rQ(point, scalar);
+				EncodingOps.Ed448MultiplyBase(point, scalar);
 				this.N = new byte[57];
-				EncodingOps.TC(this.N, point);
+				EncodingOps.Ed448Encode(this.N, point);
 			}
 			else if (this.W())
 			{
 				byte[] basePoint = new byte[32];
 				basePoint[0] = 9;
 				this.N = new byte[32];
-				EncodingOps.r(this.s, basePoint, this.N);
+				EncodingOps.X25519(this.s, basePoint, this.N);
 			}
 			else if (this.J())
 			{
 				byte[] basePoint = new byte[56];
 				basePoint[0] = 5;
 				this.N = new byte[56];
-				EncodingOps.Bw(this.s, basePoint, this.N);
+				EncodingOps.X448(this.s, basePoint, this.N);
 			}
 			else
 			{
@@ -176,8 +176,8 @@ namespace BlobStorage
 				if (this.s != null && this.s.Length != (this.J() ? 56 : this.n())) return false;
 				ScalarValue point = new ScalarValue();
 				EdwardsPoint edwardsPoint = new EdwardsPoint();
-				if (this.o() && !EncodingOps.TP(ref point, this.N)) return false;
-				if (this.U() && !EncodingOps.To(ref edwardsPoint, this.N)) return false;
+				if (this.o() && !EncodingOps.Ed25519Decode(ref point, this.N)) return false;
+				if (this.U() && !EncodingOps.Ed448Decode(ref edwardsPoint, this.N)) return false;
 				if (!strict || this.s == null) return true;
 				EdKeyParameters derived = new EdKeyParameters();
 				derived.a(this, true);

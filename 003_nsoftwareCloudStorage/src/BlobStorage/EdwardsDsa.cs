@@ -286,12 +286,12 @@ namespace BlobStorage {
         public static byte[] DeriveSecret(byte[] privateKey, EdKeyParameters peerKey, bool applyCofactor) {
             if (peerKey.W()) {
                 byte[] shared = new byte[32];
-                EncodingOps.r(privateKey, peerKey.N, shared);
+                EncodingOps.X25519(privateKey, peerKey.N, shared);
                 return shared;
             }
             if (peerKey.J()) {
                 byte[] shared = new byte[56];
-                EncodingOps.Bw(privateKey, peerKey.N, shared);
+                EncodingOps.X448(privateKey, peerKey.N, shared);
                 return shared;
             }
             EdCurveParameters curve = peerKey.k();
@@ -403,16 +403,16 @@ namespace BlobStorage {
             sha.TransformBlock(expanded, 32, 32, expanded, 32);
             sha.TransformFinalBlock(message, offset, count);
             byte[] nonce = HashHelper.GetHashValue(sha);
-            EncodingOps.m(nonce);
-            EncodingOps.Ty(ref noncePoint, nonce);
-            EncodingOps.U(signature, noncePoint);
+            EncodingOps.Ed25519ReduceScalar(nonce);
+            EncodingOps.Ed25519MultiplyBase(ref noncePoint, nonce);
+            EncodingOps.Ed25519Encode(signature, noncePoint);
             sha.Initialize();
             sha.TransformBlock(signature, 0, 32, signature, 0);
             sha.TransformBlock(publicKey, 0, 32, publicKey, 0);
             sha.TransformFinalBlock(message, offset, count);
             byte[] challenge = HashHelper.GetHashValue(sha);
-            EncodingOps.m(challenge);
-            EncodingOps.B(signature, 32, challenge, expanded, nonce);
+            EncodingOps.Ed25519ReduceScalar(challenge);
+            EncodingOps.Ed25519ComputeS(signature, 32, challenge, expanded, nonce);
         }
 
         private static void SignEd25519Ctx(byte[] message, int offset, int count, byte[] context, byte[] publicKey, byte[] privateKey, byte[] signature) {
@@ -432,9 +432,9 @@ namespace BlobStorage {
             sha.TransformBlock(expanded, 32, 32, expanded, 32);
             sha.TransformFinalBlock(message, offset, count);
             byte[] nonce = HashHelper.GetHashValue(sha);
-            EncodingOps.m(nonce);
-            EncodingOps.Ty(ref noncePoint, nonce);
-            EncodingOps.U(signature, noncePoint);
+            EncodingOps.Ed25519ReduceScalar(nonce);
+            EncodingOps.Ed25519MultiplyBase(ref noncePoint, nonce);
+            EncodingOps.Ed25519Encode(signature, noncePoint);
             sha.Initialize();
             sha.TransformBlock(Ed25519ContextPrefix, 0, Ed25519ContextPrefix.Length, Ed25519ContextPrefix, 0);
             sha.TransformBlock(lengthPrefix, 0, lengthPrefix.Length, lengthPrefix, 0);
@@ -443,8 +443,8 @@ namespace BlobStorage {
             sha.TransformBlock(publicKey, 0, 32, publicKey, 0);
             sha.TransformFinalBlock(message, offset, count);
             byte[] challenge = HashHelper.GetHashValue(sha);
-            EncodingOps.m(challenge);
-            EncodingOps.B(signature, 32, challenge, expanded, nonce);
+            EncodingOps.Ed25519ReduceScalar(challenge);
+            EncodingOps.Ed25519ComputeS(signature, 32, challenge, expanded, nonce);
         }
 
         private static void SignEd25519Ph(byte[] message, int offset, int count, bool prehashed, byte[] context, byte[] publicKey, byte[] privateKey, byte[] signature) {
@@ -473,9 +473,9 @@ namespace BlobStorage {
             sha.TransformBlock(expanded, 32, 32, expanded, 32);
             sha.TransformFinalBlock(prehash, 0, prehash.Length);
             byte[] nonce = HashHelper.GetHashValue(sha);
-            EncodingOps.m(nonce);
-            EncodingOps.Ty(ref noncePoint, nonce);
-            EncodingOps.U(signature, noncePoint);
+            EncodingOps.Ed25519ReduceScalar(nonce);
+            EncodingOps.Ed25519MultiplyBase(ref noncePoint, nonce);
+            EncodingOps.Ed25519Encode(signature, noncePoint);
             sha.Initialize();
             sha.TransformBlock(Ed25519PrehashPrefix, 0, Ed25519PrehashPrefix.Length, Ed25519PrehashPrefix, 0);
             sha.TransformBlock(lengthPrefix, 0, lengthPrefix.Length, lengthPrefix, 0);
@@ -484,8 +484,8 @@ namespace BlobStorage {
             sha.TransformBlock(publicKey, 0, 32, publicKey, 0);
             sha.TransformFinalBlock(prehash, 0, prehash.Length);
             byte[] challenge = HashHelper.GetHashValue(sha);
-            EncodingOps.m(challenge);
-            EncodingOps.B(signature, 32, challenge, expanded, nonce);
+            EncodingOps.Ed25519ReduceScalar(challenge);
+            EncodingOps.Ed25519ComputeS(signature, 32, challenge, expanded, nonce);
         }
 
         private static bool VerifyEd25519(byte[] message, int offset, int count, byte[] publicKey, byte[] signature) {
@@ -494,7 +494,7 @@ namespace BlobStorage {
             ScalarValue publicPoint = new ScalarValue();
             CurvePoint checkPoint = new CurvePoint();
             HashAlgorithm sha = HashHelper.CreateHash("SHA512");
-            if ((signature[63] & 224) != 0 || !EncodingOps.TP(ref publicPoint, publicKey)) {
+            if ((signature[63] & 224) != 0 || !EncodingOps.Ed25519Decode(ref publicPoint, publicKey)) {
                 return false;
             }
             byte[] sValue = new byte[32];
@@ -503,10 +503,10 @@ namespace BlobStorage {
             sha.TransformBlock(publicKey, 0, 32, publicKey, 0);
             sha.TransformFinalBlock(message, offset, count);
             byte[] challenge = HashHelper.GetHashValue(sha);
-            EncodingOps.m(challenge);
-            EncodingOps.B(ref checkPoint, challenge, publicPoint, sValue);
+            EncodingOps.Ed25519ReduceScalar(challenge);
+            EncodingOps.Ed25519ComputeCheck(ref checkPoint, challenge, publicPoint, sValue);
             byte[] encoded = new byte[32];
-            EncodingOps.J(encoded, checkPoint);
+            EncodingOps.Ed25519Encode(encoded, checkPoint);
             for (int i = 0; i < 32; i++) {
                 if (!(encoded[i] == signature[i])) return false;
             }
@@ -520,7 +520,7 @@ namespace BlobStorage {
             ScalarValue publicPoint = new ScalarValue();
             CurvePoint checkPoint = new CurvePoint();
             HashAlgorithm sha = HashHelper.CreateHash("SHA512");
-            if ((signature[63] & 224) != 0 || !EncodingOps.TP(ref publicPoint, publicKey)) {
+            if ((signature[63] & 224) != 0 || !EncodingOps.Ed25519Decode(ref publicPoint, publicKey)) {
                 return false;
             }
             byte[] sValue = new byte[32];
@@ -533,10 +533,10 @@ namespace BlobStorage {
             sha.TransformBlock(publicKey, 0, 32, publicKey, 0);
             sha.TransformFinalBlock(message, offset, count);
             byte[] challenge = HashHelper.GetHashValue(sha);
-            EncodingOps.m(challenge);
-            EncodingOps.B(ref checkPoint, challenge, publicPoint, sValue);
+            EncodingOps.Ed25519ReduceScalar(challenge);
+            EncodingOps.Ed25519ComputeCheck(ref checkPoint, challenge, publicPoint, sValue);
             byte[] encoded = new byte[32];
-            EncodingOps.J(encoded, checkPoint);
+            EncodingOps.Ed25519Encode(encoded, checkPoint);
             for (int i = 0; i < 32; i++) {
                 if (!(encoded[i] == signature[i])) return false;
             }
@@ -549,7 +549,7 @@ namespace BlobStorage {
             if (context.Length > 255) throw new CryptographicException("Bad context parameter length");
             ScalarValue publicPoint = new ScalarValue();
             CurvePoint checkPoint = new CurvePoint();
-            if ((signature[63] & 224) != 0 || !EncodingOps.TP(ref publicPoint, publicKey)) return false;
+            if ((signature[63] & 224) != 0 || !EncodingOps.Ed25519Decode(ref publicPoint, publicKey)) return false;
             HashAlgorithm sha = HashHelper.CreateHash("SHA512");
             byte[] prehash;
             if (prehashed) {
@@ -570,10 +570,10 @@ namespace BlobStorage {
             sha.TransformBlock(publicKey, 0, 32, publicKey, 0);
             sha.TransformFinalBlock(prehash, 0, prehash.Length);
             byte[] challenge = HashHelper.GetHashValue(sha);
-            EncodingOps.m(challenge);
-            EncodingOps.B(ref checkPoint, challenge, publicPoint, sValue);
+            EncodingOps.Ed25519ReduceScalar(challenge);
+            EncodingOps.Ed25519ComputeCheck(ref checkPoint, challenge, publicPoint, sValue);
             byte[] encoded = new byte[32];
-            EncodingOps.J(encoded, checkPoint);
+            EncodingOps.Ed25519Encode(encoded, checkPoint);
             for (int i = 0; i < 32; i++) {
                 if (!(encoded[i] == signature[i])) return false;
             }
@@ -591,7 +591,7 @@ namespace BlobStorage {
             expanded[0] = (byte)(expanded[0] & 252);
             expanded[55] = (byte)(expanded[55] | 128);
             uint[] secretScalar = new uint[14];
-            EncodingOps.rm(ref secretScalar, expanded);
+            EncodingOps.Ed448DecodeScalar(ref secretScalar, expanded);
             shake.Initialize();
             shake.a(912);
             shake.TransformBlock(Ed448Prefix, 0, Ed448Prefix.Length, Ed448Prefix, 0);
@@ -602,9 +602,9 @@ namespace BlobStorage {
             shake.TransformFinalBlock(message, offset, count);
             byte[] nonceHash = HashHelper.GetHashValue(shake);
             uint[] nonceScalar = new uint[14];
-            EncodingOps.BY(ref nonceScalar, nonceHash, nonceHash.Length);
-            EncodingOps.rQ(noncePoint, nonceScalar);
-            EncodingOps.TC(signature, noncePoint);
+            EncodingOps.Ed448ReduceScalar(ref nonceScalar, nonceHash, nonceHash.Length);
+            EncodingOps.Ed448MultiplyBase(noncePoint, nonceScalar);
+            EncodingOps.Ed448Encode(signature, noncePoint);
             shake.Initialize();
             shake.a(912);
             shake.TransformBlock(Ed448Prefix, 0, Ed448Prefix.Length, Ed448Prefix, 0);
@@ -615,10 +615,10 @@ namespace BlobStorage {
             shake.TransformFinalBlock(message, offset, count);
             byte[] challengeHash = HashHelper.GetHashValue(shake);
             uint[] challengeScalar = new uint[14];
-            EncodingOps.BY(ref challengeScalar, challengeHash, challengeHash.Length);
-            EncodingOps.i(ref nonceScalar, 14, challengeScalar, 14, secretScalar, 14, -1);
+            EncodingOps.Ed448ReduceScalar(ref challengeScalar, challengeHash, challengeHash.Length);
+            EncodingOps.Ed448MultiplyAdd(ref nonceScalar, 14, challengeScalar, 14, secretScalar, 14, -1);
             byte[] sBytes = new byte[56];
-            EncodingOps.Bl(ref sBytes, nonceScalar, 56);
+            EncodingOps.Ed448ScalarToBytes(ref sBytes, nonceScalar, 56);
             Array.Copy(sBytes, 0, signature, 57, 56);
             signature[113] = 0;
         }
@@ -644,7 +644,7 @@ namespace BlobStorage {
             expanded[0] = (byte)(expanded[0] & 252);
             expanded[55] = (byte)(expanded[55] | 128);
             uint[] secretScalar = new uint[14];
-            EncodingOps.rm(ref secretScalar, expanded);
+            EncodingOps.Ed448DecodeScalar(ref secretScalar, expanded);
             shake.Initialize();
             shake.a(912);
             shake.TransformBlock(Ed448PrehashPrefix, 0, Ed448PrehashPrefix.Length, Ed448PrehashPrefix, 0);
@@ -655,9 +655,9 @@ namespace BlobStorage {
             shake.TransformFinalBlock(prehash, 0, prehash.Length);
             byte[] nonceHash = HashHelper.GetHashValue(shake);
             uint[] nonceScalar = new uint[14];
-            EncodingOps.BY(ref nonceScalar, nonceHash, nonceHash.Length);
-            EncodingOps.rQ(noncePoint, nonceScalar);
-            EncodingOps.TC(signature, noncePoint);
+            EncodingOps.Ed448ReduceScalar(ref nonceScalar, nonceHash, nonceHash.Length);
+            EncodingOps.Ed448MultiplyBase(noncePoint, nonceScalar);
+            EncodingOps.Ed448Encode(signature, noncePoint);
             shake.Initialize();
             shake.a(912);
             shake.TransformBlock(Ed448PrehashPrefix, 0, Ed448PrehashPrefix.Length, Ed448PrehashPrefix, 0);
@@ -668,10 +668,10 @@ namespace BlobStorage {
             shake.TransformFinalBlock(prehash, 0, prehash.Length);
             byte[] challengeHash = HashHelper.GetHashValue(shake);
             uint[] challengeScalar = new uint[14];
-            EncodingOps.BY(ref challengeScalar, challengeHash, challengeHash.Length);
-            EncodingOps.i(ref nonceScalar, 14, challengeScalar, 14, secretScalar, 14, -1);
+            EncodingOps.Ed448ReduceScalar(ref challengeScalar, challengeHash, challengeHash.Length);
+            EncodingOps.Ed448MultiplyAdd(ref nonceScalar, 14, challengeScalar, 14, secretScalar, 14, -1);
             byte[] sBytes = new byte[56];
-            EncodingOps.Bl(ref sBytes, nonceScalar, 56);
+            EncodingOps.Ed448ScalarToBytes(ref sBytes, nonceScalar, 56);
             Array.Copy(sBytes, 0, signature, 57, 56);
             signature[113] = 0;
         }
@@ -686,13 +686,13 @@ namespace BlobStorage {
             RadixPoint rCached = new RadixPoint();
             EdwardsPoint publicPoint = new EdwardsPoint();
             EdwardsPoint rPoint = new EdwardsPoint();
-            if (!(signature[113] == 0 && EncodingOps.To(ref publicPoint, publicKey)) || !EncodingOps.To(ref rPoint, signature)) {
+            if (!(signature[113] == 0 && EncodingOps.Ed448Decode(ref publicPoint, publicKey)) || !EncodingOps.Ed448Decode(ref rPoint, signature)) {
                 return false;
             }
             byte[] sBytes = new byte[57];
             uint[] sScalar = new uint[14];
             Array.Copy(signature, 57, sBytes, 0, 57);
-            if (EncodingOps.rm(ref sScalar, sBytes) == 0u) {
+            if (EncodingOps.Ed448DecodeScalar(ref sScalar, sBytes) == 0u) {
                 return false;
             }
             ShakeDigest shake = new ShakeDigest();
@@ -706,16 +706,16 @@ namespace BlobStorage {
             shake.TransformFinalBlock(message, offset, count);
             byte[] challengeHash = HashHelper.GetHashValue(shake);
             uint[] challengeScalar = new uint[14];
-            EncodingOps.BY(ref challengeScalar, challengeHash, challengeHash.Length);
-            EncodingOps.BH(ref expected, sScalar, 448);
-            EncodingOps.rs(ref accumulated, publicPoint);
-            EncodingOps.rh(ref accumulated, challengeScalar);
-            EncodingOps.rs(ref rProjective, rPoint);
-            EncodingOps.rP(ref rCached, rProjective);
-            EncodingOps.rT(ref accumulated, rCached);
-            EncodingOps.Tr(expected);
-            EncodingOps.Tr(accumulated);
-            return EncodingOps.rn(accumulated, expected);
+            EncodingOps.Ed448ReduceScalar(ref challengeScalar, challengeHash, challengeHash.Length);
+            EncodingOps.Ed448MultiplyBase(ref expected, sScalar, 448);
+            EncodingOps.Ed448Load(ref accumulated, publicPoint);
+            EncodingOps.Ed448Multiply(ref accumulated, challengeScalar);
+            EncodingOps.Ed448Load(ref rProjective, rPoint);
+            EncodingOps.Ed448ToAddend(ref rCached, rProjective);
+            EncodingOps.Ed448Add(ref accumulated, rCached);
+            EncodingOps.Ed448Normalize(expected);
+            EncodingOps.Ed448Normalize(accumulated);
+            return EncodingOps.Ed448SamePoint(accumulated, expected);
         }
 
         private static bool VerifyEd448Ph(byte[] message, int offset, int count, bool prehashed, byte[] context, byte[] publicKey, byte[] signature) {
@@ -728,11 +728,11 @@ namespace BlobStorage {
             RadixPoint rCached = new RadixPoint();
             EdwardsPoint publicPoint = new EdwardsPoint();
             EdwardsPoint rPoint = new EdwardsPoint();
-            if (!(signature[113] == 0 && EncodingOps.To(ref publicPoint, publicKey)) || !EncodingOps.To(ref rPoint, signature)) return false;
+            if (!(signature[113] == 0 && EncodingOps.Ed448Decode(ref publicPoint, publicKey)) || !EncodingOps.Ed448Decode(ref rPoint, signature)) return false;
             byte[] sBytes = new byte[57];
             uint[] sScalar = new uint[14];
             Array.Copy(signature, 57, sBytes, 0, 57);
-            if (EncodingOps.rm(ref sScalar, sBytes) == 0u) return false;
+            if (EncodingOps.Ed448DecodeScalar(ref sScalar, sBytes) == 0u) return false;
             ShakeDigest shake = new ShakeDigest();
             byte[] prehash;
             if (prehashed) {
@@ -754,16 +754,16 @@ namespace BlobStorage {
             shake.TransformFinalBlock(prehash, 0, prehash.Length);
             byte[] challengeHash = HashHelper.GetHashValue(shake);
             uint[] challengeScalar = new uint[14];
-            EncodingOps.BY(ref challengeScalar, challengeHash, challengeHash.Length);
-            EncodingOps.BH(ref expected, sScalar, 448);
-            EncodingOps.rs(ref accumulated, publicPoint);
-            EncodingOps.rh(ref accumulated, challengeScalar);
-            EncodingOps.rs(ref rProjective, rPoint);
-            EncodingOps.rP(ref rCached, rProjective);
-            EncodingOps.rT(ref accumulated, rCached);
-            EncodingOps.Tr(expected);
-            EncodingOps.Tr(accumulated);
-            return EncodingOps.rn(accumulated, expected);
+            EncodingOps.Ed448ReduceScalar(ref challengeScalar, challengeHash, challengeHash.Length);
+            EncodingOps.Ed448MultiplyBase(ref expected, sScalar, 448);
+            EncodingOps.Ed448Load(ref accumulated, publicPoint);
+            EncodingOps.Ed448Multiply(ref accumulated, challengeScalar);
+            EncodingOps.Ed448Load(ref rProjective, rPoint);
+            EncodingOps.Ed448ToAddend(ref rCached, rProjective);
+            EncodingOps.Ed448Add(ref accumulated, rCached);
+            EncodingOps.Ed448Normalize(expected);
+            EncodingOps.Ed448Normalize(accumulated);
+            return EncodingOps.Ed448SamePoint(accumulated, expected);
         }
 
         private static byte[] EmptyContext = new byte[0];

@@ -124,30 +124,30 @@ namespace BlobStorage {
         // ---- Ed25519
 
         // h (a 64-byte hash) = h mod L, in its first 32 bytes
-        public static void m(byte[] hash) {
+        public static void Ed25519ReduceScalar(byte[] hash) {
             byte[] reduced = ToLittleEndian(Mod(FromLittleEndian(hash, 0, hash.Length), L25519), 32);
             Array.Clear(hash, 0, hash.Length);
             Array.Copy(reduced, hash, 32);
         }
 
         // point = [scalar]B
-        public static void Ty(ref ScalarValue point, byte[] scalar) {
+        public static void Ed25519MultiplyBase(ref ScalarValue point, byte[] scalar) {
             point.P = Multiply(FromLittleEndian(scalar, 0, 32), B25519, -1, D25519, P25519);
         }
 
         // the encoding of point into the first 32 bytes of output
-        public static void U(byte[] output, ScalarValue point) {
+        public static void Ed25519Encode(byte[] output, ScalarValue point) {
             Array.Copy(Encode(point.P, P25519, 32), output, 32);
         }
 
         // S = (r + k * a) mod L into signature at offset; a the first 32 bytes of the expanded key
-        public static void B(byte[] signature, int offset, byte[] challenge, byte[] expandedKey, byte[] nonce) {
+        public static void Ed25519ComputeS(byte[] signature, int offset, byte[] challenge, byte[] expandedKey, byte[] nonce) {
             BigInteger s = Mod(FromLittleEndian(nonce, 0, 32) + FromLittleEndian(challenge, 0, 32) * FromLittleEndian(expandedKey, 0, 32), L25519);
             Array.Copy(ToLittleEndian(s, 32), 0, signature, offset, 32);
         }
 
         // point = the decoded public key; false where it is no point of the curve
-        public static bool TP(ref ScalarValue point, byte[] publicKey) {
+        public static bool Ed25519Decode(ref ScalarValue point, byte[] publicKey) {
             BigInteger[] decoded = Decode(publicKey, 32, -1, D25519, P25519);
             if (decoded == null) return false;
             point.P = decoded;
@@ -155,54 +155,54 @@ namespace BlobStorage {
         }
 
         // result = [s]B - [k]A
-        public static void B(ref CurvePoint result, byte[] challenge, ScalarValue publicPoint, byte[] s) {
+        public static void Ed25519ComputeCheck(ref CurvePoint result, byte[] challenge, ScalarValue publicPoint, byte[] s) {
             BigInteger[] ka = Multiply(FromLittleEndian(challenge, 0, 32), publicPoint.P, -1, D25519, P25519);
             BigInteger[] negated = { Mod(-ka[0], P25519), ka[1], ka[2] };
             result.P = Add(Multiply(FromLittleEndian(s, 0, 32), B25519, -1, D25519, P25519), negated, -1, D25519, P25519);
         }
 
         // the encoding of point into the first 32 bytes of output
-        public static void J(byte[] output, CurvePoint point) {
+        public static void Ed25519Encode(byte[] output, CurvePoint point) {
             Array.Copy(Encode(point.P, P25519, 32), output, 32);
         }
 
         // ---- Ed448
 
         // scalar = the first 56 bytes; nonzero where the bytes are a canonical scalar (below L, byte 56 zero)
-        public static uint rm(ref uint[] scalar, byte[] data) {
+        public static uint Ed448DecodeScalar(ref uint[] scalar, byte[] data) {
             BigInteger value = FromLittleEndian(data, 0, 56);
             scalar = ToWords(value, 14);
             return (data.Length <= 56 || data[56] == 0) && value < L448 ? 1u : 0u;
         }
 
         // scalar = the first length bytes of hash mod L
-        public static void BY(ref uint[] scalar, byte[] hash, int length) {
+        public static void Ed448ReduceScalar(ref uint[] scalar, byte[] hash, int length) {
             scalar = ToWords(Mod(FromLittleEndian(hash, 0, length), L448), 14);
         }
 
         // point = [scalar]B
-        public static void rQ(EdwardsPoint point, uint[] scalar) {
+        public static void Ed448MultiplyBase(EdwardsPoint point, uint[] scalar) {
             point.P = Multiply(FromWords(scalar, scalar.Length), B448, 1, D448, P448);
         }
 
         // the encoding of point into the first 57 bytes of output
-        public static void TC(byte[] output, EdwardsPoint point) {
+        public static void Ed448Encode(byte[] output, EdwardsPoint point) {
             Array.Copy(Encode(point.P, P448, 57), output, 57);
         }
 
         // r = (r + k * a) mod L; resultWords -1 keeps r's length
-        public static void i(ref uint[] r, int rWords, uint[] k, int kWords, uint[] a, int aWords, int resultWords) {
+        public static void Ed448MultiplyAdd(ref uint[] r, int rWords, uint[] k, int kWords, uint[] a, int aWords, int resultWords) {
             BigInteger value = Mod(FromWords(r, rWords) + FromWords(k, kWords) * FromWords(a, aWords), L448);
             r = ToWords(value, resultWords < 0 ? r.Length : resultWords);
         }
 
         // output = length little-endian bytes of scalar
-        public static void Bl(ref byte[] output, uint[] scalar, int length) {
+        public static void Ed448ScalarToBytes(ref byte[] output, uint[] scalar, int length) {
             Array.Copy(ToLittleEndian(FromWords(scalar, scalar.Length), length), output, length);
         }
 
         // point = the decoded first 57 bytes of data; false where they are no point of the curve
-        public static bool To(ref EdwardsPoint point, byte[] data) {
+        public static bool Ed448Decode(ref EdwardsPoint point, byte[] data) {
             BigInteger[] decoded = Decode(data, 57, 1, D448, P448);
             if (decoded == null) return false;
             point.P = decoded;
@@ -210,39 +210,39 @@ namespace BlobStorage {
         }
 
         // point = [scalar]B, scalar of bits bits
-        public static void BH(ref ProjectivePoint point, uint[] scalar, int bits) {
+        public static void Ed448MultiplyBase(ref ProjectivePoint point, uint[] scalar, int bits) {
             BigInteger value = FromWords(scalar, scalar.Length) & ((BigInteger.One << bits) - 1);
             point.P = Multiply(value, B448, 1, D448, P448);
         }
 
         // point = source
-        public static void rs(ref ProjectivePoint point, EdwardsPoint source) {
+        public static void Ed448Load(ref ProjectivePoint point, EdwardsPoint source) {
             point.P = (BigInteger[])source.P.Clone();
         }
 
         // point = [scalar]point
-        public static void rh(ref ProjectivePoint point, uint[] scalar) {
+        public static void Ed448Multiply(ref ProjectivePoint point, uint[] scalar) {
             point.P = Multiply(FromWords(scalar, scalar.Length), point.P, 1, D448, P448);
         }
 
         // addend = point
-        public static void rP(ref RadixPoint addend, ProjectivePoint point) {
+        public static void Ed448ToAddend(ref RadixPoint addend, ProjectivePoint point) {
             addend.P = (BigInteger[])point.P.Clone();
         }
 
         // point = point + addend
-        public static void rT(ref ProjectivePoint point, RadixPoint addend) {
+        public static void Ed448Add(ref ProjectivePoint point, RadixPoint addend) {
             point.P = Add(point.P, addend.P, 1, D448, P448);
         }
 
         // scale point to Z = 1
-        public static void Tr(ProjectivePoint point) {
+        public static void Ed448Normalize(ProjectivePoint point) {
             BigInteger zInverse = BigInteger.ModPow(point.P[2], P448 - 2, P448);
             point.P = new BigInteger[] { point.P[0] * zInverse % P448, point.P[1] * zInverse % P448, BigInteger.One };
         }
 
         // whether both are the same point
-        public static bool rn(ProjectivePoint first, ProjectivePoint second) {
+        public static bool Ed448SamePoint(ProjectivePoint first, ProjectivePoint second) {
             return Same(first.P, second.P, P448);
         }
 
@@ -276,7 +276,7 @@ namespace BlobStorage {
         }
 
         // X25519(privateKey, peerKey) into shared (32 bytes)
-        public static void r(byte[] privateKey, byte[] peerKey, byte[] shared) {
+        public static void X25519(byte[] privateKey, byte[] peerKey, byte[] shared) {
             byte[] k = new byte[32];
             Array.Copy(privateKey, k, 32);
             k[0] &= 248;
@@ -290,7 +290,7 @@ namespace BlobStorage {
         }
 
         // X448(privateKey, peerKey) into shared (56 bytes)
-        public static void Bw(byte[] privateKey, byte[] peerKey, byte[] shared) {
+        public static void X448(byte[] privateKey, byte[] peerKey, byte[] shared) {
             byte[] k = new byte[56];
             Array.Copy(privateKey, k, 56);
             k[0] &= 252;
