@@ -442,16 +442,16 @@ namespace BlobStorage {
             BuildResourceUrl("/copy", resourceId, url);
 
             ConfigurePrimary();
-            base.primaryWriter.MF();
+            base.primaryWriter.WriteStartObject();
             WriteStringWithType("name", newName, 2);
-            base.primaryWriter.y("parent");
-            base.primaryWriter.MF();
+            base.primaryWriter.WritePropertyName("parent");
+            base.primaryWriter.WriteStartObject();
             WriteString("id", this.StripIdPrefix((GetLength(parentId) > 0) ? parentId : "d:0"));
-            base.primaryWriter.MN();
+            base.primaryWriter.WriteEndObject();
             WriteStringWithType("version", isFile ? versionId.n() : "", 2);
-            base.primaryWriter.MN();
+            base.primaryWriter.WriteEndObject();
 
-            SendRequestText(url.n(), 2, base.primaryWriter.hA());
+            SendRequestText(url.n(), 2, base.primaryWriter.GetOutputData());
 
             return this.ParseCreatedId(isFile);
         }
@@ -462,15 +462,15 @@ namespace BlobStorage {
             ValidateResourceId("ParentId", parentId, false, true, true);
 
             ConfigurePrimary();
-            base.primaryWriter.MF();
+            base.primaryWriter.WriteStartObject();
             WriteString("name", folderName);
-            base.primaryWriter.y("parent");
-            base.primaryWriter.MF();
+            base.primaryWriter.WritePropertyName("parent");
+            base.primaryWriter.WriteStartObject();
             WriteString("id", this.StripIdPrefix((GetLength(parentId) > 0) ? parentId : "d:0"));
-            base.primaryWriter.MN();
-            base.primaryWriter.MN();
+            base.primaryWriter.WriteEndObject();
+            base.primaryWriter.WriteEndObject();
 
-            SendRequestText("https://api.box.com/2.0/folders", 2, base.primaryWriter.hA());
+            SendRequestText("https://api.box.com/2.0/folders", 2, base.primaryWriter.GetOutputData());
 
             return this.ParseCreatedId(false);
         }
@@ -678,16 +678,16 @@ namespace BlobStorage {
             BuildResourceUrl("", fileId, url);
 
             ConfigurePrimary();
-            base.primaryWriter.MF();
-            base.primaryWriter.y("lock");
-            base.primaryWriter.MF();
+            base.primaryWriter.WriteStartObject();
+            base.primaryWriter.WritePropertyName("lock");
+            base.primaryWriter.WriteStartObject();
             WriteString("type", "lock");
             WriteStringWithType("expires_at", expiresAt, 2);
             this.BuildRequest("is_download_prevented", !allowDownload);
-            base.primaryWriter.MN();
-            base.primaryWriter.MN();
+            base.primaryWriter.WriteEndObject();
+            base.primaryWriter.WriteEndObject();
 
-            SendRequestText(url.n(), 5, base.primaryWriter.hA());
+            SendRequestText(url.n(), 5, base.primaryWriter.GetOutputData());
         }
 
         public void MoveResource(string resourceId, string parentId, string newName)
@@ -735,24 +735,24 @@ namespace BlobStorage {
             BuildResourceUrl("", resourceId, url);
 
             ConfigurePrimary();
-            base.primaryWriter.MF();
+            base.primaryWriter.WriteStartObject();
             WriteStringWithType("name", newName, 2);
             if (GetLength(parentId) > 0)
             {
-                base.primaryWriter.y("parent");
-                base.primaryWriter.MF();
+                base.primaryWriter.WritePropertyName("parent");
+                base.primaryWriter.WriteStartObject();
                 WriteString("id", this.StripIdPrefix(parentId));
-                base.primaryWriter.MN();
+                base.primaryWriter.WriteEndObject();
             }
-            base.primaryWriter.MN();
+            base.primaryWriter.WriteEndObject();
 
-            if (CompareOrdinal("{}", base.primaryWriter.hA()) == 0)
+            if (CompareOrdinal("{}", base.primaryWriter.GetOutputData()) == 0)
             {
                 ConfigurePrimary();
                 omitContentType = true;
             }
 
-            SendRequestText(url.n(), 2, base.primaryWriter.hA());
+            SendRequestText(url.n(), 2, base.primaryWriter.GetOutputData());
         }
 
         public void RemoveSharedLink(string resourceId)
@@ -867,7 +867,7 @@ namespace BlobStorage {
         {
             TextBuffer value = new TextBuffer();
 
-            base.primaryWriter.MF();
+            base.primaryWriter.WriteStartObject();
             this.FormatOperation(item.GetMaxItems(), value);
             WriteString("op", value.n());
             value.k("/");
@@ -878,7 +878,7 @@ namespace BlobStorage {
                 case 1:     // add
                 case 2:     // replace
                 case 6:     // test
-                    base.primaryWriter.y("value");
+                    base.primaryWriter.WritePropertyName("value");
                     WriteMetadataValue(item, plainValues);
                     break;
                 case 3:     // copy
@@ -888,7 +888,7 @@ namespace BlobStorage {
                     WriteString("from", value.n());
                     break;
             }
-            base.primaryWriter.MN();
+            base.primaryWriter.WriteEndObject();
         }
 
         private void WriteMetadataValue(ListFilter item, bool plainValues)
@@ -903,7 +903,7 @@ namespace BlobStorage {
             else
             {
                 int valueType = !plainValues && item.GetSkip() == 1 ? 3 : 2;
-                base.primaryWriter.I(item.GetContentType(), valueType);
+                base.primaryWriter.WriteValue(item.GetContentType(), valueType);
             }
         }
 
@@ -960,11 +960,11 @@ namespace BlobStorage {
             IntList2 sentItems = new IntList2();
             if (patch)
             {
-                base.primaryWriter.Mv();
+                base.primaryWriter.WriteStartArray();
             }
             else
             {
-                base.primaryWriter.MF();
+                base.primaryWriter.WriteStartObject();
             }
 
             if (patch && metadataUpdateOrder.e() > 0)
@@ -999,7 +999,7 @@ namespace BlobStorage {
                         }
                         else
                         {
-                            base.primaryWriter.y(item.GetPrefix());
+                            base.primaryWriter.WritePropertyName(item.GetPrefix());
                             WriteMetadataValue(item, isGlobalProperties);
                         }
                         sentItems.Add(i);
@@ -1009,14 +1009,14 @@ namespace BlobStorage {
 
             if (patch)
             {
-                base.primaryWriter.Mh();
+                base.primaryWriter.WriteEndArray();
             }
             else
             {
-                base.primaryWriter.MN();
+                base.primaryWriter.WriteEndObject();
             }
 
-            if (CompareOrdinal("[]", base.primaryWriter.hA()) == 0) throw new MailProtocolException(701, "No valid metadata item modification operations to send.");
+            if (CompareOrdinal("[]", base.primaryWriter.GetOutputData()) == 0) throw new MailProtocolException(701, "No valid metadata item modification operations to send.");
 
             TextBuffer savedContentType = new TextBuffer();
             savedContentType.k(GetContentType());
@@ -1027,7 +1027,7 @@ namespace BlobStorage {
                 {
                     SetContentType("application/json-patch+json");
                 }
-                SendRequestText(url.n(), patch ? 5 : 2, base.primaryWriter.hA());
+                SendRequestText(url.n(), patch ? 5 : 2, base.primaryWriter.GetOutputData());
 
                 for (int i = 0; i < sentItems.GetCount(); i++)
                 {
@@ -1541,7 +1541,7 @@ namespace BlobStorage {
             template.k(base.GetText());
 
             this.SetAuthorizationValue(path);
-            for (JsonItem node = base.secondaryWriter.hz().S(); node != null; node = node.c())
+            for (JsonItem node = base.secondaryWriter.GetCurrentNode().S(); node != null; node = node.c())
             {
                 if (this.ComparePrefix("$", node.a(), 1) != 0)
                 {
@@ -1833,7 +1833,7 @@ namespace BlobStorage {
                 }
                 SendRequestText(url.n(), 1, "");
 
-                base.secondaryWriter.e(true);
+                base.secondaryWriter.SetShowXText(true);
                 if (!TryReadString("/json/entries", page)) throw new MailProtocolException(600, "Failed to commit resumable upload.");
 
                 page.a(page.Nr('[') + 1, page.Ng(']'));
@@ -1893,7 +1893,7 @@ namespace BlobStorage {
                 if (!resuming)
                 {
                     ConfigurePrimary();
-                    base.primaryWriter.MF();
+                    base.primaryWriter.WriteStartObject();
                     if (!update)
                     {
                         WriteString(chunked ? "file_name" : "name", item.GetEndpoint());
@@ -1912,14 +1912,14 @@ namespace BlobStorage {
                         if (!update)
                         {
                             WriteStringWithType("content_created_at", clientCreatedTime.n(), 2);
-                            base.primaryWriter.y("parent");
-                            base.primaryWriter.MF();
+                            base.primaryWriter.WritePropertyName("parent");
+                            base.primaryWriter.WriteStartObject();
                             WriteString("id", this.StripIdPrefix(item.GetGroup()));
-                            base.primaryWriter.MN();
+                            base.primaryWriter.WriteEndObject();
                         }
                     }
-                    base.primaryWriter.MN();
-                    attributes.k(base.primaryWriter.hA());
+                    base.primaryWriter.WriteEndObject();
+                    attributes.k(base.primaryWriter.GetOutputData());
                     if (attributes.Nx("{}"))
                     {
                         attributes.o(); // do not provide a blank JSON ('{}') string
@@ -1971,24 +1971,24 @@ namespace BlobStorage {
 
                     // commit the resumable upload
                     ConfigurePrimary();
-                    base.primaryWriter.MF();
+                    base.primaryWriter.WriteStartObject();
                     if (clientModifiedTime.e() > 0)
                     {
-                        base.primaryWriter.y("attributes");
-                        base.primaryWriter.MF();
+                        base.primaryWriter.WritePropertyName("attributes");
+                        base.primaryWriter.WriteStartObject();
                         WriteString("content_modified_at", clientModifiedTime.n());
-                        base.primaryWriter.MN();
+                        base.primaryWriter.WriteEndObject();
                     }
-                    base.primaryWriter.y("parts");
-                    base.primaryWriter.Mv();
-                    base.primaryWriter.W(digest.n());
-                    base.primaryWriter.Mh();
-                    base.primaryWriter.MN();
+                    base.primaryWriter.WritePropertyName("parts");
+                    base.primaryWriter.WriteStartArray();
+                    base.primaryWriter.WriteRaw(digest.n());
+                    base.primaryWriter.WriteEndArray();
+                    base.primaryWriter.WriteEndObject();
 
                     url.k(resumeUrl.n());
                     url.x("/commit");
                     rawUrl = true;
-                    SendRequestText(url.n(), 2, base.primaryWriter.hA());
+                    SendRequestText(url.n(), 2, base.primaryWriter.GetOutputData());
                 }
                 else
                 {
@@ -2042,15 +2042,15 @@ namespace BlobStorage {
             TextBuffer value = new TextBuffer();
 
             ConfigurePrimary();
-            base.primaryWriter.MF();
+            base.primaryWriter.WriteStartObject();
 
             value.k(this.StripIdPrefix(item.GetGroup()));
             if (value.e() > 0)
             {
-                base.primaryWriter.y("parent");
-                base.primaryWriter.MF();
+                base.primaryWriter.WritePropertyName("parent");
+                base.primaryWriter.WriteStartObject();
                 WriteString("id", value.n());
-                base.primaryWriter.MN();
+                base.primaryWriter.WriteEndObject();
             }
 
             if (nameOnly)
@@ -2073,7 +2073,7 @@ namespace BlobStorage {
                     WriteStringWithType("sync_state", value.n(), 2);
                 }
             }
-            base.primaryWriter.MN();
+            base.primaryWriter.WriteEndObject();
 
             TextBuffer url = new TextBuffer();
             TextBuffer headers = new TextBuffer();
@@ -2093,7 +2093,7 @@ namespace BlobStorage {
                 SetOtherHeaders(headers.n());
                 AddExtraHeader("fields", resourceFields.n());
 
-                SendRequestText(url.n(), 5, base.primaryWriter.hA());
+                SendRequestText(url.n(), 5, base.primaryWriter.GetOutputData());
             }
             finally
             {
@@ -2107,7 +2107,7 @@ namespace BlobStorage {
             // Helper subroutine to create and retrieve or remove a shared link.
 
             ConfigurePrimary();
-            base.primaryWriter.MF();
+            base.primaryWriter.WriteStartObject();
 
             if (remove)
             {
@@ -2117,8 +2117,8 @@ namespace BlobStorage {
             {
                 TextBuffer access = new TextBuffer();
                 this.FormatLinkAccess(createLinkAccess, access);
-                base.primaryWriter.y("shared_link");
-                base.primaryWriter.MF();
+                base.primaryWriter.WritePropertyName("shared_link");
+                base.primaryWriter.WriteStartObject();
                 WriteString("access", access.n());
                 WriteStringWithType("unshared_at", linkExpiration.n(), 2);
 
@@ -2133,22 +2133,22 @@ namespace BlobStorage {
 
                 if (!(createLinkAccess == 2))
                 {
-                    base.primaryWriter.y("permissions");
-                    base.primaryWriter.MF();
+                    base.primaryWriter.WritePropertyName("permissions");
+                    base.primaryWriter.WriteStartObject();
                     this.BuildRequest("can_download", createLinkAllowDownloads);
-                    base.primaryWriter.MN();
+                    base.primaryWriter.WriteEndObject();
                 }
 
-                base.primaryWriter.MN();
+                base.primaryWriter.WriteEndObject();
             }
-            base.primaryWriter.MN();
+            base.primaryWriter.WriteEndObject();
             TextBuffer url = new TextBuffer();
 
             BuildResourceUrl("", resourceId, url);
             AddExtraHeader("fields", "shared_link");
 
             rawUrl = true;
-            SendRequestText(url.n(), 5, base.primaryWriter.hA());
+            SendRequestText(url.n(), 5, base.primaryWriter.GetOutputData());
         }
 
         private void UploadMultipart(string url, string fileName, string etag, TextBuffer attributes, string localFile)
@@ -2383,9 +2383,9 @@ namespace BlobStorage {
             ConfigureSecondary();
             try
             {
-                base.secondaryWriter.U(response.n());
-                base.secondaryWriter.MK();
-                base.secondaryWriter.P("/json/code");
+                base.secondaryWriter.SetInput(response.n());
+                base.secondaryWriter.Process();
+                base.secondaryWriter.SetXPath("/json/code");
                 message.y("Server Error [%s]", new object[] { base.GetText() });
                 if (base.HasPath("/json/message"))
                 {

@@ -567,13 +567,13 @@ namespace BlobStorage
             AddExtraHeader("supportsAllDrives", "true");
 
             ConfigurePrimary();
-            base.primaryWriter.MF();
+            base.primaryWriter.WriteStartObject();
             base.WriteString("name", newName);
             this.WriteArrayOptional("parents", parents, 2);
             base.WriteStringWithType("modifiedTime", clientModifiedTime.n(), 2);
-            base.primaryWriter.MN();
+            base.primaryWriter.WriteEndObject();
 
-            SendRequestText(path.n(), 2, base.primaryWriter.hA());
+            SendRequestText(path.n(), 2, base.primaryWriter.GetOutputData());
 
             base.SetAuthorizationValue("/json/id");
             return base.GetText();
@@ -589,7 +589,7 @@ namespace BlobStorage
             AddExtraHeader("supportsAllDrives", "true");
 
             ConfigurePrimary();
-            base.primaryWriter.MF();
+            base.primaryWriter.WriteStartObject();
             base.WriteString("kind", "drive#file");
             base.WriteString("name", name);
             base.WriteString("mimeType", "application/vnd.google-apps.folder");
@@ -608,8 +608,8 @@ namespace BlobStorage
                 base.WriteStringWithType("starred", resource.PP() ? "true" : "", 4);
             }
 
-            base.primaryWriter.MN();
-            SendRequestText("/drive/v3/files", 2, base.primaryWriter.hA());
+            base.primaryWriter.WriteEndObject();
+            SendRequestText("/drive/v3/files", 2, base.primaryWriter.GetOutputData());
             base.SetAuthorizationValue("/json/id");
             return base.GetText();
         }
@@ -622,11 +622,11 @@ namespace BlobStorage
             AddExtraHeader("requestId", requestId);
 
             ConfigurePrimary();
-            base.primaryWriter.MF();
+            base.primaryWriter.WriteStartObject();
             base.WriteString("kind", "drive#drive");
             base.WriteString("name", name);
-            base.primaryWriter.MN();
-            SendRequestText("/drive/v3/drives", 2, base.primaryWriter.hA());
+            base.primaryWriter.WriteEndObject();
+            SendRequestText("/drive/v3/drives", 2, base.primaryWriter.GetOutputData());
 
             base.SetAuthorizationValue("/json/id");
             return base.GetText();
@@ -1244,13 +1244,13 @@ namespace BlobStorage
             AddExtraHeaderStringIf(useDomainAdminAccess, "useDomainAdminAccess", "true");
 
             ConfigurePrimary();
-            base.primaryWriter.MF();
+            base.primaryWriter.WriteStartObject();
             base.WriteStringWithType("name", name, 2);
 
             if (setRestrictions != 0 || unsetRestrictions != 0)
             {
-                base.primaryWriter.y("restrictions");
-                base.primaryWriter.MF();
+                base.primaryWriter.WritePropertyName("restrictions");
+                base.primaryWriter.WriteStartObject();
 
                 int changed = setRestrictions | unsetRestrictions;
 
@@ -1266,12 +1266,12 @@ namespace BlobStorage
                 if (HasFlag(changed, 8))
                     this.BuildRequest("driveMembersOnly", HasFlag(setRestrictions, 8));
 
-                base.primaryWriter.MN();
+                base.primaryWriter.WriteEndObject();
             }
 
-            base.primaryWriter.MN();
+            base.primaryWriter.WriteEndObject();
 
-            SendRequestText(path.n(), 7, base.primaryWriter.hA());
+            SendRequestText(path.n(), 7, base.primaryWriter.GetOutputData());
         }
 
         public void WriteStringWithType(string resourceId, string permissionId, int role)
@@ -1341,7 +1341,7 @@ namespace BlobStorage
                 AddExtraHeaderStringIf(transferOwnership, "transferOwnership", "true");
 
                 TextBuffer value = new TextBuffer();
-                base.primaryWriter.MF();
+                base.primaryWriter.WriteStartObject();
 
                 this.FormatRole(permission.W(), value);
                 base.WriteString("role", value.n());
@@ -1364,7 +1364,7 @@ namespace BlobStorage
                     }
                 }
 
-                base.primaryWriter.MN();
+                base.primaryWriter.WriteEndObject();
             }
 
             int method;
@@ -1375,7 +1375,7 @@ namespace BlobStorage
             else
                 method = 6;
 
-            SendRequestText(path.n(), method, base.primaryWriter.hA());
+            SendRequestText(path.n(), method, base.primaryWriter.GetOutputData());
             permission.hj(0);
 
             if (action == 1)
@@ -1389,7 +1389,7 @@ namespace BlobStorage
         private void BuildResourceMetadata(string name, string mimeType, DriveFile resource, bool update)
         {
             ConfigurePrimary();
-            base.primaryWriter.MF();
+            base.primaryWriter.WriteStartObject();
             base.WriteString("kind", "drive#file");
             base.WriteString("name", name);
             base.WriteStringWithType("mimeType", mimeType, 2);
@@ -1419,7 +1419,7 @@ namespace BlobStorage
                 base.WriteStringWithType("createdTime", clientCreatedTime.n(), 2);
 
             base.WriteStringWithType("modifiedTime", clientModifiedTime.n(), 2);
-            base.primaryWriter.MN();
+            base.primaryWriter.WriteEndObject();
         }
 
         private void DownloadContent(string resourceId, long size)
@@ -1759,12 +1759,12 @@ namespace BlobStorage
             // A client modified time is sent along in the same request.
             if (clientModifiedTime.e() > 0)
             {
-                base.primaryWriter.MF();
+                base.primaryWriter.WriteStartObject();
                 base.WriteStringWithType("modifiedTime", clientModifiedTime.n(), 2);
-                base.primaryWriter.MN();
+                base.primaryWriter.WriteEndObject();
             }
 
-            SendRequestText(path.n(), 7, base.primaryWriter.hA());
+            SendRequestText(path.n(), 7, base.primaryWriter.GetOutputData());
         }
 
         // Read the response data and store the results.
@@ -2177,7 +2177,7 @@ namespace BlobStorage
 
             try
             {
-                SendRequestBytes(path.n(), (GetLength(resourceId) == 0) ? 2 : 7, base.primaryWriter.hA(), false);
+                SendRequestBytes(path.n(), (GetLength(resourceId) == 0) ? 2 : 7, base.primaryWriter.GetOutputData(), false);
             }
             finally
             {
@@ -2249,7 +2249,7 @@ namespace BlobStorage
 
                     AddExtraHeader("supportsAllDrives", "true");
 
-                    SendRequestText(path.n(), update ? 7 : 2, base.primaryWriter.hA());
+                    SendRequestText(path.n(), update ? 7 : 2, base.primaryWriter.GetOutputData());
                 }
                 else
                 {
@@ -2294,11 +2294,11 @@ namespace BlobStorage
             AddExtraHeader("fields", "id,trashed");
 
             ConfigurePrimary();
-            base.primaryWriter.MF();
+            base.primaryWriter.WriteStartObject();
             this.BuildRequest("trashed", trashed);
-            base.primaryWriter.MN();
+            base.primaryWriter.WriteEndObject();
 
-            SendRequestText(path.n(), 7, base.primaryWriter.hA());
+            SendRequestText(path.n(), 7, base.primaryWriter.GetOutputData());
         }
 
         // Maps a Google document type to its export MIME type and file extension.
@@ -2694,11 +2694,11 @@ namespace BlobStorage
 
             try
             {
-                secondaryWriter.U(response.n());
-                secondaryWriter.MK();
-                secondaryWriter.P("/json/error/message");
+                secondaryWriter.SetInput(response.n());
+                secondaryWriter.Process();
+                secondaryWriter.SetXPath("/json/error/message");
 
-                message.k(secondaryWriter.Mb());
+                message.k(secondaryWriter.GetXText());
             }
             catch (Exception)
             {

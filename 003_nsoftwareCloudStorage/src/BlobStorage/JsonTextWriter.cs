@@ -61,11 +61,6 @@ namespace BlobStorage
 		{
 			Data = value;
 		}
-
-		public void U(string value)
-		{
-			SetInput(value);
-		}
 		public string GetOutputData()
 		{
 			return OutputData.ToString();
@@ -103,11 +98,6 @@ namespace BlobStorage
 		public void SetXPath(string value)
 		{
 			document.vw(value);
-		}
-
-		public void P(string value)
-		{
-			SetXPath(value);
 		}
 
 		public string GetXPath()
@@ -153,11 +143,6 @@ namespace BlobStorage
 			closeOutputStream = false;
 			document.G();
 			statestack.ClearScopes();
-		}
-
-		public void MK()
-		{
-			Process();
 		}
 
 		public void Process()
@@ -759,40 +744,6 @@ namespace BlobStorage
 
 		#endregion
 
-		#region Googledrive, Onedrive, Sharepoint (DriveClient, OneDriveClient, CoreClient) call these under other names
-
-		public void MF()
-		{
-			WriteStartObject();
-		}
-
-		public void MN()
-		{
-			WriteEndObject();
-		}
-
-		public void y(string name)
-		{
-			WritePropertyName(name);
-		}
-
-		public void gC(string name, string value, int type)
-		{
-			WriteProperty(name, value, type);
-		}
-
-		public string hA()
-		{
-			return GetOutputData();
-		}
-
-		public string Mb()
-		{
-			return GetXText();
-		}
-
-		#endregion
-
 		#region Dropbox (FileSystemCore) names of the writer and reader members
 
 		public void StartProperty(string name)
@@ -827,40 +778,6 @@ namespace BlobStorage
 		public string GetValue()
 		{
 			return GetXText();
-		}
-
-		#endregion
-
-		#region Box (BoxApiClient2) names of the writer and reader members
-
-		public void I(string value, int type)
-		{
-			WriteValue(value, type);
-		}
-
-		public void Mv()
-		{
-			WriteStartArray();
-		}
-
-		public void Mh()
-		{
-			WriteEndArray();
-		}
-
-		public void W(string value)
-		{
-			WriteRaw(value);
-		}
-
-		public JsonItem hz()
-		{
-			return GetCurrentNode();
-		}
-
-		public void e(bool value)
-		{
-			SetShowXText(value);
 		}
 
 		#endregion

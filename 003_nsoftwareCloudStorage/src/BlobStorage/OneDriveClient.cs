@@ -400,19 +400,19 @@ namespace BlobStorage {
 			this.BuildItemUrl("children", "", url);
 			UpdateConflictBehavior();
 			ConfigurePrimary();
-			base.primaryWriter.MF();
-			base.primaryWriter.gC("@microsoft.graph.conflictBehavior", renameIfExists ? "rename" : "fail", 2);
-			base.primaryWriter.gC("name", z, 2);
+			base.primaryWriter.WriteStartObject();
+			base.primaryWriter.WriteProperty("@microsoft.graph.conflictBehavior", renameIfExists ? "rename" : "fail", 2);
+			base.primaryWriter.WriteProperty("name", z, 2);
 			if (clientCreatedTime.e() > 0 || this.clientModifiedTime.e() > 0) {
-				base.primaryWriter.y("fileSystemInfo");
-				base.primaryWriter.MF();
+				base.primaryWriter.WritePropertyName("fileSystemInfo");
+				base.primaryWriter.WriteStartObject();
 				base.WriteStringWithType("createdDateTime", clientCreatedTime.n(), 2);
 				base.WriteStringWithType("lastModifiedDateTime", this.clientModifiedTime.n(), 2);
-				base.primaryWriter.MN();
+				base.primaryWriter.WriteEndObject();
 			}
-			base.primaryWriter.gC("folder", "{}", 0);
-			base.primaryWriter.MN();
-			SendRequestText(url.n(), 2, base.primaryWriter.hA());
+			base.primaryWriter.WriteProperty("folder", "{}", 0);
+			base.primaryWriter.WriteEndObject();
+			SendRequestText(url.n(), 2, base.primaryWriter.GetOutputData());
 			base.SetAuthorizationValue("/json/id");
 			return GetText();
 		}
@@ -422,11 +422,11 @@ namespace BlobStorage {
 			TextBuffer url = new TextBuffer();
 			this.BuildItemUrl("createLink", "", url);
 			ConfigurePrimary();
-			base.primaryWriter.MF();
-			base.primaryWriter.gC("type", z ? "view" : "edit", 2);
-			base.primaryWriter.gC("scope", createLinkScope.n(), 2);
-			base.primaryWriter.MN();
-			SendRequestText(url.n(), 2, base.primaryWriter.hA());
+			base.primaryWriter.WriteStartObject();
+			base.primaryWriter.WriteProperty("type", z ? "view" : "edit", 2);
+			base.primaryWriter.WriteProperty("scope", createLinkScope.n(), 2);
+			base.primaryWriter.WriteEndObject();
+			SendRequestText(url.n(), 2, base.primaryWriter.GetOutputData());
 			base.SetAuthorizationValue("/json/link/webUrl");
 			return GetText();
 		}
@@ -747,8 +747,8 @@ namespace BlobStorage {
 			this.BuildItemUrl(copy ? "copy" : "", "", url);
 			UpdateConflictBehavior();
 			ConfigurePrimary();
-			base.primaryWriter.MF();
-			base.primaryWriter.gC("@microsoft.graph.conflictBehavior", conflictBehavior.n(), 2);
+			base.primaryWriter.WriteStartObject();
+			base.primaryWriter.WriteProperty("@microsoft.graph.conflictBehavior", conflictBehavior.n(), 2);
 			if (copy) {
 				base.WriteStringWithType("name", newName, 2);
 			}
@@ -757,10 +757,10 @@ namespace BlobStorage {
 				TextBuffer savedDriveId = new TextBuffer();
 				TextBuffer parentId = new TextBuffer();
 				parentId.k(z);
-				base.primaryWriter.y("parentReference");
-				base.primaryWriter.MF();
+				base.primaryWriter.WritePropertyName("parentReference");
+				base.primaryWriter.WriteStartObject();
 				if (copy && copyToDrive.e() > 0) {
-					base.primaryWriter.gC("driveId", copyToDrive.n(), 2);
+					base.primaryWriter.WriteProperty("driveId", copyToDrive.n(), 2);
 					savedDriveId.k(driveId.n());
 					driveId.k(copyToDrive.n());
 				}
@@ -771,14 +771,14 @@ namespace BlobStorage {
 					if (copy && copyToDrive.e() > 0) driveId.k(savedDriveId.n());
 				}
 
-				base.primaryWriter.gC("id", parentId.n(), 2);
-				base.primaryWriter.MN();
+				base.primaryWriter.WriteProperty("id", parentId.n(), 2);
+				base.primaryWriter.WriteEndObject();
 			}
 
-			base.primaryWriter.MN();
+			base.primaryWriter.WriteEndObject();
 			try {
 				SetOtherHeaders(headers.n());
-				SendRequestText(url.n(), copy ? 2 : 7, base.primaryWriter.hA());
+				SendRequestText(url.n(), copy ? 2 : 7, base.primaryWriter.GetOutputData());
 			} finally {
 				SetOtherHeaders(savedHeaders.n());
 			}
@@ -1175,10 +1175,10 @@ namespace BlobStorage {
 
 		private void ReadUploadStatus() {
 			TextBuffer z = new TextBuffer();
-			base.secondaryWriter.P("/json/expirationDateTime");
-			uploadExpDate.k(base.secondaryWriter.Mb());
-			base.secondaryWriter.P("/json/nextExpectedRanges/[1]");
-			z.k(base.secondaryWriter.Mb());
+			base.secondaryWriter.SetXPath("/json/expirationDateTime");
+			uploadExpDate.k(base.secondaryWriter.GetXText());
+			base.secondaryWriter.SetXPath("/json/nextExpectedRanges/[1]");
+			z.k(base.secondaryWriter.GetXText());
 			int dash = z.Nr('-');
 			if (dash > 0) {
 				z.a(0, dash);
@@ -1212,26 +1212,26 @@ namespace BlobStorage {
 
 			UpdateConflictBehavior();
 			ConfigurePrimary();
-			base.primaryWriter.MF();
-			base.primaryWriter.y("item");
-			base.primaryWriter.MF();
-			base.primaryWriter.gC("@microsoft.graph.conflictBehavior", isNew ? conflictBehavior.n() : "replace", 2);
+			base.primaryWriter.WriteStartObject();
+			base.primaryWriter.WritePropertyName("item");
+			base.primaryWriter.WriteStartObject();
+			base.primaryWriter.WriteProperty("@microsoft.graph.conflictBehavior", isNew ? conflictBehavior.n() : "replace", 2);
 			if (isNew) {
-				base.primaryWriter.gC("name", z.Ta(), 2);
+				base.primaryWriter.WriteProperty("name", z.Ta(), 2);
 				if (clientCreatedTime.e() > 0 || this.clientModifiedTime.e() > 0) {
-					base.primaryWriter.y("fileSystemInfo");
-					base.primaryWriter.MF();
+					base.primaryWriter.WritePropertyName("fileSystemInfo");
+					base.primaryWriter.WriteStartObject();
 					base.WriteStringWithType("createdDateTime", clientCreatedTime.n(), 2);
 					base.WriteStringWithType("lastModifiedDateTime", this.clientModifiedTime.n(), 2);
-					base.primaryWriter.MN();
+					base.primaryWriter.WriteEndObject();
 				}
 			}
 
-			base.primaryWriter.MN();
-			base.primaryWriter.MN();
+			base.primaryWriter.WriteEndObject();
+			base.primaryWriter.WriteEndObject();
 			try {
 				SetOtherHeaders(headers.n());
-				SendRequestText(url.n(), 2, base.primaryWriter.hA());
+				SendRequestText(url.n(), 2, base.primaryWriter.GetOutputData());
 			} finally {
 				SetOtherHeaders(savedHeaders.n());
 			}
@@ -1329,38 +1329,38 @@ namespace BlobStorage {
 			this.BuildItemUrlFor("", z.U(), z.TE(), url);
 			UpdateConflictBehavior();
 			ConfigurePrimary();
-			base.primaryWriter.MF();
-			base.primaryWriter.gC("@microsoft.graph.conflictBehavior", conflictBehavior.n(), 2);
-			base.primaryWriter.gC("name", z.Ta(), 2);
+			base.primaryWriter.WriteStartObject();
+			base.primaryWriter.WriteProperty("@microsoft.graph.conflictBehavior", conflictBehavior.n(), 2);
+			base.primaryWriter.WriteProperty("name", z.Ta(), 2);
 			base.WriteStringWithType("description", z.m(), 2);
 			parent.k(z.TT());
 			this.ResolveRootId(parent);
 			if (parent.e() > 0) {
-				base.primaryWriter.y("parentReference");
-				base.primaryWriter.MF();
-				base.primaryWriter.gC("id", parent.n(), 2);
-				base.primaryWriter.MN();
+				base.primaryWriter.WritePropertyName("parentReference");
+				base.primaryWriter.WriteStartObject();
+				base.primaryWriter.WriteProperty("id", parent.n(), 2);
+				base.primaryWriter.WriteEndObject();
 			} else if (((ProviderBase) this).GetLength(z.Tr()) > 0) {
 				parent.k("/drive/root:");
 				parent.x(z.Tr());
-				base.primaryWriter.y("parentReference");
-				base.primaryWriter.MF();
-				base.primaryWriter.gC("path", parent.n(), 2);
-				base.primaryWriter.MN();
+				base.primaryWriter.WritePropertyName("parentReference");
+				base.primaryWriter.WriteStartObject();
+				base.primaryWriter.WriteProperty("path", parent.n(), 2);
+				base.primaryWriter.WriteEndObject();
 			}
 
 			if (clientCreatedTime.e() > 0 || this.clientModifiedTime.e() > 0) {
-				base.primaryWriter.y("fileSystemInfo");
-				base.primaryWriter.MF();
+				base.primaryWriter.WritePropertyName("fileSystemInfo");
+				base.primaryWriter.WriteStartObject();
 				base.WriteStringWithType("createdDateTime", clientCreatedTime.n(), 2);
 				base.WriteStringWithType("lastModifiedDateTime", this.clientModifiedTime.n(), 2);
-				base.primaryWriter.MN();
+				base.primaryWriter.WriteEndObject();
 			}
 
-			base.primaryWriter.MN();
+			base.primaryWriter.WriteEndObject();
 			try {
 				SetOtherHeaders(headers.n());
-				SendRequestText(url.n(), 7, base.primaryWriter.hA());
+				SendRequestText(url.n(), 7, base.primaryWriter.GetOutputData());
 			} finally {
 				SetOtherHeaders(savedHeaders.n());
 			}
@@ -1513,8 +1513,8 @@ namespace BlobStorage {
 			TextBuffer message = new TextBuffer();
 			ConfigureSecondary();
 			try {
-				base.secondaryWriter.U(z.n());
-				base.secondaryWriter.MK();
+				base.secondaryWriter.SetInput(z.n());
+				base.secondaryWriter.Process();
 				message.k("Server Error");
 				if (base.HasPath("/json/error/code")) {
 					message.L(" [%s]: ", new object[] { GetText() });
@@ -1522,8 +1522,8 @@ namespace BlobStorage {
 					message.x(": ");
 				}
 
-				base.secondaryWriter.P("/json/error/message");
-				message.x(base.secondaryWriter.Mb());
+				base.secondaryWriter.SetXPath("/json/error/message");
+				message.x(base.secondaryWriter.GetXText());
 			} catch (Exception) {
 				message.k("Unable to parse the response error from the received data.");
 			}

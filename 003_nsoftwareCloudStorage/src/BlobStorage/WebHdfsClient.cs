@@ -753,9 +753,9 @@ class WebHdfsClient: JsonNodeBase, IResourceCountEventsV2, IBaseTransferEvents, 
       TextBuffer message = new TextBuffer();
       ConfigureSecondary();
       try {
-        secondaryWriter.U(response.n());
-        secondaryWriter.MK();
-        secondaryWriter.P("/json/RemoteException/exception");
+        secondaryWriter.SetInput(response.n());
+        secondaryWriter.Process();
+        secondaryWriter.SetXPath("/json/RemoteException/exception");
         message.y("Server Error [%s]", new Object[]{GetText()});
         if (HasPath("/json/RemoteException/message")) {
           message.x(": ");
