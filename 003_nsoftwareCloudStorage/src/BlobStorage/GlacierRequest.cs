@@ -1296,8 +1296,8 @@ namespace BlobStorage {
 		}
 		private void ExecuteRequest(TextBuffer z, string ab) {
 			isJson = false;
-			json.k();
-			json.vC(true);
+			json.Reset();
+			json.SetBuildDom(true);
 			xml.Reset();
 			xml.SetBuildDom(true);
 			try {
@@ -1314,7 +1314,7 @@ namespace BlobStorage {
 				if(ao.e() != 0) {
 					isJson = this.IsJsonResponse();
 					if(isJson) {
-						json.vi(ao.n());
+						json.SetInput(ao.n());
 						TextBuffer az = new TextBuffer();
 						this.ReadValue("/json/code", az);
 						if(az.e() > 0) {
@@ -1345,7 +1345,7 @@ namespace BlobStorage {
 			}
 			isJson = this.IsJsonResponse();
 			if(isJson) {
-				json.vi(ByteSlicer.BytesToString(GetResponseBody()));
+				json.SetInput(ByteSlicer.BytesToString(GetResponseBody()));
 			}
 			else if(this.IsXmlResponse()) {
 				xml.Parse(ByteSlicer.BytesToString(GetResponseBody()));
@@ -1370,9 +1370,9 @@ namespace BlobStorage {
 		private void ReadValue(string z, TextBuffer ab) {
 			ab.o();
 			if(isJson) {
-				if(json.vX(z)) {
-					json.vw(z);
-					ab.k(json.As());
+				if(json.HasXPath(z)) {
+					json.SetXPath(z);
+					ab.k(json.GetXText());
 					if(ab.Nx("null")) {
 						ab.o();
 					}
@@ -1386,8 +1386,8 @@ namespace BlobStorage {
 		}
 		private int GetArrayCount(string z) {
 			if(isJson) {
-				json.vw(z);
-				return json.Au();
+				json.SetXPath(z);
+				return json.GetChildCount();
 			}
 			else {
 				xml.SetXPath(z);

@@ -41,41 +41,41 @@ namespace BlobStorage
 
 		// ---- options
 
-		public bool B() { return buildDom; }
-		public void vC(bool value) { buildDom = value; }
-		public int f() { return stringProcessingOptions; }
-		public void vK(int value) { stringProcessingOptions = value; }
-		public bool AC() { return showComplexText; }
-		public void vu(bool value) { showComplexText = value; }
-		public int H() { return inputFormat; }
-		public void vO(int value) { inputFormat = value; }
-		public bool Ad() { return cacheContent; }
-		public void vq(bool value) { cacheContent = value; }
-		public bool L() { return unescapeStrings; }
-		public void vp(bool value) { unescapeStrings = value; }
-		public bool Z() { return ignoreExtraChars; }
-		public void vN(bool value) { ignoreExtraChars = value; }
-		public bool AW() { return fireEventsOnBrackets; }
-		public void vv(bool value) { fireEventsOnBrackets = value; }
-		public bool AO() { return zeroBased; }
-		public void vM(bool value) { zeroBased = value; }
-		public bool AA() { return trackNameStackIndexes; }
-		public void vh(bool value) { trackNameStackIndexes = value; }
-		public bool Av() { return fireEndElementBeforeStackUpdate; }
-		public void vl(bool value) { fireEndElementBeforeStackUpdate = value; }
-		public int y() { return xpathNotation; }
-		public void vF(int value) { xpathNotation = value; }
-		public string Q() { return recordStartDelimiter; }
-		public void vg(string value) { recordStartDelimiter = value ?? ""; }
+		public bool GetBuildDom() { return buildDom; }
+		public void SetBuildDom(bool value) { buildDom = value; }
+		public int GetStringProcessingOptions() { return stringProcessingOptions; }
+		public void SetStringProcessingOptions(int value) { stringProcessingOptions = value; }
+		public bool GetShowComplexText() { return showComplexText; }
+		public void SetShowComplexText(bool value) { showComplexText = value; }
+		public int GetInputFormat() { return inputFormat; }
+		public void SetInputFormat(int value) { inputFormat = value; }
+		public bool GetCacheContent() { return cacheContent; }
+		public void SetCacheContent(bool value) { cacheContent = value; }
+		public bool GetUnescapeStrings() { return unescapeStrings; }
+		public void SetUnescapeStrings(bool value) { unescapeStrings = value; }
+		public bool GetIgnoreExtraChars() { return ignoreExtraChars; }
+		public void SetIgnoreExtraChars(bool value) { ignoreExtraChars = value; }
+		public bool GetFireEventsOnBrackets() { return fireEventsOnBrackets; }
+		public void SetFireEventsOnBrackets(bool value) { fireEventsOnBrackets = value; }
+		public bool GetZeroBased() { return zeroBased; }
+		public void SetZeroBased(bool value) { zeroBased = value; }
+		public bool GetTrackNameStackIndexes() { return trackNameStackIndexes; }
+		public void SetTrackNameStackIndexes(bool value) { trackNameStackIndexes = value; }
+		public bool GetFireEndElementBeforeStackUpdate() { return fireEndElementBeforeStackUpdate; }
+		public void SetFireEndElementBeforeStackUpdate(bool value) { fireEndElementBeforeStackUpdate = value; }
+		public int GetXPathNotation() { return xpathNotation; }
+		public void SetXPathNotation(int value) { xpathNotation = value; }
+		public string GetRecordStartDelimiter() { return recordStartDelimiter; }
+		public void SetRecordStartDelimiter(string value) { recordStartDelimiter = value ?? ""; }
 		public string m() { return recordEndDelimiter; }
 		public void vb(string value) { recordEndDelimiter = value ?? ""; }
-		public bool AG() { return fireEventsForXml; }
-		public void vY(bool value) { fireEventsForXml = value; }
+		public bool GetFireEventsForXml() { return fireEventsForXml; }
+		public void SetFireEventsForXml(bool value) { fireEventsForXml = value; }
 
 		// ---- input
 
 		// forget the document
-		public void G()
+		public void Reset()
 		{
 			input.Length = 0;
 			parsed = true;
@@ -84,16 +84,16 @@ namespace BlobStorage
 		}
 
 		// more input text (parsed when the document is first looked at)
-		public void P(char[] buffer, int offset, int count)
+		public void AppendInput(char[] buffer, int offset, int count)
 		{
 			input.Append(buffer, offset, count);
 			parsed = false;
 		}
 
 		// the whole input text, parsed now
-		public void vi(string data)
+		public void SetInput(string data)
 		{
-			G();
+			Reset();
 			input.Append(data ?? "");
 			parsed = false;
 			Parse();
@@ -336,7 +336,7 @@ namespace BlobStorage
 		}
 
 		// move to path; an error when there is no such element
-		public void vw(string path)
+		public void SetXPath(string path)
 		{
 			JsonItem found = Find(path);
 			if (found == null) throw new MailProtocolException(10201, "XPath not found: " + path);
@@ -344,7 +344,7 @@ namespace BlobStorage
 		}
 
 		// move to path when it exists
-		public bool vE(string path)
+		public bool TrySetXPath(string path)
 		{
 			JsonItem found = Find(path);
 			if (found == null) return false;
@@ -353,7 +353,7 @@ namespace BlobStorage
 		}
 
 		// whether path exists
-		public bool vX(string path)
+		public bool HasXPath(string path)
 		{
 			return Find(path) != null;
 		}
@@ -369,15 +369,14 @@ namespace BlobStorage
 		}
 
 		// the current path, the element path and the parent's
-		public string AQ() { return PathOf(Current()); }
-		public string AX() { return PathOf(Current()); }
-		public string AE() { return PathOf(Current().Parent); }
+		public string GetXPath() { return PathOf(Current()); }
+		public string GetParentXPath() { return PathOf(Current().Parent); }
 
 		// the current element's name
-		public string Aj() { return Current().Name; }
+		public string GetElementName() { return Current().Name; }
 
 		// its text (a value), or the JSON of an object or array when ShowXTextForComplexElement is on
-		public string As()
+		public string GetXText()
 		{
 			JsonItem node = Current();
 			node.ShowComplexText = showComplexText;
@@ -385,27 +384,27 @@ namespace BlobStorage
 		}
 
 		// its JSON text
-		public string AR() { return Current().ToJson(); }
+		public string GetJson() { return Current().ToJson(); }
 
 		// its children
-		public ObjectList2 AH()
+		public ObjectList2 GetChildren()
 		{
 			JsonItem node = Current();
 			for (int i = 0; i < node.Children.Count; i++) ((JsonItem)node.Children[i]).ShowComplexText = showComplexText;
 			return node.Children;
 		}
 
-		public int Au() { return Current().Children.Count; }
+		public int GetChildCount() { return Current().Children.Count; }
 
 		public void Dispose()
 		{
-			G();
+			Reset();
 		}
 
 		// ---- output helpers
 
 		// text escaped for a JSON string (non-ASCII as \u escapes when asked, '/' as "\/" when asked)
-		public static string r(string value, bool escape8Bit, bool escapeSlash)
+		public static string EscapeString(string value, bool escape8Bit, bool escapeSlash)
 		{
 			StringBuilder text = new StringBuilder();
 			foreach (char c in value ?? "")
@@ -430,7 +429,7 @@ namespace BlobStorage
 		}
 
 		// a number as JSON writes it; an error when it is not one
-		public static string hC(string value)
+		public static string FormatNumber(string value)
 		{
 			string number = (value ?? "").Trim();
 			double parsed;
@@ -439,8 +438,5 @@ namespace BlobStorage
 			return number;
 		}
 	
-
-		// --- Amazonglacier (the name GlacierRequest forgets the document by) ---
-		public void k() { G(); }
 	}
 }

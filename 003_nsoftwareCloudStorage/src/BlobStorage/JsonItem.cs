@@ -82,13 +82,13 @@ namespace BlobStorage
 					{
 						JsonItem child = (JsonItem)Children[i];
 						if (i > 0) text.Append(',');
-						if (Kind == KindObject) text.Append('"').Append(JsonDocument.r(child.Name, false, false)).Append("\":");
+						if (Kind == KindObject) text.Append('"').Append(JsonDocument.EscapeString(child.Name, false, false)).Append("\":");
 						child.Write(text);
 					}
 					text.Append(Kind == KindObject ? '}' : ']');
 					break;
 				case KindString:
-					text.Append('"').Append(JsonDocument.r(Value, false, false)).Append('"');
+					text.Append('"').Append(JsonDocument.EscapeString(Value, false, false)).Append('"');
 					break;
 				default:
 					text.Append(Value);

@@ -51,11 +51,11 @@ namespace BlobStorage
 		// Methods
 		public bool GetBuildDom()
 		{
-			return document.B();
+			return document.GetBuildDom();
 		}
 		public void SetBuildDom(bool value)
 		{
-			document.vC(value);
+			document.SetBuildDom(value);
 		}
 		public void SetInput(string value)
 		{
@@ -67,17 +67,17 @@ namespace BlobStorage
 		}
 		public ObjectList2 GetXChildren()
 		{
-			return document.AH();
+			return document.GetChildren();
 		}
 
 		public int GetXChildCount()
 		{
-			return document.Au();
+			return document.GetChildCount();
 		}
 
 		public string GetXElement()
 		{
-			return document.Aj();
+			return document.GetElementName();
 		}
 
 		public JsonItem GetCurrentNode()
@@ -87,47 +87,47 @@ namespace BlobStorage
 
 		public string GetXParent()
 		{
-			return document.AE();
+			return document.GetParentXPath();
 		}
 
 		public string GetXSubTree()
 		{
-			return document.AR();
+			return document.GetJson();
 		}
 
 		public void SetXPath(string value)
 		{
-			document.vw(value);
+			document.SetXPath(value);
 		}
 
 		public string GetXPath()
 		{
-			return document.AQ();
+			return document.GetXPath();
 		}
 
 		public string GetXText()
 		{
-			return document.As();
+			return document.GetXText();
 		}
 
 		public int GetStringProcessingOptions()
 		{
-			return document.f();
+			return document.GetStringProcessingOptions();
 		}
 
 		public bool GetShowXText()
 		{
-			return document.AC();
+			return document.GetShowComplexText();
 		}
 
 		public void SetStringProcessingOptions(int value)
 		{
-			document.vK(value);
+			document.SetStringProcessingOptions(value);
 		}
 
 		public void SetShowXText(bool value)
 		{
-			document.vu(value);
+			document.SetShowComplexText(value);
 		}
 
 		public void Reset()
@@ -141,20 +141,20 @@ namespace BlobStorage
 			EscapeForwardSlashes = true;
 			closeInputStream = false;
 			closeOutputStream = false;
-			document.G();
+			document.Reset();
 			statestack.ClearScopes();
 		}
 
 		public void Process()
 		{
-			if (document.H() != 0 && GetBuildDom())
+			if (document.GetInputFormat() != 0 && GetBuildDom())
 				throw new MailProtocolException(202, "When InputFormat is not SINGLE(0), BuildDOM should be set to false.");
 
 			if (InputFileStream != null || GetLength(InputFile) > 0)
 			{
 				try
 				{
-					document.G();
+					document.Reset();
 					if (GetLength(InputFile) > 0)
 					{
 						InputFileStream = new FileReader(InputFile);
@@ -168,7 +168,7 @@ namespace BlobStorage
 					int n = 0;
 					while ((n = reader.Read(buffer, 0, buffer.Length)) > 0) // stops when n = 0
 					{
-						document.P(buffer, 0, n);
+						document.AppendInput(buffer, 0, n);
 					}
 				}
 				catch (System.IO.IOException ex)
@@ -192,15 +192,15 @@ namespace BlobStorage
 			}
 			else // DEFAULT Mode - when Data is used
 			{
-				document.vi(Data);
+				document.SetInput(Data);
 			}
 
 			if (CheckPath.Length > 0)
 			{
-				if (document.vX(CheckPath))
+				if (document.HasXPath(CheckPath))
 				{
-					document.vw(CheckPath);
-					throw new MailProtocolException(0, document.As());
+					document.SetXPath(CheckPath);
+					throw new MailProtocolException(0, document.GetXText());
 				}
 			}
 		}
@@ -271,23 +271,23 @@ namespace BlobStorage
 
 		public bool XPathExists(string pattern)
 		{
-			return document.vX(pattern);
+			return document.HasXPath(pattern);
 		}
 		public bool TrySetXPath(string pattern)
 		{
-			return document.vE(pattern);
+			return document.TrySetXPath(pattern);
 		}
 
 		// remember the current XPath (RestoreState goes back to it)
 		public bool SaveState()
 		{
-			savedPaths.Push(document.AQ());
+			savedPaths.Push(document.GetXPath());
 			return true;
 		}
 
 		public void RestoreState(bool saved)
 		{
-			if (saved && savedPaths.Count > 0) document.vw(savedPaths.Pop());
+			if (saved && savedPaths.Count > 0) document.SetXPath(savedPaths.Pop());
 		}
 
 		// the output format of the written JSON (kept for the OutputFormat setting)
@@ -302,38 +302,38 @@ namespace BlobStorage
 		{
 			if (entry.NameEquals("CacheContent"))
 			{
-				if (entry.IsFlag()) return document.Ad().ToString() ?? "";
-				document.vq(entry.AsBool());
+				if (entry.IsFlag()) return document.GetCacheContent().ToString() ?? "";
+				document.SetCacheContent(entry.AsBool());
 			}
 			else if (entry.NameEquals("ReturnRawString"))
 			{
-				if (entry.IsFlag()) return (!document.L()).ToString() ?? "";
-				document.vp(!entry.AsBool());
+				if (entry.IsFlag()) return (!document.GetUnescapeStrings()).ToString() ?? "";
+				document.SetUnescapeStrings(!entry.AsBool());
 			}
 			else if (entry.NameEquals("IgnoreExtraChars"))
 			{
-				if (entry.IsFlag()) return document.Z().ToString() ?? "";
-				document.vN(entry.AsBool());
+				if (entry.IsFlag()) return document.GetIgnoreExtraChars().ToString() ?? "";
+				document.SetIgnoreExtraChars(entry.AsBool());
 			}
 			else if (entry.NameEquals("FireEventsOnBrackets"))
 			{
-				if (entry.IsFlag()) return document.AW().ToString() ?? "";
-				document.vv(entry.AsBool());
+				if (entry.IsFlag()) return document.GetFireEventsOnBrackets().ToString() ?? "";
+				document.SetFireEventsOnBrackets(entry.AsBool());
 			}
 			else if (entry.NameEquals("XPathZeroBased"))
 			{
-				if (entry.IsFlag()) return document.AO().ToString() ?? "";
-				document.vM(entry.AsBool());
+				if (entry.IsFlag()) return document.GetZeroBased().ToString() ?? "";
+				document.SetZeroBased(entry.AsBool());
 			}
 			else if (entry.NameEquals("TrackNameStackIndexes"))
 			{
-				if (entry.IsFlag()) return document.AA().ToString() ?? "";
-				document.vh(entry.AsBool());
+				if (entry.IsFlag()) return document.GetTrackNameStackIndexes().ToString() ?? "";
+				document.SetTrackNameStackIndexes(entry.AsBool());
 			}
 			else if (entry.NameEquals("FireEndElementBeforeStackUpdate"))
 			{
-				if (entry.IsFlag()) return document.Av().ToString() ?? "";
-				document.vl(entry.AsBool());
+				if (entry.IsFlag()) return document.GetFireEndElementBeforeStackUpdate().ToString() ?? "";
+				document.SetFireEndElementBeforeStackUpdate(entry.AsBool());
 			}
 			else if (entry.NameEquals("StringProcessingOptions"))
 			{
@@ -342,8 +342,8 @@ namespace BlobStorage
 			}
 			else if (entry.NameEquals("XpathNotation"))
 			{
-				if (entry.IsFlag()) return document.y().ToString() ?? "";
-				document.vF(entry.AsInt());
+				if (entry.IsFlag()) return document.GetXPathNotation().ToString() ?? "";
+				document.SetXPathNotation(entry.AsInt());
 			}
 			else if (entry.NameEquals("CloseInputStreamAfterProcess"))
 			{
@@ -362,13 +362,13 @@ namespace BlobStorage
 			}
 			else if (entry.NameEquals("ShowXTextForComplexElement"))
 			{
-				if (entry.IsFlag()) return document.AC().ToString() ?? "";
-				document.vu(entry.AsBool());
+				if (entry.IsFlag()) return document.GetShowComplexText().ToString() ?? "";
+				document.SetShowComplexText(entry.AsBool());
 			}
 			else if (entry.NameEquals("RecordStartDelimiter"))
 			{
-				if (entry.IsFlag()) return document.Q();
-				document.vg(entry.GetRawValue());
+				if (entry.IsFlag()) return document.GetRecordStartDelimiter();
+				document.SetRecordStartDelimiter(entry.GetRawValue());
 			}
 			else if (entry.NameEquals("RecordEndDelimiter"))
 			{
@@ -377,8 +377,8 @@ namespace BlobStorage
 			}
 			else if (entry.NameEquals("InputFormat"))
 			{
-				if (entry.IsFlag()) return document.H().ToString() ?? "";
-				document.vO(entry.AsInt());
+				if (entry.IsFlag()) return document.GetInputFormat().ToString() ?? "";
+				document.SetInputFormat(entry.AsInt());
 			}
 			else if (entry.NameEquals("PrettyPrint"))
 			{
@@ -392,13 +392,13 @@ namespace BlobStorage
 			}
 			else if (entry.NameEquals("ElementXPath") && entry.IsFlag())
 			{
-				return document.AX();
+				return document.GetXPath();
 			}
 			else if (entry.NameEquals("FireEventsForXML"))
 			{
-				if (entry.IsFlag()) return document.AG().ToString() ?? "";
-				document.vv(entry.AsBool());
-				document.vY(entry.AsBool());
+				if (entry.IsFlag()) return document.GetFireEventsForXml().ToString() ?? "";
+				document.SetFireEventsOnBrackets(entry.AsBool());
+				document.SetFireEventsForXml(entry.AsBool());
 			}
 			else
 			{
@@ -515,13 +515,13 @@ namespace BlobStorage
 					statestack.Pop();
 					break;
 				case 4: // PROPERTY
-					value = "\"" + JsonDocument.r(value, Escape8BitActive, EscapeForwardSlashesActive) + "\":";
+					value = "\"" + JsonDocument.EscapeString(value, Escape8BitActive, EscapeForwardSlashesActive) + "\":";
 					break;
 				case 5: // STRING_VALUE
-					value = "\"" + JsonDocument.r(value, Escape8BitActive, EscapeForwardSlashesActive) + "\"";
+					value = "\"" + JsonDocument.EscapeString(value, Escape8BitActive, EscapeForwardSlashesActive) + "\"";
 					break;
 				case 6: // NUMBER_VALUE
-					value = JsonDocument.hC(value);
+					value = JsonDocument.FormatNumber(value);
 					break;
 				case 7: // BOOLEAN
 					if (!(value.Equals("true") || value.Equals("false")))

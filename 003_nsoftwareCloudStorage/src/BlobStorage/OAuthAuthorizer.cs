@@ -278,9 +278,9 @@ namespace BlobStorage {
         }
 
         JsonDocument doc = new JsonDocument(null, new Object());
-        doc.vC(true);
-        doc.vp(true);
-        doc.vi(json);
+        doc.SetBuildDom(true);
+        doc.SetUnescapeStrings(true);
+        doc.SetInput(json);
         string privateKey = ReadJsonValue(doc, "/json/private_key");
         if (privateKey.Length > 0) {
           jwtCertStore = privateKey;
@@ -416,39 +416,39 @@ namespace BlobStorage {
     }
 
     protected internal string JwtXText() {
-      return jwtJson.As();
+      return jwtJson.GetXText();
     }
 
     protected internal string JwtXPath() {
-      return jwtJson.AR();
+      return jwtJson.GetJson();
     }
 
     protected internal void JwtXPath(string value) {
-      jwtJson.vw(value);
+      jwtJson.SetXPath(value);
     }
 
     protected internal int JwtXChildCount() {
-      return jwtJson.Au();
+      return jwtJson.GetChildCount();
     }
 
     protected internal string JwtXChildName(int index) {
-      return ((JsonItem) (jwtJson.AH()[index])).a();
+      return ((JsonItem) (jwtJson.GetChildren()[index])).a();
     }
 
     protected internal string JwtXChildXText(int index) {
-      return ((JsonItem) (jwtJson.AH()[index])).W();
+      return ((JsonItem) (jwtJson.GetChildren()[index])).W();
     }
 
     protected internal string JwtXElement() {
-      return jwtJson.Aj();
+      return jwtJson.GetElementName();
     }
 
     protected internal string JwtXParent() {
-      return jwtJson.AE();
+      return jwtJson.GetParentXPath();
     }
 
     protected internal string JwtXSubTree() {
-      return jwtJson.AQ();
+      return jwtJson.GetXPath();
     }
 
     protected internal string Username() {
@@ -889,24 +889,24 @@ namespace BlobStorage {
       if (response.StartsWith("{", StringComparison.Ordinal)) {
 
         // Starting JSON parsing
-        responseJson.G();
-        responseJson.vC(true);
-        responseJson.vp(true);
-        responseJson.vi(response);
+        responseJson.Reset();
+        responseJson.SetBuildDom(true);
+        responseJson.SetUnescapeStrings(true);
+        responseJson.SetInput(response);
         string valuePath = "/json/value";
-        if (responseJson.vX(valuePath)) {
+        if (responseJson.HasXPath(valuePath)) {
 
           // Jump to the parent path
-          responseJson.vw(valuePath);
+          responseJson.SetXPath(valuePath);
 
           string capability;
           string apiVersion;
-          int count = responseJson.Au();
+          int count = responseJson.GetChildCount();
           for (int index = 1; index <= count; index++) {
 
             // Jump to the child target path
             string childPath = valuePath + "/" + (("[" + index.ToString() + "]"));
-            responseJson.vw(childPath);
+            responseJson.SetXPath(childPath);
 
             capability = ReadJsonChild("capability");
             apiVersion = ReadJsonChild("serviceApiVersion");
@@ -940,13 +940,13 @@ namespace BlobStorage {
 
     private string ReadJsonChild(string name) {
       string value = "";
-      if (responseJson.vX(name)) {
-        responseJson.vw(name);
+      if (responseJson.HasXPath(name)) {
+        responseJson.SetXPath(name);
 
-        value = responseJson.As();
+        value = responseJson.GetXText();
 
         // Jump to the parent
-        responseJson.vw("..");
+        responseJson.SetXPath("..");
       }
       return value;
     }
@@ -973,11 +973,11 @@ namespace BlobStorage {
       if (response.StartsWith("{", StringComparison.Ordinal)) {
 
         // Starting JSON parsing
-        responseJson.G();
-        responseJson.vC(true);
-        responseJson.vp(true);
-        responseJson.vi(response);
-        responseJson.vw("/");
+        responseJson.Reset();
+        responseJson.SetBuildDom(true);
+        responseJson.SetUnescapeStrings(true);
+        responseJson.SetInput(response);
+        responseJson.SetXPath("/");
 
         // Getting all child endpoints from the selected target
         JsonItem item = responseJson.qcw.S();
@@ -1010,10 +1010,10 @@ namespace BlobStorage {
               }
 
               if (decoded) {
-                jwtJson.G();
-                jwtJson.vC(true);
-                jwtJson.vp(true);
-                jwtJson.vi(jwtPayload);
+                jwtJson.Reset();
+                jwtJson.SetBuildDom(true);
+                jwtJson.SetUnescapeStrings(true);
+                jwtJson.SetInput(jwtPayload);
               }
             }
           } else if (name.Equals("refresh_token")) {
@@ -1348,9 +1348,9 @@ namespace BlobStorage {
 
     private static string ReadJsonValue(JsonDocument doc, string path) {
       try {
-        if (doc.vX(path)) {
-          doc.vw(path);
-          return doc.As();
+        if (doc.HasXPath(path)) {
+          doc.SetXPath(path);
+          return doc.GetXText();
         }
       } catch (Exception) {
       }
@@ -1911,11 +1911,11 @@ namespace BlobStorage {
       if (response.StartsWith("{", StringComparison.Ordinal)) {
 
         // Starting JSON parsing
-        responseJson.G();
-        responseJson.vC(true);
-        responseJson.vp(true);
-        responseJson.vi(response);
-        responseJson.vw("/");
+        responseJson.Reset();
+        responseJson.SetBuildDom(true);
+        responseJson.SetUnescapeStrings(true);
+        responseJson.SetInput(response);
+        responseJson.SetXPath("/");
 
         // Getting all child endpoints from the selected target
         JsonItem item = responseJson.qcw.S();
@@ -2022,30 +2022,30 @@ namespace BlobStorage {
           return jwtPayload;
         }
       } else if (entry.NameEquals("JWTXPath")) {
-        if (entry.IsFlag()) return jwtJson.AR();
-        jwtJson.vw(entry.GetValue());
+        if (entry.IsFlag()) return jwtJson.GetJson();
+        jwtJson.SetXPath(entry.GetValue());
       } else if (entry.NameEquals("JWTXText")) {
         if (entry.IsFlag()) {
-          return jwtJson.As();
+          return jwtJson.GetXText();
         }
       } else if (entry.NameEquals("JWTXChildCount")) {
-        if (entry.IsFlag()) return jwtJson.Au() + "";
+        if (entry.IsFlag()) return jwtJson.GetChildCount() + "";
       } else if (entry.NameEquals("JWTXChildName")) {
         if (entry.IsFlag()) {
           int index = entry.GetQualifierInt();
-          if (index >= 0 && index < jwtJson.Au()) return ((JsonItem) (jwtJson.AH()[index])).a();
+          if (index >= 0 && index < jwtJson.GetChildCount()) return ((JsonItem) (jwtJson.GetChildren()[index])).a();
         }
       } else if (entry.NameEquals("JWTXChildXText")) {
         if (entry.IsFlag()) {
           int index = entry.GetQualifierInt();
-          if (index >= 0 && index < jwtJson.Au()) return ((JsonItem) (jwtJson.AH()[index])).W();
+          if (index >= 0 && index < jwtJson.GetChildCount()) return ((JsonItem) (jwtJson.GetChildren()[index])).W();
         }
       } else if (entry.NameEquals("JWTXElement")) {
-        if (entry.IsFlag()) return jwtJson.Aj();
+        if (entry.IsFlag()) return jwtJson.GetElementName();
       } else if (entry.NameEquals("JWTXParent")) {
-        if (entry.IsFlag()) return jwtJson.AE();
+        if (entry.IsFlag()) return jwtJson.GetParentXPath();
       } else if (entry.NameEquals("JWTXSubTree")) {
-        if (entry.IsFlag()) return jwtJson.AQ();
+        if (entry.IsFlag()) return jwtJson.GetXPath();
       } else if (entry.NameEquals("FormVarCount")) {
         if (entry.IsFlag()) return formVarNames.GetCount() + "";
         int count = ((int) (entry.AsInt()));
