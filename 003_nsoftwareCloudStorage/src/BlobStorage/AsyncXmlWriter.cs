@@ -261,12 +261,12 @@ public async Task WriteXmlDeclarationAsync(String version, bool hasEncoding, boo
  private bool IsValidName(String name) {
   if (name.Length == 0) return false;
 
-  if (!XmlChars.n(name[0])) {
+  if (!ContentWriter.IsNameStartChar(name[0])) {
    return false;
   }
 
   for (int index = 1; index < name.Length; ++index) {
-   if (XmlChars.P(name[index])) continue;
+   if (ContentWriter.IsNameChar(name[index])) continue;
 
    return false;
   }

@@ -46,7 +46,7 @@ namespace BlobStorage {
     }
 
     public void SetDeferredOutput(bool value) {
-      xml.Pv(value);
+      xml.SetBuildDom(value);
     }
 
     public void SetContent(string value) {
@@ -58,35 +58,35 @@ namespace BlobStorage {
     }
 
     public int GetCount() {
-      return xml.KM();
+      return xml.GetChildCount();
     }
 
     public ObjectList GetIncludeElementPrefix() {
-      return xml.KO();
+      return xml.GetChildren();
     }
 
     public string GetDisableEvalEntityEvent() {
-      return xml.Kv();
+      return xml.GetElementName();
     }
 
     public string GetFireAttributeEvent() {
-      return xml.Kh();
+      return xml.GetNamespaceUri();
     }
 
     public string GetStringProcessingOptions() {
-      return xml.Ku();
+      return xml.GetPrefix();
     }
 
     public void SetIncludeElementPrefix(string value) {
-      xml.PB(value);
+      xml.SetXPath(value);
     }
 
     public string GetResolveXPathOnSet() {
-      return xml.KF();
+      return xml.GetParentName();
     }
 
     public string GetIgnoreBadAttributePrefixes() {
-      return xml.Kl();
+      return xml.GetXPath();
     }
 
     public async Task ResetAsync() {
@@ -99,7 +99,7 @@ namespace BlobStorage {
       closeInputStream = false;
       outputPrepared = false;
       includeXmlDeclaration = true;
-      await xml.pj();
+      await xml.ResetAsync();
       streamWriter.Reset();
     }
 
@@ -113,14 +113,14 @@ namespace BlobStorage {
       closeInputStream = false;
       outputPrepared = false;
       includeXmlDeclaration = true;
-      xml.pd();
+      xml.Reset();
       streamWriter.Reset();
     }
 
     public async Task ReadInputAsync() {
       if (inputStream != null || o(inputFile) > 0) {
         try {
-          await xml.pj();
+          await xml.ResetAsync();
           if (o(inputFile) > 0) {
             inputStream = new FileReadStream(inputFile);
             closeInputStream = true;
@@ -133,7 +133,7 @@ namespace BlobStorage {
           int count;
           while ((count = await bufferedReader.ReadAsync(chars, 0, chars.Length)) > 0) {
             string text = new string(chars, 0, count);
-            await xml.Pn(text);
+            await xml.ParsePartAsync(text);
           }
         }
         catch (IOException ex) {
@@ -151,7 +151,7 @@ namespace BlobStorage {
         }
       }
       else {
-        await xml.Pn(content);
+        await xml.ParsePartAsync(content);
       }
     }
 
@@ -205,11 +205,11 @@ namespace BlobStorage {
     }
 
     public async Task EnableAsync() {
-      xml.I(true);
+      xml.RemoveCurrent(true);
     }
 
     public async Task DisableAsync() {
-      xml.I(false);
+      xml.RemoveCurrent(false);
     }
 
     public async Task SaveStubAsync(string name) {
@@ -217,11 +217,11 @@ namespace BlobStorage {
     }
 
     public async Task LoadFragmentAsync(string path) {
-      await xml.PM(path);
+      await xml.LoadAsync(path);
     }
 
     public async Task SaveAsync(string path) {
-      await xml.PW(path);
+      await xml.SaveAsync(path);
     }
 
     public async Task SetInputSourceAsync(BodyStream source) {
@@ -233,19 +233,19 @@ namespace BlobStorage {
     }
 
     public async Task<bool> TryLoadAsync(string text) {
-      return xml.PX(text);
+      return xml.HasXPath(text);
     }
 
     public async Task<bool> TryEvaluateAsync(string text) {
-      return xml.PL(text);
+      return xml.TrySetXPath(text);
     }
 
     public async Task<string> ResolveStringAsync(string text) {
-      return xml.Z(text);
+      return xml.GetAttribute(text);
     }
 
     public async Task PrepareAsync() {
-      await xml.pA();
+      await xml.EndParseAsync();
     }
 
     protected internal override async Task<string> HandleOptionAsync(ConfigEntry2 config) {
@@ -259,65 +259,65 @@ namespace BlobStorage {
       }
       if (config.MatchesKey("IgnoreBadAttributePrefixes")) {
         if (config.IsKeyOnly()) {
-          return xml.pl().ToString() ?? "";
+          return xml.GetIgnoreBadAttributePrefixes().ToString() ?? "";
         }
 
-        xml.H(config.AsBool());
+        xml.SetIgnoreBadAttributePrefixes(config.AsBool());
       }
       else if (config.MatchesKey("IgnoreBadElementPrefixes")) {
         if (config.IsKeyOnly()) {
-          return xml.pu().ToString() ?? "";
+          return xml.GetIgnoreBadElementPrefixes().ToString() ?? "";
         }
 
-        xml.U(config.AsBool());
+        xml.SetIgnoreBadElementPrefixes(config.AsBool());
       }
       else if (config.MatchesKey("CacheContent")) {
         if (config.IsKeyOnly()) {
-          return xml.pz().ToString() ?? "";
+          return xml.GetCacheContent().ToString() ?? "";
         }
 
-        xml.Pe(config.AsBool());
+        xml.SetCacheContent(config.AsBool());
       }
       else if (config.MatchesKey("ResolveXPathOnSet")) {
         if (config.IsKeyOnly()) {
-          return xml.pM().ToString() ?? "";
+          return xml.GetResolveXPathOnSet().ToString() ?? "";
         }
 
-        xml.Q(config.AsBool());
+        xml.SetResolveXPathOnSet(config.AsBool());
       }
       else if (config.MatchesKey("CustomNamespace")) {
         if (config.IsKeyOnly()) {
           return "";
         }
 
-        xml.k(config.RawValue());
+        xml.AddNamespace(config.RawValue());
       }
       else if (config.MatchesKey("PreserveWhitespace")) {
         if (config.IsKeyOnly()) {
-          return xml.pp().ToString() ?? "";
+          return xml.GetPreserveWhitespace().ToString() ?? "";
         }
 
-        xml.o(config.AsBool());
+        xml.SetPreserveWhitespace(config.AsBool());
       }
       else if (config.MatchesKey("HasXPath") && !config.IsKeyOnly()) {
-        return xml.PX(config.RawValue()).ToString() ?? "";
+        return xml.HasXPath(config.RawValue()).ToString() ?? "";
       }
       else if (config.MatchesKey("AllowLeadingDigit")) {
         if (config.IsKeyOnly()) {
-          return xml.KC().ToString() ?? "";
+          return xml.GetAllowLeadingDigit().ToString() ?? "";
         }
 
-        xml.PA(config.AsBool());
+        xml.SetAllowLeadingDigit(config.AsBool());
       }
       else if (config.MatchesKey("FlushOnEOL")) {
         if (config.IsKeyOnly()) {
-          return xml.Kq().ToString() ?? "";
+          return xml.GetFlushOnEol().ToString() ?? "";
         }
 
-        xml.Pk(config.AsBool());
+        xml.SetFlushOnEol(config.AsBool());
       }
       else if (config.MatchesKey("XContents") && config.IsKeyOnly()) {
-        return xml.KN();
+        return xml.GetXml();
       }
       else if (config.MatchesKey("CloseInputStreamAfterProcess")) {
         if (config.IsKeyOnly()) {
@@ -363,53 +363,53 @@ namespace BlobStorage {
       }
       else if (config.MatchesKey("ExtraSpaceChars")) {
         if (config.IsKeyOnly()) {
-          return xml.Kb() ?? "";
+          return xml.GetExtraSpaceChars() ?? "";
         }
 
-        xml.Pd(config.RawValue());
+        xml.SetExtraSpaceChars(config.RawValue());
       }
       else if (config.MatchesKey("ExtraNameChars")) {
         if (config.IsKeyOnly()) {
-          return xml.Kg() ?? "";
+          return xml.GetExtraNameChars() ?? "";
         }
 
-        xml.Py(config.RawValue());
+        xml.SetExtraNameChars(config.RawValue());
       }
       else if (config.MatchesKey("Offset")) {
         if (config.IsKeyOnly()) {
-          return xml.Kp().ToString() ?? "";
+          return xml.GetOffset().ToString() ?? "";
         }
       }
       else if (config.MatchesKey("IncludeElementPrefix")) {
         if (config.IsKeyOnly()) {
-          return xml.pF().ToString() ?? "";
+          return xml.GetIncludeElementPrefix().ToString() ?? "";
         }
 
-        xml.L(config.AsBool());
+        xml.SetIncludeElementPrefix(config.AsBool());
       }
       else if (config.MatchesKey("DisableEvalEntityEvent")) {
         if (config.IsKeyOnly()) {
-          return xml.pN().ToString() ?? "";
+          return xml.GetDisableEvalEntityEvent().ToString() ?? "";
         }
 
-        xml.W(config.AsBool());
+        xml.SetDisableEvalEntityEvent(config.AsBool());
       }
       else if (config.MatchesKey("FireAttributeEvent")) {
         if (config.IsKeyOnly()) {
-          return xml.pv().ToString() ?? "";
+          return xml.GetFireAttributeEvent().ToString() ?? "";
         }
 
-        xml.e(config.AsBool());
+        xml.SetFireAttributeEvent(config.AsBool());
       }
       else if (config.MatchesKey("StringProcessingOptions")) {
         if (config.IsKeyOnly()) {
-          return xml.ph().ToString() ?? "";
+          return xml.GetStringProcessingOptions().ToString() ?? "";
         }
 
-        xml.y(config.AsInt());
+        xml.SetStringProcessingOptions(config.AsInt());
       }
       else if (config.MatchesKey("RawText") && config.IsKeyOnly()) {
-        return xml.pY();
+        return xml.GetRawText();
       }
       else {
         return await base.HandleOptionAsync(config);

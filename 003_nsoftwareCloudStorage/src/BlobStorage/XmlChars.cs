@@ -51,44 +51,30 @@ namespace BlobStorage {
 
     public XmlChars(object owner, object context) : base(context) {
       events = owner as TextProcessor;
-      pd();
+      Reset();
     }
 
     // --- character classes ---
-
-    // may the character start an XML name
-    public static bool n(char c) {
-      return ContentWriter.IsNameStartChar(c);
-    }
-
-    // may the character be part of an XML name
-    public static bool P(char c) {
-      return ContentWriter.IsNameChar(c);
-    }
 
     private bool IsSpace(char c) {
       return c == ' ' || c == '\t' || c == '\r' || c == '\n' || extraSpaceChars.IndexOf(c) >= 0;
     }
 
     private bool IsNameStart(char c) {
-      return n(c) || (allowLeadingDigit && char.IsDigit(c)) || extraNameChars.IndexOf(c) >= 0;
+      return ContentWriter.IsNameStartChar(c) || (allowLeadingDigit && char.IsDigit(c)) || extraNameChars.IndexOf(c) >= 0;
     }
 
     private bool IsName(char c) {
-      return P(c) || extraNameChars.IndexOf(c) >= 0;
+      return ContentWriter.IsNameChar(c) || extraNameChars.IndexOf(c) >= 0;
     }
 
     // --- reset ---
 
+    public async Task ResetAsync() {
+      Reset();
+    }
+
     public void Reset() {
-      pd();
-    }
-
-    public async Task pj() {
-      pd();
-    }
-
-    public void pd() {
       pending.Length = 0;
       offset = 0;
       rawText = "";
@@ -97,11 +83,11 @@ namespace BlobStorage {
       scopes.Clear();
       rootSeen = false;
       rootClosed = false;
-      KK();
+      ClearDocument();
     }
 
     // clear the document tree
-    public void KK() {
+    public void ClearDocument() {
       document = new XPathNode();
       for (int i = 0; i < customNamespaces.Count; i++) document.Attributes.Add(customNamespaces[i]);
       openNode = document;
@@ -109,7 +95,7 @@ namespace BlobStorage {
     }
 
     // use the given node as the document
-    public void c(XPathNode root) {
+    public void SetDocument(XPathNode root) {
       document = root;
       openNode = root;
       current = root;
@@ -121,28 +107,24 @@ namespace BlobStorage {
       buildDom = value;
     }
 
-    public void Pv(bool value) {
-      SetBuildDom(value);
-    }
-
     // --- parsing ---
 
     // parse a whole document
     public async Task ParseAsync(string text) {
-      pd();
-      await Pn(text);
-      await pA();
+      Reset();
+      await ParsePartAsync(text);
+      await EndParseAsync();
     }
 
     // parse the next piece of the input
-    public async Task Pn(string text) {
+    public async Task ParsePartAsync(string text) {
       if (text == null || text.Length == 0) return;
       pending.Append(text);
       ParsePending(false);
     }
 
     // end of input: parse what is left and check the document is complete
-    public async Task pA() {
+    public async Task EndParseAsync() {
       ParsePending(true);
       if (openNames.Count > 0) {
         throw new MailException(102, "Unexpected end of input: element \"" + (string)openNames[openNames.Count - 1] + "\" is not closed.");
@@ -531,17 +513,13 @@ namespace BlobStorage {
       current = node;
     }
 
-    public void PB(string path) {
-      SetXPath(path);
-    }
-
     // has the document a node at this XPath
-    public bool PX(string path) {
+    public bool HasXPath(string path) {
       return Find(path) != null;
     }
 
     // move to the XPath if it exists
-    public bool PL(string path) {
+    public bool TrySetXPath(string path) {
       XPathNode node = Find(path);
       if (node == null) return false;
       current = node;
@@ -549,7 +527,7 @@ namespace BlobStorage {
     }
 
     // the XPath of the current node
-    public string Kl() {
+    public string GetXPath() {
       string path = "";
       for (XPathNode node = current; node != null && node.GetParent() != null; node = node.GetParent()) {
         path = "/" + node.GetLocalName() + path;
@@ -562,22 +540,22 @@ namespace BlobStorage {
     }
 
     // name of the current element
-    public string Kv() {
+    public string GetElementName() {
       return current.GetLocalName();
     }
 
     // namespace URI of the current element
-    public string Kh() {
+    public string GetNamespaceUri() {
       return CurrentName().ivb;
     }
 
     // prefix of the current element
-    public string Ku() {
+    public string GetPrefix() {
       return CurrentName().K;
     }
 
     // name of the parent element
-    public string KF() {
+    public string GetParentName() {
       XPathNode parent = current.GetParent();
       return parent == null ? "" : parent.GetLocalName();
     }
@@ -628,17 +606,17 @@ namespace BlobStorage {
     }
 
     // number of children of the current element
-    public int KM() {
+    public int GetChildCount() {
       return current.GetChildCount();
     }
 
     // children of the current element
-    public ObjectList KO() {
+    public ObjectList GetChildren() {
       return current.GetOsMajorVersion();
     }
 
     // value of an attribute of the current element
-    public string Z(string name) {
+    public string GetAttribute(string name) {
       string prefix = "";
       string local = name;
       int colon = name.IndexOf(':');
@@ -654,7 +632,7 @@ namespace BlobStorage {
     }
 
     // remove the children of the current element, or the element itself
-    public void I(bool childrenOnly) {
+    public void RemoveCurrent(bool childrenOnly) {
       if (childrenOnly) {
         current.RemoveAllChildren();
         current.SetUserData("");
@@ -667,7 +645,7 @@ namespace BlobStorage {
     }
 
     // the current element and what it holds, as XML text
-    public string KN() {
+    public string GetXml() {
       StringBuilder result = new StringBuilder();
       WriteNode(current, result);
       return result.ToString();
@@ -701,20 +679,20 @@ namespace BlobStorage {
     }
 
     // the undecoded text of the last character data read
-    public string pY() {
+    public string GetRawText() {
       return rawText;
     }
 
     // --- the document tree in a file ---
 
-    // load a document tree saved by PW
-    public async Task PM(string path) {
+    // load a document tree saved by SaveAsync
+    public async Task LoadAsync(string path) {
       await new XmlDocumentLoader().LoadFromFileAsync(this, path);
     }
 
     // save the document tree: signature 7 2, then each node as name, namespace URI, text,
     // attributes (count, then name, namespace URI, value each) and children (count, then each node)
-    public async Task PW(string path) {
+    public async Task SaveAsync(string path) {
       try {
         using (FileStream file = new FileStream(path, FileMode.Create, FileAccess.Write)) {
           file.WriteByte(0x7);
@@ -796,36 +774,36 @@ namespace BlobStorage {
       return "";
     }
 
-    public bool pl() { return ignoreBadAttributePrefixes; }
-    public void H(bool value) { ignoreBadAttributePrefixes = value; }
-    public bool pu() { return ignoreBadElementPrefixes; }
-    public void U(bool value) { ignoreBadElementPrefixes = value; }
-    public bool pz() { return cacheContent; }
-    public void Pe(bool value) { cacheContent = value; }
-    public bool pM() { return resolveXPathOnSet; }
-    public void Q(bool value) { resolveXPathOnSet = value; }
-    public bool pp() { return preserveWhitespace; }
-    public void o(bool value) { preserveWhitespace = value; }
-    public bool KC() { return allowLeadingDigit; }
-    public void PA(bool value) { allowLeadingDigit = value; }
-    public bool Kq() { return flushOnEol; }
-    public void Pk(bool value) { flushOnEol = value; }
-    public string Kb() { return extraSpaceChars; }
-    public void Pd(string value) { extraSpaceChars = value ?? ""; }
-    public string Kg() { return extraNameChars; }
-    public void Py(string value) { extraNameChars = value ?? ""; }
-    public int Kp() { return offset; }
-    public bool pF() { return includeElementPrefix; }
-    public void L(bool value) { includeElementPrefix = value; }
-    public bool pN() { return disableEvalEntityEvent; }
-    public void W(bool value) { disableEvalEntityEvent = value; }
-    public bool pv() { return fireAttributeEvent; }
-    public void e(bool value) { fireAttributeEvent = value; }
-    public int ph() { return stringProcessingOptions; }
-    public void y(int value) { stringProcessingOptions = value; }
+    public bool GetIgnoreBadAttributePrefixes() { return ignoreBadAttributePrefixes; }
+    public void SetIgnoreBadAttributePrefixes(bool value) { ignoreBadAttributePrefixes = value; }
+    public bool GetIgnoreBadElementPrefixes() { return ignoreBadElementPrefixes; }
+    public void SetIgnoreBadElementPrefixes(bool value) { ignoreBadElementPrefixes = value; }
+    public bool GetCacheContent() { return cacheContent; }
+    public void SetCacheContent(bool value) { cacheContent = value; }
+    public bool GetResolveXPathOnSet() { return resolveXPathOnSet; }
+    public void SetResolveXPathOnSet(bool value) { resolveXPathOnSet = value; }
+    public bool GetPreserveWhitespace() { return preserveWhitespace; }
+    public void SetPreserveWhitespace(bool value) { preserveWhitespace = value; }
+    public bool GetAllowLeadingDigit() { return allowLeadingDigit; }
+    public void SetAllowLeadingDigit(bool value) { allowLeadingDigit = value; }
+    public bool GetFlushOnEol() { return flushOnEol; }
+    public void SetFlushOnEol(bool value) { flushOnEol = value; }
+    public string GetExtraSpaceChars() { return extraSpaceChars; }
+    public void SetExtraSpaceChars(string value) { extraSpaceChars = value ?? ""; }
+    public string GetExtraNameChars() { return extraNameChars; }
+    public void SetExtraNameChars(string value) { extraNameChars = value ?? ""; }
+    public int GetOffset() { return offset; }
+    public bool GetIncludeElementPrefix() { return includeElementPrefix; }
+    public void SetIncludeElementPrefix(bool value) { includeElementPrefix = value; }
+    public bool GetDisableEvalEntityEvent() { return disableEvalEntityEvent; }
+    public void SetDisableEvalEntityEvent(bool value) { disableEvalEntityEvent = value; }
+    public bool GetFireAttributeEvent() { return fireAttributeEvent; }
+    public void SetFireAttributeEvent(bool value) { fireAttributeEvent = value; }
+    public int GetStringProcessingOptions() { return stringProcessingOptions; }
+    public void SetStringProcessingOptions(int value) { stringProcessingOptions = value; }
 
     // a namespace the XPath may use: "prefix=uri" (an empty value clears them)
-    public void k(string value) {
+    public void AddNamespace(string value) {
       if (value == null || value.Length == 0) {
         customNamespaces.Clear();
         return;

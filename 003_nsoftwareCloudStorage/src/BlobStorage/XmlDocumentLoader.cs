@@ -21,13 +21,13 @@ using System.IO;
         public async System.Threading.Tasks.Task LoadDocumentAsync(XmlChars context, BodyStream stream, bool disposeStream) {
             try{
                 await this.ReadSignatureAsync(stream);
-                context.KK();
-                context.Pv(true);
+                context.ClearDocument();
+                context.SetBuildDom(true);
                 XmlChars target;
                 target = context;
                 XPathNode root;
                 root = await this.ReadNodeAsync(stream, context, null);
-                target.c(root);
+                target.SetDocument(root);
             }
             catch (System.Exception exc) {
                 throw new MailException(exc);
