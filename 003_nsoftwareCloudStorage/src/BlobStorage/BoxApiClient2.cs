@@ -1054,7 +1054,7 @@ namespace BlobStorage {
                     headers.k(GetOtherHeaders());
                     savedHeaders.k(GetOtherHeaders());
 
-                    if (headers.e() > 0 && !headers.Nm("\r\n"))
+                    if (headers.e() > 0 && !headers.EndsWith("\r\n"))
                     {
                         headers.x("\r\n");
                     }
@@ -1442,7 +1442,7 @@ namespace BlobStorage {
             // present in the file or folder Id; the service doesn't recognize it as part of an Id.
 
             ScratchBuffer.k(id);
-            if (ScratchBuffer.NT(1) == ':') ScratchBuffer.NN(2);
+            if (ScratchBuffer.CharAt(1) == ':') ScratchBuffer.NN(2);
 
             return ScratchBuffer.n();
         }
@@ -1630,12 +1630,12 @@ namespace BlobStorage {
             this.AppendPath(path, "/type");
             value.k(base.GetText());
 
-            bool isVersion = value.Nx("file_version");
-            if (isVersion || value.NU("file"))
+            bool isVersion = value.IsEqual("file_version");
+            if (isVersion || value.StartsWith("file"))
             {
                 item.SetPriority(0);
             }
-            else if (value.Nx("folder"))
+            else if (value.IsEqual("folder"))
             {
                 item.SetPriority(1);
             }
@@ -1836,7 +1836,7 @@ namespace BlobStorage {
                 base.secondaryWriter.SetShowXText(true);
                 if (!TryReadString("/json/entries", page)) throw new MailProtocolException(600, "Failed to commit resumable upload.");
 
-                page.a(page.Nr('[') + 1, page.Ng(']'));
+                page.a(page.IndexOf('[') + 1, page.LastIndexOf(']'));
                 page.x();
                 if (parts.e() > 0)
                 {
@@ -1920,7 +1920,7 @@ namespace BlobStorage {
                     }
                     base.primaryWriter.WriteEndObject();
                     attributes.k(base.primaryWriter.GetOutputData());
-                    if (attributes.Nx("{}"))
+                    if (attributes.IsEqual("{}"))
                     {
                         attributes.o(); // do not provide a blank JSON ('{}') string
                     }
@@ -2122,7 +2122,7 @@ namespace BlobStorage {
                 WriteString("access", access.n());
                 WriteStringWithType("unshared_at", linkExpiration.n(), 2);
 
-                if (linkPassword.Nx("null"))
+                if (linkPassword.IsEqual("null"))
                 {
                     this.WriteEmpty("password");
                 }
@@ -2176,7 +2176,7 @@ namespace BlobStorage {
 
                 attributesPart.SetEncodingIndex(4);
                 attributesPart.ParseHeaders("Content-Disposition: form-data; name=\"attributes\"\r\nContent-Type: application/json\r\n");
-                attributesPart.SetContent(attributes.D());
+                attributesPart.SetContent(attributes.GetBytes());
 
                 multipart.GetParts().Add(attributesPart);
             }
@@ -2279,11 +2279,11 @@ namespace BlobStorage {
                 }
             }
 
-            int queryStart = result.Nr('?');
+            int queryStart = result.IndexOf('?');
             if (queryStart > -1)
             {
                 StringList2 pairs = new StringList2();
-                SplitValues(result.Nd(queryStart + 1), "&", pairs);
+                SplitValues(result.SubstringFrom(queryStart + 1), "&", pairs);
                 result.a(0, queryStart);
 
                 TextBuffer name = new TextBuffer();
@@ -2292,7 +2292,7 @@ namespace BlobStorage {
                 while (i < pairs.GetCount())
                 {
                     name.k(pairs.GetItem(i));
-                    int separator = name.Nr('=');
+                    int separator = name.IndexOf('=');
                     if (separator < 0 || !(separator < name.e() - 1))
                     {
                         value.o();
@@ -2300,7 +2300,7 @@ namespace BlobStorage {
                     }
                     else if (separator > 0)
                     {
-                        value.k(name.Nd(separator + 1));
+                        value.k(name.SubstringFrom(separator + 1));
                         name.a(0, separator);
                     }
                     else
@@ -2397,11 +2397,11 @@ namespace BlobStorage {
                 message.k("Unable to parse the response error from the received data.");
             }
 
-            if (message.NI("unauthorized") || message.NI("invalid_grant") || message.NI("access_denied_insufficient_permissions"))
+            if (message.Contains("unauthorized") || message.Contains("invalid_grant") || message.Contains("access_denied_insufficient_permissions"))
             {
                 throw new MailProtocolException(603, message.n());
             }
-            else if (message.NI("[trashed]"))
+            else if (message.Contains("[trashed]"))
             {
                 throw new MailProtocolException(702, message.n());
             }

@@ -542,23 +542,23 @@ namespace BlobStorage
             input.T();
             if (input.e() == 0)
                 return null;
-            if (input.NT(0) == '=' || input.NT(0) == ',')
+            if (input.CharAt(0) == '=' || input.CharAt(0) == ',')
             {
                 token.NA(input);
                 token.a(0, 1);
                 input.NN(1);
                 return token.n();
             }
-            else if (input.NT(0) == '\"')
+            else if (input.CharAt(0) == '\"')
             {
                 int pos = 1;
                 while (pos < input.e())
                 {
-                    if (input.NT(pos) == '\\')
+                    if (input.CharAt(pos) == '\\')
                     {
                         pos++;
                     }
-                    else if (input.NT(pos) == '\"')
+                    else if (input.CharAt(pos) == '\"')
                     {
                         token.NA(input);
                         token.a(0, pos + 1);
@@ -574,11 +574,11 @@ namespace BlobStorage
                 int pos = 0;
                 while (pos < input.e())
                 {
-                    if (input.NT(pos) == '\\')
+                    if (input.CharAt(pos) == '\\')
                     {
                         pos++;
                     }
-                    else if (input.NT(pos) == ',' || input.NT(pos) == '=')
+                    else if (input.CharAt(pos) == ',' || input.CharAt(pos) == '=')
                     {
                         token.NA(input);
                         token.a(0, pos);

@@ -204,11 +204,11 @@ namespace BlobStorage {
       path.k(directory);
       path.Tb("\\", "/");
 
-      if ((path.e() > 0) && !(path.Nx("/"))) {
+      if ((path.e() > 0) && !(path.IsEqual("/"))) {
         segments.Clear();
 
         // An absolute path replaces the current directory.
-        bool absolute = path.NU("/");
+        bool absolute = path.StartsWith("/");
 
         // Splits the input directory using '/', disregarding repeated '/'.
         this.SplitSegments((path.n()), "/", segments);
@@ -1607,7 +1607,7 @@ namespace BlobStorage {
             }
 
             if (prefix.e() > 0) {
-              if (!(prefix.Nm("/"))) {
+              if (!(prefix.EndsWith("/"))) {
                 prefix.x("/");
               }
 
@@ -1669,7 +1669,7 @@ namespace BlobStorage {
             }
 
             if (prefix.e() > 0) {
-              if (!(prefix.Nm("/"))) {
+              if (!(prefix.EndsWith("/"))) {
                 prefix.x("/");
               }
 
@@ -1749,7 +1749,7 @@ namespace BlobStorage {
             }
 
             if (prefix.e() > 0) {
-              if (!(prefix.Nm("/"))) {
+              if (!(prefix.EndsWith("/"))) {
                 prefix.x("/");
               }
 
@@ -1791,7 +1791,7 @@ namespace BlobStorage {
             rpn.CreateBucket();
           }
           else {
-            if (!(key.Nm("/"))) {
+            if (!(key.EndsWith("/"))) {
               key.x("/");
             }
 
@@ -1838,7 +1838,7 @@ namespace BlobStorage {
             rpr.CreateBucket();
           }
           else {
-            if (!(key.Nm("/"))) {
+            if (!(key.EndsWith("/"))) {
               key.x("/");
             }
 
@@ -1906,7 +1906,7 @@ namespace BlobStorage {
             rpz.CreateBucket();
           }
           else {
-            if (!(key.Nm("/"))) {
+            if (!(key.EndsWith("/"))) {
               key.x("/");
             }
 
@@ -1938,7 +1938,7 @@ namespace BlobStorage {
             rpn.DeleteBucket();
           }
           else {
-            if (!(key.Nm("/"))) {
+            if (!(key.EndsWith("/"))) {
               key.x("/");
             }
 
@@ -1983,7 +1983,7 @@ namespace BlobStorage {
             rpr.DeleteBucket();
           }
           else {
-            if (!(key.Nm("/"))) {
+            if (!(key.EndsWith("/"))) {
               key.x("/");
             }
 
@@ -2046,7 +2046,7 @@ namespace BlobStorage {
             rpz.DeleteBucket();
           }
           else {
-            if (!(key.Nm("/"))) {
+            if (!(key.EndsWith("/"))) {
               key.x("/");
             }
 
@@ -2067,7 +2067,7 @@ namespace BlobStorage {
         throw new MailProtocolException(604, "Please specify a remote file for rename.");
       }
 
-      if (path.NI("/")) {
+      if (path.Contains("/")) {
         throw new MailProtocolException(601, "Renaming a file to a different path is not supported.");
       }
 
@@ -2559,12 +2559,12 @@ namespace BlobStorage {
     private void ResolvePath(string name, string directory, TextBuffer result) {
       result.k(name);
       if (result.e() > 0) {
-        if (result.NU("/")) {
+        if (result.StartsWith("/")) {
           return;
         }
 
         result.k(directory);
-        if (result.e() > 0 && !(result.NU("/"))) {
+        if (result.e() > 0 && !(result.StartsWith("/"))) {
           result.k("/");
           result.x(directory);
         }
@@ -2593,7 +2593,7 @@ namespace BlobStorage {
       if ((date.e() > 0) && (format.e() > 0)) {
         Clock2 clock = new Clock2(Clock2.J(date.n(), dateFormats, true));
         if (!(serviceProvider == 1)) {
-          if (date.Nm("Z")) {
+          if (date.EndsWith("Z")) {
             int offset = clock.H();
             clock.o(offset);
           }

@@ -129,9 +129,9 @@ namespace BlobStorage
 			for (int index = 0; index < format.e(); index++)
 			{
                 int count = 1;
-				char symbol = format.NT(index);
+				char symbol = format.CharAt(index);
                 //Count how many times the same character repeats.
-                while (index + 1 < format.e() && format.NT(index + 1) == symbol)
+                while (index + 1 < format.e() && format.CharAt(index + 1) == symbol)
 				{
 					index++;
 					count++;
@@ -301,7 +301,7 @@ namespace BlobStorage
 						index++;
 						for (; index < format.e(); index++)
 						{
-							symbol = format.NT(index);
+							symbol = format.CharAt(index);
 							if (symbol != '\'')
 							{
 								output.J(symbol);

@@ -466,7 +466,7 @@ namespace BlobStorage
             else if (entry.NameEquals("IncludeAllFields"))
             {
                 if (entry.IsFlag())
-                    return requestedFields.Nx("*") ? "True" : "False";
+                    return requestedFields.IsEqual("*") ? "True" : "False";
 
                 if (entry.AsBool())
                     requestedFields.k("*");
@@ -698,7 +698,7 @@ namespace BlobStorage
                     currentName.V();
                     newExtension.V();
 
-                    if (!currentName.Nm(newExtension.n()))
+                    if (!currentName.EndsWith(newExtension.n()))
                     {
                         base.LocalFile.Kp(extension.n());
                         this.OnLocalFileChanged(base.LocalFile);
@@ -816,7 +816,7 @@ namespace BlobStorage
                     DriveFile resource = new DriveFile();
                     TextBuffer fields = new TextBuffer();
 
-                    if (requestedFields.Nx("default"))
+                    if (requestedFields.IsEqual("default"))
                     {
                         fields.k(revision ? "id,mimeType,modifiedTime,originalFilename,md5Checksum,size" :
                             "copyRequiresWriterPermission,createdTime,description,fullFileExtension,iconLink,id," +
@@ -1307,7 +1307,7 @@ namespace BlobStorage
         // Sets the fields query parameter, honoring the RequestedFields setting.
         private void SetFields(string defaultFields)
         {
-            if (requestedFields.Nx("default"))
+            if (requestedFields.IsEqual("default"))
                 AddExtraHeader("fields", defaultFields);
             else
                 AddExtraHeaderIfValid("fields", requestedFields.n());
@@ -1451,7 +1451,7 @@ namespace BlobStorage
                 {
                     headers.k(GetOtherHeaders());
 
-                    if (headers.e() > 0 && !headers.Nm("\r\n"))
+                    if (headers.e() > 0 && !headers.EndsWith("\r\n"))
                         headers.x("\r\n");
 
                     headers.x("Range: bytes=");
@@ -1570,7 +1570,7 @@ namespace BlobStorage
                     nameCopy.V();
                     extensionCopy.V();
 
-                    if (!nameCopy.Nm(extensionCopy.n()))
+                    if (!nameCopy.EndsWith(extensionCopy.n()))
                         fileName.x(extension.n());
                 }
             }
@@ -2114,18 +2114,18 @@ namespace BlobStorage
 
             statusLine.k(GetStatusLine());
 
-            if (statusLine.Nv("308") > 0)
+            if (statusLine.IndexOf("308") > 0)
             {
                 range.k(GetHeaderValue("Range"));
 
                 if (range.e() > 0)
                 {
-                    int index = range.Nv("-");
+                    int index = range.IndexOf("-");
 
                     if (index > 0)
                     {
                         range.NN(index + 1);
-                        StartByte = range.U() + 1L;
+                        StartByte = range.ToLong() + 1L;
                         return 0;
                     }
                 }
@@ -2144,7 +2144,7 @@ namespace BlobStorage
             oldHeaders.k(GetOtherHeaders());
             headers.k(GetOtherHeaders());
 
-            if (headers.e() > 0 && !headers.Nm("\r\n"))
+            if (headers.e() > 0 && !headers.EndsWith("\r\n"))
                 headers.x("\r\n");
 
             if (DeferRequest)
@@ -2306,16 +2306,16 @@ namespace BlobStorage
         {
             TextBuffer format = new TextBuffer();
 
-            if (mimeType.Nx("application/vnd.google-apps.document"))
+            if (mimeType.IsEqual("application/vnd.google-apps.document"))
             {
                 format.k(docsExportFormat.n());
-                if (format.Nr('.') == 0)
+                if (format.IndexOf('.') == 0)
                     format.NN(1);
 
                 int comma;
-                if (!((comma = format.Nr(',')) == -1))
+                if (!((comma = format.IndexOf(',')) == -1))
                 {
-                    mimeType.k(format.Nd(comma + 1));
+                    mimeType.k(format.SubstringFrom(comma + 1));
                     format.a(0, comma);
                 }
                 else
@@ -2340,16 +2340,16 @@ namespace BlobStorage
                         throw new MailProtocolException(202, "Invalid value set for DocsExportFormat setting.");
                 }
             }
-            else if (mimeType.Nx("application/vnd.google-apps.drawing"))
+            else if (mimeType.IsEqual("application/vnd.google-apps.drawing"))
             {
                 format.k(drawingsExportFormat.n());
-                if (format.Nr('.') == 0)
+                if (format.IndexOf('.') == 0)
                     format.NN(1);
 
                 int comma;
-                if (!((comma = format.Nr(',')) == -1))
+                if (!((comma = format.IndexOf(',')) == -1))
                 {
-                    mimeType.k(format.Nd(comma + 1));
+                    mimeType.k(format.SubstringFrom(comma + 1));
                     format.a(0, comma);
                 }
                 else
@@ -2366,26 +2366,26 @@ namespace BlobStorage
                         throw new MailProtocolException(202, "Invalid value set for DrawingsExportFormat setting.");
                 }
             }
-            else if (mimeType.Nx("application/vnd.google-apps.form"))
+            else if (mimeType.IsEqual("application/vnd.google-apps.form"))
             {
                 mimeType.k("application/zip");
                 format.k("zip");
             }
-            else if (mimeType.Nx("application/vnd.google-apps.script"))
+            else if (mimeType.IsEqual("application/vnd.google-apps.script"))
             {
                 mimeType.k("application/vnd.google-apps.script+json");
                 format.k("json");
             }
-            else if (mimeType.Nx("application/vnd.google-apps.spreadsheet"))
+            else if (mimeType.IsEqual("application/vnd.google-apps.spreadsheet"))
             {
                 format.k(sheetsExportFormat.n());
-                if (format.Nr('.') == 0)
+                if (format.IndexOf('.') == 0)
                     format.NN(1);
 
                 int comma;
-                if (!((comma = format.Nr(',')) == -1))
+                if (!((comma = format.IndexOf(',')) == -1))
                 {
-                    mimeType.k(format.Nd(comma + 1));
+                    mimeType.k(format.SubstringFrom(comma + 1));
                     format.a(0, comma);
                 }
                 else
@@ -2406,16 +2406,16 @@ namespace BlobStorage
                         throw new MailProtocolException(202, "Invalid value set for SheetsExportFormat setting.");
                 }
             }
-            else if (mimeType.Nx("application/vnd.google-apps.presentation"))
+            else if (mimeType.IsEqual("application/vnd.google-apps.presentation"))
             {
                 format.k(slidesExportFormat.n());
-                if (format.Nr('.') == 0)
+                if (format.IndexOf('.') == 0)
                     format.NN(1);
 
                 int comma;
-                if (!((comma = format.Nr(',')) == -1))
+                if (!((comma = format.IndexOf(',')) == -1))
                 {
-                    mimeType.k(format.Nd(comma + 1));
+                    mimeType.k(format.SubstringFrom(comma + 1));
                     format.a(0, comma);
                 }
                 else
@@ -2584,7 +2584,7 @@ namespace BlobStorage
             if (!useAbsoluteUrl)
             {
                 url.k(serverUrl.n());
-                if (url.Nm("/"))
+                if (url.EndsWith("/"))
                     url.a(0, url.e() - 1);
             }
             else
@@ -2597,11 +2597,11 @@ namespace BlobStorage
             this.BuildQueryParams();
 
             // Move any query string in the path into the parameters.
-            int queryStart = url.Nr('?');
+            int queryStart = url.IndexOf('?');
             if (queryStart > -1)
             {
                 StringList2 pairs = new StringList2();
-                SplitValues(url.Nd(queryStart + 1), "&", pairs);
+                SplitValues(url.SubstringFrom(queryStart + 1), "&", pairs);
                 url.a(0, queryStart);
 
                 TextBuffer name = new TextBuffer();
@@ -2610,7 +2610,7 @@ namespace BlobStorage
                 for (int index = 0; index < pairs.GetCount(); index++)
                 {
                     name.k(pairs.GetItem(index));
-                    int separator = name.Nr('=');
+                    int separator = name.IndexOf('=');
 
                     if (separator < 0 || !(separator < name.e() - 1))
                     {
@@ -2619,7 +2619,7 @@ namespace BlobStorage
                     }
                     else if (separator > 0)
                     {
-                        value.k(name.Nd(separator + 1));
+                        value.k(name.SubstringFrom(separator + 1));
                         name.a(0, separator);
                     }
                     else
@@ -2705,7 +2705,7 @@ namespace BlobStorage
                 message.k("Unable to parse the response error from the received data.");
             }
 
-            if (message.NI("Invalid Credentials") || message.NI("Login Required"))
+            if (message.Contains("Invalid Credentials") || message.Contains("Login Required"))
             {
                 throw new MailProtocolException(603, message.n());
             }

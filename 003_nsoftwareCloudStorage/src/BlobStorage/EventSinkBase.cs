@@ -185,9 +185,9 @@ namespace BlobStorage {
     }
 
     internal bool Matches(string suffixValue, string pathValue, string nameValue) {
-      return ((suffix.e() == 0 || suffix.Nx(suffixValue))
-          && (pathFilter.e() == 0 || pathFilter.Nx(pathValue))
-          && (this.nameFilter.e() == 0 || this.nameFilter.Nx(nameValue)));
+      return ((suffix.e() == 0 || suffix.IsEqual(suffixValue))
+          && (pathFilter.e() == 0 || pathFilter.IsEqual(pathValue))
+          && (this.nameFilter.e() == 0 || this.nameFilter.IsEqual(nameValue)));
     }
 
     public string GetPathFilter() {
@@ -717,7 +717,7 @@ namespace BlobStorage {
       if (base.owner != null && !folder.suppressed) {
         TextBuffer prefix = new TextBuffer();
         prefix.k(folder.GetPrefix());
-        if (prefix.Nx(name))
+        if (prefix.IsEqual(name))
           return;
         bool isFolder = name.EndsWith("/", StringComparison.Ordinal);
         if (isFolder)
@@ -747,7 +747,7 @@ namespace BlobStorage {
       if (base.owner != null && !folder.suppressed) {
         TextBuffer prefix = new TextBuffer();
         prefix.k(folder.GetPrefix());
-        if (prefix.Nx(name))
+        if (prefix.IsEqual(name))
           return;
         bool isFolder = name.EndsWith("/", StringComparison.Ordinal);
         if (isFolder)
@@ -817,7 +817,7 @@ namespace BlobStorage {
       if (this.owner != null && !this.folder.suppressed) {
         TextBuffer prefix = new TextBuffer();
         prefix.k(folder.GetNamePrefix());
-        if (prefix.Nx(fileName))
+        if (prefix.IsEqual(fileName))
           return;
         bool isFolder = action.Equals("folder");
         if (isFolder && fileName.EndsWith("/", StringComparison.Ordinal))
@@ -1046,7 +1046,7 @@ namespace BlobStorage {
           SetDelimiter("/");
         }
         if (blob.e() > 0) {
-          if (!blob.Nm("/")) {
+          if (!blob.EndsWith("/")) {
             blob.x("/");
           }
           SetPrefix(blob.n());
@@ -1073,7 +1073,7 @@ namespace BlobStorage {
       if (blob.e() == 0) {
         CreateContainer();
       } else {
-        if (!blob.Nm("/")) {
+        if (!blob.EndsWith("/")) {
           blob.x("/");
         }
         CreateBlob(blob.n(), 0, -1);
@@ -1089,7 +1089,7 @@ namespace BlobStorage {
         DeleteContainer();
       }
       else {
-        if (!blob.Nm("/")) {
+        if (!blob.EndsWith("/")) {
           blob.x("/");
         }
         suppressed = true;
@@ -1106,7 +1106,7 @@ namespace BlobStorage {
         string itemName = null;
         for (int i = 0; i < GetBlobItems().Count; i++) {
           itemName = ((SessionState)GetBlobItems()[i]).GetToken();
-          if (!blob.Nx(itemName)) {
+          if (!blob.IsEqual(itemName)) {
             base.DeleteBlob(itemName, 0);
           }
         }
@@ -1307,10 +1307,10 @@ namespace BlobStorage {
 
     private string TrimSlashes(string path) {
       pathBuffer.k(path);
-      if (pathBuffer.NU("/")) {
+      if (pathBuffer.StartsWith("/")) {
         pathBuffer.NN(1);
       }
-      if (pathBuffer.Nm("/")) {
+      if (pathBuffer.EndsWith("/")) {
         pathBuffer.a(0, pathBuffer.e() - 1);
       }
       return pathBuffer.n();
@@ -1360,7 +1360,7 @@ namespace BlobStorage {
         for (int i = 0; i < GetBuckets().Count; i++) {
           BucketInfo info = (BucketInfo)GetBuckets()[i];
           CacheBucket(info.a(), info.T());
-          if (bucket.Nx(info.a())) {
+          if (bucket.IsEqual(info.a())) {
             bucketId.k(info.T());
             found = true;
             break;
@@ -1411,7 +1411,7 @@ namespace BlobStorage {
           base.HasPath("/");
         }
         if (file.e() > 0) {
-          if (!file.Nm("/")) {
+          if (!file.EndsWith("/")) {
             file.x("/");
           }
           SetNamePrefix(file.n());
@@ -1438,7 +1438,7 @@ namespace BlobStorage {
         string bucketId = CreateBucket(bucket.n(), "");
         CacheBucket(bucket.n(), bucketId);
       } else {
-        if (!file.Nm("/")) {
+        if (!file.EndsWith("/")) {
           file.x("/");
         }
         ResolveBucketId(bucket.n(), bucket);
@@ -1470,7 +1470,7 @@ namespace BlobStorage {
         RemoveCachedBucket(bucket.n());
       }
       else {
-        if (!file.Nm("/")) {
+        if (!file.EndsWith("/")) {
           file.x("/");
         }
         DeleteFileVersion(bucket.n(), file.n());

@@ -116,7 +116,7 @@ namespace BlobStorage
             {
                 endpoint.k(".core.windows.net");
             }
-            else if (endpoint.Nm("/"))
+            else if (endpoint.EndsWith("/"))
             {
                 endpoint.a(0, endpoint.e() - 1);
             }
@@ -386,7 +386,7 @@ namespace BlobStorage
             }
             SendRequestText(url.n(), 5, "");
             ReadCopyStatus();
-            return copyStatus.Nx("pending") ? copyId.n() : "";
+            return copyStatus.IsEqual("pending") ? copyId.n() : "";
         }
 
         public string CreateFile(string newPath, long fileLength)
@@ -528,7 +528,7 @@ namespace BlobStorage
             }
             TextBuffer resourcePath = new TextBuffer();
             NormalizePath(path, resourcePath);
-            if (resourcePath.Nx("/"))
+            if (resourcePath.IsEqual("/"))
             {
                 resourcePath.o();
             }
@@ -753,7 +753,7 @@ namespace BlobStorage
             {
                 entry = (MetadataEntry)metadata[index];
                 name.k(entry.GetName());
-                if (!name.NU("x-ms-meta-"))
+                if (!name.StartsWith("x-ms-meta-"))
                 {
                     name.k("x-ms-meta-");
                     name.x(entry.GetName());
@@ -779,7 +779,7 @@ namespace BlobStorage
                         url.J('/');
                     }
                     SharedKeySigner.bq(path, url);
-                    if (url.Nm("/"))
+                    if (url.EndsWith("/"))
                     {
                         url.a(0, url.e() - 1);
                     }
@@ -796,7 +796,7 @@ namespace BlobStorage
                 result.J('/');
             }
             result.x(path);
-            if (result.e() > 1 && result.Nm("/"))
+            if (result.e() > 1 && result.EndsWith("/"))
             {
                 result.a(0, result.e() - 1);
             }
@@ -844,7 +844,7 @@ namespace BlobStorage
             {
                 HeaderEntry header = (HeaderEntry)headers[index];
                 name.k(header.I());
-                if (name.NU("x-ms-meta-"))
+                if (name.StartsWith("x-ms-meta-"))
                 {
                     name.NN(10);
                     AddMetadata(name.n(), header.V());
@@ -861,12 +861,12 @@ namespace BlobStorage
             info.SetContentMd5(GetHeaderValue("ETag"));
             info.SetLastModified(GetHeaderValue("Last-Modified"));
             value.k(path);
-            value.NN(value.Ng('/') + 1);
+            value.NN(value.LastIndexOf('/') + 1);
             info.SetName(value.n());
             info.SetPath(path);
             info.SetCopySource(share);
             value.k(GetHeaderValue("Content-Length"));
-            info.SetContentLength(value.e() > 0 ? value.U() : 0L);
+            info.SetContentLength(value.e() > 0 ? value.ToLong() : 0L);
             info.SetKind(resourceType);
         }
 
@@ -881,7 +881,7 @@ namespace BlobStorage
                 SelectChild("/EnumerationResults/Entries", index);
                 resourceType = CompareOrdinal("File", base.GetXElement()) == 0 ? 0 : 1;
                 path.k(parentPath);
-                if (!path.Nm("/")) path.J('/');
+                if (!path.EndsWith("/")) path.J('/');
                 SetXPath("/EnumerationResults/Entries", index, "/Name");
                 path.x(GetXText());
                 FileResourceInfo info = new FileResourceInfo();
@@ -906,7 +906,7 @@ namespace BlobStorage
             info.SetShareLastModified(GetHeaderValue("Last-Modified"));
             info.SetShareName(share);
             quota.k(GetHeaderValue("x-ms-share-quota"));
-            info.SetQuota(quota.P());
+            info.SetQuota(quota.ToInt());
         }
 
         private void ParseShares()
@@ -1020,12 +1020,12 @@ namespace BlobStorage
             {
                 TextBuffer signature = new TextBuffer();
                 signature.k(GetSharedAccessSignature());
-                int index = signature.Nr('?');
+                int index = signature.IndexOf('?');
                 if (index > -1)
                 {
                     signature.NN(index + 1);
                 }
-                index = url.Nr('?');
+                index = url.IndexOf('?');
                 if (index == -1)
                 {
                     url.x("?");
@@ -1063,11 +1063,11 @@ namespace BlobStorage
                 TextPair param = (TextPair)queryParams[paramIndex];
                 AddExtraHeader(param.GetName(), param.GetValue());
             }
-            queryStart = result.Nr('?');
+            queryStart = result.IndexOf('?');
             if (queryStart > -1)
             {
                 StringList2 parts = new StringList2();
-                SplitValues(result.Nd(queryStart + 1), "&", parts);
+                SplitValues(result.SubstringFrom(queryStart + 1), "&", parts);
                 result.a(0, queryStart);
                 TextBuffer name = new TextBuffer();
                 TextBuffer value = new TextBuffer();
@@ -1075,7 +1075,7 @@ namespace BlobStorage
                 while (part < parts.GetCount())
                 {
                     name.k(parts.GetItem(part));
-                    int separator = name.Nr('=');
+                    int separator = name.IndexOf('=');
                     bool add = true;
                     if (separator < 0 || !(separator < name.e() - 1))
                     {
@@ -1084,7 +1084,7 @@ namespace BlobStorage
                     }
                     else if (separator > 0)
                     {
-                        value.k(name.Nd(separator + 1));
+                        value.k(name.SubstringFrom(separator + 1));
                         value.a();
                         name.a(0, separator);
                     }
@@ -1118,7 +1118,7 @@ namespace BlobStorage
             while (reader.a())
             {
                 line.k(reader.V());
-                int separator = line.Nr(':');
+                int separator = line.IndexOf(':');
                 if (separator >= 0)
                 {
                     header = new HeaderLine();
@@ -1213,7 +1213,7 @@ namespace BlobStorage
             {
             }
             if (message.e() == 0) return;
-            if (message.NI("AuthenticationFailed"))
+            if (message.Contains("AuthenticationFailed"))
             {
                 throw new MailProtocolException(603, message.n());
             }
@@ -1254,7 +1254,7 @@ namespace BlobStorage
             {
                 message.k("Unable to parse the response error from the received data.");
             }
-            if (message.NI("AuthenticationFailed"))
+            if (message.Contains("AuthenticationFailed"))
             {
                 throw new MailProtocolException(603, message.n());
             }

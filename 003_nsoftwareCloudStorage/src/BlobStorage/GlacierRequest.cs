@@ -121,7 +121,7 @@ namespace BlobStorage {
 		public void SetUrl(string z) {
 			url.k(z);
 			url.T();
-			if(url.Nm("/")) {
+			if(url.EndsWith("/")) {
 				url.a(0, url.e() - 1);
 			}
 		}
@@ -176,7 +176,7 @@ namespace BlobStorage {
 			if(region.e() == 0) {
 				region.k("us-east-1");
 			}
-			else if(region.Nx("eu")) {
+			else if(region.IsEqual("eu")) {
 				region.k("eu-west-1");
 			}
 			UpdateUrl();
@@ -405,7 +405,7 @@ namespace BlobStorage {
 			}
 			TextBuffer ac = new TextBuffer();
 			ac.k(GetHeaderValue("Content-Type"));
-			bool ae = !ac.NI("application/octet-stream");
+			bool ae = !ac.Contains("application/octet-stream");
 			if(!ae) {
 				treeHash.k(GetHeaderValue("x-amz-sha256-tree-hash"));
 			}
@@ -584,7 +584,7 @@ namespace BlobStorage {
 			TextBuffer z = new TextBuffer();
 			z.k(notificationConfig.c());
 			z.m();
-			if(!z.NU("arn:aws:sns")) {
+			if(!z.StartsWith("arn:aws:sns")) {
 				throw new MailProtocolException(202, "A valid SNS Topic must be set before attempting this operation.");
 			}
 		}
@@ -594,7 +594,7 @@ namespace BlobStorage {
 			TextBuffer ab = new TextBuffer();
 			ab.k(z);
 			for(int ah = 0; ah < ab.e(); ah++) {
-				char aj = ab.NT(ah);
+				char aj = ab.CharAt(ah);
 				bool ak = aj >= '0' && aj <= '9';
 				bool an = aj >= 'a' && aj <= 'z' || aj >= 'A' && aj <= 'Z';
 				if(!((aj == '.') || (aj == '-') || (aj == '_') || ak || an)) {
@@ -665,8 +665,8 @@ namespace BlobStorage {
 			TextBuffer ab = new TextBuffer();
 			ab.k(z);
 			ab.m();
-			bool ac = ab.NI("archiveretrievalcompleted");
-			bool ae = ab.NI("inventoryretrievalcompleted");
+			bool ac = ab.Contains("archiveretrievalcompleted");
+			bool ae = ab.Contains("inventoryretrievalcompleted");
 			if(ac && !ae) return 1;
 			else if(!ac & ae) return 2;
 			else if(ac & ae) return 0;
@@ -684,22 +684,22 @@ namespace BlobStorage {
 		private long GetRangeLength(string z) {
 			TextBuffer ab = new TextBuffer();
 			ab.k(z);
-			int ac = ab.Nv("-");
+			int ac = ab.IndexOf("-");
 			if(ac > 0) {
 				ab.NN(ac + 1);
 			}
-			long ae = ab.U();
+			long ae = ab.ToLong();
 			long ah = GetRangeStart(z);
 			return ae - ah + 1L;
 		}
 		private long GetRangeStart(string z) {
 			TextBuffer ab = new TextBuffer();
 			ab.k(z);
-			int ac = ab.Nv("-");
+			int ac = ab.IndexOf("-");
 			if(ac > 0) {
 				ab.a(0, ac);
 			}
-			return ab.U();
+			return ab.ToLong();
 		}
 		private void InitSigner() {
 			signer.Reset();
@@ -766,12 +766,12 @@ namespace BlobStorage {
 			ReadField(z, "VaultARN", bt);
 			ae.SetJobType(ParseAction(ah.n()));
 			ae.SetArchiveId(aj.n());
-			ae.SetArchiveSize(ak.U());
+			ae.SetArchiveSize(ak.ToLong());
 			ae.SetArchiveTreeHash(an.n());
-			ae.SetCompleted(ao.No("true"));
+			ae.SetCompleted(ao.EqualsIgnoreCase("true"));
 			ae.SetCompletionDate(aq.n());
 			ae.SetCreationDate(@as.n());
-			ae.SetInventorySize(aw.U());
+			ae.SetInventorySize(aw.ToLong());
 			ae.SetDescription(az.n());
 			ae.SetJobId(bc.n());
 			ae.SetTreeHash(bg.n());
@@ -822,7 +822,7 @@ namespace BlobStorage {
 				ao.SetCreationDate(ab.n());
 				ao.SetUploadId(ac.n());
 				ao.SetVaultArn(ah.n());
-				ao.SetPartSize((int)(ae.U()/1024L/1024L));
+				ao.SetPartSize((int)(ae.ToLong()/1024L/1024L));
 				uploads.Add(ao);
 				FireMultipartUploadList(ao.GetArchiveDescription(), ao.GetCreationDate(), ao.GetUploadId(), ao.GetVaultArn(), ao.GetPartSize());
 			}
@@ -850,7 +850,7 @@ namespace BlobStorage {
 			this.ReadValue("/json/Marker", partMarker);
 			this.ReadValue("/json/PartSizeInBytes", ae);
 			this.ReadValue("/json/VaultARN", ak);
-			partSize = ae.P()/1024/1024;
+			partSize = ae.ToInt()/1024/1024;
 			int ao = GetArrayCount("/json/Parts");
 			for(int aq = 0; aq < ao; aq++) {
 				GlacierPartInfo @as = new GlacierPartInfo();
@@ -900,8 +900,8 @@ namespace BlobStorage {
 			ReadField(z, "VaultName", aq);
 			ae.SetCreationDate(ah.n());
 			ae.SetLastInventoryDate(aj.n());
-			ae.SetArchiveCount(ak.P());
-			ae.SetSize(an.U());
+			ae.SetArchiveCount(ak.ToInt());
+			ae.SetSize(an.ToLong());
 			ae.SetVaultArn(ao.n());
 			ae.SetVaultName(aq.n());
 			this.vaults.Add(ae);
@@ -974,7 +974,7 @@ namespace BlobStorage {
 			ab.a(true);
 			while(ab.a()) {
 				z.k(ab.V());
-				int @as = z.Nr(':');
+				int @as = z.IndexOf(':');
 				if(!(@as < 0)) {
 					ac = new HeaderLine();
 					ac.SetNameAt(z.n(), @as);
@@ -1089,18 +1089,18 @@ namespace BlobStorage {
 		private void BuildUrl(TextBuffer z) {
 			ExtraHeaders.Clear();
 			z.k(this.GetUrl());
-			int ab = z.Nr('?');
+			int ab = z.IndexOf('?');
 			if(ab > -1) {
 				StringList2 ae = new StringList2();
-				SplitValues(z.Nd(ab + 1), "&", ae);
+				SplitValues(z.SubstringFrom(ab + 1), "&", ae);
 				z.a(0, ab);
 				TextBuffer ah = new TextBuffer();
 				TextBuffer aj = new TextBuffer();
 				for(int ak = 0; ak < ae.GetCount(); ak++) {
 					ah.k(ae.GetItem(ak));
-					int an = ah.Nr('=');
+					int an = ah.IndexOf('=');
 					if(an > 0 && an < ah.e() - 1) {
-						aj.k(ah.Nd(an + 1));
+						aj.k(ah.SubstringFrom(an + 1));
 					}
 					else {
 						aj.o();
@@ -1231,7 +1231,7 @@ namespace BlobStorage {
 			try {
 				ab.k(z);
 				ab.m();
-				ab.a(ab.Nv("glacier.") + 8, ab.Nv(".amazonaws.com"));
+				ab.a(ab.IndexOf("glacier.") + 8, ab.IndexOf(".amazonaws.com"));
 			}
 			catch(System.Exception) {
 				ab.k(region.e() > 0 ? region.n() : "us-east-1");
@@ -1273,7 +1273,7 @@ namespace BlobStorage {
 				case 11: this.ParseJob("/json/", true, false); break;
 				case 12: {
 					z.k(GetHeaderValue("Content-Type"));
-					if(z.NI("application/octet-stream")) {
+					if(z.Contains("application/octet-stream")) {
 						if(!this.IsEncryptionRequired()) {
 							ReadResponseBody(archiveData);
 							jobOutputText.o();
@@ -1301,11 +1301,11 @@ namespace BlobStorage {
 			xml.Reset();
 			xml.SetBuildDom(true);
 			try {
-				if(z.Nx("GET")) Get(ab);
-				else if(z.Nx("POST")) Post(ab);
-				else if(z.Nx("PUT")) base.Put(ab);
-				else if(z.Nx("DELETE")) Delete(ab);
-				else if(z.Nx("HEAD")) base.Head(ab);
+				if(z.IsEqual("GET")) Get(ab);
+				else if(z.IsEqual("POST")) Post(ab);
+				else if(z.IsEqual("PUT")) base.Put(ab);
+				else if(z.IsEqual("DELETE")) Delete(ab);
+				else if(z.IsEqual("HEAD")) base.Head(ab);
 			}
 			catch(MailProtocolException an) {
 				TextBuffer ao = new TextBuffer();
@@ -1354,12 +1354,12 @@ namespace BlobStorage {
 		private bool IsJsonResponse() {
 			TextBuffer z = new TextBuffer();
 			z.k(GetHeaderValue("Content-Type"));
-			return z.NI("/json");
+			return z.Contains("/json");
 		}
 		private bool IsXmlResponse() {
 			TextBuffer z = new TextBuffer();
 			z.k(GetHeaderValue("Content-Type"));
-			return z.NI("/xml");
+			return z.Contains("/xml");
 		}
 		private void ReadField(string z, string ab, TextBuffer ac) {
 			TextBuffer ae = new TextBuffer();
@@ -1373,7 +1373,7 @@ namespace BlobStorage {
 				if(json.HasXPath(z)) {
 					json.SetXPath(z);
 					ab.k(json.GetXText());
-					if(ab.Nx("null")) {
+					if(ab.IsEqual("null")) {
 						ab.o();
 					}
 					ab.Np('"');

@@ -1609,7 +1609,7 @@ namespace BlobStorage {
         timestamp[0] = Clock2.J();
         lifetime[0] = ExpiresIn();
 
-        string message = TextBuffer.Tq("OAuth token obtained. (timestamp=%lld, expire=%lld)", new object[] {timestamp[0], lifetime[0]});
+        string message = TextBuffer.FormatText("OAuth token obtained. (timestamp=%lld, expire=%lld)", new object[] {timestamp[0], lifetime[0]});
         LogInfo(message);
 
         StoreToken(GetCacheKey(), token, RefreshToken(), timestamp[0], lifetime[0], true);

@@ -135,7 +135,7 @@ namespace BlobStorage {
 			TextBuffer scope = new TextBuffer();
 			scope.k(z);
 			scope.m();
-			if (!scope.Nx("anonymous") && !scope.Nx("organization")) throw new MailProtocolException(202, "CreateLinkScope must be set to \"anonymous\" or \"organization\".");
+			if (!scope.IsEqual("anonymous") && !scope.IsEqual("organization")) throw new MailProtocolException(202, "CreateLinkScope must be set to \"anonymous\" or \"organization\".");
 			createLinkScope.k(scope.n());
 		}
 
@@ -168,7 +168,7 @@ namespace BlobStorage {
 			endpoint.x();
 			if (endpoint.e() == 0) {
 				endpoint.k("https://graph.microsoft.com");
-			} else if (endpoint.Nm("/")) {
+			} else if (endpoint.EndsWith("/")) {
 				endpoint.a(0, endpoint.e() - 1);
 			}
 		}
@@ -553,7 +553,7 @@ namespace BlobStorage {
 				copyStatus.k("completed");
 			}
 
-			if (copyStatus.Nx("completed")) {
+			if (copyStatus.IsEqual("completed")) {
 				percentComplete.k("100.0");
 			}
 		}
@@ -654,13 +654,13 @@ namespace BlobStorage {
 			path.x();
 			path.Tb("\\\\", "/");
 			path.Tb("\\", "/");
-			if (!url.NI(":")) {
+			if (!url.Contains(":")) {
 				url.J(':');
 			}
 
-			if (url.Nm("/") && path.NU("/")) {
+			if (url.EndsWith("/") && path.StartsWith("/")) {
 				path.NN(1);
-			} else if (!url.Nm("/") && !path.NU("/")) {
+			} else if (!url.EndsWith("/") && !path.StartsWith("/")) {
 				url.J('/');
 			}
 
@@ -714,15 +714,15 @@ namespace BlobStorage {
 
 			this.AppendRelativePath(childName, url);
 			if (((ProviderBase) this).GetLength(z) > 0) {
-				if (url.NI(":")) {
-					if (url.Nm("/")) {
+				if (url.Contains(":")) {
+					if (url.EndsWith("/")) {
 						url.a(0, url.e() - 1);
 					}
 
 					url.J(':');
 				}
 
-				if (!url.Nm("/")) {
+				if (!url.EndsWith("/")) {
 					url.J('/');
 				}
 
@@ -737,7 +737,7 @@ namespace BlobStorage {
 			savedHeaders.k(GetOtherHeaders());
 			if (copy) {
 				headers.k(GetOtherHeaders());
-				if (headers.e() > 0 && !headers.Nm("\r\n")) {
+				if (headers.e() > 0 && !headers.EndsWith("\r\n")) {
 					headers.x("\r\n");
 				}
 
@@ -801,13 +801,13 @@ namespace BlobStorage {
 				if (((StartByte > 0L) || Range.e() > 0)) {
 					headers.k(GetOtherHeaders());
 					savedHeaders.k(GetOtherHeaders());
-					if (headers.e() > 0 && !headers.Nm("\r\n")) {
+					if (headers.e() > 0 && !headers.EndsWith("\r\n")) {
 						headers.x("\r\n");
 					}
 
 					BuildRangeHeader(rangeHeader);
 					headers.x("Range: ");
-					headers.o(rangeHeader.D());
+					headers.o(rangeHeader.GetBytes());
 					headers.x("\r\n");
 					SetOtherHeaders(headers.n());
 				}
@@ -927,7 +927,7 @@ namespace BlobStorage {
 			bool isNextPage = true;
 			switch (z) {
 				case 0:
-					if (pageToken.No("latest")) {
+					if (pageToken.EqualsIgnoreCase("latest")) {
 						AddExtraHeader("token", "latest");
 						pageToken.o();
 					}
@@ -1143,7 +1143,7 @@ namespace BlobStorage {
 			item.Km("");
 			if (HasPathWithSuffix(z, "/parentReference/path")) {
 				parentPath.k(GetText());
-				item.Ko(parentPath.Nd(parentPath.Nr(':') + 1));
+				item.Ko(parentPath.SubstringFrom(parentPath.IndexOf(':') + 1));
 				if (parentPath.e() > 0) {
 					parentPath.y("%s/%s", new object[] { item.Tr(), item.Ta() });
 					item.Km(parentPath.n());
@@ -1179,10 +1179,10 @@ namespace BlobStorage {
 			uploadExpDate.k(base.secondaryWriter.GetXText());
 			base.secondaryWriter.SetXPath("/json/nextExpectedRanges/[1]");
 			z.k(base.secondaryWriter.GetXText());
-			int dash = z.Nr('-');
+			int dash = z.IndexOf('-');
 			if (dash > 0) {
 				z.a(0, dash);
-				StartByte = z.U();
+				StartByte = z.ToLong();
 			} else throw new MailProtocolException(600, "Could not parse upload response.");
 		}
 
@@ -1196,7 +1196,7 @@ namespace BlobStorage {
 			TextBuffer savedHeaders = new TextBuffer();
 			savedHeaders.k(GetOtherHeaders());
 			headers.k(GetOtherHeaders());
-			if (headers.e() > 0 && !headers.Nm("\r\n")) {
+			if (headers.e() > 0 && !headers.EndsWith("\r\n")) {
 				headers.x("\r\n");
 			}
 
@@ -1240,7 +1240,7 @@ namespace BlobStorage {
 		}
 
 		private void ResolveRootId(TextBuffer z) {
-			if (!z.No("root")) return;
+			if (!z.EqualsIgnoreCase("root")) return;
 			TextBuffer url = new TextBuffer();
 			this.BuildDriveUrl(url);
 			url.x("/root");
@@ -1318,7 +1318,7 @@ namespace BlobStorage {
 			TextBuffer parent = new TextBuffer();
 			savedHeaders.k(GetOtherHeaders());
 			headers.k(GetOtherHeaders());
-			if (headers.e() > 0 && !headers.Nm("\r\n")) {
+			if (headers.e() > 0 && !headers.EndsWith("\r\n")) {
 				headers.x("\r\n");
 			}
 
@@ -1398,7 +1398,7 @@ namespace BlobStorage {
 			StartByte = totalLength;
 			TextBuffer status = new TextBuffer();
 			status.k(GetStatusLine());
-			if (status.NI("202")) ReadUploadStatus();
+			if (status.Contains("202")) ReadUploadStatus();
 		}
 
 		private void SetContentRange(long z, long last, long total) {
@@ -1428,20 +1428,20 @@ namespace BlobStorage {
 				AddExtraHeader(pair.GetName(), pair.GetValue());
 			}
 
-			queryStart = url.Nr('?');
+			queryStart = url.IndexOf('?');
 			if (queryStart > -1) {
 				StringList2 parts = new StringList2();
-				SplitValues(url.Nd(queryStart + 1), "&", parts);
+				SplitValues(url.SubstringFrom(queryStart + 1), "&", parts);
 				url.a(0, queryStart);
 				TextBuffer name = new TextBuffer();
 				TextBuffer value = new TextBuffer();
 				int partIndex = 0;
 				while (partIndex < parts.GetCount()) {
 					name.k(parts.GetItem(partIndex));
-					int separator = name.Nr('=');
+					int separator = name.IndexOf('=');
 					if (separator >= 0 && separator < name.e() - 1) {
 						if (separator > 0) {
-							value.k(name.Nd(separator + 1));
+							value.k(name.SubstringFrom(separator + 1));
 							name.a(0, separator);
 						} else {
 							partIndex++;
@@ -1455,8 +1455,8 @@ namespace BlobStorage {
 					if (reencodeQuery) {
 						name.a();
 						value.a();
-						if (ByteSlicer.IsUtf8(value.D())) {
-							value.L(value.D());
+						if (ByteSlicer.IsUtf8(value.GetBytes())) {
+							value.L(value.GetBytes());
 						}
 					}
 
@@ -1528,7 +1528,7 @@ namespace BlobStorage {
 				message.k("Unable to parse the response error from the received data.");
 			}
 
-			if (!(!message.NI("accessDenied") && !message.NI("unauthenticated")) || message.NI("Unauthorized")) {
+			if (!(!message.Contains("accessDenied") && !message.Contains("unauthenticated")) || message.Contains("Unauthorized")) {
 				throw new MailProtocolException(603, message.n());
 			}
 

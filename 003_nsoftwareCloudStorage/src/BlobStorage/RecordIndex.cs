@@ -48,7 +48,7 @@ namespace BlobStorage
 					for (int i = validIndex.Count - 1; 0 <= i && 1 < validIndex.Count; i--)
 					{
 						IndexRecord cm = (IndexRecord)records.W((int)(validIndex[i]));
-						if (!cm.keyText.No(extra)) validIndex.RemoveAt(i);
+						if (!cm.keyText.EqualsIgnoreCase(extra)) validIndex.RemoveAt(i);
 					}
 				}
 				// copy the first remaining record into the selected fields

@@ -57,20 +57,15 @@ namespace BlobStorage
 		}
 
 		// compare ignoring case
-		public static int TL(string first, string second)
+		public static int CompareIgnoreCase(string first, string second)
 		{
 			return string.Compare(first ?? "", second ?? "", StringComparison.OrdinalIgnoreCase);
 		}
 
 		// compare ordinally
-		public static int Tw(string first, string second)
+		public static int CompareOrdinal(string first, string second)
 		{
 			return string.CompareOrdinal(first ?? "", second ?? "");
-		}
-
-		public static string Tq(string format, object[] args)
-		{
-			return FormatText(format, args);
 		}
 
 		// ---- read
@@ -82,40 +77,29 @@ namespace BlobStorage
 		public int e() { return text.Length; }
 		public int GetLength() { return text.Length; }
 		public int Length() { return text.Length; }
-		public char NT(int index) { return text[index]; }
 		public char CharAt(int index) { return text[index]; }
-		public string Nd(int start) { return start >= text.Length ? "" : text.Substring(start); }
-		public string Substring(int start) { return Nd(start); }
-		public string SubstringFrom(int start) { return Nd(start); }
-		public byte[] D() { return binary != null && (object)binaryText == (object)text ? (byte[])binary.Clone() : Encoding.UTF8.GetBytes(text); }
+		public string Substring(int start) { return SubstringFrom(start); }
+		public string SubstringFrom(int start) { return start >= text.Length ? "" : text.Substring(start); }
+		public byte[] GetBytes() { return binary != null && (object)binaryText == (object)text ? (byte[])binary.Clone() : Encoding.UTF8.GetBytes(text); }
 
-		// binary contents (keys, IVs): D() gives these bytes back while the text is not changed
+		// binary contents (keys, IVs): GetBytes() gives these bytes back while the text is not changed
 		private byte[] binary;
 		private string binaryText;
 		public void T(byte[] data) { binary = data == null ? new byte[0] : (byte[])data.Clone(); text = binaryText = Encoding.UTF8.GetString(binary); }
-		public long U() { long v; return long.TryParse(text.Trim(), out v) ? v : 0L; }
-		public long ToLong() { return U(); }
-		public int P() { int v; return int.TryParse(text.Trim(), out v) ? v : 0; }
-		public int ToInt() { return P(); }
+		public long ToLong() { long v; return long.TryParse(text.Trim(), out v) ? v : 0L; }
+		public int ToInt() { int v; return int.TryParse(text.Trim(), out v) ? v : 0; }
 
 		// ---- search and compare
-		public int Nr(char c) { return text.IndexOf(c); }
 		public int IndexOf(char c) { return text.IndexOf(c); }
-		public int Ng(char c) { return text.LastIndexOf(c); }
 		public int LastIndexOf(char c) { return text.LastIndexOf(c); }
-		public int Nv(string s) { return text.IndexOf(s, StringComparison.Ordinal); }
-		public int Nb(string s) { return text.LastIndexOf(s, StringComparison.Ordinal); }
-		public bool NI(string s) { return text.IndexOf(s, StringComparison.Ordinal) >= 0; }
-		public bool Contains(string s) { return NI(s); }
-		public bool Nm(string s) { return text.EndsWith(s, StringComparison.Ordinal); }
-		public bool EndsWith(string s) { return Nm(s); }
-		public bool NU(string s) { return text.StartsWith(s, StringComparison.Ordinal); }
-		public bool StartsWith(string s) { return NU(s); }
-		public bool Nx(string s) { return text.Equals(s); }
-		public bool IsEqual(string s) { return Nx(s); }
-		public bool EqualsText(string s) { return Nx(s); }
-		public bool No(string s) { return string.Equals(text, s, StringComparison.OrdinalIgnoreCase); }
-		public bool EqualsIgnoreCase(string s) { return No(s); }
+		public int IndexOf(string s) { return text.IndexOf(s, StringComparison.Ordinal); }
+		public int LastIndexOf(string s) { return text.LastIndexOf(s, StringComparison.Ordinal); }
+		public bool Contains(string s) { return text.IndexOf(s, StringComparison.Ordinal) >= 0; }
+		public bool EndsWith(string s) { return text.EndsWith(s, StringComparison.Ordinal); }
+		public bool StartsWith(string s) { return text.StartsWith(s, StringComparison.Ordinal); }
+		public bool IsEqual(string s) { return text.Equals(s); }
+		public bool EqualsText(string s) { return IsEqual(s); }
+		public bool EqualsIgnoreCase(string s) { return string.Equals(text, s, StringComparison.OrdinalIgnoreCase); }
 
 		// ---- write
 		public void k(string s) { text = s ?? ""; }
@@ -161,7 +145,7 @@ namespace BlobStorage
 		public void SetSubstring(int start, int end) { a(start, end); }
 		public void SubstringInPlace(int start, int length) { text = text.Substring(start, length); }
 		public void SliceFrom(int start) { NN(start); }
-		public void NN(int start) { text = Nd(start); }
+		public void NN(int start) { text = SubstringFrom(start); }
 		public void NL(int start) { NN(start); }
 		public void RemoveFirst(int count) { NN(count); }
 		public void RemoveStart(int count) { NN(count); }

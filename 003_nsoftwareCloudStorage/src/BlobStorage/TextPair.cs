@@ -111,8 +111,8 @@ namespace BlobStorage
 
 		internal static int CompareParts(String firstName, String firstValue, String secondName, String secondValue, bool compareMode)
 		{
-			int result = (compareMode) ? TextBuffer.TL(firstName, secondName) : TextBuffer.Tw(firstName, secondName);
-			return (result != 0) ? result : ((compareMode) ? TextBuffer.TL(firstValue, secondValue) : TextBuffer.Tw(firstValue, secondValue));
+			int result = (compareMode) ? TextBuffer.CompareIgnoreCase(firstName, secondName) : TextBuffer.CompareOrdinal(firstName, secondName);
+			return (result != 0) ? result : ((compareMode) ? TextBuffer.CompareIgnoreCase(firstValue, secondValue) : TextBuffer.CompareOrdinal(firstValue, secondValue));
 		}
 		//-- End of methods
     }

@@ -712,8 +712,8 @@ namespace BlobStorage
 
       try
       {
-        HashHelper.SetIV(algorithm, iv.D());
-        HashHelper.SetKey(algorithm, key.D());
+        HashHelper.SetIV(algorithm, iv.GetBytes());
+        HashHelper.SetKey(algorithm, key.GetBytes());
       }
       catch (System.Security.Cryptography.CryptographicException)
       {
@@ -885,7 +885,7 @@ namespace BlobStorage
         System.Security.Cryptography.SymmetricAlgorithm algorithm = CreateSymmetricAlgorithm(EncryptionAlgorithm);
         HashHelper.SetMode(algorithm, System.Security.Cryptography.CipherMode.CBC);
         HashHelper.SetPadding(algorithm, System.Security.Cryptography.PaddingMode.PKCS7);
-        return algorithm.CreateDecryptor(key.D(), iv.D());
+        return algorithm.CreateDecryptor(key.GetBytes(), iv.GetBytes());
       }
       catch (System.Exception theE)
       {
@@ -897,8 +897,8 @@ namespace BlobStorage
     {
       if (EncryptionKey.e() > 0 && EncryptionIV.e() > 0)
       {
-        DeriveKeyWithHash(EncryptionKey.D(), key);
-        DeriveKeyWithHash(EncryptionIV.D(), iv);
+        DeriveKeyWithHash(EncryptionKey.GetBytes(), key);
+        DeriveKeyWithHash(EncryptionIV.GetBytes(), iv);
       }
       else
       {
@@ -928,8 +928,8 @@ namespace BlobStorage
           }
           else if (KdfAlgorithm == (int)PasswordKDFAlgorithms.pkAesHash2)
           {
-            byte[] salt = HashHelper.ComputePlatformHash("sha256", EncryptionPassword.D());
-            byte[] derived = HashHelper.Pbkdf2(1000, "HMACSHA256", EncryptionPassword.D(), salt, keyLength + ivLength);
+            byte[] salt = HashHelper.ComputePlatformHash("sha256", EncryptionPassword.GetBytes());
+            byte[] derived = HashHelper.Pbkdf2(1000, "HMACSHA256", EncryptionPassword.GetBytes(), salt, keyLength + ivLength);
             Clock2.T(derived, 0, keyBytes, 0, keyBytes.Length);
             Clock2.T(derived, keyBytes.Length, ivBytes, 0, ivBytes.Length);
           }
@@ -1040,7 +1040,7 @@ namespace BlobStorage
 
         if ((Overwrite == false) &&
             (exists == true) &&
-            ((StartByte == 0) && ((IgnoreRange == true || Range.e() == 0) || (Range.NU("0-") == true))))
+            ((StartByte == 0) && ((IgnoreRange == true || Range.e() == 0) || (Range.StartsWith("0-") == true))))
         {
           throw new MailProtocolException(608, "LocalFile exists and Overwrite is set to False.");
         }
@@ -1061,17 +1061,17 @@ namespace BlobStorage
         long end = -1;
         if (Range.e() > 0)
         {
-          int dash = Range.Nr('-');
+          int dash = Range.IndexOf('-');
           if (!(dash > 0))
             throw new MailProtocolException(202, "The Range property's value is not formatted correctly.");
 
           header.NA(Range);
           header.a(0, dash);
-          start += header.U();
+          start += header.ToLong();
           if (Range.e() > dash + 1)
           {
-            header.k(Range.Nd(dash + 1));
-            end = header.U();
+            header.k(Range.SubstringFrom(dash + 1));
+            end = header.ToLong();
             if (!(start < end))
               throw new MailProtocolException(202, "The StartByte property must be less than the size of the byte range specified by the Range property.");
           }
@@ -1088,7 +1088,7 @@ namespace BlobStorage
 
     protected internal void ResumeDownloadIfNeeded(bool decrypt)
     {
-      if (StartByte > 0 || (this.IgnoreRange == false && Range.e() > 0 && Range.NU("0-") == false))
+      if (StartByte > 0 || (this.IgnoreRange == false && Range.e() > 0 && Range.StartsWith("0-") == false))
       {
         if (decrypt == false || IsEncryptionRequired() == false)
         {
@@ -1132,7 +1132,7 @@ namespace BlobStorage
         {
           if (DownloadTempFile.e() == 0)
           {
-            if (StartByte > 0 || (this.IgnoreRange == false && Range.e() > 0 && Range.NU("0-") == false))
+            if (StartByte > 0 || (this.IgnoreRange == false && Range.e() > 0 && Range.StartsWith("0-") == false))
             {
               throw new MailProtocolException(610, "DownloadTempFile must be specified when resuming download of an encrypted file.");
             }
@@ -1864,16 +1864,16 @@ namespace BlobStorage
     {
       folder.k(path);
       // Trim the final separator, if any:
-      if (isFolder && folder.NU("/"))
+      if (isFolder && folder.StartsWith("/"))
       {
         folder.NN(1);
       }
-      int separatorIndex = isFolder ? folder.Nv("/") : folder.Nb("/");
+      int separatorIndex = isFolder ? folder.IndexOf("/") : folder.LastIndexOf("/");
       if (separatorIndex > -1)
       {
         if (separatorIndex < folder.e() - 1)
         {
-          name.k(folder.Nd(separatorIndex + 1));
+          name.k(folder.SubstringFrom(separatorIndex + 1));
         }
         folder.a(0, separatorIndex);
       }

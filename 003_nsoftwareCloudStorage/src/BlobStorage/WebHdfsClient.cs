@@ -54,7 +54,7 @@ class WebHdfsClient: JsonNodeBase, IResourceCountEventsV2, IBaseTransferEvents, 
     }
 
     public void SetDelegationToken(String token) {
-     if (!delegationToken.Nx(token)) {
+     if (!delegationToken.IsEqual(token)) {
       delegationToken.k(token);
       ApplyAuthMechanism();
      }
@@ -80,7 +80,7 @@ class WebHdfsClient: JsonNodeBase, IResourceCountEventsV2, IBaseTransferEvents, 
       return password.n();
     }
     public void SetPassword2(String value) {
-     if (!password.Nx(value)) {
+     if (!password.IsEqual(value)) {
       password.k(value);
       ApplyAuthMechanism();
      }
@@ -118,10 +118,10 @@ class WebHdfsClient: JsonNodeBase, IResourceCountEventsV2, IBaseTransferEvents, 
       basePath.k(path);
 
       if (basePath.e() > 0) {
-        if (basePath.Nm("/")) {
+        if (basePath.EndsWith("/")) {
           basePath.a(0, basePath.e() -1);
         }
-        if (!basePath.NI("")) {
+        if (!basePath.Contains("")) {
           basePath.x("");
         }
       }
@@ -132,7 +132,7 @@ class WebHdfsClient: JsonNodeBase, IResourceCountEventsV2, IBaseTransferEvents, 
     }
 
     public void Delete(String name) {
-     if (!userName.Nx(name)) {
+     if (!userName.IsEqual(name)) {
       userName.k(name);
       ApplyAuthMechanism();
      }
@@ -391,7 +391,7 @@ class WebHdfsClient: JsonNodeBase, IResourceCountEventsV2, IBaseTransferEvents, 
       }
 
       result.x(path);
-      if (result.e() > 1 && result.Nm("/")) {
+      if (result.e() > 1 && result.EndsWith("/")) {
         result.a(0, result.e() - 1);
       }
     }
@@ -455,7 +455,7 @@ class WebHdfsClient: JsonNodeBase, IResourceCountEventsV2, IBaseTransferEvents, 
 
       status.SetPath(normalized.n()); 
       int slash; 
-      if (normalized.e() > 1 && (slash = normalized.Ng('/')) > -1) {
+      if (normalized.e() > 1 && (slash = normalized.LastIndexOf('/')) > -1) {
         normalized.NN(slash + 1);
         status.SetPathSuffix(normalized.n());
       }
@@ -501,7 +501,7 @@ class WebHdfsClient: JsonNodeBase, IResourceCountEventsV2, IBaseTransferEvents, 
       }
       parent.x(path);
 
-      if (!parent.Nm("/")) {
+      if (!parent.EndsWith("/")) {
         parent.J('/');
       }
 
@@ -678,11 +678,11 @@ class WebHdfsClient: JsonNodeBase, IResourceCountEventsV2, IBaseTransferEvents, 
       }
       AddQueryParams(false);
 
-      int queryStart = result.Nr('?');
+      int queryStart = result.IndexOf('?');
       if (queryStart > -1) {
 
         StringList2 parts = new StringList2();
-        SplitValues(result.Nd(queryStart + 1), "&", parts);
+        SplitValues(result.SubstringFrom(queryStart + 1), "&", parts);
         result.a(0, queryStart);
 
         TextBuffer name = new TextBuffer();
@@ -691,13 +691,13 @@ class WebHdfsClient: JsonNodeBase, IResourceCountEventsV2, IBaseTransferEvents, 
         int index = 0;
         while (index < parts.GetCount()) {
           name.k(parts.GetItem(index));
-          int eq = name.Nr('=');
+          int eq = name.IndexOf('=');
           if (eq < 0 || eq >= name.e() - 1) {
             value.o();
             if (eq > 0) name.a(0, eq);
           }
           else if (eq > 0) {
-            value.k(name.Nd(eq + 1));
+            value.k(name.SubstringFrom(eq + 1));
             name.a(0, eq);
           }
           else {
@@ -766,7 +766,7 @@ class WebHdfsClient: JsonNodeBase, IResourceCountEventsV2, IBaseTransferEvents, 
         message.k("Unable to parse the response error from the received data.");
       }
 
-      if (message.NI("SecurityException") || message.NI("AccessControlException")) {
+      if (message.Contains("SecurityException") || message.Contains("AccessControlException")) {
         throw new MailProtocolException(603, message.n());
       }
       throw new MailProtocolException(600, message.n());
