@@ -513,7 +513,7 @@ namespace BlobStorage {
 
             TextBuffer url = new TextBuffer();
             BuildResourceUrl("/metadata", resourceId, url);
-            url.L("/%s/%s", new object[] { (GetLength(scope) > 0) ? scope : "global", (GetLength(template) > 0) ? template : "properties" });
+            url.AppendFormat("/%s/%s", new object[] { (GetLength(scope) > 0) ? scope : "global", (GetLength(template) > 0) ? template : "properties" });
 
             SendRequestText(url.n(), 6, "");
         }
@@ -541,7 +541,7 @@ namespace BlobStorage {
                 }
                 if (GetLength(info.GetDestination()) > 0)
                 {
-                    headers.y("If-Match: %s\r\n", new object[] { info.GetDestination() });
+                    headers.Format("If-Match: %s\r\n", new object[] { info.GetDestination() });
                 }
                 if (this.IsFolderId(resourceId))
                 {
@@ -578,7 +578,7 @@ namespace BlobStorage {
             {
                 TextBuffer value = new TextBuffer();
                 FormatThumbnailType(thumbnailFormat, value);
-                path.y("/thumbnail.%s", new object[] { value.n() });
+                path.Format("/thumbnail.%s", new object[] { value.n() });
                 FormatThumbnailSize(thumbnailSize, value);
                 AddExtraHeader("min_height", value.n());
                 AddExtraHeader("min_width", value.n());
@@ -635,7 +635,7 @@ namespace BlobStorage {
             BuildResourceUrl("/metadata", resourceId, url);
             if (!listAll)
             {
-                url.L("/%s/%s", new object[] { scope, template });
+                url.AppendFormat("/%s/%s", new object[] { scope, template });
             }
             SendRequestText(url.n(), 1, "");
 
@@ -722,7 +722,7 @@ namespace BlobStorage {
             TextBuffer url = new TextBuffer();
             TextBuffer body = new TextBuffer();
             BuildResourceUrl("/versions/current", fileId, url);
-            body.y("{\"type\":\"file_version\",\"id\":\"%s\"}", new object[] { fileVersionId });
+            body.Format("{\"type\":\"file_version\",\"id\":\"%s\"}", new object[] { fileVersionId });
             SendRequestText(url.n(), 2, body.n());
         }
 
@@ -934,7 +934,7 @@ namespace BlobStorage {
                 this.SetAuthorizationValue("/json/limit");
                 next += ReadInt();
                 this.SetAuthorizationValue("/json/total_count");
-                if (next > 0 && next < ReadInt()) marker.m(next);
+                if (next > 0 && next < ReadInt()) marker.AppendInt(next);
             }
         }
 
@@ -943,7 +943,7 @@ namespace BlobStorage {
             if ((allowEmpty && GetLength(value) == 0) || (allowFile && this.IsFileId(value)) || (allowFolder && this.IsFolderId(value))) return;
 
             TextBuffer message = new TextBuffer();
-            message.y("Invalid value \"%s\" provided for the '%s' parameter.", new object[] { value, paramName });
+            message.Format("Invalid value \"%s\" provided for the '%s' parameter.", new object[] { value, paramName });
             throw new MailProtocolException(604, message.n());
         }
 
@@ -953,7 +953,7 @@ namespace BlobStorage {
             bool isGlobalProperties = (CompareOrdinal("global", scope) == 0 && CompareOrdinal("properties", template) == 0);
 
             BuildResourceUrl("/metadata", resourceId, url);
-            url.L("/%s/%s", new object[] { scope, template });
+            url.AppendFormat("/%s/%s", new object[] { scope, template });
 
             ConfigurePrimary();
 
@@ -1060,7 +1060,7 @@ namespace BlobStorage {
                     }
 
                     headers.x("Range: bytes=");
-                    headers.y(StartByte);
+                    headers.AppendLong(StartByte);
                     headers.x("-\r\n");
 
                     SetOtherHeaders(headers.n());
@@ -1329,8 +1329,8 @@ namespace BlobStorage {
         private string EscapeJsonPointer(string value)
         {
             ScratchBuffer.k(value);
-            ScratchBuffer.Tb("~", "~0");
-            ScratchBuffer.Tb("/", "~1");
+            ScratchBuffer.Replace("~", "~0");
+            ScratchBuffer.Replace("/", "~1");
             return ScratchBuffer.n();
         }
 
@@ -1382,7 +1382,7 @@ namespace BlobStorage {
                         TextPair param = (TextPair)queryParams[index];
                         TextBuffer value = new TextBuffer();
                         value.k(param.GetValue());
-                        value.Tb("d:", "");
+                        value.Replace("d:", "");
                         param.SetValue(value.n());
                     }
                     break;
@@ -1442,7 +1442,7 @@ namespace BlobStorage {
             // present in the file or folder Id; the service doesn't recognize it as part of an Id.
 
             ScratchBuffer.k(id);
-            if (ScratchBuffer.CharAt(1) == ':') ScratchBuffer.NN(2);
+            if (ScratchBuffer.CharAt(1) == ':') ScratchBuffer.SliceFrom(2);
 
             return ScratchBuffer.n();
         }
@@ -1518,7 +1518,7 @@ namespace BlobStorage {
             this.SetAuthorizationValue("/json/entries");
             for (int count = base.GetTotalBytes(), i = 1; i <= count; i++)
             {
-                path.y("/json/entries/[%d]", new object[] { i });
+                path.Format("/json/entries/[%d]", new object[] { i });
                 this.ParseMetadataObject(path.n());
             }
         }
@@ -1531,8 +1531,8 @@ namespace BlobStorage {
 
             this.AppendPath(path, "/$parent");
             parent.k(base.GetText());
-            parent.Tb("file_", "f:");
-            parent.Tb("folder_", "d:");
+            parent.Replace("file_", "f:");
+            parent.Replace("folder_", "d:");
 
             this.AppendPath(path, "/$scope");
             scope.k(base.GetText());
@@ -1606,7 +1606,7 @@ namespace BlobStorage {
 
             for (int i = 1; i <= count; i++)
             {
-                path.y("/json/entries/[%d]", new object[] { i });
+                path.Format("/json/entries/[%d]", new object[] { i });
                 this.AppendPath(path.n(), "/type");
                 if (CompareOrdinal("web_link", base.GetText()) == 0)
                 {
@@ -1836,7 +1836,7 @@ namespace BlobStorage {
                 base.secondaryWriter.SetShowXText(true);
                 if (!TryReadString("/json/entries", page)) throw new MailProtocolException(600, "Failed to commit resumable upload.");
 
-                page.a(page.IndexOf('[') + 1, page.LastIndexOf(']'));
+                page.Slice(page.IndexOf('[') + 1, page.LastIndexOf(']'));
                 page.x();
                 if (parts.e() > 0)
                 {
@@ -1930,7 +1930,7 @@ namespace BlobStorage {
                 url.k("https://upload.box.com/api/2.0/files");
                 if (update && !resuming)
                 {
-                    url.L("/%s", new object[] { this.StripIdPrefix(item.GetContainer()) });
+                    url.AppendFormat("/%s", new object[] { this.StripIdPrefix(item.GetContainer()) });
                 }
 
                 // ready to upload the data
@@ -1958,10 +1958,10 @@ namespace BlobStorage {
 
                     SeekUploadStream(streamPosition);
                     ComputeSha1(null, tempFile.n(), savedState, true, digest);
-                    headers.y("Digest: sha=%s\r\n", new object[] { digest.n() });
+                    headers.Format("Digest: sha=%s\r\n", new object[] { digest.n() });
                     if (update && GetLength(item.GetDestination()) > 0)
                     {
-                        headers.L("If-Match: %s\r\n", new object[] { item.GetDestination() });
+                        headers.AppendFormat("If-Match: %s\r\n", new object[] { item.GetDestination() });
                     }
                     SetOtherHeaders(headers.n());
 
@@ -2084,7 +2084,7 @@ namespace BlobStorage {
 
             if (GetLength(item.GetDestination()) > 0)
             {
-                headers.y("If-Match: %s\r\n", new object[] { item.GetDestination() });
+                headers.Format("If-Match: %s\r\n", new object[] { item.GetDestination() });
             }
 
             try
@@ -2162,11 +2162,11 @@ namespace BlobStorage {
                 TextBuffer hash = new TextBuffer();
 
                 ComputeSha1(null, localFile, false, false, hash);
-                headers.y("Content-MD5: %s\r\n", new object[] { hash.n() });
+                headers.Format("Content-MD5: %s\r\n", new object[] { hash.n() });
             }
             if (GetLength(etag) > 0)
             {
-                headers.L("If-Match: %s\r\n", new object[] { etag });
+                headers.AppendFormat("If-Match: %s\r\n", new object[] { etag });
             }
 
             multipart.ClearMessage();
@@ -2200,7 +2200,7 @@ namespace BlobStorage {
             }
 
             TextBuffer partHeaders = new TextBuffer();
-            partHeaders.y("Content-Disposition: form-data; name=\"file\"; filename=\"%s\"\r\nContent-Type: application/octet-stream\r\n", new object[] { fileName });
+            partHeaders.Format("Content-Disposition: form-data; name=\"file\"; filename=\"%s\"\r\nContent-Type: application/octet-stream\r\n", new object[] { fileName });
 
             filePart.SetEncodingIndex(4);
             filePart.ParseHeaders(partHeaders.n());
@@ -2224,7 +2224,7 @@ namespace BlobStorage {
                 }
 
                 TextBuffer contentType = new TextBuffer();
-                contentType.y("multipart/form-data; boundary=\"%s\"", new object[] { multipart.GetBoundary() });
+                contentType.Format("multipart/form-data; boundary=\"%s\"", new object[] { multipart.GetBoundary() });
                 SetContentType(contentType.n());
 
                 SetOtherHeaders(headers.n());
@@ -2255,7 +2255,7 @@ namespace BlobStorage {
             TextBuffer digest = new TextBuffer();
             TextBuffer headers = new TextBuffer();
             ComputeSha1(fragment, "", false, true, digest);
-            headers.y("Content-Range: bytes %lld-%lld/%lld\r\nDigest: sha=%s\r\n", new object[] { StartByte, StartByte + fragment.J() - 1, totalLength, digest.n() });
+            headers.Format("Content-Range: bytes %lld-%lld/%lld\r\nDigest: sha=%s\r\n", new object[] { StartByte, StartByte + fragment.J() - 1, totalLength, digest.n() });
             SetOtherHeaders(headers.n());
 
             SetContentType("application/octet-stream");
@@ -2267,7 +2267,7 @@ namespace BlobStorage {
         private void BuildRequestUrl(string url, TextBuffer result)
         {
             result.k(url);
-            result.T();
+            result.Trim();
 
             // user-defined query parameters are not added to raw URLs
             if (!rawUrl)
@@ -2284,7 +2284,7 @@ namespace BlobStorage {
             {
                 StringList2 pairs = new StringList2();
                 SplitValues(result.SubstringFrom(queryStart + 1), "&", pairs);
-                result.a(0, queryStart);
+                result.Slice(0, queryStart);
 
                 TextBuffer name = new TextBuffer();
                 TextBuffer value = new TextBuffer();
@@ -2296,12 +2296,12 @@ namespace BlobStorage {
                     if (separator < 0 || !(separator < name.e() - 1))
                     {
                         value.o();
-                        if (separator > 0) name.a(0, separator);
+                        if (separator > 0) name.Slice(0, separator);
                     }
                     else if (separator > 0)
                     {
                         value.k(name.SubstringFrom(separator + 1));
-                        name.a(0, separator);
+                        name.Slice(0, separator);
                     }
                     else
                     {
@@ -2386,10 +2386,10 @@ namespace BlobStorage {
                 base.secondaryWriter.SetInput(response.n());
                 base.secondaryWriter.Process();
                 base.secondaryWriter.SetXPath("/json/code");
-                message.y("Server Error [%s]", new object[] { base.GetText() });
+                message.Format("Server Error [%s]", new object[] { base.GetText() });
                 if (base.HasPath("/json/message"))
                 {
-                    message.L(": %s", new object[] { base.GetText() });
+                    message.AppendFormat(": %s", new object[] { base.GetText() });
                 }
             }
             catch (System.Exception)

@@ -539,14 +539,14 @@ namespace BlobStorage
         private static string ReadDistinguishedNameToken(TextBuffer input)
         {
             TextBuffer token = new TextBuffer();
-            input.T();
+            input.Trim();
             if (input.e() == 0)
                 return null;
             if (input.CharAt(0) == '=' || input.CharAt(0) == ',')
             {
-                token.NA(input);
-                token.a(0, 1);
-                input.NN(1);
+                token.CopyFrom(input);
+                token.Slice(0, 1);
+                input.SliceFrom(1);
                 return token.n();
             }
             else if (input.CharAt(0) == '\"')
@@ -560,9 +560,9 @@ namespace BlobStorage
                     }
                     else if (input.CharAt(pos) == '\"')
                     {
-                        token.NA(input);
-                        token.a(0, pos + 1);
-                        input.NN(pos + 1);
+                        token.CopyFrom(input);
+                        token.Slice(0, pos + 1);
+                        input.SliceFrom(pos + 1);
                         return token.n();
                     }
                     pos++;
@@ -580,14 +580,14 @@ namespace BlobStorage
                     }
                     else if (input.CharAt(pos) == ',' || input.CharAt(pos) == '=')
                     {
-                        token.NA(input);
-                        token.a(0, pos);
-                        input.NN(pos);
+                        token.CopyFrom(input);
+                        token.Slice(0, pos);
+                        input.SliceFrom(pos);
                         return token.n();
                     }
                     pos++;
                 }
-                token.NA(input);
+                token.CopyFrom(input);
                 input.o();
                 return token.n();
             }

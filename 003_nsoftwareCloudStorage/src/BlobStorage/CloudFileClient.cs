@@ -188,7 +188,7 @@ namespace BlobStorage {
 
     public void SetRemoteFile(string val) {
       remoteFile.k(val);
-      remoteFile.Tb("\\", "/");
+      remoteFile.Replace("\\", "/");
       return;
     }
 
@@ -202,7 +202,7 @@ namespace BlobStorage {
       int i = 0;
       this.EnsureIdle();
       path.k(directory);
-      path.Tb("\\", "/");
+      path.Replace("\\", "/");
 
       if ((path.e() > 0) && !(path.IsEqual("/"))) {
         segments.Clear();

@@ -72,7 +72,7 @@ namespace BlobStorage {
 			((JsonNodeBase) this).SetAuthorizationValue("/json/value");
 			for (int count = GetTotalBytes(), index = 1; !(index > count); index++) {
 				NativeSharePointSite site = new NativeSharePointSite();
-				path.y("/json/value/[%d]", new object[] { index });
+				path.Format("/json/value/[%d]", new object[] { index });
 				if (HasPathWithSuffix(path.n(), "/id")) site.SetId(GetText());
 				if (HasPathWithSuffix(path.n(), "/displayName") || HasPathWithSuffix(path.n(), "/name")) site.SetName(GetText());
 				if (HasPathWithSuffix(path.n(), "/webUrl")) site.SetWebUrl(GetText());

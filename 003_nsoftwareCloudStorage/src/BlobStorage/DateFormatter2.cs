@@ -359,14 +359,14 @@ namespace BlobStorage
 				output.x("-");
 				number = -number;
 			}
-			digits.m(number);
+			digits.AppendInt(number);
 			for (int position = 0; position < width - digits.e(); position++)
 			{
 				output.J(padding);
 			}
 			if (truncate && width < digits.e())
 			{
-				digits.NL(digits.e() - width);
+				digits.SliceFrom(digits.e() - width);
 			}
 			return output.x(digits.n());
 		}

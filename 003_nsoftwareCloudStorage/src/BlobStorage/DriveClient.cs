@@ -693,10 +693,10 @@ namespace BlobStorage
                     TextBuffer newExtension = new TextBuffer();
 
                     currentName.k(base.LocalFile.U());
-                    newExtension.NA(extension);
+                    newExtension.CopyFrom(extension);
 
-                    currentName.V();
-                    newExtension.V();
+                    currentName.ToLowerInPlace();
+                    newExtension.ToLowerInPlace();
 
                     if (!currentName.EndsWith(newExtension.n()))
                     {
@@ -1193,7 +1193,7 @@ namespace BlobStorage
 
                     TextBuffer message = new TextBuffer();
                     message.k("The following error occurred while processing the Permission item at index ");
-                    message.m(i);
+                    message.AppendInt(i);
                     message.x(": ");
                     message.x(MailProtocolException.DescribeError(ex));
                     throw new MailProtocolException(MailProtocolException.ErrorCodeOf(ex), message.n());
@@ -1455,7 +1455,7 @@ namespace BlobStorage
                         headers.x("\r\n");
 
                     headers.x("Range: bytes=");
-                    headers.y(StartByte);
+                    headers.AppendLong(StartByte);
                     headers.x("-\r\n");
 
                     SetOtherHeaders(headers.n());
@@ -1564,11 +1564,11 @@ namespace BlobStorage
                     TextBuffer nameCopy = new TextBuffer();
                     TextBuffer extensionCopy = new TextBuffer();
 
-                    nameCopy.NA(fileName);
-                    extensionCopy.NA(extension);
+                    nameCopy.CopyFrom(fileName);
+                    extensionCopy.CopyFrom(extension);
 
-                    nameCopy.V();
-                    extensionCopy.V();
+                    nameCopy.ToLowerInPlace();
+                    extensionCopy.ToLowerInPlace();
 
                     if (!nameCopy.EndsWith(extensionCopy.n()))
                         fileName.x(extension.n());
@@ -1780,7 +1780,7 @@ namespace BlobStorage
 
                 path.k("/json/changes");
                 path.x("/[");
-                path.m(i + 1);
+                path.AppendInt(i + 1);
                 path.J(']');
 
                 this.ReadChange(path.n(), change);
@@ -1822,7 +1822,7 @@ namespace BlobStorage
 
                 path.k("/json/permissions");
                 path.x("/[");
-                path.m(i + 1);
+                path.AppendInt(i + 1);
                 path.J(']');
 
                 this.ReadPermission(path.n(), permission);
@@ -1870,7 +1870,7 @@ namespace BlobStorage
 
                 path.k("/json/revisions");
                 path.x("/[");
-                path.m(i + 1);
+                path.AppendInt(i + 1);
                 path.J(']');
 
                 this.ReadRevision(path.n(), revision);
@@ -1919,7 +1919,7 @@ namespace BlobStorage
 
                 path.k("/json/files");
                 path.x("/[");
-                path.m(i + 1);
+                path.AppendInt(i + 1);
                 path.J(']');
 
                 this.ReadResource(path.n(), resource);
@@ -2033,7 +2033,7 @@ namespace BlobStorage
 
                 path.k("/json/drives");
                 path.x("/[");
-                path.m(i + 1);
+                path.AppendInt(i + 1);
                 path.J(']');
 
                 this.ReadSharedDrive(path.n(), drive);
@@ -2124,7 +2124,7 @@ namespace BlobStorage
 
                     if (index > 0)
                     {
-                        range.NN(index + 1);
+                        range.SliceFrom(index + 1);
                         StartByte = range.ToLong() + 1L;
                         return 0;
                     }
@@ -2151,7 +2151,7 @@ namespace BlobStorage
             {
                 headers.x("X-Upload-Content-Length");
                 headers.x(": ");
-                headers.y(length);
+                headers.AppendLong(length);
                 headers.x("\r\n");
             }
 
@@ -2310,13 +2310,13 @@ namespace BlobStorage
             {
                 format.k(docsExportFormat.n());
                 if (format.IndexOf('.') == 0)
-                    format.NN(1);
+                    format.SliceFrom(1);
 
                 int comma;
                 if (!((comma = format.IndexOf(',')) == -1))
                 {
                     mimeType.k(format.SubstringFrom(comma + 1));
-                    format.a(0, comma);
+                    format.Slice(0, comma);
                 }
                 else
                 {
@@ -2344,13 +2344,13 @@ namespace BlobStorage
             {
                 format.k(drawingsExportFormat.n());
                 if (format.IndexOf('.') == 0)
-                    format.NN(1);
+                    format.SliceFrom(1);
 
                 int comma;
                 if (!((comma = format.IndexOf(',')) == -1))
                 {
                     mimeType.k(format.SubstringFrom(comma + 1));
-                    format.a(0, comma);
+                    format.Slice(0, comma);
                 }
                 else
                 {
@@ -2380,13 +2380,13 @@ namespace BlobStorage
             {
                 format.k(sheetsExportFormat.n());
                 if (format.IndexOf('.') == 0)
-                    format.NN(1);
+                    format.SliceFrom(1);
 
                 int comma;
                 if (!((comma = format.IndexOf(',')) == -1))
                 {
                     mimeType.k(format.SubstringFrom(comma + 1));
-                    format.a(0, comma);
+                    format.Slice(0, comma);
                 }
                 else
                 {
@@ -2410,13 +2410,13 @@ namespace BlobStorage
             {
                 format.k(slidesExportFormat.n());
                 if (format.IndexOf('.') == 0)
-                    format.NN(1);
+                    format.SliceFrom(1);
 
                 int comma;
                 if (!((comma = format.IndexOf(',')) == -1))
                 {
                     mimeType.k(format.SubstringFrom(comma + 1));
-                    format.a(0, comma);
+                    format.Slice(0, comma);
                 }
                 else
                 {
@@ -2502,13 +2502,13 @@ namespace BlobStorage
             TextBuffer headers = new TextBuffer();
 
             headers.k("Content-Length: ");
-            headers.y(length);
+            headers.AppendLong(length);
             headers.x("\r\nContent-Range: bytes ");
-            headers.y(first);
+            headers.AppendLong(first);
             headers.J('-');
-            headers.y(last);
+            headers.AppendLong(last);
             headers.J('/');
-            headers.y(total);
+            headers.AppendLong(total);
             headers.x("\r\n");
 
             SetOtherHeaders(headers.n());
@@ -2585,7 +2585,7 @@ namespace BlobStorage
             {
                 url.k(serverUrl.n());
                 if (url.EndsWith("/"))
-                    url.a(0, url.e() - 1);
+                    url.Slice(0, url.e() - 1);
             }
             else
                 url.o();
@@ -2593,7 +2593,7 @@ namespace BlobStorage
             // Append the request path.
             url.x(path);
 
-            url.T();
+            url.Trim();
             this.BuildQueryParams();
 
             // Move any query string in the path into the parameters.
@@ -2602,7 +2602,7 @@ namespace BlobStorage
             {
                 StringList2 pairs = new StringList2();
                 SplitValues(url.SubstringFrom(queryStart + 1), "&", pairs);
-                url.a(0, queryStart);
+                url.Slice(0, queryStart);
 
                 TextBuffer name = new TextBuffer();
                 TextBuffer value = new TextBuffer();
@@ -2615,12 +2615,12 @@ namespace BlobStorage
                     if (separator < 0 || !(separator < name.e() - 1))
                     {
                         value.o();
-                        if (separator > 0) name.a(0, separator);
+                        if (separator > 0) name.Slice(0, separator);
                     }
                     else if (separator > 0)
                     {
                         value.k(name.SubstringFrom(separator + 1));
-                        name.a(0, separator);
+                        name.Slice(0, separator);
                     }
                     else
                     {

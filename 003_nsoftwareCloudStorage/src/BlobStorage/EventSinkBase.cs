@@ -1300,7 +1300,7 @@ namespace BlobStorage {
         dateFormatter.Format(timestampBuffer, "yyyy-MM-ddTHH:mm:ss.xxx\'Z\'");
       }
       catch (Exception) {
-        timestampBuffer.I(millis);
+        timestampBuffer.SetNumber(millis);
       }
       return timestampBuffer.n();
     }
@@ -1308,10 +1308,10 @@ namespace BlobStorage {
     private string TrimSlashes(string path) {
       pathBuffer.k(path);
       if (pathBuffer.StartsWith("/")) {
-        pathBuffer.NN(1);
+        pathBuffer.SliceFrom(1);
       }
       if (pathBuffer.EndsWith("/")) {
-        pathBuffer.a(0, pathBuffer.e() - 1);
+        pathBuffer.Slice(0, pathBuffer.e() - 1);
       }
       return pathBuffer.n();
     }

@@ -118,7 +118,7 @@ namespace BlobStorage
             }
             else if (endpoint.EndsWith("/"))
             {
-                endpoint.a(0, endpoint.e() - 1);
+                endpoint.Slice(0, endpoint.e() - 1);
             }
         }
 
@@ -211,8 +211,8 @@ namespace BlobStorage
         public void SetShareName(string value)
         {
             shareName.k(value);
-            shareName.Tb("/", "");
-            shareName.m();
+            shareName.Replace("/", "");
+            shareName.ToLowerInPlace();
         }
 
         public string GetSharedAccessSignature()
@@ -363,7 +363,7 @@ namespace BlobStorage
             this.BuildUrl(shareName.n(), filePath, url);
             AddExtraHeader("comp", "range");
             SetCookie("x-ms-write", "clear");
-            ScratchBuffer.y("bytes=%lld-%lld", first, last);
+            ScratchBuffer.Format("bytes=%lld-%lld", first, last);
             SetCookie("x-ms-range", ScratchBuffer.n());
             SendRequestText(url.n(), 5, "");
         }
@@ -375,7 +375,7 @@ namespace BlobStorage
             CheckValue(toPath, "ToFilePath must be specified when calling this method.", true);
             TextBuffer share = new TextBuffer();
             share.k(GetLength(destShare) > 0 ? destShare : shareName.n());
-            share.m();
+            share.ToLowerInPlace();
             TextBuffer url = new TextBuffer();
             this.BuildUrl(share.n(), toPath, url);
             this.BuildUrl(shareName.n(), fromPath, ScratchBuffer);
@@ -486,7 +486,7 @@ namespace BlobStorage
                 {
                     TextBuffer range = new TextBuffer();
                     range.k("bytes=");
-                    range.y(StartByte);
+                    range.AppendLong(StartByte);
                     range.J('-');
                     SetCookie("x-ms-range", range.n());
                 }
@@ -712,7 +712,7 @@ namespace BlobStorage
             if (resourceType < 2 && (path == null || GetLength(path) == 0))
             {
                 TextBuffer message = new TextBuffer();
-                message.y("Path must be specified when calling this method with a ResourceType of %d.", resourceType);
+                message.Format("Path must be specified when calling this method with a ResourceType of %d.", resourceType);
                 throw new MailProtocolException(604, message.n());
             }
             url = new TextBuffer();
@@ -737,7 +737,7 @@ namespace BlobStorage
             TextBuffer path = new TextBuffer();
             NormalizePath(newPath, path);
             UploadFile(path.n());
-            ScratchBuffer.NA(path);
+            ScratchBuffer.CopyFrom(path);
             return ScratchBuffer.n();
         }
 
@@ -781,7 +781,7 @@ namespace BlobStorage
                     SharedKeySigner.bq(path, url);
                     if (url.EndsWith("/"))
                     {
-                        url.a(0, url.e() - 1);
+                        url.Slice(0, url.e() - 1);
                     }
                 }
             }
@@ -798,7 +798,7 @@ namespace BlobStorage
             result.x(path);
             if (result.e() > 1 && result.EndsWith("/"))
             {
-                result.a(0, result.e() - 1);
+                result.Slice(0, result.e() - 1);
             }
         }
 
@@ -846,7 +846,7 @@ namespace BlobStorage
                 name.k(header.I());
                 if (name.StartsWith("x-ms-meta-"))
                 {
-                    name.NN(10);
+                    name.SliceFrom(10);
                     AddMetadata(name.n(), header.V());
                 }
             }
@@ -861,7 +861,7 @@ namespace BlobStorage
             info.SetContentMd5(GetHeaderValue("ETag"));
             info.SetLastModified(GetHeaderValue("Last-Modified"));
             value.k(path);
-            value.NN(value.LastIndexOf('/') + 1);
+            value.SliceFrom(value.LastIndexOf('/') + 1);
             info.SetName(value.n());
             info.SetPath(path);
             info.SetCopySource(share);
@@ -940,9 +940,9 @@ namespace BlobStorage
             AddExtraHeader("comp", "range");
             SetCookie("x-ms-write", "update");
             range.k("bytes=");
-            range.y(offset);
+            range.AppendLong(offset);
             range.J('-');
-            range.y(last);
+            range.AppendLong(last);
             SetCookie("x-ms-range", range.n());
             try
             {
@@ -1023,7 +1023,7 @@ namespace BlobStorage
                 int index = signature.IndexOf('?');
                 if (index > -1)
                 {
-                    signature.NN(index + 1);
+                    signature.SliceFrom(index + 1);
                 }
                 index = url.IndexOf('?');
                 if (index == -1)
@@ -1055,7 +1055,7 @@ namespace BlobStorage
         private void BuildRequestUrl(string url, TextBuffer result)
         {
             result.k(url);
-            result.T();
+            result.Trim();
             int queryStart;
             // collect the query parameters
             for (int paramIndex = 0; paramIndex < queryParams.Count; paramIndex++)
@@ -1068,7 +1068,7 @@ namespace BlobStorage
             {
                 StringList2 parts = new StringList2();
                 SplitValues(result.SubstringFrom(queryStart + 1), "&", parts);
-                result.a(0, queryStart);
+                result.Slice(0, queryStart);
                 TextBuffer name = new TextBuffer();
                 TextBuffer value = new TextBuffer();
                 int part = 0;
@@ -1080,13 +1080,13 @@ namespace BlobStorage
                     if (separator < 0 || !(separator < name.e() - 1))
                     {
                         value.o();
-                        if (separator > 0) name.a(0, separator);
+                        if (separator > 0) name.Slice(0, separator);
                     }
                     else if (separator > 0)
                     {
                         value.k(name.SubstringFrom(separator + 1));
-                        value.a();
-                        name.a(0, separator);
+                        value.UrlDecode();
+                        name.Slice(0, separator);
                     }
                     else add = false;
                     if (add) AddExtraHeader(name.n(), value.n());
@@ -1123,7 +1123,7 @@ namespace BlobStorage
                 {
                     header = new HeaderLine();
                     header.SetNameAt(line.n(), separator);
-                    line.NL(separator + 1);
+                    line.SliceFrom(separator + 1);
                     line.x();
                     header.SetValue(line.n());
                     base.RequestHeaders.Add(header);
@@ -1206,7 +1206,7 @@ namespace BlobStorage
             TextBuffer message = new TextBuffer();
             try
             {
-                message.y("Server Error [%s]: ", errorCode);
+                message.Format("Server Error [%s]: ", errorCode);
                 message.x(ParseStatusDescription(GetStatusLine()));
             }
             catch (System.Exception)
@@ -1231,7 +1231,7 @@ namespace BlobStorage
                 ResponseParser.r(response.n());
                 ResponseParser.k();
                 SetXPath("/Error/Code");
-                message.y("Server Error [%s]", GetXText());
+                message.Format("Server Error [%s]", GetXText());
                 if (HasXPath("/Error/Message"))
                 {
                     message.x(": ");

@@ -120,9 +120,9 @@ namespace BlobStorage {
 		}
 		public void SetUrl(string z) {
 			url.k(z);
-			url.T();
+			url.Trim();
 			if(url.EndsWith("/")) {
-				url.a(0, url.e() - 1);
+				url.Slice(0, url.e() - 1);
 			}
 		}
 		public byte[] GetResponseState() {
@@ -172,7 +172,7 @@ namespace BlobStorage {
 		}
 		public void Head(string z) {
 			region.k(z);
-			region.m();
+			region.ToLowerInPlace();
 			if(region.e() == 0) {
 				region.k("us-east-1");
 			}
@@ -510,7 +510,7 @@ namespace BlobStorage {
 		private void ComputeUploadTreeHash(TextBuffer z) {
 			TextBuffer ab = new TextBuffer();
 			for(int ac = 0; ac < partHashes.GetCount(); ac++) {
-				ab.T(partHashes.GetItem(ac), partHashes.GetLength(ac));
+				ab.AppendPrefix(partHashes.GetItem(ac), partHashes.GetLength(ac));
 			}
 			this.CombineHashes(ab, z, true);
 		}
@@ -519,17 +519,17 @@ namespace BlobStorage {
 			TextBuffer ah = new TextBuffer();
 			TextBuffer aj = new TextBuffer();
 			int ak = 1048576;
-			ae.H(z.n(), z.e());
+			ae.SetLeft(z.n(), z.e());
 			while(ae.e() > 0) {
 				int an = ae.e() > ak ? ak : ae.e();
-				aj.H(ae.n(), an);
+				aj.SetLeft(ae.n(), an);
 				GlacierRequestSigner.Sha256Bytes(aj, ab);
-				ah.T(ab.n(), ab.e());
+				ah.AppendPrefix(ab.n(), ab.e());
 				if(an == ae.e()) {
 					ae.o();
 				}
 				else {
-					ae.NN(an);
+					ae.SliceFrom(an);
 				}
 			}
 			this.CombineHashes(ah, ab, ac);
@@ -539,28 +539,28 @@ namespace BlobStorage {
 			TextBuffer ah = new TextBuffer();
 			TextBuffer aj = new TextBuffer();
 			ab.o();
-			ah.H(z.n(), z.e());
+			ah.SetLeft(z.n(), z.e());
 			while(ah.e() > 32) {
-				ae.H(ah.n(), ah.e());
+				ae.SetLeft(ah.n(), ah.e());
 				ah.o();
 				while(!(ae.e() < 64)) {
-					aj.H(ae.n(), 64);
+					aj.SetLeft(ae.n(), 64);
 					GlacierRequestSigner.Sha256Bytes(aj, ab);
-					ah.T(ab.n(), ab.e());
+					ah.AppendPrefix(ab.n(), ab.e());
 					if(64 == ae.e()) {
 						ae.o();
 					}
 					else {
-						ae.NN(64);
+						ae.SliceFrom(64);
 					}
 				}
-				ah.T(ae.n(), ae.e());
+				ah.AppendPrefix(ae.n(), ae.e());
 			}
 			if(ac) {
 				GlacierRequestSigner.ToHex(ah, ab);
 			}
 			else {
-				ab.H(ah.n(), ah.e());
+				ab.SetLeft(ah.n(), ah.e());
 			}
 		}
 		private void CollectPartHashes() {
@@ -583,7 +583,7 @@ namespace BlobStorage {
 		private void ValidateSnsTopic() {
 			TextBuffer z = new TextBuffer();
 			z.k(notificationConfig.c());
-			z.m();
+			z.ToLowerInPlace();
 			if(!z.StartsWith("arn:aws:sns")) {
 				throw new MailProtocolException(202, "A valid SNS Topic must be set before attempting this operation.");
 			}
@@ -664,7 +664,7 @@ namespace BlobStorage {
 		private int ParseEvents(string z) {
 			TextBuffer ab = new TextBuffer();
 			ab.k(z);
-			ab.m();
+			ab.ToLowerInPlace();
 			bool ac = ab.Contains("archiveretrievalcompleted");
 			bool ae = ab.Contains("inventoryretrievalcompleted");
 			if(ac && !ae) return 1;
@@ -686,7 +686,7 @@ namespace BlobStorage {
 			ab.k(z);
 			int ac = ab.IndexOf("-");
 			if(ac > 0) {
-				ab.NN(ac + 1);
+				ab.SliceFrom(ac + 1);
 			}
 			long ae = ab.ToLong();
 			long ah = GetRangeStart(z);
@@ -697,7 +697,7 @@ namespace BlobStorage {
 			ab.k(z);
 			int ac = ab.IndexOf("-");
 			if(ac > 0) {
-				ab.a(0, ac);
+				ab.Slice(0, ac);
 			}
 			return ab.ToLong();
 		}
@@ -724,7 +724,7 @@ namespace BlobStorage {
 			for(int ac = 0; ac < ab; ac++) {
 				z.k("/json/JobList/");
 				z.x("[");
-				z.m(ac + 1);
+				z.AppendInt(ac + 1);
 				z.x("]/");
 				this.ParseJob(z.n(), false, true);
 			}
@@ -788,7 +788,7 @@ namespace BlobStorage {
 			int ah = GetArrayCount(z);
 			for(int ak = 1; ak <= ah; ak++) {
 				ae.k(z);
-				ae.J('['); ae.m(ak); ae.J(']'); ae.J('/');
+				ae.J('['); ae.AppendInt(ak); ae.J(']'); ae.J('/');
 				this.ReadValue(ae.n(), ab);
 				ac.Add(ab.n());
 			}
@@ -811,7 +811,7 @@ namespace BlobStorage {
 				GlacierUploadInfo ao = new GlacierUploadInfo();
 				aj.k("/json/UploadsList/");
 				aj.x("[");
-				aj.m(an + 1);
+				aj.AppendInt(an + 1);
 				aj.x("]/");
 				ReadField(aj.n(), "ArchiveDescription", z);
 				ReadField(aj.n(), "CreationDate", ab);
@@ -856,7 +856,7 @@ namespace BlobStorage {
 				GlacierPartInfo @as = new GlacierPartInfo();
 				an.k("/json/Parts/");
 				an.x("[");
-				an.m(aq + 1);
+				an.AppendInt(aq + 1);
 				an.x("]/");
 				ReadField(an.n(), "RangeInBytes", ah);
 				ReadField(an.n(), "SHA256TreeHash", aj);
@@ -878,7 +878,7 @@ namespace BlobStorage {
 			for(int ac = 0; ac < ab; ac++) {
 				z.k("/json/VaultList/");
 				z.x("[");
-				z.m(ac + 1);
+				z.AppendInt(ac + 1);
 				z.x("]/");
 				ParseVault(z.n(), false, true);
 			}
@@ -954,7 +954,7 @@ namespace BlobStorage {
 				}
 			}
 			else if(action == 14) {
-				z.y(partSize * 1024L * 1024L);
+				z.AppendLong(partSize * 1024L * 1024L);
 				base.SetCookie("x-amz-archive-description", archiveDescription.n());
 				base.SetCookie("x-amz-part-size", z.n());
 			}
@@ -963,7 +963,7 @@ namespace BlobStorage {
 			}
 			else if(action == 15) {
 				TextBuffer aq = new TextBuffer();
-				z.y(archiveSize);
+				z.AppendLong(archiveSize);
 				ComputeUploadTreeHash(aq);
 				base.SetCookie("x-amz-sha256-tree-hash", aq.n());
 				base.SetCookie("x-amz-archive-size", z.n());
@@ -978,7 +978,7 @@ namespace BlobStorage {
 				if(!(@as < 0)) {
 					ac = new HeaderLine();
 					ac.SetNameAt(z.n(), @as);
-					z.NL(@as + 1);
+					z.SliceFrom(@as + 1);
 					z.x();
 					ac.SetValue(z.n());
 					base.RequestHeaders.Add(ac);
@@ -1074,7 +1074,7 @@ namespace BlobStorage {
 					GlacierRequestSigner.ToHex(ac, ab);
 					base.SetCookie("x-amz-sha256-tree-hash", ab.n());
 					ac.k("bytes ");
-					ac.y(ah); ac.x("-"); ac.y(aj); ac.x("/*");
+					ac.AppendLong(ah); ac.x("-"); ac.AppendLong(aj); ac.x("/*");
 					base.SetCookie("Content-Range", ac.n());
 					break;
 				default:
@@ -1093,7 +1093,7 @@ namespace BlobStorage {
 			if(ab > -1) {
 				StringList2 ae = new StringList2();
 				SplitValues(z.SubstringFrom(ab + 1), "&", ae);
-				z.a(0, ab);
+				z.Slice(0, ab);
 				TextBuffer ah = new TextBuffer();
 				TextBuffer aj = new TextBuffer();
 				for(int ak = 0; ak < ae.GetCount(); ak++) {
@@ -1105,7 +1105,7 @@ namespace BlobStorage {
 					else {
 						aj.o();
 					}
-					ah.a(0, an);
+					ah.Slice(0, an);
 					AddExtraHeader(ah.n(), aj.n());
 				}
 			}
@@ -1152,10 +1152,10 @@ namespace BlobStorage {
 				default:
 					break;
 			}
-			z.Tb("[VAULTNAME]", EncodePathSegment(this.vaultName.n()));
-			z.Tb("[ARCHIVEID]", EncodePathSegment(archiveId.n()));
-			z.Tb("[JOBID]", EncodePathSegment(jobId.n()));
-			z.Tb("[MULUPLOADID]", EncodePathSegment(this.uploadId.n()));
+			z.Replace("[VAULTNAME]", EncodePathSegment(this.vaultName.n()));
+			z.Replace("[ARCHIVEID]", EncodePathSegment(archiveId.n()));
+			z.Replace("[JOBID]", EncodePathSegment(jobId.n()));
+			z.Replace("[MULUPLOADID]", EncodePathSegment(this.uploadId.n()));
 			for(int bj = 0; bj < ExtraHeaders.Count; bj++) {
 				TextPair bp = (TextPair)ExtraHeaders[bj];
 				z.J(bj > 0 ? '&' : '?');
@@ -1225,13 +1225,13 @@ namespace BlobStorage {
 			requestId.o();
 		}
 		private void ReadResponseText(TextBuffer z) {
-			z.T(this.GetResponseBody());
+			z.SetBytes(this.GetResponseBody());
 		}
 		private void ExtractRegion(string z, TextBuffer ab) {
 			try {
 				ab.k(z);
-				ab.m();
-				ab.a(ab.IndexOf("glacier.") + 8, ab.IndexOf(".amazonaws.com"));
+				ab.ToLowerInPlace();
+				ab.Slice(ab.IndexOf("glacier.") + 8, ab.IndexOf(".amazonaws.com"));
 			}
 			catch(System.Exception) {
 				ab.k(region.e() > 0 ? region.n() : "us-east-1");
@@ -1310,7 +1310,7 @@ namespace BlobStorage {
 			catch(MailProtocolException an) {
 				TextBuffer ao = new TextBuffer();
 				TextBuffer aq = new TextBuffer();
-				ao.T(GetResponseBody());
+				ao.SetBytes(GetResponseBody());
 				if(ao.e() != 0) {
 					isJson = this.IsJsonResponse();
 					if(isJson) {
@@ -1376,7 +1376,7 @@ namespace BlobStorage {
 					if(ab.IsEqual("null")) {
 						ab.o();
 					}
-					ab.Np('"');
+					ab.TrimChar('"');
 				}
 			}
 			else if(xml.HasXPath(z)) {

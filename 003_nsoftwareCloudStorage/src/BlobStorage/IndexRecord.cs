@@ -34,7 +34,7 @@ namespace BlobStorage
 			fieldCount = s.ReadInt16();
 			int i;
 			int extraLength;
-			keyText.T(s.ReadBytes(s.ReadInt16()));
+			keyText.SetBytes(s.ReadBytes(s.ReadInt16()));
 			for (i = 0; i < fieldCount; i++)
 			{
 				fieldNames.Add(ByteSlicer.GetDefaultString(s.ReadBytes(s.ReadInt16())));

@@ -1498,7 +1498,7 @@ namespace BlobStorage {
             }
           }
 
-          url.NC(url.e() - 1);
+          url.RemoveAt(url.e() - 1);
 
           return url.n();
       } else {
@@ -1543,7 +1543,7 @@ namespace BlobStorage {
             }
           }
 
-          url.NC(url.e() - 1);
+          url.RemoveAt(url.e() - 1);
 
           return url.n();
         }

@@ -134,7 +134,7 @@ namespace BlobStorage {
 		public void WriteEmpty(string z) {
 			TextBuffer scope = new TextBuffer();
 			scope.k(z);
-			scope.m();
+			scope.ToLowerInPlace();
 			if (!scope.IsEqual("anonymous") && !scope.IsEqual("organization")) throw new MailProtocolException(202, "CreateLinkScope must be set to \"anonymous\" or \"organization\".");
 			createLinkScope.k(scope.n());
 		}
@@ -169,7 +169,7 @@ namespace BlobStorage {
 			if (endpoint.e() == 0) {
 				endpoint.k("https://graph.microsoft.com");
 			} else if (endpoint.EndsWith("/")) {
-				endpoint.a(0, endpoint.e() - 1);
+				endpoint.Slice(0, endpoint.e() - 1);
 			}
 		}
 
@@ -502,7 +502,7 @@ namespace BlobStorage {
 						break;
 					default:
 						if (userId.e() > 0) {
-							z.y("/users/%s/drives", new object[] { userId.n() });
+							z.Format("/users/%s/drives", new object[] { userId.n() });
 						} else {
 							z.k("/me/drives");
 						}
@@ -599,7 +599,7 @@ namespace BlobStorage {
 				TextBuffer z = new TextBuffer();
 				z.k("Could not find an item in the Resource");
 				z.x("s collection property");
-				z.L(" with the specified resource %s.", new object[] { remoteId.e() > 0 ? "id" : "path" });
+				z.AppendFormat(" with the specified resource %s.", new object[] { remoteId.e() > 0 ? "id" : "path" });
 				throw new MailProtocolException(604, z.n());
 			}
 
@@ -652,14 +652,14 @@ namespace BlobStorage {
 			TextBuffer path = new TextBuffer();
 			path.k(z);
 			path.x();
-			path.Tb("\\\\", "/");
-			path.Tb("\\", "/");
+			path.Replace("\\\\", "/");
+			path.Replace("\\", "/");
 			if (!url.Contains(":")) {
 				url.J(':');
 			}
 
 			if (url.EndsWith("/") && path.StartsWith("/")) {
-				path.NN(1);
+				path.SliceFrom(1);
 			} else if (!url.EndsWith("/") && !path.StartsWith("/")) {
 				url.J('/');
 			}
@@ -681,7 +681,7 @@ namespace BlobStorage {
 				z.x("/drive");
 			} else {
 				if (userId.e() > 0) {
-					z.y("/users/%s/drive", new object[] { userId.n() });
+					z.Format("/users/%s/drive", new object[] { userId.n() });
 				} else {
 					z.k("/me/drive");
 				}
@@ -706,7 +706,7 @@ namespace BlobStorage {
 				url.x("/root");
 				this.AppendRelativePath(path, url);
 			} else if (specialFolder.e() > 0) {
-				url.L("/special/%s", new object[] { specialFolder.n() });
+				url.AppendFormat("/special/%s", new object[] { specialFolder.n() });
 				this.AppendRelativePath(relative, url);
 			} else {
 				url.x("/root");
@@ -716,7 +716,7 @@ namespace BlobStorage {
 			if (((ProviderBase) this).GetLength(z) > 0) {
 				if (url.Contains(":")) {
 					if (url.EndsWith("/")) {
-						url.a(0, url.e() - 1);
+						url.Slice(0, url.e() - 1);
 					}
 
 					url.J(':');
@@ -858,7 +858,7 @@ namespace BlobStorage {
 			StringList2 ids = new StringList2();
 			url.k("/sites");
 			if (siteId.e() > 0) {
-				url.L("/%s/sites", new object[] { siteId.n() });
+				url.AppendFormat("/%s/sites", new object[] { siteId.n() });
 			} else {
 				AddExtraHeader("search", "");
 			}
@@ -890,7 +890,7 @@ namespace BlobStorage {
 			TextBuffer url = new TextBuffer();
 			StringList2 ids = new StringList2();
 			if (userId.e() > 0) {
-				url.y("/users/%s/memberOf", new object[] { userId.n() });
+				url.Format("/users/%s/memberOf", new object[] { userId.n() });
 			} else {
 				url.k("/me/memberOf");
 			}
@@ -956,7 +956,7 @@ namespace BlobStorage {
 						url.k(childrenUrl.n());
 					} else {
 						if (userId.e() > 0) {
-							url.y("/users/%s/drive/sharedWithMe", new object[] { userId.n() });
+							url.Format("/users/%s/drive/sharedWithMe", new object[] { userId.n() });
 						} else {
 							url.k("/me/drive/sharedWithMe");
 						}
@@ -1012,7 +1012,7 @@ namespace BlobStorage {
 			base.SetAuthorizationValue("/json/value");
 			for (int count = GetTotalBytes(), index = 1; !(index > count); index++) {
 				DriveInfo drive = new DriveInfo();
-				path.y("/json/value/[%d]", new object[] { index });
+				path.Format("/json/value/[%d]", new object[] { index });
 				ReadDriveInfo(path.n(), drive);
 				this.AddDrive(drive);
 				RaiseDriveList(drive.k(), drive.r(), drive.a(), drive.I(), drive.J(), drive.Q());
@@ -1078,7 +1078,7 @@ namespace BlobStorage {
 			base.SetAuthorizationValue("/json/value");
 			for (int count = GetTotalBytes(), index = 1; !(index > count); index++) {
 				DriveItem item = new DriveItem();
-				path.y(listSharedResources ? "/json/value/[%d]/remoteItem" : "/json/value/[%d]", new object[] { index });
+				path.Format(listSharedResources ? "/json/value/[%d]/remoteItem" : "/json/value/[%d]", new object[] { index });
 				this.ReadItem(path.n(), item);
 				AddResource(item);
 				FireResourceList(item.U(), item.Ta(), item.TE(), item.m(), item.Ts(), item.k(), item.Z(), item.Tk(), item.G(), item.n());
@@ -1145,7 +1145,7 @@ namespace BlobStorage {
 				parentPath.k(GetText());
 				item.Ko(parentPath.SubstringFrom(parentPath.IndexOf(':') + 1));
 				if (parentPath.e() > 0) {
-					parentPath.y("%s/%s", new object[] { item.Tr(), item.Ta() });
+					parentPath.Format("%s/%s", new object[] { item.Tr(), item.Ta() });
 					item.Km(parentPath.n());
 				}
 			}
@@ -1181,7 +1181,7 @@ namespace BlobStorage {
 			z.k(base.secondaryWriter.GetXText());
 			int dash = z.IndexOf('-');
 			if (dash > 0) {
-				z.a(0, dash);
+				z.Slice(0, dash);
 				StartByte = z.ToLong();
 			} else throw new MailProtocolException(600, "Could not parse upload response.");
 		}
@@ -1201,7 +1201,7 @@ namespace BlobStorage {
 			}
 
 			if (!isNew && ((ProviderBase) this).GetLength(z.G()) > 0) {
-				headers.L("If-Match: %s\r\n", new object[] { z.G() });
+				headers.AppendFormat("If-Match: %s\r\n", new object[] { z.G() });
 			}
 
 			if (isNew) {
@@ -1323,7 +1323,7 @@ namespace BlobStorage {
 			}
 
 			if (((ProviderBase) this).GetLength(z.G()) > 0) {
-				headers.L("If-Match: %s\r\n", new object[] { z.G() });
+				headers.AppendFormat("If-Match: %s\r\n", new object[] { z.G() });
 			}
 
 			this.BuildItemUrlFor("", z.U(), z.TE(), url);
@@ -1404,11 +1404,11 @@ namespace BlobStorage {
 		private void SetContentRange(long z, long last, long total) {
 			TextBuffer header = new TextBuffer();
 			header.x("Content-Range: bytes ");
-			header.y(z);
+			header.AppendLong(z);
 			header.J('-');
-			header.y(last);
+			header.AppendLong(last);
 			header.J('/');
-			header.y(total);
+			header.AppendLong(total);
 			header.x("\r\n");
 			SetOtherHeaders(header.n());
 		}
@@ -1420,7 +1420,7 @@ namespace BlobStorage {
 			}
 
 			url.x(z);
-			url.T();
+			url.Trim();
 			if (skipQueryParams) return;
 			int queryStart;
 			for (int headerIndex = 0; headerIndex < customHeaders.Count; headerIndex++) {
@@ -1432,7 +1432,7 @@ namespace BlobStorage {
 			if (queryStart > -1) {
 				StringList2 parts = new StringList2();
 				SplitValues(url.SubstringFrom(queryStart + 1), "&", parts);
-				url.a(0, queryStart);
+				url.Slice(0, queryStart);
 				TextBuffer name = new TextBuffer();
 				TextBuffer value = new TextBuffer();
 				int partIndex = 0;
@@ -1442,21 +1442,21 @@ namespace BlobStorage {
 					if (separator >= 0 && separator < name.e() - 1) {
 						if (separator > 0) {
 							value.k(name.SubstringFrom(separator + 1));
-							name.a(0, separator);
+							name.Slice(0, separator);
 						} else {
 							partIndex++;
 							continue;
 						}
 					} else {
 						value.o();
-						if (separator > 0) name.a(0, separator);
+						if (separator > 0) name.Slice(0, separator);
 					}
 
 					if (reencodeQuery) {
-						name.a();
-						value.a();
+						name.UrlDecode();
+						value.UrlDecode();
 						if (ByteSlicer.IsUtf8(value.GetBytes())) {
-							value.L(value.GetBytes());
+							value.SetFromUtf8(value.GetBytes());
 						}
 					}
 
@@ -1517,7 +1517,7 @@ namespace BlobStorage {
 				base.secondaryWriter.Process();
 				message.k("Server Error");
 				if (base.HasPath("/json/error/code")) {
-					message.L(" [%s]: ", new object[] { GetText() });
+					message.AppendFormat(" [%s]: ", new object[] { GetText() });
 				} else {
 					message.x(": ");
 				}

@@ -55,8 +55,8 @@ namespace BlobStorage
 				if (validIndex.Count > 0)
 				{
 					IndexRecord cm = (IndexRecord)records.W((int)(validIndex[0]));
-					selectedData.r(cm.payload.Q(), cm.payload.J());
-					selectedKeys.NA(cm.keyText);
+					selectedData.SetFromUtf8(cm.payload.Q(), cm.payload.J());
+					selectedKeys.CopyFrom(cm.keyText);
 					this.selectedPath.o();
 					for (int i = 0; i < cm.fieldCount; i++)
 					{

@@ -85,7 +85,7 @@ namespace BlobStorage
 		// binary contents (keys, IVs): GetBytes() gives these bytes back while the text is not changed
 		private byte[] binary;
 		private string binaryText;
-		public void T(byte[] data) { binary = data == null ? new byte[0] : (byte[])data.Clone(); text = binaryText = Encoding.UTF8.GetString(binary); }
+		public void SetBytes(byte[] data) { binary = data == null ? new byte[0] : (byte[])data.Clone(); text = binaryText = Encoding.UTF8.GetString(binary); }
 		public long ToLong() { long v; return long.TryParse(text.Trim(), out v) ? v : 0L; }
 		public int ToInt() { int v; return int.TryParse(text.Trim(), out v) ? v : 0; }
 
@@ -107,15 +107,13 @@ namespace BlobStorage
 		public void Set(string s) { k(s); }
 		public void SetText(string s) { k(s); }
 		public void SetValue(string s) { k(s); }
-		public void NA(TextBuffer other) { text = other.text; }
-		public void CopyFrom(TextBuffer other) { NA(other); }
-		public void AssignFrom(TextBuffer other) { NA(other); }
-		public void I(long value) { text = value.ToString(); }
-		public void H(string s, int length) { k(s == null ? "" : s.Substring(0, Math.Min(length, s.Length))); }
-		public void r(byte[] data, int length) { text = data == null ? "" : Encoding.UTF8.GetString(data, 0, length); }
+		public void CopyFrom(TextBuffer other) { text = other.text; }
+		public void AssignFrom(TextBuffer other) { CopyFrom(other); }
+		public void SetNumber(long value) { text = value.ToString(); }
+		public void SetLeft(string s, int length) { k(s == null ? "" : s.Substring(0, Math.Min(length, s.Length))); }
+		public void SetFromUtf8(byte[] data, int length) { text = data == null ? "" : Encoding.UTF8.GetString(data, 0, length); }
 		// append length bytes, one char a byte (GlacierRequest, its only caller, reads an archive in 64 KB chunks into it and sends it as ByteSlicer.ToBytes gives the chars back)
 		public void n(byte[] data, int length) { if (data != null) text += Encoding.GetEncoding(28591).GetString(data, 0, length); }
-		public void y(string format, object[] args) { text = FormatText(format, args); }
 		public void Format(string format, params object[] args) { text = FormatText(format, args); }
 		public void o() { text = ""; }
 		public void Clear() { text = ""; }
@@ -124,65 +122,49 @@ namespace BlobStorage
 		public void Append(string s) { text += s; }
 		public void J(char c) { text += c; }
 		// trim c from both ends (GlacierRequest, its only caller, unquotes a JSON string value so)
-		public void Np(char c) { text = text.Trim(c); }
+		public void TrimChar(char c) { text = text.Trim(c); }
 		public void AppendChar(char c) { text += c; }
-		public void m(int value) { text += value.ToString(); }
-		public void AppendInt(int value) { m(value); }
-		public void y(long value) { text += value.ToString(); }
-		public void AppendLong(long value) { y(value); }
-		public void L(string format, object[] args) { text += FormatText(format, args); }
+		public void AppendInt(int value) { text += value.ToString(); }
+		public void AppendLong(long value) { text += value.ToString(); }
 		public void AppendFormat(string format, params object[] args) { text += FormatText(format, args); }
 		public void Nw(string s) { text += UrlEncode(s); }
 		public void AppendUrlEncoded(string s) { Nw(s); }
 		public void AppendEncoded(string s) { Nw(s); }
-		public void Nz(byte[] data) { text += ToHex(data); }
-		public void Nh(byte[] data) { text += ToHex(data); }
+		public void AppendHex(byte[] data) { text += ToHex(data); }
 		public void EncodeBase64(string s, int length) { text += Convert.ToBase64String(Encoding.UTF8.GetBytes(s.Substring(0, Math.Min(length, s.Length)))); }
 
 		// ---- edit in place
-		public void a(int start, int end) { text = text.Substring(start, end - start); }
-		public void Slice(int start, int end) { a(start, end); }
-		public void SetSubstring(int start, int end) { a(start, end); }
+		public void Slice(int start, int end) { text = text.Substring(start, end - start); }
+		public void SetSubstring(int start, int end) { Slice(start, end); }
 		public void SubstringInPlace(int start, int length) { text = text.Substring(start, length); }
-		public void SliceFrom(int start) { NN(start); }
-		public void NN(int start) { text = SubstringFrom(start); }
-		public void NL(int start) { NN(start); }
-		public void RemoveFirst(int count) { NN(count); }
-		public void RemoveStart(int count) { NN(count); }
-		public void SkipChars(int count) { NN(count); }
-		public void NC(int index) { if (index >= 0 && index < text.Length) text = text.Remove(index, 1); }
+		public void SliceFrom(int start) { text = SubstringFrom(start); }
+		public void RemoveFirst(int count) { SliceFrom(count); }
+		public void RemoveStart(int count) { SliceFrom(count); }
+		public void SkipChars(int count) { SliceFrom(count); }
+		public void RemoveAt(int index) { if (index >= 0 && index < text.Length) text = text.Remove(index, 1); }
 		public void TrimEndChar(char c) { text = text.TrimEnd(c); }
-		public void Tb(string oldValue, string newValue) { if (!string.IsNullOrEmpty(oldValue)) text = text.Replace(oldValue, newValue ?? ""); }
-		public void Replace(string oldValue, string newValue) { Tb(oldValue, newValue); }
+		public void Replace(string oldValue, string newValue) { if (!string.IsNullOrEmpty(oldValue)) text = text.Replace(oldValue, newValue ?? ""); }
 		public void x() { text = text.Trim(); }
-		public void T() { text = text.Trim(); }
 		public void Trim() { text = text.Trim(); }
 		public void TrimText() { text = text.Trim(); }
 		public void TrimWhitespace() { text = text.Trim(); }
 		public void Normalize() { text = text.Trim(); }
-		public void m() { text = text.ToLowerInvariant(); }
-		public void V() { text = text.ToLowerInvariant(); }
 		public void ToLowerInPlace() { text = text.ToLowerInvariant(); }
 		public void UrlDecode() { text = Uri.UnescapeDataString(text.Replace('+', ' ')); }
 
-		// Onedrive (OneDriveClient): the query re-encoding (a() decodes in place, below; L(bytes) takes UTF-8 bytes) and the Range header (o(bytes) appends)
-		public void L(byte[] data) { text = data == null ? "" : Encoding.UTF8.GetString(data); }
+		// Onedrive (OneDriveClient): the query re-encoding (UrlDecode() decodes in place; SetFromUtf8(bytes) takes UTF-8 bytes) and the Range header (o(bytes) appends)
+		public void SetFromUtf8(byte[] data) { text = data == null ? "" : Encoding.UTF8.GetString(data); }
 		public void o(byte[] data) { if (data != null) text += Encoding.UTF8.GetString(data); }
 	
 		// Azureblob: Append(text, length) appends the first length characters base64-encoded, as EncodeBase64 (KeyedSlot.CopyTo of the block ids)
 		public void Append(string s, int length) { EncodeBase64(s, length); }
 		public void DecodeBase64() { text = Encoding.UTF8.GetString(Convert.FromBase64String(text)); }
 
-		// Azure File request (FileStorageRequest): y with one or two values, a() decodes the URL-encoded text
-		public void y(string format, object arg) { y(format, new object[] { arg }); }
-		public void y(string format, object arg1, object arg2) { y(format, new object[] { arg1, arg2 }); }
-		public void a() { UrlDecode(); }
-
 		// Googlestorage (S3ClientBase): SetString sets the text
 		public void SetString(string s) { k(s); }
 
 		// --- Amazonglacier (GlacierRequest gathers its tree hashes with it) ---
 		// append the first length chars of s
-		public void T(string s, int length) { text += s == null ? "" : s.Substring(0, Math.Min(length, s.Length)); }
+		public void AppendPrefix(string s, int length) { text += s == null ? "" : s.Substring(0, Math.Min(length, s.Length)); }
 	}
 }

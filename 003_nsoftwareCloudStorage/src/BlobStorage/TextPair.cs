@@ -50,12 +50,12 @@ namespace BlobStorage
 
 		public void SetNameAt(String text, int offset)
 		{
-			this.name.H(text, offset);
+			this.name.SetLeft(text, offset);
 		}
 
 		public void SetPair(String first, String second)
 		{
-			this.name.Tb(first, second);
+			this.name.Replace(first, second);
 		}
 
 		/// <summary>
@@ -80,12 +80,12 @@ namespace BlobStorage
 		public void SetValueLength(int number)
 		{
 			this.value.o();
-			this.value.m(number);
+			this.value.AppendInt(number);
 		}
 
 		public void SetValueLong(long number)
 		{
-			this.value.I(number);
+			this.value.SetNumber(number);
 		}
 
 

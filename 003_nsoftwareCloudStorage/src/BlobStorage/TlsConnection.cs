@@ -5603,7 +5603,7 @@ namespace BlobStorage
 					{
 						if (contentType != 23)
 						{
-							description.y("Unknown SSL Content Type (%d)", new object[]
+							description.Format("Unknown SSL Content Type (%d)", new object[]
 							{
 								contentType
 							});
@@ -5659,7 +5659,7 @@ namespace BlobStorage
 						description.k("Handshake Protocol: Finished");
 						break;
 					default:
-						description.y("Handshake Protocol: Unknown (%d)", new object[]
+						description.Format("Handshake Protocol: Unknown (%d)", new object[]
 						{
 							messageType
 						});
@@ -5671,7 +5671,7 @@ namespace BlobStorage
 			{
 				description.k("ChangeCipherSpecProtocol: ChangeCipherSpec");
 			}
-			output.y("[TLS] %s %s (%d bytes)\r\n", new object[]
+			output.Format("[TLS] %s %s (%d bytes)\r\n", new object[]
 			{
 				outgoing ? "Outgoing" : "Incoming",
 				description.n(),
@@ -5679,13 +5679,13 @@ namespace BlobStorage
 			});
 			if (encrypted != null)
 			{
-				output.Nh(encryptedData);
-				output.L("\r\n-----Decrypted (%d bytes)-----\r\n", new object[]
+				output.AppendHex(encryptedData);
+				output.AppendFormat("\r\n-----Decrypted (%d bytes)-----\r\n", new object[]
 				{
 					recordData.Length
 				});
 			}
-			output.Nh(recordData);
+			output.AppendHex(recordData);
 			this.FireStatus(output.n());
 		}
 

@@ -558,8 +558,8 @@ namespace BlobStorage
       else
       {
         result.o();
-        result.Nz(hash);
-        result.m();
+        result.AppendHex(hash);
+        result.ToLowerInPlace();
       }
     }
 
@@ -934,8 +934,8 @@ namespace BlobStorage
             Clock2.T(derived, keyBytes.Length, ivBytes, 0, ivBytes.Length);
           }
 
-          key.T(keyBytes);
-          iv.T(ivBytes);
+          key.SetBytes(keyBytes);
+          iv.SetBytes(ivBytes);
         }
         catch (System.Exception)
         {
@@ -957,10 +957,10 @@ namespace BlobStorage
       }
       catch (MailProtocolException)
       {
-        result.T(ProviderBase.EmptyBytes);
+        result.SetBytes(ProviderBase.EmptyBytes);
         return;
       }
-      result.T(deriver.GetOutput());
+      result.SetBytes(deriver.GetOutput());
     }
 
     protected internal void EnsureLocalFileExists()
@@ -1065,8 +1065,8 @@ namespace BlobStorage
           if (!(dash > 0))
             throw new MailProtocolException(202, "The Range property's value is not formatted correctly.");
 
-          header.NA(Range);
-          header.a(0, dash);
+          header.CopyFrom(Range);
+          header.Slice(0, dash);
           start += header.ToLong();
           if (Range.e() > dash + 1)
           {
@@ -1077,11 +1077,11 @@ namespace BlobStorage
           }
         }
         header.k("bytes=");
-        header.y(start);
+        header.AppendLong(start);
         header.J('-');
         if (end > -1)
         {
-          header.y(end);
+          header.AppendLong(end);
         }
       }
     }
@@ -1836,7 +1836,7 @@ namespace BlobStorage
         item.k(reader.V());
         if (trim)
         {
-          item.T();
+          item.Trim();
           if (!keepEmpty && item.e() == 0)
           {
             continue;
@@ -1866,7 +1866,7 @@ namespace BlobStorage
       // Trim the final separator, if any:
       if (isFolder && folder.StartsWith("/"))
       {
-        folder.NN(1);
+        folder.SliceFrom(1);
       }
       int separatorIndex = isFolder ? folder.IndexOf("/") : folder.LastIndexOf("/");
       if (separatorIndex > -1)
@@ -1875,7 +1875,7 @@ namespace BlobStorage
         {
           name.k(folder.SubstringFrom(separatorIndex + 1));
         }
-        folder.a(0, separatorIndex);
+        folder.Slice(0, separatorIndex);
       }
       else
       {

@@ -119,7 +119,7 @@ class WebHdfsClient: JsonNodeBase, IResourceCountEventsV2, IBaseTransferEvents, 
 
       if (basePath.e() > 0) {
         if (basePath.EndsWith("/")) {
-          basePath.a(0, basePath.e() -1);
+          basePath.Slice(0, basePath.e() -1);
         }
         if (!basePath.Contains("")) {
           basePath.x("");
@@ -380,7 +380,7 @@ class WebHdfsClient: JsonNodeBase, IResourceCountEventsV2, IBaseTransferEvents, 
       }
 
       url.Nw(encoded.n()); 
-      url.Tb("%2F", "/");
+      url.Replace("%2F", "/");
       AddExtraHeader("op", op); 
     } 
 
@@ -392,7 +392,7 @@ class WebHdfsClient: JsonNodeBase, IResourceCountEventsV2, IBaseTransferEvents, 
 
       result.x(path);
       if (result.e() > 1 && result.EndsWith("/")) {
-        result.a(0, result.e() - 1);
+        result.Slice(0, result.e() - 1);
       }
     }
 
@@ -456,7 +456,7 @@ class WebHdfsClient: JsonNodeBase, IResourceCountEventsV2, IBaseTransferEvents, 
       status.SetPath(normalized.n()); 
       int slash; 
       if (normalized.e() > 1 && (slash = normalized.LastIndexOf('/')) > -1) {
-        normalized.NN(slash + 1);
+        normalized.SliceFrom(slash + 1);
         status.SetPathSuffix(normalized.n());
       }
     }
@@ -511,7 +511,7 @@ class WebHdfsClient: JsonNodeBase, IResourceCountEventsV2, IBaseTransferEvents, 
       for (int index = 1; index <= count; index++) {
         FileStatus status = new FileStatus();
 
-        xpath.y("/json/FileStatuses/FileStatus/[%d]", new Object[]{index});
+        xpath.Format("/json/FileStatuses/FileStatus/[%d]", new Object[]{index});
 
         ReadFileStatus(xpath.n(), status);
 
@@ -669,7 +669,7 @@ class WebHdfsClient: JsonNodeBase, IResourceCountEventsV2, IBaseTransferEvents, 
    
     private void BuildRequestUrl(String url, TextBuffer result) {
       result.k(url); 
-      result.T();
+      result.Trim();
 
       if (dataNodeRequest) return;
 
@@ -683,7 +683,7 @@ class WebHdfsClient: JsonNodeBase, IResourceCountEventsV2, IBaseTransferEvents, 
 
         StringList2 parts = new StringList2();
         SplitValues(result.SubstringFrom(queryStart + 1), "&", parts);
-        result.a(0, queryStart);
+        result.Slice(0, queryStart);
 
         TextBuffer name = new TextBuffer();
         TextBuffer value = new TextBuffer();
@@ -694,11 +694,11 @@ class WebHdfsClient: JsonNodeBase, IResourceCountEventsV2, IBaseTransferEvents, 
           int eq = name.IndexOf('=');
           if (eq < 0 || eq >= name.e() - 1) {
             value.o();
-            if (eq > 0) name.a(0, eq);
+            if (eq > 0) name.Slice(0, eq);
           }
           else if (eq > 0) {
             value.k(name.SubstringFrom(eq + 1));
-            name.a(0, eq);
+            name.Slice(0, eq);
           }
           else {
             index++;
@@ -756,7 +756,7 @@ class WebHdfsClient: JsonNodeBase, IResourceCountEventsV2, IBaseTransferEvents, 
         secondaryWriter.SetInput(response.n());
         secondaryWriter.Process();
         secondaryWriter.SetXPath("/json/RemoteException/exception");
-        message.y("Server Error [%s]", new Object[]{GetText()});
+        message.Format("Server Error [%s]", new Object[]{GetText()});
         if (HasPath("/json/RemoteException/message")) {
           message.x(": ");
           message.x(GetText());
