@@ -38,7 +38,7 @@ namespace BlobStorage
 		// the pieces of text between the separators
 		public static string[] SplitText(string text, string separator) { return text.Split(new string[] { separator }, System.StringSplitOptions.None); }
 
-		// RequestSigner (s3compat): bytes as text of a charset; bytes base64-encoded
+		// RequestSigner (s3compat): bytes as text of a charset
 		public static string GetCharsetString(byte[] data, string charset) { return ByteSlicer.GetCharsetString(data, 0, data.Length, charset); }
 
 		// --- Amazonglacier (the names the XML reader ContentWriter calls; the same as ByteSlicer's) ---
