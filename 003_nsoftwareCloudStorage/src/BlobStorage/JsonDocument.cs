@@ -358,12 +358,7 @@ namespace BlobStorage
 			return Find(path) != null;
 		}
 
-		public JsonItem qcx
-		{
-			get { return Current(); }
-		}
-
-		public JsonItem qcw
+		public JsonItem CurrentItem
 		{
 			get { return Current(); }
 		}

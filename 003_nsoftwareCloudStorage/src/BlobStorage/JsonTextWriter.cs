@@ -82,7 +82,7 @@ namespace BlobStorage
 
 		public JsonItem GetCurrentNode()
 		{
-			return document.qcx;
+			return document.CurrentItem;
 		}
 
 		public string GetXParent()

@@ -980,7 +980,7 @@ namespace BlobStorage {
         responseJson.SetXPath("/");
 
         // Getting all child endpoints from the selected target
-        JsonItem item = responseJson.qcw.S();
+        JsonItem item = responseJson.CurrentItem.S();
         while (item != null) {
           parameters.Add(new OAuthParameter(item.a(), item.W(), false));
           item = item.c();
@@ -1918,7 +1918,7 @@ namespace BlobStorage {
         responseJson.SetXPath("/");
 
         // Getting all child endpoints from the selected target
-        JsonItem item = responseJson.qcw.S();
+        JsonItem item = responseJson.CurrentItem.S();
         while (item != null) {
           string name = item.a().ToLower(CultureInfo.InvariantCulture);
           string value = item.W();
