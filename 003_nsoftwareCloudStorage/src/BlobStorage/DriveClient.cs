@@ -351,7 +351,7 @@ namespace BlobStorage
                 if (index < 0 || !(index < resources.Count))
                     throw new MailProtocolException(605, "Invalid index.");
 
-                return ((DriveFile) (resources[index])).L();
+                return ((DriveFile) (resources[index])).GetIconLink();
             }
             else if (entry.NameEquals("IncludeFolderProperties"))
             {
@@ -422,7 +422,7 @@ namespace BlobStorage
                 if (index < 0 || !(index < resources.Count))
                     throw new MailProtocolException(605, "Invalid index.");
 
-                return ((DriveFile) (resources[index])).Z();
+                return ((DriveFile) (resources[index])).GetResourceKey();
             }
             else if (entry.NameEquals("SearchIncomplete") && entry.IsFlag())
             {
@@ -602,10 +602,10 @@ namespace BlobStorage
                 // We always take the properties of the first resource retrieved by the last operation.
                 DriveFile resource = (DriveFile) (resources[0]);
 
-                base.WriteStringWithType("createdTime", (clientCreatedTime.e() > 0) ? "" : resource.c(), 2);
-                base.WriteStringWithType("description", resource.o(), 2);
-                base.WriteStringWithType("modifiedTime", (clientModifiedTime.e() > 0) ? "" : resource.k(), 2);
-                base.WriteStringWithType("starred", resource.PP() ? "true" : "", 4);
+                base.WriteStringWithType("createdTime", (clientCreatedTime.e() > 0) ? "" : resource.GetCreatedTime(), 2);
+                base.WriteStringWithType("description", resource.GetDescription(), 2);
+                base.WriteStringWithType("modifiedTime", (clientModifiedTime.e() > 0) ? "" : resource.GetModifiedTime(), 2);
+                base.WriteStringWithType("starred", resource.IsStarred() ? "true" : "", 4);
             }
 
             base.primaryWriter.WriteEndObject();
@@ -671,7 +671,7 @@ namespace BlobStorage
             DriveFile resource = new DriveFile();
             this.RequestResource(resourceId, "mimeType,size", resource);
 
-            if (resource.PR() == 1)
+            if (resource.GetResourceType() == 1)
                 throw new MailProtocolException(607, "The specified resource is a folder and cannot be downloaded.");
 
             TextBuffer exportType = new TextBuffer();
@@ -681,7 +681,7 @@ namespace BlobStorage
 
             if (exportType.e() == 0)
             {
-                exportType.k(resource.y());
+                exportType.k(resource.GetMimeType());
                 this.GetExportFormat(exportType, extension);
             }
 
@@ -708,7 +708,7 @@ namespace BlobStorage
                 this.ExportContent(resourceId, exportType.n());
             }
             else
-                this.DownloadContent(resourceId, resource.Pn());
+                this.DownloadContent(resourceId, resource.GetSize());
         }
 
         public void EmptyTrash()
@@ -850,8 +850,8 @@ namespace BlobStorage
                     DriveFile resource = (DriveFile) loaded[i];
 
                     resources.Add(resource);
-                    this.FireResourceList(resource.W(), resource.Q(), resource.T(), resource.o(), resource.PR(), resource.Pg(),
-                                          resource.c(), resource.k(), resource.Pn(), resource.Ps());
+                    this.FireResourceList(resource.GetId(), resource.GetName(), resource.GetExtension(), resource.GetDescription(), resource.GetResourceType(), resource.GetSharedDriveId(),
+                                          resource.GetCreatedTime(), resource.GetModifiedTime(), resource.GetSize(), resource.IsTrashed());
                 }
             }
             finally
@@ -992,7 +992,7 @@ namespace BlobStorage
                 ClearLogBuffers();
 
                 this.RequestResource(resourceId, "parents", resource);
-                this.BuildRequestBytes(resource.I());
+                this.BuildRequestBytes(resource.GetParentIds());
             }
             finally
             {
@@ -1092,7 +1092,7 @@ namespace BlobStorage
                 ClearLogBuffers();
 
                 this.RequestResource(resourceId, "parents", resource);
-                this.UpdateParents(resourceId, resource.I(), newParentIds);
+                this.UpdateParents(resourceId, resource.GetParentIds(), newParentIds);
             }
             finally
             {
@@ -1299,7 +1299,7 @@ namespace BlobStorage
 
             base.SetAuthorizationValue("/json/id");
             if (resource != null)
-                resource.H(base.GetText());
+                resource.SetId(base.GetText());
 
             return base.GetText();
         }
@@ -1396,23 +1396,23 @@ namespace BlobStorage
 
             if (resource != null)
             {
-                if (!(resource.PR() == 1))
-                    this.BuildRequest("copyRequiresWriterPermission", resource.P());
+                if (!(resource.GetResourceType() == 1))
+                    this.BuildRequest("copyRequiresWriterPermission", resource.GetCopyRequiresWriterPermission());
 
-                base.WriteStringWithType("description", resource.o(), 2);
-                base.WriteStringWithType("modifiedTime", (clientModifiedTime.e() > 0) ? "" : resource.k(), 2);
-                this.BuildRequest("starred", resource.PP());
+                base.WriteStringWithType("description", resource.GetDescription(), 2);
+                base.WriteStringWithType("modifiedTime", (clientModifiedTime.e() > 0) ? "" : resource.GetModifiedTime(), 2);
+                this.BuildRequest("starred", resource.IsStarred());
 
                 if (!update)
                 {
                     StringList2 parents = new StringList2();
-                    base.WriteStringWithType("createdTime", (clientCreatedTime.e() > 0) ? "" : resource.c(), 2);
-                    SplitValues(resource.I(), ",", parents);
+                    base.WriteStringWithType("createdTime", (clientCreatedTime.e() > 0) ? "" : resource.GetCreatedTime(), 2);
+                    SplitValues(resource.GetParentIds(), ",", parents);
                     this.WriteArrayOptional("parents", parents, 2);
                 }
 
                 if (update)
-                    this.BuildRequest("trashed", resource.Ps());
+                    this.BuildRequest("trashed", resource.IsTrashed());
             }
 
             if (!update)
@@ -1514,7 +1514,7 @@ namespace BlobStorage
             for (int i = 0; i < resources.Count; i++)
             {
                 DriveFile resource = (DriveFile) resources[i];
-                if (CompareOrdinal(resourceId, resource.W()) == 0)
+                if (CompareOrdinal(resourceId, resource.GetId()) == 0)
                     return resource;
             }
 
@@ -1552,8 +1552,8 @@ namespace BlobStorage
             TextBuffer mimeType = new TextBuffer();
             TextBuffer extension = new TextBuffer();
 
-            fileName.k(resource.Q());
-            mimeType.k(resource.y());
+            fileName.k(resource.GetName());
+            mimeType.k(resource.GetMimeType());
 
             if (fileName.e() > 0 && mimeType.e() > 0)
             {
@@ -1877,33 +1877,33 @@ namespace BlobStorage
 
                 // Add the collection item to the result collection, then fire the event.
                 resources.Add(revision);
-                this.FireResourceList(revision.W(), revision.Q(), revision.T(), revision.o(), revision.PR(), revision.Pg(),
-                                      revision.c(), revision.k(), revision.Pn(), revision.Ps());
+                this.FireResourceList(revision.GetId(), revision.GetName(), revision.GetExtension(), revision.GetDescription(), revision.GetResourceType(), revision.GetSharedDriveId(),
+                                      revision.GetCreatedTime(), revision.GetModifiedTime(), revision.GetSize(), revision.IsTrashed());
             }
         }
 
         // Read the response data into the specified object.
         private void ReadRevision(string path, DriveFile revision)
         {
-            revision.pU(2);
+            revision.SetResourceType(2);
 
             if (base.HasPathWithSuffix(path, "/id"))
-                revision.H(base.GetText());
+                revision.SetId(base.GetText());
 
             if (base.HasPathWithSuffix(path, "/mimeType"))
-                revision.U(base.GetText());
+                revision.SetMimeType(base.GetText());
 
             if (base.HasPathWithSuffix(path, "/modifiedTime"))
-                revision.o(base.GetText());
+                revision.SetModifiedTime(base.GetText());
 
             if (base.HasPathWithSuffix(path, "/originalFilename"))
-                revision.W(base.GetText());
+                revision.SetOriginalFilename(base.GetText());
 
             if (base.HasPathWithSuffix(path, "/md5Checksum"))
-                revision.Q(base.GetText());
+                revision.SetMd5Checksum(base.GetText());
 
             if (base.HasPathWithSuffix(path, "/size"))
-                revision.pa(ReadLong());
+                revision.SetSize(ReadLong());
         }
 
         // Read the response data and store the results.
@@ -1931,8 +1931,8 @@ namespace BlobStorage
                 {
                     resources.Add(resource);
                 }
-                this.FireResourceList(resource.W(), resource.Q(), resource.T(), resource.o(), resource.PR(), resource.Pg(),
-                                      resource.c(), resource.k(), resource.Pn(), resource.Ps());
+                this.FireResourceList(resource.GetId(), resource.GetName(), resource.GetExtension(), resource.GetDescription(), resource.GetResourceType(), resource.GetSharedDriveId(),
+                                      resource.GetCreatedTime(), resource.GetModifiedTime(), resource.GetSize(), resource.IsTrashed());
             }
         }
 
@@ -1940,46 +1940,46 @@ namespace BlobStorage
         private void ReadResource(string path, DriveFile resource)
         {
             if (base.HasPathWithSuffix(path, "/copyRequiresWriterPermission"))
-                resource.I(!IsTrueLiteral());
+                resource.SetCopyable(!IsTrueLiteral());
 
             if (base.HasPathWithSuffix(path, "/createdTime"))
-                resource.V(base.GetText());
+                resource.SetCreatedTime(base.GetText());
 
             if (base.HasPathWithSuffix(path, "/description"))
-                resource.r(base.GetText());
+                resource.SetDescription(base.GetText());
 
             if (base.HasPathWithSuffix(path, "/fullFileExtension"))
-                resource.a(base.GetText());
+                resource.SetExtension(base.GetText());
 
             if (base.HasPathWithSuffix(path, "/iconLink"))
-                resource.D(base.GetText());
+                resource.SetIconLink(base.GetText());
 
             if (base.HasPathWithSuffix(path, "/id"))
-                resource.H(base.GetText());
+                resource.SetId(base.GetText());
 
             if (base.HasPathWithSuffix(path, "/md5Checksum"))
-                resource.Q(base.GetText());
+                resource.SetMd5Checksum(base.GetText());
 
             if (base.HasPathWithSuffix(path, "/mimeType"))
             {
-                resource.U(base.GetText());
-                resource.pU((CompareOrdinal(resource.y(), "application/vnd.google-apps.folder") != 0) ? 0 : 1);
+                resource.SetMimeType(base.GetText());
+                resource.SetResourceType((CompareOrdinal(resource.GetMimeType(), "application/vnd.google-apps.folder") != 0) ? 0 : 1);
             }
 
             if (base.HasPathWithSuffix(path, "/modifiedTime"))
-                resource.o(base.GetText());
+                resource.SetModifiedTime(base.GetText());
 
             if (base.HasPathWithSuffix(path, "/name"))
-                resource.L(base.GetText());
+                resource.SetName(base.GetText());
 
             if (base.HasPathWithSuffix(path, "/originalFilename"))
-                resource.W(base.GetText());
+                resource.SetOriginalFilename(base.GetText());
 
             if (base.HasPathWithSuffix(path, "/owners/[1]/displayName"))
-                resource.Z(base.GetText());
+                resource.SetOwnerName(base.GetText());
 
             if (base.HasPathWithSuffix(path, "/owners/[1]/emailAddress"))
-                resource.pI(base.GetText());
+                resource.SetOwnerEmail(base.GetText());
 
             if (base.HasPathWithSuffix(path, "/parents"))
             {
@@ -1995,29 +1995,29 @@ namespace BlobStorage
                     parents.Add(base.GetText());
                 }
                 JoinValues(parents, ",", parentsPath);
-                resource.pV(parentsPath.n());
+                resource.SetParentIds(parentsPath.n());
             }
 
             if (base.HasPathWithSuffix(path, "/driveId"))
-                resource.pH(base.GetText());
+                resource.SetSharedDriveId(base.GetText());
 
             if (base.HasPathWithSuffix(path, "/resourceKey"))
-                resource.pr(base.GetText());
+                resource.SetResourceKey(base.GetText());
 
             if (base.HasPathWithSuffix(path, "/size"))
-                resource.pa(ReadLong());
+                resource.SetSize(ReadLong());
 
             if (base.HasPathWithSuffix(path, "/starred"))
-                resource.pD(IsTrueLiteral());
+                resource.SetStarred(IsTrueLiteral());
 
             if (base.HasPathWithSuffix(path, "/trashed"))
-                resource.pQ(IsTrueLiteral());
+                resource.SetTrashed(IsTrueLiteral());
 
             if (base.HasPathWithSuffix(path, "/viewedByMe"))
-                resource.po(IsTrueLiteral());
+                resource.SetViewedByMe(IsTrueLiteral());
 
             if (base.HasPathWithSuffix(path, "/webViewLink"))
-                resource.pL(base.GetText());
+                resource.SetWebViewLink(base.GetText());
         }
 
         // Read the response data and store the results.
@@ -2223,7 +2223,7 @@ namespace BlobStorage
                 LogEnabled = true;
 
                 if (update)
-                    this.BuildResourceMetadata(resource.Q(), (length > 0L) ? resource.y() : "", resource, true);
+                    this.BuildResourceMetadata(resource.GetName(), (length > 0L) ? resource.GetMimeType() : "", resource, true);
                 else
                     this.BuildResourceMetadata(name, mimeType, resource, false);
 
@@ -2236,7 +2236,7 @@ namespace BlobStorage
                     if (update)
                     {
                         path.J('/');
-                        path.Nw(resource.W());
+                        path.Nw(resource.GetId());
 
                         if (revisionId.e() > 0)
                         {
@@ -2254,7 +2254,7 @@ namespace BlobStorage
                 else
                 {
                     if (!DeferRequest || !(StartByte > 0L))
-                        this.CreateUploadSession(length, mimeType, update ? resource.W() : "");
+                        this.CreateUploadSession(length, mimeType, update ? resource.GetId() : "");
 
                     SetContentType(mimeType);
 

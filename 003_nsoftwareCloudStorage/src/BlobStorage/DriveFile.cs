@@ -29,52 +29,46 @@ namespace BlobStorage
         private string webViewLink = "";
 
         // Getters.
-        public string W() { return id; }
-        public string Q() { return name; }
-        public string T() { return extension; }
-        public string o() { return description; }
-        public int PR() { return resourceType; }
-        public string Pg() { return sharedDriveId; }
-        public string c() { return createdTime; }
-        public string k() { return modifiedTime; }
-        public long Pn() { return size; }
-        public bool Ps() { return trashed; }
-        public bool PP() { return starred; }
-        public bool P() { return !copyable; }
-        public string y() { return mimeType; }
-        public string L() { return iconLink; }
-        public string Z() { return resourceKey; }
-        public string I() { return parentIds; }
+        public string GetId() { return id; }
+        public string GetName() { return name; }
+        public string GetExtension() { return extension; }
+        public string GetDescription() { return description; }
+        public int GetResourceType() { return resourceType; }
+        public string GetSharedDriveId() { return sharedDriveId; }
+        public string GetCreatedTime() { return createdTime; }
+        public string GetModifiedTime() { return modifiedTime; }
+        public long GetSize() { return size; }
+        public bool IsTrashed() { return trashed; }
+        public bool IsStarred() { return starred; }
+        public bool GetCopyRequiresWriterPermission() { return !copyable; }
+        public string GetMimeType() { return mimeType; }
+        public string GetIconLink() { return iconLink; }
+        public string GetResourceKey() { return resourceKey; }
+        public string GetParentIds() { return parentIds; }
 
         // Setters.
-        public void H(string value) { id = value; }
-        public void L(string value) { name = value; }
-        public void a(string value) { extension = value; }
-        public void r(string value) { description = value; }
-        public void pU(int value) { resourceType = value; }
-        public void pH(string value) { sharedDriveId = value; }
-        public void V(string value) { createdTime = value; }
-        public void o(string value) { modifiedTime = value; }
-        public void pa(long value) { size = value; }
-        public void pQ(bool value) { trashed = value; }
-        public void pD(bool value) { starred = value; }
-        public void po(bool value) { viewedByMe = value; }
-        public void I(bool value) { copyable = value; }
-        public void U(string value) { mimeType = value; }
-        public void Q(string value) { md5Checksum = value; }
-        public void W(string value) { originalFilename = value; }
-        public void D(string value) { iconLink = value; }
-        public void pr(string value) { resourceKey = value; }
-        public void Z(string value) { ownerName = value; }
-        public void pI(string value) { ownerEmail = value; }
-        public void pV(string value) { parentIds = value; }
-        public void pL(string value) { webViewLink = value; }
-
-        // Cloudfiles (CloudStorageCore's Google Drive file system): id and name by their readable names
-        public string GetId() { return W(); }
-        public void SetId(string value) { H(value); }
-        public string GetName() { return Q(); }
-        public void SetName(string value) { L(value); }
+        public void SetId(string value) { id = value; }
+        public void SetName(string value) { name = value; }
+        public void SetExtension(string value) { extension = value; }
+        public void SetDescription(string value) { description = value; }
+        public void SetResourceType(int value) { resourceType = value; }
+        public void SetSharedDriveId(string value) { sharedDriveId = value; }
+        public void SetCreatedTime(string value) { createdTime = value; }
+        public void SetModifiedTime(string value) { modifiedTime = value; }
+        public void SetSize(long value) { size = value; }
+        public void SetTrashed(bool value) { trashed = value; }
+        public void SetStarred(bool value) { starred = value; }
+        public void SetViewedByMe(bool value) { viewedByMe = value; }
+        public void SetCopyable(bool value) { copyable = value; }
+        public void SetMimeType(string value) { mimeType = value; }
+        public void SetMd5Checksum(string value) { md5Checksum = value; }
+        public void SetOriginalFilename(string value) { originalFilename = value; }
+        public void SetIconLink(string value) { iconLink = value; }
+        public void SetResourceKey(string value) { resourceKey = value; }
+        public void SetOwnerName(string value) { ownerName = value; }
+        public void SetOwnerEmail(string value) { ownerEmail = value; }
+        public void SetParentIds(string value) { parentIds = value; }
+        public void SetWebViewLink(string value) { webViewLink = value; }
 
         public object Clone() { return MemberwiseClone(); }
     }

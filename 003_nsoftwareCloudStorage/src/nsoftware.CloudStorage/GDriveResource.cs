@@ -30,130 +30,130 @@ public class GDriveResource : System.ICloneable {
 
   public string Id {
     get {
-      return obj != null ? obj.W() : shareInfo.GetLabel();
+      return obj != null ? obj.GetId() : shareInfo.GetLabel();
     }
     set {
-      if (obj != null) obj.H(value); else shareInfo.SetLabel(value);
+      if (obj != null) obj.SetId(value); else shareInfo.SetLabel(value);
     }
   }
 
   public string Name {
     get {
-      return obj != null ? obj.Q() : shareInfo.GetSubject();
+      return obj != null ? obj.GetName() : shareInfo.GetSubject();
     }
     set {
-      if (obj != null) obj.L(value); else shareInfo.SetSubject(value);
+      if (obj != null) obj.SetName(value); else shareInfo.SetSubject(value);
     }
   }
 
   public string Extension {
     get {
-      return obj != null ? obj.T() : shareInfo.GetCategory();
+      return obj != null ? obj.GetExtension() : shareInfo.GetCategory();
     }
   }
 
   public string Description {
     get {
-      return obj != null ? obj.o() : shareInfo.GetNote();
+      return obj != null ? obj.GetDescription() : shareInfo.GetNote();
     }
     set {
-      if (obj != null) obj.r(value); else shareInfo.SetNote(value);
+      if (obj != null) obj.SetDescription(value); else shareInfo.SetNote(value);
     }
   }
 
   public GDriveResourceTypes ResourceType {
     get {
-      return (GDriveResourceTypes)(obj != null ? obj.PR() : shareInfo.GetPriority());
+      return (GDriveResourceTypes)(obj != null ? obj.GetResourceType() : shareInfo.GetPriority());
     }
     set {
-      if (obj != null) obj.pU((int)value); else shareInfo.SetPriority((int)value);
+      if (obj != null) obj.SetResourceType((int)value); else shareInfo.SetPriority((int)value);
     }
   }
 
   public string SharedDriveId {
     get {
-      return obj != null ? obj.Pg() : shareInfo.GetLocale();
+      return obj != null ? obj.GetSharedDriveId() : shareInfo.GetLocale();
     }
   }
 
   public string CreatedTime {
     get {
-      return obj != null ? obj.c() : shareInfo.GetDescription();
+      return obj != null ? obj.GetCreatedTime() : shareInfo.GetDescription();
     }
     set {
-      if (obj != null) obj.V(value); else shareInfo.SetDescription(value);
+      if (obj != null) obj.SetCreatedTime(value); else shareInfo.SetDescription(value);
     }
   }
 
   public string ModifiedTime {
     get {
-      return obj != null ? obj.k() : shareInfo.GetTitleText();
+      return obj != null ? obj.GetModifiedTime() : shareInfo.GetTitleText();
     }
     set {
-      if (obj != null) obj.o(value); else shareInfo.SetTitleText(value);
+      if (obj != null) obj.SetModifiedTime(value); else shareInfo.SetTitleText(value);
     }
   }
 
   public long Size {
     get {
-      return obj != null ? obj.Pn() : shareInfo.GetQuota();
+      return obj != null ? obj.GetSize() : shareInfo.GetQuota();
     }
   }
 
   public bool Trashed {
     get {
-      return obj != null ? obj.Ps() : shareInfo.IsHidden();
+      return obj != null ? obj.IsTrashed() : shareInfo.IsHidden();
     }
     set {
-      if (obj != null) obj.pQ(value); else shareInfo.SetHidden(value);
+      if (obj != null) obj.SetTrashed(value); else shareInfo.SetHidden(value);
     }
   }
 
   public bool Starred {
     get {
-      return obj != null ? obj.PP() : shareInfo.IsLocked();
+      return obj != null ? obj.IsStarred() : shareInfo.IsLocked();
     }
     set {
-      if (obj != null) obj.pD(value); else shareInfo.SetLocked(value);
+      if (obj != null) obj.SetStarred(value); else shareInfo.SetLocked(value);
     }
   }
 
   public bool CopyRequiresWriterPermission {
     get {
-      return obj != null ? obj.P() : shareInfo.IsPublic();
+      return obj != null ? obj.GetCopyRequiresWriterPermission() : shareInfo.IsPublic();
     }
     set {
-      if (obj != null) obj.I(!value); else shareInfo.SetPublic(value);
+      if (obj != null) obj.SetCopyable(!value); else shareInfo.SetPublic(value);
     }
   }
 
   public string MimeType {
     get {
-      return obj != null ? obj.y() : shareInfo.GetKeyword();
+      return obj != null ? obj.GetMimeType() : shareInfo.GetKeyword();
     }
     set {
-      if (obj != null) obj.U(value); else shareInfo.SetKeyword(value);
+      if (obj != null) obj.SetMimeType(value); else shareInfo.SetKeyword(value);
     }
   }
 
   public string IconLink {
     get {
-      return obj != null ? obj.L() : shareInfo.GetTag();
+      return obj != null ? obj.GetIconLink() : shareInfo.GetTag();
     }
   }
 
   public string ResourceKey {
     get {
-      return obj != null ? obj.Z() : shareInfo.GetOwnerName();
+      return obj != null ? obj.GetResourceKey() : shareInfo.GetOwnerName();
     }
   }
 
   public string ParentIds {
     get {
-      return obj != null ? obj.I() : shareInfo.GetTarget();
+      return obj != null ? obj.GetParentIds() : shareInfo.GetTarget();
     }
     set {
-      if (obj != null) obj.pV(value); else shareInfo.SetTarget(value);
+      if (obj != null) obj.SetParentIds(value); else shareInfo.SetTarget(value);
     }
   }
 

@@ -116,7 +116,7 @@ namespace BackEnd.Tests.CloudStorage.Googledrive
 			Assert.Equal("first", Download(copy));
 
 			obj.BuildRequestBytes(id);                                              // GetResourceInfo
-			((DriveFile) obj.GetResourceList()[0]).L("renamed.txt");
+			((DriveFile) obj.GetResourceList()[0]).SetName("renamed.txt");
 			obj.SetUploadContent(Encoding.UTF8.GetBytes("second"));
 			obj.ResumeUpload(id);                                                   // UpdateResource
 			obj.SetUploadContent(null);
@@ -133,10 +133,10 @@ namespace BackEnd.Tests.CloudStorage.Googledrive
 			string id = Upload("a.txt", "x");
 			obj.ParseStatusDescription(id);                                         // TrashResource
 			obj.BuildRequestBytes(id);
-			Assert.True(((DriveFile) obj.GetResourceList()[0]).Ps());
+			Assert.True(((DriveFile) obj.GetResourceList()[0]).IsTrashed());
 			obj.ParseStatusCode(id);                                                // RestoreResource
 			obj.BuildRequestBytes(id);
-			Assert.False(((DriveFile) obj.GetResourceList()[0]).Ps());
+			Assert.False(((DriveFile) obj.GetResourceList()[0]).IsTrashed());
 			obj.BuildRequestHeaders(id);                                            // DeleteResource
 			owner.Resources.Clear();
 			obj.ListFiles();
