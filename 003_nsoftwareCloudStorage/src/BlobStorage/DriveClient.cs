@@ -533,10 +533,10 @@ namespace BlobStorage
                 throw new MailProtocolException(202, "Invalid permission type, must be 0 or 1.");
 
             PermissionItem permission = new PermissionItem();
-            permission.hd(role);
-            permission.hz(permissionType);
-            permission.hA(email);
-            permission.hj(1);
+            permission.SetRole(role);
+            permission.SetPermissionType(permissionType);
+            permission.SetEmail(email);
+            permission.SetAction(1);
 
             this.ApplyPermission(driveId, permission);
 
@@ -799,7 +799,7 @@ namespace BlobStorage
             this.SetPermissionsPageToken("");
             permissionItems.Add(permission);
 
-            this.FirePermissionList(permission.e(), permission.W(), permission.r(), permission.c(), permission.P(), permission.U());
+            this.FirePermissionList(permission.GetId(), permission.GetRole(), permission.GetPermissionType(), permission.GetEmail(), permission.GetDomain(), permission.GetAllowFileDiscovery());
         }
 
         public void BuildRequestBytes(string resourceIds)
@@ -1112,8 +1112,8 @@ namespace BlobStorage
             CheckValue(permissionId, "Must specify a permission Id when calling this method.", true);
 
             PermissionItem permission = new PermissionItem();
-            permission.hs(permissionId);
-            permission.hj(3);
+            permission.SetId(permissionId);
+            permission.SetAction(3);
 
             this.ApplyPermission(driveId, permission);
         }
@@ -1283,9 +1283,9 @@ namespace BlobStorage
                 throw new MailProtocolException(202, "Invalid role, must be 0, 1, 2, 4, or 5.");
 
             PermissionItem permission = new PermissionItem();
-            permission.hs(permissionId);
-            permission.hd(role);
-            permission.hj(2);
+            permission.SetId(permissionId);
+            permission.SetRole(role);
+            permission.SetAction(2);
 
             this.ApplyPermission(resourceId, permission);
         }
@@ -1315,7 +1315,7 @@ namespace BlobStorage
 
         private void ApplyPermission(string resourceId, PermissionItem permission)
         {
-            int action = permission.y();
+            int action = permission.GetAction();
             if (action == 0)
                 return;
 
@@ -1328,7 +1328,7 @@ namespace BlobStorage
             if (!(action < 2))
             {
                 path.J('/');
-                path.Nw(permission.e());
+                path.Nw(permission.GetId());
             }
 
             AddExtraHeader("supportsAllDrives", "true");
@@ -1343,24 +1343,24 @@ namespace BlobStorage
                 TextBuffer value = new TextBuffer();
                 base.primaryWriter.WriteStartObject();
 
-                this.FormatRole(permission.W(), value);
+                this.FormatRole(permission.GetRole(), value);
                 base.WriteString("role", value.n());
 
                 if (action == 1)
                 {
-                    this.FormatPermissionType(permission.r(), value);
+                    this.FormatPermissionType(permission.GetPermissionType(), value);
                     base.WriteString("type", value.n());
 
-                    if (!(permission.r() > 1))
+                    if (!(permission.GetPermissionType() > 1))
                     {
-                        base.WriteString("emailAddress", permission.c());
+                        base.WriteString("emailAddress", permission.GetEmail());
                     }
                     else
                     {
-                        if (permission.r() == 2)
-                            base.WriteString("domain", permission.P());
+                        if (permission.GetPermissionType() == 2)
+                            base.WriteString("domain", permission.GetDomain());
 
-                        this.BuildRequest("allowFileDiscovery", permission.U());
+                        this.BuildRequest("allowFileDiscovery", permission.GetAllowFileDiscovery());
                     }
                 }
 
@@ -1376,12 +1376,12 @@ namespace BlobStorage
                 method = 6;
 
             SendRequestText(path.n(), method, base.primaryWriter.GetOutputData());
-            permission.hj(0);
+            permission.SetAction(0);
 
             if (action == 1)
             {
                 base.SetAuthorizationValue("/json/id");
-                permission.hs(base.GetText());
+                permission.SetId(base.GetText());
             }
         }
 
@@ -1829,32 +1829,32 @@ namespace BlobStorage
 
                 // Add the collection item to the result collection, then fire the event.
                 permissionItems.Add(permission);
-                this.FirePermissionList(permission.e(), permission.W(), permission.r(), permission.c(), permission.P(), permission.U());
+                this.FirePermissionList(permission.GetId(), permission.GetRole(), permission.GetPermissionType(), permission.GetEmail(), permission.GetDomain(), permission.GetAllowFileDiscovery());
             }
         }
 
         // Read the response data into the specified object.
         private void ReadPermission(string path, PermissionItem permission)
         {
-            permission.hj(0);
+            permission.SetAction(0);
 
             if (base.HasPathWithSuffix(path, "/allowFileDiscovery"))
-                permission.hi(IsTrueLiteral());
+                permission.SetAllowFileDiscovery(IsTrueLiteral());
 
             if (base.HasPathWithSuffix(path, "/domain"))
-                permission.hR(base.GetText());
+                permission.SetDomain(base.GetText());
 
             if (base.HasPathWithSuffix(path, "/emailAddress"))
-                permission.hA(base.GetText());
+                permission.SetEmail(base.GetText());
 
             if (base.HasPathWithSuffix(path, "/id"))
-                permission.hs(base.GetText());
+                permission.SetId(base.GetText());
 
             if (base.HasPathWithSuffix(path, "/role"))
-                permission.hd(this.ParseRole(base.GetText()));
+                permission.SetRole(this.ParseRole(base.GetText()));
 
             if (base.HasPathWithSuffix(path, "/type"))
-                permission.hz(this.ParsePermissionType(base.GetText()));
+                permission.SetPermissionType(this.ParsePermissionType(base.GetText()));
         }
 
         // Read the response data and store the results.

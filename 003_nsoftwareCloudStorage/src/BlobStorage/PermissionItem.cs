@@ -13,21 +13,21 @@ namespace BlobStorage
         private string domain = "";
         private bool allowFileDiscovery;
 
-        public int y() { return action; }
-        public string e() { return id; }
-        public int W() { return role; }
-        public int r() { return permissionType; }
-        public string c() { return email; }
-        public string P() { return domain; }
-        public bool U() { return allowFileDiscovery; }
+        public int GetAction() { return action; }
+        public string GetId() { return id; }
+        public int GetRole() { return role; }
+        public int GetPermissionType() { return permissionType; }
+        public string GetEmail() { return email; }
+        public string GetDomain() { return domain; }
+        public bool GetAllowFileDiscovery() { return allowFileDiscovery; }
 
-        public void hj(int value) { action = value; }
-        public void hs(string value) { id = value; }
-        public void hd(int value) { role = value; }
-        public void hz(int value) { permissionType = value; }
-        public void hA(string value) { email = value; }
-        public void hR(string value) { domain = value; }
-        public void hi(bool value) { allowFileDiscovery = value; }
+        public void SetAction(int value) { action = value; }
+        public void SetId(string value) { id = value; }
+        public void SetRole(int value) { role = value; }
+        public void SetPermissionType(int value) { permissionType = value; }
+        public void SetEmail(string value) { email = value; }
+        public void SetDomain(string value) { domain = value; }
+        public void SetAllowFileDiscovery(bool value) { allowFileDiscovery = value; }
 
         public object Clone() { return MemberwiseClone(); }
     }

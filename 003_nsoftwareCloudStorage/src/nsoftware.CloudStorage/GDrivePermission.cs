@@ -30,64 +30,64 @@ public class GDrivePermission : System.ICloneable {
 
   public GDrivePermissionModOps ModOp {
     get {
-      return (GDrivePermissionModOps)(obj != null ? obj.y() : mediaInfo.GetWidth());
+      return (GDrivePermissionModOps)(obj != null ? obj.GetAction() : mediaInfo.GetWidth());
     }
     set {
-      if (obj != null) obj.hj((int)value); else mediaInfo.SetWidth((int)value);
+      if (obj != null) obj.SetAction((int)value); else mediaInfo.SetWidth((int)value);
     }
   }
 
   public string Id {
     get {
-      return obj != null ? obj.e() : mediaInfo.GetCaption();
+      return obj != null ? obj.GetId() : mediaInfo.GetCaption();
     }
     set {
-      if (obj != null) obj.hs(value); else mediaInfo.SetCaption(value);
+      if (obj != null) obj.SetId(value); else mediaInfo.SetCaption(value);
     }
   }
 
   public GDrivePermissionRoles Role {
     get {
-      return (GDrivePermissionRoles)(obj != null ? obj.W() : mediaInfo.GetHeight());
+      return (GDrivePermissionRoles)(obj != null ? obj.GetRole() : mediaInfo.GetHeight());
     }
     set {
-      if (obj != null) obj.hd((int)value); else mediaInfo.SetHeight((int)value);
+      if (obj != null) obj.SetRole((int)value); else mediaInfo.SetHeight((int)value);
     }
   }
 
   public GDrivePermissionTypes PermissionType {
     get {
-      return (GDrivePermissionTypes)(obj != null ? obj.r() : mediaInfo.GetDepth());
+      return (GDrivePermissionTypes)(obj != null ? obj.GetPermissionType() : mediaInfo.GetDepth());
     }
     set {
-      if (obj != null) obj.hz((int)value); else mediaInfo.SetDepth((int)value);
+      if (obj != null) obj.SetPermissionType((int)value); else mediaInfo.SetDepth((int)value);
     }
   }
 
   public string Email {
     get {
-      return obj != null ? obj.c() : mediaInfo.GetSubtitle();
+      return obj != null ? obj.GetEmail() : mediaInfo.GetSubtitle();
     }
     set {
-      if (obj != null) obj.hA(value); else mediaInfo.SetSubtitle(value);
+      if (obj != null) obj.SetEmail(value); else mediaInfo.SetSubtitle(value);
     }
   }
 
   public string Domain {
     get {
-      return obj != null ? obj.P() : mediaInfo.GetTitle();
+      return obj != null ? obj.GetDomain() : mediaInfo.GetTitle();
     }
     set {
-      if (obj != null) obj.hR(value); else mediaInfo.SetTitle(value);
+      if (obj != null) obj.SetDomain(value); else mediaInfo.SetTitle(value);
     }
   }
 
   public bool AllowFileDiscovery {
     get {
-      return obj != null ? obj.U() : mediaInfo.IsComplete();
+      return obj != null ? obj.GetAllowFileDiscovery() : mediaInfo.IsComplete();
     }
     set {
-      if (obj != null) obj.hi(value); else mediaInfo.SetComplete(value);
+      if (obj != null) obj.SetAllowFileDiscovery(value); else mediaInfo.SetComplete(value);
     }
   }
 

@@ -148,15 +148,15 @@ namespace BackEnd.Tests.CloudStorage.Googledrive
 		{
 			string id = Upload("a.txt", "x");
 			PermissionItem permission = new PermissionItem();                       // Permissions collection item, added
-			permission.hj(1);
-			permission.hd(2);
-			permission.hz(0);
-			permission.hA("friend@example.test");
+			permission.SetAction(1);
+			permission.SetRole(2);
+			permission.SetPermissionType(0);
+			permission.SetEmail("friend@example.test");
 			obj.GetPermissionItems().Add(permission);
 			obj.CreatePermissions(id);                                              // UpdatePermissions
 			obj.ListPermissions(id);                                                // ListPermissions
 			Assert.Equal(new[] { "2|0|friend@example.test" }, owner.Permissions);
-			Assert.Equal(permission.e(), ((PermissionItem) obj.GetPermissionItems()[0]).e());
+			Assert.Equal(permission.GetId(), ((PermissionItem) obj.GetPermissionItems()[0]).GetId());
 		}
 
 		[Fact]
