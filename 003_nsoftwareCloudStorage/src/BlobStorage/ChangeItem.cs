@@ -11,17 +11,17 @@ namespace BlobStorage
         private string time = "";
         private int changeType;
 
-        public string MM() { return fileId; }
-        public string Ml() { return driveId; }
-        public bool Mh() { return removed; }
-        public string Mu() { return time; }
-        public int MY() { return changeType; }
+        public string GetFileId() { return fileId; }
+        public string GetDriveId() { return driveId; }
+        public bool IsRemoved() { return removed; }
+        public string GetTime() { return time; }
+        public int GetChangeType() { return changeType; }
 
-        public void Q(string value) { fileId = value; }
-        public void n(string value) { driveId = value; }
-        public void T(bool value) { removed = value; }
-        public void e(string value) { time = value; }
-        public void J(int value) { changeType = value; }
+        public void SetFileId(string value) { fileId = value; }
+        public void SetDriveId(string value) { driveId = value; }
+        public void SetRemoved(bool value) { removed = value; }
+        public void SetTime(string value) { time = value; }
+        public void SetChangeType(int value) { changeType = value; }
 
         public object Clone() { return MemberwiseClone(); }
     }

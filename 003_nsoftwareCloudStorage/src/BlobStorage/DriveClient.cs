@@ -882,7 +882,7 @@ namespace BlobStorage
             SetSharedDrivesPageToken("");
             sharedDrives.Add(drive);
 
-            this.FireSharedDriveList(drive.x(), drive.U(), drive.G(), drive.e(), drive.J(), drive.m());
+            this.FireSharedDriveList(drive.GetId(), drive.GetName(), drive.GetCreatedTime(), drive.IsHidden(), drive.GetCapabilities(), drive.GetRestrictions());
         }
 
         public void QueryUploadStatus()
@@ -1786,7 +1786,7 @@ namespace BlobStorage
                 this.ReadChange(path.n(), change);
 
                 changeItems.Add(change);
-                this.FireChangeList(change.MM(), change.Ml(), change.Mh(), change.Mu(), change.MY());
+                this.FireChangeList(change.GetFileId(), change.GetDriveId(), change.IsRemoved(), change.GetTime(), change.GetChangeType());
             }
         }
 
@@ -1794,19 +1794,19 @@ namespace BlobStorage
         private void ReadChange(string path, ChangeItem change)
         {
             if (base.HasPathWithSuffix(path, "/removed"))
-                change.T(IsTrueLiteral());
+                change.SetRemoved(IsTrueLiteral());
 
             if (base.HasPathWithSuffix(path, "/fileId"))
-                change.Q(base.GetText());
+                change.SetFileId(base.GetText());
 
             if (base.HasPathWithSuffix(path, "/driveId"))
-                change.n(base.GetText());
+                change.SetDriveId(base.GetText());
 
             if (base.HasPathWithSuffix(path, "/time"))
-                change.e(base.GetText());
+                change.SetTime(base.GetText());
 
             if (base.HasPathWithSuffix(path, "/changeType"))
-                change.J(this.ParseChangeType(base.GetText()));
+                change.SetChangeType(this.ParseChangeType(base.GetText()));
         }
 
         // Read the response data and store the results.
@@ -2039,7 +2039,7 @@ namespace BlobStorage
                 this.ReadSharedDrive(path.n(), drive);
 
                 sharedDrives.Add(drive);
-                this.FireSharedDriveList(drive.x(), drive.U(), drive.G(), drive.e(), drive.J(), drive.m());
+                this.FireSharedDriveList(drive.GetId(), drive.GetName(), drive.GetCreatedTime(), drive.IsHidden(), drive.GetCapabilities(), drive.GetRestrictions());
             }
         }
 
@@ -2073,20 +2073,20 @@ namespace BlobStorage
                 if (base.HasPathWithSuffix(capabilitiesPath.n(), "/canShare") && IsTrueLiteral()) capabilities |= 65536;
                 if (base.HasPathWithSuffix(capabilitiesPath.n(), "/canTrashChildren") && IsTrueLiteral()) capabilities |= 131072;
 
-                drive.T(capabilities);
+                drive.SetCapabilities(capabilities);
             }
 
             if (base.HasPathWithSuffix(path, "/createdTime"))
-                drive.n(base.GetText());
+                drive.SetCreatedTime(base.GetText());
 
             if (base.HasPathWithSuffix(path, "/hidden"))
-                drive.L(IsTrueLiteral());
+                drive.SetHidden(IsTrueLiteral());
 
             if (base.HasPathWithSuffix(path, "/id"))
-                drive.H(base.GetText());
+                drive.SetId(base.GetText());
 
             if (base.HasPathWithSuffix(path, "/name"))
-                drive.r(base.GetText());
+                drive.SetName(base.GetText());
 
             if (base.HasPathWithSuffix(path, "/restrictions"))
             {
@@ -2101,7 +2101,7 @@ namespace BlobStorage
                 if (base.HasPathWithSuffix(restrictionsPath.n(), "/domainUsersOnly") && IsTrueLiteral()) restrictions |= 4;
                 if (base.HasPathWithSuffix(restrictionsPath.n(), "/driveMembersOnly") && IsTrueLiteral()) restrictions |= 8;
 
-                drive.y(restrictions);
+                drive.SetRestrictions(restrictions);
             }
         }
 

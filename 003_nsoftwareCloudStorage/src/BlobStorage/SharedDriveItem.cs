@@ -12,19 +12,19 @@ namespace BlobStorage
         private int capabilities;
         private int restrictions;
 
-        public string x() { return id; }
-        public string U() { return name; }
-        public string G() { return createdTime; }
-        public bool e() { return hidden; }
-        public int J() { return capabilities; }
-        public int m() { return restrictions; }
+        public string GetId() { return id; }
+        public string GetName() { return name; }
+        public string GetCreatedTime() { return createdTime; }
+        public bool IsHidden() { return hidden; }
+        public int GetCapabilities() { return capabilities; }
+        public int GetRestrictions() { return restrictions; }
 
-        public void H(string value) { id = value; }
-        public void r(string value) { name = value; }
-        public void n(string value) { createdTime = value; }
-        public void L(bool value) { hidden = value; }
-        public void T(int value) { capabilities = value; }
-        public void y(int value) { restrictions = value; }
+        public void SetId(string value) { id = value; }
+        public void SetName(string value) { name = value; }
+        public void SetCreatedTime(string value) { createdTime = value; }
+        public void SetHidden(bool value) { hidden = value; }
+        public void SetCapabilities(int value) { capabilities = value; }
+        public void SetRestrictions(int value) { restrictions = value; }
 
         public object Clone() { return MemberwiseClone(); }
     }

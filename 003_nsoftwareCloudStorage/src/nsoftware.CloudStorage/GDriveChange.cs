@@ -25,31 +25,31 @@ public class GDriveChange : System.ICloneable {
 
   public string ResourceId {
     get {
-      return obj != null ? obj.MM() : retryState.GetErrorTag();
+      return obj != null ? obj.GetFileId() : retryState.GetErrorTag();
     }
   }
 
   public string SharedDriveId {
     get {
-      return obj != null ? obj.Ml() : retryState.GetErrorSummary();
+      return obj != null ? obj.GetDriveId() : retryState.GetErrorSummary();
     }
   }
 
   public bool Removed {
     get {
-      return obj != null ? obj.Mh() : retryState.IsRetryable();
+      return obj != null ? obj.IsRemoved() : retryState.IsRetryable();
     }
   }
 
   public string Time {
     get {
-      return obj != null ? obj.Mu() : retryState.GetUserMessage();
+      return obj != null ? obj.GetTime() : retryState.GetUserMessage();
     }
   }
 
   public GDriveChangeTypes ChangeType {
     get {
-      return (GDriveChangeTypes)(obj != null ? obj.MY() : retryState.GetAttempts());
+      return (GDriveChangeTypes)(obj != null ? obj.GetChangeType() : retryState.GetAttempts());
     }
   }
 

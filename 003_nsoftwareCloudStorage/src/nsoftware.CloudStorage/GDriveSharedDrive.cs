@@ -25,37 +25,37 @@ public class GDriveSharedDrive : System.ICloneable {
 
   public string Id {
     get {
-      return obj != null ? obj.x() : linkInfo.GetSuffix();
+      return obj != null ? obj.GetId() : linkInfo.GetSuffix();
     }
   }
 
   public string Name {
     get {
-      return obj != null ? obj.U() : linkInfo.GetNickname();
+      return obj != null ? obj.GetName() : linkInfo.GetNickname();
     }
   }
 
   public string CreatedTime {
     get {
-      return obj != null ? obj.G() : linkInfo.GetPrefix();
+      return obj != null ? obj.GetCreatedTime() : linkInfo.GetPrefix();
     }
   }
 
   public bool Hidden {
     get {
-      return obj != null ? obj.e() : linkInfo.IsVerified();
+      return obj != null ? obj.IsHidden() : linkInfo.IsVerified();
     }
   }
 
   public int Capabilities {
     get {
-      return obj != null ? obj.J() : linkInfo.GetLimit();
+      return obj != null ? obj.GetCapabilities() : linkInfo.GetLimit();
     }
   }
 
   public int Restrictions {
     get {
-      return obj != null ? obj.m() : linkInfo.GetOffset();
+      return obj != null ? obj.GetRestrictions() : linkInfo.GetOffset();
     }
   }
 
