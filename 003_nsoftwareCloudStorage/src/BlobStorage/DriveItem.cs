@@ -25,162 +25,153 @@ namespace BlobStorage {
 		private string quickXorHash = "";
 		private int hashLevel = 2;
 
-		public string U() {
+		public string GetId() {
 			return id;
 		}
 
-		public string Ta() {
+		public string GetName() {
 			return name;
 		}
 
-		public string TE() {
+		public string GetPath() {
 			return path;
 		}
 
-		public string Tr() {
+		public string GetParentPath() {
 			return parentPath;
 		}
 
-		public string TT() {
+		public string GetParentId() {
 			return parentId;
 		}
 
-		public string m() {
+		public string GetDescription() {
 			return description;
 		}
 
-		public int Ts() {
+		public int GetResourceType() {
 			return resourceType;
 		}
 
-		public string k() {
+		public string GetCreatedTime() {
 			return createdTime;
 		}
 
-		public string Z() {
+		public string GetModifiedTime() {
 			return modifiedTime;
 		}
 
-		public string r() {
+		public string GetClientCreatedTime() {
 			return clientCreatedTime;
 		}
 
-		public string P() {
+		public string GetClientModifiedTime() {
 			return clientModifiedTime;
 		}
 
-		public long Tk() {
+		public long GetSize() {
 			return size;
 		}
 
-		public string G() {
+		public string GetETag() {
 			return eTag;
 		}
 
-		public bool n() {
+		public bool IsDeleted() {
 			return deleted;
 		}
 
 		// The hash of the selected level: 2 quickXorHash, 1 sha1Hash, 0 crc32Hash.
-		public string W() {
+		public string GetHash() {
 			return hashLevel == 2 ? quickXorHash : hashLevel == 1 ? sha1Hash : crc32Hash;
 		}
 
-		public void f(string z) {
+		public void SetId(string z) {
 			id = z;
 		}
 
-		public void KW(string z) {
+		public void SetName(string z) {
 			name = z;
 		}
 
-		public void Km(string z) {
+		public void SetPath(string z) {
 			path = z;
 		}
 
-		public void Ko(string z) {
+		public void SetParentPath(string z) {
 			parentPath = z;
 		}
 
-		public void KU(string z) {
+		public void SetParentId(string z) {
 			parentId = z;
 		}
 
-		public void n(string z) {
+		public void SetDriveId(string z) {
 			driveId = z;
 		}
 
-		public void Q(string z) {
+		public void SetDescription(string z) {
 			description = z;
 		}
 
-		public void KB(int z) {
+		public void SetResourceType(int z) {
 			resourceType = z;
 		}
 
-		public void e(int z) {
+		public void SetChildCount(int z) {
 			childCount = z;
 		}
 
-		public void o(string z) {
+		public void SetCreatedTime(string z) {
 			createdTime = z;
 		}
 
-		public void Ka(string z) {
+		public void SetModifiedTime(string z) {
 			modifiedTime = z;
 		}
 
-		public void a(string z) {
+		public void SetClientCreatedTime(string z) {
 			clientCreatedTime = z;
 		}
 
-		public void W(string z) {
+		public void SetClientModifiedTime(string z) {
 			clientModifiedTime = z;
 		}
 
-		public void KP(long z) {
+		public void SetSize(long z) {
 			size = z;
 		}
 
-		public void P(string z) {
+		public void SetETag(string z) {
 			eTag = z;
 		}
 
-		public void m(bool z) {
+		public void SetDeleted(bool z) {
 			deleted = z;
 		}
 
-		public void Ke(string z) {
+		public void SetMimeType(string z) {
 			mimeType = z;
 		}
 
-		public void Kf(string z) {
+		public void SetWebUrl(string z) {
 			webUrl = z;
 		}
 
-		public void U(string z) {
+		public void SetCrc32Hash(string z) {
 			crc32Hash = z;
 		}
 
-		public void Kn(string z) {
+		public void SetSha1Hash(string z) {
 			sha1Hash = z;
 		}
 
-		public void KQ(string z) {
+		public void SetQuickXorHash(string z) {
 			quickXorHash = z;
 		}
 
-		public void B(int z) {
+		public void SetHashLevel(int z) {
 			hashLevel = z;
-		}
-
-		// Cloudfiles (CloudStorageCore's OneDrive file system): id and name by their readable names
-		public string GetId() {
-			return U();
-		}
-
-		public void SetName(string z) {
-			KW(z);
 		}
 
 		public object Clone() {

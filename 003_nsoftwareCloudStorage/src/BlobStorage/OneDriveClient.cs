@@ -332,11 +332,11 @@ namespace BlobStorage {
 			} else if (z.NameEquals("ResourceClientCreatedTime") && z.IsFlag()) {
 				int index = z.GetQualifierInt();
 				if (index < 0 || !(index < GetResourceCount())) throw new MailProtocolException(605, "Invalid index.");
-				return GetResource(index).r();
+				return GetResource(index).GetClientCreatedTime();
 			} else if (z.NameEquals("ResourceClientModifiedTime") && z.IsFlag()) {
 				int index = z.GetQualifierInt();
 				if (index < 0 || !(index < GetResourceCount())) throw new MailProtocolException(605, "Invalid index.");
-				return GetResource(index).P();
+				return GetResource(index).GetClientModifiedTime();
 			} else if (z.NameEquals("SiteId")) {
 				if (z.IsFlag()) return siteId.n();
 				siteId.k(z.GetValue());
@@ -442,8 +442,8 @@ namespace BlobStorage {
 			RequireResource();
 			DriveItem item = new DriveItem();
 			this.ReadDriveItem(this.RemoteId(), RemotePath(), relativePath.n(), item);
-			if (item.Ts() != 0) throw new MailProtocolException(607, "The currently selected resource is a folder and cannot be downloaded.");
-			this.DownloadContent(item.Tk());
+			if (item.GetResourceType() != 0) throw new MailProtocolException(607, "The currently selected resource is a folder and cannot be downloaded.");
+			this.DownloadContent(item.GetSize());
 		}
 
 		public void ResetDeltaToken() {
@@ -468,7 +468,7 @@ namespace BlobStorage {
 			this.ReadDriveItem(this.RemoteId(), RemotePath(), relativePath.n(), z);
 			ClearResources();
 			AddResource(z);
-			FireResourceList(z.U(), z.Ta(), z.TE(), z.m(), z.Ts(), z.k(), z.Z(), z.Tk(), z.G(), z.n());
+			FireResourceList(z.GetId(), z.GetName(), z.GetPath(), z.GetDescription(), z.GetResourceType(), z.GetCreatedTime(), z.GetModifiedTime(), z.GetSize(), z.GetETag(), z.IsDeleted());
 		}
 
 		public void ReadDelta() {
@@ -604,7 +604,7 @@ namespace BlobStorage {
 			}
 
 			this.PatchItem(item);
-			if (item.Ts() != 0) return;
+			if (item.GetResourceType() != 0) return;
 			DriveItem updated = new DriveItem();
 			this.ReadItem("/json", updated);
 			UploadItem(updated, false);
@@ -613,7 +613,7 @@ namespace BlobStorage {
 		public string UploadFile(string z) {
 			this.CheckValuePresent(z, "FileName must be specified when calling this method.");
 			DriveItem item = new DriveItem();
-			item.KW(z);
+			item.SetName(z);
 			UploadItem(item, true);
 			base.SetAuthorizationValue("/json/id");
 			return GetText();
@@ -839,8 +839,8 @@ namespace BlobStorage {
 			bool hasId = ((ProviderBase) this).GetLength(z) > 0;
 			for (int count = GetResourceCount(), index = 0; index < count; index++) {
 				DriveItem item = GetResource(index);
-				if (hasId && ((ProviderBase) this).CompareOrdinal(z, item.U()) == 0) return item;
-				if (((ProviderBase) this).CompareOrdinal(path, item.TE()) == 0) return item;
+				if (hasId && ((ProviderBase) this).CompareOrdinal(z, item.GetId()) == 0) return item;
+				if (((ProviderBase) this).CompareOrdinal(path, item.GetPath()) == 0) return item;
 			}
 
 			return null;
@@ -1081,95 +1081,95 @@ namespace BlobStorage {
 				path.Format(listSharedResources ? "/json/value/[%d]/remoteItem" : "/json/value/[%d]", new object[] { index });
 				this.ReadItem(path.n(), item);
 				AddResource(item);
-				FireResourceList(item.U(), item.Ta(), item.TE(), item.m(), item.Ts(), item.k(), item.Z(), item.Tk(), item.G(), item.n());
+				FireResourceList(item.GetId(), item.GetName(), item.GetPath(), item.GetDescription(), item.GetResourceType(), item.GetCreatedTime(), item.GetModifiedTime(), item.GetSize(), item.GetETag(), item.IsDeleted());
 			}
 		}
 
 		private void ReadItem(string z, DriveItem item) {
 			TextBuffer parentPath = new TextBuffer();
 			if (HasPathWithSuffix(z, "/folder/childCount")) {
-				item.e(ReadInt());
+				item.SetChildCount(ReadInt());
 			}
 
 			if (HasPathWithSuffix(z, "/fileSystemInfo/createdDateTime")) {
-				item.a(GetText());
+				item.SetClientCreatedTime(GetText());
 			}
 
 			if (HasPathWithSuffix(z, "/fileSystemInfo/lastModifiedDateTime")) {
-				item.W(GetText());
+				item.SetClientModifiedTime(GetText());
 			}
 
 			if (HasPathWithSuffix(z, "/file/hashes/crc32Hash")) {
-				item.U(GetText());
+				item.SetCrc32Hash(GetText());
 			}
 
 			if (HasPathWithSuffix(z, "/createdDateTime")) {
-				item.o(GetText());
+				item.SetCreatedTime(GetText());
 			}
 
-			item.m(HasPathWithSuffix(z, "/deleted"));
+			item.SetDeleted(HasPathWithSuffix(z, "/deleted"));
 			if (HasPathWithSuffix(z, "/description")) {
-				item.Q(GetText());
+				item.SetDescription(GetText());
 			}
 
 			if (HasPathWithSuffix(z, "/parentReference/driveId")) {
-				item.n(GetText());
+				item.SetDriveId(GetText());
 			}
 
 			if (HasPathWithSuffix(z, "/eTag")) {
-				item.P(GetText());
+				item.SetETag(GetText());
 			}
 
 			if (HasPathWithSuffix(z, "/id")) {
-				item.f(GetText());
+				item.SetId(GetText());
 			}
 
 			if (HasPathWithSuffix(z, "/file/mimeType")) {
-				item.Ke(GetText());
+				item.SetMimeType(GetText());
 			}
 
 			if (HasPathWithSuffix(z, "/lastModifiedDateTime")) {
-				item.Ka(GetText());
+				item.SetModifiedTime(GetText());
 			}
 
 			if (HasPathWithSuffix(z, "/name")) {
-				item.KW(GetText());
+				item.SetName(GetText());
 			}
 
 			if (HasPathWithSuffix(z, "/parentReference/id")) {
-				item.KU(GetText());
+				item.SetParentId(GetText());
 			}
 
-			item.Km("");
+			item.SetPath("");
 			if (HasPathWithSuffix(z, "/parentReference/path")) {
 				parentPath.k(GetText());
-				item.Ko(parentPath.SubstringFrom(parentPath.IndexOf(':') + 1));
+				item.SetParentPath(parentPath.SubstringFrom(parentPath.IndexOf(':') + 1));
 				if (parentPath.e() > 0) {
-					parentPath.Format("%s/%s", new object[] { item.Tr(), item.Ta() });
-					item.Km(parentPath.n());
+					parentPath.Format("%s/%s", new object[] { item.GetParentPath(), item.GetName() });
+					item.SetPath(parentPath.n());
 				}
 			}
 
 			if (HasPathWithSuffix(z, "/file/hashes/quickXorHash")) {
-				item.KQ(GetText());
+				item.SetQuickXorHash(GetText());
 			}
 
 			if (HasPathWithSuffix(z, "/file/hashes/sha1Hash")) {
-				item.Kn(GetText());
+				item.SetSha1Hash(GetText());
 			}
 
 			if (HasPathWithSuffix(z, "/size")) {
-				item.KP(ReadLong());
+				item.SetSize(ReadLong());
 			}
 
-			item.KB(HasPathWithSuffix(z, "/file") ? 0 : 1);
+			item.SetResourceType(HasPathWithSuffix(z, "/file") ? 0 : 1);
 			if (HasPathWithSuffix(z, "/webUrl")) {
-				item.Kf(GetText());
+				item.SetWebUrl(GetText());
 			}
 
 			for (int level = 2; !(level < 0); level--) {
-				item.B(level);
-				if (((ProviderBase) this).GetLength(item.W()) > 0) return;
+				item.SetHashLevel(level);
+				if (((ProviderBase) this).GetLength(item.GetHash()) > 0) return;
 			}
 		}
 
@@ -1200,14 +1200,14 @@ namespace BlobStorage {
 				headers.x("\r\n");
 			}
 
-			if (!isNew && ((ProviderBase) this).GetLength(z.G()) > 0) {
-				headers.AppendFormat("If-Match: %s\r\n", new object[] { z.G() });
+			if (!isNew && ((ProviderBase) this).GetLength(z.GetETag()) > 0) {
+				headers.AppendFormat("If-Match: %s\r\n", new object[] { z.GetETag() });
 			}
 
 			if (isNew) {
-				this.BuildItemUrl("createUploadSession", z.Ta(), url);
+				this.BuildItemUrl("createUploadSession", z.GetName(), url);
 			} else {
-				this.BuildItemUrlFor("createUploadSession", "", z.TE(), url);
+				this.BuildItemUrlFor("createUploadSession", "", z.GetPath(), url);
 			}
 
 			UpdateConflictBehavior();
@@ -1217,7 +1217,7 @@ namespace BlobStorage {
 			base.primaryWriter.WriteStartObject();
 			base.primaryWriter.WriteProperty("@microsoft.graph.conflictBehavior", isNew ? conflictBehavior.n() : "replace", 2);
 			if (isNew) {
-				base.primaryWriter.WriteProperty("name", z.Ta(), 2);
+				base.primaryWriter.WriteProperty("name", z.GetName(), 2);
 				if (clientCreatedTime.e() > 0 || this.clientModifiedTime.e() > 0) {
 					base.primaryWriter.WritePropertyName("fileSystemInfo");
 					base.primaryWriter.WriteStartObject();
@@ -1256,7 +1256,7 @@ namespace BlobStorage {
 			TextBuffer tempFile = new TextBuffer();
 			bool usedTempFile = false;
 			long length = GetContentLength(uploadData);
-			if (z.Ts() != 0 || (length == 0L && !isNew)) return;
+			if (z.GetResourceType() != 0 || (length == 0L && !isNew)) return;
 			if ((length > 0L || UploadStream != null) && this.IsEncryptionRequired()) {
 				WriteLocalFileName(tempFile);
 				this.TransformData(tempFile.n(), true, uploadData, UploadStream);
@@ -1274,7 +1274,7 @@ namespace BlobStorage {
 				LogEnabled = true;
 				if (length == 0L) {
 					TextBuffer url = new TextBuffer();
-					this.BuildItemUrl("content", z.Ta(), url);
+					this.BuildItemUrl("content", z.GetName(), url);
 					UpdateConflictBehavior();
 					AddExtraHeader("@microsoft.graph.conflictBehavior", conflictBehavior.n());
 					SetContentType("application/octet-stream");
@@ -1322,27 +1322,27 @@ namespace BlobStorage {
 				headers.x("\r\n");
 			}
 
-			if (((ProviderBase) this).GetLength(z.G()) > 0) {
-				headers.AppendFormat("If-Match: %s\r\n", new object[] { z.G() });
+			if (((ProviderBase) this).GetLength(z.GetETag()) > 0) {
+				headers.AppendFormat("If-Match: %s\r\n", new object[] { z.GetETag() });
 			}
 
-			this.BuildItemUrlFor("", z.U(), z.TE(), url);
+			this.BuildItemUrlFor("", z.GetId(), z.GetPath(), url);
 			UpdateConflictBehavior();
 			ConfigurePrimary();
 			base.primaryWriter.WriteStartObject();
 			base.primaryWriter.WriteProperty("@microsoft.graph.conflictBehavior", conflictBehavior.n(), 2);
-			base.primaryWriter.WriteProperty("name", z.Ta(), 2);
-			base.WriteStringWithType("description", z.m(), 2);
-			parent.k(z.TT());
+			base.primaryWriter.WriteProperty("name", z.GetName(), 2);
+			base.WriteStringWithType("description", z.GetDescription(), 2);
+			parent.k(z.GetParentId());
 			this.ResolveRootId(parent);
 			if (parent.e() > 0) {
 				base.primaryWriter.WritePropertyName("parentReference");
 				base.primaryWriter.WriteStartObject();
 				base.primaryWriter.WriteProperty("id", parent.n(), 2);
 				base.primaryWriter.WriteEndObject();
-			} else if (((ProviderBase) this).GetLength(z.Tr()) > 0) {
+			} else if (((ProviderBase) this).GetLength(z.GetParentPath()) > 0) {
 				parent.k("/drive/root:");
-				parent.x(z.Tr());
+				parent.x(z.GetParentPath());
 				base.primaryWriter.WritePropertyName("parentReference");
 				base.primaryWriter.WriteStartObject();
 				base.primaryWriter.WriteProperty("path", parent.n(), 2);
@@ -1366,11 +1366,11 @@ namespace BlobStorage {
 			}
 
 			if (clientCreatedTime.e() > 0) {
-				z.a(clientCreatedTime.n());
+				z.SetClientCreatedTime(clientCreatedTime.n());
 			}
 
 			if (this.clientModifiedTime.e() > 0) {
-				z.W(this.clientModifiedTime.n());
+				z.SetClientModifiedTime(this.clientModifiedTime.n());
 			}
 		}
 

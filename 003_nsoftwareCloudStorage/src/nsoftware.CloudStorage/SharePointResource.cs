@@ -24,109 +24,109 @@ public class SharePointResource : System.ICloneable {
 
   public string Id {
     get {
-      return obj.U();
+      return obj.GetId();
     }
     set {
-      obj.f(value);
+      obj.SetId(value);
     }
   }
 
   public string Name {
     get {
-      return obj.Ta();
+      return obj.GetName();
     }
     set {
-      obj.KW(value);
+      obj.SetName(value);
     }
   }
 
   public string Path {
     get {
-      return obj.TE();
+      return obj.GetPath();
     }
     set {
-      obj.Km(value);
+      obj.SetPath(value);
     }
   }
 
   public SharePointResourceTypes ResourceType {
     get {
-      return (SharePointResourceTypes)obj.Ts();
+      return (SharePointResourceTypes)obj.GetResourceType();
     }
     set {
-      obj.KB((int)value);
+      obj.SetResourceType((int)value);
     }
   }
 
   public string CreatedTime {
     get {
-      return obj.k();
+      return obj.GetCreatedTime();
     }
   }
 
   public string ModifiedTime {
     get {
-      return obj.Z();
+      return obj.GetModifiedTime();
     }
   }
 
   public long Size {
     get {
-      return obj.Tk();
+      return obj.GetSize();
     }
   }
 
   public string ETag {
     get {
-      return obj.G();
+      return obj.GetETag();
     }
     set {
-      obj.P(value);
+      obj.SetETag(value);
     }
   }
 
   public bool Deleted {
     get {
-      return obj.n();
+      return obj.IsDeleted();
     }
   }
 
   public string Description {
     get {
-      return obj.m();
+      return obj.GetDescription();
     }
     set {
-      obj.Q(value);
+      obj.SetDescription(value);
     }
   }
 
   public string ParentId {
     get {
-      return obj.TT();
+      return obj.GetParentId();
     }
     set {
-      obj.KU(value);
+      obj.SetParentId(value);
     }
   }
 
   public string ParentPath {
     get {
-      return obj.Tr();
+      return obj.GetParentPath();
     }
     set {
-      obj.Ko(value);
+      obj.SetParentPath(value);
     }
   }
 
   public string ClientCreatedTime {
     get {
-      return obj.r();
+      return obj.GetClientCreatedTime();
     }
   }
 
   public string ClientModifiedTime {
     get {
-      return obj.P();
+      return obj.GetClientModifiedTime();
     }
   }
 

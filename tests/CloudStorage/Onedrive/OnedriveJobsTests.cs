@@ -137,13 +137,13 @@ namespace BackEnd.Tests.CloudStorage.Onedrive
 			obj.SetRemoteId(id);
 			obj.ListItems();                                                        // GetResourceInfo
 			DriveItem item = (DriveItem) obj.Resources()[0];
-			item.KW("renamed.txt");
-			item.Q("the description");
+			item.SetName("renamed.txt");
+			item.SetDescription("the description");
 			obj.UpdateItem();                                                       // UpdateResource
 			owner.Resources.Clear();
 			obj.ListItems();
 			Assert.Equal(new[] { "/renamed.txt|0|1|False" }, owner.Resources);
-			Assert.Equal("the description", ((DriveItem) obj.Resources()[0]).m());
+			Assert.Equal("the description", ((DriveItem) obj.Resources()[0]).GetDescription());
 		}
 
 		[Fact]
@@ -207,7 +207,7 @@ namespace BackEnd.Tests.CloudStorage.Onedrive
 			Assert.NotEqual("", obj.ChildrenUrl());                                // ResourceMarker
 			obj.ListChildren();
 			Assert.Equal("", obj.ChildrenUrl());
-			Assert.Equal(new[] { "a.txt", "b.txt", "c.txt" }, obj.Resources().Cast<DriveItem>().Select(x => x.Ta()));
+			Assert.Equal(new[] { "a.txt", "b.txt", "c.txt" }, obj.Resources().Cast<DriveItem>().Select(x => x.GetName()));
 		}
 	}
 }

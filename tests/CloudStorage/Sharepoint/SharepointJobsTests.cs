@@ -186,7 +186,7 @@ namespace BackEnd.Tests.CloudStorage.Sharepoint
 			string id = Upload("", "a.txt", "x");
 			obj.SetRemoteId(id);
 			obj.ListItems();                                                        // GetResourceInfo
-			((DriveItem) obj.Resources()[0]).KW("renamed.txt");
+			((DriveItem) obj.Resources()[0]).SetName("renamed.txt");
 			obj.UpdateItem();                                                       // UpdateResource
 			owner.Resources.Clear();
 			obj.ListItems();
