@@ -14,71 +14,71 @@ namespace BlobStorage {
 		private long quotaTotal;
 		private long quotaUsed;
 
-		public string k() {
+		public string GetId() {
 			return id;
 		}
 
-		public string r() {
+		public string GetName() {
 			return name;
 		}
 
-		public string a() {
+		public string GetDescription() {
 			return description;
 		}
 
-		public int I() {
+		public int GetDriveType() {
 			return driveType;
 		}
 
-		public string J() {
+		public string GetOwnerId() {
 			return ownerId;
 		}
 
-		public string Q() {
+		public string GetOwnerName() {
 			return ownerName;
 		}
 
-		public void U(string z) {
+		public void SetId(string z) {
 			id = z;
 		}
 
-		public void G(string z) {
+		public void SetName(string z) {
 			name = z;
 		}
 
-		public void n(string z) {
+		public void SetDescription(string z) {
 			description = z;
 		}
 
-		public void k(int z) {
+		public void SetDriveType(int z) {
 			driveType = z;
 		}
 
-		public void f(string z) {
+		public void SetOwnerId(string z) {
 			ownerId = z;
 		}
 
-		public void Q(string z) {
+		public void SetOwnerName(string z) {
 			ownerName = z;
 		}
 
-		public void H(int z) {
+		public void SetQuotaState(int z) {
 			quotaState = z;
 		}
 
-		public void B(long z) {
+		public void SetQuotaDeleted(long z) {
 			quotaDeleted = z;
 		}
 
-		public void c(long z) {
+		public void SetQuotaRemaining(long z) {
 			quotaRemaining = z;
 		}
 
-		public void a(long z) {
+		public void SetQuotaTotal(long z) {
 			quotaTotal = z;
 		}
 
-		public void Z(long z) {
+		public void SetQuotaUsed(long z) {
 			quotaUsed = z;
 		}
 

@@ -459,7 +459,7 @@ namespace BlobStorage {
 			ReadDriveInfo("/json", drive);
 			ClearDrives();
 			this.AddDrive(drive);
-			RaiseDriveList(drive.k(), drive.r(), drive.a(), drive.I(), drive.J(), drive.Q());
+			RaiseDriveList(drive.GetId(), drive.GetName(), drive.GetDescription(), drive.GetDriveType(), drive.GetOwnerId(), drive.GetOwnerName());
 		}
 
 		public void ListItems() {
@@ -1015,61 +1015,61 @@ namespace BlobStorage {
 				path.Format("/json/value/[%d]", new object[] { index });
 				ReadDriveInfo(path.n(), drive);
 				this.AddDrive(drive);
-				RaiseDriveList(drive.k(), drive.r(), drive.a(), drive.I(), drive.J(), drive.Q());
+				RaiseDriveList(drive.GetId(), drive.GetName(), drive.GetDescription(), drive.GetDriveType(), drive.GetOwnerId(), drive.GetOwnerName());
 			}
 		}
 
 		private void ReadDriveInfo(string z, DriveInfo drive) {
 			if (HasPathWithSuffix(z, "/quota/deleted")) {
-				drive.B(ReadLong());
+				drive.SetQuotaDeleted(ReadLong());
 			}
 
 			if (HasPathWithSuffix(z, "/description")) {
-				drive.n(GetText());
+				drive.SetDescription(GetText());
 			}
 
 			if (HasPathWithSuffix(z, "/id")) {
-				drive.U(GetText());
+				drive.SetId(GetText());
 			}
 
 			if (HasPathWithSuffix(z, "/name")) {
-				drive.G(GetText());
+				drive.SetName(GetText());
 			}
 
 			if (HasPathWithSuffix(z, "/owner/user/id")) {
-				drive.f(GetText());
+				drive.SetOwnerId(GetText());
 			}
 
 			if (HasPathWithSuffix(z, "/owner/user/displayName")) {
-				drive.Q(GetText());
+				drive.SetOwnerName(GetText());
 			}
 
 			if (HasPathWithSuffix(z, "/owner/group/id")) {
-				drive.f(GetText());
+				drive.SetOwnerId(GetText());
 			}
 
 			if (HasPathWithSuffix(z, "/owner/group/displayName")) {
-				drive.Q(GetText());
+				drive.SetOwnerName(GetText());
 			}
 
 			if (HasPathWithSuffix(z, "/quota/remaining")) {
-				drive.c(ReadLong());
+				drive.SetQuotaRemaining(ReadLong());
 			}
 
 			if (HasPathWithSuffix(z, "/quota/state")) {
-				drive.H(this.ParseQuotaState(GetText()));
+				drive.SetQuotaState(this.ParseQuotaState(GetText()));
 			}
 
 			if (HasPathWithSuffix(z, "/quota/total")) {
-				drive.a(ReadLong());
+				drive.SetQuotaTotal(ReadLong());
 			}
 
 			if (HasPathWithSuffix(z, "/driveType")) {
-				drive.k(this.ParseDriveType(GetText()));
+				drive.SetDriveType(this.ParseDriveType(GetText()));
 			}
 
 			if (HasPathWithSuffix(z, "/quota/used")) {
-				drive.Z(ReadLong());
+				drive.SetQuotaUsed(ReadLong());
 			}
 		}
 

@@ -19,31 +19,31 @@ public class SharePointDocumentLibrary : System.ICloneable {
 
   public string Id {
     get {
-      return obj.k();
+      return obj.GetId();
     }
   }
 
   public string Name {
     get {
-      return obj.r();
+      return obj.GetName();
     }
   }
 
   public string Description {
     get {
-      return obj.a();
+      return obj.GetDescription();
     }
   }
 
   public string OwnerId {
     get {
-      return obj.J();
+      return obj.GetOwnerId();
     }
   }
 
   public string OwnerName {
     get {
-      return obj.Q();
+      return obj.GetOwnerName();
     }
   }
 

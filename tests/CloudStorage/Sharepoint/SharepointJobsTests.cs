@@ -72,7 +72,7 @@ namespace BackEnd.Tests.CloudStorage.Sharepoint
 		private void SelectLibrary()
 		{
 			obj.CreateLinkScope();                                                  // ListDocumentLibraries
-			obj.SetDocumentLibrary(((BlobStorage.DriveInfo) obj.GetDocumentLibraries()[0]).k());   // DocumentLibrary
+			obj.SetDocumentLibrary(((BlobStorage.DriveInfo) obj.GetDocumentLibraries()[0]).GetId());   // DocumentLibrary
 			owner.Resources.Clear();
 		}
 
