@@ -9,26 +9,14 @@ namespace BlobStorage
 	/// </summary>
 	internal static class CipherFactory
 	{
-		// the hash algorithm of a name
-		public static HashAlgorithm D(string hashName)
-		{
-			return HashHelper.CreateHash(hashName);
-		}
-
 		// hash size in bits
-		public static int k(HashAlgorithm algorithm)
+		public static int GetHashSize(HashAlgorithm algorithm)
 		{
 			return HashHelper.GetHashSize(algorithm);
 		}
 
-		// the value of a finished hash
-		public static byte[] Q(HashAlgorithm algorithm)
-		{
-			return HashHelper.GetHashValue(algorithm);
-		}
-
 		// the HMAC of a name (HMACSHA1, HMACSHA256...)
-		public static KeyedHashAlgorithm T(string hmacName)
+		public static KeyedHashAlgorithm CreateHmac(string hmacName)
 		{
 			KeyedHashAlgorithm hmac = HMAC.Create(hmacName);
 			if (hmac == null) throw new CryptographicException("Could not create keyed hash algorithm: \"" + hmacName + "\" not supported.");
@@ -36,32 +24,26 @@ namespace BlobStorage
 		}
 
 		// set the key of an HMAC
-		public static void y(KeyedHashAlgorithm hmac, byte[] key)
+		public static void SetHmacKey(KeyedHashAlgorithm hmac, byte[] key)
 		{
 			hmac.Key = key;
 		}
 
-		// random bytes
-		public static byte[] iP(int length)
-		{
-			return HashHelper.GetRandomBytes(length);
-		}
-
 		// count random bytes into data from offset
-		public static void A(byte[] data, int offset, int count)
+		public static void FillRandom(byte[] data, int offset, int count)
 		{
 			byte[] random = HashHelper.GetRandomBytes(count);
 			Array.Copy(random, 0, data, offset, count);
 		}
 
 		// the unsigned big-endian bytes of a number
-		public static byte[] iO(BigNumber number)
+		public static byte[] GetUnsignedBytes(BigNumber number)
 		{
 			return number.K();
 		}
 
 		// whether size is one of the legal key sizes
-		public static bool tj(KeySizes[] legalSizes, int size)
+		public static bool IsLegalKeySize(KeySizes[] legalSizes, int size)
 		{
 			foreach (KeySizes range in legalSizes)
 			{
@@ -74,14 +56,14 @@ namespace BlobStorage
 		}
 
 		// the error of a key size not among the legal ones
-		public static void @if(KeySizes[] legalSizes)
+		public static void ThrowInvalidKeySize(KeySizes[] legalSizes)
 		{
 			throw new CryptographicException("Specified key is not a valid size for this algorithm.");
 		}
 
 		// RSA parameters as RSACryptoServiceProvider takes them: modulus and exponent without leading zero
 		// bytes, the private exponent as long as the modulus, the CRT values half as long
-		public static void @is(ref RSAParameters parameters)
+		public static void NormalizeRsaParameters(ref RSAParameters parameters)
 		{
 			parameters.Modulus = TrimLeadingZeros(parameters.Modulus);
 			parameters.Exponent = TrimLeadingZeros(parameters.Exponent);
@@ -119,27 +101,27 @@ namespace BlobStorage
 
 		// RequestSigner (s3compat): the hash of data by a hash name ("sha-256"), the HMAC of data under key by an
 		// HMAC name ("HMACSHA256", "hmacSHA1")
-		public static byte[] S(string hashName, byte[] data)
+		public static byte[] HashData(string hashName, byte[] data)
 		{
 			return HashHelper.ComputePlatformHash(hashName, data);
 		}
 
-		public static byte[] W(string hmacName, byte[] key, byte[] data)
+		public static byte[] ComputeHmac(string hmacName, byte[] key, byte[] data)
 		{
-			using (KeyedHashAlgorithm hmac = T(hmacName.ToUpperInvariant()))
+			using (KeyedHashAlgorithm hmac = CreateHmac(hmacName.ToUpperInvariant()))
 			{
-				y(hmac, key);
+				SetHmacKey(hmac, key);
 				return hmac.ComputeHash(data);
 			}
 		}
 
 		// --- EdDsaAlgorithm: ECDSA signatures as DER SEQUENCE { INTEGER r, INTEGER s } ---
-		public static byte[] to(byte[] r, byte[] s)
+		public static byte[] EncodeDerSignature(byte[] r, byte[] s)
 		{
 			return HashHelper.EncodeDerSignature(r, s);
 		}
 
-		public static bool td(byte[] signature, EcdsaSignatureParts parts)
+		public static bool DecodeDerSignature(byte[] signature, EcdsaSignatureParts parts)
 		{
 			return HashHelper.DecodeDerSignature(signature, parts);
 		}
@@ -152,7 +134,7 @@ namespace BlobStorage
 		{
 			using (RSA rsa = RSA.Create())
 			{
-				@is(ref key);
+				NormalizeRsaParameters(ref key);
 				rsa.ImportParameters(key);
 				return rsa.SignData(data, ToHashName(hashName), RSASignaturePadding.Pkcs1);
 			}
@@ -182,7 +164,7 @@ namespace BlobStorage
 		{
 			using (RSA rsa = RSA.Create())
 			{
-				@is(ref key);
+				NormalizeRsaParameters(ref key);
 				rsa.ImportParameters(new RSAParameters { Modulus = key.Modulus, Exponent = key.Exponent });
 				return rsa.VerifyData(data, signature, ToHashName(hashName), RSASignaturePadding.Pkcs1);
 			}
@@ -235,8 +217,6 @@ namespace BlobStorage
 
 		public static HashAlgorithm CreateHash(string hashName) { return HashHelper.CreateHash(hashName); }
 		public static byte[] GetHash(HashAlgorithm algorithm) { return algorithm.Hash; }
-		public static KeyedHashAlgorithm CreateHmac(string hmacName) { return T(hmacName); }
-		public static void SetHmacKey(KeyedHashAlgorithm hmac, byte[] key) { y(hmac, key); }
 		public static SymmetricAlgorithm CreateSymmetric(string name) { return HashHelper.CreateCipher(name); }
 		public static SymmetricAlgorithm CreateSymmetricAlgorithm(string name) { return HashHelper.CreateCipher(name.Equals("tripledes") ? "3des" : name); }
 		public static void SetMode(SymmetricAlgorithm algorithm, CipherMode mode) { algorithm.Mode = mode; }
@@ -245,7 +225,6 @@ namespace BlobStorage
 		public static byte[] DerivePbkdf2(int iterations, string hmacName, byte[] password, byte[] salt, int length) { return HashHelper.Pbkdf2(iterations, hmacName, password, salt, length); }
 		public static byte[] RandomBytes(int length) { return HashHelper.GetRandomBytes(length); }
 		public static void FillRandom(byte[] data) { using (RandomNumberGenerator random = RandomNumberGenerator.Create()) random.GetBytes(data); }
-		public static void NormalizeRsaParameters(ref RSAParameters parameters) { @is(ref parameters); }
 
 		// DSA parameters without leading zero bytes
 		public static void NormalizeDsaParameters(ref DSAParameters parameters)
@@ -258,67 +237,64 @@ namespace BlobStorage
 		}
 
 		// the key store's names (KeyStore.cs)
-		public static SymmetricAlgorithm G(string name) { return HashHelper.CreateCipher(name); }
-		public static void U(SymmetricAlgorithm algorithm, PaddingMode padding) { algorithm.Padding = padding; }
-		public static void o(SymmetricAlgorithm algorithm, CipherMode mode) { algorithm.Mode = mode; }
-		public static void i(SymmetricAlgorithm algorithm, int keySize) { algorithm.KeySize = keySize; }
+		public static void SetKeySize(SymmetricAlgorithm algorithm, int keySize) { algorithm.KeySize = keySize; }
 
 		// ---- async TLS engine: CipherSuite, TlsContext
 		// the HMAC of a name from the platform provider
-		public static KeyedHashAlgorithm z(string hmacName, bool platform)
+		public static KeyedHashAlgorithm CreateHmac(string hmacName, bool platform)
 		{
-			return T(hmacName);
+			return CreateHmac(hmacName);
 		}
 
 		// the IV / key of a cipher
-		public static void P(SymmetricAlgorithm algorithm, byte[] iv)
+		public static void SetIV(SymmetricAlgorithm algorithm, byte[] iv)
 		{
 			if (algorithm is AeadAlgorithmBase) ((AeadAlgorithmBase)algorithm).SetIV(iv);
 			else algorithm.IV = iv;
 		}
 
-		public static byte[] P(SymmetricAlgorithm algorithm)
+		public static byte[] GetIV(SymmetricAlgorithm algorithm)
 		{
 			return algorithm.IV;
 		}
 
-		public static void A(SymmetricAlgorithm algorithm, byte[] key)
+		public static void SetKey(SymmetricAlgorithm algorithm, byte[] key)
 		{
 			if (algorithm is AeadAlgorithmBase) ((AeadAlgorithmBase)algorithm).SetKey(key);
 			else algorithm.Key = key;
 		}
 
 		// a TLS record cipher by name (AES-GCM, AES, 3DES...) from a provider
-		public static SymmetricAlgorithm W(string cipherName, int provider)
+		public static SymmetricAlgorithm CreateCipher(string cipherName, int provider)
 		{
-			return G(cipherName);
+			return CreateSymmetric(cipherName);
 		}
 
 		// a hash by name, MD5SHA1 the TLS 1.0/1.1 handshake hash (MD5 and SHA-1 side by side)
-		public static HashAlgorithm e(string hashName)
+		public static HashAlgorithm CreateTlsHash(string hashName)
 		{
 			if (hashName == "MD5SHA1") return new Md5Sha1Hash();
-			return D(hashName);
+			return CreateHash(hashName);
 		}
 
 		// an asymmetric algorithm of a name, its key size, its parameters
-		public static object Z(string name)
+		public static object CreateAsymmetric(string name)
 		{
 			return AsymmetricAlgorithm.Create(name);
 		}
 
-		public static void c(ref AsymmetricAlgorithm algorithm, int keySize)
+		public static void SetAsymmetricKeySize(ref AsymmetricAlgorithm algorithm, int keySize)
 		{
 			algorithm.KeySize = keySize;
 		}
 
-		public static object e(AsymmetricAlgorithm algorithm, bool includePrivate)
+		public static object ExportRsaParameters(AsymmetricAlgorithm algorithm, bool includePrivate)
 		{
 			return ((RSA)algorithm).ExportParameters(includePrivate);
 		}
 
 		// RSA encryption / decryption (PKCS#1 v1.5, OAEP if asked)
-		public static byte[] k(RSAParameters key, byte[] data, bool oaep)
+		public static byte[] RsaEncrypt(RSAParameters key, byte[] data, bool oaep)
 		{
 			using (RSA rsa = RSA.Create())
 			{
@@ -327,11 +303,11 @@ namespace BlobStorage
 			}
 		}
 
-		public static byte[] H(RSAParameters key, byte[] data, bool oaep)
+		public static byte[] RsaDecrypt(RSAParameters key, byte[] data, bool oaep)
 		{
 			using (RSA rsa = RSA.Create())
 			{
-				@is(ref key);
+				NormalizeRsaParameters(ref key);
 				rsa.ImportParameters(key);
 				return rsa.Decrypt(data, oaep ? RSAEncryptionPadding.OaepSHA1 : RSAEncryptionPadding.Pkcs1);
 			}
@@ -339,7 +315,7 @@ namespace BlobStorage
 
 		// ECDSA / DSA signatures of a hash and their checks, EdDSA over the data itself (TlsContext passes the
 		// signature first, then what was signed)
-		public static bool r(EcPublicParams key, byte[] signature, byte[] hash, string hashName)
+		public static bool VerifyHash(EcPublicParams key, byte[] signature, byte[] hash, string hashName)
 		{
 			EdwardsDsa verifier = new EdwardsDsa();
 			verifier.ImportKeyParameters(key.ToKeyParameters());
@@ -350,7 +326,7 @@ namespace BlobStorage
 			return verifier.VerifyHash(hash, signature);
 		}
 
-		public static bool r(DSAParameters key, byte[] signature, byte[] hash, string hashName)
+		public static bool VerifyHash(DSAParameters key, byte[] signature, byte[] hash, string hashName)
 		{
 			using (DSACryptoServiceProvider dsa = new DSACryptoServiceProvider())
 			{
@@ -359,24 +335,19 @@ namespace BlobStorage
 			}
 		}
 
-		public static bool y(EcPublicParams key, byte[] signature, byte[] data, string hashName)
-		{
-			return r(key, signature, data, hashName);
-		}
-
-		public static byte[] n(EcPublicParams key, byte[] hash, string hashName, bool raw, byte[] context, int contextLength, bool der)
+		public static byte[] SignHash(EcPublicParams key, byte[] hash, string hashName, bool raw, byte[] context, int contextLength, bool der)
 		{
 			EdwardsDsa signer = new EdwardsDsa();
 			signer.ImportKeyParameters(key.ToKeyParameters());
 			return key.IsEdwards() ? signer.SignData(hash) : signer.SignHash(hash);
 		}
 
-		public static byte[] G(EcPublicParams key, byte[] data, string hashName)
+		public static byte[] SignHash(EcPublicParams key, byte[] data, string hashName)
 		{
-			return n(key, data, hashName, false, null, 0, true);
+			return SignHash(key, data, hashName, false, null, 0, true);
 		}
 
-		public static byte[] d(DSAParameters key, byte[] hash, string hashName)
+		public static byte[] SignHash(DSAParameters key, byte[] hash, string hashName)
 		{
 			using (DSACryptoServiceProvider dsa = new DSACryptoServiceProvider())
 			{

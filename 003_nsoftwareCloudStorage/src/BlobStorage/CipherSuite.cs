@@ -733,8 +733,8 @@ namespace BlobStorage
 
             // We will be handling padding ourselves.
             if (!IsAead()) {
-                CipherFactory.o(cipher, CipherMode.CBC);
-                CipherFactory.U(cipher, PaddingMode.None);
+                CipherFactory.SetMode(cipher, CipherMode.CBC);
+                CipherFactory.SetPadding(cipher, PaddingMode.None);
             } else {
 	            if (cipher is CngAesGcm) {
 		            (cipher as CngAesGcm).SetRawMode(true);
@@ -756,7 +756,7 @@ namespace BlobStorage
 
         // returns Mac size in bytes
         public int GetMacSize() {
-            return CipherFactory.k(mac) / 8;
+            return CipherFactory.GetHashSize(mac) / 8;
         }
         // returns cipher algo block size in bits
         public int GetBlockSize() {
@@ -822,19 +822,19 @@ namespace BlobStorage
         // sets the cipher key and, if given, the IV
         public void SetKey(byte[] key, byte[] iv) {
             if (iv != null && iv.Length != 0) {
-                CipherFactory.P(cipher, iv);
+                CipherFactory.SetIV(cipher, iv);
             }
-            CipherFactory.A(cipher, key);
+            CipherFactory.SetKey(cipher, key);
         }
 
         // returns IV
         public byte[] GetIv() {
-            return CipherFactory.P(cipher);
+            return CipherFactory.GetIV(cipher);
         }
 
         // stores a new MAC key
         public void SetMacKey(byte[] key) {
-            CipherFactory.y(mac, key);
+            CipherFactory.SetHmacKey(mac, key);
             macKey = key;
         }
 
@@ -1261,23 +1261,23 @@ namespace BlobStorage
 		private static System.Security.Cryptography.KeyedHashAlgorithm CreateHmacByName(string hmacName) {
 			try {
 				if (Defaults.A()) {
-					return CipherFactory.z(hmacName, true);
+					return CipherFactory.CreateHmac(hmacName, true);
 				}
 			} catch {
 			}
-	        return CipherFactory.T(hmacName);
+	        return CipherFactory.CreateHmac(hmacName);
 		}
 
 		private static System.Security.Cryptography.SymmetricAlgorithm CreateCipher(string cipherName, bool bIsServer) {
 			System.Security.Cryptography.SymmetricAlgorithm result = null;
 			if (bIsServer) {
 				try {
-		            result = CipherFactory.W(cipherName, 2);
+		            result = CipherFactory.CreateCipher(cipherName, 2);
 			    } catch (System.Exception) {
 			    }
 			}
 			if (result == null) {
-				result = CipherFactory.G(cipherName);
+				result = CipherFactory.CreateSymmetric(cipherName);
 			}
 			return result;
 		}
@@ -1299,7 +1299,7 @@ namespace BlobStorage
 	    */
         public static byte[] Hmac(int hashType, byte[] key, byte[] data) {
             System.Security.Cryptography.KeyedHashAlgorithm hmac = CreateHmac(hashType);
-            CipherFactory.y(hmac, key);
+            CipherFactory.SetHmacKey(hmac, key);
             return hmac.ComputeHash(data);
         }
 
@@ -1311,8 +1311,8 @@ namespace BlobStorage
 				System.Security.Cryptography.KeyedHashAlgorithm hmac = CreateHmac(hashType);
 
 				int rounds = length;
-				if (CipherFactory.k(hmac) / 8 > rounds) {
-					rounds = CipherFactory.k(hmac) / 8;
+				if (CipherFactory.GetHashSize(hmac) / 8 > rounds) {
+					rounds = CipherFactory.GetHashSize(hmac) / 8;
 				}
 				if (length <= 0) {
 					length = rounds;
@@ -1324,7 +1324,7 @@ namespace BlobStorage
 				for (int counter = 1; counter <= rounds; counter++) {
 
 					hmac = CreateHmac(hashType);
-					CipherFactory.y(hmac, key);
+					CipherFactory.SetHmacKey(hmac, key);
 
 					ByteBuffer2 block = new ByteBuffer2(previous);
 					block.Append(info);
@@ -1372,7 +1372,7 @@ namespace BlobStorage
 		HKDF expand with a label to the hash length.
 	    */
 		public static byte[] DeriveSecret(int hashType, byte[] secret, byte[] label, byte[] context, byte[] prefix) {
-			return ExpandLabel(hashType, secret, label, context, CipherFactory.k(CreateHmac(hashType)) / 8, prefix);
+			return ExpandLabel(hashType, secret, label, context, CipherFactory.GetHashSize(CreateHmac(hashType)) / 8, prefix);
 		}
 
         // Determines if the given cipher suite code is an elliptic curve cipher suite.

@@ -74,7 +74,7 @@ namespace BlobStorage
             hash.Initialize();
             hash.TransformBlock(p1, 0, p1.Length, p1, 0);
             hash.TransformFinalBlock(p2, 0, p2.Length);
-            return CipherFactory.Q(hash);
+            return CipherFactory.GetHash(hash);
         }
 
         private byte[] HashTriple(System.Security.Cryptography.HashAlgorithm hash, byte[] p1, byte[] p2, byte[] p3)
@@ -83,7 +83,7 @@ namespace BlobStorage
             hash.TransformBlock(p1, 0, p1.Length, p1, 0);
             hash.TransformBlock(p2, 0, p2.Length, p2, 0);
             hash.TransformFinalBlock(p3, 0, p3.Length);
-            return CipherFactory.Q(hash);
+            return CipherFactory.GetHash(hash);
         }
 
         private TlsContext BuildSessionState()
@@ -248,7 +248,7 @@ namespace BlobStorage
 
         private static byte[] HashBytes(string t0, byte[] b1)
         {
-            System.Security.Cryptography.HashAlgorithm t2 = CipherFactory.e(t0);
+            System.Security.Cryptography.HashAlgorithm t2 = CipherFactory.CreateTlsHash(t0);
             return t2.ComputeHash(b1);
         }
 
@@ -397,7 +397,7 @@ namespace BlobStorage
 
         private byte[] GenerateRandomKey()
         {
-            return CipherFactory.iP(32);
+            return CipherFactory.RandomBytes(32);
         }
 
         private void ClearBytes(byte[] b)

@@ -77,7 +77,7 @@ namespace BlobStorage
             byte[] earlySecret = CipherSuite.c(cipher.pd(), zeroKey, currentSession.Ticket);
             if (keyLogFile.Length > 0) AppendLogLine("CLIENT_EARLY_TRAFFIC_SECRET", currentSession.img, earlySecret);
             LogHexDump("Tls13_EarlySecret", earlySecret);
-            byte[] emptyHash = CipherFactory.D(cipher.ps()).ComputeHash(Defaults.bbw);
+            byte[] emptyHash = CipherFactory.CreateHash(cipher.ps()).ComputeHash(Defaults.bbw);
             LogHexDump("h0", emptyHash);
             byte[] derivedSecret = earlySecret;
             derivedSecret = CipherSuite.H(cipher.pd(), earlySecret, HostNameMatcher.DerivedLabel, emptyHash, HostNameMatcher.Tls13LabelPrefix);
@@ -350,7 +350,7 @@ namespace BlobStorage
             minor = (byte)(currentSession.CipherSuiteId & 255);
             if (preMasterSecret == null || preMasterSecret.Length != 48 || preMasterSecret[0] != major || preMasterSecret[1] != minor)
             {
-                preMasterSecret = CipherFactory.iP(48);
+                preMasterSecret = CipherFactory.RandomBytes(48);
                 Ty("Failed to decrypt Client RSA pre-master-secret, generating new random one");
             }
             SetMasterSecret(preMasterSecret);
@@ -936,8 +936,8 @@ namespace BlobStorage
         }
         private byte[] ComputeLegacyVerifyData(byte[] sender, byte[] masterSecret, byte[] messages)
         {
-            HashAlgorithm md5 = CipherFactory.e("MD5");
-            HashAlgorithm sha1 = CipherFactory.e("SHA1");
+            HashAlgorithm md5 = CipherFactory.CreateTlsHash("MD5");
+            HashAlgorithm sha1 = CipherFactory.CreateTlsHash("SHA1");
             var buffer = new MessageBuffer();
             buffer.WriteBytes(messages);
             if (sender != null)

@@ -82,7 +82,7 @@ namespace BlobStorage{
           TaskAwaiter awaiter;
           if (num!=0)
           {
-            PreMasterSecret=CipherFactory.iP(48);
+            PreMasterSecret=CipherFactory.RandomBytes(48);
             PreMasterSecret[0]=(byte)(Owner.currentSession.CipherSuiteId>>8);
             PreMasterSecret[1]=(byte)(Owner.currentSession.CipherSuiteId&0xFF);
             Writer=Owner.TX((byte)16);
@@ -309,7 +309,7 @@ namespace BlobStorage{
                 }
                 else
                 {
-                  ToVerify=CipherFactory.e("SHA1").ComputeHash(Hash);
+                  ToVerify=CipherFactory.CreateTlsHash("SHA1").ComputeHash(Hash);
                 }
                 Owner.LogHexDump("Calc certificate verify, toVerify:",ToVerify);
                 hashAwaiter=Owner.currentSession.SignDataAsync(ToVerify).GetAwaiter();

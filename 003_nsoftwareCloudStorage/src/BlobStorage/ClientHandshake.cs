@@ -483,7 +483,7 @@ namespace BlobStorage
 				int blockSize = suite.IsRc4() ? 1 : suite.GetBlockSize() / 8;
 				if (!suite.IsRc4() && this.activeState.AtLeastTls11())
 				{
-					plain.WriteBytes(CipherFactory.iP(blockSize));
+					plain.WriteBytes(CipherFactory.RandomBytes(blockSize));
 				}
 				plain.WriteBytes(data);
 				plain.WriteBytes(EncryptRecord(state, data, 0, data.Length, sequence, contentType));
@@ -734,7 +734,7 @@ namespace BlobStorage
 		// the hash of a name for the key exchange's signatures
 		private System.Security.Cryptography.HashAlgorithm TE(string hashName)
 		{
-			return CipherFactory.e(hashName);
+			return CipherFactory.CreateTlsHash(hashName);
 		}
 
 		// ---- the state machines of the CSharpSmb piece, started

@@ -11,7 +11,7 @@ namespace BlobStorage {
         }
 
         public override void GenerateIV() {
-            base.CO(CipherFactory.iP(12));
+            base.CO(CipherFactory.RandomBytes(12));
         }
     }
 
@@ -38,11 +38,11 @@ namespace BlobStorage {
         }
 
         public override void GenerateIV() {
-            base.CO(CipherFactory.iP(BlockSizeValue / 8));
+            base.CO(CipherFactory.RandomBytes(BlockSizeValue / 8));
         }
 
         public override void GenerateKey() {
-            base.p(CipherFactory.iP(KeySizeValue / 8));
+            base.p(CipherFactory.RandomBytes(KeySizeValue / 8));
         }
     }
 }

@@ -55,7 +55,7 @@ namespace BlobStorage {
         public void ImportKeyBlob(RSAParameters c) {
             uint d = 0U;
             this.keyParameters = c;
-            CipherFactory.@is(ref this.keyParameters);
+            CipherFactory.NormalizeRsaParameters(ref this.keyParameters);
 
             IntPtr e = IntPtr.Zero;
 

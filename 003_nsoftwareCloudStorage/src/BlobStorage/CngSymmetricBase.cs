@@ -96,7 +96,7 @@ namespace BlobStorage {
         }
 
         public override void GenerateKey() {
-            this.SetKey(CipherFactory.iP((int)this.KeySizeValue / 8));
+            this.SetKey(CipherFactory.RandomBytes((int)this.KeySizeValue / 8));
         }
 
         public override void SetKey(byte[] d) {

@@ -331,7 +331,7 @@ namespace BlobStorage
 				}
 				else
 				{
-					signature = CipherFactory.to(rBytes, sBytes);
+					signature = CipherFactory.EncodeDerSignature(rBytes, sBytes);
 				}
 
 				return signature;
@@ -343,7 +343,7 @@ namespace BlobStorage
 				this.ValidateKey();
 
 				EcdsaSignatureParts parts = new EcdsaSignatureParts();
-				bool encoded = CipherFactory.td(signature, parts);
+				bool encoded = CipherFactory.DecodeDerSignature(signature, parts);
 
 				if (!encoded)
 				{
@@ -662,7 +662,7 @@ namespace BlobStorage
 
 				byte[] expandedKey, nonce, challenge;
 
-				HashAlgorithm sha512 = CipherFactory.D("SHA512");
+				HashAlgorithm sha512 = CipherFactory.CreateHash("SHA512");
 
 				expandedKey = sha512.ComputeHash(privateKey, 0, privateKey.Length);
 				expandedKey[0] &= 248;
@@ -672,7 +672,7 @@ namespace BlobStorage
 				sha512.Initialize();
 				sha512.TransformBlock(expandedKey, Ed25519KeyLength, Ed25519KeyLength, expandedKey, Ed25519KeyLength);
 				sha512.TransformFinalBlock(data, offset, count);
-				nonce = CipherFactory.Q(sha512);
+				nonce = CipherFactory.GetHash(sha512);
 				EdwardsCurveMath.Ed25519ReduceScalar(nonce);
 
 				EdwardsCurveMath.Ed25519MultiplyBase(ref noncePoint, nonce);
@@ -683,7 +683,7 @@ namespace BlobStorage
 				sha512.TransformBlock(signature, 0, Ed25519KeyLength, signature, 0);
 				sha512.TransformBlock(publicKey, 0, Ed25519KeyLength, publicKey, 0);
 				sha512.TransformFinalBlock(data, offset, count);
-				challenge = CipherFactory.Q(sha512);
+				challenge = CipherFactory.GetHash(sha512);
 				EdwardsCurveMath.Ed25519ReduceScalar(challenge);
 
 				EdwardsCurveMath.Ed25519ComputeS(signature, Ed25519KeyLength, challenge, expandedKey, nonce);
@@ -703,7 +703,7 @@ namespace BlobStorage
 
 				byte[] expandedKey, nonce, challenge, contextLength;
 
-				HashAlgorithm sha512 = CipherFactory.D("SHA512");
+				HashAlgorithm sha512 = CipherFactory.CreateHash("SHA512");
 
 				expandedKey = sha512.ComputeHash(privateKey);
 				expandedKey[0] &= 248;
@@ -717,7 +717,7 @@ namespace BlobStorage
 				sha512.TransformBlock(context, 0, context.Length, context, 0);
 				sha512.TransformBlock(expandedKey, Ed25519KeyLength, Ed25519KeyLength, expandedKey, Ed25519KeyLength);
 				sha512.TransformFinalBlock(data, offset, count);
-				nonce = CipherFactory.Q(sha512);
+				nonce = CipherFactory.GetHash(sha512);
 				EdwardsCurveMath.Ed25519ReduceScalar(nonce);
 
 				EdwardsCurveMath.Ed25519MultiplyBase(ref noncePoint, nonce);
@@ -731,7 +731,7 @@ namespace BlobStorage
 				sha512.TransformBlock(signature, 0, Ed25519KeyLength, signature, 0);
 				sha512.TransformBlock(publicKey, 0, Ed25519KeyLength, publicKey, 0);
 				sha512.TransformFinalBlock(data, offset, count);
-				challenge = CipherFactory.Q(sha512);
+				challenge = CipherFactory.GetHash(sha512);
 				EdwardsCurveMath.Ed25519ReduceScalar(challenge);
 
 				EdwardsCurveMath.Ed25519ComputeS(signature, Ed25519KeyLength, challenge, expandedKey, nonce);
@@ -751,7 +751,7 @@ namespace BlobStorage
 
 				byte[] expandedKey, nonce, challenge, contextLength, messageHash;
 
-				HashAlgorithm sha512 = CipherFactory.D("SHA512");
+				HashAlgorithm sha512 = CipherFactory.CreateHash("SHA512");
 
 				if (preHashed)
 				{
@@ -778,7 +778,7 @@ namespace BlobStorage
 				sha512.TransformBlock(context, 0, context.Length, context, 0);
 				sha512.TransformBlock(expandedKey, Ed25519KeyLength, Ed25519KeyLength, expandedKey, Ed25519KeyLength);
 				sha512.TransformFinalBlock(messageHash, 0, messageHash.Length);
-				nonce = CipherFactory.Q(sha512);
+				nonce = CipherFactory.GetHash(sha512);
 				EdwardsCurveMath.Ed25519ReduceScalar(nonce);
 
 				EdwardsCurveMath.Ed25519MultiplyBase(ref noncePoint, nonce);
@@ -792,7 +792,7 @@ namespace BlobStorage
 				sha512.TransformBlock(signature, 0, Ed25519KeyLength, signature, 0);
 				sha512.TransformBlock(publicKey, 0, Ed25519KeyLength, publicKey, 0);
 				sha512.TransformFinalBlock(messageHash, 0, messageHash.Length);
-				challenge = CipherFactory.Q(sha512);
+				challenge = CipherFactory.GetHash(sha512);
 				EdwardsCurveMath.Ed25519ReduceScalar(challenge);
 
 				EdwardsCurveMath.Ed25519ComputeS(signature, Ed25519KeyLength, challenge, expandedKey, nonce);
@@ -811,7 +811,7 @@ namespace BlobStorage
 
 				byte[] sBytes, encodedR, challenge;
 
-				HashAlgorithm sha512 = CipherFactory.D("SHA512");
+				HashAlgorithm sha512 = CipherFactory.CreateHash("SHA512");
 
 				if (((signature[63] & 224) != 0) || !EdwardsCurveMath.Ed25519Decode(ref publicPoint, publicKey))
 				{
@@ -825,7 +825,7 @@ namespace BlobStorage
 					sha512.TransformBlock(signature, 0, Ed25519KeyLength, signature, 0);
 					sha512.TransformBlock(publicKey, 0, Ed25519KeyLength, publicKey, 0);
 					sha512.TransformFinalBlock(data, offset, count);
-					challenge = CipherFactory.Q(sha512);
+					challenge = CipherFactory.GetHash(sha512);
 					EdwardsCurveMath.Ed25519ReduceScalar(challenge);
 
 					EdwardsCurveMath.Ed25519ComputeCheck(ref checkPoint, challenge, publicPoint, sBytes);
@@ -857,7 +857,7 @@ namespace BlobStorage
 
 				byte[] sBytes, contextLength, challenge, encodedR;
 
-				HashAlgorithm sha512 = CipherFactory.D("SHA512");
+				HashAlgorithm sha512 = CipherFactory.CreateHash("SHA512");
 
 				if (((signature[63] & 224) != 0) || !EdwardsCurveMath.Ed25519Decode(ref publicPoint, publicKey))
 				{
@@ -875,7 +875,7 @@ namespace BlobStorage
 					sha512.TransformBlock(signature, 0, Ed25519KeyLength, signature, 0);
 					sha512.TransformBlock(publicKey, 0, Ed25519KeyLength, publicKey, 0);
 					sha512.TransformFinalBlock(data, offset, count);
-					challenge = CipherFactory.Q(sha512);
+					challenge = CipherFactory.GetHash(sha512);
 					EdwardsCurveMath.Ed25519ReduceScalar(challenge);
 
 					EdwardsCurveMath.Ed25519ComputeCheck(ref checkPoint, challenge, publicPoint, sBytes);
@@ -910,7 +910,7 @@ namespace BlobStorage
 
 				byte[] sBytes, messageHash, challenge, encodedR;
 
-				HashAlgorithm sha512 = CipherFactory.D("SHA512");
+				HashAlgorithm sha512 = CipherFactory.CreateHash("SHA512");
 
 				if (preHashed)
 				{
@@ -935,7 +935,7 @@ namespace BlobStorage
 				sha512.TransformBlock(signature, 0, Ed25519KeyLength, signature, 0);
 				sha512.TransformBlock(publicKey, 0, Ed25519KeyLength, publicKey, 0);
 				sha512.TransformFinalBlock(messageHash, 0, messageHash.Length);
-				challenge = CipherFactory.Q(sha512);
+				challenge = CipherFactory.GetHash(sha512);
 				EdwardsCurveMath.Ed25519ReduceScalar(challenge);
 
 				EdwardsCurveMath.Ed25519ComputeCheck(ref checkPoint, challenge, publicPoint, sBytes);
@@ -984,7 +984,7 @@ namespace BlobStorage
 				shake.TransformBlock(context, 0, context.Length, context, 0);
 				shake.TransformBlock(expandedKey, Ed448KeyLength, Ed448KeyLength, expandedKey, Ed448KeyLength);
 				shake.TransformFinalBlock(data, offset, count);
-				nonce = CipherFactory.Q(shake);
+				nonce = CipherFactory.GetHash(shake);
 
 				nonceValue = new uint[14];
 				EdwardsCurveMath.Ed448ReduceScalar(ref nonceValue, nonce, nonce.Length);
@@ -1001,7 +1001,7 @@ namespace BlobStorage
 				shake.TransformBlock(signature, 0, Ed448KeyLength, signature, 0);
 				shake.TransformBlock(publicKey, 0, Ed448KeyLength, publicKey, 0);
 				shake.TransformFinalBlock(data, offset, count);
-				challenge = CipherFactory.Q(shake);
+				challenge = CipherFactory.GetHash(shake);
 
 				challengeValue = new uint[14];
 				EdwardsCurveMath.Ed448ReduceScalar(ref challengeValue, challenge, challenge.Length);
@@ -1059,7 +1059,7 @@ namespace BlobStorage
 				shake.TransformBlock(context, 0, context.Length, context, 0);
 				shake.TransformBlock(expandedKey, Ed448KeyLength, Ed448KeyLength, expandedKey, Ed448KeyLength);
 				shake.TransformFinalBlock(messageHash, 0, messageHash.Length);
-				nonce = CipherFactory.Q(shake);
+				nonce = CipherFactory.GetHash(shake);
 
 				nonceValue = new uint[14];
 				EdwardsCurveMath.Ed448ReduceScalar(ref nonceValue, nonce, nonce.Length);
@@ -1076,7 +1076,7 @@ namespace BlobStorage
 				shake.TransformBlock(signature, 0, Ed448KeyLength, signature, 0);
 				shake.TransformBlock(publicKey, 0, Ed448KeyLength, publicKey, 0);
 				shake.TransformFinalBlock(messageHash, 0, messageHash.Length);
-				challenge = CipherFactory.Q(shake);
+				challenge = CipherFactory.GetHash(shake);
 
 				challengeValue = new uint[14];
 				EdwardsCurveMath.Ed448ReduceScalar(ref challengeValue, challenge, challenge.Length);
@@ -1131,7 +1131,7 @@ namespace BlobStorage
 						shake.TransformBlock(signature, 0, Ed448KeyLength, signature, 0);
 						shake.TransformBlock(publicKey, 0, Ed448KeyLength, publicKey, 0);
 						shake.TransformFinalBlock(data, offset, count);
-						challenge = CipherFactory.Q(shake);
+						challenge = CipherFactory.GetHash(shake);
 
 						challengeValue = new uint[14];
 						EdwardsCurveMath.Ed448ReduceScalar(ref challengeValue, challenge, challenge.Length);
@@ -1200,7 +1200,7 @@ namespace BlobStorage
 				shake.TransformBlock(signature, 0, Ed448KeyLength, signature, 0);
 				shake.TransformBlock(publicKey, 0, Ed448KeyLength, publicKey, 0);
 				shake.TransformFinalBlock(messageHash, 0, messageHash.Length);
-				challenge = CipherFactory.Q(shake);
+				challenge = CipherFactory.GetHash(shake);
 
 				challengeValue = new uint[14];
 				EdwardsCurveMath.Ed448ReduceScalar(ref challengeValue, challenge, challenge.Length);

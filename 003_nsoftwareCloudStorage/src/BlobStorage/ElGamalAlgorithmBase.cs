@@ -58,12 +58,12 @@ namespace BlobStorage
 			
 			ElGamalKeyParameters parameters = new ElGamalKeyParameters();
 			
-			parameters.Prime = CipherFactory.iO(prime);
-			parameters.Generator = CipherFactory.iO(generator);
-			parameters.PublicValue = CipherFactory.iO(publicKey);
+			parameters.Prime = CipherFactory.GetUnsignedBytes(prime);
+			parameters.Generator = CipherFactory.GetUnsignedBytes(generator);
+			parameters.PublicValue = CipherFactory.GetUnsignedBytes(publicKey);
 			
 			if (includePrivate) {
-				parameters.PrivateValue = CipherFactory.iO(this.privateKey);
+				parameters.PrivateValue = CipherFactory.GetUnsignedBytes(this.privateKey);
 			}
 			
 			return parameters;
@@ -75,8 +75,8 @@ namespace BlobStorage
         	if (!(parameters.Prime != null && (modulus = new BigNumber(1, parameters.Prime)).r() != 0 && parameters.Generator != null && parameters.PublicValue != null)) {
         		throw new CryptographicException("Specified ElGamal parameters are invalid.");
         	}
-        	if (enforceKeySize && ! CipherFactory.tj(LegalKeySizesValue, modulus.C())) {
-				CipherFactory.@if(LegalKeySizesValue);
+        	if (enforceKeySize && ! CipherFactory.IsLegalKeySize(LegalKeySizesValue, modulus.C())) {
+				CipherFactory.ThrowInvalidKeySize(LegalKeySizesValue);
 			}
 			KeySizeValue = modulus.C();
 			
@@ -173,7 +173,7 @@ namespace BlobStorage
 			
 			byte[] padded = new byte[length];
 			padded[1] = 2;
-			CipherFactory.A(padded, 2, length - data.Length - 3);
+			CipherFactory.FillRandom(padded, 2, length - data.Length - 3);
 			
 			for (int index = 2; index < length - data.Length - 1; index++) {
 				if (padded[index] == 0) {
@@ -185,10 +185,10 @@ namespace BlobStorage
 			
 			BigNumber message = new BigNumber(1, padded);
 			
-			BigNumber ephemeral = new BigNumber(1, CipherFactory.iP(KeySizeValue - 1));
+			BigNumber ephemeral = new BigNumber(1, CipherFactory.RandomBytes(KeySizeValue - 1));
 			
 			if ( ephemeral.l(prime.X(BigNumber.q)) > 0 ) {
-				ephemeral = new BigNumber(1, CipherFactory.iP(KeySizeValue - 1));
+				ephemeral = new BigNumber(1, CipherFactory.RandomBytes(KeySizeValue - 1));
 			}
 			
 			byte[][] result = new byte[2][];

@@ -256,7 +256,7 @@ namespace BlobStorage
 						{
 							if(!Defaults.AllowWeakAlgorithms)		// Don't support ISO10126 (non-repeatable as output does not include already-determined pad.)
 								throw new MailException(702, "ISO10126 is deprecated.");
-							rand = CipherFactory.iP(this.blockSize);
+							rand = CipherFactory.RandomBytes(this.blockSize);
 						}
 
 						for (int i = inputCount; i < inputCount + paddingBytes; i++) 

@@ -291,7 +291,7 @@ namespace BlobStorage {
 
 			ObjectList query = BuildQuery();
 			ObjectList headers = new ObjectList();
-			string payloadHash = Encoding.ASCII.GetString(CryptoStream.OF(CipherFactory.S("sha-256", data), false));
+			string payloadHash = Encoding.ASCII.GetString(CryptoStream.OF(CipherFactory.HashData("sha-256", data), false));
 			AddPair(headers, "x-amz-content-sha256", payloadHash);
 			if(sessionToken.Length > 0) AddPair(headers, "x-amz-security-token", sessionToken);
 			for(int i = 0; i < RequestHeaders.Count; i++) {

@@ -21,11 +21,11 @@ namespace BlobStorage {
 		}
 	
 		public override void GenerateKey() {
-			p(CipherFactory.iP(KeySizeValue / 8));
+			p(CipherFactory.RandomBytes(KeySizeValue / 8));
 		}
 
 		public override void GenerateIV() {
-			SetIV(CipherFactory.iP(12));
+			SetIV(CipherFactory.RandomBytes(12));
 		}
 
 		public void SetStartCounter(long _aSeq) {

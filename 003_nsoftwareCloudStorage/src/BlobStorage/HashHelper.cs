@@ -294,12 +294,12 @@ namespace BlobStorage
 
 		public static KeyedHashAlgorithm CreateHmac(string hmacName)
 		{
-			return CipherFactory.T(hmacName);
+			return CipherFactory.CreateHmac(hmacName);
 		}
 
 		public static void SetHmacKey(KeyedHashAlgorithm hmac, byte[] key)
 		{
-			CipherFactory.y(hmac, key);
+			CipherFactory.SetHmacKey(hmac, key);
 		}
 	}
 }

@@ -8,7 +8,7 @@ namespace BlobStorage
 	internal sealed class HmacRandomGenerator : RandomNumberGenerator
 	{
 		public HmacRandomGenerator() {
-			this.hash = CipherFactory.D("sha256");
+			this.hash = CipherFactory.CreateHash("sha256");
 			seedLength = 440;
 			entropyLength = 32;
 			nonce = null;
@@ -93,8 +93,8 @@ namespace BlobStorage
 				this.hash.TransformBlock(prefix, 0, 1, null, 0);
 				this.hash.TransformBlock(state, 0, state.Length, null, 0);
 				this.hash.TransformFinalBlock(additionalInput, 0, additionalInput.Length);
-				CipherFactory.Q(this.hash);
-				this.AddInto(state, CipherFactory.Q(this.hash));
+				CipherFactory.GetHash(this.hash);
+				this.AddInto(state, CipherFactory.GetHash(this.hash));
 			}
 			this.HashGen(output);
 			prefix[0] = 3;
@@ -102,7 +102,7 @@ namespace BlobStorage
 			this.hash.TransformBlock(prefix, 0, 1, null, 0);
 			this.hash.TransformFinalBlock(state, 0, state.Length);
 			byte[] counter = new byte[] { (byte) (reseedCounter >> 24), (byte) (reseedCounter >> 16), (byte) (reseedCounter >> 8), (byte) reseedCounter };
-			this.AddInto(state, CipherFactory.Q(this.hash));
+			this.AddInto(state, CipherFactory.GetHash(this.hash));
 			this.AddInto(state, constant);
 			this.AddInto(state, counter);
 			reseedCounter += 1; 
@@ -126,7 +126,7 @@ namespace BlobStorage
 		private void HashGen(byte[] output)
         {
             int length = output.Length;
-            int digestLength = CipherFactory.k(this.hash) / 8;
+            int digestLength = CipherFactory.GetHashSize(this.hash) / 8;
             int blocks = (length + digestLength - 1) / digestLength;
             byte[] data = new byte[state.Length];
             Array.Copy(state, 0, data, 0, state.Length);
@@ -143,7 +143,7 @@ namespace BlobStorage
 		private byte[] DeriveSeed(byte[] first, byte[] second, byte[] third, byte[] fourth)
         {
             byte counter = 1;
-            int digestLength = CipherFactory.k(this.hash) / 8;
+            int digestLength = CipherFactory.GetHashSize(this.hash) / 8;
             int blocks = (seedLength / 8 + digestLength - 1) / digestLength;
             int offset = 0;
             byte[] header = new byte[5];
@@ -162,7 +162,7 @@ namespace BlobStorage
                 if (fourth != null) this.hash.TransformBlock(fourth, 0, fourth.Length, null, 0);
                 int count = digestLength + offset > result.Length ? result.Length - offset : digestLength;
                 this.hash.TransformFinalBlock(Defaults.bbw, 0, 0);
-                Array.Copy(CipherFactory.Q(this.hash), 0, result, offset, count);
+                Array.Copy(CipherFactory.GetHash(this.hash), 0, result, offset, count);
                 offset += count;
                 counter += 1;
             }

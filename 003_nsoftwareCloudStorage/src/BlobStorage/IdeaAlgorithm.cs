@@ -25,11 +25,11 @@ namespace BlobStorage
 		}
 		
 		public override void GenerateKey() {
-			SetKey( CipherFactory.iP(KeySizeValue / 8) );
+			SetKey( CipherFactory.RandomBytes(KeySizeValue / 8) );
 		}
 		
 		public override void GenerateIV() {
-			CO( CipherFactory.iP(BlockSizeValue / 8) );
+			CO( CipherFactory.RandomBytes(BlockSizeValue / 8) );
 		}
 		
 		public override void SetKey(byte[] key) {

@@ -943,11 +943,11 @@ namespace BlobStorage
             if (algorithmOid.Equals("1.2.840.113549.1.12.1.3") ||
                 algorithmOid.Equals("1.2.840.113549.1.12.1.4"))
             {
-              cipher = CipherFactory.G(
+              cipher = CipherFactory.CreateSymmetric(
                 "3des");
-              CipherFactory.U(cipher,
+              CipherFactory.SetPadding(cipher,
                 System.Security.Cryptography.PaddingMode.PKCS7);
-              CipherFactory.o(cipher,
+              CipherFactory.SetMode(cipher,
                 System.Security.Cryptography.CipherMode.CBC);
               transform = cipher.CreateDecryptor(
                 key,ivBytes);
@@ -957,13 +957,13 @@ namespace BlobStorage
             if (algorithmOid.Equals("1.2.840.113549.1.12.1.5") ||
                 algorithmOid.Equals("1.2.840.113549.1.12.1.6"))
             {
-              cipher = CipherFactory.G(
+              cipher = CipherFactory.CreateSymmetric(
                 "rc2");
-              CipherFactory.U(cipher,
+              CipherFactory.SetPadding(cipher,
                 System.Security.Cryptography.PaddingMode.PKCS7);
-              CipherFactory.o(cipher,
+              CipherFactory.SetMode(cipher,
                 System.Security.Cryptography.CipherMode.CBC);
-              CipherFactory.i(cipher,keyBits);
+              CipherFactory.SetKeySize(cipher,keyBits);
               transform = cipher.CreateDecryptor(
                 key,ivBytes);
               return transform.TransformFinalBlock(data,0,data.Length);

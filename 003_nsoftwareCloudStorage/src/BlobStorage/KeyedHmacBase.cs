@@ -60,13 +60,13 @@ namespace BlobStorage
 			innerHash = this.CreateHash(hashName);
 			outerHash = this.CreateHash(hashName);
 			hashing  = false;
-			HashSizeValue = CipherFactory.k(outerHash);
+			HashSizeValue = CipherFactory.GetHashSize(outerHash);
 			HashValue = new byte[HashSizeValue / 8];
 		}
 		
 		protected virtual HashAlgorithm CreateHash(string algorithm)
 		{
-			return CipherFactory.D(algorithm);
+			return CipherFactory.CreateHash(algorithm);
 		} 
 	
         public override byte[] Key {
@@ -141,11 +141,11 @@ namespace BlobStorage
 		{
 			innerHash.TransformFinalBlock(pending, 0, pendingCount);
 			pendingCount = 0;
-			byte[] innerResult = CipherFactory.Q(innerHash);
+			byte[] innerResult = CipherFactory.GetHash(innerHash);
 			outerHash.Initialize();
 			outerHash.TransformBlock(outerPad, 0, blockSize, outerPad, 0);
 			outerHash.TransformFinalBlock(innerResult, 0, innerResult.Length);
-			System.Array.Copy(CipherFactory.Q(outerHash), 0, HashValue, 0, HashSizeValue / 8);
+			System.Array.Copy(CipherFactory.GetHash(outerHash), 0, HashValue, 0, HashSizeValue / 8);
 			return HashValue;
 		}
 	}

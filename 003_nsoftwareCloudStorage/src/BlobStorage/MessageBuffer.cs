@@ -89,7 +89,7 @@ namespace BlobStorage {
 		}
 
 		public void WriteRandomBytes(int count) {
-			WriteBytes(CipherFactory.iP(count));
+			WriteBytes(CipherFactory.RandomBytes(count));
 		}
 	}
 }

@@ -67,13 +67,13 @@ namespace BlobStorage
 
 		public byte[] DeriveKey()
 		{
-			return ComputePbkdf2(CipherFactory.T(GetHashAlgorithmName()), GetPassword(), GetSalt(), GetIterationCount(), GetKeyLength());
+			return ComputePbkdf2(CipherFactory.CreateHmac(GetHashAlgorithmName()), GetPassword(), GetSalt(), GetIterationCount(), GetKeyLength());
 		}
 
 		public byte[] ComputePbkdf2(KeyedHashAlgorithm hmac, byte[] password, byte[] salt, int iterations, int keyBits)
 		{
 			int dklen = keyBits / 8;
-			int hlen = CipherFactory.k((HashAlgorithm)hmac) / 8;
+			int hlen = CipherFactory.GetHashSize((HashAlgorithm)hmac) / 8;
 			pDerivedKey = new byte[dklen];
 			if (dklen > (Math.Pow(2d, 32d) - 1d) * hlen)
 			{
@@ -113,13 +113,13 @@ namespace BlobStorage
 			u[salt.Length + 2] = (byte)((i & 0x0000ff00) >> 8);
 			u[salt.Length + 3] = (byte)(i & 0x000000ff);
 
-			byte[] uc = new byte[CipherFactory.k((HashAlgorithm)hmac) / 8];
+			byte[] uc = new byte[CipherFactory.GetHashSize((HashAlgorithm)hmac) / 8];
 			for (int j = 0; j < c; j++)
 			{
 				hmac.Initialize();
-				CipherFactory.y(hmac, password);
+				CipherFactory.SetHmacKey(hmac, password);
 				hmac.TransformFinalBlock(u, 0, u.Length);
-				u = CipherFactory.Q(hmac);
+				u = CipherFactory.GetHash(hmac);
 				Xor(uc, u);
 			}
 			ThreadUtil.CopyBytes(uc, 0, dest, destOffset, uc.Length);

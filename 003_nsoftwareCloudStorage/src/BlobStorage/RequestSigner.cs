@@ -312,7 +312,7 @@ namespace BlobStorage
 			TextBuffer3 hash = new TextBuffer3();
 			try
 			{
-				hash.m(ByteSlicer.GetDefaultString(StringUtil.Base64Encode(CipherFactory.W("hmacSHA1", key.n(), input.n()))));
+				hash.m(ByteSlicer.GetDefaultString(StringUtil.Base64Encode(CipherFactory.ComputeHmac("hmacSHA1", key.n(), input.n()))));
 			}
 			catch (System.Exception)
 			{
@@ -1119,7 +1119,7 @@ namespace BlobStorage
 			byte[] hash = bbw;
 			try
 			{
-				hash = CipherFactory.S("sha-256", bytes);
+				hash = CipherFactory.HashData("sha-256", bytes);
 			}
 			catch (System.Exception)
 			{
@@ -1139,7 +1139,7 @@ namespace BlobStorage
 			TextBuffer3 hash = new TextBuffer3();
 			try
 			{
-				hash.Q(CipherFactory.W("HMACSHA256", key.n(), data.n()));
+				hash.Q(CipherFactory.ComputeHmac("HMACSHA256", key.n(), data.n()));
 			}
 			catch (System.Exception)
 			{

@@ -12,7 +12,7 @@ namespace BlobStorage
 
 		public void LoadParameters(RSAParameters rsaParameters)
 		{
-			CipherFactory.@is(ref rsaParameters);
+			CipherFactory.NormalizeRsaParameters(ref rsaParameters);
 			rsa = new RSACryptoServiceProvider();
 			rsa.ImportParameters(rsaParameters);
 			this.parameters = rsaParameters;

@@ -181,11 +181,11 @@ namespace BlobStorage
 			switch (HashIndex)
 			{
 				case 2:
-					return CipherFactory.D("SHA384").ComputeHash(p);
+					return CipherFactory.CreateHash("SHA384").ComputeHash(p);
 				case 1:
-					return CipherFactory.D("SHA256").ComputeHash(p);
+					return CipherFactory.CreateHash("SHA256").ComputeHash(p);
 				case 0:
-					return CipherFactory.e("MD5SHA1").ComputeHash(p);
+					return CipherFactory.CreateTlsHash("MD5SHA1").ComputeHash(p);
 				default:
 					throw new MailException(276, "Unsupported TLS version.");
 			}
@@ -234,7 +234,7 @@ namespace BlobStorage
 			else
 			{
 				string hash = HostNameMatcher.SchemeHashName(algorithmToUse);
-				return CipherFactory.D(hash).ComputeHash(buffer.ToArray());
+				return CipherFactory.CreateHash(hash).ComputeHash(buffer.ToArray());
 			}
 		}
 
@@ -317,9 +317,9 @@ namespace BlobStorage
 				{
 					if (!defaultRsaLoaded)
 					{
-						System.Security.Cryptography.AsymmetricAlgorithm algorithm = (System.Security.Cryptography.AsymmetricAlgorithm)CipherFactory.Z("RSA");
-						CipherFactory.c(ref algorithm, 512);
-						defaultRsaParameters = (System.Security.Cryptography.RSAParameters)CipherFactory.e((System.Security.Cryptography.AsymmetricAlgorithm)algorithm, true);
+						System.Security.Cryptography.AsymmetricAlgorithm algorithm = (System.Security.Cryptography.AsymmetricAlgorithm)CipherFactory.CreateAsymmetric("RSA");
+						CipherFactory.SetAsymmetricKeySize(ref algorithm, 512);
+						defaultRsaParameters = (System.Security.Cryptography.RSAParameters)CipherFactory.ExportRsaParameters((System.Security.Cryptography.AsymmetricAlgorithm)algorithm, true);
 						defaultRsaLoaded = true;
 					}
 				}
@@ -363,7 +363,7 @@ namespace BlobStorage
 			byte[] encrypted = null;
 			if (certificate.cN() == 1)
 			{
-				encrypted = CipherFactory.k(GetRsaPublicParameters(certificate), p, false);
+				encrypted = CipherFactory.RsaEncrypt(GetRsaPublicParameters(certificate), p, false);
 				int length = encrypted.Length;
 				if (AtLeastTls10())
 				{
@@ -383,7 +383,7 @@ namespace BlobStorage
 			if (certificate.cN() == 1)
 			{
 				System.Security.Cryptography.RSAParameters rsaParameters = NeedsBigKeyPath() ? LoadDefaultRsaParameters() : GetRsaPrivateParameters(certificate);
-				return StripLeadingZero(CipherFactory.H(rsaParameters, p, false));
+				return StripLeadingZero(CipherFactory.RsaDecrypt(rsaParameters, p, false));
 			}
 			else
 			{
@@ -411,15 +411,15 @@ namespace BlobStorage
 			}
 			else if (p.cN() == 3)
 			{
-				return CipherFactory.r(GetAsymmetricKey(p), u, s, v);
+				return CipherFactory.VerifyHash(GetAsymmetricKey(p), u, s, v);
 			}
 			else if (p.cN() == 4)
 			{
-				return CipherFactory.y(GetAsymmetricKey(p), u, s, "");
+				return CipherFactory.VerifyHash(GetAsymmetricKey(p), u, s, "");
 			}
 			else
 			{
-				return CipherFactory.r(GetDsaPublicParameters(p), u, s, v);
+				return CipherFactory.VerifyHash(GetDsaPublicParameters(p), u, s, v);
 			}
 		}
 
@@ -516,20 +516,20 @@ namespace BlobStorage
 					}
 				}
 
-				return CipherFactory.n(key, p, hashName, false, null, 0, true);
+				return CipherFactory.SignHash(key, p, hashName, false, null, 0, true);
 			}
 			else if (IsTls13() && certificate.cN() == 4)
 			{
-				return CipherFactory.G(GetAsymmetricKey(certificate), p, "");
+				return CipherFactory.SignHash(GetAsymmetricKey(certificate), p, "");
 			}
 			else
 			{
-				byte[] signature = CipherFactory.d(GetDsaPrivateParameters(certificate), p, "SHA1");
+				byte[] signature = CipherFactory.SignHash(GetDsaPrivateParameters(certificate), p, "SHA1");
 				byte[] first = new byte[20];
 				byte[] second = new byte[signature.Length - first.Length];
 				Array.Copy(signature, 0, first, 0, first.Length);
 				Array.Copy(signature, first.Length, second, 0, second.Length);
-				return CipherFactory.to(first, second);
+				return CipherFactory.EncodeDerSignature(first, second);
 			}
 		}
 

@@ -416,14 +416,14 @@ return ac;
 			try {
 				if (hashAlgorithm == null || !k.Equals(hashAlgorithmName)) {
 					if (Defaults.bce) {
-						hashAlgorithm = CipherFactory.D(k);
+						hashAlgorithm = CipherFactory.CreateHash(k);
 					}
 					else
 if (this.UsePlatformHash) {
-						hashAlgorithm = CipherFactory.D(k);
+						hashAlgorithm = CipherFactory.CreateHash(k);
 					}
 					else {
-						hashAlgorithm = CipherFactory.D(k);
+						hashAlgorithm = CipherFactory.CreateHash(k);
 					}
 					hashAlgorithmName = k;
 				} else {
@@ -484,19 +484,19 @@ if (LocalFileState.GetLength() > 0) {
 		protected internal SymmetricAlgorithm CreateSymmetricAlgorithm(int k) {
 			try {
 				switch (k) {
-					case 0: return CipherFactory.G("aes");
-						case 3: return CipherFactory.G("des");
-						case 4: return CipherFactory.G("idea");
-						case 5: SymmetricAlgorithm SymmetricAlgorithm5 = CipherFactory.G("rc2"); CipherFactory.i(SymmetricAlgorithm5, 128); return SymmetricAlgorithm5;
-						case 6: SymmetricAlgorithm SymmetricAlgorithm6 = CipherFactory.G("rc4"); CipherFactory.i(SymmetricAlgorithm6, 2048); return SymmetricAlgorithm6;
-						case 11: return CipherFactory.G("chacha20");
-						case 8: SymmetricAlgorithm SymmetricAlgorithm8 = CipherFactory.G("3des"); CipherFactory.i(SymmetricAlgorithm8, 192); return SymmetricAlgorithm8;
-						case 1: SymmetricAlgorithm SymmetricAlgorithm1 = CipherFactory.G("blowfish"); CipherFactory.i(SymmetricAlgorithm1, 448); return SymmetricAlgorithm1;
-						case 9: return CipherFactory.G("twofish");
-						case 2: return CipherFactory.G("cast5");
-						case 7: return CipherFactory.G("xxtea");
-						case 10: return CipherFactory.G("Rijndael");
-						case 12: return CipherFactory.G("salsa20");
+					case 0: return CipherFactory.CreateSymmetric("aes");
+						case 3: return CipherFactory.CreateSymmetric("des");
+						case 4: return CipherFactory.CreateSymmetric("idea");
+						case 5: SymmetricAlgorithm SymmetricAlgorithm5 = CipherFactory.CreateSymmetric("rc2"); CipherFactory.SetKeySize(SymmetricAlgorithm5, 128); return SymmetricAlgorithm5;
+						case 6: SymmetricAlgorithm SymmetricAlgorithm6 = CipherFactory.CreateSymmetric("rc4"); CipherFactory.SetKeySize(SymmetricAlgorithm6, 2048); return SymmetricAlgorithm6;
+						case 11: return CipherFactory.CreateSymmetric("chacha20");
+						case 8: SymmetricAlgorithm SymmetricAlgorithm8 = CipherFactory.CreateSymmetric("3des"); CipherFactory.SetKeySize(SymmetricAlgorithm8, 192); return SymmetricAlgorithm8;
+						case 1: SymmetricAlgorithm SymmetricAlgorithm1 = CipherFactory.CreateSymmetric("blowfish"); CipherFactory.SetKeySize(SymmetricAlgorithm1, 448); return SymmetricAlgorithm1;
+						case 9: return CipherFactory.CreateSymmetric("twofish");
+						case 2: return CipherFactory.CreateSymmetric("cast5");
+						case 7: return CipherFactory.CreateSymmetric("xxtea");
+						case 10: return CipherFactory.CreateSymmetric("Rijndael");
+						case 12: return CipherFactory.CreateSymmetric("salsa20");
 					default:
 						throw new MailException(601, "Unsupported algorithm");
 				}
@@ -520,8 +520,8 @@ return k1 / 8;
 		async protected internal Task EncryptFileAsync(String k, bool k3, ByteBuffer3 k2, BodyStream k4) {
 			if (k2 == null && Defaults.o(GetLocalFileName()) == 0) { throw new MailException(508, "Must provide either a file or data to encrypt/decrypt."); }
 			SymmetricAlgorithm SymmetricAlgorithm8 = CreateSymmetricAlgorithm(EncryptionAlgorithm);
-			CipherFactory.o(SymmetricAlgorithm8, CipherMode.CBC);
-			CipherFactory.U(SymmetricAlgorithm8, PaddingMode.PKCS7);
+			CipherFactory.SetMode(SymmetricAlgorithm8, CipherMode.CBC);
+			CipherFactory.SetPadding(SymmetricAlgorithm8, PaddingMode.PKCS7);
 			bool bLocalStream = true;
 			bool bDestStream = true;
 			bool bIsAES = ( this.EncryptionAlgorithm == 6 || this.EncryptionAlgorithm == 11 || this.EncryptionAlgorithm == 12 ? true : false ); // RC4, Chacha20, Salsa20
@@ -566,8 +566,8 @@ return k1 / 8;
 			TextBuffer3 bjE = new TextBuffer3();
 			DeriveKeyAndIv(bjC, bjE);
 			try {
-				CipherFactory.P(SymmetricAlgorithm8, bjE.n());
-				CipherFactory.A(SymmetricAlgorithm8, bjC.n());
+				CipherFactory.SetIV(SymmetricAlgorithm8, bjE.n());
+				CipherFactory.SetKey(SymmetricAlgorithm8, bjC.n());
 			} catch (System.Security.Cryptography.CryptographicException) {
 				throw new MailException(2801, "Error when generating Key and IV.");
 			}
@@ -668,8 +668,8 @@ return k1 / 8;
 			}
 			try {
 				SymmetricAlgorithm algorithm = CreateSymmetricAlgorithm(EncryptionAlgorithm);
-				CipherFactory.o(algorithm, CipherMode.CBC);
-				CipherFactory.U(algorithm, PaddingMode.PKCS7);
+				CipherFactory.SetMode(algorithm, CipherMode.CBC);
+				CipherFactory.SetPadding(algorithm, PaddingMode.PKCS7);
 				return algorithm.CreateDecryptor(key.n(), iv.n());
 			} catch (Exception e) {
 				throw new MailException(e.Message);
@@ -695,7 +695,7 @@ return k1 / 8;
 						deriver.SetPassword(EncryptionPassword.T());
 						deriver.DeriveKey(10, keyBytes, ivBytes, false);
 					} else if (EncryptionPasswordKdf == 1) {
-						byte[] salt = CipherFactory.S("sha256", EncryptionPassword.n());
+						byte[] salt = CipherFactory.HashData("sha256", EncryptionPassword.n());
 						byte[] derived = CipherFactory.DerivePbkdf2(1000, "HMACSHA256", EncryptionPassword.n(), salt, keyLength + ivLength);
 						Array.Copy(derived, 0, keyBytes, 0, keyBytes.Length);
 						Array.Copy(derived, keyBytes.Length, ivBytes, 0, ivBytes.Length);

@@ -35,11 +35,11 @@ namespace BlobStorage {
 		}
 
 		public override void GenerateKey() {
-			p(CipherFactory.iP(KeySizeValue/8));
+			p(CipherFactory.RandomBytes(KeySizeValue/8));
 		}
 
 		public override void GenerateIV() {
-			SetIV(CipherFactory.iP(BlockSizeValue/8));
+			SetIV(CipherFactory.RandomBytes(BlockSizeValue/8));
 		}
 
 		public override ICryptoTransform CreateDecryptor(byte[] rgbKey, byte[] rgbIV) {
