@@ -8,67 +8,67 @@ namespace BlobStorage {
 internal sealed class AsymmetricKeyPair {
   private SigningKey key = new SigningKey();
 
-  public bool IsRsa() { return key.T(); }
+  public bool IsRsa() { return key.IsRsa(); }
 
-  public bool IsDsa() { return key.e(); }
+  public bool IsDsa() { return key.IsDsa(); }
 
-  public bool IsEc() { return key.a(); }
+  public bool IsEc() { return key.IsEcdsa(); }
 
-  public bool IsEcdsa() { return key.a(); }
+  public bool IsEcdsa() { return key.IsEcdsa(); }
 
-  public bool IsEdDsa() { return key.r(); }
+  public bool IsEdDsa() { return key.IsEdDsa(); }
 
-  public bool H() { return key.T(); }
+  public bool H() { return key.IsRsa(); }
 
-  public bool S() { return key.e(); }
+  public bool S() { return key.IsDsa(); }
 
-  public bool f() { return key.a(); }
+  public bool f() { return key.IsEcdsa(); }
 
-  public bool HasPrivateKey() { return key.J(); }
+  public bool HasPrivateKey() { return key.HasPrivateKey(); }
 
-  public bool a() { return key.J(); }
+  public bool a() { return key.HasPrivateKey(); }
 
-  public bool IsPublicOnly() { return !key.J(); }
+  public bool IsPublicOnly() { return !key.HasPrivateKey(); }
 
   // key type: 1 RSA, 2 DSA, 3 elliptic curve, 4 EdDSA
   public int KeyType {
-    get { return key.pzs; }
+    get { return key.KeyType; }
   }
 
-  public RSAParameters GetRsaParameters() { return key.o(); }
+  public RSAParameters GetRsaParameters() { return key.GetRsaParameters(); }
 
   public RSAParameters RsaKey {
-    get { return key.o(); }
+    get { return key.GetRsaParameters(); }
   }
 
-  public RSAParameters Q() { return key.n().o(); }
+  public RSAParameters Q() { return key.GetPublicKey().GetRsaParameters(); }
 
-  public RSAParameters W() { return key.U(); }
+  public RSAParameters W() { return key.GetRsaPrivateParameters(); }
 
-  public DSAParameters GetDsaParameters() { return key.V(); }
+  public DSAParameters GetDsaParameters() { return key.GetDsaParameters(); }
 
   public DSAParameters DsaKey {
-    get { return key.V(); }
+    get { return key.GetDsaParameters(); }
   }
 
-  public DSAParameters U() { return key.n().V(); }
+  public DSAParameters U() { return key.GetPublicKey().GetDsaParameters(); }
 
-  public DSAParameters x() { return key.S(); }
+  public DSAParameters x() { return key.GetDsaPrivateParameters(); }
 
   // the elliptic-curve (ECDSA) or EdDSA key
-  public EcPublicParams GetEcKey() { return EcPublicParams.FromKeyParameters(key.K); }
+  public EcPublicParams GetEcKey() { return EcPublicParams.FromKeyParameters(key.EcKey); }
 
   public EcPublicParams EcKey {
     get { return GetEcKey(); }
   }
 
-  public EcPublicParams GetEdKey() { return EcPublicParams.FromKeyParameters(key.K); }
+  public EcPublicParams GetEdKey() { return EcPublicParams.FromKeyParameters(key.EcKey); }
 
   public EcPublicParams EdKey {
     get { return GetEdKey(); }
   }
 
-  public string av() { return key.YY(); }
+  public string av() { return key.GetName(); }
 
   public void SetName(string name) { key.SetName(name); }
 
@@ -77,12 +77,12 @@ internal sealed class AsymmetricKeyPair {
   // the public part alone
   public AsymmetricKeyPair aa() {
     AsymmetricKeyPair pair = new AsymmetricKeyPair();
-    pair.key = key.n();
+    pair.key = key.GetPublicKey();
     return pair;
   }
 
   // same public key
-  public bool CE(AsymmetricKeyPair other) { return other != null && key.B(other.key); }
+  public bool CE(AsymmetricKeyPair other) { return other != null && key.HasSamePublicKey(other.key); }
 
   // PKCS#8, PKCS#1 or SubjectPublicKeyInfo encoding
   internal void LoadDer(byte[] der) { key.LoadDer(der); }

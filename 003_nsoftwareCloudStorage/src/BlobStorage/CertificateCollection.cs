@@ -154,47 +154,47 @@ internal sealed class CertificateCollection {
   }
 
   public bool HasRsaKey() {
-    return GetPrivateKey() != null && GetPrivateKey().T();
+    return GetPrivateKey() != null && GetPrivateKey().IsRsa();
   }
 
   public bool HasDsaKey() {
-    return GetPrivateKey() != null && GetPrivateKey().e();
+    return GetPrivateKey() != null && GetPrivateKey().IsDsa();
   }
 
   public bool HasEcKey() {
-    return GetPrivateKey() != null && GetPrivateKey().a();
+    return GetPrivateKey() != null && GetPrivateKey().IsEcdsa();
   }
 
   public bool HasDhKey() {
-    return GetPrivateKey() != null && GetPrivateKey().J();
+    return GetPrivateKey() != null && GetPrivateKey().HasPrivateKey();
   }
 
   public RSAParameters ExportRsaPrivateParameters() {
     if (!HasRsaKey()) {
       throw new MailProtocolException(288, "Cannot export RSA key.");
     }
-    return GetPrivateKey().U();
+    return GetPrivateKey().GetRsaPrivateParameters();
   }
 
   public RSAParameters ExportRsaParameters() {
     if (!HasRsaKey()) {
       throw new MailProtocolException(288, "Cannot export RSA key.");
     }
-    return GetPrivateKey().o();
+    return GetPrivateKey().GetRsaParameters();
   }
 
   public DSAParameters ExportDsaPrivateParameters() {
     if (!HasDsaKey()) {
       throw new MailProtocolException(288, "Cannot export DSA key.");
     }
-    return GetPrivateKey().S();
+    return GetPrivateKey().GetDsaPrivateParameters();
   }
 
   public DSAParameters ExportDsaParameters() {
     if (!HasDsaKey()) {
       throw new MailProtocolException(288, "Cannot export DSA key.");
     }
-    return GetPrivateKey().V();
+    return GetPrivateKey().GetDsaParameters();
   }
 
   public SigningKey GetPrivateKey() {
@@ -266,7 +266,7 @@ internal sealed class CertificateCollection {
   public void RemoveKey(string name) {
     for (int i = 0; i < entries.Count; i++) {
       CertificateEntry entry = (CertificateEntry) entries[i];
-      if (entry.Key != null && entry.Key.YY().Equals(name)) {
+      if (entry.Key != null && entry.Key.GetName().Equals(name)) {
         entries.RemoveAt(i);
         return;
       }
@@ -276,7 +276,7 @@ internal sealed class CertificateCollection {
   public SigningKey FindKey(string name) {
     for (int i = 0; i < entries.Count; i++) {
       CertificateEntry entry = (CertificateEntry) entries[i];
-      if (entry.Key != null && entry.Key.YY().Equals(name)) {
+      if (entry.Key != null && entry.Key.GetName().Equals(name)) {
         return entry.Key;
       }
     }
@@ -323,10 +323,10 @@ internal sealed class CertificateCollection {
   public bool LinkKeysToCertificates() {
     bool linked = false;
     for (int i = 0; i < entries.Count; i++) {
-      if ((this.EntryAt(i).Key != null) && (this.EntryAt(i).Key.J())) {
-        SigningKey publicKey = this.EntryAt(i).Key.n();
+      if ((this.EntryAt(i).Key != null) && (this.EntryAt(i).Key.HasPrivateKey())) {
+        SigningKey publicKey = this.EntryAt(i).Key.GetPublicKey();
         for (int k = 0; k < entries.Count; k++) {
-          if ((this.EntryAt(k).Certificate != null) && (this.EntryAt(k).Certificate.K.B(publicKey))) {
+          if ((this.EntryAt(k).Certificate != null) && (this.EntryAt(k).Certificate.K.HasSamePublicKey(publicKey))) {
             KeyBinding binding = new KeyBinding();
             binding.Key = this.EntryAt(i).Key;
             binding.Certificate = this.EntryAt(k).Certificate;

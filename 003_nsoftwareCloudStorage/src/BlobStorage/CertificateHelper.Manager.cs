@@ -143,18 +143,18 @@ namespace BlobStorage
 			writer.BeginSequence();
 			writer.AddInteger(new byte[] { 0 });
 			string label;
-			if (key.T())
+			if (key.IsRsa())
 			{
-				RSAParameters rsa = key.U();
+				RSAParameters rsa = key.GetRsaPrivateParameters();
 				foreach (byte[] value in new byte[][] { rsa.Modulus, rsa.Exponent, rsa.D, rsa.P, rsa.Q, rsa.DP, rsa.DQ, rsa.InverseQ })
 				{
 					writer.AddInteger(CipherFactory.ToUnsignedInteger(HashHelper.TrimLeadingZeros(value)));
 				}
 				label = "RSA PRIVATE KEY";
 			}
-			else if (key.e())
+			else if (key.IsDsa())
 			{
-				DSAParameters dsa = key.S();
+				DSAParameters dsa = key.GetDsaPrivateParameters();
 				foreach (byte[] value in new byte[][] { dsa.P, dsa.Q, dsa.G, dsa.Y, dsa.X })
 				{
 					writer.AddInteger(CipherFactory.ToUnsignedInteger(HashHelper.TrimLeadingZeros(value)));

@@ -7,7 +7,7 @@ namespace BlobStorage
         public static SignedCertificate CreateCertificate(SigningKey key, string subject, int serialNumber, int startOffsetDays, int validityDays, CertificateHandle issuer, ObjectList2 extensions, string algorithm)
         {
             string algorithmOid = "";
-            int keyType = issuer == null ? key.pzs : issuer.aZ();
+            int keyType = issuer == null ? key.KeyType : issuer.aZ();
             if (keyType == 1)
             {
                 algorithmOid = GetSignatureAlgorithmOid(algorithm);
@@ -18,11 +18,11 @@ namespace BlobStorage
             }
             else if (keyType == 3)
             {
-                algorithmOid = GetEcdsaSignatureOid(key.K.pkw);
+                algorithmOid = GetEcdsaSignatureOid(key.EcKey.pkw);
             }
             else if (keyType == 4)
             {
-                algorithmOid = key.pzt.Q();
+                algorithmOid = key.EcKey.Q();
             }
             Version2 version = new Version2();
             version.M = 2;
@@ -102,34 +102,34 @@ namespace BlobStorage
             }
             else
             {
-                if (key.T())
+                if (key.IsRsa())
                 {
                     certificate.K.g.K = algorithmOid;
-                    signature = HashHelper.Sign((object)key.o(), toBeSigned, GetHashAlgorithmName(algorithmOid));
+                    signature = HashHelper.Sign((object)key.GetRsaParameters(), toBeSigned, GetHashAlgorithmName(algorithmOid));
                 }
-                else if (key.e())
+                else if (key.IsDsa())
                 {
                     certificate.K.g.K = algorithmOid;
-                    byte[] dsaSignature = HashHelper.Sign((object)key.V(), toBeSigned, "SHA1");
+                    byte[] dsaSignature = HashHelper.Sign((object)key.GetDsaParameters(), toBeSigned, "SHA1");
                     DsaSignatureEncoder dsaEncoder = new DsaSignatureEncoder();
                     dsaEncoder.K.Y = ByteSlicer.T(dsaSignature, 0, dsaSignature.Length / 2);
                     dsaEncoder.Y.Y = ByteSlicer.T(dsaSignature, dsaSignature.Length / 2, dsaSignature.Length / 2);
                     signature = dsaEncoder.c();
                 }
-                else if (key.a())
+                else if (key.IsEcdsa())
                 {
                     certificate.K.g.K = algorithmOid;
-                    byte[] ecdsaSignature = HashHelper.Sign((object)key.I(), toBeSigned, GetEcdsaHashName(algorithmOid));
+                    byte[] ecdsaSignature = HashHelper.Sign((object)key.GetEcKeyObject(), toBeSigned, GetEcdsaHashName(algorithmOid));
                     EcdsaSignatureEncoder ecdsaEncoder = new EcdsaSignatureEncoder();
                     ecdsaEncoder.Y.Y = HashHelper.TrimLeadingZeros(ByteSlicer.T(ecdsaSignature, 0, ecdsaSignature.Length / 2));
                     ecdsaEncoder.o.Y = HashHelper.TrimLeadingZeros(ByteSlicer.T(ecdsaSignature, ecdsaSignature.Length / 2, ecdsaSignature.Length / 2));
                     signature = ecdsaEncoder.c();
                 }
-                else if (key.r())
+                else if (key.IsEdDsa())
                 {
                     certificate.K.g.K = algorithmOid;
                     certificate.K.N.S(false);
-                    signature = HashHelper.Sign((object)key.Q(), toBeSigned, (string)null);
+                    signature = HashHelper.Sign((object)key.EcKey, toBeSigned, (string)null);
                 }
             }
             byte[] bitString = new byte[signature.Length + 1];
@@ -150,47 +150,47 @@ namespace BlobStorage
                 request.b.b.p = true;
                 ((RequestExtensions)request.b.b).n = extensions;
             }
-            if (key.e())
+            if (key.IsDsa())
             {
                 request.n.g.K = "1.2.840.10040.4.3";
                 request.n.N.S(false);
             }
-            if (key.a())
+            if (key.IsEcdsa())
             {
-                request.n.g.K = GetEcdsaSignatureOid(key.K.pkw);
+                request.n.g.K = GetEcdsaSignatureOid(key.EcKey.pkw);
                 request.n.N.S(false);
             }
-            else if (key.r())
+            else if (key.IsEdDsa())
             {
-                request.n.g.K = key.pzt.Q();
+                request.n.g.K = key.EcKey.Q();
                 request.n.N.S(false);
             }
             byte[] requestInfo = request.b.c();
             byte[] signature = null;
             byte[] bitString;
-            if (key.T())
+            if (key.IsRsa())
             {
-                signature = HashHelper.Sign((object)key.q, requestInfo, GetHashAlgorithmName(request.n.g.K));
+                signature = HashHelper.Sign((object)key.RsaKeyObject, requestInfo, GetHashAlgorithmName(request.n.g.K));
             }
-            else if (key.e())
+            else if (key.IsDsa())
             {
-                byte[] dsaSignature = HashHelper.Sign((object)key.t, requestInfo, "SHA1");
+                byte[] dsaSignature = HashHelper.Sign((object)key.DsaKeyObject, requestInfo, "SHA1");
                 DsaSignatureEncoder dsaEncoder = new DsaSignatureEncoder();
                 dsaEncoder.K.Y = ByteSlicer.T(dsaSignature, 0, dsaSignature.Length / 2);
                 dsaEncoder.Y.Y = ByteSlicer.T(dsaSignature, dsaSignature.Length / 2, dsaSignature.Length / 2);
                 signature = dsaEncoder.c();
             }
-            else if (key.a())
+            else if (key.IsEcdsa())
             {
-                byte[] ecdsaSignature = HashHelper.Sign((object)key.K, requestInfo, GetEcdsaHashName(request.n.g.K));
+                byte[] ecdsaSignature = HashHelper.Sign((object)key.EcKey, requestInfo, GetEcdsaHashName(request.n.g.K));
                 EcdsaSignatureEncoder ecdsaEncoder = new EcdsaSignatureEncoder();
                 ecdsaEncoder.Y.Y = HashHelper.TrimLeadingZeros(ByteSlicer.T(ecdsaSignature, 0, ecdsaSignature.Length / 2));
                 ecdsaEncoder.o.Y = HashHelper.TrimLeadingZeros(ByteSlicer.T(ecdsaSignature, ecdsaSignature.Length / 2, ecdsaSignature.Length / 2));
                 signature = ecdsaEncoder.c();
             }
-            else if (key.r())
+            else if (key.IsEdDsa())
             {
-                signature = HashHelper.Sign((object)key.pzt, requestInfo, (string)null);
+                signature = HashHelper.Sign((object)key.EcKey, requestInfo, (string)null);
             }
             bitString = new byte[signature.Length + 1];
             Clock2.T((Array)signature, 0, (Array)bitString, 1, signature.Length);
@@ -280,30 +280,30 @@ namespace BlobStorage
             if (((object)options) == null)
                 options = new SigningOptions();
             options.g.K = algorithm;
-            if (key.T())
+            if (key.IsRsa())
             {
-            	return HashHelper.Sign((object)key.o(), data, GetHashAlgorithmName(algorithm));
+            	return HashHelper.Sign((object)key.GetRsaParameters(), data, GetHashAlgorithmName(algorithm));
             }
-            else if (key.e())
+            else if (key.IsDsa())
             {
-                byte[] signatureBytes = HashHelper.Sign((object)key.V(), data, "SHA1");
+                byte[] signatureBytes = HashHelper.Sign((object)key.GetDsaParameters(), data, "SHA1");
                 DsaSignatureEncoder encoder = new DsaSignatureEncoder();
                 encoder.K.Y = ByteSlicer.T(signatureBytes, 0, signatureBytes.Length / 2);
                 encoder.Y.Y = ByteSlicer.T(signatureBytes, signatureBytes.Length / 2, signatureBytes.Length / 2);
                 return encoder.c();
             }
-            else if (key.a())
+            else if (key.IsEcdsa())
             {
-                byte[] signatureBytes = HashHelper.Sign((object)key.I(), data, GetEcdsaHashName(algorithm));
+                byte[] signatureBytes = HashHelper.Sign((object)key.GetEcKeyObject(), data, GetEcdsaHashName(algorithm));
                 EcdsaSignatureEncoder encoder = new EcdsaSignatureEncoder();
                 encoder.Y.Y = HashHelper.TrimLeadingZeros(ByteSlicer.T(signatureBytes, 0, signatureBytes.Length / 2));
                 encoder.o.Y = HashHelper.TrimLeadingZeros(ByteSlicer.T(signatureBytes, signatureBytes.Length / 2, signatureBytes.Length / 2));
                 return encoder.c();
             }
-            else if (key.r())
+            else if (key.IsEdDsa())
             {
                 options.N.S(false);
-                return HashHelper.Sign((object)key.Q(), data, (string)null);
+                return HashHelper.Sign((object)key.EcKey, data, (string)null);
             }
             else throw new MailProtocolException(202, "Unknown Key type to used to calculate signature");
         }

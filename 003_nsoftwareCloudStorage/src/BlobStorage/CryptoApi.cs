@@ -109,7 +109,7 @@ namespace BlobStorage
 			using (RSACryptoServiceProvider rsa = new RSACryptoServiceProvider(parameters))
 			{
 				rsa.PersistKeyInCsp = true;
-				rsa.ImportParameters(key.U());
+				rsa.ImportParameters(key.GetRsaPrivateParameters());
 			}
 		}
 

@@ -18,36 +18,32 @@ internal class SigningKey : IItemAccessor, IEntryProvider, IContainerProvider, I
   protected string name = "";
   protected object comment = null;
 
-  public bool T() {
+  public bool IsRsa() {
     return keyType == 1;
   }
 
-  public bool e() {
+  public bool IsDsa() {
     return keyType == 2;
   }
 
-  public bool a() {
+  public bool IsEcdsa() {
     return keyType == 3;
   }
 
-  public bool r() {
+  public bool IsEdDsa() {
     return keyType == 4;
-  }
-
-  public bool J() {
-    return hasPrivate;
   }
 
   public bool HasPrivateKey() {
     return hasPrivate;
   }
 
-  public int pzs {
+  public int KeyType {
     get { return keyType; }
   }
 
   // RSA private parameters
-  public RSAParameters U() {
+  public RSAParameters GetRsaPrivateParameters() {
     if (!hasPrivate) {
       throw new MailProtocolException(288, "Cannot export RSA key.");
     }
@@ -55,39 +51,39 @@ internal class SigningKey : IItemAccessor, IEntryProvider, IContainerProvider, I
   }
 
   // RSA parameters as held (with the private part when present)
-  public RSAParameters o() {
+  public RSAParameters GetRsaParameters() {
     return rsaKey;
   }
 
-  public object q {
+  public object RsaKeyObject {
     get { return rsaKey; }
   }
 
-  public DSAParameters S() {
+  public DSAParameters GetDsaPrivateParameters() {
     if (!hasPrivate) {
       throw new MailProtocolException(288, "Cannot export DSA key.");
     }
     return dsaKey;
   }
 
-  public DSAParameters V() {
+  public DSAParameters GetDsaParameters() {
     return dsaKey;
   }
 
-  public object t {
+  public object DsaKeyObject {
     get { return dsaKey; }
   }
 
   // elliptic-curve or EdDSA key (curve, public point, private value)
-  public EdKeyParameters K {
+  public EdKeyParameters EcKey {
     get { return ecKey; }
   }
 
-  public object I() {
+  public object GetEcKeyObject() {
     return ecKey;
   }
 
-  public string YY() {
+  public string GetName() {
     return name;
   }
 
@@ -100,7 +96,7 @@ internal class SigningKey : IItemAccessor, IEntryProvider, IContainerProvider, I
   }
 
   // the public part alone
-  public SigningKey n() {
+  public SigningKey GetPublicKey() {
     SigningKey key = new SigningKey();
     CopyPublicTo(key);
     return key;
@@ -131,7 +127,7 @@ internal class SigningKey : IItemAccessor, IEntryProvider, IContainerProvider, I
   }
 
   // same public key
-  public bool B(SigningKey other) {
+  public bool HasSamePublicKey(SigningKey other) {
     if (other == null || other.keyType != keyType) {
       return false;
     }
@@ -742,12 +738,6 @@ internal class SigningKey : IItemAccessor, IEntryProvider, IContainerProvider, I
   }
 
   // ---- certificate manager: the key's kind
-  public bool IsRsa() { return T(); }
-  public bool IsDsa() { return e(); }
-  public bool IsEllipticCurve() { return a() || r(); }
-
-  // ---- CertificateHelper: an EdDSA key's parameters (pzt, Q)
-  public EdKeyParameters pzt { get { return K; } }
-  public EdKeyParameters Q() { return K; }
+  public bool IsEllipticCurve() { return IsEcdsa() || IsEdDsa(); }
 }
 }

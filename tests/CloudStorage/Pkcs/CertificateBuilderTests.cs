@@ -73,7 +73,7 @@ namespace BackEnd.Tests.CloudStorage.Pkcs
 			// and the store's own PKCS#12 reader reads it back
 			Pkcs12Archive archive = new Pkcs12Archive();
 			archive.LoadPkcs12(pfx, "secret");
-			Assert.True(archive.Certificate.K.B(archive.PrivateKey.n()));
+			Assert.True(archive.Certificate.K.HasSamePublicKey(archive.PrivateKey.GetPublicKey()));
 		}
 
 		[Fact]

@@ -59,8 +59,8 @@ namespace BackEnd.Tests.CloudStorage.Pkcs
 			collection.SelectBySubject("first.example");
 			Assert.Contains("CN=first.example", collection.GetCertificate().t.Subject);
 			Assert.True(collection.HasRsaKey());
-			Assert.True(collection.GetCertificate().K.B(collection.GetPrivateKey().n()));
-			Assert.Equal(collection.GetCertificate().K.o().Modulus, collection.ExportRsaPrivateParameters().Modulus);
+			Assert.True(collection.GetCertificate().K.HasSamePublicKey(collection.GetPrivateKey().GetPublicKey()));
+			Assert.Equal(collection.GetCertificate().K.GetRsaParameters().Modulus, collection.ExportRsaPrivateParameters().Modulus);
 
 			MailProtocolException error = Assert.Throws<MailProtocolException>(() => collection.SelectBySubject("CN=other.example"));
 			Assert.Contains("No certificate in the store matches the given subject.", error.Message);
@@ -75,7 +75,7 @@ namespace BackEnd.Tests.CloudStorage.Pkcs
 
 			Assert.Contains("CN=first.example", collection.GetCertificate().t.Subject);
 			Assert.True(collection.HasRsaKey());
-			Assert.True(collection.GetCertificate().K.B(collection.GetPrivateKey().n()));
+			Assert.True(collection.GetCertificate().K.HasSamePublicKey(collection.GetPrivateKey().GetPublicKey()));
 		}
 	}
 }

@@ -57,17 +57,17 @@ namespace BackEnd.Tests.CloudStorage.Pkcs
 			Assert.Contains("CN=pkcs.example", archive.Certificate.t.Subject);
 			Assert.Equal("store-key", (string)archive.friendlyNames[0]);
 			Assert.NotNull(archive.PrivateKey);
-			Assert.True(archive.PrivateKey.T());
-			Assert.True(archive.PrivateKey.J());
-			Assert.True(archive.Certificate.K.B(archive.PrivateKey.n()));
+			Assert.True(archive.PrivateKey.IsRsa());
+			Assert.True(archive.PrivateKey.HasPrivateKey());
+			Assert.True(archive.Certificate.K.HasSamePublicKey(archive.PrivateKey.GetPublicKey()));
 
 			// the key is the one openssl made: it signs what the certificate's key verifies
 			System.Security.Cryptography.RSA rsa = System.Security.Cryptography.RSA.Create();
-			rsa.ImportParameters(archive.PrivateKey.U());
+			rsa.ImportParameters(archive.PrivateKey.GetRsaPrivateParameters());
 			byte[] data = System.Text.Encoding.ASCII.GetBytes("signed by the store's key");
 			byte[] signature = rsa.SignData(data, System.Security.Cryptography.HashAlgorithmName.SHA256, System.Security.Cryptography.RSASignaturePadding.Pkcs1);
 			System.Security.Cryptography.RSA verifier = System.Security.Cryptography.RSA.Create();
-			verifier.ImportParameters(archive.Certificate.K.o());
+			verifier.ImportParameters(archive.Certificate.K.GetRsaParameters());
 			Assert.True(verifier.VerifyData(data, signature, System.Security.Cryptography.HashAlgorithmName.SHA256, System.Security.Cryptography.RSASignaturePadding.Pkcs1));
 		}
 
@@ -81,9 +81,9 @@ namespace BackEnd.Tests.CloudStorage.Pkcs
 			archive.LoadPkcs12(MakePfx(""), "secret");
 
 			Assert.Contains("CN=curve.example", archive.Certificate.t.Subject);
-			Assert.Equal(keyType, archive.PrivateKey.pzs);
-			Assert.True(archive.PrivateKey.J());
-			Assert.True(archive.Certificate.K.B(archive.PrivateKey.n()));
+			Assert.Equal(keyType, archive.PrivateKey.KeyType);
+			Assert.True(archive.PrivateKey.HasPrivateKey());
+			Assert.True(archive.Certificate.K.HasSamePublicKey(archive.PrivateKey.GetPublicKey()));
 		}
 
 		[Fact]

@@ -190,7 +190,7 @@ namespace BackEnd.Tests.CloudStorage.Pki
 			Assert.IsAssignableFrom<IItemProvider>(stored.cw());
 			SigningKey publicKey = Assert.IsAssignableFrom<SigningKey>(stored.GetPublicKey());
 			Assert.False(publicKey.HasPrivateKey());
-			Assert.Equal(publicKey.o().Modulus, privateKey.U().Modulus);
+			Assert.Equal(publicKey.GetRsaParameters().Modulus, privateKey.GetRsaPrivateParameters().Modulus);
 			Assert.Null(new CertificateHandle(7, this.Pem("leaf.pem"), "", "*").GetPrivateKey());
 			Assert.ThrowsAny<Exception>(() => new CertificateHandle(3, pfx, "wrong", "*"));
 		}
