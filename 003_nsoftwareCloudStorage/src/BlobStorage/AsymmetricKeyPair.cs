@@ -18,15 +18,7 @@ internal sealed class AsymmetricKeyPair {
 
   public bool IsEdDsa() { return key.IsEdDsa(); }
 
-  public bool H() { return key.IsRsa(); }
-
-  public bool S() { return key.IsDsa(); }
-
-  public bool f() { return key.IsEcdsa(); }
-
   public bool HasPrivateKey() { return key.HasPrivateKey(); }
-
-  public bool a() { return key.HasPrivateKey(); }
 
   public bool IsPublicOnly() { return !key.HasPrivateKey(); }
 
@@ -41,9 +33,9 @@ internal sealed class AsymmetricKeyPair {
     get { return key.GetRsaParameters(); }
   }
 
-  public RSAParameters Q() { return key.GetPublicKey().GetRsaParameters(); }
+  public RSAParameters GetRsaPublicParameters() { return key.GetPublicKey().GetRsaParameters(); }
 
-  public RSAParameters W() { return key.GetRsaPrivateParameters(); }
+  public RSAParameters GetRsaPrivateParameters() { return key.GetRsaPrivateParameters(); }
 
   public DSAParameters GetDsaParameters() { return key.GetDsaParameters(); }
 
@@ -51,9 +43,9 @@ internal sealed class AsymmetricKeyPair {
     get { return key.GetDsaParameters(); }
   }
 
-  public DSAParameters U() { return key.GetPublicKey().GetDsaParameters(); }
+  public DSAParameters GetDsaPublicParameters() { return key.GetPublicKey().GetDsaParameters(); }
 
-  public DSAParameters x() { return key.GetDsaPrivateParameters(); }
+  public DSAParameters GetDsaPrivateParameters() { return key.GetDsaPrivateParameters(); }
 
   // the elliptic-curve (ECDSA) or EdDSA key
   public EcPublicParams GetEcKey() { return EcPublicParams.FromKeyParameters(key.EcKey); }
@@ -68,21 +60,21 @@ internal sealed class AsymmetricKeyPair {
     get { return GetEdKey(); }
   }
 
-  public string av() { return key.GetName(); }
+  public string GetName() { return key.GetName(); }
 
   public void SetName(string name) { key.SetName(name); }
 
-  public void Cs(object comment) { key.SetComment(comment); }
+  public void SetComment(object comment) { key.SetComment(comment); }
 
   // the public part alone
-  public AsymmetricKeyPair aa() {
+  public AsymmetricKeyPair GetPublicPair() {
     AsymmetricKeyPair pair = new AsymmetricKeyPair();
     pair.key = key.GetPublicKey();
     return pair;
   }
 
   // same public key
-  public bool CE(AsymmetricKeyPair other) { return other != null && key.HasSamePublicKey(other.key); }
+  public bool HasSamePublicKey(AsymmetricKeyPair other) { return other != null && key.HasSamePublicKey(other.key); }
 
   // PKCS#8, PKCS#1 or SubjectPublicKeyInfo encoding
   internal void LoadDer(byte[] der) { key.LoadDer(der); }

@@ -155,7 +155,7 @@ public static bool ValidatePuttyKey(string text, System.Collections.Hashtable he
 						StoreEntry2 entry = new StoreEntry2();
 						entry.key = key;
 						entry.rawData = StringUtil.Pd(RU(key));
-						entry.key.Cs(StringUtil.Base64Encode(body));
+						entry.key.SetComment(StringUtil.Base64Encode(body));
 						store.AddEntry(entry);
 					} else if (tag.Equals("OPENSSH PRIVATE KEY")) {
 						m(key, body, password);
@@ -178,7 +178,7 @@ public static bool ValidatePuttyKey(string text, System.Collections.Hashtable he
 						StoreEntry2 entry = new StoreEntry2();
 						entry.key = key;
 						entry.rawData = StringUtil.Pd(RU(key));
-						entry.key.Cs(StringUtil.Base64Encode(body));
+						entry.key.SetComment(StringUtil.Base64Encode(body));
 						store.AddEntry(entry);
 					} else {
 						string cipherName = null;
@@ -221,7 +221,7 @@ public static bool ValidatePuttyKey(string text, System.Collections.Hashtable he
 							StoreEntry2 entry = new StoreEntry2();
 							entry.key = key;
 							entry.rawData = StringUtil.Pd(RU(key));
-							entry.key.Cs(StringUtil.Base64Encode(body));
+							entry.key.SetComment(StringUtil.Base64Encode(body));
 							store.AddEntry(entry);
 						} else if (tag.Equals("DSA PUBLIC KEY")) {
 							Yc(key, ByteSlicer.GetDefaultString(ByteSlicer.ToPem(body, "DSA PUBLIC KEY")));
@@ -229,7 +229,7 @@ public static bool ValidatePuttyKey(string text, System.Collections.Hashtable he
 							StoreEntry2 entry = new StoreEntry2();
 							entry.key = key;
 							entry.rawData = StringUtil.Pd(RU(key));
-							entry.key.Cs(StringUtil.Base64Encode(body));
+							entry.key.SetComment(StringUtil.Base64Encode(body));
 							store.AddEntry(entry);
 						} else if (tag.Equals("EC PUBLIC KEY")) {
 							Yc(key, ByteSlicer.GetDefaultString(ByteSlicer.ToPem(body, "EC PUBLIC KEY")));
@@ -237,7 +237,7 @@ public static bool ValidatePuttyKey(string text, System.Collections.Hashtable he
 							StoreEntry2 entry = new StoreEntry2();
 							entry.key = key;
 							entry.rawData = StringUtil.Pd(RU(key));
-							entry.key.Cs(StringUtil.Base64Encode(body));
+							entry.key.SetComment(StringUtil.Base64Encode(body));
 							store.AddEntry(entry);
 						} else if (tag.Equals("SECURITY KEY")) {
 							EcdsaEntry securityKey = new EcdsaEntry();
@@ -386,7 +386,7 @@ public static bool ValidatePuttyKey(string text, System.Collections.Hashtable he
 						entry.key = key;
 						entry.rawData = StringUtil.Pd(RU(key));
 						string[] parts = StringUtil.SplitParts(text, " ", true, false);
-						if (parts.Length >= 2) entry.key.Cs(StringUtil.Pd(parts[1]));
+						if (parts.Length >= 2) entry.key.SetComment(StringUtil.Pd(parts[1]));
 						store.AddEntry(entry);
 						if (log != null) log.a("Successfully parsed ASCII input data as OpenSSH public key.\r\n");
 					}

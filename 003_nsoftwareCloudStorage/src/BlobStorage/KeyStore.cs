@@ -364,53 +364,53 @@ namespace BlobStorage
     /**************************************************/
     public bool HasRsaKey()
     {
-      return this.GetKey() != null && this.GetKey().H();
+      return this.GetKey() != null && this.GetKey().IsRsa();
     }
 
     /**************************************************/
     public bool HasDsaKey()
     {
-      return this.GetKey() != null && this.GetKey().S();
+      return this.GetKey() != null && this.GetKey().IsDsa();
     }
 
     /**************************************************/
     public bool HasEcdsaKey()
     {
-      return this.GetKey() != null && this.GetKey().f();
+      return this.GetKey() != null && this.GetKey().IsEc();
     }
 
     /**************************************************/
     public bool HasEcKey()
     {
-      return this.GetKey() != null && this.GetKey().a();
+      return this.GetKey() != null && this.GetKey().HasPrivateKey();
     }
 
     /**************************************************/
     public System.Security.Cryptography.RSAParameters ExportRsaPublic()
     {
       if (!HasRsaKey()) throw new MailException(288,"Cannot export RSA key.");
-      return this.GetKey().Q();
+      return this.GetKey().GetRsaPublicParameters();
     }
 
     /**************************************************/
     public System.Security.Cryptography.RSAParameters ExportRsaPrivate()
     {
       if (!HasRsaKey()) throw new MailException(288,"Cannot export RSA key.");
-      return this.GetKey().W();
+      return this.GetKey().GetRsaPrivateParameters();
     }
 
     /**************************************************/
     public System.Security.Cryptography.DSAParameters ExportDsaPrivate()
     {
       if (!this.HasDsaKey()) throw new MailException(288,"Cannot export DSA key.");
-      return this.GetKey().x();
+      return this.GetKey().GetDsaPrivateParameters();
     }
 
     /**************************************************/
     public System.Security.Cryptography.DSAParameters ExportDsaPublic()
     {
       if (!this.HasDsaKey()) throw new MailException(288,"Cannot export DSA key.");
-      return this.GetKey().U();
+      return this.GetKey().GetDsaPublicParameters();
     }
 
     /**************************************************/
@@ -506,7 +506,7 @@ namespace BlobStorage
       for (int index = 0; index < this.entries.Count; index++)
       {
         StoreEntry2 entry = (StoreEntry2)this.entries[index];
-        if (entry.key != null && entry.key.av().Equals(name))
+        if (entry.key != null && entry.key.GetName().Equals(name))
         {
           this.entries.RemoveAt(index);
           return;
@@ -520,7 +520,7 @@ namespace BlobStorage
       for (int index = 0; index < this.entries.Count; index++)
       {
         StoreEntry2 entry = (StoreEntry2)this.entries[index];
-        if (entry.key != null && entry.key.av().Equals(name)) return entry.key;
+        if (entry.key != null && entry.key.GetName().Equals(name)) return entry.key;
       }
 
       return null;
@@ -591,13 +591,13 @@ namespace BlobStorage
       bool linked = false;
       for (int keyIndex = 0; keyIndex < this.entries.Count; keyIndex++)
       {
-        if (this.GetEntry(keyIndex).key != null && this.GetEntry(keyIndex).key.a())
+        if (this.GetEntry(keyIndex).key != null && this.GetEntry(keyIndex).key.HasPrivateKey())
         {
-          AsymmetricKeyPair publicKey = this.GetEntry(keyIndex).key.aa();
+          AsymmetricKeyPair publicKey = this.GetEntry(keyIndex).key.GetPublicPair();
           for (int certIndex = 0; certIndex < this.entries.Count; certIndex++)
           {
             if (this.GetEntry(certIndex).certificate != null && this.GetEntry(
-              certIndex).certificate.v.CE(publicKey))
+              certIndex).certificate.v.HasSamePublicKey(publicKey))
             {
               KeyCertificatePair pair = new KeyCertificatePair();
               pair.key = this.GetEntry(keyIndex).key;
