@@ -10,7 +10,7 @@ namespace BlobStorage
 	internal sealed class BigNumber
 	{
 		// one
-		public static readonly BigNumber q = new BigNumber(BigInteger.One);
+		public static readonly BigNumber One = new BigNumber(BigInteger.One);
 
 		private readonly BigInteger value;
 
@@ -99,39 +99,39 @@ namespace BlobStorage
 		}
 
 		// this^exponent mod modulus
-		public BigNumber p(BigNumber exponent, BigNumber modulus)
+		public BigNumber ModPow(BigNumber exponent, BigNumber modulus)
 		{
 			BigInteger result = BigInteger.ModPow(this.value, exponent.value, modulus.value);
 			return new BigNumber(result.Sign < 0 ? result + modulus.value : result);
 		}
 
 		// this - other
-		public BigNumber X(BigNumber other)
+		public BigNumber Subtract(BigNumber other)
 		{
 			return new BigNumber(this.value - other.value);
 		}
 
 		// this * other
-		public BigNumber P(BigNumber other)
+		public BigNumber Multiply(BigNumber other)
 		{
 			return new BigNumber(this.value * other.value);
 		}
 
 		// this mod modulus (never negative)
-		public BigNumber U(BigNumber modulus)
+		public BigNumber Mod(BigNumber modulus)
 		{
 			BigInteger result = BigInteger.Remainder(this.value, modulus.value);
 			return new BigNumber(result.Sign < 0 ? result + modulus.value : result);
 		}
 
 		// compare: -1, 0, 1
-		public int l(BigNumber other)
+		public int CompareTo(BigNumber other)
 		{
 			return this.value.CompareTo(other.value);
 		}
 
 		// number of bits, sign left out
-		public int C()
+		public int BitLength()
 		{
 			BigInteger magnitude = BigInteger.Abs(this.value);
 			int bits = 0;
@@ -144,13 +144,13 @@ namespace BlobStorage
 		}
 
 		// the low 32 bits as an int
-		public int r()
+		public int IntValue()
 		{
 			return (int)(uint)(BigInteger.Abs(this.value) & uint.MaxValue) * (this.value.Sign < 0 ? -1 : 1);
 		}
 
 		// the magnitude, big-endian, without leading zero bytes
-		public byte[] K()
+		public byte[] ToUnsignedByteArray()
 		{
 			byte[] little = BigInteger.Abs(this.value).ToByteArray();
 			int length = little.Length;
@@ -173,12 +173,6 @@ namespace BlobStorage
 				result[i] = little[little.Length - 1 - i];
 			}
 			return result;
-		}
-
-		// ---- CertificateHelper: the INTEGER content of the number (two's complement, shortest)
-		public byte[] J()
-		{
-			return this.ToByteArray();
 		}
 	}
 }

@@ -10,14 +10,14 @@ namespace BlobStorage
 		{
 			BigNumber[] pair = new BigNumber[2];
 			pair[0] = new BigNumber(1, HashHelper.GetRandomBytes(keyBits / 8));
-			pair[1] = generator.p(pair[0], modulus);
+			pair[1] = generator.ModPow(pair[0], modulus);
 			return pair;
 		}
 
 		// value^exponent mod modulus, unsigned big-endian
 		public static byte[] N(BigNumber value, BigNumber exponent, BigNumber modulus, BigNumber auxiliary)
 		{
-			return value.p(exponent, modulus).K();
+			return value.ModPow(exponent, modulus).ToUnsignedByteArray();
 		}
 	}
 }

@@ -28,7 +28,7 @@ namespace BlobStorage
             version.M = 2;
             SignedCertificate certificate = new SignedCertificate();
             certificate.a.t.l = version;
-            certificate.a.a.Y = new BigNumber(1, ByteSlicer.IntToBytes(serialNumber)).J();
+            certificate.a.a.Y = new BigNumber(1, ByteSlicer.IntToBytes(serialNumber)).ToByteArray();
             if (issuer == null)
             {
                 certificate.a.N.K = T(subject);

@@ -39,7 +39,7 @@ namespace BlobStorage
 		// the unsigned big-endian bytes of a number
 		public static byte[] GetUnsignedBytes(BigNumber number)
 		{
-			return number.K();
+			return number.ToUnsignedByteArray();
 		}
 
 		// whether size is one of the legal key sizes

@@ -72,13 +72,13 @@ namespace BlobStorage
 		public override void ImportKey(ElGamalKeyParameters parameters)
         {
         	BigNumber modulus = null;
-        	if (!(parameters.Prime != null && (modulus = new BigNumber(1, parameters.Prime)).r() != 0 && parameters.Generator != null && parameters.PublicValue != null)) {
+        	if (!(parameters.Prime != null && (modulus = new BigNumber(1, parameters.Prime)).IntValue() != 0 && parameters.Generator != null && parameters.PublicValue != null)) {
         		throw new CryptographicException("Specified ElGamal parameters are invalid.");
         	}
-        	if (enforceKeySize && ! CipherFactory.IsLegalKeySize(LegalKeySizesValue, modulus.C())) {
+        	if (enforceKeySize && ! CipherFactory.IsLegalKeySize(LegalKeySizesValue, modulus.BitLength())) {
 				CipherFactory.ThrowInvalidKeySize(LegalKeySizesValue);
 			}
-			KeySizeValue = modulus.C();
+			KeySizeValue = modulus.BitLength();
 			
 			prime = modulus;
 			generator = new BigNumber(1, parameters.Generator);
@@ -121,15 +121,15 @@ namespace BlobStorage
 				throw new CryptographicException("Cannot decrypt without a private key.");
 			}
 			
-			int length = (prime.C() + 7) / 8;
+			int length = (prime.BitLength() + 7) / 8;
 			
 			BigNumber first = new BigNumber(1, data[0]);
 			BigNumber second = new BigNumber(1, data[1]);
 			
-			BigNumber plain = first.p(prime.X(BigNumber.q).X(this.privateKey), prime);
-			plain = plain.P(second).U(prime);
+			BigNumber plain = first.ModPow(prime.Subtract(BigNumber.One).Subtract(this.privateKey), prime);
+			plain = plain.Multiply(second).Mod(prime);
 			
-			byte[] padded = plain.K();
+			byte[] padded = plain.ToUnsignedByteArray();
 			if (padded.Length > length) {
 				throw new CryptographicException("Invalid cipher text length.");
 			}
@@ -165,7 +165,7 @@ namespace BlobStorage
 				throw new CryptographicException("ElGamal parameters not set.");
 			}
 			
-			int length = (prime.C() + 7) / 8;
+			int length = (prime.BitLength() + 7) / 8;
 			
 			if (data.Length > length - 11) {
 				throw new CryptographicException("Message too long.");
@@ -187,16 +187,16 @@ namespace BlobStorage
 			
 			BigNumber ephemeral = new BigNumber(1, CipherFactory.RandomBytes(KeySizeValue - 1));
 			
-			if ( ephemeral.l(prime.X(BigNumber.q)) > 0 ) {
+			if ( ephemeral.CompareTo(prime.Subtract(BigNumber.One)) > 0 ) {
 				ephemeral = new BigNumber(1, CipherFactory.RandomBytes(KeySizeValue - 1));
 			}
 			
 			byte[][] result = new byte[2][];
 			
-			result[0] = generator.p(ephemeral, prime).K();
+			result[0] = generator.ModPow(ephemeral, prime).ToUnsignedByteArray();
 			
-			BigNumber shared = publicKey.p(ephemeral, prime);
-			result[1] = message.P(shared).U(prime).K();
+			BigNumber shared = publicKey.ModPow(ephemeral, prime);
+			result[1] = message.Multiply(shared).Mod(prime).ToUnsignedByteArray();
 			
 			return result;
 		}
@@ -217,16 +217,16 @@ namespace BlobStorage
 			do {
 				generator = new BigNumber(KeySizeValue / 2, random);
 				
-				BigNumber squareCheck = generator.p(new BigNumber(1, new byte[] { 2 }), prime);
-				BigNumber orderCheck = generator.p(order, prime);
-				weak = squareCheck.r() == 1 || orderCheck.r() == 1;
+				BigNumber squareCheck = generator.ModPow(new BigNumber(1, new byte[] { 2 }), prime);
+				BigNumber orderCheck = generator.ModPow(order, prime);
+				weak = squareCheck.IntValue() == 1 || orderCheck.IntValue() == 1;
 			} while (weak);
 			
 			do {
 				this.privateKey = new BigNumber(KeySizeValue, random);
-			} while (!(this.privateKey.l(prime.X(BigNumber.q)) < 0));
+			} while (!(this.privateKey.CompareTo(prime.Subtract(BigNumber.One)) < 0));
 
-			publicKey = generator.p(this.privateKey, prime);
+			publicKey = generator.ModPow(this.privateKey, prime);
 		}
 		
 		private int GetExponentBits(int keySize) {

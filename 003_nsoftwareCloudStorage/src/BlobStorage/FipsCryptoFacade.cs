@@ -346,7 +346,7 @@ namespace BlobStorage
 			{
 				BigNumber[] material = new BigNumber[2];
 				material[0] = new BigNumber(1, GenerateRandomBytes(keyBits / 8));
-				material[1] = generator.p(material[0], modulus);
+				material[1] = generator.ModPow(material[0], modulus);
 				return material;
 			}
 		}
@@ -359,7 +359,7 @@ namespace BlobStorage
 			}
 			else
 			{
-				return value.p(exponent, modulus);
+				return value.ModPow(exponent, modulus);
 			}
 		}
 

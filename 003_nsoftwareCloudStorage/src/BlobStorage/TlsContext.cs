@@ -104,7 +104,7 @@ namespace BlobStorage
 						rsaParameters = GetRsaPrivateParameters(Certificate);
 					}
 
-					return (new BigNumber(1, rsaParameters.Modulus)).C();
+					return (new BigNumber(1, rsaParameters.Modulus)).BitLength();
 				}
 				catch (System.Exception)
 				{
@@ -290,7 +290,7 @@ namespace BlobStorage
 					{
 						System.Security.Cryptography.RSAParameters rsaParameters = GetRsaPrivateParameters(Certificate);
 
-						return (new BigNumber(1, rsaParameters.Modulus)).C() > 512;
+						return (new BigNumber(1, rsaParameters.Modulus)).BitLength() > 512;
 					}
 					catch (System.Security.Cryptography.CryptographicException)
 					{
@@ -642,7 +642,7 @@ namespace BlobStorage
 				return null;
 			}
 			else
-				return StripLeadingZero(new BigNumber(1, p.K()).K());
+				return StripLeadingZero(new BigNumber(1, p.ToUnsignedByteArray()).ToUnsignedByteArray());
 		}
 
 		public static byte[] StripLeadingZero(byte[] p)
