@@ -104,7 +104,7 @@ pair.Key.SetDsa(dsa.ExportParameters(true), true);
 else {
 int curve = name.Equals("ECDSA_P256") ? 0 : name.Equals("ECDSA_P384") ? 1 : name.Equals("ECDSA_P521") ? 2 : name.Equals("ED25519") ? 3 : name.Equals("ED448") ? 4 : -1;
 if (curve < 0) throw new MailException(202, "Unsupported key algorithm: " + algorithm);
-pair.Key.SetCurveKey(EdKeyParameters.Bc(curve), true);
+pair.Key.SetCurveKey(EdKeyParameters.Generate(curve), true);
 }
 return pair;
 }

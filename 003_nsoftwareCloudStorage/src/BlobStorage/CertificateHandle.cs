@@ -268,16 +268,16 @@ namespace BlobStorage
 			EdKeyParameters key = new EdKeyParameters();
 			byte[] parameters = this.certificate.PublicKey.EncodedParameters.RawData;
 			string curve = BitConverter.ToString(parameters);
-			key.pkw = curve == "06-08-2A-86-48-CE-3D-03-01-07" ? 0 : (curve == "06-05-2B-81-04-00-22" ? 1 : (curve == "06-05-2B-81-04-00-23" ? 2 : -1));
+			key.CurveId = curve == "06-08-2A-86-48-CE-3D-03-01-07" ? 0 : (curve == "06-05-2B-81-04-00-22" ? 1 : (curve == "06-05-2B-81-04-00-23" ? 2 : -1));
 			key.Point = this.certificate.PublicKey.EncodedKeyValue.RawData;
 			if (key.Point.Length > 1 && key.Point[0] == 4)
 			{
 				// the uncompressed point's coordinates, as EdwardsDsa's ECDSA takes them
 				int size = (key.Point.Length - 1) / 2;
-				key.O = new byte[size];
-				key.A = new byte[size];
-				Array.Copy(key.Point, 1, key.O, 0, size);
-				Array.Copy(key.Point, 1 + size, key.A, 0, size);
+				key.PointX = new byte[size];
+				key.PointY = new byte[size];
+				Array.Copy(key.Point, 1, key.PointX, 0, size);
+				Array.Copy(key.Point, 1 + size, key.PointY, 0, size);
 			}
 			return key;
 		}
@@ -286,7 +286,7 @@ namespace BlobStorage
 		{
 			if (this.aZ() == 3)
 			{
-				EcCurve curve = EcCurve.ForGroup(TlsEcdhKeyExchange.vM(this.GetEcPublicKey().pkw));
+				EcCurve curve = EcCurve.ForGroup(TlsEcdhKeyExchange.vM(this.GetEcPublicKey().CurveId));
 				return curve == null ? 0 : curve.Size * 8;
 			}
 			return this.certificate.PublicKey.Key.KeySize;
@@ -296,7 +296,7 @@ namespace BlobStorage
 		internal bool VerifyEcdsa(byte[] hash, byte[] signature)
 		{
 			EdKeyParameters key = this.GetEcPublicKey();
-			EcCurve curve = EcCurve.ForGroup(TlsEcdhKeyExchange.vM(key.pkw));
+			EcCurve curve = EcCurve.ForGroup(TlsEcdhKeyExchange.vM(key.CurveId));
 			if (curve == null || signature.Length < 8 || signature[0] != 0x30)
 			{
 				return false;

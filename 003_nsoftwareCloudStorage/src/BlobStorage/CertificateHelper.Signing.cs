@@ -18,11 +18,11 @@ namespace BlobStorage
             }
             else if (keyType == 3)
             {
-                algorithmOid = GetEcdsaSignatureOid(key.EcKey.pkw);
+                algorithmOid = GetEcdsaSignatureOid(key.EcKey.CurveId);
             }
             else if (keyType == 4)
             {
-                algorithmOid = key.EcKey.Q();
+                algorithmOid = key.EcKey.GetSignatureAlgorithmOid();
             }
             Version2 version = new Version2();
             version.M = 2;
@@ -157,12 +157,12 @@ namespace BlobStorage
             }
             if (key.IsEcdsa())
             {
-                request.n.g.K = GetEcdsaSignatureOid(key.EcKey.pkw);
+                request.n.g.K = GetEcdsaSignatureOid(key.EcKey.CurveId);
                 request.n.N.S(false);
             }
             else if (key.IsEdDsa())
             {
-                request.n.g.K = key.EcKey.Q();
+                request.n.g.K = key.EcKey.GetSignatureAlgorithmOid();
                 request.n.N.S(false);
             }
             byte[] requestInfo = request.b.c();

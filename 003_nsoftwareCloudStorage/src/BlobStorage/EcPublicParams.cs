@@ -19,51 +19,51 @@ namespace BlobStorage
 		private EdKeyParameters ToKey()
 		{
 			EdKeyParameters key = new EdKeyParameters();
-			key.pkw = this.M;
-			key.N = this.fkz;
-			key.s = this.fla;
-			key.O = this.E;
-			key.A = this.fky;
-			key.pkv = this.fkx;
+			key.CurveId = this.M;
+			key.PublicKey = this.fkz;
+			key.PrivateKey = this.fla;
+			key.PointX = this.E;
+			key.PointY = this.fky;
+			key.PrivateValue = this.fkx;
 			return key;
 		}
 
 		private void FromKey(EdKeyParameters key)
 		{
-			this.M = key.pkw;
-			this.fkz = key.N;
-			this.fla = key.s;
-			this.E = key.O;
-			this.fky = key.A;
-			this.fkx = key.pkv;
+			this.M = key.CurveId;
+			this.fkz = key.PublicKey;
+			this.fla = key.PrivateKey;
+			this.E = key.PointX;
+			this.fky = key.PointY;
+			this.fkx = key.PrivateValue;
 		}
 
 		// Ed25519, Ed448, X25519, X448
-		public bool QT() { return this.ToKey().o(); }
-		public bool Z() { return this.ToKey().U(); }
-		public bool k() { return this.ToKey().W(); }
-		public bool y() { return this.ToKey().J(); }
+		public bool QT() { return this.ToKey().IsEd25519(); }
+		public bool Z() { return this.ToKey().IsEd448(); }
+		public bool k() { return this.ToKey().IsX25519(); }
+		public bool y() { return this.ToKey().IsX448(); }
 
 		// an EdDSA key
-		public bool QQ() { return this.ToKey().Z(); }
+		public bool QQ() { return this.ToKey().IsEdDsa(); }
 
 		// length of the public key of an Edwards / Montgomery curve
-		public int P() { return this.ToKey().n(); }
+		public int P() { return this.ToKey().GetPublicKeyLength(); }
 
 		// the parameters of an ECDSA curve, null for the others
 		public EcdsaCurveParameters x() { return EcdsaCurveParameters.ForCurve(this.M); }
 
 		// whether the key has its public part
-		public bool e() { return this.ToKey().P(); }
+		public bool e() { return this.ToKey().HasPublicKey(); }
 
 		// whether the key is one of its curve (see EdKeyParameters.G(bool))
-		public bool x(bool strict) { return this.ToKey().G(strict); }
+		public bool x(bool strict) { return this.ToKey().IsValid(strict); }
 
 		// copy of source's key, the private part only when includePrivate
 		public void T(EcPublicParams source, bool includePrivate)
 		{
 			EdKeyParameters key = new EdKeyParameters();
-			key.a(source.ToKey(), includePrivate);
+			key.CopyFrom(source.ToKey(), includePrivate);
 			this.FromKey(key);
 		}
 
@@ -71,7 +71,7 @@ namespace BlobStorage
 		public static EcPublicParams QQ(int curve)
 		{
 			EcPublicParams key = new EcPublicParams();
-			key.FromKey(EdKeyParameters.Bc(curve));
+			key.FromKey(EdKeyParameters.Generate(curve));
 			return key;
 		}
 
@@ -79,15 +79,15 @@ namespace BlobStorage
 		public void n(string oid)
 		{
 			EdKeyParameters key = this.ToKey();
-			key.I(oid);
-			this.M = key.pkw;
+			key.SetCurve(oid);
+			this.M = key.CurveId;
 		}
 
 		// the public key of the private one (KeyStore.cs)
 		public void L()
 		{
 			EdKeyParameters key = this.ToKey();
-			key.G();
+			key.ComputePublicKey();
 			this.FromKey(key);
 		}
 

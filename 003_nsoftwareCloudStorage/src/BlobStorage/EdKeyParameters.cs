@@ -5,83 +5,83 @@ namespace BlobStorage
 	/// </summary>
 	internal sealed class EdKeyParameters
 	{
-		public int pkw = 0;     // curve id (0 secp256r1, 1 secp384r1, 2 secp521r1, 3 Ed25519, ...)
+		public int CurveId = 0;     // curve id (0 secp256r1, 1 secp384r1, 2 secp521r1, 3 Ed25519, ...)
 		internal byte[] Point = ProviderBase.EmptyBytes;
 
 		internal int Group
 		{
-			get { return TlsEcdhKeyExchange.vM(this.pkw); }
+			get { return TlsEcdhKeyExchange.vM(this.CurveId); }
 		}
 
 		// --- EdwardsDsa: the key of a curve id (0 secp256r1, 1 secp384r1, 2 secp521r1, 3 Ed25519,
-		// 4 Ed448, 5 X25519, 6 X448): N the public key (Edwards / Montgomery curves), s the private key;
-		// O, A the public point and pkv the private value of the ECDSA curves (big-endian bytes) ---
-		public byte[] N;
-		public byte[] s;
-		public byte[] O;
-		public byte[] A;
-		public byte[] pkv;
+		// 4 Ed448, 5 X25519, 6 X448): the public key and private key of the Edwards / Montgomery curves;
+		// the public point and the private value of the ECDSA curves (big-endian bytes) ---
+		public byte[] PublicKey;
+		public byte[] PrivateKey;
+		public byte[] PointX;
+		public byte[] PointY;
+		public byte[] PrivateValue;
 
 		// Ed25519, Ed448, X25519, X448
-		public bool o() { return this.pkw == 3; }
-		public bool U() { return this.pkw == 4; }
-		public bool W() { return this.pkw == 5; }
-		public bool J() { return this.pkw == 6; }
+		public bool IsEd25519() { return this.CurveId == 3; }
+		public bool IsEd448() { return this.CurveId == 4; }
+		public bool IsX25519() { return this.CurveId == 5; }
+		public bool IsX448() { return this.CurveId == 6; }
 
 		// an EdDSA key
-		public bool Z() { return this.o() || this.U(); }
+		public bool IsEdDsa() { return this.IsEd25519() || this.IsEd448(); }
 
 		// length of the public key of an Edwards / Montgomery curve
-		public int n()
+		public int GetPublicKeyLength()
 		{
-			return this.o() || this.W() ? 32 : this.U() ? 57 : this.J() ? 56 : 0;
+			return this.IsEd25519() || this.IsX25519() ? 32 : this.IsEd448() ? 57 : this.IsX448() ? 56 : 0;
 		}
 
 		// the parameters of an ECDSA curve, null for the others
-		public EdCurveParameters k()
+		public EdCurveParameters GetCurveParameters()
 		{
-			return EdCurveParameters.ForCurve(this.pkw);
+			return EdCurveParameters.ForCurve(this.CurveId);
 		}
 
 		// the curve of a key algorithm or curve OID
-		public void I(string oid)
+		public void SetCurve(string oid)
 		{
 			switch (oid)
 			{
-			case "1.2.840.10045.3.1.7": this.pkw = 0; break;
-			case "1.3.132.0.34": this.pkw = 1; break;
-			case "1.3.132.0.35": this.pkw = 2; break;
-			case "1.3.101.112": this.pkw = 3; break;
-			case "1.3.101.113": this.pkw = 4; break;
-			case "1.3.101.110": this.pkw = 5; break;
-			case "1.3.101.111": this.pkw = 6; break;
+			case "1.2.840.10045.3.1.7": this.CurveId = 0; break;
+			case "1.3.132.0.34": this.CurveId = 1; break;
+			case "1.3.132.0.35": this.CurveId = 2; break;
+			case "1.3.101.112": this.CurveId = 3; break;
+			case "1.3.101.113": this.CurveId = 4; break;
+			case "1.3.101.110": this.CurveId = 5; break;
+			case "1.3.101.111": this.CurveId = 6; break;
 			default: throw new System.Security.Cryptography.CryptographicException("Unsupported curve: " + oid);
 			}
 		}
 
 		// whether the key has its public part
-		public bool P()
+		public bool HasPublicKey()
 		{
-			return (this.N != null && this.N.Length > 0) || (this.O != null && this.O.Length > 0);
+			return (this.PublicKey != null && this.PublicKey.Length > 0) || (this.PointX != null && this.PointX.Length > 0);
 		}
 
 		// copy of source's key, the private part only when includePrivate
-		public void a(EdKeyParameters source, bool includePrivate)
+		public void CopyFrom(EdKeyParameters source, bool includePrivate)
 		{
-			this.pkw = source.pkw;
-			this.N = ByteSlicer.CopyOf(source.N);
-			this.O = ByteSlicer.CopyOf(source.O);
-			this.A = ByteSlicer.CopyOf(source.A);
-			this.s = includePrivate ? ByteSlicer.CopyOf(source.s) : null;
-			this.pkv = includePrivate ? ByteSlicer.CopyOf(source.pkv) : null;
+			this.CurveId = source.CurveId;
+			this.PublicKey = ByteSlicer.CopyOf(source.PublicKey);
+			this.PointX = ByteSlicer.CopyOf(source.PointX);
+			this.PointY = ByteSlicer.CopyOf(source.PointY);
+			this.PrivateKey = includePrivate ? ByteSlicer.CopyOf(source.PrivateKey) : null;
+			this.PrivateValue = includePrivate ? ByteSlicer.CopyOf(source.PrivateValue) : null;
 		}
 
 		// a new key pair of a curve
-		public static EdKeyParameters Bc(int curve)
+		public static EdKeyParameters Generate(int curve)
 		{
 			EdKeyParameters key = new EdKeyParameters();
-			key.pkw = curve;
-			EdCurveParameters parameters = key.k();
+			key.CurveId = curve;
+			EdCurveParameters parameters = key.GetCurveParameters();
 			if (parameters != null)
 			{
 				FieldNumber order = new FieldNumber();
@@ -93,117 +93,117 @@ namespace BlobStorage
 					FieldNumber.U(value, order, ref value);
 				}
 				while (FieldNumber.m(value));
-				key.pkv = EdPointOps.y(value, (parameters.P() + 7) >> 3);
+				key.PrivateValue = EdPointOps.y(value, (parameters.P() + 7) >> 3);
 			}
-			else if (key.n() > 0)
+			else if (key.GetPublicKeyLength() > 0)
 			{
-				key.s = HashHelper.GetRandomBytes(key.o() || key.W() ? 32 : key.U() ? 57 : 56);
+				key.PrivateKey = HashHelper.GetRandomBytes(key.IsEd25519() || key.IsX25519() ? 32 : key.IsEd448() ? 57 : 56);
 			}
 			else
 			{
 				throw new System.Security.Cryptography.CryptographicException("Unsupported curve: " + curve);
 			}
-			key.G();
+			key.ComputePublicKey();
 			return key;
 		}
 
 		// the public key of the private one
-		public void G()
+		public void ComputePublicKey()
 		{
-			if (this.o())
+			if (this.IsEd25519())
 			{
-				byte[] expanded = System.Security.Cryptography.SHA512.Create().ComputeHash(this.s);
+				byte[] expanded = System.Security.Cryptography.SHA512.Create().ComputeHash(this.PrivateKey);
 				expanded[0] &= 248;
 				expanded[31] &= 63;
 				expanded[31] |= 64;
 				ScalarValue point = new ScalarValue();
 				EncodingOps.Ed25519MultiplyBase(ref point, expanded);
-				this.N = new byte[32];
-				EncodingOps.Ed25519Encode(this.N, point);
+				this.PublicKey = new byte[32];
+				EncodingOps.Ed25519Encode(this.PublicKey, point);
 			}
-			else if (this.U())
+			else if (this.IsEd448())
 			{
 				ShakeDigest shake = new ShakeDigest();
 				shake.a(912);
-				byte[] expanded = shake.ComputeHash(this.s);
+				byte[] expanded = shake.ComputeHash(this.PrivateKey);
 				expanded[0] &= 252;
 				expanded[55] |= 128;
 				uint[] scalar = new uint[14];
 				EncodingOps.Ed448DecodeScalar(ref scalar, expanded);
 				EdwardsPoint point = new EdwardsPoint();
 				EncodingOps.Ed448MultiplyBase(point, scalar);
-				this.N = new byte[57];
-				EncodingOps.Ed448Encode(this.N, point);
+				this.PublicKey = new byte[57];
+				EncodingOps.Ed448Encode(this.PublicKey, point);
 			}
-			else if (this.W())
+			else if (this.IsX25519())
 			{
 				byte[] basePoint = new byte[32];
 				basePoint[0] = 9;
-				this.N = new byte[32];
-				EncodingOps.X25519(this.s, basePoint, this.N);
+				this.PublicKey = new byte[32];
+				EncodingOps.X25519(this.PrivateKey, basePoint, this.PublicKey);
 			}
-			else if (this.J())
+			else if (this.IsX448())
 			{
 				byte[] basePoint = new byte[56];
 				basePoint[0] = 5;
-				this.N = new byte[56];
-				EncodingOps.X448(this.s, basePoint, this.N);
+				this.PublicKey = new byte[56];
+				EncodingOps.X448(this.PrivateKey, basePoint, this.PublicKey);
 			}
 			else
 			{
-				EdCurveParameters parameters = this.k();
+				EdCurveParameters parameters = this.GetCurveParameters();
 				FieldNumber prime = new FieldNumber(), a = new FieldNumber(), x = new FieldNumber(), y = new FieldNumber(), d = new FieldNumber();
 				FieldNumber publicX = new FieldNumber(), publicY = new FieldNumber();
 				FieldNumber.B(parameters.plp, 0, parameters.plp.Length, prime);
 				EdCurveParameters.B(parameters.E, prime, ref a);
 				EdCurveParameters.B(parameters.p, prime, ref x);
 				EdCurveParameters.B(parameters.V, prime, ref y);
-				FieldNumber.B(this.pkv, 0, this.pkv.Length, d);
+				FieldNumber.B(this.PrivateValue, 0, this.PrivateValue.Length, d);
 				EdPointOps.K(x, y, prime, a, d, parameters.v, ref publicX, ref publicY);
 				int length = (parameters.P() + 7) >> 3;
-				this.O = EdPointOps.y(publicX, length);
-				this.A = EdPointOps.y(publicY, length);
+				this.PointX = EdPointOps.y(publicX, length);
+				this.PointY = EdPointOps.y(publicY, length);
 			}
 		}
 
 		// whether the key is one of its curve: key lengths and the public key a point of the curve; when strict
 		// also the public key the one the private key (if any) gives
-		public bool G(bool strict)
+		public bool IsValid(bool strict)
 		{
-			if (this.n() > 0)
+			if (this.GetPublicKeyLength() > 0)
 			{
-				if (this.N == null || this.N.Length != this.n()) return false;
-				if (this.s != null && this.s.Length != (this.J() ? 56 : this.n())) return false;
+				if (this.PublicKey == null || this.PublicKey.Length != this.GetPublicKeyLength()) return false;
+				if (this.PrivateKey != null && this.PrivateKey.Length != (this.IsX448() ? 56 : this.GetPublicKeyLength())) return false;
 				ScalarValue point = new ScalarValue();
 				EdwardsPoint edwardsPoint = new EdwardsPoint();
-				if (this.o() && !EncodingOps.Ed25519Decode(ref point, this.N)) return false;
-				if (this.U() && !EncodingOps.Ed448Decode(ref edwardsPoint, this.N)) return false;
-				if (!strict || this.s == null) return true;
+				if (this.IsEd25519() && !EncodingOps.Ed25519Decode(ref point, this.PublicKey)) return false;
+				if (this.IsEd448() && !EncodingOps.Ed448Decode(ref edwardsPoint, this.PublicKey)) return false;
+				if (!strict || this.PrivateKey == null) return true;
 				EdKeyParameters derived = new EdKeyParameters();
-				derived.a(this, true);
-				derived.G();
-				return ByteSlicer.AreEqual(derived.N, this.N);
+				derived.CopyFrom(this, true);
+				derived.ComputePublicKey();
+				return ByteSlicer.AreEqual(derived.PublicKey, this.PublicKey);
 			}
-			EdCurveParameters parameters = this.k();
-			if (parameters == null || this.O == null || this.A == null || this.O.Length == 0 || this.A.Length == 0) return false;
+			EdCurveParameters parameters = this.GetCurveParameters();
+			if (parameters == null || this.PointX == null || this.PointY == null || this.PointX.Length == 0 || this.PointY.Length == 0) return false;
 			System.Numerics.BigInteger p = FieldNumber.FromBytes(parameters.plp, 0, parameters.plp.Length);
-			System.Numerics.BigInteger x = FieldNumber.FromBytes(this.O, 0, this.O.Length);
-			System.Numerics.BigInteger y = FieldNumber.FromBytes(this.A, 0, this.A.Length);
+			System.Numerics.BigInteger x = FieldNumber.FromBytes(this.PointX, 0, this.PointX.Length);
+			System.Numerics.BigInteger y = FieldNumber.FromBytes(this.PointY, 0, this.PointY.Length);
 			if (x >= p || y >= p) return false;
 			System.Numerics.BigInteger a = FieldNumber.FromBytes(parameters.E, 0, parameters.E.Length);
 			System.Numerics.BigInteger b = FieldNumber.FromBytes(parameters.I, 0, parameters.I.Length);
 			if (!System.Numerics.BigInteger.Remainder(y * y - (x * x * x + a * x + b), p).IsZero) return false;
-			if (!strict || this.pkv == null) return true;
+			if (!strict || this.PrivateValue == null) return true;
 			EdKeyParameters derivedPoint = new EdKeyParameters();
-			derivedPoint.a(this, true);
-			derivedPoint.G();
-			return FieldNumber.FromBytes(derivedPoint.O, 0, derivedPoint.O.Length) == x && FieldNumber.FromBytes(derivedPoint.A, 0, derivedPoint.A.Length) == y;
+			derivedPoint.CopyFrom(this, true);
+			derivedPoint.ComputePublicKey();
+			return FieldNumber.FromBytes(derivedPoint.PointX, 0, derivedPoint.PointX.Length) == x && FieldNumber.FromBytes(derivedPoint.PointY, 0, derivedPoint.PointY.Length) == y;
 		}
 
 		// ---- CertificateHelper: the signature algorithm OID of an EdDSA key
-		public string Q()
+		public string GetSignatureAlgorithmOid()
 		{
-			return this.U() ? "1.3.101.113" : "1.3.101.112";
+			return this.IsEd448() ? "1.3.101.113" : "1.3.101.112";
 		}
 	}
 }

@@ -15,7 +15,7 @@ namespace BlobStorage {
         }
 
         public void SetCurveId(int curveId) {
-            key.pkw = curveId;
+            key.CurveId = curveId;
         }
 
         public override void FromXmlString(string xmlString) { }
@@ -25,23 +25,23 @@ namespace BlobStorage {
         }
 
         public EdKeyParameters ExportKeyParameters(bool includePrivate) {
-            if (!key.P()) {
-                key = EdKeyParameters.Bc(key.pkw);
+            if (!key.HasPublicKey()) {
+                key = EdKeyParameters.Generate(key.CurveId);
             }
             EdKeyParameters result = new EdKeyParameters();
-            result.a(key, includePrivate);
+            result.CopyFrom(key, includePrivate);
             return result;
         }
 
         public void ImportKeyParameters(EdKeyParameters parameters) {
-            if (!parameters.G(strictValidation)) {
+            if (!parameters.IsValid(strictValidation)) {
                 throw new CryptographicException("Specified ECC parameters are invalid.");
             }
-            key.a(parameters, true);
+            key.CopyFrom(parameters, true);
         }
 
         public byte[] SignData(byte[] data) {
-            if (key.Z()) {
+            if (key.IsEdDsa()) {
                 return SignCore(data, false, EmptyContext);
             } else {
                 HashAlgorithm hasher = new HashDigest();
@@ -50,7 +50,7 @@ namespace BlobStorage {
         }
 
         public bool VerifyData(byte[] data, byte[] signature) {
-            if (key.Z()) {
+            if (key.IsEdDsa()) {
                 return VerifyCore(data, signature, false, EmptyContext);
             } else {
                 HashAlgorithm hasher = new HashDigest();
@@ -59,23 +59,23 @@ namespace BlobStorage {
         }
 
         public byte[] SignHash(byte[] hash) {
-            if (key.Z()) {
+            if (key.IsEdDsa()) {
                 return SignCore(hash, true, EmptyContext);
             }
             if (hash == null) {
                 throw new ArgumentNullException("rgbHash");
             }
-            if (key.O == null || key.A == null) {
+            if (key.PointX == null || key.PointY == null) {
                 throw new CryptographicException("Specified ECC parameters are invalid.");
             }
-            if (key.pkv == null) {
+            if (key.PrivateValue == null) {
                 throw new CryptographicException("Cannot sign without a private key.");
             }
             return SignEcdsa(hash);
         }
 
         public bool VerifyHash(byte[] hash, byte[] signature) {
-            if (key.Z()) {
+            if (key.IsEdDsa()) {
                 return VerifyCore(hash, signature, true, EmptyContext);
             }
             if (hash == null) {
@@ -84,7 +84,7 @@ namespace BlobStorage {
             if (signature == null) {
                 throw new ArgumentNullException("rgbSignature");
             }
-            if (key.O == null || key.A == null) {
+            if (key.PointX == null || key.PointY == null) {
                 throw new CryptographicException("Specified ECC parameters are invalid.");
             }
             return VerifyEcdsa(hash, signature);
@@ -103,17 +103,17 @@ namespace BlobStorage {
         protected override void Dispose(bool disposing) { }
 
         private void ValidateKey() {
-            if (key.k() == null || !key.k().o()) throw new CryptographicException("Invalid curve parameters");
-            if (!key.G(strictValidation)) {
+            if (key.GetCurveParameters() == null || !key.GetCurveParameters().o()) throw new CryptographicException("Invalid curve parameters");
+            if (!key.IsValid(strictValidation)) {
                 throw new CryptographicException("The key is invalid");
             }
         }
 
         private byte[] SignEcdsa(byte[] hash) {
-            EdCurveParameters curve = key.k();
+            EdCurveParameters curve = key.GetCurveParameters();
             byte[] order = curve.plq;
             byte[] prime = curve.plp;
-            byte[] privateKey = key.pkv;
+            byte[] privateKey = key.PrivateValue;
             byte[] coefA = curve.E;
             byte[] coefB = curve.I;
             byte[] baseX = curve.p;
@@ -192,7 +192,7 @@ namespace BlobStorage {
         }
 
         private bool VerifyEcdsa(byte[] hash, byte[] signature) {
-            EdCurveParameters curve = key.k();
+            EdCurveParameters curve = key.GetCurveParameters();
             ValidateKey();
             SignatureBlob parsed = new SignatureBlob();
             bool isEncoded = HashHelper.DecodeDerSignature(signature, parsed);
@@ -211,8 +211,8 @@ namespace BlobStorage {
             byte[] coefB = curve.I;
             byte[] baseX = curve.p;
             byte[] baseY = curve.V;
-            byte[] publicX = key.O;
-            byte[] publicY = key.A;
+            byte[] publicX = key.PointX;
+            byte[] publicY = key.PointY;
             int fieldParam = curve.v;
             int fieldType = curve.h;
             if (!(order != null && order.Length != 0 && prime != null && prime.Length != 0 && coefA != null && coefA.Length != 0 && coefB != null && coefB.Length != 0 && baseX != null && baseX.Length != 0 && baseY != null && baseY.Length != 0 && publicX != null && publicX.Length != 0 && publicY != null) || publicY.Length == 0) {
@@ -284,19 +284,19 @@ namespace BlobStorage {
         }
 
         public static byte[] DeriveSecret(byte[] privateKey, EdKeyParameters peerKey, bool applyCofactor) {
-            if (peerKey.W()) {
+            if (peerKey.IsX25519()) {
                 byte[] shared = new byte[32];
-                EncodingOps.X25519(privateKey, peerKey.N, shared);
+                EncodingOps.X25519(privateKey, peerKey.PublicKey, shared);
                 return shared;
             }
-            if (peerKey.J()) {
+            if (peerKey.IsX448()) {
                 byte[] shared = new byte[56];
-                EncodingOps.X448(privateKey, peerKey.N, shared);
+                EncodingOps.X448(privateKey, peerKey.PublicKey, shared);
                 return shared;
             }
-            EdCurveParameters curve = peerKey.k();
-            byte[] publicX = peerKey.O;
-            byte[] publicY = peerKey.A;
+            EdCurveParameters curve = peerKey.GetCurveParameters();
+            byte[] publicX = peerKey.PointX;
+            byte[] publicY = peerKey.PointY;
             byte[] scalar = privateKey;
             byte[] order = curve.plq;
             byte[] prime = curve.plp;
@@ -347,23 +347,23 @@ namespace BlobStorage {
         }
 
         public byte[] SignCore(byte[] data, bool prehashed, byte[] context) {
-            if (!(key.s != null && key.N != null) || !(key.s.Length == key.N.Length)) throw new CryptographicException("Bad key material.");
+            if (!(key.PrivateKey != null && key.PublicKey != null) || !(key.PrivateKey.Length == key.PublicKey.Length)) throw new CryptographicException("Bad key material.");
             byte[] signature;
-            if (key.o()) {
+            if (key.IsEd25519()) {
                 signature = new byte[64];
                 if (prehashed) {
-                    SignEd25519Ph(data, 0, data.Length, true, context, key.N, key.s, signature);
+                    SignEd25519Ph(data, 0, data.Length, true, context, key.PublicKey, key.PrivateKey, signature);
                 } else if (context == null || context.Length == 0) {
-                    SignEd25519(data, 0, data.Length, key.N, key.s, signature);
+                    SignEd25519(data, 0, data.Length, key.PublicKey, key.PrivateKey, signature);
                 } else {
-                    SignEd25519Ctx(data, 0, data.Length, context, key.N, key.s, signature);
+                    SignEd25519Ctx(data, 0, data.Length, context, key.PublicKey, key.PrivateKey, signature);
                 }
-            } else if (key.U()) {
+            } else if (key.IsEd448()) {
                 signature = new byte[114];
                 if (prehashed) {
-                    SignEd448Ph(data, 0, data.Length, true, context, key.N, key.s, signature);
+                    SignEd448Ph(data, 0, data.Length, true, context, key.PublicKey, key.PrivateKey, signature);
                 } else {
-                    SignEd448(data, 0, data.Length, context, key.N, key.s, signature);
+                    SignEd448(data, 0, data.Length, context, key.PublicKey, key.PrivateKey, signature);
                 }
             } else {
                 throw new CryptographicException("Bad key material.");
@@ -372,21 +372,21 @@ namespace BlobStorage {
         }
 
         public bool VerifyCore(byte[] data, byte[] signature, bool prehashed, byte[] context) {
-            if (key.N == null || !(key.N.Length == key.n())) return false;
-            if (key.o()) {
+            if (key.PublicKey == null || !(key.PublicKey.Length == key.GetPublicKeyLength())) return false;
+            if (key.IsEd25519()) {
                 if (!(signature.Length == 64)) return false;
                 if (prehashed) {
-                    return VerifyEd25519Ph(data, 0, data.Length, true, context, key.N, signature);
+                    return VerifyEd25519Ph(data, 0, data.Length, true, context, key.PublicKey, signature);
                 }
                 if (context == null || context.Length == 0) {
-                    return VerifyEd25519(data, 0, data.Length, key.N, signature);
+                    return VerifyEd25519(data, 0, data.Length, key.PublicKey, signature);
                 }
-                return VerifyEd25519Ctx(data, 0, data.Length, context, key.N, signature);
+                return VerifyEd25519Ctx(data, 0, data.Length, context, key.PublicKey, signature);
             }
-            if (key.U()) {
+            if (key.IsEd448()) {
                 if (!(signature.Length == 114)) return false;
-                if (prehashed) return VerifyEd448Ph(data, 0, data.Length, true, context, key.N, signature);
-                return VerifyEd448(data, 0, data.Length, context, key.N, signature);
+                if (prehashed) return VerifyEd448Ph(data, 0, data.Length, true, context, key.PublicKey, signature);
+                return VerifyEd448(data, 0, data.Length, context, key.PublicKey, signature);
             }
             return false;
         }

@@ -266,12 +266,12 @@ internal sealed class Pkcs12Archive {
       edInfo.PrivateKey.Value = edKey;
       if (keyInfo.PublicKey == null || keyInfo.PublicKey.Length == 0) {
         EdKeyParameters edParams = new EdKeyParameters();
-        edParams.I(keyInfo.Algorithm.g.K);
+        edParams.SetCurve(keyInfo.Algorithm.g.K);
         Asn1Detector privateKeyReader = new Asn1Detector(edKey);
-        edParams.s = privateKeyReader.QT();
-        edParams.G();
+        edParams.PrivateKey = privateKeyReader.QT();
+        edParams.ComputePublicKey();
         Asn1Detector publicKeyWriter = new Asn1Detector();
-        publicKeyWriter.H(edParams.N, 129);
+        publicKeyWriter.H(edParams.PublicKey, 129);
         keyInfo.PublicKey = publicKeyWriter.Qx();
       }
       edInfo.PublicKey = keyInfo.PublicKey;

@@ -110,10 +110,10 @@ internal class SigningKey : IItemAccessor, IEntryProvider, IContainerProvider, I
     key.dsaKey = new DSAParameters { P = dsaKey.P, Q = dsaKey.Q, G = dsaKey.G, Y = dsaKey.Y };
     if (ecKey != null) {
       key.ecKey = new EdKeyParameters();
-      key.ecKey.pkw = ecKey.pkw;
-      key.ecKey.N = ecKey.N;
-      key.ecKey.O = ecKey.O;
-      key.ecKey.A = ecKey.A;
+      key.ecKey.CurveId = ecKey.CurveId;
+      key.ecKey.PublicKey = ecKey.PublicKey;
+      key.ecKey.PointX = ecKey.PointX;
+      key.ecKey.PointY = ecKey.PointY;
     }
   }
 
@@ -137,9 +137,9 @@ internal class SigningKey : IItemAccessor, IEntryProvider, IContainerProvider, I
       case 2:
         return SameBytes(dsaKey.Y, other.dsaKey.Y) && SameBytes(dsaKey.P, other.dsaKey.P);
       case 3:
-        return ecKey.pkw == other.ecKey.pkw && SameBytes(ecKey.O, other.ecKey.O) && SameBytes(ecKey.A, other.ecKey.A);
+        return ecKey.CurveId == other.ecKey.CurveId && SameBytes(ecKey.PointX, other.ecKey.PointX) && SameBytes(ecKey.PointY, other.ecKey.PointY);
       case 4:
-        return ecKey.pkw == other.ecKey.pkw && SameBytes(ecKey.N, other.ecKey.N);
+        return ecKey.CurveId == other.ecKey.CurveId && SameBytes(ecKey.PublicKey, other.ecKey.PublicKey);
     }
     return false;
   }
@@ -186,11 +186,11 @@ internal class SigningKey : IItemAccessor, IEntryProvider, IContainerProvider, I
 
   // elliptic-curve keys of the TLS curves
   public EcCurve GetCurve() {
-    return ecKey == null ? null : EcCurve.ForGroup(ecKey.pkw == 0 ? 23 : ecKey.pkw == 1 ? 24 : ecKey.pkw == 2 ? 25 : -1);
+    return ecKey == null ? null : EcCurve.ForGroup(ecKey.CurveId == 0 ? 23 : ecKey.CurveId == 1 ? 24 : ecKey.CurveId == 2 ? 25 : -1);
   }
-  public BigNumber GetD() { return ecKey == null ? null : Number(ecKey.pkv); }
+  public BigNumber GetD() { return ecKey == null ? null : Number(ecKey.PrivateValue); }
   public BigNumber GetPrivateValue() { return GetD(); }
-  public EcPoint GetPoint() { return ecKey == null ? null : new EcPoint(Number(ecKey.O), Number(ecKey.A)); }
+  public EcPoint GetPoint() { return ecKey == null ? null : new EcPoint(Number(ecKey.PointX), Number(ecKey.PointY)); }
   public EcPoint GetPublicPoint() { return GetPoint(); }
   public EcDomainParameters GetDomainParameters() { return new EcDomainParameters(); }
 
@@ -211,10 +211,10 @@ internal class SigningKey : IItemAccessor, IEntryProvider, IContainerProvider, I
       SetDsa(dsa, true);
     } else if (type == 3) {
       EdKeyParameters ec = new EdKeyParameters();
-      ec.pkv = key[1].Content;
+      ec.PrivateValue = key[1].Content;
       for (int i = 2; i < key.Count; i++) {
         if (key[i].Tag == 0xA0) {
-          ec.I(key[i][0].OidValue());
+          ec.SetCurve(key[i][0].OidValue());
         } else if (key[i].Tag == 0xA1) {
           SetPoint(ec, BitStringBytes(key[i][0]));
         }
@@ -287,13 +287,13 @@ internal class SigningKey : IItemAccessor, IEntryProvider, IContainerProvider, I
     } else if (type.StartsWith("ecdsa-sha2-", StringComparison.Ordinal)) {
       string curve = System.Text.Encoding.ASCII.GetString(SshString(blob, ref position));
       EdKeyParameters ec = new EdKeyParameters();
-      ec.I(curve.Equals("nistp256") ? "1.2.840.10045.3.1.7" : curve.Equals("nistp384") ? "1.3.132.0.34" : "1.3.132.0.35");
+      ec.SetCurve(curve.Equals("nistp256") ? "1.2.840.10045.3.1.7" : curve.Equals("nistp384") ? "1.3.132.0.34" : "1.3.132.0.35");
       SetPoint(ec, SshString(blob, ref position));
       SetCurveKey(ec, false);
     } else if (type.Equals("ssh-ed25519")) {
       EdKeyParameters ed = new EdKeyParameters();
-      ed.I("1.3.101.112");
-      ed.N = SshString(blob, ref position);
+      ed.SetCurve("1.3.101.112");
+      ed.PublicKey = SshString(blob, ref position);
       SetCurveKey(ed, false);
     } else {
       throw new MailProtocolException(500, "Unsupported SSH key type: " + type);
@@ -342,10 +342,10 @@ internal class SigningKey : IItemAccessor, IEntryProvider, IContainerProvider, I
       dsa.X = Pad(Unsigned(SshString(blob, ref position)), dsa.Q.Length);
       SetDsa(dsa, true);
     } else if (keyType == 3) {
-      ecKey.pkv = Unsigned(SshString(blob, ref position));
+      ecKey.PrivateValue = Unsigned(SshString(blob, ref position));
       hasPrivate = true;
     } else if (keyType == 4) {
-      ecKey.s = SshString(blob, ref position);
+      ecKey.PrivateKey = SshString(blob, ref position);
       hasPrivate = true;
     }
   }
@@ -385,12 +385,12 @@ internal class SigningKey : IItemAccessor, IEntryProvider, IContainerProvider, I
       LoadPuttyPrivate(blob.ToArray());
     } else if (type.Equals("ssh-ed25519")) {
       SshString(section, ref inner);
-      ecKey.s = ByteSlicer.T(SshString(section, ref inner), 0, 32);
+      ecKey.PrivateKey = ByteSlicer.T(SshString(section, ref inner), 0, 32);
       hasPrivate = true;
     } else if (type.StartsWith("ecdsa-sha2-", StringComparison.Ordinal)) {
       SshString(section, ref inner);
       SshString(section, ref inner);
-      ecKey.pkv = Unsigned(SshString(section, ref inner));
+      ecKey.PrivateValue = Unsigned(SshString(section, ref inner));
       hasPrivate = true;
     } else {
       throw new MailProtocolException(500, "Unsupported SSH key type: " + type);
@@ -421,15 +421,15 @@ internal class SigningKey : IItemAccessor, IEntryProvider, IContainerProvider, I
     } else if (kty.Equals("EC") || kty.Equals("OKP")) {
       string crv = JsonField(json, "crv") ?? "";
       EdKeyParameters key = new EdKeyParameters();
-      key.I(crv.Equals("P-256") ? "1.2.840.10045.3.1.7" : crv.Equals("P-384") ? "1.3.132.0.34" : crv.Equals("P-521") ? "1.3.132.0.35" : crv.Equals("Ed25519") ? "1.3.101.112" : crv.Equals("Ed448") ? "1.3.101.113" : crv);
+      key.SetCurve(crv.Equals("P-256") ? "1.2.840.10045.3.1.7" : crv.Equals("P-384") ? "1.3.132.0.34" : crv.Equals("P-521") ? "1.3.132.0.35" : crv.Equals("Ed25519") ? "1.3.101.112" : crv.Equals("Ed448") ? "1.3.101.113" : crv);
       bool isPrivate = JsonField(json, "d") != null;
       if (kty.Equals("EC")) {
-        key.O = JsonBytes(json, "x");
-        key.A = JsonBytes(json, "y");
-        key.pkv = isPrivate ? JsonBytes(json, "d") : null;
+        key.PointX = JsonBytes(json, "x");
+        key.PointY = JsonBytes(json, "y");
+        key.PrivateValue = isPrivate ? JsonBytes(json, "d") : null;
       } else {
-        key.N = JsonBytes(json, "x");
-        key.s = isPrivate ? JsonBytes(json, "d") : null;
+        key.PublicKey = JsonBytes(json, "x");
+        key.PrivateKey = isPrivate ? JsonBytes(json, "d") : null;
       }
       SetCurveKey(key, isPrivate);
     } else {
@@ -511,12 +511,12 @@ internal class SigningKey : IItemAccessor, IEntryProvider, IContainerProvider, I
         byte[] point = ec.GetPublicPoint(false);
         byte[] bits = new byte[point.Length + 1];
         Buffer.BlockCopy(point, 0, bits, 1, point.Length);
-        privateKey = DerValue.Sequence(DerValue.Integer(1), DerValue.OctetString(EcPublicParams.PadToLength(ecKey.pkv, EcPublicParams.GetFieldSize(ecKey.pkw))),
+        privateKey = DerValue.Sequence(DerValue.Integer(1), DerValue.OctetString(EcPublicParams.PadToLength(ecKey.PrivateValue, EcPublicParams.GetFieldSize(ecKey.CurveId))),
           new DerValue(0xA1, new DerValue(0x03, bits)));
         break;
       case 4:
         algorithm = DerValue.Sequence(DerValue.Oid(EcPublicParams.FromKeyParameters(ecKey).GetCurveOid()));
-        privateKey = DerValue.OctetString(ecKey.s);
+        privateKey = DerValue.OctetString(ecKey.PrivateKey);
         break;
       default:
         throw new MailProtocolException(288, "No key to encode.");
@@ -564,8 +564,8 @@ internal class SigningKey : IItemAccessor, IEntryProvider, IContainerProvider, I
     } else if (oid.Equals("1.2.840.10045.2.1")) {
       DerValue ecPrivate = DerValue.Decode(keyData);
       EdKeyParameters ec = new EdKeyParameters();
-      ec.I(algorithm[1].OidValue());
-      ec.pkv = ecPrivate[1].Content;
+      ec.SetCurve(algorithm[1].OidValue());
+      ec.PrivateValue = ecPrivate[1].Content;
       for (int i = 2; i < ecPrivate.Count; i++) {
         if (ecPrivate[i].Tag == 0xA1) {
           SetPoint(ec, BitStringBytes(ecPrivate[i][0]));
@@ -576,17 +576,17 @@ internal class SigningKey : IItemAccessor, IEntryProvider, IContainerProvider, I
       hasPrivate = true;
     } else if (oid.Equals("1.3.101.112") || oid.Equals("1.3.101.113")) {
       EdKeyParameters ed = new EdKeyParameters();
-      ed.I(oid);
-      ed.s = DerValue.Decode(keyData).Content;
+      ed.SetCurve(oid);
+      ed.PrivateKey = DerValue.Decode(keyData).Content;
       for (int i = 3; i < info.Count; i++) {
         if (info[i].Tag == 0x81 || info[i].Tag == 0xA1) {
           byte[] publicKey = info[i].Tag == 0x81 ? info[i].Content : info[i][0].Content;
           // a BIT STRING's unused-bits byte, when the key is written with one
-          ed.N = publicKey.Length == ed.n() + 1 ? ByteSlicer.T(publicKey, 1, publicKey.Length - 1) : publicKey;
+          ed.PublicKey = publicKey.Length == ed.GetPublicKeyLength() + 1 ? ByteSlicer.T(publicKey, 1, publicKey.Length - 1) : publicKey;
         }
       }
-      if (ed.N == null || ed.N.Length == 0) {
-        ed.G();
+      if (ed.PublicKey == null || ed.PublicKey.Length == 0) {
+        ed.ComputePublicKey();
       }
       keyType = 4;
       ecKey = ed;
@@ -614,15 +614,15 @@ internal class SigningKey : IItemAccessor, IEntryProvider, IContainerProvider, I
       SetDsa(dsa, false);
     } else if (oid.Equals("1.2.840.10045.2.1")) {
       EdKeyParameters ec = new EdKeyParameters();
-      ec.I(algorithm[1].OidValue());
+      ec.SetCurve(algorithm[1].OidValue());
       SetPoint(ec, keyData);
       keyType = 3;
       ecKey = ec;
       hasPrivate = false;
     } else if (oid.Equals("1.3.101.112") || oid.Equals("1.3.101.113")) {
       EdKeyParameters ed = new EdKeyParameters();
-      ed.I(oid);
-      ed.N = keyData;
+      ed.SetCurve(oid);
+      ed.PublicKey = keyData;
       keyType = 4;
       ecKey = ed;
       hasPrivate = false;
@@ -661,7 +661,7 @@ internal class SigningKey : IItemAccessor, IEntryProvider, IContainerProvider, I
 
   // an uncompressed point (04 X Y) of an ECDSA curve
   internal void SetCurveKey(EdKeyParameters key, bool isPrivate) {
-    keyType = key.Z() ? 4 : 3;
+    keyType = key.IsEdDsa() ? 4 : 3;
     ecKey = key;
     hasPrivate = isPrivate;
   }
@@ -687,7 +687,7 @@ internal class SigningKey : IItemAccessor, IEntryProvider, IContainerProvider, I
         break;
       case 4:
         algorithm = DerValue.Sequence(DerValue.Oid(EcPublicParams.FromKeyParameters(ecKey).GetCurveOid()));
-        publicKey = ecKey.N;
+        publicKey = ecKey.PublicKey;
         break;
       default:
         throw new MailProtocolException(288, "No key to encode.");
@@ -699,8 +699,8 @@ internal class SigningKey : IItemAccessor, IEntryProvider, IContainerProvider, I
 
   private static void SetPoint(EdKeyParameters key, byte[] point) {
     int size = (point.Length - 1) / 2;
-    key.O = ByteSlicer.T(point, 1, size);
-    key.A = ByteSlicer.T(point, 1 + size, size);
+    key.PointX = ByteSlicer.T(point, 1, size);
+    key.PointY = ByteSlicer.T(point, 1 + size, size);
   }
 
   private static byte[] BitStringBytes(DerValue bitString) {

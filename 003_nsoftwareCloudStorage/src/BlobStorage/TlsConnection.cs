@@ -2201,7 +2201,7 @@ namespace BlobStorage
 					int curve;
 					if (cipher.IK())
 					{
-						curve = TlsEcdhKeyExchange.vM(((EdKeyParameters)CertificateHelper.S(this.localCertificate)).pkw);
+						curve = TlsEcdhKeyExchange.vM(((EdKeyParameters)CertificateHelper.S(this.localCertificate)).CurveId);
 					}
 					else
 					{
@@ -2263,7 +2263,7 @@ namespace BlobStorage
 				break;
 			case 3:
 			{
-				int curve = ((EdKeyParameters)CertificateHelper.S(certificate)).pkw;
+				int curve = ((EdKeyParameters)CertificateHelper.S(certificate)).CurveId;
 				for (int k = 0; k < schemes.Length; k++)
 				{
 					int scheme = schemes[k];
@@ -2290,7 +2290,7 @@ namespace BlobStorage
 			}
 			case 4:
 			{
-				int curve = ((EdKeyParameters)CertificateHelper.V(certificate)).pkw;
+				int curve = ((EdKeyParameters)CertificateHelper.V(certificate)).CurveId;
 				for (int l = 0; l < schemes.Length; l++)
 				{
 					int scheme = schemes[l];

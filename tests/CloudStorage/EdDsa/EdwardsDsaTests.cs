@@ -18,10 +18,10 @@ namespace BackEnd.Tests.CloudStorage.EdDsa
 		private static EdwardsDsa Signer(string oid, string privateKey, string expectedPublicKey)
 		{
 			EdKeyParameters key = new EdKeyParameters();
-			key.I(oid);
-			key.s = Bytes(privateKey);
-			key.G();
-			Assert.Equal(Bytes(expectedPublicKey), key.N);
+			key.SetCurve(oid);
+			key.PrivateKey = Bytes(privateKey);
+			key.ComputePublicKey();
+			Assert.Equal(Bytes(expectedPublicKey), key.PublicKey);
 			EdwardsDsa dsa = new EdwardsDsa();
 			dsa.ImportKeyParameters(key);
 			return dsa;
@@ -100,15 +100,15 @@ namespace BackEnd.Tests.CloudStorage.EdDsa
 		public void KeysThatAreNoCurveKeysAreRefused()
 		{
 			EdKeyParameters key = new EdKeyParameters();
-			key.I("1.3.101.112");
-			key.s = Bytes("9d61b19deffd5a60ba844af492ec2cc44449c5697b326919703bac031cae7f60");
-			key.N = new byte[31];
+			key.SetCurve("1.3.101.112");
+			key.PrivateKey = Bytes("9d61b19deffd5a60ba844af492ec2cc44449c5697b326919703bac031cae7f60");
+			key.PublicKey = new byte[31];
 			Assert.Throws<CryptographicException>(() => new EdwardsDsa().ImportKeyParameters(key));
 
 			// a public key only: verifying works, signing is refused
-			key.G();
+			key.ComputePublicKey();
 			EdKeyParameters publicOnly = new EdKeyParameters();
-			publicOnly.a(key, false);
+			publicOnly.CopyFrom(key, false);
 			EdwardsDsa verifier = new EdwardsDsa();
 			verifier.ImportKeyParameters(publicOnly);
 			CryptographicException error = Assert.Throws<CryptographicException>(() => verifier.SignData(Bytes("72")));
