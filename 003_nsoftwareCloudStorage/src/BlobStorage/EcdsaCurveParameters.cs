@@ -21,15 +21,15 @@ namespace BlobStorage
 		private EcdsaCurveParameters(EdCurveParameters parameters)
 		{
 			this.parameters = parameters;
-			Order = parameters.plq;
-			Prime = parameters.plp;
-			A = parameters.E;
-			B = parameters.I;
-			Gx = parameters.p;
-			Gy = parameters.V;
-			FieldDegree = parameters.v;
-			FieldType = parameters.h;
-			Cofactor = parameters.t;
+			Order = parameters.Order;
+			Prime = parameters.Prime;
+			A = parameters.CoefficientA;
+			B = parameters.CoefficientB;
+			Gx = parameters.BaseX;
+			Gy = parameters.BaseY;
+			FieldDegree = parameters.Degree;
+			FieldType = parameters.FieldType;
+			Cofactor = parameters.Cofactor;
 		}
 
 		// the parameters of a curve id, null where the id is not an ECDSA curve
@@ -42,7 +42,7 @@ namespace BlobStorage
 		// whether the parameters are complete and the field type known
 		public bool IsComplete()
 		{
-			return parameters.o();
+			return parameters.IsComplete();
 		}
 
 		// field size in bits
@@ -55,7 +55,7 @@ namespace BlobStorage
 		public static void ReadFieldElement(byte[] data, EcdsaNumber prime, ref EcdsaNumber result)
 		{
 			FieldNumber value = result;
-			EdCurveParameters.B(data, prime, ref value);
+			EdCurveParameters.ToFieldElement(data, prime, ref value);
 		}
 	}
 }

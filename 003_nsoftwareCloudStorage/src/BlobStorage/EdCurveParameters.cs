@@ -11,26 +11,26 @@ namespace BlobStorage {
         public const int PrimeField = 24577;
         public const int BinaryField = 24578;
 
-        public byte[] plq;   // order of the base point
-        public byte[] plp;   // field prime (binary field: reduction polynomial)
-        public byte[] E;     // coefficient a
-        public byte[] I;     // coefficient b
-        public byte[] p;     // base point x
-        public byte[] V;     // base point y
-        public int v;        // field degree in bits
-        public int h;        // field type
-        public int t;        // cofactor
+        public byte[] Order;   // order of the base point
+        public byte[] Prime;   // field prime (binary field: reduction polynomial)
+        public byte[] CoefficientA;     // coefficient a
+        public byte[] CoefficientB;     // coefficient b
+        public byte[] BaseX;     // base point x
+        public byte[] BaseY;     // base point y
+        public int Degree;        // field degree in bits
+        public int FieldType;        // field type
+        public int Cofactor;        // cofactor
 
         private EdCurveParameters(string prime, string a, string b, string gx, string gy, string order, int degree) {
-            plp = Hex(prime);
-            E = Hex(a);
-            I = Hex(b);
-            p = Hex(gx);
-            V = Hex(gy);
-            plq = Hex(order);
-            v = degree;
-            h = PrimeField;
-            t = 1;
+            Prime = Hex(prime);
+            CoefficientA = Hex(a);
+            CoefficientB = Hex(b);
+            BaseX = Hex(gx);
+            BaseY = Hex(gy);
+            Order = Hex(order);
+            Degree = degree;
+            FieldType = PrimeField;
+            Cofactor = 1;
         }
 
         private static byte[] Hex(string text) {
@@ -71,18 +71,18 @@ namespace BlobStorage {
         }
 
         // whether the parameters are complete and the field type known
-        public bool o() {
-            return plq != null && plq.Length > 0 && plp != null && plp.Length > 0 && E != null && I != null &&
-                p != null && p.Length > 0 && V != null && V.Length > 0 && (h == PrimeField || h == BinaryField);
+        public bool IsComplete() {
+            return Order != null && Order.Length > 0 && Prime != null && Prime.Length > 0 && CoefficientA != null && CoefficientB != null &&
+                BaseX != null && BaseX.Length > 0 && BaseY != null && BaseY.Length > 0 && (FieldType == PrimeField || FieldType == BinaryField);
         }
 
         // field size in bits
-        public int P() {
-            return v;
+        public int GetFieldSize() {
+            return Degree;
         }
 
         // result = the field element of big-endian bytes (reduced by the prime)
-        public static void B(byte[] data, FieldNumber prime, ref FieldNumber result) {
+        public static void ToFieldElement(byte[] data, FieldNumber prime, ref FieldNumber result) {
             BigInteger value = FieldNumber.FromBytes(data, 0, data.Length);
             result.Value = value >= prime.Value ? BigInteger.Remainder(value, prime.Value) : value;
         }

@@ -85,7 +85,7 @@ namespace BlobStorage
 			if (parameters != null)
 			{
 				FieldNumber order = new FieldNumber();
-				FieldNumber.B(parameters.plq, 0, parameters.plq.Length, order);
+				FieldNumber.B(parameters.Order, 0, parameters.Order.Length, order);
 				FieldNumber value = new FieldNumber();
 				do
 				{
@@ -93,7 +93,7 @@ namespace BlobStorage
 					FieldNumber.U(value, order, ref value);
 				}
 				while (FieldNumber.m(value));
-				key.PrivateValue = EdPointOps.y(value, (parameters.P() + 7) >> 3);
+				key.PrivateValue = EdPointOps.y(value, (parameters.GetFieldSize() + 7) >> 3);
 			}
 			else if (key.GetPublicKeyLength() > 0)
 			{
@@ -154,13 +154,13 @@ namespace BlobStorage
 				EdCurveParameters parameters = this.GetCurveParameters();
 				FieldNumber prime = new FieldNumber(), a = new FieldNumber(), x = new FieldNumber(), y = new FieldNumber(), d = new FieldNumber();
 				FieldNumber publicX = new FieldNumber(), publicY = new FieldNumber();
-				FieldNumber.B(parameters.plp, 0, parameters.plp.Length, prime);
-				EdCurveParameters.B(parameters.E, prime, ref a);
-				EdCurveParameters.B(parameters.p, prime, ref x);
-				EdCurveParameters.B(parameters.V, prime, ref y);
+				FieldNumber.B(parameters.Prime, 0, parameters.Prime.Length, prime);
+				EdCurveParameters.ToFieldElement(parameters.CoefficientA, prime, ref a);
+				EdCurveParameters.ToFieldElement(parameters.BaseX, prime, ref x);
+				EdCurveParameters.ToFieldElement(parameters.BaseY, prime, ref y);
 				FieldNumber.B(this.PrivateValue, 0, this.PrivateValue.Length, d);
-				EdPointOps.K(x, y, prime, a, d, parameters.v, ref publicX, ref publicY);
-				int length = (parameters.P() + 7) >> 3;
+				EdPointOps.K(x, y, prime, a, d, parameters.Degree, ref publicX, ref publicY);
+				int length = (parameters.GetFieldSize() + 7) >> 3;
 				this.PointX = EdPointOps.y(publicX, length);
 				this.PointY = EdPointOps.y(publicY, length);
 			}
@@ -186,12 +186,12 @@ namespace BlobStorage
 			}
 			EdCurveParameters parameters = this.GetCurveParameters();
 			if (parameters == null || this.PointX == null || this.PointY == null || this.PointX.Length == 0 || this.PointY.Length == 0) return false;
-			System.Numerics.BigInteger p = FieldNumber.FromBytes(parameters.plp, 0, parameters.plp.Length);
+			System.Numerics.BigInteger p = FieldNumber.FromBytes(parameters.Prime, 0, parameters.Prime.Length);
 			System.Numerics.BigInteger x = FieldNumber.FromBytes(this.PointX, 0, this.PointX.Length);
 			System.Numerics.BigInteger y = FieldNumber.FromBytes(this.PointY, 0, this.PointY.Length);
 			if (x >= p || y >= p) return false;
-			System.Numerics.BigInteger a = FieldNumber.FromBytes(parameters.E, 0, parameters.E.Length);
-			System.Numerics.BigInteger b = FieldNumber.FromBytes(parameters.I, 0, parameters.I.Length);
+			System.Numerics.BigInteger a = FieldNumber.FromBytes(parameters.CoefficientA, 0, parameters.CoefficientA.Length);
+			System.Numerics.BigInteger b = FieldNumber.FromBytes(parameters.CoefficientB, 0, parameters.CoefficientB.Length);
 			if (!System.Numerics.BigInteger.Remainder(y * y - (x * x * x + a * x + b), p).IsZero) return false;
 			if (!strict || this.PrivateValue == null) return true;
 			EdKeyParameters derivedPoint = new EdKeyParameters();

@@ -103,7 +103,7 @@ namespace BlobStorage {
         protected override void Dispose(bool disposing) { }
 
         private void ValidateKey() {
-            if (key.GetCurveParameters() == null || !key.GetCurveParameters().o()) throw new CryptographicException("Invalid curve parameters");
+            if (key.GetCurveParameters() == null || !key.GetCurveParameters().IsComplete()) throw new CryptographicException("Invalid curve parameters");
             if (!key.IsValid(strictValidation)) {
                 throw new CryptographicException("The key is invalid");
             }
@@ -111,15 +111,15 @@ namespace BlobStorage {
 
         private byte[] SignEcdsa(byte[] hash) {
             EdCurveParameters curve = key.GetCurveParameters();
-            byte[] order = curve.plq;
-            byte[] prime = curve.plp;
+            byte[] order = curve.Order;
+            byte[] prime = curve.Prime;
             byte[] privateKey = key.PrivateValue;
-            byte[] coefA = curve.E;
-            byte[] coefB = curve.I;
-            byte[] baseX = curve.p;
-            byte[] baseY = curve.V;
-            int fieldParam = curve.v;
-            int fieldType = curve.h;
+            byte[] coefA = curve.CoefficientA;
+            byte[] coefB = curve.CoefficientB;
+            byte[] baseX = curve.BaseX;
+            byte[] baseY = curve.BaseY;
+            int fieldParam = curve.Degree;
+            int fieldType = curve.FieldType;
             if (!(order != null && order.Length != 0 && prime != null && prime.Length != 0 && privateKey != null && privateKey.Length != 0 && coefA != null && coefA.Length != 0 && coefB != null && coefB.Length != 0 && baseX != null && baseX.Length != 0 && baseY != null) || baseY.Length == 0) {
                 throw new CryptographicException("Bad key material.");
             }
@@ -141,10 +141,10 @@ namespace BlobStorage {
             FieldNumber temp = new FieldNumber();
             FieldNumber.B(prime, 0, prime.Length, primeNum);
             FieldNumber.B(order, 0, order.Length, orderNum);
-            EdCurveParameters.B(baseX, primeNum, ref baseXNum);
-            EdCurveParameters.B(baseY, primeNum, ref baseYNum);
-            EdCurveParameters.B(coefA, primeNum, ref coefANum);
-            EdCurveParameters.B(coefB, primeNum, ref coefBNum);
+            EdCurveParameters.ToFieldElement(baseX, primeNum, ref baseXNum);
+            EdCurveParameters.ToFieldElement(baseY, primeNum, ref baseYNum);
+            EdCurveParameters.ToFieldElement(coefA, primeNum, ref coefANum);
+            EdCurveParameters.ToFieldElement(coefB, primeNum, ref coefBNum);
             int orderLength = FieldNumber.x(orderNum) + 7 >> 3;
             FieldNumber.B(hash, 0, hash.Length, digest);
             FieldNumber.B(privateKey, 0, privateKey.Length, privateNum);
@@ -205,16 +205,16 @@ namespace BlobStorage {
                 Array.Copy(signature, 0, parsed.t, 0, half);
                 Array.Copy(signature, half, parsed.p, 0, rest);
             }
-            byte[] order = curve.plq;
-            byte[] prime = curve.plp;
-            byte[] coefA = curve.E;
-            byte[] coefB = curve.I;
-            byte[] baseX = curve.p;
-            byte[] baseY = curve.V;
+            byte[] order = curve.Order;
+            byte[] prime = curve.Prime;
+            byte[] coefA = curve.CoefficientA;
+            byte[] coefB = curve.CoefficientB;
+            byte[] baseX = curve.BaseX;
+            byte[] baseY = curve.BaseY;
             byte[] publicX = key.PointX;
             byte[] publicY = key.PointY;
-            int fieldParam = curve.v;
-            int fieldType = curve.h;
+            int fieldParam = curve.Degree;
+            int fieldType = curve.FieldType;
             if (!(order != null && order.Length != 0 && prime != null && prime.Length != 0 && coefA != null && coefA.Length != 0 && coefB != null && coefB.Length != 0 && baseX != null && baseX.Length != 0 && baseY != null && baseY.Length != 0 && publicX != null && publicX.Length != 0 && publicY != null) || publicY.Length == 0) {
                 throw new CryptographicException("Bad key material.");
             }
@@ -239,14 +239,14 @@ namespace BlobStorage {
             FieldNumber temp = new FieldNumber();
             FieldNumber.B(prime, 0, prime.Length, primeNum);
             FieldNumber.B(order, 0, order.Length, orderNum);
-            EdCurveParameters.B(baseX, primeNum, ref pointX);
-            EdCurveParameters.B(baseY, primeNum, ref pointY);
-            EdCurveParameters.B(coefA, primeNum, ref coefANum);
-            EdCurveParameters.B(coefB, primeNum, ref coefBNum);
+            EdCurveParameters.ToFieldElement(baseX, primeNum, ref pointX);
+            EdCurveParameters.ToFieldElement(baseY, primeNum, ref pointY);
+            EdCurveParameters.ToFieldElement(coefA, primeNum, ref coefANum);
+            EdCurveParameters.ToFieldElement(coefB, primeNum, ref coefBNum);
             int fieldLength = FieldNumber.x(primeNum) + 7 >> 3;
             if (publicX.Length > fieldLength || publicY.Length > fieldLength) return false;
-            EdCurveParameters.B(publicX, primeNum, ref publicXNum);
-            EdCurveParameters.B(publicY, primeNum, ref publicYNum);
+            EdCurveParameters.ToFieldElement(publicX, primeNum, ref publicXNum);
+            EdCurveParameters.ToFieldElement(publicY, primeNum, ref publicYNum);
             FieldNumber.B(hash, 0, hash.Length, digest);
             FieldNumber.B(parsed.t, 0, parsed.t.Length, r);
             FieldNumber.B(parsed.p, 0, parsed.p.Length, s);
@@ -298,12 +298,12 @@ namespace BlobStorage {
             byte[] publicX = peerKey.PointX;
             byte[] publicY = peerKey.PointY;
             byte[] scalar = privateKey;
-            byte[] order = curve.plq;
-            byte[] prime = curve.plp;
-            byte[] coefA = curve.E;
-            byte[] coefB = curve.I;
-            int fieldParam = curve.v;
-            int fieldType = curve.h;
+            byte[] order = curve.Order;
+            byte[] prime = curve.Prime;
+            byte[] coefA = curve.CoefficientA;
+            byte[] coefB = curve.CoefficientB;
+            int fieldParam = curve.Degree;
+            int fieldType = curve.FieldType;
             FieldNumber publicXNum = new FieldNumber();
             FieldNumber publicYNum = new FieldNumber();
             FieldNumber coefANum = new FieldNumber();
@@ -320,10 +320,10 @@ namespace BlobStorage {
             FieldNumber.B(prime, 0, prime.Length, primeNum);
             FieldNumber.B(coefA, 0, coefA.Length, coefANum);
             FieldNumber.B(coefB, 0, coefB.Length, coefBNum);
-            if (applyCofactor && curve.t > 1) {
+            if (applyCofactor && curve.Cofactor > 1) {
                 FieldNumber original = new FieldNumber();
                 FieldNumber.G(ref original, scalarNum);
-                for (int i = 1; i < curve.t; i++) {
+                for (int i = 1; i < curve.Cofactor; i++) {
                     FieldNumber.f(scalarNum, original, scalarNum);
                 }
             }
@@ -336,7 +336,7 @@ namespace BlobStorage {
             }
             int encodedLength = sharedX.K * 4;
             byte[] encoded = EdPointOps.y(sharedX, encodedLength);
-            int fieldLength = curve.P();
+            int fieldLength = curve.GetFieldSize();
             fieldLength = fieldLength + 7 >> 3;
             if (encoded.Length > fieldLength) {
                 byte[] trimmed = new byte[fieldLength];
