@@ -14,7 +14,7 @@ namespace BlobStorage
 		// pre-authenticate), AllowIdenticalRedirectURL, UseIDNs, PreserveConnection,
 		// FireTransferForProxyAuthErrors, FallBackToHttpProxy, UseProxyAutoConfigURL; KY: SecureHeaderFields
 		internal bool encodeUrl, fuq, d, fur, fvk, fvq, J, fvr, w, fui, fuj, fwi, Tw;
-		internal new bool E;
+		internal bool E;
 		internal string KY = "";
 
 		// UsePlatformHTTPClient

@@ -47,8 +47,8 @@ namespace BlobStorage
 			fvu = new Http2Connection(this);
 		}
 
-		// the log level (Defaults.M(error) stays reachable as ((Defaults)this).M)
-		internal new int M
+		// the log level
+		internal int M
 		{
 			get { return GetLogLevel(); }
 		}

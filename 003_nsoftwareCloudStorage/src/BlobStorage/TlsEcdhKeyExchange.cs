@@ -37,13 +37,13 @@ namespace BlobStorage
 		}
 
 		// curve id
-		public new int n()
+		public int n()
 		{
 			return this.group;
 		}
 
 		// make the key pair
-		public new void T()
+		public void T()
 		{
 			this.publicKey = null;
 			this.GenerateKeyPair();
