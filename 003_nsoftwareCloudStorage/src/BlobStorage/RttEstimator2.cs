@@ -21,9 +21,9 @@ namespace BlobStorage {
                 if (this.minRtt + ackDelay < this.lastRtt) {
                     latestRtt = this.lastRtt - ackDelay;
                 }
-                this.smoothedRtt = (7*this.smoothedRtt + latestRtt)/8;
                 int temp = Math.Abs(this.smoothedRtt - latestRtt);
                 this.rttVariance = (3*this.rttVariance + temp)/4;
+                this.smoothedRtt = (7*this.smoothedRtt + latestRtt)/8;
             }
         }
 

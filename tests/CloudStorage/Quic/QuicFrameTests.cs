@@ -4,7 +4,7 @@ using Xunit;
 
 namespace BackEnd.Tests.CloudStorage.Quic
 {
-	// The QUIC frame files in the build: variable-length integers (RFC 9000 16) and frames written then parsed back.
+	// The QUIC files in the build: variable-length integers (RFC 9000 16), frames written then parsed back, and the RTT estimate (RFC 9002).
 	public class QuicFrameTests
 	{
 		private static string Hex(byte[] data)
@@ -100,6 +100,18 @@ namespace BackEnd.Tests.CloudStorage.Quic
 			// STREAM with offset and length bits: stream 0, offset 0, length 10, but only 2 bytes follow
 			byte[] bytes = new byte[] { 0x0e, 0x00, 0x00, 0x0a, 0x01, 0x02 };
 			Assert.Throws<MailProtocolException>(() => Frame.ParseFrames(bytes));
+		}
+
+		[Fact]
+		public void RttVarianceUsesTheSmoothedRttBeforeTheSample()
+		{
+			// RFC 9002 5.3: rttvar takes |smoothed_rtt - sample| with the smoothed RTT before this sample
+			RttEstimator2 rtt = new RttEstimator2();
+			rtt.OnRttSample(100, 0);
+			rtt.OnRttSample(200, 0);
+			Assert.Equal(62, rtt.GetRttVariance());
+			Assert.Equal(112, rtt.GetSmoothedRtt());
+			Assert.Equal(112 + 4 * 62 + 25, rtt.GetPtoDuration(25));
 		}
 	}
 }
