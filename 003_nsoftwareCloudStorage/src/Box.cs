@@ -1037,10 +1037,10 @@ namespace cs220J
 			XOs headers = new XOs();
 			XOs savedHeaders = new XOs();
 			try {
+				savedHeaders.p(MX());
 				Jy(isContent);
 				if (qbq > 0L) {
 					headers.p(MX());
-					savedHeaders.p(MX());
 					if (headers.V() > 0 && !headers.bh("\r\n")) {
 						headers.b("\r\n");
 					}

@@ -1047,12 +1047,12 @@ namespace BlobStorage {
 
             try
             {
+                savedHeaders.k(GetOtherHeaders());
                 ResumeDownloadIfNeeded(isContent);
 
                 if (StartByte > 0)
                 {
                     headers.k(GetOtherHeaders());
-                    savedHeaders.k(GetOtherHeaders());
 
                     if (headers.e() > 0 && !headers.EndsWith("\r\n"))
                     {

@@ -19,6 +19,7 @@ namespace BlobStorage
 
 			try
 			{
+				savedHeaders.Set(CloseAsync());
 				path.Set("/drive/v3/files");
 				path.AppendChar('/');
 				path.AppendEscaped(fileId);
@@ -37,7 +38,6 @@ namespace BlobStorage
 				if (StartByte > 0L)
 				{
 					headers.Set(CloseAsync());
-					savedHeaders.Set(CloseAsync());
 
 					if (headers.GetLength() > 0 && !headers.EndsWith("\r\n"))
 					{

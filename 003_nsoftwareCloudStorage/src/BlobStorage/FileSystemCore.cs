@@ -1302,11 +1302,11 @@ namespace BlobStorage
 			TextBuffer savedHeaders = new TextBuffer();
 			try
 			{
+				savedHeaders.Set(this.GetOtherHeaders());
 				this.ResumeDownloadIfNeeded(resume);
 				if (this.StartByte > 0)
 				{
 					headers.Set(this.GetOtherHeaders());
-					savedHeaders.Set(this.GetOtherHeaders());
 					if (headers.GetLength() > 0 && !headers.EndsWith("\r\n"))
 					{
 						headers.Append("\r\n");

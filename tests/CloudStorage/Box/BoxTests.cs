@@ -127,6 +127,17 @@ namespace BackEnd.Tests.CloudStorage.Box
 		}
 
 		[Fact]
+		public void ADownloadFromTheStartKeepsTheOtherHeaders()
+		{
+			string file = Upload("h.txt", Folder("headers"), "headers");
+			engine.SetOtherHeaders("X-Caller: kept\r\n");
+			engine.SetContentBuffer(new byte[0]);
+			engine.DownloadFile(file);
+			Assert.Equal("headers", Encoding.UTF8.GetString(engine.GetContentBuffer()));
+			Assert.Equal("X-Caller: kept\r\n", engine.GetOtherHeaders());
+		}
+
+		[Fact]
 		public void UploadsALargeFileInChunksAndDownloadsIt()
 		{
 			string folder = Folder("chunks");

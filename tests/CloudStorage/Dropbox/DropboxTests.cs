@@ -174,6 +174,15 @@ namespace BackEnd.Tests.CloudStorage.Dropbox
 		}
 
 		[Fact]
+		public void ADownloadFromTheStartKeepsTheOtherHeaders()
+		{
+			Upload("/h.txt", "headers");
+			engine.SetOtherHeaders("X-Caller: kept\r\n");
+			Assert.Equal("headers", Download("/h.txt"));
+			Assert.Equal("X-Caller: kept\r\n", engine.GetOtherHeaders());
+		}
+
+		[Fact]
 		public void CopiesAndMovesAFile()
 		{
 			Upload("/src.txt", "payload");
