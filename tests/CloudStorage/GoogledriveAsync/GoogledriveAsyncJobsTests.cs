@@ -91,6 +91,18 @@ namespace BackEnd.Tests.CloudStorage.GoogledriveAsync
 		}
 
 		[Fact]
+		public void DownloadFromTheStart_KeepsTheOtherHeaders()
+		{
+			obj.SetFileBytes(Encoding.UTF8.GetBytes("headers"));
+			string id = obj.CopyFileAsync("h.txt", "text/plain").GetAwaiter().GetResult();
+			obj.SetFileBytes(new byte[0]);
+			obj.cD("X-Caller: kept\r\n");                                                  // OtherHeaders
+			obj.DownloadResource(id, "").GetAwaiter().GetResult();
+			Assert.Equal("headers", Encoding.UTF8.GetString(obj.GetFileBytes()));
+			Assert.Equal("X-Caller: kept\r\n", obj.CloseAsync());
+		}
+
+		[Fact]
 		public void RequestWithAWrongToken_FailsWithTheServersMessage()
 		{
 			obj.SetAccessToken("Bearer wrong");
