@@ -23,8 +23,8 @@ namespace nsoftware.@async.CloudStorage {
 
 			RTKCheck();
 
+			if (!disposed) await ConfigGuard.WaitAsync(cancellationToken);
 			try {
-				if (!disposed) await ConfigGuard.WaitAsync(cancellationToken);
 				obj.I(cancellationToken);
 
 				var configurationStringValue = await obj.ConfigureAsync(configurationString);
@@ -52,8 +52,8 @@ namespace nsoftware.@async.CloudStorage {
 		public async Task<string> CopyResourceAsync(string resourceId, string newName, string parentIds, CancellationToken cancellationToken = default(CancellationToken)) {
 			RTKCheck();
 
+			if (!disposed) await CopyResourceGuard.WaitAsync(cancellationToken);
 			try {
-				if (!disposed) await CopyResourceGuard.WaitAsync(cancellationToken);
 				obj.I(cancellationToken);
 
 				var copyResourceId = await obj.CopyResource(resourceId, newName, parentIds);
@@ -80,8 +80,8 @@ namespace nsoftware.@async.CloudStorage {
 		public async Task<string> CreateFolderAsync(string name, string parentIds, CancellationToken cancellationToken = default(CancellationToken)) {
 			RTKCheck();
 
+			if (!disposed) await CreateFolderGuard.WaitAsync(cancellationToken);
 			try {
-				if (!disposed) await CreateFolderGuard.WaitAsync(cancellationToken);
 				obj.I(cancellationToken);
 
 				var resourceId = await obj.CreateFolder(name, parentIds);
@@ -108,8 +108,8 @@ namespace nsoftware.@async.CloudStorage {
 		public async Task<string> CreateSharedDriveAsync(string name, string requestId, CancellationToken cancellationToken = default(CancellationToken)) {
 			RTKCheck();
 
+			if (!disposed) await CreateSharedDriveGuard.WaitAsync(cancellationToken);
 			try {
-				if (!disposed) await CreateSharedDriveGuard.WaitAsync(cancellationToken);
 				obj.I(cancellationToken);
 
 				var createSharedDriveId = await obj.CreateSharedDrive(name, requestId);
@@ -134,8 +134,8 @@ namespace nsoftware.@async.CloudStorage {
 		public async Task DeleteResourceAsync(string resourceId, CancellationToken cancellationToken = default(CancellationToken)) {
 			RTKCheck();
 
+			if (!disposed) await DeleteResourceGuard.WaitAsync(cancellationToken);
 			try {
-				if (!disposed) await DeleteResourceGuard.WaitAsync(cancellationToken);
 				obj.I(cancellationToken);
 
 				await obj.DeleteResource(resourceId);
@@ -158,8 +158,8 @@ namespace nsoftware.@async.CloudStorage {
 		public async Task DeleteSharedDriveAsync(string sharedDriveId, CancellationToken cancellationToken = default(CancellationToken)) {
 			RTKCheck();
 
+			if (!disposed) await DeleteSharedDriveGuard.WaitAsync(cancellationToken);
 			try {
-				if (!disposed) await DeleteSharedDriveGuard.WaitAsync(cancellationToken);
 				obj.I(cancellationToken);
 
 				await obj.DeleteSharedDrive(sharedDriveId);
@@ -183,8 +183,8 @@ namespace nsoftware.@async.CloudStorage {
 		public async Task DownloadFileAsync(string resourceId, string mimeType, CancellationToken cancellationToken = default(CancellationToken)) {
 			RTKCheck();
 
+			if (!disposed) await DownloadFileGuard.WaitAsync(cancellationToken);
 			try {
-				if (!disposed) await DownloadFileGuard.WaitAsync(cancellationToken);
 				obj.I(cancellationToken);
 
 				await obj.DownloadResource(resourceId, mimeType);
@@ -206,8 +206,8 @@ namespace nsoftware.@async.CloudStorage {
 		public async Task EmptyTrashAsync(CancellationToken cancellationToken = default(CancellationToken)) {
 			RTKCheck();
 
+			if (!disposed) await EmptyTrashGuard.WaitAsync(cancellationToken);
 			try {
-				if (!disposed) await EmptyTrashGuard.WaitAsync(cancellationToken);
 				obj.I(cancellationToken);
 
 				await obj.EmptyTrash();
@@ -229,8 +229,8 @@ namespace nsoftware.@async.CloudStorage {
 		public async Task GetAccountInfoAsync(CancellationToken cancellationToken = default(CancellationToken)) {
 			RTKCheck();
 
+			if (!disposed) await GetAccountInfoGuard.WaitAsync(cancellationToken);
 			try {
-				if (!disposed) await GetAccountInfoGuard.WaitAsync(cancellationToken);
 				obj.I(cancellationToken);
 
 				await obj.AboutFetchStateMachine();
@@ -252,8 +252,8 @@ namespace nsoftware.@async.CloudStorage {
 		public async Task GetCurrentChangeMarkerAsync(CancellationToken cancellationToken = default(CancellationToken)) {
 			RTKCheck();
 
+			if (!disposed) await GetCurrentChangeMarkerGuard.WaitAsync(cancellationToken);
 			try {
-				if (!disposed) await GetCurrentChangeMarkerGuard.WaitAsync(cancellationToken);
 				obj.I(cancellationToken);
 
 				await obj.StartPageTokenStateMachine();
@@ -277,8 +277,8 @@ namespace nsoftware.@async.CloudStorage {
 		public async Task RemovePermissionAsync(string resourceId, string permissionId, CancellationToken cancellationToken = default(CancellationToken)) {
 			RTKCheck();
 
+			if (!disposed) await RemovePermissionGuard.WaitAsync(cancellationToken);
 			try {
-				if (!disposed) await RemovePermissionGuard.WaitAsync(cancellationToken);
 				obj.I(cancellationToken);
 
 				await obj.RemoveSharedDriveMember(resourceId, permissionId);

@@ -359,8 +359,8 @@ namespace nsoftware.@async.CloudStorage {
 		public async Task AddParentsAsync(string resourceId, string parentIds, CancellationToken cancellationToken = default(CancellationToken)) {
 			RTKCheck();
 
+			if (!disposed) await AddParentsGuard.WaitAsync(cancellationToken);
 			try {
-				if (!disposed) await AddParentsGuard.WaitAsync(cancellationToken);
 				obj.I(cancellationToken);
 
 				await obj.UpdateParentsAsync(resourceId, "", parentIds);
@@ -378,8 +378,8 @@ namespace nsoftware.@async.CloudStorage {
 		public async Task AddQueryParamAsync(string name, string value, CancellationToken cancellationToken = default(CancellationToken)) {
 			RTKCheck();
 
+			if (!disposed) await AddQueryParamGuard.WaitAsync(cancellationToken);
 			try {
-				if (!disposed) await AddQueryParamGuard.WaitAsync(cancellationToken);
 				obj.I(cancellationToken);
 
 				obj.GetPendingPermissions().Add(new TextPair(name, value));
@@ -398,8 +398,8 @@ namespace nsoftware.@async.CloudStorage {
 		public async Task<string> AddSharedDriveMemberAsync(string sharedDriveId, int role, int permissionType, string email, CancellationToken cancellationToken = default(CancellationToken)) {
 			RTKCheck();
 
+			if (!disposed) await AddSharedDriveMemberGuard.WaitAsync(cancellationToken);
 			try {
-				if (!disposed) await AddSharedDriveMemberGuard.WaitAsync(cancellationToken);
 				obj.I(cancellationToken);
 
 				MediaInfo permission = new MediaInfo();
@@ -423,8 +423,8 @@ namespace nsoftware.@async.CloudStorage {
 		public async Task AuthorizeAsync(CancellationToken cancellationToken = default(CancellationToken)) {
 			RTKCheck();
 
+			if (!disposed) await AuthorizeGuard.WaitAsync(cancellationToken);
 			try {
-				if (!disposed) await AuthorizeGuard.WaitAsync(cancellationToken);
 				obj.I(cancellationToken);
 
 				await obj.RefreshAuthorization();
@@ -442,8 +442,8 @@ namespace nsoftware.@async.CloudStorage {
 		public async Task CalcAuthorizationAsync(CancellationToken cancellationToken = default(CancellationToken)) {
 			RTKCheck();
 
+			if (!disposed) await CalcAuthorizationGuard.WaitAsync(cancellationToken);
 			try {
-				if (!disposed) await CalcAuthorizationGuard.WaitAsync(cancellationToken);
 				obj.I(cancellationToken);
 
 				await obj.RefreshAuthorization();
@@ -461,8 +461,8 @@ namespace nsoftware.@async.CloudStorage {
 		public async Task GetPermissionInfoAsync(string resourceId, string permissionId, CancellationToken cancellationToken = default(CancellationToken)) {
 			RTKCheck();
 
+			if (!disposed) await GetPermissionInfoGuard.WaitAsync(cancellationToken);
 			try {
-				if (!disposed) await GetPermissionInfoGuard.WaitAsync(cancellationToken);
 				obj.I(cancellationToken);
 
 				await obj.PermissionGetStateMachine(resourceId, permissionId);
@@ -480,8 +480,8 @@ namespace nsoftware.@async.CloudStorage {
 		public async Task GetResourceInfoAsync(string resourceIds, CancellationToken cancellationToken = default(CancellationToken)) {
 			RTKCheck();
 
+			if (!disposed) await GetResourceInfoGuard.WaitAsync(cancellationToken);
 			try {
-				if (!disposed) await GetResourceInfoGuard.WaitAsync(cancellationToken);
 				obj.I(cancellationToken);
 
 				await obj.FileListStateMachine(resourceIds);
@@ -499,8 +499,8 @@ namespace nsoftware.@async.CloudStorage {
 		public async Task GetSharedDriveInfoAsync(string sharedDriveId, CancellationToken cancellationToken = default(CancellationToken)) {
 			RTKCheck();
 
+			if (!disposed) await GetSharedDriveInfoGuard.WaitAsync(cancellationToken);
 			try {
-				if (!disposed) await GetSharedDriveInfoGuard.WaitAsync(cancellationToken);
 				obj.I(cancellationToken);
 
 				await obj.SharedDriveGetStateMachine(sharedDriveId);
@@ -518,8 +518,8 @@ namespace nsoftware.@async.CloudStorage {
 		public async Task GetUploadStatusAsync(CancellationToken cancellationToken = default(CancellationToken)) {
 			RTKCheck();
 
+			if (!disposed) await GetUploadStatusGuard.WaitAsync(cancellationToken);
 			try {
-				if (!disposed) await GetUploadStatusGuard.WaitAsync(cancellationToken);
 				obj.I(cancellationToken);
 
 				await obj.ResumableUploadStateMachine();
@@ -537,8 +537,8 @@ namespace nsoftware.@async.CloudStorage {
 		public async Task InterruptAsync(CancellationToken cancellationToken = default(CancellationToken)) {
 			RTKCheck();
 
+			if (!disposed) await InterruptGuard.WaitAsync(cancellationToken);
 			try {
-				if (!disposed) await InterruptGuard.WaitAsync(cancellationToken);
 				obj.I(cancellationToken);
 
 				await obj.InterruptSessionAsync();
@@ -556,8 +556,8 @@ namespace nsoftware.@async.CloudStorage {
 		public async Task ListChangesAsync(CancellationToken cancellationToken = default(CancellationToken)) {
 			RTKCheck();
 
+			if (!disposed) await ListChangesGuard.WaitAsync(cancellationToken);
 			try {
-				if (!disposed) await ListChangesGuard.WaitAsync(cancellationToken);
 				obj.I(cancellationToken);
 
 				await obj.ChangesListStateMachine();
@@ -575,8 +575,8 @@ namespace nsoftware.@async.CloudStorage {
 		public async Task ListChildrenAsync(string folderIds, CancellationToken cancellationToken = default(CancellationToken)) {
 			RTKCheck();
 
+			if (!disposed) await ListChildrenGuard.WaitAsync(cancellationToken);
 			try {
-				if (!disposed) await ListChildrenGuard.WaitAsync(cancellationToken);
 				obj.I(cancellationToken);
 
 				await obj.FolderParentsQueryStateMachine(folderIds);
@@ -594,8 +594,8 @@ namespace nsoftware.@async.CloudStorage {
 		public async Task ListParentsAsync(string resourceId, CancellationToken cancellationToken = default(CancellationToken)) {
 			RTKCheck();
 
+			if (!disposed) await ListParentsGuard.WaitAsync(cancellationToken);
 			try {
-				if (!disposed) await ListParentsGuard.WaitAsync(cancellationToken);
 				obj.I(cancellationToken);
 
 				await obj.ResourceParentsStateMachine(resourceId);
@@ -613,8 +613,8 @@ namespace nsoftware.@async.CloudStorage {
 		public async Task ListPermissionsAsync(string resourceId, CancellationToken cancellationToken = default(CancellationToken)) {
 			RTKCheck();
 
+			if (!disposed) await ListPermissionsGuard.WaitAsync(cancellationToken);
 			try {
-				if (!disposed) await ListPermissionsGuard.WaitAsync(cancellationToken);
 				obj.I(cancellationToken);
 
 				await obj.ListPermissions(resourceId);
@@ -632,8 +632,8 @@ namespace nsoftware.@async.CloudStorage {
 		public async Task ListResourcesAsync(CancellationToken cancellationToken = default(CancellationToken)) {
 			RTKCheck();
 
+			if (!disposed) await ListResourcesGuard.WaitAsync(cancellationToken);
 			try {
-				if (!disposed) await ListResourcesGuard.WaitAsync(cancellationToken);
 				obj.I(cancellationToken);
 
 				await obj.ListResources();

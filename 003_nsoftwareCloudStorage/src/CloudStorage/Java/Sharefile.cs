@@ -25,8 +25,8 @@ namespace nsoftware.async.CloudStorage {
 
 		internal async System.Threading.Tasks.Task addqueryparam(string name, string value, System.Threading.CancellationToken cancellationToken) {
 			RTKCheck();
+			if (!disposed) await AddQueryParamGuard.WaitAsync(cancellationToken);
 			try {
-				if (!disposed) await AddQueryParamGuard.WaitAsync(cancellationToken);
 				obj.I(cancellationToken);
 				await obj.i(name, value);
 			} catch (BlobStorage.MailException ex) {
@@ -40,8 +40,8 @@ namespace nsoftware.async.CloudStorage {
 
 		internal async System.Threading.Tasks.Task authorize(System.Threading.CancellationToken cancellationToken) {
 			RTKCheck();
+			if (!disposed) await AuthorizeGuard.WaitAsync(cancellationToken);
 			try {
-				if (!disposed) await AuthorizeGuard.WaitAsync(cancellationToken);
 				obj.I(cancellationToken);
 				await obj.gJ();
 			} catch (BlobStorage.MailException ex) {
@@ -55,8 +55,8 @@ namespace nsoftware.async.CloudStorage {
 
 		internal async System.Threading.Tasks.Task calcAuthorization(System.Threading.CancellationToken cancellationToken) {
 			RTKCheck();
+			if (!disposed) await CalcAuthorizationGuard.WaitAsync(cancellationToken);
 			try {
-				if (!disposed) await CalcAuthorizationGuard.WaitAsync(cancellationToken);
 				obj.I(cancellationToken);
 				await ((BlobStorage.HttpClientSession)obj).a();
 			} catch (BlobStorage.MailException ex) {
@@ -235,8 +235,8 @@ namespace nsoftware.async.CloudStorage {
 				BlobStorage.LicenseHelper.R(rtk);
 			}
 			RTKCheck();
+			if (!disposed) await ConfigGuard.WaitAsync(cancellationToken);
 			try {
-				if (!disposed) await ConfigGuard.WaitAsync(cancellationToken);
 				obj.I(cancellationToken);
 				result = await obj.h(configurationString);
 			} catch (BlobStorage.MailException ex) {
@@ -257,8 +257,8 @@ namespace nsoftware.async.CloudStorage {
 		/// <returns>The ID of the copied item.</returns>
 		public async System.Threading.Tasks.Task<string> CopyItem(string itemId, string parentId, System.Threading.CancellationToken cancellationToken) {
 			RTKCheck();
+			if (!disposed) await CopyItemGuard.WaitAsync(cancellationToken);
 			try {
-				if (!disposed) await CopyItemGuard.WaitAsync(cancellationToken);
 				obj.I(cancellationToken);
 				return await obj.R(itemId, parentId);
 			} catch (BlobStorage.MailException ex) {
@@ -280,8 +280,8 @@ namespace nsoftware.async.CloudStorage {
 		/// <returns>The ID of the created link.</returns>
 		public async System.Threading.Tasks.Task<string> CreateAndEmailLink(string itemIds, string emails, string subject, string note, System.Threading.CancellationToken cancellationToken) {
 			RTKCheck();
+			if (!disposed) await CreateAndEmailLinkGuard.WaitAsync(cancellationToken);
 			try {
-				if (!disposed) await CreateAndEmailLinkGuard.WaitAsync(cancellationToken);
 				obj.I(cancellationToken);
 				return await obj.a(itemIds, emails, subject, note);
 			} catch (BlobStorage.MailException ex) {
@@ -303,8 +303,8 @@ namespace nsoftware.async.CloudStorage {
 		/// <returns>The ID of the created link.</returns>
 		public async System.Threading.Tasks.Task<string> CreateAndEmailRequestLink(string folderId, string emails, string subject, string note, System.Threading.CancellationToken cancellationToken) {
 			RTKCheck();
+			if (!disposed) await CreateAndEmailRequestLinkGuard.WaitAsync(cancellationToken);
 			try {
-				if (!disposed) await CreateAndEmailRequestLinkGuard.WaitAsync(cancellationToken);
 				obj.I(cancellationToken);
 				return await obj.H(folderId, emails, subject, note);
 			} catch (BlobStorage.MailException ex) {
@@ -326,8 +326,8 @@ namespace nsoftware.async.CloudStorage {
 		/// <returns>The new client ID.</returns>
 		public async System.Threading.Tasks.Task<string> CreateClient(string firstName, string lastName, string email, string company, System.Threading.CancellationToken cancellationToken) {
 			RTKCheck();
+			if (!disposed) await CreateClientGuard.WaitAsync(cancellationToken);
 			try {
-				if (!disposed) await CreateClientGuard.WaitAsync(cancellationToken);
 				obj.I(cancellationToken);
 				return await obj.S(firstName, lastName, email, company);
 			} catch (BlobStorage.MailException ex) {
