@@ -378,7 +378,7 @@ namespace BlobStorage
 			{
 				CertificateHandle2 signer = new CertificateHandle2(signerData);
 				CertificateHandle2 issuer = new CertificateHandle2(issuerData);
-				if (CertificateBuilder.DistinguishedNameContains(signer.GetSubject(), issuer.GetSubject()))
+				if (CertificateBuilder.DistinguishedNameContains(signer.GetSubject(), issuer.GetSubject()) && StringUtil.BytesEqual(signer.GetEncoded(), issuer.GetEncoded()))
 				{
 					return;
 				}
@@ -388,6 +388,10 @@ namespace BlobStorage
 					throw new MailException(280, "Untrusted certificate is used to sign the response");
 				}
 				if (!CertificateBuilder.DistinguishedNameContains(signer.GetIssuer(), issuer.GetSubject()))
+				{
+					throw new MailException(280, "Untrusted certificate is used to sign the response");
+				}
+				if (!CertificateBuilder.VerifyCertificate(signer.GetEncoded(), issuer.GetEncoded()))
 				{
 					throw new MailException(280, "Untrusted certificate is used to sign the response");
 				}

@@ -85,7 +85,7 @@ namespace BackEnd.Tests.CloudStorage.Pki
 			Assert.Equal(this.revokedTime.ToString("yyyy-MM-dd HH:mm:ss"), revoked.RevocationTime);
 		}
 
-		private SingleResponse AskRequestor(bool revoked)
+		private SingleResponse AskRequestor(bool revoked, string signer = "ca")
 		{
 			this.WriteIndex(revoked);
 			OcspRequestor requestor = new OcspRequestor();
@@ -94,7 +94,7 @@ namespace BackEnd.Tests.CloudStorage.Pki
 			File.WriteAllBytes(Path.Combine(this.folder, "req.der"), requestor.CreateRequest());
 			Assert.Contains("Serial Number: 1234", Run("ocsp -reqin req.der -req_text"));
 
-			Run("ocsp -index index.txt -rsigner ca.pem -rkey ca.key -CA ca.pem -reqin req.der -respout resp.der -ndays 1");
+			Run("ocsp -index index.txt -rsigner " + signer + ".pem -rkey " + signer + ".key -CA ca.pem -reqin req.der -respout resp.der -ndays 1");
 			requestor.ParseResponse(File.ReadAllBytes(Path.Combine(this.folder, "resp.der")));
 			Assert.Equal(1, requestor.GetResponses().Count);
 			return (SingleResponse)requestor.GetResponses()[0];
@@ -107,6 +107,23 @@ namespace BackEnd.Tests.CloudStorage.Pki
 			SingleResponse revoked = this.AskRequestor(true);
 			Assert.Equal(1, revoked.Status);
 			Assert.Equal(this.revokedTime.ToString("yyyy-MM-dd HH:mm:ss"), revoked.RevocationTime);
+		}
+
+		// a responder for OCSP signing that the CA signed is trusted; one with the CA's name (as subject or as
+		// issuer) that the CA's key never signed is not
+		[Fact]
+		public void OcspRequestorTrustsOnlyRespondersTheCaSigned()
+		{
+			Run("req -x509 -newkey rsa:2048 -nodes -keyout responder.key -out responder.pem -subj /CN=responder -days 2 -CA ca.pem -CAkey ca.key -addext extendedKeyUsage=OCSPSigning");
+			Assert.Equal(0, this.AskRequestor(false, "responder").Status);
+
+			Run("req -x509 -newkey rsa:2048 -nodes -keyout other.key -out other.pem -subj /CN=Ocsp_CA -days 2 -addext basicConstraints=critical,CA:TRUE");
+			Run("req -x509 -newkey rsa:2048 -nodes -keyout forged.key -out forged.pem -subj /CN=responder -days 2 -CA other.pem -CAkey other.key -addext extendedKeyUsage=OCSPSigning");
+			foreach (string signer in new string[] { "forged", "other" })
+			{
+				MailException refused = Assert.Throws<MailException>(() => this.AskRequestor(false, signer));
+				Assert.Contains("signing certificate", refused.Message);
+			}
 		}
 
 		// an answer about another certificate than the one asked for is refused
