@@ -211,8 +211,10 @@ namespace BlobStorage {
 			else if (entry.MatchesKey("FormVarCount")) {
 				if (entry.IsKeyOnly())  { return "" + this.extraParamNames.GetCount(); }
 				int count = entry.AsInt();
-				this.extraParamNames.DropAt(count);
-				this.extraParamValues.DropAt(count);
+				while (this.extraParamNames.GetCount() < count) { this.extraParamNames.AddText(""); }
+				while (this.extraParamNames.GetCount() > count) { this.extraParamNames.DropAt(count); }
+				while (this.extraParamValues.GetCount() < count) { this.extraParamValues.AddText(""); }
+				while (this.extraParamValues.GetCount() > count) { this.extraParamValues.DropAt(count); }
 				return "";
 			}
 			else if (entry.MatchesKey("FormVarValue")) {

@@ -2049,8 +2049,10 @@ namespace BlobStorage {
       } else if (entry.NameEquals("FormVarCount")) {
         if (entry.IsFlag()) return formVarNames.GetCount() + "";
         int count = ((int) (entry.AsInt()));
-        formVarNames.RemoveAt(count);
-        formVarValues.RemoveAt(count);
+        while (formVarNames.GetCount() < count) formVarNames.Add("");
+        while (formVarNames.GetCount() > count) formVarNames.RemoveAt(count);
+        while (formVarValues.GetCount() < count) formVarValues.Add("");
+        while (formVarValues.GetCount() > count) formVarValues.RemoveAt(count);
       } else if (entry.NameEquals("FormVarValue")) {
         int index = entry.GetQualifierInt();
         if (!(index < (formVarValues.GetCount()))) return "";

@@ -23,7 +23,7 @@ namespace BlobStorage
 		public object ItemAt(int index) { return this[index]; }
 		public void SetAt(object value, int index) { this[index] = value; }
 		public void T(object value, int index) { Insert(index, value); }
-		public void L(object value, int index) { Insert(index, value); }
+		public void L(object value, int index) { this[index] = value; }
 		public void Insert(object value, int index) { Insert(index, value); }
 		public void T(int index) { RemoveAt(index); }
 		public void m(int index) { RemoveAt(index); }

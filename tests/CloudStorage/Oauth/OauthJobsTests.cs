@@ -78,6 +78,71 @@ namespace BackEnd.Tests.CloudStorage.Oauth
 			return obj;
 		}
 
+		// A token endpoint of the test's own, on 127.0.0.1 and (a second port) on localhost: it keeps each request as
+		// "host authorization body" and answers with a token, or the first port with a 307 to the second.
+		private sealed class TokenEndpoint : IDisposable
+		{
+			private readonly HttpListener listener = new HttpListener();
+			public readonly List<string> Requests = new List<string>();
+			public readonly string Url;
+
+			public TokenEndpoint(bool redirect)
+			{
+				int[] ports = { FreePort(), FreePort() };
+				Url = "http://127.0.0.1:" + ports[0] + "/token";
+				listener.Prefixes.Add("http://127.0.0.1:" + ports[0] + "/");
+				listener.Prefixes.Add("http://localhost:" + ports[1] + "/");
+				listener.Start();
+				new Thread(() =>
+				{
+					try
+					{
+						while (true)
+						{
+							HttpListenerContext context = listener.GetContext();
+							using (StreamReader reader = new StreamReader(context.Request.InputStream))
+								lock (Requests) Requests.Add(context.Request.Url.Host + " " + context.Request.Headers["Authorization"] + " " + reader.ReadToEnd());
+							if (redirect && context.Request.Url.Port == ports[0])
+							{
+								context.Response.StatusCode = 307;
+								context.Response.RedirectLocation = "http://localhost:" + ports[1] + "/token";
+							}
+							context.Response.ContentType = "application/json";
+							byte[] token = System.Text.Encoding.ASCII.GetBytes("{\"access_token\":\"t0ken\",\"token_type\":\"Bearer\",\"expires_in\":3600}");
+							context.Response.OutputStream.Write(token, 0, token.Length);
+							context.Response.Close();
+						}
+					}
+					catch (Exception) { }   // the listener was stopped
+				}) { IsBackground = true }.Start();
+			}
+
+			private static int FreePort()
+			{
+				System.Net.Sockets.TcpListener probe = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+				probe.Start();
+				int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+				probe.Stop();
+				return port;
+			}
+
+			public void Dispose() { listener.Close(); }
+		}
+
+		private static OAuthAuthorizer ClientCredentialsEngine(TokenEndpoint endpoint)
+		{
+			OAuthAuthorizer obj = new OAuthAuthorizer(new Owner(), new object());
+			obj.SetText("CloudStorage");
+			obj.SetTag("8669");
+			obj.SetSslProvider(0);
+			obj.SetTimeout(60);
+			obj.ClientId("backup-app");
+			obj.ClientSecret("s3cret-value");
+			obj.ServerTokenUrl(endpoint.Url);
+			obj.GrantType(3);
+			return obj;
+		}
+
 		private static string UserInfo(CloudApisServer server, string authorization)
 		{
 			HttpWebRequest request = (HttpWebRequest)WebRequest.Create(server.BaseUrl + "userinfo");
@@ -160,5 +225,28 @@ namespace BackEnd.Tests.CloudStorage.Oauth
 				Assert.Contains("401", error.Message);
 			}
 		}
+
+		// form variables given by count, then name and value, go with the token request (both engines keep them)
+		[Fact]
+		public async System.Threading.Tasks.Task FormVariables_SetByCount_GoWithTheTokenRequest()
+		{
+			using (TokenEndpoint endpoint = new TokenEndpoint(false))
+			{
+				OAuthAuthorizer obj = ClientCredentialsEngine(endpoint);
+				obj.ApplyConfig("FormVarCount=1");
+				obj.ApplyConfig("FormVarName[0]=audience");
+				obj.ApplyConfig("FormVarValue[0]=backup");
+				Assert.Equal("1", obj.ApplyConfig("FormVarCount"));
+				Assert.Equal("Bearer t0ken", obj.GetAuthorizationHeader());
+				Assert.EndsWith("grant_type=client_credentials&audience=backup", endpoint.Requests[0]);
+			}
+			AuthClient client = new AuthClient(new Owner(), new object());
+			foreach (string setting in new[] { "FormVarCount=2", "FormVarName[0]=audience", "FormVarName[1]=tenant", "FormVarValue[1]=t1" })
+				await client.ConfigAsync(new ConfigEntry2(setting));
+			Assert.Equal("2", await client.ConfigAsync(new ConfigEntry2("FormVarCount")));
+			Assert.Equal("tenant", await client.ConfigAsync(new ConfigEntry2("FormVarName[1]")));
+			Assert.Equal("t1", await client.ConfigAsync(new ConfigEntry2("FormVarValue[1]")));
+		}
+
 	}
 }
