@@ -121,6 +121,7 @@ namespace BlobStorage
 			host[0] = uri.Host;
 			path[0] = uri.PathAndQuery;
 			port[0] = uri.Port;
+			if (relative && !uri.Host.Equals(fum, StringComparison.OrdinalIgnoreCase)) userName[0] = pass[0] = "";
 			string[] info = uri.UserInfo.Split(new char[] { ':' }, 2);
 			userName[0] = info[0].Length > 0 ? Uri.UnescapeDataString(info[0]) : userName[0];
 			pass[0] = info.Length > 1 ? Uri.UnescapeDataString(info[1]) : pass[0];

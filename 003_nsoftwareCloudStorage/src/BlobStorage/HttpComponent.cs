@@ -621,6 +621,7 @@ namespace BlobStorage
         idle = false;
       }
       cancelled = false;
+      string user = userName, pass = password;
       try
       {
         string target = url;
@@ -636,6 +637,7 @@ namespace BlobStorage
           bool[] accept = new bool[] { true };
           FireFirewallCheck(next.AbsoluteUri, accept);
           if (!accept[0]) break;
+          if (!string.Equals(next.Host, new Uri(target).Host, StringComparison.OrdinalIgnoreCase)) userName = password = "";
           if (statusCode == 303 || ((statusCode == 301 || statusCode == 302) && method == "POST"))
           {
             method = "GET";
@@ -650,6 +652,8 @@ namespace BlobStorage
       }
       finally
       {
+        userName = user;
+        password = pass;
         idle = true;
       }
     }

@@ -131,6 +131,24 @@ namespace BackEnd.Tests.CloudStorage.Async
 			}
 		}
 
+		// a redirect on the same server keeps the user's credentials; one to another host sends none of them
+		[Fact]
+		public void RedirectToAnotherHostSendsNoCredentials()
+		{
+			using (ScriptedHttpServer other = new ScriptedHttpServer("HTTP/1.1 200 OK\r\nContent-Length: 2\r\n\r\nok"))
+			using (ScriptedHttpServer server = new ScriptedHttpServer(
+				"HTTP/1.1 302 Found\r\nLocation: /moved\r\nContent-Length: 0\r\n\r\n",
+				"HTTP/1.1 302 Found\r\nLocation: http://localhost:" + other.Port + "/elsewhere\r\nConnection: close\r\nContent-Length: 0\r\n\r\n"))
+			{
+				Session session = Get("http://127.0.0.1:" + server.Port + "/secret", "user", "pass");
+				Assert.StartsWith("GET /moved HTTP/1.1\r\n", server.Requests[1]);
+				Assert.Contains("Authorization: Basic dXNlcjpwYXNz\r\n", server.Requests[1]);
+				Assert.StartsWith("GET /elsewhere HTTP/1.1\r\n", other.Requests[0]);
+				Assert.DoesNotContain("Authorization", other.Requests[0]);
+				Assert.Equal("ok", session.Body.ToString());
+			}
+		}
+
 		// through the platform's HttpWebRequest, a TransferredDataLimit inside the body keeps its first bytes
 		[Fact]
 		public void PlatformClientKeepsTheBodyUpToTheTransferredDataLimit()

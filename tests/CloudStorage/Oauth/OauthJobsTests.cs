@@ -248,5 +248,18 @@ namespace BackEnd.Tests.CloudStorage.Oauth
 			Assert.Equal("t1", await client.ConfigAsync(new ConfigEntry2("FormVarValue[1]")));
 		}
 
+		// with FollowRedirects always, the client's credentials go to the token URL's host, not to another one
+		[Fact]
+		public void ClientCredentials_RedirectedToAnotherHost_GoNoFurther()
+		{
+			using (TokenEndpoint endpoint = new TokenEndpoint(true))
+			{
+				OAuthAuthorizer obj = ClientCredentialsEngine(endpoint);
+				obj.SetFollowRedirects(1);
+				Assert.Equal("Bearer t0ken", obj.GetAuthorizationHeader());
+				Assert.Equal("127.0.0.1 Basic " + Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("backup-app:s3cret-value")) + " grant_type=client_credentials", endpoint.Requests[0]);
+				Assert.Equal("localhost  grant_type=client_credentials", endpoint.Requests[1]);
+			}
+		}
 	}
 }

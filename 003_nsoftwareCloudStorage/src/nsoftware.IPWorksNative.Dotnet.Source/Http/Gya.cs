@@ -3497,7 +3497,7 @@ namespace cs220U
 				urlScheme = scheme[0];
 				SetServer(server[0]);
 				port = newPort[0];
-				if (!((!isRedirect || followRedirects == 1) && newUser[0].Length <= 0) || newPassword[0].Length > 0)
+				if (!((!isRedirect || (followRedirects == 1 && GFh.Ne(urlServer, previousServer))) && newUser[0].Length <= 0) || newPassword[0].Length > 0)
 				{
 					user = newUser[0];
 					password = newPassword[0];
