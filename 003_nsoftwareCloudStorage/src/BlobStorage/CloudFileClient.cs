@@ -780,9 +780,9 @@ namespace BlobStorage {
     private void RunAction(int action, string argument) {
       this.EnsureIdle();
       currentAction = action;
-      this.ConfigureProvider();
 
       try {
+        this.ConfigureProvider();
         switch (currentAction) {
           case 6: {
             this.DoDeleteFile(argument);

@@ -132,6 +132,17 @@ namespace BackEnd.Tests.CloudStorage.Cloudfiles
 			Assert.Equal(new[] { "kept.txt False 1" }, List("/" + bucket));
 		}
 
+		// an action whose settings fail to reach the provider (here no Firewall) leaves the component free for the next
+		[Fact]
+		public void ActionWhoseSettingsFail_DoesNotLeaveTheComponentBusy()
+		{
+			string bucket = NewBucket();
+			files.SetFirewall(null);
+			Assert.ThrowsAny<Exception>(() => List("/" + bucket));
+			files.SetFirewall(new FirewallSettings2());
+			Assert.Empty(List("/" + bucket));
+		}
+
 		[Fact]
 		public void RenameFile_IsRefusedByTheProvider()
 		{
