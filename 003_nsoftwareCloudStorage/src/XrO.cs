@@ -2633,7 +2633,7 @@ namespace cs220J {
       urlScheme = newScheme[0];
       SetServer(newHost[0]);
       port = newPort[0];
-      if ((redirect && followRedirects != 1) || newUser[0].Length > 0 || newPassword[0].Length > 0) {
+      if ((redirect && (followRedirects != 1 || !XOV.oN(urlServer, oldServer))) || newUser[0].Length > 0 || newPassword[0].Length > 0) {
         user = newUser[0];
         password = newPassword[0];
       }
