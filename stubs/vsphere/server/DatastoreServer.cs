@@ -2,8 +2,8 @@
 // GET of a folder gives the host's HTML index (a table: name, last modified, size), GET of a file its bytes,
 // PUT stores a file (a multipart/form-data body, as WebClient.UploadFile sends it, is unwrapped).
 // The datastores and the user are read from the same inventory file as the VimService stand-in.
-// Start: mono DatastoreServer.exe INVENTORY PORT   (HTTPS on 127.0.0.1:PORT, a self-signed certificate made with openssl;
-// it stops when its standard input closes or it is killed).
+// Start: mono DatastoreServer.exe INVENTORY PORT [--cert FILE]   (HTTPS on 127.0.0.1:PORT, a self-signed certificate made
+// with openssl, which --cert writes to FILE for the client to trust; it stops when its standard input closes or it is killed).
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -34,6 +34,8 @@ namespace ZenneTo.Stubs
                 if (w.Length >= 2 && w[0] == "password") password = w[1];
             }
             certificate = MakeCertificate();
+            if (args.Length > 3 && args[2] == "--cert")
+                File.WriteAllText(args[3], "-----BEGIN CERTIFICATE-----\n" + Convert.ToBase64String(certificate.RawData, Base64FormattingOptions.InsertLineBreaks) + "\n-----END CERTIFICATE-----\n");
             TcpListener listener = new TcpListener(IPAddress.Loopback, Int32.Parse(args[1]));
             listener.Start();
             Console.WriteLine("listening on https://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port);
@@ -48,7 +50,7 @@ namespace ZenneTo.Stubs
             Directory.CreateDirectory(dir);
             try
             {
-                Run("req -x509 -newkey rsa:2048 -nodes -keyout key.pem -out cert.pem -subj /CN=127.0.0.1 -days 2", dir);
+                Run("req -x509 -newkey rsa:2048 -nodes -keyout key.pem -out cert.pem -subj /CN=127.0.0.1 -addext subjectAltName=IP:127.0.0.1,DNS:127.0.0.1 -days 2", dir);
                 Run("pkcs12 -export -out cert.pfx -inkey key.pem -in cert.pem -passout pass:x -certpbe PBE-SHA1-3DES -keypbe PBE-SHA1-3DES -macalg sha1", dir);
                 return new X509Certificate2(File.ReadAllBytes(Path.Combine(dir, "cert.pfx")), "x");
             }
