@@ -48,6 +48,7 @@ namespace BackEnd.Tests.ZenneTo
                 UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true
             };
             psi.EnvironmentVariables["ZENNETO_VSPHERE_INVENTORY"] = inventory;
+            psi.EnvironmentVariables["XDG_CONFIG_HOME"] = dir;
             using (Process p = Process.Start(psi))
             {
                 p.StandardOutput.ReadToEnd();
@@ -134,19 +135,30 @@ namespace BackEnd.Tests.ZenneTo
             Assert.Contains("power vm4 poweredOn", inv);
         }
 
-        Process StartDatastoreServer()
+        // Starts the datastore stand-in; trust makes its certificate trusted in the runs' private Mono store (cert-sync --user).
+        Process StartDatastoreServer(bool trust = true)
         {
             System.Net.Sockets.TcpListener probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
             probe.Start();
             int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
-            ProcessStartInfo psi = new ProcessStartInfo("mono", "\"" + Path.Combine(bin, "DatastoreServer.exe") + "\" \"" + inventory + "\" " + port)
+            ProcessStartInfo psi = new ProcessStartInfo("mono", "\"" + Path.Combine(bin, "DatastoreServer.exe") + "\" \"" + inventory + "\" " + port + " --cert \"" + Path.Combine(dir, "standin.crt") + "\"")
             {
                 UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardInput = true
             };
             Process server = Process.Start(psi);
             Assert.StartsWith("listening on", server.StandardOutput.ReadLine());
             host = "127.0.0.1:" + port;
+            if (trust)
+            {
+                ProcessStartInfo sync = new ProcessStartInfo("cert-sync", "--user \"" + Path.Combine(dir, "standin.crt") + "\"") { UseShellExecute = false, RedirectStandardOutput = true };
+                sync.EnvironmentVariables["XDG_CONFIG_HOME"] = dir;
+                using (Process p = Process.Start(sync))
+                {
+                    p.StandardOutput.ReadToEnd();
+                    p.WaitForExit();
+                }
+            }
             return server;
         }
 
@@ -165,7 +177,9 @@ namespace BackEnd.Tests.ZenneTo
                     Environment.SetEnvironmentVariable("ZENNETO_VSPHERE_INVENTORY", inventory);
                     GlobalVar.CommandLine = new ArgumentsManager(new[] { "download", "-Host", host });
                     GlobalVar.LogController = new Log(log);
-                    System.Net.ServicePointManager.ServerCertificateValidationCallback = delegate { return true; };
+                    // Mono keeps this process's certificate store from its first TLS check: the stand-in's own certificate is trusted here
+                    string trusted = new System.Security.Cryptography.X509Certificates.X509Certificate2(Path.Combine(dir, "standin.crt")).GetCertHashString();
+                    System.Net.ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, errors) => certificate.GetCertHashString() == trusted;
                     VimService service = new VimService { Url = "https://" + host + "/sdk", CookieContainer = new System.Net.CookieContainer() };
                     ServiceContent sc = service.RetrieveServiceContent(new ManagedObjectReference { type = "ServiceInstance", Value = "ServiceInstance" });
                     service.Login(sc.sessionManager, "root", "secret", null);
@@ -181,6 +195,36 @@ namespace BackEnd.Tests.ZenneTo
                     n = downloader.DownloadFile("https://" + host + "/folder/vm2/missing.bin?dcPath=ha-datacenter&dsName=datastore1", Path.Combine(dir, "missing.bin"), "root", "secret", 10, ref err);
                     Assert.Equal(0, n);
                     Assert.Contains("404", err);
+                }
+                finally
+                {
+                    try { if (!server.HasExited) server.Kill(); } catch (InvalidOperationException) { }
+                    server.WaitForExit();
+                }
+            }
+        }
+
+        // A certificate that is trusted nowhere is refused: by the session's check (VmwareAccess.Connect) and by the datastore listing.
+        [Fact]
+        public void Download_FromHostWithUntrustedCertificate_IsRefused()
+        {
+            using (Process server = StartDatastoreServer(false))
+            {
+                try
+                {
+                    Environment.SetEnvironmentVariable("ZENNETO_VSPHERE_INVENTORY", inventory);
+                    GlobalVar.CommandLine = new ArgumentsManager(new[] { "download", "-Host", host, "-Username", "root", "-Password", "secret" });
+                    GlobalVar.LogController = new Log(Path.Combine(dir, "untrusted.ini"));
+                    System.Net.ServicePointManager.ServerCertificateValidationCallback = null;
+                    Type access = typeof(WebDownloader).Assembly.GetType("ZenneTo.VmwareAccess");
+                    var e = Assert.Throws<System.Reflection.TargetInvocationException>(() => access.GetMethod("GetVirtualMachineFilesAndSizeFromHtml", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, new object[] { "[datastore1] vm1/vm1.vmx" }));
+                    Assert.Contains("TrustFailure", e.InnerException.Message);
+
+                    object[] args = { "https://" + host + "/sdk", "root", "secret", null, null, false };
+                    VimService service = (VimService)access.GetMethod("Connect", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, args);
+                    string err = "";
+                    Assert.Equal(0, new WebDownloader(service, "root", "secret").DownloadFile("https://" + host + "/folder/vm1/vm1.vmx?dcPath=ha-datacenter&dsName=datastore1", Path.Combine(dir, "vm1.vmx"), "root", "secret", 20, ref err));
+                    Assert.Contains("TrustFailure", err);
                 }
                 finally
                 {

@@ -40,7 +40,7 @@ namespace ZenneTo
             SvcRef.Value = "ServiceInstance";
             try
             {
-                System.Net.ServicePointManager.ServerCertificateValidationCallback = delegate { return true; };
+                System.Net.ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, sslPolicyErrors) => sslPolicyErrors == System.Net.Security.SslPolicyErrors.None;
                 System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Ssl3 | System.Net.SecurityProtocolType.Tls | System.Net.SecurityProtocolType.Tls11 | System.Net.SecurityProtocolType.Tls12;
 
                 // Get references to the ServiceContent contrainer and its members
@@ -392,21 +392,21 @@ namespace ZenneTo
 
         private static bool StartIgnoringCertificateErrors()
         {
-            GlobalVar.LogController.WriteLog("Starting to ignore SSL certificate errors");
+            GlobalVar.LogController.WriteLog("Starting to check SSL certificate errors");
             if (System.Net.ServicePointManager.ServerCertificateValidationCallback == null)
             {
                 GlobalVar.LogController.WriteLog("Setting new callback function now");
 
                 //
-                // If this is not set, the client will get all kinds of exceptions 
-                // about server certificate issues. There is no need to do this every time 
+                // The callback accepts only a certificate without errors (trusted chain, host name);
+                // the client gets an exception for any other. There is no need to do this every time 
                 // the function is called.
                 //
                 System.Net.ServicePointManager.ServerCertificateValidationCallback =
                 new System.Net.Security.RemoteCertificateValidationCallback(
-                    delegate
+                    delegate (object sender, X509Certificate certificate, X509Chain chain, System.Net.Security.SslPolicyErrors sslPolicyErrors)
                     {
-                        return true;
+                        return sslPolicyErrors == System.Net.Security.SslPolicyErrors.None;
                     });
 
                 return true;
@@ -420,7 +420,7 @@ namespace ZenneTo
 
         private static void StopIgnoringCertificateErrors()
         {
-            GlobalVar.LogController.WriteLog("Stopping ignoring SSL certificate errors");
+            GlobalVar.LogController.WriteLog("Stopping checking SSL certificate errors");
             if (System.Net.ServicePointManager.ServerCertificateValidationCallback == null)
             {
                 GlobalVar.LogController.WriteLog("No callback function was set, doing nothing");
