@@ -9,13 +9,14 @@ using ZenneTo;
 namespace BackEnd.Tests.ZenneTo
 {
     // sFTP against Debian's OpenSSH server, started here on 127.0.0.1 on a port of its own,
-    // with a user and password this run makes.
+    // with a user and password this run makes; its host key is in the known_hosts of a HOME made here.
     public class SftpTests : IDisposable
     {
         const string User = "zennetosftp", Password = "Sftp-Pass-1";
         readonly string dir = Path.Combine(Path.GetTempPath(), "zenneto-sftp-" + Guid.NewGuid().ToString("N"));
         readonly Process sshd;
         readonly int port;
+        readonly string home = Environment.GetEnvironmentVariable("HOME");
 
         static void Run(string file, string args, string input = null)
         {
@@ -45,6 +46,9 @@ namespace BackEnd.Tests.ZenneTo
                 "UsePAM no\nPasswordAuthentication yes\nKbdInteractiveAuthentication no\nPermitRootLogin no\nStrictModes no\nAllowUsers " + User + "\nSubsystem sftp internal-sftp\n");
             sshd = Process.Start(new ProcessStartInfo("/usr/sbin/sshd", "-D -e -f " + dir + "/sshd_config") { UseShellExecute = false, RedirectStandardError = true });
             Assert.Contains("Server listening", sshd.StandardError.ReadLine());
+            Directory.CreateDirectory(dir + "/home/.ssh");
+            File.WriteAllText(dir + "/home/.ssh/known_hosts", "[127.0.0.1]:" + port + " " + File.ReadAllText(dir + "/hostkey.pub"));
+            Environment.SetEnvironmentVariable("HOME", dir + "/home");
 
             GlobalVar.CommandLine = new ArgumentsManager(new[] { "download", "-Host", "127.0.0.1" });
             GlobalVar.LogController = new Log(Path.Combine(dir, "status.ini"));
@@ -52,6 +56,7 @@ namespace BackEnd.Tests.ZenneTo
 
         public void Dispose()
         {
+            Environment.SetEnvironmentVariable("HOME", home);
             try { if (!sshd.HasExited) sshd.Kill(); } catch (InvalidOperationException) { }
             sshd.WaitForExit();
             Directory.Delete(dir, true);
@@ -81,6 +86,22 @@ namespace BackEnd.Tests.ZenneTo
             client.Disconnect();
 
             Assert.False(new sFTP("127.0.0.1", User, "wrong", port).Connect());
+        }
+
+        [Fact]
+        public void Connect_HostKeyNotInKnownHosts_IsRefused_HashedEntryIsTrusted()
+        {
+            string knownHosts = dir + "/home/.ssh/known_hosts", entry = File.ReadAllText(knownHosts);
+            Run("ssh-keygen", "-q -t ed25519 -N \"\" -f " + dir + "/otherkey");
+            File.WriteAllText(knownHosts, "[127.0.0.1]:" + port + " " + File.ReadAllText(dir + "/otherkey.pub"));
+            Assert.False(new sFTP("127.0.0.1", User, Password, port).Connect());
+            File.Delete(knownHosts);
+            Assert.False(new sFTP("127.0.0.1", User, Password, port).Connect());
+
+            File.WriteAllText(knownHosts, entry);
+            Run("ssh-keygen", "-H -f " + knownHosts);
+            Assert.StartsWith("|1|", File.ReadAllText(knownHosts));
+            Assert.True(new sFTP("127.0.0.1", User, Password, port).Connect());
         }
 
         [Fact]

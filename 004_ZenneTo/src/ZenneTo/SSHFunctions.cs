@@ -47,6 +47,7 @@ namespace ZenneTo
             try
             {                                                         
                 _sshClient = new SshClient(_connectionInfo);
+                _sshClient.HostKeyReceived += KnownHosts.Check;
                 _sshClient.Connect();                
                 return _sshClient.IsConnected;
             }
@@ -81,6 +82,7 @@ namespace ZenneTo
             string ret = "";
             using (SshClient ssh = new SshClient(_connectionInfo))
             {
+                ssh.HostKeyReceived += KnownHosts.Check;
                 ssh.Connect();
                 if (ssh.IsConnected)
                 {

@@ -48,6 +48,8 @@ namespace ZenneTo
 
             _CFtp = new Renci.SshNet.SftpClient(connectionInfo);
             _SCP = new Renci.SshNet.ScpClient(connectionInfo);
+            _CFtp.HostKeyReceived += KnownHosts.Check;
+            _SCP.HostKeyReceived += KnownHosts.Check;
             _SCP.Downloading += _sCPDownloading;            
         }
 
