@@ -87,6 +87,7 @@ namespace BlobStorage {
 
 
 		
+		// the certificate the server presented on the last connection (the components' SSLServerCert)
 		private CertificateHandle2 localCertificate = null;
 		private ICertificateValidator certValidator = null;
 
@@ -985,6 +986,7 @@ namespace BlobStorage {
 
 		public virtual void FireSSLServerAuthentication(byte[] certEncoded, string certSubject, string certIssuer, string status, bool[] accept)
 		{
+			localCertificate = new CertificateHandle2(certEncoded);
 			if (eventSink != null) eventSink.FireSSLServerAuthentication(certEncoded, certSubject, certIssuer, status, accept);
 		}
 

@@ -154,6 +154,23 @@ namespace BackEnd.Tests.CloudStorage.TlsAsync
 			}
 		}
 
+		// a connection (ProxyConnection, as the async components make it) over implicit TLS: after the connect it
+		// gives the certificate the server presented (the components' SSLServerCert)
+		[Fact]
+		public void ConnectionKeepsTheServerCertificate()
+		{
+			this.StartServer("");
+			Async.AsyncTransportTests.TransferEvents events = new Async.AsyncTransportTests.TransferEvents();
+			TransferClient client = new TransferClient(events, new object());
+			client.HandleOptionAsync(new ConfigEntry2("SSLCACerts=" + File.ReadAllText(Path.Combine(this.folder, "cert.pem")))).GetAwaiter().GetResult();
+			client.SetTlsVersion(1);
+			client.ConnectAsync("localhost", this.port).GetAwaiter().GetResult();
+			CertificateHandle server = client.GetLocalCertificate();
+			Assert.NotNull(server);
+			Assert.Equal("CN=localhost", server.ag());
+			client.DisconnectAsync().GetAwaiter().GetResult();
+		}
+
 		[Fact]
 		public void UntrustedServerCertificateIsRefused()
 		{
