@@ -532,8 +532,8 @@ namespace cs220U
         private void DoInvokeMethod(int p_intOperationType, string p_strAdditionalData) {
             CheckValidMethod();
             _operation = p_intOperationType;
-            PrepareProvider();
             try {
+                PrepareProvider();
                 switch (_operation) {
                     case 6:
                         DoDeleteFile(p_strAdditionalData);
