@@ -307,7 +307,7 @@ internal sealed class XPathNode : CloneableBase
         {
           // Attribute - e.g. author[@private]
           string attributeName = "";
-          string attributeValue = "";
+          string attributeValue = null;
           
           if ((index = modifier.IndexOf("=", 1, System.StringComparison.Ordinal)) > 1)
           {            
@@ -507,7 +507,8 @@ internal sealed class XPathNode : CloneableBase
   /// ns is a defined namespace.
   /// </param>
   /// <param name="attributeValue">
-  /// The attribute value to check against.
+  /// The attribute value to check against; null matches any value
+  /// (e.g. href[@class]).
   /// </param>
   /// <returns>
   /// True if attributes are found in this node that match, false otherwise.
@@ -531,7 +532,7 @@ internal sealed class XPathNode : CloneableBase
       
       if (!(prefix.Length > 0 && !declaration.B().Equals(prefix))) 
       {
-        if ((declaration.P().Equals(attributeName) && declaration.c().Equals(attributeValue)))
+        if ((declaration.P().Equals(attributeName) && (attributeValue == null || declaration.c().Equals(attributeValue))))
         {
           return true;
         }

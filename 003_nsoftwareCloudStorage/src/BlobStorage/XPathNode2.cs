@@ -157,7 +157,7 @@ namespace BlobStorage
                     }
                     else if (bs.StartsWith("@", StringComparison.Ordinal))
                     {
-                        String na = ""; String va = "";
+                        String na = ""; String va = null;
                         if ((ii = bs.IndexOf("=", 1, StringComparison.Ordinal)) > 1)
                         {
                             na = ByteSlicer.Slice(bs, 1, ii).Trim();
@@ -274,7 +274,7 @@ namespace BlobStorage
                 if (e.Length > 0 && !p.GetPrefix().Equals(e))
                     continue;
 
-                if (p.GetName().Equals(name) && p.GetValue().Equals(val))
+                if (p.GetName().Equals(name) && (val == null || p.GetValue().Equals(val)))
                     return true;
             }
             return false;

@@ -8,7 +8,8 @@ namespace BackEnd.Tests.CloudStorage.Xml
 {
 	// The XML and JSON readers/writers as their engines use them: TextProcessor (the XML engine) with its
 	// parser XmlChars and writer AsyncXmlWriter; XmlChars on its own as the SOAP exchanges of HttpClientSession
-	// read a response; StreamProcessor (the JSON engine of ElementAccessor) reading and writing JSON.
+	// read a response; ContentWriter, the Glacier response parser; StreamProcessor (the JSON engine of
+	// ElementAccessor) reading and writing JSON.
 	public class XmlReaderWriterTests
 	{
 		internal sealed class Events : IDirectoryOperations
@@ -103,6 +104,26 @@ namespace BackEnd.Tests.CloudStorage.Xml
 			reader.SetXPath("/Root/Child");
 			Assert.Equal("x & y", reader.GetXText());
 			Assert.Equal("urn:a", ((NamespaceDeclaration)reader.GetXNamespaces()[0]).GetUri());
+		}
+
+		[Fact]
+		public async Task XPathAttributePredicateWithoutValueMatchesAnyValue()
+		{
+			// XmlChars' tree (XPathNode) and ContentWriter's, the Glacier response parser (XPathNode2)
+			XmlChars reader = new XmlChars(null, new object());
+			await reader.ParseAsync("<a><b>1</b><b x=\"v\">2</b><b x=\"\">3</b></a>");
+			reader.SetXPath("/a/b[@x]");
+			Assert.Equal("2", reader.GetXText());
+			reader.SetXPath("/a/b[@x='']");
+			Assert.Equal("3", reader.GetXText());
+			Assert.False(reader.HasXPath("/a/b[@y]"));
+
+			ContentWriter glacier = new ContentWriter(null, new object());
+			glacier.SetBuildDom(true);
+			glacier.Parse("<a><b>1</b><b x=\"v\">2</b></a>");
+			glacier.SetXPath("/a/b[@x]");
+			Assert.Equal("2", glacier.GetNodeText());
+			Assert.False(glacier.HasXPath("/a/b[@y]"));
 		}
 
 		[Fact]
