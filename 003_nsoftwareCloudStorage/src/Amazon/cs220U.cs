@@ -50,7 +50,7 @@ namespace cs220U
 				string text = (string) other;
 				if (text.IndexOf(":", StringComparison.Ordinal) > 0)
 				{
-					return (prefix + ":" + text).Equals(prefix + ":" + value);
+					return text.Equals(prefix + ":" + value);
 				}
 				else
 				{

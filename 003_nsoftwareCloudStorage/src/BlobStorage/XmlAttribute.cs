@@ -83,7 +83,7 @@ internal sealed class XmlAttribute : CloneableBase
       
       if (text.IndexOf(":", System.StringComparison.Ordinal) > 0)
       {
-        return (prefix + ":" + text).Equals(prefix + ":" + value);
+        return text.Equals(prefix + ":" + value);
       }
       else
       {

@@ -127,6 +127,15 @@ namespace BackEnd.Tests.CloudStorage.Xml
 		}
 
 		[Fact]
+		public void XmlAttributeEqualsItsQualifiedText()
+		{
+			XmlAttribute mapping = new XmlAttribute("v", "p");
+			Assert.True(mapping.Equals("p:v"));
+			Assert.True(mapping.Equals("v"));
+			Assert.False(mapping.Equals("q:v"));
+		}
+
+		[Fact]
 		public async Task XmlCharsReportsMalformedDocuments()
 		{
 			XmlChars reader = new XmlChars(null, new object());
