@@ -104,7 +104,13 @@ public async Task CloseAsync() { // EndDocument
   } catch (MailException ex) {
    error = ex;
   }
-  CloseOutput();
+  try {
+   CloseOutput();
+  } catch (MailException ex) {
+   if (error == null) {
+    error = ex;
+   }
+  }
   elements.D();
   lastState = 0;
   depth = 0;
@@ -463,13 +469,19 @@ private XmlAttribute FindMapping(String prefix, String namespaceUri, bool allowM
  }
 
  private void CloseOutput() {
+  MailException error = null;
   if (needClose && output != null) {
    try {
     output.qv();
-   } catch (IOException) { }
+   } catch (IOException ex) {
+    error = new MailException((Exception) ex);
+   }
   }
   stream = output = null;
   wroteOutput = false;
+  if (error != null) {
+   throw error;
+  }
  }
 
 private String EscapeText(String value) {

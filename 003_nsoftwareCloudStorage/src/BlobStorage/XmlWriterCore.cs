@@ -132,7 +132,14 @@ namespace BlobStorage
             {
                 g = u;
             }
-            CloseOutput();  // close the target
+            try
+            {
+                CloseOutput();  // close the target
+            }
+            catch (MailProtocolException u)
+            {
+                g = g != null ? g : u;
+            }
             elements.Clear();
             lastState = 0;
             depth = 0;
@@ -465,19 +472,25 @@ namespace BlobStorage
         }
         private void CloseOutput()
         {
+            MailProtocolException g = null;
             if (closeOutput && output != null)
             {
                 try
                 {
                     output.Close();
                 }
-                catch (System.IO.IOException)
+                catch (System.IO.IOException u)
                 {
+                    g = new MailProtocolException(u);
                 }
             }
             // reset the fields.
             this.targetStream = output = null;
             dataWritten = false;
+            if (g != null)
+            {
+                throw g;
+            }
         }
         private string Escape(string g)
         {

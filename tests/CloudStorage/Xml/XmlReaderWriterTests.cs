@@ -8,8 +8,8 @@ namespace BackEnd.Tests.CloudStorage.Xml
 {
 	// The XML and JSON readers/writers as their engines use them: TextProcessor (the XML engine) with its
 	// parser XmlChars and writer AsyncXmlWriter; XmlChars on its own as the SOAP exchanges of HttpClientSession
-	// read a response; ContentWriter, the Glacier response parser; StreamProcessor (the JSON engine of
-	// ElementAccessor) reading and writing JSON.
+	// read a response; XmlWriterCore, the synchronous writer; ContentWriter, the Glacier response parser;
+	// StreamProcessor (the JSON engine of ElementAccessor) reading and writing JSON.
 	public class XmlReaderWriterTests
 	{
 		internal sealed class Events : IDirectoryOperations
@@ -133,6 +133,21 @@ namespace BackEnd.Tests.CloudStorage.Xml
 			Assert.True(mapping.Equals("p:v"));
 			Assert.True(mapping.Equals("v"));
 			Assert.False(mapping.Equals("q:v"));
+		}
+
+		[Fact]
+		public async Task XmlWritersReportAFileTheyCannotFinish()
+		{
+			// /dev/full takes the file but fails the bytes flushed when it is closed
+			XmlWriterCore writer = new XmlWriterCore(null, new object());
+			writer.SetOutputFile("/dev/full");
+			writer.WriteElement("a", "", "x");
+			Assert.Throws<MailProtocolException>(() => writer.FinishWriting());
+
+			TextProcessor engine = new TextProcessor(new Events(), new object());
+			await engine.SetOutputTargetAsync(new FileSink("/dev/full"));
+			await engine.ProcessAsync("a", "", "x");
+			await Assert.ThrowsAsync<MailException>(() => engine.ClearOutputFlagAsync());
 		}
 
 		[Fact]
