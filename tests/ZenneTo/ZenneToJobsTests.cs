@@ -234,6 +234,30 @@ namespace BackEnd.Tests.ZenneTo
             }
         }
 
+        // VMWVddk.SaveVMConfiguration of the stand-in's vm2 whose device is a watchdog timer, which is no controller.
+        [Fact]
+        public void SaveVMConfiguration_OfVmWithWatchdog_SavesWatchdogSettings()
+        {
+            Environment.SetEnvironmentVariable("ZENNETO_VSPHERE_INVENTORY", inventory);
+            GlobalVar.CommandLine = new ArgumentsManager(new[] { "backup" });
+            GlobalVar.LogController = new Log(Path.Combine(dir, "config.ini"));
+            VimService service = new VimService { Url = "https://127.0.0.1:1/sdk", CookieContainer = new System.Net.CookieContainer() };
+            ServiceContent sc = service.RetrieveServiceContent(new ManagedObjectReference { type = "ServiceInstance", Value = "ServiceInstance" });
+            service.Login(sc.sessionManager, "root", "secret", null);
+            ObjectContent[] vm2 = service.RetrieveProperties(sc.propertyCollector, new[] { new PropertyFilterSpec {
+                propSet = new[] { new PropertySpec { type = "VirtualMachine", pathSet = new[] { "config" } } },
+                objectSet = new[] { new ObjectSpec { obj = new ManagedObjectReference { type = "VirtualMachine", Value = "vm-vm2" } } } } });
+            VirtualMachineConfigInfo config = (VirtualMachineConfigInfo)vm2[0].propSet[0].val;
+            config.hardware.device = new VirtualDevice[] { new VirtualWDT { key = 19000, deviceInfo = new Description { label = "Watchdog timer" }, running = true, runOnBoot = true } };
+
+            string file = Path.Combine(dir, "configuration.ibi");
+            var save = typeof(WebDownloader).Assembly.GetType("ZenneTo.VMWVddk").GetMethod("SaveVMConfiguration", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            Assert.True((bool)save.Invoke(null, new object[] { sc, config, file, new System.Collections.Generic.List<GlobalVar.VirtualMachineParameterInfoDiskExcluded>(), false }));
+            string saved = File.ReadAllText(file);
+            Assert.Contains("VirtualController.Type=VirtualWDT", saved);
+            Assert.Contains("VirtualWDT.running=TRUE", saved);
+        }
+
         [Fact]
         public void Register_AddsExistingVmxToInventory()
         {

@@ -1148,30 +1148,30 @@ namespace ZenneTo
                             {
                                 VMConfigurationIniFile.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + device_counter.ToString(), "VirtualController.Type", "VirtualNVDIMMController");
                             }
+                        }
 
-                            if (device is VirtualNVDIMM)
-                            {
-                                VirtualNVDIMM vDev = (VirtualNVDIMM)device;
-                                VMConfigurationIniFile.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + device_counter.ToString(), "VirtualController.Type", "VirtualNVDIMM");
-                                VMConfigurationIniFile.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + device_counter.ToString(), "VirtualNVDIMM.capacityInMB", vDev.capacityInMB.ToString());
-                                VMConfigurationIniFile.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + device_counter.ToString(), "VirtualNVDIMM.configuredCapacityInMB", vDev.configuredCapacityInMB.ToString());
-                            }
+                        if (device is VirtualNVDIMM)
+                        {
+                            VirtualNVDIMM vDev = (VirtualNVDIMM)device;
+                            VMConfigurationIniFile.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + device_counter.ToString(), "VirtualController.Type", "VirtualNVDIMM");
+                            VMConfigurationIniFile.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + device_counter.ToString(), "VirtualNVDIMM.capacityInMB", vDev.capacityInMB.ToString());
+                            VMConfigurationIniFile.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + device_counter.ToString(), "VirtualNVDIMM.configuredCapacityInMB", vDev.configuredCapacityInMB.ToString());
+                        }
 
-                            if (device is VirtualTPM)
-                            {
-                                VirtualTPM vDev = (VirtualTPM)device;
-                                VMConfigurationIniFile.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + device_counter.ToString(), "VirtualController.Type", "VirtualTPM");
-                                VMConfigurationIniFile.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + device_counter.ToString(), "VirtualTPM.endorsementKeyCertificate", vDev.endorsementKeyCertificate.ToString());
-                                VMConfigurationIniFile.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + device_counter.ToString(), "VirtualTPM.endorsementKeyCertificateSigningRequest", vDev.endorsementKeyCertificateSigningRequest.ToString());
+                        if (device is VirtualTPM)
+                        {
+                            VirtualTPM vDev = (VirtualTPM)device;
+                            VMConfigurationIniFile.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + device_counter.ToString(), "VirtualController.Type", "VirtualTPM");
+                            VMConfigurationIniFile.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + device_counter.ToString(), "VirtualTPM.endorsementKeyCertificate", vDev.endorsementKeyCertificate.ToString());
+                            VMConfigurationIniFile.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + device_counter.ToString(), "VirtualTPM.endorsementKeyCertificateSigningRequest", vDev.endorsementKeyCertificateSigningRequest.ToString());
 
-                            }
-                            if (device is VirtualWDT)
-                            {
-                                VirtualWDT vDev = (VirtualWDT)device;
-                                VMConfigurationIniFile.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + device_counter.ToString(), "VirtualController.Type", "VirtualWDT");
-                                if (vDev.running == true) { VMConfigurationIniFile.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + device_counter.ToString(), "VirtualWDT.running", "TRUE"); } else { VMConfigurationIniFile.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + device_counter.ToString(), "VirtualWDT.running", "FALSE"); }
-                                if (vDev.runOnBoot == true) { VMConfigurationIniFile.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + device_counter.ToString(), "VirtualWDT.runOnBoot", "TRUE"); } else { VMConfigurationIniFile.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + device_counter.ToString(), "VirtualWDT.runOnBoot", "FALSE"); }
-                            }
+                        }
+                        if (device is VirtualWDT)
+                        {
+                            VirtualWDT vDev = (VirtualWDT)device;
+                            VMConfigurationIniFile.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + device_counter.ToString(), "VirtualController.Type", "VirtualWDT");
+                            if (vDev.running == true) { VMConfigurationIniFile.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + device_counter.ToString(), "VirtualWDT.running", "TRUE"); } else { VMConfigurationIniFile.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + device_counter.ToString(), "VirtualWDT.running", "FALSE"); }
+                            if (vDev.runOnBoot == true) { VMConfigurationIniFile.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + device_counter.ToString(), "VirtualWDT.runOnBoot", "TRUE"); } else { VMConfigurationIniFile.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + device_counter.ToString(), "VirtualWDT.runOnBoot", "FALSE"); }
                         }
                         {
                             VirtualDeviceBackingInfo backingInfo = device.backing;
