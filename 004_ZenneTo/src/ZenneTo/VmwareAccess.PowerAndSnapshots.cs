@@ -30,7 +30,7 @@ namespace ZenneTo
                 Console.WriteLine("ESX_OP_ONER");
             }
             GlobalVar.LogController.WriteLog("Power on request completed");
-            return true;
+            return result[0].Equals(TaskInfoState.success);
         }
 
         internal static bool StopVirtualMachine(VimService vimService, int machineId)
