@@ -165,11 +165,11 @@ namespace BlobStorage
                             jj = bs.Length - 1;
                             char c = bs[jj];
                             if (c == '"' || c == '\'')
-                                while (bs[ii] == c)
+                                while (ii < jj && bs[ii] == c)
                                     ii++;
                             c = bs[jj];
                             if (c == '"' || c == '\'')
-                                while (bs[jj] == c)
+                                while (jj >= ii && bs[jj] == c)
                                     jj--;
                             va = ByteSlicer.Slice(bs, ii, jj + 1).Trim();
                         }

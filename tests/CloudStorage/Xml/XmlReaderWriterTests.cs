@@ -120,9 +120,11 @@ namespace BackEnd.Tests.CloudStorage.Xml
 
 			ContentWriter glacier = new ContentWriter(null, new object());
 			glacier.SetBuildDom(true);
-			glacier.Parse("<a><b>1</b><b x=\"v\">2</b></a>");
+			glacier.Parse("<a><b>1</b><b x=\"v\">2</b><b x=\"\">3</b></a>");
 			glacier.SetXPath("/a/b[@x]");
 			Assert.Equal("2", glacier.GetNodeText());
+			glacier.SetXPath("/a/b[@x='']");
+			Assert.Equal("3", glacier.GetNodeText());
 			Assert.False(glacier.HasXPath("/a/b[@y]"));
 		}
 
