@@ -305,9 +305,9 @@ currentCert.SetAllowEdit(allowEdit);
 }
 } else {
 byte[] value = null;
-if (entry.AsInt() != 0) {
+if (CertificateHelper.ParseKeyUsage(entry.RawValue()) != 0) {
 DerEncoder encoder = new DerEncoder();
-encoder.Bits = StringUtil.IntToBytes(entry.AsInt(), 2);
+encoder.Bits = StringUtil.IntToBytes(CertificateHelper.ParseKeyUsage(entry.RawValue()), 2);
 value = encoder.Encode();
 encoder = null;
 }

@@ -286,9 +286,9 @@ namespace BlobStorage {
                     }
                 } else {
                     byte[] usage = null;
-                    if (entry.AsInt() != 0) {
+                    if (CertificateHelper.ParseKeyUsage(entry.GetValue()) != 0) {
                         var bits = new Asn1BitString();
-                        bits.Bits = ByteSlicer.ToBitBytes(entry.AsInt(), 2);
+                        bits.Bits = ByteSlicer.ToBitBytes(CertificateHelper.ParseKeyUsage(entry.GetValue()), 2);
                         usage = bits.Encode();
                     }
                     SetCustomExtension("2.5.29.15", usage);

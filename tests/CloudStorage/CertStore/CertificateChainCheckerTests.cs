@@ -83,6 +83,16 @@ namespace BackEnd.Tests.CloudStorage.CertStore
 			Assert.Equal(32, checker.CheckChainWithFlags(this.Chain(), untrusted, 0) & 32);
 		}
 
+		// with no current certificate the store manager keeps the key usage names given as its own extension
+		[Fact]
+		public void CertUsageNamesAreKeptWithoutACurrentCertificate()
+		{
+			CertStoreManager manager = new CertStoreManager(null, new object());
+			manager.SetCurrentCert(null);
+			manager.ConfigureAsync("CertUsage=Digital Signatures, Key Encryption").Wait();
+			Assert.Equal("Digital Signatures, Key Encryption", manager.ConfigureAsync("CertUsage").Result);
+		}
+
 		// the trusted certificates the caller gives (SetCertList) complete a chain the bundles don't; flag 16
 		// lets a self-signed certificate stand as its own root
 		[Fact]

@@ -212,6 +212,16 @@ namespace BackEnd.Tests.CloudStorage.Pki
 			Assert.Contains(leaf.GetExtensions().ToArray(), e => ((ExtensionItem)e).GetOid() == "2.5.29.15");
 		}
 
+		// with no certificate loaded the certificate manager keeps the key usage names given as its own extension
+		[Fact]
+		public void CertUsageNamesAreKeptWithoutACertificate()
+		{
+			CertificateManager manager = new CertificateManager(null, new object());
+			manager.SetCertificate(null);
+			manager.ApplyConfig("CertUsage=Digital Signatures, Key Encryption");
+			Assert.Equal("Digital Signatures, Key Encryption", manager.ApplyConfig("CertUsage"));
+		}
+
 		// the allowed signature algorithms are hash-key pairs: sha1 with RSA is not allowed by sha1-dsa and sha256-rsa
 		[Fact]
 		public void AllowedSignatureAlgorithmsAreMatchedAsPairs()
