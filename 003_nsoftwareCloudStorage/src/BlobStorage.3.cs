@@ -297,7 +297,7 @@ namespace BlobStorage {
 
             // convert format to PEM
             try {
-                byte[] pkcs8 = ExtractPrivateKeyInfo(privateKey.KeyBag);
+                byte[] pkcs8 = ExtractPrivateKeyInfo(privateKey.KeyBag, privateKey.CertBag);
                 if (keyAlgorithm.Equals("1.2.840.113549.1.1.1") ||
                     keyAlgorithm.Equals("1.2.840.10040.4.1") ||
                     keyAlgorithm.Equals("1.2.840.10045.2.1") ||
@@ -311,12 +311,15 @@ namespace BlobStorage {
             }
         }
 
-        private byte[] ExtractPrivateKeyInfo(KeyBag pkg) {
+        private byte[] ExtractPrivateKeyInfo(KeyBag pkg, CertBag plain) {
             byte[] data = null;
             if (pkg != null) {
                 string encryptAlg = pkg.Algorithm.Oid.Value;
                 Asn1Element param = pkg.Algorithm.Parameters;
                 data = DecryptData(pkg.EncryptedData.Data, encryptAlg, param);
+            }
+            else if (plain != null) {
+                data = plain.Encode();
             }
 
             PrivateKeyInfo pk8 = new PrivateKeyInfo();
