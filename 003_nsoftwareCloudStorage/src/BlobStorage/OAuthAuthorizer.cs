@@ -1529,7 +1529,7 @@ namespace BlobStorage {
           AddParamIfMissing("state", state);
 
           if (grantType == 0 && pkceMethod != 0) {
-            AddParamIfMissing("code_challenge", CreateCodeChallenge());
+            SetParam("code_challenge", CreateCodeChallenge());
             if (pkceMethod == 2) AddParamIfMissing("code_challenge_method", "S256");
           }
 

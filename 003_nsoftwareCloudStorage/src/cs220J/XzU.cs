@@ -1658,7 +1658,7 @@ namespace cs220J
                     AddQueryParam("state", state);
                     if (this.grantType == 0 && codeChallengeMethod != 0)
                     {
-                        AddQueryParam("code_challenge", CreateCodeChallenge());
+                        U("code_challenge", CreateCodeChallenge());
                         if (codeChallengeMethod == 2) AddQueryParam("code_challenge_method", "S256");
                     }
                     for (int index = 0; index < parameters.Count; index++)

@@ -181,6 +181,25 @@ namespace BackEnd.Tests.CloudStorage.Oauth
 			}
 		}
 
+		// PKCE (S256, as the storage components' engines use it): the authorization URL asked for first, then
+		// GetAuthorization builds it again; the token request's verifier matches the challenge the browser took
+		[Fact]
+		public void Pkce_AuthorizationUrlAskedFirst_ThenAuthorizationCodeGetsAToken()
+		{
+			using (CloudApisServer server = StartServer())
+			{
+				Owner owner = new Owner();
+				OAuthAuthorizer obj = NewEngine(owner, server, "s3cret-value");
+				obj.UsesPkce(true);                                             // UsePKCE
+				obj.ApplyConfig("BrowserResponseTimeout=20");
+				obj.BuildAuthorizationUrl();                                    // GetAuthorizationURL
+
+				string header = obj.GetAuthorizationHeader();
+				owner.Browser.Join(5000);
+				Assert.Contains("\"sub\":\"user-backup-app\"", UserInfo(server, header));
+			}
+		}
+
 		// A storage component's OAuth property (Googledrive's, over its engine DriveClient set up as its constructor
 		// sets it up): the client id, secret, grant type and token URL set through it reach the OAuth engine on
 		// Authorize, and the token it gets is read back as OAuth.AccessToken.

@@ -1331,7 +1331,7 @@ namespace cs220U {
 					AddRequestParam("scope", authorizationScope);
 					AddRequestParam("state", state);
 					if (grantType== 0 && challengeMethod!= ChallengeNone) {
-						AddRequestParam("code_challenge", this.CreateCodeChallenge());
+						OF("code_challenge", this.CreateCodeChallenge());
 						if (challengeMethod== ChallengeS256) AddRequestParam("code_challenge_method", "S256");
 					}
 					for (int index = 0; index < parameters.Count; index++) {
