@@ -239,6 +239,13 @@ namespace ZenneTo
                     {
                         System.IAsyncResult iar = service.BeginCloneVM_Task(VirtualMachine, folderToClone, TargetVMName, CloneSpec, null, null);
                         CloneVM_Task = service.EndCloneVM_Task(iar);
+                        sResult = WaitForTask(service, serviceContent, CloneVM_Task, null, "CLVM");
+                        if (sResult != "success")
+                        {
+                            refError = sResult;
+                            GlobalVar.LogController.WriteLog("Error details Clone the Virtual Machine: " + sResult);
+                            return false;
+                        }
 
                         GlobalVar.LogController.WriteLog("Clone Virtual Machine done successfully");
 
