@@ -44,8 +44,6 @@ namespace ZenneTo
         public dynamic ReconfigVM_Task(params object[] a) { throw new NotImplementedException(); }
         public dynamic BeginRegisterVM_Task(params object[] a) { throw new NotImplementedException(); }
         public dynamic EndRegisterVM_Task(params object[] a) { throw new NotImplementedException(); }
-        public dynamic BeginSearchDatastore_Task(params object[] a) { throw new NotImplementedException(); }
-        public dynamic EndSearchDatastore_Task(params object[] a) { throw new NotImplementedException(); }
         public dynamic BeginRebootGuest(params object[] a) { throw new NotImplementedException(); }
         public dynamic EndRebootGuest(params object[] a) { throw new NotImplementedException(); }
         public dynamic QueryHostConnectionInfo(params object[] a) { throw new NotImplementedException(); }

@@ -341,6 +341,17 @@ namespace ZenneTo
             return t;
         }
 
+        // The form 4.x hosts are called in: the search task is started by Begin, End gives it.
+        public IAsyncResult BeginSearchDatastore_Task(ManagedObjectReference _this, string datastorePath, HostDatastoreBrowserSearchSpec searchSpec, AsyncCallback callback, object asyncState)
+        {
+            return System.Threading.Tasks.Task.FromResult(SearchDatastore_Task(_this, datastorePath, searchSpec));
+        }
+
+        public ManagedObjectReference EndSearchDatastore_Task(IAsyncResult asyncResult)
+        {
+            return ((System.Threading.Tasks.Task<ManagedObjectReference>)asyncResult).Result;
+        }
+
         // Registers the .vmx: the VM's disks are the files its "scsiX:Y.fileName" / "ideX:Y.fileName" lines name, in its folder.
         public ManagedObjectReference RegisterVM_Task(ManagedObjectReference _this, string path, string name, bool asTemplate, ManagedObjectReference pool, ManagedObjectReference host)
         {

@@ -28,6 +28,15 @@ namespace ZenneTo
                         GlobalVar.LogController.WriteLog("Search file to datastore done successfully");
                     }
                 }
+                else
+                {
+                    IAsyncResult iar = service.BeginSearchDatastore_Task(hostDatastoreBrowser, datastorePath, searchSpec, null, null);
+                    result = service.EndSearchDatastore_Task(iar);
+                    if (VmwareAccess.WaitForTask(service, serviceContent, result, null, "DSSRFI") == "success")
+                    {
+                        GlobalVar.LogController.WriteLog("Search file to datastore done successfully");
+                    }
+                }
                 if (result != null)
                 {
                     TaskInfo tInfo = (TaskInfo)VmwareAccess.GetDynamicProperty(service, serviceContent, result as ManagedObjectReference, "info");
