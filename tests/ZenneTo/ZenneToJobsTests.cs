@@ -258,6 +258,28 @@ namespace BackEnd.Tests.ZenneTo
             Assert.Contains("VirtualWDT.running=TRUE", saved);
         }
 
+        // The same with a virtual TPM whose certificate is known and whose signing request is not.
+        [Fact]
+        public void SaveVMConfiguration_OfVmWithTpm_SavesItsCertificate()
+        {
+            Environment.SetEnvironmentVariable("ZENNETO_VSPHERE_INVENTORY", inventory);
+            GlobalVar.CommandLine = new ArgumentsManager(new[] { "backup" });
+            GlobalVar.LogController = new Log(Path.Combine(dir, "config.ini"));
+            VimService service = new VimService { Url = "https://127.0.0.1:1/sdk", CookieContainer = new System.Net.CookieContainer() };
+            ServiceContent sc = service.RetrieveServiceContent(new ManagedObjectReference { type = "ServiceInstance", Value = "ServiceInstance" });
+            service.Login(sc.sessionManager, "root", "secret", null);
+            ObjectContent[] vm2 = service.RetrieveProperties(sc.propertyCollector, new[] { new PropertyFilterSpec {
+                propSet = new[] { new PropertySpec { type = "VirtualMachine", pathSet = new[] { "config" } } },
+                objectSet = new[] { new ObjectSpec { obj = new ManagedObjectReference { type = "VirtualMachine", Value = "vm-vm2" } } } } });
+            VirtualMachineConfigInfo config = (VirtualMachineConfigInfo)vm2[0].propSet[0].val;
+            config.hardware.device = new VirtualDevice[] { new VirtualTPM { key = 11000, deviceInfo = new Description { label = "Virtual TPM" }, endorsementKeyCertificate = new byte[][] { new byte[] { 1, 2, 3 } } } };
+
+            string file = Path.Combine(dir, "configuration.ibi");
+            var save = typeof(WebDownloader).Assembly.GetType("ZenneTo.VMWVddk").GetMethod("SaveVMConfiguration", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            Assert.True((bool)save.Invoke(null, new object[] { sc, config, file, new System.Collections.Generic.List<GlobalVar.VirtualMachineParameterInfoDiskExcluded>(), false }));
+            Assert.Contains("VirtualTPM.endorsementKeyCertificate=AQID", File.ReadAllText(file));
+        }
+
         // VmwareAccess.searchDatastoreFiles on a 4.x host (the stand-in's tasks answer either form of the call).
         [Fact]
         public void SearchDatastoreFiles_OnVersion4Host_ListsTheFolder()

@@ -1162,8 +1162,8 @@ namespace ZenneTo
                         {
                             VirtualTPM vDev = (VirtualTPM)device;
                             VMConfigurationIniFile.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + device_counter.ToString(), "VirtualController.Type", "VirtualTPM");
-                            VMConfigurationIniFile.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + device_counter.ToString(), "VirtualTPM.endorsementKeyCertificate", vDev.endorsementKeyCertificate.ToString());
-                            VMConfigurationIniFile.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + device_counter.ToString(), "VirtualTPM.endorsementKeyCertificateSigningRequest", vDev.endorsementKeyCertificateSigningRequest.ToString());
+                            VMConfigurationIniFile.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + device_counter.ToString(), "VirtualTPM.endorsementKeyCertificate", vDev.endorsementKeyCertificate == null ? "" : String.Join(",", Array.ConvertAll((byte[][])vDev.endorsementKeyCertificate, Convert.ToBase64String)));
+                            VMConfigurationIniFile.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + device_counter.ToString(), "VirtualTPM.endorsementKeyCertificateSigningRequest", vDev.endorsementKeyCertificateSigningRequest == null ? "" : String.Join(",", Array.ConvertAll((byte[][])vDev.endorsementKeyCertificateSigningRequest, Convert.ToBase64String)));
 
                         }
                         if (device is VirtualWDT)

@@ -830,8 +830,8 @@ namespace ZenneTo {
                         {
                             VirtualTPM spec = (VirtualTPM)dev;
                             ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + Dcounter, "VirtualController.Type", "VirtualTPM");
-                            ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + Dcounter, "VirtualTPM.endorsementKeyCertificate", spec.endorsementKeyCertificate.ToString());
-                            ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + Dcounter, "VirtualTPM.endorsementKeyCertificateSigningRequest", spec.endorsementKeyCertificateSigningRequest.ToString());
+                            ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + Dcounter, "VirtualTPM.endorsementKeyCertificate", spec.endorsementKeyCertificate == null ? "" : String.Join(",", Array.ConvertAll((byte[][])spec.endorsementKeyCertificate, Convert.ToBase64String)));
+                            ini.IniWriteValue("virtualMachineConfigInfo.hardware.Device." + Dcounter, "VirtualTPM.endorsementKeyCertificateSigningRequest", spec.endorsementKeyCertificateSigningRequest == null ? "" : String.Join(",", Array.ConvertAll((byte[][])spec.endorsementKeyCertificateSigningRequest, Convert.ToBase64String)));
                         }
                         if (dev is VirtualWDT)
                         {
