@@ -1418,20 +1418,24 @@ namespace cs220J {
           if (redirectLocation.Length == 0 || alwaysFireStartTransfer) {
             FireStartTransfer(DirUpload);
           }
-          if (postData.Length > 0) {
-            JE("Preparing PostData", "Info");
-            SendHttp2Body(new Ytz(postData), "PostData", true);
-          }
-          if (base.g != null) {
-            SendHttp2Body(base.g, "UploadStream", base.N);
-            if (base.N) {
-              base.g = null;
+          if (compression.NP()) {
+            SendHttp2Body(GetCompressedStream(), "DeflateStream", true);
+          }else {
+            if (postData.Length > 0) {
+              JE("Preparing PostData", "Info");
+              SendHttp2Body(new Ytz(postData), "PostData", true);
             }
-          }else if (!string.IsNullOrEmpty(pnn) && pnn.Length > 0) {
-            try {
-              SendHttp2Body(new Yth(new YgE(pnn)), "AttachedFile", true);
-            }catch (IOException ex) {
-              throw new XOr(ex, ErrHttp, "Cannot open AttachedFile: " + XOr.i(ex));
+            if (base.g != null) {
+              SendHttp2Body(base.g, "UploadStream", base.N);
+              if (base.N) {
+                base.g = null;
+              }
+            }else if (!string.IsNullOrEmpty(pnn) && pnn.Length > 0) {
+              try {
+                SendHttp2Body(new Yth(new YgE(pnn)), "AttachedFile", true);
+              }catch (IOException ex) {
+                throw new XOr(ex, ErrHttp, "Cannot open AttachedFile: " + XOr.i(ex));
+              }
             }
           }
           // Flush the outgoing stream

@@ -295,29 +295,42 @@ internal partial class HttpClientSession : TransferClient
 					FireStartTransfer(0);
 				}
 
-				if (fvz.Length > 0)
+				if (fwn.qu())
 				{
-					tv("Preparing PostData", "Info");
-					await UploadBodyAsync(new ByteArrayContent(fvz), "PostData", true);
-				}
-
-				if (sourceStream != null)
-				{
-					await UploadBodyAsync(sourceStream, "UploadStream", allowResume);
-					if (allowResume)
+					BodyStream body = await pp();
+					bool closeBody = sourceStream == null || allowResume;
+					await UploadBodyAsync(body, "DeflateStream", closeBody);
+					if (closeBody)
 					{
 						sourceStream = null;
 					}
 				}
-				else if (sourcePath != null && sourcePath.Length > 0)
+				else
 				{
-					try
+					if (fvz.Length > 0)
 					{
-						await UploadBodyAsync(new StreamWrapper(new FileReadStream(sourcePath)), "AttachedFile", true);
+						tv("Preparing PostData", "Info");
+						await UploadBodyAsync(new ByteArrayContent(fvz), "PostData", true);
 					}
-					catch (IOException ioError)
+
+					if (sourceStream != null)
 					{
-						throw new MailException(ioError, 151, "Cannot open AttachedFile: " + MailException.DescribeError(ioError));
+						await UploadBodyAsync(sourceStream, "UploadStream", allowResume);
+						if (allowResume)
+						{
+							sourceStream = null;
+						}
+					}
+					else if (sourcePath != null && sourcePath.Length > 0)
+					{
+						try
+						{
+							await UploadBodyAsync(new StreamWrapper(new FileReadStream(sourcePath)), "AttachedFile", true);
+						}
+						catch (IOException ioError)
+						{
+							throw new MailException(ioError, 151, "Cannot open AttachedFile: " + MailException.DescribeError(ioError));
+						}
 					}
 				}
 				fvu.WriteData(null, 0, 0, true);

@@ -90,6 +90,34 @@ namespace BackEnd.Tests.CloudStorage.Http2Async
 			}
 		}
 
+		// the same PUT with CompressHTTPRequest: the body goes gzip-compressed, as its content-encoding header says
+		[Fact]
+		public void CompressedChunkedPutOverH2cSendsTheBodyGzipped()
+		{
+			string file = Path.GetTempFileName();
+			File.WriteAllText(file, "upload body");
+			try
+			{
+				WithH2Server(port =>
+				{
+					Session session = new Session(new SessionEvents());
+					session.tj("http://127.0.0.1:" + port + "/files/up.txt", false);
+					session.ck("2.0");
+					session.Tp = true;
+					session.SetTimeout(10);
+					session.cE(true);
+					session.fwn.G(true);
+					session.SetSourceStreamAsync(new StreamWrapper(new FileReadStream(file))).GetAwaiter().GetResult();
+					Task.Run(() => session.SendRequestAsync(5)).GetAwaiter().GetResult();
+					Assert.Equal("h2 PUT /files/up.txt upload body", session.Body.ToString());
+				});
+			}
+			finally
+			{
+				File.Delete(file);
+			}
+		}
+
 		// starts h2server.js on a free port (printed on its first line), runs the test against it and stops it
 		private static void WithH2Server(Action<int> test)
 		{

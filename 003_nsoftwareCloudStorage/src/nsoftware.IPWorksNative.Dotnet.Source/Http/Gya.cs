@@ -1787,28 +1787,41 @@ namespace cs220U
 						{
 							FireStartTransfer(0);
 						}
-						if (postData.Length != 0)
+						if (compression.b())
 						{
-							SX("Preparing PostData", "Info");
-							SendHttp2Body(new aew(postData), "PostData", true);
-						}
-						if (pzz != null)
-						{
-							SendHttp2Body(pzz, "UploadStream", pcm);
-							if (pcm)
+							aed compressed = GetCompressedBody();
+							bool closeUpload = (null == pzz || pcm);
+							SendHttp2Body(compressed, "DeflateStream", closeUpload);
+							if (closeUpload)
 							{
 								pzz = null;
 							}
 						}
-						else if (base.d != null && base.d.Length > 0)
+						else
 						{
-							try
+							if (postData.Length != 0)
 							{
-								SendHttp2Body(new aeB(new aex(base.d)), "AttachedFile", true);
+								SX("Preparing PostData", "Info");
+								SendHttp2Body(new aew(postData), "PostData", true);
 							}
-							catch (System.IO.IOException fileError)
+							if (pzz != null)
 							{
-								throw new GFF(fileError, 151, "Cannot open AttachedFile: " + GFF.j(fileError));
+								SendHttp2Body(pzz, "UploadStream", pcm);
+								if (pcm)
+								{
+									pzz = null;
+								}
+							}
+							else if (base.d != null && base.d.Length > 0)
+							{
+								try
+								{
+									SendHttp2Body(new aeB(new aex(base.d)), "AttachedFile", true);
+								}
+								catch (System.IO.IOException fileError)
+								{
+									throw new GFF(fileError, 151, "Cannot open AttachedFile: " + GFF.j(fileError));
+								}
 							}
 						}
 						http2Client.C(null, 0, 0, true);
