@@ -192,10 +192,18 @@ namespace BlobStorage
 			return fvz.Length > 0 || sourceStream != null || (sourcePath != null && sourcePath.Length > 0);
 		}
 
-		// the gzip-compressed body of a request
-		internal Task<BodyStream> pp()
+		// the gzip-compressed body of a request (PostData, then the upload stream or the attached file), compressed once
+		// per request so that its length (Content-Length) and the bytes sent agree
+		internal async Task<BodyStream> pp()
 		{
-			return Task.FromResult<BodyStream>(new CompressingReadStream(fvz, sourceStream));
+			if (fwn.body.LastResult() == null)
+			{
+				BodyStream source = sourceStream;
+				if (source == null && sourcePath != null && sourcePath.Length > 0) source = new StreamWrapper(new FileReadStream(sourcePath));
+				await fwn.body.CompressAsync(fvz, source, false);
+				if (source != sourceStream) source.Dispose();
+			}
+			return fwn.body.LastResult();
 		}
 
 		// the headers the caller adds (fvc holds the raw header lines and is written as it is)
@@ -488,10 +496,11 @@ namespace BlobStorage
 		}
 	}
 
-	// whether the request body is sent gzip-compressed (qu), and its reset after a request (qF)
+	// whether the request body is sent gzip-compressed (qu), the compressed body, and its reset after a request (qF)
 	internal sealed class RequestCompression
 	{
 		internal bool enabled = false;
+		internal ContentEncoder body = new ContentEncoder();
 
 		public bool qu()
 		{
@@ -500,6 +509,7 @@ namespace BlobStorage
 
 		public void qF()
 		{
+			body.Reset();
 		}
 	}
 }

@@ -118,6 +118,24 @@ namespace BackEnd.Tests.CloudStorage.Http2Async
 			}
 		}
 
+		// a POST of PostData alone with CompressHTTPRequest: the gzip body and its Content-Length agree
+		[Fact]
+		public void CompressedPostOfPostDataOverH2cSendsTheBodyGzipped()
+		{
+			WithH2Server(port =>
+			{
+				Session session = new Session(new SessionEvents());
+				session.tj("http://127.0.0.1:" + port + "/files/post", false);
+				session.ck("2.0");
+				session.Tp = true;
+				session.SetTimeout(10);
+				session.fwn.G(true);
+				session.SetPostData(Encoding.ASCII.GetBytes("post body"), 0, 9);
+				Task.Run(() => session.SendRequestAsync(2)).GetAwaiter().GetResult();
+				Assert.Equal("h2 POST /files/post post body", session.Body.ToString());
+			});
+		}
+
 		// starts h2server.js on a free port (printed on its first line), runs the test against it and stops it
 		private static void WithH2Server(Action<int> test)
 		{
