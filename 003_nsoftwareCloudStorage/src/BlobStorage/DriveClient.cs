@@ -2361,7 +2361,7 @@ namespace BlobStorage
                     else if (CompareIgnoreCase(format.n(), "png") == 0)
                         mimeType.k("image/png");
                     else if (CompareIgnoreCase(format.n(), "svg") == 0)
-                        mimeType.k("");
+                        mimeType.k("image/svg+xml");
                     else
                         throw new MailProtocolException(202, "Invalid value set for DrawingsExportFormat setting.");
                 }

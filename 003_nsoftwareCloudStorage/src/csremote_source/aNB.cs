@@ -2038,7 +2038,7 @@ namespace cs220U
                     }
                     else if (base.S(format.M(), "svg") == 0)
                     {
-                        mimeType.f("");
+                        mimeType.f("image/svg+xml");
                     }
                     else
                     {

@@ -193,6 +193,22 @@ namespace BackEnd.Tests.CloudStorage.Googledrive
 			Assert.Contains("2|0|member@example.test", owner.Permissions);
 		}
 
+		// DrawingsExportFormat=svg: a Google drawing is exported (mimeType image/svg+xml) to LocalFile with ".svg" appended
+		[Fact]
+		public void ExportsADrawingToLocalFileAsSvg()
+		{
+			obj.SetUploadContent(Encoding.UTF8.GetBytes("<svg/>"));
+			string id = obj.HasPathWithSuffix("picture", "application/vnd.google-apps.drawing");
+			obj.SetUploadContent(null);
+			string folder = Path.Combine(server.DataFolder, "out");
+			Directory.CreateDirectory(folder);
+			obj.ApplyConfig("DrawingsExportFormat=svg");
+			obj.SetLocalFile(Path.Combine(folder, "picture"));
+			obj.DownloadFile(id, "");
+			Assert.Equal(new[] { "picture.svg" }, Array.ConvertAll(Directory.GetFiles(folder), Path.GetFileName));
+			Assert.Equal("<svg/>", File.ReadAllText(Path.Combine(folder, "picture.svg")));
+		}
+
 		[Fact]
 		public void MissingResourceEndsInEngineError()
 		{
