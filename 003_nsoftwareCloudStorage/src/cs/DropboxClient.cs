@@ -66,10 +66,10 @@ namespace BlobStorage
 			try
 			{
 				ResumeOrCleanup(overwrite);
+				body.m(pZ());
 				if (StartByte > 0L)
 				{
 					headers.m(pZ());
-					body.m(pZ());
 					if (headers.H() > 0 && !headers.Ta("\r\n"))
 					{
 						headers.a("\r\n");

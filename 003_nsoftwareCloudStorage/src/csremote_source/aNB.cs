@@ -1174,10 +1174,10 @@ namespace cs220U
                     path.M("/revisions/");
                     path.wA(revisionId.M());
                 }
+                savedHeaders.f(this.sF());
                 if (qim > 0)
                 {
                     headers.f(this.sF());
-                    savedHeaders.f(this.sF());
                     if (headers.I() > 0 && !headers.ww("\r\n"))
                     {
                         headers.M("\r\n");
