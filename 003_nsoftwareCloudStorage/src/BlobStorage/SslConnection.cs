@@ -1105,7 +1105,7 @@ namespace BlobStorage
             byte[] data = SSLSockFilter.GetBuffer(token);
             if (this.session != null)
             {
-                this.session.WriteFrameAsync(data, 0, data.Length, 1, data.Length);
+                this.session.WriteFrameAsync(data, 0, data.Length, 1, data.Length).GetAwaiter().GetResult();
             }
         }
 
