@@ -2,6 +2,8 @@
 // (OAuthAuthorizer) gets its tokens from. Registered clients are read from DATAFOLDER/clients.txt, one
 // "client_id client_secret redirect_prefix" a line (redirect_prefix optional). Endpoints:
 //   GET  /authorize  response_type=code: the "user" consents at once; 302 to redirect_uri?code=..&state=..
+//   GET  /common/adminconsent  Microsoft 365 admin consent: the "admin" consents at once; 302 to
+//                    redirect_uri?tenant=..&admin_consent=True&state=..
 //   POST /token      grant_type=authorization_code (code, redirect_uri, PKCE code_verifier when a challenge
 //                    was given), client_credentials, password, refresh_token; client by HTTP Basic or body
 //   GET  /userinfo   checks a Bearer token issued here; 401 when unknown or expired
@@ -49,7 +51,7 @@ namespace CloudApis
             string path = context.Request.Url.AbsolutePath.TrimEnd('/');
             lock (sync)
             {
-                if (path == "/authorize" && context.Request.HttpMethod == "GET") Authorize(context);
+                if ((path == "/authorize" || path == "/common/adminconsent") && context.Request.HttpMethod == "GET") Authorize(context);
                 else if (path == "/token" && context.Request.HttpMethod == "POST") Token(context);
                 else if (path == "/userinfo") UserInfo(context);
                 else WriteJson(context.Response, 404, Error("not_found", "no such endpoint"));
@@ -69,7 +71,9 @@ namespace CloudApis
                 return;
             }
             string back;
-            if (q["response_type"] != "code")
+            if (context.Request.Url.AbsolutePath.EndsWith("/adminconsent", StringComparison.Ordinal))
+                back = Append(redirect, "tenant=tenant-" + Uri.EscapeDataString(clientId) + "&admin_consent=True");
+            else if (q["response_type"] != "code")
                 back = Append(redirect, "error=unsupported_response_type");
             else
             {

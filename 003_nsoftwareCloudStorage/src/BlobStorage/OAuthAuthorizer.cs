@@ -1291,7 +1291,7 @@ namespace BlobStorage {
 
       bool previous = rebuildAuthorizationUrl;
       try {
-        rebuildAuthorizationUrl = false;
+        rebuildAuthorizationUrl = true;
         AuthorizeInBrowser(false, true);
       } finally {
         rebuildAuthorizationUrl = previous;

@@ -1368,7 +1368,7 @@ namespace cs220J
             bool savedAuto = autoAuthorizationUrl;
             try
             {
-                autoAuthorizationUrl = false;
+                autoAuthorizationUrl = true;
                 this.AuthorizeInBrowser(false, true);
             }
             finally

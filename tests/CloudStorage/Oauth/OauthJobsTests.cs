@@ -19,11 +19,12 @@ namespace BackEnd.Tests.CloudStorage.Oauth
 		{
 			public readonly List<string> ReturnUrls = new List<string>();
 			public string BrowserLanded = "";
+			public string MicrosoftLogin = "https://login.microsoftonline.com/";   // where the browser finds Microsoft's sign-in
 			public Thread Browser;
 			public void FireLaunchBrowser(string[] url, string[] command)
 			{
 				command[0] = "";
-				string start = url[0];
+				string start = url[0].Replace("https://login.microsoftonline.com/", MicrosoftLogin);
 				Browser = new Thread(() =>
 				{
 					try
@@ -197,6 +198,25 @@ namespace BackEnd.Tests.CloudStorage.Oauth
 				string header = obj.GetAuthorizationHeader();
 				owner.Browser.Join(5000);
 				Assert.Contains("\"sub\":\"user-backup-app\"", UserInfo(server, header));
+			}
+		}
+
+		// Microsoft 365 admin consent (GrantType 4) with no ReturnURL set: the consent URL sends the admin back to
+		// the engine's own redirect web server, which reads the tenant
+		[Fact]
+		public void AdminConsent_WithNoReturnUrl_ComesBackToItsOwnRedirectServer()
+		{
+			using (CloudApisServer server = StartServer())
+			{
+				Owner owner = new Owner();
+				owner.MicrosoftLogin = server.BaseUrl;
+				OAuthAuthorizer obj = NewEngine(owner, server, "s3cret-value");
+				obj.GrantType(4);
+				obj.ApplyConfig("BrowserResponseTimeout=10");
+
+				Assert.Equal("", obj.GetAuthorizationHeader());
+				owner.Browser.Join(5000);
+				Assert.Equal("tenant-backup-app", obj.ApplyConfig("Microsoft365AdminConsentTenant"));
 			}
 		}
 

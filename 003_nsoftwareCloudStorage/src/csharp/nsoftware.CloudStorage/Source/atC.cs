@@ -1105,7 +1105,7 @@ namespace cs220U {
 			authorizationUrl = this.ho();
 			bool savedRebuild = rebuildAuthorizationUrl;
 			try {
-				rebuildAuthorizationUrl = false;
+				rebuildAuthorizationUrl = true;
 				AuthorizeWithBrowser(false, true);
 			} finally {
 				rebuildAuthorizationUrl = savedRebuild;
