@@ -12,8 +12,6 @@ namespace ZenneTo
         public dynamic BeginCloneVM_Task(params object[] a) { throw new NotImplementedException(); }
         public dynamic EndCloneVM_Task(params object[] a) { throw new NotImplementedException(); }
         public dynamic CloneVM_Task(params object[] a) { throw new NotImplementedException(); }
-        public dynamic BeginCopyDatastoreFile_Task(params object[] a) { throw new NotImplementedException(); }
-        public dynamic EndCopyDatastoreFile_Task(params object[] a) { throw new NotImplementedException(); }
         public dynamic CopyDatastoreFile_Task(params object[] a) { throw new NotImplementedException(); }
         public dynamic SearchDatastoreSubFolders_Task(params object[] a) { throw new NotImplementedException(); }
         public dynamic AnswerVM(params object[] a) { throw new NotImplementedException(); }

@@ -352,6 +352,17 @@ namespace ZenneTo
             return ((System.Threading.Tasks.Task<ManagedObjectReference>)asyncResult).Result;
         }
 
+        // The 4.x form of the copy of a datastore file (the only form the stand-in answers).
+        public IAsyncResult BeginCopyDatastoreFile_Task(ManagedObjectReference _this, string sourceName, ManagedObjectReference sourceDatacenter, string destinationName, ManagedObjectReference destinationDatacenter, bool force, bool forceSpecified, AsyncCallback callback, object asyncState)
+        {
+            return System.Threading.Tasks.Task.FromResult(Task(destinationName, delegate { File.Copy(LocalPath(sourceName), LocalPath(destinationName), force); }));
+        }
+
+        public ManagedObjectReference EndCopyDatastoreFile_Task(IAsyncResult asyncResult)
+        {
+            return ((System.Threading.Tasks.Task<ManagedObjectReference>)asyncResult).Result;
+        }
+
         // Registers the .vmx: the VM's disks are the files its "scsiX:Y.fileName" / "ideX:Y.fileName" lines name, in its folder.
         public ManagedObjectReference RegisterVM_Task(ManagedObjectReference _this, string path, string name, bool asTemplate, ManagedObjectReference pool, ManagedObjectReference host)
         {

@@ -305,6 +305,50 @@ namespace BackEnd.Tests.ZenneTo
             }
         }
 
+        // A VmwareAccess method called on a logged-in stand-in host, 4.x or not; args[0] is set to the service (and args[1] to its ServiceContent when the method takes it).
+        object CallVmwareAccess(string method, bool version4, object[] args)
+        {
+            Environment.SetEnvironmentVariable("ZENNETO_VSPHERE_INVENTORY", inventory);
+            GlobalVar.CommandLine = new ArgumentsManager(new[] { "datastores" });
+            GlobalVar.LogController = new Log(Path.Combine(dir, method + ".ini"));
+            VimService service = new VimService { Url = "https://127.0.0.1:1/sdk", CookieContainer = new System.Net.CookieContainer() };
+            ServiceContent sc = service.RetrieveServiceContent(new ManagedObjectReference { type = "ServiceInstance", Value = "ServiceInstance" });
+            service.Login(sc.sessionManager, "root", "secret", null);
+            var call = typeof(WebDownloader).Assembly.GetType("ZenneTo.VmwareAccess").GetMethod(method, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            args[0] = service;
+            if (call.GetParameters()[1].ParameterType == typeof(ServiceContent))
+                args[1] = sc;
+            GlobalVar.isVersion4 = version4;
+            try
+            {
+                return call.Invoke(null, args);
+            }
+            finally
+            {
+                GlobalVar.isVersion4 = false;
+            }
+        }
+
+        // VmwareAccess.CopyFileFromDStoDS on a 4.x host, of a file that is not there.
+        [Fact]
+        public void CopyFileFromDStoDS_OnVersion4Host_OfMissingFile_Fails()
+        {
+            ManagedObjectReference dc = new ManagedObjectReference { type = "Datacenter", Value = "ha-datacenter" };
+            object[] args = { null, dc, dc, "[datastore1] vm1/none.vmx", "[datastore1] vm2/none.vmx", null };
+            Assert.False((bool)CallVmwareAccess("CopyFileFromDStoDS", true, args));
+            Assert.Contains(Ds("vm1/none.vmx"), (string)args[5]);
+        }
+
+        // VmwareAccess.CopyFileFromDStoDS on a 6.x host, whose tracked copy call throws (the stand-in answers only the Begin/End form).
+        [Fact]
+        public void CopyFileFromDStoDS_WhenTrackedCallThrows_OfMissingFile_Fails()
+        {
+            ManagedObjectReference dc = new ManagedObjectReference { type = "Datacenter", Value = "ha-datacenter" };
+            object[] args = { null, dc, dc, "[datastore1] vm1/none.vmx", "[datastore1] vm2/none.vmx", null };
+            Assert.False((bool)CallVmwareAccess("CopyFileFromDStoDS", false, args));
+            Assert.Contains(Ds("vm1/none.vmx"), (string)args[5]);
+        }
+
         [Fact]
         public void Register_AddsExistingVmxToInventory()
         {

@@ -303,7 +303,14 @@ namespace ZenneTo
                     {
                         beginCopyDatastoreFile_Task = service.BeginCopyDatastoreFile_Task(fileManager, sourceFile, sourceDatacenter, destinationfile, targetDatacenter, true, true, null, null);
 
-                        service.EndCopyDatastoreFile_Task(beginCopyDatastoreFile_Task);
+                        beginCopyDatastoreFile_Task = service.EndCopyDatastoreFile_Task(beginCopyDatastoreFile_Task);
+                        sTask_result = WaitForTask(service, sic, beginCopyDatastoreFile_Task, null, "CPDSF");
+                        if (sTask_result != "success")
+                        {
+                            refError = sTask_result;
+                            GlobalVar.LogController.WriteLog("Error details copy file to datastore: " + sTask_result);
+                            return false;
+                        }
 
                         GlobalVar.LogController.WriteLog("Copy file to datastore done successfully ");
                         bRes = true;
@@ -361,7 +368,14 @@ namespace ZenneTo
                         try
                         {
                             System.IAsyncResult iar = service.BeginCopyDatastoreFile_Task(fileManager, sourceFile, sourceDatacenter, destinationfile, targetDatacenter, true, true, null, null);
-                            service.EndCopyDatastoreFile_Task(iar);
+                            beginCopyDatastoreFile_Task = service.EndCopyDatastoreFile_Task(iar);
+                            sTask_result = WaitForTask(service, sic, beginCopyDatastoreFile_Task, null, "CPDSF");
+                            if (sTask_result != "success")
+                            {
+                                refError = sTask_result;
+                                GlobalVar.LogController.WriteLog("Error details copy file to datastore: " + sTask_result);
+                                return false;
+                            }
 
                             GlobalVar.LogController.WriteLog(" Copy file to datastore done successfully");
                             bRes = true;
