@@ -7,8 +7,6 @@ namespace ZenneTo
 {
     public partial class VimService : SoapHttpClientProtocol
     {
-        public dynamic BeginSearchDatastoreSubFolders_Task(params object[] a) { throw new NotImplementedException(); }
-        public dynamic EndSearchDatastoreSubFolders_Task(params object[] a) { throw new NotImplementedException(); }
         public dynamic BeginCloneVM_Task(params object[] a) { throw new NotImplementedException(); }
         public dynamic EndCloneVM_Task(params object[] a) { throw new NotImplementedException(); }
         public dynamic CloneVM_Task(params object[] a) { throw new NotImplementedException(); }

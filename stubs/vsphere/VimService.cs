@@ -352,6 +352,28 @@ namespace ZenneTo
             return ((System.Threading.Tasks.Task<ManagedObjectReference>)asyncResult).Result;
         }
 
+        // The 4.x form of the search of a folder and of every folder below it, a result each (the only form the stand-in answers).
+        public IAsyncResult BeginSearchDatastoreSubFolders_Task(ManagedObjectReference _this, string datastorePath, HostDatastoreBrowserSearchSpec searchSpec, AsyncCallback callback, object asyncState)
+        {
+            List<HostDatastoreBrowserSearchResults> results = new List<HostDatastoreBrowserSearchResults>();
+            ManagedObjectReference t = Task(datastorePath, delegate
+            {
+                string root = LocalPath(datastorePath);
+                foreach (string dir in new string[] { root }.Concat(Directory.GetDirectories(root, "*", SearchOption.AllDirectories)))
+                {
+                    string path = dir == root ? datastorePath : datastorePath.TrimEnd('/') + (datastorePath.EndsWith("]") ? " " : "/") + dir.Substring(root.Length).TrimStart('/');
+                    results.Add((HostDatastoreBrowserSearchResults)((TaskInfo)objects[SearchDatastore_Task(_this, path, searchSpec).Value].Props["info"]).result);
+                }
+            });
+            ((TaskInfo)objects[t.Value].Props["info"]).result = results.ToArray();
+            return System.Threading.Tasks.Task.FromResult(t);
+        }
+
+        public ManagedObjectReference EndSearchDatastoreSubFolders_Task(IAsyncResult asyncResult)
+        {
+            return ((System.Threading.Tasks.Task<ManagedObjectReference>)asyncResult).Result;
+        }
+
         // The 4.x form of the copy of a datastore file (the only form the stand-in answers).
         public IAsyncResult BeginCopyDatastoreFile_Task(ManagedObjectReference _this, string sourceName, ManagedObjectReference sourceDatacenter, string destinationName, ManagedObjectReference destinationDatacenter, bool force, bool forceSpecified, AsyncCallback callback, object asyncState)
         {

@@ -349,6 +349,15 @@ namespace BackEnd.Tests.ZenneTo
             Assert.Contains(Ds("vm1/none.vmx"), (string)args[5]);
         }
 
+        // VmwareAccess.getDatastoreSubFolders on a 6.x host, whose tracked search call throws (the stand-in answers only the Begin/End form).
+        [Fact]
+        public void GetDatastoreSubFolders_WhenTrackedCallThrows_OfMissingFolder_SetsTheError()
+        {
+            object[] args = { null, null, "[datastore1] none", new ManagedObjectReference { type = "Datastore", Value = "datastore-datastore1" }, null };
+            CallVmwareAccess("getDatastoreSubFolders", false, args);
+            Assert.Contains(Ds("none"), (string)args[4]);
+        }
+
         [Fact]
         public void Register_AddsExistingVmxToInventory()
         {

@@ -120,6 +120,11 @@ namespace ZenneTo
                         {
                             iar = service.BeginSearchDatastoreSubFolders_Task(browserMoRef, DataStorePath, searchSpec, null, null);
                             beginSearchDatastoreSubFolderstask = service.EndSearchDatastoreSubFolders_Task(iar);
+                            string sTask_result = WaitForTask(service, sic, beginSearchDatastoreSubFolderstask, null, "DSLSFO");
+                            if (sTask_result != "success")
+                            {
+                                refErr = sTask_result;
+                            }
 
                             GlobalVar.LogController.WriteLog("Operation to find datastore path done successfully");
                         }

@@ -572,6 +572,11 @@ namespace ZenneTo
                             IAsyncResult ia = service.BeginSearchDatastore_Task (mr, DataStorePath, hdsbss, null, null);
 
                             myResult = service.EndSearchDatastore_Task(ia);
+                            string result = WaitForTask(service, sic, myResult as ManagedObjectReference, null, "DSLSFO");
+                            if (result != "success")
+                            {
+                                refErr = result;
+                            }
                             GlobalVar.LogController.WriteLog("Operation to find datastore path done successfully");
                         }
                         catch (System.Exception ex2)
