@@ -284,25 +284,10 @@ namespace BackEnd.Tests.ZenneTo
         [Fact]
         public void SearchDatastoreFiles_OnVersion4Host_ListsTheFolder()
         {
-            Environment.SetEnvironmentVariable("ZENNETO_VSPHERE_INVENTORY", inventory);
-            GlobalVar.CommandLine = new ArgumentsManager(new[] { "datastores" });
-            GlobalVar.LogController = new Log(Path.Combine(dir, "search.ini"));
-            VimService service = new VimService { Url = "https://127.0.0.1:1/sdk", CookieContainer = new System.Net.CookieContainer() };
-            ServiceContent sc = service.RetrieveServiceContent(new ManagedObjectReference { type = "ServiceInstance", Value = "ServiceInstance" });
-            service.Login(sc.sessionManager, "root", "secret", null);
-            object[] args = { service, new ManagedObjectReference { type = "HostDatastoreBrowser", Value = "datastoreBrowser-datastore1" }, "[datastore1] vm1", new HostDatastoreBrowserSearchSpec(), null };
-            GlobalVar.isVersion4 = true;
-            try
-            {
-                var search = typeof(WebDownloader).Assembly.GetType("ZenneTo.VmwareAccess").GetMethod("searchDatastoreFiles", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
-                HostDatastoreBrowserSearchResults found = (HostDatastoreBrowserSearchResults)search.Invoke(null, args);
-                Assert.Equal("", args[4]);
-                Assert.Contains(found.file, f => f.path == "vm1.vmx");
-            }
-            finally
-            {
-                GlobalVar.isVersion4 = false;
-            }
+            object[] args = { null, new ManagedObjectReference { type = "HostDatastoreBrowser", Value = "datastoreBrowser-datastore1" }, "[datastore1] vm1", new HostDatastoreBrowserSearchSpec(), null };
+            HostDatastoreBrowserSearchResults found = (HostDatastoreBrowserSearchResults)CallVmwareAccess("searchDatastoreFiles", true, args);
+            Assert.Equal("", args[4]);
+            Assert.Contains(found.file, f => f.path == "vm1.vmx");
         }
 
         // A VmwareAccess method called on a logged-in stand-in host, 4.x or not; args[0] is set to the service (and args[1] to its ServiceContent when the method takes it).
